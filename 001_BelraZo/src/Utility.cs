@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using TelbeNix;
+using IxtaVik;
+
+namespace BelraZo
+{
+	public static class Utility
+	{
+		[STAThread]
+		private static int Main(string[] args)
+		{
+			int result;
+			try
+			{
+				List<string> list = new List<string>(args);
+				// Switches are matched exactly and case-sensitively, and only the first match in
+				// this order runs, so "-update" with "-install" performs the install.
+				if (list.Contains("-service") || list.Contains("-s"))
+				{
+					ObbenixService.Run();
+					// The service run reports 1 once Run returns; no error from it is inspected.
+					result = 1;
+				}
+				else if (list.Contains("-removeObbenixData"))
+				{
+					result = TzTypesSettings.RemoveObbenixData();
+				}
+				else if (list.Contains("-startserver"))
+				{
+					string errorMessage;
+					TzUtility.StartObbenixService(false, out errorMessage);
+					result = ((errorMessage != null) ? 0 : 1);
+				}
+				else if (list.Contains("-stopserver"))
+				{
+					string errorMessage2;
+					TzUtility.StopObbenixService(false, out errorMessage2);
+					// A non-null error message means failure and yields 0; null yields 1. The same
+					// mapping is used by every start, stop, pause and restart switch.
+					result = ((errorMessage2 != null) ? 0 : 1);
+				}
+				else if (list.Contains("-pauseserver"))
+				{
+					string errorMessage3;
+					TzUtility.PauseObbenixService(false, out errorMessage3);
+					result = ((errorMessage3 != null) ? 0 : 1);
+				}
+				else if (list.Contains("-restartserver"))
+				{
+					string errorMessage4;
+					TzUtility.RestartObbenixService(false, out errorMessage4, true);
+					result = ((errorMessage4 != null) ? 0 : 1);
+				}
+				else if (list.Contains("-startClientConciliator"))
+				{
+					string errorMessage5;
+					TzUtility.StartClientConciliatorService(false, out errorMessage5);
+					result = ((errorMessage5 != null) ? 0 : 1);
+				}
+				else if (list.Contains("-stopClientConciliator"))
+				{
+					string errorMessage6;
+					TzUtility.StopClientConciliatorService(false, out errorMessage6);
+					result = ((errorMessage6 != null) ? 0 : 1);
+				}
+				else if (list.Contains("-restartClientConciliator"))
+				{
+					string errorMessage7;
+					TzUtility.RestartClientConciliatorService(false, out errorMessage7);
+					result = ((errorMessage7 != null) ? 0 : 1);
+				}
+				else if (list.Contains("-reinstall") || list.Contains("-r"))
+				{
+					string errorMessage8;
+					// Errors from uninstall and install are written to the same variable and
+					// ignored, so reinstall always reports 1 unless an exception escapes.
+					TzUtility.ObbenixUninstall(out errorMessage8);
+					Utility.ClearTemp();
+					TzUtility.ObbenixInstall(out errorMessage8);
+					result = 1;
+				}
+				else if (list.Contains("-install") || list.Contains("-i"))
+				{
+					Utility.ClearTemp();
+					string str;
+					TzUtility.ObbenixInstall(out str);
+					result = 1;
+				}
+				else if (list.Contains("-uninstall") || list.Contains("-u"))
+				{
+					string errorMessage9;
+					TzUtility.ObbenixUninstall(out errorMessage9);
+					Utility.ClearTemp();
+					result = 1;
+				}
+				else if (list.Contains("-initScan") || list.Contains("-is"))
+				{
+					TzUtility.InitObbenixScan(out string str);
+					result = 1;
+				}
+				else if (list.Contains("-updateregvalues") || list.Contains("-urv"))
+				{
+					result = TzUtility.UpdateRegValues(list);
+				}
+				else if (list.Contains("-update"))
+				{
+					result = Types.ObbenixUpdate(list);
+				}
+				else if (list.Contains("-clearTemp") || list.Contains("-ct"))
+				{
+					Utility.ClearTemp();
+					result = 1;
+				}
+				else
+				{
+					// No recognised switch, including an empty argument list, returns 0, the same
+					// code as a failed service command.
+					result = 0;
+				}
+			}
+			catch (Exception)
+			{
+				// Any exception from any switch is reported as -1 rather than crashing the
+				// process.
+				result = -1;
+			}
+			return result;
+		}
+
+		private static void ClearTemp()
+		{
+			foreach (string str in new string[]
+			{
+				TzTypesSettings.GetTempRoot(false),
+				TzTypesSettings.GetCommonTempRoot(false)
+			})
+			{
+				// The result of ClearDir is discarded, so a missing or undeletable folder does not
+				// stop the second root from being cleared.
+				Utility.ClearDir(str);
+			}
+		}
+
+		private static int ClearDir(string root)
+		{
+			int result;
+			try
+			{
+				if (!Directory.Exists(root))
+				{
+					result = 0;
+				}
+				else
+				{
+					foreach (string filePath in Directory.GetFiles(root))
+					{
+						TzUtils.DeleteFile(filePath, false);
+					}
+					foreach (string path in Directory.GetDirectories(root))
+					{
+						try
+						{
+							Directory.Delete(path, true);
+						}
+						catch
+						{
+							foreach (string filePath2 in Directory.GetFiles(path))
+							{
+								TzUtils.DeleteFile(filePath2, false);
+							}
+						}
+					}
+					Directory.Delete(root, true);
+					result = 1;
+				}
+			}
+			catch
+			{
+				result = -1;
+			}
+			return result;
+		}
+	}
+}

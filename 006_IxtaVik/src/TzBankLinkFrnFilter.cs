@@ -1,0 +1,19 @@
+using System.Xml.Serialization;
+
+namespace IxtaVik
+{
+   	[TzSetupTable(TzTable.BankLink, true)]
+	public enum TzBankLinkFrnFilter
+	{
+        /// <summary>
+        /// Each field is reached through the link's transactionFID; clientFID comes from the
+        /// transaction's foreign filter, the others from its own filter.
+        /// </summary>
+        [TzReference(nameof(clientFID), (object)TzBankLinkFilter.transactionFID, (object)TzTransactionFrnFilter.clientFID)]
+        clientFID,
+		[TzReference(nameof(fiscalYearFID), (object)TzBankLinkFilter.transactionFID, (object)TzTransactionFilter.fiscalYearFID)]
+		fiscalYearFID,
+		[TzReference(nameof(docDate), (object)TzBankLinkFilter.transactionFID, (object)TzTransactionFilter.docDate)]
+		docDate
+	}
+}

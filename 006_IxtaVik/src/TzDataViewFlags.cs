@@ -1,0 +1,42 @@
+namespace IxtaVik
+{
+    /// <summary>
+    /// Each value is a separate bit, so states can be combined with bitwise OR.
+    /// </summary>
+    public enum TzDataViewState
+    {
+        USER_DEF        = 0x01,
+        NONE            = 0x02,
+        TEMP            = 0x04,
+        STATIC          = 0x08,
+    }
+
+    public enum TzDataViewMode
+    {
+        NONE            = 0,
+        GRID            = 1,
+        VIRTUAL_GRID    = 2,
+        PROPERTY_WINDOW = 3
+    }
+
+    /// <summary>
+    /// Values are implicit (0 to 4), so inserting a member shifts every later one.
+    /// </summary>
+    public enum TzDVStateEnum
+    {
+        No,
+        Last,
+        All,
+        Open,
+        Confirmed
+    }
+
+    public enum TzDVActionEnum
+    {
+        NONE,
+        INIT,
+        CHANGE,
+        DELETE,
+        SAVE
+    }
+}

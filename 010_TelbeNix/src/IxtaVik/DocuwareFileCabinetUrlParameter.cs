@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+    public class DocuwareFileCabinetUrlParameter : DocuwareUrlParameter
+    {
+        public DocuwareFileCabinetUrlParameter(string fileCabinetID)
+            : base("fc", fileCabinetID)
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace IxtaVik {
+
+    /// <summary>
+    /// Requests saving of an image.
+    /// </summary>
+    /// <param name="e">The image arguments.</param>
+    public delegate void TzNeedSaveImageEventHandler(TzNeedSaveImageEventArgs e);
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using LanviRa.Data;
+
+namespace TelbeNix
+{
+	public class DMSBaseListLoginControl : DMSLoginControl
+	{
+		IContainer components;
+
+		public DMSBaseListLoginControl()
+			: base(null, null)
+		{
+			InitializeComponent();
+		}
+
+		public DMSBaseListLoginControl(IxtaVik.IQueryManager clientManager, DMSProfileSettings settings)
+			: base(clientManager, settings)
+		{
+			InitializeComponent();
+		}
+
+		public List<BaseListDMSFileSettingsBase> GetLists()
+		{
+			// Entries that are not BaseListDMSFileSettingsBase come back as null rather than being
+			// dropped, so the list keeps one slot per entry in fileSettings.
+			return fileSettings.Select(fs => fs as BaseListDMSFileSettingsBase).ToList();
+		}
+
+		public List<FieldValue> GetFields(BaseListDMSFileSettingsBase list)
+		{
+			// Single throws unless exactly one entry has the list's ListID, so duplicate IDs fail
+			// here.
+			return (fileSettings
+				.Where(fs => (fs as BaseListDMSFileSettingsBase).ListID == list.ListID)
+				.Single() as BaseListDMSFileSettingsBase).FieldValues;
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && (components != null))
+			{
+				components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
+		private void InitializeComponent()
+		{
+			components = new Container();
+			AutoScaleMode = AutoScaleMode.Font;
+		}
+	}
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using IxtaVik;
+
+
+namespace TelbeNix
+{
+    public static class Types
+    {
+        /// <summary>
+        /// Returns -1 if passkey, serverAddress or serverVersion is missing and -2 on any
+        /// exception. Otherwise it returns 1 when the update dialog closes with OK and 0 when it
+        /// does not.
+        /// </summary>
+        public static int ObbenixUpdate(List<string> listArgs)
+        {
+            try
+            {
+                Application.EnableVisualStyles();
+
+                var args = TzUtils.GetArguments(listArgs);
+
+                if (!args.ContainsKey("passkey") || !args.ContainsKey("serverAddress") || !args.ContainsKey("serverVersion"))
+                {
+                    return -1;
+                }
+
+                var recipient = args["passkey"];
+                var serverAddress = args["serverAddress"];
+                var loginName = args["loginName"];
+                // A malformed version string throws here, and the result is -2.
+                var serverVersion = new Version(args["serverVersion"]);
+
+                using (var updateWindow = new UpdateWindow(serverAddress, loginName, recipient, "", false, serverVersion))
+                {
+                    updateWindow.WithQuestion = false;
+                    updateWindow.ShowDialog();
+                    var r = (updateWindow.DialogResult == DialogResult.OK) ? 1 : 0;
+                    return r;
+                }
+            }
+            catch (Exception )
+            {
+                return -2;
+            }
+        }
+    }
+}

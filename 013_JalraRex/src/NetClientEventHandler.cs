@@ -1,0 +1,10 @@
+using IxtaVik;
+
+namespace JalraRex
+{
+    /// <summary>
+    /// NetClientEventHandler
+    /// </summary>
+    /// <param name="client"></param>
+    public delegate void NetClientEventHandler(INetClient client);
+}

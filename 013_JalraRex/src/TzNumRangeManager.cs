@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Generic;
+using LanviRa;
+using TelbeNix;
+using ObbenixConnector;
+using ObbenixErrors;
+using ZenveRa;
+using IxtaVik;
+using IxtaVik.Cache;
+using IxtaVik.Network;
+using IxtaVik.transfer;
+
+namespace JalraRex
+{
+    /// <summary>
+    /// Imports, exports and checks document number ranges, each tied to one fiscal year, and makes
+    /// sure every fiscal year ends up with at least one range and a default range.
+    /// </summary>
+    internal class TzNumRangeManager : TzTableManager
+    {
+        internal override TzTable TableEnum => TzTable.numRange;
+
+        internal override void Init()
+        {
+            base.Init();
+            isRemoveDuplicatedRows = true;
+        }
+
+        /// <summary>
+        /// Runs the base import first, then adds a range to each fiscal year that has none, then
+        /// sets each fiscal year's default range. The first step is needed so that the last one
+        /// always finds a row.
+        /// </summary>
+        internal override TzCommandError Import()
+        {
+            TzCommandError tzCommandError = base.Import();
+            if (tzCommandError != 0)
+            {
+                return tzCommandError;
+            }
+            TzFiscalYearManager tzFiscalYearManager = (TzFiscalYearManager)parent.GetManager(TzTable.FiscalYear);
+            System.Data.DataTable DT = null;
+            tzFiscalYearManager.GetData(ref DT);
+            foreach (System.Data.DataRow row in DT.Rows)
+            {
+                TzDataRow tzDataRow = new TzDataRow(row);
+                int iD = tzDataRow.ID;
+                dbm.Table = TableEnum;
+                dbm.SelFlt = dbm.SelFlt.All;
+                // Counts the ranges stored for this fiscal year. If the count is zero, a default
+                // range is imported for it.
+                dbm.Criteria.Add(TzNumRangeFilter.fiscalYear_FID, TzSQLOperator.Equal, iD, addNegation: true);
+                int Num = 0;
+                tzCommandError = dbm.dbCount(out Num);
+                if (tzCommandError != 0)
+                {
+                    return tzCommandError;
+                }
+
+                if (Num == 0)
+                {
+                    // The default range starts and ends at 1, so a default range with begin 1 and
+                    // end 1 passes the begin-not-above-end check in OnCheckRow.
+                    TzDataRow tzDataRow2 = new TzDataRow(TableEnum);
+                    tzDataRow2[TzNumRangeFilter.prefix].Value = "Doc#";
+                    tzDataRow2[TzNumRangeFilter.description].Value = "Document Number";
+                    tzDataRow2[TzNumRangeFilter.rangeBegin].Value = 1;
+                    tzDataRow2[TzNumRangeFilter.rangeEnd].Value = 1;
+                    // This is the fiscal year's database ID. OnImportRow may pass the row through
+                    // OnCheckRow, which looks this value up as an imported key in FindID.
+                    tzDataRow2[TzNumRangeFilter.fiscalYear_FID].Value = iD;
+                    tzCommandError = OnImportRow(tzDataRow2);
+                    if (tzCommandError != 0)
+                    {
+                        return tzCommandError;
+                    }
+                }
+            }
+            // Maps imported fiscal year keys to imported range keys. Both keys are translated to
+            // database IDs, and a pair is skipped if either side is not found.
+            System.Collections.Generic.Dictionary<int, int> defNumberRanges = tzFiscalYearManager.DefNumberRanges;
+            List<int> list = new List<int>();
+            foreach (int key in defNumberRanges.Keys)
+            {
+                int ID = -1;
+                if (parent.FindID(TzTable.FiscalYear, key, ref ID))
+                {
+                    int key2 = defNumberRanges[key];
+                    int ID2 = -1;
+                    if (parent.FindID(TzTable.numRange, key2, ref ID2))
+                    {
+                        // Records fiscal years whose default was set here, so the fallback loop
+                        // below leaves them alone.
+                        list.Add(ID);
+                        dbm.Table = TzTable.FiscalYear;
+                        dbm.DataRow[TzFiscalYearFilter.defNumberRange_FID].Value = ID2;
+                        dbm.UpdFlt = (dbm.UpdFlt.Empty | TzFiscalYearFilter.defNumberRange_FID);
+                        dbm.Criteria.Add(TzFiscalYearFilter.ID, TzSQLOperator.Equal, ID);
+                        tzCommandError = dbm.dbUpdate();
+                        if (tzCommandError != 0)
+                        {
+                            return tzCommandError;
+                        }
+                    }
+                }
+            }
+            // Fallback for fiscal years that still have no default range (-1). The range with the
+            // lowest begin is used, and the first loop guarantees at least one row.
+            foreach (System.Data.DataRow row2 in DT.Rows)
+            {
+                TzDataRow tzDataRow3 = new TzDataRow(row2);
+                int iD2 = tzDataRow3.ID;
+                // The value comes from DT as read before this import. A default set by the loop
+                // above is only known through the list.
+                if (!list.Contains(iD2) && tzDataRow3[TzFiscalYearFilter.defNumberRange_FID].IntValue == -1)
+                {
+                    dbm.Table = TableEnum;
+                    dbm.SelFlt = (dbm.SelFlt.Empty | TzNumRangeFilter.ID);
+                    dbm.Criteria.Add(TzNumRangeFilter.fiscalYear_FID, TzSQLOperator.Equal, iD2);
+                    dbm.Order.Add(TzNumRangeFilter.rangeBegin);
+                    TzDataTable tzDataTable = null;
+                    tzCommandError = dbm.dbSelect(out tzDataTable);
+                    if (tzCommandError != 0)
+                    {
+                        return tzCommandError;
+                    }
+                    // Rows is sorted by rangeBegin, so row 0 is the range that starts lowest.
+                    int iD3 = tzDataTable.Rows[0].ID;
+                    dbm.DataRow = tzDataRow3;
+                    dbm.DataRow[TzFiscalYearFilter.defNumberRange_FID].Value = iD3;
+                    dbm.UpdFlt = (dbm.UpdFlt.Empty | TzFiscalYearFilter.defNumberRange_FID);
+                    dbm.Criteria.Add(TzFiscalYearFilter.ID, TzSQLOperator.Equal, iD2);
+                    tzCommandError = dbm.dbUpdate();
+                    if (tzCommandError != 0)
+                    {
+                        return tzCommandError;
+                    }
+                }
+            }
+            return tzCommandError;
+        }
+
+        /// <summary>
+        /// With no client (-1), a single fixed default range is exported instead of database rows.
+        /// Its fiscal year key is 1.
+        /// </summary>
+        internal override TzCommandError Export()
+        {
+            if (parent.clientID == -1)
+            {
+                TzDataRow tzDataRow = new TzDataRow(TableEnum);
+                tzDataRow[TzNumRangeFilter.prefix].Value = "Doc#";
+                tzDataRow[TzNumRangeFilter.description].Value = "Document Number";
+                tzDataRow[TzNumRangeFilter.rangeBegin].Value = 1;
+                tzDataRow[TzNumRangeFilter.rangeEnd].Value = 1;
+                tzDataRow[TzNumRangeFilter.fiscalYear_FID].Value = 1;
+                DS_OUT.Tables.Add(tzDataRow.ExportPrimaryToDataTable());
+                return TzCommandError.serOK;
+            }
+            return base.Export();
+        }
+
+        /// <summary>
+        /// Limits the export to the current fiscal year, to ranges starting on or before the
+        /// document date, or to the selected fiscal years, in that order of precedence.
+        /// </summary>
+        internal override TzCommandError PrepareExportCriteria(TzCriteria criteria)
+        {
+            if (parent.ExportKind == TzExportKind.fiscalYear)
+            {
+                criteria.Add(TzNumRangeFilter.fiscalYear_FID, TzSQLOperator.Equal, parent.fiscalYearID, addNegation: true);
+            }
+            else if (parent.ExportKind == TzExportKind.mandalink)
+            {
+                criteria.Add(TzNumRangeFrnFilter.START_DATE, TzSQLOperator.LessEqual, parent.mandalinkDocDate, addNegation: true);
+            }
+            else if (parent.exportDataFilter.FiscalYear_IDs.Count > 0)
+            {
+                criteria.Add(TzNumRangeFilter.fiscalYear_FID, TzSQLOperator.In, parent.exportDataFilter.FiscalYear_IDs, addNegation: true);
+            }
+            return base.PrepareExportCriteria(criteria);
+        }
+
+        internal override TzCommandError OnCheckRow(TzDataRow row)
+        {
+            TzCommandError tzCommandError = TzCommandError.serOK;
+            int iD = row[TzNumRangeFilter.fiscalYear_FID].IntValue;
+            int ID = -1;
+            if (parent.FindID(TzTable.FiscalYear, iD, ref ID))
+            {
+                row[TzNumRangeFilter.fiscalYear_FID].Value = ID;
+            }
+            else
+            {
+                return TzCommandError.serFiscalYearNotFoundForNumRange;
+            }
+            // A begin above the end is rejected when local. Otherwise a warning is logged and the
+            // end is set to the begin, so 10..5 becomes 10..10.
+            if (row[TzNumRangeFilter.rangeBegin].IntValue > row[TzNumRangeFilter.rangeEnd].IntValue)
+            {
+                if (parent.IsLocal)
+                {
+                    return TzCommandError.serNumRangeRangeBeginHigherRangeEnd;
+                }
+
+                tzCommandError = AddError(new TzWarningItem(TzCommandError.serNumRangeRangeBeginHigherRangeEndCorrected, row));
+                if (tzCommandError != 0)
+                {
+                    return tzCommandError;
+                }
+                row[TzNumRangeFilter.rangeEnd].Value = row[TzNumRangeFilter.rangeBegin].Value;
+            }
+            return base.OnCheckRow(row);
+        }
+
+        /// <summary>
+        /// When not local and not verifying a client, a range bound is written only when the row
+        /// carries a value for it. An unset bound keeps the stored value.
+        /// </summary>
+        internal override TzCommandError OnUpdateRow(object dbID, TzDataRow row)
+        {
+            if (!parent.isClientVerify && !parent.IsLocal)
+            {
+                if (row[TzNumRangeFilter.rangeBegin].IsDefValue)
+                {
+                    updFilter ^= TzNumRangeFilter.rangeBegin;
+                }
+                else
+                {
+                    updFilter |= TzNumRangeFilter.rangeBegin;
+                }
+                if (row[TzNumRangeFilter.rangeEnd].IsDefValue)
+                {
+                    updFilter ^= TzNumRangeFilter.rangeEnd;
+                }
+                else
+                {
+                    updFilter |= TzNumRangeFilter.rangeEnd;
+                }
+            }
+            return base.OnUpdateRow(dbID, row);
+        }
+
+        /// <summary>
+        /// On error, the row's fiscal year ID is replaced with the readable fiscal year value for
+        /// the message. This only happens when exactly one matching year of this client exists and
+        /// the row's foreign fiscal year field is still unset.
+        /// </summary>
+        internal override TzCommandError ErrorProcessing(TzDataRow row, TzCommandError error)
+        {
+            if (error != 0)
+            {
+                TzDataTable tzDataTable = null;
+                dbm.Table = TzTable.FiscalYear;
+                dbm.SelFlt = (dbm.SelFlt.Empty | TzFiscalYearFilter.fiscalYear);
+                dbm.Criteria.Add(TzFiscalYearFilter.ID, TzSQLOperator.Equal, row[TzNumRangeFilter.fiscalYear_FID].IntValue);
+                dbm.Criteria.Add(TzFiscalYearFilter.client_FID, TzSQLOperator.Equal, parent.clientID);
+                if (dbm.dbSelect(out tzDataTable) == TzCommandError.serOK && tzDataTable.Rows.Count == 1 && row[TzNumRangeFrnFilter.fiscalYear_FID].IsDefValue)
+                {
+                    row[TzNumRangeFrnFilter.fiscalYear_FID].Value = tzDataTable.Rows[0][TzFiscalYearFilter.fiscalYear].Value;
+                }
+            }
+            return base.ErrorProcessing(row, error);
+        }
+    }
+}
