@@ -21,7 +21,10 @@ namespace ATM
 		[EnumMember]
 		Debi = 2,
 		[EnumMember]
-		Kredi = 3
+		Kredi = 3,
+		atReadWrite = Fibu,
+		atDebit = Debi,
+		atCredit = Kredi
 	}
 	/// <summary>
 	/// Every type that may travel as IAlibabaObject or object must be listed here, or serialization

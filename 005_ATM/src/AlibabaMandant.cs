@@ -43,7 +43,7 @@ namespace ATM
 			if ( mandantType == null )
 			{
 				string progID = "FibuNT.Mandant";
-				mandantType = Type.GetTypeFromProgID( progID );
+				mandantType = AlibabaEngine.GetTypeFromProgID( progID );
 
 				if ( mandantType == null )
 				{
@@ -121,7 +121,7 @@ namespace ATM
 
 		public AlibabaMandant()
 		{
-			if ( Environment.Is64BitProcess )
+			if ( AlibabaEngine.UseProxy )
 			{
 				// The id is taken from the proxy-side object below, so it identifies the remote
 				// instance.

@@ -97,7 +97,7 @@ namespace ATM
 			try
 			{
 				return Type.InvokeMember( property,
-					BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.GetProperty,
+					BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.GetProperty,
 					null, obj, new object[] { } );
 			}
 			catch ( System.Threading.ThreadAbortException ) { throw; }
@@ -116,7 +116,7 @@ namespace ATM
 			try
 			{
 				return Type.InvokeMember( property,
-					BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.SetProperty,
+					BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.SetProperty,
 					null, obj, new object[] { value } );
 			}
 			catch ( System.Threading.ThreadAbortException ) { throw; }
@@ -133,7 +133,7 @@ namespace ATM
 			try
 			{
 				return Type.InvokeMember( method,
-					BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.InvokeMethod,
+					BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.InvokeMethod,
 					null, obj, args );
 			}
 			catch ( System.Threading.ThreadAbortException ) { throw; }

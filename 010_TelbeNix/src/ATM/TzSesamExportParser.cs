@@ -140,7 +140,7 @@ namespace ATM
 		{
 			// In a 64-bit process the proxy is set up before any login; Logout releases it after
 			// all three logins are closed.
-			if (Environment.Is64BitProcess)
+			if (AlibabaEngine.UseProxy)
 				AlibabaMandant.InitProxy();
 
 			// Mandanten
@@ -175,7 +175,7 @@ namespace ATM
 				mandantDebit = null;
 			}
 
-			if (Environment.Is64BitProcess)
+			if (AlibabaEngine.UseProxy)
 				AlibabaMandant.DoneProxy();
 		}
 
