@@ -1,0 +1,208 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace IxtaVik
+{
+	/// <summary>
+	/// Paths, ports and defaults shared by the server and the clients, plus the log hooks the
+	/// programs set at start.
+	/// </summary>
+	public static class TzTypesSettings
+	{
+		private const string CompanyFolder = "Obbenix";
+
+		public static ushort ServerPort = 8500;
+		public static string ServerIP = "127.0.0.1";
+		public static ushort RestApiPort = 8510;
+		public static string RestAddress = "localhost";
+		public static string ServerInstance = "OBBENIX";
+		public static string SqlInstance = @".\SQLEXPRESS";
+		public static bool useSSPI = false;
+		public static string saUser = "sa";
+		public static string saPassword = string.Empty;
+		public static string DBName = "Obbenix";
+		public static string SysLogin = "sys";
+		public static string SysPassword = string.Empty;
+		public static string Language = "English";
+		public static string LocLanguage = "English";
+		public static int ProductLanguageFID = 1;
+		public static bool isDebugMode = Debugger.IsAttached;
+		public static bool IsServerMode;
+		public static bool IsPortable;
+		public static bool EnabledFileLog = true;
+		public static int LogLevel;
+		/// <summary>Seconds a session may stay silent before it counts as lost.</summary>
+		public static int NetTimeout = 60;
+		public static int VerifyTimeout = 60;
+		public static int ImportConfirmationTimeout = 120;
+		public static int LockCmdWaitDelay = 100;
+		public static int SqlConnectTimeout = 30;
+		public static int SqlStatementTimeout = 600;
+		public static int SqlLockTimeout = -1;
+		public static int SqlMaxPoolSize = 100;
+		public static int CompressionLevel = 6;
+		public static string ServerMutexName = "Global\\ObbenixServer";
+
+		public static Action<string, string> OnLogMessage;
+		public static Action<string, Exception, bool> OnLogException;
+
+		public static string AppPath
+		{
+			get { return AppDomain.CurrentDomain.BaseDirectory; }
+		}
+
+		public static string ProductVersion
+		{
+			get { return TzUtils.GetFileVersion(); }
+		}
+
+		/// <summary>
+		/// The user's application data folder of the product (the program folder when portable).
+		/// </summary>
+		public static string GetAppDataDirectory()
+		{
+			string dir = IsPortable ? Path.Combine(AppPath, "Data")
+				: Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), CompanyFolder);
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		/// <summary>
+		/// The application data folder shared by all users.
+		/// </summary>
+		public static string GetCommonAppDirectories()
+		{
+			string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), CompanyFolder);
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		private static string AppDataPath(string name)
+		{
+			return Path.Combine(GetAppDataDirectory(), name);
+		}
+
+		public static string LocalizationDirectory { get { return AppDataPath("Localization"); } }
+		public static string LogDirectory { get { return Directory.CreateDirectory(AppDataPath("Logs")).FullName; } }
+		public static string ServerLogPath { get { return Path.Combine(LogDirectory, "FenvaVik.log"); } }
+		public static string ServerErrorsLogPath { get { return Path.Combine(LogDirectory, "FenvaVikErrors.log"); } }
+		public static string ObbenixBackupPath { get { return Directory.CreateDirectory(AppDataPath("Backup")).FullName; } }
+		public static string TemaplateClientPath { get { return AppDataPath("Templates"); } }
+		public static string MasterDBFilePath { get { return AppDataPath("MasterDB.sdf"); } }
+		public static string TasksPath { get { return AppDataPath("Tasks.xml"); } }
+		public static string ZipPath { get { return AppDataPath("Zip.xml"); } }
+		public static string BankFileName { get { return AppDataPath("Banks.xml"); } }
+		public static string AgentConfigPath { get { return AppDataPath("AlmeDex.config"); } }
+		public static string ObbenixAgentSettingsXML { get { return AppDataPath("AlmeDexSettings.xml"); } }
+		public static string ObbenixXMLWizardSettingsXML { get { return AppDataPath("XMLWizardSettings.xml"); } }
+		public static string NorteNixSettingsXML { get { return AppDataPath("IxvaLiaSettings.xml"); } }
+		public static string MelriNexSettingsXML { get { return AppDataPath("MelriNexSettings.xml"); } }
+
+		/// <summary>
+		/// The setup kept for client updates, one per platform.
+		/// </summary>
+		public static string GetSetupPath(bool x64)
+		{
+			return Path.Combine(Directory.CreateDirectory(AppDataPath("Setup")).FullName, x64 ? "ObbenixSetup_x64.exe" : "ObbenixSetup.exe");
+		}
+
+		/// <summary>
+		/// The temporary folder of the product (per user, or shared by all users).
+		/// </summary>
+		public static string GetTempRoot(bool create)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), CompanyFolder);
+			if (create)
+				Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		public static string GetCommonTempRoot(bool create)
+		{
+			string dir = Path.Combine(GetCommonAppDirectories(), "Temp");
+			if (create)
+				Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		public static string TempLogsDirectory { get { return Path.Combine(GetTempRoot(false), "Logs"); } }
+
+		public static string GetTempLogPath(string fileName)
+		{
+			return Path.Combine(Directory.CreateDirectory(TempLogsDirectory).FullName, fileName);
+		}
+
+		/// <summary>
+		/// The temporary folder of this process, or a sub folder of it.
+		/// </summary>
+		public static string GetTempDirectory(bool create = true, string subFolder = null)
+		{
+			string dir = Path.Combine(GetTempRoot(false), Process.GetCurrentProcess().Id.ToString());
+			if (!string.IsNullOrEmpty(subFolder))
+				dir = Path.Combine(dir, subFolder);
+			if (create)
+				Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		public static string GetTempFileFullPath(string fileName, bool create)
+		{
+			return Path.Combine(GetTempDirectory(create), fileName);
+		}
+
+		/// <summary>
+		/// A new unique file name in the temporary folder; created empty when createFile is set.
+		/// </summary>
+		public static string GetTempFileName(bool createFile = true)
+		{
+			string path = GetTempFileFullPath(Guid.NewGuid().ToString("N") + ".tmp", true);
+			if (createFile)
+				File.WriteAllBytes(path, new byte[0]);
+			return path;
+		}
+
+		public static string GetServerAddress(string serverIP, int port)
+		{
+			return string.Format("{0}:{1}", serverIP, port);
+		}
+
+		/// <summary>
+		/// The SQL database name of a client: the product prefix and the client's name or id.
+		/// </summary>
+		public static string CreateDbName(string name, string id)
+		{
+			string value = string.IsNullOrEmpty(name) ? id : name;
+			foreach (char c in Path.GetInvalidFileNameChars())
+				value = value.Replace(c, '_');
+			return DBName + "_" + value.Replace(' ', '_');
+		}
+
+		public static void LogMessage(string source, string message)
+		{
+			Action<string, string> handler = OnLogMessage;
+			if (handler != null)
+				handler(source, message);
+			else
+				System.Diagnostics.Trace.WriteLine(source + ": " + message);
+		}
+
+		public static void LogException(string source, Exception ex)
+		{
+			Action<string, Exception, bool> handler = OnLogException;
+			if (handler != null)
+				handler(source, ex, false);
+			else
+				System.Diagnostics.Trace.WriteLine(source + ": " + ex);
+		}
+
+		/// <summary>
+		/// Writes a trace line naming the calling method when logging is on.
+		/// </summary>
+		public static void Trace(string message)
+		{
+			if (LogLevel > 0)
+				LogMessage(new StackFrame(1).GetMethod().Name, message);
+		}
+	}
+}
