@@ -126,6 +126,25 @@ namespace IxtaVik
 			return dir;
 		}
 
+		/// <summary>
+		/// Deletes the product's data folders (per user and shared) and its temporary folder:
+		/// 1 when done, 0 when one of them could not be deleted.
+		/// </summary>
+		public static int RemoveObbenixData()
+		{
+			try
+			{
+				foreach (string dir in new[] { GetAppDataDirectory(), GetCommonAppDirectories(), GetTempRoot(false) })
+					if (Directory.Exists(dir))
+						Directory.Delete(dir, true);
+				return 1;
+			}
+			catch (Exception)
+			{
+				return 0;
+			}
+		}
+
 		public static string TempLogsDirectory { get { return Path.Combine(GetTempRoot(false), "Logs"); } }
 
 		public static string GetTempLogPath(string fileName)
