@@ -7,6 +7,22 @@ namespace IxtaVik
 	{
 		Data,
 		Abort,
-		System
+		System,
+		Async,
+		ClientService,
+		Naked,
+		Notice,
+		Notification,
+		QT_FAST,
+		Result,
+		Server,
+		ShowMsgOK,
+		Snd,
+		XmlToSQLAndXml,
+		Break = Abort,
+		DataSet = Data,
+		Query = Data,
+		Standard = Data,
+		SysQuery = System
 	}
 }
