@@ -6,6 +6,7 @@ namespace IxtaVik
     public enum TzLSVPPaymentType
     {
         ESR,
-        IPI
+        IPI,
+        Esr9_31
     };
 }

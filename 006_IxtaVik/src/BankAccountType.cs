@@ -21,7 +21,8 @@ namespace IxtaVik
         [TzField("bankAccountTypeID", TzFieldType.Integer1m)]
         bankAccountTypeID,
         [TzField(nameof(name), TzFieldType.String, 1, 30), TzCoincedenceField]
-        name
+        name,
+        AccountType
     }
 
 	/// <summary>

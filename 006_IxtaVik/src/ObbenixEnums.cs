@@ -56,7 +56,8 @@ namespace IxtaVik
 		/// Value 2 is skipped, so casting stored numbers must not assume the members are
 		/// contiguous.
 		/// </summary>
-		Emergency = 3
+		Emergency = 3,
+		Ok
 	}
 	
 	public enum TzLicenseType
@@ -82,7 +83,23 @@ namespace IxtaVik
 		[TzLocalization(532902, "Stock")]
 		Stock = 3,
 		[TzLocalization(532903, "Credit Capital")]
-		CreditCapital = 4
+		CreditCapital = 4,
+		[TzLocalization(0, "Available")]
+		Available,
+		[TzLocalization(0, "Cash")]
+		Cash,
+		[TzLocalization(0, "Cash Equivalent")]
+		CashEquivalent,
+		[TzLocalization(0, "Imminent")]
+		Imminent,
+		[TzLocalization(0, "Intime")]
+		Intime,
+		[TzLocalization(0, "Other Cash")]
+		OtherCash,
+		[TzLocalization(0, "Outstanding")]
+		Outstanding,
+		[TzLocalization(0, "Un Defined")]
+		UnDefined
 	}
 	
 	/// <summary>

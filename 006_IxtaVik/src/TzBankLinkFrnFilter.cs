@@ -14,6 +14,12 @@ namespace IxtaVik
 		[TzReference(nameof(fiscalYearFID), (object)TzBankLinkFilter.transactionFID, (object)TzTransactionFilter.fiscalYearFID)]
 		fiscalYearFID,
 		[TzReference(nameof(docDate), (object)TzBankLinkFilter.transactionFID, (object)TzTransactionFilter.docDate)]
-		docDate
+		docDate,
+		ClientNum,
+		FiscalYear,
+		FiscalYearID,
+		JournalClientOutsideID,
+		PaymentDocDate,
+		ClientFID = clientFID
 	}
 }

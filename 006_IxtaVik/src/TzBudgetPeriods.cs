@@ -9,6 +9,8 @@ namespace IxtaVik
         /// <summary>
         /// All equals Monthes alone, not Year, Quarters and Monthes combined.
         /// </summary>
-        All = Monthes
+        All = Monthes,
+        Month,
+        Quarter
     }
 }

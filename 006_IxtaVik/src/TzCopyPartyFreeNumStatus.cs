@@ -11,6 +11,10 @@ namespace IxtaVik
 		[TzLocalizationAttribute(534771, "Free# is not unique")]
 		FREE_NUM_NOT_UNIQUE = 2,
 		[TzLocalizationAttribute(534772, "Party# already exists")]
-		NUM_ALREADY_EXISTS = 4
+		NUM_ALREADY_EXISTS = 4,
+		ErrorConvertNumber,
+		ErrorDuplicatePartyNumber,
+		ErrorPartyNumberExists,
+		NoError = OK
 	}
 }

@@ -9,6 +9,13 @@ namespace IxtaVik
         NONE            = 0x02,
         TEMP            = 0x04,
         STATIC          = 0x08,
+        Default,
+        Edit,
+        Insert,
+        Main,
+        Modified,
+        New,
+        Static = STATIC
     }
 
     public enum TzDataViewMode
@@ -16,7 +23,8 @@ namespace IxtaVik
         NONE            = 0,
         GRID            = 1,
         VIRTUAL_GRID    = 2,
-        PROPERTY_WINDOW = 3
+        PROPERTY_WINDOW = 3,
+        Data
     }
 
     /// <summary>
@@ -37,6 +45,10 @@ namespace IxtaVik
         INIT,
         CHANGE,
         DELETE,
-        SAVE
+        SAVE,
+        ChangeView,
+        Reset,
+        Delete = DELETE,
+        Save = SAVE
     }
 }

@@ -7,7 +7,8 @@ namespace IxtaVik
         /// </summary>
         [TzText("CHG/OUR")] Issuer  = 0,
         [TzText("CHG/BEN")]   Payee   = 1,
-        [TzText("")]          Split   = 2
+        [TzText("")]          Split   = 2,
+		B
     };
 
     public enum TzDateStringJokerType

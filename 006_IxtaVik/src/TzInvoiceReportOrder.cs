@@ -9,6 +9,10 @@ namespace IxtaVik
         None,
         PartyNum,
         PartyShortName,
-        PartyFreeNum
+        PartyFreeNum,
+        ByClient,
+        ByClientNumber,
+        ByCustomerNumber,
+        NoOrder
     }
 }

@@ -10,6 +10,13 @@ namespace IxtaVik
         NotConfirmedOpen ,
         ConfirmedOpen,
         WholeClient,
-        CustomOpen
+        CustomOpen,
+        AllItemsAtDate,
+        BlockedItemsAtDate,
+        cAll,
+        cOpen,
+        cOpenCustom,
+        cOpenFC,
+        OpenItemsAtDate
     }
 }

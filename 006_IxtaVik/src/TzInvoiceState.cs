@@ -10,6 +10,7 @@ namespace IxtaVik
         [TzLocalization(537401, "Processed")]
         Processed,
         [TzLocalization(537402, "Paid")]
-        Paid
+        Paid,
+        Open
     }
 }

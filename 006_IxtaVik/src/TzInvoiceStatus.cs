@@ -12,6 +12,12 @@ namespace IxtaVik
         INVALID_INVOICE_NUM = 2,
         INVALID_FREE_PARTY_NUM = 4,
         INVALID_FREE_INVOICE_NUM = 8,
-        INVALID_REFERENCE_NUM = 16
+        INVALID_REFERENCE_NUM = 16,
+        InvalidFreeInvoiceNum,
+        InvalidInvoiceNum,
+        InvalidPartyFreeNum,
+        InvalidPartyNum,
+        InvalidSlipNum,
+        None
     }
 }

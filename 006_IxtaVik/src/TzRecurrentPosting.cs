@@ -80,6 +80,24 @@ namespace IxtaVik {
     [TzDescription ("Type of posting(Compound = 1, Invoice = 2, Payment = 3, WriteOff = 4, Discount = 5, Fee = 6, Difference = 7, SubPosting = 8)", TzRequieredState.requiered)]
     [TzField ("postingTypeFID", TzFieldType.Integer1)]
     postingTypeFID,
+    BookingText,
+    CostFID,
+    CounterAccountFID,
+    Currency,
+    EAmount,
+    Empty,
+    ID,
+    IncomeFlag,
+    MwstFID,
+    RecurrentInvoiceFID,
+    ReferenceID,
+    TaxKey,
+    TaxKeyFID,
+    TransactionFID,
+    AccountFID = accountFID,
+    Amount = amount,
+    PostingIndex = postingIndex,
+    RecurrentTransactionFID = recurrentTransactionFID
   }
 
   /// <summary>
@@ -226,6 +244,13 @@ namespace IxtaVik {
 
     [TzField ("numRangeFID", TzFieldType.Integer1m, false)]
     numRangeFID,
+    FiscalYear,
+    IsDeleted,
+    NextPostingDate,
+    RecurrentPostingGenerationSourceFilter,
+    ValidFromDate,
+    ValidToDate,
+    ClientFID = clientFID
   }
 
   /// <summary>

@@ -57,6 +57,21 @@ namespace IxtaVik {
     [TzField ("accrualAccountFID", TzFieldType.Integer1m)]
     [TzJoin (TzAccountFilter.accountID, "Accrual")]
     accrualAccountFID,
+    AccountFID1,
+    AccountFID2,
+    beginDate,
+    Description,
+    endDate,
+    RecurrentGuid,
+    RecurrentTransactionFID,
+    TimeStamp,
+    valueDate,
+    ClientFID = clientFID,
+    DateFrom = dateFrom,
+    DateUntil = dateUntil,
+    DateValue = dateValue,
+    RecurrentTransactionID = recurrentTransactionID,
+    UserFID = userFID
   }
 
   [TzSetupTable (TzTable.RecurrentTransaction, true)]
@@ -114,5 +129,9 @@ namespace IxtaVik {
 
     [TzField ("personRoleFID", TzFieldType.Integer1, TzCriteriaFilter.recurrent_personRoleFID)]
     personRoleFID,
+    IsLastGenerated,
+    BeginDate = beginDate,
+    EndDate = endDate,
+    ValueDate = valueDate
   }
 }

@@ -19,6 +19,9 @@ namespace IxtaVik
         transactionFID = 1,
         [TzField("recurrentTransactionFID", TzFieldType.Guid), TzJoin(TzRecurrentTransactionFilter.recurrentTransactionID, TzRemoveConstraint.Auto), TzDescription("Link to recurrent transaction", TzRequieredState.optional)]
         recurrentTransactionFID = 2,
+        RecurrentGuid,
+        TransactionID,
+        RecurrentTransactionFID = recurrentTransactionFID
     }
 
     /// <summary>
@@ -40,7 +43,9 @@ namespace IxtaVik
         [TzReference("fiscalYearFID", TzRecurrentTransactionLinkFilter.transactionFID, TzTransactionFilter.fiscalYearFID)]
         fiscalYearFID = 1,
         [TzReference("docDate", TzRecurrentTransactionLinkFilter.transactionFID, TzTransactionFilter.docDate)]
-        docDate = 2
+        docDate = 2,
+        FiscalYear,
+        ClientFID = clientFID
     }
 
     #endregion

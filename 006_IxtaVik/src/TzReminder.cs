@@ -113,6 +113,9 @@ namespace IxtaVik {
     [TzDescription ("Level of invoice within reminder", TzRequieredState.requiered)]
     [TzField ("reminderLevel", TzFieldType.Integer0)]
     reminderLevel,
+    ceInvoiceFID,
+    InvoiceFID = invoiceFID,
+    ReminderFID = reminderFID
   }
   
   [TzSetupTable (TzTable.ReminderDetail, true)]
@@ -144,6 +147,8 @@ namespace IxtaVik {
 
     [TzReference ("freeInvoiceNum", TzReminderDetailFilter.invoiceFID, TzInvoiceFilter.freeInvoiceNum)]
     freeInvoiceNum,
+    FiscalYear,
+    ClientFID = clientFID
   }
 
   /// <summary>
@@ -181,6 +186,12 @@ namespace IxtaVik {
     [TzDescription ("Fee of reminder ", TzRequieredState.optional)]
     [TzField ("fee", TzFieldType.Decimal0)]
     fee,
+    ClientID,
+    cmID,
+    ReminderBarLevel,
+    ClientFID = clientFID,
+    dayOrder = dayorder,
+    ReminderFeeID = reminderFeeID
   }
 
   public enum TzReminderFeeDataView {

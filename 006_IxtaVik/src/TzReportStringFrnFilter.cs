@@ -5,5 +5,6 @@ namespace IxtaVik {
 		///<summary>REPORT_CLIENT_FID.</summary>
 		[TzReference("reportClientFID", TzReportStringFilter.reportFID, TzReportFilter.clientFID)]
 		reportClientFID,
+		ReportCatFilter
 	}
 }

@@ -5,5 +5,7 @@ namespace IxtaVik {
 		///<summary>CLIENT_FID.</summary>
 		[TzReference("clientFID", TzReportTitleFilter.languageFID, TzLanguageFilter.clientFID)]
 		clientFID,
+		Empty,
+		ClientFID = clientFID
 	}
 }

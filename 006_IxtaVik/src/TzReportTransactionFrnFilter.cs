@@ -15,5 +15,9 @@ namespace IxtaVik {
 		///<summary>REP_LANGUAGE_FID.</summary>
 		[TzReference("repLanguageFID", TzReportTransactionFilter.reportFID, TzReportFrnFilter.repLanguageFID)]
 		repLanguageFID,
+		AccPeriodReportFilter,
+		ClientReportFilter,
+		MandalinkDocDate,
+		ReportCatFilter
 	}
 }

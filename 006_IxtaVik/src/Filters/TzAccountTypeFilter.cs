@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.AccountType)]
+	public enum TzAccountTypeFilter
+	{
+		AccountTypeID,
+		creditDebit
+	}
+}

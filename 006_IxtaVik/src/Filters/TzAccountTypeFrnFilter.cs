@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.AccountType, true)]
+	public enum TzAccountTypeFrnFilter
+	{
+		Name,
+		name = Name
+	}
+}

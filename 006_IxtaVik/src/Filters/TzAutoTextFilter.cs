@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.AutoText)]
+	public enum TzAutoTextFilter
+	{
+		ClientFID,
+		ClientGUID,
+		GUID
+	}
+}

@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.Bank, true)]
+	public enum TzBankFrnFilter
+	{
+		CountryCode,
+		name
+	}
+}

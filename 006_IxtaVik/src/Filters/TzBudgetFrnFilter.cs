@@ -1,0 +1,17 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.Budget, true)]
+	public enum TzBudgetFrnFilter
+	{
+		BudgetFlag,
+		BudgetScenario,
+		budModDate,
+		ClientFID,
+		ClientID,
+		EffectiveDateFrom,
+		EffectiveDateUntil,
+		FiscalYearFID,
+		IsDefault,
+		IsReal
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.COADetail)]
+	public enum TzCOADetailFilter
+	{
+		All
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.COA, true)]
+	public enum TzCOAFrnFilter
+	{
+		ParentID
+	}
+}

@@ -1,0 +1,47 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.COAGridColumn)]
+	public enum TzCOAGridColumnFilter
+	{
+		balanceTitle,
+		BalCarriedFwd,
+		BudgetScenarioFID,
+		ClientFID,
+		clientId,
+		COAGridColTypeFID,
+		coaTreeViewFId,
+		columnOrder,
+		columnType,
+		DateFrom,
+		dateFrom = DateFrom,
+		dateTo,
+		DateUntil,
+		fiscalYearId,
+		formatString,
+		formula,
+		ID,
+		ID_COAGridColumnBaseColID,
+		ID_COAGridColumnClientID,
+		ID_COAGridColumnColumnType,
+		ID_COAGridColumnFromID,
+		ID_COAGridColumnFromIDString,
+		ID_COAGridColumnID,
+		ID_COAGridColumnRepColID,
+		ID_COAGridColumnSeparatorColumn,
+		ID_COAGridColumnSortOrder,
+		isCFColumn,
+		isCFIColumn,
+		isPercentage,
+		ItemNo,
+		jokerDateFrom,
+		jokerDateTo,
+		Name,
+		name = Name,
+		plainTitle,
+		Position,
+		PrevYearBudget,
+		PrintText,
+		rowId,
+		Text
+	}
+}

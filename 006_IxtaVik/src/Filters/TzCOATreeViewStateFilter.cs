@@ -1,0 +1,24 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.COATreeViewState)]
+	public enum TzCOATreeViewStateFilter
+	{
+		All,
+		ChartOfAccountsViewFID,
+		COATreeViewFID,
+		COATreeViewID,
+		COATreeViewIDEditItem,
+		COATreeViewStateID,
+		COAView,
+		COAViewFID,
+		COAViewID,
+		fkfCOAViewID,
+		ID_COATreeViewStateExpanded,
+		ID_COATreeViewStateID,
+		ID_COATreeViewStateTVID,
+		ID_COATreeViewStateViewID,
+		IsCollapsed,
+		State,
+		viewFID
+	}
+}

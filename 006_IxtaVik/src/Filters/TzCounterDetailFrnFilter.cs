@@ -1,0 +1,13 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.CounterDetail, true)]
+	public enum TzCounterDetailFrnFilter
+	{
+		ClientFID,
+		clientFID = ClientFID,
+		COATreeViewType,
+		CompanyFID,
+		COTACategory,
+		ParentID
+	}
+}

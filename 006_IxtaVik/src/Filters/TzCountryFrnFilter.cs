@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.Country, true)]
+	public enum TzCountryFrnFilter
+	{
+		Code,
+		CountryIsoCodeOther
+	}
+}

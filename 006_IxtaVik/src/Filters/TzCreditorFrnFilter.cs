@@ -1,0 +1,18 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.Creditor, true)]
+	public enum TzCreditorFrnFilter
+	{
+		AccountCaption,
+		AdrNr,
+		ClientFID,
+		CltID,
+		GAccNr,
+		HasInvoices,
+		IntNr,
+		PayTermNr,
+		PersonTypeFID,
+		tz_CreditorEmail,
+		tz_CreditorWeb
+	}
+}

@@ -1,0 +1,14 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.CurrencyRate, true)]
+	public enum TzCurrencyRateFrnFilter
+	{
+		ClientFID,
+		ClientID,
+		Currency,
+		CurrencyCode,
+		CurrencyFlt,
+		FY,
+		TradeRateHistoric
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.DBInfo)]
+	public enum TzDBInfoFilter
+	{
+		dbVersion
+	}
+}

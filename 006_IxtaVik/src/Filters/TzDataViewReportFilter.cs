@@ -1,0 +1,11 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.DataViewReport)]
+	public enum TzDataViewReportFilter
+	{
+		ClientFID,
+		DataViewEnumFID,
+		ReportBodyFID,
+		UserFID
+	}
+}

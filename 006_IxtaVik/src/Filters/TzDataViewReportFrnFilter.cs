@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.DataViewReport, true)]
+	public enum TzDataViewReportFrnFilter
+	{
+		LanguageFID
+	}
+}

@@ -1,0 +1,11 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.DefaultText)]
+	public enum TzDefaultTextFilter
+	{
+		ClientFID,
+		JokerTypeFID,
+		Text,
+		TextIndex
+	}
+}

@@ -1,0 +1,18 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.Depreciation)]
+	public enum TzDepreciationFilter
+	{
+		ClientFID,
+		clientFID = ClientFID,
+		ClientID,
+		Company_FID,
+		DepreciationNumber,
+		DepreciationTypeID,
+		descr,
+		fid,
+		Name,
+		PKey,
+		shortName
+	}
+}

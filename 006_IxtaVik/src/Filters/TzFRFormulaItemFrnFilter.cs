@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.FRFormulaItem, true)]
+	public enum TzFRFormulaItemFrnFilter
+	{
+		FormulaRepoFID,
+		TreeFID,
+		tz_TreeFID
+	}
+}

@@ -1,0 +1,15 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.Interest)]
+	public enum TzInterestFilter
+	{
+		ClientFID,
+		clientFID = ClientFID,
+		ClientID,
+		descr,
+		fid,
+		InterestTypeID,
+		Name,
+		PKey
+	}
+}

@@ -1,0 +1,11 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.InterestRate, true)]
+	public enum TzInterestRateFrnFilter
+	{
+		ClientFID,
+		clientFID = ClientFID,
+		ClientID,
+		IntRateName
+	}
+}

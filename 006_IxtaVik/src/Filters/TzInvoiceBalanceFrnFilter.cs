@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.InvoiceBalance, true)]
+	public enum TzInvoiceBalanceFrnFilter
+	{
+		ClientFID,
+		FiscalYear,
+		FiscalYearID
+	}
+}

@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.Language, true)]
+	public enum TzLanguageFrnFilter
+	{
+		ISOCode,
+		LanguageCode
+	}
+}

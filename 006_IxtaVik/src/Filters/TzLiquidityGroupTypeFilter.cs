@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.LiquidityGroupType)]
+	public enum TzLiquidityGroupTypeFilter
+	{
+		groupTypeFID,
+		LiquidityGroupTypeID
+	}
+}

@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.LiquidityGroupType, true)]
+	public enum TzLiquidityGroupTypeFrnFilter
+	{
+		groupType,
+		Name
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.LocTreeItem, true)]
+	public enum TzLocTreeItemFrnFilter
+	{
+		Depth
+	}
+}

@@ -1,0 +1,18 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.Localization)]
+	public enum TzLocalizationFilter
+	{
+		FID,
+		ID,
+		LangID,
+		localizationID,
+		locLanguageFID,
+		StringComment,
+		StringContent,
+		StringID,
+		stringID = StringID,
+		text,
+		tooltip
+	}
+}

@@ -1,0 +1,11 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.Localization, true)]
+	public enum TzLocalizationFrnFilter
+	{
+		FIDLanguageString,
+		LastEdit,
+		StringComment,
+		StringContent
+	}
+}

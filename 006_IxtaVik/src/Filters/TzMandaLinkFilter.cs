@@ -1,0 +1,16 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.MandaLink)]
+	public enum TzMandaLinkFilter
+	{
+		ClientFID,
+		CLIENTID,
+		DocDate,
+		Instance,
+		LastDocDateCheck,
+		LastModifyDateCheck,
+		LastTransactionCreationDatetime,
+		LastTransactionDate,
+		ModifyDate
+	}
+}

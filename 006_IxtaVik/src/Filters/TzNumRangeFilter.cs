@@ -1,0 +1,39 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.NumRange)]
+	public enum TzNumRangeFilter
+	{
+		All,
+		BAFiscalYrID,
+		CurrNum,
+		description,
+		DocumClientFID,
+		FID,
+		FiscalYear,
+		fiscalYear_FID,
+		FiscalYearFID,
+		fiscalYearFID = FiscalYearFID,
+		FiscalYearID,
+		Fkey_FiscalYear,
+		From,
+		FromNum,
+		ID,
+		NextFreeNum,
+		NextNumber,
+		Nr,
+		NrFiscalPeriodID,
+		Number,
+		NumberRangeID,
+		NumRange,
+		NumRangeFID,
+		NumRangeID,
+		OTRNumbering,
+		prefix,
+		rangeBegin,
+		RangeCode,
+		rangeEnd,
+		RefNumberON,
+		StartNum,
+		StopNum
+	}
+}

@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.PartyProduct, true)]
+	public enum TzPartyProductFrnFilter
+	{
+		ProductCaption,
+		ProductFID
+	}
+}

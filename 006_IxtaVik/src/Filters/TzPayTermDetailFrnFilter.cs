@@ -1,0 +1,13 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.PayTermDetail, true)]
+	public enum TzPayTermDetailFrnFilter
+	{
+		Client,
+		ClientFID,
+		Country,
+		CountryCode,
+		DateDelta,
+		Deadline
+	}
+}

@@ -1,0 +1,11 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.PayTerm, true)]
+	public enum TzPayTermFrnFilter
+	{
+		ActivePurchFG,
+		ActiveSaleFG,
+		BankCode,
+		PayTypeCode
+	}
+}

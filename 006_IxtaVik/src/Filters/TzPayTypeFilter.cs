@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.PayType)]
+	public enum TzPayTypeFilter
+	{
+		PersonRoleFID
+	}
+}

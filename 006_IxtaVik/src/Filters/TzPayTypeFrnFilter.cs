@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.PayType, true)]
+	public enum TzPayTypeFrnFilter
+	{
+		Caption,
+		IsUsedAsStandard,
+		LocLanguageID
+	}
+}

@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	public enum TzPaymentDetailFilter
+	{
+		InvoiceFID,
+		PartyName,
+		Payslip,
+		ToPay
+	}
+}

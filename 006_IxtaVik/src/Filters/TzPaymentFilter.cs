@@ -1,0 +1,47 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.Payment)]
+	public enum TzPaymentFilter
+	{
+		AccountFID,
+		All,
+		Amount,
+		AmountClient,
+		AmountLocalCurrency,
+		BankAccountFID,
+		CashAccount,
+		CurrencyRate,
+		DebtorCreditorFID,
+		Empty,
+		FCAmount,
+		ForeignAmount,
+		ForeignCurrencyRate,
+		ItemAmount,
+		ItemAmountForeignCurrency,
+		MasterID,
+		MoneyAmount,
+		PartyComponentFID,
+		PartyFID,
+		Payment,
+		PaymentID,
+		paymentID = PaymentID,
+		PaymentOrderDetailID,
+		PaymentRun,
+		PaymentText,
+		PaymentTransactionType,
+		PaymentTransactionTypeFID,
+		PaymentTransType,
+		PayMethodFID,
+		PersonID,
+		PersonRole,
+		PersonRoleFID,
+		Pk0,
+		PostingPersonRole,
+		PostingStock,
+		Text,
+		ToFromType,
+		TransactionFID,
+		transactionID,
+		TransactionType
+	}
+}

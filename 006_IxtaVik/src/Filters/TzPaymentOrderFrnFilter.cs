@@ -1,0 +1,12 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.PaymentOrder, true)]
+	public enum TzPaymentOrderFrnFilter
+	{
+		Active,
+		BankConnectionSettingsFID,
+		ClientFID,
+		ClientID,
+		Freelancer
+	}
+}

@@ -1,0 +1,13 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.PaymentOrderInvoice)]
+	public enum TzPaymentOrderInvoiceFilter
+	{
+		ceInvoiceFID,
+		InvoiceFID,
+		InvoiceID,
+		PaymentOrderTransactionFID,
+		PaymentOrderTransactionID,
+		PostingID
+	}
+}

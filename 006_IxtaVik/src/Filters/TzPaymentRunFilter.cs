@@ -1,0 +1,32 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.PaymentRun)]
+	public enum TzPaymentRunFilter
+	{
+		BankAccountFID,
+		Date,
+		FID,
+		Fk1,
+		HasForeignCurrency,
+		HasValuta,
+		ID,
+		IsCancled,
+		IsDispatched,
+		IsFileCreated,
+		IsPrinted,
+		IsSent,
+		NumberRangeFID,
+		PaymentFID,
+		PaymentID,
+		PaymentMethod,
+		PaymentOrderDetailID,
+		PaymentRunDate,
+		PaymentRunID,
+		PaymentRunNumber,
+		Pk0,
+		SentDate,
+		Transaction,
+		TransactionFID,
+		transactionID
+	}
+}

@@ -1,0 +1,14 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.PaymentRun, true)]
+	public enum TzPaymentRunFrnFilter
+	{
+		ClientFID,
+		EffectiveDate,
+		ExportKind,
+		FiscalYear,
+		FiscalYearID,
+		IsDocVoid,
+		IsFRNTable
+	}
+}

@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.Person, true)]
+	public enum TzPersonFrnFilter
+	{
+		AdrNr,
+		ClientFID,
+		IntNr
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.ReminderMessage, true)]
+	public enum TzReminderMessageFrnFilter
+	{
+		ClientFID
+	}
+}

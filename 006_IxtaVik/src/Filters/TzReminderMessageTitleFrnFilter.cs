@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.ReminderMessageTitle, true)]
+	public enum TzReminderMessageTitleFrnFilter
+	{
+		InvoiceClientFID
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.RepLanguage)]
+	public enum TzRepLanguageFilter
+	{
+		repLanguageID
+	}
+}

@@ -1,0 +1,11 @@
+namespace IxtaVik
+{
+	public enum TzReportCollectionFilter
+	{
+		generalCaption,
+		ID,
+		name,
+		ReportCollectionID,
+		reportCollectionID = ReportCollectionID
+	}
+}

@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.ReportFilterBody)]
+	public enum TzReportFilterBodyFilter
+	{
+		AccPeriodFID,
+		NumValueFID,
+		ReportFilterFID
+	}
+}

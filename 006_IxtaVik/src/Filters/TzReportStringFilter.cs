@@ -1,0 +1,11 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.ReportString)]
+	public enum TzReportStringFilter
+	{
+		ClientFID,
+		ReportCatFID,
+		ReportFID,
+		reportFID = ReportFID
+	}
+}

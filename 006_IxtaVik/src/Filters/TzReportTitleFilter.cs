@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.ReportTitle)]
+	public enum TzReportTitleFilter
+	{
+		Empty,
+		languageFID,
+		ReportFID
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.TemplateRecord, true)]
+	public enum TzTemplateRecordFrnFilter
+	{
+		TransactionTypeFID
+	}
+}

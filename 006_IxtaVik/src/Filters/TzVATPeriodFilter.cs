@@ -1,0 +1,30 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.VATPeriod)]
+	public enum TzVATPeriodFilter
+	{
+		Accountancy,
+		ClientFID,
+		clientFID = ClientFID,
+		ClientID,
+		ClientId = ClientID,
+		DateBegin,
+		DateFrom,
+		dateFrom = DateFrom,
+		DateTo,
+		DateVATPeriodFrom,
+		FilterBody,
+		FiscalYearFID,
+		Fkey_Client,
+		ID,
+		LinkVATReport,
+		ReportID,
+		StartDate,
+		startDate = StartDate,
+		TzClientFID,
+		TzDateFrom,
+		TzVATPeriodID,
+		VatPerID,
+		zsCPListType
+	}
+}

@@ -1,0 +1,16 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.VATPeriod, true)]
+	public enum TzVATPeriodFrnFilter
+	{
+		Client,
+		ClientGUID,
+		clientGUID = ClientGUID,
+		DateFrom,
+		DateTo,
+		DateUntil,
+		EndDate,
+		endDate = EndDate,
+		zsCOClient
+	}
+}

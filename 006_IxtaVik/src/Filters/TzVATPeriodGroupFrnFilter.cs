@@ -1,0 +1,11 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.VATPeriodGroup, true)]
+	public enum TzVATPeriodGroupFrnFilter
+	{
+		ClientFID,
+		GroupCode,
+		GroupDescription,
+		InvariantCode
+	}
+}

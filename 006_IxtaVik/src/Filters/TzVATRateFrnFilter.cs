@@ -1,0 +1,12 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.VATRate, true)]
+	public enum TzVATRateFrnFilter
+	{
+		ClientFID,
+		IsFRNTable,
+		TzClientID,
+		VATKind,
+		VATPeriodDate
+	}
+}

@@ -1,0 +1,13 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.ZipCode)]
+	public enum TzZipCodeFilter
+	{
+		CityName,
+		CountryCode,
+		ID,
+		StateCode,
+		ZipCode,
+		ZipCodeID
+	}
+}

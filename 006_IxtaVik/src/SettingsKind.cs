@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	public enum SettingsKind
+	{
+		ObbenixXMLWizard,
+		Server,
+		skRestServerApp,
+		TzSettings_ExcelAddin
+	}
+}

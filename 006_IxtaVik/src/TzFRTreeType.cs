@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	public enum TzFRTreeType
+	{
+		FinancialRatio,
+		FormulaTree,
+		ReportTree,
+		Standard
+	}
+}

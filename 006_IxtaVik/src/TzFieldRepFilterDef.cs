@@ -1,0 +1,7 @@
+namespace IxtaVik
+{
+	public enum TzFieldRepFilterDef
+	{
+		fl_filterBody
+	}
+}

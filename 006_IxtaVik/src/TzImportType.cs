@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	public enum TzImportType
+	{
+		BatchFlushing = 2,
+		Update = 1
+	}
+}

@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	public enum TzKeyState
+	{
+		Default = 1,
+		Edited = 4,
+		Empty = 0,
+		New = 2
+	}
+}

@@ -1,0 +1,39 @@
+namespace IxtaVik
+{
+	public enum TzLocTextEnum
+	{
+		AtTime,
+		CHECK_DB_CONNECTION,
+		check_updates,
+		CONFIG_DB,
+		DatabaseAllreadyExists,
+		Day,
+		DELETE_DB_CAPTION,
+		DELETE_DB_INFO,
+		EditObbenixInstanceError,
+		exit,
+		InstallFailed,
+		login,
+		logout,
+		msProcessing,
+		refresh,
+		RemoveObbenixInstanceError,
+		service,
+		service_exit,
+		service_pause,
+		service_restart,
+		service_start,
+		set_syslogin_password,
+		show_messages,
+		show_window,
+		start_server,
+		StartStopObbenixInstanceError,
+		stop_server,
+		Text_DBConnection,
+		Text_DBCreate,
+		Text_DBCreate_OK,
+		Text_DBDrop,
+		Text_DBDrop_OK,
+		TZ_LOCAL_CUSTOM_ERR
+	}
+}

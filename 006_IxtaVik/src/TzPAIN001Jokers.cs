@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	/// <summary>
+	/// Placeholders of these texts; the first commit names none of them.
+	/// </summary>
+	public enum TzPAIN001Jokers
+	{
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	public enum TzPayMethodKinds
+	{
+		tzpmk_APDefault,
+		tzpmk_ARDefault
+	}
+}

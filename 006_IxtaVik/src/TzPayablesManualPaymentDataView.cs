@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	public enum TzPayablesManualPaymentDataView
+	{
+		Confirmed,
+		Date,
+		PaymentType_PAMAP
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	public enum TzPaymentToHide
+	{
+		BankWire,
+		Cash
+	}
+}

@@ -1,0 +1,35 @@
+namespace IxtaVik
+{
+	public enum TzPaymentTransactionType
+	{
+		Advance,
+		All,
+		bank,
+		BankCashIn,
+		BankCashOut,
+		cash,
+		CashIn,
+		CashOut,
+		Clearing,
+		ClearingPosting,
+		Collective,
+		DebtorPaymentRun,
+		DepositOrCheck,
+		DirectPayment,
+		esr,
+		EsrPay,
+		Exchange,
+		Inbound,
+		Incoming,
+		Multiple,
+		None,
+		Payment,
+		PaymentOrder,
+		PaymentRun,
+		PostingIn,
+		PostingOut,
+		Purchase,
+		Sales,
+		Standard
+	}
+}

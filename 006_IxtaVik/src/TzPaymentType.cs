@@ -1,0 +1,34 @@
+namespace IxtaVik
+{
+	public enum TzPaymentType
+	{
+		BankTransfer,
+		Cash,
+		cIBAN,
+		cPAYSLIP,
+		CreditCard,
+		DirectDebit,
+		Esr,
+		Forex,
+		IBAN,
+		Invalid,
+		ISO20022,
+		ISO20022CH,
+		Lsv,
+		NonESRDebitBlancoDirect,
+		NonESRIsPredefine,
+		Orange1,
+		Orange2,
+		Other,
+		PayPal,
+		PostCheque,
+		RedSlip,
+		Type10,
+		Type4,
+		Type5,
+		TypeOutgoingPostPayment,
+		TypePost,
+		TypePostCheck,
+		Wire
+	}
+}

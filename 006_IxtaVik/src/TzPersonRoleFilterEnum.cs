@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	public enum TzPersonRoleFilterEnum
+	{
+		Expensive = 2,
+		ReceivablesPayables = 1,
+		Revenue = 4
+	}
+}

@@ -1,0 +1,40 @@
+namespace IxtaVik
+{
+	public enum TzPostingType
+	{
+		ASSIGNTOBILL,
+		ASSIGNTOPAYMENT,
+		CashDiscount,
+		CCPosting,
+		ClosingBalance,
+		ClosingPosting,
+		ContraCurrency,
+		Credit,
+		Debit,
+		Discount,
+		Excise,
+		ImportedPosting,
+		Invoice,
+		INVOICEBILL,
+		InvoiceCorrection,
+		INVOICEITEM,
+		khType,
+		OPCredit,
+		OPDebit,
+		OpeningBalance,
+		OpeningPayment,
+		OrdinaryPosting,
+		Original,
+		Payment,
+		PaymentAccount,
+		PaymentDifference,
+		PAYMENTITEM,
+		PAYMEXDIFF,
+		SplitOff,
+		StatisticPosition,
+		unchecked_calc_cost_center,
+		Write_Off,
+		WriteOff,
+		Writeoff = WriteOff
+	}
+}

@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	public enum TzReceivablesManualPaymentDataView
+	{
+		Confirmed,
+		Date,
+		PaymentType
+	}
+}

@@ -1,0 +1,10 @@
+namespace IxtaVik
+{
+	public enum TzRecurrentPostingGenerationSource
+	{
+		Empty,
+		Expenses,
+		Outstanding,
+		Revenue
+	}
+}

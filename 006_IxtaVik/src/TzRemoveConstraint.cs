@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	public enum TzRemoveConstraint
+	{
+		Abort,
+		Auto,
+		Resolve
+	}
+}

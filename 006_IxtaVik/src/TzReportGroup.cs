@@ -1,0 +1,16 @@
+namespace IxtaVik
+{
+	public enum TzReportGroup
+	{
+		All,
+		BTR_Transaction,
+		COATreeView,
+		DataView,
+		Debtor,
+		Partner,
+		RECEIVABLES,
+		StandardSearch,
+		Transaction,
+		Undefined
+	}
+}

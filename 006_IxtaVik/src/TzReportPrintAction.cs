@@ -1,0 +1,13 @@
+namespace IxtaVik
+{
+	public enum TzReportPrintAction
+	{
+		Design,
+		Export,
+		GetPageCount,
+		PreviewLLFile,
+		Print,
+		SetPageCountFirst,
+		SetPageCountOther
+	}
+}

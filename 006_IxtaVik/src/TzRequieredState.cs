@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	public enum TzRequieredState
+	{
+		both,
+		optional,
+		requiered
+	}
+}

@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	public enum TzSarKind
+	{
+		Administration,
+		Client,
+		Undefined
+	}
+}

@@ -1,0 +1,11 @@
+namespace IxtaVik
+{
+	public enum TzStandingOrderPeriod
+	{
+		Half_yearly,
+		Monthly,
+		Quarterly,
+		Weekly,
+		Yearly
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxtaVik
+{
+	public enum TzTextBlockPaymentRun
+	{
+		PaymentRunText,
+		PaymentText
+	}
+}

@@ -1,0 +1,43 @@
+namespace IxtaVik
+{
+	public enum TzTransactionType
+	{
+		BalancedPosting,
+		balNextYearBefore,
+		balThisYearAfter,
+		balThisYearBefore,
+		BankAccount,
+		cINVOICE,
+		closingTransaction,
+		cPAYMENT,
+		createInvoiceBalance,
+		Credit,
+		Delete,
+		General,
+		GeneralJournal,
+		GlAccount,
+		Invoice,
+		InvoicePayment,
+		InvoiceWithAmountGross,
+		Journal,
+		No,
+		None,
+		normal,
+		Offer,
+		OPCreditCollection,
+		OPDebitCollection,
+		Opening,
+		Payment,
+		PAYMENT = Payment,
+		Salary,
+		SOLVED_INVOICE,
+		Standard,
+		Statement,
+		ttEinFak,
+		ttMassBlock,
+		UnclosedTransaction,
+		Undefined,
+		Unknown,
+		Warehouse
+	}
+}

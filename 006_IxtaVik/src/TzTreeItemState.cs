@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	public enum TzTreeItemState
+	{
+		Exclude,
+		Include,
+		Remove
+	}
+}

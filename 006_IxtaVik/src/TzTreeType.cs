@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	public enum TzTreeType
+	{
+		Account,
+		Group,
+		Result
+	}
+}

@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	public enum TzValidatedFrom
+	{
+		Server,
+		Transaction,
+		TrfManag
+	}
+}
