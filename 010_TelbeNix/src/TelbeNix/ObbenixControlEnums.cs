@@ -26,7 +26,11 @@ namespace TelbeNix {
     public enum TzTemplateSettingsType {
         None = -1,
         Import = 0,
-        Export = 1
+        Export = 1,
+        exportType = Export,
+        importType = Import,
+        TZ_TS_TYPE_SYSTEM2XML = Export,
+        TZ_TS_TYPE_XML2SYSTEM = Import
     }
 
     public enum TzXMLWizardAction {
@@ -48,7 +52,10 @@ namespace TelbeNix {
         /// <summary>
         /// None has no localization attribute, unlike the other members.
         /// </summary>
-        None
+        None,
+        Select,
+        Backup = ChooseBackup,
+        Restore = ChooseRestore
     }
 
     /// <summary>
@@ -97,6 +104,8 @@ namespace TelbeNix {
 
         [TzCommandLine(new string[] { "restore", "r" })]
         [TzLocalization(281723, "Restore")]
-        Restore
+        Restore,
+        BACKUP = Backup,
+        RESTORE = Restore
     }
 }
