@@ -2,8 +2,8 @@ namespace IxtaVik
 {
 	public enum TzFieldType
 	{
-		Bit,
 		Bool,
+		Bit = Bool,
 		Date,
 		DateMin,
 		DateTime,

@@ -5,13 +5,13 @@ namespace IxtaVik
 		And,
 		AND = And,
 		and = And,
+		eAND = And,
 		BeginAnd,
-		eAND,
-		eOR,
 		OpenBracket,
 		Or,
 		OR = Or,
 		or = Or,
-		Or_
+		eOR = Or,
+		Or_ = Or
 	}
 }
