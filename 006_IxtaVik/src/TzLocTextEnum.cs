@@ -1,34 +1,23 @@
 namespace IxtaVik
 {
-	/// <summary>
-	/// Texts of the programs that have no text id of their own; TzLocalization.GetEnumText gives
-	/// their localized text (the texts below are the English defaults).
-	/// </summary>
 	public enum TzLocTextEnum
 	{
 		AtTime,
 		CHECK_DB_CONNECTION,
+		check_updates,
 		CONFIG_DB,
-		DELETE_DB_CAPTION,
-		DELETE_DB_INFO,
 		DatabaseAllreadyExists,
 		Day,
+		DELETE_DB_CAPTION,
+		DELETE_DB_INFO,
 		EditObbenixInstanceError,
-		InstallFailed,
-		RemoveObbenixInstanceError,
-		StartStopObbenixInstanceError,
-		TZ_LOCAL_CUSTOM_ERR,
-		Text_DBConnection,
-		Text_DBCreate,
-		Text_DBCreate_OK,
-		Text_DBDrop,
-		Text_DBDrop_OK,
-		check_updates,
 		exit,
+		InstallFailed,
 		login,
 		logout,
 		msProcessing,
 		refresh,
+		RemoveObbenixInstanceError,
 		service,
 		service_exit,
 		service_pause,
@@ -38,6 +27,13 @@ namespace IxtaVik
 		show_messages,
 		show_window,
 		start_server,
-		stop_server
+		StartStopObbenixInstanceError,
+		stop_server,
+		Text_DBConnection,
+		Text_DBCreate,
+		Text_DBCreate_OK,
+		Text_DBDrop,
+		Text_DBDrop_OK,
+		TZ_LOCAL_CUSTOM_ERR
 	}
 }
