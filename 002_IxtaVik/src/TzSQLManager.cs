@@ -882,7 +882,7 @@ IF @DirExists = 0 EXEC master.sys.xp_create_subdir @BakDest", EscapeSql(folder))
             {
                 try
                 {
-                    SqlConnection cnn = Server.ConnectionContext.SqlConnectionObject;
+                    var cnn = Server.ConnectionContext.SqlConnectionObject;
                     cnn.ChangeDatabase("master");
                     Server.KillAllProcesses(dbname);
                 }

@@ -31,6 +31,14 @@ namespace IxtaVik
 			return value == null ? string.Empty : value.Replace("'", "''");
 		}
 
+		/// <summary>
+		/// The keys (IDs) of the rows.
+		/// </summary>
+		public static List<int> ToIntList(TzDataTable table)
+		{
+			return table.Rows.Select(r => r.ID).ToList();
+		}
+
 		private static IEnumerable<PropertyInfo> CopyableProperties(Type type)
 		{
 			return type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0);

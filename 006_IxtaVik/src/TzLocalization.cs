@@ -138,15 +138,15 @@ namespace IxtaVik
 			return string.Format(format, values);
 		}
 
-		public static string GetEnumText(Enum value)
+		public static string GetEnumText(this Enum value)
 		{
 			bool localized;
 			return GetEnumText(value, out localized);
 		}
 
 		/// <summary>
-		/// The localized text of an enum member from its TzLocalization attribute; without one, the
-		/// member name with its words split.
+		/// The localized text of an enum member from its TzLocalization attribute (the loaded text of
+		/// its id, else the attribute's text); without one, the member name with its words split.
 		/// </summary>
 		/// <param name="localized">whether the member carries a text.</param>
 		public static string GetEnumText(Enum value, out bool localized)
@@ -154,7 +154,14 @@ namespace IxtaVik
 			localized = false;
 			if (value == null)
 				return string.Empty;
-			return Regex.Replace(value.ToString().Replace('_', ' '), "(?<=[a-z])(?=[A-Z])", " ");
+			TzLocalizationAttribute attr = TzAttributProvider.GetLocalizationAttribute(value);
+			if (attr != null)
+			{
+				localized = true;
+				string text = GetLocalization(attr.LocalizationID).Text;
+				return string.IsNullOrEmpty(text) ? attr.Text : text;
+			}
+			return Regex.Replace(TzAttributProvider.GetName(value).Replace('_', ' '), "(?<=[a-z])(?=[A-Z])", " ");
 		}
 	}
 }

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
+using Microsoft.Win32;
 
 namespace IxtaVik
 {
@@ -87,7 +90,8 @@ namespace IxtaVik
 		public static string LogDirectory { get { return Directory.CreateDirectory(AppDataPath("Logs")).FullName; } }
 		public static string ServerLogPath { get { return Path.Combine(LogDirectory, "FenvaVik.log"); } }
 		public static string ServerErrorsLogPath { get { return Path.Combine(LogDirectory, "FenvaVikErrors.log"); } }
-		public static string ObbenixBackupPath { get { return Directory.CreateDirectory(AppDataPath("Backup")).FullName; } }
+		/// <summary>The backup of an empty database shipped with the program (used to create databases).</summary>
+		public static string ObbenixBackupPath { get { return Path.Combine(AppPath, "Obbenix.bak"); } }
 		public static string TemaplateClientPath { get { return AppDataPath("Templates"); } }
 		public static string MasterDBFilePath { get { return AppDataPath("MasterDB.sdf"); } }
 		public static string TasksPath { get { return AppDataPath("Tasks.xml"); } }
@@ -98,6 +102,54 @@ namespace IxtaVik
 		public static string ObbenixXMLWizardSettingsXML { get { return AppDataPath("XMLWizardSettings.xml"); } }
 		public static string NorteNixSettingsXML { get { return AppDataPath("IxvaLiaSettings.xml"); } }
 		public static string MelriNexSettingsXML { get { return AppDataPath("MelriNexSettings.xml"); } }
+
+		/// <summary>
+		/// The SQL Server instances installed on this computer ("." or ".\NAME"), from the registry.
+		/// </summary>
+		public static List<string> RegInstances
+		{
+			get
+			{
+				List<string> result = new List<string>();
+				foreach (RegistryView view in new RegistryView[] { RegistryView.Registry64, RegistryView.Registry32 })
+				{
+					try
+					{
+						using (RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
+						using (RegistryKey key = root.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server"))
+						{
+							string[] names = key == null ? null : key.GetValue("InstalledInstances") as string[];
+							if (names != null)
+								foreach (string name in names)
+									result.Add(name == "MSSQLSERVER" ? "." : @".\" + name);
+						}
+					}
+					catch (Exception)
+					{
+					}
+				}
+				return result;
+			}
+		}
+
+		/// <summary>All tables of the data model.</summary>
+		public static TzFilter DefaultTableFilter
+		{
+			get { return TzTableProvider.Instance.AllTableFilter; }
+		}
+
+		/// <summary>
+		/// A DataSet with an empty table (all columns) for every table of the data model; without
+		/// includeSystem only the tables of a client (those with a clientFID column).
+		/// </summary>
+		public static DataSet CreateDS(bool includeSystem = true)
+		{
+			DataSet ds = new DataSet("Obbenix");
+			foreach (TzTableInfo info in TzTableProvider.Instance.dictTablesByEnum.Values)
+				if (info.FilterType != null && !ds.Tables.Contains(info.TableName) && (includeSystem || info.enumClientFID != null))
+					ds.Tables.Add(new TzDataRow(info.Table).CreateFullTableSchema());
+			return ds;
+		}
 
 		/// <summary>
 		/// The setup kept for client updates, one per platform.

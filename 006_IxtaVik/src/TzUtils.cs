@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Security.AccessControl;
 using System.Security.Cryptography;
+using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
@@ -72,6 +74,43 @@ namespace IxtaVik
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(destination)));
 			File.Copy(source, destination, true);
+		}
+
+		/// <summary>The "Everyone" account in the system's language.</summary>
+		public static NTAccount GetEveryoneAccount()
+		{
+			return (NTAccount)new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount));
+		}
+
+		/// <summary>Adds an access rule to a file or folder.</summary>
+		public static void AddFileSecurity(string path, FileSystemAccessRule rule)
+		{
+			if (Directory.Exists(path))
+			{
+				DirectorySecurity security = Directory.GetAccessControl(path);
+				security.AddAccessRule(rule);
+				Directory.SetAccessControl(path, security);
+			}
+			else
+			{
+				FileSecurity security = File.GetAccessControl(path);
+				security.AddAccessRule(rule);
+				File.SetAccessControl(path, security);
+			}
+		}
+
+		/// <summary>A file size as text (bytes, KB, MB or GB).</summary>
+		public static string GetStringFileSize(long size)
+		{
+			string[] units = { "bytes", "KB", "MB", "GB", "TB" };
+			double value = size;
+			int unit = 0;
+			while (value >= 1024 && unit < units.Length - 1)
+			{
+				value /= 1024;
+				unit++;
+			}
+			return unit == 0 ? string.Format("{0} {1}", size, units[0]) : string.Format("{0:0.##} {1}", value, units[unit]);
 		}
 
 		public static bool ExistMutex(string name)

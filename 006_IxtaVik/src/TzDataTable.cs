@@ -1,0 +1,195 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace IxtaVik
+{
+	/// <summary>
+	/// The rows of a table of the data model as TzDataRow objects, kept in a DataTable named after
+	/// the table.
+	/// </summary>
+	public class TzDataTable
+	{
+		private readonly DataTable m_table;
+		private readonly List<TzDataRow> m_rows = new List<TzDataRow>();
+		private TzTableInfo m_tableInfo;
+
+		/// <summary>An empty table with all its columns.</summary>
+		public TzDataTable(TzTable table)
+		{
+			m_tableInfo = TzTableProvider.Instance[table];
+			m_table = new TzDataRow(table).CreateFullTableSchema();
+		}
+
+		/// <summary>The table's rows in a DataSet (an empty table when the DataSet has none).</summary>
+		public TzDataTable(TzTable table, DataSet ds) : this(table, ds == null ? null : ds.Tables[TzTableProvider.Instance.GetTableName(table)])
+		{
+		}
+
+		/// <summary>The rows of a DataTable of the table (an empty table for null).</summary>
+		public TzDataTable(TzTable table, DataTable dt)
+		{
+			m_tableInfo = TzTableProvider.Instance[table];
+			m_table = dt ?? new TzDataRow(table).CreateFullTableSchema();
+			AddRows();
+		}
+
+		public TzDataTable(DataTable table)
+		{
+			m_table = table;
+			TzTable parsed;
+			if (Enum.TryParse(table.TableName, true, out parsed))
+				m_tableInfo = TzTableProvider.Instance[parsed];
+			AddRows();
+		}
+
+		private void AddRows()
+		{
+			foreach (DataRow row in m_table.Rows)
+				if (row.RowState != DataRowState.Deleted)
+					m_rows.Add(new TzDataRow(row));
+		}
+
+		/// <summary>A table of rows (copied; named tableName, else after the rows' table).</summary>
+		public static TzDataTable FromList(IList<TzDataRow> rows, string tableName = null)
+		{
+			DataTable table = rows.Count > 0 ? rows[0].Row.Table.Clone() : new DataTable();
+			if (!string.IsNullOrEmpty(tableName))
+				table.TableName = tableName;
+			foreach (TzDataRow row in rows)
+				table.ImportRow(row.Row);
+			return new TzDataTable(table);
+		}
+
+		public List<TzDataRow> Rows { get { return m_rows; } }
+		public DataColumnCollection Columns { get { return m_table.Columns; } }
+		public TzTableInfo TableInfo { get { return m_tableInfo; } }
+		public TzTable Table { get { return m_tableInfo == null ? default(TzTable) : m_tableInfo.Table; } }
+		public string TableName { get { return m_table.TableName; } }
+
+		/// <summary>A new row added to the table, its columns at their defaults.</summary>
+		public TzDataRow NewRow()
+		{
+			DataRow row = m_table.NewRow();
+			TzDataRow result = new TzDataRow(row);
+			if (m_tableInfo != null)
+				foreach (TzField field in m_tableInfo.Fields)
+					if (m_table.Columns.Contains(field.Name))
+						row[field.Name] = field.DefaultValue;
+			m_table.Rows.Add(row);
+			m_rows.Add(result);
+			return result;
+		}
+
+		public void Add(TzDataRow row)
+		{
+			m_table.ImportRow(row.Row);
+			m_rows.Add(new TzDataRow(m_table.Rows[m_table.Rows.Count - 1]));
+		}
+
+		public void Clear()
+		{
+			m_rows.Clear();
+			m_table.Clear();
+		}
+
+		/// <summary>The values of one column, in row order.</summary>
+		public List<object> GetValuesList(Enum field)
+		{
+			return m_rows.Select(r => r[field].Value).ToList();
+		}
+
+		/// <summary>The rows as a new DataTable with the filter's columns (all without one).</summary>
+		public DataTable Export(TzFilter filter = null)
+		{
+			if (filter == null || filter.Count == 0)
+				return m_table.Copy();
+			DataTable result = new DataTable(m_table.TableName);
+			List<string> names = new List<string>();
+			foreach (Enum field in filter)
+			{
+				string name = TzField.Get(field).Name;
+				if (m_table.Columns.Contains(name) && !names.Contains(name))
+				{
+					names.Add(name);
+					result.Columns.Add(name, m_table.Columns[name].DataType);
+				}
+			}
+			foreach (DataRow row in m_table.Rows)
+				if (row.RowState != DataRowState.Deleted)
+					result.Rows.Add(names.Select(n => row[n]).ToArray());
+			return result;
+		}
+
+		/// <summary>The key column of the rows.</summary>
+		public DataTable ExportPrimary(TzFilter filter)
+		{
+			return Export(m_tableInfo == null ? filter : m_tableInfo.FilterPrimary | filter);
+		}
+
+		/// <summary>
+		/// INSERT statements for the rows, bulkInsertLimit rows per statement (each batch ended by
+		/// GO); identity wraps them in SET IDENTITY_INSERT. Appended to sql when given.
+		/// </summary>
+		public string[] GenerateDataScripts(StringBuilder sql, bool identity, int bulkInsertLimit)
+		{
+			List<string> batches = new List<string>();
+			List<DataColumn> columns = m_table.Columns.Cast<DataColumn>().ToList();
+			string header = string.Format("INSERT [dbo].[{0}]({1}) VALUES", TableName, string.Join(", ", columns.Select(c => "[" + c.ColumnName + "]")));
+			List<DataRow> rows = m_table.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted).ToList();
+			for (int i = 0; i < rows.Count; i += Math.Max(1, bulkInsertLimit))
+			{
+				StringBuilder batch = new StringBuilder();
+				if (identity)
+					batch.AppendLine(string.Format("SET IDENTITY_INSERT [dbo].[{0}] ON", TableName));
+				batch.AppendLine(header);
+				batch.AppendLine(string.Join("," + Environment.NewLine, rows.Skip(i).Take(Math.Max(1, bulkInsertLimit)).Select(r => "(" + string.Join(", ", columns.Select(c => SqlLiteral(r[c]))) + ")")));
+				if (identity)
+					batch.AppendLine(string.Format("SET IDENTITY_INSERT [dbo].[{0}] OFF", TableName));
+				batch.AppendLine("GO");
+				batches.Add(batch.ToString());
+				if (sql != null)
+					sql.Append(batch);
+			}
+			return batches.ToArray();
+		}
+
+		private static string SqlLiteral(object value)
+		{
+			if (value == null || value is DBNull)
+				return "NULL";
+			if (value is string)
+				return "N'" + TzIxtaVikHelper.SQLString((string)value) + "'";
+			if (value is DateTime)
+				return "CAST(N'" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "' AS DateTime)";
+			if (value is Guid)
+				return "'" + value + "'";
+			if (value is bool)
+				return (bool)value ? "1" : "0";
+			if (value is byte[])
+				return "0x" + BitConverter.ToString((byte[])value).Replace("-", string.Empty);
+			return Convert.ToString(value, CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>Puts a copy of the table into a DataSet, replacing a table of the same name.</summary>
+		public void ExportToDataSet(DataSet ds)
+		{
+			if (ds.Tables.Contains(m_table.TableName))
+				ds.Tables.Remove(m_table.TableName);
+			ds.Tables.Add(m_table.Copy());
+		}
+
+		/// <summary>Adds the rows to the DataSet's table of the same name (created when missing).</summary>
+		public void AppendToDataSet(DataSet ds)
+		{
+			if (!ds.Tables.Contains(m_table.TableName))
+				ExportToDataSet(ds);
+			else
+				ds.Tables[m_table.TableName].Merge(m_table, false, MissingSchemaAction.Add);
+		}
+	}
+}

@@ -1,0 +1,131 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace IxtaVik
+{
+	/// <summary>
+	/// A set of enum members (fields of filter enums, tables, ...): which columns a row exports,
+	/// which tables a job covers. "|" adds members, "^" toggles them (removes one that is in).
+	/// </summary>
+	public class TzFilter : IEnumerable<Enum>
+	{
+		private readonly List<Enum> items = new List<Enum>();
+		private readonly Type enumType;
+
+		/// <summary>A new empty filter.</summary>
+		public static TzFilter EmptyFilter
+		{
+			get { return new TzFilter(); }
+		}
+
+		public TzFilter()
+		{
+		}
+
+		/// <summary>An empty filter for the members of an enum type (All gives them all).</summary>
+		public TzFilter(Type enumType)
+		{
+			this.enumType = enumType;
+		}
+
+		public TzFilter(TzFilter filter)
+		{
+			if (filter != null)
+			{
+				enumType = filter.enumType;
+				items.AddRange(filter.items);
+			}
+		}
+
+		/// <summary>
+		/// Every member of the filter's enum types.
+		/// </summary>
+		public TzFilter All
+		{
+			get
+			{
+				TzFilter all = new TzFilter(enumType);
+				IEnumerable<Type> types = items.Select(e => e.GetType());
+				if (enumType != null)
+					types = types.Concat(new Type[] { enumType });
+				foreach (Type type in types.Distinct())
+					foreach (Enum value in TzAttributProvider.GetEnums(type))
+						all.Add(value);
+				return all;
+			}
+		}
+
+		public int Count
+		{
+			get { return items.Count; }
+		}
+
+		public bool Contains(Enum value)
+		{
+			return items.Contains(value);
+		}
+
+		private void Add(Enum value)
+		{
+			if (value != null && !items.Contains(value))
+				items.Add(value);
+		}
+
+		/// <summary>
+		/// The filter as text ("Type.member" separated by ";"), and back.
+		/// </summary>
+		public string String
+		{
+			get { return string.Join(";", items.Select(e => e.GetType().FullName + "." + e)); }
+			set
+			{
+				items.Clear();
+				if (string.IsNullOrEmpty(value))
+					return;
+				foreach (string item in value.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+				{
+					int dot = item.LastIndexOf('.');
+					Type type = dot < 0 ? null : typeof(TzFilter).Assembly.GetType(item.Substring(0, dot));
+					if (type != null && type.IsEnum && Enum.IsDefined(type, item.Substring(dot + 1)))
+						Add((Enum)Enum.Parse(type, item.Substring(dot + 1)));
+				}
+			}
+		}
+
+		public static TzFilter operator |(TzFilter filter, Enum value)
+		{
+			TzFilter result = new TzFilter(filter);
+			result.Add(value);
+			return result;
+		}
+
+		public static TzFilter operator |(TzFilter filter, TzFilter other)
+		{
+			TzFilter result = new TzFilter(filter);
+			if (other != null)
+				foreach (Enum value in other.items)
+					result.Add(value);
+			return result;
+		}
+
+		public static TzFilter operator ^(TzFilter filter, Enum value)
+		{
+			TzFilter result = new TzFilter(filter);
+			if (!result.items.Remove(value))
+				result.Add(value);
+			return result;
+		}
+
+		public IEnumerator<Enum> GetEnumerator()
+		{
+			return items.GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return items.GetEnumerator();
+		}
+	}
+}
