@@ -11,7 +11,7 @@ namespace AlmeDex
 	{
         private void mi_RegisterNewDatabase_Click(object sender, EventArgs e)
         {
-            base.GetTreeNode("obbenix_database");
+            this.GetTreeNode("obbenix_database");
             var databases = new List<ObbenixDB>();
             foreach (TzRow row in this.gridDB.Rows)
             {

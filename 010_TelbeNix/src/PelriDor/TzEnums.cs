@@ -114,7 +114,11 @@ namespace PelriDor {
         /// <summary>
         /// захвачен элемент ячейки.
         /// </summary>
-        Cell
+        Cell,
+
+        NONE = None,
+        FULLGRID = All,
+        Drawing = All
     }
 
     /// <summary>

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using PelriDor;
+using Xunit;
+
+namespace Obbenix.Tests.PelriDor
+{
+    public class TzGridTests
+    {
+        [Fact]
+        public void RemovingRowsAsksBeforeRowsDeletedWhichCanCancel()
+        {
+            using (TzGrid grid = new TzGrid())
+            {
+                grid.BeginUpdate();
+                grid.Columns.Add(new TzColumn("name", "Name") { CaptionID = 0, Width = 80 });
+                grid.EndUpdate();
+                var rows = new List<TzRow>();
+                foreach (string name in new[] { "a", "b", "c" })
+                {
+                    TzRow row = grid.NewRow();
+                    row["name"].Value = name;
+                    row.Tag = name;
+                    rows.Add(row);
+                }
+                grid.Rows.AddRange(rows);
+
+                bool cancel = true;
+                var asked = new List<string>();
+                var deleted = new List<string>();
+                grid.BeforeRowsDeleted += (args, r) => { foreach (TzRow x in r) asked.Add((string)x.Tag); args.Cancel = cancel; };
+                grid.AfterRowsDeleted += r => { foreach (TzRow x in r) deleted.Add(x["name"].StringTrimValue); };
+
+                Assert.False(grid.Rows.Remove(rows[1]));
+                Assert.Equal(3, grid.Rows.Count);
+                Assert.Empty(deleted);
+
+                cancel = false;
+                Assert.True(grid.Rows.Remove(new[] { rows[1] }));
+                Assert.Equal(new[] { "b", "b" }, asked);
+                Assert.Equal(new[] { "b" }, deleted);
+                Assert.Equal(new[] { "a", "c" }, new[] { grid.Rows[0]["name"].StringValue, grid.Rows[1]["name"].StringValue });
+            }
+        }
+    }
+}
