@@ -4,7 +4,6 @@ using FenvaVikAPI;
 using IxtaVik;
 using IxtaVik.Finance;
 using PelriDor;
-using PelriDor.Finance;
 
 namespace SeldaRio
 {

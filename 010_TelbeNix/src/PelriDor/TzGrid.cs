@@ -64,6 +64,7 @@ namespace PelriDor
 
       ContextMenuStrip = new TzContextMenuStrip();
       ContextMenuStrip.Opening += menu_Opening;
+      view.ContextMenuStrip = ContextMenuStrip;
     }
 
     #region Properties
@@ -382,7 +383,10 @@ namespace PelriDor
       else if (column.EditControl is TzGridButton || column.EditControl is TzGridTextButton)
         viewColumn = new DataGridViewButtonColumn();
       else if (column.EditControl is TzGridPictureButton)
+      {
         viewColumn = new DataGridViewImageColumn { ImageLayout = DataGridViewImageCellLayout.Zoom };
+        viewColumn.DefaultCellStyle.NullValue = null;
+      }
       else
         viewColumn = new DataGridViewTextBoxColumn();
       viewColumn.Name = column.Name;
@@ -460,11 +464,11 @@ namespace PelriDor
       IControlsInfo edit = cell.Column.EditControl;
       object shown;
       if (!cell.Visible)
-        shown = viewCell is DataGridViewImageCell ? (object)new Bitmap(1, 1) : null;
+        shown = null;
       else if (edit is TzGridCheckBox)
         shown = cell.BoolValue;
       else if (edit is TzGridPictureButton)
-        shown = cell.Value as Image ?? ((TzGridPictureButton)edit).Image;
+        shown = cell.Value is Icon ? ((Icon)cell.Value).ToBitmap() : cell.Value as Image ?? ((TzGridPictureButton)edit).Image;
       else
         shown = cell.ToString();
 
