@@ -214,6 +214,11 @@ namespace PelriDor
       get { return ToolTipText; }
       set { ToolTipText = value; }
     }
+
+    /// <summary>
+    /// The rights area the page belongs to; -1 for none.
+    /// </summary>
+    public TzAccessArea AccessArea { get; set; } = (TzAccessArea)(-1);
   }
 
   public class TzToolStrip : ToolStrip

@@ -16,6 +16,10 @@ namespace PelriDor
     private bool isModal;
     private bool localize = true;
 
+    /// <summary>
+    /// Names the help page F1 opens; set to HelpTopic when the form loads.
+    /// </summary>
+    protected TzHelpProvider helpProvider = new TzHelpProvider();
 
     /// <summary>
     /// Set once the form is disposed, for callbacks arriving later.
@@ -53,6 +57,15 @@ namespace PelriDor
     public virtual bool IsConfigActive
     {
       get { return true; }
+    }
+
+    /// <summary>
+    /// The help page of this form.
+    /// </summary>
+    [Browsable(false)]
+    public virtual TzHelpTopic HelpTopic
+    {
+      get { return default(TzHelpTopic); }
     }
 
     /// <summary>
@@ -101,6 +114,7 @@ namespace PelriDor
       if (localize)
         Localization();
       ApplySchema();
+      helpProvider.SetHelpKeyword(this, HelpTopic);
       base.OnLoad(e);
     }
 

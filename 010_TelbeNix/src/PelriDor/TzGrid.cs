@@ -513,8 +513,8 @@ namespace PelriDor
       TzRow[] selected = SelectedRows;
       if (selected.Length == 0)
         return;
-      if (ConfirmDelete && MessageBox.Show(FindForm(),
-          "Delete the selected rows?", Text,
+      Form form = FindForm();
+      if (ConfirmDelete && MessageBox.Show(form, "Delete the selected rows?", form == null ? "" : form.Text,
           MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
         return;
       rows.Remove(selected);
