@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Windows.Forms;
 using PelriDor;
 using Xunit;
 
@@ -39,6 +40,27 @@ namespace Obbenix.Tests.PelriDor
                 Assert.Equal(new[] { "b", "b" }, asked);
                 Assert.Equal(new[] { "b" }, deleted);
                 Assert.Equal(new[] { "a", "c" }, new[] { grid.Rows[0]["name"].StringValue, grid.Rows[1]["name"].StringValue });
+            }
+        }
+
+        [Fact]
+        public void CancellingBeforeRowEditedRestoresTheOldValue()
+        {
+            using (TzGrid grid = new TzGrid())
+            {
+                grid.Columns.Add(new TzColumn("active", "Active") { EditControl = new TzGridCheckBox() });
+                TzRow row = grid.NewRow();
+                row["active"].Value = false;
+                grid.Rows.Add(row);
+                bool seen = false, after = false;
+                grid.BeforeRowEdited += (args, r, column) => { seen = r[column].BoolValue; args.Cancel = true; };
+                grid.AfterRowEdited += (r, column) => after = true;
+
+                ((DataGridView)grid.Controls[0]).Rows[0].Cells["active"].Value = true;
+
+                Assert.True(seen);
+                Assert.False(after);
+                Assert.False(row["active"].BoolValue);
             }
         }
     }
