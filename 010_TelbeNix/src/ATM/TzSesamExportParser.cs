@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 
 using IxtaVik;
 using TelbeNix;
-using ObbenixSAPI;
 
 namespace ATM
 {

@@ -1,0 +1,7 @@
+namespace IxtaVik
+{
+	[TzTableName(TzTable.Posting)]
+	public class TzPostingDataRow : TzDataRow
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace IxtaVik
+{
+	[TzTableName(TzTable.Transaction)]
+	public class TzTransactionDataRow : TzDataRow
+	{
+	}
+}
