@@ -6,8 +6,8 @@ using System.Linq;
 using System.Text;
 using ZALVILIX;
 using LanviRa.BCLogger;
-using ObbenixSFTPClient.SshNet;
-using ObbenixSFTPClient.SshNet.Sftp;
+using Renci.SshNet;
+using Renci.SshNet.Sftp;
 
 namespace SelviRel
 {
@@ -33,7 +33,7 @@ namespace SelviRel
             
             if(_sftpSettings.UseKeyFile)
                 _client = new SftpClient(_sftpSettings.ServerUrl, _sftpSettings.Port, _sftpSettings.UserName,
-                        new PrivateKeyFile(Convert.FromBase64String(_sftpSettings.KeyContent), _sftpSettings.KeyPassword));
+                        new PrivateKeyFile(new MemoryStream(Convert.FromBase64String(_sftpSettings.KeyContent)), _sftpSettings.KeyPassword));
             else _client = new SftpClient(_sftpSettings.ServerUrl, _sftpSettings.Port, _sftpSettings.UserName, _sftpSettings.Password);
 
             _client.OperationTimeout = TimeSpan.FromMinutes(1);

@@ -45,6 +45,16 @@ namespace ZALVILIX
 		// constructor says which document class the XML is read into.
 		private static readonly Dictionary<string, Type> _managers = new Dictionary<string, Type>
 		{
+			{ pain_001_001_03.Document.Namespace, typeof(pain_001_001_03Manager) },
+			{ pain_001_001_04.Document.Namespace, typeof(pain_001_001_04Manager) },
+			{ pain_001_001_03_ch_02.Document.Namespace, typeof(pain_001_001_03_ch_02Manager) },
+			{ pain_002_001_03.Document.Namespace, typeof(pain_002_001_03Manager) },
+			{ pain_002_001_04.Document.Namespace, typeof(pain_002_001_04Manager) },
+			{ pain_002_001_03_ch_02.Document.Namespace, typeof(pain_002_001_03_ch_02Manager) },
+			{ pain_008_001_02_ch_01.Document.Namespace, typeof(pain_008_001_02_ch_01Manager) },
+			{ pain_008_001_02_ch_02.Document.Namespace, typeof(pain_008_001_02_ch_02Manager) },
+			{ pain_008_001_02_ch_03.Document.Namespace, typeof(pain_008_001_02_ch_03Manager) },
+			{ pain_008_001_02_chsdd_02.Document.Namespace, typeof(pain_008_001_02_chsdd_02Manager) },
 			{ "urn:iso:std:iso:20022:tech:xsd:camt.053.001.", typeof(camt_053_001Manager) },
 			{ "urn:iso:std:iso:20022:tech:xsd:camt.054.001.", typeof(camt_054_001Manager) },
 		};
@@ -92,6 +102,7 @@ namespace ZALVILIX
 			XDocument xml = new XDocument();
 			using (XmlWriter writer = xml.CreateWriter())
 				new XmlSerializer(((object)Document).GetType()).Serialize(writer, (object)Document);
+			xml.Root.Attributes().Where(a => a.Name.Namespace == XNamespace.Xmlns).Remove();
 			foreach (XElement element in xml.Descendants().Reverse().ToList())
 			{
 				if (!element.HasElements && !element.HasAttributes && element.Value.Length == 0 && element.Parent != null)
@@ -138,6 +149,14 @@ namespace ZALVILIX
 					return field.GetValue(null);
 			}
 			throw new ArgumentException(string.Format("{0} has no code {1}", target.GetType().Name, name));
+		}
+
+		/// <summary>
+		/// The XML code of a model enum value (its XmlEnum name, else its member name).
+		/// </summary>
+		protected static string GetXmlName(object value)
+		{
+			return GetXmlName(value.GetType().GetField(value.ToString()));
 		}
 
 		private static string GetXmlName(FieldInfo field)

@@ -1,5 +1,3 @@
-using Obbenix.Iface;
-using Obbenix.Utils;
 using Obbenix.EPC21708;
 
 namespace ZALVILIX

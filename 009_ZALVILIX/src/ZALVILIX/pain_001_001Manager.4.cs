@@ -45,7 +45,7 @@ namespace ZALVILIX
                 transaction.ChrgBrSpecified = chrgBrSpecified;
             }
 
-            var amount = CreateAmount();
+            dynamic amount = CreateAmount();
             amount.Ccy = paymentDetail.CurrencyCode;
             amount.Value = paymentDetail.Amount;
             transaction.Amt.Item = amount;

@@ -1,4 +1,3 @@
-using Bestel.Payment.ISO20022.Entities;
 
 namespace ZALVILIX
 {

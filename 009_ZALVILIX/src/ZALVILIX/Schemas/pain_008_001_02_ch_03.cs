@@ -1,0 +1,346 @@
+// ISO 20022 message classes for XmlSerializer (pain.008.001.02.ch.03), with only the members the managers use.
+// Nested objects and lists are created with their owner; empty elements are dropped on writing.
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace ZALVILIX.pain_008_001_02_ch_03
+{
+	[XmlRoot("Document", Namespace = Namespace, IsNullable = false)]
+	[XmlType(Namespace = Namespace)]
+	public class Document
+	{
+		public const string Namespace = "http://www.six-interbank-clearing.com/de/pain.008.001.02.ch.03.xsd";
+
+		public CustomerDirectDebitInitiation CstmrDrctDbtInitn = new CustomerDirectDebitInitiation();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class CustomerDirectDebitInitiation
+	{
+		public GroupHeader39 GrpHdr = new GroupHeader39();
+		[XmlElement("PmtInf")] public List<PaymentInstructionInformation4> PmtInf = new List<PaymentInstructionInformation4>();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class GroupHeader39
+	{
+		public string MsgId;
+		public DateTime CreDtTm;
+		[XmlElement("Authstn")] public List<Authorisation1Choice> Authstn = new List<Authorisation1Choice>();
+		public string NbOfTxs;
+		public decimal CtrlSum;
+		[XmlIgnore] public bool CtrlSumSpecified;
+		public PartyIdentification32 InitgPty = new PartyIdentification32();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class Authorisation1Choice
+	{
+		[XmlElement("Cd", typeof(Authorisation1Code))]
+		[XmlElement("Prtry", typeof(string))]
+		public object Item;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class PaymentInstructionInformation4
+	{
+		public string PmtInfId;
+		public PaymentMethod2Code PmtMtd;
+		public string NbOfTxs;
+		public decimal CtrlSum;
+		[XmlIgnore] public bool CtrlSumSpecified;
+		public PaymentTypeInformation20 PmtTpInf = new PaymentTypeInformation20();
+		[XmlElement(DataType = "date")] public DateTime ReqdColltnDt;
+		public PartyIdentification32 Cdtr = new PartyIdentification32();
+		public CashAccount16 CdtrAcct = new CashAccount16();
+		public BranchAndFinancialInstitutionIdentification4 CdtrAgt = new BranchAndFinancialInstitutionIdentification4();
+		public PartyIdentification32 CdtrSchmeId = new PartyIdentification32();
+		[XmlElement("DrctDbtTxInf")] public List<DirectDebitTransactionInformation9> DrctDbtTxInf = new List<DirectDebitTransactionInformation9>();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class PaymentTypeInformation20
+	{
+		public ServiceLevel8Choice SvcLvl = new ServiceLevel8Choice();
+		public LocalInstrument2Choice LclInstrm = new LocalInstrument2Choice();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class DirectDebitTransactionInformation9
+	{
+		public PaymentIdentification1 PmtId = new PaymentIdentification1();
+		public ActiveOrHistoricCurrencyAndAmount InstdAmt = new ActiveOrHistoricCurrencyAndAmount();
+		public DirectDebitTransaction6 DrctDbtTx = new DirectDebitTransaction6();
+		public BranchAndFinancialInstitutionIdentification4 DbtrAgt = new BranchAndFinancialInstitutionIdentification4();
+		public PartyIdentification32 Dbtr = new PartyIdentification32();
+		public CashAccount16 DbtrAcct = new CashAccount16();
+		public RemittanceInformation5 RmtInf = new RemittanceInformation5();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class DirectDebitTransaction6
+	{
+		public MandateRelatedInformation6 MndtRltdInf = new MandateRelatedInformation6();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class MandateRelatedInformation6
+	{
+		public string MndtId;
+		[XmlElement(DataType = "date")] public DateTime DtOfSgntr;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class RemittanceInformation5
+	{
+		public string Ustrd;
+		public StructuredRemittanceInformation7 Strd = new StructuredRemittanceInformation7();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class StructuredRemittanceInformation7
+	{
+		[XmlElement("RfrdDocInf")] public List<ReferredDocumentInformation3> RfrdDocInf = new List<ReferredDocumentInformation3>();
+		public CreditorReferenceInformation2 CdtrRefInf = new CreditorReferenceInformation2();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class Party6Choice
+	{
+		[XmlElement("OrgId", typeof(OrganisationIdentification4))]
+		[XmlElement("PrvtId", typeof(PersonIdentification5))]
+		public object Item;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class OrganisationIdentification4
+	{
+		public GenericOrganisationIdentification1 Othr = new GenericOrganisationIdentification1();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class GenericOrganisationIdentification1
+	{
+		public string Id;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class PersonIdentification5
+	{
+		public GenericPersonIdentification1 Othr = new GenericPersonIdentification1();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class GenericPersonIdentification1
+	{
+		public string Id;
+		public PersonIdentificationSchemeName1Choice SchmeNm = new PersonIdentificationSchemeName1Choice();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class PersonIdentificationSchemeName1Choice
+	{
+		[XmlElement("Cd", typeof(string))]
+		[XmlElement("Prtry", typeof(string))]
+		[XmlChoiceIdentifier("ItemElementName")]
+		public object Item;
+		[XmlIgnore] public ItemChoiceType1 ItemElementName;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class PartyIdentification32
+	{
+		public string Nm;
+		public PostalAddress6 PstlAdr = new PostalAddress6();
+		public Party6Choice Id = new Party6Choice();
+		public ContactDetails2 CtctDtls = new ContactDetails2();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class ContactDetails2
+	{
+		public string Nm;
+		public string Othr;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class PostalAddress6
+	{
+		public string StrtNm;
+		public string BldgNb;
+		public string PstCd;
+		public string TwnNm;
+		public string Ctry;
+		[XmlElement("AdrLine")] public List<string> AdrLine = new List<string>();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class CashAccount16
+	{
+		public AccountIdentification4Choice Id = new AccountIdentification4Choice();
+		public CashAccountType2 Tp = new CashAccountType2();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class AccountIdentification4Choice
+	{
+		[XmlElement("IBAN", typeof(string))]
+		[XmlElement("Othr", typeof(GenericAccountIdentification1))]
+		public object Item;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class GenericAccountIdentification1
+	{
+		public string Id;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class CashAccountType2
+	{
+		[XmlElement("Cd")] public string Item;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class BranchAndFinancialInstitutionIdentification4
+	{
+		public FinancialInstitutionIdentification7 FinInstnId = new FinancialInstitutionIdentification7();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class FinancialInstitutionIdentification7
+	{
+		public string BIC;
+		public ClearingSystemMemberIdentification2 ClrSysMmbId = new ClearingSystemMemberIdentification2();
+		public string Nm;
+		public PostalAddress6 PstlAdr = new PostalAddress6();
+		public GenericFinancialIdentification1 Othr = new GenericFinancialIdentification1();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class ClearingSystemMemberIdentification2
+	{
+		public ClearingSystemIdentification2Choice ClrSysId = new ClearingSystemIdentification2Choice();
+		public string MmbId;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class ClearingSystemIdentification2Choice
+	{
+		[XmlElement("Cd", typeof(string))]
+		[XmlElement("Prtry", typeof(string))]
+		[XmlChoiceIdentifier("ItemElementName")]
+		public object Item;
+		[XmlIgnore] public ItemChoiceType ItemElementName;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class GenericFinancialIdentification1
+	{
+		public string Id;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class PaymentIdentification1
+	{
+		public string InstrId;
+		public string EndToEndId;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class ServiceLevel8Choice
+	{
+		[XmlElement("Cd", typeof(string))]
+		[XmlElement("Prtry", typeof(string))]
+		[XmlChoiceIdentifier("ItemElementName")]
+		public object Item;
+		[XmlIgnore] public ItemChoiceType ItemElementName;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class LocalInstrument2Choice
+	{
+		[XmlElement("Cd", typeof(string))]
+		[XmlElement("Prtry", typeof(string))]
+		[XmlChoiceIdentifier("ItemElementName")]
+		public object Item;
+		[XmlIgnore] public ItemChoiceType ItemElementName;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class ActiveOrHistoricCurrencyAndAmount
+	{
+		[XmlAttribute] public string Ccy;
+		[XmlText] public decimal Value;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class ReferredDocumentInformation3
+	{
+		public ReferredDocumentType2 Tp = new ReferredDocumentType2();
+		public string Nb;
+		[XmlElement(DataType = "date")] public DateTime RltdDt;
+		[XmlIgnore] public bool RltdDtSpecified;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class ReferredDocumentType2
+	{
+		public ReferredDocumentType1Choice CdOrPrtry = new ReferredDocumentType1Choice();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class ReferredDocumentType1Choice
+	{
+		[XmlElement("Prtry")] public string Item;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class CreditorReferenceInformation2
+	{
+		public CreditorReferenceType2 Tp = new CreditorReferenceType2();
+		public string Ref;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class CreditorReferenceType2
+	{
+		public CreditorReferenceType1Choice CdOrPrtry = new CreditorReferenceType1Choice();
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public class CreditorReferenceType1Choice
+	{
+		[XmlElement("Prtry")] public string Item;
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public enum PaymentMethod2Code
+	{
+		DD
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public enum Authorisation1Code
+	{
+		AUTH,
+		FDET,
+		FSUM,
+		ILEV
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public enum ItemChoiceType
+	{
+		Cd,
+		Prtry
+	}
+
+	[XmlType(Namespace = Document.Namespace)]
+	public enum ItemChoiceType1
+	{
+		Cd,
+		Prtry
+	}
+}
