@@ -1,0 +1,268 @@
+// Stand-in for Microsoft SQL Server: splits T-SQL batches into statements and turns the T-SQL the
+// application server sends into SQLite's dialect ([names], IsNull, TOP n, N'..', dbo., DATEADD parts,
+// @@version, master.dbo.sysdatabases, case-insensitive text columns).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace SqlServerStandIn
+{
+    internal enum TokenKind { Word, Quoted, Text, Number, Variable, Symbol }
+
+    internal class Token
+    {
+        public TokenKind Kind;
+        public string Text;   // SQLite form
+        public string Lead;   // white space (and comments) before it
+
+        public string Upper => Kind == TokenKind.Word ? Text.ToUpperInvariant() : null;
+        public string Name => Kind == TokenKind.Quoted ? Text.Substring(1, Text.Length - 2).Replace("\"\"", "\"") : Kind == TokenKind.Text ? TSql.Unquote(Text) : Text;
+        public bool Is(string symbolOrWord) => Kind == TokenKind.Symbol ? Text == symbolOrWord : Upper == symbolOrWord;
+        public bool IsName => Kind == TokenKind.Word || Kind == TokenKind.Quoted;
+    }
+
+    internal static class TSql
+    {
+        // Words that always begin a statement of their own; a SELECT, INSERT, UPDATE or DELETE begins a new
+        // statement after a statement that began with one of these.
+        private static readonly HashSet<string> StatementWords = new HashSet<string> { "DECLARE", "EXEC", "EXECUTE", "USE", "BEGIN", "COMMIT", "ROLLBACK", "SAVE", "SET", "CREATE" };
+        private static readonly HashSet<string> DataWords = new HashSet<string> { "SELECT", "INSERT", "UPDATE", "DELETE", "WITH" };
+        private static readonly HashSet<string> TextTypes = new HashSet<string> { "CHAR", "VARCHAR", "NCHAR", "NVARCHAR", "TEXT", "NTEXT" };
+
+        public static string Unquote(string literal) => literal.Substring(1, literal.Length - 2).Replace("''", "'");
+
+        public static List<Token> Tokenize(string sql)
+        {
+            var tokens = new List<Token>();
+            var lead = new StringBuilder();
+            int i = 0, n = sql.Length;
+            while (i < n)
+            {
+                char c = sql[i];
+                int start = i;
+                if (char.IsWhiteSpace(c))
+                {
+                    lead.Append(c);
+                    i++;
+                    continue;
+                }
+                if (c == '-' && i + 1 < n && sql[i + 1] == '-')
+                {
+                    while (i < n && sql[i] != '\n')
+                        i++;
+                    lead.Append(' ');
+                    continue;
+                }
+                if (c == '/' && i + 1 < n && sql[i + 1] == '*')
+                {
+                    int end = sql.IndexOf("*/", i + 2, StringComparison.Ordinal);
+                    i = end < 0 ? n : end + 2;
+                    lead.Append(' ');
+                    continue;
+                }
+                var token = new Token { Lead = lead.ToString() };
+                lead.Clear();
+                if ((c == 'N' || c == 'n') && i + 1 < n && sql[i + 1] == '\'')
+                    start = ++i;
+                if (sql[i] == '\'')
+                {
+                    for (i++; i < n && !(sql[i] == '\'' && (i + 1 >= n || sql[i + 1] != '\'')); i++)
+                        if (sql[i] == '\'')
+                            i++;
+                    token.Kind = TokenKind.Text;
+                    token.Text = sql.Substring(start, Math.Min(i + 1, n) - start);
+                    i++;
+                }
+                else if (c == '[' || c == '"')
+                {
+                    char close = c == '[' ? ']' : '"';
+                    var name = new StringBuilder();
+                    for (i++; i < n && !(sql[i] == close && (i + 1 >= n || sql[i + 1] != close)); i++)
+                    {
+                        if (sql[i] == close)
+                            i++;
+                        name.Append(sql[i]);
+                    }
+                    i++;
+                    token.Kind = TokenKind.Quoted;
+                    token.Text = "\"" + name.ToString().Replace("\"", "\"\"") + "\"";
+                }
+                else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(sql[i + 1])))
+                {
+                    while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '.'))
+                        i++;
+                    token.Kind = TokenKind.Number;
+                    token.Text = sql.Substring(start, i - start);
+                }
+                else if (char.IsLetter(c) || c == '_' || c == '#' || c == '@')
+                {
+                    for (i++; i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '#' || sql[i] == '@' || sql[i] == '$'); i++) { }
+                    token.Kind = c == '@' ? TokenKind.Variable : TokenKind.Word;
+                    token.Text = sql.Substring(start, i - start);
+                }
+                else
+                {
+                    string two = i + 1 < n ? sql.Substring(i, 2) : null;
+                    i += two == "<>" || two == "!=" || two == ">=" || two == "<=" ? 2 : 1;
+                    token.Kind = TokenKind.Symbol;
+                    token.Text = sql.Substring(start, i - start);
+                }
+                tokens.Add(token);
+            }
+            return tokens;
+        }
+
+        /// <summary>Splits a batch at ';' and where a new statement begins without one.</summary>
+        public static List<List<Token>> Split(string sql)
+        {
+            var statements = new List<List<Token>>();
+            var current = new List<Token>();
+            int depth = 0;
+            foreach (var token in Tokenize(sql))
+            {
+                if (token.Is("("))
+                    depth++;
+                else if (token.Is(")"))
+                    depth--;
+                if (depth == 0 && current.Count > 0 && token.Kind == TokenKind.Word)
+                {
+                    string first = current[0].Upper, word = token.Upper;
+                    bool begins = StatementWords.Contains(word) && !(word == "SET" && (first == "UPDATE" || first == "MERGE"))
+                        && !(first == "CREATE" && word != "CREATE") && !(first == "BEGIN" && current.Count == 1)
+                        || DataWords.Contains(word) && StatementWords.Contains(first) && first != "CREATE";
+                    if (begins)
+                    {
+                        statements.Add(current);
+                        current = new List<Token>();
+                    }
+                }
+                if (token.Is(";"))
+                {
+                    if (current.Count > 0)
+                        statements.Add(current);
+                    current = new List<Token>();
+                    continue;
+                }
+                current.Add(token);
+            }
+            if (current.Count > 0)
+                statements.Add(current);
+            return statements;
+        }
+
+        /// <summary>
+        /// The statement in SQLite's dialect. Collects the variables it uses and tells whether it reads the
+        /// list of databases.
+        /// </summary>
+        public static string ToSqlite(List<Token> input, ISet<string> variables, out bool readsDatabases)
+        {
+            readsDatabases = false;
+            var tokens = new List<Token>(input.Select(t => new Token { Kind = t.Kind, Text = t.Text, Lead = t.Lead }));
+            bool createTable = tokens.Count > 1 && tokens[0].Upper == "CREATE" && tokens[1].Upper == "TABLE";
+            // LIMIT clauses waiting for the end of their SELECT, by parenthesis depth.
+            var limits = new Dictionary<int, List<Token>>();
+            int depth = 0;
+            for (int i = 0; i < tokens.Count; i++)
+            {
+                var t = tokens[i];
+                Token next = i + 1 < tokens.Count ? tokens[i + 1] : null;
+                if (t.Is("("))
+                    depth++;
+                else if (t.Is(")"))
+                {
+                    if (limits.TryGetValue(depth, out var closing))
+                    {
+                        tokens.InsertRange(i, closing);
+                        i += closing.Count;
+                        limits.Remove(depth);
+                    }
+                    depth--;
+                }
+                else if (t.Kind == TokenKind.Variable)
+                {
+                    if (t.Text.Equals("@@VERSION", StringComparison.OrdinalIgnoreCase))
+                    {
+                        t.Kind = TokenKind.Word;
+                        t.Text = "SERVERPROPERTY('Version')";
+                    }
+                    else
+                    {
+                        t.Text = t.Text.ToLowerInvariant();
+                        variables.Add(t.Text);
+                    }
+                }
+                else if (t.IsName && next != null && next.Is(".") && i + 2 < tokens.Count
+                    && (t.Name.Equals("dbo", StringComparison.OrdinalIgnoreCase) || t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase)
+                        || (i + 3 < tokens.Count && tokens[i + 2].IsName && tokens[i + 2].Name.Equals("dbo", StringComparison.OrdinalIgnoreCase) && tokens[i + 3].Is("."))))
+                {
+                    // database.dbo.name, dbo.name and sys.name: the schema and database go; sys.databases and
+                    // sysdatabases are the temporary list of databases.
+                    int drop = t.Name.Equals("dbo", StringComparison.OrdinalIgnoreCase) || t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase) ? 2 : 4;
+                    bool sys = t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase);
+                    tokens[i + drop].Lead = t.Lead;
+                    tokens.RemoveRange(i, drop);
+                    if (sys && tokens[i].Name.Equals("databases", StringComparison.OrdinalIgnoreCase))
+                        tokens[i].Text = "sysdatabases";
+                    i--;
+                }
+                else if (t.IsName && t.Name.Equals("sysdatabases", StringComparison.OrdinalIgnoreCase) && !(i > 0 && tokens[i - 1].Is(".")))
+                {
+                    t.Kind = TokenKind.Word;
+                    t.Text = "temp.sysdatabases";
+                    readsDatabases = true;
+                }
+                else if (t.Kind == TokenKind.Word && next != null && next.Is("("))
+                {
+                    if (t.Upper == "ISNULL")
+                        t.Text = "IFNULL";
+                    else if ((t.Upper == "DATEADD" || t.Upper == "DATEDIFF") && i + 2 < tokens.Count && tokens[i + 2].Kind == TokenKind.Word)
+                    {
+                        tokens[i + 2].Kind = TokenKind.Text;
+                        tokens[i + 2].Text = "'" + tokens[i + 2].Text + "'";
+                    }
+                }
+                else if (t.Upper == "TOP" && i > 0 && (tokens[i - 1].Upper == "SELECT" || tokens[i - 1].Upper == "DISTINCT") && next != null)
+                {
+                    // SELECT TOP n / TOP (n) ... becomes ... LIMIT n at the end of that SELECT.
+                    int count = 2;
+                    if (next.Is("("))
+                        for (int d = 0; i + count - 1 < tokens.Count; count++)
+                        {
+                            if (tokens[i + count - 1].Is("(")) d++;
+                            else if (tokens[i + count - 1].Is(")") && --d == 0) break;
+                        }
+                    var limit = new List<Token> { new Token { Kind = TokenKind.Word, Text = "LIMIT", Lead = " " } };
+                    limit.AddRange(tokens.GetRange(i + 1, count - 1));
+                    limit[1].Lead = " ";
+                    foreach (var v in limit.Where(x => x.Kind == TokenKind.Variable))
+                    {
+                        v.Text = v.Text.ToLowerInvariant();
+                        variables.Add(v.Text);
+                    }
+                    limits[depth] = limit;
+                    if (i + count < tokens.Count)
+                        tokens[i + count].Lead = t.Lead;
+                    tokens.RemoveRange(i, count);
+                    i--;
+                }
+                else if (createTable && t.Kind == TokenKind.Word && TextTypes.Contains(t.Upper) && i > 0 && tokens[i - 1].IsName)
+                {
+                    // Text columns compare without case, as under the server's default collation.
+                    int end = i;
+                    if (next != null && next.Is("("))
+                        while (end < tokens.Count - 1 && !tokens[end].Is(")"))
+                            end++;
+                    if (end + 1 >= tokens.Count || tokens[end + 1].Upper != "COLLATE")
+                        tokens.Insert(end + 1, new Token { Kind = TokenKind.Word, Text = "COLLATE NOCASE", Lead = " " });
+                }
+            }
+            if (limits.TryGetValue(0, out var rest))
+                tokens.AddRange(rest);
+            var sql = new StringBuilder();
+            foreach (var t in tokens)
+                sql.Append(t.Lead).Append(t.Text);
+            return sql.ToString();
+        }
+    }
+}
