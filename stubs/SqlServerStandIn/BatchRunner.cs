@@ -107,6 +107,14 @@ namespace SqlServerStandIn
                 case "EXECUTE":
                     ExecuteProcedure(s);
                     break;
+                case "IF":
+                    var body = Branch(s);
+                    if (body != null && body.Count > 0)
+                    {
+                        Run(body, more);
+                        return;
+                    }
+                    break;
                 case "SELECT" when s.Count > 2 && s[1].Kind == TokenKind.Variable && s[2].Is("="):
                     Assign(s);
                     break;
@@ -115,6 +123,25 @@ namespace SqlServerStandIn
                     return;
             }
             w.Done(doneToken, more, 0);
+        }
+
+        /// <summary>IF [NOT] EXISTS (query) statement [ELSE statement]: the statement to run, or null.</summary>
+        private List<Token> Branch(List<Token> s)
+        {
+            int k = s[1].Upper == "NOT" ? 2 : 1;
+            if (s.Count <= k + 1 || s[k].Upper != "EXISTS" || !s[k + 1].Is("("))
+                throw new TdsException(102, "The SQL Server stand-in takes IF [NOT] EXISTS (query) only.");
+            int close = TSql.Matching(s, k + 1), other = -1;
+            for (int i = close + 1, depth = 0; i < s.Count && other < 0; i++)
+            {
+                depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
+                if (depth == 0 && s[i].Upper == "ELSE")
+                    other = i;
+            }
+            bool exists = Convert.ToInt64(Evaluate(s.GetRange(k, close - k + 1))) != 0;
+            if (exists == (k == 1))
+                return s.GetRange(close + 1, (other < 0 ? s.Count : other) - close - 1);
+            return other < 0 ? null : s.GetRange(other + 1, s.Count - other - 1);
         }
 
         private object Value(Token variable)

@@ -58,11 +58,14 @@ namespace SqlServerStandIn
             string found = Find(name);
             if (found == null)
                 throw new TdsException(4060, string.Format("Cannot open database \"{0}\" requested by the login. The login failed.", name), 11);
-            var next = new SqliteConnection("Data Source=" + Path.Combine(server.DataFolder, found + Extension) + ";Version=3");
+            string path = Path.Combine(server.DataFolder, found + Extension);
+            bool created = !File.Exists(path) || new FileInfo(path).Length == 0;
+            var next = new SqliteConnection("Data Source=" + path + ";Version=3");
             next.Open();
             using (var command = next.CreateCommand())
             {
-                command.CommandText = "PRAGMA busy_timeout = 30000; PRAGMA journal_mode = WAL;";
+                // Readers go on while another session writes; the mode stays with the file.
+                command.CommandText = "PRAGMA busy_timeout = 30000;" + (created ? " PRAGMA journal_mode = WAL;" : "");
                 command.ExecuteNonQuery();
             }
             connection?.Dispose();

@@ -24,11 +24,21 @@ namespace SqlServerStandIn
 
     internal static class TSql
     {
-        // Words that always begin a statement of their own; a SELECT, INSERT, UPDATE or DELETE begins a new
+        // Words that begin a statement of their own; a SELECT, INSERT, UPDATE or DELETE begins a new
         // statement after a statement that began with one of these.
-        private static readonly HashSet<string> StatementWords = new HashSet<string> { "DECLARE", "EXEC", "EXECUTE", "USE", "BEGIN", "COMMIT", "ROLLBACK", "SAVE", "SET", "CREATE" };
+        private static readonly HashSet<string> StatementWords = new HashSet<string> { "DECLARE", "EXEC", "EXECUTE", "USE", "BEGIN", "COMMIT", "ROLLBACK", "SAVE", "SET", "CREATE", "IF" };
         private static readonly HashSet<string> DataWords = new HashSet<string> { "SELECT", "INSERT", "UPDATE", "DELETE", "WITH" };
         private static readonly HashSet<string> TextTypes = new HashSet<string> { "CHAR", "VARCHAR", "NCHAR", "NVARCHAR", "TEXT", "NTEXT" };
+
+        /// <summary>Index of the parenthesis that closes the one at open (the last token when none does).</summary>
+        public static int Matching(List<Token> tokens, int open)
+        {
+            int depth = 0, i = open;
+            for (; i < tokens.Count; i++)
+                if (tokens[i].Is("(")) depth++;
+                else if (tokens[i].Is(")") && --depth == 0) break;
+            return Math.Min(i, tokens.Count - 1);
+        }
 
         public static string Unquote(string literal) => literal.Substring(1, literal.Length - 2).Replace("''", "'");
 
@@ -128,9 +138,11 @@ namespace SqlServerStandIn
                 if (depth == 0 && current.Count > 0 && token.Kind == TokenKind.Word)
                 {
                     string first = current[0].Upper, word = token.Upper;
-                    bool begins = StatementWords.Contains(word) && !(word == "SET" && (first == "UPDATE" || first == "MERGE"))
-                        && !(first == "CREATE" && word != "CREATE") && !(first == "BEGIN" && current.Count == 1)
-                        || DataWords.Contains(word) && StatementWords.Contains(first) && first != "CREATE";
+                    // CREATE and IF statements hold further statement words; they end at ';' only.
+                    // DROP TABLE IF EXISTS keeps its IF.
+                    bool begins = first != "CREATE" && first != "IF" && !(word == "IF" && current[current.Count - 1].Upper == "TABLE")
+                        && (StatementWords.Contains(word) && !(word == "SET" && (first == "UPDATE" || first == "MERGE"))
+                            || DataWords.Contains(word) && StatementWords.Contains(first));
                     if (begins)
                     {
                         statements.Add(current);
@@ -160,6 +172,19 @@ namespace SqlServerStandIn
             readsDatabases = false;
             var tokens = new List<Token>(input.Select(t => new Token { Kind = t.Kind, Text = t.Text, Lead = t.Lead }));
             bool createTable = tokens.Count > 1 && tokens[0].Upper == "CREATE" && tokens[1].Upper == "TABLE";
+            if (tokens[0].Upper == "INSERT")
+            {
+                // INSERT INTO t (columns) (SELECT ...): SQLite takes the SELECT without parentheses.
+                int open = tokens.FindIndex(t => t.Is("("));
+                if (open > 0 && !tokens[open + 1].Is("SELECT"))
+                    open = Matching(tokens, open) + 1;
+                if (open > 0 && open + 1 < tokens.Count && tokens[open].Is("(") && tokens[open + 1].Is("SELECT"))
+                {
+                    tokens.RemoveAt(Matching(tokens, open));
+                    tokens[open + 1].Lead = tokens[open].Lead;
+                    tokens.RemoveAt(open);
+                }
+            }
             // LIMIT clauses waiting for the end of their SELECT, by parenthesis depth.
             var limits = new Dictionary<int, List<Token>>();
             int depth = 0;
@@ -212,7 +237,17 @@ namespace SqlServerStandIn
                     t.Text = "temp.sysdatabases";
                     readsDatabases = true;
                 }
-                else if (t.Kind == TokenKind.Word && next != null && next.Is("("))
+                else if (createTable && t.Kind == TokenKind.Word && TextTypes.Contains(t.Upper) && i > 0 && tokens[i - 1].IsName)
+                {
+                    // Text columns compare without case, as under the server's default collation.
+                    int end = i;
+                    if (next != null && next.Is("("))
+                        while (end < tokens.Count - 1 && !tokens[end].Is(")"))
+                            end++;
+                    if (end + 1 >= tokens.Count || tokens[end + 1].Upper != "COLLATE")
+                        tokens.Insert(end + 1, new Token { Kind = TokenKind.Word, Text = "COLLATE NOCASE", Lead = " " });
+                }
+                else if (t.Kind == TokenKind.Word && t.Upper != "TOP" && next != null && next.Is("("))
                 {
                     if (t.Upper == "ISNULL")
                         t.Text = "IFNULL";
@@ -225,13 +260,7 @@ namespace SqlServerStandIn
                 else if (t.Upper == "TOP" && i > 0 && (tokens[i - 1].Upper == "SELECT" || tokens[i - 1].Upper == "DISTINCT") && next != null)
                 {
                     // SELECT TOP n / TOP (n) ... becomes ... LIMIT n at the end of that SELECT.
-                    int count = 2;
-                    if (next.Is("("))
-                        for (int d = 0; i + count - 1 < tokens.Count; count++)
-                        {
-                            if (tokens[i + count - 1].Is("(")) d++;
-                            else if (tokens[i + count - 1].Is(")") && --d == 0) break;
-                        }
+                    int count = next.Is("(") ? Matching(tokens, i + 1) - i + 1 : 2;
                     var limit = new List<Token> { new Token { Kind = TokenKind.Word, Text = "LIMIT", Lead = " " } };
                     limit.AddRange(tokens.GetRange(i + 1, count - 1));
                     limit[1].Lead = " ";
@@ -246,16 +275,9 @@ namespace SqlServerStandIn
                     tokens.RemoveRange(i, count);
                     i--;
                 }
-                else if (createTable && t.Kind == TokenKind.Word && TextTypes.Contains(t.Upper) && i > 0 && tokens[i - 1].IsName)
-                {
-                    // Text columns compare without case, as under the server's default collation.
-                    int end = i;
-                    if (next != null && next.Is("("))
-                        while (end < tokens.Count - 1 && !tokens[end].Is(")"))
-                            end++;
-                    if (end + 1 >= tokens.Count || tokens[end + 1].Upper != "COLLATE")
-                        tokens.Insert(end + 1, new Token { Kind = TokenKind.Word, Text = "COLLATE NOCASE", Lead = " " });
-                }
+                else if (t.Upper == "MAX" && next != null && next.Is(")") && i > 1 && tokens[i - 1].Is("(")
+                    && (TextTypes.Contains(tokens[i - 2].Upper ?? "") || tokens[i - 2].Upper == "VARBINARY"))
+                    t.Text = "2147483647"; // nvarchar(max): SQLite takes a number only
             }
             if (limits.TryGetValue(0, out var rest))
                 tokens.AddRange(rest);
