@@ -30,8 +30,8 @@ namespace SqlServerStandIn
                 server.Start();
                 Console.WriteLine("SQL Server stand-in listening on 127.0.0.1:{0}, data in {1}", server.Port, server.DataFolder);
                 Console.Out.Flush();
-                // Runs until stdin closes or the process is stopped.
-                while (Console.In.ReadLine() != null) { }
+                // Runs until the process is stopped.
+                Thread.Sleep(Timeout.Infinite);
             }
             return 0;
         }

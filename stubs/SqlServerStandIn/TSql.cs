@@ -28,7 +28,7 @@ namespace SqlServerStandIn
         // statement after a statement that began with one of these.
         private static readonly HashSet<string> StatementWords = new HashSet<string> { "DECLARE", "EXEC", "EXECUTE", "USE", "BEGIN", "COMMIT", "ROLLBACK", "SAVE", "SET", "CREATE", "IF" };
         private static readonly HashSet<string> DataWords = new HashSet<string> { "SELECT", "INSERT", "UPDATE", "DELETE", "WITH" };
-        private static readonly HashSet<string> TextTypes = new HashSet<string> { "CHAR", "VARCHAR", "NCHAR", "NVARCHAR", "TEXT", "NTEXT" };
+        private static readonly HashSet<string> TextTypes = new HashSet<string> { "CHAR", "VARCHAR", "NCHAR", "NVARCHAR", "TEXT", "NTEXT", "UNIQUEIDENTIFIER" };
 
         /// <summary>Index of the parenthesis that closes the one at open (the last token when none does).</summary>
         public static int Matching(List<Token> tokens, int open)
@@ -239,7 +239,7 @@ namespace SqlServerStandIn
                 }
                 else if (createTable && t.Kind == TokenKind.Word && TextTypes.Contains(t.Upper) && i > 0 && tokens[i - 1].IsName)
                 {
-                    // Text columns compare without case, as under the server's default collation.
+                    // Text and GUID columns compare without case, as on the server (default collation).
                     int end = i;
                     if (next != null && next.Is("("))
                         while (end < tokens.Count - 1 && !tokens[end].Is(")"))

@@ -242,6 +242,7 @@ namespace SqlServerStandIn
         private void ResetConnection(bool endTransaction, TdsWriter w)
         {
             w.EnvChangeBytes(18, new byte[0], new byte[0]);
+            engine.NoCount = false;
             if (endTransaction && engine.TransactionId != 0)
                 w.EnvChangeBytes(10, new byte[0], BitConverter.GetBytes(engine.Rollback(null)));
             if (!string.Equals(engine.Database, loginDatabase, StringComparison.OrdinalIgnoreCase))
@@ -313,7 +314,8 @@ namespace SqlServerStandIn
             while (r.Remaining > 0)
             {
                 ushort nameLength = r.UInt16();
-                string procedure = nameLength == 0xFFFF ? (r.UInt16() == 10 ? "sp_executesql" : "#" ) : r.Chars(nameLength);
+                ushort id = nameLength == 0xFFFF ? r.UInt16() : (ushort)0;
+                string procedure = nameLength == 0xFFFF ? (id == 10 ? "sp_executesql" : "procedure id " + id) : r.Chars(nameLength);
                 r.UInt16(); // option flags
                 var parameters = new List<RpcParameter>();
                 while (r.Remaining > 0 && r.Peek() != 0x80 && r.Peek() != 0xFF)
