@@ -1,0 +1,7 @@
+// Namespaces that 011's files name in `using` lines and that hold no types.
+namespace IxvaLia.Models { }
+namespace IxvaLia.Identity { }
+namespace IxvaLia.Providers { }
+namespace IxvaLia.Results { }
+namespace ObbenixDataTypes { }
+namespace TZSapiClient { }
