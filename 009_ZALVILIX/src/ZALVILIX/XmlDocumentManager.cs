@@ -85,7 +85,7 @@ namespace ZALVILIX
 				return null;
 			ConstructorInfo constructor = managerType.GetConstructors().First(c => c.GetParameters().Length == 1 && !typeof(IParty).IsAssignableFrom(c.GetParameters()[0].ParameterType));
 			Type documentType = constructor.GetParameters()[0].ParameterType;
-			object document = documentType.IsInstanceOfType(xmlDocument) ? xmlDocument : new XmlSerializer(documentType).Deserialize(new XmlNodeReader(xmlDocument));
+			object document = documentType.IsInstanceOfType(xmlDocument) ? xmlDocument : GetSerializer(documentType).Deserialize(new XmlNodeReader(xmlDocument));
 			return (DocumentManager)constructor.Invoke(new[] { document });
 		}
 
@@ -101,7 +101,7 @@ namespace ZALVILIX
 
 			XDocument xml = new XDocument();
 			using (XmlWriter writer = xml.CreateWriter())
-				new XmlSerializer(((object)Document).GetType()).Serialize(writer, (object)Document);
+				GetSerializer(((object)Document).GetType()).Serialize(writer, (object)Document);
 			xml.Root.Attributes().Where(a => a.Name.Namespace == XNamespace.Xmlns).Remove();
 			foreach (XElement element in xml.Descendants().Reverse().ToList())
 			{
@@ -115,6 +115,15 @@ namespace ZALVILIX
 					xml.Save(writer);
 				return Encoding.UTF8.GetString(stream.ToArray());
 			}
+		}
+
+		/// <summary>
+		/// The message classes leave the XML namespace to their Document: it is given to the
+		/// serializer as the namespace of every element.
+		/// </summary>
+		private static XmlSerializer GetSerializer(Type documentType)
+		{
+			return new XmlSerializer(documentType, documentType.GetCustomAttribute<XmlRootAttribute>().Namespace);
 		}
 
 		/// <summary>

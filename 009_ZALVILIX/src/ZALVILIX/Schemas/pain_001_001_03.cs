@@ -1,5 +1,6 @@
 // ISO 20022 message classes for XmlSerializer (pain.001.001.03), with only the members the managers use.
 // Nested objects and lists are created with their owner; empty elements are dropped on writing.
+// Only Document names the XML namespace: the serializer puts every element in it.
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -7,22 +8,25 @@ using System.Xml.Serialization;
 namespace ZALVILIX.pain_001_001_03
 {
 	[XmlRoot("Document", Namespace = Namespace, IsNullable = false)]
-	[XmlType(Namespace = Namespace)]
-	public class Document
+	public class Document : Message
 	{
 		public const string Namespace = "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03";
+	}
 
+	/// <summary>
+	/// The content of Document, apart so that other versions can share it under their own namespace.
+	/// </summary>
+	public class Message
+	{
 		public CustomerCreditTransferInitiation CstmrCdtTrfInitn = new CustomerCreditTransferInitiation();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CustomerCreditTransferInitiation
 	{
 		public GroupHeader32 GrpHdr = new GroupHeader32();
 		[XmlElement("PmtInf")] public List<PaymentInstructionInformation3> PmtInf = new List<PaymentInstructionInformation3>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class GroupHeader32
 	{
 		public string MsgId;
@@ -33,7 +37,6 @@ namespace ZALVILIX.pain_001_001_03
 		public PartyIdentification32 InitgPty = new PartyIdentification32();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PaymentInstructionInformation3
 	{
 		public string PmtInfId;
@@ -50,7 +53,6 @@ namespace ZALVILIX.pain_001_001_03
 		[XmlElement("CdtTrfTxInf")] public List<CreditTransferTransactionInformation10> CdtTrfTxInf = new List<CreditTransferTransactionInformation10>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PaymentTypeInformation19
 	{
 		public Priority2Code InstrPrty;
@@ -59,7 +61,6 @@ namespace ZALVILIX.pain_001_001_03
 		public LocalInstrument2Choice LclInstrm = new LocalInstrument2Choice();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CreditTransferTransactionInformation10
 	{
 		public PaymentIdentification1 PmtId = new PaymentIdentification1();
@@ -74,28 +75,24 @@ namespace ZALVILIX.pain_001_001_03
 		public RemittanceInformation5 RmtInf = new RemittanceInformation5();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class AmountType3Choice
 	{
 		[XmlElement("InstdAmt", typeof(ActiveOrHistoricCurrencyAndAmount))]
 		public object Item;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class RemittanceInformation5
 	{
 		[XmlElement("Ustrd")] public List<string> Ustrd = new List<string>();
 		[XmlElement("Strd")] public List<StructuredRemittanceInformation7> Strd = new List<StructuredRemittanceInformation7>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class StructuredRemittanceInformation7
 	{
 		[XmlElement("RfrdDocInf")] public List<ReferredDocumentInformation3> RfrdDocInf = new List<ReferredDocumentInformation3>();
 		public CreditorReferenceInformation2 CdtrRefInf = new CreditorReferenceInformation2();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PartyIdentification32
 	{
 		public string Nm;
@@ -103,14 +100,12 @@ namespace ZALVILIX.pain_001_001_03
 		public ContactDetails2 CtctDtls = new ContactDetails2();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ContactDetails2
 	{
 		public string Nm;
 		public string Othr;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PostalAddress6
 	{
 		public string StrtNm;
@@ -121,14 +116,12 @@ namespace ZALVILIX.pain_001_001_03
 		[XmlElement("AdrLine")] public List<string> AdrLine = new List<string>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CashAccount16
 	{
 		public AccountIdentification4Choice Id = new AccountIdentification4Choice();
 		public CashAccountType2 Tp = new CashAccountType2();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class AccountIdentification4Choice
 	{
 		[XmlElement("IBAN", typeof(string))]
@@ -136,25 +129,21 @@ namespace ZALVILIX.pain_001_001_03
 		public object Item;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class GenericAccountIdentification1
 	{
 		public string Id;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CashAccountType2
 	{
 		[XmlElement("Cd")] public string Item;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class BranchAndFinancialInstitutionIdentification4
 	{
 		public FinancialInstitutionIdentification7 FinInstnId = new FinancialInstitutionIdentification7();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class FinancialInstitutionIdentification7
 	{
 		public string BIC;
@@ -164,14 +153,12 @@ namespace ZALVILIX.pain_001_001_03
 		public GenericFinancialIdentification1 Othr = new GenericFinancialIdentification1();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ClearingSystemMemberIdentification2
 	{
 		public ClearingSystemIdentification2Choice ClrSysId = new ClearingSystemIdentification2Choice();
 		public string MmbId;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ClearingSystemIdentification2Choice
 	{
 		[XmlElement("Cd", typeof(string))]
@@ -181,20 +168,17 @@ namespace ZALVILIX.pain_001_001_03
 		[XmlIgnore] public ItemChoiceType ItemElementName;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class GenericFinancialIdentification1
 	{
 		public string Id;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PaymentIdentification1
 	{
 		public string InstrId;
 		public string EndToEndId;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ServiceLevel8Choice
 	{
 		[XmlElement("Cd", typeof(string))]
@@ -204,7 +188,6 @@ namespace ZALVILIX.pain_001_001_03
 		[XmlIgnore] public ItemChoiceType ItemElementName;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class LocalInstrument2Choice
 	{
 		[XmlElement("Cd", typeof(string))]
@@ -214,14 +197,12 @@ namespace ZALVILIX.pain_001_001_03
 		[XmlIgnore] public ItemChoiceType ItemElementName;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ActiveOrHistoricCurrencyAndAmount
 	{
 		[XmlAttribute] public string Ccy;
 		[XmlText] public decimal Value;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ReferredDocumentInformation3
 	{
 		public ReferredDocumentType2 Tp = new ReferredDocumentType2();
@@ -230,38 +211,32 @@ namespace ZALVILIX.pain_001_001_03
 		[XmlIgnore] public bool RltdDtSpecified;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ReferredDocumentType2
 	{
 		public ReferredDocumentType1Choice CdOrPrtry = new ReferredDocumentType1Choice();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ReferredDocumentType1Choice
 	{
 		[XmlElement("Prtry")] public string Item;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CreditorReferenceInformation2
 	{
 		public CreditorReferenceType2 Tp = new CreditorReferenceType2();
 		public string Ref;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CreditorReferenceType2
 	{
 		public CreditorReferenceType1Choice CdOrPrtry = new CreditorReferenceType1Choice();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CreditorReferenceType1Choice
 	{
 		[XmlElement("Prtry")] public string Item;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public enum PaymentMethod3Code
 	{
 		CHK,
@@ -269,14 +244,12 @@ namespace ZALVILIX.pain_001_001_03
 		TRA
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public enum Priority2Code
 	{
 		HIGH,
 		NORM
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public enum ChargeBearerType1Code
 	{
 		DEBT,
@@ -285,7 +258,6 @@ namespace ZALVILIX.pain_001_001_03
 		SLEV
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public enum ItemChoiceType
 	{
 		Cd,

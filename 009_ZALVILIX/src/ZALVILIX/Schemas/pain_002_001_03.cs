@@ -1,5 +1,6 @@
 // ISO 20022 message classes for XmlSerializer (pain.002.001.03), with only the members the managers use.
 // Nested objects and lists are created with their owner; empty elements are dropped on writing.
+// Only Document names the XML namespace: the serializer puts every element in it.
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -7,15 +8,19 @@ using System.Xml.Serialization;
 namespace ZALVILIX.pain_002_001_03
 {
 	[XmlRoot("Document", Namespace = Namespace, IsNullable = false)]
-	[XmlType(Namespace = Namespace)]
-	public class Document
+	public class Document : Message
 	{
 		public const string Namespace = "urn:iso:std:iso:20022:tech:xsd:pain.002.001.03";
+	}
 
+	/// <summary>
+	/// The content of Document, apart so that other versions can share it under their own namespace.
+	/// </summary>
+	public class Message
+	{
 		public CustomerPaymentStatusReport CstmrPmtStsRpt = new CustomerPaymentStatusReport();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CustomerPaymentStatusReport
 	{
 		public GroupHeader36 GrpHdr = new GroupHeader36();
@@ -23,14 +28,12 @@ namespace ZALVILIX.pain_002_001_03
 		[XmlElement("OrgnlPmtInfAndSts")] public List<OriginalPaymentInformation1> OrgnlPmtInfAndSts = new List<OriginalPaymentInformation1>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class GroupHeader36
 	{
 		public string MsgId;
 		public DateTime CreDtTm;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class OriginalGroupInformation20
 	{
 		public string OrgnlMsgId;
@@ -40,14 +43,12 @@ namespace ZALVILIX.pain_002_001_03
 		[XmlElement("StsRsnInf")] public List<StatusReasonInformation8> StsRsnInf = new List<StatusReasonInformation8>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class StatusReasonInformation8
 	{
 		public StatusReason6Choice Rsn = new StatusReason6Choice();
 		[XmlElement("AddtlInf")] public List<string> AddtlInf = new List<string>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class StatusReason6Choice
 	{
 		[XmlElement("Cd", typeof(string))]
@@ -57,7 +58,6 @@ namespace ZALVILIX.pain_002_001_03
 		[XmlIgnore] public ItemChoiceType ItemElementName;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class OriginalPaymentInformation1
 	{
 		public string OrgnlPmtInfId;
@@ -67,7 +67,6 @@ namespace ZALVILIX.pain_002_001_03
 		[XmlElement("TxInfAndSts")] public List<PaymentTransactionInformation25> TxInfAndSts = new List<PaymentTransactionInformation25>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PaymentTransactionInformation25
 	{
 		public string StsId;
@@ -78,7 +77,6 @@ namespace ZALVILIX.pain_002_001_03
 		[XmlElement("StsRsnInf")] public List<StatusReasonInformation8> StsRsnInf = new List<StatusReasonInformation8>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public enum TransactionGroupStatus3Code
 	{
 		ACTC,
@@ -92,7 +90,6 @@ namespace ZALVILIX.pain_002_001_03
 		ACWC
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public enum TransactionIndividualStatus3Code
 	{
 		ACTC,
@@ -104,7 +101,6 @@ namespace ZALVILIX.pain_002_001_03
 		ACWC
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public enum ItemChoiceType
 	{
 		Cd,

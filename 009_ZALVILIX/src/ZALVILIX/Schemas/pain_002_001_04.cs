@@ -1,113 +1,11 @@
-// ISO 20022 message classes for XmlSerializer (pain.002.001.04), with only the members the managers use.
-// Nested objects and lists are created with their owner; empty elements are dropped on writing.
-using System;
-using System.Collections.Generic;
+// pain.002.001.04: the same message classes as pain.002.001.03 in its own XML namespace.
 using System.Xml.Serialization;
 
 namespace ZALVILIX.pain_002_001_04
 {
 	[XmlRoot("Document", Namespace = Namespace, IsNullable = false)]
-	[XmlType(Namespace = Namespace)]
-	public class Document
+	public class Document : pain_002_001_03.Message
 	{
 		public const string Namespace = "urn:iso:std:iso:20022:tech:xsd:pain.002.001.04";
-
-		public CustomerPaymentStatusReport CstmrPmtStsRpt = new CustomerPaymentStatusReport();
-	}
-
-	[XmlType(Namespace = Document.Namespace)]
-	public class CustomerPaymentStatusReport
-	{
-		public GroupHeader36 GrpHdr = new GroupHeader36();
-		public OriginalGroupInformation20 OrgnlGrpInfAndSts = new OriginalGroupInformation20();
-		[XmlElement("OrgnlPmtInfAndSts")] public List<OriginalPaymentInformation1> OrgnlPmtInfAndSts = new List<OriginalPaymentInformation1>();
-	}
-
-	[XmlType(Namespace = Document.Namespace)]
-	public class GroupHeader36
-	{
-		public string MsgId;
-		public DateTime CreDtTm;
-	}
-
-	[XmlType(Namespace = Document.Namespace)]
-	public class OriginalGroupInformation20
-	{
-		public string OrgnlMsgId;
-		public string OrgnlMsgNmId;
-		public TransactionGroupStatus3Code GrpSts;
-		[XmlIgnore] public bool GrpStsSpecified;
-		[XmlElement("StsRsnInf")] public List<StatusReasonInformation8> StsRsnInf = new List<StatusReasonInformation8>();
-	}
-
-	[XmlType(Namespace = Document.Namespace)]
-	public class StatusReasonInformation8
-	{
-		public StatusReason6Choice Rsn = new StatusReason6Choice();
-		[XmlElement("AddtlInf")] public List<string> AddtlInf = new List<string>();
-	}
-
-	[XmlType(Namespace = Document.Namespace)]
-	public class StatusReason6Choice
-	{
-		[XmlElement("Cd", typeof(string))]
-		[XmlElement("Prtry", typeof(string))]
-		[XmlChoiceIdentifier("ItemElementName")]
-		public object Item;
-		[XmlIgnore] public ItemChoiceType ItemElementName;
-	}
-
-	[XmlType(Namespace = Document.Namespace)]
-	public class OriginalPaymentInformation1
-	{
-		public string OrgnlPmtInfId;
-		public TransactionGroupStatus3Code PmtInfSts;
-		[XmlIgnore] public bool PmtInfStsSpecified;
-		[XmlElement("StsRsnInf")] public List<StatusReasonInformation8> StsRsnInf = new List<StatusReasonInformation8>();
-		[XmlElement("TxInfAndSts")] public List<PaymentTransactionInformation25> TxInfAndSts = new List<PaymentTransactionInformation25>();
-	}
-
-	[XmlType(Namespace = Document.Namespace)]
-	public class PaymentTransactionInformation25
-	{
-		public string StsId;
-		public string OrgnlInstrId;
-		public string OrgnlEndToEndId;
-		public TransactionIndividualStatus3Code TxSts;
-		[XmlIgnore] public bool TxStsSpecified;
-		[XmlElement("StsRsnInf")] public List<StatusReasonInformation8> StsRsnInf = new List<StatusReasonInformation8>();
-	}
-
-	[XmlType(Namespace = Document.Namespace)]
-	public enum TransactionGroupStatus3Code
-	{
-		ACTC,
-		RCVD,
-		PART,
-		RJCT,
-		PDNG,
-		ACCP,
-		ACSP,
-		ACSC,
-		ACWC
-	}
-
-	[XmlType(Namespace = Document.Namespace)]
-	public enum TransactionIndividualStatus3Code
-	{
-		ACTC,
-		RJCT,
-		PDNG,
-		ACCP,
-		ACSP,
-		ACSC,
-		ACWC
-	}
-
-	[XmlType(Namespace = Document.Namespace)]
-	public enum ItemChoiceType
-	{
-		Cd,
-		Prtry
 	}
 }

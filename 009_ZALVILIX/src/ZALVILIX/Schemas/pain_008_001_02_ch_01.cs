@@ -1,5 +1,6 @@
 // ISO 20022 message classes for XmlSerializer (pain.008.001.02.ch.01), with only the members the managers use.
 // Nested objects and lists are created with their owner; empty elements are dropped on writing.
+// Only Document names the XML namespace: the serializer puts every element in it.
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -7,22 +8,25 @@ using System.Xml.Serialization;
 namespace ZALVILIX.pain_008_001_02_ch_01
 {
 	[XmlRoot("Document", Namespace = Namespace, IsNullable = false)]
-	[XmlType(Namespace = Namespace)]
-	public class Document
+	public class Document : Message
 	{
 		public const string Namespace = "http://www.six-interbank-clearing.com/de/pain.008.001.02.ch.01.xsd";
+	}
 
+	/// <summary>
+	/// The content of Document, apart so that other versions can share it under their own namespace.
+	/// </summary>
+	public class Message
+	{
 		public CustomerDirectDebitInitiation CstmrDrctDbtInitn = new CustomerDirectDebitInitiation();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CustomerDirectDebitInitiation
 	{
 		public GroupHeader39 GrpHdr = new GroupHeader39();
 		[XmlElement("PmtInf")] public List<PaymentInstructionInformation4> PmtInf = new List<PaymentInstructionInformation4>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class GroupHeader39
 	{
 		public string MsgId;
@@ -34,7 +38,6 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		public PartyIdentification32 InitgPty = new PartyIdentification32();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class Authorisation1Choice
 	{
 		[XmlElement("Cd", typeof(Authorisation1Code))]
@@ -42,7 +45,6 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		public object Item;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PaymentInstructionInformation4
 	{
 		public string PmtInfId;
@@ -59,14 +61,12 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		[XmlElement("DrctDbtTxInf")] public List<DirectDebitTransactionInformation9CH> DrctDbtTxInf = new List<DirectDebitTransactionInformation9CH>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PaymentTypeInformation20
 	{
 		public ServiceLevel8Choice SvcLvl = new ServiceLevel8Choice();
 		public LocalInstrument2Choice LclInstrm = new LocalInstrument2Choice();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class DirectDebitTransactionInformation9CH
 	{
 		public PaymentIdentification1 PmtId = new PaymentIdentification1();
@@ -78,66 +78,56 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		public RemittanceInformation5 RmtInf = new RemittanceInformation5();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class DirectDebitTransaction6
 	{
 		public MandateRelatedInformation6 MndtRltdInf = new MandateRelatedInformation6();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class MandateRelatedInformation6
 	{
 		public string MndtId;
 		[XmlElement(DataType = "date")] public DateTime DtOfSgntr;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class RemittanceInformation5
 	{
 		[XmlElement("Ustrd")] public List<string> Ustrd = new List<string>();
 		[XmlElement("Strd")] public List<StructuredRemittanceInformation7> Strd = new List<StructuredRemittanceInformation7>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class StructuredRemittanceInformation7
 	{
 		[XmlElement("RfrdDocInf")] public List<ReferredDocumentInformation3> RfrdDocInf = new List<ReferredDocumentInformation3>();
 		public CreditorReferenceInformation2 CdtrRefInf = new CreditorReferenceInformation2();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class Party6ChoiceCH
 	{
 		public OrganisationIdentification4CH2 OrgId = new OrganisationIdentification4CH2();
 		public PersonIdentification5CH PrvtId = new PersonIdentification5CH();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class OrganisationIdentification4CH2
 	{
 		public GenericOrganisationIdentification1 Othr = new GenericOrganisationIdentification1();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class GenericOrganisationIdentification1
 	{
 		public string Id;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PersonIdentification5CH
 	{
 		public GenericPersonIdentification1 Othr = new GenericPersonIdentification1();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class GenericPersonIdentification1
 	{
 		public string Id;
 		public PersonIdentificationSchemeName1Choice SchmeNm = new PersonIdentificationSchemeName1Choice();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PersonIdentificationSchemeName1Choice
 	{
 		[XmlElement("Cd", typeof(string))]
@@ -147,7 +137,6 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		[XmlIgnore] public ItemChoiceType1 ItemElementName;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PartyIdentification32
 	{
 		public string Nm;
@@ -156,14 +145,12 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		public ContactDetails2 CtctDtls = new ContactDetails2();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ContactDetails2
 	{
 		public string Nm;
 		public string Othr;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PostalAddress6
 	{
 		public string StrtNm;
@@ -174,14 +161,12 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		[XmlElement("AdrLine")] public List<string> AdrLine = new List<string>();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CashAccount16
 	{
 		public AccountIdentification4Choice Id = new AccountIdentification4Choice();
 		public CashAccountType2 Tp = new CashAccountType2();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class AccountIdentification4Choice
 	{
 		[XmlElement("IBAN", typeof(string))]
@@ -189,25 +174,21 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		public object Item;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class GenericAccountIdentification1CH
 	{
 		public string Id;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CashAccountType2
 	{
 		[XmlElement("Cd")] public string Item;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class BranchAndFinancialInstitutionIdentification4
 	{
 		public FinancialInstitutionIdentification7 FinInstnId = new FinancialInstitutionIdentification7();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class FinancialInstitutionIdentification7
 	{
 		public string BIC;
@@ -217,14 +198,12 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		public GenericFinancialIdentification1 Othr = new GenericFinancialIdentification1();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ClearingSystemMemberIdentification2
 	{
 		public ClearingSystemIdentification2Choice ClrSysId = new ClearingSystemIdentification2Choice();
 		public string MmbId;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ClearingSystemIdentification2Choice
 	{
 		[XmlElement("Cd", typeof(string))]
@@ -234,20 +213,17 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		[XmlIgnore] public ItemChoiceType ItemElementName;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class GenericFinancialIdentification1
 	{
 		public string Id;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class PaymentIdentification1
 	{
 		public string InstrId;
 		public string EndToEndId;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ServiceLevel8Choice
 	{
 		[XmlElement("Cd", typeof(string))]
@@ -257,7 +233,6 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		[XmlIgnore] public ItemChoiceType ItemElementName;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class LocalInstrument2Choice
 	{
 		[XmlElement("Cd", typeof(string))]
@@ -267,14 +242,12 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		[XmlIgnore] public ItemChoiceType ItemElementName;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ActiveOrHistoricCurrencyAndAmount
 	{
 		[XmlAttribute] public string Ccy;
 		[XmlText] public decimal Value;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ReferredDocumentInformation3
 	{
 		public ReferredDocumentType2 Tp = new ReferredDocumentType2();
@@ -283,44 +256,37 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		[XmlIgnore] public bool RltdDtSpecified;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ReferredDocumentType2
 	{
 		public ReferredDocumentType1Choice CdOrPrtry = new ReferredDocumentType1Choice();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class ReferredDocumentType1Choice
 	{
 		[XmlElement("Prtry")] public string Item;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CreditorReferenceInformation2
 	{
 		public CreditorReferenceType2 Tp = new CreditorReferenceType2();
 		public string Ref;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CreditorReferenceType2
 	{
 		public CreditorReferenceType1Choice CdOrPrtry = new CreditorReferenceType1Choice();
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public class CreditorReferenceType1Choice
 	{
 		[XmlElement("Prtry")] public string Item;
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public enum PaymentMethod2Code
 	{
 		DD
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public enum Authorisation1Code
 	{
 		AUTH,
@@ -329,14 +295,12 @@ namespace ZALVILIX.pain_008_001_02_ch_01
 		ILEV
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public enum ItemChoiceType
 	{
 		Cd,
 		Prtry
 	}
 
-	[XmlType(Namespace = Document.Namespace)]
 	public enum ItemChoiceType1
 	{
 		Cd,
