@@ -4,7 +4,7 @@ using System.IO.Compression;
 using System.Text;
 using LanviRa.EBICS;
 using ZALVILIX;
-using SelviRel.Archive.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 using LanviRa;
 using LanviRa.BCLogger;
 
