@@ -25,6 +25,8 @@ namespace Obbenix.Tests.ZALVILIX
 
         public SshServer()
         {
+            if (!File.Exists("/usr/sbin/sshd"))
+                throw new InvalidOperationException("openssh-server is not installed (.ci/run installs it)");
             Directory.CreateDirectory(Root);
             Directory.CreateDirectory("/run/sshd");
             Run("ssh-keygen", "-q -t rsa -b 2048 -N \"\" -f host_key");
