@@ -256,20 +256,20 @@ namespace SqlServerStandIn
             if (request == 5)
             {
                 r.Byte(); // isolation level: SQLite transactions are serializable
-                BeginTransaction(TransactionName(r), w);
+                BeginTransaction(engine, TransactionName(r), w);
             }
             else if (request == 7 || request == 8)
             {
                 string name = TransactionName(r);
                 bool beginNext = r.Remaining > 0 && (r.Byte() & 1) != 0;
                 if (request == 7)
-                    CommitTransaction(w);
+                    CommitTransaction(engine, w);
                 else
-                    RollbackTransaction(name, w);
+                    RollbackTransaction(engine, name, w);
                 if (beginNext)
                 {
                     r.Byte();
-                    BeginTransaction(TransactionName(r), w);
+                    BeginTransaction(engine, TransactionName(r), w);
                 }
             }
             else if (request == 9)
@@ -282,15 +282,12 @@ namespace SqlServerStandIn
         // Names in transaction manager requests are counted in bytes.
         private static string TransactionName(TdsReader r) => r.Chars(r.Byte() / 2);
 
-        internal void BeginTransaction(string name, TdsWriter w) => BeginTransaction(engine, name, w);
-
+        // ENVCHANGE 8/9/10 tell the client the descriptor of a transaction that began, committed or rolled back.
         internal static void BeginTransaction(SqlEngine engine, string name, TdsWriter w)
         {
             if (engine.Begin(name))
                 w.EnvChangeBytes(8, BitConverter.GetBytes(engine.TransactionId), new byte[0]);
         }
-
-        private void CommitTransaction(TdsWriter w) => CommitTransaction(engine, w);
 
         internal static void CommitTransaction(SqlEngine engine, TdsWriter w)
         {
@@ -298,8 +295,6 @@ namespace SqlServerStandIn
             if (id != 0)
                 w.EnvChangeBytes(9, new byte[0], BitConverter.GetBytes(id));
         }
-
-        private void RollbackTransaction(string name, TdsWriter w) => RollbackTransaction(engine, name, w);
 
         internal static void RollbackTransaction(SqlEngine engine, string name, TdsWriter w)
         {
