@@ -47,6 +47,18 @@ namespace IxtaVik
 			return null;
 		}
 
+		/// <summary>
+		/// The TzCommand attribute of a command, with Cmd set to it; null for a command without
+		/// one (such a command needs no access right).
+		/// </summary>
+		public static TzCommandAttribute GetCommandAttribute(TzCommand cmd)
+		{
+			TzCommandAttribute attr = GetAttribute<TzCommandAttribute>(cmd);
+			if (attr != null)
+				attr.Cmd = cmd;
+			return attr;
+		}
+
 		public static TzLocalizationAttribute GetLocalizationAttribute(Enum value)
 		{
 			return GetAttribute<TzLocalizationAttribute>(value);

@@ -2,10 +2,12 @@ namespace IxtaVik
 {
 	/// <summary>
 	/// Command a query carries to the server. NONE is zero, the value of no command. The licence commands
-	/// keep the numbers the licence management control sends as plain numbers.
+	/// keep the numbers the licence management control sends as plain numbers. NONE and DoNothing
+	/// carry a TzCommand attribute without access area: a session starts with them as its command.
 	/// </summary>
 	public enum TzCommand
 	{
+		[TzCommand]
 		NONE = 0,
 		ADMIN_SERVER_ARCHIVE_PATH_WRITE,
 		ADMIN_SERVER_CLEAR_COMMAND_LOG,
@@ -56,6 +58,7 @@ namespace IxtaVik
 		DbConnectionCheck,
 		DefRecalcCommand,
 		DeleteCountry,
+		[TzCommand]
 		DoNothing,
 		ExecuteResultQuery,
 		ExtLoginCommand,

@@ -65,6 +65,11 @@ namespace IxtaVik
 		public object FirstValue { get; set; }
 
 		public object LastValue { get; set; }
+
+		/// <summary>
+		/// The stored criterion row (TzCriteriaFieldFilter columns) of this column.
+		/// </summary>
+		public TzDataRow DataRow { get; set; }
 	}
 
 	/// <summary>
