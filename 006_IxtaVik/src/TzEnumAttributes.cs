@@ -199,4 +199,18 @@ namespace IxtaVik
 	public class TzQuarterStringJokerAttribute : TzDateStringJokerAttribute { }
 
 	public class TzYearStringJokerAttribute : TzDateStringJokerAttribute { }
+
+	/// <summary>
+	/// Whether a log kind is offered to the user; hidden kinds are written but not listed.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Field)]
+	public class LogVisibilityAttribute : Attribute
+	{
+		public LogVisibilityAttribute(bool visible)
+		{
+			Visible = visible;
+		}
+
+		public bool Visible { get; private set; }
+	}
 }
