@@ -1,4 +1,3 @@
-using TzCommon;
 using System.Windows.Forms;
 
 namespace IxtaVik

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using TzCommon;
 
 namespace IxtaVik {
   [TzTableName(TzTable.BankAccount)]

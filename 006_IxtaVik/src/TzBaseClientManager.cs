@@ -425,6 +425,8 @@ namespace IxtaVik
 			login[TzGlobalLoginFilter.ClientVersion].Value = TzUtils.GetFileVersion();
 			login[TzGlobalLoginFilter.AppName].Value = clientSettings.LoginApp ?? appID;
 			login[TzGlobalLoginFilter.AppVersion].Value = TzUtils.GetFileVersion();
+			login[TzGlobalLoginFilter.Version].Value = TzUtils.GetFileVersion();
+			login[TzGlobalLoginFilter.LoginVersion].Value = TzTypesSettings.LoginVersion.ToString();
 			using (TzQuery query = new TzQuery(TzCommand.LoginCommand))
 			{
 				query.DS.Tables.Add(login.ExportToDataTable());

@@ -38,6 +38,20 @@ namespace IxtaVik
 	}
 
 	/// <summary>
+	/// An object whose texts are localized (TzLocalizationEventHadler hands one on).
+	/// </summary>
+	public interface ITzLocalization
+	{
+	}
+
+	/// <summary>
+	/// The event data of TzLocalizeStringEventHandler.
+	/// </summary>
+	public class TzLocalizeEventArgs : EventArgs
+	{
+	}
+
+	/// <summary>
 	/// The texts of the current language by text id. A text that is not loaded falls back to the
 	/// default text the caller passes; "{x}" in a text stands for a line break.
 	/// </summary>

@@ -3,12 +3,7 @@ using System.Windows.Forms.Design;
 
 using System.Xml.XPath;
 
-using TzCommon;
-using TzTypesLib;
-using TzServerLib;
-using TzClassesLib;
 using System.Xml.Serialization;
-using static TzClassesLib.dlgSalesOrderClass;
 
 namespace IxtaVik
 {

@@ -46,6 +46,8 @@ namespace IxtaVik
 		public static int SqlMaxPoolSize = 100;
 		public static int CompressionLevel = 6;
 		public static string ServerMutexName = "Global\\ObbenixServer";
+		/// <summary>The login protocol version of this build; the server refuses older clients.</summary>
+		public static TzVersion LoginVersion = new TzVersion("1.1");
 
 		public static Action<string, string> OnLogMessage;
 		public static Action<string, Exception, bool> OnLogException;
