@@ -45,6 +45,16 @@ namespace ZALVILIX
 		// constructor says which document class the XML is read into.
 		private static readonly Dictionary<string, Type> _managers = new Dictionary<string, Type>
 		{
+			{ pain_001_001_03.Document.Namespace, typeof(pain_001_001_03Manager) },
+			{ pain_001_001_04.Document.Namespace, typeof(pain_001_001_04Manager) },
+			{ pain_001_001_03_ch_02.Document.Namespace, typeof(pain_001_001_03_ch_02Manager) },
+			{ pain_002_001_03.Document.Namespace, typeof(pain_002_001_03Manager) },
+			{ pain_002_001_04.Document.Namespace, typeof(pain_002_001_04Manager) },
+			{ pain_002_001_03_ch_02.Document.Namespace, typeof(pain_002_001_03_ch_02Manager) },
+			{ pain_008_001_02_ch_01.Document.Namespace, typeof(pain_008_001_02_ch_01Manager) },
+			{ pain_008_001_02_ch_02.Document.Namespace, typeof(pain_008_001_02_ch_02Manager) },
+			{ pain_008_001_02_ch_03.Document.Namespace, typeof(pain_008_001_02_ch_03Manager) },
+			{ pain_008_001_02_chsdd_02.Document.Namespace, typeof(pain_008_001_02_chsdd_02Manager) },
 			{ "urn:iso:std:iso:20022:tech:xsd:camt.053.001.", typeof(camt_053_001Manager) },
 			{ "urn:iso:std:iso:20022:tech:xsd:camt.054.001.", typeof(camt_054_001Manager) },
 		};
@@ -75,7 +85,7 @@ namespace ZALVILIX
 				return null;
 			ConstructorInfo constructor = managerType.GetConstructors().First(c => c.GetParameters().Length == 1 && !typeof(IParty).IsAssignableFrom(c.GetParameters()[0].ParameterType));
 			Type documentType = constructor.GetParameters()[0].ParameterType;
-			object document = documentType.IsInstanceOfType(xmlDocument) ? xmlDocument : new XmlSerializer(documentType).Deserialize(new XmlNodeReader(xmlDocument));
+			object document = documentType.IsInstanceOfType(xmlDocument) ? xmlDocument : GetSerializer(documentType).Deserialize(new XmlNodeReader(xmlDocument));
 			return (DocumentManager)constructor.Invoke(new[] { document });
 		}
 
@@ -91,7 +101,8 @@ namespace ZALVILIX
 
 			XDocument xml = new XDocument();
 			using (XmlWriter writer = xml.CreateWriter())
-				new XmlSerializer(((object)Document).GetType()).Serialize(writer, (object)Document);
+				GetSerializer(((object)Document).GetType()).Serialize(writer, (object)Document);
+			xml.Root.Attributes().Where(a => a.Name.Namespace == XNamespace.Xmlns).Remove();
 			foreach (XElement element in xml.Descendants().Reverse().ToList())
 			{
 				if (!element.HasElements && !element.HasAttributes && element.Value.Length == 0 && element.Parent != null)
@@ -104,6 +115,15 @@ namespace ZALVILIX
 					xml.Save(writer);
 				return Encoding.UTF8.GetString(stream.ToArray());
 			}
+		}
+
+		/// <summary>
+		/// The message classes leave the XML namespace to their Document: it is given to the
+		/// serializer as the namespace of every element.
+		/// </summary>
+		private static XmlSerializer GetSerializer(Type documentType)
+		{
+			return new XmlSerializer(documentType, documentType.GetCustomAttribute<XmlRootAttribute>().Namespace);
 		}
 
 		/// <summary>
@@ -138,6 +158,14 @@ namespace ZALVILIX
 					return field.GetValue(null);
 			}
 			throw new ArgumentException(string.Format("{0} has no code {1}", target.GetType().Name, name));
+		}
+
+		/// <summary>
+		/// The XML code of a model enum value (its XmlEnum name, else its member name).
+		/// </summary>
+		protected static string GetXmlName(object value)
+		{
+			return GetXmlName(value.GetType().GetField(value.ToString()));
 		}
 
 		private static string GetXmlName(FieldInfo field)
