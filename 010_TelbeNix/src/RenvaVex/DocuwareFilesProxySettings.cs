@@ -41,6 +41,8 @@ namespace RenvaVex
         public string FileName { get; set; }
 
         public DateTime ModifyDate { get; set; }
+
+        public bool AreSameID(IFileProxySettings fileSettings) => fileSettings is DocuwareFilesProxySettings other && ListID == other.ListID && FileID == other.FileID;
         #endregion
     }
 }

@@ -60,6 +60,8 @@ namespace RenvaVex
             };
         }
 
+        public string GetFileName(string fileName) => fileName;
+
         protected virtual void OnSetFileParts(string[] fileParts)
         {
         }

@@ -20,5 +20,7 @@ namespace RenvaVex
             get;
             set;
         }
+
+        public bool AreSameID(IFileProxySettings fileSettings) => fileSettings is LocalFilesProxySettings other && UseClientRoot == other.UseClientRoot && System.Linq.Enumerable.SequenceEqual(FileParts, other.FileParts);
     }
 }

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using PelriDor;
-using OBBENIXGlobal;
 
 namespace RenvaVex
 {

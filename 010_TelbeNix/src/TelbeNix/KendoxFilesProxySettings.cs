@@ -47,5 +47,7 @@ namespace TelbeNix
         public string FileName { get; set; }
 
         public DateTime ModifyDate { get; set; }
+
+        public bool AreSameID(IFileProxySettings fileSettings) => fileSettings is KendoxFilesProxySettings other && ListID == other.ListID && FileName == other.FileName;
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using RenvaVex;
 using IxtaVik;
-using ObbenixXmlCommand;
 
 namespace TelbeNix
 {

@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using TelbeNix.Properties;
 using IxtaVik;
-using ObbenixXmlCommand;
 
 namespace TelbeNix
 {

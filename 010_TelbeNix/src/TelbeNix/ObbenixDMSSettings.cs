@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using RenvaVex;
 using IxtaVik;
-using ObbenixXmlCommand;
 
 namespace TelbeNix
 {
