@@ -1,16 +1,20 @@
 namespace IxtaVik
 {
-	public enum TzTextID
+	/// <summary>
+	/// Text ids of the automation setup controls; the callers assign them to the int TextID of the
+	/// PelriDor controls, so they are int constants.
+	/// </summary>
+	public static class TzTextID
 	{
-		ButtonReset,
-		LabelSourcePath,
-		MenuProductName,
-		RadioDaily,
-		RadioMonthly,
-		TabCurrency,
-		TextSyncBank,
-		TextSyncRate,
-		WarningClientNeeded,
-		WarningIncorrectSourcePath
+		public const int ButtonReset = 0;
+		public const int LabelSourcePath = 1;
+		public const int MenuProductName = 2;
+		public const int RadioDaily = 3;
+		public const int RadioMonthly = 4;
+		public const int TabCurrency = 5;
+		public const int TextSyncBank = 6;
+		public const int TextSyncRate = 7;
+		public const int WarningClientNeeded = 8;
+		public const int WarningIncorrectSourcePath = 9;
 	}
 }
