@@ -1,0 +1,110 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace Obbenix.Tests.IxvaLia
+{
+	/// <summary>
+	/// The REST server as its README command starts it (mono IxvaLia.exe HTTP ...), with an application data
+	/// folder of its own, started on first use and stopped after the tests.
+	/// </summary>
+	public sealed class RestServer : IDisposable
+	{
+		internal const string Skip = "IxvaLia's Main is not in the build yet (it needs the FenvaVikAPI client of the application server)";
+
+		static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
+		readonly Lazy<Uri> baseUri;
+		Process process;
+		string dataDir;
+
+		public RestServer()
+		{
+			baseUri = new Lazy<Uri>(Start);
+		}
+
+		public Uri BaseUri { get { return baseUri.Value; } }
+
+		public static string ShippedContact { get { return File.ReadAllText(Path.Combine(Root, "011_IxvaLia/Settings/Contact.json")); } }
+
+		Uri Start()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+
+			dataDir = Path.Combine(Path.GetTempPath(), "ixvalia-test-" + Guid.NewGuid().ToString("N"));
+			var info = new ProcessStartInfo("mono", $"IxvaLia.exe HTTP ADDRESS=127.0.0.1 PORT={port} SERVERIP=127.0.0.1 SERVERPORT=1")
+			{
+				WorkingDirectory = Path.Combine(Root, "011_IxvaLia/bin/Debug"),
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+				RedirectStandardInput = true
+			};
+			info.EnvironmentVariables["XDG_CONFIG_HOME"] = dataDir;
+			process = Process.Start(info);
+			process.BeginOutputReadLine();
+
+			var uri = new Uri($"http://127.0.0.1:{port}/");
+			using (var client = new HttpClient())
+				for (var until = DateTime.UtcNow.AddSeconds(60); ; Thread.Sleep(200))
+				{
+					try
+					{
+						client.GetAsync(new Uri(uri, "api/v1/contact")).Result.Dispose();
+						return uri;
+					}
+					catch (AggregateException) when (DateTime.UtcNow < until && !process.HasExited)
+					{
+					}
+				}
+		}
+
+		public void Dispose()
+		{
+			if (process != null && !process.HasExited)
+				process.Kill();
+			process?.Dispose();
+			if (dataDir != null && Directory.Exists(dataDir))
+				Directory.Delete(dataDir, true);
+		}
+	}
+
+	public class RestServerTests : IClassFixture<RestServer>
+	{
+		readonly RestServer server;
+
+		public RestServerTests(RestServer server)
+		{
+			this.server = server;
+		}
+
+		[Fact(Skip = RestServer.Skip)]
+		public void ContactIsAnsweredFromTheShippedFile()
+		{
+			using (var client = new HttpClient())
+			using (var response = client.GetAsync(new Uri(server.BaseUri, "api/v1/contact")).Result)
+			{
+				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+				Assert.Equal("application/json", response.Content.Headers.ContentType.MediaType);
+				Assert.Equal(RestServer.ShippedContact, response.Content.ReadAsStringAsync().Result);
+			}
+		}
+
+		[Fact(Skip = RestServer.Skip)]
+		public void RequestWithoutTokenIsRefused()
+		{
+			using (var client = new HttpClient())
+			using (var response = client.GetAsync(new Uri(server.BaseUri, "api/v1/clients")).Result)
+			{
+				Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+				Assert.Contains(response.Headers.WwwAuthenticate, h => h.Scheme == "Bearer");
+			}
+		}
+	}
+}
