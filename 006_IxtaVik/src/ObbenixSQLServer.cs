@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+
+namespace IxtaVik
+{
+	/// <summary>
+	/// A SQL Server the instances keep databases on, with its credentials, backup folders and
+	/// the databases found on it. Every server named is kept in a cache of known servers.
+	/// </summary>
+	[Serializable]
+	public class ObbenixSQLServer
+	{
+		private static readonly ConcurrentDictionary<string, ObbenixSQLServer> known = new ConcurrentDictionary<string, ObbenixSQLServer>(StringComparer.OrdinalIgnoreCase);
+		private string name = string.Empty;
+
+		public string Name
+		{
+			get { return name; }
+			set
+			{
+				name = value ?? string.Empty;
+				known.TryAdd(name, this);
+			}
+		}
+
+		public string Login { get; set; }
+		public string Password { get; set; }
+		public bool SSPI { get; set; }
+		/// <summary>The server's own backup folder (as the server reports it).</summary>
+		public string BackupDirectory { get; set; }
+		/// <summary>The folder chosen for backups of its databases.</summary>
+		public string BackupPath { get; set; }
+		public bool Checked { get; set; }
+		public List<ObbenixDB> Databases { get; } = new List<ObbenixDB>();
+
+		/// <summary>The machine part of the name ("HOST\INSTANCE,PORT" gives HOST).</summary>
+		public string ComputerName
+		{
+			get
+			{
+				string host = name.Split('\\', ',')[0].Trim();
+				if (host == "." || host == "(local)" || host.Equals("localhost", StringComparison.OrdinalIgnoreCase) || host == "127.0.0.1")
+					return Environment.MachineName;
+				return host;
+			}
+		}
+
+		public bool IsLocal
+		{
+			get { return IsLocalName(name); }
+		}
+
+		internal static bool IsLocalName(string serverName)
+		{
+			string host = (serverName ?? string.Empty).Split('\\', ',')[0].Trim();
+			if (host == string.Empty || host == "." || host == "(local)" || host.StartsWith("(localdb)", StringComparison.OrdinalIgnoreCase) ||
+				host.Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase))
+				return true;
+			IPAddress address;
+			if (host.Equals("localhost", StringComparison.OrdinalIgnoreCase))
+				return true;
+			return IPAddress.TryParse(host, out address) && IPAddress.IsLoopback(address);
+		}
+
+		/// <summary>The known server of that name, or null.</summary>
+		public static ObbenixSQLServer Find(string serverName)
+		{
+			ObbenixSQLServer server;
+			return known.TryGetValue(serverName ?? string.Empty, out server) ? server : null;
+		}
+
+		/// <summary>
+		/// Where the automatic backup of db goes: the chosen backup folder, else the server's.
+		/// </summary>
+		public string GetAutoBackupPath(ObbenixDB db)
+		{
+			string folder = !string.IsNullOrEmpty(BackupPath) ? BackupPath : !string.IsNullOrEmpty(BackupDirectory) ? BackupDirectory : TzTypesSettings.ObbenixBackupPath;
+			return Path.Combine(folder, string.Format("{0}_{1:yyyyMMdd_HHmmss}.bak", db.Database, DateTime.Now));
+		}
+
+		public override string ToString()
+		{
+			return name;
+		}
+	}
+}

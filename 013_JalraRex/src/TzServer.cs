@@ -1,0 +1,278 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using IxtaVik;
+
+namespace JalraRex
+{
+	/// <summary>
+	/// The application server: a window that is never shown (the program's message loop runs on
+	/// it) holding the TCP listener of the current instance (TzServerSettings.Current: address and
+	/// port). Each accepted connection becomes a session. It also writes the server's log.
+	/// </summary>
+	public sealed partial class TzServer : Form
+	{
+		/// <summary>The login of the diagnosis access, left out of the user lists.</summary>
+		public const string DiagnosisLogin = "DIAGNOSIS";
+
+		private static readonly object syncSettings = new object();
+		private static readonly object syncLog = new object();
+		private static TzServerSettings settings;
+
+		private readonly object syncStart = new object();
+		private TcpListener listener;
+
+		/// <summary>-nostart: the listener is not started with the program.</summary>
+		public bool noStart;
+
+		/// <summary>-autoClose: the program ends once its last session is closed.</summary>
+		public bool AutoClose { get; set; }
+
+		/// <summary>The server's settings, loaded with their first use.</summary>
+		public static TzServerSettings Settings
+		{
+			get
+			{
+				lock (syncSettings)
+				{
+					if (settings == null)
+						settings = TzSettings.LoadSettings<TzServerSettings>();
+					return settings;
+				}
+			}
+		}
+
+		/// <summary>The server of this process, or null.</summary>
+		public static TzServer Instance { get; private set; }
+
+		public bool IsRunning
+		{
+			get { return listener != null; }
+		}
+
+		/// <summary>The listener is being started.</summary>
+		public bool IsInitServer { get; private set; }
+
+		/// <summary>The address the listener is bound to.</summary>
+		public IPAddress ListenAddress { get; private set; } = IPAddress.Loopback;
+
+		public TzServer() : this(true)
+		{
+		}
+
+		/// <param name="isServer">false: only to set up (install); it does not become the process's server.</param>
+		public TzServer(bool isServer)
+		{
+			ShowInTaskbar = false;
+			FormBorderStyle = FormBorderStyle.None;
+			Text = TzUtility.ServerServiceName;
+			if (isServer)
+			{
+				Instance = this;
+				TzTypesSettings.OnLogMessage = LogMessage;
+				TzTypesSettings.OnLogException = LogException;
+			}
+		}
+
+		/// <summary>The window stays hidden while the message loop runs on it.</summary>
+		protected override void SetVisibleCore(bool value)
+		{
+			if (!IsHandleCreated)
+				CreateHandle();
+			base.SetVisibleCore(false);
+		}
+
+		/// <summary>
+		/// Writes the settings of the current instance (the install step), with a system password
+		/// hash when it has none.
+		/// </summary>
+		public void SetSettings()
+		{
+			ObbenixInstance instance = Settings.Current;
+			if (string.IsNullOrEmpty(instance.SysPassHash))
+				instance.GeneratePassHash(null);
+			Settings.SaveInstance(instance);
+		}
+
+		/// <summary>Starts unless -nostart; a failure is logged, not thrown.</summary>
+		public void SafeStart()
+		{
+			if (noStart)
+				return;
+			try
+			{
+				Start();
+			}
+			catch (Exception ex)
+			{
+				LogException("TzServer.SafeStart", ex, true);
+			}
+		}
+
+		/// <summary>
+		/// Listens on the address and port of the current instance (on all addresses when it
+		/// allows remote connections).
+		/// </summary>
+		public void Start()
+		{
+			lock (syncStart)
+			{
+				if (listener != null)
+					return;
+				IsInitServer = true;
+				try
+				{
+					ObbenixInstance instance = Settings.Current;
+					IPAddress address;
+					if (instance.AllowRemoteConnections)
+						address = IPAddress.Any;
+					else if (!IPAddress.TryParse(instance.ServerIP, out address))
+						address = IPAddress.Loopback;
+					TcpListener tcpListener = new TcpListener(address, instance.ServerPort);
+					tcpListener.Start();
+					ListenAddress = address;
+					listener = tcpListener;
+					LogMessage("TzServer.Start", string.Format("Instance '{0}' listening on {1}", instance, tcpListener.LocalEndpoint));
+					tcpListener.BeginAcceptTcpClient(AcceptCallback, tcpListener);
+				}
+				finally
+				{
+					IsInitServer = false;
+				}
+			}
+		}
+
+		/// <summary>Closes the listener and every session.</summary>
+		public void Stop()
+		{
+			lock (syncStart)
+			{
+				TcpListener tcpListener = listener;
+				listener = null;
+				if (tcpListener == null)
+					return;
+				tcpListener.Stop();
+				CloseSessions();
+				LogMessage("TzServer.Stop", "Stopped");
+			}
+		}
+
+		public void Restart()
+		{
+			Stop();
+			Start();
+		}
+
+		private void AcceptCallback(IAsyncResult ar)
+		{
+			TcpListener tcpListener = (TcpListener)ar.AsyncState;
+			TcpClient tcpClient = null;
+			try
+			{
+				tcpClient = tcpListener.EndAcceptTcpClient(ar);
+			}
+			catch (ObjectDisposedException)
+			{
+				return;
+			}
+			catch (Exception ex)
+			{
+				if (listener == tcpListener)
+					LogException("TzServer.AcceptCallback", ex, false);
+			}
+			if (listener == tcpListener)
+			{
+				try
+				{
+					tcpListener.BeginAcceptTcpClient(AcceptCallback, tcpListener);
+				}
+				catch (Exception ex)
+				{
+					LogException("TzServer.AcceptCallback", ex, true);
+				}
+			}
+			if (tcpClient == null)
+				return;
+			LogMessage("TzServer.Accept", string.Format("Accepted {0}", tcpClient.Client.RemoteEndPoint));
+			bool started = false;
+			try
+			{
+				StartSession(tcpClient, ref started);
+			}
+			catch (Exception ex)
+			{
+				LogException("TzServer.StartSession", ex, true);
+			}
+			if (!started)
+				tcpClient.Close();
+		}
+
+		/// <summary>Hands the connection to a new session (set started when one took it).</summary>
+		partial void StartSession(TcpClient tcpClient, ref bool started);
+
+		partial void CloseSessions();
+
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			Stop();
+			if (Instance == this)
+				Instance = null;
+			base.OnFormClosed(e);
+		}
+
+		#region log
+		/// <summary>A line of the server's log (FenvaVik.log), also traced.</summary>
+		public static void LogMessage(string source, string message)
+		{
+			string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.ffff}\t{1}\t{2}\t{3}", DateTime.Now, Thread.CurrentThread.ManagedThreadId, source, message);
+			System.Diagnostics.Trace.WriteLine(line);
+			if (!TzTypesSettings.EnabledFileLog)
+				return;
+			try
+			{
+				lock (syncLog)
+					File.AppendAllText(TzTypesSettings.ServerLogPath, line + Environment.NewLine);
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public static void LogException(string source, Exception ex)
+		{
+			LogException(source, ex, true);
+		}
+
+		/// <summary>An exception in the log; isError also puts it in the error log (FenvaVikErrors.log).</summary>
+		public static void LogException(string source, Exception ex, bool isError)
+		{
+			string message = string.Format("EXCEPTION: {0}{1}{2}", ex.Message, Environment.NewLine, ex.StackTrace);
+			LogMessage(source, message);
+			if (!isError || !TzTypesSettings.EnabledFileLog)
+				return;
+			try
+			{
+				lock (syncLog)
+					File.AppendAllText(TzTypesSettings.ServerErrorsLogPath, string.Format("{0:yyyy-MM-dd HH:mm:ss.ffff}\t{1}\t{2}{3}", DateTime.Now, source, message, Environment.NewLine));
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public static void LogCommandError(string source, TzCommandError err)
+		{
+			LogMessage(source, string.Format("Error {0}: {1}", err, TzLocalization.GetEnumText(err)));
+		}
+
+		/// <summary>A message of the SQL layer (a failed statement with its command).</summary>
+		public static void LogSQLMessage(string source, string message)
+		{
+			LogMessage(source, "SQL: " + message);
+		}
+		#endregion
+	}
+}
