@@ -88,6 +88,11 @@ namespace IxtaVik
 		string DBID { get; }
 		IEnumerable<TzDataRow> UserClients { get; }
 		IEnumerable<TzDataRow> Users { get; }
+		/// <summary>The connection and transaction TzDBManager's commands run on.</summary>
+		SqlConnection SQLConnection { get; }
+		SqlTransaction SQLTransaction { get; }
+		/// <summary>The result of a command (ex null) or its SQL error, as the session's error.</summary>
+		TzCommandError CheckState(SqlCommand sqlCmd, SqlException ex);
 	}
 
 	/// <summary>

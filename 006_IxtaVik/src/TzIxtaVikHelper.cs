@@ -10,7 +10,7 @@ namespace IxtaVik
 {
 	public static partial class TzIxtaVikHelper
 	{
-		public static bool EqualNoCase(string a, string b)
+		public static bool EqualNoCase(this string a, string b)
 		{
 			return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 		}

@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server: splits T-SQL batches into statements and turns the T-SQL the
 // application server sends into SQLite's dialect ([names], IsNull, TOP n, N'..', dbo., DATEADD parts,
-// @@version, master.dbo.sysdatabases, case-insensitive text columns).
+// @@version, master.dbo.sysdatabases, case-insensitive text columns, IDENTITY, SCOPE_IDENTITY, OBJECT_ID,
+// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -172,6 +173,12 @@ namespace SqlServerStandIn
             readsDatabases = false;
             var tokens = new List<Token>(input.Select(t => new Token { Kind = t.Kind, Text = t.Text, Lead = t.Lead }));
             bool createTable = tokens.Count > 1 && tokens[0].Upper == "CREATE" && tokens[1].Upper == "TABLE";
+            // DBCC CHECKIDENT ('t', RESEED, n): the next key of t follows n.
+            if (tokens[0].Upper == "DBCC" && tokens.Count > 7)
+                return "UPDATE sqlite_sequence SET seq = " + tokens[7].Text + " WHERE name = " + tokens[3].Text;
+            // INSERT t ... and DELETE t ...: SQLite wants INTO and FROM.
+            if ((tokens[0].Upper == "INSERT" || tokens[0].Upper == "DELETE") && tokens.Count > 1 && tokens[1].Upper != "INTO" && tokens[1].Upper != "FROM")
+                tokens.Insert(1, new Token { Kind = TokenKind.Word, Text = tokens[0].Upper == "INSERT" ? "INTO" : "FROM", Lead = " " });
             if (tokens[0].Upper == "INSERT")
             {
                 // INSERT INTO t (columns) (SELECT ...): SQLite takes the SELECT without parentheses.
@@ -247,9 +254,27 @@ namespace SqlServerStandIn
                     if (end + 1 >= tokens.Count || tokens[end + 1].Upper != "COLLATE")
                         tokens.Insert(end + 1, new Token { Kind = TokenKind.Word, Text = "COLLATE NOCASE", Lead = " " });
                 }
+                else if (createTable && t.Upper == "IDENTITY")
+                {
+                    // int IDENTITY(1,1) [PRIMARY KEY]: SQLite's numbered key.
+                    tokens[i - 1].Text = "INTEGER";
+                    t.Text = "PRIMARY KEY AUTOINCREMENT";
+                    int end = next != null && next.Is("(") ? Matching(tokens, i + 1) : i;
+                    if (end + 2 < tokens.Count && tokens[end + 1].Upper == "PRIMARY")
+                        end += 2;
+                    tokens.RemoveRange(i + 1, end - i);
+                }
                 else if (t.Kind == TokenKind.Word && t.Upper != "TOP" && next != null && next.Is("("))
                 {
-                    if (t.Upper == "ISNULL")
+                    if (t.Upper == "SCOPE_IDENTITY")
+                        t.Text = "last_insert_rowid";
+                    else if (t.Upper == "OBJECT_ID")
+                    {
+                        // OBJECT_ID(name): the number of the table in SQLite's schema, or NULL.
+                        tokens.Insert(Matching(tokens, i + 1) + 1, new Token { Kind = TokenKind.Symbol, Text = ")", Lead = "" });
+                        t.Text = "(SELECT rowid FROM sqlite_master WHERE type = 'table' AND name =";
+                    }
+                    else if (t.Upper == "ISNULL")
                         t.Text = "IFNULL";
                     else if ((t.Upper == "DATEADD" || t.Upper == "DATEDIFF") && i + 2 < tokens.Count && tokens[i + 2].Kind == TokenKind.Word)
                     {

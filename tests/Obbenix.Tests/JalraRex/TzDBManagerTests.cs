@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using IxtaVik;
+using SqlServerStandIn;
+using Xunit;
+using SortOrder = System.Windows.Forms.SortOrder;
+
+namespace Obbenix.Tests.JalraRex
+{
+    public class TzDBManagerTests
+    {
+        /// <summary>A session's database as TzDBManager sees it: one connection to the stand-in.</summary>
+        private class Session : IDBInfo, IDisposable
+        {
+            public SqlConnection SQLConnection { get; }
+            public SqlTransaction SQLTransaction => null;
+            public List<string> Errors = new List<string>();
+            public Session(string cs) { SQLConnection = new SqlConnection(cs); SQLConnection.Open(); }
+            public int UserID => 1;
+            public string Login => "sa";
+            public string DBID => "Books";
+            public IEnumerable<TzDataRow> UserClients => Enumerable.Empty<TzDataRow>();
+            public IEnumerable<TzDataRow> Users => Enumerable.Empty<TzDataRow>();
+            public TzCommandError CheckState(SqlCommand sqlCmd, SqlException ex)
+            {
+                if (ex == null)
+                    return TzCommandError.OK;
+                Errors.Add(ex.Message);
+                return TzCommandError.SQLError;
+            }
+            public void Dispose() => SQLConnection.Dispose();
+        }
+
+        [Fact]
+        public void InsertsSelectsUpdatesAndDeletesWithParametersThroughTheStandIn()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "dbm-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                using (var server = new TdsServer(0, data))
+                {
+                    server.Start();
+                    var cs = new SqlConnectionStringBuilder { DataSource = "127.0.0.1," + server.Port, InitialCatalog = "master", UserID = "sa", Password = "-", Pooling = false };
+                    using (var cn = new SqlConnection(cs.ToString()))
+                    {
+                        cn.Open();
+                        new SqlCommand("CREATE DATABASE Books", cn).ExecuteNonQuery();
+                    }
+                    cs.InitialCatalog = "Books";
+                    using (var session = new Session(cs.ToString()))
+                    {
+                        new SqlCommand("CREATE TABLE [AccountType] ([AccountTypeID] int IDENTITY(1,1) PRIMARY KEY, [creditDebit] int)", session.SQLConnection).ExecuteNonQuery();
+                        var dbm = new TzDBManager(session, TzTable.AccountType);
+                        var ids = new List<int>();
+                        foreach (int creditDebit in new[] { 1, 2, 2 })
+                        {
+                            dbm.DataRow = new TzDataRow(TzTable.AccountType);
+                            dbm.DataRow[TzAccountTypeFilter.creditDebit].Value = creditDebit;
+                            Assert.Equal(TzCommandError.OK, dbm.dbInsert());
+                            ids.Add(dbm.LastID);
+                        }
+                        Assert.Equal(new[] { 1, 2, 3 }, ids);
+
+                        dbm.Table = TzTable.AccountType;
+                        dbm.DataRow[TzAccountTypeFilter.creditDebit].Value = 5;
+                        dbm.UpdFlt = TzFilter.EmptyFilter | TzAccountTypeFilter.creditDebit;
+                        dbm.Criteria.Add(TzAccountTypeFilter.AccountTypeID, TzSQLOperator.In, new[] { 1, 3 });
+                        int rows;
+                        Assert.Equal(TzCommandError.OK, dbm.dbUpdate(out rows));
+                        Assert.Equal(2, rows);
+
+                        dbm.Table = TzTable.AccountType;
+                        dbm.Criteria.Add(TzAccountTypeFilter.creditDebit, TzSQLOperator.NotEqual, 2);
+                        dbm.Order.Add(TzAccountTypeFilter.AccountTypeID, SortOrder.Descending);
+                        DataTable dt;
+                        Assert.Equal(TzCommandError.OK, dbm.dbSelect(out dt));
+                        Assert.Equal(new long[] { 3, 1 }, dt.Rows.Cast<DataRow>().Select(r => Convert.ToInt64(r["AccountTypeID"])));
+
+                        dbm.Table = TzTable.AccountType;
+                        dbm.Criteria.Add(TzAccountTypeFilter.creditDebit, TzSQLOperator.Equal, 5);
+                        Assert.Equal(TzCommandError.OK, dbm.dbDelete());
+                        int count;
+                        dbm.Table = TzTable.AccountType;
+                        Assert.Equal(TzCommandError.OK, dbm.dbCount(out count));
+                        Assert.Equal(1, count);
+                        Assert.Empty(session.Errors);
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
+        }
+    }
+}
