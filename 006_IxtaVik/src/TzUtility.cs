@@ -110,17 +110,14 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// The installed service of that name (service or display name); throws when there is none.
+		/// The installed service of that name; throws when there is none.
 		/// </summary>
 		private static ServiceController FindService(string serviceName)
 		{
-			foreach (ServiceController service in ServiceController.GetServices())
-			{
-				if (service.ServiceName == serviceName || service.DisplayName == serviceName)
-					return service;
-				service.Dispose();
-			}
-			throw new InvalidOperationException(string.Format("Service '{0}' is not installed", serviceName));
+			ServiceController service = TzServiceManager.FindService(serviceName);
+			if (service == null)
+				throw new InvalidOperationException(string.Format("Service '{0}' is not installed", serviceName));
+			return service;
 		}
 
 		private static void SetStatus(ServiceController service, ServiceControllerStatus status)
