@@ -10,20 +10,18 @@ namespace ATM
 	/// <summary>
 	/// Converts the VAT codes of an export by a conversion file: one line "code;exportCode" or
 	/// "code;exportCode;validFrom" (yyyy-MM-dd) each; a code converts to the entry valid at the
-	/// posting date, and stays as it is without one.
+	/// posting date, and stays as it is without one. It asks nothing, so it needs no owner window.
 	/// </summary>
 	public class TzVATConverter
 	{
 		private readonly TzVATConversionKind kind;
 		private readonly string path;
-		private readonly IWin32Window owner;
 		private List<string[]> entries;
 
 		public TzVATConverter(TzVATConversionKind kind, string path, IWin32Window owner)
 		{
 			this.kind = kind;
 			this.path = path;
-			this.owner = owner;
 		}
 
 		public string GetVATConvertedExport(string vatCode, bool convert, DateTime date)
