@@ -2,15 +2,14 @@ namespace IxtaVik
 {
 	public enum TzAccessMethod
 	{
-		atasLimitedAdd,
-		ECR,
-		OBBENIX_DATABASES,
+		atasLimitedAdd = 512,
 		CreateOrDelete = 10,
 		Delete = 8,
 		DELETE = Delete,
 		DEL = Delete,
 		amDelete = Delete,
 		cDELETE = Delete,
+		ECR = 1024,
 		Execute = 16,
 		EXECUTE = Execute,
 		EXE = Execute,
@@ -27,6 +26,7 @@ namespace IxtaVik
 		Invisible = 128,
 		None = 0,
 		none = None,
+		OBBENIX_DATABASES = 2048,
 		ReadCondidential = 256,
 		Restore = 64,
 		Select = 1,
