@@ -3,10 +3,11 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.AccountArea)]
 	public enum TzAccountAreaFilter
 	{
-		Aac,
-		accountAreaBalanceOrNominal,
 		AccountAreaID,
 		accountAreaID = AccountAreaID,
+		ID = AccountAreaID,
+		Aac,
+		accountAreaBalanceOrNominal,
 		AdcMandtNr,
 		All,
 		areClientFID,
@@ -22,7 +23,6 @@ namespace IxtaVik
 		COA,
 		Code,
 		fid,
-		ID,
 		IsDeleted,
 		IsMainArea,
 		Name,

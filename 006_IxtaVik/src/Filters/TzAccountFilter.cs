@@ -3,14 +3,16 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Account)]
 	public enum TzAccountFilter
 	{
+		AccountID,
+		accountID = AccountID,
+		ID = AccountID,
+		id = AccountID,
 		Aac,
 		accName,
 		accountClassFID,
 		AccountFID,
 		accountFID = AccountFID,
 		AccountGroupFID,
-		AccountID,
-		accountID = AccountID,
 		AccountNo,
 		AccountTypeFID,
 		accountTypeFID = AccountTypeFID,
@@ -40,8 +42,6 @@ namespace IxtaVik
 		FiscalStartingBal,
 		FiscalYearStartingBalance,
 		Guid,
-		id,
-		ID = id,
 		InclInValuation,
 		IsCashOrBankAccountAssigned,
 		IsCCRequired,

@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Assignment)]
 	public enum TzAssignmentFilter
 	{
+		AssignmentID,
 		AccountID,
 		All,
 		asgAccountFID,
@@ -10,7 +11,6 @@ namespace IxtaVik
 		asgDebitAccFID,
 		asgInvoiceFID,
 		asgVATKeyFID,
-		AssignmentID,
 		CapitalPartnerFID,
 		COATreeViewFID,
 		CoaTreeViewFID = COATreeViewFID,

@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Balance)]
 	public enum TzBalanceFilter
 	{
+		BalanceID,
 		Aac,
 		AccountFID,
 		accountFID = AccountFID,
@@ -19,7 +20,6 @@ namespace IxtaVik
 		BalanceCF,
 		BalanceFC,
 		BalanceFc = BalanceFC,
-		BalanceID,
 		BeginBalance,
 		COAAccountTemplateID,
 		CostCenterFID,

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.BankAccount)]
 	public enum TzBankAccountFilter
 	{
+		BankAccountID,
+		ID = BankAccountID,
 		accAccountFID,
 		accBankFID,
 		accIBAN,
@@ -12,7 +14,6 @@ namespace IxtaVik
 		accountNum,
 		AccountNumber,
 		All,
-		BankAccountID,
 		BankFID,
 		BankID,
 		ClientFID,
@@ -27,7 +28,6 @@ namespace IxtaVik
 		GiroParticipantNumber,
 		iban,
 		IBAN = iban,
-		ID,
 		IDFilter,
 		IsDeleted,
 		IsInactive,

@@ -3,10 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.BankConnectionSettings)]
 	public enum TzBankConnectionSettingsFilter
 	{
+		Id,
 		Client,
 		ClientGUID,
 		GUID,
-		Id,
 		name,
 		Server
 	}

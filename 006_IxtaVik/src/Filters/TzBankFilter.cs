@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Bank)]
 	public enum TzBankFilter
 	{
+		ID,
 		BankCode,
 		BankFID,
 		bankFID = BankFID,
@@ -20,7 +21,6 @@ namespace IxtaVik
 		CustomerNo,
 		Description,
 		DirectoryEntry,
-		ID,
 		IDFilter,
 		Label,
 		Name,

@@ -3,8 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.BankLink)]
 	public enum TzBankLinkFilter
 	{
-		Empty,
 		Id,
+		Empty,
 		PostingFID,
 		ReferenceData,
 		TransactionFID,

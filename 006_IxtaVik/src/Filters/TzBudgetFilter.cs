@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Budget)]
 	public enum TzBudgetFilter
 	{
+		ID,
 		budFiscalYearFID,
 		BudgetFlag,
 		budID,
@@ -10,7 +11,6 @@ namespace IxtaVik
 		FiscalYear,
 		FiscalYearFID,
 		FiscalYearID,
-		ID,
 		IsDefault,
 		Name,
 		name = Name

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.COA)]
 	public enum TzCOAFilter
 	{
+		COAID,
+		ID = COAID,
 		AccountingFlag,
 		All,
 		Client,
@@ -10,13 +12,11 @@ namespace IxtaVik
 		clientFID = ClientFID,
 		ClientID,
 		CLIENTID = ClientID,
-		COAID,
 		coaIsMaster,
 		coaName,
 		Company_FID,
 		CreationDate,
 		fid,
-		ID,
 		ID_COAClientID,
 		ID_COAID,
 		ID_COAName,

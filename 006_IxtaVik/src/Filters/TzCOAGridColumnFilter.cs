@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.COAGridColumn)]
 	public enum TzCOAGridColumnFilter
 	{
+		ID,
 		balanceTitle,
 		BalCarriedFwd,
 		BudgetScenarioFID,
@@ -19,7 +20,6 @@ namespace IxtaVik
 		fiscalYearId,
 		formatString,
 		formula,
-		ID,
 		ID_COAGridColumnBaseColID,
 		ID_COAGridColumnClientID,
 		ID_COAGridColumnColumnType,

@@ -3,6 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.COATreeView)]
 	public enum TzCOATreeViewFilter
 	{
+		COATreeViewID,
+		coaTreeViewID = COATreeViewID,
+		ID = COATreeViewID,
+		id = COATreeViewID,
 		Aac,
 		AccAreaFID,
 		accAreaFID = AccAreaFID,
@@ -35,8 +39,6 @@ namespace IxtaVik
 		CoaParent,
 		CoaPrev,
 		coaTreeViewFID,
-		COATreeViewID,
-		coaTreeViewID = COATreeViewID,
 		COATreeViewIDParent,
 		COATreeViewIDPos,
 		COATreeViewIDTreeView,
@@ -65,8 +67,6 @@ namespace IxtaVik
 		groupID = GroupID,
 		Grouping,
 		GroupOnMainScreen,
-		id,
-		ID = id,
 		ID_COATreeViewCOAID,
 		ID_COATreeViewID,
 		ID_COATreeViewModelKind,

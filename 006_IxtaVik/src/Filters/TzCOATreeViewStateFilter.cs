@@ -3,12 +3,12 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.COATreeViewState)]
 	public enum TzCOATreeViewStateFilter
 	{
+		COATreeViewStateID,
 		All,
 		ChartOfAccountsViewFID,
 		COATreeViewFID,
 		COATreeViewID,
 		COATreeViewIDEditItem,
-		COATreeViewStateID,
 		COAView,
 		COAViewFID,
 		COAViewID,

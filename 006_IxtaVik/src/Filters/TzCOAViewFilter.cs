@@ -3,11 +3,11 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.COAView)]
 	public enum TzCOAViewFilter
 	{
+		COAViewID,
+		ID = COAViewID,
 		All,
 		COAFID,
 		COAID,
-		COAViewID,
-		ID,
 		ID_COAViewCOAID,
 		ID_COAViewID,
 		ID_COAViewName,

@@ -3,6 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Client)]
 	public enum TzClientFilter
 	{
+		ClientID,
+		clientID = ClientID,
+		ID = ClientID,
+		id = ClientID,
 		Address1,
 		address1 = Address1,
 		AllowArchivingOfAccounts,
@@ -26,8 +30,6 @@ namespace IxtaVik
 		ClientGUID,
 		clientGUID = ClientGUID,
 		clientGuid = ClientGUID,
-		ClientID,
-		clientID = ClientID,
 		ClientName,
 		clientNumber,
 		ClientVersion,
@@ -54,8 +56,6 @@ namespace IxtaVik
 		GUID = Guid,
 		GUIDFilter,
 		guidid,
-		id,
-		ID = id,
 		ID_ClientAllowDocBook,
 		ID_ClientCreateSlibVersion,
 		ID_ClientGUID,

@@ -3,6 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.CostCenter)]
 	public enum TzCostCenterFilter
 	{
+		CostCenterID,
+		costcenterID = CostCenterID,
+		ID = CostCenterID,
 		AccMethodFlag,
 		AdcMandtNr,
 		All,
@@ -17,15 +20,12 @@ namespace IxtaVik
 		CostCenterClientFID,
 		CostCenterDescription,
 		CostCenterGroupFID,
-		CostCenterID,
-		costcenterID = CostCenterID,
 		CostCenterIsCU,
 		CostCenterIsGroup,
 		CostCenterParentFID,
 		CostCenterType,
 		Description,
 		GroupFID,
-		ID,
 		IDNumber,
 		InactiveFlag,
 		IsActive,

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.CostCenterMethod)]
 	public enum TzCostCenterMethodFilter
 	{
+		CostCenterMethodID,
+		ID = CostCenterMethodID,
 		All,
 		ChildID,
 		ControllingCostCenter,
@@ -11,8 +13,6 @@ namespace IxtaVik
 		CostCenterID,
 		CostCenterMasterFID,
 		costCenterMasterFID = CostCenterMasterFID,
-		CostCenterMethodID,
-		ID,
 		MasterID,
 		MethodID,
 		Percentage,

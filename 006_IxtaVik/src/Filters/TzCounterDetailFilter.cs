@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.CounterDetail)]
 	public enum TzCounterDetailFilter
 	{
+		CounterDetailID,
 		Aac,
 		AccountFID,
 		AccountingFID,
@@ -12,7 +13,6 @@ namespace IxtaVik
 		COATreeViewIDCOATreeViewAccount,
 		COATreeViewIDCOATreeViewHeader,
 		CounterDetailHeaderFID,
-		CounterDetailID,
 		CounterFID,
 		CounterLevel,
 		CounterpartFID,

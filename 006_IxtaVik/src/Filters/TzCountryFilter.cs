@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Country)]
 	public enum TzCountryFilter
 	{
+		CountryID,
+		ID = CountryID,
 		Caption,
 		Client,
 		Client_FID,
@@ -14,10 +16,8 @@ namespace IxtaVik
 		Country_Guid,
 		CountryCode,
 		countryFID,
-		CountryID,
 		CountryIsoCode,
 		CountryName,
-		ID,
 		Instance,
 		IsDefaultLanguageFID,
 		tz_ID

@@ -3,14 +3,14 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Creditor)]
 	public enum TzCreditorFilter
 	{
+		CreditorID,
+		ID = CreditorID,
 		AccountFID,
 		AdrID,
 		ceDefaultPayTermFID,
 		cePartyFID,
-		CreditorID,
 		DefaultAccountFID,
 		GAccID,
-		ID,
 		InvoiceID,
 		PartyFID,
 		partyFID = PartyFID,

@@ -3,6 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Currency)]
 	public enum TzCurrencyFilter
 	{
+		CurrencyID,
+		currencyID = CurrencyID,
+		ID = CurrencyID,
 		Aac1,
 		Aac2,
 		AccountFID,
@@ -24,8 +27,6 @@ namespace IxtaVik
 		Currency,
 		CurrencyCode,
 		CurrencyFID,
-		CurrencyID,
-		currencyID = CurrencyID,
 		CurrencyName,
 		CurrencyUnit,
 		CurrSwitchCode,
@@ -37,7 +38,6 @@ namespace IxtaVik
 		fid,
 		FID = fid,
 		GainLossAccount,
-		ID,
 		Ign,
 		Instance,
 		IsMoneyAccFX,

@@ -3,18 +3,18 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.CurrencyRate)]
 	public enum TzCurrencyRateFilter
 	{
+		CurrencyRateID,
+		ID = CurrencyRateID,
 		CurrencyFID,
 		currencyFID = CurrencyFID,
 		CurrencyRate,
 		currencyRate = CurrencyRate,
-		CurrencyRateID,
 		DateFrom,
 		dateFrom = DateFrom,
 		DateTime,
 		DocDate,
 		DocumentDate,
 		ExchangeRate,
-		ID,
 		ModDate,
 		ModUserID,
 		Rate,

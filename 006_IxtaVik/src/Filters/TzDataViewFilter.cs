@@ -3,13 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.DataView)]
 	public enum TzDataViewFilter
 	{
+		ID,
 		Client_FID,
 		ClientFID,
 		Dataview_Guid,
 		DataViewEnumFID,
 		Description,
 		Empty,
-		ID,
 		IsDefault,
 		Name,
 		State,

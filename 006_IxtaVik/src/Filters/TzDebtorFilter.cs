@@ -3,13 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Debtor)]
 	public enum TzDebtorFilter
 	{
+		DebtorID,
+		ID = DebtorID,
 		AccountFID,
 		AdrID,
 		ceDefaultPayTermFID,
 		cePartyFID,
-		DebtorID,
 		GAccID,
-		ID,
 		PartyFID,
 		partyFID = PartyFID,
 		PartyID,

@@ -3,10 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.FRTree)]
 	public enum TzFRTreeFilter
 	{
+		ID,
 		ClientFID,
 		ClientID,
 		FRTreeType,
-		ID,
 		Name,
 		Position,
 		SortIndex,

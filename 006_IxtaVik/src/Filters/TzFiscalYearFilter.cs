@@ -3,6 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.FiscalYear)]
 	public enum TzFiscalYearFilter
 	{
+		FiscalYearID,
+		fiscalYearID = FiscalYearID,
+		ID = FiscalYearID,
 		AccountFID,
 		AccountingKindFID,
 		BeginDate,
@@ -45,8 +48,6 @@ namespace IxtaVik
 		FirstDayOfYear,
 		fiscalYear,
 		FISCALYEAR = fiscalYear,
-		FiscalYearID,
-		fiscalYearID = FiscalYearID,
 		fiscalyearStart,
 		FiskalValuation,
 		Fkey_Client,
@@ -63,7 +64,6 @@ namespace IxtaVik
 		FynAFID,
 		fyStart,
 		IBeginDate,
-		ID,
 		IDFiscalYr,
 		IDFY,
 		Instance,

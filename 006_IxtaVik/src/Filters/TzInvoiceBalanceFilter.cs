@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.InvoiceBalance)]
 	public enum TzInvoiceBalanceFilter
 	{
+		invoiceBalanceID,
+		ID = invoiceBalanceID,
 		amountCredit,
 		amountCreditFC,
 		amountDebit,
@@ -11,8 +13,6 @@ namespace IxtaVik
 		FiscalYearFID,
 		FiscalYearPaid,
 		Guid,
-		ID,
-		invoiceBalanceID,
 		invoicePersonRoleFID,
 		LastPostingFID,
 		lastPostingFID = LastPostingFID,

@@ -3,6 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Invoice)]
 	public enum TzInvoiceFilter
 	{
+		InvoiceID,
+		invoiceID = InvoiceID,
+		ID = InvoiceID,
+		Id = InvoiceID,
 		AccessArea,
 		AccountFID,
 		accountFID = AccountFID,
@@ -93,8 +97,6 @@ namespace IxtaVik
 		GUID,
 		HasDocument,
 		IBDCode,
-		Id,
-		ID = Id,
 		InsertDate,
 		Invoice,
 		InvoiceCode,
@@ -104,8 +106,6 @@ namespace IxtaVik
 		InvoiceFID,
 		InvoiceFreeNum,
 		InvoiceFreeNumber,
-		InvoiceID,
-		invoiceID = InvoiceID,
 		InvoiceNo,
 		InvoiceNum,
 		invoiceNum = InvoiceNum,

@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.IsDefault)]
 	public enum TzIsDefaultFilter
 	{
+		ID,
 		Acc2AdditionalExpenseVAT1InputFID,
 		Acc2AdditionalExpenseVAT2InputFID,
 		Acc2NonDeductibleVAT1InputFID,
@@ -75,7 +76,6 @@ namespace IxtaVik
 		FiscalYearFID,
 		FreeCreditorCode,
 		FreeDebitorCode,
-		ID,
 		idfBankAccountFID,
 		idfBudgetFID,
 		idfClientFID,

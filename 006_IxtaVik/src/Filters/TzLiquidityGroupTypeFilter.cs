@@ -3,7 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.LiquidityGroupType)]
 	public enum TzLiquidityGroupTypeFilter
 	{
-		groupTypeFID,
-		LiquidityGroupTypeID
+		LiquidityGroupTypeID,
+		groupTypeFID
 	}
 }

@@ -3,10 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.LocLanguage)]
 	public enum TzLocLanguageFilter
 	{
-		ID,
+		locLanguageID,
+		ID = locLanguageID,
 		Language,
 		LocLanguage_GUID,
-		locLanguageID,
 		Name,
 		name = Name,
 		StringID,

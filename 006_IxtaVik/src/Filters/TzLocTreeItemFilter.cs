@@ -3,13 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.LocTreeItem)]
 	public enum TzLocTreeItemFilter
 	{
+		locTreeItemID,
+		ID = locTreeItemID,
 		date,
 		Deleted,
-		ID,
 		InheritDesc,
 		LastEdit,
 		locTreeItemFID,
-		locTreeItemID,
 		module,
 		Name,
 		name = Name,

@@ -3,10 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Localization)]
 	public enum TzLocalizationFilter
 	{
-		FID,
-		ID,
-		LangID,
 		localizationID,
+		ID = localizationID,
+		FID,
+		LangID,
 		locLanguageFID,
 		StringComment,
 		StringContent,

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.NumRange)]
 	public enum TzNumRangeFilter
 	{
+		NumRangeID,
+		ID = NumRangeID,
 		All,
 		BAFiscalYrID,
 		CurrNum,
@@ -17,7 +19,6 @@ namespace IxtaVik
 		Fkey_FiscalYear,
 		From,
 		FromNum,
-		ID,
 		NextFreeNum,
 		NextNumber,
 		Nr,
@@ -26,7 +27,6 @@ namespace IxtaVik
 		NumberRangeID,
 		NumRange,
 		NumRangeFID,
-		NumRangeID,
 		OTRNumbering,
 		prefix,
 		rangeBegin,

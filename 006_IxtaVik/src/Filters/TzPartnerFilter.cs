@@ -3,6 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Partner)]
 	public enum TzPartnerFilter
 	{
+		PartnerID,
+		PartnerId = PartnerID,
+		ID = PartnerID,
 		Client,
 		client_FID,
 		ClientFID,
@@ -12,14 +15,11 @@ namespace IxtaVik
 		Description,
 		fid,
 		fullName,
-		ID,
 		Name,
 		Number,
 		Participation,
 		participation = Participation,
 		Partner,
-		PartnerID,
-		PartnerId = PartnerID,
 		shortName,
 		ShortText
 	}

@@ -3,6 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Party)]
 	public enum TzPartyFilter
 	{
+		PartyID,
+		partyID = PartyID,
+		ID = PartyID,
 		address1,
 		address2,
 		ADDResSNUMBER,
@@ -28,7 +31,6 @@ namespace IxtaVik
 		FirstName,
 		freePartyNum,
 		HOMEPAGE,
-		ID,
 		IDFactorer,
 		ISACTIVATED,
 		IsEInvoicing,
@@ -43,8 +45,6 @@ namespace IxtaVik
 		PartyFID,
 		partyFID = PartyFID,
 		PartyFreeNumber,
-		PartyID,
-		partyID = PartyID,
 		PartyName,
 		PartyNameLine1,
 		PartyNameLine2,

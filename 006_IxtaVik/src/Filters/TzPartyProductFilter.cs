@@ -3,9 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PartyProduct)]
 	public enum TzPartyProductFilter
 	{
+		PartyProductID,
 		AccountFID,
 		PartyFID,
-		PartyProductID,
 		Pos,
 		ProductCode
 	}

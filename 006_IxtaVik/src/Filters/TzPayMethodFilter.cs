@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PayMethod)]
 	public enum TzPayMethodFilter
 	{
+		PayMethodID,
+		ID = PayMethodID,
 		AccID,
 		AccountFID,
 		accountFID = AccountFID,
@@ -23,7 +25,6 @@ namespace IxtaVik
 		dateOfSigning,
 		Empty,
 		IBAN,
-		ID,
 		mandanteID,
 		name,
 		ParticipantNum,
@@ -35,7 +36,6 @@ namespace IxtaVik
 		PaymentMethodID,
 		PayMethodFID,
 		payMethodFID = PayMethodFID,
-		PayMethodID,
 		PayRole,
 		Payslip,
 		payslipCode,

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Payment)]
 	public enum TzPaymentFilter
 	{
+		PaymentID,
+		paymentID = PaymentID,
 		AccountFID,
 		All,
 		Amount,
@@ -23,8 +25,6 @@ namespace IxtaVik
 		PartyComponentFID,
 		PartyFID,
 		Payment,
-		PaymentID,
-		paymentID = PaymentID,
 		PaymentOrderDetailID,
 		PaymentRun,
 		PaymentText,

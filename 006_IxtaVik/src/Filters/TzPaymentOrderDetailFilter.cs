@@ -3,12 +3,12 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PaymentOrderDetail)]
 	public enum TzPaymentOrderDetailFilter
 	{
+		PaymentOrderDetailID,
 		DispatchNumber,
 		GiroParticipationNumber,
 		OrderID,
 		ParentID,
 		PaymentID,
-		PaymentOrderDetailID,
 		PaymentOrderFID,
 		PaymentOrderID,
 		PaymentRunDetailFID,

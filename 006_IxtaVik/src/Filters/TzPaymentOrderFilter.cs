@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PaymentOrder)]
 	public enum TzPaymentOrderFilter
 	{
+		PaymentOrderID,
+		ID = PaymentOrderID,
 		ClientFID,
 		Date,
 		DocDate,
@@ -10,14 +12,12 @@ namespace IxtaVik
 		DrawProcessStatus,
 		FiscalYearFID,
 		FiscalYearID,
-		ID,
 		Number,
 		OrderDataDateCancel,
 		OrderSettings,
 		OrderState,
 		OrderStateMessage,
 		OrderType,
-		PaymentOrderID,
 		PaymentOrderTypeEnum,
 		Text,
 		Type

@@ -3,13 +3,14 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PaymentRun)]
 	public enum TzPaymentRunFilter
 	{
+		PaymentRunID,
+		ID = PaymentRunID,
 		BankAccountFID,
 		Date,
 		FID,
 		Fk1,
 		HasForeignCurrency,
 		HasValuta,
-		ID,
 		IsCancled,
 		IsDispatched,
 		IsFileCreated,
@@ -21,7 +22,6 @@ namespace IxtaVik
 		PaymentMethod,
 		PaymentOrderDetailID,
 		PaymentRunDate,
-		PaymentRunID,
 		PaymentRunNumber,
 		Pk0,
 		SentDate,

@@ -3,9 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Person)]
 	public enum TzPersonFilter
 	{
+		PersonID,
 		Declaration,
 		PartyFID,
-		PersonID,
 		PersonRole,
 		PersonType
 	}

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Posting)]
 	public enum TzPostingFilter
 	{
+		PostingID,
+		ID = PostingID,
 		Account,
 		Account_FID,
 		Account_IsDebitAccount,
@@ -111,7 +113,6 @@ namespace IxtaVik
 		Guid,
 		guid = Guid,
 		hasForeignCurrency,
-		ID,
 		InvenTableOwnerFID,
 		InventarySerial,
 		Invoice,
@@ -173,7 +174,6 @@ namespace IxtaVik
 		PostingDate,
 		PostingForeignAmount,
 		PostingGuid,
-		PostingID,
 		PostingIndex,
 		POSTINGINDEX = PostingIndex,
 		postingIndex = PostingIndex,

@@ -3,11 +3,11 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Reminder)]
 	public enum TzReminderFilter
 	{
+		reminderID,
 		dayOrderCron,
 		isPrinted,
 		reminderDate,
 		ReminderFID,
-		reminderID,
 		reminderLevel,
 		valueDate
 	}

@@ -2,10 +2,10 @@ namespace IxtaVik
 {
 	public enum TzReportCollectionFilter
 	{
-		generalCaption,
-		ID,
-		name,
 		ReportCollectionID,
-		reportCollectionID = ReportCollectionID
+		reportCollectionID = ReportCollectionID,
+		ID = ReportCollectionID,
+		generalCaption,
+		name
 	}
 }

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Report)]
 	public enum TzReportFilter
 	{
+		ReportID,
+		ID = ReportID,
 		All,
 		ClientFID,
 		clientFID = ClientFID,
@@ -11,8 +13,6 @@ namespace IxtaVik
 		fl_clientFId,
 		fl_fiscalYearFId,
 		fl_refID,
-		ID,
-		ReportID,
 		ReportName,
 		ReportTypeFID,
 		Type

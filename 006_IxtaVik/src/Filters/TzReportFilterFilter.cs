@@ -3,13 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.ReportFilter)]
 	public enum TzReportFilterFilter
 	{
+		ReportFilterID,
+		ID = ReportFilterID,
 		ClientFID,
 		CreationDate,
 		FID,
-		ID,
 		IsBaseFilter,
 		LedgerFID,
-		ReportFID,
-		ReportFilterID
+		ReportFID
 	}
 }

@@ -3,9 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.StandingOrder)]
 	public enum TzStandingOrderFilter
 	{
+		ID,
 		ClientID,
 		ClientId = ClientID,
-		ID,
 		IsDebit,
 		StartDate
 	}

@@ -3,13 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.TemplateClient)]
 	public enum TzTemplateClientFilter
 	{
+		TemplateClientID,
+		ID = TemplateClientID,
 		Code,
 		DateFrom,
 		DateUntil,
 		ExcludeSysTable,
-		ID,
 		Name,
-		SetUp,
-		TemplateClientID
+		SetUp
 	}
 }

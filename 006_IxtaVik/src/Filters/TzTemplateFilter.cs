@@ -3,16 +3,16 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Template)]
 	public enum TzTemplateFilter
 	{
+		TemplateID,
+		templateID = TemplateID,
+		ID = TemplateID,
 		ClientFID,
 		Description,
 		description = Description,
 		Fkey_Client,
-		ID,
 		IsDefault,
 		Name,
 		TemplateGroupFID,
-		TemplateID,
-		templateID = TemplateID,
 		Text,
 		TransactionTypeFID,
 		transactionTypeFID = TransactionTypeFID

@@ -3,10 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.TemplateSettings)]
 	public enum TzTemplateSettingsFilter
 	{
+		ID,
 		body,
 		ClientFID,
 		FormFID,
-		ID,
 		Name,
 		Prio,
 		SettingsBinary,

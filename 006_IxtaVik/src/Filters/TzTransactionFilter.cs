@@ -3,6 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Transaction)]
 	public enum TzTransactionFilter
 	{
+		TransactionID,
+		transactionID = TransactionID,
+		ID = TransactionID,
+		Id = TransactionID,
 		AfterVATPeriod,
 		All,
 		BAFiscalYrFID,
@@ -46,8 +50,6 @@ namespace IxtaVik
 		Guid,
 		GUID = Guid,
 		HasDocument,
-		Id,
-		ID = Id,
 		isClientVerify,
 		IsConfirmed,
 		IsDeleted,
@@ -79,8 +81,6 @@ namespace IxtaVik
 		TransactionDate,
 		TransactionFID,
 		TransactionGuid,
-		TransactionID,
-		transactionID = TransactionID,
 		TransactionNumber,
 		TransactionSetID,
 		TransactionTextID,

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.UserAccount)]
 	public enum TzUserAccountFilter
 	{
+		userAccountID,
+		ID = userAccountID,
 		AccountName,
 		Admin,
 		AutoAssign,
@@ -29,7 +31,6 @@ namespace IxtaVik
 		ExpirationDate,
 		ExpirationInfiniteCheck,
 		FullName,
-		ID,
 		IsActive,
 		IsAPIUser,
 		IsApiUser = IsAPIUser,
@@ -93,7 +94,6 @@ namespace IxtaVik
 		UseGroupLicence,
 		UseGroupLicense,
 		useGroupLicense = UseGroupLicense,
-		userAccountID,
 		userCustomSettings,
 		userData,
 		userDataSalt,

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.UserClient)]
 	public enum TzUserClientFilter
 	{
+		userClientID,
+		ID = userClientID,
 		AccessLAccount,
 		AccessLAutomaticProcesses,
 		AccessLLedger,
@@ -32,7 +34,6 @@ namespace IxtaVik
 		FiscalYearFID,
 		fiscalYearFID = FiscalYearFID,
 		FiscalYearID,
-		ID,
 		IsBookkeepingLog,
 		IsCheckLog,
 		isDeclarationer,
@@ -60,7 +61,6 @@ namespace IxtaVik
 		USEEINVOICE,
 		userAccountID,
 		UserClientFID,
-		userClientID,
 		UserCreationTime,
 		UserCreationTimeCheck,
 		UserFID,

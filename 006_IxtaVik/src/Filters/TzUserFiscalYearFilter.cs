@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.UserFiscalYear)]
 	public enum TzUserFiscalYearFilter
 	{
+		userFiscalYearID,
 		AccCyclePeriodFromDate,
 		BAFiscalYrID,
 		bookingPossible,
@@ -62,7 +63,6 @@ namespace IxtaVik
 		UserClientFID,
 		userClientID,
 		UserFID,
-		userFiscalYearID,
 		UserID,
 		yearEndApportionmentConsistent
 	}

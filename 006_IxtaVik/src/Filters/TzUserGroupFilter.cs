@@ -3,11 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.UserGroup)]
 	public enum TzUserGroupFilter
 	{
+		UserGroupID,
+		userGroupID = UserGroupID,
+		ID = UserGroupID,
 		accessRights,
 		All,
 		Description,
 		Empty,
-		ID,
 		isSystem,
 		Lock,
 		Name,
@@ -20,8 +22,6 @@ namespace IxtaVik
 		syncTime,
 		Updated,
 		UserGroupFrnSecEntry,
-		UserGroupID,
-		userGroupID = UserGroupID,
 		userGroupLevel,
 		UserGroupName,
 		userGroupName = UserGroupName

@@ -3,6 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Vat)]
 	public enum TzVATFilter
 	{
+		VatID,
+		VATID = VatID,
+		ID = VatID,
 		accountCostCtr,
 		AccountFID,
 		accountTransaction,
@@ -18,7 +21,6 @@ namespace IxtaVik
 		Description,
 		enumCode,
 		fid,
-		ID,
 		Kind,
 		MaybeNegative,
 		OrderNum,
@@ -30,8 +32,6 @@ namespace IxtaVik
 		TzVATName,
 		VatCode,
 		VATGroupId,
-		VatID,
-		VATID = VatID,
 		VATQuoteAID
 	}
 }

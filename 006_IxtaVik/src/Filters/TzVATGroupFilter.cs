@@ -3,13 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.VATGroup)]
 	public enum TzVATGroupFilter
 	{
+		ID,
 		All,
 		Code,
 		Description,
 		GlobalID,
 		GroupGUID,
 		Guid,
-		ID,
 		InvariantCode,
 		TzVATGroupID
 	}

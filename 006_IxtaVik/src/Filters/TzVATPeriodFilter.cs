@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.VATPeriod)]
 	public enum TzVATPeriodFilter
 	{
+		ID,
 		Accountancy,
 		ClientFID,
 		clientFID = ClientFID,
@@ -16,7 +17,6 @@ namespace IxtaVik
 		FilterBody,
 		FiscalYearFID,
 		Fkey_Client,
-		ID,
 		LinkVATReport,
 		ReportID,
 		StartDate,

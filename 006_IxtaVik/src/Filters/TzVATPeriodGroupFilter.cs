@@ -3,8 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.VATPeriodGroup)]
 	public enum TzVATPeriodGroupFilter
 	{
-		GroupGUID,
 		ID,
+		GroupGUID,
 		Tax,
 		TzVATGroupID,
 		TzVATPeriodGroupID,

@@ -3,11 +3,11 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.ZipCode)]
 	public enum TzZipCodeFilter
 	{
+		ZipCodeID,
+		ID = ZipCodeID,
 		CityName,
 		CountryCode,
-		ID,
 		StateCode,
-		ZipCode,
-		ZipCodeID
+		ZipCode
 	}
 }
