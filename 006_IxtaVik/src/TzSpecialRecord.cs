@@ -1,7 +1,10 @@
 namespace IxtaVik
 {
+	/// <summary>
+	/// -1 is the id of no record, as foreign key columns hold it.
+	/// </summary>
 	public enum TzSpecialRecord
 	{
-		NotAssigned
+		NotAssigned = -1
 	}
 }
