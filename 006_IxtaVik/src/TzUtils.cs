@@ -113,6 +113,13 @@ namespace IxtaVik
 			return unit == 0 ? string.Format("{0} {1}", size, units[0]) : string.Format("{0:0.##} {1}", value, units[unit]);
 		}
 
+		/// <summary>Shows why the licence library refused a request.</summary>
+		public static void ShowLicenseErrorMessage(TzLicenseProxyManager manager, System.Windows.Forms.IWin32Window owner)
+		{
+			System.Windows.Forms.MessageBox.Show(owner, manager.LastError ?? string.Empty, TzLocalization.CreateText(520040, "Warning"),
+				System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+		}
+
 		public static bool ExistMutex(string name)
 		{
 			Mutex mutex;
