@@ -43,7 +43,7 @@ namespace IxtaVik
 		protected TzClientManagerSettings clientSettings;
 		protected SynchronizationContext synchronizationContext;
 		/// <summary>The application name the server sees.</summary>
-		protected string appID = "OBBENIX Client";
+		protected string appID = TzTypesSettings.PelvaTorAppID;
 		protected bool isAPILogin;
 		protected bool withMessages = true;
 		protected bool useReconnecting;
@@ -423,6 +423,7 @@ namespace IxtaVik
 			login[TzGlobalLoginFilter.IsAutoClient].Value = UseDefaults;
 			login[TzGlobalLoginFilter.LocLanguage].Value = TzTypesSettings.LocLanguage;
 			login[TzGlobalLoginFilter.ClientVersion].Value = TzUtils.GetFileVersion();
+			login[TzGlobalLoginFilter.AppID].Value = appID;
 			login[TzGlobalLoginFilter.AppName].Value = clientSettings.LoginApp ?? appID;
 			login[TzGlobalLoginFilter.AppVersion].Value = TzUtils.GetFileVersion();
 			login[TzGlobalLoginFilter.Version].Value = TzUtils.GetFileVersion();

@@ -108,6 +108,17 @@ namespace IxtaVik
 		}
 
 		/// <summary>
+		/// Stores the texts of a Localization table (StringID, StringContent, StringComment).
+		/// </summary>
+		public static void ImportLocalizations(TzDataTable table)
+		{
+			lock (sync)
+				foreach (TzDataRow row in table.Rows)
+					Add(texts, new TzLocalizationInfo(row[TzLocalizationFilter.StringID].IntValue,
+						row[TzLocalizationFilter.StringContent].StringValue, row[TzLocalizationFilter.StringComment].StringValue));
+		}
+
+		/// <summary>
 		/// The loaded text of an id, or an empty one.
 		/// </summary>
 		public static TzLocalizationInfo GetLocalization(int textId)

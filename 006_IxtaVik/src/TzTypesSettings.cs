@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography.X509Certificates;
 using Microsoft.Win32;
 
 namespace IxtaVik
@@ -49,12 +50,80 @@ namespace IxtaVik
 		/// <summary>The login protocol version of this build; the server refuses older clients.</summary>
 		public static TzVersion LoginVersion = new TzVersion("1.1");
 
+		/// <summary>The application ID of the REST server (its HTTPS certificate binding).</summary>
+		public static readonly Guid RestID = new Guid("5C4D3A6E-1F0B-4B6A-9C2E-7D8F1A2B3C4D");
+		/// <summary>The application ID of the desktop client.</summary>
+		public const string PelvaTorAppID = "OBBENIX Client";
+		public static TzHelpTopic HelpTopic;
+
 		public static Action<string, string> OnLogMessage;
 		public static Action<string, Exception, bool> OnLogException;
 
 		public static string AppPath
 		{
 			get { return AppDomain.CurrentDomain.BaseDirectory; }
+		}
+
+		public static bool IsPelvaTorApplication(string appID)
+		{
+			return string.Equals(appID, PelvaTorAppID, StringComparison.OrdinalIgnoreCase);
+		}
+
+		public static string AlmeDexPath { get { return Path.Combine(AppPath, "AlmeDex.exe"); } }
+
+		/// <summary>The server program is installed beside this one.</summary>
+		public static bool IsServerFeatureInstalled { get { return File.Exists(Path.Combine(AppPath, "FenvaVik.exe")); } }
+
+		public static string SetupKind { get { return IsServerFeatureInstalled ? "Server" : "Client"; } }
+
+		/// <summary>The setup's command line: silent, and starting the client afterwards when runClient.</summary>
+		public static string SetupFilePathArgs(bool runClient)
+		{
+			return runClient ? "/S /RUNCLIENT" : "/S";
+		}
+
+		/// <summary>Deletes the product's data of this user and of all users; 0 when done, 1 when something stayed.</summary>
+		public static int RemoveObbenixData()
+		{
+			int result = 0;
+			foreach (string dir in new string[] { Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), CompanyFolder),
+				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), CompanyFolder), GetTempRoot(false) })
+			{
+				try
+				{
+					if (Directory.Exists(dir))
+						Directory.Delete(dir, true);
+				}
+				catch (Exception ex)
+				{
+					LogException("TzTypesSettings.RemoveObbenixData", ex);
+					result = 1;
+				}
+			}
+			return result;
+		}
+
+		public static void ShowCertificate(X509Certificate2 certificate)
+		{
+			if (certificate != null)
+				X509Certificate2UI.DisplayCertificate(certificate);
+		}
+
+		/// <summary>Shows a certificate of the local computer's store by its thumbprint.</summary>
+		public static void ShowCertificate(string thumbprint)
+		{
+			X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+			store.Open(OpenFlags.ReadOnly);
+			try
+			{
+				X509Certificate2Collection found = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint ?? string.Empty, false);
+				if (found.Count > 0)
+					ShowCertificate(found[0]);
+			}
+			finally
+			{
+				store.Close();
+			}
 		}
 
 		public static string ProductVersion

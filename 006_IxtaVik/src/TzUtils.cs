@@ -1,13 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.AccessControl;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace IxtaVik
@@ -113,11 +118,153 @@ namespace IxtaVik
 			return unit == 0 ? string.Format("{0} {1}", size, units[0]) : string.Format("{0:0.##} {1}", value, units[unit]);
 		}
 
-		/// <summary>Shows why the licence library refused a request.</summary>
-		public static void ShowLicenseErrorMessage(TzLicenseProxyManager manager, System.Windows.Forms.IWin32Window owner)
+		/// <summary>A pass key as stored: its SHA-256 (with the salt's UTF-8 bytes when given).</summary>
+		public static string EncodePassKey(string passKey, string salt = null)
 		{
-			System.Windows.Forms.MessageBox.Show(owner, manager.LastError ?? string.Empty, TzLocalization.CreateText(520040, "Warning"),
-				System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+			return getHashSHA256(passKey, salt == null ? null : Encoding.UTF8.GetBytes(salt));
+		}
+
+		/// <summary>Decrypts a text (UTF-8) with the RSA key given as XML.</summary>
+		public static string RSADecryptString(byte[] data, string rsaKeyXml)
+		{
+			using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+			{
+				rsa.FromXmlString(rsaKeyXml);
+				return Encoding.UTF8.GetString(rsa.Decrypt(data, false));
+			}
+		}
+
+		/// <summary>
+		/// 0 when the client's version is the server's (major, minor and build); -1 when the client
+		/// is older, 1 when it is newer.
+		/// </summary>
+		public static int VersionCompatible(string clientVersion, string serverVersion)
+		{
+			Version client = new TzVersion(clientVersion).Value;
+			Version server = new TzVersion(serverVersion).Value;
+			return new Version(client.Major, client.Minor, Math.Max(client.Build, 0)).CompareTo(new Version(server.Major, server.Minor, Math.Max(server.Build, 0)));
+		}
+
+		/// <summary>Command line arguments "key=value" (leading "-" or "/" dropped) by key, ignoring case.</summary>
+		public static Dictionary<string, string> GetArguments(IEnumerable<string> args)
+		{
+			Dictionary<string, string> result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			foreach (string arg in args)
+			{
+				string item = arg.TrimStart('-', '/');
+				int pos = item.IndexOf('=');
+				result[pos < 0 ? item : item.Substring(0, pos)] = pos < 0 ? string.Empty : item.Substring(pos + 1).Trim('"');
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// A period limited to the fiscal years (each [from, until]): an unset or earlier start
+		/// becomes the first year's start, an unset or later end the last year's end.
+		/// </summary>
+		public static void GetCorrectedDates(List<DateTime[]> periods, DateTime from, DateTime until, out DateTime correctedFrom, out DateTime correctedUntil)
+		{
+			correctedFrom = from;
+			correctedUntil = until;
+			if (periods == null || periods.Count == 0)
+				return;
+			DateTime first = periods.Min(p => p[0]);
+			DateTime last = periods.Max(p => p[1]);
+			if (from == DateTime.MinValue || from < first)
+				correctedFrom = first;
+			if (until == DateTime.MinValue || until > last)
+				correctedUntil = last;
+		}
+
+		/// <summary>Moves every date of a DataSet by some years (for test data).</summary>
+		public static void IncreaseDataSetDateYear(DataSet ds, int years)
+		{
+			foreach (DataTable table in ds.Tables)
+				foreach (DataColumn column in table.Columns)
+					if (column.DataType == typeof(DateTime) && !column.ReadOnly)
+						foreach (DataRow row in table.Rows)
+							if (row.RowState != DataRowState.Deleted && !row.IsNull(column))
+								row[column] = ((DateTime)row[column]).AddYears(years);
+		}
+
+		/// <summary>Gives every value column the default of its type (0, false, empty text).</summary>
+		public static void SetDefaultValues(DataTable table)
+		{
+			foreach (DataColumn column in table.Columns)
+			{
+				if (column.DataType == typeof(string))
+					column.DefaultValue = string.Empty;
+				else if (column.DataType == typeof(bool))
+					column.DefaultValue = false;
+				else if (column.DataType.IsPrimitive || column.DataType == typeof(decimal))
+					column.DefaultValue = Convert.ChangeType(0, column.DataType);
+			}
+		}
+
+		/// <summary>A grey copy of an image (for inactive items).</summary>
+		public static Bitmap MakeGrayscale(Image image)
+		{
+			Bitmap result = new Bitmap(image.Width, image.Height);
+			using (Graphics g = Graphics.FromImage(result))
+			using (ImageAttributes attributes = new ImageAttributes())
+			{
+				attributes.SetColorMatrix(new ColorMatrix(new float[][]
+				{
+					new float[] { .3f, .3f, .3f, 0, 0 },
+					new float[] { .59f, .59f, .59f, 0, 0 },
+					new float[] { .11f, .11f, .11f, 0, 0 },
+					new float[] { 0, 0, 0, 1, 0 },
+					new float[] { 0, 0, 0, 0, 1 }
+				}));
+				g.DrawImage(image, new Rectangle(0, 0, image.Width, image.Height), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attributes);
+			}
+			return result;
+		}
+
+		public static void ShowErrorMessage(IWin32Window owner, TzLocTextEnum caption, string message)
+		{
+			MessageBox.Show(owner, message, TzLocalization.GetEnumText(caption), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+		}
+
+		/// <summary>Shows the messages a query's answer carries (table "Message", column "msg").</summary>
+		public static void ShowErrorMessage(IWin32Window owner, TzLocTextEnum caption, DataSet ds)
+		{
+			DataTable table = ds == null ? null : ds.Tables["Message"];
+			string message = table == null || !table.Columns.Contains("msg") ? string.Empty
+				: string.Join(Environment.NewLine, table.Rows.Cast<DataRow>().Select(r => Convert.ToString(r["msg"])));
+			ShowErrorMessage(owner, caption, message);
+		}
+
+		public static void SetClipboardText(string text)
+		{
+			Clipboard.SetText(text ?? string.Empty);
+		}
+
+		public static void SetForegroundWindow(Form form)
+		{
+			if (form.WindowState == FormWindowState.Minimized)
+				form.WindowState = FormWindowState.Normal;
+			form.Activate();
+			form.BringToFront();
+		}
+
+		/// <summary>Deletes this process's temporary files (all users' of the product with all).</summary>
+		public static void ClearTemp(bool all)
+		{
+			DeleteFiles(new string[] { all ? TzTypesSettings.GetTempRoot(false) : TzTypesSettings.GetTempDirectory(false) });
+		}
+
+		public static void ClearMemory()
+		{
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			GC.Collect();
+		}
+
+		/// <summary>Shows why the licence library refused a request.</summary>
+		public static void ShowLicenseErrorMessage(TzLicenseProxyManager manager, IWin32Window owner)
+		{
+			MessageBox.Show(owner, manager.LastError ?? string.Empty, TzLocalization.CreateText(520040, "Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 		}
 
 		public static bool ExistMutex(string name)
