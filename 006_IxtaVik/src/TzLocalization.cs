@@ -38,6 +38,20 @@ namespace IxtaVik
 	}
 
 	/// <summary>
+	/// An object whose texts are localized (TzLocalizationEventHadler hands one on).
+	/// </summary>
+	public interface ITzLocalization
+	{
+	}
+
+	/// <summary>
+	/// The event data of TzLocalizeStringEventHandler.
+	/// </summary>
+	public class TzLocalizeEventArgs : EventArgs
+	{
+	}
+
+	/// <summary>
 	/// The texts of the current language by text id. A text that is not loaded falls back to the
 	/// default text the caller passes; "{x}" in a text stands for a line break.
 	/// </summary>
@@ -91,6 +105,17 @@ namespace IxtaVik
 		{
 			lock (sync)
 				Add(texts, info);
+		}
+
+		/// <summary>
+		/// Stores the texts of a Localization table (StringID, StringContent, StringComment).
+		/// </summary>
+		public static void ImportLocalizations(TzDataTable table)
+		{
+			lock (sync)
+				foreach (TzDataRow row in table.Rows)
+					Add(texts, new TzLocalizationInfo(row[TzLocalizationFilter.StringID].IntValue,
+						row[TzLocalizationFilter.StringContent].StringValue, row[TzLocalizationFilter.StringComment].StringValue));
 		}
 
 		/// <summary>
