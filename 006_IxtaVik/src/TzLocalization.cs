@@ -38,6 +38,20 @@ namespace IxtaVik
 	}
 
 	/// <summary>
+	/// An object whose texts are localized (TzLocalizationEventHadler hands one on).
+	/// </summary>
+	public interface ITzLocalization
+	{
+	}
+
+	/// <summary>
+	/// The event data of TzLocalizeStringEventHandler.
+	/// </summary>
+	public class TzLocalizeEventArgs : EventArgs
+	{
+	}
+
+	/// <summary>
 	/// The texts of the current language by text id. A text that is not loaded falls back to the
 	/// default text the caller passes; "{x}" in a text stands for a line break.
 	/// </summary>
@@ -94,6 +108,17 @@ namespace IxtaVik
 		}
 
 		/// <summary>
+		/// Stores the texts of a Localization table (StringID, StringContent, StringComment).
+		/// </summary>
+		public static void ImportLocalizations(TzDataTable table)
+		{
+			lock (sync)
+				foreach (TzDataRow row in table.Rows)
+					Add(texts, new TzLocalizationInfo(row[TzLocalizationFilter.StringID].IntValue,
+						row[TzLocalizationFilter.StringContent].StringValue, row[TzLocalizationFilter.StringComment].StringValue));
+		}
+
+		/// <summary>
 		/// The loaded text of an id, or an empty one.
 		/// </summary>
 		public static TzLocalizationInfo GetLocalization(int textId)
@@ -138,15 +163,15 @@ namespace IxtaVik
 			return string.Format(format, values);
 		}
 
-		public static string GetEnumText(Enum value)
+		public static string GetEnumText(this Enum value)
 		{
 			bool localized;
 			return GetEnumText(value, out localized);
 		}
 
 		/// <summary>
-		/// The localized text of an enum member from its TzLocalization attribute; without one, the
-		/// member name with its words split.
+		/// The localized text of an enum member from its TzLocalization attribute (the loaded text of
+		/// its id, else the attribute's text); without one, the member name with its words split.
 		/// </summary>
 		/// <param name="localized">whether the member carries a text.</param>
 		public static string GetEnumText(Enum value, out bool localized)
@@ -154,7 +179,14 @@ namespace IxtaVik
 			localized = false;
 			if (value == null)
 				return string.Empty;
-			return Regex.Replace(value.ToString().Replace('_', ' '), "(?<=[a-z])(?=[A-Z])", " ");
+			TzLocalizationAttribute attr = TzAttributProvider.GetLocalizationAttribute(value);
+			if (attr != null)
+			{
+				localized = true;
+				string text = GetLocalization(attr.LocalizationID).Text;
+				return string.IsNullOrEmpty(text) ? attr.Text : text;
+			}
+			return Regex.Replace(TzAttributProvider.GetName(value).Replace('_', ' '), "(?<=[a-z])(?=[A-Z])", " ");
 		}
 	}
 }

@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using Microsoft.Win32;
 
 namespace IxtaVik
 {
@@ -43,6 +47,14 @@ namespace IxtaVik
 		public static int SqlMaxPoolSize = 100;
 		public static int CompressionLevel = 6;
 		public static string ServerMutexName = "Global\\ObbenixServer";
+		/// <summary>The login protocol version of this build; the server refuses older clients.</summary>
+		public static TzVersion LoginVersion = new TzVersion("1.1");
+
+		/// <summary>The application ID of the REST server (its HTTPS certificate binding).</summary>
+		public static readonly Guid RestID = new Guid("5C4D3A6E-1F0B-4B6A-9C2E-7D8F1A2B3C4D");
+		/// <summary>The application ID of the desktop client.</summary>
+		public const string PelvaTorAppID = "OBBENIX Client";
+		public static TzHelpTopic HelpTopic;
 
 		public static Action<string, string> OnLogMessage;
 		public static Action<string, Exception, bool> OnLogException;
@@ -50,6 +62,68 @@ namespace IxtaVik
 		public static string AppPath
 		{
 			get { return AppDomain.CurrentDomain.BaseDirectory; }
+		}
+
+		public static bool IsPelvaTorApplication(string appID)
+		{
+			return string.Equals(appID, PelvaTorAppID, StringComparison.OrdinalIgnoreCase);
+		}
+
+		public static string AlmeDexPath { get { return Path.Combine(AppPath, "AlmeDex.exe"); } }
+
+		/// <summary>The server program is installed beside this one.</summary>
+		public static bool IsServerFeatureInstalled { get { return File.Exists(Path.Combine(AppPath, "FenvaVik.exe")); } }
+
+		public static string SetupKind { get { return IsServerFeatureInstalled ? "Server" : "Client"; } }
+
+		/// <summary>The setup's command line: silent, and starting the client afterwards when runClient.</summary>
+		public static string SetupFilePathArgs(bool runClient)
+		{
+			return runClient ? "/S /RUNCLIENT" : "/S";
+		}
+
+		/// <summary>Deletes the product's data of this user and of all users; 0 when done, 1 when something stayed.</summary>
+		public static int RemoveObbenixData()
+		{
+			int result = 0;
+			foreach (string dir in new string[] { Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), CompanyFolder),
+				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), CompanyFolder), GetTempRoot(false) })
+			{
+				try
+				{
+					if (Directory.Exists(dir))
+						Directory.Delete(dir, true);
+				}
+				catch (Exception ex)
+				{
+					LogException("TzTypesSettings.RemoveObbenixData", ex);
+					result = 1;
+				}
+			}
+			return result;
+		}
+
+		public static void ShowCertificate(X509Certificate2 certificate)
+		{
+			if (certificate != null)
+				X509Certificate2UI.DisplayCertificate(certificate);
+		}
+
+		/// <summary>Shows a certificate of the local computer's store by its thumbprint.</summary>
+		public static void ShowCertificate(string thumbprint)
+		{
+			X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+			store.Open(OpenFlags.ReadOnly);
+			try
+			{
+				X509Certificate2Collection found = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint ?? string.Empty, false);
+				if (found.Count > 0)
+					ShowCertificate(found[0]);
+			}
+			finally
+			{
+				store.Close();
+			}
 		}
 
 		public static string ProductVersion
@@ -87,7 +161,8 @@ namespace IxtaVik
 		public static string LogDirectory { get { return Directory.CreateDirectory(AppDataPath("Logs")).FullName; } }
 		public static string ServerLogPath { get { return Path.Combine(LogDirectory, "FenvaVik.log"); } }
 		public static string ServerErrorsLogPath { get { return Path.Combine(LogDirectory, "FenvaVikErrors.log"); } }
-		public static string ObbenixBackupPath { get { return Directory.CreateDirectory(AppDataPath("Backup")).FullName; } }
+		/// <summary>The backup of an empty database shipped with the program (used to create databases).</summary>
+		public static string ObbenixBackupPath { get { return Path.Combine(AppPath, "Obbenix.bak"); } }
 		public static string TemaplateClientPath { get { return AppDataPath("Templates"); } }
 		public static string MasterDBFilePath { get { return AppDataPath("MasterDB.sdf"); } }
 		public static string TasksPath { get { return AppDataPath("Tasks.xml"); } }
@@ -98,6 +173,54 @@ namespace IxtaVik
 		public static string ObbenixXMLWizardSettingsXML { get { return AppDataPath("XMLWizardSettings.xml"); } }
 		public static string NorteNixSettingsXML { get { return AppDataPath("IxvaLiaSettings.xml"); } }
 		public static string MelriNexSettingsXML { get { return AppDataPath("MelriNexSettings.xml"); } }
+
+		/// <summary>
+		/// The SQL Server instances installed on this computer ("." or ".\NAME"), from the registry.
+		/// </summary>
+		public static List<string> RegInstances
+		{
+			get
+			{
+				List<string> result = new List<string>();
+				foreach (RegistryView view in new RegistryView[] { RegistryView.Registry64, RegistryView.Registry32 })
+				{
+					try
+					{
+						using (RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
+						using (RegistryKey key = root.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server"))
+						{
+							string[] names = key == null ? null : key.GetValue("InstalledInstances") as string[];
+							if (names != null)
+								foreach (string name in names)
+									result.Add(name == "MSSQLSERVER" ? "." : @".\" + name);
+						}
+					}
+					catch (Exception)
+					{
+					}
+				}
+				return result;
+			}
+		}
+
+		/// <summary>All tables of the data model.</summary>
+		public static TzFilter DefaultTableFilter
+		{
+			get { return TzTableProvider.Instance.AllTableFilter; }
+		}
+
+		/// <summary>
+		/// A DataSet with an empty table (all columns) for every table of the data model; without
+		/// includeSystem only the tables of a client (those with a clientFID column).
+		/// </summary>
+		public static DataSet CreateDS(bool includeSystem = true)
+		{
+			DataSet ds = new DataSet("Obbenix");
+			foreach (TzTableInfo info in TzTableProvider.Instance.dictTablesByEnum.Values)
+				if (info.FilterType != null && !ds.Tables.Contains(info.TableName) && (includeSystem || info.enumClientFID != null))
+					ds.Tables.Add(new TzDataRow(info.Table).CreateFullTableSchema());
+			return ds;
+		}
 
 		/// <summary>
 		/// The setup kept for client updates, one per platform.
