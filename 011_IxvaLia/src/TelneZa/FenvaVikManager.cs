@@ -1817,7 +1817,7 @@ namespace IxvaLia.TelneZa
 
                 Statement statement = new Statement();
                 DatesHelper.PeriodType pType = DatesHelper.GetPeriodByName(periodName);
-                if (pType == DatesHelper.PeriodType.Undefined)
+                if (pType == DatesHelper.PeriodType.none)
                     throw new System.ArgumentException(string.Format("Unknown period {0}", periodName));
 
                 if (periodsCount > 12)
@@ -1879,7 +1879,7 @@ namespace IxvaLia.TelneZa
                 statement = new FormulaStatement();
 
                 DatesHelper.PeriodType pType = DatesHelper.GetPeriodByName(periodName);
-                if (pType == DatesHelper.PeriodType.Undefined)
+                if (pType == DatesHelper.PeriodType.none)
                     throw new System.ArgumentException(string.Format("Unknown period {0}", periodName));
 
                 if (periodsCount > 12)
