@@ -1,3 +1,4 @@
+using System.Data;
 using IxtaVik;
 using Xunit;
 
@@ -20,6 +21,22 @@ namespace Obbenix.Tests.IxtaVik
 			Assert.Equal(TzTransactionFilter.docDate, reference.Target);
 			Assert.Equal("[docDate]", TzAttributProvider.GetFullName(TzInvoiceFrnFilter.DocDate));
 			Assert.Equal(TzTable.Invoice, TzAttributProvider.GetSetupTable(typeof(TzInvoiceFrnFilter)).Table);
+		}
+
+		/// <summary>
+		/// Text placeholders take the columns their TzFieldJoker attributes name; with several rows
+		/// a placeholder lists the different values; a placeholder whose column is missing stays.
+		/// </summary>
+		[Fact]
+		public void InvoiceJokersAreFilledFromTheRows()
+		{
+			var table = new DataTable();
+			table.Columns.Add("partyNum", typeof(int));
+			table.Columns.Add("partyShortName", typeof(string));
+			table.Rows.Add(4711, "Meier  ");
+			Assert.Equal("Payment 4711 Meier $9", TzJokerManager.GetString("Payment $1 $2 $9", typeof(TzInvoiceJokers), table.Rows[0]));
+			table.Rows.Add(4712, "Meier");
+			Assert.Equal("4711, 4712: Meier", TzJokerManager.GetString("$1: $2", typeof(TzInvoiceJokers), table));
 		}
 	}
 }
