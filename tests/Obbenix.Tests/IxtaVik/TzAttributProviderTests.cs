@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using IxtaVik;
 using Xunit;
@@ -37,6 +38,21 @@ namespace Obbenix.Tests.IxtaVik
 			Assert.Equal("Payment 4711 Meier $9", TzJokerManager.GetString("Payment $1 $2 $9", typeof(TzInvoiceJokers), table.Rows[0]));
 			table.Rows.Add(4712, "Meier");
 			Assert.Equal("4711, 4712: Meier", TzJokerManager.GetString("$1: $2", typeof(TzInvoiceJokers), table));
+		}
+
+		/// <summary>
+		/// Report date placeholders: "&lt;" and "&gt;" take the fiscal year's first or last date's part.
+		/// </summary>
+		[Fact]
+		public void DateJokersTakeTheFiscalYearsParts()
+		{
+			var jokers = new TzDateTimeJockerManager(new DateTime(2024, 4, 1), new DateTime(2025, 3, 31));
+			DateTime date;
+			Assert.True(jokers.GetDate("</</<", out date));
+			Assert.Equal(new DateTime(2024, 4, 1), date);
+			Assert.True(jokers.GetDate(">/02/>", out date));
+			Assert.Equal(new DateTime(2025, 2, 28), date);
+			Assert.False(jokers.GetDate("today", out date));
 		}
 	}
 }
