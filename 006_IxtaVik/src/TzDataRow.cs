@@ -305,6 +305,29 @@ namespace IxtaVik
 			return table;
 		}
 
+		/// <summary>
+		/// The rows of a table that are the same record as this row: equal in every column marked
+		/// [TzCoincedenceField] (texts trimmed, ignoring case), in table order; null when the table
+		/// has no such column.
+		/// </summary>
+		public List<DataRow> FindCoincedenceRows(DataTable table)
+		{
+			List<string> columns = m_tableInfo == null ? new List<string>() : m_tableInfo.Fields
+				.Where(f => TzAttributProvider.GetAttribute<TzCoincedenceFieldAttribute>(f.Field) != null && table.Columns.Contains(f.Name))
+				.Select(f => f.Name).Distinct().ToList();
+			if (columns.Count == 0)
+				return null;
+			return table.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted &&
+				columns.All(c => SameValue(r[c], m_row.Table.Columns.Contains(c) ? m_row[c] : DBNull.Value))).ToList();
+		}
+
+		private static bool SameValue(object a, object b)
+		{
+			if (a is string && b is string)
+				return string.Equals(((string)a).Trim(), ((string)b).Trim(), StringComparison.OrdinalIgnoreCase);
+			return Equals(a, b);
+		}
+
 		public DataTable ExportPrimaryToDataTable()
 		{
 			return ExportToDataTable(TzFilter.EmptyFilter | PKeyEnum);

@@ -207,6 +207,23 @@ namespace IxtaVik
 			return AllStringEnum.TryGetValue(name, out field) ? field : null;
 		}
 
+		private int lastNewID = -1;
+
+		/// <summary>A temporary key for a new row (-2, -3, ...): -1 stays "no row", the database gives the real key.</summary>
+		public int NewID()
+		{
+			return System.Threading.Interlocked.Decrement(ref lastNewID);
+		}
+
+		/// <summary>Whether a field is the other field or joined to it ([TzJoin]).</summary>
+		public static bool IsLinkedTo(Enum field, Enum linkedField)
+		{
+			if (field == null || linkedField == null)
+				return false;
+			TzJoinAttribute join = TzAttributProvider.GetAttribute<TzJoinAttribute>(field);
+			return field.Equals(linkedField) || (join != null && linkedField.Equals(join.Field));
+		}
+
 		public Enum enumClientFID { get { return FieldByName("clientFID"); } }
 		public Enum enumUserFID { get { return FieldByName("userFID"); } }
 		public Enum enumModifyDate { get { return FieldByName("modifyDate"); } }
