@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Text.RegularExpressions;
 
 namespace IxtaVik
@@ -63,32 +62,25 @@ namespace IxtaVik
 		public static TzLocalizationLanguage CurrentLanguage { get; set; }
 
 		/// <summary>
-		/// Loads the texts of a language from its file in the localization folder
-		/// (a DataSet XML with the columns StringID, StringContent and StringComment).
-		/// Without a file the default texts are used.
+		/// Loads the texts of a language from the localization shipped with the program (its
+		/// "Localization" table). Without one the default texts are used.
 		/// </summary>
 		public static void Load(string language)
 		{
-			Dictionary<int, TzLocalizationInfo> loaded = new Dictionary<int, TzLocalizationInfo>();
-			if (!string.IsNullOrEmpty(language))
-			{
-				string file = Path.Combine(TzTypesSettings.LocalizationDirectory, language + ".xml");
-				if (File.Exists(file))
-				{
-					using (DataSet ds = new DataSet())
-					{
-						ds.ReadXml(file);
-						foreach (DataTable dt in ds.Tables)
-							foreach (DataRow row in dt.Rows)
-								Add(loaded, new TzLocalizationInfo(Convert.ToInt32(row["StringID"]), row["StringContent"] as string,
-									dt.Columns.Contains("StringComment") ? row["StringComment"] as string : null));
-					}
-				}
-			}
 			lock (sync)
 			{
-				texts = loaded;
+				texts = new Dictionary<int, TzLocalizationInfo>();
 				CurrentLanguage = new TzLocalizationLanguage(-1, string.IsNullOrEmpty(language) ? "English" : language, TzUtils.GetFileVersion());
+			}
+			TzLocalizationFile file = string.IsNullOrEmpty(language) ? null
+				: new TzLocalizationFiles().Files.Find(f => TzIxtaVikHelper.EqualNoCase(f.Name, language));
+			if (file == null)
+				return;
+			using (DataSet ds = new DataSet())
+			{
+				ds.ReadXml(file.FilePath, XmlReadMode.Auto);
+				if (ds.Tables.Contains(TzTableProvider.Instance.GetTableName(TzTable.Localization)))
+					ImportLocalizations(new TzDataTable(TzTable.Localization, ds));
 			}
 		}
 

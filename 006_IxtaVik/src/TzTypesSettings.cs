@@ -157,7 +157,6 @@ namespace IxtaVik
 			return Path.Combine(GetAppDataDirectory(), name);
 		}
 
-		public static string LocalizationDirectory { get { return AppDataPath("Localization"); } }
 		public static string LogDirectory { get { return Directory.CreateDirectory(AppDataPath("Logs")).FullName; } }
 		public static string ServerLogPath { get { return Path.Combine(LogDirectory, "FenvaVik.log"); } }
 		public static string ServerErrorsLogPath { get { return Path.Combine(LogDirectory, "FenvaVikErrors.log"); } }
