@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Text.RegularExpressions;
 
 namespace IxtaVik
@@ -38,6 +37,20 @@ namespace IxtaVik
 	}
 
 	/// <summary>
+	/// An object whose texts are localized (TzLocalizationEventHadler hands one on).
+	/// </summary>
+	public interface ITzLocalization
+	{
+	}
+
+	/// <summary>
+	/// The event data of TzLocalizeStringEventHandler.
+	/// </summary>
+	public class TzLocalizeEventArgs : EventArgs
+	{
+	}
+
+	/// <summary>
 	/// The texts of the current language by text id. A text that is not loaded falls back to the
 	/// default text the caller passes; "{x}" in a text stands for a line break.
 	/// </summary>
@@ -49,32 +62,25 @@ namespace IxtaVik
 		public static TzLocalizationLanguage CurrentLanguage { get; set; }
 
 		/// <summary>
-		/// Loads the texts of a language from its file in the localization folder
-		/// (a DataSet XML with the columns StringID, StringContent and StringComment).
-		/// Without a file the default texts are used.
+		/// Loads the texts of a language from the localization shipped with the program (its
+		/// "Localization" table). Without one the default texts are used.
 		/// </summary>
 		public static void Load(string language)
 		{
-			Dictionary<int, TzLocalizationInfo> loaded = new Dictionary<int, TzLocalizationInfo>();
-			if (!string.IsNullOrEmpty(language))
-			{
-				string file = Path.Combine(TzTypesSettings.LocalizationDirectory, language + ".xml");
-				if (File.Exists(file))
-				{
-					using (DataSet ds = new DataSet())
-					{
-						ds.ReadXml(file);
-						foreach (DataTable dt in ds.Tables)
-							foreach (DataRow row in dt.Rows)
-								Add(loaded, new TzLocalizationInfo(Convert.ToInt32(row["StringID"]), row["StringContent"] as string,
-									dt.Columns.Contains("StringComment") ? row["StringComment"] as string : null));
-					}
-				}
-			}
 			lock (sync)
 			{
-				texts = loaded;
+				texts = new Dictionary<int, TzLocalizationInfo>();
 				CurrentLanguage = new TzLocalizationLanguage(-1, string.IsNullOrEmpty(language) ? "English" : language, TzUtils.GetFileVersion());
+			}
+			TzLocalizationFile file = string.IsNullOrEmpty(language) ? null
+				: new TzLocalizationFiles().Files.Find(f => TzIxtaVikHelper.EqualNoCase(f.Name, language));
+			if (file == null)
+				return;
+			using (DataSet ds = new DataSet())
+			{
+				ds.ReadXml(file.FilePath, XmlReadMode.Auto);
+				if (ds.Tables.Contains(TzTableProvider.Instance.GetTableName(TzTable.Localization)))
+					ImportLocalizations(new TzDataTable(TzTable.Localization, ds));
 			}
 		}
 
@@ -91,6 +97,17 @@ namespace IxtaVik
 		{
 			lock (sync)
 				Add(texts, info);
+		}
+
+		/// <summary>
+		/// Stores the texts of a Localization table (StringID, StringContent, StringComment).
+		/// </summary>
+		public static void ImportLocalizations(TzDataTable table)
+		{
+			lock (sync)
+				foreach (TzDataRow row in table.Rows)
+					Add(texts, new TzLocalizationInfo(row[TzLocalizationFilter.StringID].IntValue,
+						row[TzLocalizationFilter.StringContent].StringValue, row[TzLocalizationFilter.StringComment].StringValue));
 		}
 
 		/// <summary>
