@@ -51,6 +51,8 @@ namespace IxtaVik
 		protected volatile bool isConnecting;
 		/// <summary>The message of the last failed login.</summary>
 		protected string loginMsg;
+		/// <summary>The received messages (created by Init, released by Done).</summary>
+		protected TzFormMessages formMessages;
 
 		public event QueryEventHandler QueryProcessed;
 		public event QueryEventHandler SystemQueryProcessed;
@@ -68,6 +70,8 @@ namespace IxtaVik
 		public string LoginMsg { get { return loginMsg; } }
 		public string BackupPath { get; set; }
 		public Form ActiveForm { get { return Form.ActiveForm; } }
+		/// <summary>The login dialog while it is open.</summary>
+		public TzFormLogin LoginForm { get; private set; }
 
 		public string ServerAddress { get { return clientSettings.ServerAddress; } set { clientSettings.ServerAddress = value; } }
 		public string LoginName { get { return clientSettings.LoginName; } set { clientSettings.LoginName = value; } }
@@ -96,6 +100,7 @@ namespace IxtaVik
 		protected virtual void Init()
 		{
 			clientSettings = OnCreateSettings();
+			formMessages = new TzFormMessages();
 		}
 
 		/// <summary>The program's settings (loaded from its settings file).</summary>
@@ -109,6 +114,11 @@ namespace IxtaVik
 			if (IsConnected && IsLogined)
 				Logout();
 			Disconnect(false);
+			if (formMessages != null)
+			{
+				formMessages.Dispose();
+				formMessages = null;
+			}
 			return true;
 		}
 
@@ -134,6 +144,22 @@ namespace IxtaVik
 		public virtual bool Update(string message)
 		{
 			return false;
+		}
+
+		/// <summary>Adds a message to the messages (on the thread that made the manager).</summary>
+		public void AddMessage(string message, bool show, TzCommandError result)
+		{
+			SynchronizationContext context = synchronizationContext;
+			if (context != null && SynchronizationContext.Current != context)
+				context.Post(state => AddMessage(message, show, result), null);
+			else if (formMessages != null)
+				formMessages.AddMessage(message, show, result);
+		}
+
+		public void ShowMessages()
+		{
+			if (formMessages != null)
+				formMessages.ShowMessages();
 		}
 
 		public string GetErrorMessage(TzCommandError error)
@@ -406,11 +432,28 @@ namespace IxtaVik
 
 		#region Login
 		/// <summary>
-		/// Connects and logs in with the settings' login; false (with the message in LoginMsg) when it fails.
+		/// Connects and logs in with the settings' login; unless silent the login dialog asks for
+		/// the server and login first. False (with the message in LoginMsg) when it fails or is cancelled.
 		/// </summary>
 		public bool Login(IWin32Window owner, bool silent)
 		{
 			loginMsg = null;
+			if (!silent)
+			{
+				using (LoginForm = new TzFormLogin(ServerAddress, LoginName))
+				{
+					DialogResult result = LoginForm.ShowDialog(owner);
+					if (result == DialogResult.OK)
+					{
+						ServerAddress = LoginForm.ServerAddress;
+						LoginName = LoginForm.LoginName;
+						clientSettings.Password = LoginForm.Password;
+					}
+					LoginForm = null;
+					if (result != DialogResult.OK)
+						return false;
+				}
+			}
 			if (!Connect())
 				return false;
 			TzDataRow login = new TzDataRow(TzTable.GlobalLogin);
@@ -477,9 +520,11 @@ namespace IxtaVik
 		{
 		}
 
-		/// <summary>A query the server sent on its own (messages, state changes).</summary>
+		/// <summary>A query the server sent on its own (messages, state changes); its message goes to the messages.</summary>
 		protected virtual void OnSystemQuery(TzQuery query)
 		{
+			if (query.Cmd == TzCommand.LoginMessage || query.Cmd == TzCommand.CMD_SYSTEM_MESSAGE)
+				AddMessage(query.GetMessage(), withMessages, query.Result);
 			GenerateEvents(query);
 		}
 
