@@ -125,9 +125,7 @@ namespace IxtaVik
 				row = table.Rows[0];
 			}
 			m_row = row;
-			TzTable tableEnum;
-			if (Enum.TryParse(row.Table.TableName, true, out tableEnum))
-				m_tableInfo = TzTableProvider.Instance[tableEnum];
+			m_tableInfo = TzTableProvider.Instance.Find(row.Table.TableName);
 		}
 
 		public TzDataRow(DataRowView view) : this(view.Row)

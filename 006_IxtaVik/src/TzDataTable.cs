@@ -41,9 +41,7 @@ namespace IxtaVik
 		public TzDataTable(DataTable table)
 		{
 			m_table = table;
-			TzTable parsed;
-			if (Enum.TryParse(table.TableName, true, out parsed))
-				m_tableInfo = TzTableProvider.Instance[parsed];
+			m_tableInfo = TzTableProvider.Instance.Find(table.TableName);
 			AddRows();
 		}
 

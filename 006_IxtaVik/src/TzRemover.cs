@@ -35,7 +35,7 @@ namespace IxtaVik
 		/// </summary>
 		public TzCommandError Remove(INetClient client, DataSet output, bool checkDependencies = true)
 		{
-			TzTableInfo info = table == null ? null : TzTableProvider.Instance[table.TableName];
+			TzTableInfo info = table == null ? null : TzTableProvider.Instance.Find(table.TableName);
 			SqlTransaction transaction = client.SQLTransaction;
 			if (info == null || info.PKey == null || transaction == null)
 				return TzCommandError.SQLError;

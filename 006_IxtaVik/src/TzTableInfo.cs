@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.Linq;
+using System.Reflection;
 
 namespace IxtaVik
 {
@@ -249,7 +250,16 @@ namespace IxtaVik
 			foreach (TzTable table in Enum.GetValues(typeof(TzTable)))
 				if (!dictTablesByEnum.ContainsKey(table))
 					dictTablesByEnum.Add(table, new TzTableInfo(table));
-			foreach (Type type in typeof(TzTableProvider).Assembly.GetTypes().Where(t => t.IsEnum))
+			Type[] types;
+			try
+			{
+				types = typeof(TzTableProvider).Assembly.GetTypes();
+			}
+			catch (ReflectionTypeLoadException ex)
+			{
+				types = ex.Types.Where(t => t != null).ToArray();
+			}
+			foreach (Type type in types.Where(t => t.IsEnum))
 			{
 				TzSetupTableAttribute setup = TzAttributProvider.GetSetupTable(type);
 				if (setup == null)
@@ -281,6 +291,15 @@ namespace IxtaVik
 		public TzTableInfo this[Enum value]
 		{
 			get { return value is TzTable ? this[(TzTable)value] : value == null ? null : GetTableInfo(value.GetType()); }
+		}
+
+		/// <summary>The table a DataTable of that name holds (its SQL name or another name of it), or null.</summary>
+		public TzTableInfo Find(string tableName)
+		{
+			TzTable table;
+			if (string.IsNullOrEmpty(tableName) || !char.IsLetter(tableName[0]) || !Enum.TryParse(tableName, true, out table))
+				return this[tableName];
+			return this[table];
 		}
 
 		/// <summary>The table of that SQL name (ignoring case), or null.</summary>
