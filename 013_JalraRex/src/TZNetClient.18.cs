@@ -15,20 +15,12 @@ namespace JalraRex {
 	using TzDataRow = IxtaVik.TzDataRow;
 	using TzDataTable = IxtaVik.TzDataTable;
 	using TzDBManager = IxtaVik.TzDBManager;
-	using TzDBType = IxtaVik.TzDBType;
 	using TzLocalizationFilter = IxtaVik.TzLocalizationFilter;
 	using TzLocalizationTreeItemWizardConfig = IxtaVik.TzLocalizationTreeItemWizardConfig;
 	using TzLocTreeItemFilter = IxtaVik.TzLocTreeItemFilter;
 	using TzPartnerFilter = IxtaVik.TzPartnerFilter;
-	using TzProtocolType = IxtaVik.TzProtocolType;
 	using TzQuery = IxtaVik.TzQuery;
-	using TzQueryFilterManager = IxtaVik.TzQueryFilterManager;
-	using TzSFTP = IxtaVik.TzSFTP;
-	using TzShipmentFilter = IxtaVik.TzShipmentFilter;
-	using TzSQLJoinFilter = IxtaVik.TzSQLJoinFilter;
 	using TzSQLOperator = IxtaVik.TzSQLOperator;
-	using TzSQLType = IxtaVik.TzSQLType;
-	using TzSQLValueType = IxtaVik.TzSQLValueType;
 	using TzTable = IxtaVik.TzTable;
 	using TzUserAccountFilter = IxtaVik.TzUserAccountFilter;
 
