@@ -1,5 +1,6 @@
 namespace IxtaVik
 {
+	[System.Flags]
 	public enum TzKeyState
 	{
 		Default = 1,
