@@ -57,7 +57,7 @@ namespace IxtaVik
 		/// contiguous.
 		/// </summary>
 		Emergency = 3,
-		Ok
+		Ok = Normal
 	}
 	
 	public enum TzLicenseType
@@ -98,7 +98,7 @@ namespace IxtaVik
 		OtherCash,
 		[TzLocalization(0, "Outstanding")]
 		Outstanding,
-		[TzLocalization(0, "Un Defined")]
+		[TzLocalization(0, "Undefined")]
 		UnDefined
 	}
 	
