@@ -52,8 +52,6 @@ namespace IxtaVik
 		/// <summary>The login protocol version of this build; the server refuses older clients.</summary>
 		public static TzVersion LoginVersion = new TzVersion("1.1");
 
-		/// <summary>The application ID of the REST server (its HTTPS certificate binding).</summary>
-		public static readonly Guid RestID = new Guid("5C4D3A6E-1F0B-4B6A-9C2E-7D8F1A2B3C4D");
 		/// <summary>The application ID of the desktop client.</summary>
 		public const string PelvaTorAppID = "OBBENIX Client";
 		public static TzHelpTopic HelpTopic;
@@ -82,27 +80,6 @@ namespace IxtaVik
 		public static string SetupFilePathArgs(bool runClient)
 		{
 			return runClient ? "/S /RUNCLIENT" : "/S";
-		}
-
-		/// <summary>Deletes the product's data of this user and of all users; 0 when done, 1 when something stayed.</summary>
-		public static int RemoveObbenixData()
-		{
-			int result = 0;
-			foreach (string dir in new string[] { Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), CompanyFolder),
-				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), CompanyFolder), GetTempRoot(false) })
-			{
-				try
-				{
-					if (Directory.Exists(dir))
-						Directory.Delete(dir, true);
-				}
-				catch (Exception ex)
-				{
-					LogException("TzTypesSettings.RemoveObbenixData", ex);
-					result = 1;
-				}
-			}
-			return result;
 		}
 
 		public static void ShowCertificate(X509Certificate2 certificate)
