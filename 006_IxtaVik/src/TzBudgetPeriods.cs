@@ -10,7 +10,7 @@ namespace IxtaVik
         /// All equals Monthes alone, not Year, Quarters and Monthes combined.
         /// </summary>
         All = Monthes,
-        Month,
-        Quarter
+        Month = Monthes,
+        Quarter = Quarters
     }
 }

@@ -9,12 +9,12 @@ namespace IxtaVik
         NONE            = 0x02,
         TEMP            = 0x04,
         STATIC          = 0x08,
-        Default,
-        Edit,
-        Insert,
-        Main,
-        Modified,
-        New,
+        Default         = 0x10,
+        Edit            = 0x20,
+        Insert          = 0x40,
+        Main            = 0x80,
+        Modified        = 0x100,
+        New             = 0x200,
         Static = STATIC
     }
 

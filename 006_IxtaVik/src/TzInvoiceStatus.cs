@@ -13,11 +13,11 @@ namespace IxtaVik
         INVALID_FREE_PARTY_NUM = 4,
         INVALID_FREE_INVOICE_NUM = 8,
         INVALID_REFERENCE_NUM = 16,
-        InvalidFreeInvoiceNum,
-        InvalidInvoiceNum,
-        InvalidPartyFreeNum,
-        InvalidPartyNum,
-        InvalidSlipNum,
-        None
+        InvalidFreeInvoiceNum = INVALID_FREE_INVOICE_NUM,
+        InvalidInvoiceNum = INVALID_INVOICE_NUM,
+        InvalidPartyFreeNum = INVALID_FREE_PARTY_NUM,
+        InvalidPartyNum = INVALID_PARTY_NUM,
+        InvalidSlipNum = INVALID_REFERENCE_NUM,
+        None = OK
     }
 }
