@@ -33,8 +33,8 @@ namespace IxtaVik
 		SplitOff,
 		StatisticPosition,
 		unchecked_calc_cost_center,
-		Write_Off,
 		WriteOff,
+		Write_Off = WriteOff,
 		Writeoff = WriteOff
 	}
 }

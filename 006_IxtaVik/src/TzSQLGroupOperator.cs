@@ -11,7 +11,7 @@ namespace IxtaVik
 		Or,
 		OR = Or,
 		or = Or,
-		eOR = Or,
-		Or_ = Or
+		Or_ = Or,
+		eOR = Or
 	}
 }

@@ -3,13 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.CriteriaField)]
 	public enum TzCriteriaFieldFilter
 	{
-		Client_FID,
 		ClientFID,
+		Client_FID = ClientFID,
 		Dataview_FID,
 		DataViewId,
 		Empty,
-		FiscalYear_FID,
 		FiscalYearFID,
+		FiscalYear_FID = FiscalYearFID,
 		Number
 	}
 }

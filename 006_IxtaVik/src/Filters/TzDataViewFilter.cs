@@ -4,8 +4,8 @@ namespace IxtaVik
 	public enum TzDataViewFilter
 	{
 		ID,
-		Client_FID,
 		ClientFID,
+		Client_FID = ClientFID,
 		Dataview_Guid,
 		DataViewEnumFID,
 		Description,
@@ -13,8 +13,8 @@ namespace IxtaVik
 		IsDefault,
 		Name,
 		State,
-		User_FID,
 		UserFID,
+		User_FID = UserFID,
 		ViewName
 	}
 }

@@ -3,14 +3,14 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.SelectField)]
 	public enum TzSelectFieldFilter
 	{
-		Client_FID,
 		ClientFID,
+		Client_FID = ClientFID,
 		Dataview_FID,
 		DataViewId,
 		DVEnumFID,
 		Empty,
 		Number,
-		User_FID,
-		UserFID
+		UserFID,
+		User_FID = UserFID
 	}
 }
