@@ -7,11 +7,13 @@ namespace IxtaVik
 		accountAreaID = AccountAreaID,
 		ID = AccountAreaID,
 		Aac,
+		[TzField("accountAreaBalanceOrNominal", TzFieldType.False)]
 		accountAreaBalanceOrNominal,
 		AdcMandtNr,
 		All,
 		areClientFID,
 		areID,
+		[TzField("areIsEBanking", TzFieldType.False)]
 		areIsEBanking,
 		BalanceOrNominal,
 		balanceOrNominal = BalanceOrNominal,
@@ -25,11 +27,13 @@ namespace IxtaVik
 		fid,
 		IsDeleted,
 		IsMainArea,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		NAME = Name,
 		name = Name,
 		Sequence,
 		Text,
+		[TzField("UsePrintColumnText", TzFieldType.False)]
 		UsePrintColumnText
 	}
 }

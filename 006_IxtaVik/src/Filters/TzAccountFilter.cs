@@ -3,36 +3,44 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Account)]
 	public enum TzAccountFilter
 	{
+		[TzField("AccountID", TzFieldType.Integer1m)]
 		AccountID,
 		accountID = AccountID,
 		ID = AccountID,
 		id = AccountID,
 		Aac,
 		accName,
+		[TzField("accountClassFID", TzFieldType.Integer1m)]
 		accountClassFID,
 		AccountFID,
 		accountFID = AccountFID,
 		AccountGroupFID,
 		AccountNo,
+		[TzField("AccountTypeFID", TzFieldType.Integer1m)]
 		AccountTypeFID,
 		accountTypeFID = AccountTypeFID,
 		AccountTypeID,
 		accSubDescr,
+		[TzField("AccTypeFID", TzFieldType.Integer1m)]
 		AccTypeFID,
 		accTypeFID = AccTypeFID,
+		[TzField("AccTypeID", TzFieldType.Integer1m)]
 		AccTypeID,
 		actID,
 		All,
 		Balance,
 		BookValue,
 		ceAccountFID,
+		[TzField("ceCurrencyFID", TzFieldType.Integer1m)]
 		ceCurrencyFID,
 		CoaFID,
 		COATreeViewFID,
 		Code,
 		CompareFID,
 		CurrBalance,
+		[TzField("Currency", TzFieldType.Integer0)]
 		Currency,
+		[TzField("CurrencyFID", TzFieldType.Integer1m)]
 		CurrencyFID,
 		currencyFID = CurrencyFID,
 		DebitOB,
@@ -40,12 +48,15 @@ namespace IxtaVik
 		FID,
 		FiscalPeriodTypeID,
 		FiscalStartingBal,
+		[TzField("FiscalYearStartingBalance", TzFieldType.Decimal0)]
 		FiscalYearStartingBalance,
 		Guid,
 		InclInValuation,
+		[TzField("IsCashOrBankAccountAssigned", TzFieldType.False)]
 		IsCashOrBankAccountAssigned,
 		IsCCRequired,
 		IsClosed,
+		[TzField("IsDebt", TzFieldType.False)]
 		IsDebt,
 		IsLiquidity,
 		IsMoneyAcc,
@@ -63,15 +74,21 @@ namespace IxtaVik
 		PID,
 		PKey,
 		PkID,
+		[TzField("PrimaryAccountCode", TzFieldType.Integer0)]
 		PrimaryAccountCode,
 		RemoteBalance,
+		[TzField("SchedulingAccount", TzFieldType.False)]
 		SchedulingAccount,
 		StartBal,
 		StartBalances,
+		[TzField("StartingBalance", TzFieldType.Decimal0)]
 		StartingBalance,
+		[TzField("StartingBalanceFC", TzFieldType.Decimal0)]
 		StartingBalanceFC,
+		[TzField("Type", TzFieldType.Integer0)]
 		Type,
 		tz_ID,
+		[TzField("tz_Type", TzFieldType.Integer0)]
 		tz_Type,
 		vatFID
 	}

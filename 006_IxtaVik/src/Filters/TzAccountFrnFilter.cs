@@ -24,6 +24,7 @@ namespace IxtaVik
 		BankAccountLabel,
 		BudgetSet,
 		Client,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
 		ClientFrnFiscalYear,
@@ -32,19 +33,23 @@ namespace IxtaVik
 		ClientID,
 		ClientId = ClientID,
 		COAAreaExtCode,
+		[TzField("COACode", TzFieldType.String)]
 		COACode,
 		COAExtCode,
 		COAName,
+		[TzField("Code", TzFieldType.String)]
 		Code,
 		code = Code,
 		CostCenter1Required,
 		CostCenter2Required,
 		CostCenterCode,
 		CostTypeFlag,
+		[TzField("CurrCode", TzFieldType.String)]
 		CurrCode,
 		Currency,
 		Currency1FID,
 		Currency2FID,
+		[TzField("CurrencyCode", TzFieldType.String)]
 		CurrencyCode,
 		currencyCode = CurrencyCode,
 		CurrencyFID,
@@ -53,11 +58,14 @@ namespace IxtaVik
 		CurrencyMDiv,
 		CurrencyMRate,
 		CurrencyMthd,
+		[TzField("CurrencyRate", TzFieldType.Decimal0)]
 		CurrencyRate,
 		currencyRate = CurrencyRate,
 		CurrencyUnit,
 		currencyUnit = CurrencyUnit,
+		[TzField("CurrSign", TzFieldType.String)]
 		CurrSign,
+		[TzField("Description", TzFieldType.String)]
 		Description,
 		DocumClientFID,
 		Empty,
@@ -65,6 +73,7 @@ namespace IxtaVik
 		FiscalYear,
 		fl_accountCode,
 		ForeignCurrency,
+		[TzField("FrnClientID", TzFieldType.Integer1m)]
 		FrnClientID,
 		GroupFID,
 		IsAccountItemizationCurrency,
@@ -72,9 +81,12 @@ namespace IxtaVik
 		IsCounterResultAccount,
 		IsCreditor,
 		IsEmptyFromCashRegister,
+		[TzField("IsHiddenByMember", TzFieldType.False)]
 		IsHiddenByMember,
+		[TzField("IsInvisible", TzFieldType.False)]
 		IsInvisible,
 		IsKCAccount,
+		[TzField("IsKeyAccount", TzFieldType.False)]
 		IsKeyAccount,
 		IsRevaluation,
 		JobRequired,
@@ -83,6 +95,7 @@ namespace IxtaVik
 		Movement,
 		Name,
 		name = Name,
+		[TzField("noAccBalance", TzFieldType.False)]
 		noAccBalance,
 		NoAccDetails,
 		PosEntClientGlobalID,
@@ -91,9 +104,11 @@ namespace IxtaVik
 		PreciousMetalRemoteBalance,
 		profitCurrencyAccountCode,
 		profitCurrencyAccountFID,
+		[TzField("RestrictionFlag", TzFieldType.False)]
 		RestrictionFlag,
 		startingBalance,
 		startingBalanceFC,
+		[TzField("Total4COA", TzFieldType.Decimal0)]
 		Total4COA,
 		tz_FKClient,
 		UserFID,

@@ -5,15 +5,20 @@ namespace IxtaVik
 	{
 		BalanceID,
 		Aac,
+		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		accountFID = AccountFID,
 		AccountID,
+		[TzField("AmountCredit", TzFieldType.Decimal0)]
 		AmountCredit,
 		amountCredit = AmountCredit,
+		[TzField("AmountCreditFC", TzFieldType.Decimal0)]
 		AmountCreditFC,
 		amountCreditFC = AmountCreditFC,
+		[TzField("AmountDebit", TzFieldType.Decimal0)]
 		AmountDebit,
 		amountDebit = AmountDebit,
+		[TzField("AmountDebitFC", TzFieldType.Decimal0)]
 		AmountDebitFC,
 		amountDebitFC = AmountDebitFC,
 		Balance,
@@ -32,6 +37,7 @@ namespace IxtaVik
 		DiffCreditLocAmount,
 		DiffDebitLocAmount,
 		FiscalYear,
+		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
 		fiscalYearFID = FiscalYearFID,
 		FiscalYearId,
@@ -39,8 +45,10 @@ namespace IxtaVik
 		ForeignOpenedBalance,
 		FynAFID,
 		IsEmpty,
+		[TzField("NumCredit", TzFieldType.Integer0)]
 		NumCredit,
 		numCredit = NumCredit,
+		[TzField("NumDebit", TzFieldType.Integer0)]
 		NumDebit,
 		numDebit = NumDebit,
 		OpenedBalance,

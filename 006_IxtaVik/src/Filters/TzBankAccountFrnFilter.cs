@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.BankAccount, true)]
 	public enum TzBankAccountFrnFilter
 	{
+		[TzField("accountCurrency", TzFieldType.String)]
 		accountCurrency,
 		AccountGroupNo,
 		AccountTypeIsCashAccount,
@@ -16,6 +17,7 @@ namespace IxtaVik
 		HBCIPublicKey,
 		HBCITRXCountLast,
 		HBCITRXCountTotal,
+		[TzField("IsUnknown", TzFieldType.False)]
 		IsUnknown
 	}
 }

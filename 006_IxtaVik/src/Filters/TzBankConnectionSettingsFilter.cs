@@ -7,6 +7,7 @@ namespace IxtaVik
 		Client,
 		ClientGUID,
 		GUID,
+		[TzField("name", TzFieldType.String)]
 		name,
 		Server
 	}

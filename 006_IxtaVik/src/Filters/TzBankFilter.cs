@@ -7,22 +7,28 @@ namespace IxtaVik
 		BankCode,
 		BankFID,
 		bankFID = BankFID,
+		[TzField("BCNumber", TzFieldType.String)]
 		BCNumber,
 		BIC,
 		BnkCode,
+		[TzField("bnkInvCountryFID", TzFieldType.Integer1m)]
 		bnkInvCountryFID,
+		[TzField("bnkPostNo", TzFieldType.String)]
 		bnkPostNo,
 		ClearingNumber,
 		Client,
 		ClientFID,
 		ClientID,
 		CltID,
+		[TzField("code", TzFieldType.String)]
 		code,
 		CustomerNo,
 		Description,
+		[TzField("DirectoryEntry", TzFieldType.String)]
 		DirectoryEntry,
 		IDFilter,
 		Label,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		name = Name,
 		Reference,

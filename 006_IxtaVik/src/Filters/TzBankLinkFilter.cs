@@ -6,7 +6,9 @@ namespace IxtaVik
 		Id,
 		Empty,
 		PostingFID,
+		[TzField("ReferenceData", TzFieldType.String)]
 		ReferenceData,
+		[TzField("TransactionFID", TzFieldType.Guid)]
 		TransactionFID,
 		transactionFID = TransactionFID,
 		TransactionID

@@ -11,6 +11,7 @@ namespace IxtaVik
 		EffectiveDateFrom,
 		EffectiveDateUntil,
 		FiscalYearFID,
+		[TzField("IsDefault", TzFieldType.False)]
 		IsDefault,
 		IsReal
 	}

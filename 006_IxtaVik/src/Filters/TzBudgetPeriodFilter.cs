@@ -9,11 +9,16 @@ namespace IxtaVik
 		Amount,
 		amount = Amount,
 		AmountNo,
+		[TzField("bprAccountFID", TzFieldType.Integer1m)]
 		bprAccountFID,
+		[TzField("bprAmount", TzFieldType.Decimal0)]
 		bprAmount,
+		[TzField("bprBudgetFID", TzFieldType.Integer1m)]
 		bprBudgetFID,
+		[TzField("bprCCTemplateFID", TzFieldType.Integer1m)]
 		bprCCTemplateFID,
 		bprID,
+		[TzField("bprPeriodDate", TzFieldType.Date)]
 		bprPeriodDate,
 		BudgetFID,
 		BudgetID,

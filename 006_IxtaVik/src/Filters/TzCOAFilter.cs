@@ -8,11 +8,15 @@ namespace IxtaVik
 		AccountingFlag,
 		All,
 		Client,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
+		[TzField("ClientID", TzFieldType.Integer1m)]
 		ClientID,
 		CLIENTID = ClientID,
+		[TzField("coaIsMaster", TzFieldType.False)]
 		coaIsMaster,
+		[TzField("coaName", TzFieldType.String)]
 		coaName,
 		Company_FID,
 		CreationDate,
@@ -27,13 +31,17 @@ namespace IxtaVik
 		IsDefault,
 		IsFolder,
 		IsMaster,
+		[TzField("IsReferenced", TzFieldType.False)]
 		IsReferenced,
 		IsSubAccount,
 		LedgerFID,
+		[TzField("masterAccounts", TzFieldType.False)]
 		masterAccounts,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		NAME = Name,
 		name = Name,
+		[TzField("NoCOAEdit", TzFieldType.False)]
 		NoCOAEdit,
 		None,
 		Principal

@@ -3,113 +3,169 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.COATreeView)]
 	public enum TzCOATreeViewFilter
 	{
+		[TzField("COATreeViewID", TzFieldType.Integer1m)]
 		COATreeViewID,
 		coaTreeViewID = COATreeViewID,
 		ID = COATreeViewID,
 		id = COATreeViewID,
 		Aac,
+		[TzField("AccAreaFID", TzFieldType.Integer1m)]
 		AccAreaFID,
 		accAreaFID = AccAreaFID,
+		[TzField("accAreaFID_Old", TzFieldType.Integer0)]
 		accAreaFID_Old,
 		AccFID,
 		AccLayoutTypePath,
+		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		Account_FID = AccountFID,
 		accountFID = AccountFID,
 		AccountArea,
+		[TzField("accountAreaFID", TzFieldType.Integer1m)]
 		accountAreaFID,
+		[TzField("accountFID_Old", TzFieldType.Integer0)]
 		accountFID_Old,
+		[TzField("accountID", TzFieldType.Integer1m)]
 		accountID,
 		AccTypeFID,
 		All,
 		ChangedTimestamp,
 		ChangedUserFID,
+		[TzField("ChartFID", TzFieldType.Integer1m)]
 		ChartFID,
 		ChartOfAccountsFID,
 		COA,
+		[TzField("CoaFID", TzFieldType.Integer1m)]
 		CoaFID,
 		COA_FID = CoaFID,
 		COAFID = CoaFID,
 		cOAFID = CoaFID,
 		coaFID = CoaFID,
+		[TzField("COAAccountTemplateID", TzFieldType.Integer1m)]
 		COAAccountTemplateID,
+		[TzField("coaFID_Old", TzFieldType.Integer0)]
 		coaFID_Old,
+		[TzField("CoaGroup", TzFieldType.Integer0)]
 		CoaGroup,
 		COAID,
+		[TzField("CoaParent", TzFieldType.Integer0)]
 		CoaParent,
+		[TzField("CoaPrev", TzFieldType.Integer0)]
 		CoaPrev,
+		[TzField("coaTreeViewFID", TzFieldType.Integer1m)]
 		coaTreeViewFID,
+		[TzField("COATreeViewIDParent", TzFieldType.Integer0)]
 		COATreeViewIDParent,
+		[TzField("COATreeViewIDPos", TzFieldType.Integer0)]
 		COATreeViewIDPos,
+		[TzField("COATreeViewIDTreeView", TzFieldType.Integer0)]
 		COATreeViewIDTreeView,
+		[TzField("COATreeViewParentFID_l", TzFieldType.Integer0)]
 		COATreeViewParentFID_l,
+		[TzField("COAType", TzFieldType.Integer0)]
 		COAType,
 		CoaType = COAType,
+		[TzField("Code", TzFieldType.String)]
 		Code,
 		code = Code,
+		[TzField("CompareFID", TzFieldType.Integer1m)]
 		CompareFID,
 		compareFID = CompareFID,
 		COTACOTACategory,
 		COTAID,
+		[TzField("credit", TzFieldType.False)]
 		credit,
+		[TzField("DataNodeReference", TzFieldType.String)]
 		DataNodeReference,
 		DescCount,
 		Description,
+		[TzField("enumDesc1", TzFieldType.String)]
 		enumDesc1,
+		[TzField("enumDesc2", TzFieldType.String)]
 		enumDesc2,
+		[TzField("enumKeyId", TzFieldType.String)]
 		enumKeyId,
+		[TzField("ExternAccountNumber", TzFieldType.Integer0)]
 		ExternAccountNumber,
 		fkCOATreeViewID,
 		FrnCode,
 		FrnName,
+		[TzField("GroupFID", TzFieldType.Integer1m)]
 		GroupFID,
+		[TzField("GroupID", TzFieldType.Integer1m)]
 		GroupID,
 		groupID = GroupID,
 		Grouping,
+		[TzField("GroupOnMainScreen", TzFieldType.Integer0)]
 		GroupOnMainScreen,
 		ID_COATreeViewCOAID,
 		ID_COATreeViewID,
 		ID_COATreeViewModelKind,
+		[TzField("isCredit", TzFieldType.False)]
 		isCredit,
+		[TzField("ItemID", TzFieldType.Integer1m)]
 		ItemID,
+		[TzField("ItemType", TzFieldType.Integer0)]
 		ItemType,
 		itemType = ItemType,
+		[TzField("KeyCode", TzFieldType.String)]
 		KeyCode,
+		[TzField("KeyState", TzFieldType.Integer0)]
 		KeyState,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		name = Name,
+		[TzField("Name2", TzFieldType.String)]
 		Name2,
 		name2 = Name2,
+		[TzField("NameEnglish", TzFieldType.String)]
 		NameEnglish,
+		[TzField("NameGerman", TzFieldType.String)]
 		NameGerman,
 		nextID,
 		Order,
 		orderID,
+		[TzField("ParentCOATreeViewFID", TzFieldType.Integer1m)]
 		ParentCOATreeViewFID,
+		[TzField("ParentFID", TzFieldType.Integer1m)]
 		ParentFID,
+		[TzField("ParentGroupFID", TzFieldType.Integer1m)]
 		ParentGroupFID,
+		[TzField("ParentID", TzFieldType.Integer1m)]
 		ParentID,
 		parentID = ParentID,
+		[TzField("PKey", TzFieldType.Integer0)]
 		PKey,
 		PkID,
 		Position,
+		[TzField("PreviousFID", TzFieldType.Integer1m)]
 		PreviousFID,
+		[TzField("remarks", TzFieldType.String)]
 		remarks,
 		Sequence,
 		shortName,
 		SNr,
+		[TzField("SubTreeNumBeginn", TzFieldType.Integer0)]
 		SubTreeNumBeginn,
+		[TzField("SubTreeNumEnd", TzFieldType.Integer0)]
 		SubTreeNumEnd,
+		[TzField("tcfAccArFID", TzFieldType.Integer1m)]
 		tcfAccArFID,
+		[TzField("tcfCoaFID", TzFieldType.Integer1m)]
 		tcfCoaFID,
+		[TzField("tcfFRNGroupFID", TzFieldType.Integer1m)]
 		tcfFRNGroupFID,
+		[TzField("tcfID", TzFieldType.Integer1m)]
 		tcfID,
+		[TzField("tcfTreeItemType", TzFieldType.Integer0)]
 		tcfTreeItemType,
 		TreeItemType,
 		TreeNum,
 		TreeViewID,
+		[TzField("Type", TzFieldType.Integer0)]
 		Type,
 		type = Type,
+		[TzField("ViewFID", TzFieldType.Integer1m)]
 		ViewFID
 	}
 }

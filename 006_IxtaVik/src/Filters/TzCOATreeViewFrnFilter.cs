@@ -8,25 +8,34 @@ namespace IxtaVik
 		AccountAreaId,
 		AccountCodeParentAccount1,
 		AccountCodeParentAccount2,
+		[TzField("accountIsInactive", TzFieldType.False)]
 		accountIsInactive,
 		Accountparentaccount1,
 		Accountparentaccount2,
 		AccountParentBalanceAccount,
+		[TzField("accountType", TzFieldType.Integer0)]
 		accountType,
+		[TzField("AccTypeFID", TzFieldType.Integer1m)]
 		AccTypeFID,
 		accTypeFID = AccTypeFID,
+		[TzField("balance", TzFieldType.Decimal0)]
 		balance,
 		BalanceAccountClass,
+		[TzField("balanceCF", TzFieldType.Decimal0)]
 		balanceCF,
+		[TzField("BalanceOrNominal", TzFieldType.False)]
 		BalanceOrNominal,
 		balanceOrNominal = BalanceOrNominal,
+		[TzField("BookMark", TzFieldType.False)]
 		BookMark,
+		[TzField("budget", TzFieldType.Decimal0)]
 		budget,
 		cfFRNLiquidityGroupFID,
 		cfFRNPrivateParnertFID,
 		CID,
 		ClientFID,
 		clientFID = ClientFID,
+		[TzField("ClientID", TzFieldType.Integer1m)]
 		ClientID,
 		ClientId = ClientID,
 		clientID = ClientID,
@@ -40,24 +49,33 @@ namespace IxtaVik
 		CurrencyFID,
 		DefaultAccValue,
 		Depreciation_FID,
+		[TzField("dn_OpenCount", TzFieldType.Integer0)]
 		dn_OpenCount,
 		Empty,
 		FrnClientID,
 		FrnClientNumber,
 		FrnOldCode,
+		[TzField("FrnParentGroupFID", TzFieldType.Integer1m)]
 		FrnParentGroupFID,
+		[TzField("FrnPreviousFID", TzFieldType.Integer1m)]
 		FrnPreviousFID,
+		[TzField("GroupOnMainScreenAccountsDescription", TzFieldType.False)]
 		GroupOnMainScreenAccountsDescription,
+		[TzField("hasMirror", TzFieldType.False)]
 		hasMirror,
 		ID_COATreeViewClientID,
+		[TzField("ID_COATreeViewTVRepColType", TzFieldType.Integer0)]
 		ID_COATreeViewTVRepColType,
 		Index,
+		[TzField("Init", TzFieldType.Integer0)]
 		Init,
 		Is_Mirror,
+		[TzField("isBalanceOrNominal", TzFieldType.False)]
 		isBalanceOrNominal,
 		IsInactiv,
 		IsInvisibleWhele,
 		Liquidity_FID,
+		[TzField("LiquidityGroup", TzFieldType.Integer0)]
 		LiquidityGroup,
 		mainElemName,
 		Master,
@@ -85,6 +103,7 @@ namespace IxtaVik
 		totalOtherAccCount,
 		treeViewID,
 		Type,
+		[TzField("UserID", TzFieldType.False)]
 		UserID,
 		WithAccount
 	}

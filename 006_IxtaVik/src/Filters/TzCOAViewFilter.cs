@@ -6,8 +6,10 @@ namespace IxtaVik
 		COAViewID,
 		ID = COAViewID,
 		All,
+		[TzField("COAFID", TzFieldType.Integer1m)]
 		COAFID,
 		COAID,
+		[TzField("ID_COAViewCOAID", TzFieldType.Integer1m)]
 		ID_COAViewCOAID,
 		ID_COAViewID,
 		ID_COAViewName,

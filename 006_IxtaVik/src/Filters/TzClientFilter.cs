@@ -3,15 +3,19 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Client)]
 	public enum TzClientFilter
 	{
+		[TzField("ClientID", TzFieldType.Integer1m)]
 		ClientID,
 		clientID = ClientID,
 		ID = ClientID,
 		id = ClientID,
+		[TzField("Address1", TzFieldType.String)]
 		Address1,
 		address1 = Address1,
+		[TzField("AllowArchivingOfAccounts", TzFieldType.False)]
 		AllowArchivingOfAccounts,
 		AllowBookClosedFY,
 		AssignedUsers,
+		[TzField("BackupOwner", TzFieldType.String)]
 		BackupOwner,
 		backupTS,
 		buildNumber,
@@ -19,83 +23,118 @@ namespace IxtaVik
 		CatDirServer,
 		CHANGEDATETIME,
 		CHANGEUSERID,
+		[TzField("City", TzFieldType.String)]
 		City,
 		city = City,
+		[TzField("Client", TzFieldType.Guid)]
 		Client,
+		[TzField("ClientCode", TzFieldType.String)]
 		ClientCode,
+		[TzField("ClientConfig", TzFieldType.Integer0)]
 		ClientConfig,
 		CLIENTCREATIONDATE,
+		[TzField("ClientDB", TzFieldType.Guid)]
 		ClientDB,
 		ClientFID,
+		[TzField("ClientGUID", TzFieldType.Guid)]
 		ClientGUID,
 		clientGUID = ClientGUID,
 		clientGuid = ClientGUID,
+		[TzField("ClientName", TzFieldType.String)]
 		ClientName,
+		[TzField("clientNumber", TzFieldType.String)]
 		clientNumber,
 		ClientVersion,
 		CLIENTVERSION = ClientVersion,
+		[TzField("Code", TzFieldType.String)]
 		Code,
 		code = Code,
 		Config,
+		[TzField("countryID", TzFieldType.Integer1m)]
 		countryID,
 		CreateDate,
 		creationDate,
+		[TzField("csClientId", TzFieldType.String)]
 		csClientId,
+		[TzField("csClientName", TzFieldType.String)]
 		csClientName,
+		[TzField("Database", TzFieldType.String)]
 		Database,
 		DateTimeValue,
 		DefaultPrinter,
+		[TzField("DiscountSwissRounded", TzFieldType.False)]
 		DiscountSwissRounded,
 		ExportDate,
 		FiscalyearDateFrom,
 		FiscalyearDateUntil,
+		[TzField("FN_Name", TzFieldType.String)]
 		FN_Name,
+		[TzField("FolderName", TzFieldType.String)]
 		FolderName,
+		[TzField("GlobalUID", TzFieldType.Guid)]
 		GlobalUID,
+		[TzField("Guid", TzFieldType.Guid)]
 		Guid,
 		GUID = Guid,
 		GUIDFilter,
+		[TzField("guidid", TzFieldType.Guid)]
 		guidid,
 		ID_ClientAllowDocBook,
+		[TzField("ID_ClientCreateSlibVersion", TzFieldType.String)]
 		ID_ClientCreateSlibVersion,
+		[TzField("ID_ClientGUID", TzFieldType.Guid)]
 		ID_ClientGUID,
 		ID_ClientID,
 		ID_ClientKeyDate,
+		[TzField("ID_ClientName", TzFieldType.String)]
 		ID_ClientName,
 		ID_ClientNo,
 		ID_ClientSlibVersion,
+		[TzField("InvestorFID", TzFieldType.Integer1m)]
 		InvestorFID,
 		IP,
+		[TzField("IsCheckInvoiceNumLimit", TzFieldType.False)]
 		IsCheckInvoiceNumLimit,
+		[TzField("IsCheckPartyPaymentMethod", TzFieldType.False)]
 		IsCheckPartyPaymentMethod,
 		IsDocMultiMode,
 		isTemplate,
+		[TzField("KCSwissRounded", TzFieldType.False)]
 		KCSwissRounded,
 		lastTimestamp,
 		LASTVERIFYVERSION,
 		LastVersionUpdate,
+		[TzField("Locked", TzFieldType.False)]
 		Locked,
 		Logo,
 		MachineKeyHash,
 		mandantID,
 		modifyDate,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		NAME = Name,
 		name = Name,
+		[TzField("Name1", TzFieldType.String)]
 		Name1,
 		PASS,
+		[TzField("PassKey", TzFieldType.String)]
 		PassKey,
 		Password,
 		person,
 		PKey,
 		Program,
 		remarks,
+		[TzField("Server", TzFieldType.String)]
 		Server,
+		[TzField("ShowAllLastTransaction", TzFieldType.False)]
 		ShowAllLastTransaction,
+		[TzField("Status", TzFieldType.Integer0)]
 		Status,
+		[TzField("Street", TzFieldType.String)]
 		Street,
 		street = Street,
 		telephone,
+		[TzField("Text", TzFieldType.String)]
 		Text,
 		Type,
 		TzClientID,
@@ -108,12 +147,17 @@ namespace IxtaVik
 		vatRequired = VatRequired,
 		VatSimplefied,
 		vatSimplefied = VatSimplefied,
+		[TzField("VATSwissRounded", TzFieldType.False)]
 		VATSwissRounded,
+		[TzField("Version", TzFieldType.String)]
 		Version,
+		[TzField("WebAccess", TzFieldType.False)]
 		WebAccess,
+		[TzField("Zip", TzFieldType.String)]
 		Zip,
 		ZIP = Zip,
 		zip = Zip,
+		[TzField("ZipCode", TzFieldType.String)]
 		ZipCode
 	}
 }

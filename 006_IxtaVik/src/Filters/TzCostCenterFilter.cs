@@ -3,9 +3,11 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.CostCenter)]
 	public enum TzCostCenterFilter
 	{
+		[TzField("CostCenterID", TzFieldType.Integer1m)]
 		CostCenterID,
 		costcenterID = CostCenterID,
 		ID = CostCenterID,
+		[TzField("AccMethodFlag", TzFieldType.False)]
 		AccMethodFlag,
 		AdcMandtNr,
 		All,
@@ -13,15 +15,22 @@ namespace IxtaVik
 		ClientFID,
 		ClientID,
 		COCCode,
+		[TzField("Code", TzFieldType.String)]
 		Code,
 		code = Code,
 		Comment,
+		[TzField("completeMethod", TzFieldType.False)]
 		completeMethod,
 		CostCenterClientFID,
+		[TzField("CostCenterDescription", TzFieldType.String)]
 		CostCenterDescription,
+		[TzField("CostCenterGroupFID", TzFieldType.Integer1m)]
 		CostCenterGroupFID,
+		[TzField("CostCenterIsCU", TzFieldType.False)]
 		CostCenterIsCU,
+		[TzField("CostCenterIsGroup", TzFieldType.False)]
 		CostCenterIsGroup,
+		[TzField("CostCenterParentFID", TzFieldType.Integer1m)]
 		CostCenterParentFID,
 		CostCenterType,
 		Description,
@@ -29,6 +38,7 @@ namespace IxtaVik
 		IDNumber,
 		InactiveFlag,
 		IsActive,
+		[TzField("IsDeactivated", TzFieldType.False)]
 		IsDeactivated,
 		IsEmpty,
 		IsGroup,
@@ -36,17 +46,25 @@ namespace IxtaVik
 		IsInterim,
 		IsMethod,
 		IsProject,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		None,
+		[TzField("ParentId", TzFieldType.Integer1m)]
 		ParentId,
 		PKey,
+		[TzField("SiblingId", TzFieldType.Integer1m)]
 		SiblingId,
+		[TzField("SrcClientID", TzFieldType.Integer1m)]
 		SrcClientID,
+		[TzField("SubTreeFlag", TzFieldType.False)]
 		SubTreeFlag,
+		[TzField("SuperID", TzFieldType.Integer1m)]
 		SuperID,
 		T,
 		UserID,
+		[TzField("ValidDateFrom", TzFieldType.Date)]
 		ValidDateFrom,
+		[TzField("ValidDateUntil", TzFieldType.Date)]
 		ValidDateUntil,
 		zComplete
 	}

@@ -8,8 +8,10 @@ namespace IxtaVik
 		CostCenterIncludesCostUnits,
 		hasMethod,
 		Invisible,
+		[TzField("InWorkFlag", TzFieldType.False)]
 		InWorkFlag,
 		IsCover,
+		[TzField("IsGroup", TzFieldType.False)]
 		IsGroup,
 		Len,
 		Method,

@@ -6,8 +6,10 @@ namespace IxtaVik
 		CounterDetailID,
 		Aac,
 		AccountFID,
+		[TzField("AccountingFID", TzFieldType.Integer1m)]
 		AccountingFID,
 		Blocked,
+		[TzField("cdfID", TzFieldType.Integer1m)]
 		cdfID,
 		COATreeViewFID,
 		COATreeViewIDCOATreeViewAccount,
@@ -15,7 +17,9 @@ namespace IxtaVik
 		CounterDetailHeaderFID,
 		CounterFID,
 		CounterLevel,
+		[TzField("CounterpartFID", TzFieldType.Integer1m)]
 		CounterpartFID,
+		[TzField("IncludeExclude", TzFieldType.False)]
 		IncludeExclude,
 		State
 	}

@@ -11,11 +11,13 @@ namespace IxtaVik
 		Client_FID = ClientFID,
 		ClientID,
 		cntID,
+		[TzField("cntKFZKZ", TzFieldType.String)]
 		cntKFZKZ,
 		code,
 		Country_Guid,
 		CountryCode,
 		countryFID,
+		[TzField("CountryIsoCode", TzFieldType.String)]
 		CountryIsoCode,
 		CountryName,
 		Instance,

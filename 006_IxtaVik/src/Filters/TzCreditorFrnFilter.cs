@@ -4,6 +4,7 @@ namespace IxtaVik
 	public enum TzCreditorFrnFilter
 	{
 		AccountCaption,
+		[TzField("AdrNr", TzFieldType.String)]
 		AdrNr,
 		ClientFID,
 		CltID,

@@ -8,14 +8,21 @@ namespace IxtaVik
 		ID = CurrencyID,
 		Aac1,
 		Aac2,
+		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
+		[TzField("AccountFIDFX", TzFieldType.Integer0)]
 		AccountFIDFX,
+		[TzField("AccountReceivable", TzFieldType.Integer0)]
 		AccountReceivable,
 		All,
+		[TzField("CachedGainFID", TzFieldType.Integer1m)]
 		CachedGainFID,
+		[TzField("CachedLossFID", TzFieldType.Integer1m)]
 		CachedLossFID,
+		[TzField("CachedRate", TzFieldType.Decimal0)]
 		CachedRate,
 		ceFID,
+		[TzField("ceLocRoundingUnit", TzFieldType.Decimal0)]
 		ceLocRoundingUnit,
 		Client,
 		ClientFID,
@@ -28,15 +35,22 @@ namespace IxtaVik
 		CurrencyCode,
 		CurrencyFID,
 		CurrencyName,
+		[TzField("CurrencyUnit", TzFieldType.Decimal0)]
 		CurrencyUnit,
+		[TzField("CurrSwitchCode", TzFieldType.Integer0)]
 		CurrSwitchCode,
+		[TzField("CurrSwitchIndex", TzFieldType.Integer0)]
 		CurrSwitchIndex,
 		descr,
+		[TzField("ExchangeRate", TzFieldType.Decimal0)]
 		ExchangeRate,
+		[TzField("ExchBValue", TzFieldType.Decimal0)]
 		ExchBValue,
+		[TzField("ExchRate", TzFieldType.Decimal0)]
 		ExchRate,
 		fid,
 		FID = fid,
+		[TzField("GainLossAccount", TzFieldType.Integer0)]
 		GainLossAccount,
 		Ign,
 		Instance,
@@ -56,15 +70,22 @@ namespace IxtaVik
 		shortName = ShortName,
 		ShortText,
 		StandardRate,
+		[TzField("Symbol", TzFieldType.String)]
 		Symbol,
+		[TzField("tz_CurrencyBaseRate", TzFieldType.Decimal0)]
 		tz_CurrencyBaseRate,
 		tz_CurrencyClientFID,
+		[TzField("tz_CurrencyCurrentRate", TzFieldType.Decimal0)]
 		tz_CurrencyCurrentRate,
 		tz_CurrencyFullName,
+		[TzField("tz_CurrencyISOLabel", TzFieldType.String)]
 		tz_CurrencyISOLabel,
+		[TzField("tz_CurrencyLossGLAccountFID", TzFieldType.Integer1m)]
 		tz_CurrencyLossGLAccountFID,
+		[TzField("tz_CurrencyProfitGLAccountFID", TzFieldType.Integer1m)]
 		tz_CurrencyProfitGLAccountFID,
 		tz_CurrencyShortName,
+		[TzField("Unit", TzFieldType.Decimal0)]
 		Unit
 	}
 }

@@ -4,6 +4,7 @@ namespace IxtaVik
 	public enum TzCurrencyFrnFilter
 	{
 		IsDeleted,
+		[TzField("tz_CurrencyCodePlan", TzFieldType.Integer0)]
 		tz_CurrencyCodePlan,
 		tz_CurrencyPrimeID
 	}

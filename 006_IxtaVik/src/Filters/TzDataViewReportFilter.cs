@@ -5,6 +5,7 @@ namespace IxtaVik
 	{
 		ClientFID,
 		DataViewEnumFID,
+		[TzField("ReportBodyFID", TzFieldType.Integer1m)]
 		ReportBodyFID,
 		UserFID
 	}

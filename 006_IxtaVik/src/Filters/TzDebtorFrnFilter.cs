@@ -4,6 +4,7 @@ namespace IxtaVik
 	public enum TzDebtorFrnFilter
 	{
 		AccountCaption,
+		[TzField("AdrNr", TzFieldType.String)]
 		AdrNr,
 		ClientFID,
 		CltID,

@@ -5,6 +5,7 @@ namespace IxtaVik
 	{
 		ClientFID,
 		JokerTypeFID,
+		[TzField("Text", TzFieldType.String)]
 		Text,
 		TextIndex
 	}

@@ -6,14 +6,23 @@ namespace IxtaVik
 		AllFilters,
 		ClientFID,
 		ClientID,
+		[TzField("InvoiceNumIndex", TzFieldType.Integer0)]
 		InvoiceNumIndex,
+		[TzField("InvoiceNumLength", TzFieldType.Integer0)]
 		InvoiceNumLength,
+		[TzField("PartyNumIndex", TzFieldType.Integer0)]
 		PartyNumIndex,
+		[TzField("PartyNumLength", TzFieldType.Integer0)]
 		PartyNumLength,
+		[TzField("TrimInvoiceFreeNumber", TzFieldType.False)]
 		TrimInvoiceFreeNumber,
+		[TzField("TrimPartyFreeNumber", TzFieldType.False)]
 		TrimPartyFreeNumber,
+		[TzField("UseInvoiceFreeNumber", TzFieldType.False)]
 		UseInvoiceFreeNumber,
+		[TzField("UsePartyFreeNumber", TzFieldType.False)]
 		UsePartyFreeNumber,
+		[TzField("UseReferenceNumber", TzFieldType.False)]
 		UseReferenceNumber
 	}
 }

@@ -6,6 +6,7 @@ namespace IxtaVik
 		FormulaTreeFID,
 		PKey,
 		TreeViewPKey,
+		[TzField("tz_FKTreeView", TzFieldType.Integer0)]
 		tz_FKTreeView
 	}
 }

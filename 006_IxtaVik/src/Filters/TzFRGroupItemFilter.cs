@@ -6,6 +6,7 @@ namespace IxtaVik
 		PKey,
 		Separator,
 		TreeViewPKey,
+		[TzField("tz_FKTreeView", TzFieldType.Integer0)]
 		tz_FKTreeView
 	}
 }

@@ -8,8 +8,10 @@ namespace IxtaVik
 		ClientID,
 		FRTreeType,
 		Name,
+		[TzField("Position", TzFieldType.Integer0)]
 		Position,
 		SortIndex,
+		[TzField("TreeType", TzFieldType.Integer0)]
 		TreeType,
 		tz_ClientFID,
 		tz_Number

@@ -6,10 +6,13 @@ namespace IxtaVik
 		AccAreaFID,
 		ClientFID,
 		COAFID,
+		[TzField("Formula", TzFieldType.String)]
 		Formula,
 		FRTreeName,
 		Result,
+		[TzField("Script", TzFieldType.String)]
 		Script,
+		[TzField("Separator", TzFieldType.False)]
 		Separator,
 		ValF
 	}

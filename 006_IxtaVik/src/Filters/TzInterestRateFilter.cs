@@ -8,6 +8,7 @@ namespace IxtaVik
 		Name2,
 		Name3,
 		PKey,
+		[TzField("tz_FKInterest", TzFieldType.Integer0)]
 		tz_FKInterest
 	}
 }

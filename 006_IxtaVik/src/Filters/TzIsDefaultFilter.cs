@@ -9,7 +9,9 @@ namespace IxtaVik
 		Acc2NonDeductibleVAT1InputFID,
 		Acc2NonDeductibleVAT2InputFID,
 		ADDRESS_NUMBER,
+		[TzField("ApAccountFID", TzFieldType.Integer1m)]
 		ApAccountFID,
+		[TzField("ArAccountFID", TzFieldType.Integer1m)]
 		ArAccountFID,
 		Bank1FID,
 		Bank2FID,
@@ -37,12 +39,16 @@ namespace IxtaVik
 		CounterPostingAccFID,
 		CountfolioDeferredAccFID,
 		CountfolioIncomingSlipAccFID,
+		[TzField("CountryFID", TzFieldType.Integer1m)]
 		CountryFID,
 		CreditorAccountFID,
+		[TzField("CreditorFID", TzFieldType.False)]
 		CreditorFID,
 		CreditorPayMethodFID,
 		CreditorPayTermFID,
+		[TzField("CREDITORSORTBYNAME", TzFieldType.False)]
 		CREDITORSORTBYNAME,
+		[TzField("CurrencyFID", TzFieldType.Integer1m)]
 		CurrencyFID,
 		CURRENCYFID = CurrencyFID,
 		CURRENCYID,
@@ -50,8 +56,10 @@ namespace IxtaVik
 		CurrFreeInvSlsNum,
 		CurrInvPurNum,
 		CurrInvSlsNum,
+		[TzField("DEBITORSORTBYNAME", TzFieldType.False)]
 		DEBITORSORTBYNAME,
 		DebtorAccountFID,
+		[TzField("DebtorFID", TzFieldType.False)]
 		DebtorFID,
 		DebtorPayMethodFID,
 		DebtorPayTermFID,
@@ -59,6 +67,7 @@ namespace IxtaVik
 		DefBudgetPeriodFID,
 		DefCreditorDiscountAccountFID,
 		DefCreditorWriteOffAccountFID,
+		[TzField("DefCurrencyFID", TzFieldType.Integer1m)]
 		DefCurrencyFID,
 		defCurrencyFID = DefCurrencyFID,
 		DefDebitorDiscountAccountFID,
@@ -74,56 +83,95 @@ namespace IxtaVik
 		FeeSuppPayMethodCAFID,
 		FeeSuppPayMethodSAFID,
 		FiscalYearFID,
+		[TzField("FreeCreditorCode", TzFieldType.String)]
 		FreeCreditorCode,
+		[TzField("FreeDebitorCode", TzFieldType.String)]
 		FreeDebitorCode,
 		idfBankAccountFID,
 		idfBudgetFID,
 		idfClientFID,
 		inclSenderAddressIR,
 		Instance,
+		[TzField("IsDefault", TzFieldType.Integer0)]
 		IsDefault,
 		isDefault = IsDefault,
 		IsDefaultAccFID,
+		[TzField("IsDefaultAccrualAccountFID", TzFieldType.Integer1m)]
 		IsDefaultAccrualAccountFID,
+		[TzField("IsDefaultBankAccountFID", TzFieldType.Integer1m)]
 		IsDefaultBankAccountFID,
+		[TzField("IsDefaultBudgetPeriodFID", TzFieldType.Integer1m)]
 		IsDefaultBudgetPeriodFID,
+		[TzField("IsDefaultChargeAccountFID", TzFieldType.Integer1m)]
 		IsDefaultChargeAccountFID,
 		IsDefaultClientFID,
+		[TzField("IsDefaultControlMDISO", TzFieldType.False)]
 		IsDefaultControlMDISO,
+		[TzField("IsDefaultCountryFID", TzFieldType.Integer1m)]
 		IsDefaultCountryFID,
+		[TzField("IsDefaultCreditorAccountFID", TzFieldType.Integer1m)]
 		IsDefaultCreditorAccountFID,
+		[TzField("IsDefaultCreditorDiscountAccountFID", TzFieldType.Integer1m)]
 		IsDefaultCreditorDiscountAccountFID,
+		[TzField("IsDefaultCreditorPaymentTermFID", TzFieldType.Integer1m)]
 		IsDefaultCreditorPaymentTermFID,
+		[TzField("IsDefaultCreditorWriteOffAccountFID", TzFieldType.Integer1m)]
 		IsDefaultCreditorWriteOffAccountFID,
+		[TzField("IsDefaultCreditPaymentTypeFID", TzFieldType.Integer1m)]
 		IsDefaultCreditPaymentTypeFID,
+		[TzField("IsDefaultCurrencyFID", TzFieldType.Integer1m)]
 		IsDefaultCurrencyFID,
 		IsDefaultDebitorAccount,
+		[TzField("IsDefaultDebitPaymentTypeFID", TzFieldType.Integer1m)]
 		IsDefaultDebitPaymentTypeFID,
+		[TzField("IsDefaultDebtorAccountFID", TzFieldType.Integer1m)]
 		IsDefaultDebtorAccountFID,
+		[TzField("IsDefaultDebtorDiscountAccountFID", TzFieldType.Integer1m)]
 		IsDefaultDebtorDiscountAccountFID,
+		[TzField("IsDefaultDebtorPartyFID", TzFieldType.Integer1m)]
 		IsDefaultDebtorPartyFID,
+		[TzField("IsDefaultDebtorPaymentTermFID", TzFieldType.Integer1m)]
 		IsDefaultDebtorPaymentTermFID,
+		[TzField("IsDefaultDebtorWriteOffAccountFID", TzFieldType.Integer1m)]
 		IsDefaultDebtorWriteOffAccountFID,
+		[TzField("IsDefaultDeferralAccountFID", TzFieldType.Integer1m)]
 		IsDefaultDeferralAccountFID,
+		[TzField("IsDefaultDiscountAccountFID", TzFieldType.Integer1m)]
 		IsDefaultDiscountAccountFID,
 		IsDefaultFID,
+		[TzField("IsDefaultLanguageFID", TzFieldType.Integer1m)]
 		IsDefaultLanguageFID,
+		[TzField("IsDefaultPartyCountryFID", TzFieldType.Integer1m)]
 		IsDefaultPartyCountryFID,
+		[TzField("IsDefaultPartyLanguageFID", TzFieldType.Integer1m)]
 		IsDefaultPartyLanguageFID,
+		[TzField("IsDefaultPartyNumber", TzFieldType.Integer0)]
 		IsDefaultPartyNumber,
+		[TzField("IsDefaultPurchaseAccountFID", TzFieldType.Integer1m)]
 		IsDefaultPurchaseAccountFID,
+		[TzField("IsDefaultPurchaseInvoiceFreeNumber", TzFieldType.String)]
 		IsDefaultPurchaseInvoiceFreeNumber,
+		[TzField("IsDefaultPurchaseInvoiceNumber", TzFieldType.Integer0)]
 		IsDefaultPurchaseInvoiceNumber,
+		[TzField("IsDefaultReminderNumber", TzFieldType.Integer0)]
 		IsDefaultReminderNumber,
+		[TzField("IsDefaultRepLanguageFID", TzFieldType.Integer1m)]
 		IsDefaultRepLanguageFID,
+		[TzField("IsDefaultRoundDifferenceAccountFID", TzFieldType.Integer1m)]
 		IsDefaultRoundDifferenceAccountFID,
+		[TzField("IsDefaultSalesInvoiceFreeNumber", TzFieldType.String)]
 		IsDefaultSalesInvoiceFreeNumber,
+		[TzField("IsDefaultSalesInvoiceNumber", TzFieldType.Integer0)]
 		IsDefaultSalesInvoiceNumber,
+		[TzField("IsDefaultShippingAccountFID", TzFieldType.Integer1m)]
 		IsDefaultShippingAccountFID,
+		[TzField("IsDefaultUpdateDailyRate", TzFieldType.False)]
 		IsDefaultUpdateDailyRate,
 		isLeftPositionIR,
 		isVATIncludedIR,
+		[TzField("LanguageFID", TzFieldType.Integer1m)]
 		LanguageFID,
+		[TzField("NextCreditorInvoiceNum", TzFieldType.Integer0)]
 		NextCreditorInvoiceNum,
 		NextDebitorInvoiceNum,
 		Orientation,
@@ -134,7 +182,9 @@ namespace IxtaVik
 		PostAccountFID,
 		PrinterConfigString,
 		PrinterName,
+		[TzField("ProcessChangesForInvoiceBookingFrom", TzFieldType.False)]
 		ProcessChangesForInvoiceBookingFrom,
+		[TzField("ProcessChangesForInvoiceBookingTo", TzFieldType.False)]
 		ProcessChangesForInvoiceBookingTo,
 		PurchaseAccFID,
 		ReminderFeeFID,
@@ -142,9 +192,13 @@ namespace IxtaVik
 		SalesAccFID,
 		SCORReferenceid,
 		SEPASCTCreditor,
+		[TzField("Transaction03XAccountFID", TzFieldType.Integer1m)]
 		Transaction03XAccountFID,
+		[TzField("Transaction09XAccountFID", TzFieldType.Integer1m)]
 		Transaction09XAccountFID,
+		[TzField("Transaction19XAccountFID", TzFieldType.Integer1m)]
 		Transaction19XAccountFID,
+		[TzField("Transaction29XAccountFID", TzFieldType.Integer1m)]
 		Transaction29XAccountFID,
 		tz_ClientFID,
 		tz_CtrlMDefaultCurrencyFID,

@@ -9,6 +9,7 @@ namespace IxtaVik
 		ClientID,
 		Instance,
 		IsDefault,
+		[TzField("ISOCode", TzFieldType.String)]
 		ISOCode,
 		Language,
 		LanguageCaption

@@ -5,11 +5,14 @@ namespace IxtaVik
 	{
 		locLanguageID,
 		ID = locLanguageID,
+		[TzField("Language", TzFieldType.String)]
 		Language,
 		LocLanguage_GUID,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		name = Name,
 		StringID,
+		[TzField("Version", TzFieldType.String)]
 		Version,
 		version = Version
 	}

@@ -5,12 +5,16 @@ namespace IxtaVik
 	{
 		ClientFID,
 		CLIENTID,
+		[TzField("DocDate", TzFieldType.Date)]
 		DocDate,
 		Instance,
 		LastDocDateCheck,
 		LastModifyDateCheck,
+		[TzField("LastTransactionCreationDatetime", TzFieldType.DateTime)]
 		LastTransactionCreationDatetime,
+		[TzField("LastTransactionDate", TzFieldType.Date)]
 		LastTransactionDate,
+		[TzField("ModifyDate", TzFieldType.DateTime)]
 		ModifyDate
 	}
 }

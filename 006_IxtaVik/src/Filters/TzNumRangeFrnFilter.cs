@@ -12,9 +12,11 @@ namespace IxtaVik
 		fiscalYear_FID,
 		fiscalYearDescr,
 		FiscalYearName,
+		[TzField("IsDefault", TzFieldType.False)]
 		IsDefault,
 		isLocked,
 		IsPosted,
+		[TzField("RefNumberAN", TzFieldType.Integer0)]
 		RefNumberAN,
 		START_DATE
 	}

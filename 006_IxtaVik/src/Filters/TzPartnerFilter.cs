@@ -17,6 +17,7 @@ namespace IxtaVik
 		fullName,
 		Name,
 		Number,
+		[TzField("Participation", TzFieldType.Decimal0)]
 		Participation,
 		participation = Participation,
 		Partner,

@@ -8,12 +8,14 @@ namespace IxtaVik
 		ID = PartyID,
 		address1,
 		address2,
+		[TzField("ADDResSNUMBER", TzFieldType.Integer0)]
 		ADDResSNUMBER,
 		ceLocalFID,
 		ceLocalNum,
 		ceShortName,
 		ceTechNotation,
 		Childs,
+		[TzField("City", TzFieldType.String)]
 		City,
 		CITY = City,
 		city = City,
@@ -21,6 +23,7 @@ namespace IxtaVik
 		CLIENTFID = ClientFID,
 		CompanyName1,
 		CompanyName2,
+		[TzField("CountryFID", TzFieldType.Integer1m)]
 		CountryFID,
 		country_FID = CountryFID,
 		countryFID = CountryFID,
@@ -34,6 +37,7 @@ namespace IxtaVik
 		IDFactorer,
 		ISACTIVATED,
 		IsEInvoicing,
+		[TzField("LanguageFID", TzFieldType.Integer1m)]
 		LanguageFID,
 		language_FID = LanguageFID,
 		LastName,
@@ -44,14 +48,19 @@ namespace IxtaVik
 		Party,
 		PartyFID,
 		partyFID = PartyFID,
+		[TzField("PartyFreeNumber", TzFieldType.String)]
 		PartyFreeNumber,
+		[TzField("PartyName", TzFieldType.String)]
 		PartyName,
 		PartyNameLine1,
 		PartyNameLine2,
+		[TzField("PartyNum", TzFieldType.Integer0)]
 		PartyNum,
 		partyNum = PartyNum,
+		[TzField("PartyNumber", TzFieldType.Integer0)]
 		PartyNumber,
 		PARTYNUMBER = PartyNumber,
+		[TzField("PartyShortName", TzFieldType.String)]
 		PartyShortName,
 		payslipCode,
 		PersonTypeFID,
@@ -79,6 +88,7 @@ namespace IxtaVik
 		tz_Web,
 		tz_WebFrn,
 		VIRTUALFULLTYPENAME,
+		[TzField("Zip", TzFieldType.String)]
 		Zip,
 		ZIP = Zip,
 		zip = Zip

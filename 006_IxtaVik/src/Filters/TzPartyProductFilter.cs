@@ -4,6 +4,7 @@ namespace IxtaVik
 	public enum TzPartyProductFilter
 	{
 		PartyProductID,
+		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		PartyFID,
 		Pos,

@@ -3,7 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PayMethod, true)]
 	public enum TzPayMethodFrnFilter
 	{
+		[TzField("AccNr", TzFieldType.String)]
 		AccNr,
+		[TzField("AccountCode", TzFieldType.String)]
 		AccountCode,
 		accountCode = AccountCode,
 		AccountCurrencyFID,
@@ -28,11 +30,14 @@ namespace IxtaVik
 		CurrencyFID,
 		currencyFID = CurrencyFID,
 		currencyUnit,
+		[TzField("ExtBnkID", TzFieldType.String)]
 		ExtBnkID,
 		freePartyNum,
+		[TzField("IsHidden", TzFieldType.False)]
 		IsHidden,
 		IsInvoicePayMethod,
 		IsMy,
+		[TzField("IsSpecialCheck", TzFieldType.False)]
 		IsSpecialCheck,
 		IsToCredit,
 		IsToDebit,
@@ -45,6 +50,7 @@ namespace IxtaVik
 		PayType,
 		PayTypeFID,
 		PersonIntNr,
+		[TzField("ReportGroupFID", TzFieldType.Integer1m)]
 		ReportGroupFID,
 		tz_ID
 	}

@@ -4,6 +4,7 @@ namespace IxtaVik
 	public enum TzPayTermFilter
 	{
 		BankFID,
+		[TzField("cePayDays", TzFieldType.Integer0)]
 		cePayDays,
 		cePayTermFID,
 		Client,
@@ -11,6 +12,7 @@ namespace IxtaVik
 		ClientID,
 		Code,
 		code = Code,
+		[TzField("Days", TzFieldType.Integer0)]
 		Days,
 		description,
 		dueDays,

@@ -28,17 +28,20 @@ namespace IxtaVik
 		FiscalYearID,
 		FormattedForeign,
 		FormattedMoney,
+		[TzField("HasValidatedTransaction", TzFieldType.False)]
 		HasValidatedTransaction,
 		InvoiceReference,
 		IsConfirmed,
 		IsDocVoid,
 		IsDraft,
+		[TzField("IsFRNTable", TzFieldType.False)]
 		IsFRNTable,
 		MarkedToDelete,
 		MoneyCurrencyCode_ISO4217_Alpha,
 		NonESRDebitBlanco,
 		NonESRIsPredefine,
 		PaymentApportionmentDrawdate,
+		[TzField("PaymentBookingDate", TzFieldType.Date)]
 		PaymentBookingDate,
 		PaymentForeignCurrency,
 		PaymentIsBusy,

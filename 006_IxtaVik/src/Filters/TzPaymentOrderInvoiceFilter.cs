@@ -4,9 +4,12 @@ namespace IxtaVik
 	public enum TzPaymentOrderInvoiceFilter
 	{
 		ceInvoiceFID,
+		[TzField("InvoiceFID", TzFieldType.Guid)]
 		InvoiceFID,
+		[TzField("InvoiceID", TzFieldType.Guid)]
 		InvoiceID,
 		PaymentOrderTransactionFID,
+		[TzField("PaymentOrderTransactionID", TzFieldType.Guid)]
 		PaymentOrderTransactionID,
 		PostingID
 	}

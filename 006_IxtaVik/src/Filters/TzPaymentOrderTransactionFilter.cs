@@ -5,12 +5,16 @@ namespace IxtaVik
 	{
 		Nr,
 		Number,
+		[TzField("ParentID", TzFieldType.Guid)]
 		ParentID,
 		PaymentOrderDetailFID,
+		[TzField("PaymentOrderDetailID", TzFieldType.Guid)]
 		PaymentOrderDetailID,
+		[TzField("PositionNumber", TzFieldType.Integer0)]
 		PositionNumber,
 		State,
 		StateMessage,
+		[TzField("TransactionID", TzFieldType.Integer1m)]
 		TransactionID
 	}
 }

@@ -6,6 +6,7 @@ namespace IxtaVik
 		ClientFID,
 		DocDate,
 		FiscalYearFID,
+		[TzField("ID", TzFieldType.Guid)]
 		ID,
 		ParentID,
 		PaymentOrderDetailFID,

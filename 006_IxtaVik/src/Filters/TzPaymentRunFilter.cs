@@ -19,6 +19,7 @@ namespace IxtaVik
 		NumberRangeFID,
 		PaymentFID,
 		PaymentID,
+		[TzField("PaymentMethod", TzFieldType.Integer0)]
 		PaymentMethod,
 		PaymentOrderDetailID,
 		PaymentRunDate,

@@ -9,6 +9,7 @@ namespace IxtaVik
 		FiscalYear,
 		FiscalYearID,
 		IsDocVoid,
+		[TzField("IsFRNTable", TzFieldType.False)]
 		IsFRNTable
 	}
 }

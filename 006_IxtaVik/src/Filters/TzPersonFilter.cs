@@ -5,7 +5,9 @@ namespace IxtaVik
 	{
 		PersonID,
 		Declaration,
+		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
+		[TzField("PersonRole", TzFieldType.Integer0)]
 		PersonRole,
 		PersonType
 	}

@@ -4,6 +4,7 @@ namespace IxtaVik
 	public enum TzPostingFrnFilter
 	{
 		accCode,
+		[TzField("AccFrnFilter", TzFieldType.String)]
 		AccFrnFilter,
 		accName,
 		AccountAccountPlanID,
@@ -24,6 +25,7 @@ namespace IxtaVik
 		AccountNo,
 		AccountNum,
 		AccountPersonFID,
+		[TzField("AccountPersonRoleFID", TzFieldType.Integer1m)]
 		AccountPersonRoleFID,
 		AccountShortName,
 		accountTo,
@@ -46,6 +48,7 @@ namespace IxtaVik
 		BILLADJUSTEDBYPAYER,
 		BuildSpecName,
 		BuildSpecNo,
+		[TzField("CalculatedCustomPostingDate", TzFieldType.Date)]
 		CalculatedCustomPostingDate,
 		changeDate,
 		changerFiscalID,
@@ -94,11 +97,13 @@ namespace IxtaVik
 		CurrencyName,
 		currencyRate,
 		CurrencyUnit,
+		[TzField("CurrFrnFilter", TzFieldType.String)]
 		CurrFrnFilter,
 		CurrSign,
 		CustomerName,
 		CustomerType,
 		CustomPostingDate,
+		[TzField("DASH", TzFieldType.String)]
 		DASH,
 		Date,
 		DCAmount,
@@ -109,10 +114,12 @@ namespace IxtaVik
 		Department,
 		Description,
 		DESCRIPTION = Description,
+		[TzField("DirectDebit", TzFieldType.False)]
 		DirectDebit,
 		DocCurrencyDescr,
 		DocCurrencyID,
 		DocCurrencyName,
+		[TzField("DocDate", TzFieldType.Date)]
 		DocDate,
 		DOCDATE = DocDate,
 		DocEntryID,
@@ -125,16 +132,24 @@ namespace IxtaVik
 		DocRelType,
 		DocText,
 		DocTypeName,
+		[TzField("DocumentDate", TzFieldType.Date)]
 		DocumentDate,
+		[TzField("DTP_TransactionType", TzFieldType.Integer0)]
 		DTP_TransactionType,
 		EffectCount,
 		EmployeeFName,
 		Empty,
+		[TzField("enumAccountToForeign", TzFieldType.String)]
 		enumAccountToForeign,
+		[TzField("enumDocPrmKey", TzFieldType.String)]
 		enumDocPrmKey,
+		[TzField("enumHasForeign", TzFieldType.False)]
 		enumHasForeign,
+		[TzField("enumPersonRole", TzFieldType.Integer0)]
 		enumPersonRole,
+		[TzField("enumPostingAccount", TzFieldType.String)]
 		enumPostingAccount,
+		[TzField("enumVATCode", TzFieldType.String)]
 		enumVATCode,
 		ESRIsLink,
 		ESRTechnicalMethod,
@@ -143,9 +158,13 @@ namespace IxtaVik
 		FcAbbreviation,
 		FcAmount,
 		FcAmt_C,
+		[TzField("FID_InvoiceNum", TzFieldType.Integer0)]
 		FID_InvoiceNum,
+		[TzField("FID_VendorName", TzFieldType.String)]
 		FID_VendorName,
+		[TzField("FID_VendorNumber", TzFieldType.Integer0)]
 		FID_VendorNumber,
+		[TzField("FID_VendorShortName", TzFieldType.String)]
 		FID_VendorShortName,
 		FiscalPeriodIndex,
 		FiscalYear,
@@ -157,6 +176,7 @@ namespace IxtaVik
 		fl_transactionDate,
 		FreeInvoiceNum,
 		FreePartyNum,
+		[TzField("FromPerson", TzFieldType.False)]
 		FromPerson,
 		FULLYAUTHORIZED,
 		FYIDFY,
@@ -165,8 +185,11 @@ namespace IxtaVik
 		IboFlag,
 		Index,
 		inflowApportionment,
+		[TzField("InvoiceAmount", TzFieldType.Decimal0)]
 		InvoiceAmount,
+		[TzField("InvoiceAmountFC", TzFieldType.Decimal0)]
 		InvoiceAmountFC,
+		[TzField("InvoiceAmountLC", TzFieldType.Decimal0)]
 		InvoiceAmountLC,
 		INVOICECLEARING,
 		InvoiceCurrencyCode,
@@ -176,9 +199,11 @@ namespace IxtaVik
 		InvoiceCurrencyUnit,
 		InvoiceCustomBalance,
 		InvoiceCustomBalanceNoValuation,
+		[TzField("InvoiceDate", TzFieldType.Date)]
 		InvoiceDate,
 		INVOICEDATE = InvoiceDate,
 		invoiceDate = InvoiceDate,
+		[TzField("InvoiceDebitCredit", TzFieldType.Integer0)]
 		InvoiceDebitCredit,
 		InvoiceDueDate,
 		InvoiceExchangeRate,
@@ -200,10 +225,12 @@ namespace IxtaVik
 		InvoicePostingsVatFcAmount,
 		InvoicePostingsVatPercent,
 		InvoicePostingsVatQuote,
+		[TzField("InvoicePostingTypeFID", TzFieldType.Integer1m)]
 		InvoicePostingTypeFID,
 		InvoiceReference,
 		InvoiceText,
 		invoiceTransaction,
+		[TzField("InvoiceVATCode", TzFieldType.Integer0)]
 		InvoiceVATCode,
 		invPeriodFID,
 		ISACCOUNTDEBIT,
@@ -245,6 +272,7 @@ namespace IxtaVik
 		LinkPosting,
 		LogDate,
 		logicalDateDescr,
+		[TzField("M_InvoiceCurrency", TzFieldType.String)]
 		M_InvoiceCurrency,
 		MainAccountCode,
 		MainAccountName,
@@ -252,6 +280,7 @@ namespace IxtaVik
 		MainGroupUnit,
 		None,
 		NoTaxCode,
+		[TzField("Num_PreviousPostingSort", TzFieldType.Integer0)]
 		Num_PreviousPostingSort,
 		OpenCredit,
 		OpenDebit,
@@ -276,12 +305,16 @@ namespace IxtaVik
 		PaymentGLAccountID,
 		PaymentID,
 		PaymentIsConfirmed,
+		[TzField("PaymentKindFID", TzFieldType.Integer1m)]
 		PaymentKindFID,
 		paymentNumber,
+		[TzField("PaymentOrderDetailID", TzFieldType.String)]
 		PaymentOrderDetailID,
+		[TzField("PaymentOrderTransactionID", TzFieldType.String)]
 		PaymentOrderTransactionID,
 		PaymentTerms,
 		PaymentText,
+		[TzField("PaymentTransactionType", TzFieldType.Integer0)]
 		PaymentTransactionType,
 		PaymentTransactionTypeID,
 		PayslipCode,
@@ -290,6 +323,7 @@ namespace IxtaVik
 		PersonNo,
 		PersonNotDistinct,
 		PersonRole,
+		[TzField("PersonRoleFID", TzFieldType.Integer1m)]
 		PersonRoleFID,
 		PersonRoleID,
 		PosPartyFID,
@@ -331,7 +365,9 @@ namespace IxtaVik
 		RemindDate,
 		RestorePKClientID,
 		SaldoNC,
+		[TzField("Sapf", TzFieldType.Integer0)]
 		Sapf,
+		[TzField("Scanned_DocNum", TzFieldType.Integer0)]
 		Scanned_DocNum,
 		SCCARTICLEFID,
 		SCCDEPARTMENTFID,
@@ -342,6 +378,7 @@ namespace IxtaVik
 		StandardUnitFID,
 		Subaccount,
 		SubaccountName,
+		[TzField("SYS_TotalAmount", TzFieldType.Decimal0)]
 		SYS_TotalAmount,
 		sysComp,
 		sysRecLocked,
@@ -422,10 +459,12 @@ namespace IxtaVik
 		txVATPeriod,
 		txVATRate,
 		txVATSettingFID,
+		[TzField("Type", TzFieldType.Integer0)]
 		Type,
 		type = Type,
 		UserID,
 		VATAccountCode,
+		[TzField("VatAccountFID", TzFieldType.Integer1m)]
 		VatAccountFID,
 		vatAccountFID = VatAccountFID,
 		VatAmount,
@@ -439,6 +478,7 @@ namespace IxtaVik
 		VatFCAmount,
 		VatFID,
 		vatFID = VatFID,
+		[TzField("VatFrnFilter", TzFieldType.String)]
 		VatFrnFilter,
 		VatFrnName,
 		VATName,

@@ -4,6 +4,7 @@ namespace IxtaVik
 	public enum TzReminderFilter
 	{
 		reminderID,
+		[TzField("dayOrderCron", TzFieldType.Integer0)]
 		dayOrderCron,
 		isPrinted,
 		reminderDate,

@@ -2,10 +2,13 @@ namespace IxtaVik
 {
 	public enum TzReportCollectionFilter
 	{
+		[TzField("ReportCollectionID", TzFieldType.Integer1m)]
 		ReportCollectionID,
 		reportCollectionID = ReportCollectionID,
 		ID = ReportCollectionID,
+		[TzField("generalCaption", TzFieldType.String)]
 		generalCaption,
+		[TzField("name", TzFieldType.String)]
 		name
 	}
 }

@@ -9,6 +9,7 @@ namespace IxtaVik
 		ClientFID,
 		clientFID = ClientFID,
 		Code,
+		[TzField("FilterTypeFID", TzFieldType.Integer1m)]
 		FilterTypeFID,
 		fl_clientFId,
 		fl_fiscalYearFId,

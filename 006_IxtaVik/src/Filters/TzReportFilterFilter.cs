@@ -10,6 +10,7 @@ namespace IxtaVik
 		FID,
 		IsBaseFilter,
 		LedgerFID,
+		[TzField("ReportFID", TzFieldType.Guid)]
 		ReportFID
 	}
 }

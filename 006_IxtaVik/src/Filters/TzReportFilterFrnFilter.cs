@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.ReportFilter, true)]
 	public enum TzReportFilterFrnFilter
 	{
+		[TzField("AccPeriodFID", TzFieldType.Integer1m)]
 		AccPeriodFID,
 		BodyFilter,
 		BodyFilterBodyType,

@@ -5,6 +5,7 @@ namespace IxtaVik
 	{
 		Empty,
 		languageFID,
+		[TzField("ReportFID", TzFieldType.Integer1m)]
 		ReportFID
 	}
 }

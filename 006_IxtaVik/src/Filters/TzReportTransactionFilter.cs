@@ -5,8 +5,10 @@ namespace IxtaVik
 	{
 		NewTransactionFID,
 		OldTransactionFID,
+		[TzField("ReportFID", TzFieldType.Guid)]
 		ReportFID,
 		reportFID = ReportFID,
+		[TzField("TransactionFID", TzFieldType.Guid)]
 		TransactionFID,
 		transactionFID = TransactionFID,
 		TransactionID

@@ -3,13 +3,20 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.TemplateClient)]
 	public enum TzTemplateClientFilter
 	{
+		[TzField("TemplateClientID", TzFieldType.Guid)]
 		TemplateClientID,
 		ID = TemplateClientID,
+		[TzField("Code", TzFieldType.String)]
 		Code,
+		[TzField("DateFrom", TzFieldType.Date)]
 		DateFrom,
+		[TzField("DateUntil", TzFieldType.Date)]
 		DateUntil,
+		[TzField("ExcludeSysTable", TzFieldType.False)]
 		ExcludeSysTable,
+		[TzField("Name", TzFieldType.String)]
 		Name,
+		[TzField("SetUp", TzFieldType.String)]
 		SetUp
 	}
 }

@@ -11,9 +11,11 @@ namespace IxtaVik
 		description = Description,
 		Fkey_Client,
 		IsDefault,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		TemplateGroupFID,
 		Text,
+		[TzField("TransactionTypeFID", TzFieldType.Integer1m)]
 		TransactionTypeFID,
 		transactionTypeFID = TransactionTypeFID
 	}

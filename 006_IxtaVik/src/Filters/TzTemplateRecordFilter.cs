@@ -5,6 +5,7 @@ namespace IxtaVik
 	{
 		Fkey_Template,
 		Name,
+		[TzField("TemplateFID", TzFieldType.Guid)]
 		TemplateFID,
 		TemplateGUID
 	}

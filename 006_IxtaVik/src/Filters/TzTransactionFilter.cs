@@ -3,93 +3,133 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Transaction)]
 	public enum TzTransactionFilter
 	{
+		[TzField("TransactionID", TzFieldType.Guid)]
 		TransactionID,
 		transactionID = TransactionID,
 		ID = TransactionID,
 		Id = TransactionID,
+		[TzField("AfterVATPeriod", TzFieldType.False)]
 		AfterVATPeriod,
 		All,
 		BAFiscalYrFID,
 		ceFID,
+		[TzField("ceTransactionDate", TzFieldType.Date)]
 		ceTransactionDate,
 		ChangedTime,
 		ClientID,
 		CreationDateTime,
 		CreationTime,
 		Creator,
+		[TzField("Date", TzFieldType.Date)]
 		Date,
+		[TzField("DateOfAddition", TzFieldType.DateTime)]
 		DateOfAddition,
 		DeletedFlag,
 		DocDate,
 		docDate = DocDate,
+		[TzField("DocNum", TzFieldType.Integer0)]
 		DocNum,
 		docNum = DocNum,
 		DocumentDate,
+		[TzField("DocumentFID", TzFieldType.Integer1m)]
 		DocumentFID,
+		[TzField("DocumentNumber", TzFieldType.Integer0)]
 		DocumentNumber,
+		[TzField("DTimeOfLastChange", TzFieldType.DateTime)]
 		DTimeOfLastChange,
+		[TzField("editorID", TzFieldType.Integer1m)]
 		editorID,
 		Emitted,
 		Empty,
+		[TzField("enumBelegDatum", TzFieldType.DateTime)]
 		enumBelegDatum,
+		[TzField("enumCounter", TzFieldType.Integer0)]
 		enumCounter,
+		[TzField("enumGroup", TzFieldType.String)]
 		enumGroup,
+		[TzField("enumTransactionType", TzFieldType.Integer0)]
 		enumTransactionType,
 		Fd0,
 		FID,
 		FiscalPeriodFID,
 		FiscalYear,
+		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
 		fiscalYearFID = FiscalYearFID,
+		[TzField("FiscalYearID", TzFieldType.Integer1m)]
 		FiscalYearID,
 		Fk1,
+		[TzField("Fkey_DebitAccount", TzFieldType.Integer0)]
 		Fkey_DebitAccount,
 		Fkey_FiscalYear,
+		[TzField("Fkey_ReversedTransaction", TzFieldType.Integer0)]
 		Fkey_ReversedTransaction,
 		Fkey_User,
 		Guid,
 		GUID = Guid,
+		[TzField("HasDocument", TzFieldType.False)]
 		HasDocument,
+		[TzField("isClientVerify", TzFieldType.False)]
 		isClientVerify,
 		IsConfirmed,
+		[TzField("IsDeleted", TzFieldType.False)]
 		IsDeleted,
 		isDeleted = IsDeleted,
+		[TzField("IsEntryDeleted", TzFieldType.False)]
 		IsEntryDeleted,
 		IsLocked,
+		[TzField("isPosted", TzFieldType.False)]
 		isPosted,
 		IsSAPApproved,
 		IsSimulation,
 		IsTemp,
+		[TzField("IsTotalAmount", TzFieldType.False)]
 		IsTotalAmount,
+		[TzField("LastChangedBy", TzFieldType.DateTime)]
 		LastChangedBy,
 		ModifierID,
+		[TzField("ModifyDate", TzFieldType.DateTime)]
 		ModifyDate,
+		[TzField("ModifyDatetime", TzFieldType.DateTime)]
 		ModifyDatetime,
+		[TzField("ModifyDateTXD", TzFieldType.DateTime)]
 		ModifyDateTXD,
+		[TzField("Number", TzFieldType.Integer0)]
 		Number,
 		NumberRange01Applied,
 		NumberRangeFID,
 		NumberSuffix,
+		[TzField("NumRangeFID", TzFieldType.Integer1m)]
 		NumRangeFID,
+		[TzField("NumRangeID", TzFieldType.Integer1m)]
 		NumRangeID,
 		OpNum,
+		[TzField("OTRNumber", TzFieldType.Integer0)]
 		OTRNumber,
 		Priority,
 		ReleaseStatus,
 		SecondUpdateDate,
 		SecondUserID,
+		[TzField("TransactionDate", TzFieldType.Date)]
 		TransactionDate,
 		TransactionFID,
 		TransactionGuid,
+		[TzField("TransactionNumber", TzFieldType.Integer0)]
 		TransactionNumber,
 		TransactionSetID,
+		[TzField("TransactionTextID", TzFieldType.Integer1m)]
 		TransactionTextID,
+		[TzField("TransactionType", TzFieldType.Integer0)]
 		TransactionType,
 		transactionType = TransactionType,
+		[TzField("TransactionTypeEnum", TzFieldType.Integer0)]
 		TransactionTypeEnum,
+		[TzField("TransactionTypeFID", TzFieldType.Integer1m)]
 		TransactionTypeFID,
 		transactionTypeFID = TransactionTypeFID,
+		[TzField("Type", TzFieldType.Integer0)]
 		Type,
+		[TzField("UserFID1", TzFieldType.Integer0)]
 		UserFID1,
 		Year
 	}

@@ -8,47 +8,73 @@ namespace IxtaVik
 		clientFID = ClientFID,
 		ClientID,
 		CreditAccount,
+		[TzField("CurrencyRateFID", TzFieldType.Integer1m)]
 		CurrencyRateFID,
 		DebitAccount,
+		[TzField("DeletedBy", TzFieldType.String)]
 		DeletedBy,
 		DocNumOrig,
 		EditorTypeFID,
 		Empty,
 		firmFrnFID,
+		[TzField("firmFrnFIDFilterCompSearchKey", TzFieldType.String)]
 		firmFrnFIDFilterCompSearchKey,
+		[TzField("fiscalYearFrnFilterUserCompanySearchKey", TzFieldType.String)]
 		fiscalYearFrnFilterUserCompanySearchKey,
 		fiscalYearName,
 		FrnCheckDocNum,
+		[TzField("FrnFromTransactionFID", TzFieldType.Guid)]
 		FrnFromTransactionFID,
+		[TzField("FrnNumRange", TzFieldType.Integer0)]
 		FrnNumRange,
+		[TzField("FrnWithWarnings", TzFieldType.False)]
 		FrnWithWarnings,
 		ID,
+		[TzField("InvoiceFromPerson", TzFieldType.String)]
 		InvoiceFromPerson,
+		[TzField("InvoiceNumber", TzFieldType.Integer0)]
 		InvoiceNumber,
 		invoiceNumber = InvoiceNumber,
+		[TzField("InvoiceToPerson", TzFieldType.String)]
 		InvoiceToPerson,
+		[TzField("isConfirmed", TzFieldType.Integer0)]
 		isConfirmed,
+		[TzField("IsDocumentType", TzFieldType.False)]
 		IsDocumentType,
+		[TzField("IsMandalink", TzFieldType.False)]
 		IsMandalink,
+		[TzField("isManualSetting", TzFieldType.False)]
 		isManualSetting,
 		isReported,
+		[TzField("IsUpdateOnly", TzFieldType.False)]
 		IsUpdateOnly,
+		[TzField("ModifiedBy", TzFieldType.String)]
 		ModifiedBy,
+		[TzField("NumberArray", TzFieldType.Integer0)]
 		NumberArray,
 		NumberRangeID,
+		[TzField("NumRangeFID", TzFieldType.Integer1m)]
 		NumRangeFID,
 		OnATReportFID,
+		[TzField("OriginalDocNum", TzFieldType.Integer0)]
 		OriginalDocNum,
 		OTRNumberingFID,
 		Payment,
+		[TzField("PersonRole", TzFieldType.Integer0)]
 		PersonRole,
+		[TzField("personRoleFID", TzFieldType.Integer1m)]
 		personRoleFID,
 		Report,
+		[TzField("ReportFID", TzFieldType.Guid)]
 		ReportFID,
+		[TzField("TransactionEditor", TzFieldType.Integer0)]
 		TransactionEditor,
+		[TzField("TransactionEditorTypeFID", TzFieldType.Integer1m)]
 		TransactionEditorTypeFID,
+		[TzField("TransactionStatus", TzFieldType.False)]
 		TransactionStatus,
 		TransactionType,
+		[TzField("WithDocFile", TzFieldType.False)]
 		WithDocFile
 	}
 }

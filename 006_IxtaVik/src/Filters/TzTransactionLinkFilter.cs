@@ -6,19 +6,28 @@ namespace IxtaVik
 		All,
 		Fkey_Transaction,
 		FromTransactionFID,
+		[TzField("FromTransactionID", TzFieldType.Guid)]
 		FromTransactionID,
+		[TzField("GuidTrLeft", TzFieldType.Guid)]
 		GuidTrLeft,
+		[TzField("GuidTrRight", TzFieldType.Guid)]
 		GuidTrRight,
+		[TzField("LinkedTransactionFID", TzFieldType.Guid)]
 		LinkedTransactionFID,
 		linkID,
+		[TzField("linkTransactionFID", TzFieldType.Guid)]
 		linkTransactionFID,
+		[TzField("LinkTransactionGuid", TzFieldType.Guid)]
 		LinkTransactionGuid,
+		[TzField("OriginTransactionFID", TzFieldType.Guid)]
 		OriginTransactionFID,
 		originTransactionFID = OriginTransactionFID,
 		ReversedTransaction,
 		ToTransactionFID,
+		[TzField("ToTransactionID", TzFieldType.Guid)]
 		ToTransactionID,
 		TransactionFID,
+		[TzField("TransactionGuid", TzFieldType.Guid)]
 		TransactionGuid
 	}
 }

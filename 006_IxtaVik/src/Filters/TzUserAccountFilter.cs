@@ -7,11 +7,13 @@ namespace IxtaVik
 		ID = userAccountID,
 		AccountName,
 		Admin,
+		[TzField("AutoAssign", TzFieldType.False)]
 		AutoAssign,
 		businessEMail,
 		businessEMail2,
 		businessPhone,
 		certificate,
+		[TzField("CertificateHash", TzFieldType.String)]
 		CertificateHash,
 		CertThumbprint,
 		certThumbprint = CertThumbprint,
@@ -19,6 +21,7 @@ namespace IxtaVik
 		city,
 		Closed,
 		CompanyLicense,
+		[TzField("CompanyName", TzFieldType.String)]
 		CompanyName,
 		config,
 		country,
@@ -32,11 +35,13 @@ namespace IxtaVik
 		ExpirationInfiniteCheck,
 		FullName,
 		IsActive,
+		[TzField("IsAPIUser", TzFieldType.False)]
 		IsAPIUser,
 		IsApiUser = IsAPIUser,
 		isAPIUser = IsAPIUser,
 		IsAutoAssign,
 		isAutoAssign = IsAutoAssign,
+		[TzField("IsInactive", TzFieldType.False)]
 		IsInactive,
 		isInactive = IsInactive,
 		isLDAP,
@@ -44,21 +49,27 @@ namespace IxtaVik
 		isMobileUser,
 		isNewPassword,
 		isObbenixUser,
+		[TzField("IsSingleSignOnUser", TzFieldType.False)]
 		IsSingleSignOnUser,
 		IsSSO,
 		isSysInform,
 		isWebUser,
+		[TzField("Language", TzFieldType.Integer0)]
 		Language,
 		LanguageFID,
 		LastClientGUID,
 		LastClientTime,
 		LastLoginClientTime,
+		[TzField("LastLoginTime", TzFieldType.DateTime)]
 		LastLoginTime,
 		lastPasswordChange,
 		LastPasswordChangeDate,
+		[TzField("LicenseName", TzFieldType.String)]
 		LicenseName,
 		licenseName = LicenseName,
+		[TzField("LocLanguageFID", TzFieldType.Integer1m)]
 		LocLanguageFID,
+		[TzField("Login", TzFieldType.String)]
 		Login,
 		login = Login,
 		LogInName,
@@ -66,11 +77,13 @@ namespace IxtaVik
 		maintenance,
 		manageID,
 		mobilePhone,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		NAME = Name,
 		name = Name,
 		None,
 		normalWorking,
+		[TzField("PassHash", TzFieldType.String)]
 		PassHash,
 		passHash = PassHash,
 		Password,
@@ -83,6 +96,7 @@ namespace IxtaVik
 		sar,
 		SarCheck,
 		SarCheck2,
+		[TzField("Sqlf_Login", TzFieldType.String)]
 		Sqlf_Login,
 		sspi,
 		street,
@@ -92,18 +106,22 @@ namespace IxtaVik
 		title,
 		UseDefClientCheck,
 		UseGroupLicence,
+		[TzField("UseGroupLicense", TzFieldType.False)]
 		UseGroupLicense,
 		useGroupLicense = UseGroupLicense,
+		[TzField("userCustomSettings", TzFieldType.String)]
 		userCustomSettings,
 		userData,
 		userDataSalt,
 		UserFID,
+		[TzField("UserGroupFID", TzFieldType.Integer1m)]
 		UserGroupFID,
 		userGroupFID = UserGroupFID,
 		userGroupID,
 		userGroupName,
 		UserID,
 		userID = UserID,
+		[TzField("userLogin", TzFieldType.String)]
 		userLogin,
 		UserType,
 		zipCode

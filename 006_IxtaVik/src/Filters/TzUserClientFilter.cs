@@ -15,15 +15,19 @@ namespace IxtaVik
 		adminLevel,
 		All,
 		ClientFID,
+		[TzField("ClientID", TzFieldType.Integer1m)]
 		ClientID,
 		CLIENTID = ClientID,
 		clientID = ClientID,
+		[TzField("Compenserate", TzFieldType.False)]
 		Compenserate,
 		Config,
+		[TzField("ConvertOrigAmountTo1StRepCurr", TzFieldType.False)]
 		ConvertOrigAmountTo1StRepCurr,
 		creditorAccess,
 		CurrentFiscalYearFID,
 		CurrentVATPeriodFID,
+		[TzField("dateOfLastUse", TzFieldType.DateTime)]
 		dateOfLastUse,
 		debitorAccess,
 		defaultConfigID,
@@ -31,6 +35,7 @@ namespace IxtaVik
 		defaultVATPeriodID,
 		dmsProfileID,
 		FirmFID,
+		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
 		fiscalYearFID = FiscalYearFID,
 		FiscalYearID,
@@ -39,6 +44,7 @@ namespace IxtaVik
 		isDeclarationer,
 		isHidden,
 		isLocked,
+		[TzField("IsNotValueDay", TzFieldType.False)]
 		IsNotValueDay,
 		IsPrintLog,
 		isReadOnly,
@@ -46,8 +52,10 @@ namespace IxtaVik
 		isWriteOnly,
 		LanguageID,
 		lastChanged,
+		[TzField("LastLoginTime", TzFieldType.DateTime)]
 		LastLoginTime,
 		LastLoginTimeCheck,
+		[TzField("LockedClientID", TzFieldType.Integer1m)]
 		LockedClientID,
 		LogonLast,
 		panelSettings,
@@ -55,22 +63,29 @@ namespace IxtaVik
 		PermBookPurchase,
 		PermBookSales,
 		RecentClientIndex,
+		[TzField("RepLanguageFID", TzFieldType.Integer1m)]
 		RepLanguageFID,
+		[TzField("UseControlCenter", TzFieldType.False)]
 		UseControlCenter,
 		USEDMSVIEWER,
 		USEEINVOICE,
+		[TzField("userAccountID", TzFieldType.Integer1m)]
 		userAccountID,
 		UserClientFID,
 		UserCreationTime,
 		UserCreationTimeCheck,
+		[TzField("UserFID", TzFieldType.Integer1m)]
 		UserFID,
 		UserGroupFID,
 		UserGroupFIDCheck,
+		[TzField("UserID", TzFieldType.Integer1m)]
 		UserID,
 		USERID = UserID,
 		userID = UserID,
+		[TzField("useTime", TzFieldType.DateTime)]
 		useTime,
 		USETOPALSCAN,
+		[TzField("VatPeriodFID", TzFieldType.Integer1m)]
 		VatPeriodFID,
 		vatPeriodFID = VatPeriodFID,
 		VatPeriodID

@@ -5,6 +5,7 @@ namespace IxtaVik
 	{
 		userFiscalYearID,
 		AccCyclePeriodFromDate,
+		[TzField("BAFiscalYrID", TzFieldType.Integer1m)]
 		BAFiscalYrID,
 		bookingPossible,
 		CalcFromDate,
@@ -14,20 +15,30 @@ namespace IxtaVik
 		CreditorNumRangeFID,
 		DebitorNumRangeFID,
 		depreciationConsistent,
+		[TzField("DocumentNumberFID", TzFieldType.Integer1m)]
 		DocumentNumberFID,
+		[TzField("DocumentNumberIncBaseFID", TzFieldType.Integer1m)]
 		DocumentNumberIncBaseFID,
+		[TzField("DocumentNumberIncCreditFID", TzFieldType.Integer1m)]
 		DocumentNumberIncCreditFID,
+		[TzField("DocumentNumberIncInvoiceFID", TzFieldType.Integer1m)]
 		DocumentNumberIncInvoiceFID,
+		[TzField("DocumentNumberIncPaymentFID", TzFieldType.Integer1m)]
 		DocumentNumberIncPaymentFID,
+		[TzField("DocumentNumberOutBaseFID", TzFieldType.Integer1m)]
 		DocumentNumberOutBaseFID,
+		[TzField("DocumentNumberOutCreditFID", TzFieldType.Integer1m)]
 		DocumentNumberOutCreditFID,
+		[TzField("DocumentNumberOutInvoiceFID", TzFieldType.Integer1m)]
 		DocumentNumberOutInvoiceFID,
+		[TzField("DocumentNumberOutPaymentFID", TzFieldType.Integer1m)]
 		DocumentNumberOutPaymentFID,
 		Empty,
 		FID,
 		financialReportConsistent,
 		FiscalYear,
 		FiscalYearFID,
+		[TzField("FiscalYearID", TzFieldType.Integer1m)]
 		FiscalYearID,
 		fiscalYearID = FiscalYearID,
 		IsCreditorInvoiceCreator,
@@ -60,6 +71,7 @@ namespace IxtaVik
 		TransactionCreditor,
 		TransactionDebitor,
 		TransactionGlAccount,
+		[TzField("UserClientFID", TzFieldType.Integer1m)]
 		UserClientFID,
 		userClientID,
 		UserFID,

@@ -6,15 +6,18 @@ namespace IxtaVik
 		UserGroupID,
 		userGroupID = UserGroupID,
 		ID = UserGroupID,
+		[TzField("accessRights", TzFieldType.String)]
 		accessRights,
 		All,
 		Description,
 		Empty,
 		isSystem,
 		Lock,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		name = Name,
 		None,
+		[TzField("Sar", TzFieldType.String)]
 		Sar,
 		SAR = Sar,
 		sar = Sar,
@@ -23,6 +26,7 @@ namespace IxtaVik
 		Updated,
 		UserGroupFrnSecEntry,
 		userGroupLevel,
+		[TzField("UserGroupName", TzFieldType.String)]
 		UserGroupName,
 		userGroupName = UserGroupName
 	}

@@ -16,16 +16,20 @@ namespace IxtaVik
 		clientFID = ClientFID,
 		ClientID,
 		ClientId = ClientID,
+		[TzField("Code", TzFieldType.String)]
 		Code,
 		descr,
 		Description,
 		enumCode,
 		fid,
 		Kind,
+		[TzField("MaybeNegative", TzFieldType.False)]
 		MaybeNegative,
 		OrderNum,
+		[TzField("Rate", TzFieldType.String)]
 		Rate,
 		ShortText,
+		[TzField("Tag", TzFieldType.String)]
 		Tag,
 		TzClientFID,
 		TzVATID,

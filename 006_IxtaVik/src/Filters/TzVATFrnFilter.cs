@@ -4,26 +4,35 @@ namespace IxtaVik
 	public enum TzVATFrnFilter
 	{
 		AccountCode,
+		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		ClearingAccountCode,
 		Code,
 		Description,
 		DeviatingAccountCode,
+		[TzField("enumDatum", TzFieldType.Date)]
 		enumDatum,
 		Fkey_VATPeriod,
+		[TzField("IgnoreDiv", TzFieldType.Decimal0)]
 		IgnoreDiv,
 		IsInclusive,
+		[TzField("IsInputTax", TzFieldType.False)]
 		IsInputTax,
 		Percent,
 		Quote,
+		[TzField("Rate", TzFieldType.Decimal0)]
 		Rate,
+		[TzField("Recoverable", TzFieldType.False)]
 		Recoverable,
 		ReversedChargeRate,
 		TaxAccountCode,
 		Text,
+		[TzField("TzVATPeriodFID", TzFieldType.Integer1m)]
 		TzVATPeriodFID,
+		[TzField("TzVATRate", TzFieldType.Decimal0)]
 		TzVATRate,
 		VatAccountFID,
+		[TzField("VATExt", TzFieldType.String)]
 		VATExt,
 		VatPercent,
 		VatPerID,

@@ -5,11 +5,14 @@ namespace IxtaVik
 	{
 		ClientFID,
 		GroupCode,
+		[TzField("InvariantCode", TzFieldType.String)]
 		InvariantCode,
 		PercentageOfTax,
 		TzClientID,
 		TzVATGroupFID,
+		[TzField("TzVATPeriodID", TzFieldType.Integer1m)]
 		TzVATPeriodID,
+		[TzField("VatCode", TzFieldType.String)]
 		VatCode,
 		VATCoefficient,
 		VatDescription,
@@ -18,6 +21,7 @@ namespace IxtaVik
 		vatGroupType,
 		VATPeriodFID,
 		VatPeriodFID = VATPeriodFID,
+		[TzField("VatPeriodGroupCode", TzFieldType.String)]
 		VatPeriodGroupCode,
 		VatPeriodID,
 		VATValue

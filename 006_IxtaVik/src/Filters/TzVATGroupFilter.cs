@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.VATGroup)]
 	public enum TzVATGroupFilter
 	{
+		[TzField("ID", TzFieldType.String)]
 		ID,
 		All,
 		Code,
@@ -10,6 +11,7 @@ namespace IxtaVik
 		GlobalID,
 		GroupGUID,
 		Guid,
+		[TzField("InvariantCode", TzFieldType.String)]
 		InvariantCode,
 		TzVATGroupID
 	}

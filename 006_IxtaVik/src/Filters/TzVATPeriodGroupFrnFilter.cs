@@ -6,6 +6,7 @@ namespace IxtaVik
 		ClientFID,
 		GroupCode,
 		GroupDescription,
+		[TzField("InvariantCode", TzFieldType.String)]
 		InvariantCode
 	}
 }

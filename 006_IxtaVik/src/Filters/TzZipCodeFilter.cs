@@ -6,8 +6,11 @@ namespace IxtaVik
 		ZipCodeID,
 		ID = ZipCodeID,
 		CityName,
+		[TzField("CountryCode", TzFieldType.String)]
 		CountryCode,
+		[TzField("StateCode", TzFieldType.String)]
 		StateCode,
+		[TzField("ZipCode", TzFieldType.String)]
 		ZipCode
 	}
 }
