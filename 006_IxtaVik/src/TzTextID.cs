@@ -1,8 +1,8 @@
 namespace IxtaVik
 {
 	/// <summary>
-	/// Text ids of the automation setup controls; the callers assign them to the int TextID of the
-	/// PelriDor controls, so they are int constants.
+	/// Text ids of the task setup controls. Callers give them straight to the controls' int TextID,
+	/// so they are int constants, not enum members.
 	/// </summary>
 	public static class TzTextID
 	{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography.X509Certificates;
 using Microsoft.Win32;
 
 namespace IxtaVik
@@ -51,12 +52,57 @@ namespace IxtaVik
 		/// <summary>The login protocol version of this build; the server refuses older clients.</summary>
 		public static TzVersion LoginVersion = new TzVersion("1.1");
 
+		/// <summary>The application ID of the desktop client.</summary>
+		public const string PelvaTorAppID = "OBBENIX Client";
+		public static TzHelpTopic HelpTopic;
+
 		public static Action<string, string> OnLogMessage;
 		public static Action<string, Exception, bool> OnLogException;
 
 		public static string AppPath
 		{
 			get { return AppDomain.CurrentDomain.BaseDirectory; }
+		}
+
+		public static bool IsPelvaTorApplication(string appID)
+		{
+			return string.Equals(appID, PelvaTorAppID, StringComparison.OrdinalIgnoreCase);
+		}
+
+		public static string AlmeDexPath { get { return Path.Combine(AppPath, "AlmeDex.exe"); } }
+
+		/// <summary>The server program is installed beside this one.</summary>
+		public static bool IsServerFeatureInstalled { get { return File.Exists(Path.Combine(AppPath, "FenvaVik.exe")); } }
+
+		public static string SetupKind { get { return IsServerFeatureInstalled ? "Server" : "Client"; } }
+
+		/// <summary>The setup's command line: silent, and starting the client afterwards when runClient.</summary>
+		public static string SetupFilePathArgs(bool runClient)
+		{
+			return runClient ? "/S /RUNCLIENT" : "/S";
+		}
+
+		public static void ShowCertificate(X509Certificate2 certificate)
+		{
+			if (certificate != null)
+				X509Certificate2UI.DisplayCertificate(certificate);
+		}
+
+		/// <summary>Shows a certificate of the local computer's store by its thumbprint.</summary>
+		public static void ShowCertificate(string thumbprint)
+		{
+			X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+			store.Open(OpenFlags.ReadOnly);
+			try
+			{
+				X509Certificate2Collection found = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint ?? string.Empty, false);
+				if (found.Count > 0)
+					ShowCertificate(found[0]);
+			}
+			finally
+			{
+				store.Close();
+			}
 		}
 
 		public static string ProductVersion
@@ -90,7 +136,6 @@ namespace IxtaVik
 			return Path.Combine(GetAppDataDirectory(), name);
 		}
 
-		public static string LocalizationDirectory { get { return AppDataPath("Localization"); } }
 		public static string LogDirectory { get { return Directory.CreateDirectory(AppDataPath("Logs")).FullName; } }
 		public static string ServerLogPath { get { return Path.Combine(LogDirectory, "FenvaVik.log"); } }
 		public static string ServerErrorsLogPath { get { return Path.Combine(LogDirectory, "FenvaVikErrors.log"); } }

@@ -3,14 +3,17 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.AccountArea)]
 	public enum TzAccountAreaFilter
 	{
-		Aac,
-		accountAreaBalanceOrNominal,
 		AccountAreaID,
 		accountAreaID = AccountAreaID,
+		ID = AccountAreaID,
+		Aac,
+		[TzField("accountAreaBalanceOrNominal", TzFieldType.False)]
+		accountAreaBalanceOrNominal,
 		AdcMandtNr,
 		All,
 		areClientFID,
 		areID,
+		[TzField("areIsEBanking", TzFieldType.False)]
 		areIsEBanking,
 		BalanceOrNominal,
 		balanceOrNominal = BalanceOrNominal,
@@ -22,14 +25,15 @@ namespace IxtaVik
 		COA,
 		Code,
 		fid,
-		ID,
 		IsDeleted,
 		IsMainArea,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		NAME = Name,
 		name = Name,
 		Sequence,
 		Text,
+		[TzField("UsePrintColumnText", TzFieldType.False)]
 		UsePrintColumnText
 	}
 }

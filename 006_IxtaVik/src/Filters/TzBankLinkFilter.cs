@@ -3,10 +3,12 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.BankLink)]
 	public enum TzBankLinkFilter
 	{
-		Empty,
 		Id,
+		Empty,
 		PostingFID,
+		[TzField("ReferenceData", TzFieldType.String)]
 		ReferenceData,
+		[TzField("TransactionFID", TzFieldType.Guid)]
 		TransactionFID,
 		transactionFID = TransactionFID,
 		TransactionID

@@ -3,21 +3,23 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Country)]
 	public enum TzCountryFilter
 	{
+		CountryID,
+		ID = CountryID,
 		Caption,
 		Client,
-		Client_FID,
 		ClientFID,
+		Client_FID = ClientFID,
 		ClientID,
 		cntID,
+		[TzField("cntKFZKZ", TzFieldType.String)]
 		cntKFZKZ,
 		code,
 		Country_Guid,
 		CountryCode,
 		countryFID,
-		CountryID,
+		[TzField("CountryIsoCode", TzFieldType.String)]
 		CountryIsoCode,
 		CountryName,
-		ID,
 		Instance,
 		IsDefaultLanguageFID,
 		tz_ID

@@ -3,13 +3,15 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.CriteriaField)]
 	public enum TzCriteriaFieldFilter
 	{
-		Client_FID,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
+		Client_FID = ClientFID,
 		Dataview_FID,
 		DataViewId,
 		Empty,
-		FiscalYear_FID,
+		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
+		FiscalYear_FID = FiscalYearFID,
 		Number
 	}
 }

@@ -3,13 +3,16 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.LocLanguage)]
 	public enum TzLocLanguageFilter
 	{
-		ID,
+		locLanguageID,
+		ID = locLanguageID,
+		[TzField("Language", TzFieldType.String)]
 		Language,
 		LocLanguage_GUID,
-		locLanguageID,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		name = Name,
 		StringID,
+		[TzField("Version", TzFieldType.String)]
 		Version,
 		version = Version
 	}

@@ -3,9 +3,11 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Person)]
 	public enum TzPersonFilter
 	{
-		Declaration,
-		PartyFID,
 		PersonID,
+		Declaration,
+		[TzField("PartyFID", TzFieldType.Integer1m)]
+		PartyFID,
+		[TzField("PersonRole", TzFieldType.Integer0)]
 		PersonRole,
 		PersonType
 	}

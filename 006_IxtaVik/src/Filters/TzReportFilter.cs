@@ -3,16 +3,17 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Report)]
 	public enum TzReportFilter
 	{
+		ReportID,
+		ID = ReportID,
 		All,
 		ClientFID,
 		clientFID = ClientFID,
 		Code,
+		[TzField("FilterTypeFID", TzFieldType.Integer1m)]
 		FilterTypeFID,
 		fl_clientFId,
 		fl_fiscalYearFId,
 		fl_refID,
-		ID,
-		ReportID,
 		ReportName,
 		ReportTypeFID,
 		Type

@@ -3,13 +3,14 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.ReportFilter)]
 	public enum TzReportFilterFilter
 	{
+		ReportFilterID,
+		ID = ReportFilterID,
 		ClientFID,
 		CreationDate,
 		FID,
-		ID,
 		IsBaseFilter,
 		LedgerFID,
-		ReportFID,
-		ReportFilterID
+		[TzField("ReportFID", TzFieldType.Guid)]
+		ReportFID
 	}
 }

@@ -3,13 +3,15 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.VATGroup)]
 	public enum TzVATGroupFilter
 	{
+		[TzField("ID", TzFieldType.String)]
+		ID,
 		All,
 		Code,
 		Description,
 		GlobalID,
 		GroupGUID,
 		Guid,
-		ID,
+		[TzField("InvariantCode", TzFieldType.String)]
 		InvariantCode,
 		TzVATGroupID
 	}

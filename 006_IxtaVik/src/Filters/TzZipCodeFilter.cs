@@ -3,11 +3,14 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.ZipCode)]
 	public enum TzZipCodeFilter
 	{
+		ZipCodeID,
+		ID = ZipCodeID,
 		CityName,
+		[TzField("CountryCode", TzFieldType.String)]
 		CountryCode,
-		ID,
+		[TzField("StateCode", TzFieldType.String)]
 		StateCode,
-		ZipCode,
-		ZipCodeID
+		[TzField("ZipCode", TzFieldType.String)]
+		ZipCode
 	}
 }
