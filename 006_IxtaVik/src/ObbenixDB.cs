@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace IxtaVik
@@ -42,6 +43,7 @@ namespace IxtaVik
 		[XmlIgnore] public ObbenixSQLServer Server { get; set; }
 		[XmlIgnore] public object Tag { get; set; }
 		[XmlIgnore] public bool Checked { get; set; }
+		private bool? isLocal;
 		#endregion
 
 		public ObbenixDB()
@@ -91,7 +93,8 @@ namespace IxtaVik
 		[XmlIgnore]
 		public bool IsLocal
 		{
-			get { return Server != null ? Server.IsLocal : ObbenixSQLServer.IsLocalName(Instance); }
+			get { return isLocal ?? (Server != null ? Server.IsLocal : ObbenixSQLServer.IsLocalName(Instance)); }
+			set { isLocal = value; }
 		}
 
 		/// <summary>Takes the saved settings (not the state) of db.</summary>
@@ -141,6 +144,21 @@ namespace IxtaVik
 			if (withServer)
 				db.GetCredentialsFrom(ObbenixSQLServer.Find(db.Instance));
 			return db;
+		}
+
+		/// <summary>
+		/// A new database beside this one (same server and options) with the first name of the
+		/// form DATABASE_n that none of databases has.
+		/// </summary>
+		public ObbenixDB Next(IEnumerable<ObbenixDB> databases)
+		{
+			HashSet<string> names = new HashSet<string>(databases.Where(db => db != null).Select(db => db.Database), StringComparer.OrdinalIgnoreCase);
+			string stem = System.Text.RegularExpressions.Regex.Replace(Database ?? string.Empty, @"_\d+$", string.Empty);
+			ObbenixDB next = new ObbenixDB(this, false, false);
+			int n = 2;
+			while (names.Contains(next.Database = stem + "_" + n))
+				n++;
+			return next;
 		}
 
 		public override string ToString()

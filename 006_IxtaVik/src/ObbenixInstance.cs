@@ -39,6 +39,10 @@ namespace IxtaVik
 		public ushort RestApiPort { get; set; } = TzTypesSettings.RestApiPort;
 		public string RestCertThumbprint { get; set; }
 		public TzDBSettings DBSettings { get; set; } = new TzDBSettings();
+		/// <summary>The root folder of the documents kept by the server (DMS).</summary>
+		public string ArchivePath { get; set; } = System.IO.Path.Combine(TzTypesSettings.GetAppDataDirectory(), "Archive");
+		/// <summary>Backups take the documents along.</summary>
+		public bool UseBackupDocuments { get; set; }
 
 		/// <summary>Filled from the instance's process (or by the agent from the server's answer).</summary>
 		[XmlIgnore]

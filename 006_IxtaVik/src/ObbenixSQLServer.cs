@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Xml.Serialization;
 
 namespace IxtaVik
 {
@@ -16,6 +17,8 @@ namespace IxtaVik
 	{
 		private static readonly ConcurrentDictionary<string, ObbenixSQLServer> known = new ConcurrentDictionary<string, ObbenixSQLServer>(StringComparer.OrdinalIgnoreCase);
 		private string name = string.Empty;
+		private string computerName;
+		private bool? isLocal;
 
 		public string Name
 		{
@@ -35,23 +38,27 @@ namespace IxtaVik
 		/// <summary>The folder chosen for backups of its databases.</summary>
 		public string BackupPath { get; set; }
 		public bool Checked { get; set; }
+		[XmlIgnore]
 		public List<ObbenixDB> Databases { get; } = new List<ObbenixDB>();
 
-		/// <summary>The machine part of the name ("HOST\INSTANCE,PORT" gives HOST).</summary>
+		/// <summary>The machine the server runs on, as it reports it; else the host part of the name.</summary>
 		public string ComputerName
 		{
 			get
 			{
+				if (computerName != null)
+					return computerName;
 				string host = name.Split('\\', ',')[0].Trim();
-				if (host == "." || host == "(local)" || host.Equals("localhost", StringComparison.OrdinalIgnoreCase) || host == "127.0.0.1")
-					return Environment.MachineName;
-				return host;
+				return IsLocalName(host) ? Environment.MachineName : host;
 			}
+			set { computerName = value; }
 		}
 
+		/// <summary>The server runs on this machine (as found by the server, else by its name).</summary>
 		public bool IsLocal
 		{
-			get { return IsLocalName(name); }
+			get { return isLocal ?? IsLocalName(name); }
+			set { isLocal = value; }
 		}
 
 		internal static bool IsLocalName(string serverName)

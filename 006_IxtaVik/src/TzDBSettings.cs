@@ -14,6 +14,15 @@ namespace IxtaVik
 	public class TzDBSettings
 	{
 		private List<ObbenixDB> databases = new List<ObbenixDB>();
+		private List<ObbenixSQLServer> servers = new List<ObbenixSQLServer>();
+
+		#region backup options
+		public bool UseZip { get; set; }
+		/// <summary>Backups go to a sub folder (SubDir) of the backup folder.</summary>
+		public bool UseDateSubdir { get; set; }
+		public string SubDir { get; set; }
+		public bool AllowOverwrite { get; set; }
+		#endregion
 
 		/// <summary>For the XML only.</summary>
 		[XmlElement("Database")]
@@ -29,19 +38,28 @@ namespace IxtaVik
 			get { return databases; }
 		}
 
-		/// <summary>The servers of the databases, one per server name, each with its databases.</summary>
+		/// <summary>For the XML only.</summary>
+		[XmlElement("Server")]
+		public List<ObbenixSQLServer> ServerList
+		{
+			get { return servers; }
+			set { servers = value ?? new List<ObbenixSQLServer>(); }
+		}
+
+		/// <summary>The servers of the databases (one per server name, each with its databases).</summary>
 		[XmlIgnore]
 		public List<ObbenixSQLServer> Servers
 		{
 			get
 			{
-				List<ObbenixSQLServer> servers = new List<ObbenixSQLServer>();
+				foreach (ObbenixSQLServer server in servers)
+					server.Databases.Clear();
 				foreach (ObbenixDB db in databases)
 				{
-					ObbenixSQLServer server = servers.Find(s => string.Equals(s.Name, db.Instance, StringComparison.OrdinalIgnoreCase));
+					ObbenixSQLServer server = GetServerEntry(db.Instance);
 					if (server == null)
 					{
-						server = new ObbenixSQLServer() { Name = db.Instance, Login = db.Login, Password = db.Password, SSPI = db.SSPI, BackupPath = db.BackupPath };
+						server = new ObbenixSQLServer() { Name = db.Instance, Login = db.Login, Password = db.Password, SSPI = db.SSPI };
 						servers.Add(server);
 					}
 					server.Databases.Add(db);
@@ -49,6 +67,22 @@ namespace IxtaVik
 				}
 				return servers;
 			}
+		}
+
+		public ObbenixSQLServer GetServer(string name)
+		{
+			return Servers.Find(server => string.Equals(server.Name, name, StringComparison.OrdinalIgnoreCase));
+		}
+
+		private ObbenixSQLServer GetServerEntry(string name)
+		{
+			return servers.Find(server => string.Equals(server.Name, name, StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>The databases by their ID.</summary>
+		public Dictionary<string, ObbenixDB> GetDictionary()
+		{
+			return databases.ToDictionary(db => db.ID, StringComparer.OrdinalIgnoreCase);
 		}
 
 		public ObbenixDB this[int index]
@@ -69,6 +103,11 @@ namespace IxtaVik
 		public bool IsDBExists(string dbID)
 		{
 			return GetDB(dbID) != null;
+		}
+
+		public bool IsDBExists(ObbenixDB db)
+		{
+			return IsDBExists(db.ID);
 		}
 
 		/// <summary>The database is registered, active and was found usable.</summary>
@@ -107,7 +146,8 @@ namespace IxtaVik
 
 		public void FromXML(string xml)
 		{
-			databases = SettingsFromXML(xml).databases;
+			TzDBSettings settings = SettingsFromXML(xml);
+			TzIxtaVikHelper.CopyProperties(settings, this);
 		}
 
 		public static TzDBSettings SettingsFromXML(string xml)

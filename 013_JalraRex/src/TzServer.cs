@@ -1,9 +1,13 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Serialization;
 using IxtaVik;
 
 namespace JalraRex
@@ -24,6 +28,10 @@ namespace JalraRex
 
 		private readonly object syncStart = new object();
 		private TcpListener listener;
+		private Process restProcess;
+
+		/// <summary>The REST server's program (011), started beside the server.</summary>
+		private const string RestFileName = "IxvaLia.exe";
 
 		/// <summary>-nostart: the listener is not started with the program.</summary>
 		public bool noStart;
@@ -137,6 +145,8 @@ namespace JalraRex
 					listener = tcpListener;
 					LogMessage("TzServer.Start", string.Format("Instance '{0}' listening on {1}", instance, tcpListener.LocalEndpoint));
 					tcpListener.BeginAcceptTcpClient(AcceptCallback, tcpListener);
+					if (instance.HostRestApi)
+						StartRestAPI();
 				}
 				finally
 				{
@@ -156,6 +166,7 @@ namespace JalraRex
 					return;
 				tcpListener.Stop();
 				CloseSessions();
+				StopRestAPI();
 				LogMessage("TzServer.Stop", "Stopped");
 			}
 		}
@@ -222,6 +233,111 @@ namespace JalraRex
 				Instance = null;
 			base.OnFormClosed(e);
 		}
+
+		#region REST API
+		public bool IsRestStarted
+		{
+			get
+			{
+				Process process = restProcess;
+				return process != null && !process.HasExited;
+			}
+		}
+
+		/// <summary>
+		/// Starts the REST server (011) for the current instance: its address and port, this
+		/// server's address and port; it ends with this process (PID).
+		/// </summary>
+		public void StartRestAPI()
+		{
+			if (IsRestStarted)
+				return;
+			ObbenixInstance instance = Settings.Current;
+			string arguments = string.Format("INSTANCE={0} ADDRESS={1} PORT={2} SERVERIP={3} SERVERPORT={4} PID={5}",
+				instance.Name, instance.RestAddress, instance.RestApiPort, instance.ServerIP, instance.ServerPort, Process.GetCurrentProcess().Id);
+			arguments += string.IsNullOrEmpty(instance.RestCertThumbprint) ? " HTTP" : " CERTTHUMBPRINT=" + instance.RestCertThumbprint;
+			if (instance.HostWebApp)
+				arguments += " HOSTWEBAPP";
+			try
+			{
+				ProcessStartInfo info = new ProcessStartInfo(Path.Combine(TzTypesSettings.AppPath, RestFileName), arguments);
+				info.UseShellExecute = false;
+				info.WorkingDirectory = TzTypesSettings.AppPath;
+				restProcess = Process.Start(info);
+				LogMessage("TzServer.StartRestAPI", arguments);
+			}
+			catch (Exception ex)
+			{
+				LogException("TzServer.StartRestAPI", ex, true);
+			}
+		}
+
+		/// <summary>Asks the REST server to close (its pipe), else ends it.</summary>
+		public void StopRestAPI()
+		{
+			Process process = restProcess;
+			restProcess = null;
+			if (process == null)
+				return;
+			try
+			{
+				if (!process.HasExited && (SendToRest(process, "Close") == null || !process.WaitForExit(10000)))
+					process.Kill();
+			}
+			catch (Exception ex)
+			{
+				LogException("TzServer.StopRestAPI", ex, false);
+			}
+			finally
+			{
+				process.Dispose();
+			}
+		}
+
+		/// <summary>Hands the instance's settings to the running REST server: false when it did not take them.</summary>
+		public bool SendSettingsToRest(ObbenixInstance instance)
+		{
+			Process process = restProcess;
+			if (process == null || process.HasExited)
+				return false;
+			TzRestSettings restSettings = new TzRestSettings()
+			{
+				ServerInstance = instance.Name,
+				Address = instance.RestAddress,
+				Port = instance.RestApiPort,
+				ServerIP = instance.ServerIP,
+				ServerPort = instance.ServerPort,
+				CertThumbprint = instance.RestCertThumbprint,
+				HOST_WEB_APP = instance.HostWebApp,
+				HTTPS = !string.IsNullOrEmpty(instance.RestCertThumbprint),
+			};
+			StringWriter writer = new StringWriter();
+			using (XmlWriter xml = XmlWriter.Create(writer, new XmlWriterSettings() { Indent = false, NewLineHandling = NewLineHandling.Entitize }))
+				new XmlSerializer(typeof(TzRestSettings)).Serialize(xml, restSettings);
+			return SendToRest(process, writer.ToString()) == TzCommandError.Success.ToString();
+		}
+
+		/// <summary>One line to the REST server's pipe; its answer, or null when it could not be sent.</summary>
+		private static string SendToRest(Process process, string line)
+		{
+			try
+			{
+				using (NamedPipeClientStream pipe = new NamedPipeClientStream(".", "ObbenixPipe" + process.Id, PipeDirection.InOut))
+				{
+					pipe.Connect(5000);
+					StreamWriter writer = new StreamWriter(pipe);
+					writer.WriteLine(line);
+					writer.Flush();
+					return new StreamReader(pipe).ReadToEnd();
+				}
+			}
+			catch (Exception ex)
+			{
+				LogException("TzServer.SendToRest", ex, false);
+				return null;
+			}
+		}
+		#endregion
 
 		#region log
 		/// <summary>A line of the server's log (FenvaVik.log), also traced.</summary>
