@@ -10,7 +10,7 @@ namespace IxtaVik
 {
 	public static partial class TzIxtaVikHelper
 	{
-		public static bool EqualNoCase(string a, string b)
+		public static bool EqualNoCase(this string a, string b)
 		{
 			return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 		}
@@ -29,6 +29,14 @@ namespace IxtaVik
 		public static string SQLString(string value)
 		{
 			return value == null ? string.Empty : value.Replace("'", "''");
+		}
+
+		/// <summary>
+		/// The keys (IDs) of the rows.
+		/// </summary>
+		public static List<int> ToIntList(TzDataTable table)
+		{
+			return table.Rows.Select(r => r.ID).ToList();
 		}
 
 		private static IEnumerable<PropertyInfo> CopyableProperties(Type type)
