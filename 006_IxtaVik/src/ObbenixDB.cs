@@ -27,6 +27,8 @@ namespace IxtaVik
 		public bool WithData { get; set; }
 		public bool UseScript { get; set; }
 		public bool IncludeTemplateClients { get; set; }
+		/// <summary>Chosen (by the agent) for a job on several databases.</summary>
+		public bool Checked { get; set; }
 
 		#region state (not saved)
 		[XmlIgnore] public bool isNew;
@@ -42,7 +44,7 @@ namespace IxtaVik
 		[XmlIgnore] public List<string> Backups { get; set; } = new List<string>();
 		[XmlIgnore] public ObbenixSQLServer Server { get; set; }
 		[XmlIgnore] public object Tag { get; set; }
-		[XmlIgnore] public bool Checked { get; set; }
+		[XmlIgnore] public TzVersion dbVersion { get; set; }
 		private bool? isLocal;
 		#endregion
 
@@ -159,6 +161,17 @@ namespace IxtaVik
 			while (names.Contains(next.Database = stem + "_" + n))
 				n++;
 			return next;
+		}
+
+		/// <summary>The keys of the settings a database is sent with to the server.</summary>
+		public static readonly TzSettingsKey[] ObbenixDB_NON_TRANSFERABLE = { TzSettingsKey.Service };
+
+		/// <summary>The XML of database settings (TzDBSettings) holding db alone.</summary>
+		public static string ToXML(ObbenixDB db, params TzSettingsKey[] keys)
+		{
+			TzDBSettings settings = new TzDBSettings();
+			settings.AddDB(db, false);
+			return settings.ToXML(keys);
 		}
 
 		public override string ToString()

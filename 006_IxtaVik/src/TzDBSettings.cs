@@ -150,6 +150,19 @@ namespace IxtaVik
 			TzIxtaVikHelper.CopyProperties(settings, this);
 		}
 
+		/// <summary>
+		/// The settings as XML (without the state the server found). keys name the settings'
+		/// readers; the XML is the same for each of them.
+		/// </summary>
+		public string ToXML(params TzSettingsKey[] keys)
+		{
+			using (StringWriter writer = new StringWriter())
+			{
+				new XmlSerializer(typeof(TzDBSettings)).Serialize(writer, this);
+				return writer.ToString();
+			}
+		}
+
 		public static TzDBSettings SettingsFromXML(string xml)
 		{
 			if (string.IsNullOrEmpty(xml))
