@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -29,9 +32,12 @@ namespace JalraRex
 		private readonly object syncStart = new object();
 		private TcpListener listener;
 		private Process restProcess;
+		/// <summary>Held while this server lives: a second server finds it (TzUtils.ExistMutex).</summary>
+		private Mutex serverMutex;
 
 		/// <summary>The REST server's program (011), started beside the server.</summary>
 		private const string RestFileName = "IxvaLia.exe";
+		private const string ScriptResourcePrefix = "JalraRex.Resources.SQLScripts.";
 
 		/// <summary>-nostart: the listener is not started with the program.</summary>
 		public bool noStart;
@@ -80,6 +86,7 @@ namespace JalraRex
 			if (isServer)
 			{
 				Instance = this;
+				serverMutex = new Mutex(false, TzTypesSettings.ServerMutexName);
 				TzTypesSettings.OnLogMessage = LogMessage;
 				TzTypesSettings.OnLogException = LogException;
 			}
@@ -143,7 +150,7 @@ namespace JalraRex
 					tcpListener.Start();
 					ListenAddress = address;
 					listener = tcpListener;
-					LogMessage("TzServer.Start", string.Format("Instance '{0}' listening on {1}", instance, tcpListener.LocalEndpoint));
+					LogMessage("TzServer.Start", string.Format("Instance '{0}' listening on {1}", instance.IsInstance ? instance.Name : "default", tcpListener.LocalEndpoint));
 					tcpListener.BeginAcceptTcpClient(AcceptCallback, tcpListener);
 					if (instance.HostRestApi)
 						StartRestAPI();
@@ -226,12 +233,40 @@ namespace JalraRex
 
 		partial void CloseSessions();
 
-		protected override void OnFormClosed(FormClosedEventArgs e)
+		/// <summary>A message to every session.</summary>
+		public void SendMessageAll(string message)
 		{
-			Stop();
-			if (Instance == this)
-				Instance = null;
-			base.OnFormClosed(e);
+			SendMessageToSessions(message);
+		}
+
+		partial void SendMessageToSessions(string message);
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				Stop();
+				if (Instance == this)
+					Instance = null;
+				if (serverMutex != null)
+				{
+					serverMutex.Dispose();
+					serverMutex = null;
+				}
+			}
+			base.Dispose(disposing);
+		}
+
+		/// <summary>The database scripts (JalraRex.Resources.SQLScripts.VERSION.sql) newer than dbVersion, oldest first.</summary>
+		public static List<TzScriptFile> GetScriptFiles(TzVersion dbVersion)
+		{
+			List<TzScriptFile> scripts = Assembly.GetExecutingAssembly().GetManifestResourceNames()
+				.Where(name => name.StartsWith(ScriptResourcePrefix) && name.EndsWith(".sql", StringComparison.OrdinalIgnoreCase))
+				.Select(name => new TzScriptFile(name))
+				.Where(script => dbVersion == null || script.Version.CompareTo(dbVersion) > 0)
+				.ToList();
+			scripts.Sort(new TzScriptComparer<TzScriptFile>());
+			return scripts;
 		}
 
 		#region REST API

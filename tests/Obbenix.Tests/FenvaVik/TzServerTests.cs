@@ -1,11 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using IxtaVik;
-using JalraRex;
 using Xunit;
 
 namespace Obbenix.Tests.FenvaVik
@@ -13,34 +12,50 @@ namespace Obbenix.Tests.FenvaVik
     public class TzServerTests
     {
         [Fact]
-        public void ListensOnThePortOfItsSettingsAndAcceptsAConnection()
+        public void ServerSwitchListensOnThePortOfItsSettingsAndAcceptsAConnection()
         {
-            TzTypesSettings.IsPortable = true;
+            string home = Path.Combine(Path.GetTempPath(), "fenvavik-" + Guid.NewGuid().ToString("N"));
+            string data = Path.Combine(home, ".config", "Obbenix");
+            Directory.CreateDirectory(data);
             int port = FreePort();
-            var saved = TzSettings.LoadSettings<TzServerSettings>();
-            ObbenixInstance current = saved.Current;
-            current.ServerPort = (ushort)port;
-            saved.SaveInstance(current);
+            File.WriteAllText(Path.Combine(data, "FenvaVikSettings.xml"),
+                "<ServerSettings><Instance><Name /><ServerIP>127.0.0.1</ServerIP><ServerPort>" + port + "</ServerPort></Instance></ServerSettings>");
 
-            using (var server = new TzServer())
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, TzUtility.ServerFileName) + "\" -server") { UseShellExecute = false };
+            info.EnvironmentVariables["HOME"] = home;
+            info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+            using (Process server = Process.Start(info))
             {
-                server.Start();
                 try
                 {
-                    Assert.True(server.IsRunning);
                     using (var client = new TcpClient())
                     {
-                        client.Connect(IPAddress.Loopback, port);
+                        Assert.True(SpinWait.SpinUntil(() => TryConnect(client, port), TimeSpan.FromSeconds(30)));
+                        string log = Path.Combine(data, "Logs", "FenvaVik.log");
                         string accepted = "Accepted " + client.Client.LocalEndPoint;
-                        Assert.True(SpinWait.SpinUntil(() => File.Exists(TzTypesSettings.ServerLogPath) &&
-                            ReadShared(TzTypesSettings.ServerLogPath).Contains(accepted), TimeSpan.FromSeconds(10)));
+                        Assert.True(SpinWait.SpinUntil(() => File.Exists(log) && ReadShared(log).Contains(accepted), TimeSpan.FromSeconds(10)));
                     }
                 }
                 finally
                 {
-                    server.Stop();
+                    server.Kill();
+                    server.WaitForExit();
+                    Directory.Delete(home, true);
                 }
-                Assert.False(server.IsRunning);
+            }
+        }
+
+        private static bool TryConnect(TcpClient client, int port)
+        {
+            try
+            {
+                client.Connect(IPAddress.Loopback, port);
+                return true;
+            }
+            catch (SocketException)
+            {
+                Thread.Sleep(200);
+                return false;
             }
         }
 
