@@ -3,13 +3,15 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.FRTree)]
 	public enum TzFRTreeFilter
 	{
+		ID,
 		ClientFID,
 		ClientID,
 		FRTreeType,
-		ID,
 		Name,
+		[TzField("Position", TzFieldType.Integer0)]
 		Position,
 		SortIndex,
+		[TzField("TreeType", TzFieldType.Integer0)]
 		TreeType,
 		tz_ClientFID,
 		tz_Number

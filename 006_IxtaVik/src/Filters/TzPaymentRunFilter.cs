@@ -3,13 +3,14 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PaymentRun)]
 	public enum TzPaymentRunFilter
 	{
+		PaymentRunID,
+		ID = PaymentRunID,
 		BankAccountFID,
 		Date,
 		FID,
 		Fk1,
 		HasForeignCurrency,
 		HasValuta,
-		ID,
 		IsCancled,
 		IsDispatched,
 		IsFileCreated,
@@ -18,10 +19,10 @@ namespace IxtaVik
 		NumberRangeFID,
 		PaymentFID,
 		PaymentID,
+		[TzField("PaymentMethod", TzFieldType.Integer0)]
 		PaymentMethod,
 		PaymentOrderDetailID,
 		PaymentRunDate,
-		PaymentRunID,
 		PaymentRunNumber,
 		Pk0,
 		SentDate,

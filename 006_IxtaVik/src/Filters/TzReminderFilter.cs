@@ -3,11 +3,12 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Reminder)]
 	public enum TzReminderFilter
 	{
+		reminderID,
+		[TzField("dayOrderCron", TzFieldType.Integer0)]
 		dayOrderCron,
 		isPrinted,
 		reminderDate,
 		ReminderFID,
-		reminderID,
 		reminderLevel,
 		valueDate
 	}

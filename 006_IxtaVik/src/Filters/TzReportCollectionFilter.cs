@@ -2,10 +2,13 @@ namespace IxtaVik
 {
 	public enum TzReportCollectionFilter
 	{
-		generalCaption,
-		ID,
-		name,
+		[TzField("ReportCollectionID", TzFieldType.Integer1m)]
 		ReportCollectionID,
-		reportCollectionID = ReportCollectionID
+		reportCollectionID = ReportCollectionID,
+		ID = ReportCollectionID,
+		[TzField("generalCaption", TzFieldType.String)]
+		generalCaption,
+		[TzField("name", TzFieldType.String)]
+		name
 	}
 }

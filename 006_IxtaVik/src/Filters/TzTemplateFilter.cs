@@ -3,17 +3,19 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Template)]
 	public enum TzTemplateFilter
 	{
+		TemplateID,
+		templateID = TemplateID,
+		ID = TemplateID,
 		ClientFID,
 		Description,
 		description = Description,
 		Fkey_Client,
-		ID,
 		IsDefault,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		TemplateGroupFID,
-		TemplateID,
-		templateID = TemplateID,
 		Text,
+		[TzField("TransactionTypeFID", TzFieldType.Integer1m)]
 		TransactionTypeFID,
 		transactionTypeFID = TransactionTypeFID
 	}
