@@ -33,7 +33,7 @@ namespace PelriDor
     {
       get
       {
-        if (Items.Count > 1)
+        if (ContextMenuStrip != null && Items.Count > 1)
           padding.Right = 5;
         else
           padding.Right = 0;
