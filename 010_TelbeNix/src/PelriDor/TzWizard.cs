@@ -177,12 +177,17 @@ namespace PelriDor
 
     private void Show(TzWizardPage page, bool forward)
     {
-      if (current != null)
-        current.Visible = false;
+      foreach (TzWizardPage other in pages)
+      {
+        if (other != page)
+          other.Visible = false;
+      }
 
       current = page;
       page.Dock = DockStyle.Fill;
       page.Visible = true;
+      // The button panel docks first at the bottom, the page fills what is left.
+      panelButtons.SendToBack();
       page.BringToFront();
       UpdateButtons();
 
@@ -210,11 +215,7 @@ namespace PelriDor
     {
       base.OnLoad(e);
       if (current == null && pages.Count > 0)
-      {
-        foreach (TzWizardPage page in pages)
-          page.Visible = false;
         Show(pages[0], true);
-      }
     }
 
     /// <summary>
