@@ -21,10 +21,7 @@ namespace Obbenix.Tests.FenvaVik
             File.WriteAllText(Path.Combine(data, "FenvaVikSettings.xml"),
                 "<ServerSettings><Instance><Name /><ServerIP>127.0.0.1</ServerIP><ServerPort>" + port + "</ServerPort></Instance></ServerSettings>");
 
-            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, TzUtility.ServerFileName) + "\" -server") { UseShellExecute = false };
-            info.EnvironmentVariables["HOME"] = home;
-            info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
-            using (Process server = Process.Start(info))
+            using (Process server = StartServer(home, "-server"))
             {
                 try
                 {
@@ -42,6 +39,45 @@ namespace Obbenix.Tests.FenvaVik
                     server.WaitForExit();
                     Directory.Delete(home, true);
                 }
+            }
+        }
+
+        [Fact]
+        public void InstallWritesTheSettingsOnceAndUninstallDeletesThem()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "fenvavik-" + Guid.NewGuid().ToString("N"));
+            string settings = Path.Combine(home, ".config", "Obbenix", "FenvaVikSettings.xml");
+            try
+            {
+                Assert.Equal(1, Run(home, "-install"));
+                Assert.Contains("<ServerPort>" + TzTypesSettings.ServerPort + "</ServerPort>", File.ReadAllText(settings));
+                Assert.Equal(0, Run(home, "-install"));
+                Assert.Equal(1, Run(home, "-uninstall"));
+                Assert.False(File.Exists(settings));
+                Assert.Equal(0, Run(home, "-uninstall"));
+            }
+            finally
+            {
+                if (Directory.Exists(home))
+                    Directory.Delete(home, true);
+            }
+        }
+
+        /// <summary>FenvaVik.exe under mono with its data folder in home.</summary>
+        private static Process StartServer(string home, string arguments)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, TzUtility.ServerFileName) + "\" " + arguments) { UseShellExecute = false };
+            info.EnvironmentVariables["HOME"] = home;
+            info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+            return Process.Start(info);
+        }
+
+        private static int Run(string home, string arguments)
+        {
+            using (Process process = StartServer(home, arguments))
+            {
+                Assert.True(process.WaitForExit(60000));
+                return process.ExitCode;
             }
         }
 
