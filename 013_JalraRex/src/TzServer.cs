@@ -154,6 +154,7 @@ namespace JalraRex
 					tcpListener.BeginAcceptTcpClient(AcceptCallback, tcpListener);
 					if (instance.HostRestApi)
 						StartRestAPI();
+					OnStarted();
 				}
 				finally
 				{
@@ -173,6 +174,7 @@ namespace JalraRex
 					return;
 				tcpListener.Stop();
 				CloseSessions();
+				OnStopped();
 				StopRestAPI();
 				LogMessage("TzServer.Stop", "Stopped");
 			}
@@ -232,6 +234,11 @@ namespace JalraRex
 		partial void StartSession(TcpClient tcpClient, ref bool started);
 
 		partial void CloseSessions();
+
+		/// <summary>The listener runs: the server's own jobs (automation) start.</summary>
+		partial void OnStarted();
+
+		partial void OnStopped();
 
 		/// <summary>A message to every session.</summary>
 		public void SendMessageAll(string message)
