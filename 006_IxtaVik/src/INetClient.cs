@@ -14,7 +14,7 @@ namespace IxtaVik
 	/// <summary>
 	/// A client session on the server as the command handlers see it (JalraRex.TzNetClient).
 	/// </summary>
-	public interface INetClient
+	public interface INetClient : IDBInfo
 	{
 		Guid ID { get; }
 		int UserID { get; }

@@ -59,6 +59,12 @@ namespace IxtaVik
 			Table = table;
 		}
 
+		/// <summary>A manager for the table of row, writing row.</summary>
+		public TzDBManager(IDBInfo dbInfo, TzDataRow row) : this(dbInfo)
+		{
+			DataRow = row;
+		}
+
 		public IDBInfo DBInfo { get { return dbInfo; } }
 
 		public TzTable Table

@@ -1,0 +1,62 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using IxtaVik;
+
+namespace JalraRex
+{
+    /// <summary>
+    /// Base of the ledger's command handlers (OnAT, OnBudget), with the posting queries they and
+    /// the reports share.
+    /// </summary>
+    internal class TransactionCommon : SQLTransaction
+    {
+        internal static class Posting
+        {
+            /// <summary>
+            /// Which of the accounts have postings (as account or VAT account) in the fiscal years
+            /// listed in fiscalYears ("3,2"; empty: any year), leaving out deleted transactions: dt
+            /// gets one row per account (accountID, isEmpty) and isUsed tells whether any has.
+            /// </summary>
+            internal static TzCommandError dbIsAccountsUsedInPostings(TzNetClient TZ_CI, ref DataTable dt, ref bool isUsed, IList accountIDs, string fiscalYears)
+            {
+                dt = new DataTable("Account");
+                dt.Columns.Add("accountID", typeof(int));
+                dt.Columns.Add("isEmpty", typeof(bool));
+                isUsed = false;
+                List<int> accounts = accountIDs == null ? new List<int>() : accountIDs.Cast<object>().Select(Convert.ToInt32).Distinct().ToList();
+                if (accounts.Count == 0)
+                    return TzCommandError.OK;
+
+                TzDBManager dbm = new TzDBManager(TZ_CI, false);
+                List<string> accountParams = new List<string>();
+                foreach (int account in accounts)
+                {
+                    accountParams.Add("@account" + accountParams.Count);
+                    dbm.CommandParameters.AddWithValue(accountParams[accountParams.Count - 1], account);
+                }
+                List<string> yearParams = new List<string>();
+                foreach (string year in (fiscalYears ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    yearParams.Add("@fiscalYear" + yearParams.Count);
+                    dbm.CommandParameters.AddWithValue(yearParams[yearParams.Count - 1], int.Parse(year.Trim()));
+                }
+                string ids = string.Join(", ", accountParams);
+                dbm.CommandText = "SELECT DISTINCT Account.accountID FROM Account JOIN Posting ON Posting.accountFID = Account.accountID OR Posting.vatAccountFID = Account.accountID " +
+                    "JOIN [Transaction] ON [Transaction].transactionID = Posting.transactionFID WHERE [Transaction].isDeleted = 0 AND Account.accountID IN (" + ids + ")" +
+                    (yearParams.Count == 0 ? string.Empty : " AND [Transaction].fiscalYearFID IN (" + string.Join(", ", yearParams) + ")");
+                DataTable used;
+                TzCommandError err = dbm.dbFill("UsedAccounts", out used);
+                if (err != TzCommandError.OK)
+                    return err;
+                HashSet<int> usedIDs = new HashSet<int>(used.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])));
+                foreach (int account in accounts)
+                    dt.Rows.Add(account, !usedIDs.Contains(account));
+                isUsed = usedIDs.Count > 0;
+                return err;
+            }
+        }
+    }
+}
