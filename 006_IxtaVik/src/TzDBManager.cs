@@ -550,47 +550,66 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// A select whose list condition holds values: runs in parts of at most 1000 values (SQL
-		/// Server takes about 2100 parameters a command) and joins the rows.
+		/// Runs a command for each part of at most 1000 values of the list condition holding values
+		/// (SQL Server takes about 2100 parameters a command), up to the first error.
 		/// </summary>
-		public TzCommandError dbSelectSplit(out TzDataTable dt, IList values, bool distinct)
+		private TzCommandError Split(IList values, Func<TzCommandError> run)
 		{
-			dt = null;
 			TzCriteriaItem listItem = criteria.Items.FirstOrDefault(i => ReferenceEquals(i.Value, values));
 			TzCriteria all = criteria;
-			DataTable result = null;
 			TzCommandError err = TzCommandError.OK;
-			int start = 0;
-			do
+			try
 			{
-				ArrayList part = new ArrayList();
-				for (int i = start; i < Math.Min(start + 1000, values.Count); i++)
-					part.Add(values[i]);
-				criteria = new TzCriteria();
-				foreach (TzCriteriaItem item in all.Items)
+				for (int start = 0; err == TzCommandError.OK && (start == 0 || start < values.Count); start += 1000)
 				{
-					if (item != listItem)
-						criteria.Items.Add(item);
-					else
+					ArrayList part = new ArrayList();
+					for (int i = start; i < Math.Min(start + 1000, values.Count); i++)
+						part.Add(values[i]);
+					criteria = new TzCriteria();
+					foreach (TzCriteriaItem item in all.Items)
 					{
-						criteria.Add(item.Field, item.Operator, part, item.AsParameter);
-						criteria.Items[criteria.Count - 1].JoinOperator = item.JoinOperator;
+						if (item != listItem)
+							criteria.Items.Add(item);
+						else
+						{
+							criteria.Add(item.Field, item.Operator, part, item.AsParameter);
+							criteria.Items[criteria.Count - 1].JoinOperator = item.JoinOperator;
+						}
 					}
+					err = run();
 				}
+			}
+			finally
+			{
+				criteria = all;
+			}
+			return err;
+		}
+
+		/// <summary>A select whose list condition holds values, in parts (see Split), the rows joined.</summary>
+		public TzCommandError dbSelectSplit(out TzDataTable dt, IList values, bool distinct)
+		{
+			DataTable result = null;
+			TzCommandError err = Split(values, () =>
+			{
 				DataTable table;
-				err = Fill(BuildSelect(distinct, SelectColumns, true), tableInfo.TableName, out table);
+				TzCommandError e = Fill(BuildSelect(distinct, SelectColumns, true), tableInfo.TableName, out table);
 				if (result == null)
 					result = table;
-				else if (err == TzCommandError.OK)
+				else if (e == TzCommandError.OK)
 					result.Merge(table);
-				start += 1000;
-			}
-			while (err == TzCommandError.OK && start < values.Count);
-			criteria = all;
+				return e;
+			});
 			if (distinct && result != null)
 				result = result.DefaultView.ToTable(true);
 			dt = ToTzTable(result);
 			return err;
+		}
+
+		/// <summary>A delete whose list condition holds values, in parts (see Split).</summary>
+		public TzCommandError dbDeleteSplit(IList values)
+		{
+			return Split(values, dbDelete);
 		}
 
 		/// <summary>The GrpFlt columns with the sums of the SumFlt columns.</summary>
@@ -741,6 +760,26 @@ namespace IxtaVik
 			return Write(() => Insert(true));
 		}
 
+		public TzCommandError dbInsertWithID(out DataTable dt)
+		{
+			DataTable table = null;
+			TzCommandError err = Write(() =>
+			{
+				TzCommandError e = Insert(true);
+				return e != TzCommandError.OK ? e : SelectBack(out table, true);
+			});
+			dt = table;
+			return err;
+		}
+
+		public TzCommandError dbInsertWithID(out TzDataTable dt)
+		{
+			DataTable table;
+			TzCommandError err = dbInsertWithID(out table);
+			dt = ToTzTable(table);
+			return err;
+		}
+
 		/// <summary>
 		/// UPDATE of the UpdFlt columns that DataRow holds a value for, where Criteria hold (or,
 		/// without criteria, for the row's key).
@@ -867,6 +906,23 @@ namespace IxtaVik
 			if (CommandTimeout > 0)
 				cmd.CommandTimeout = CommandTimeout;
 			return cmd;
+		}
+
+		/// <summary>
+		/// Runs scripts of batches ended by GO lines (TzDataTable.GenerateDataScripts), one command a
+		/// batch, up to the first error.
+		/// </summary>
+		public TzCommandError ExecScripts(string[] scripts)
+		{
+			return Write(() =>
+			{
+				TzCommandError err = TzCommandError.OK;
+				foreach (string script in scripts)
+					foreach (string batch in System.Text.RegularExpressions.Regex.Split(script, @"^\s*GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+						if (err == TzCommandError.OK && batch.Trim().Length > 0)
+							err = dbExec(batch);
+				return err;
+			});
 		}
 
 		/// <summary>Runs CommandText with CommandParameters.</summary>

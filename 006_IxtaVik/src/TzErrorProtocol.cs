@@ -13,50 +13,60 @@ namespace IxtaVik
 	{
 		public TzCommandError Error { get; private set; }
 		public bool IsError { get; private set; }
-		/// <summary>The row's table and values, e.g. "Account: accountID=12, code=1000".</summary>
-		public string ItemInfo { get; private set; }
+		/// <summary>The row concerned (null for an item read back from a protocol table).</summary>
+		public TzDataRow Row { get; private set; }
 		public string ErrorMessage { get { return message ?? Error.GetEnumText(); } }
-		private string message;
+		private readonly string message;
+		private readonly string itemInfo;
 
-		public TzErrorItem(TzCommandError error, TzDataRow row) : this(error, row == null ? null : row.Row)
+		public TzErrorItem(TzCommandError error, TzDataRow row) : this(error, row, true)
 		{
 		}
 
-		public TzErrorItem(TzCommandError error, DataRow row) : this(error, row, true)
+		public TzErrorItem(TzCommandError error, DataRow row) : this(error, row == null ? null : new TzDataRow(row), true)
 		{
 		}
 
-		protected TzErrorItem(TzCommandError error, DataRow row, bool isError)
+		protected TzErrorItem(TzCommandError error, TzDataRow row, bool isError)
 		{
 			Error = error;
+			Row = row;
 			IsError = isError;
-			if (row != null)
-			{
-				List<string> values = new List<string>();
-				foreach (DataColumn column in row.Table.Columns)
-					if (!row.IsNull(column) && values.Count < 5)
-						values.Add(column.ColumnName + "=" + row[column]);
-				ItemInfo = row.Table.TableName + ": " + string.Join(", ", values);
-			}
 		}
 
 		internal TzErrorItem(TzCommandError error, string message, string itemInfo, bool isError)
 		{
 			Error = error;
 			this.message = message;
-			ItemInfo = itemInfo;
+			this.itemInfo = itemInfo;
 			IsError = isError;
+		}
+
+		/// <summary>The row's table and first set values, e.g. "Account: accountID=12, code=1000".</summary>
+		public string ItemInfo
+		{
+			get
+			{
+				if (Row == null || Row.Row == null)
+					return itemInfo;
+				DataRow row = Row.Row;
+				List<string> values = new List<string>();
+				foreach (DataColumn column in row.Table.Columns)
+					if (!row.IsNull(column) && values.Count < 5)
+						values.Add(column.ColumnName + "=" + row[column]);
+				return Row.TableName + ": " + string.Join(", ", values);
+			}
 		}
 	}
 
 	/// <summary>A warning: the job went on.</summary>
 	public class TzWarningItem : TzErrorItem
 	{
-		public TzWarningItem(TzCommandError error, TzDataRow row) : base(error, row == null ? null : row.Row, false)
+		public TzWarningItem(TzCommandError error, TzDataRow row) : base(error, row, false)
 		{
 		}
 
-		public TzWarningItem(TzCommandError error, DataRow row) : base(error, row, false)
+		public TzWarningItem(TzCommandError error, DataRow row) : base(error, row == null ? null : new TzDataRow(row), false)
 		{
 		}
 	}
