@@ -241,11 +241,12 @@ namespace SqlServerStandIn
             }
             int columns = result.Names.Count;
             var types = new TdsType[columns];
+            var bits = TSql.BitColumns(s);
             w.Byte(0x81); // COLMETADATA
             w.UInt16((ushort)columns);
             for (int i = 0; i < columns; i++)
             {
-                types[i] = TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
+                types[i] = bits.Contains(i) ? new TdsType(TdsType.BitN, 1) : TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
                 w.Int32(0);
                 w.UInt16(0x0001); // nullable
                 types[i].WriteInfo(w);

@@ -1,7 +1,7 @@
 // Stand-in for Microsoft SQL Server: splits T-SQL batches into statements and turns the T-SQL the
 // application server sends into SQLite's dialect ([names], IsNull, TOP n, N'..', dbo., DATEADD parts,
 // @@version, master.dbo.sysdatabases, case-insensitive text columns, IDENTITY, SCOPE_IDENTITY, OBJECT_ID,
-// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM).
+// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) columns typed bit).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,6 +39,22 @@ namespace SqlServerStandIn
                 if (tokens[i].Is("(")) depth++;
                 else if (tokens[i].Is(")") && --depth == 0) break;
             return Math.Min(i, tokens.Count - 1);
+        }
+
+        /// <summary>The items of a SELECT's column list that are a CAST(... AS bit) (SQLite types none of them).</summary>
+        public static HashSet<int> BitColumns(List<Token> s)
+        {
+            var bits = new HashSet<int>();
+            int depth = 0, item = 0;
+            for (int i = 1; i < s.Count && s[0].Upper == "SELECT" && !(depth == 0 && s[i].Upper == "FROM"); i++)
+            {
+                depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
+                if (depth == 0 && s[i].Is(","))
+                    item++;
+                else if (s[i].Upper == "BIT" && s[i - 1].Upper == "AS" && i + 1 < s.Count && s[i + 1].Is(")"))
+                    bits.Add(item);
+            }
+            return bits;
         }
 
         public static string Unquote(string literal) => literal.Substring(1, literal.Length - 2).Replace("''", "'");
