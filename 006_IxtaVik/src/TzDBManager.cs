@@ -729,6 +729,19 @@ namespace IxtaVik
 			return err;
 		}
 
+		/// <summary>An insert (see Insert) and the row read back with SelFlt/FrnFlt, in one write.</summary>
+		private TzCommandError InsertAndRead(bool withID, out DataTable dt)
+		{
+			DataTable table = null;
+			TzCommandError err = Write(() =>
+			{
+				TzCommandError e = Insert(withID);
+				return e != TzCommandError.OK ? e : SelectBack(out table, true);
+			});
+			dt = table;
+			return err;
+		}
+
 		public TzCommandError dbInsert()
 		{
 			return Write(() => Insert(false));
@@ -736,20 +749,13 @@ namespace IxtaVik
 
 		public TzCommandError dbInsert(out DataTable dt)
 		{
-			DataTable table = null;
-			TzCommandError err = Write(() =>
-			{
-				TzCommandError e = Insert(false);
-				return e != TzCommandError.OK ? e : SelectBack(out table, true);
-			});
-			dt = table;
-			return err;
+			return InsertAndRead(false, out dt);
 		}
 
 		public TzCommandError dbInsert(out TzDataTable dt)
 		{
 			DataTable table;
-			TzCommandError err = dbInsert(out table);
+			TzCommandError err = InsertAndRead(false, out table);
 			dt = ToTzTable(table);
 			return err;
 		}
@@ -762,20 +768,13 @@ namespace IxtaVik
 
 		public TzCommandError dbInsertWithID(out DataTable dt)
 		{
-			DataTable table = null;
-			TzCommandError err = Write(() =>
-			{
-				TzCommandError e = Insert(true);
-				return e != TzCommandError.OK ? e : SelectBack(out table, true);
-			});
-			dt = table;
-			return err;
+			return InsertAndRead(true, out dt);
 		}
 
 		public TzCommandError dbInsertWithID(out TzDataTable dt)
 		{
 			DataTable table;
-			TzCommandError err = dbInsertWithID(out table);
+			TzCommandError err = InsertAndRead(true, out table);
 			dt = ToTzTable(table);
 			return err;
 		}

@@ -35,8 +35,8 @@ namespace Obbenix.Tests.JalraRex
             public void Dispose() => SQLConnection.Dispose();
         }
 
-        [Fact]
-        public void InsertsSelectsUpdatesAndDeletesWithParametersThroughTheStandIn()
+        /// <summary>Runs the test on a session of a new database "Books" of an in-process stand-in.</summary>
+        private static void WithSession(Action<Session> test)
         {
             string data = Path.Combine(Path.GetTempPath(), "dbm-" + Guid.NewGuid().ToString("N"));
             try
@@ -54,40 +54,7 @@ namespace Obbenix.Tests.JalraRex
                     using (var session = new Session(cs.ToString()))
                     {
                         new SqlCommand("CREATE TABLE [AccountType] ([AccountTypeID] int IDENTITY(1,1) PRIMARY KEY, [creditDebit] int)", session.SQLConnection).ExecuteNonQuery();
-                        var dbm = new TzDBManager(session, TzTable.AccountType);
-                        var ids = new List<int>();
-                        foreach (int creditDebit in new[] { 1, 2, 2 })
-                        {
-                            dbm.DataRow = new TzDataRow(TzTable.AccountType);
-                            dbm.DataRow[TzAccountTypeFilter.creditDebit].Value = creditDebit;
-                            Assert.Equal(TzCommandError.OK, dbm.dbInsert());
-                            ids.Add(dbm.LastID);
-                        }
-                        Assert.Equal(new[] { 1, 2, 3 }, ids);
-
-                        dbm.Table = TzTable.AccountType;
-                        dbm.DataRow[TzAccountTypeFilter.creditDebit].Value = 5;
-                        dbm.UpdFlt = TzFilter.EmptyFilter | TzAccountTypeFilter.creditDebit;
-                        dbm.Criteria.Add(TzAccountTypeFilter.AccountTypeID, TzSQLOperator.In, new[] { 1, 3 });
-                        int rows;
-                        Assert.Equal(TzCommandError.OK, dbm.dbUpdate(out rows));
-                        Assert.Equal(2, rows);
-
-                        dbm.Table = TzTable.AccountType;
-                        dbm.Criteria.Add(TzAccountTypeFilter.creditDebit, TzSQLOperator.NotEqual, 2);
-                        dbm.Order.Add(TzAccountTypeFilter.AccountTypeID, SortOrder.Descending);
-                        DataTable dt;
-                        Assert.Equal(TzCommandError.OK, dbm.dbSelect(out dt));
-                        Assert.Equal(new long[] { 3, 1 }, dt.Rows.Cast<DataRow>().Select(r => Convert.ToInt64(r["AccountTypeID"])));
-
-                        dbm.Table = TzTable.AccountType;
-                        dbm.Criteria.Add(TzAccountTypeFilter.creditDebit, TzSQLOperator.Equal, 5);
-                        Assert.Equal(TzCommandError.OK, dbm.dbDelete());
-                        int count;
-                        dbm.Table = TzTable.AccountType;
-                        Assert.Equal(TzCommandError.OK, dbm.dbCount(out count));
-                        Assert.Equal(1, count);
-                        Assert.Empty(session.Errors);
+                        test(session);
                     }
                 }
             }
@@ -95,6 +62,71 @@ namespace Obbenix.Tests.JalraRex
             {
                 Directory.Delete(data, true);
             }
+        }
+
+        [Fact]
+        public void InsertsSelectsUpdatesAndDeletesWithParametersThroughTheStandIn()
+        {
+            WithSession(session =>
+            {
+                var dbm = new TzDBManager(session, TzTable.AccountType);
+                var ids = new List<int>();
+                foreach (int creditDebit in new[] { 1, 2, 2 })
+                {
+                    dbm.DataRow = new TzDataRow(TzTable.AccountType);
+                    dbm.DataRow[TzAccountTypeFilter.creditDebit].Value = creditDebit;
+                    Assert.Equal(TzCommandError.OK, dbm.dbInsert());
+                    ids.Add(dbm.LastID);
+                }
+                Assert.Equal(new[] { 1, 2, 3 }, ids);
+
+                dbm.Table = TzTable.AccountType;
+                dbm.DataRow[TzAccountTypeFilter.creditDebit].Value = 5;
+                dbm.UpdFlt = TzFilter.EmptyFilter | TzAccountTypeFilter.creditDebit;
+                dbm.Criteria.Add(TzAccountTypeFilter.AccountTypeID, TzSQLOperator.In, new[] { 1, 3 });
+                int rows;
+                Assert.Equal(TzCommandError.OK, dbm.dbUpdate(out rows));
+                Assert.Equal(2, rows);
+
+                dbm.Table = TzTable.AccountType;
+                dbm.Criteria.Add(TzAccountTypeFilter.creditDebit, TzSQLOperator.NotEqual, 2);
+                dbm.Order.Add(TzAccountTypeFilter.AccountTypeID, SortOrder.Descending);
+                DataTable dt;
+                Assert.Equal(TzCommandError.OK, dbm.dbSelect(out dt));
+                Assert.Equal(new long[] { 3, 1 }, dt.Rows.Cast<DataRow>().Select(r => Convert.ToInt64(r["AccountTypeID"])));
+
+                dbm.Table = TzTable.AccountType;
+                dbm.Criteria.Add(TzAccountTypeFilter.creditDebit, TzSQLOperator.Equal, 5);
+                Assert.Equal(TzCommandError.OK, dbm.dbDelete());
+                int count;
+                dbm.Table = TzTable.AccountType;
+                Assert.Equal(TzCommandError.OK, dbm.dbCount(out count));
+                Assert.Equal(1, count);
+                Assert.Empty(session.Errors);
+            });
+        }
+
+        [Fact]
+        public void NullAndEmptyListConditionsAndSqlErrorsAreTheSessionsErrors()
+        {
+            WithSession(session =>
+            {
+                new SqlCommand("INSERT INTO [AccountType] ([creditDebit]) VALUES (NULL); INSERT INTO [AccountType] ([creditDebit]) VALUES (1)", session.SQLConnection).ExecuteNonQuery();
+                var dbm = new TzDBManager(session, TzTable.AccountType);
+                int count;
+                dbm.Criteria.Add(TzAccountTypeFilter.creditDebit, TzSQLOperator.Equal, DBNull.Value);
+                Assert.Equal(TzCommandError.OK, dbm.dbCount(out count));
+                Assert.Equal(1, count);
+                dbm.Table = TzTable.AccountType;
+                dbm.Criteria.Add(TzAccountTypeFilter.AccountTypeID, TzSQLOperator.In, new int[0]);
+                Assert.Equal(TzCommandError.OK, dbm.dbCount(out count));
+                Assert.Equal(0, count);
+
+                dbm.CommandText = "SELECT * FROM [NoSuchTable]";
+                DataTable dt;
+                Assert.Equal(TzCommandError.SQLError, dbm.dbFill("x", out dt));
+                Assert.Single(session.Errors);
+            });
         }
     }
 }
