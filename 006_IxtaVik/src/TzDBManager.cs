@@ -650,8 +650,9 @@ namespace IxtaVik
 
 		/// <summary>
 		/// Inserts the set columns of DataRow (the others take the table's defaults). A Guid key is
-		/// given (a new Guid when empty); any other key is numbered by the database unless withID.
-		/// The key is kept in DataRow and in LastID/LastGuid.
+		/// given (a new Guid when empty); any other key without a value, or with a new row's (-1, 0),
+		/// is numbered by the database unless withID. The key is kept in DataRow and in
+		/// LastID/LastGuid.
 		/// </summary>
 		private TzCommandError Insert(bool withID)
 		{
@@ -661,7 +662,9 @@ namespace IxtaVik
 			bool guidKey = pkey != null && TzField.Get(pkey).Type == typeof(Guid);
 			if (guidKey && DataRow[pkey].GuidValue == Guid.Empty)
 				DataRow[pkey].Value = Guid.NewGuid();
-			bool numbered = pkey != null && !guidKey && !withID;
+			// A key holding a value other than a new row's (-1, 0) is written as it is.
+			int id;
+			bool numbered = pkey != null && !guidKey && !withID && (DataRow[pkey].IsNull || int.TryParse(DataRow[pkey].StringValue, out id) && id <= 0);
 			SqlBuilder sql = new SqlBuilder();
 			List<string> names = new List<string>(), values = new List<string>();
 			foreach (Enum field in OwnColumns(Enum.GetValues(tableInfo.FilterType).Cast<Enum>()))
@@ -674,16 +677,16 @@ namespace IxtaVik
 			sql.Text.Append("INSERT INTO ").Append(TableName).Append(names.Count == 0 ? " DEFAULT VALUES" : " (" + string.Join(", ", names) + ") VALUES (" + string.Join(", ", values) + ")");
 			if (numbered)
 				sql.Text.Append("; SELECT CAST(SCOPE_IDENTITY() AS int)");
-			object id = null;
-			TzCommandError err = Run(CreateCommand(sql.Text.ToString(), sql.Parameters), c => id = c.ExecuteScalar());
+			object newID = null;
+			TzCommandError err = Run(CreateCommand(sql.Text.ToString(), sql.Parameters), c => newID = c.ExecuteScalar());
 			if (err != TzCommandError.OK || pkey == null)
 				return err;
-			if (numbered && id != null && !(id is DBNull))
-				DataRow[pkey].Value = Convert.ToInt32(id);
+			if (numbered && newID != null && !(newID is DBNull))
+				DataRow[pkey].Value = Convert.ToInt32(newID);
 			if (guidKey)
 				LastGuid = DataRow[pkey].GuidValue;
-			else
-				LastID = DataRow[pkey].IntValue;
+			else if (int.TryParse(DataRow[pkey].StringValue, out id))
+				LastID = id;
 			return err;
 		}
 
