@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.Linq;
+using System.Reflection;
 
 namespace IxtaVik
 {
@@ -207,6 +208,23 @@ namespace IxtaVik
 			return AllStringEnum.TryGetValue(name, out field) ? field : null;
 		}
 
+		private int lastNewID = -1;
+
+		/// <summary>A temporary key for a new row (-2, -3, ...): -1 stays "no row", the database gives the real key.</summary>
+		public int NewID()
+		{
+			return System.Threading.Interlocked.Decrement(ref lastNewID);
+		}
+
+		/// <summary>Whether a field is the other field or joined to it ([TzJoin]).</summary>
+		public static bool IsLinkedTo(Enum field, Enum linkedField)
+		{
+			if (field == null || linkedField == null)
+				return false;
+			TzJoinAttribute join = TzAttributProvider.GetAttribute<TzJoinAttribute>(field);
+			return field.Equals(linkedField) || (join != null && linkedField.Equals(join.Field));
+		}
+
 		public Enum enumClientFID { get { return FieldByName("clientFID"); } }
 		public Enum enumUserFID { get { return FieldByName("userFID"); } }
 		public Enum enumModifyDate { get { return FieldByName("modifyDate"); } }
@@ -232,7 +250,16 @@ namespace IxtaVik
 			foreach (TzTable table in Enum.GetValues(typeof(TzTable)))
 				if (!dictTablesByEnum.ContainsKey(table))
 					dictTablesByEnum.Add(table, new TzTableInfo(table));
-			foreach (Type type in typeof(TzTableProvider).Assembly.GetTypes().Where(t => t.IsEnum))
+			Type[] types;
+			try
+			{
+				types = typeof(TzTableProvider).Assembly.GetTypes();
+			}
+			catch (ReflectionTypeLoadException ex)
+			{
+				types = ex.Types.Where(t => t != null).ToArray();
+			}
+			foreach (Type type in types.Where(t => t.IsEnum))
 			{
 				TzSetupTableAttribute setup = TzAttributProvider.GetSetupTable(type);
 				if (setup == null)
@@ -264,6 +291,15 @@ namespace IxtaVik
 		public TzTableInfo this[Enum value]
 		{
 			get { return value is TzTable ? this[(TzTable)value] : value == null ? null : GetTableInfo(value.GetType()); }
+		}
+
+		/// <summary>The table a DataTable of that name holds (its SQL name or another name of it), or null.</summary>
+		public TzTableInfo Find(string tableName)
+		{
+			TzTable table;
+			if (string.IsNullOrEmpty(tableName) || !char.IsLetter(tableName[0]) || !Enum.TryParse(tableName, true, out table))
+				return this[tableName];
+			return this[table];
 		}
 
 		/// <summary>The table of that SQL name (ignoring case), or null.</summary>

@@ -3,10 +3,11 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.BankConnectionSettings)]
 	public enum TzBankConnectionSettingsFilter
 	{
+		Id,
 		Client,
 		ClientGUID,
 		GUID,
-		Id,
+		[TzField("name", TzFieldType.String)]
 		name,
 		Server
 	}

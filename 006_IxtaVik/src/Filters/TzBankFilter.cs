@@ -3,26 +3,32 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Bank)]
 	public enum TzBankFilter
 	{
+		ID,
 		BankCode,
 		BankFID,
 		bankFID = BankFID,
+		[TzField("BCNumber", TzFieldType.String)]
 		BCNumber,
 		BIC,
 		BnkCode,
+		[TzField("bnkInvCountryFID", TzFieldType.Integer1m)]
 		bnkInvCountryFID,
+		[TzField("bnkPostNo", TzFieldType.String)]
 		bnkPostNo,
 		ClearingNumber,
 		Client,
 		ClientFID,
 		ClientID,
 		CltID,
+		[TzField("code", TzFieldType.String)]
 		code,
 		CustomerNo,
 		Description,
+		[TzField("DirectoryEntry", TzFieldType.String)]
 		DirectoryEntry,
-		ID,
 		IDFilter,
 		Label,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		name = Name,
 		Reference,

@@ -3,11 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.COAView)]
 	public enum TzCOAViewFilter
 	{
+		COAViewID,
+		ID = COAViewID,
 		All,
+		[TzField("COAFID", TzFieldType.Integer1m)]
 		COAFID,
 		COAID,
-		COAViewID,
-		ID,
+		[TzField("ID_COAViewCOAID", TzFieldType.Integer1m)]
 		ID_COAViewCOAID,
 		ID_COAViewID,
 		ID_COAViewName,

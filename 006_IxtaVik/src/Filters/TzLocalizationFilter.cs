@@ -3,16 +3,21 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Localization)]
 	public enum TzLocalizationFilter
 	{
-		FID,
-		ID,
-		LangID,
 		localizationID,
+		ID = localizationID,
+		FID,
+		LangID,
 		locLanguageFID,
+		[TzField("StringComment", TzFieldType.String)]
 		StringComment,
+		[TzField("StringContent", TzFieldType.String)]
 		StringContent,
+		[TzField("StringID", TzFieldType.Integer1m)]
 		StringID,
 		stringID = StringID,
+		[TzField("text", TzFieldType.String)]
 		text,
+		[TzField("tooltip", TzFieldType.String)]
 		tooltip
 	}
 }

@@ -3,23 +3,24 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Partner)]
 	public enum TzPartnerFilter
 	{
+		PartnerID,
+		PartnerId = PartnerID,
+		ID = PartnerID,
 		Client,
-		client_FID,
 		ClientFID,
+		client_FID = ClientFID,
 		clientFID = ClientFID,
 		ClientID,
 		creditorDebitorNo,
 		Description,
 		fid,
 		fullName,
-		ID,
 		Name,
 		Number,
+		[TzField("Participation", TzFieldType.Decimal0)]
 		Participation,
 		participation = Participation,
 		Partner,
-		PartnerID,
-		PartnerId = PartnerID,
 		shortName,
 		ShortText
 	}

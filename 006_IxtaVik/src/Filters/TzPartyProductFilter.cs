@@ -3,9 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PartyProduct)]
 	public enum TzPartyProductFilter
 	{
+		PartyProductID,
+		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		PartyFID,
-		PartyProductID,
 		Pos,
 		ProductCode
 	}

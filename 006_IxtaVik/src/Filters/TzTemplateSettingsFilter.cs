@@ -3,17 +3,23 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.TemplateSettings)]
 	public enum TzTemplateSettingsFilter
 	{
+		ID,
 		body,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		FormFID,
-		ID,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		Prio,
 		SettingsBinary,
+		[TzField("SettingsName", TzFieldType.String)]
 		SettingsName,
+		[TzField("SettingsValue", TzFieldType.String)]
 		SettingsValue,
+		[TzField("TemplateSettingsType", TzFieldType.Integer0)]
 		TemplateSettingsType,
 		type,
+		[TzField("UserAccountFID", TzFieldType.Integer1m)]
 		UserAccountFID,
 		UserClientFID,
 		UserFID

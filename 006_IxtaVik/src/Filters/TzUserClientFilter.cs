@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.UserClient)]
 	public enum TzUserClientFilter
 	{
+		userClientID,
+		ID = userClientID,
 		AccessLAccount,
 		AccessLAutomaticProcesses,
 		AccessLLedger,
@@ -13,15 +15,19 @@ namespace IxtaVik
 		adminLevel,
 		All,
 		ClientFID,
+		[TzField("ClientID", TzFieldType.Integer1m)]
 		ClientID,
 		CLIENTID = ClientID,
 		clientID = ClientID,
+		[TzField("Compenserate", TzFieldType.False)]
 		Compenserate,
 		Config,
+		[TzField("ConvertOrigAmountTo1StRepCurr", TzFieldType.False)]
 		ConvertOrigAmountTo1StRepCurr,
 		creditorAccess,
 		CurrentFiscalYearFID,
 		CurrentVATPeriodFID,
+		[TzField("dateOfLastUse", TzFieldType.DateTime)]
 		dateOfLastUse,
 		debitorAccess,
 		defaultConfigID,
@@ -29,15 +35,16 @@ namespace IxtaVik
 		defaultVATPeriodID,
 		dmsProfileID,
 		FirmFID,
+		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
 		fiscalYearFID = FiscalYearFID,
 		FiscalYearID,
-		ID,
 		IsBookkeepingLog,
 		IsCheckLog,
 		isDeclarationer,
 		isHidden,
 		isLocked,
+		[TzField("IsNotValueDay", TzFieldType.False)]
 		IsNotValueDay,
 		IsPrintLog,
 		isReadOnly,
@@ -45,8 +52,10 @@ namespace IxtaVik
 		isWriteOnly,
 		LanguageID,
 		lastChanged,
+		[TzField("LastLoginTime", TzFieldType.DateTime)]
 		LastLoginTime,
 		LastLoginTimeCheck,
+		[TzField("LockedClientID", TzFieldType.Integer1m)]
 		LockedClientID,
 		LogonLast,
 		panelSettings,
@@ -54,23 +63,29 @@ namespace IxtaVik
 		PermBookPurchase,
 		PermBookSales,
 		RecentClientIndex,
+		[TzField("RepLanguageFID", TzFieldType.Integer1m)]
 		RepLanguageFID,
+		[TzField("UseControlCenter", TzFieldType.False)]
 		UseControlCenter,
 		USEDMSVIEWER,
 		USEEINVOICE,
+		[TzField("userAccountID", TzFieldType.Integer1m)]
 		userAccountID,
 		UserClientFID,
-		userClientID,
 		UserCreationTime,
 		UserCreationTimeCheck,
+		[TzField("UserFID", TzFieldType.Integer1m)]
 		UserFID,
 		UserGroupFID,
 		UserGroupFIDCheck,
+		[TzField("UserID", TzFieldType.Integer1m)]
 		UserID,
 		USERID = UserID,
 		userID = UserID,
+		[TzField("useTime", TzFieldType.DateTime)]
 		useTime,
 		USETOPALSCAN,
+		[TzField("VatPeriodFID", TzFieldType.Integer1m)]
 		VatPeriodFID,
 		vatPeriodFID = VatPeriodFID,
 		VatPeriodID

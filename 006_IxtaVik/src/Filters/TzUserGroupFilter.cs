@@ -3,16 +3,21 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.UserGroup)]
 	public enum TzUserGroupFilter
 	{
+		UserGroupID,
+		userGroupID = UserGroupID,
+		ID = UserGroupID,
+		[TzField("accessRights", TzFieldType.String)]
 		accessRights,
 		All,
 		Description,
 		Empty,
-		ID,
 		isSystem,
 		Lock,
+		[TzField("Name", TzFieldType.String)]
 		Name,
 		name = Name,
 		None,
+		[TzField("Sar", TzFieldType.String)]
 		Sar,
 		SAR = Sar,
 		sar = Sar,
@@ -20,9 +25,8 @@ namespace IxtaVik
 		syncTime,
 		Updated,
 		UserGroupFrnSecEntry,
-		UserGroupID,
-		userGroupID = UserGroupID,
 		userGroupLevel,
+		[TzField("UserGroupName", TzFieldType.String)]
 		UserGroupName,
 		userGroupName = UserGroupName
 	}

@@ -3,6 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Vat)]
 	public enum TzVATFilter
 	{
+		VatID,
+		VATID = VatID,
+		ID = VatID,
 		accountCostCtr,
 		AccountFID,
 		accountTransaction,
@@ -13,25 +16,26 @@ namespace IxtaVik
 		clientFID = ClientFID,
 		ClientID,
 		ClientId = ClientID,
+		[TzField("Code", TzFieldType.String)]
 		Code,
 		descr,
 		Description,
 		enumCode,
 		fid,
-		ID,
 		Kind,
+		[TzField("MaybeNegative", TzFieldType.False)]
 		MaybeNegative,
 		OrderNum,
+		[TzField("Rate", TzFieldType.String)]
 		Rate,
 		ShortText,
+		[TzField("Tag", TzFieldType.String)]
 		Tag,
 		TzClientFID,
 		TzVATID,
 		TzVATName,
 		VatCode,
 		VATGroupId,
-		VatID,
-		VATID = VatID,
 		VATQuoteAID
 	}
 }
