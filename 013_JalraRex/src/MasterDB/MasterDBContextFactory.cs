@@ -1,6 +1,7 @@
 using System;
 using System.Data.Entity.Infrastructure;
 using System.Data.SqlClient;
+using System.Data.SqlServerCe;
 using System.IO;
 using IxtaVik;
 
@@ -30,8 +31,23 @@ namespace JalraRex.MasterDB {
             return builder.ToString();
         }
 
+        /// <summary>
+        /// A context on the master database, its connection open; a master database that cannot be
+        /// opened is told as SqlCeException, the error of the original engine that the server
+        /// answers by making a new master database.
+        /// </summary>
         public MasterDBContext Create() {
-            return new MasterDBContext(ConnectionString(DatabaseName));
+            var context = new MasterDBContext(ConnectionString(DatabaseName));
+            try {
+                context.Database.Connection.Open();
+            } catch (SqlException ex) {
+                // The pool would answer the next tries with this error for a while (as after the
+                // database was created anew).
+                SqlConnection.ClearPool((SqlConnection)context.Database.Connection);
+                context.Dispose();
+                throw new SqlCeException(ex.Message, ex);
+            }
+            return context;
         }
 
         /// <summary>

@@ -26,6 +26,7 @@ namespace Obbenix.Tests.JalraRex
                     TzTypesSettings.SqlInstance = "127.0.0.1," + server.Port;
                     TzTypesSettings.saUser = "sa";
                     TzTypesSettings.saPassword = "-";
+                    Assert.Throws<System.Data.SqlServerCe.SqlCeException>(() => MasterDBContext.Create());
                     MasterDBContextFactory.CreateDatabase();
                     Assert.Equal(MasterDBContextFactory.DatabaseName, File.ReadAllText(TzTypesSettings.MasterDBFilePath));
 
