@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace IxtaVik
@@ -26,6 +27,8 @@ namespace IxtaVik
 		public bool WithData { get; set; }
 		public bool UseScript { get; set; }
 		public bool IncludeTemplateClients { get; set; }
+		/// <summary>Chosen (by the agent) for a job on several databases.</summary>
+		public bool Checked { get; set; }
 
 		#region state (not saved)
 		[XmlIgnore] public bool isNew;
@@ -41,7 +44,8 @@ namespace IxtaVik
 		[XmlIgnore] public List<string> Backups { get; set; } = new List<string>();
 		[XmlIgnore] public ObbenixSQLServer Server { get; set; }
 		[XmlIgnore] public object Tag { get; set; }
-		[XmlIgnore] public bool Checked { get; set; }
+		[XmlIgnore] public TzVersion dbVersion { get; set; }
+		private bool? isLocal;
 		#endregion
 
 		public ObbenixDB()
@@ -91,7 +95,8 @@ namespace IxtaVik
 		[XmlIgnore]
 		public bool IsLocal
 		{
-			get { return Server != null ? Server.IsLocal : ObbenixSQLServer.IsLocalName(Instance); }
+			get { return isLocal ?? (Server != null ? Server.IsLocal : ObbenixSQLServer.IsLocalName(Instance)); }
+			set { isLocal = value; }
 		}
 
 		/// <summary>Takes the saved settings (not the state) of db.</summary>
@@ -141,6 +146,32 @@ namespace IxtaVik
 			if (withServer)
 				db.GetCredentialsFrom(ObbenixSQLServer.Find(db.Instance));
 			return db;
+		}
+
+		/// <summary>
+		/// A new database beside this one (same server and options) with the first name of the
+		/// form DATABASE_n that none of databases has.
+		/// </summary>
+		public ObbenixDB Next(IEnumerable<ObbenixDB> databases)
+		{
+			HashSet<string> names = new HashSet<string>(databases.Where(db => db != null).Select(db => db.Database), StringComparer.OrdinalIgnoreCase);
+			string stem = System.Text.RegularExpressions.Regex.Replace(Database ?? string.Empty, @"_\d+$", string.Empty);
+			ObbenixDB next = new ObbenixDB(this, false, false);
+			int n = 2;
+			while (names.Contains(next.Database = stem + "_" + n))
+				n++;
+			return next;
+		}
+
+		/// <summary>The keys of the settings a database is sent with to the server.</summary>
+		public static readonly TzSettingsKey[] ObbenixDB_NON_TRANSFERABLE = { TzSettingsKey.Service };
+
+		/// <summary>The XML of database settings (TzDBSettings) holding db alone.</summary>
+		public static string ToXML(ObbenixDB db, params TzSettingsKey[] keys)
+		{
+			TzDBSettings settings = new TzDBSettings();
+			settings.AddDB(db, false);
+			return settings.ToXML(keys);
 		}
 
 		public override string ToString()
