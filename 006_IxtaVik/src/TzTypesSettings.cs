@@ -47,8 +47,6 @@ namespace IxtaVik
 		public static int SqlMaxPoolSize = 100;
 		public static int CompressionLevel = 6;
 		public static string ServerMutexName = "Global\\ObbenixServer";
-		/// <summary>Application id of the REST server's http.sys certificate binding.</summary>
-		public static readonly Guid RestID = new Guid("5B0E3C2A-7D41-4F8E-9A63-2C1D8E7F4B90");
 		/// <summary>The login protocol version of this build; the server refuses older clients.</summary>
 		public static TzVersion LoginVersion = new TzVersion("1.1");
 
@@ -82,27 +80,6 @@ namespace IxtaVik
 		public static string SetupFilePathArgs(bool runClient)
 		{
 			return runClient ? "/S /RUNCLIENT" : "/S";
-		}
-
-		/// <summary>Deletes the product's data of this user and of all users; 0 when done, 1 when something stayed.</summary>
-		public static int RemoveObbenixData()
-		{
-			int result = 0;
-			foreach (string dir in new string[] { Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), CompanyFolder),
-				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), CompanyFolder), GetTempRoot(false) })
-			{
-				try
-				{
-					if (Directory.Exists(dir))
-						Directory.Delete(dir, true);
-				}
-				catch (Exception ex)
-				{
-					LogException("TzTypesSettings.RemoveObbenixData", ex);
-					result = 1;
-				}
-			}
-			return result;
 		}
 
 		public static void ShowCertificate(X509Certificate2 certificate)
