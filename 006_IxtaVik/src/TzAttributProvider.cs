@@ -119,6 +119,15 @@ namespace IxtaVik
 		}
 
 		/// <summary>
+		/// A new data view of that type with its columns' default settings.
+		/// </summary>
+		public static TzDataView GetDataView(TzDataViewEnum dataView)
+		{
+			TzDataViewTypeAttribute attr = GetAttribute<TzDataViewTypeAttribute>(dataView);
+			return new TzDataView(dataView, attr == null ? null : attr.ViewType);
+		}
+
+		/// <summary>
 		/// The members of an enum type, each value once.
 		/// </summary>
 		public static Array GetEnums(Type enumType)

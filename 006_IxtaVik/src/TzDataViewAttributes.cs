@@ -39,6 +39,14 @@ namespace IxtaVik
 		public bool Fixed { get; private set; }
 
 		public int Position { get; private set; }
+
+		/// <summary>Whether the user shows the column, and its place (a view's choice).</summary>
+		public bool IsVisible { get; set; }
+
+		public int FieldOrder { get; set; }
+
+		/// <summary>The stored select row (TzSelectFieldFilter columns) of this column.</summary>
+		public TzDataRow DataRow { get; set; }
 	}
 
 	/// <summary>
@@ -130,5 +138,27 @@ namespace IxtaVik
 		public bool Ordered { get; private set; }
 
 		public Enum[] Then { get; private set; }
+
+		/// <summary>Whether the view orders by the column, and in which direction (a view's choice).</summary>
+		public bool IsOrdered { get; set; }
+
+		public bool IsASC { get; set; }
+
+		/// <summary>The stored order row (TzOrderFieldFilter columns) of this column.</summary>
+		public TzDataRow DataRow { get; set; }
+	}
+
+	/// <summary>
+	/// The view enum whose members are the columns of a data view (on a TzDataViewEnum member).
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Field)]
+	public class TzDataViewTypeAttribute : Attribute
+	{
+		public TzDataViewTypeAttribute(Type viewType)
+		{
+			ViewType = viewType;
+		}
+
+		public Type ViewType { get; private set; }
 	}
 }

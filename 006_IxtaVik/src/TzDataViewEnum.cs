@@ -30,20 +30,30 @@ namespace IxtaVik
 		DataEntryOffOutputCreditToCreate,
 		DATAVIEW_CASH_FLOW,
 		DATAVIEW_COA_TREEVIEW,
+		[TzDataViewType(typeof(TzFRTreeViewDataView))]
 		DATAVIEW_FRTREEVIEW,
+		[TzDataViewType(typeof(TzPayablesInvoiceDataView))]
 		DATAVIEW_INVOICE_PAYABLES,
+		[TzDataViewType(typeof(TzReceivablesInvoiceDataView))]
 		DATAVIEW_INVOICE_RECEIVABLES,
 		DATAVIEW_PARTY,
 		DATAVIEW_PARTY_CREDITOR,
 		DATAVIEW_PARTY_DEBTOR,
+		[TzDataViewType(typeof(TzPayablesManualPaymentDataView))]
 		DATAVIEW_PAYABLES_MANUAL_PAYMENTS,
 		DATAVIEW_PAYABLES_PAYMENT_ORDER,
+		[TzDataViewType(typeof(TzPayablesPaymentRunDataView))]
 		DATAVIEW_PAYABLES_PAYMENT_RUNS,
+		[TzDataViewType(typeof(TzReceivablesESRPaymentDataView))]
 		DATAVIEW_RECEIVABLES_ESR_PAYMENTS,
+		[TzDataViewType(typeof(TzReceivablesManualPaymentDataView))]
 		DATAVIEW_RECEIVABLES_MANUAL_PAYMENTS,
 		DATAVIEW_RECEIVABLES_PAYMENT_ORDER,
+		[TzDataViewType(typeof(TzReceivablesPaymentRunDataView))]
 		DATAVIEW_RECEIVABLES_PAYMENT_RUNS,
+		[TzDataViewType(typeof(TzRecurrentPostingDataView))]
 		DATAVIEW_RECURRENT_POSTING,
+		[TzDataViewType(typeof(TzReminderDataView))]
 		DATAVIEW_REMINDER,
 		DATAVIEW_STANDING_ORDER,
 		DATAVIEW_VALUATION,
@@ -102,6 +112,7 @@ namespace IxtaVik
 		PayTypeDataView,
 		Posting,
 		Posting_SbilanciVerifica,
+		[TzDataViewType(typeof(TzPostingDataView))]
 		PostingDataView,
 		ReceivablesESRPayments,
 		ReceivablesInvoice,
@@ -113,6 +124,7 @@ namespace IxtaVik
 		RecurrentPosting,
 		Reminder,
 		ReminderFee,
+		[TzDataViewType(typeof(TzReminderFeeDataView))]
 		ReminderFeeDataView,
 		ReminderFeeReport,
 		Report_TransactionList,

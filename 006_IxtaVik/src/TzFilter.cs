@@ -67,7 +67,12 @@ namespace IxtaVik
 			return items.Contains(value);
 		}
 
-		private void Add(Enum value)
+		internal void Clear()
+		{
+			items.Clear();
+		}
+
+		internal void Add(Enum value)
 		{
 			if (value != null && !items.Contains(value))
 				items.Add(value);

@@ -7,8 +7,17 @@ namespace IxtaVik
 		ClientFID,
 		Client_FID = ClientFID,
 		Dataview_FID,
+		[TzField("dataViewID", TzFieldType.Guid)]
 		DataViewId,
 		Empty,
+		[TzField("firstValue", TzFieldType.String)]
+		FirstValue,
+		[TzField("itemFID", TzFieldType.Integer0)]
+		ItemFID,
+		[TzField("lastValue", TzFieldType.String)]
+		LastValue,
+		[TzField("singleValue", TzFieldType.String)]
+		SingleValue,
 		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
 		FiscalYear_FID = FiscalYearFID,

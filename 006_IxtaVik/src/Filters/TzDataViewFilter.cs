@@ -3,7 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.DataView)]
 	public enum TzDataViewFilter
 	{
-		[TzField("ID", TzFieldType.Guid)]
+		[TzField("dataViewID", TzFieldType.Guid)]
 		ID,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
@@ -11,15 +11,23 @@ namespace IxtaVik
 		Dataview_Guid,
 		[TzField("DataViewEnumFID", TzFieldType.Integer1m)]
 		DataViewEnumFID,
+		[TzField("comment", TzFieldType.String)]
+		Comment,
 		Description,
 		Empty,
+		[TzField("isDefault", TzFieldType.False)]
 		IsDefault,
+		[TzField("name", TzFieldType.String)]
 		Name,
 		[TzField("State", TzFieldType.Integer0)]
 		State,
 		[TzField("UserFID", TzFieldType.Integer1m)]
 		UserFID,
 		User_FID = UserFID,
+		[TzField("topValue", TzFieldType.Integer0)]
+		TopValue,
+		[TzField("useImmediate", TzFieldType.False)]
+		UseImmediate,
 		ViewName
 	}
 }

@@ -7,8 +7,16 @@ namespace IxtaVik
 		ClientFID,
 		Client_FID = ClientFID,
 		Dataview_FID,
+		[TzField("dataViewID", TzFieldType.Guid)]
 		DataViewId,
+		[TzField("dataViewEnumFID", TzFieldType.Integer0)]
 		DVEnumFID,
+		[TzField("fieldOrder", TzFieldType.Integer1m)]
+		FieldOrder,
+		[TzField("isVisible", TzFieldType.False)]
+		IsVisible,
+		[TzField("itemFID", TzFieldType.Integer0)]
+		ItemFID,
 		Empty,
 		Number,
 		[TzField("UserFID", TzFieldType.Integer1m)]
