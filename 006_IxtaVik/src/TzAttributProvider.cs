@@ -123,8 +123,7 @@ namespace IxtaVik
 		/// </summary>
 		public static TzDataView GetDataView(TzDataViewEnum dataView)
 		{
-			TzDataViewTypeAttribute attr = GetAttribute<TzDataViewTypeAttribute>(dataView);
-			return new TzDataView(dataView, attr == null ? null : attr.ViewType);
+			return new TzDataView(dataView);
 		}
 
 		/// <summary>

@@ -120,9 +120,12 @@ namespace IxtaVik
 		private int startIndex, itemsCount;
 		private Enum immediateField;
 
-		public TzDataView(TzDataViewEnum dataViewEnum, Type viewEnumType)
+		/// <summary>A view of that type with its columns' default settings.</summary>
+		public TzDataView(TzDataViewEnum dataViewEnum)
 		{
 			DataViewEnum = dataViewEnum;
+			TzDataViewTypeAttribute type = TzAttributProvider.GetAttribute<TzDataViewTypeAttribute>(dataViewEnum);
+			Type viewEnumType = type == null ? null : type.ViewType;
 			if (viewEnumType != null)
 				foreach (Enum field in TzAttributProvider.GetEnums(viewEnumType))
 					items.Add(new TzDataViewItem(field));

@@ -14,7 +14,7 @@ namespace Obbenix.Tests.JalraRex
     public class TzDBManagerTests
     {
         /// <summary>A session's database as TzDBManager sees it: one connection to the stand-in.</summary>
-        private class Session : IDBInfo, IDisposable
+        internal class Session : IDBInfo, IDisposable
         {
             public SqlConnection SQLConnection { get; }
             public SqlTransaction SQLTransaction => null;
@@ -36,7 +36,7 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>Runs the test on a session of a new database "Books" of an in-process stand-in.</summary>
-        private static void WithSession(Action<Session> test)
+        internal static void WithSession(Action<Session> test)
         {
             string data = Path.Combine(Path.GetTempPath(), "dbm-" + Guid.NewGuid().ToString("N"));
             try

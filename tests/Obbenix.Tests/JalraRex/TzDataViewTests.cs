@@ -2,30 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using System.IO;
 using System.Linq;
 using IxtaVik;
-using SqlServerStandIn;
 using Xunit;
 
 namespace Obbenix.Tests.JalraRex
 {
     public class TzDataViewTests
     {
-        private class Session : IDBInfo, IDisposable
-        {
-            public SqlConnection SQLConnection { get; }
-            public SqlTransaction SQLTransaction => null;
-            public Session(string cs) { SQLConnection = new SqlConnection(cs); SQLConnection.Open(); }
-            public int UserID => 1;
-            public string Login => "sa";
-            public string DBID => "Books";
-            public IEnumerable<TzDataRow> UserClients => Enumerable.Empty<TzDataRow>();
-            public IEnumerable<TzDataRow> Users => Enumerable.Empty<TzDataRow>();
-            public TzCommandError CheckState(SqlCommand sqlCmd, SqlException ex) => ex == null ? TzCommandError.OK : TzCommandError.SQLError;
-            public void Dispose() => SQLConnection.Dispose();
-        }
-
         private static DataTable Rows(string name, params object[][] rows)
         {
             var dt = new DataTable(name);
@@ -43,47 +27,28 @@ namespace Obbenix.Tests.JalraRex
         [Fact]
         public void ReminderViewSelectsTheFilteredRowsInTheViewsOrder()
         {
-            string data = Path.Combine(Path.GetTempPath(), "dv-" + Guid.NewGuid().ToString("N"));
-            try
+            TzDBManagerTests.WithSession(session =>
             {
-                using (var server = new TdsServer(0, data))
-                {
-                    server.Start();
-                    var cs = new SqlConnectionStringBuilder { DataSource = "127.0.0.1," + server.Port, InitialCatalog = "master", UserID = "sa", Password = "-", Pooling = false };
-                    using (var cn = new SqlConnection(cs.ToString()))
-                    {
-                        cn.Open();
-                        new SqlCommand("CREATE DATABASE Books", cn).ExecuteNonQuery();
-                    }
-                    cs.InitialCatalog = "Books";
-                    using (var session = new Session(cs.ToString()))
-                    {
-                        new SqlCommand("CREATE TABLE [Reminder] ([reminderID] int, [reminderLevel] nvarchar(10), [isPrinted] nvarchar(10), [reminderDate] nvarchar(10));"
-                            + " INSERT INTO [Reminder] VALUES (1, '2', '0', '2026-01-05'), (2, '1', '0', '2026-02-01'), (3, '2', '1', '2026-03-01')", session.SQLConnection).ExecuteNonQuery();
+                new SqlCommand("CREATE TABLE [Reminder] ([reminderID] int, [reminderLevel] nvarchar(10), [isPrinted] nvarchar(10), [reminderDate] nvarchar(10));"
+                    + " INSERT INTO [Reminder] VALUES (1, '2', '0', '2026-01-05'), (2, '1', '0', '2026-02-01'), (3, '2', '1', '2026-03-01')", session.SQLConnection).ExecuteNonQuery();
 
-                        TzDataView dv = TzAttributProvider.GetDataView(TzDataViewEnum.DATAVIEW_REMINDER);
-                        Assert.Equal(TzTable.Reminder, dv.Table);
-                        int level = (int)TzReminderDataView.reminderLevel, date = (int)TzReminderDataView.reminderDate;
-                        Assert.True(dv.RefreshCriteriaFiled(Rows("CriteriaField", new object[] { "itemFID", "singleValue", "firstValue", "lastValue" }, new object[] { level, "2", "", "" })));
-                        Assert.True(dv.RefreshOrderFiled(Rows("OrderField", new object[] { "itemFID", "isASC", "isOrdered" }, new object[] { date, false, true })));
+                TzDataView dv = TzAttributProvider.GetDataView(TzDataViewEnum.DATAVIEW_REMINDER);
+                Assert.Equal(TzTable.Reminder, dv.Table);
+                int level = (int)TzReminderDataView.reminderLevel, date = (int)TzReminderDataView.reminderDate;
+                Assert.True(dv.RefreshCriteriaFiled(Rows("CriteriaField", new object[] { "itemFID", "singleValue", "firstValue", "lastValue" }, new object[] { level, "2", "", "" })));
+                Assert.True(dv.RefreshOrderFiled(Rows("OrderField", new object[] { "itemFID", "isASC", "isOrdered" }, new object[] { date, false, true })));
 
-                        var dbm = new TzDBManager(session, dv.Table);
-                        dv.SetSelectField(dbm.SelFlt, dbm.FrnFlt, true);
-                        dv.SetCriteriaField(dbm.Criteria, new DateTime(2026, 1, 1), new DateTime(2026, 12, 31));
-                        dv.SetOrderField(dbm.Order);
-                        DataTable dt;
-                        Assert.Equal(TzCommandError.OK, dbm.dbSelect(out dt));
+                var dbm = new TzDBManager(session, dv.Table);
+                dv.SetSelectField(dbm.SelFlt, dbm.FrnFlt, true);
+                dv.SetCriteriaField(dbm.Criteria, new DateTime(2026, 1, 1), new DateTime(2026, 12, 31));
+                dv.SetOrderField(dbm.Order);
+                DataTable dt;
+                Assert.Equal(TzCommandError.OK, dbm.dbSelect(out dt));
 
-                        Assert.Equal(new[] { "2026-03-01", "2026-01-05" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["reminderDate"]));
-                        Assert.True(dt.Columns.Contains("partyNum"));
-                        Assert.False(dt.Columns.Contains("reminderID"));
-                    }
-                }
-            }
-            finally
-            {
-                Directory.Delete(data, true);
-            }
+                Assert.Equal(new[] { "2026-03-01", "2026-01-05" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["reminderDate"]));
+                Assert.True(dt.Columns.Contains("partyNum"));
+                Assert.False(dt.Columns.Contains("reminderID"));
+            });
         }
     }
 }
