@@ -50,5 +50,29 @@ namespace Obbenix.Tests.JalraRex
                 Assert.False(dt.Columns.Contains("reminderID"));
             });
         }
+
+        /// <summary>A view sent to the client comes back from the tables it was sent as with the same choices.</summary>
+        [Fact]
+        public void ViewSentToTheClientReadsBackTheSame()
+        {
+            TzDataView sent = TzAttributProvider.GetDataView(TzDataViewEnum.DATAVIEW_REMINDER);
+            int level = (int)TzReminderDataView.reminderLevel, date = (int)TzReminderDataView.reminderDate;
+            sent.RefreshCriteriaFiled(Rows("CriteriaField", new object[] { "itemFID", "singleValue", "firstValue", "lastValue" }, new object[] { level, "", "1", "3" }));
+            sent.RefreshOrderFiled(Rows("OrderField", new object[] { "itemFID", "isASC", "isOrdered" }, new object[] { date, false, true }));
+            sent.RefreshSelectFiled(Rows("SelectField", new object[] { "itemFID", "isVisible", "fieldOrder" }, new object[] { level, false, 4 }));
+            var ds = new DataSet();
+            sent.PrepareDataSet(ds);
+
+            TzDataView back = TzAttributProvider.GetDataView(TzDataViewEnum.DATAVIEW_REMINDER);
+            Assert.False(back.RefreshDataView(ds.Tables["DataView"], null, null, null));
+            back.RefreshFromTables(ds.Tables["SelectField"], ds.Tables["OrderField"], ds.Tables["CriteriaField"]);
+            var order = new TzOrder();
+            back.SetOrderField(order);
+            var criteria = new TzCriteria();
+            back.SetCriteriaField(criteria, DateTime.Today, DateTime.Today);
+            Assert.Equal(TzReminderFilter.reminderDate, order.Items.Single().Key);
+            Assert.Equal(new object[] { "1", "3" }, criteria.Items.Select(i => i.Value));
+            Assert.False(back[TzReminderDataView.reminderLevel].SelectField.IsVisible);
+        }
     }
 }
