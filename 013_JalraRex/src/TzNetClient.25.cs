@@ -13,7 +13,6 @@ using IxtaVik;
 using System.Drawing.Imaging;
 using System.Xml.Linq;
 using System.Xml.Schema;
-using DocuWare.Platform.ServerClient;
 using System.Runtime.InteropServices;
 #endregion
 #pragma warning disable CS1998

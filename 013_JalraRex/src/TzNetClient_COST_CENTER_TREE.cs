@@ -12,9 +12,7 @@ using System.Security.Cryptography.X509Certificates;
 
 using IxtaVik;
 using ZenveRa;
-using synext_BC;
 
-using _LL = combit.ListLabel21.StaticImports.ListLabel;
 using System.Windows.Forms;
 
 namespace JalraRex

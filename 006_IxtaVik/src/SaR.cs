@@ -1,0 +1,126 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace IxtaVik
+{
+	/// <summary>
+	/// The right of a user group on one access area or report type.
+	/// </summary>
+	public class TzSarInfo
+	{
+		public TzAccessArea area;
+		public TzReportType report;
+		public string areaName;
+		public TzSarKind kind = TzSarKind.Client;
+		public TzAccessMethod access;
+
+		public TzAccessArea GroupAccessArea { get { return area; } }
+		/// <summary>A simple right is all or nothing (no separate read, add, change and delete).</summary>
+		public bool IsSimple { get; set; }
+
+		public bool Access(TzAccessMethod method)
+		{
+			return (access & method) == method;
+		}
+	}
+
+	/// <summary>
+	/// The access rights of a user group: one TzSarInfo per access area and per report type,
+	/// stored in the database as text ("A:area=access;..." and "R:report=access;...").
+	/// </summary>
+	public class SaR : IEnumerable<TzSarInfo>
+	{
+		private readonly Dictionary<TzAccessArea, TzSarInfo> items = new Dictionary<TzAccessArea, TzSarInfo>();
+		private readonly Dictionary<TzReportType, TzSarInfo> reportItems = new Dictionary<TzReportType, TzSarInfo>();
+		public int userGroupID = -1;
+
+		public SaR()
+		{
+			foreach (TzAccessArea area in Enum.GetValues(typeof(TzAccessArea)).Cast<TzAccessArea>().Distinct())
+				items[area] = new TzSarInfo { area = area, areaName = area.ToString() };
+			foreach (TzReportType report in Enum.GetValues(typeof(TzReportType)).Cast<TzReportType>().Distinct())
+				reportItems[report] = new TzSarInfo { report = report, areaName = report.ToString(), IsSimple = true };
+		}
+
+		public SaR(string sar) : this()
+		{
+			StringToSar(sar);
+		}
+
+		public TzSarInfo this[TzAccessArea area] { get { return items[area]; } }
+		public TzSarInfo this[TzReportType report] { get { return reportItems[report]; } }
+		public IEnumerable<TzSarInfo> Items { get { return items.Values; } }
+		public IEnumerable<TzSarInfo> ReportItems { get { return reportItems.Values; } }
+
+		public bool Access(TzAccessArea area, TzAccessMethod method)
+		{
+			TzSarInfo info;
+			return items.TryGetValue(area, out info) && info.Access(method);
+		}
+
+		public void SetAdminRights()
+		{
+			SetAll(TzAccessMethod.Full, TzAccessMethod.Full);
+		}
+
+		/// <summary>Everything but the administration areas.</summary>
+		public void SetPowerUserRights()
+		{
+			SetAll(TzAccessMethod.Full, TzAccessMethod.none);
+		}
+
+		/// <summary>Read only, no administration.</summary>
+		public void SetGuestRights()
+		{
+			SetAll(TzAccessMethod.Select, TzAccessMethod.none);
+		}
+
+		private void SetAll(TzAccessMethod client, TzAccessMethod administration)
+		{
+			foreach (TzSarInfo info in items.Values)
+				info.access = info.kind == TzSarKind.Administration ? administration : client;
+			foreach (TzSarInfo info in reportItems.Values)
+				info.access = client;
+		}
+
+		public string SarToString()
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (TzSarInfo info in items.Values)
+				sb.AppendFormat("A:{0}={1};", info.area, (int)info.access);
+			foreach (TzSarInfo info in reportItems.Values)
+				sb.AppendFormat("R:{0}={1};", info.report, (int)info.access);
+			return sb.ToString();
+		}
+
+		public void StringToSar(string sar)
+		{
+			foreach (string part in (sar ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				string[] kv = part.Substring(2).Split('=');
+				int access;
+				if (kv.Length != 2 || !int.TryParse(kv[1], out access))
+					continue;
+				TzAccessArea area;
+				TzReportType report;
+				if (part.StartsWith("A:") && Enum.TryParse(kv[0], out area) && items.ContainsKey(area))
+					items[area].access = (TzAccessMethod)access;
+				else if (part.StartsWith("R:") && Enum.TryParse(kv[0], out report) && reportItems.ContainsKey(report))
+					reportItems[report].access = (TzAccessMethod)access;
+			}
+		}
+
+		public IEnumerator<TzSarInfo> GetEnumerator()
+		{
+			return items.Values.GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return GetEnumerator();
+		}
+	}
+}
