@@ -7,15 +7,17 @@ namespace IxtaVik
 		ID = CountryID,
 		Caption,
 		Client,
-		Client_FID,
 		ClientFID,
+		Client_FID = ClientFID,
 		ClientID,
 		cntID,
+		[TzField("cntKFZKZ", TzFieldType.String)]
 		cntKFZKZ,
 		code,
 		Country_Guid,
 		CountryCode,
 		countryFID,
+		[TzField("CountryIsoCode", TzFieldType.String)]
 		CountryIsoCode,
 		CountryName,
 		Instance,

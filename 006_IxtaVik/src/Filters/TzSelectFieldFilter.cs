@@ -3,14 +3,16 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.SelectField)]
 	public enum TzSelectFieldFilter
 	{
-		Client_FID,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
+		Client_FID = ClientFID,
 		Dataview_FID,
 		DataViewId,
 		DVEnumFID,
 		Empty,
 		Number,
-		User_FID,
-		UserFID
+		[TzField("UserFID", TzFieldType.Integer1m)]
+		UserFID,
+		User_FID = UserFID
 	}
 }
