@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Linq;
 using IxtaVik;
+using IBAN = IxtaVik.IBAN;
 using System.Drawing.Imaging;
 using System.Xml.Linq;
 using System.Xml.Schema;
