@@ -50,8 +50,6 @@ namespace IxtaVik
 		/// <summary>The login protocol version of this build; the server refuses older clients.</summary>
 		public static TzVersion LoginVersion = new TzVersion("1.1");
 
-		/// <summary>The application ID of the REST server (its HTTPS certificate binding).</summary>
-		public static readonly Guid RestID = new Guid("5C4D3A6E-1F0B-4B6A-9C2E-7D8F1A2B3C4D");
 		/// <summary>The application ID of the desktop client.</summary>
 		public const string PelvaTorAppID = "OBBENIX Client";
 		public static TzHelpTopic HelpTopic;
