@@ -7,7 +7,6 @@ namespace JalraRex {
 	using System.Data.SqlClient;
 
 	using TelbeNix;
-	using JalraRex.EntityClasses;
 
 	using ObbenixDB = IxtaVik.ObbenixDB;
 	using TzCommandError = IxtaVik.TzCommandError;
