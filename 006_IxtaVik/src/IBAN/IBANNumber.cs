@@ -13,6 +13,10 @@ namespace IxtaVik.IBAN
 		public bool IsCorrect { get; private set; }
 		/// <summary>The domestic part (BBAN) of a correct IBAN, else the number as given.</summary>
 		public string AccountNumber { get; private set; }
+		/// <summary>The two letters of the country of a correct IBAN.</summary>
+		public string CountryCode { get { return IsCorrect ? Number.Substring(0, 2) : string.Empty; } }
+		/// <summary>The bank's clearing number in a correct Swiss or Liechtenstein IBAN (its five digits after the check digits, without leading zeros).</summary>
+		public string ClearingNumber { get { return IsCorrect && (CountryCode == "CH" || CountryCode == "LI") ? Number.Substring(4, 5).TrimStart('0') : string.Empty; } }
 
 		public IBANNumber(string iban)
 		{
