@@ -79,6 +79,7 @@ namespace JalraRex
 			SendQuery(sendQuery);
 			queryItem.SetResult(sendQuery);
 			DisposeQuery(readQuery);
+			DisposeQuery(sendQuery);
 		}
 
 		private TzCommandError RunHandler()
