@@ -10,10 +10,10 @@ using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Linq;
 using IxtaVik;
+using IBAN = IxtaVik.IBAN;
 using System.Drawing.Imaging;
 using System.Xml.Linq;
 using System.Xml.Schema;
-using DocuWare.Platform.ServerClient;
 using System.Runtime.InteropServices;
 #endregion
 #pragma warning disable CS1998
