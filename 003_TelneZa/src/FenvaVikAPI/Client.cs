@@ -26,6 +26,13 @@ namespace FenvaVikAPI
 		public Guid GUID { get { return this[TzClientFilter.Guid].GuidValue; } set { this[TzClientFilter.Guid].Value = value; } }
 		public DataRowList<FiscalYear> FiscalYears { get; } = new DataRowList<FiscalYear>();
 		public DataRowList<VATPeriod> VatPeriods { get; } = new DataRowList<VATPeriod>();
+		/// <summary>Blanks between name and code so the codes of a pick list line up.</summary>
+		public int space;
+
+		public override string ToString()
+		{
+			return Name + new string(' ', space) + Code;
+		}
 	}
 
 	[TzTableName(TzTable.FiscalYear)]

@@ -325,6 +325,14 @@ namespace PelriDor
 
   public class TzToolStripComboBox : ToolStripComboBox
   {
+    /// <summary>Widens the drop-down list to its longest item.</summary>
+    protected void ResizeCombobox()
+    {
+      int width = DropDownWidth;
+      foreach (object item in Items)
+        width = Math.Max(width, TextRenderer.MeasureText(item.ToString(), Font).Width + SystemInformation.VerticalScrollBarWidth);
+      DropDownWidth = width;
+    }
   }
 
   public class TzMenuItem : ToolStripMenuItem

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using System.Xml.Serialization;
-using PelvaTor;
 using FenvaVikAPI;
 using PelriDor;
 using IxtaVik;
@@ -383,7 +382,7 @@ namespace RenvaVex
                 row["name"].Value = task.Name;
                 row["clientName"].Value = task.ClientName;
                 row["details"].Value = task.Details;
-                row["frequency"].Value = task.Frequency.GetFrequencyAttribute().Name;
+                row["frequency"].Value = AutomationHelper.GetFrequencyAttribute(task.Frequency).Name;
                 row["lastExecution"].Value = task.LastExecution;
                 row["nextExecution"].Value = task.ExecutionDate;
                 row["created"].Value = task.CreationDate;

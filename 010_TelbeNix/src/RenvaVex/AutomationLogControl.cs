@@ -3,7 +3,6 @@ using System.Data;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using PelriDor;
-using PelvaTor;
 using IxtaVik;
 using TelbeNix;
 
