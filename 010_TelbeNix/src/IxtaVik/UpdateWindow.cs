@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Security.Cryptography.X509Certificates;
 using PelriDor;
 using System.Diagnostics;
-using PelvaTor;
 
 namespace IxtaVik
 {
