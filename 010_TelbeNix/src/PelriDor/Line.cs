@@ -9,7 +9,8 @@ namespace PelriDor
   public enum LineOrientation
   {
     Horz,
-    Vert
+    Vert,
+    Horizontal = Horz
   }
 
   /// <summary>

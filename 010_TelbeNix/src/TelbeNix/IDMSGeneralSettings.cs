@@ -26,6 +26,7 @@ namespace TelbeNix {
         Transaction = 1,
         Receivables = 2,
         Payables = 3,
-        Report = 4
+        Report = 4,
+        Profile = 5
     }
 }

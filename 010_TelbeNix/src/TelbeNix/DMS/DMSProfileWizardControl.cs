@@ -267,7 +267,7 @@ namespace TelbeNix.DMS
 					// added to the manager's instance.
 					if (!_manager.IsActive(provider.Type))
 					{
-						_manager.Activate(provider.Type, null);
+						_manager.Activate(provider.Type);
 					}
 					provider = _manager.GetProvider(provider.Type);
 					_currentProfile = provider.AddProfile();

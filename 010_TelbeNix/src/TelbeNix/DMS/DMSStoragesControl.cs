@@ -181,7 +181,7 @@ namespace TelbeNix.DMS
             // ends up expanded again at the end.
             this.tv_Storages.Nodes.Clear();
 
-            List<DMSProfileSettings> profileSettings = _manager.GetProfiles();
+            List<DMSProfileSettings> profileSettings = new List<DMSProfileSettings>(_manager.GetProfiles());
             foreach (DMSProfileSettings profile in profileSettings)
             {
                 TzTreeNode tnProfile = new TzTreeNode();
@@ -248,7 +248,7 @@ namespace TelbeNix.DMS
         /// Adds one child node for a storage. The node's Tag is the settings object itself, and
         /// later handlers tell storage nodes from profile nodes by the type of the Tag.
         /// </summary>
-        private void AddStorage(string settingsCaption, TzTreeNode parentNode, OBBENIX.SAPI.IDMSFileSettings settings, bool isActive)
+        private void AddStorage(string settingsCaption, TzTreeNode parentNode, IDMSFileSettings settings, bool isActive)
         {
             var profile = _manager.GetProfile(settings);
 
@@ -259,17 +259,17 @@ namespace TelbeNix.DMS
 
             // The transaction check comes first. Anything that is neither transaction nor invoice
             // settings gets the report icon.
-            if (settings is OBBENIX.SAPI.IDMSTransactionFileSettings)
+            if (settings is IDMSTransactionFileSettings)
             {
                 imageIndex = isActive ? this._transactionStorageIndex : this._transactionInactiveStorageIndex;
             }
-            else if (settings is OBBENIX.SAPI.IDMSInvoiceFileSettings)
+            else if (settings is IDMSInvoiceFileSettings)
             {
                 // Invoice settings serve both receivables and payables. PersonRole Customer
                 // selects the receivables icon and any other role selects the payables icon, in
                 // either the active or the grayscale form.
-                imageIndex = isActive ? (settings as OBBENIX.SAPI.IDMSInvoiceFileSettings).PersonRole == TzPersonRole.Customer ? this._receivablesStorageIndex : this._payablesStorageIndex :
-                    (settings as OBBENIX.SAPI.IDMSInvoiceFileSettings).PersonRole == TzPersonRole.Customer ? this._receivablesInactiveStorageIndex : this._payablesInactiveStorageIndex;
+                imageIndex = isActive ? (settings as IDMSInvoiceFileSettings).PersonRole == TzPersonRole.Customer ? this._receivablesStorageIndex : this._payablesStorageIndex :
+                    (settings as IDMSInvoiceFileSettings).PersonRole == TzPersonRole.Customer ? this._receivablesInactiveStorageIndex : this._payablesInactiveStorageIndex;
             }
             else
             {
@@ -308,7 +308,7 @@ namespace TelbeNix.DMS
 
             if (tag != null)
             {
-                var settings = tag as OBBENIX.SAPI.IDMSFileSettings;
+                var settings = tag as IDMSFileSettings;
                 if (MessageBox.Show(this, TzLocalization.CreateToolTipText(312014, "Do you really want to delete storage?"), TzLocalization.CreateText(312014, "Delete Storage"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                 {
                     this._manager.DeleteSetting(settings);
@@ -401,9 +401,9 @@ namespace TelbeNix.DMS
         {
             var tag = this.tv_Storages.SelectedNode != null ? this.tv_Storages.SelectedNode.Tag : null;
 
-            if (tag is OBBENIX.SAPI.IDMSFileSettings)
+            if (tag is IDMSFileSettings)
             {
-                DMSProfileWizardForm.ShowSettingsWizard(this._manager, this._clientManager, tag as OBBENIX.SAPI.IDMSFileSettings);
+                DMSProfileWizardForm.ShowSettingsWizard(this._manager, this._clientManager, tag as IDMSFileSettings);
             }
             else if (tag is DMSProfileSettings)
             {
@@ -425,7 +425,7 @@ namespace TelbeNix.DMS
 
             if (tag != null)
             {
-                var settings = tag as OBBENIX.SAPI.IDMSFileSettings;
+                var settings = tag as IDMSFileSettings;
                 this._manager.DeactivateSettings(settings);
             }
 
@@ -438,7 +438,7 @@ namespace TelbeNix.DMS
 
             if (tag != null)
             {
-                var settings = tag as OBBENIX.SAPI.IDMSFileSettings;
+                var settings = tag as IDMSFileSettings;
                 this._manager.ActivateSettings(settings);
             }
 
@@ -478,7 +478,7 @@ namespace TelbeNix.DMS
 
             if (tag != null)
             {
-                DMSProfileWizardForm.ShowProfileWizard(this._manager, this._clientManager, this._manager.GetProfile(tag as OBBENIX.SAPI.IDMSFileSettings));
+                DMSProfileWizardForm.ShowProfileWizard(this._manager, this._clientManager, this._manager.GetProfile(tag as IDMSFileSettings));
             }
 
             this.RefreshControls();
@@ -490,7 +490,7 @@ namespace TelbeNix.DMS
 
             if (tag != null)
             {
-                DMSProfileWizardForm.ShowSettingsWizard(this._manager, this._clientManager, tag as OBBENIX.SAPI.IDMSFileSettings);
+                DMSProfileWizardForm.ShowSettingsWizard(this._manager, this._clientManager, tag as IDMSFileSettings);
             }
 
             this.RefreshControls();
@@ -506,11 +506,11 @@ namespace TelbeNix.DMS
 
             var tag = this.tv_Storages.SelectedNode != null ? this.tv_Storages.SelectedNode.Tag : null;
 
-            if (tag is OBBENIX.SAPI.IDMSFileSettings)
+            if (tag is IDMSFileSettings)
             {
                 this.tv_Storages.ContextMenuStrip = this.menu_listView;
 
-                var settingsId = (tag as OBBENIX.SAPI.IDMSFileSettings).ID;
+                var settingsId = (tag as IDMSFileSettings).ID;
 
                 // Export, import and synchronise are enabled only when the selected storage has
                 // the same ID as the manager's current transaction, receivables or payables
@@ -560,7 +560,7 @@ namespace TelbeNix.DMS
             {
                 var tag = this.tv_Storages.SelectedNode != null ? this.tv_Storages.SelectedNode.Tag : null;
 
-                if (tag is OBBENIX.SAPI.IDMSFileSettings)
+                if (tag is IDMSFileSettings)
                 {
                     this.DeleteStorage();
                 }
@@ -613,7 +613,7 @@ namespace TelbeNix.DMS
 
             if (tag != null)
             {
-                var tStorage = tag as OBBENIX.SAPI.IDMSFileSettings;
+                var tStorage = tag as IDMSFileSettings;
 
                 // The selected storage is passed in the export slot. The import and sync handlers
                 // pass it in the second and third slots instead.
@@ -630,7 +630,7 @@ namespace TelbeNix.DMS
 
             if (tag != null)
             {
-                var tStorage = tag as OBBENIX.SAPI.IDMSFileSettings;
+                var tStorage = tag as IDMSFileSettings;
 
                 using (FormDMSMigration form = new FormDMSMigration(this._manager, this._clientManager, null, tStorage, null))
                 {
@@ -645,7 +645,7 @@ namespace TelbeNix.DMS
 
             if (tag != null)
             {
-                var tStorage = tag as OBBENIX.SAPI.IDMSFileSettings;
+                var tStorage = tag as IDMSFileSettings;
 
                 using (FormDMSMigration form = new FormDMSMigration(this._manager, this._clientManager, null, null, tStorage))
                 {
