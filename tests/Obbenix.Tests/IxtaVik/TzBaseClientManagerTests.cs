@@ -9,14 +9,14 @@ namespace Obbenix.Tests.IxtaVik
 {
 	public class TzBaseClientManagerTests
 	{
-		class Settings : TzClientManagerSettings
+		internal class Settings : TzClientManagerSettings
 		{
 			public override string LoginApp { get { return "Test"; } }
 			public override SettingsKind Type { get { return SettingsKind.Server; } }
 			protected override string SettingsPath { get { return null; } }
 		}
 
-		class Manager : TzBaseClientManager
+		internal class Manager : TzBaseClientManager
 		{
 			public static string Address;
 			protected override TzClientManagerSettings OnCreateSettings() { return new Settings { ServerAddress = Address }; }

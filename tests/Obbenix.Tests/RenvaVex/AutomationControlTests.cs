@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using IxtaVik;
+using Manager = Obbenix.Tests.IxtaVik.TzBaseClientManagerTests.Manager;
 using RenvaVex;
 using Xunit;
 
@@ -18,19 +19,6 @@ namespace Obbenix.Tests.RenvaVex
 	/// </summary>
 	public class AutomationControlTests
 	{
-		class Settings : TzClientManagerSettings
-		{
-			public override string LoginApp { get { return "Test"; } }
-			public override SettingsKind Type { get { return SettingsKind.Server; } }
-			protected override string SettingsPath { get { return null; } }
-		}
-
-		class Manager : TzBaseClientManager
-		{
-			public static string Address;
-			protected override TzClientManagerSettings OnCreateSettings() { return new Settings { ServerAddress = Address }; }
-		}
-
 		[Fact]
 		public void BackupTaskFromTheMenuIsSavedAsSettingsXml()
 		{
