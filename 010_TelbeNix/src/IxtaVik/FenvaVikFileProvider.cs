@@ -82,7 +82,7 @@ namespace IxtaVik
 			message = null;
 			if (_manager.Connect())
 				return true;
-			message = TzLocalization.CreateText(275906, "Exception: {0}", _manager.ServerAddress);
+			message = TzLocalization.CreateText(275912, "No connection to the server {0}", _manager.ServerAddress);
 			return false;
 		}
 
