@@ -106,7 +106,12 @@ namespace AlmeDex
 					isNotAuthorized = true;
 				}
 
-				if (createdNew)
+				if (createdNew && Type.GetType("Mono.Runtime") != null)
+				{
+					// Mono maps no account names to SIDs (AddAccessRule throws), so there the mutex has no access rules.
+					mutex = new Mutex(true, mutexName, out isCreated);
+				}
+				else if (createdNew)
 				{
 					string account = Environment.UserDomainName + @"\" + Environment.UserName;
 					MutexSecurity mutexSecurity = new MutexSecurity();

@@ -49,7 +49,6 @@ namespace AlmeDex
 
         private RenvaVex.AutomationControl automationControl;
 
-        private IContainer components;
         private Button btn_State;
         private TzLabel lbl_Stop;
         private TzLabel lbl_Start;
