@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using PelvaTor;
 using TelbeNix;
 using PelriDor;
-using ObbenixSAPI;
 using IxtaVik;
 namespace AlmeDex
 {

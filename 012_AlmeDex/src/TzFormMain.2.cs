@@ -7,7 +7,6 @@ using System.ServiceProcess;
 using IxtaVik;
 using PelriDor;
 using TelbeNix;
-using ObbenixSAPI;
 using PelvaTor;
 using System.Data;
 using System.Drawing;

@@ -14,7 +14,6 @@ using System.Windows.Forms;
 using TelbeNix;
 using PelvaTor;
 using PelriDor;
-using ObbenixSAPI;
 using FenvaVikAPI;
 using AlmeDex.Properties;
 using IxtaVik;
