@@ -59,6 +59,12 @@ namespace IxtaVik
 			Table = table;
 		}
 
+		/// <summary>A manager for the table of row, writing row.</summary>
+		public TzDBManager(IDBInfo dbInfo, TzDataRow row) : this(dbInfo)
+		{
+			DataRow = row;
+		}
+
 		public IDBInfo DBInfo { get { return dbInfo; } }
 
 		public TzTable Table
@@ -544,47 +550,66 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// A select whose list condition holds values: runs in parts of at most 1000 values (SQL
-		/// Server takes about 2100 parameters a command) and joins the rows.
+		/// Runs a command for each part of at most 1000 values of the list condition holding values
+		/// (SQL Server takes about 2100 parameters a command), up to the first error.
 		/// </summary>
-		public TzCommandError dbSelectSplit(out TzDataTable dt, IList values, bool distinct)
+		private TzCommandError Split(IList values, Func<TzCommandError> run)
 		{
-			dt = null;
 			TzCriteriaItem listItem = criteria.Items.FirstOrDefault(i => ReferenceEquals(i.Value, values));
 			TzCriteria all = criteria;
-			DataTable result = null;
 			TzCommandError err = TzCommandError.OK;
-			int start = 0;
-			do
+			try
 			{
-				ArrayList part = new ArrayList();
-				for (int i = start; i < Math.Min(start + 1000, values.Count); i++)
-					part.Add(values[i]);
-				criteria = new TzCriteria();
-				foreach (TzCriteriaItem item in all.Items)
+				for (int start = 0; err == TzCommandError.OK && (start == 0 || start < values.Count); start += 1000)
 				{
-					if (item != listItem)
-						criteria.Items.Add(item);
-					else
+					ArrayList part = new ArrayList();
+					for (int i = start; i < Math.Min(start + 1000, values.Count); i++)
+						part.Add(values[i]);
+					criteria = new TzCriteria();
+					foreach (TzCriteriaItem item in all.Items)
 					{
-						criteria.Add(item.Field, item.Operator, part, item.AsParameter);
-						criteria.Items[criteria.Count - 1].JoinOperator = item.JoinOperator;
+						if (item != listItem)
+							criteria.Items.Add(item);
+						else
+						{
+							criteria.Add(item.Field, item.Operator, part, item.AsParameter);
+							criteria.Items[criteria.Count - 1].JoinOperator = item.JoinOperator;
+						}
 					}
+					err = run();
 				}
+			}
+			finally
+			{
+				criteria = all;
+			}
+			return err;
+		}
+
+		/// <summary>A select whose list condition holds values, in parts (see Split), the rows joined.</summary>
+		public TzCommandError dbSelectSplit(out TzDataTable dt, IList values, bool distinct)
+		{
+			DataTable result = null;
+			TzCommandError err = Split(values, () =>
+			{
 				DataTable table;
-				err = Fill(BuildSelect(distinct, SelectColumns, true), tableInfo.TableName, out table);
+				TzCommandError e = Fill(BuildSelect(distinct, SelectColumns, true), tableInfo.TableName, out table);
 				if (result == null)
 					result = table;
-				else if (err == TzCommandError.OK)
+				else if (e == TzCommandError.OK)
 					result.Merge(table);
-				start += 1000;
-			}
-			while (err == TzCommandError.OK && start < values.Count);
-			criteria = all;
+				return e;
+			});
 			if (distinct && result != null)
 				result = result.DefaultView.ToTable(true);
 			dt = ToTzTable(result);
 			return err;
+		}
+
+		/// <summary>A delete whose list condition holds values, in parts (see Split).</summary>
+		public TzCommandError dbDeleteSplit(IList values)
+		{
+			return Split(values, dbDelete);
 		}
 
 		/// <summary>The GrpFlt columns with the sums of the SumFlt columns.</summary>
@@ -625,8 +650,9 @@ namespace IxtaVik
 
 		/// <summary>
 		/// Inserts the set columns of DataRow (the others take the table's defaults). A Guid key is
-		/// given (a new Guid when empty); any other key is numbered by the database unless withID.
-		/// The key is kept in DataRow and in LastID/LastGuid.
+		/// given (a new Guid when empty); any other key without a value, or with a new row's (-1, 0),
+		/// is numbered by the database unless withID. The key is kept in DataRow and in
+		/// LastID/LastGuid.
 		/// </summary>
 		private TzCommandError Insert(bool withID)
 		{
@@ -636,7 +662,9 @@ namespace IxtaVik
 			bool guidKey = pkey != null && TzField.Get(pkey).Type == typeof(Guid);
 			if (guidKey && DataRow[pkey].GuidValue == Guid.Empty)
 				DataRow[pkey].Value = Guid.NewGuid();
-			bool numbered = pkey != null && !guidKey && !withID;
+			// A key holding a value other than a new row's (-1, 0) is written as it is.
+			int id;
+			bool numbered = pkey != null && !guidKey && !withID && (DataRow[pkey].IsNull || int.TryParse(DataRow[pkey].StringValue, out id) && id <= 0);
 			SqlBuilder sql = new SqlBuilder();
 			List<string> names = new List<string>(), values = new List<string>();
 			foreach (Enum field in OwnColumns(Enum.GetValues(tableInfo.FilterType).Cast<Enum>()))
@@ -649,16 +677,16 @@ namespace IxtaVik
 			sql.Text.Append("INSERT INTO ").Append(TableName).Append(names.Count == 0 ? " DEFAULT VALUES" : " (" + string.Join(", ", names) + ") VALUES (" + string.Join(", ", values) + ")");
 			if (numbered)
 				sql.Text.Append("; SELECT CAST(SCOPE_IDENTITY() AS int)");
-			object id = null;
-			TzCommandError err = Run(CreateCommand(sql.Text.ToString(), sql.Parameters), c => id = c.ExecuteScalar());
+			object newID = null;
+			TzCommandError err = Run(CreateCommand(sql.Text.ToString(), sql.Parameters), c => newID = c.ExecuteScalar());
 			if (err != TzCommandError.OK || pkey == null)
 				return err;
-			if (numbered && id != null && !(id is DBNull))
-				DataRow[pkey].Value = Convert.ToInt32(id);
+			if (numbered && newID != null && !(newID is DBNull))
+				DataRow[pkey].Value = Convert.ToInt32(newID);
 			if (guidKey)
 				LastGuid = DataRow[pkey].GuidValue;
-			else
-				LastID = DataRow[pkey].IntValue;
+			else if (int.TryParse(DataRow[pkey].StringValue, out id))
+				LastID = id;
 			return err;
 		}
 
@@ -704,6 +732,19 @@ namespace IxtaVik
 			return err;
 		}
 
+		/// <summary>An insert (see Insert) and the row read back with SelFlt/FrnFlt, in one write.</summary>
+		private TzCommandError InsertAndRead(bool withID, out DataTable dt)
+		{
+			DataTable table = null;
+			TzCommandError err = Write(() =>
+			{
+				TzCommandError e = Insert(withID);
+				return e != TzCommandError.OK ? e : SelectBack(out table, true);
+			});
+			dt = table;
+			return err;
+		}
+
 		public TzCommandError dbInsert()
 		{
 			return Write(() => Insert(false));
@@ -711,20 +752,13 @@ namespace IxtaVik
 
 		public TzCommandError dbInsert(out DataTable dt)
 		{
-			DataTable table = null;
-			TzCommandError err = Write(() =>
-			{
-				TzCommandError e = Insert(false);
-				return e != TzCommandError.OK ? e : SelectBack(out table, true);
-			});
-			dt = table;
-			return err;
+			return InsertAndRead(false, out dt);
 		}
 
 		public TzCommandError dbInsert(out TzDataTable dt)
 		{
 			DataTable table;
-			TzCommandError err = dbInsert(out table);
+			TzCommandError err = InsertAndRead(false, out table);
 			dt = ToTzTable(table);
 			return err;
 		}
@@ -733,6 +767,19 @@ namespace IxtaVik
 		public TzCommandError dbInsertWithID()
 		{
 			return Write(() => Insert(true));
+		}
+
+		public TzCommandError dbInsertWithID(out DataTable dt)
+		{
+			return InsertAndRead(true, out dt);
+		}
+
+		public TzCommandError dbInsertWithID(out TzDataTable dt)
+		{
+			DataTable table;
+			TzCommandError err = InsertAndRead(true, out table);
+			dt = ToTzTable(table);
+			return err;
 		}
 
 		/// <summary>
@@ -861,6 +908,23 @@ namespace IxtaVik
 			if (CommandTimeout > 0)
 				cmd.CommandTimeout = CommandTimeout;
 			return cmd;
+		}
+
+		/// <summary>
+		/// Runs scripts of batches ended by GO lines (TzDataTable.GenerateDataScripts), one command a
+		/// batch, up to the first error.
+		/// </summary>
+		public TzCommandError ExecScripts(string[] scripts)
+		{
+			return Write(() =>
+			{
+				TzCommandError err = TzCommandError.OK;
+				foreach (string script in scripts)
+					foreach (string batch in System.Text.RegularExpressions.Regex.Split(script, @"^\s*GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+						if (err == TzCommandError.OK && batch.Trim().Length > 0)
+							err = dbExec(batch);
+				return err;
+			});
 		}
 
 		/// <summary>Runs CommandText with CommandParameters.</summary>
