@@ -31,7 +31,7 @@ namespace AlmeDex
             {
                 return operation(factory.CreateChannel(), out msg);
             }
-            catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException || ex is NotImplementedException || ex is PlatformNotSupportedException)
+            catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException || ex is InvalidOperationException || ex is NotSupportedException || ex is NotImplementedException)
             {
                 msg = ex.Message;
                 return false;
