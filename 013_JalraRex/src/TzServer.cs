@@ -1,9 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Pipes;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Serialization;
 using IxtaVik;
 
 namespace JalraRex
@@ -24,6 +31,13 @@ namespace JalraRex
 
 		private readonly object syncStart = new object();
 		private TcpListener listener;
+		private Process restProcess;
+		/// <summary>Held while this server lives: a second server finds it (TzUtils.ExistMutex).</summary>
+		private Mutex serverMutex;
+
+		/// <summary>The REST server's program (011), started beside the server.</summary>
+		private const string RestFileName = "IxvaLia.exe";
+		private const string ScriptResourcePrefix = "JalraRex.Resources.SQLScripts.";
 
 		/// <summary>-nostart: the listener is not started with the program.</summary>
 		public bool noStart;
@@ -72,6 +86,7 @@ namespace JalraRex
 			if (isServer)
 			{
 				Instance = this;
+				serverMutex = new Mutex(false, TzTypesSettings.ServerMutexName);
 				TzTypesSettings.OnLogMessage = LogMessage;
 				TzTypesSettings.OnLogException = LogException;
 			}
@@ -135,8 +150,10 @@ namespace JalraRex
 					tcpListener.Start();
 					ListenAddress = address;
 					listener = tcpListener;
-					LogMessage("TzServer.Start", string.Format("Instance '{0}' listening on {1}", instance, tcpListener.LocalEndpoint));
+					LogMessage("TzServer.Start", string.Format("Instance '{0}' listening on {1}", instance.IsInstance ? instance.Name : "default", tcpListener.LocalEndpoint));
 					tcpListener.BeginAcceptTcpClient(AcceptCallback, tcpListener);
+					if (instance.HostRestApi)
+						StartRestAPI();
 				}
 				finally
 				{
@@ -156,6 +173,7 @@ namespace JalraRex
 					return;
 				tcpListener.Stop();
 				CloseSessions();
+				StopRestAPI();
 				LogMessage("TzServer.Stop", "Stopped");
 			}
 		}
@@ -215,13 +233,146 @@ namespace JalraRex
 
 		partial void CloseSessions();
 
-		protected override void OnFormClosed(FormClosedEventArgs e)
+		/// <summary>A message to every session.</summary>
+		public void SendMessageAll(string message)
 		{
-			Stop();
-			if (Instance == this)
-				Instance = null;
-			base.OnFormClosed(e);
+			SendMessageToSessions(message);
 		}
+
+		partial void SendMessageToSessions(string message);
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				Stop();
+				if (Instance == this)
+					Instance = null;
+				if (serverMutex != null)
+				{
+					serverMutex.Dispose();
+					serverMutex = null;
+				}
+			}
+			base.Dispose(disposing);
+		}
+
+		/// <summary>The database scripts (JalraRex.Resources.SQLScripts.VERSION.sql) newer than dbVersion, oldest first.</summary>
+		public static List<TzScriptFile> GetScriptFiles(TzVersion dbVersion)
+		{
+			List<TzScriptFile> scripts = Assembly.GetExecutingAssembly().GetManifestResourceNames()
+				.Where(name => name.StartsWith(ScriptResourcePrefix) && name.EndsWith(".sql", StringComparison.OrdinalIgnoreCase))
+				.Select(name => new TzScriptFile(name))
+				.Where(script => dbVersion == null || script.Version.CompareTo(dbVersion) > 0)
+				.ToList();
+			scripts.Sort(new TzScriptComparer<TzScriptFile>());
+			return scripts;
+		}
+
+		#region REST API
+		public bool IsRestStarted
+		{
+			get
+			{
+				Process process = restProcess;
+				return process != null && !process.HasExited;
+			}
+		}
+
+		/// <summary>
+		/// Starts the REST server (011) for the current instance: its address and port, this
+		/// server's address and port; it ends with this process (PID).
+		/// </summary>
+		public void StartRestAPI()
+		{
+			if (IsRestStarted)
+				return;
+			ObbenixInstance instance = Settings.Current;
+			string arguments = string.Format("INSTANCE={0} ADDRESS={1} PORT={2} SERVERIP={3} SERVERPORT={4} PID={5}",
+				instance.Name, instance.RestAddress, instance.RestApiPort, instance.ServerIP, instance.ServerPort, Process.GetCurrentProcess().Id);
+			arguments += string.IsNullOrEmpty(instance.RestCertThumbprint) ? " HTTP" : " CERTTHUMBPRINT=" + instance.RestCertThumbprint;
+			if (instance.HostWebApp)
+				arguments += " HOSTWEBAPP";
+			try
+			{
+				ProcessStartInfo info = new ProcessStartInfo(Path.Combine(TzTypesSettings.AppPath, RestFileName), arguments);
+				info.UseShellExecute = false;
+				info.WorkingDirectory = TzTypesSettings.AppPath;
+				restProcess = Process.Start(info);
+				LogMessage("TzServer.StartRestAPI", arguments);
+			}
+			catch (Exception ex)
+			{
+				LogException("TzServer.StartRestAPI", ex, true);
+			}
+		}
+
+		/// <summary>Asks the REST server to close (its pipe), else ends it.</summary>
+		public void StopRestAPI()
+		{
+			Process process = restProcess;
+			restProcess = null;
+			if (process == null)
+				return;
+			try
+			{
+				if (!process.HasExited && (SendToRest(process, "Close") == null || !process.WaitForExit(10000)))
+					process.Kill();
+			}
+			catch (Exception ex)
+			{
+				LogException("TzServer.StopRestAPI", ex, false);
+			}
+			finally
+			{
+				process.Dispose();
+			}
+		}
+
+		/// <summary>Hands the instance's settings to the running REST server: false when it did not take them.</summary>
+		public bool SendSettingsToRest(ObbenixInstance instance)
+		{
+			Process process = restProcess;
+			if (process == null || process.HasExited)
+				return false;
+			TzRestSettings restSettings = new TzRestSettings()
+			{
+				ServerInstance = instance.Name,
+				Address = instance.RestAddress,
+				Port = instance.RestApiPort,
+				ServerIP = instance.ServerIP,
+				ServerPort = instance.ServerPort,
+				CertThumbprint = instance.RestCertThumbprint,
+				HOST_WEB_APP = instance.HostWebApp,
+				HTTPS = !string.IsNullOrEmpty(instance.RestCertThumbprint),
+			};
+			StringWriter writer = new StringWriter();
+			using (XmlWriter xml = XmlWriter.Create(writer, new XmlWriterSettings() { Indent = false, NewLineHandling = NewLineHandling.Entitize }))
+				new XmlSerializer(typeof(TzRestSettings)).Serialize(xml, restSettings);
+			return SendToRest(process, writer.ToString()) == TzCommandError.Success.ToString();
+		}
+
+		/// <summary>One line to the REST server's pipe; its answer, or null when it could not be sent.</summary>
+		private static string SendToRest(Process process, string line)
+		{
+			try
+			{
+				using (NamedPipeClientStream pipe = new NamedPipeClientStream(".", "ObbenixPipe" + process.Id, PipeDirection.InOut))
+				{
+					pipe.Connect(5000);
+					StreamWriter writer = new StreamWriter(pipe);
+					writer.WriteLine(line);
+					writer.Flush();
+					return new StreamReader(pipe).ReadToEnd();
+				}
+			}
+			catch (Exception ex)
+			{
+				LogException("TzServer.SendToRest", ex, false);
+				return null;
+			}
+		}
+		#endregion
 
 		#region log
 		/// <summary>A line of the server's log (FenvaVik.log), also traced.</summary>
