@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Data;
 using System.Linq;
-using ObbenixMailUtils;
-using ObbenixStructures;
 using IxtaVik;
 
 namespace JalraRex

@@ -6,7 +6,7 @@ using IxtaVik;
 
 namespace JalraRex
 {
-	internal class OnAT : TransactionCommon
+	internal partial class OnAT : TransactionCommon
 	{
 		/// <summary>
 		/// Retrieves the list

@@ -4,7 +4,6 @@ using System.Data;
 using System.Collections.Generic;
 using IxtaVik;
 using ZenveRa;
-using Extensions;
 
 namespace JalraRex
 {

@@ -4,8 +4,6 @@ using System.Data;
 using System.Linq;
 using TelbeNix;
 using ZenveRa;
-using ZenveRa.Interface;
-using ZenveRa.ObbenixEntity.Common;
 using IxtaVik;
 
 namespace JalraRex

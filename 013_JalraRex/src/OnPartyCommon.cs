@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Obbenix.Utilities;
 using IxtaVik;
 
 #endregion Using

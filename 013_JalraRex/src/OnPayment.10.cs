@@ -13,7 +13,7 @@ namespace JalraRex
 	/// Die Klasse OnPayment enthält das SQLAbbild der Fremd-Zahlung.
 	/// In dieser Klasse befinden sich alle Funktionen, welche damit zusammenhängen.
 	/// </summary>
-	internal class OnPayment: SQLTransaction
+	internal partial class OnPayment: SQLTransaction
 	{
 
 		#region ... SaveESRDetail ...

@@ -13,7 +13,7 @@ using IxtaVik;
 
 namespace JalraRex
 {
-  internal class OnPayment : SQLTransaction
+  internal partial class OnPayment : SQLTransaction
   {
     /// <summary>
     /// Builds the lookup tables for the payment entry screen from the first row of dtPayment. The

@@ -11,7 +11,7 @@ namespace JalraRex
 	/// public entry point returns a TzCommandError and stops at the first step that does not return
 	/// None.
 	/// </summary>
-	internal class OnPayment : SQLTransaction
+	internal partial class OnPayment : SQLTransaction
 	{
 		/// <summary>
 		/// Saves one payment: builds its postings from the PaymentDetail rows, imports payment,

@@ -6,7 +6,7 @@ using IxtaVik;
 
 namespace JalraRex
 {
-  class OnPayment : SQLTransaction
+  partial class OnPayment : SQLTransaction
   {
 
     private static TzCommandError CreatePostingsByInvoice(TzNetClient TZ_CI, ref DataTable dtPosting, out decimal decPayedAmount, out decimal decPayedAmountFC, int intKeyCurrencyFID, DataRow drInvoice, DataTable dtDiscAccount, DataTable dtWriteOffAccount, DataTable dtContraAccount, TzPersonRole personRole, System.Type jokerEnumType, string strPostingText, bool boolIsVATRequired, bool boolIsVATSimplified)

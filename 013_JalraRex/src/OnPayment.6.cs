@@ -6,7 +6,6 @@ using System.Data;
 
 using IxtaVik;
 using Obbenix;
-using Obbenix.Util;
 
 namespace JalraRex {
     internal partial class OnPayment : SQLTransaction {

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Collections;
 using IxtaVik;
-using IxtaVik.Impl;
 using IxtaVik.ESR;
-using IxtaVik.TzAccess;
 using IxtaVik.PaymentOrder;
 
 namespace JalraRex

@@ -3,11 +3,10 @@ using System.Data;
 using System.Linq;
 using IxtaVik;
 using IxtaVik.ESR;
-using IxtaVik.Helpers;
 
 namespace JalraRex
 {
-	internal class OnPayment : SQLTransaction
+	internal partial class OnPayment : SQLTransaction
 	{
 		#region Public Methods
 

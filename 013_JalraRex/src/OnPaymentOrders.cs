@@ -53,7 +53,7 @@ namespace JalraRex
             {
                 // Reports that are not pain.002 are skipped, so feeding other document kinds here
                 // changes nothing.
-                DocumentManager manager = XmlDocumentManager.CreateXmlDocumentManger(row["manager"].ToString());
+                ZALVILIX.DocumentManager manager = XmlDocumentManager.CreateXmlDocumentManger(row["manager"].ToString());
                 if (manager is pain_002_001Manager)
                 {
                     pain_002_001Manager payment = manager as pain_002_001Manager;

@@ -7,18 +7,12 @@ using System.Text;
 using IxtaVik;
 using IxtaVik.ESR;
 
-using OBBENIX_SOAP=ObbenixSoap;
 using TELBENIX=TelbeNix;
 using IXTAVIK=IxtaVik;
 using JALRAREX=JalraRex;
 using OBBENIX_EZAG=EZAG;
-using OBBENIX_OFFICE=ObbenixOffice;
-using OBBENIX_MESSAGE=ObbenixMessage;
 using LANVIRA=LanviRa;
 using ZENVERA=ZenveRa;
-using ZALVILIX=ZALVILIX;
-using ZALVILIX_GR=ZALVILIX_GR;
-using OBBENIX_SCOR_GR=OBBENIX_SCOR_GR;
 #endregion
 namespace JalraRex
 {

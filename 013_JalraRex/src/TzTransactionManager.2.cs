@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using System;
 using System.Globalization;
 using IxtaVik;
-using CLIB;
-using BCL.Obbenix;
 using System.Linq;
 
 namespace JalraRex

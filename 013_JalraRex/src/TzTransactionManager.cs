@@ -3,10 +3,8 @@ using System.Data;
 using System.Collections.Generic;
 using System.Collections;
 
-using DocuWare.Platform.ServerClient;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Microsoft.SharePoint.Client;
 using IxtaVik;
 using TelbeNix;
 
