@@ -51,6 +51,16 @@ namespace IxtaVik
 		private readonly List<TzCriteriaItem> items = new List<TzCriteriaItem>();
 		private TzSQLGroupOperator nextOperator = TzSQLGroupOperator.And;
 
+		public TzCriteria()
+		{
+		}
+
+		/// <summary>Criteria of one condition.</summary>
+		public TzCriteria(Enum field, TzSQLOperator op, object value)
+		{
+			Add(field, op, value);
+		}
+
 		public IList<TzCriteriaItem> Items { get { return items; } }
 		public int Count { get { return items.Count; } }
 

@@ -134,6 +134,11 @@ namespace IxtaVik
 		{
 		}
 
+		/// <summary>copy: work on a copy of the other row's DataRow instead of the row itself.</summary>
+		public TzDataRow(TzDataRow row, bool copy) : this(row.Row, copy)
+		{
+		}
+
 		private void Init(TzTable table)
 		{
 			m_tableInfo = TzTableProvider.Instance[table];

@@ -66,6 +66,11 @@ namespace IxtaVik
 		}
 
 		public List<TzDataRow> Rows { get { return m_rows; } }
+
+		public IEnumerator<TzDataRow> GetEnumerator()
+		{
+			return m_rows.GetEnumerator();
+		}
 		public DataColumnCollection Columns { get { return m_table.Columns; } }
 		public TzTableInfo TableInfo { get { return m_tableInfo; } }
 		public TzTable Table { get { return m_tableInfo == null ? default(TzTable) : m_tableInfo.Table; } }

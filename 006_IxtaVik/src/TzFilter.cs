@@ -24,6 +24,12 @@ namespace IxtaVik
 		{
 		}
 
+		/// <summary>A new empty filter of the same enum type.</summary>
+		public TzFilter Empty
+		{
+			get { return new TzFilter(enumType); }
+		}
+
 		/// <summary>An empty filter for the members of an enum type (All gives them all).</summary>
 		public TzFilter(Type enumType)
 		{

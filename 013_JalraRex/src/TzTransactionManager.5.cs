@@ -21,7 +21,7 @@ namespace JalraRex
 			// map takes its place before the number is read.
 			if (this.dict_DuplicatedInvnoiceNum.ContainsKey(row_Invoice.Guid))
 			{
-				TzInvoiceDuplicatedNum invoiceDuplicatedNum = dict_DuplicatedInvnoiceNum[row_Invoice.Guid];
+				NumData invoiceDuplicatedNum = dict_DuplicatedInvnoiceNum[row_Invoice.Guid];
 				row_Invoice[TzInvoiceFilter.ceInvoiceNum].Value = invoiceDuplicatedNum.numNew;
 			}
 			int currInvoiceNum = row_Invoice[TzInvoiceFilter.ceInvoiceNum].IntValue;
