@@ -7,8 +7,8 @@ namespace IxtaVik
 		PartnerId = PartnerID,
 		ID = PartnerID,
 		Client,
-		client_FID,
 		ClientFID,
+		client_FID = ClientFID,
 		clientFID = ClientFID,
 		ClientID,
 		creditorDebitorNo,
@@ -17,6 +17,7 @@ namespace IxtaVik
 		fullName,
 		Name,
 		Number,
+		[TzField("Participation", TzFieldType.Decimal0)]
 		Participation,
 		participation = Participation,
 		Partner,
