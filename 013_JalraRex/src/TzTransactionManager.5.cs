@@ -70,7 +70,7 @@ namespace JalraRex
 				// the payment method or to find a replacement.
 				if ((row_CurrPayMethod == null) || (row_CurrPayMethod[TzPayMethodFilter.ceAccountFID].IntValue != dt_CurrPostings.Rows[0][TzPostingFilter.ceAccountFID].IntValue))
 				{
-					accountFIDOld = this.GetInvoiceAccountFID(dt_CurrPostings, row_Invoice);
+					accountFIDOld = GetInvoiceAccountFID(dt_CurrPostings, row_Invoice);
 				}
 			}
 			#endregion Transaction
