@@ -382,7 +382,7 @@ namespace JalraRex
             dbManager.Table = TzTable.FiscalYear;
             dbManager.SelFlt = dbManager.SelFlt.Empty | TzFiscalYearFilter.IsClosed | TzFiscalYearFilter.FYBeginDate | TzFiscalYearFilter.FYEndDate;
             dbManager.Criteria.Add(TzFiscalYearFilter.FiscalYearID, TzSQLOperator.Equal, TZ_CI.FiscalYearID);
-            DataTable dt_FiscalYear = null;
+            TzDataTable dt_FiscalYear = null;
             objError = dbManager.dbSelect(out dt_FiscalYear);
             if (objError != TzCommandError.None)
             {
