@@ -100,6 +100,29 @@ namespace IxtaVik
 			}
 		}
 
+		/// <summary>
+		/// The filter of one member (dbm.SelFlt = TzAccountFilter.Code); a member named All stands
+		/// for every member of its enum, one named Empty or None for none. Members joined with | on
+		/// the enum itself make no member and are refused.
+		/// </summary>
+		public static implicit operator TzFilter(Enum value)
+		{
+			if (!Enum.IsDefined(value.GetType(), value))
+				throw new ArgumentException("Not a member of " + value.GetType().Name + " (members joined by | on the enum itself): " + value, "value");
+			TzFilter filter = new TzFilter(value.GetType());
+			if (IsMember(value, "All"))
+				return filter.All;
+			if (!IsMember(value, "Empty") && !IsMember(value, "None"))
+				filter.Add(value);
+			return filter;
+		}
+
+		private static bool IsMember(Enum value, string name)
+		{
+			Type type = value.GetType();
+			return Enum.GetNames(type).Any(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase) && value.Equals(Enum.Parse(type, n)));
+		}
+
 		public static TzFilter operator |(TzFilter filter, Enum value)
 		{
 			TzFilter result = new TzFilter(filter);
