@@ -38,19 +38,24 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// Splits an amount into net amount and VAT at vatRate percent: with inclusive the amount
-		/// holds the VAT (107.70 at 7.7 gives 100 + 7.70), else the VAT comes on top of it. A quote
-		/// (percent) above 0 counts only that share of the VAT. The VAT is rounded as CalcConvertion
-		/// does; amount gets the net amount, vatAmount the VAT, which is also given back.
+		/// Splits an amount that holds VAT at vatRate percent into net amount and VAT (107.70 at
+		/// 7.7 gives 100 + 7.70). A quote (percent) above 0 counts only that share of the VAT. With
+		/// round the VAT is rounded as CalcConvertion does. amount gets the net amount, vatAmount
+		/// the VAT, which is also given back.
 		/// </summary>
-		public static decimal CalcVATAmount(decimal value, decimal vatRate, decimal vatQuote, bool inclusive, bool swissRounded, ref decimal amount, ref decimal vatAmount)
+		public static decimal CalcVATAmount(decimal value, decimal vatRate, decimal vatQuote, bool round, bool swissRounded, ref decimal amount, ref decimal vatAmount)
 		{
-			decimal vat = inclusive ? value * vatRate / (100m + vatRate) : value * vatRate / 100m;
+			decimal vat = value * vatRate / (100m + vatRate);
 			if (vatQuote > decimal.Zero)
 				vat = vat * vatQuote / 100m;
-			vatAmount = CalcConvertion(vat, swissRounded);
-			amount = inclusive ? value - vatAmount : value;
+			vatAmount = round ? CalcConvertion(vat, swissRounded) : vat;
+			amount = value - vatAmount;
 			return vatAmount;
+		}
+
+		public static decimal CalcVATAmount(decimal value, decimal vatRate, decimal vatQuote, bool round, ref decimal amount, ref decimal vatAmount)
+		{
+			return CalcVATAmount(value, vatRate, vatQuote, round, false, ref amount, ref vatAmount);
 		}
 	}
 }
