@@ -103,18 +103,35 @@ namespace IxtaVik
 		/// <summary>
 		/// The filter of one member (dbm.SelFlt = TzAccountFilter.Code); a member named All stands
 		/// for every member of its enum, one named Empty or None for none. Members joined with | on
-		/// the enum itself make no member and are refused.
+		/// the enum itself are split into their members for a [Flags] enum, else refused.
 		/// </summary>
 		public static implicit operator TzFilter(Enum value)
 		{
-			if (!Enum.IsDefined(value.GetType(), value))
-				throw new ArgumentException("Not a member of " + value.GetType().Name + " (members joined by | on the enum itself): " + value, "value");
-			TzFilter filter = new TzFilter(value.GetType());
+			Type type = value.GetType();
+			TzFilter filter = new TzFilter(type);
 			if (IsMember(value, "All"))
 				return filter.All;
+			if (!Enum.IsDefined(type, value))
+			{
+				if (!type.IsDefined(typeof(FlagsAttribute), false))
+					throw new ArgumentException("Not a member of " + type.Name + " (members joined by | on an enum that is no [Flags] enum): " + value, "value");
+				ulong bits = Bits(value);
+				foreach (Enum member in Enum.GetValues(type))
+				{
+					ulong memberBits = Bits(member);
+					if (memberBits != 0 && (bits & memberBits) == memberBits && !filter.Contains(member))
+						filter.Add(member);
+				}
+				return filter;
+			}
 			if (!IsMember(value, "Empty") && !IsMember(value, "None"))
 				filter.Add(value);
 			return filter;
+		}
+
+		private static ulong Bits(Enum value)
+		{
+			return Type.GetTypeCode(value.GetType()) == TypeCode.UInt64 ? Convert.ToUInt64(value) : unchecked((ulong)Convert.ToInt64(value));
 		}
 
 		private static bool IsMember(Enum value, string name)
