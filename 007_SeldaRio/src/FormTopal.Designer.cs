@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using XLFunctions;
 using PelvaTor;
 using FenvaVikAPI;
 using IxtaVik;
-using IxtaVik.Finance;
 using PelriDor;
 
 namespace SeldaRio

@@ -1,8 +1,6 @@
-using XLFunctions;
 using PelvaTor;
 using FenvaVikAPI;
 using IxtaVik;
-using IxtaVik.Finance;
 using PelriDor;
 
 namespace SeldaRio

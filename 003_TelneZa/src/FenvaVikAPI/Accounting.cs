@@ -18,6 +18,7 @@ namespace FenvaVikAPI
 		public bool IsConfirmed { get { return this[TzTransactionFilter.IsConfirmed].BooleanValue; } set { this[TzTransactionFilter.IsConfirmed].Value = value; } }
 		public int NumRangeFID { get { return this[TzTransactionFilter.NumRangeFID].IntValue; } set { this[TzTransactionFilter.NumRangeFID].Value = value; } }
 		public DataRowList<Posting> Postings { get; } = new DataRowList<Posting>();
+		public string DocType { get { return this["docType"].StringValue; } set { this["docType"].Value = value; } }
 	}
 
 	[TzTableName(TzTable.Posting)]
@@ -42,6 +43,7 @@ namespace FenvaVikAPI
 		public bool IsDebit { get { return this[TzPostingFilter.IsDebit].BooleanValue; } set { this[TzPostingFilter.IsDebit].Value = value; } }
 		public bool IsInvisible { get { return this[TzPostingFilter.IsInvisible].BooleanValue; } set { this[TzPostingFilter.IsInvisible].Value = value; } }
 		public int PostingIndex { get { return this[TzPostingFilter.PostingIndex].IntValue; } set { this[TzPostingFilter.PostingIndex].Value = value; } }
+		public string FreeCode { get { return this["freeCode"].StringValue; } set { this["freeCode"].Value = value; } }
 	}
 
 	/// <summary>A posting as an account statement lists it.</summary>
@@ -83,8 +85,13 @@ namespace FenvaVikAPI
 		public Account Account { get; set; }
 		/// <summary>Balance of the item for the dates the tree was loaded for.</summary>
 		public decimal Balance { get; set; }
+		/// <summary>Balance carried forward from the fiscal years before those dates.</summary>
+		public decimal BalanceCF { get; set; }
+		public decimal Budget { get; set; }
 		public DataRowList<COATreeView> Nodes { get; } = new DataRowList<COATreeView>();
 		internal IEnumerable<COATreeView> SelfAndDescendants { get { return new[] { this }.Concat(Nodes.SelectMany(n => n.SelfAndDescendants)); } }
+		/// <summary>The group item the item belongs to (GroupID; set by the loader of the tree).</summary>
+		public COATreeView Group { get; set; }
 	}
 
 	[TzTableName(TzTable.COAView)]
@@ -117,6 +124,13 @@ namespace FenvaVikAPI
 		public decimal Balance { get { return this[TzAccountFilter.Balance].DecimalValue; } set { this[TzAccountFilter.Balance].Value = value; } }
 		public decimal StartingBalance { get { return this[TzAccountFilter.StartingBalance].DecimalValue; } set { this[TzAccountFilter.StartingBalance].Value = value; } }
 		public decimal StartingBalanceFC { get { return this[TzAccountFilter.StartingBalanceFC].DecimalValue; } set { this[TzAccountFilter.StartingBalanceFC].Value = value; } }
+		public decimal BalanceFC { get { return this["balanceFC"].DecimalValue; } set { this["balanceFC"].Value = value; } }
+		/// <summary>Balance and foreign-currency balance carried forward from the years before.</summary>
+		public decimal BalanceCF { get { return this["balanceCF"].DecimalValue; } set { this["balanceCF"].Value = value; } }
+		public decimal BalanceCFFC { get { return this["balanceCFFC"].DecimalValue; } set { this["balanceCFFC"].Value = value; } }
+		public int PostingsCount { get { return this["postingsCount"].IntValue; } set { this["postingsCount"].Value = value; } }
+		public bool IsInactiv { get { return this["isInactive"].BooleanValue; } set { this["isInactive"].Value = value; } }
+		public string CurrencyCode { get { return this[TzAccountFrnFilter.CurrencyCode].StringValue; } set { this[TzAccountFrnFilter.CurrencyCode].Value = value; } }
 	}
 
 	/// <summary>An item of a financial report tree: a group or a formula.</summary>
@@ -135,6 +149,8 @@ namespace FenvaVikAPI
 		public string Description { get { return this[TzVATFilter.Description].StringValue; } set { this[TzVATFilter.Description].Value = value; } }
 		public decimal Rate { get { return this[TzVATFilter.Rate].DecimalValue; } set { this[TzVATFilter.Rate].Value = value; } }
 		public int AccountFID { get { return this[TzVATFilter.AccountFID].IntValue; } set { this[TzVATFilter.AccountFID].Value = value; } }
+		public decimal Quote { get { return this["quote"].DecimalValue; } set { this["quote"].Value = value; } }
+		public string AccountCode { get { return this[TzVATFrnFilter.AccountCode].StringValue; } set { this[TzVATFrnFilter.AccountCode].Value = value; } }
 	}
 
 	[TzTableName(TzTable.NumRange)]

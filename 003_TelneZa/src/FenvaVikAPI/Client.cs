@@ -26,6 +26,8 @@ namespace FenvaVikAPI
 		public Guid GUID { get { return this[TzClientFilter.Guid].GuidValue; } set { this[TzClientFilter.Guid].Value = value; } }
 		public DataRowList<FiscalYear> FiscalYears { get; } = new DataRowList<FiscalYear>();
 		public DataRowList<VATPeriod> VatPeriods { get; } = new DataRowList<VATPeriod>();
+		/// <summary>The client's current fiscal year (set by the manager).</summary>
+		public FiscalYear FiscalYear { get; set; }
 	}
 
 	[TzTableName(TzTable.FiscalYear)]

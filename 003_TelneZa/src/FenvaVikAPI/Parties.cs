@@ -16,6 +16,11 @@ namespace FenvaVikAPI
 		public Creditor Creditor { get; } = new Creditor();
 		public bool IsHaveDebtor { get { return !Debtor.IsNew; } }
 		public bool IsHaveCreditor { get { return !Creditor.IsNew; } }
+		public string CountryCode { get { return this[TzPartyFrnFilter.CountryCode].StringValue; } set { this[TzPartyFrnFilter.CountryCode].Value = value; } }
+		public string Zip { get { return this[TzPartyFilter.Zip].StringValue; } set { this[TzPartyFilter.Zip].Value = value; } }
+		public string City { get { return this[TzPartyFilter.City].StringValue; } set { this[TzPartyFilter.City].Value = value; } }
+		public string Address1 { get { return this[TzPartyFilter.address1].StringValue; } set { this[TzPartyFilter.address1].Value = value; } }
+		public string Address2 { get { return this[TzPartyFilter.address2].StringValue; } set { this[TzPartyFilter.address2].Value = value; } }
 	}
 
 	[TzTableName(TzTable.Person)]
@@ -76,6 +81,9 @@ namespace FenvaVikAPI
 		public TzPersonRole PersonRole { get { return (TzPersonRole)PersonRoleFID; } }
 		public Transaction Transaction { get; } = new Transaction();
 		public DataRowList<Posting> PaymentPostings { get; } = new DataRowList<Posting>();
+		public int PartyNum { get { return this["partyNum"].IntValue; } set { this["partyNum"].Value = value; } }
+		public string PartyName { get { return this["partyName"].StringValue; } set { this["partyName"].Value = value; } }
+		public decimal BalanceFC { get { return this["balanceFC"].DecimalValue; } set { this["balanceFC"].Value = value; } }
 	}
 
 	/// <summary>A manual payment: its booking and the invoices it settles.</summary>
@@ -132,6 +140,10 @@ namespace FenvaVikAPI
 	{
 		public string Code { get { return this[TzBankFilter.code].StringValue; } set { this[TzBankFilter.code].Value = value; } }
 		public string Name { get { return this[TzBankFilter.Name].StringValue; } set { this[TzBankFilter.Name].Value = value; } }
+		public string Address { get { return this["address"].StringValue; } set { this["address"].Value = value; } }
+		public string City { get { return this["city"].StringValue; } set { this["city"].Value = value; } }
+		public string BankPC { get { return this["bankPC"].StringValue; } set { this["bankPC"].Value = value; } }
+		public string Swift { get { return this[TzBankFilter.SWIFTCode].StringValue; } set { this[TzBankFilter.SWIFTCode].Value = value; } }
 	}
 
 	[TzTableName(TzTable.BankAccount)]
@@ -148,11 +160,13 @@ namespace FenvaVikAPI
 	public class Country : TzDataRow
 	{
 		public string Code { get { return this[TzCountryFilter.code].StringValue; } set { this[TzCountryFilter.code].Value = value; } }
+		public string Name { get { return this["name"].StringValue; } set { this["name"].Value = value; } }
 	}
 
 	[TzTableName(TzTable.Language)]
 	public class Language : TzDataRow
 	{
-
+		public string Code { get { return this["code"].StringValue; } set { this["code"].Value = value; } }
+		public string Name { get { return this["name"].StringValue; } set { this["name"].Value = value; } }
 	}
 }
