@@ -151,6 +151,8 @@ namespace IxtaVik
 		UpdateInstance,
 		VatGet,
 		VerifyClientPass,
+		ChangeProfile, ChangeUserAccountPassword, DeleteBank, DeleteBankAccount, DeleteCreditor, DeleteDebtor, DeleteFY, DeleteInvoice, DeleteParty, DeleteTransaction, FindFreeInvoice, FindFreeParty, FindInvoice, FindParty, FindTransaction, GetBankAccounts, GetCCPostings, GetCCTreeItems, GetFRFormula, GetFRTrees, GetInvoice, GetObbenixUsers, GetParty, GetProfile, GetTransaction, GetUserCustomSettings, LoadPayments, NewClient, SaveBank, SaveBankAccount, SaveCCTreeItem, SaveCOATreeItem, SaveCreditor, SaveDebtor, SaveFY, SaveInvoice, SaveParty, SaveTransaction, SaveUserCustomSettings,
+		BudgetGetList, DepreciationGet, GetDataView, InterestGet, NumRangeGet, PartnerGet, PayTermGet, PayTypeGet,
 		CreateCompanyLicenses = 6507,
 		DeleteLicense = 6508,
 		GetLicenseInfo = 6501,

@@ -47,6 +47,8 @@ namespace IxtaVik
 		public static int SqlMaxPoolSize = 100;
 		public static int CompressionLevel = 6;
 		public static string ServerMutexName = "Global\\ObbenixServer";
+		/// <summary>Application id of the REST server's http.sys certificate binding.</summary>
+		public static readonly Guid RestID = new Guid("5B0E3C2A-7D41-4F8E-9A63-2C1D8E7F4B90");
 		/// <summary>The login protocol version of this build; the server refuses older clients.</summary>
 		public static TzVersion LoginVersion = new TzVersion("1.1");
 

@@ -63,6 +63,7 @@ namespace FenvaVikAPI
 		public string Name { get { return this[TzCOAFilter.Name].StringValue; } set { this[TzCOAFilter.Name].Value = value; } }
 		public bool IsMaster { get { return this[TzCOAFilter.IsMaster].BooleanValue; } set { this[TzCOAFilter.IsMaster].Value = value; } }
 		public DataRowList<COATreeView> Nodes { get; } = new DataRowList<COATreeView>();
+		public DataRowList<COAView> COAViews { get; } = new DataRowList<COAView>();
 		public IEnumerable<COATreeView> TreeItems { get { return Nodes.SelectMany(n => n.SelfAndDescendants); } }
 	}
 
@@ -83,6 +84,7 @@ namespace FenvaVikAPI
 		public string Remarks { get { return this[TzCOATreeViewFilter.remarks].StringValue; } set { this[TzCOATreeViewFilter.remarks].Value = value; } }
 		public bool IsCredit { get { return this[TzCOATreeViewFilter.isCredit].BooleanValue; } set { this[TzCOATreeViewFilter.isCredit].Value = value; } }
 		public Account Account { get; set; }
+		public AccountArea AccountArea { get; set; }
 		/// <summary>Balance of the item for the dates the tree was loaded for.</summary>
 		public decimal Balance { get; set; }
 		/// <summary>Balance carried forward from the fiscal years before those dates.</summary>
@@ -131,6 +133,14 @@ namespace FenvaVikAPI
 		public int PostingsCount { get { return this["postingsCount"].IntValue; } set { this["postingsCount"].Value = value; } }
 		public bool IsInactiv { get { return this["isInactive"].BooleanValue; } set { this["isInactive"].Value = value; } }
 		public string CurrencyCode { get { return this[TzAccountFrnFilter.CurrencyCode].StringValue; } set { this[TzAccountFrnFilter.CurrencyCode].Value = value; } }
+	}
+
+	/// <summary>A financial report tree (its items in Nodes).</summary>
+	[TzTableName(TzTable.FRTree)]
+	public class FrTree : TzDataRow
+	{
+		public string Name { get { return this[TzFRTreeFilter.Name].StringValue; } set { this[TzFRTreeFilter.Name].Value = value; } }
+		public DataRowList<FrTreeView> Nodes { get; } = new DataRowList<FrTreeView>();
 	}
 
 	/// <summary>An item of a financial report tree: a group or a formula.</summary>

@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using FenvaVikAPI;
 using IxtaVik;
 
 namespace TelneZaClient
@@ -5,8 +11,10 @@ namespace TelneZaClient
 	/// <summary>
 	/// The client of the application server that the REST server's sessions use (base of its
 	/// RestClientManager): logs in and loads/saves the FenvaVikAPI entities over the query protocol.
+	/// The session, global client and master data lists are the desktop client's (PelvaTor); this
+	/// class adds the user, the saves and deletes, reports and data views.
 	/// </summary>
-	public class TzClientManager : TzBaseClientManager
+	public class TzClientManager : PelvaTor.TzClientManager
 	{
 		/// <summary>A login drops an older session of the same user instead of failing.</summary>
 		public bool IsDropUser { get; set; }
@@ -23,5 +31,485 @@ namespace TelneZaClient
 
 		/// <summary>Cached account balances are dropped after every save that books.</summary>
 		public bool AutoResetBalanceCache { get; set; }
+
+		/// <summary>The server ended the session (its login was taken over or it was kicked).</summary>
+		public bool IsKicked { get; private set; }
+
+		/// <summary>The session's language (LCID).</summary>
+		public int LocalizationID { get; set; } = 0x409;
+
+		public UserAccount UserAccount { get; private set; } = new UserAccount();
+		public DataRowList<UserAccount> UserAccounts { get; } = new DataRowList<UserAccount>();
+		public Defaults Defaults { get; } = new Defaults();
+		public DataRowList<Interest> Interests { get; } = new DataRowList<Interest>();
+		public DataRowList<Partner> Partners { get; } = new DataRowList<Partner>();
+		public DataRowList<Depreciation> Depreciations { get; } = new DataRowList<Depreciation>();
+		public DataRowList<BankAccount> BankAccounts { get; } = new DataRowList<BankAccount>();
+		public DataRowList<Budget> Budgets { get; } = new DataRowList<Budget>();
+		public DataRowList<PayType> PayTypes { get; } = new DataRowList<PayType>();
+		public DataRowList<PayTerm> PayTerms { get; } = new DataRowList<PayTerm>();
+		public DataRowList<NumRange> NumRanges { get; } = new DataRowList<NumRange>();
+		public DataRowList<CostCenter> CostCenters { get; } = new DataRowList<CostCenter>();
+		public DataRowList<Payment> ManualPayments { get; } = new DataRowList<Payment>();
+		public DataRowList<Report> Reports { get; } = new DataRowList<Report>();
+		public DataRowList<RepLanguage> RepLanguages { get; } = new DataRowList<RepLanguage>();
+		public DataRowList<ReportJob> ReportJobs { get; } = new DataRowList<ReportJob>();
+		public DataRowList<FrTree> FrTrees { get; } = new DataRowList<FrTree>();
+
+		#region Session
+		/// <summary>The sessions run without a display: messages come back as results, no message window.</summary>
+		protected override void Init()
+		{
+			clientSettings = OnCreateSettings();
+		}
+
+		/// <summary>Connects to serverIP (address[:port]) and logs in; false with the server's message.</summary>
+		public bool Login2(string serverIP, string userName, string password, out string message)
+		{
+			ServerAddress = serverIP;
+			LoginName = userName;
+			clientSettings.Password = password;
+			IsKicked = false;
+			bool done = Login(null, true);
+			message = done ? null : LoginMsg;
+			return done;
+		}
+
+		/// <summary>Logs out (when logged in) and closes the connection.</summary>
+		public void Logout2()
+		{
+			if (IsLogined && IsConnected)
+				Logout();
+			IsLogined = false;
+			Disconnect(false);
+		}
+
+		protected override void OnDisconnectRequired()
+		{
+			IsKicked = true;
+			base.OnDisconnectRequired();
+		}
+		#endregion
+
+		#region Queries
+		/// <summary>An entity's row as the one-row input table of its table.</summary>
+		private static DataTable RowTable(TzDataRow row)
+		{
+			return row.ExportToDataTable();
+		}
+
+		/// <summary>Sends the entity and reads the answer's row of its table back into it.</summary>
+		private TzCommandError Send<T>(TzCommand cmd, T row) where T : TzDataRow
+		{
+			return Query(cmd, ds =>
+			{
+				DataTable table = FindTable(ds, row.TableName);
+				if (table != null && table.Rows.Count > 0)
+					row.Import(table.Rows[0]);
+			}, RowTable(row));
+		}
+
+		/// <summary>Sends a find query and gives the first row the answer has (null when none).</summary>
+		private TzCommandError Find<T>(TzCommand cmd, out T found, params object[] columns) where T : TzDataRow, new()
+		{
+			T row = null;
+			TzCommandError error = Query(cmd, ds => row = ReadList<T>(ds).FirstOrDefault(), InputTable(new T().TableName, columns));
+			found = row;
+			return error == TzCommandError.OK && row == null ? TzCommandError.InvDataRecord : error;
+		}
+
+		private TzCommandError Load<T>(TzCommand cmd, DataRowList<T> list) where T : TzDataRow, new()
+		{
+			return Query(cmd, ds => ReadList(ds, list));
+		}
+
+		private TzCommandError Booked(TzCommandError error)
+		{
+			if (error == TzCommandError.OK && AutoResetBalanceCache)
+				ResetBalancesCache();
+			return error;
+		}
+		#endregion
+
+		#region User
+		public TzCommandError LoadUserAccounts()
+		{
+			return Load(TzCommand.GetObbenixUsers, UserAccounts);
+		}
+
+		/// <summary>The profile of the logged-in user (or of the given one).</summary>
+		public TzCommandError LoadUserProfile(UserAccount user)
+		{
+			UserAccount profile = user ?? new UserAccount();
+			TzCommandError error = Query(TzCommand.GetProfile, ds =>
+			{
+				DataTable table = FindTable(ds, profile.TableName);
+				if (table != null && table.Rows.Count > 0)
+					profile.Import(table.Rows[0]);
+			});
+			if (error == TzCommandError.OK)
+				UserAccount = profile;
+			return error;
+		}
+
+		public TzCommandError SaveUserProfile(IUserAccount user)
+		{
+			UserAccount row = user as UserAccount;
+			if (row == null)
+				return TzCommandError.WrongInputValues;
+			TzCommandError error = Send(TzCommand.ChangeProfile, row);
+			if (error == TzCommandError.OK)
+				UserAccount = row;
+			return error;
+		}
+
+		public TzCommandError ChangeUserPassword(string oldPassword, string newPassword)
+		{
+			return Query(TzCommand.ChangeUserAccountPassword, null, InputTable("UserAccount", "oldPassword", oldPassword, "newPassword", newPassword));
+		}
+
+		public TzCommandError GetUserCustomSettings(string applicationID, ref string settings, UserAccount user)
+		{
+			string read = settings;
+			TzCommandError error = Query(TzCommand.GetUserCustomSettings, ds =>
+			{
+				DataTable table = FindTable(ds, "UserAccount");
+				if (table != null && table.Rows.Count > 0)
+					read = Convert.ToString(table.Rows[0]["settings"]);
+			}, InputTable("UserAccount", "applicationID", applicationID, "userID", (user ?? UserAccount).ID));
+			settings = read;
+			return error;
+		}
+
+		public TzCommandError SaveUserCustomSettings(string applicationID, string settings, UserAccount user)
+		{
+			return Query(TzCommand.SaveUserCustomSettings, null, InputTable("UserAccount", "userID", (user ?? UserAccount).ID, "applicationID", applicationID, "settings", settings ?? string.Empty));
+		}
+		#endregion
+
+		#region Clients and fiscal years
+		public TzCommandError SaveClient(Client client)
+		{
+			return Send(client.IsNew ? TzCommand.NewClient : TzCommand.SetGlobalClient, client);
+		}
+
+		/// <summary>Reloads the user's clients with their fiscal years (client's list included).</summary>
+		public TzCommandError LoadFiscalYears(Client client)
+		{
+			if (client == null)
+				return TzCommandError.COM_E_CLIENT_NOT_FOUND;
+			return Query(TzCommand.GetGlobalClients, null) == TzCommandError.OK ? SetGlobalClient(client) : TzCommandError.COM_E_CLIENT_NOT_FOUND;
+		}
+
+		public TzCommandError SaveFiscalYear(FiscalYear fiscalYear)
+		{
+			return Send(TzCommand.SaveFY, fiscalYear);
+		}
+
+		public TzCommandError DeleteFiscalYear(FiscalYear fiscalYear)
+		{
+			return Send(TzCommand.DeleteFY, fiscalYear);
+		}
+		#endregion
+
+		#region Master data
+		public TzCommandError LoadInterests() { return Load(TzCommand.InterestGet, Interests); }
+		public TzCommandError LoadPartners() { return Load(TzCommand.PartnerGet, Partners); }
+		public TzCommandError LoadDepreciations() { return Load(TzCommand.DepreciationGet, Depreciations); }
+		public TzCommandError LoadBankAccounts() { return Load(TzCommand.GetBankAccounts, BankAccounts); }
+		public TzCommandError LoadBudgets() { return Load(TzCommand.BudgetGetList, Budgets); }
+		public TzCommandError LoadPayTypes() { return Load(TzCommand.PayTypeGet, PayTypes); }
+		public TzCommandError LoadPayTerms() { return Load(TzCommand.PayTermGet, PayTerms); }
+		public TzCommandError LoadNumRanges() { return Load(TzCommand.NumRangeGet, NumRanges); }
+		public TzCommandError LoadCostCenters() { return Load(TzCommand.GetCCTreeItems, CostCenters); }
+
+		public TzCommandError SaveBank(Bank bank) { return Send(TzCommand.SaveBank, bank); }
+		public TzCommandError DeleteBank(Bank bank) { return Send(TzCommand.DeleteBank, bank); }
+		public TzCommandError SaveBankAccount(BankAccount account) { return Send(TzCommand.SaveBankAccount, account); }
+		public TzCommandError DeleteBankAccount(BankAccount account) { return Send(TzCommand.DeleteBankAccount, account); }
+		public TzCommandError SaveCostCenter(CostCenter costCenter) { return Send(TzCommand.SaveCCTreeItem, costCenter); }
+
+		public VAT FindVAT(string code)
+		{
+			if (VATCodes.Count == 0)
+				LoadVATCodes();
+			return VATCodes.FirstOrDefault(v => v.Code == code);
+		}
+
+		/// <summary>
+		/// The VAT share of a gross amount (or of the net amount when not inclusive) at the code's
+		/// rate, into the posting with the code's account.
+		/// </summary>
+		public void FillVATPostingAmount(Posting posting, VAT vat, decimal grossAmount, decimal grossFcAmount, bool isInclusive)
+		{
+			if (vat == null)
+				return;
+			decimal rate = vat.Rate / 100m;
+			decimal factor = isInclusive ? rate / (1m + rate) : rate;
+			posting.VatFID = vat.ID;
+			posting.VatAccountFID = vat.AccountFID;
+			posting.VatPercent = vat.Rate;
+			posting.Amount = grossAmount;
+			posting.FcAmount = grossFcAmount;
+			posting.VatAmount = Math.Round(grossAmount * factor, 2);
+			posting.VatFcAmount = Math.Round(grossFcAmount * factor, 2);
+		}
+
+		public TzCommandError GetCustomClientSettings(string name, out string value)
+		{
+			string read = null;
+			TzCommandError error = Query(TzCommand.qmClientSettigns, ds =>
+			{
+				DataTable table = FindTable(ds, "ClientSettings");
+				DataRow row = table == null ? null : table.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToString(Cell(r, "name")) == name);
+				read = row == null ? null : Convert.ToString(Cell(row, "value"));
+			});
+			value = read;
+			return error;
+		}
+
+		public TzCommandError GetCustomClientSettingsNames(out string[] names)
+		{
+			string[] read = new string[0];
+			TzCommandError error = Query(TzCommand.qmClientSettigns, ds =>
+			{
+				DataTable table = FindTable(ds, "ClientSettings");
+				if (table != null)
+					read = table.Rows.Cast<DataRow>().Select(r => Convert.ToString(Cell(r, "name"))).ToArray();
+			});
+			names = read;
+			return error;
+		}
+
+		public TzCommandError SaveCustomClientSettings(string name, string value)
+		{
+			return Query(TzCommand.qmClientSettigns, null, InputTable("ClientSettings", "name", name, "value", value ?? string.Empty));
+		}
+		#endregion
+
+		#region Chart of accounts
+		/// <summary>The tree of the global client in its current fiscal year.</summary>
+		public TzCommandError LoadCOATree()
+		{
+			if (FiscalYear == null)
+				return TzCommandError.COM_E_CLIENT_NOT_FOUND;
+			return LoadCOATreeByDates(FiscalYear.DateFrom, FiscalYear.DateUntil, -1);
+		}
+
+		public TzCommandError SaveCOATreeView(COATreeView item)
+		{
+			return Booked(Send(TzCommand.SaveCOATreeItem, item));
+		}
+
+		public TzCommandError LoadFrTrees()
+		{
+			return Query(TzCommand.GetFRTrees, ds => ReadList(ds, FrTrees));
+		}
+
+		public TzCommandError CheckFormula(string formula, out string message)
+		{
+			decimal amount;
+			return CalcFormulaDatesAndClient(formula, FiscalYear == null ? DateTime.Today : FiscalYear.DateFrom, FiscalYear == null ? DateTime.Today : FiscalYear.DateUntil, out amount, out message);
+		}
+
+		/// <summary>A formula's value between two dates for the global client; its problem in message.</summary>
+		public TzCommandError CalcFormulaDatesAndClient(string formula, DateTime dateFrom, DateTime dateUntil, out decimal amount, out string message)
+		{
+			decimal value = 0m;
+			string msg = null;
+			TzCommandError error = Query(TzCommand.GetFRFormula, ds =>
+			{
+				DataTable table = FindTable(ds, "FRFormula");
+				if (table == null || table.Rows.Count == 0)
+					return;
+				object v = Cell(table.Rows[0], "value");
+				value = v == null ? 0m : Convert.ToDecimal(v);
+				msg = Convert.ToString(Cell(table.Rows[0], "message"));
+			}, InputTable("FRFormula", "formula", formula, "dateFrom", dateFrom, "dateUntil", dateUntil, "clientGUID", Client == null ? Guid.Empty : Client.GUID));
+			amount = value;
+			message = msg;
+			return error;
+		}
+
+		/// <summary>The postings of an account between two dates (BalancePosting rows).</summary>
+		public TzCommandError GetAccountPostings(int accountID, DateTime dateFrom, DateTime dateUntil, out IData data)
+		{
+			DataRowList<BalancePosting> postings = new DataRowList<BalancePosting>();
+			TzCommandError error = Query(TzCommand.GetCCPostings, ds => ReadList(ds, postings), InputTable("Account", "accountID", accountID, "dateFrom", dateFrom, "dateUntil", dateUntil));
+			data = postings;
+			return error;
+		}
+		#endregion
+
+		#region Transactions, parties, invoices, payments
+		public TzCommandError LoadTransaction(Transaction transaction) { return Send(TzCommand.GetTransaction, transaction); }
+		public TzCommandError SaveTransaction(Transaction transaction) { return Booked(Send(TzCommand.SaveTransaction, transaction)); }
+		public TzCommandError DeleteTransaction(Transaction transaction) { return Booked(Send(TzCommand.DeleteTransaction, transaction)); }
+
+		public TzCommandError FindTransaction(int docNum, out Transaction transaction)
+		{
+			return Find(TzCommand.FindTransaction, out transaction, "docNum", docNum);
+		}
+
+		public TzCommandError LoadParty(Party party) { return Send(TzCommand.GetParty, party); }
+		public TzCommandError SaveParty(Party party) { return Send(TzCommand.SaveParty, party); }
+		public TzCommandError DeleteParty(Party party) { return Send(TzCommand.DeleteParty, party); }
+		public TzCommandError SaveDebtor(Debtor debtor) { return Send(TzCommand.SaveDebtor, debtor); }
+		public TzCommandError DeleteDebtor(Debtor debtor) { return Send(TzCommand.DeleteDebtor, debtor); }
+		public TzCommandError SaveCreditor(Creditor creditor) { return Send(TzCommand.SaveCreditor, creditor); }
+		public TzCommandError DeleteCreditor(Creditor creditor) { return Send(TzCommand.DeleteCreditor, creditor); }
+
+		public TzCommandError FindParty(int partyNum, out Party party)
+		{
+			return Find(TzCommand.FindParty, out party, "partyNum", partyNum);
+		}
+
+		public TzCommandError FindFreeParty(string freePartyNum, out Party party)
+		{
+			return Find(TzCommand.FindFreeParty, out party, "freePartyNum", freePartyNum);
+		}
+
+		public TzCommandError LoadInvoices() { return Load(TzCommand.LoadInvoices, Invoices); }
+		public TzCommandError LoadInvoice(Invoice invoice) { return Send(TzCommand.GetInvoice, invoice); }
+		public TzCommandError SaveInvoice(Invoice invoice) { return Booked(Send(TzCommand.SaveInvoice, invoice)); }
+		public TzCommandError DeleteInvoice(Invoice invoice) { return Booked(Send(TzCommand.DeleteInvoice, invoice)); }
+
+		public TzCommandError FindInvoice(int invoiceNum, bool debtorOrCreditor, out Invoice invoice)
+		{
+			return Find(TzCommand.FindInvoice, out invoice, "invoiceNum", invoiceNum, "isDebtor", debtorOrCreditor);
+		}
+
+		public TzCommandError FindFreeInvoice(string freeInvoiceNum, bool debtorOrCreditor, out Invoice invoice)
+		{
+			return Find(TzCommand.FindFreeInvoice, out invoice, "freeInvoiceNum", freeInvoiceNum, "isDebtor", debtorOrCreditor);
+		}
+
+		public TzCommandError LoadManualPayments() { return Load(TzCommand.LoadPayments, ManualPayments); }
+
+		public TzCommandError LoadManualPayments(bool debtorOrCreditor)
+		{
+			return Query(TzCommand.LoadPayments, ds => ReadList(ds, ManualPayments), InputTable("Payment", "isDebtor", debtorOrCreditor));
+		}
+
+		public TzCommandError LoadManualPayment(Payment payment) { return Send(TzCommand.LoadPayments, payment); }
+
+		/// <summary>A manual payment is booked as its transaction (with the payment's row).</summary>
+		public TzCommandError SaveManualPayment(Payment payment)
+		{
+			return Booked(Query(TzCommand.SaveTransaction, ds =>
+			{
+				DataTable table = FindTable(ds, payment.Transaction.TableName);
+				if (table != null && table.Rows.Count > 0)
+					payment.Transaction.Import(table.Rows[0]);
+			}, RowTable(payment.Transaction), RowTable(payment)));
+		}
+
+		public TzCommandError DeleteManualPayment(Payment payment) { return Booked(Send(TzCommand.DeleteTransaction, payment.Transaction)); }
+		#endregion
+
+		#region Reports
+		public TzCommandError LoadReports()
+		{
+			TzCommandError error = Query(TzCommand.qmReportCollectionsForLanguageAndClient, ds => ReadList(ds, Reports));
+			if (error == TzCommandError.OK)
+				Query(TzCommand.qmRepLanguageForClient, ds => ReadList(ds, RepLanguages));
+			return error;
+		}
+
+		public TzCommandError GetReportFilter(Report report, out IReportFilter filter)
+		{
+			IReportFilter read = report.CreateReportFilter();
+			TzCommandError error = Query(TzCommand.ReportCollectionGetFilter, ds =>
+			{
+				DataTable table = FindTable(ds, "ReportFilter");
+				if (table != null && table.Rows.Count > 0 && read is TzDataRow)
+					((TzDataRow)read).Import(table.Rows[0]);
+			}, RowTable(report));
+			filter = read;
+			return error;
+		}
+
+		public TzCommandError SaveReportFilter(Report report, IReportFilter filter)
+		{
+			return Query(TzCommand.ReportCollectionGetFilter, null, RowTable(report), FilterTable(filter));
+		}
+
+		public TzCommandError PrintReport(Report report, int printType, string filePath)
+		{
+			return Print(report, null, printType, filePath);
+		}
+
+		public TzCommandError PrintReportFilter(Report report, IReportFilter filter, int printType, string filePath)
+		{
+			return Print(report, filter, printType, filePath);
+		}
+
+		public TzCommandError PrintSavedReportFilter(Report report, IReportFilter filter, int printType, string filePath)
+		{
+			TzCommandError error = SaveReportFilter(report, filter);
+			return error == TzCommandError.OK ? Print(report, null, printType, filePath) : error;
+		}
+
+		private static DataTable FilterTable(IReportFilter filter)
+		{
+			TzDataRow row = filter as TzDataRow;
+			DataTable table = row != null ? row.ExportToDataTable() : new DataTable();
+			table.TableName = "ReportFilter";
+			return table;
+		}
+
+		/// <summary>The server renders the report; its first attachment is written to filePath.</summary>
+		private TzCommandError Print(Report report, IReportFilter filter, int printType, string filePath)
+		{
+			if (!IsConnected || !IsLogined)
+				return TzCommandError.DISCONNECT_REQUIRED;
+			using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
+			{
+				query.DS.Tables.Add(RowTable(report));
+				query.DS.Tables.Add(InputTable("Print", "printType", printType));
+				if (filter != null)
+					query.DS.Tables.Add(FilterTable(filter));
+				using (TzQuery reply = ProcessQuery(query, false))
+				{
+					if (reply.Result == TzCommandError.OK && reply.Attachments.Count > 0)
+						File.Copy(reply.Attachments[0].filePath, filePath, true);
+					return reply.Result;
+				}
+			}
+		}
+		#endregion
+
+		#region Data views
+		/// <summary>A page (startIndex, itemsCount) of a server list and the list's total count.</summary>
+		public TzCommandError GetDataView<TView, TItem>(object manager, int topValue, int startIndex, int itemsCount, out IList<TItem> list, out int totalItemsCount) where TView : TzDataView, new() where TItem : new()
+		{
+			return GetVirtualDataView<TView, TItem>(manager, topValue, startIndex, itemsCount, out list, out totalItemsCount);
+		}
+
+		public TzCommandError GetVirtualDataView<TView, TItem>(object manager, int topValue, int startIndex, int itemsCount, out IList<TItem> list, out int totalItemsCount) where TView : TzDataView, new() where TItem : new()
+		{
+			TView view = new TView();
+			List<TItem> items = new List<TItem>();
+			int total = 0;
+			TzCommandError error = Query(TzCommand.GetDataView, ds =>
+			{
+				DataTable data = ds.Tables.Count > 0 ? ds.Tables[0] : null;
+				if (data == null)
+					return;
+				total = data.ExtendedProperties.Contains("totalCount") ? Convert.ToInt32(data.ExtendedProperties["totalCount"]) : data.Rows.Count;
+				foreach (DataRow row in data.Rows.Cast<DataRow>().Skip(startIndex).Take(itemsCount > 0 ? itemsCount : int.MaxValue))
+				{
+					TItem item = new TItem();
+					foreach (var property in typeof(TItem).GetProperties().Where(p => p.CanWrite && data.Columns.Contains(p.Name)))
+						if (row[property.Name] != DBNull.Value)
+							property.SetValue(item, Convert.ChangeType(row[property.Name], Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType));
+					items.Add(item);
+				}
+			}, InputTable("DataView", "dataViewEnum", (int)view.DataViewEnum, "topValue", topValue, "startIndex", startIndex, "itemsCount", itemsCount));
+			list = items;
+			totalItemsCount = total;
+			return error;
+		}
+		#endregion
 	}
 }

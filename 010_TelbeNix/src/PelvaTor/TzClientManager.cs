@@ -55,7 +55,7 @@ namespace PelvaTor
 
 		#region Queries
 		/// <summary>A one-row input table of the given columns (name, value pairs).</summary>
-		private static DataTable InputTable(string name, params object[] columns)
+		protected static DataTable InputTable(string name, params object[] columns)
 		{
 			DataTable table = new DataTable(name);
 			for (int i = 0; i < columns.Length; i += 2)
@@ -68,7 +68,7 @@ namespace PelvaTor
 		}
 
 		/// <summary>Sends a command (with its input tables) and hands the answer's DataSet to read.</summary>
-		private TzCommandError Query(TzCommand cmd, Action<DataSet> read, params DataTable[] input)
+		protected TzCommandError Query(TzCommand cmd, Action<DataSet> read, params DataTable[] input)
 		{
 			if (!IsConnected || !IsLogined)
 				return TzCommandError.DISCONNECT_REQUIRED;
@@ -87,7 +87,7 @@ namespace PelvaTor
 		}
 
 		/// <summary>The rows of an answer's table (by the entity's table) as entities.</summary>
-		private static DataRowList<T> ReadList<T>(DataSet ds, DataRowList<T> list = null, string tableName = null) where T : TzDataRow, new()
+		protected static DataRowList<T> ReadList<T>(DataSet ds, DataRowList<T> list = null, string tableName = null) where T : TzDataRow, new()
 		{
 			list = list ?? new DataRowList<T>();
 			list.Clear();
@@ -98,19 +98,19 @@ namespace PelvaTor
 			return list;
 		}
 
-		private static T ReadRow<T>(DataRow row) where T : TzDataRow, new()
+		protected static T ReadRow<T>(DataRow row) where T : TzDataRow, new()
 		{
 			T item = new T();
 			item.Import(row);
 			return item;
 		}
 
-		private static DataTable FindTable(DataSet ds, string name)
+		protected static DataTable FindTable(DataSet ds, string name)
 		{
 			return ds.Tables.Cast<DataTable>().FirstOrDefault(t => string.Equals(t.TableName, name, StringComparison.OrdinalIgnoreCase));
 		}
 
-		private static object Cell(DataRow row, string column)
+		protected static object Cell(DataRow row, string column)
 		{
 			return row.Table.Columns.Contains(column) && row[column] != DBNull.Value ? row[column] : null;
 		}
@@ -209,7 +209,12 @@ namespace PelvaTor
 			return client;
 		}
 
-		private Client FindClient(int clientID)
+		public Client FindClient(Guid guid)
+		{
+			return Clients.FirstOrDefault(c => c.GUID == guid);
+		}
+
+		public Client FindClient(int clientID)
 		{
 			return clientID <= 0 ? Client : Clients.FirstOrDefault(c => c.ID == clientID);
 		}
@@ -345,6 +350,10 @@ namespace PelvaTor
 		{
 			DataRowList<COA> coas = ReadList<COA>(ds);
 			DataRowList<Account> accounts = ReadList<Account>(ds);
+			DataRowList<AccountArea> areas = ReadList<AccountArea>(ds);
+			DataRowList<COAView> views = ReadList<COAView>(ds);
+			foreach (COA coa in coas)
+				coa.COAViews.AddRange(views.Where(v => v.CoaFID == coa.ID));
 			DataTable treeView = FindTable(ds, new COATreeView().TableName);
 			if (treeView == null)
 				return coas;
@@ -357,6 +366,7 @@ namespace PelvaTor
 				item.BalanceCF = Convert.ToDecimal(Cell(row, "balanceCF") ?? 0m);
 				item.Budget = Convert.ToDecimal(Cell(row, "budget") ?? 0m);
 				item.Account = accounts.FirstOrDefault(a => a.ID == item.AccountFID && item.AccountFID > 0);
+				item.AccountArea = areas.FirstOrDefault(a => a.ID == item.AccAreaFID);
 				items[item.ID] = item;
 				ordered.Add(item);
 			}

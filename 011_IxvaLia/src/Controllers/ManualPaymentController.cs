@@ -22,7 +22,7 @@ namespace IxvaLia.Controllers
         public IHttpActionResult Get()
         {
             IxvaLia.TelneZa.FenvaVikManager fenvaVikManager = GetFenvaVikManager();
-            return Ok<IList<NorteNix.Models.Payment>>(fenvaVikManager.GetManualPayments());
+            return Ok<IList<NorteNix.Models.Payment>>(fenvaVikManager.GetManualPayments(null));
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace IxvaLia.Controllers
             try
             {
                 IxvaLia.TelneZa.FenvaVikManager fenvaVikManager = GetFenvaVikManager();
-                return Ok(fenvaVikManager.PayInvoiceById(id));
+                return Ok(fenvaVikManager.PayInvoiceById(id, DateTime.Today));
             }
             catch (IxvaLia.TelneZa.FenvaVikAPIException e)
             {

@@ -15,8 +15,6 @@ namespace Obbenix.Tests.IxvaLia
 	/// </summary>
 	public sealed class RestServer : IDisposable
 	{
-		internal const string Skip = "IxvaLia's Main is not in the build yet (it needs the FenvaVikAPI client of the application server)";
-
 		static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
 		readonly Lazy<Uri> baseUri;
 		Process process;
@@ -84,7 +82,7 @@ namespace Obbenix.Tests.IxvaLia
 			this.server = server;
 		}
 
-		[Fact(Skip = RestServer.Skip)]
+		[Fact]
 		public void ContactIsAnsweredFromTheShippedFile()
 		{
 			using (var client = new HttpClient())
@@ -96,7 +94,7 @@ namespace Obbenix.Tests.IxvaLia
 			}
 		}
 
-		[Fact(Skip = RestServer.Skip)]
+		[Fact]
 		public void RequestWithoutTokenIsRefused()
 		{
 			using (var client = new HttpClient())
