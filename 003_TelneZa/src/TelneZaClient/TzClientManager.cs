@@ -146,7 +146,7 @@ namespace TelneZaClient
 				DataTable table = FindTable(ds, profile.TableName);
 				if (table != null && table.Rows.Count > 0)
 					profile.Import(table.Rows[0]);
-			});
+			}, InputTable("UserAccount", "login", user == null || string.IsNullOrEmpty(user.Login) ? LoginName : user.Login));
 			if (error == TzCommandError.OK)
 				UserAccount = profile;
 			return error;
@@ -165,7 +165,7 @@ namespace TelneZaClient
 
 		public TzCommandError ChangeUserPassword(string oldPassword, string newPassword)
 		{
-			return Query(TzCommand.ChangeUserAccountPassword, null, InputTable("UserAccount", "oldPassword", oldPassword, "newPassword", newPassword));
+			return Query(TzCommand.ChangeUserAccountPassword, null, InputTable("UserAccount", "login", LoginName, "newPassword", newPassword, "verifyPassword", newPassword));
 		}
 
 		public TzCommandError GetUserCustomSettings(string applicationID, ref string settings, UserAccount user)
@@ -303,7 +303,30 @@ namespace TelneZaClient
 
 		public TzCommandError LoadFrTrees()
 		{
-			return Query(TzCommand.GetFRTrees, ds => ReadList(ds, FrTrees));
+			return Query(TzCommand.GetFRTrees, ds =>
+			{
+				ReadList(ds, FrTrees);
+				DataTable views = FindTable(ds, new FrTreeView().TableName);
+				if (views == null)
+					return;
+				List<KeyValuePair<DataRow, FrTreeView>> items = views.Rows.Cast<DataRow>().Select(r => new KeyValuePair<DataRow, FrTreeView>(r, ReadRow<FrTreeView>(r))).ToList();
+				foreach (KeyValuePair<DataRow, FrTreeView> item in items)
+				{
+					int parentID = Convert.ToInt32(Cell(item.Key, "tz_ParentFID") ?? -1);
+					FrTreeView parent = items.Select(i => i.Value).FirstOrDefault(v => v.ID == parentID && parentID > 0);
+					if (parent != null)
+						parent.Nodes.Add(item.Value);
+					else
+					{
+						FrTree tree = FrTrees.FirstOrDefault(t => t.ID == Convert.ToInt32(Cell(item.Key, "tz_FKTree") ?? -1));
+						if (tree != null)
+							tree.Nodes.Add(item.Value);
+					}
+				}
+				// an item with items under it is a group, the others are formulas
+				foreach (FrTreeView view in items.Select(i => i.Value).Where(v => v.Nodes.Count == 0))
+					view.ItemType = (TzMisTreeViewItemType)1;
+			});
 		}
 
 		public TzCommandError CheckFormula(string formula, out string message)
@@ -331,11 +354,12 @@ namespace TelneZaClient
 			return error;
 		}
 
-		/// <summary>The postings of an account between two dates (BalancePosting rows).</summary>
+		/// <summary>The postings of an account between two dates (BalancePosting rows), from the posting data view.</summary>
 		public TzCommandError GetAccountPostings(int accountID, DateTime dateFrom, DateTime dateUntil, out IData data)
 		{
 			DataRowList<BalancePosting> postings = new DataRowList<BalancePosting>();
-			TzCommandError error = Query(TzCommand.GetCCPostings, ds => ReadList(ds, postings), InputTable("Account", "accountID", accountID, "dateFrom", dateFrom, "dateUntil", dateUntil));
+			TzCommandError error = Query(TzCommand.GetDataView, ds => ReadList(ds, postings, ds.Tables.Count > 0 ? ds.Tables[0].TableName : null),
+				InputTable("DataView", "dataViewEnumFID", (int)new TzDataViewPosting().DataViewEnum, "accountID", accountID, "dateFrom", dateFrom, "dateUntil", dateUntil));
 			data = postings;
 			return error;
 		}
@@ -505,7 +529,7 @@ namespace TelneZaClient
 							property.SetValue(item, Convert.ChangeType(row[property.Name], Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType));
 					items.Add(item);
 				}
-			}, InputTable("DataView", "dataViewEnum", (int)view.DataViewEnum, "topValue", topValue, "startIndex", startIndex, "itemsCount", itemsCount));
+			}, InputTable("DataView", "dataViewEnumFID", (int)view.DataViewEnum, "topValue", topValue, "startIndex", startIndex, "itemsCount", itemsCount));
 			list = items;
 			totalItemsCount = total;
 			return error;
