@@ -109,11 +109,13 @@ namespace TelneZaClient
 			}, RowTable(row));
 		}
 
-		/// <summary>Sends a find query and gives the first row the answer has (null when none).</summary>
-		private TzCommandError Find<T>(TzCommand cmd, out T found, params object[] columns) where T : TzDataRow, new()
+		/// <summary>Sends a find query (the row's key cells set by key) and gives the first row the answer has (null when none).</summary>
+		private TzCommandError Find<T>(TzCommand cmd, out T found, Action<T> key) where T : TzDataRow, new()
 		{
+			T input = new T();
+			key(input);
 			T row = null;
-			TzCommandError error = Query(cmd, ds => row = ReadList<T>(ds).FirstOrDefault(), InputTable(new T().TableName, columns));
+			TzCommandError error = Query(cmd, ds => row = ReadList<T>(ds).FirstOrDefault(), RowTable(input));
 			found = row;
 			return error == TzCommandError.OK && row == null ? TzCommandError.InvDataRecord : error;
 		}
@@ -367,16 +369,62 @@ namespace TelneZaClient
 
 		#region Transactions, parties, invoices, payments
 		public TzCommandError LoadTransaction(Transaction transaction) { return Send(TzCommand.GetTransaction, transaction); }
-		public TzCommandError SaveTransaction(Transaction transaction) { return Booked(Send(TzCommand.SaveTransaction, transaction)); }
-		public TzCommandError DeleteTransaction(Transaction transaction) { return Booked(Send(TzCommand.DeleteTransaction, transaction)); }
+		public TzCommandError SaveTransaction(Transaction transaction)
+		{
+			return Booked(Query(TzCommand.SaveTransaction, ds => ReadBack(ds, transaction), RowTable(transaction), ListTable(transaction.Postings)));
+		}
+
+		public TzCommandError DeleteTransaction(Transaction transaction)
+		{
+			return Booked(Query(TzCommand.DeleteTransaction, null, InputTable("Transaction", "transactionID", transaction.Guid)));
+		}
+
+		/// <summary>The rows of a list as one input table (of the list's entity table).</summary>
+		private static DataTable ListTable<T>(DataRowList<T> rows) where T : TzDataRow, new()
+		{
+			DataTable table = new T().ExportToDataTable().Clone();
+			foreach (T row in rows)
+				row.ExportToDataRow(table);
+			return table;
+		}
+
+		private static void ReadBack(DataSet ds, TzDataRow row)
+		{
+			DataTable table = FindTable(ds, row.TableName);
+			if (table != null && table.Rows.Count > 0)
+				row.Import(table.Rows[0]);
+		}
+
+		private static TzPersonRole Role(bool debtorOrCreditor)
+		{
+			return debtorOrCreditor ? TzPersonRole.Debtor : TzPersonRole.Creditor;
+		}
 
 		public TzCommandError FindTransaction(int docNum, out Transaction transaction)
 		{
-			return Find(TzCommand.FindTransaction, out transaction, "docNum", docNum);
+			return Find(TzCommand.FindTransaction, out transaction, t => t[TzTransactionFilter.DocumentFID].Value = docNum);
 		}
 
-		public TzCommandError LoadParty(Party party) { return Send(TzCommand.GetParty, party); }
-		public TzCommandError SaveParty(Party party) { return Send(TzCommand.SaveParty, party); }
+		public TzCommandError LoadParty(Party party)
+		{
+			return Query(TzCommand.GetParty, ds =>
+			{
+				ReadBack(ds, party);
+				ReadBack(ds, party.Person);
+				ReadBack(ds, party.Debtor);
+				ReadBack(ds, party.Creditor);
+				party.Debtor.PayMethods.Clear();
+				party.Creditor.PayMethods.Clear();
+				DataTable payMethods = FindTable(ds, new PayMethod().TableName);
+				if (payMethods != null)
+					foreach (PayMethod method in payMethods.Rows.Cast<DataRow>().Select(ReadRow<PayMethod>))
+						(method[TzPayMethodFilter.cePersonRoleFID].IntValue == (int)TzPersonRole.Creditor ? party.Creditor.PayMethods : party.Debtor.PayMethods).Add(method);
+			}, RowTable(party), InputTable("Settings", "withAdditionalData", true));
+		}
+		public TzCommandError SaveParty(Party party)
+		{
+			return Query(TzCommand.SaveParty, ds => ReadBack(ds, party), RowTable(party), RowTable(party.Person));
+		}
 		public TzCommandError DeleteParty(Party party) { return Send(TzCommand.DeleteParty, party); }
 		public TzCommandError SaveDebtor(Debtor debtor) { return Send(TzCommand.SaveDebtor, debtor); }
 		public TzCommandError DeleteDebtor(Debtor debtor) { return Send(TzCommand.DeleteDebtor, debtor); }
@@ -385,34 +433,49 @@ namespace TelneZaClient
 
 		public TzCommandError FindParty(int partyNum, out Party party)
 		{
-			return Find(TzCommand.FindParty, out party, "partyNum", partyNum);
+			return Find(TzCommand.FindParty, out party, p => p[TzPartyFilter.PartyNumber].Value = partyNum);
 		}
 
 		public TzCommandError FindFreeParty(string freePartyNum, out Party party)
 		{
-			return Find(TzCommand.FindFreeParty, out party, "freePartyNum", freePartyNum);
+			return Find(TzCommand.FindFreeParty, out party, p => p[TzPartyFilter.PartyFreeNumber].Value = freePartyNum);
 		}
 
 		public TzCommandError LoadInvoices() { return Load(TzCommand.LoadInvoices, Invoices); }
 		public TzCommandError LoadInvoice(Invoice invoice) { return Send(TzCommand.GetInvoice, invoice); }
-		public TzCommandError SaveInvoice(Invoice invoice) { return Booked(Send(TzCommand.SaveInvoice, invoice)); }
+		public TzCommandError SaveInvoice(Invoice invoice)
+		{
+			return Booked(Query(TzCommand.SaveInvoice, ds => ReadBack(ds, invoice), RowTable(invoice), RowTable(invoice.Transaction), ListTable(invoice.Transaction.Postings)));
+		}
 		public TzCommandError DeleteInvoice(Invoice invoice) { return Booked(Send(TzCommand.DeleteInvoice, invoice)); }
 
 		public TzCommandError FindInvoice(int invoiceNum, bool debtorOrCreditor, out Invoice invoice)
 		{
-			return Find(TzCommand.FindInvoice, out invoice, "invoiceNum", invoiceNum, "isDebtor", debtorOrCreditor);
+			return Find(TzCommand.FindInvoice, out invoice, i => { i.InvoiceNum = invoiceNum; i.PersonRoleFID = (int)Role(debtorOrCreditor); });
 		}
 
 		public TzCommandError FindFreeInvoice(string freeInvoiceNum, bool debtorOrCreditor, out Invoice invoice)
 		{
-			return Find(TzCommand.FindFreeInvoice, out invoice, "freeInvoiceNum", freeInvoiceNum, "isDebtor", debtorOrCreditor);
+			return Find(TzCommand.FindFreeInvoice, out invoice, i => { i[TzInvoiceFilter.InvoiceFreeNum].Value = freeInvoiceNum; i.PersonRoleFID = (int)Role(debtorOrCreditor); });
 		}
 
-		public TzCommandError LoadManualPayments() { return Load(TzCommand.LoadPayments, ManualPayments); }
+		/// <summary>The manual payments of both sides in the current fiscal year.</summary>
+		public TzCommandError LoadManualPayments()
+		{
+			DataRowList<Payment> both = new DataRowList<Payment>();
+			TzCommandError error = LoadManualPayments(true);
+			both.AddRange(ManualPayments);
+			if (error == TzCommandError.OK)
+				error = LoadManualPayments(false);
+			ManualPayments.InsertRange(0, both);
+			return error;
+		}
 
 		public TzCommandError LoadManualPayments(bool debtorOrCreditor)
 		{
-			return Query(TzCommand.LoadPayments, ds => ReadList(ds, ManualPayments), InputTable("Payment", "isDebtor", debtorOrCreditor));
+			DateTime dateFrom = FiscalYear == null ? DateTime.MinValue : FiscalYear.DateFrom;
+			DateTime dateUntil = FiscalYear == null ? DateTime.MaxValue : FiscalYear.DateUntil;
+			return Query(TzCommand.LoadPayments, ds => ReadList(ds, ManualPayments), InputTable("Payment", "personRoleFID", (int)Role(debtorOrCreditor), "withFiscalYear", true, "dateFrom", dateFrom, "dateUntil", dateUntil));
 		}
 
 		public TzCommandError LoadManualPayment(Payment payment) { return Send(TzCommand.LoadPayments, payment); }
@@ -422,13 +485,11 @@ namespace TelneZaClient
 		{
 			return Booked(Query(TzCommand.SaveTransaction, ds =>
 			{
-				DataTable table = FindTable(ds, payment.Transaction.TableName);
-				if (table != null && table.Rows.Count > 0)
-					payment.Transaction.Import(table.Rows[0]);
-			}, RowTable(payment.Transaction), RowTable(payment)));
+				ReadBack(ds, payment.Transaction);
+			}, RowTable(payment.Transaction), ListTable(payment.Transaction.Postings), RowTable(payment)));
 		}
 
-		public TzCommandError DeleteManualPayment(Payment payment) { return Booked(Send(TzCommand.DeleteTransaction, payment.Transaction)); }
+		public TzCommandError DeleteManualPayment(Payment payment) { return DeleteTransaction(payment.Transaction); }
 		#endregion
 
 		#region Reports
