@@ -210,7 +210,7 @@ namespace TelneZaClient
 
 		public TzCommandError DeleteFiscalYear(FiscalYear fiscalYear)
 		{
-			return Send(TzCommand.DeleteFY, fiscalYear);
+			return Query(TzCommand.DeleteFY, null, InputTable("FiscalYear", "fiscalYearID", fiscalYear.ID));
 		}
 		#endregion
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -102,6 +103,23 @@ namespace Obbenix.Tests.IxvaLia
 			{
 				Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
 				Assert.Contains(response.Headers.WwwAuthenticate, h => h.Scheme == "Bearer");
+			}
+		}
+
+		/// <summary>
+		/// A login the application server client cannot make (here: no server at SERVERPORT=1) is
+		/// answered 400 with the client's message as {"message": ...}, the X-Challenge header taken off.
+		/// </summary>
+		[Fact]
+		public void FailedLoginIsAnswered400WithItsMessage()
+		{
+			using (var client = new HttpClient())
+			using (var form = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("grant_type", "password"), new KeyValuePair<string, string>("username", "admin"), new KeyValuePair<string, string>("password", "x") }))
+			using (var response = client.PostAsync(new Uri(server.BaseUri, "api/v1/Token"), form).Result)
+			{
+				Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+				Assert.False(response.Headers.Contains("X-Challenge"));
+				Assert.Matches("^\\{\"message\":\".+\"\\}$", response.Content.ReadAsStringAsync().Result);
 			}
 		}
 	}
