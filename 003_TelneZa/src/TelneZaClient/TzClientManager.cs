@@ -101,12 +101,7 @@ namespace TelneZaClient
 		/// <summary>Sends the entity and reads the answer's row of its table back into it.</summary>
 		private TzCommandError Send<T>(TzCommand cmd, T row) where T : TzDataRow
 		{
-			return Query(cmd, ds =>
-			{
-				DataTable table = FindTable(ds, row.TableName);
-				if (table != null && table.Rows.Count > 0)
-					row.Import(table.Rows[0]);
-			}, RowTable(row));
+			return Query(cmd, ds => ReadBack(ds, row), RowTable(row));
 		}
 
 		/// <summary>Sends a find query (the row's key cells set by key) and gives the first row the answer has (null when none).</summary>
@@ -143,12 +138,7 @@ namespace TelneZaClient
 		public TzCommandError LoadUserProfile(UserAccount user)
 		{
 			UserAccount profile = user ?? new UserAccount();
-			TzCommandError error = Query(TzCommand.GetProfile, ds =>
-			{
-				DataTable table = FindTable(ds, profile.TableName);
-				if (table != null && table.Rows.Count > 0)
-					profile.Import(table.Rows[0]);
-			}, InputTable("UserAccount", "login", user == null || string.IsNullOrEmpty(user.Login) ? LoginName : user.Login));
+			TzCommandError error = Query(TzCommand.GetProfile, ds => ReadBack(ds, profile), InputTable("UserAccount", "login", user == null || string.IsNullOrEmpty(user.Login) ? LoginName : user.Login));
 			if (error == TzCommandError.OK)
 				UserAccount = profile;
 			return error;
@@ -483,10 +473,7 @@ namespace TelneZaClient
 		/// <summary>A manual payment is booked as its transaction (with the payment's row).</summary>
 		public TzCommandError SaveManualPayment(Payment payment)
 		{
-			return Booked(Query(TzCommand.SaveTransaction, ds =>
-			{
-				ReadBack(ds, payment.Transaction);
-			}, RowTable(payment.Transaction), ListTable(payment.Transaction.Postings), RowTable(payment)));
+			return Booked(Query(TzCommand.SaveTransaction, ds => ReadBack(ds, payment.Transaction), RowTable(payment.Transaction), ListTable(payment.Transaction.Postings), RowTable(payment)));
 		}
 
 		public TzCommandError DeleteManualPayment(Payment payment) { return DeleteTransaction(payment.Transaction); }
