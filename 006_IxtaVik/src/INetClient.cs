@@ -107,6 +107,10 @@ namespace IxtaVik
 		string SqlPassword { get; set; }
 		bool SqlSSPI { get; set; }
 
+		List<ObbenixInstance> GetInstances();
+		/// <summary>The name the server accepts for a new instance, or null with msg set.</summary>
+		string CheckInstanceName(string instanceName, out string msg);
+		void NewInstance(ObbenixInstance instance, out string msg);
 		bool RemoveInstance(string instanceName, bool removeDB, bool removeFiles, out string msg);
 		bool StartInstance(string instanceName, out string msg);
 		bool StopInstance(string instanceName, out string msg);

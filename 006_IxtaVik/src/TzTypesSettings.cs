@@ -288,6 +288,17 @@ namespace IxtaVik
 		}
 
 		/// <summary>
+		/// The address by the instance's name: the host and the instance name instead of the port
+		/// (the default instance has the port).
+		/// </summary>
+		public static string GetServerAddress(ObbenixInstance instance)
+		{
+			if (string.IsNullOrEmpty(instance.Name))
+				return GetServerAddress(instance.ServerIP, instance.ServerPort);
+			return string.Format("{0}\\{1}", instance.ServerIP, instance.Name);
+		}
+
+		/// <summary>
 		/// The SQL database name of a client: the product prefix and the client's name or id.
 		/// </summary>
 		public static string CreateDbName(string name, string id)
