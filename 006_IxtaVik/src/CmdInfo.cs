@@ -38,7 +38,7 @@ namespace IxtaVik
 	/// </summary>
 	public class CmdAccessInfo
 	{
-		public TzAccessArea groupArea;
+		public TzGroupAccessArea groupArea;
 		public TzSarKind sarKind;
 		public TzAccessArea area;
 		public TzAccessMethod method;

@@ -17,7 +17,17 @@ namespace IxtaVik
 		public TzSarKind kind = TzSarKind.Client;
 		public TzAccessMethod access;
 
-		public TzAccessArea GroupAccessArea { get { return area; } }
+		/// <summary>The group of areas (a node of the rights tree) the area belongs to.</summary>
+		public TzGroupAccessArea GroupAccessArea = TzGroupAccessArea.AdministrationClientReport;
+		/// <summary>The group of report types the report type belongs to.</summary>
+		public TzReportGroup ReportGroup = TzReportGroup.All;
+		/// <summary>The licensed module the area belongs to.</summary>
+		public TzAccessModule module = TzAccessModule.Administration;
+
+		public string groupAreaName { get { return TzLocalization.GetEnumText(ReportGroup); } }
+		public string moduleName { get { return TzLocalization.GetEnumText(module); } }
+		/// <summary>The group has any right on the area.</summary>
+		public bool Accessed { get { return access != TzAccessMethod.None; } }
 		/// <summary>A simple right is all or nothing (no separate read, add, change and delete).</summary>
 		public bool IsSimple { get; set; }
 
@@ -28,6 +38,17 @@ namespace IxtaVik
 	}
 
 	/// <summary>
+	/// A group of access areas: a node of the rights tree.
+	/// </summary>
+	public class TzSarGroup
+	{
+		public TzGroupAccessArea GroupArea;
+		public string Name;
+		/// <summary>The image of the node in the rights tree's image list.</summary>
+		public int ImageIndex;
+	}
+
+	/// <summary>
 	/// The access rights of a user group: one TzSarInfo per access area and per report type,
 	/// stored in the database as text ("A:area=access;..." and "R:report=access;...").
 	/// </summary>
@@ -35,10 +56,13 @@ namespace IxtaVik
 	{
 		private readonly Dictionary<TzAccessArea, TzSarInfo> items = new Dictionary<TzAccessArea, TzSarInfo>();
 		private readonly Dictionary<TzReportType, TzSarInfo> reportItems = new Dictionary<TzReportType, TzSarInfo>();
+		private readonly Dictionary<TzGroupAccessArea, TzSarGroup> groups = new Dictionary<TzGroupAccessArea, TzSarGroup>();
 		public int userGroupID = -1;
 
 		public SaR()
 		{
+			foreach (TzGroupAccessArea group in Enum.GetValues(typeof(TzGroupAccessArea)))
+				groups[group] = new TzSarGroup { GroupArea = group, Name = TzLocalization.GetEnumText(group) };
 			foreach (TzAccessArea area in Enum.GetValues(typeof(TzAccessArea)).Cast<TzAccessArea>().Distinct())
 				items[area] = new TzSarInfo { area = area, areaName = area.ToString() };
 			foreach (TzReportType report in Enum.GetValues(typeof(TzReportType)).Cast<TzReportType>().Distinct())
@@ -52,6 +76,7 @@ namespace IxtaVik
 
 		public TzSarInfo this[TzAccessArea area] { get { return items[area]; } }
 		public TzSarInfo this[TzReportType report] { get { return reportItems[report]; } }
+		public TzSarGroup this[TzGroupAccessArea group] { get { return groups[group]; } }
 		public IEnumerable<TzSarInfo> Items { get { return items.Values; } }
 		public IEnumerable<TzSarInfo> ReportItems { get { return reportItems.Values; } }
 
@@ -59,6 +84,14 @@ namespace IxtaVik
 		{
 			TzSarInfo info;
 			return items.TryGetValue(area, out info) && info.Access(method);
+		}
+
+		/// <summary>
+		/// The module is in the installation's licence (a forced demo licence has no module).
+		/// </summary>
+		public bool IsModuleLicensed(TzAccessModule module)
+		{
+			return module != TzAccessModule.Undefined && !TzLicenseManager.LicenseInstance.IsForcedDemo;
 		}
 
 		public void SetAdminRights()

@@ -10,10 +10,10 @@ namespace IxtaVik
 		private int m_count;
 		private readonly bool m_nested;
 
-		/// <param name="nested">true: every Lock needs its own Unlock; false: one Unlock releases all.</param>
-		public TzEventLocker(bool nested)
+		/// <param name="lockDefault">true: every Lock needs its own Unlock; false: one Unlock releases all.</param>
+		public TzEventLocker(bool lockDefault)
 		{
-			m_nested = nested;
+			m_nested = lockDefault;
 		}
 
 		public bool Locked { get { return m_count > 0; } }

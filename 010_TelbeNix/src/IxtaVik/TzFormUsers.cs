@@ -6,13 +6,10 @@ using System.Windows.Forms;
 using System.Data;
 using System.Xml;
 using System.IO;
-using ObbenixDBBase;
 
 using PelvaTor;
-using PelriDorServices;
 using PelriDor;
 using FenvaVikAPI;
-using ObbenixDataSet_SAPI;
 using ObbenixLicenseLib;
 
 namespace IxtaVik

@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using ObbenixATM;
-using ObbenixSAPI;
 using FenvaVikAPI;
 
 #pragma warning disable CS0219  // disable variable is assigned but its value is never used
