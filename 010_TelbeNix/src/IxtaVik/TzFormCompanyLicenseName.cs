@@ -18,18 +18,9 @@ namespace IxtaVik
 		public TzFormCompanyLicenseName(List<string> licenseNames, bool rename) : base(true, true)
 		{
 			this.licenseNames = licenseNames;
-			Text = rename ? TzLocalization.CreateText(200156, "Rename License") : TzLocalization.CreateText(200142, "New License");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			StartPosition = FormStartPosition.CenterParent;
-			MinimizeBox = MaximizeBox = false;
-			ClientSize = new Size(340, 80);
+			TzDialogLayout.SetUp(this, rename ? TzLocalization.CreateText(200156, "Rename License") : TzLocalization.CreateText(200142, "New License"), new Size(340, 80), Accept);
 			tb_LicenseName = new TzTextBox { Location = new Point(100, 12), Width = 228 };
-			TzButton btn_OK = new TzButton { Text = "OK", Location = new Point(172, 45) };
-			TzButton btn_Cancel = new TzButton { Text = TzLocalization.CreateText(307079, "Cancel"), DialogResult = DialogResult.Cancel, Location = new Point(256, 45) };
-			btn_OK.Click += (s, e) => Accept();
-			Controls.AddRange(new Control[] { new TzLabel { Text = TzLocalization.CreateText(200143, "License"), Location = new Point(12, 15), AutoSize = true }, tb_LicenseName, btn_OK, btn_Cancel });
-			AcceptButton = btn_OK;
-			CancelButton = btn_Cancel;
+			Controls.AddRange(new Control[] { new TzLabel { Text = TzLocalization.CreateText(200143, "License"), Location = new Point(12, 15), AutoSize = true }, tb_LicenseName });
 		}
 
 		public string LicenseName

@@ -22,22 +22,12 @@ namespace IxtaVik
 		public TzFormUserPassword(IQueryManager manager) : base(true, true)
 		{
 			this.manager = manager;
-			Text = TzLocalization.CreateText(200163, "Change password");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			StartPosition = FormStartPosition.CenterParent;
-			MinimizeBox = MaximizeBox = false;
-			ClientSize = new Size(340, 110);
+			TzDialogLayout.SetUp(this, TzLocalization.CreateText(200163, "Change password"), new Size(340, 110), SavePassword);
 			tb_Password = new TzTextBox { Name = "tb_Password", UseSystemPasswordChar = true, Location = new Point(130, 12), Width = 198 };
 			tb_Verify = new TzTextBox { Name = "tb_Verify", UseSystemPasswordChar = true, Location = new Point(130, 40), Width = 198 };
-			TzButton btn_OK = new TzButton { Name = "btn_OK", Text = "OK", Location = new Point(172, 75) };
-			TzButton btn_Cancel = new TzButton { Text = TzLocalization.CreateText(307079, "Cancel"), DialogResult = DialogResult.Cancel, Location = new Point(256, 75) };
-			btn_OK.Click += (s, e) => SavePassword();
 			Controls.AddRange(new Control[] {
 				new TzLabel { Text = TzLocalization.CreateText(200175, "New password"), Location = new Point(12, 15), AutoSize = true }, tb_Password,
-				new TzLabel { Text = TzLocalization.CreateText(200176, "Confirm password"), Location = new Point(12, 43), AutoSize = true }, tb_Verify,
-				btn_OK, btn_Cancel });
-			AcceptButton = btn_OK;
-			CancelButton = btn_Cancel;
+				new TzLabel { Text = TzLocalization.CreateText(200176, "Confirm password"), Location = new Point(12, 43), AutoSize = true }, tb_Verify });
 		}
 
 		private void SavePassword()

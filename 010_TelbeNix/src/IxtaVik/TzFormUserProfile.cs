@@ -20,22 +20,12 @@ namespace IxtaVik
 
 		public TzFormUserProfile() : base(true, true)
 		{
-			Text = TzLocalization.CreateText(200177, "User profile");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			StartPosition = FormStartPosition.CenterParent;
-			MinimizeBox = MaximizeBox = false;
-			ClientSize = new Size(360, fields.Length * 28 + 50);
+			TzDialogLayout.SetUp(this, TzLocalization.CreateText(200177, "User profile"), new Size(360, fields.Length * 28 + 50), SaveProfile);
 			for (int i = 0; i < fields.Length; i++)
 			{
 				Controls.Add(new TzLabel { Text = fields[i], Location = new Point(12, 15 + i * 28), AutoSize = true });
 				Controls.Add(boxes[i] = new TzTextBox { Name = "tb_" + fields[i], Location = new Point(130, 12 + i * 28), Width = 218 });
 			}
-			TzButton btn_OK = new TzButton { Name = "btn_OK", Text = "OK", Location = new Point(192, fields.Length * 28 + 15) };
-			TzButton btn_Cancel = new TzButton { Text = TzLocalization.CreateText(307079, "Cancel"), DialogResult = DialogResult.Cancel, Location = new Point(276, fields.Length * 28 + 15) };
-			btn_OK.Click += (s, e) => SaveProfile();
-			Controls.AddRange(new Control[] { btn_OK, btn_Cancel });
-			AcceptButton = btn_OK;
-			CancelButton = btn_Cancel;
 		}
 
 		public void FillData(TzBaseClientManager manager, UserAccount user)

@@ -19,24 +19,14 @@ namespace IxtaVik
 
 		public TzUserGroupForm() : base(true, true)
 		{
-			Text = TzLocalization.CreateText(200178, "New group");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			StartPosition = FormStartPosition.CenterParent;
-			MinimizeBox = MaximizeBox = false;
-			ClientSize = new Size(360, 135);
+			TzDialogLayout.SetUp(this, TzLocalization.CreateText(200178, "New group"), new Size(360, 135), Accept);
 			tb_Name = new TzTextBox { Name = "tb_Name", Location = new Point(130, 12), Width = 218 };
 			tb_Description = new TzTextBox { Name = "tb_Description", Location = new Point(130, 40), Width = 218 };
 			cb_Template = new ComboBox { Name = "cb_Template", DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(130, 68), Width = 218 };
-			TzButton btn_OK = new TzButton { Name = "btn_OK", Text = "OK", Location = new Point(192, 100) };
-			TzButton btn_Cancel = new TzButton { Text = TzLocalization.CreateText(307079, "Cancel"), DialogResult = DialogResult.Cancel, Location = new Point(276, 100) };
-			btn_OK.Click += (s, e) => Accept();
 			Controls.AddRange(new Control[] {
 				new TzLabel { Text = TzLocalization.CreateText(200179, "Group"), Location = new Point(12, 15), AutoSize = true }, tb_Name,
 				new TzLabel { Text = TzLocalization.CreateText(280607, "Description"), Location = new Point(12, 43), AutoSize = true }, tb_Description,
-				new TzLabel { Text = TzLocalization.CreateText(280600, "User rights"), Location = new Point(12, 71), AutoSize = true }, cb_Template,
-				btn_OK, btn_Cancel });
-			AcceptButton = btn_OK;
-			CancelButton = btn_Cancel;
+				new TzLabel { Text = TzLocalization.CreateText(280600, "User rights"), Location = new Point(12, 71), AutoSize = true }, cb_Template });
 		}
 
 		public void FillData(TzUserGroupDataRow[] groups)

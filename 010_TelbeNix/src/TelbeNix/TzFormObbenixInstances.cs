@@ -38,22 +38,14 @@ namespace TelbeNix
                 Load += (s, e) => instances.RefreshInstances();
                 return;
             }
-            Text = TzLocalization.CreateText(302127, "Create new Obbenix Server Instance");
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MinimizeBox = MaximizeBox = false;
-            ClientSize = new Size(360, 140);
+            TzDialogLayout.SetUp(this, TzLocalization.CreateText(302127, "Create new Obbenix Server Instance"), new Size(360, 140), CreateInstance);
             tb_Name = new TzTextBox { Location = new Point(130, 12), Width = 218 };
             tb_AliasName = new TzTextBox { Location = new Point(130, 40), Width = 218 };
             chb_AutoStart = new TzCheckBox { Text = TzLocalization.CreateText(302125, "AutoStart"), Location = new Point(130, 68), AutoSize = true };
-            TzButton btn_OK = new TzButton { Text = "OK", Location = new Point(192, 105) };
-            TzButton btn_Cancel = new TzButton { Text = TzLocalization.CreateText(307079, "Cancel"), DialogResult = DialogResult.Cancel, Location = new Point(276, 105) };
-            btn_OK.Click += (s, e) => CreateInstance();
             Controls.AddRange(new Control[] {
                 new TzLabel { Text = TzLocalization.CreateText(302135, "Name"), Location = new Point(12, 15), AutoSize = true }, tb_Name,
                 new TzLabel { Text = TzLocalization.CreateText(302122, "Instance Name"), Location = new Point(12, 43), AutoSize = true }, tb_AliasName,
-                chb_AutoStart, btn_OK, btn_Cancel });
-            AcceptButton = btn_OK;
-            CancelButton = btn_Cancel;
+                chb_AutoStart });
         }
 
         /// <summary>

@@ -16,18 +16,10 @@ namespace TelbeNix
 
         public TzFormRemoveObbenixInstance() : base(true, true)
         {
-            Text = TzLocalization.CreateText(302132, "Remove Obbenix Instance");
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            MinimizeBox = MaximizeBox = false;
-            ClientSize = new Size(320, 110);
+            TzDialogLayout.SetUp(this, TzLocalization.CreateText(302132, "Remove Obbenix Instance"), new Size(320, 110), null);
             chb_DeleteDB = new TzCheckBox { Text = TzLocalization.CreateText(302133, "Delete database"), Location = new Point(12, 12), AutoSize = true };
             chb_DeleteFiles = new TzCheckBox { Text = TzLocalization.CreateText(302134, "Delete files"), Location = new Point(12, 38), AutoSize = true };
-            TzButton btn_OK = new TzButton { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(152, 75) };
-            TzButton btn_Cancel = new TzButton { Text = TzLocalization.CreateText(307079, "Cancel"), DialogResult = DialogResult.Cancel, Location = new Point(236, 75) };
-            Controls.AddRange(new Control[] { chb_DeleteDB, chb_DeleteFiles, btn_OK, btn_Cancel });
-            AcceptButton = btn_OK;
-            CancelButton = btn_Cancel;
+            Controls.AddRange(new Control[] { chb_DeleteDB, chb_DeleteFiles });
         }
 
         public bool DeleteDB

@@ -43,11 +43,7 @@ namespace TelbeNix
         public TzFormReportExport(string exportPath, string fileName, TzReportType reportType) : base(true, true)
         {
             ReportType = reportType;
-            Text = TzLocalization.CreateText(200181, "Export report");
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            MinimizeBox = MaximizeBox = false;
-            ClientSize = new Size(420, 190);
+            TzDialogLayout.SetUp(this, TzLocalization.CreateText(200181, "Export report"), new Size(420, 190), Accept);
             tb_Path = new TzTextBox { Name = "tb_Path", Text = exportPath ?? string.Empty, Location = new Point(110, 12), Width = 270 };
             TzButton btn_Browse = new TzButton { Text = "...", Location = new Point(384, 11), Width = 26 };
             btn_Browse.Click += (s, e) =>
@@ -64,22 +60,19 @@ namespace TelbeNix
             chb_OpenFileAfterExport = new TzCheckBox { Text = TzLocalization.CreateText(200182, "Open file after export"), Location = new Point(110, 96), AutoSize = true };
             chb_SaveAsLocalArchive = new TzCheckBox { Text = TzLocalization.CreateText(200183, "Save as local archive"), Location = new Point(110, 118), AutoSize = true, Enabled = reportType == TzReportType.OtherReport };
             chb_ZIPfile = new TzCheckBox { Text = TzLocalization.CreateText(200184, "ZIP file"), Location = new Point(280, 118), AutoSize = true, Enabled = reportType == TzReportType.OtherReport };
-            TzButton btn_OK = new TzButton { Name = "btn_OK", Text = "OK", Location = new Point(252, 155) };
-            TzButton btn_Cancel = new TzButton { Text = TzLocalization.CreateText(307079, "Cancel"), DialogResult = DialogResult.Cancel, Location = new Point(336, 155) };
-            btn_OK.Click += (s, e) =>
-            {
-                if (tb_FileName.Text.Trim().Length > 0 && Directory.Exists(tb_Path.Text))
-                    DialogResult = DialogResult.OK;
-                else
-                    MessageBox.Show(this, TzLocalization.CreateText(200185, "The folder does not exist or the file name is empty"), Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-            };
             Controls.AddRange(new Control[] {
                 new TzLabel { Text = TzLocalization.CreateText(200186, "Folder"), Location = new Point(12, 15), AutoSize = true }, tb_Path, btn_Browse,
                 new TzLabel { Text = TzLocalization.CreateText(200187, "File name"), Location = new Point(12, 43), AutoSize = true }, tb_FileName,
                 new TzLabel { Text = TzLocalization.CreateText(200188, "Format"), Location = new Point(12, 71), AutoSize = true }, cmb_ExportFormat,
-                chb_OpenFileAfterExport, chb_SaveAsLocalArchive, chb_ZIPfile, btn_OK, btn_Cancel });
-            AcceptButton = btn_OK;
-            CancelButton = btn_Cancel;
+                chb_OpenFileAfterExport, chb_SaveAsLocalArchive, chb_ZIPfile });
+        }
+
+        private void Accept()
+        {
+            if (tb_FileName.Text.Trim().Length > 0 && Directory.Exists(tb_Path.Text))
+                DialogResult = DialogResult.OK;
+            else
+                MessageBox.Show(this, TzLocalization.CreateText(200185, "The folder does not exist or the file name is empty"), Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
         /// <summary>The file as the user named it, in the chosen folder.</summary>
