@@ -58,6 +58,8 @@ namespace IxtaVik
 					row.Row[Name] = value is Guid ? value : new Guid(value.ToString());
 				else if (column.DataType.IsEnum || value is Enum)
 					row.Row[Name] = Convert.ChangeType(value, column.DataType.IsEnum ? Enum.GetUnderlyingType(column.DataType) : column.DataType);
+				else if (column.DataType == typeof(string) && !(value is IConvertible))
+					row.Row[Name] = value.ToString();
 				else
 					row.Row[Name] = Convert.ChangeType(value, column.DataType);
 			}

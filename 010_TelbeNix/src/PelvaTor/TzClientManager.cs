@@ -18,6 +18,7 @@ namespace PelvaTor
 	public class TzClientManager : TzBaseClientManager
 	{
 		private readonly ApplicationContext context = new ApplicationContext();
+		private Control loopInvoker;
 		private readonly Dictionary<string, DataRowList<COA>> coaCache = new Dictionary<string, DataRowList<COA>>();
 		private readonly Dictionary<string, DataRowList<Account>> accountCache = new Dictionary<string, DataRowList<Account>>();
 
@@ -41,15 +42,22 @@ namespace PelvaTor
 		public DataRowList<Account> Accounts { get; private set; } = new DataRowList<Account>();
 		public DataRowList<COA> COAs { get; private set; } = new DataRowList<COA>();
 
+		/// <summary>The context of the message loop the asking thread runs (the end of the loop is posted to that thread).</summary>
 		public static implicit operator ApplicationContext(TzClientManager manager)
 		{
+			manager.loopInvoker = new Control();
+			IntPtr handle = manager.loopInvoker.Handle;
 			return manager.context;
 		}
 
 		protected override bool Done()
 		{
 			bool done = base.Done();
-			context.ExitThread();
+			Control invoker = loopInvoker;
+			if (invoker != null && invoker.InvokeRequired)
+				invoker.BeginInvoke(new MethodInvoker(context.ExitThread));
+			else
+				context.ExitThread();
 			return done;
 		}
 
