@@ -24,6 +24,12 @@ namespace IxtaVik
 		{
 		}
 
+		/// <summary>A new empty filter of the same enum type.</summary>
+		public TzFilter Empty
+		{
+			get { return new TzFilter(enumType); }
+		}
+
 		/// <summary>An empty filter for the members of an enum type (All gives them all).</summary>
 		public TzFilter(Type enumType)
 		{
@@ -97,6 +103,46 @@ namespace IxtaVik
 						Add((Enum)Enum.Parse(type, item.Substring(dot + 1)));
 				}
 			}
+		}
+
+		/// <summary>
+		/// The filter of one member (dbm.SelFlt = TzAccountFilter.Code); a member named All stands
+		/// for every member of its enum, one named Empty or None for none. Members joined with | on
+		/// the enum itself are split into their members for a [Flags] enum, else refused.
+		/// </summary>
+		public static implicit operator TzFilter(Enum value)
+		{
+			Type type = value.GetType();
+			TzFilter filter = new TzFilter(type);
+			if (IsMember(value, "All"))
+				return filter.All;
+			if (!Enum.IsDefined(type, value))
+			{
+				if (!type.IsDefined(typeof(FlagsAttribute), false))
+					throw new ArgumentException("Not a member of " + type.Name + " (members joined by | on an enum that is no [Flags] enum): " + value, "value");
+				ulong bits = Bits(value);
+				foreach (Enum member in Enum.GetValues(type))
+				{
+					ulong memberBits = Bits(member);
+					if (memberBits != 0 && (bits & memberBits) == memberBits && !filter.Contains(member))
+						filter.Add(member);
+				}
+				return filter;
+			}
+			if (!IsMember(value, "Empty") && !IsMember(value, "None"))
+				filter.Add(value);
+			return filter;
+		}
+
+		private static ulong Bits(Enum value)
+		{
+			return Type.GetTypeCode(value.GetType()) == TypeCode.UInt64 ? Convert.ToUInt64(value) : unchecked((ulong)Convert.ToInt64(value));
+		}
+
+		private static bool IsMember(Enum value, string name)
+		{
+			Type type = value.GetType();
+			return Enum.GetNames(type).Any(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase) && value.Equals(Enum.Parse(type, n)));
 		}
 
 		public static TzFilter operator |(TzFilter filter, Enum value)
