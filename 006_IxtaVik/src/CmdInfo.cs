@@ -18,6 +18,11 @@ namespace IxtaVik
 		public bool IsSqlConnection { get; set; }
 		/// <summary>The command changes data (it locks the database).</summary>
 		public bool IsModify { get; set; }
+		/// <summary>The right of the command's access area (null when it has none).</summary>
+		public TzSarInfo SarInfo
+		{
+			get { return (int)AccessArea == -1 ? null : new TzSarInfo { area = AccessArea, areaName = AccessArea.ToString() }; }
+		}
 
 		public TzCommandAttribute()
 		{

@@ -67,13 +67,14 @@ namespace IxtaVik
 
 		public IDBInfo DBInfo { get { return dbInfo; } }
 
-		public TzTable Table
+		/// <summary>The table (a TzTable member; callers give it as Enum).</summary>
+		public Enum Table
 		{
 			get { return table; }
 			set
 			{
-				table = value;
-				tableInfo = TzTableProvider.Instance[value];
+				table = (TzTable)value;
+				tableInfo = TzTableProvider.Instance[table];
 				dataRow = null;
 				Reset();
 			}

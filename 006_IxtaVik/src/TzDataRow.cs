@@ -205,6 +205,16 @@ namespace IxtaVik
 			m_row.Delete();
 		}
 
+		/// <summary>Sets every column back to its default, for reusing the row.</summary>
+		public virtual void Reset()
+		{
+			foreach (DataColumn column in m_row.Table.Columns)
+			{
+				TzField field = m_tableInfo == null ? null : m_tableInfo.Fields.FirstOrDefault(f => f.Name == column.ColumnName);
+				m_row[column] = field == null || field.DefaultValue == null ? DBNull.Value : field.DefaultValue;
+			}
+		}
+
 		/// <summary>
 		/// Takes the values of the columns the source has (those of the filter only, when given).
 		/// </summary>

@@ -169,6 +169,16 @@ namespace IxtaVik
 			return result;
 		}
 
+		public static TzFilter operator ^(TzFilter filter, TzFilter other)
+		{
+			TzFilter result = new TzFilter(filter);
+			if (other != null)
+				foreach (Enum value in other.items)
+					if (!result.items.Remove(value))
+						result.Add(value);
+			return result;
+		}
+
 		public IEnumerator<Enum> GetEnumerator()
 		{
 			return items.GetEnumerator();

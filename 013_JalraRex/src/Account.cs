@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using TelbeNix;
 using IxtaVik;
-using IxtaVik.DB_StoredProcedures;
 
 namespace JalraRex
 {

@@ -31,7 +31,6 @@ namespace JalraRex {
 	using System.Linq;
 	using TzTemplateSettingsFilter = IxtaVik.TzTemplateSettingsFilter;
 	using TzTemplateSettingsType = TelbeNix.TzTemplateSettingsType;
-	using static IxtaVik.SQLHelper;
 	using JalraRex.MasterDB;
 	using System.Runtime.CompilerServices;
 	using IxtaVik;

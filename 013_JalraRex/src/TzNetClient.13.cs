@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
-using JalraRex.TransactionCommon;
-using JalraRex.TransactionCommon.TransactionBase;
-using ObbenixTools;
+using static JalraRex.TransactionCommon;
 using IxtaVik;
 
 namespace JalraRex

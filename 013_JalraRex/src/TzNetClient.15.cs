@@ -15,7 +15,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
 
 using IxtaVik;
-using ObbenixTools;
 using TzResult = System.UInt32;
 
 using JalraRex.MasterDB;

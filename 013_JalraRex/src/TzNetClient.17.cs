@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using JalraRex.DocuwareModelClient;
 using JalraRex.MasterDB;
-using JalraRex.Services;
 using IxtaVik;
-using IxtaVik.Logger;
-using IxtaVik.TzLicenseEvent;
 
 namespace JalraRex
 {

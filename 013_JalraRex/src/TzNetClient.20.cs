@@ -7,10 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Security;
 using System.Security.Cryptography;
-using JalraRex.CombitLL21;
 using IxtaVik;
-using JalraRex.ObbenixPrinting;
-using JalraRex.Archive;
 
 namespace JalraRex
 {

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
-using TransactionCommon;
+using static JalraRex.TransactionCommon;
 using IxtaVik;
 
 namespace JalraRex {

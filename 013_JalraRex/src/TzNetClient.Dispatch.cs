@@ -31,8 +31,6 @@ namespace JalraRex
 			return result;
 		}
 
-		public IErrorManager ErrorManager { get { return this; } }
-
 		/// <summary>
 		/// Runs one queued query: checks the command (login, SSL, rights, client), opens the
 		/// session's database work when the command's attribute asks for it, hands the command to

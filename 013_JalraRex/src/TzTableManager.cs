@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic ;
 using IxtaVik;
-using DataTypeLib;
 
 using System.Threading;
 
