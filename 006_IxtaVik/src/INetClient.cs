@@ -34,7 +34,26 @@ namespace IxtaVik
 		TzQuery sendQuery { get; }
 		SqlTransaction SQLTransaction { get; }
 		IErrorManager ErrorManager { get; }
+		/// <summary>The command being processed and the one before it.</summary>
+		TzCommand Cmd { get; }
+		TzCommand PrevCmd { get; }
+		SaR SAR { get; }
+		string NetInfo { get; }
+		string AppID { get; set; }
+		string CertThumbprint { get; }
+		DateTime LoginTime { get; }
+		bool IsLogined { get; set; }
+		/// <summary>The session is working on a command.</summary>
+		bool IsProcessing { get; }
+		bool IsAutoSetContraAccount { get; set; }
 
+		/// <summary>Stops the command the session is working on; false when it did not stop.</summary>
+		bool Abort();
+		TzCommandError AddErrorMessage(string msg, string description = null);
+		/// <summary>Sends the session's client list again (after a change by TZ_CI).</summary>
+		void SendGlobalClients(INetClient TZ_CI);
+		/// <summary>The table of the query's DataSet for a table.</summary>
+		DataTable GetDataTableIn(TzTable tableEnum);
 		bool Access();
 		bool Access(TzAccessArea area);
 		bool Access(TzAccessMethod method);

@@ -34,6 +34,41 @@ namespace IxtaVik
 	{
 		/// <summary>The user licence is of the small edition.</summary>
 		public bool IsTopalino { get; internal set; }
+
+		/// <summary>The active desktop users of the licence group (rows of UserAccount).</summary>
+		public int GetCount(string groupName, List<DataRow> users)
+		{
+			return Count(groupName, users, TzUserAccountFilter.isObbenixUser, null);
+		}
+
+		public int GetWebUsersCount(string groupName, List<DataRow> users)
+		{
+			return Count(groupName, users, TzUserAccountFilter.isWebUser, null);
+		}
+
+		/// <summary>API users that are no desktop users (those count as desktop users only).</summary>
+		public int GetApiUsersCount(string groupName, List<DataRow> users)
+		{
+			return Count(groupName, users, TzUserAccountFilter.isAPIUser, TzUserAccountFilter.isObbenixUser);
+		}
+
+		private static int Count(string groupName, List<DataRow> users, Enum flag, Enum notFlag)
+		{
+			return users.Count(row => IsSet(row, flag) && (notFlag == null || !IsSet(row, notFlag)) && !IsSet(row, TzUserAccountFilter.isInactive)
+				&& string.Equals(Convert.ToString(Value(row, TzUserAccountFilter.licenseName)), groupName, StringComparison.OrdinalIgnoreCase));
+		}
+
+		private static object Value(DataRow row, Enum field)
+		{
+			string name = TzField.Get(field).Name;
+			return row.Table.Columns.Contains(name) && !row.IsNull(name) ? row[name] : null;
+		}
+
+		private static bool IsSet(DataRow row, Enum field)
+		{
+			object value = Value(row, field);
+			return value != null && Convert.ToBoolean(value);
+		}
 	}
 
 	/// <summary>
