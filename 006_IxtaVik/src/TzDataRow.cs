@@ -110,6 +110,11 @@ namespace IxtaVik
 			Init(table);
 		}
 
+		/// <summary>A new row of a table given as Enum (a TzTable member).</summary>
+		public TzDataRow(Enum table) : this((TzTable)table)
+		{
+		}
+
 		/// <summary>The row of a DataTable (its table found by the DataTable's name).</summary>
 		public TzDataRow(DataRow row) : this(row, false)
 		{

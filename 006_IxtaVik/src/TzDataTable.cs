@@ -25,6 +25,15 @@ namespace IxtaVik
 			m_table = new TzDataRow(table).CreateFullTableSchema();
 		}
 
+		/// <summary>An empty table (table: a TzTable member given as Enum).</summary>
+		public TzDataTable(Enum table) : this((TzTable)table)
+		{
+		}
+
+		public TzDataTable(Enum table, DataSet ds) : this((TzTable)table, ds)
+		{
+		}
+
 		/// <summary>The table's rows in a DataSet (an empty table when the DataSet has none).</summary>
 		public TzDataTable(TzTable table, DataSet ds) : this(table, ds == null ? null : ds.Tables[TzTableProvider.Instance.GetTableName(table)])
 		{

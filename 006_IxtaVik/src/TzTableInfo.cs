@@ -320,6 +320,11 @@ namespace IxtaVik
 			return this[table].TableName;
 		}
 
+		public string GetTableName(Enum table)
+		{
+			return this[table].TableName;
+		}
+
 		public TzFilter AllTableFilter
 		{
 			get { return new TzFilter(typeof(TzTable)).All; }

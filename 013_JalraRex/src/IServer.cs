@@ -11,5 +11,15 @@ namespace JalraRex
 		List<INetClient> FindAllClientsByUserID(int userID);
 		List<INetClient> FindClientsByClientGUID(System.Guid clientGUID);
 		void UninitClient(TzNetClient netClient);
+		bool IsRunning { get; }
+		System.Net.IPAddress ListenAddress { get; }
+		void Stop();
+		/// <summary>A session of the user (login) is logged in.</summary>
+		bool CheckIsLogined(string login);
+		INetClient GetClient(System.Guid netClientID);
+		List<INetClient> GetLoginedClients();
+		/// <summary>Demo mode: only one session may be logged in.</summary>
+		void SetMode(bool isDemo);
+		TzCommandError RemoveLoginUser(TzNetClient netClient);
 	}
 }

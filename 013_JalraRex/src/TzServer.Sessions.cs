@@ -48,6 +48,52 @@ namespace JalraRex
 				sessions.Remove(netClient);
 		}
 
+		private bool isDemoMode;
+
+		/// <summary>Logs the session in; in demo mode only while no other session is logged in.</summary>
+		public TzCommandError AddLoginUser(bool useSSO, TzNetClient netClient)
+		{
+			lock (sessions)
+			{
+				if (isDemoMode && sessions.Any(x => x != netClient && x.IsLogined && !x.IsSysLogin))
+					return TzCommandError.Security_TooManyConnection;
+				netClient.IsLogined = true;
+			}
+			return TzCommandError.OK;
+		}
+
+		public TzCommandError RemoveLoginUser(TzNetClient netClient)
+		{
+			netClient.IsLogined = false;
+			return TzCommandError.OK;
+		}
+
+		public bool CheckIsLogined(string login)
+		{
+			return GetSessions().Any(x => x.IsLogined && string.Equals(x.Login, login, StringComparison.OrdinalIgnoreCase));
+		}
+
+		public INetClient GetClient(Guid netClientID)
+		{
+			return GetSessions().FirstOrDefault(x => x.ID == netClientID);
+		}
+
+		public List<INetClient> GetLoginedClients()
+		{
+			return GetSessions().Where(x => x.IsLogined && !x.IsSysLogin).Cast<INetClient>().ToList();
+		}
+
+		/// <summary>The sessions of the system login (only the logged in ones: onlyLogined).</summary>
+		public List<TzNetClient> GetSysClients(bool onlyLogined)
+		{
+			return GetSessions().Where(x => x.IsSysLogin && (!onlyLogined || x.IsLogined)).ToList();
+		}
+
+		public void SetMode(bool isDemo)
+		{
+			isDemoMode = isDemo;
+		}
+
 		private List<TzNetClient> GetSessions()
 		{
 			lock (sessions)
