@@ -35,5 +35,8 @@ namespace JalraRex.MasterDB {
         protected bool GetBool(Enum field) { return Row[field].BooleanValue; }
         protected DateTime GetDate(Enum field) { return Row[field].IsNull ? System.Data.SqlTypes.SqlDateTime.MinValue.Value : Row[field].DateTimeValue; }
         protected void Set(Enum field, object value) { Row[field].Value = value ?? DBNull.Value; }
+        /// <summary>Bytes kept as base64 text.</summary>
+        protected byte[] Bytes(Enum field) { string s = GetString(field); return s == null ? null : Convert.FromBase64String(s); }
+        protected void SetBytes(Enum field, byte[] value) { Set(field, value == null ? null : Convert.ToBase64String(value)); }
     }
 }

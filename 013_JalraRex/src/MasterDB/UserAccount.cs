@@ -34,7 +34,8 @@ namespace JalraRex.MasterDB {
         public string login { get { return GetString(TzUserAccountFilter.login); } set { Set(TzUserAccountFilter.login, value); } }
         public string name { get { return GetString(TzUserAccountFilter.name); } set { Set(TzUserAccountFilter.name, value); } }
         public string userGroupName { get { return GetString(TzUserAccountFilter.userGroupName); } set { Set(TzUserAccountFilter.userGroupName, value); } }
-        public string salt { get { return GetString(TzUserAccountFilter.salt); } set { Set(TzUserAccountFilter.salt, value); } }
+        /// <summary>The password's salt, kept as base64 text in the salt column.</summary>
+        public byte[] salt { get { return Bytes(TzUserAccountFilter.salt); } set { SetBytes(TzUserAccountFilter.salt, value); } }
         public string passHash { get { return GetString(TzUserAccountFilter.passHash); } set { Set(TzUserAccountFilter.passHash, value); } }
         public DateTime syncTime { get { return GetDate(TzUserAccountFilter.syncTime); } set { Set(TzUserAccountFilter.syncTime, value); } }
         public bool isInactive { get { return GetBool(TzUserAccountFilter.isInactive); } set { Set(TzUserAccountFilter.isInactive, value); } }
@@ -47,7 +48,8 @@ namespace JalraRex.MasterDB {
         public bool isAutoAssign { get { return GetBool(TzUserAccountFilter.isAutoAssign); } set { Set(TzUserAccountFilter.isAutoAssign, value); } }
         public bool sspi { get { return GetBool(TzUserAccountFilter.sspi); } set { Set(TzUserAccountFilter.sspi, value); } }
         public int currLocLanguageFID { get { return GetInt(TzUserAccountFilter.currLocLanguageFID); } set { Set(TzUserAccountFilter.currLocLanguageFID, value); } }
-        public string config { get { return GetString(TzUserAccountFilter.config); } set { Set(TzUserAccountFilter.config, value); } }
+        /// <summary>The user's zipped settings, kept as base64 text in the config column.</summary>
+        public byte[] config { get { return Bytes(TzUserAccountFilter.config); } set { SetBytes(TzUserAccountFilter.config, value); } }
         public string certThumbprint { get { return GetString(TzUserAccountFilter.certThumbprint); } set { Set(TzUserAccountFilter.certThumbprint, value); } }
         /// <summary>The installation and computer a mobile user is bound to.</summary>
         public string installCode { get; set; }
