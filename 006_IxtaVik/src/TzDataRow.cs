@@ -112,6 +112,11 @@ namespace IxtaVik
 			Init(table);
 		}
 
+		/// <summary>A new row of a table given as Enum (a TzTable member).</summary>
+		public TzDataRow(Enum table) : this((TzTable)table)
+		{
+		}
+
 		/// <summary>The row of a DataTable (its table found by the DataTable's name).</summary>
 		public TzDataRow(DataRow row) : this(row, false)
 		{
@@ -205,6 +210,16 @@ namespace IxtaVik
 		public void Delete()
 		{
 			m_row.Delete();
+		}
+
+		/// <summary>Sets every column back to its default, for reusing the row.</summary>
+		public virtual void Reset()
+		{
+			foreach (DataColumn column in m_row.Table.Columns)
+			{
+				TzField field = m_tableInfo == null ? null : m_tableInfo.Fields.FirstOrDefault(f => f.Name == column.ColumnName);
+				m_row[column] = field == null || field.DefaultValue == null ? DBNull.Value : field.DefaultValue;
+			}
 		}
 
 		/// <summary>
