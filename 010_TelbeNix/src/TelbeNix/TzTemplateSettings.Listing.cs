@@ -6,7 +6,6 @@ namespace TelbeNix
 	/// </summary>
 	public partial class TzTemplateSettings
 	{
-		public string Name;
 		public bool IsDefault;
 		public int SystemIndex;
 	}
