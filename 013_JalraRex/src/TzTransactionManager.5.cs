@@ -21,7 +21,7 @@ namespace JalraRex
 			// map takes its place before the number is read.
 			if (this.dict_DuplicatedInvnoiceNum.ContainsKey(row_Invoice.Guid))
 			{
-				TzInvoiceDuplicatedNum invoiceDuplicatedNum = dict_DuplicatedInvnoiceNum[row_Invoice.Guid];
+				NumData invoiceDuplicatedNum = dict_DuplicatedInvnoiceNum[row_Invoice.Guid];
 				row_Invoice[TzInvoiceFilter.ceInvoiceNum].Value = invoiceDuplicatedNum.numNew;
 			}
 			int currInvoiceNum = row_Invoice[TzInvoiceFilter.ceInvoiceNum].IntValue;
@@ -70,7 +70,7 @@ namespace JalraRex
 				// the payment method or to find a replacement.
 				if ((row_CurrPayMethod == null) || (row_CurrPayMethod[TzPayMethodFilter.ceAccountFID].IntValue != dt_CurrPostings.Rows[0][TzPostingFilter.ceAccountFID].IntValue))
 				{
-					accountFIDOld = this.GetInvoiceAccountFID(dt_CurrPostings, row_Invoice);
+					accountFIDOld = GetInvoiceAccountFID(dt_CurrPostings, row_Invoice);
 				}
 			}
 			#endregion Transaction
