@@ -12,7 +12,13 @@ namespace TelbeNix {
         greateEqual,
 
         [TzLocalization(312003, "Less Equal")]
-        lessEqual
+        lessEqual,
+
+        // The DMS file proxies (013 RenvaVex) name the conditions in their servers' own words.
+        Equ = equal, Equals = equal, Neq = NotEqual, NotEquals = NotEqual,
+        Geq = greateEqual, GreaterOrEquals = greateEqual, GreaterEqual = greateEqual,
+        Leq = lessEqual, LessOrEquals = lessEqual, LessEqual = lessEqual,
+        Less, Greater
     }
 
     public enum ObbenixInstanceActionEnum {

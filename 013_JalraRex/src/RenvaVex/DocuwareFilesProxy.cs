@@ -9,7 +9,6 @@ using TelbeNix;
 using DocuWare.Platform.ServerClient;
 using System.Windows.Forms;
 using IxtaVik;
-using TelbeNix.TzTLIB;
 
 namespace RenvaVex
 { 
