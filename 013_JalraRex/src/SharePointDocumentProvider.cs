@@ -1,7 +1,6 @@
 using IxtaVik;
 using RenvaVex;
 using TelbeNix;
-using TelbeNix.Extensions;
 using EldeTor;
 using ZenveRa;
 

@@ -1,5 +1,4 @@
 using TelbeNix;
-using TelbeNix.Archive;
 using IxtaVik;
 using JalraRex;
 
