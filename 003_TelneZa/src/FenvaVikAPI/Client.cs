@@ -33,6 +33,8 @@ namespace FenvaVikAPI
 		{
 			return Name + new string(' ', space) + Code;
 		}
+		/// <summary>The client's current fiscal year (set by the manager).</summary>
+		public FiscalYear FiscalYear { get; set; }
 	}
 
 	[TzTableName(TzTable.FiscalYear)]
