@@ -1,7 +1,7 @@
 namespace IxtaVik
 {
 	/// <summary>Helpers about report types.</summary>
-	public static class TzReportUtils
+	public static partial class TzReportUtils
 	{
 		/// <summary>
 		/// The group a report type is listed in: the groups and types the server's report lists

@@ -359,6 +359,7 @@ namespace IxtaVik
 		Reports = Report,
 		TzReport = Report,
 		ReportBody,
+		ReportCollection,
 		ReportFilter,
 		REPORTFILTER = ReportFilter,
 		ReportFilters = ReportFilter,

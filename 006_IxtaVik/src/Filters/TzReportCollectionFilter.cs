@@ -1,5 +1,6 @@
 namespace IxtaVik
 {
+	[TzSetupTable(TzTable.ReportCollection)]
 	public enum TzReportCollectionFilter
 	{
 		[TzField("ReportCollectionID", TzFieldType.Integer1m)]
