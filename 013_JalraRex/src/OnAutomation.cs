@@ -12,7 +12,6 @@ using System.Security.Permissions;
 using System.Security.AccessControl;
 using IxtaVik;
 using ZenveRa;
-using ZenveRa.Expressions;
 
 
 using RenvaVex;

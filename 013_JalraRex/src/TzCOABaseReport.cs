@@ -9,8 +9,6 @@ using System.Data.SqlClient;
 using System.Drawing.Drawing2D;
 using IxtaVik;
 using LanviRa;
-using AccountingCommon;
-using TransactionCommon;
 
 namespace JalraRex
 {

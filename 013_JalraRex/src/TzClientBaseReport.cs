@@ -3,7 +3,6 @@ using System.Data;
 using System.Linq;
 using TelbeNix;
 using IxtaVik;
-using IxtaVik.Utility;
 
 namespace JalraRex
 {
