@@ -58,6 +58,8 @@ namespace IxtaVik
 					row.Row[Name] = value is Guid ? value : new Guid(value.ToString());
 				else if (column.DataType.IsEnum || value is Enum)
 					row.Row[Name] = Convert.ChangeType(value, column.DataType.IsEnum ? Enum.GetUnderlyingType(column.DataType) : column.DataType);
+				else if (column.DataType == typeof(string) && !(value is IConvertible))
+					row.Row[Name] = value.ToString();
 				else
 					row.Row[Name] = Convert.ChangeType(value, column.DataType);
 			}
@@ -108,6 +110,11 @@ namespace IxtaVik
 		public TzDataRow(TzTable table)
 		{
 			Init(table);
+		}
+
+		/// <summary>A new row of a table given as Enum (a TzTable member).</summary>
+		public TzDataRow(Enum table) : this((TzTable)table)
+		{
 		}
 
 		/// <summary>The row of a DataTable (its table found by the DataTable's name).</summary>
@@ -203,6 +210,16 @@ namespace IxtaVik
 		public void Delete()
 		{
 			m_row.Delete();
+		}
+
+		/// <summary>Sets every column back to its default, for reusing the row.</summary>
+		public virtual void Reset()
+		{
+			foreach (DataColumn column in m_row.Table.Columns)
+			{
+				TzField field = m_tableInfo == null ? null : m_tableInfo.Fields.FirstOrDefault(f => f.Name == column.ColumnName);
+				m_row[column] = field == null || field.DefaultValue == null ? DBNull.Value : field.DefaultValue;
+			}
 		}
 
 		/// <summary>
