@@ -32,7 +32,8 @@ namespace IxtaVik
 
 		#region state (not saved)
 		[XmlIgnore] public bool isNew;
-		[XmlIgnore] public bool isUpdateNeeded;
+		/// <summary>null: not checked yet.</summary>
+		[XmlIgnore] public bool? isUpdateNeeded;
 		[XmlIgnore] public bool IsCheckNeeded { get; set; } = true;
 		[XmlIgnore] public bool IsRemoveNeeded { get; set; }
 		[XmlIgnore] public string Message { get; set; }
@@ -83,7 +84,7 @@ namespace IxtaVik
 		}
 
 		[XmlIgnore] public bool IsNew { get { return isNew; } }
-		[XmlIgnore] public bool IsUpdateNeeded { get { return isUpdateNeeded; } }
+		[XmlIgnore] public bool IsUpdateNeeded { get { return isUpdateNeeded == true; } }
 
 		/// <summary>Without a server or a database name the entry can not be used.</summary>
 		[XmlIgnore]

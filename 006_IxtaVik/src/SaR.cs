@@ -61,9 +61,10 @@ namespace IxtaVik
 			return items.TryGetValue(area, out info) && info.Access(method);
 		}
 
-		public void SetAdminRights()
+		public SaR SetAdminRights()
 		{
 			SetAll(TzAccessMethod.Full, TzAccessMethod.Full);
+			return this;
 		}
 
 		/// <summary>Everything but the administration areas.</summary>

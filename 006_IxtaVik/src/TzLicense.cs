@@ -30,31 +30,42 @@ namespace IxtaVik
 		public int RestrictionCount { get; internal set; }
 	}
 
+	/// <summary>The web users a licence allows (packages of users).</summary>
+	public class TzWebUserPackage : TzLicenseItemBase
+	{
+		public int TotalWebUserCount { get { return RestrictionCount; } }
+	}
+
+	/// <summary>The API users a licence allows, one by one.</summary>
+	public class TzApiUser : TzLicenseItemBase
+	{
+	}
+
 	public class TzUserAccountLicenseItem : TzLicenseItemBase
 	{
 		/// <summary>The user licence is of the small edition.</summary>
 		public bool IsTopalino { get; internal set; }
 
 		/// <summary>The active desktop users of the licence group (rows of UserAccount).</summary>
-		public int GetCount(string groupName, List<DataRow> users)
+		public int GetCount(string groupName, List<TzDataRow> users)
 		{
 			return Count(groupName, users, TzUserAccountFilter.isObbenixUser, null);
 		}
 
-		public int GetWebUsersCount(string groupName, List<DataRow> users)
+		public int GetWebUsersCount(string groupName, List<TzDataRow> users)
 		{
 			return Count(groupName, users, TzUserAccountFilter.isWebUser, null);
 		}
 
 		/// <summary>API users that are no desktop users (those count as desktop users only).</summary>
-		public int GetApiUsersCount(string groupName, List<DataRow> users)
+		public int GetApiUsersCount(string groupName, List<TzDataRow> users)
 		{
 			return Count(groupName, users, TzUserAccountFilter.isAPIUser, TzUserAccountFilter.isObbenixUser);
 		}
 
-		private static int Count(string groupName, List<DataRow> users, Enum flag, Enum notFlag)
+		private static int Count(string groupName, List<TzDataRow> users, Enum flag, Enum notFlag)
 		{
-			return users.Count(row => IsSet(row, flag) && (notFlag == null || !IsSet(row, notFlag)) && !IsSet(row, TzUserAccountFilter.isInactive)
+			return users.Select(r => r.Row).Count(row => IsSet(row, flag) && (notFlag == null || !IsSet(row, notFlag)) && !IsSet(row, TzUserAccountFilter.isInactive)
 				&& string.Equals(Convert.ToString(Value(row, TzUserAccountFilter.licenseName)), groupName, StringComparison.OrdinalIgnoreCase));
 		}
 
@@ -104,7 +115,10 @@ namespace IxtaVik
 				foreach (TzLicenseItemType type in TzAttributProvider.GetEnums(typeof(TzLicenseItemType)))
 					if (!items.ContainsKey(type))
 						items[type] = type == TzLicenseItemType.AllowedUserAccounts || type == TzLicenseItemType.LIC_CLIENT || type == TzLicenseItemType.ObbenixUser
-							? new TzUserAccountLicenseItem { ItemType = type } : new TzLicenseItemBase { ItemType = type };
+							? new TzUserAccountLicenseItem { ItemType = type }
+							: type == TzLicenseItemType.WebUserPackage ? new TzWebUserPackage { ItemType = type }
+							: type == TzLicenseItemType.ApiUser ? new TzApiUser { ItemType = type }
+							: new TzLicenseItemBase { ItemType = type };
 				return items;
 			}
 		}
@@ -141,6 +155,32 @@ namespace IxtaVik
 	{
 		public TzServerLicenseInstance(string fileName) : base(true, fileName)
 		{
+		}
+
+		public string GetCurrentInstallationCode()
+		{
+			return InstallCode;
+		}
+
+		/// <summary>
+		/// Takes a licence document: written to the licence's file only when the licence library
+		/// validates it. 0 when taken, else 1.
+		/// </summary>
+		public int ImportXMLLicense(string xml)
+		{
+			string result = LicenseService.Validate(xml, NativeInstallCode);
+			if (result == null)
+				return 1;
+			File.WriteAllText(FileName, xml);
+			LicenseXML = xml;
+			validated = result;
+			return 0;
+		}
+
+		/// <summary>The instance is no longer used: its licence counts as not validated.</summary>
+		public void Done()
+		{
+			validated = null;
 		}
 
 		/// <summary>Validates the licence with the password; LICENSE_NO_LICENSE when it is refused.</summary>

@@ -62,6 +62,7 @@ namespace IxtaVik
 					m_ds = new DataSet("DS");
 				return m_ds;
 			}
+			set { m_ds = value; }
 		}
 
 		/// <summary>

@@ -8,7 +8,8 @@ namespace JalraRex
 	/// </summary>
 	public interface IServer
 	{
-		List<INetClient> FindAllClientsByUserID(int userID);
+		/// <summary>The sessions of a user, by login.</summary>
+		List<INetClient> FindAllClientsByUserID(string login);
 		List<INetClient> FindClientsByClientGUID(System.Guid clientGUID);
 		void UninitClient(TzNetClient netClient);
 		bool IsRunning { get; }

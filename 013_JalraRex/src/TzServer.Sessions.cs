@@ -105,9 +105,9 @@ namespace JalraRex
 			return GetSessions().Cast<INetClient>().ToList();
 		}
 
-		public List<INetClient> FindAllClientsByUserID(int userID)
+		public List<INetClient> FindAllClientsByUserID(string login)
 		{
-			return GetSessions().Where(x => x.UserID == userID).Cast<INetClient>().ToList();
+			return GetSessions().Where(x => string.Equals(x.Login, login, StringComparison.OrdinalIgnoreCase)).Cast<INetClient>().ToList();
 		}
 
 		public List<INetClient> FindClientsByClientGUID(Guid clientGUID)
