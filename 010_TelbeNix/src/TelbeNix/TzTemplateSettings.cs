@@ -10,8 +10,6 @@ namespace TelbeNix
 	{
 		/// <summary>The tables the template covers.</summary>
 		public TzFilter TableFilter = new TzFilter();
-		/// <summary>The template's name (templates are found by it).</summary>
-		public string Name = string.Empty;
 	}
 
 	public partial class TzImportSettings : TzTemplateSettings
