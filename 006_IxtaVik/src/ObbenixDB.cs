@@ -39,7 +39,8 @@ namespace IxtaVik
 		[XmlIgnore] public string Message { get; set; }
 		[XmlIgnore] public TzCommandError Error { get; set; }
 		[XmlIgnore] public long DatabaseSize { get; set; }
-		[XmlIgnore] public long BackupSize { get; set; }
+		/// <summary>The size of the last backup, as text ("12.3 MB").</summary>
+		[XmlIgnore] public string BackupSize { get; set; }
 		[XmlIgnore] public int CountUsers { get; set; }
 		[XmlIgnore] public int CountClients { get; set; }
 		[XmlIgnore] public List<string> Backups { get; set; } = new List<string>();

@@ -37,6 +37,16 @@ namespace IxtaVik
 					SetValue(member, config, row[member.Name]);
 		}
 
+		/// <summary>The XML text of config (what Deserialize(config, xml) reads).</summary>
+		public static string Serialize(object config)
+		{
+			using (StringWriter writer = new StringWriter())
+			{
+				new XmlSerializer(config.GetType()).Serialize(writer, config);
+				return writer.ToString();
+			}
+		}
+
 		/// <summary>Fills config from its XML text.</summary>
 		public static void Deserialize(object config, string xml)
 		{

@@ -11,7 +11,7 @@ namespace IxtaVik
 	/// settings and sent to the agent as XML.
 	/// </summary>
 	[Serializable]
-	public class TzDBSettings
+	public class TzDBSettings : TzIDBSettings
 	{
 		private List<ObbenixDB> databases = new List<ObbenixDB>();
 		private List<ObbenixSQLServer> servers = new List<ObbenixSQLServer>();
@@ -170,5 +170,10 @@ namespace IxtaVik
 			using (StringReader reader = new StringReader(xml))
 				return (TzDBSettings)new XmlSerializer(typeof(TzDBSettings)).Deserialize(reader);
 		}
+	}
+
+	/// <summary>The database settings of an instance, as the server's database jobs hold them.</summary>
+	public interface TzIDBSettings
+	{
 	}
 }

@@ -24,7 +24,7 @@ using JalraRex.MasterDB;
 
 namespace JalraRex
 {
-    public class TzSQLHelper : IDisposable
+    public partial class TzSQLHelper : IDisposable
     {
         #region Static cache methods
         internal static ClientCache clientCache;
