@@ -72,7 +72,7 @@ namespace IxtaVik
 				texts = new Dictionary<int, TzLocalizationInfo>();
 				CurrentLanguage = new TzLocalizationLanguage(-1, string.IsNullOrEmpty(language) ? "English" : language, TzUtils.GetFileVersion());
 			}
-			TzLocalizationFile file = string.IsNullOrEmpty(language) ? null
+			TzXMLFile file = string.IsNullOrEmpty(language) ? null
 				: new TzLocalizationFiles().Files.Find(f => TzIxtaVikHelper.EqualNoCase(f.Name, language));
 			if (file == null)
 				return;

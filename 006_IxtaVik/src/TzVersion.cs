@@ -153,7 +153,7 @@ namespace IxtaVik
 	/// <summary>The localizations shipped with the program (folder "Localization").</summary>
 	public class TzLocalizationFiles
 	{
-		public List<TzLocalizationFile> Files = TzXMLFile.ReadFolder<TzLocalizationFile>(Path.Combine(TzTypesSettings.AppPath, "Localization"), "LocLanguage");
+		public List<TzXMLFile> Files = TzXMLFile.ReadFolder<TzLocalizationFile>(Path.Combine(TzTypesSettings.AppPath, "Localization"), "LocLanguage").ConvertAll(f => (TzXMLFile)f);
 	}
 
 	/// <summary>The client templates (TzTypesSettings.TemaplateClientPath).</summary>
