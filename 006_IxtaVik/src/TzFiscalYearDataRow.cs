@@ -12,9 +12,22 @@ namespace IxtaVik
 		{
 		}
 
+		/// <summary>A new fiscal year row.</summary>
+		public TzFiscalYearDataRow() : base(TzTable.FiscalYear)
+		{
+		}
+
 		public override string ToString()
 		{
 			return this[TzFiscalYearFilter.CFyName].StringTrimValue;
+		}
+	}
+
+	/// <summary>A row of the VAT periods.</summary>
+	public class TzVATPeriodDataRow : TzDataRow
+	{
+		public TzVATPeriodDataRow() : base(TzTable.VatPeriod)
+		{
 		}
 	}
 }

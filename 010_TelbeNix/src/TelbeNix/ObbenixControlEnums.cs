@@ -31,6 +31,8 @@ namespace TelbeNix {
     /// </summary>
     public enum TzTemplateSettingsType {
         None = -1,
+        /// <summary>Templates of every type (no type criterion).</summary>
+        All = None,
         Import = 0,
         Export = 1,
         exportType = Export,
