@@ -1,3 +1,5 @@
+using System;
+using System.Windows.Forms;
 using IxtaVik;
 
 namespace TelbeNix
@@ -10,6 +12,25 @@ namespace TelbeNix
 	{
 		/// <summary>The tables the template covers.</summary>
 		public TzFilter TableFilter = new TzFilter();
+		/// <summary>The template's key (its row's Guid).</summary>
+		public Guid GUID;
+		/// <summary>The system data (users, settings) go with it: checked, unchecked or as the data says.</summary>
+		public CheckState SystemDataState = CheckState.Indeterminate;
+		public bool WithUserData = true;
+		public bool isRestore;
+		public bool isMigration;
+
+		/// <summary>Takes the settings a TemplateSettings row stores (its XML text in SettingsValue).</summary>
+		public void FillData(TzDataRow row)
+		{
+			TzConfigManager.Deserialize(this, row[TzTemplateSettingsFilter.SettingsValue].StringTrimValue);
+		}
+
+		/// <summary>The settings as the XML text a TemplateSettings row stores.</summary>
+		public string Save()
+		{
+			return TzConfigManager.Serialize(this);
+		}
 	}
 
 	public partial class TzImportSettings : TzTemplateSettings
@@ -23,6 +44,27 @@ namespace TelbeNix
 		public string ParsingFolder;
 		/// <summary>Open items take the booking date instead of the document date.</summary>
 		public bool UseFibuDatum;
+		public TzImportKind ImportKind;
+		/// <summary>The client (ledger) the import goes into; empty: the one the data names.</summary>
+		public string ImportClient = string.Empty;
+		/// <summary>The database (its ID) an import of kind DATABASE reads.</summary>
+		public string DBStorage;
+		public bool withConfirmation = true;
+		public bool ignoreErrors;
+		/// <summary>The imported file is renamed to .bak afterwards.</summary>
+		public bool IsRenameFileToBAK;
+		public bool IsGLImport;
+		public bool VATSimplified;
+		public bool UseCustomStartNumbers;
+		/// <summary>Start numbers of addresses, receivables and payables (UseCustomStartNumbers).</summary>
+		public int AddressNum;
+		public int ReceivablesNum;
+		public int PayablesNum;
+		public int UpdateNumRangeFID = -1;
+		public Guid TemplateClientGuid;
+		public bool ReplaceBookingText;
+		public bool IsAutoSetContraAccount;
+		public TzDocHandlingKind DocHandlingKind;
 	}
 
 	/// <summary>How VAT codes are converted for an export.</summary>
@@ -38,5 +80,10 @@ namespace TelbeNix
 		public bool IsVATConvert;
 		public TzVATConversionKind ExportVatConversionKind;
 		public string VatConvertPath;
+		public TzExportKind ExportKind = TzExportKind.Custom;
+		public bool IsExportDocs;
+		public bool IsAnonymized;
+		public DateTime MandalinkDocDate = DateTime.MinValue;
+		public DateTime MandalinkModifyDate = DateTime.MinValue;
 	}
 }
