@@ -94,9 +94,10 @@ namespace IxtaVik
 			return module != TzAccessModule.Undefined && !TzLicenseManager.LicenseInstance.IsForcedDemo;
 		}
 
-		public void SetAdminRights()
+		public SaR SetAdminRights()
 		{
 			SetAll(TzAccessMethod.Full, TzAccessMethod.Full);
+			return this;
 		}
 
 		/// <summary>Everything but the administration areas.</summary>
