@@ -53,8 +53,15 @@ namespace IxtaVik
 	/// A command a session processes (or processed): what, for whom, when and with which result.
 	/// The server sends these to the AlmeDex agent as a table (FromDataTable reads its first row).
 	/// </summary>
+	/// <summary>The state of a command the server reports.</summary>
+	public enum CmdState
+	{
+		Processing
+	}
+
 	public class CmdInfo
 	{
+		public CmdState state;
 		public TzCommand cmd;
 		public Guid cmdID;
 		public TzCommandError cmdResult;
@@ -74,6 +81,7 @@ namespace IxtaVik
 			if (table == null || table.Rows.Count == 0)
 				return;
 			DataRow row = table.Rows[0];
+			state = (CmdState)Convert.ToInt32(Field(row, "state", CmdState.Processing));
 			cmd = (TzCommand)Convert.ToInt32(Field(row, "cmd", 0));
 			object id = Field(row, "cmdID", Guid.Empty);
 			cmdID = id is Guid ? (Guid)id : new Guid(id.ToString());

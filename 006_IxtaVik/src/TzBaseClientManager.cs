@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace IxtaVik
@@ -69,7 +70,36 @@ namespace IxtaVik
 		public string ClientName { get; protected set; }
 		public string LoginMsg { get { return loginMsg; } }
 		public string BackupPath { get; set; }
-		public Form ActiveForm { get { return Form.ActiveForm; } }
+		/// <summary>The form dialogs are shown over: the one set by the program, else the active one.</summary>
+		public Form ActiveForm { get { return activeForm ?? Form.ActiveForm; } set { activeForm = value; } }
+		private Form activeForm;
+		/// <summary>The settings of the program (server address, login).</summary>
+		public TzClientManagerSettings Settings { get { return clientSettings; } }
+		/// <summary>The icon of the button that aborts the running query.</summary>
+		public System.Drawing.Icon StopIcon { get { return System.Drawing.SystemIcons.Hand; } }
+		/// <summary>The connection runs over TLS.</summary>
+		public bool IsSSL { get { return netStream is SslStream; } }
+		/// <summary>The thumbprint of the certificate the server showed (TLS only).</summary>
+		public string ServerCertThumbprint
+		{
+			get
+			{
+				SslStream ssl = netStream as SslStream;
+				return ssl == null || ssl.RemoteCertificate == null ? null : new X509Certificate2(ssl.RemoteCertificate).Thumbprint;
+			}
+		}
+		/// <summary>The IP address of the connected server.</summary>
+		public string ServerIP { get { System.Net.IPEndPoint ep = RemoteEndPoint; return ep == null ? TzTypesSettings.ServerIP : ep.Address.ToString(); } }
+		/// <summary>The address ("ip:port") of the connected server, else the address of the settings.</summary>
+		public string ServerAddress2 { get { System.Net.IPEndPoint ep = RemoteEndPoint; return ep == null ? ServerAddress : ep.ToString(); } }
+		private System.Net.IPEndPoint RemoteEndPoint
+		{
+			get
+			{
+				TcpClient client = tcpClient;
+				return client == null || !client.Connected ? null : client.Client.RemoteEndPoint as System.Net.IPEndPoint;
+			}
+		}
 		/// <summary>The login dialog while it is open.</summary>
 		public TzFormLogin LoginForm { get; private set; }
 
@@ -90,6 +120,13 @@ namespace IxtaVik
 				return pos < 0 ? string.Empty : address.Substring(pos + 1).TrimStart('\\');
 			}
 		}
+
+		/// <summary>A program runs its message loop with its client manager (Application.Run(manager)).</summary>
+		public static implicit operator ApplicationContext(TzBaseClientManager manager)
+		{
+			return manager.applicationContext ?? (manager.applicationContext = new ApplicationContext());
+		}
+		private ApplicationContext applicationContext;
 
 		public TzBaseClientManager()
 		{
@@ -382,7 +419,7 @@ namespace IxtaVik
 		/// Sends a query and returns at once; callback gets the answer (on context's thread when
 		/// withInvoke). The callbacks of an owner (the context) can be dropped with UnregisterCallbacks.
 		/// </summary>
-		public void SendQueryAsync(ISynchronizeInvoke context, TzQuery query, Action<TzQuery> callback, bool unregister, bool withDelay, bool withInvoke)
+		public void SendQueryAsync(ISynchronizeInvoke context, TzQuery query, Action<TzQuery> callback, bool unregister = false, bool withDelay = false, bool withInvoke = true)
 		{
 			PendingQuery item = new PendingQuery { Owner = context, Context = context, Callback = callback, WithInvoke = withInvoke };
 			try
@@ -395,6 +432,21 @@ namespace IxtaVik
 				if (callback != null)
 					callback(new TzQuery(query.Cmd) { ID = query.ID, Result = TzCommandError.DISCONNECT_REQUIRED, Empty = true });
 			}
+		}
+
+		/// <summary>The answer of a query sent with SendQueryAsync, as a task.</summary>
+		public Task<TzQuery> SendQueryAsyncTask(TzQuery query)
+		{
+			TaskCompletionSource<TzQuery> done = new TaskCompletionSource<TzQuery>();
+			SendQueryAsync(null, query, done.SetResult, false, false, false);
+			return done.Task;
+		}
+
+		/// <summary>Connects from now on to the server of the instance.</summary>
+		public void UseInstanceSettings(ObbenixInstance instance)
+		{
+			ServerAddress = TzTypesSettings.GetServerAddress(instance);
+			UseSSL = instance.OnlySSL;
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Xml.Serialization;
 using Microsoft.Win32;
 
@@ -16,6 +17,41 @@ namespace IxtaVik
 		public bool IsSysLogin;
 		public bool UseSSL;
 		public string CertThumbprint;
+		/// <summary>The logins kept per server (server address, login, pass key).</summary>
+		public List<ServerLogin> SLP = new List<ServerLogin>();
+
+		public class ServerLogin
+		{
+			public string ServerAddress;
+			public string LoginName;
+			public string PassKey;
+			public string CertThumbprint;
+			public bool IsSysLogin;
+			public bool UseSSL;
+		}
+
+		/// <summary>
+		/// Keeps the login of a server; savePassKey keeps its pass key too, replace overwrites a login
+		/// kept for that server already.
+		/// </summary>
+		public void AddSLP(string serverAddress, string loginName, string passKey, string certThumbprint, bool isSysLogin, bool useSSL, bool savePassKey, bool replace)
+		{
+			ServerLogin login = SLP.Find(x => string.Equals(x.ServerAddress, serverAddress, StringComparison.OrdinalIgnoreCase));
+			if (login != null && !replace)
+				return;
+			if (login == null)
+				SLP.Add(login = new ServerLogin { ServerAddress = serverAddress });
+			login.LoginName = loginName;
+			login.PassKey = savePassKey ? passKey : null;
+			login.CertThumbprint = certThumbprint;
+			login.IsSysLogin = isSysLogin;
+			login.UseSSL = useSSL;
+		}
+
+		public void DeleteSLP(string serverAddress)
+		{
+			SLP.RemoveAll(x => string.Equals(x.ServerAddress, serverAddress, StringComparison.OrdinalIgnoreCase));
+		}
 
 		/// <summary>The program's name sent with the login.</summary>
 		[XmlIgnore]

@@ -148,6 +148,7 @@ namespace IxtaVik
 		StartInstance,
 		StopInstance,
 		SYSSendAlive,
+		SetEmergencyCode,
 		SystemMessage,
 		TaskCommand,
 		UpdateGlobalClients,

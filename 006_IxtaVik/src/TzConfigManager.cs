@@ -8,10 +8,32 @@ namespace IxtaVik
 {
 	/// <summary>
 	/// Carries settings objects between client and server: as a one-row table whose columns are
-	/// the object's public fields and properties, or as their XML text (stored bodies).
+	/// the object's public fields and properties, or as their XML text (stored bodies). Instance
+	/// holds a program's own configuration tables, kept in an XML file.
 	/// </summary>
-	public static class TzConfigManager
+	public class TzConfigManager
 	{
+		public static readonly TzConfigManager Instance = new TzConfigManager();
+
+		private TzConfigManager()
+		{
+		}
+
+		/// <summary>The configuration tables of the program.</summary>
+		public DataSet Config { get; } = new DataSet("Config");
+
+		public void LoadXmlFile(string path)
+		{
+			Config.Clear();
+			if (File.Exists(path))
+				Config.ReadXml(path, XmlReadMode.ReadSchema);
+		}
+
+		public void SaveXmlFile(string path)
+		{
+			Config.WriteXml(path, XmlWriteMode.WriteSchema);
+		}
+
 		public static DataTable Serialize(object config, string tableName)
 		{
 			DataTable table = new DataTable(tableName);

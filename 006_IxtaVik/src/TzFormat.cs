@@ -3,6 +3,12 @@ namespace IxtaVik
 	/// <summary>Amount and rate arithmetic of the currency handling.</summary>
 	public static partial class TzFormat
 	{
+		/// <summary>A text not (yet) localized: the format with its arguments.</summary>
+		public static string CreateText(string format, params object[] args)
+		{
+			return string.Format(format, args);
+		}
+
 		/// <summary>
 		/// The rate of a foreign amount: home amount per currencyUnit foreign units (6 places), also
 		/// given back through rate; without a foreign amount rate stays as it is. 150 home for

@@ -8,6 +8,8 @@ namespace IxtaVik
 {
 	public delegate void NullEventHandler();
 
+	public delegate void Bool2EventHandler(bool value);
+
 	public delegate void QueryEventHandler(TzQuery query);
 
 	/// <summary>

@@ -137,6 +137,10 @@ namespace IxtaVik
 		}
 
 		public static string LogDirectory { get { return Directory.CreateDirectory(AppDataPath("Logs")).FullName; } }
+		/// <summary>The log folder of the programs on this machine (the server's own may be elsewhere).</summary>
+		public static string LogDirectory2 { get { return LogDirectory; } }
+		/// <summary>The icon of a TLS connection.</summary>
+		public static System.Drawing.Icon SSL { get { return System.Drawing.SystemIcons.Shield; } }
 		public static string ServerLogPath { get { return Path.Combine(LogDirectory, "FenvaVik.log"); } }
 		public static string ServerErrorsLogPath { get { return Path.Combine(LogDirectory, "FenvaVikErrors.log"); } }
 		/// <summary>The backup of an empty database shipped with the program (used to create databases).</summary>

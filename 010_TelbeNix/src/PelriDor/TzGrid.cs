@@ -117,6 +117,15 @@ namespace PelriDor
       }
     }
 
+    /// <summary>
+    /// The row at a height in the grid (null below the last row).
+    /// </summary>
+    public TzRow GetRowAt(int y)
+    {
+      int index = view.HitTest(0, y).RowIndex;
+      return index < 0 ? null : view.Rows[index].Tag as TzRow;
+    }
+
     [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public TzRow[] SelectedRows
     {

@@ -16,6 +16,10 @@ namespace TelbeNix
 	{
 		/// <summary>Name of the parser's result files (.xml and .log).</summary>
 		public string parserName = "Parser";
+		/// <summary>The name of the client the data is imported into.</summary>
+		public string ImportClient = string.Empty;
+		/// <summary>The file the data is imported from.</summary>
+		public string DataPath = string.Empty;
 		/// <summary>Culture numbers and dates of the source are read in.</summary>
 		public string CultureName = System.Globalization.CultureInfo.CurrentCulture.Name;
 		/// <summary>Keep the parser's files in ParsingFolder instead of the temporary folder.</summary>

@@ -1,0 +1,44 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace IxtaVik {
+	/// <summary>
+	/// Shows the content of the logs its ILogRetreiver lists; Clear empties the shown log.
+	/// </summary>
+	public class LogViewerControl : UserControl {
+		private readonly ILogRetreiver retreiver;
+		private readonly TextBox textBox = new TextBox();
+		private readonly Button btnClear = new Button();
+		private LogInfo current;
+
+		public LogViewerControl(ILogRetreiver retreiver) {
+			this.retreiver = retreiver;
+			Name = "logViewer";
+			textBox.Multiline = true;
+			textBox.ReadOnly = true;
+			textBox.ScrollBars = ScrollBars.Both;
+			textBox.WordWrap = false;
+			textBox.Font = new Font(FontFamily.GenericMonospace, 9f);
+			textBox.Dock = DockStyle.Fill;
+			btnClear.Text = "Clear";
+			btnClear.Dock = DockStyle.Bottom;
+			btnClear.Click += (s, e) => {
+				if (current == null) return;
+				retreiver.ClearLog(current);
+				ShowLog(current);
+			};
+			Controls.Add(textBox);
+			Controls.Add(btnClear);
+		}
+
+		public LogInfo[] GetLogInfos() {
+			return retreiver.GetExistingLogs();
+		}
+
+		public void ShowLog(LogInfo log) {
+			current = log;
+			textBox.Text = retreiver.GetLogContent(log);
+		}
+	}
+}

@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+
+using IxtaVik;
+using PelriDor;
+
+namespace TelbeNix
+{
+	/// <summary>
+	/// The XML wizard on a page: Connect logs in, Select lists what can be processed (the clients
+	/// for a backup, the XML files of the backup folder for a restore), Process backs up or restores
+	/// the checked items with a TzXMLWizard.
+	/// </summary>
+	public abstract class TzXMLWizardControl : UserControl
+	{
+		private readonly CheckedListBox list = new CheckedListBox();
+		private readonly TzLabel lbl_State = new TzLabel();
+		private readonly TzButton btn_Process = new TzButton();
+		protected TzBaseClientManager manager;
+		protected IWin32Window owner;
+		protected TzXMLWizard wizard;
+
+		public event ActionEventHandler OnStartAction;
+		public event ActionEventHandler OnFinishAction;
+		public event ActionEventHandler OnStopActions;
+
+		protected TzXMLWizardControl()
+		{
+			list.Dock = DockStyle.Fill;
+			list.CheckOnClick = true;
+			lbl_State.Dock = DockStyle.Top;
+			btn_Process.Dock = DockStyle.Bottom;
+			btn_Process.Text = TzXMLWizardAction.Process.GetEnumText();
+			btn_Process.Visible = false;
+			btn_Process.Click += (s, e) => Start(new TzXMLWizardAction[] { TzXMLWizardAction.Process });
+			Controls.Add(list);
+			Controls.Add(lbl_State);
+			Controls.Add(btn_Process);
+		}
+
+		public TzXMLWizardSettings Settings { get; private set; }
+
+		public bool ShowProcessButton
+		{
+			get { return btn_Process.Visible; }
+			set { btn_Process.Visible = value; }
+		}
+
+		public void Init(TzXMLWizardSettings settings, TzBaseClientManager manager, IWin32Window owner)
+		{
+			this.Settings = settings;
+			this.manager = manager;
+			this.owner = owner;
+			this.wizard = new TzXMLWizard(settings, manager);
+			this.wizard.Message += (s, text) => lbl_State.Text = text;
+		}
+
+		/// <summary>Runs the actions in turn; stops at the first that fails.</summary>
+		public void Start(TzXMLWizardAction[] actions)
+		{
+			TzXMLWizardAction last = TzXMLWizardAction.None;
+			foreach (TzXMLWizardAction action in actions)
+			{
+				last = action;
+				lbl_State.Text = action.GetEnumText();
+				if (OnStartAction != null) OnStartAction(action);
+				bool ok = Run(action);
+				if (OnFinishAction != null) OnFinishAction(action);
+				if (!ok) break;
+			}
+			if (OnStopActions != null) OnStopActions(last);
+		}
+
+		private bool Run(TzXMLWizardAction action)
+		{
+			switch (action)
+			{
+				case TzXMLWizardAction.Connect:
+					return manager.IsLogined || manager.Login(owner, true);
+				case TzXMLWizardAction.Select:
+					list.Items.Clear();
+					foreach (object item in GetItems())
+						list.Items.Add(item, false);
+					return true;
+				case TzXMLWizardAction.Process:
+					string folder = Settings.UseDateFolder ? Path.Combine(Settings.BackupPath, DateTime.Now.ToString("yyyyMMdd")) : Settings.BackupPath;
+					foreach (object item in list.CheckedItems)
+					{
+						TzCommandError error = ProcessItem(item, folder);
+						if (error != TzCommandError.None)
+						{
+							lbl_State.Text = item + ": " + manager.GetErrorMessage(error);
+							return false;
+						}
+					}
+					lbl_State.Text = TzXMLWizardAction.Process.GetEnumText() + " " + list.CheckedItems.Count;
+					if (Settings.DeleteFiles)
+						new TzFileDeleter(Settings.DeleterSettings, wizard).Execute();
+					return true;
+				default:
+					return true;
+			}
+		}
+
+		protected abstract IEnumerable<object> GetItems();
+
+		protected abstract TzCommandError ProcessItem(object item, string folder);
+
+		/// <summary>A client of the server's client list.</summary>
+		protected class ClientItem
+		{
+			public Guid ID;
+			public string Name;
+
+			public override string ToString()
+			{
+				return Name;
+			}
+		}
+	}
+
+	/// <summary>Backs up the checked clients, each to a file of the backup folder.</summary>
+	public class TzXMLWizardBackupControl : TzXMLWizardControl
+	{
+		protected override IEnumerable<object> GetItems()
+		{
+			foreach (KeyValuePair<Guid, string> client in wizard.GetClients())
+				yield return new ClientItem { ID = client.Key, Name = client.Value };
+		}
+
+		protected override TzCommandError ProcessItem(object item, string folder)
+		{
+			ClientItem client = (ClientItem)item;
+			return wizard.Backup(client.ID, client.Name, folder);
+		}
+	}
+
+	/// <summary>Restores the checked backup files of the backup folder (name_GUID.xml/.zip) into their clients.</summary>
+	public class TzXMLWizardRestoreControl : TzXMLWizardControl
+	{
+		protected override IEnumerable<object> GetItems()
+		{
+			if (!Directory.Exists(Settings.BackupPath)) yield break;
+			foreach (string path in Directory.GetFiles(Settings.BackupPath, "*_*.*", SearchOption.AllDirectories))
+			{
+				string name = Path.GetFileNameWithoutExtension(path);
+				Guid id;
+				if (Guid.TryParse(name.Substring(name.LastIndexOf('_') + 1), out id))
+					yield return new ClientItem { ID = id, Name = path };
+			}
+		}
+
+		protected override TzCommandError ProcessItem(object item, string folder)
+		{
+			ClientItem file = (ClientItem)item;
+			return wizard.Restore(file.ID, file.Name);
+		}
+	}
+
+	/// <summary>The XML wizard in a window of its own.</summary>
+	public class TzXMLWizardForm : TzForm
+	{
+		public static TzXMLWizardForm GetWizardWindow(TzXMLWizardType type, TzBaseClientManager manager, string regKey)
+		{
+			TzXMLWizardSettings settings = TzSettings.LoadSettings<TzXMLWizardSettings>(true);
+			settings.Init(regKey, type);
+			TzXMLWizardControl control = type == TzXMLWizardType.Restore ? (TzXMLWizardControl)new TzXMLWizardRestoreControl() : new TzXMLWizardBackupControl();
+			TzXMLWizardForm form = new TzXMLWizardForm();
+			form.Text = type.GetEnumText();
+			form.Size = new System.Drawing.Size(640, 480);
+			control.Dock = DockStyle.Fill;
+			control.ShowProcessButton = true;
+			form.Controls.Add(control);
+			control.Init(settings, manager, form);
+			form.Shown += (s, e) => control.Start(new TzXMLWizardAction[] { TzXMLWizardAction.Connect, TzXMLWizardAction.Select });
+			return form;
+		}
+	}
+}
