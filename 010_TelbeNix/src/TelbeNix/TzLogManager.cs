@@ -4,20 +4,21 @@ using System.IO;
 namespace TelbeNix
 {
 	/// <summary>
-	/// The log file of the XML wizard: each message a line with its time.
+	/// The log of a wizard run (the XML wizard's backup and restore): its messages, one a line,
+	/// appended to a log file.
 	/// </summary>
 	public class TzLogManager
 	{
-		private readonly string path;
+		public string LogFileName { get; set; }
 
-		public TzLogManager(string path)
+		public TzLogManager(string logFileName)
 		{
-			this.path = path;
+			LogFileName = logFileName;
 		}
 
 		public void LogMessage(string message)
 		{
-			File.AppendAllText(path, DateTime.Now.ToString("s") + "\t" + message + Environment.NewLine);
+			File.AppendAllText(LogFileName, message + Environment.NewLine);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Windows.Forms;
 
@@ -11,7 +12,7 @@ namespace TelbeNix
 	/// <summary>
 	/// The XML wizard on a page: Connect logs in, Select lists what can be processed (the clients
 	/// for a backup, the XML files of the backup folder for a restore), Process backs up or restores
-	/// the checked items with a TzXMLWizard.
+	/// the checked items through the server (XMLBackup, XMLRestore); TzXMLWizard keeps the log.
 	/// </summary>
 	public abstract class TzXMLWizardControl : UserControl
 	{
@@ -53,8 +54,7 @@ namespace TelbeNix
 			this.Settings = settings;
 			this.manager = manager;
 			this.owner = owner;
-			this.wizard = new TzXMLWizard(settings, manager);
-			this.wizard.Message += (s, text) => lbl_State.Text = text;
+			this.wizard = new TzXMLWizard(settings);
 		}
 
 		/// <summary>Runs the actions in turn; stops at the first that fails.</summary>
@@ -104,11 +104,80 @@ namespace TelbeNix
 			}
 		}
 
+		/// <summary>The clients that may be backed up (XMLBackupWizard), by name.</summary>
+		protected List<KeyValuePair<Guid, string>> GetClients()
+		{
+			List<KeyValuePair<Guid, string>> clients = new List<KeyValuePair<Guid, string>>();
+			using (TzQuery query = new TzQuery(this, TzCommand.XMLBackupWizard))
+			using (TzQuery answer = manager.ProcessQuery(query))
+			{
+				if (answer.Result != TzCommandError.None) return clients;
+				foreach (TzDataRow row in new TzDataTable(TzTable.Client, answer.DS).Rows)
+					clients.Add(new KeyValuePair<Guid, string>(row[TzClientFilter.GUID].GuidValue, row[TzClientFilter.Name].StringTrimValue));
+			}
+			return clients;
+		}
+
+		/// <summary>
+		/// The server writes the client's backup (XMLBackup) and sends it as attachment; it is kept
+		/// as folder/name_GUID.xml (.zip when the server zipped it).
+		/// </summary>
+		protected TzCommandError Backup(Guid clientID, string name, string folder)
+		{
+			string fileName = string.Join("_", name.Split(Path.GetInvalidFileNameChars())) + "_" + clientID.ToString("N");
+			using (TzQuery query = CreateQuery(TzCommand.XMLBackup, clientID, fileName, Settings.UseZIPArchive))
+			using (TzQuery answer = manager.ProcessQuery(query))
+			{
+				TzQueryAttachment attach = answer.Attachments["xmlbackup"];
+				if (answer.Result != TzCommandError.None || attach == null) return answer.Result;
+				bool zipped = (bool)answer.DS.Tables["Result"].Rows[0]["waszipped"];
+				Directory.CreateDirectory(folder);
+				string path = Path.Combine(folder, fileName + (zipped ? ".zip" : ".xml"));
+				File.Copy(attach.filePath, path, true);
+				Log(path);
+			}
+			return TzCommandError.None;
+		}
+
+		/// <summary>Restores a file written by Backup into its client (XMLRestore, the file as attachment).</summary>
+		protected TzCommandError Restore(Guid clientID, string path)
+		{
+			using (TzQuery query = CreateQuery(TzCommand.XMLRestore, clientID, Path.GetFileName(path), Path.GetExtension(path).Equals(".zip", StringComparison.OrdinalIgnoreCase)))
+			{
+				query.Attachments.Add(new TzQueryAttachment("xmlrestore", path, true));
+				using (TzQuery answer = manager.ProcessQuery(query))
+				{
+					if (answer.Result == TzCommandError.None) Log(path);
+					return answer.Result;
+				}
+			}
+		}
+
+		private TzQuery CreateQuery(TzCommand cmd, Guid clientID, string fileName, bool useZip)
+		{
+			TzQuery query = new TzQuery(this, cmd);
+			DataTable client = query.DS.Tables.Add("Client");
+			client.Columns.Add("GUID", typeof(Guid));
+			client.Rows.Add(clientID);
+			DataTable settings = query.DS.Tables.Add("Settings");
+			settings.Columns.Add("fileName", typeof(string));
+			settings.Columns.Add("useZip", typeof(bool));
+			settings.Rows.Add(fileName, useZip);
+			return query;
+		}
+
+		/// <summary>Shows the message and writes it to the wizard's log.</summary>
+		private void Log(string message)
+		{
+			lbl_State.Text = message;
+			wizard.LogMessage(message);
+		}
+
 		protected abstract IEnumerable<object> GetItems();
 
 		protected abstract TzCommandError ProcessItem(object item, string folder);
 
-		/// <summary>A client of the server's client list.</summary>
+		/// <summary>A client of the server's client list (Name: a backup file's path for a restore).</summary>
 		protected class ClientItem
 		{
 			public Guid ID;
@@ -126,14 +195,14 @@ namespace TelbeNix
 	{
 		protected override IEnumerable<object> GetItems()
 		{
-			foreach (KeyValuePair<Guid, string> client in wizard.GetClients())
+			foreach (KeyValuePair<Guid, string> client in GetClients())
 				yield return new ClientItem { ID = client.Key, Name = client.Value };
 		}
 
 		protected override TzCommandError ProcessItem(object item, string folder)
 		{
 			ClientItem client = (ClientItem)item;
-			return wizard.Backup(client.ID, client.Name, folder);
+			return Backup(client.ID, client.Name, folder);
 		}
 	}
 
@@ -155,7 +224,7 @@ namespace TelbeNix
 		protected override TzCommandError ProcessItem(object item, string folder)
 		{
 			ClientItem file = (ClientItem)item;
-			return wizard.Restore(file.ID, file.Name);
+			return Restore(file.ID, file.Name);
 		}
 	}
 
