@@ -32,13 +32,15 @@ namespace IxtaVik
 
 		#region state (not saved)
 		[XmlIgnore] public bool isNew;
-		[XmlIgnore] public bool isUpdateNeeded;
+		/// <summary>null: not checked yet.</summary>
+		[XmlIgnore] public bool? isUpdateNeeded;
 		[XmlIgnore] public bool IsCheckNeeded { get; set; } = true;
 		[XmlIgnore] public bool IsRemoveNeeded { get; set; }
 		[XmlIgnore] public string Message { get; set; }
 		[XmlIgnore] public TzCommandError Error { get; set; }
 		[XmlIgnore] public long DatabaseSize { get; set; }
-		[XmlIgnore] public long BackupSize { get; set; }
+		/// <summary>The size of the last backup, as text ("12.3 MB").</summary>
+		[XmlIgnore] public string BackupSize { get; set; }
 		[XmlIgnore] public int CountUsers { get; set; }
 		[XmlIgnore] public int CountClients { get; set; }
 		[XmlIgnore] public List<string> Backups { get; set; } = new List<string>();
@@ -83,7 +85,7 @@ namespace IxtaVik
 		}
 
 		[XmlIgnore] public bool IsNew { get { return isNew; } }
-		[XmlIgnore] public bool IsUpdateNeeded { get { return isUpdateNeeded; } }
+		[XmlIgnore] public bool IsUpdateNeeded { get { return isUpdateNeeded == true; } }
 
 		/// <summary>Without a server or a database name the entry can not be used.</summary>
 		[XmlIgnore]

@@ -1,6 +1,6 @@
 namespace IxtaVik
 {
-	/// <summary>The texts of the command errors.</summary>
+	/// <summary>The text of a command's error, in the current language.</summary>
 	public static class TzErrorProvider
 	{
 		public static string ErrorMessage(TzCommandError error)

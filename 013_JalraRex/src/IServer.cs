@@ -8,8 +8,19 @@ namespace JalraRex
 	/// </summary>
 	public interface IServer
 	{
-		List<INetClient> FindAllClientsByUserID(int userID);
+		/// <summary>The sessions of a user, by login.</summary>
+		List<INetClient> FindAllClientsByUserID(string login);
 		List<INetClient> FindClientsByClientGUID(System.Guid clientGUID);
 		void UninitClient(TzNetClient netClient);
+		bool IsRunning { get; }
+		System.Net.IPAddress ListenAddress { get; }
+		void Stop();
+		/// <summary>A session of the user (login) is logged in.</summary>
+		bool CheckIsLogined(string login);
+		INetClient GetClient(System.Guid netClientID);
+		List<INetClient> GetLoginedClients();
+		/// <summary>Demo mode: only one session may be logged in.</summary>
+		void SetMode(bool isDemo);
+		TzCommandError RemoveLoginUser(TzNetClient netClient);
 	}
 }
