@@ -24,5 +24,27 @@ namespace Obbenix.Tests.AlmeDex
 				Assert.True(form.Visible);
 			}
 		}
+
+		/// <summary>
+		/// The database backup page lists the SQL Servers of the settings and the databases of the
+		/// checked ones only.
+		/// </summary>
+		[Fact]
+		public void BackupPageListsTheDatabasesOfTheCheckedServers()
+		{
+			global::IxtaVik.TzDBSettings settings = new global::IxtaVik.TzDBSettings();
+			settings.AddDB(new global::IxtaVik.ObbenixDB { Instance = "SQL1", Database = "A" }, false);
+			settings.AddDB(new global::IxtaVik.ObbenixDB { Instance = "SQL2", Database = "B" }, false);
+			settings.GetServer("SQL1").Checked = true;
+			using (TzBackupDBControl control = new TzBackupDBControl())
+			{
+				control.FillData(null, settings);
+				control.FillServers();
+				global::PelriDor.TzGrid[] grids = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OfType<global::PelriDor.TzGrid>(
+					System.Linq.Enumerable.SelectMany(System.Linq.Enumerable.OfType<SplitContainer>(control.Controls), s => new Control[] { s.Panel1.Controls[0], s.Panel2.Controls[0] })));
+				Assert.Equal(2, grids[0].Rows.Count);
+				Assert.Equal(new object[] { settings["SQL1/A"].ID }, System.Linq.Enumerable.Select(grids[1].Rows, r => r["database"].Value));
+			}
+		}
 	}
 }
