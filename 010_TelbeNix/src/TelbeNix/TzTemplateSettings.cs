@@ -12,6 +12,8 @@ namespace TelbeNix
 	{
 		/// <summary>The tables the template covers.</summary>
 		public TzFilter TableFilter = new TzFilter();
+		/// <summary>The template's name (templates are found by it).</summary>
+		public string Name = string.Empty;
 		/// <summary>The template's key (its row's Guid).</summary>
 		public Guid GUID;
 		/// <summary>The system data (users, settings) go with it: checked, unchecked or as the data says.</summary>
@@ -37,6 +39,8 @@ namespace TelbeNix
 	{
 		/// <summary>Name of the parser's result files (.xml and .log).</summary>
 		public string parserName = "Parser";
+		/// <summary>The file the data is imported from.</summary>
+		public string DataPath = string.Empty;
 		/// <summary>Culture numbers and dates of the source are read in.</summary>
 		public string CultureName = System.Globalization.CultureInfo.CurrentCulture.Name;
 		/// <summary>Keep the parser's files in ParsingFolder instead of the temporary folder.</summary>
