@@ -6,7 +6,6 @@ namespace TelbeNix
 	/// </summary>
 	public partial class TzTemplateSettings
 	{
-		public string Name = string.Empty;
 		public bool IsDefault;
 		public int SystemIndex;
 	}
