@@ -54,6 +54,12 @@ namespace JalraRex
             return TZ_CI.GetDates(ref dateFrom, ref dateUntil);
         }
 
+        /// <summary>For command plugins, which hold their session as INetClient (a TzNetClient).</summary>
+        internal static TzCommandError GetDates(INetClient TZ_CI, ref DateTime dateFrom, ref DateTime dateUntil)
+        {
+            return GetDates((TzNetClient)TZ_CI, ref dateFrom, ref dateUntil);
+        }
+
         internal static TzCommandError GetDates(TzNetClient TZ_CI, ref DateTime dateFrom, ref DateTime dateUntil, int intFYID)
         {
             return TZ_CI.GetDates(ref dateFrom, ref dateUntil, intFYID);
