@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using IxtaVik;
 
 namespace JalraRex
@@ -155,6 +156,27 @@ namespace JalraRex
 			if (clearPools)
 				System.Data.SqlClient.SqlConnection.ClearAllPools();
 			return TzCommandError.OK;
+		}
+
+		/// <summary>
+		/// Reads the state of a database (null: the session's current one, as a copy): how many
+		/// clients it holds and, with withUsers, how many users; db.Error tells whether it could
+		/// be read.
+		/// </summary>
+		private void GetDBInfo(ref ObbenixDB db, bool withUsers)
+		{
+			if (db == null)
+				db = new ObbenixDB(sqlHelper.DB, false, false);
+			TzDBManager dbm = new TzDBManager(this, false);
+			dbm.Table = TzTable.Client;
+			int count;
+			db.Error = dbm.dbCount(out count);
+			db.CountClients = db.Error == TzCommandError.OK ? count : 0;
+			if (withUsers)
+			{
+				string dbID = db.ID;
+				db.CountUsers = sqlHelper.UserAccounts.Count(x => string.Equals(x.dbID, dbID, StringComparison.OrdinalIgnoreCase));
+			}
 		}
 
 		/// <summary>After the instance's settings were saved: the session works on the saved ones.</summary>
