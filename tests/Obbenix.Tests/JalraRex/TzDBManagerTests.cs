@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using System.IO;
 using System.Linq;
 using IxtaVik;
-using SqlServerStandIn;
+using Obbenix.Tests.SqlServerStandIn;
 using Xunit;
 using SortOrder = System.Windows.Forms.SortOrder;
 
@@ -38,30 +37,14 @@ namespace Obbenix.Tests.JalraRex
         /// <summary>Runs the test on a session of a new database "Books" of an in-process stand-in.</summary>
         internal static void WithSession(Action<Session> test)
         {
-            string data = Path.Combine(Path.GetTempPath(), "dbm-" + Guid.NewGuid().ToString("N"));
-            try
+            StandInDatabase.With(cs =>
             {
-                using (var server = new TdsServer(0, data))
+                using (var session = new Session(cs))
                 {
-                    server.Start();
-                    var cs = new SqlConnectionStringBuilder { DataSource = "127.0.0.1," + server.Port, InitialCatalog = "master", UserID = "sa", Password = "-", Pooling = false };
-                    using (var cn = new SqlConnection(cs.ToString()))
-                    {
-                        cn.Open();
-                        new SqlCommand("CREATE DATABASE Books", cn).ExecuteNonQuery();
-                    }
-                    cs.InitialCatalog = "Books";
-                    using (var session = new Session(cs.ToString()))
-                    {
-                        new SqlCommand("CREATE TABLE [AccountType] ([AccountTypeID] int IDENTITY(1,1) PRIMARY KEY, [creditDebit] int)", session.SQLConnection).ExecuteNonQuery();
-                        test(session);
-                    }
+                    new SqlCommand("CREATE TABLE [AccountType] ([AccountTypeID] int IDENTITY(1,1) PRIMARY KEY, [creditDebit] int)", session.SQLConnection).ExecuteNonQuery();
+                    test(session);
                 }
-            }
-            finally
-            {
-                Directory.Delete(data, true);
-            }
+            });
         }
 
         [Fact]

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using System.IO;
 using System.Linq;
-using SqlServerStandIn;
 using Xunit;
 
 namespace Obbenix.Tests.SqlServerStandIn
@@ -13,48 +11,32 @@ namespace Obbenix.Tests.SqlServerStandIn
         [Fact]
         public void WritesInTransactionReadsBackWithTopIsNullAndBracketsAndRollsBack()
         {
-            string data = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N"));
-            try
+            StandInDatabase.With(cs =>
             {
-                using (var server = new TdsServer(0, data))
+                using (var cn = new SqlConnection(cs))
                 {
-                    server.Start();
-                    var cs = new SqlConnectionStringBuilder { DataSource = "127.0.0.1," + server.Port, InitialCatalog = "master", UserID = "sa", Password = "-", Pooling = false };
-                    using (var cn = new SqlConnection(cs.ToString()))
+                    cn.Open();
+                    new SqlCommand("CREATE TABLE [Transaction] (transactionID uniqueidentifier, [text] nvarchar(50), amount decimal(18,2))", cn).ExecuteNonQuery();
+                    var insert = new SqlCommand("INSERT INTO [Transaction] VALUES (NewID(), @text, @amount)", cn, cn.BeginTransaction(IsolationLevel.ReadUncommitted, "T"));
+                    insert.Parameters.AddWithValue("@text", "rent");
+                    insert.Parameters.AddWithValue("@amount", 12.5m);
+                    foreach (var row in new[] { new object[] { "rent", 12.5m }, new object[] { DBNull.Value, 7m }, new object[] { "fee", 30m } })
                     {
-                        cn.Open();
-                        new SqlCommand("CREATE DATABASE Books", cn).ExecuteNonQuery();
+                        insert.Parameters["@text"].Value = row[0];
+                        insert.Parameters["@amount"].Value = row[1];
+                        Assert.Equal(1, insert.ExecuteNonQuery());
                     }
-                    cs.InitialCatalog = "Books";
-                    using (var cn = new SqlConnection(cs.ToString()))
-                    {
-                        cn.Open();
-                        new SqlCommand("CREATE TABLE [Transaction] (transactionID uniqueidentifier, [text] nvarchar(50), amount decimal(18,2))", cn).ExecuteNonQuery();
-                        var insert = new SqlCommand("INSERT INTO [Transaction] VALUES (NewID(), @text, @amount)", cn, cn.BeginTransaction(IsolationLevel.ReadUncommitted, "T"));
-                        insert.Parameters.AddWithValue("@text", "rent");
-                        insert.Parameters.AddWithValue("@amount", 12.5m);
-                        foreach (var row in new[] { new object[] { "rent", 12.5m }, new object[] { DBNull.Value, 7m }, new object[] { "fee", 30m } })
-                        {
-                            insert.Parameters["@text"].Value = row[0];
-                            insert.Parameters["@amount"].Value = row[1];
-                            Assert.Equal(1, insert.ExecuteNonQuery());
-                        }
-                        insert.Transaction.Commit();
-                        insert.Transaction = cn.BeginTransaction();
-                        insert.Parameters["@amount"].Value = 1m;
-                        insert.ExecuteNonQuery();
-                        insert.Transaction.Rollback();
+                    insert.Transaction.Commit();
+                    insert.Transaction = cn.BeginTransaction();
+                    insert.Parameters["@amount"].Value = 1m;
+                    insert.ExecuteNonQuery();
+                    insert.Transaction.Rollback();
 
-                        var table = new DataTable();
-                        new SqlDataAdapter("SELECT TOP 2 IsNull([text], 'none') AS [text], amount FROM [Transaction] ORDER BY amount", cn).Fill(table);
-                        Assert.Equal(new object[] { "none", 7m, "rent", 12.5m }, table.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
-                    }
+                    var table = new DataTable();
+                    new SqlDataAdapter("SELECT TOP 2 IsNull([text], 'none') AS [text], amount FROM [Transaction] ORDER BY amount", cn).Fill(table);
+                    Assert.Equal(new object[] { "none", 7m, "rent", 12.5m }, table.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
                 }
-            }
-            finally
-            {
-                Directory.Delete(data, true);
-            }
+            });
         }
     }
 }
