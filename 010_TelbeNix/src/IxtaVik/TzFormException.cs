@@ -55,12 +55,17 @@ namespace IxtaVik
 
 		public static void ShowMessage(string title, string message, string details)
 		{
+			ShowException(null, title, message, details);
+		}
+
+		public static void ShowException(IWin32Window owner, string title, string message, string details)
+		{
 			using (TzFormException f = new TzFormException())
 			{
 				f.Text = title;
 				f.tb_Message.Text = message;
 				f.tb_Details.Text = details;
-				f.ShowDialog();
+				f.ShowDialog(owner);
 			}
 		}
 	}
