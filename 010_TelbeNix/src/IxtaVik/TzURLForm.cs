@@ -19,7 +19,8 @@ namespace IxtaVik
 			TzDialogLayout.SetUp(this, TzLocalization.CreateText(282016, "Bank file addresses"), new Size(520, 160), Accept);
 			tb_Links = new TzTextBox { Multiline = true, ScrollBars = ScrollBars.Vertical, Location = new Point(12, 12), Size = new Size(496, 100) };
 			Controls.Add(tb_Links);
-			tb_Links.Lines = links;
+			// Opened again after a Cancel, the form shows the addresses in use.
+			VisibleChanged += (s, e) => { if (Visible) tb_Links.Lines = links; };
 		}
 
 		/// <summary>The addresses, in the order they are tried.</summary>
