@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using IxtaVik;
 using LanviRa;
-using LanviRa.Types;
 
 namespace JalraRex
 {

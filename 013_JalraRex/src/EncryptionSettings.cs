@@ -4,8 +4,6 @@ using System.Linq;
 using TelbeNix;
 using IxtaVik;
 using IxtaVik.Encryption;
-using IxtaVik.Properties;
-using IxtaVik.SDK;
 
 namespace JalraRex
 {

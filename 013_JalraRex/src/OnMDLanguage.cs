@@ -6,7 +6,6 @@ namespace JalraRex
     using System.Runtime.CompilerServices;
 
     using IxtaVik;
-    using ObbenixBrokerLib;
 
     /// <summary>
     /// Master-data handlers for languages; each method returns the first error it hits and only

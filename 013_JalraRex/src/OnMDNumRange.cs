@@ -6,8 +6,6 @@ namespace JalraRex
     using System.Runtime.CompilerServices;
 
     using IxtaVik;
-    using ObbenixBrokerLib;
-    using IxtaVik.Language;
 
     /// <summary>
     /// Number range handlers; reads and saves are bound to the fiscal year of the current session.

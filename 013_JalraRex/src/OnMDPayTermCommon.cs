@@ -8,8 +8,6 @@ namespace JalraRex
     using System.Runtime.CompilerServices;
 
     using IxtaVik;
-    using ObbenixBrokerLib;
-    using IxtaVik.Language;
 
 	/// <summary>
 	/// Payment term headers and their detail lines.

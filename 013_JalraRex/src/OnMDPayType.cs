@@ -6,7 +6,6 @@ namespace JalraRex
     using System.Runtime.CompilerServices;
 
     using IxtaVik;
-    using ObbenixBrokerLib;
 
     /// <summary>
     /// Payment type lookup.

@@ -4,7 +4,6 @@ using System.Data;
 using IxtaVik;
 using System.Windows.Forms;
 #if SLIB
-using LanviRa.Types;
 #endif
 
 namespace JalraRex

@@ -7,7 +7,7 @@ using System.IO;
 using System.Linq;
 
 using ZenveRa;
-using IxtaVik.Archive.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 using RenvaVex;
 using IxtaVik;

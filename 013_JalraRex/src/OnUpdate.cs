@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Collections.Generic;
-using ObbenixMailUtils;
 using IxtaVik;
 using System.Net.Http.Headers;
 

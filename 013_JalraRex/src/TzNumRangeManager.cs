@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 using LanviRa;
 using TelbeNix;
-using ObbenixConnector;
-using ObbenixErrors;
 using ZenveRa;
 using IxtaVik;
-using IxtaVik.Cache;
-using IxtaVik.Network;
-using IxtaVik.transfer;
 
 namespace JalraRex
 {

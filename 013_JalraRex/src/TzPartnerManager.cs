@@ -1,15 +1,9 @@
 using System;
 using System.Data;
 using ZenveRa;
-using ObbenixConnector;
 using IxtaVik;
-using ObbenixErrors;
 using LanviRa;
 using TelbeNix;
-using IxtaVik.Cache;
-using IxtaVik.Network;
-using ObbenixUIEvent;
-using IxtaVik.transfer;
 
 namespace JalraRex
 {

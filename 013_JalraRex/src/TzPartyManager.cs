@@ -1,12 +1,8 @@
 using System.Data;
 using ZenveRa;
-using ObbenixConnector;
 using IxtaVik;
-using IxtaVik.Cache;
-using IxtaVik.Network;
 using LanviRa;
 using TelbeNix;
-using ObbenixErrors;
 
 namespace JalraRex
 {

@@ -1,5 +1,4 @@
 using DocuWare.Platform.ServerClient;
-using DocuWare.Services.Media;
 using TelbeNix;
 using IxtaVik;
 

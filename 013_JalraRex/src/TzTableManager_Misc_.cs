@@ -8,7 +8,6 @@ using System.Runtime.Serialization.Json;
 using System.Timers;
 
 using DocuWare.Platform.ServerClient;
-using DocuWare.Platform.ServerClient.Portable;
 using Microsoft.SharePoint.Client;
 
 using IxtaVik.IBAN;
