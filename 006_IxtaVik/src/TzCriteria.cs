@@ -71,9 +71,10 @@ namespace IxtaVik
 			items.Add(item);
 		}
 
-		public void Add(Enum field, TzSQLOperator op, object value, bool asParameter = false)
+		/// <summary>addNegation (the callers' name): the value goes to the command as a parameter.</summary>
+		public void Add(Enum field, TzSQLOperator op, object value, bool addNegation = false)
 		{
-			Add(new TzCriteriaItem(field, op, value, asParameter, null));
+			Add(new TzCriteriaItem(field, op, value, addNegation, null));
 		}
 
 		/// <summary>Compares two fields.</summary>

@@ -59,6 +59,11 @@ namespace IxtaVik
 			Table = table;
 		}
 
+		/// <summary>A manager for a table given as Enum (a TzTable member).</summary>
+		public TzDBManager(IDBInfo dbInfo, Enum table) : this(dbInfo, (TzTable)table)
+		{
+		}
+
 		/// <summary>A manager for the table of row, writing row.</summary>
 		public TzDBManager(IDBInfo dbInfo, TzDataRow row) : this(dbInfo)
 		{

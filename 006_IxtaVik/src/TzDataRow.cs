@@ -17,12 +17,13 @@ namespace IxtaVik
 		internal TzDataCell(TzDataRow row, Enum field, string name)
 		{
 			this.row = row;
-			Field = field;
+			Enum = field;
 			info = field == null ? null : TzField.Get(field);
 			Name = info == null ? name : info.Name;
 		}
 
-		public Enum Field { get; private set; }
+		/// <summary>The filter member of the cell (null for a column no field names).</summary>
+		public Enum Enum { get; private set; }
 		public string Name { get; private set; }
 		public Type Type { get { return info != null ? info.Type : row.Row.Table.Columns.Contains(Name) ? row.Row.Table.Columns[Name].DataType : typeof(object); } }
 		public TzFieldType FieldType { get { return info == null ? default(TzFieldType) : info.FieldType; } }
@@ -230,7 +231,7 @@ namespace IxtaVik
 			foreach (DataColumn column in source.Table.Columns)
 			{
 				TzDataCell cell = this[column.ColumnName];
-				if (filter == null || filter.Count == 0 || (cell.Field != null && filter.Contains(cell.Field)))
+				if (filter == null || filter.Count == 0 || (cell.Enum != null && filter.Contains(cell.Enum)))
 					cell.Value = source[column];
 			}
 		}
@@ -292,12 +293,27 @@ namespace IxtaVik
 			return CreateTableSchema(m_tableInfo, null);
 		}
 
-		/// <summary>Adds the row's values to a table (the table's columns only).</summary>
-		public void ExportToDataRow(DataTable table)
+		/// <summary>Adds the row's values to a table (the table's columns only); the added row.</summary>
+		public DataRow ExportToDataRow(DataTable table)
 		{
 			DataRow target = table.NewRow();
 			CopyToDataRow(target, true);
 			table.Rows.Add(target);
+			return target;
+		}
+
+		/// <summary>Adds the values of the filter's fields to a table (the others stay at the table's defaults).</summary>
+		public DataRow ExportToDataRow(DataTable table, TzFilter filter)
+		{
+			DataRow target = table.NewRow();
+			foreach (Enum field in filter)
+			{
+				TzDataCell cell = this[field];
+				if (table.Columns.Contains(cell.Name) && m_row.Table.Columns.Contains(cell.Name))
+					target[cell.Name] = m_row[cell.Name];
+			}
+			table.Rows.Add(target);
+			return target;
 		}
 
 		public void ExportToDataRow(DataRow target)
@@ -348,9 +364,54 @@ namespace IxtaVik
 			return Equals(a, b);
 		}
 
+		/// <summary>
+		/// The rows of the database (the key first, then all columns of the table) that are the same
+		/// record as this row: equal in every field marked [TzCoincedenceField]. Empty when the table
+		/// has no such field.
+		/// </summary>
+		public TzCommandError CheckCoincedence(TzDBManager dbm, out DataTable dt)
+		{
+			dt = null;
+			List<Enum> fields = m_tableInfo == null ? new List<Enum>() : m_tableInfo.Fields
+				.Where(f => TzAttributProvider.GetAttribute<TzCoincedenceFieldAttribute>(f.Field) != null).Select(f => f.Field).ToList();
+			if (fields.Count == 0)
+			{
+				dt = CreateTableSchema();
+				return TzCommandError.OK;
+			}
+			dbm.Table = TableEnum;
+			dbm.SelFlt = dbm.SelFlt.All;
+			foreach (Enum field in fields)
+				dbm.Criteria.Add(field, TzSQLOperator.Equal, this[field].Value, true);
+			return dbm.dbSelect(out dt);
+		}
+
+		public TzCommandError CheckCoincedence(TzDBManager dbm, out TzDataTable dt)
+		{
+			DataTable table;
+			TzCommandError err = CheckCoincedence(dbm, out table);
+			dt = table == null ? null : new TzDataTable(table);
+			return err;
+		}
+
+		/// <summary>The row has a column of that name.</summary>
+		public bool Contains(string column)
+		{
+			return m_row.Table.Columns.Contains(column);
+		}
+
 		public DataTable ExportPrimaryToDataTable()
 		{
 			return ExportToDataTable(TzFilter.EmptyFilter | PKeyEnum);
+		}
+	}
+
+	public static class TzDataRowListExtensions
+	{
+		/// <summary>Adds the rows to the list.</summary>
+		public static void AddRows(this List<TzDataRow> list, IEnumerable<TzDataRow> rows)
+		{
+			list.AddRange(rows);
 		}
 	}
 }

@@ -20,6 +20,9 @@ namespace IxtaVik
 		public TzTable Table { get; private set; }
 
 		public bool Foreign { get; private set; }
+
+		/// <summary>The name of the table's key column.</summary>
+		public string KeyEnumName { get { return TzTableProvider.Instance[Table].IDColumnName; } }
 	}
 
 	/// <summary>

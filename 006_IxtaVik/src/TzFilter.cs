@@ -13,6 +13,7 @@ namespace IxtaVik
 	{
 		private readonly List<Enum> items = new List<Enum>();
 		private readonly Type enumType;
+		private bool locked;
 
 		/// <summary>A new empty filter.</summary>
 		public static TzFilter EmptyFilter
@@ -75,13 +76,27 @@ namespace IxtaVik
 
 		internal void Clear()
 		{
+			CheckUnlocked();
 			items.Clear();
 		}
 
 		internal void Add(Enum value)
 		{
+			CheckUnlocked();
 			if (value != null && !items.Contains(value))
 				items.Add(value);
+		}
+
+		/// <summary>Makes the filter read-only: it can no longer be changed in place (| and ^ give new filters).</summary>
+		public void Lock()
+		{
+			locked = true;
+		}
+
+		private void CheckUnlocked()
+		{
+			if (locked)
+				throw new InvalidOperationException("The filter is locked.");
 		}
 
 		/// <summary>
@@ -92,7 +107,7 @@ namespace IxtaVik
 			get { return string.Join(";", items.Select(e => e.GetType().FullName + "." + e)); }
 			set
 			{
-				items.Clear();
+				Clear();
 				if (string.IsNullOrEmpty(value))
 					return;
 				foreach (string item in value.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))

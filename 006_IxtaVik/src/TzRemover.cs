@@ -29,6 +29,10 @@ namespace IxtaVik
 			ShowTopItem = true;
 		}
 
+		public TzRemover(TzDataTable table, List<Enum> skipped = null) : this(table.Export(), skipped)
+		{
+		}
+
 		/// <summary>
 		/// Removes the rows in the session's transaction; checkDependencies false deletes the rows
 		/// alone.

@@ -49,14 +49,14 @@ namespace IxtaVik
 				TzField info;
 				if (!cache.TryGetValue(field, out info))
 				{
-					info = new TzField(field);
+					info = new TzDataColumn(field);
 					cache.Add(field, info);
 				}
 				return info;
 			}
 		}
 
-		private TzField(Enum field)
+		protected TzField(Enum field)
 		{
 			Field = field;
 			Name = TzAttributProvider.GetShortName(field);
@@ -224,6 +224,24 @@ namespace IxtaVik
 			TzJoinAttribute join = TzAttributProvider.GetAttribute<TzJoinAttribute>(field);
 			return field.Equals(linkedField) || (join != null && linkedField.Equals(join.Field));
 		}
+
+		/// <summary>A field of the table as its column (null when the table has no such field).</summary>
+		public TzDataColumn this[Enum field]
+		{
+			get { return field == null ? null : (TzDataColumn)TzField.Get(field); }
+		}
+
+		/// <summary>The column of that name (ignoring case), or null.</summary>
+		public TzDataColumn this[string columnName]
+		{
+			get { return this[FieldByName(columnName)]; }
+		}
+
+		/// <summary>The name of the key column.</summary>
+		public string IDColumnName { get { return PKey == null ? null : this[PKey].Name; } }
+
+		/// <summary>The table's setup (its filter's TzSetupTable attribute), null without a filter.</summary>
+		public TzSetupTableAttribute settingsAttribute { get { return FilterType == null ? null : TzAttributProvider.GetSetupTable(FilterType); } }
 
 		public Enum enumClientFID { get { return FieldByName("clientFID"); } }
 		public Enum enumUserFID { get { return FieldByName("userFID"); } }

@@ -1,0 +1,274 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+
+using IxtaVik;
+
+namespace JalraRex
+{
+    //N0400 TzAccount
+    internal class TzAccountManager : TzTableManager
+    {
+        /// <summary>
+        /// Existing accounts whose tree position the chart-of-accounts import changed (queued by
+        /// the COA tree view manager); PostImport writes them back.
+        /// </summary>
+        internal List<TzDataRow> listToFix = new List<TzDataRow>();
+
+        internal override TzTable TableEnum { get { return TzTable.Account; } }
+
+        internal override void Init()
+        {
+            base.Init();
+            listToFix.Clear();
+        }
+
+        /// <summary>
+        /// A chart-of-accounts node imported before names its account by number; the account
+        /// takes that node.
+        /// </summary>
+        internal override TzCommandError OnCheckRow(TzDataRow row)
+        {
+            TzCOATreeViewManager coaManager = parent.GetManager(TzTable.COATreeView) as TzCOATreeViewManager;
+            List<object> treeViewIDs;
+            if (coaManager != null && coaManager.Accounts.TryGetValue(row[TzAccountFilter.ExternAccountNumber].IntValue, out treeViewIDs))
+                row[TzAccountFilter.COATreeViewFID].Value = treeViewIDs[0];
+            return base.OnCheckRow(row);
+        }
+
+        /// <summary>
+        /// Accounts come after the tables that refer to them. Those managers kept the source
+        /// account IDs (fiscal years, VAT rates, currencies' profit and loss accounts); now that the
+        /// accounts have their new IDs, the references are written, then the queued accounts.
+        /// </summary>
+        internal override TzCommandError PostImport()
+        {
+            TzCommandError err = FixAccounts(TzTable.FiscalYear, TzFiscalYearFilter.tz_AccountFID, m => ((TzFiscalYearManager)m).Accounts);
+            if (err == TzCommandError.OK)
+                err = FixAccounts(TzTable.VATRate, TzVATRateFilter.AccountID, m => ((TzVATRateManager)m).Accounts);
+            if (err == TzCommandError.OK)
+                err = FixAccounts(TzTable.Currency, TzCurrencyFilter.tz_CurrencyProfitGLAccountFID, m => ((TzCurrencyManager)m).ProfitAccounts);
+            if (err == TzCommandError.OK)
+                err = FixAccounts(TzTable.Currency, TzCurrencyFilter.tz_CurrencyLossGLAccountFID, m => ((TzCurrencyManager)m).LossAccounts);
+            if (err != TzCommandError.OK)
+                return err;
+
+            foreach (TzDataRow row in listToFix)
+            {
+                dbm.Table = TableEnum;
+                dbm.DataRow = row;
+                dbm.UpdFlt = dbm.UpdFlt.Empty | TzAccountFilter.COATreeViewFID | TzAccountFilter.AccountGroupFID | TzAccountFilter.ManualDebitCredit | TzAccountFilter.DebitOB;
+                dbm.Criteria.Add(PKeyEnum, TzSQLOperator.Equal, row.ID, true);
+                err = dbm.dbUpdate();
+                if (err != TzCommandError.OK)
+                    return err;
+            }
+            listToFix.Clear();
+            return base.PostImport();
+        }
+
+        /// <summary>
+        /// Sets the account column of the rows another manager imported (source account ID to
+        /// the rows' new IDs) to the account's new ID; a source account that was not imported
+        /// leaves the column at -1.
+        /// </summary>
+        private TzCommandError FixAccounts(TzTable table, Enum accountField, Func<TzBaseManager, TzImportHashtable> accounts)
+        {
+            TzBaseManager manager = parent.GetManager(table);
+            if (manager == null)
+                return TzCommandError.OK;
+            foreach (KeyValuePair<int, List<object>> item in accounts(manager))
+            {
+                int newAccountID = -1;
+                if (!parent.FindID(TableEnum, item.Key, ref newAccountID))
+                    continue;
+                foreach (object rowID in item.Value)
+                {
+                    dbm.Table = table;
+                    dbm.UpdFlt = dbm.UpdFlt.Empty | accountField;
+                    dbm.DataRow[accountField].Value = newAccountID;
+                    dbm.Criteria.Add(dbm.DataRow.PKeyEnum, TzSQLOperator.Equal, rowID, true);
+                    TzCommandError err = dbm.dbUpdate();
+                    if (err != TzCommandError.OK)
+                        return err;
+                }
+            }
+            return TzCommandError.OK;
+        }
+    }
+
+    //PayMethod TzPayMethod
+    internal class TzPayMethodManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.PayMethod; } }
+
+        /// <summary>
+        /// The name of a payment method the import creates: the account's code and the payment
+        /// type, e.g. "1020 / 6"; the account ID when the account is not found.
+        /// </summary>
+        internal string CreateName(int payTypeID, int accountID)
+        {
+            string account = accountID.ToString();
+            dbm.Table = TzTable.Account;
+            dbm.SelFlt = dbm.SelFlt.Empty | TzAccountFilter.Code;
+            dbm.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal, accountID, true);
+            TzDataTable dt = null;
+            if (dbm.dbSelect(out dt) == TzCommandError.OK && dt.Rows.Count > 0 && dt.Rows[0][TzAccountFilter.Code].StringTrimValue.Length > 0)
+                account = dt.Rows[0][TzAccountFilter.Code].StringTrimValue;
+            return account + " / " + payTypeID;
+        }
+    }
+
+    //PayTerm TzPayTerm
+    internal class TzPayTermManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.PayTerm; } }
+
+        internal override void Init()
+        {
+            base.Init();
+            bulkInsert = true;
+        }
+    }
+
+    //PayTermDetail TzPayTermDetail
+    internal class TzPayTermDetailManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.PayTermDetail; } }
+
+        /// <summary>The detail belongs to a payment term of this import (or of the database).</summary>
+        internal override TzCommandError OnCheckRow(TzDataRow row)
+        {
+            int newPayTermID = -1;
+            if (!parent.FindID(TzTable.PayTerm, row[TzPayTermDetailFilter.PaymentTermID].IntValue, ref newPayTermID))
+                return TzCommandError.InvalidImportDataSource;
+            row[TzPayTermDetailFilter.PaymentTermID].Value = newPayTermID;
+            return base.OnCheckRow(row);
+        }
+    }
+
+    //Person TzPerson
+    internal class TzPersonManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.Person; } }
+
+        /// <summary>The person belongs to a party of this import (or of the database).</summary>
+        internal override TzCommandError OnCheckRow(TzDataRow row)
+        {
+            int newPartyID = -1;
+            if (!parent.FindID(TzTable.Party, row[TzPersonFilter.PartyFID].IntValue, ref newPartyID))
+                return TzCommandError.InvalidImportDataSource;
+            row[TzPersonFilter.PartyFID].Value = newPartyID;
+            return base.OnCheckRow(row);
+        }
+    }
+
+    //PartyProduct TzPartyProduct
+    internal class TzPartyProductManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.PartyProduct; } }
+
+        /// <summary>The product belongs to a party; its account (-1: none) is mapped as well.</summary>
+        internal override TzCommandError OnCheckRow(TzDataRow row)
+        {
+            int newPartyID = -1;
+            if (!parent.FindID(TzTable.Party, row[TzPartyProductFilter.PartyFID].IntValue, ref newPartyID))
+                return TzCommandError.InvalidImportDataSource;
+            row[TzPartyProductFilter.PartyFID].Value = newPartyID;
+
+            int accountID = row[TzPartyProductFilter.AccountFID].IntValue;
+            if (accountID != -1)
+            {
+                int newAccountID = -1;
+                if (!parent.FindID(TzTable.Account, accountID, ref newAccountID))
+                    return TzCommandError.UnknownAccount;
+                row[TzPartyProductFilter.AccountFID].Value = newAccountID;
+            }
+            return base.OnCheckRow(row);
+        }
+    }
+
+    //RecurrentTransactionLink TzRecurrentTransactionLink
+    internal class TzRecurrentTransactionLinkManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.RecurrentTransactionLink; } }
+
+        /// <summary>
+        /// Both sides of the link are optional (an empty Guid); a side that is set must have been
+        /// imported (or be in the database).
+        /// </summary>
+        internal override TzCommandError OnCheckRow(TzDataRow row)
+        {
+            TzCommandError err = MapLink(row, TzRecurrentTransactionLinkFilter.transactionFID, TzTable.Transaction);
+            if (err == TzCommandError.OK)
+                err = MapLink(row, TzRecurrentTransactionLinkFilter.recurrentTransactionFID, TzTable.RecurrentTransaction);
+            return err != TzCommandError.OK ? err : base.OnCheckRow(row);
+        }
+
+        private TzCommandError MapLink(TzDataRow row, Enum field, TzTable table)
+        {
+            Guid id = row[field].GuidValue;
+            if (id == Guid.Empty)
+                return TzCommandError.OK;
+            Guid newID = Guid.Empty;
+            if (!parent.FindID(table, id, ref newID))
+                return TzCommandError.InvalidImportDataSource;
+            row[field].Value = newID;
+            return TzCommandError.OK;
+        }
+    }
+
+    //Reminder TzReminder
+    internal class TzReminderManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.Reminder; } }
+    }
+
+    //ReminderDetail TzReminderDetail
+    internal class TzReminderDetailManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.ReminderDetail; } }
+    }
+
+    //ReminderFee TzReminderFee
+    internal class TzReminderFeeManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.ReminderFee; } }
+
+        internal override void Init()
+        {
+            base.Init();
+            bulkInsert = true;
+        }
+    }
+
+    //ReminderMessage TzReminderMessage
+    internal class TzReminderMessageManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.ReminderMessage; } }
+    }
+
+    //ReminderMessageTitle TzReminderMessageTitle
+    internal class TzReminderMessageTitleManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.ReminderMessageTitle; } }
+    }
+
+    //RepLanguage TzRepLanguage
+    internal class TzRepLanguageManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.RepLanguage; } }
+    }
+
+    //Report TzReport
+    internal class TzReportManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.Report; } }
+    }
+
+    //ReportBody TzReportBody
+    internal class TzReportBodyManager : TzTableManager
+    {
+        internal override TzTable TableEnum { get { return TzTable.ReportBody; } }
+    }
+}
