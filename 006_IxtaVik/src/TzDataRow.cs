@@ -348,6 +348,14 @@ namespace IxtaVik
 			return Equals(a, b);
 		}
 
+		/// <summary>The row in a new table with every column of its table (own and foreign fields).</summary>
+		public DataTable ExportToFullDataTable()
+		{
+			DataTable table = CreateFullTableSchema();
+			ExportToDataRow(table);
+			return table;
+		}
+
 		public DataTable ExportPrimaryToDataTable()
 		{
 			return ExportToDataTable(TzFilter.EmptyFilter | PKeyEnum);

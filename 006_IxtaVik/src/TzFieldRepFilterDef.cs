@@ -1,7 +1,9 @@
 namespace IxtaVik
 {
-	public enum TzFieldRepFilterDef
+	/// <summary>Column names of the stored report filter.</summary>
+	public static class TzFieldRepFilterDef
 	{
-		fl_filterBody
+		/// <summary>The filter's body (a serialized DataTable).</summary>
+		public const string fl_filterBody = "filterBody";
 	}
 }

@@ -78,10 +78,12 @@ namespace IxtaVik
 			items.Clear();
 		}
 
-		internal void Add(Enum value)
+		/// <summary>Adds a member; returns the filter itself, so adds can be chained.</summary>
+		internal TzFilter Add(Enum value)
 		{
 			if (value != null && !items.Contains(value))
 				items.Add(value);
+			return this;
 		}
 
 		/// <summary>

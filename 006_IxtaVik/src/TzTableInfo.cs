@@ -170,6 +170,18 @@ namespace IxtaVik
 			}
 		}
 
+		/// <summary>Every field of the table, its own and the foreign ones.</summary>
+		public TzFilter Filter
+		{
+			get
+			{
+				TzFilter filter = new TzFilter(FilterType);
+				foreach (TzField info in Fields)
+					filter.Add(info.Field);
+				return filter;
+			}
+		}
+
 		/// <summary>The table's own fields (its filter enum), without the foreign ones.</summary>
 		public TzFilter FilterPrimary
 		{

@@ -595,7 +595,7 @@ namespace JalraRex
                     }
                     else
                     {
-                        objError = OnTransactionFileManager.LinkTransactionDocument(TZ_CI, guidTransactionID, guidTransactionID, true);
+                        objError = OnTransactionFileManager.LinkTransactionDocument(TZ_CI, guidTransactionID, guidTransactionID, true, null, null);
                     }
 
                     if (objError != TzCommandError.None)

@@ -151,7 +151,7 @@ namespace JalraRex
 
         #region Column helpers
         /// <summary>The values of a column (null for no table or no column name).</summary>
-        internal static IList TableColumnToArray(DataTable dt, string strColumnName)
+        internal static ArrayList TableColumnToArray(DataTable dt, string strColumnName)
         {
             if (dt == null || string.IsNullOrEmpty(strColumnName))
                 return null;
@@ -161,7 +161,7 @@ namespace JalraRex
             return list;
         }
 
-        internal static IList TableColumnToArray(DataTable dt, Enum field)
+        internal static ArrayList TableColumnToArray(DataTable dt, Enum field)
         {
             return TableColumnToArray(dt, TzAttributProvider.GetShortName(field));
         }

@@ -13,6 +13,11 @@ namespace JalraRex
     /// </summary>
     internal class TransactionCommon : SQLTransaction
     {
+        /// <summary>Localization string IDs of the texts the handlers put into their lists.</summary>
+        protected const int balanceCFstringID = TzNetClient.balanceCFstringID;
+        protected const int positngStringID = TzNetClient.positngStringID;
+        protected const int hiddenStringID = TzNetClient.hiddenStringID;
+
         internal static class Posting
         {
             /// <summary>

@@ -52,7 +52,7 @@ namespace JalraRex
             DataTable dt = null;
 
             dbMan.Table = TzTable.Depreciation;
-            dbMan.SelFlt.All();
+            dbMan.SelFlt = dbMan.SelFlt.All;
             dbMan.Criteria.Add(TzDepreciationFilter.Company_FID, TzSQLOperator.EqualTo, TZ_CI.ClientID, true);
 
             // The base GetFilter result is overwritten here unchecked, so an error from the base
@@ -190,7 +190,7 @@ namespace JalraRex
             TzDataTable dt = null;
 
             dbMan.Table = TzTable.Depreciation;
-            dbMan.SelFlt.All();
+            dbMan.SelFlt = dbMan.SelFlt.All;
             dbMan.Criteria.Add(TzDepreciationFilter.Company_FID, TzSQLOperator.EqualTo, TZ_CI.ClientID, true);
             // With a single group selected, only that depreciation row is loaded, and the two COA
             // queries below are limited to the same group.
@@ -208,8 +208,8 @@ namespace JalraRex
             // load all posting grade accounts
             DataTable dtCOA = null;
             dbMan.Table = TzTable.COA;
-            dbMan.SelFlt.Empty().Add(TzCOATreeViewFilter.Account_FID);
-            dbMan.FrnFlt.Empty();
+            (dbMan.SelFlt = dbMan.SelFlt.Empty).Add(TzCOATreeViewFilter.Account_FID);
+            dbMan.FrnFlt = dbMan.FrnFlt.Empty;
             if (depFID == -1)
             {
                 // Mirror accounts (Is_Mirror = true) are the asset posting accounts whose balances
@@ -232,8 +232,8 @@ namespace JalraRex
             // load all nominal depreciation accounts
             DataTable dtCOADepreciation = null;
             dbMan.Table = TzTable.COA;
-            dbMan.SelFlt.Empty().Add(TzCOATreeViewFilter.Account_FID);
-            dbMan.FrnFlt.Empty();
+            (dbMan.SelFlt = dbMan.SelFlt.Empty).Add(TzCOATreeViewFilter.Account_FID);
+            dbMan.FrnFlt = dbMan.FrnFlt.Empty;
             if (depFID == -1)
             {
                 dbMan.Criteria.Add(TzCOATreeViewFrnFilter.Depreciation_FID, TzSQLOperator.NotEqualTo, -1, true);
@@ -299,7 +299,7 @@ namespace JalraRex
             else
             {
                 dbMan.Table = TzTable.Account;
-                dbMan.SelFlt.Empty().Add(TzAccountFilter.PKey).Add(TzAccountFilter.StartingBalance).Add(TzAccountFilter.Balance);
+                (dbMan.SelFlt = dbMan.SelFlt.Empty).Add(TzAccountFilter.PKey).Add(TzAccountFilter.StartingBalance).Add(TzAccountFilter.Balance);
                 // dbMan is reused from the COA queries; its criteria are not cleared here, so
                 // conditions added before still take part in these later queries.
                 dbMan.Criteria.Add(TzAccountFilter.PKey, TzSQLOperator.In, aryPostingGrades, true);
@@ -313,7 +313,7 @@ namespace JalraRex
             // get the appropriate posting data
             DataTable dtPostings = null;
             dbMan.Table = TzTable.Posting;
-            dbMan.SelFlt.Empty()
+            (dbMan.SelFlt = dbMan.SelFlt.Empty)
                 .Add(TzPostingFilter.Account_FID)
                 .Add(TzPostingFilter.VATAccount_FID).Add(TzPostingFilter.Amount)
                 .Add(TzPostingFilter.VATAmount)
@@ -352,7 +352,7 @@ namespace JalraRex
             else
             {
                 dbMan.Table = TzTable.Account;
-                dbMan.SelFlt.Empty().Add(TzAccountFilter.PKey).Add(TzAccountFilter.StartingBalance).Add(TzAccountFilter.Balance);
+                (dbMan.SelFlt = dbMan.SelFlt.Empty).Add(TzAccountFilter.PKey).Add(TzAccountFilter.StartingBalance).Add(TzAccountFilter.Balance);
                 dbMan.Criteria.Add(TzAccountFilter.PKey, TzSQLOperator.In, aryPostingGrades, true);
                 tzErrorLocal = dbMan.dbSelect(out dtAccountsPrevPrevYear);
                 if (tzErrorLocal != TzCommandError.All_Ok)
@@ -368,7 +368,7 @@ namespace JalraRex
             if (TZ_CI.PreviousFiscalYearID != TZ_CI.FiscalYearID)
             {
                 dbMan.Table = TzTable.Posting;
-                dbMan.SelFlt.Empty()
+                (dbMan.SelFlt = dbMan.SelFlt.Empty)
                     .Add(TzPostingFilter.Account_FID)
                     .Add(TzPostingFilter.VATAccount_FID).Add(TzPostingFilter.Amount)
                     .Add(TzPostingFilter.VATAmount)

@@ -35,7 +35,11 @@ namespace JalraRex
         /// <summary>The report of the query's "Report" table (its reportType), with that row as its stored report.</summary>
         internal static TzCommandError CreateReportInstance(TzNetClient TZ_CI, ref TzReportBase report)
         {
-            DataTable dt = TZ_CI.ds_in == null ? null : TZ_CI.ds_in.Tables["Report"];
+            return CreateReportInstance(TZ_CI.ds_in == null ? null : TZ_CI.ds_in.Tables["Report"], ref report);
+        }
+
+        private static TzCommandError CreateReportInstance(DataTable dt, ref TzReportBase report)
+        {
             if (dt == null || dt.Rows.Count == 0 || !dt.Columns.Contains("reportType") || dt.Rows[0].IsNull("reportType"))
                 return TzCommandError.InvalidParameter;
             report = GetReportByType((TzReportType)Convert.ToInt32(dt.Rows[0]["reportType"]));
@@ -43,6 +47,50 @@ namespace JalraRex
                 return TzCommandError.InvalidParameter;
             report.RefreshFromTable(dt);
             return TzCommandError.OK;
+        }
+
+        /// <summary>
+        /// The filter of the report of the query's "Report" table (a stored report without its
+        /// filterBody is read from the table Report by its reportID) as the answer's "ReportFilter".
+        /// </summary>
+        internal static TzCommandError GetReportFilter(TzNetClient TZ_CI)
+        {
+            DataTable dt = TZ_CI.ds_in == null ? null : TZ_CI.ds_in.Tables["Report"];
+            if (dt != null && dt.Rows.Count > 0 && !dt.Columns.Contains(TzReportBase.FilterBodyColumn) && dt.Columns.Contains("reportID"))
+            {
+                TzDBManager dbm = new TzDBManager(TZ_CI);
+                dbm.Table = TzTable.Report;
+                dbm.SelFlt = dbm.SelFlt.All;
+                dbm.Criteria.Add(TzReportFilter.ReportID, TzSQLOperator.Equal, dt.Rows[0]["reportID"]);
+                DataTable stored;
+                TzCommandError selErr = dbm.dbSelect(out stored);
+                if (selErr != TzCommandError.OK)
+                    return selErr;
+                if (stored.Rows.Count == 0)
+                    return TzCommandError.NO_DATA;
+                dt = stored;
+            }
+            TzReportBase report = null;
+            TzCommandError err = CreateReportInstance(dt, ref report);
+            if (err == TzCommandError.OK)
+                err = report.GetFilter(TZ_CI, null);
+            if (err == TzCommandError.OK)
+                TzReportBase.GetOutReportFilterTable(TZ_CI, SQLTransaction.fltRep).TableName = SQLTransaction.fltRep;
+            return err;
+        }
+
+        /// <summary>The report languages (table RepLanguage), added to ds.</summary>
+        internal static TzCommandError GetReportLanguages(TzNetClient TZ_CI, DataSet ds)
+        {
+            TzDBManager dbm = new TzDBManager(TZ_CI);
+            dbm.Table = TzTable.RepLanguage;
+            dbm.SelFlt = dbm.SelFlt.All;
+            dbm.Order.Add(TzRepLanguageFilter.repLanguageID);
+            DataTable dt;
+            TzCommandError err = dbm.dbSelect(out dt);
+            if (err == TzCommandError.OK)
+                ds.Tables.Add(dt);
+            return err;
         }
 
         /// <summary>

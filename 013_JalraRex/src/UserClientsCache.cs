@@ -137,6 +137,12 @@ namespace JalraRex
             }
         }
 
+        /// <summary>Every client of the login (all databases), in list order.</summary>
+        public List<TzDataRow> FindUserClients(string login)
+        {
+            return FindUserClients(login, Guid.Empty);
+        }
+
         public List<string> FindUserLogins(Guid clientGUID)
         {
             lock (TzSQLHelper.syncUserClientsCache)

@@ -206,6 +206,7 @@ namespace IxtaVik
 		[TzField("PersonRoleFID", TzFieldType.Integer1m)]
 		PersonRoleFID,
 		personRoleFID = PersonRoleFID,
+		persRoleFID = PersonRoleFID,
 		PersonRoleID,
 		[TzField("PID", TzFieldType.Integer1m)]
 		PID,
