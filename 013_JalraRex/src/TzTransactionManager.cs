@@ -434,7 +434,7 @@ namespace JalraRex
 
             // holen der FYs
             TzBaseManager mgr = parent.GetManager(TzTable.FiscalYear);
-            if (mgr != null) ((TzFiscalYearManager)mgr).GetData(out dt_FiscalYears);
+            if (mgr != null) ((TzFiscalYearManager)mgr).GetData(ref dt_FiscalYears);
 
             if (dt_FiscalYears == null)
                 return TzCommandError.MissingOrInvalidDataTable;
@@ -445,7 +445,7 @@ namespace JalraRex
             {
                 TzClientManager clientMgr = (TzClientManager)mgr;
                 DataTable dt = null;
-                clientMgr.GetData(out dt);
+                clientMgr.GetData(ref dt);
                 incSalesInvFreeNumber = (bool)dt.Rows[0]["incSalesInvFreeNum"];
                 incPurchaseInvFreeNumber = (bool)dt.Rows[0]["incPurchaseInvFreeNum"];
                 // autoCreateCCPosting is only the default. A value set on the parent in

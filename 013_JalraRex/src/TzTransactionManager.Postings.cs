@@ -1,0 +1,79 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using IxtaVik;
+
+namespace JalraRex
+{
+	partial class TzTransactionManager
+	{
+		/// <summary>
+		/// Writes the imported postings of a transaction under transactionID_New: each posting gets
+		/// a new Guid (links to earlier postings of the same transaction follow it) and this
+		/// client's accounts in place of the file's. The postings of a posted transaction are
+		/// booked into the balances the way DeletePostings takes them back (accounts of cost and
+		/// profit class in the transaction's year only, the others in every year from its date on).
+		/// </summary>
+		private TzCommandError ImportPostings(TzDataRow row_Transaction, Guid transactionID_New, TzDataTable dt_Postings)
+		{
+			TzCommandError error = TzCommandError.None;
+			bool isPosted = row_Transaction[TzTransactionFilter.isPosted].BooleanValue && !parent.isClientVerify;
+			ArrayList fiscalYearCurrent = new ArrayList { row_Transaction[TzTransactionFilter.fiscalYearFID].IntValue };
+			ArrayList fiscalYearAll = new ArrayList();
+			CreateFiscalYearList(fiscalYearAll, row_Transaction[TzTransactionFilter.docDate].DateTimeValue);
+
+			Dictionary<Guid, Guid> postingGuids = new Dictionary<Guid, Guid>();
+			foreach (TzDataRow row_Posting in dt_Postings.Rows)
+				postingGuids[row_Posting[TzPostingFilter.guid].GuidValue] = Guid.NewGuid();
+
+			foreach (TzDataRow row_Posting in dt_Postings.Rows)
+			{
+				foreach (Enum accountField in new Enum[] { TzPostingFilter.accountFID, TzPostingFilter.VATAccountFID, TzPostingFilter.accountCreditFID, TzPostingFilter.accountDebitFID })
+				{
+					int accountID = row_Posting[accountField].IntValue;
+					if (accountID == -1)
+						continue;
+					int newAccountID = -1;
+					if (!parent.FindID(TzTable.Account, accountID, ref newAccountID))
+					{
+						AddError(postingErrors, new TzErrorItem(TzCommandError.PostingAccountNotFound, row_Posting));
+						return TzCommandError.PostingAccountNotFound;
+					}
+					row_Posting[accountField].Value = newAccountID;
+				}
+				row_Posting[TzPostingFilter.guid].Value = postingGuids[row_Posting[TzPostingFilter.guid].GuidValue];
+				Guid previous;
+				if (postingGuids.TryGetValue(row_Posting[TzPostingFilter.PreviousPostingGuid].GuidValue, out previous))
+					row_Posting[TzPostingFilter.PreviousPostingGuid].Value = previous;
+				row_Posting[TzPostingFilter.transactionFID].Value = transactionID_New;
+
+				dbm.Table = TzTable.Posting;
+				dbm.DataRow = row_Posting;
+				error = dbm.dbInsert();
+				if (error != TzCommandError.None)
+					return error;
+
+				if (isPosted && row_Posting[TzPostingFilter.invoiceBalanceCreation].IntValue != (int)TzTransactionType.createInvoiceBalance)
+				{
+					bool debitCredit = row_Posting[TzPostingFilter.accountDC].BooleanValue;
+					int accountFID = row_Posting[TzPostingFilter.accountFID].IntValue;
+					int accountCreditFID = row_Posting[TzPostingFilter.accountCreditFID].IntValue;
+					balanceManager.AddRecord(BalanceFiscalYears(accountFID, fiscalYearCurrent, fiscalYearAll), accountFID,
+						row_Posting[TzPostingFilter.amount].DecimalValue, row_Posting[TzPostingFilter.amountFC].DecimalValue, debitCredit, true);
+					if (row_Posting[TzPostingFilter.accountDebitFID].IntValue != -1 && accountFID != accountCreditFID)
+						balanceManager.AddRecord(BalanceFiscalYears(accountCreditFID, fiscalYearCurrent, fiscalYearAll), accountCreditFID,
+							row_Posting[TzPostingFilter.amountNBC].DecimalValue, row_Posting[TzPostingFilter.amountNBCFC].DecimalValue, debitCredit, true);
+				}
+			}
+			return error;
+		}
+
+		/// <summary>The fiscal years whose balances a posting on the account changes: cost and profit accounts only the current one.</summary>
+		private ArrayList BalanceFiscalYears(int accountFID, ArrayList fiscalYearCurrent, ArrayList fiscalYearAll)
+		{
+			TzDataRow account = parent.FindRow(TzTable.Accounts, TzAccountFilter.accountTypeFID, accountFID);
+			TzAccountTypeEnum accountClass = account == null ? TzAccountTypeEnum.BalanceSheet : (TzAccountTypeEnum)account[TzAccountFilter.accountClassFID].IntValue;
+			return accountClass == TzAccountTypeEnum.cost || accountClass == TzAccountTypeEnum.profit ? fiscalYearCurrent : fiscalYearAll;
+		}
+	}
+}
