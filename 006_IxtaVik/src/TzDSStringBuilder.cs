@@ -95,6 +95,11 @@ namespace IxtaVik
 	{
 	}
 
+	/// <summary>Texts of the chart of accounts amount grids (client and column dates/names).</summary>
+	public class TzCOAAmountDSStringBuilder : TzDSStringBuilder
+	{
+	}
+
 	/// <summary>
 	/// Invoice texts also know the localized aliases of TzInvoiceStringAliases.
 	/// </summary>

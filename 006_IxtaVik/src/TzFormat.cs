@@ -20,5 +20,11 @@ namespace IxtaVik
 				rate = decimal.Round(amount * currencyUnit / amountFC, 6);
 			return rate;
 		}
+
+		/// <summary>The rate as above, for a caller that keeps its own rate.</summary>
+		public static decimal CalcRate(decimal amount, decimal amountFC, decimal currencyUnit, decimal rate)
+		{
+			return CalcRate(amount, amountFC, currencyUnit, ref rate);
+		}
 	}
 }

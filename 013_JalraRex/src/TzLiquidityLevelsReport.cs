@@ -82,8 +82,8 @@ namespace JalraRex
             // load the coa data
             DataTable dtCOA = null;
             dbMan.Table = TzTable.COA;
-            dbMan.SelFlt.Empty().Add(TzCOATreeViewFilter.Account_FID);
-            dbMan.FrnFlt.Empty();
+            dbMan.SelFlt = dbMan.SelFlt.Empty | TzCOATreeViewFilter.Account_FID;
+            dbMan.FrnFlt = dbMan.FrnFlt.Empty;
             dbMan.Criteria.Add(TzCOATreeViewFrnFilter.Liquidity_FID, TzSQLOperator.NotEqualTo, -1, true);
             dbMan.Criteria.Add(TzCOATreeViewFrnFilter.Is_Mirror, TzSQLOperator.EqualTo, true, true);
             dbMan.Criteria.Add(TzCOATreeViewFrnFilter.Company_FID, TzSQLOperator.EqualTo, TZ_CI.ClientID, true);
@@ -289,7 +289,7 @@ namespace JalraRex
 
             DataTable dt = null;
             TzDBManager dbMan = (TzDBManager)new TzDBManager(TZ_CI) { Table = TzTable.COASchema };
-            dbMan.SelFlt.All();
+            dbMan.SelFlt = dbMan.SelFlt.All;
             dbMan.Criteria.Add(TzCOAFilter.Company_FID, TzSQLOperator.EqualTo, TZ_CI.ClientID, true);
             // Descending on IsDefault puts the default chart first, so it becomes the fallback
             // choice below.

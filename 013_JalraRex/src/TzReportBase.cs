@@ -35,6 +35,8 @@ namespace JalraRex
 
         /// <summary>The row of the stored report (table Report), set by RefreshFromTable.</summary>
         internal TzDataRow DataRow { get; private set; }
+        /// <summary>The key of the stored report (-1 before RefreshFromTable).</summary>
+        internal int ID { get { return DataRow == null ? -1 : DataRow.ID; } }
         internal DataTable ReportFilter { get { return m_reportFilter; } }
         internal DataTable DataMember { get { return m_dataMember; } }
         internal DataRow FilterRow { get { return m_reportFilter.Rows[0]; } }
