@@ -400,6 +400,14 @@ namespace IxtaVik
 			return m_row.Table.Columns.Contains(column);
 		}
 
+		/// <summary>The row in a new table with every column of its table (own and foreign fields).</summary>
+		public DataTable ExportToFullDataTable()
+		{
+			DataTable table = CreateFullTableSchema();
+			ExportToDataRow(table);
+			return table;
+		}
+
 		public DataTable ExportPrimaryToDataTable()
 		{
 			return ExportToDataTable(TzFilter.EmptyFilter | PKeyEnum);

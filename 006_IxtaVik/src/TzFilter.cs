@@ -80,11 +80,13 @@ namespace IxtaVik
 			items.Clear();
 		}
 
-		internal void Add(Enum value)
+		/// <summary>Adds a member; returns the filter itself, so adds can be chained.</summary>
+		internal TzFilter Add(Enum value)
 		{
 			CheckUnlocked();
 			if (value != null && !items.Contains(value))
 				items.Add(value);
+			return this;
 		}
 
 		/// <summary>Makes the filter read-only: it can no longer be changed in place (| and ^ give new filters).</summary>
