@@ -84,6 +84,11 @@ namespace IxtaVik
 		{
 			return StringValue;
 		}
+
+		public static explicit operator int(TzDataCell cell)
+		{
+			return cell.IntValue;
+		}
 	}
 
 	/// <summary>
@@ -156,6 +161,11 @@ namespace IxtaVik
 		}
 
 		public DataRow Row { get { return m_row; } }
+
+		public static explicit operator DataRow(TzDataRow row)
+		{
+			return row == null ? null : row.m_row;
+		}
 		public TzTableInfo TableInfo { get { return m_tableInfo; } }
 		public TzTable TableEnum { get { return m_tableInfo == null ? default(TzTable) : m_tableInfo.Table; } }
 		public string TableName { get { return m_tableInfo == null ? m_row.Table.TableName : m_tableInfo.TableName; } }

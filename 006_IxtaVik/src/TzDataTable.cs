@@ -74,6 +74,12 @@ namespace IxtaVik
 
 		public List<TzDataRow> Rows { get { return m_rows; } }
 
+		/// <summary>The DataTable that holds the rows.</summary>
+		public static implicit operator DataTable(TzDataTable table)
+		{
+			return table == null ? null : table.m_table;
+		}
+
 		public IEnumerator<TzDataRow> GetEnumerator()
 		{
 			return m_rows.GetEnumerator();

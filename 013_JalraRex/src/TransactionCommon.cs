@@ -63,5 +63,23 @@ namespace JalraRex
                 return err;
             }
         }
+
+        internal static class Transaction
+        {
+            /// <summary>
+            /// The first and last document date of the fiscal year's transactions that are not
+            /// deleted: dt gets one row (dateFrom, dateUntil), both NULL when there are none.
+            /// </summary>
+            internal static TzCommandError dbSelectExistingDateRange(TzNetClient TZ_CI, ref DataTable dt, int fiscalYearID)
+            {
+                TzDBManager dbm = new TzDBManager(TZ_CI, false);
+                string docDate = "[" + TzDataColumn.Get(TzTransactionFilter.DocDate).Name + "]";
+                dbm.CommandText = "SELECT MIN(" + docDate + ") AS dateFrom, MAX(" + docDate + ") AS dateUntil FROM [Transaction] WHERE ["
+                    + TzDataColumn.Get(TzTransactionFilter.FiscalYearFID).Name + "] = @fiscalYearID AND ["
+                    + TzDataColumn.Get(TzTransactionFilter.IsDeleted).Name + "] = 0";
+                dbm.CommandParameters.AddWithValue("@fiscalYearID", fiscalYearID);
+                return dbm.dbFill("ExistingDateRange", out dt);
+            }
+        }
     }
 }

@@ -10,7 +10,7 @@ using TelbeNix;
 
 namespace JalraRex
 {
-    class TzDataManager
+    partial class TzDataManager
     {
         #region private
 
@@ -176,7 +176,7 @@ namespace JalraRex
 
         #region internal
 
-        internal TzDataManager(TzNetClient TZ_CI, bool isLocal)
+        internal TzDataManager(TzNetClient TZ_CI, bool isLocal = false)
         {
             this.isLocal = isLocal;
             clientInfo = TZ_CI;
@@ -1561,7 +1561,7 @@ namespace JalraRex
         }
 
         internal TzCommandError FindData(ref TzDataTable dt, TzTable tableEnum, Enum enumClientFID, 
-                                    TzCriteria criteria, TzOrder order)
+                                    TzCriteria criteria, TzOrder order = null)
         {
             DataTable rdt = null;
             TzCommandError err = FindData(ref rdt, tableEnum, enumClientFID, criteria, order, null, null, false);
@@ -1577,7 +1577,7 @@ namespace JalraRex
         /// key is best effort and failures are only logged.
         /// </summary>
         internal TzCommandError FindData(ref DataTable dt, TzTable tableEnum, Enum enumClientFID, 
-                                    TzCriteria criteria, TzOrder order, 
+                                    TzCriteria criteria, TzOrder order = null, 
                                     Dictionary<TzFieldParam, object> dbmParams = null, 
                                     TzFilter frnFilter = null, 
                                     bool setPrimaryKey = false)

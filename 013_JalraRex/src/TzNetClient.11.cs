@@ -262,7 +262,7 @@ namespace JalraRex
             {
                 TzExportSettings exportSettings = new TzExportSettings();
                 exportSettings.ExportKind = TzExportKind.Client;
-                exportSettings.SystemDataState = CheckState.Unchecked;
+                exportSettings.SystemDataState = System.Windows.Forms.CheckState.Unchecked;
                 exportSettings.TableFilter = TzFilter.EmptyFilter | TzTable.PrintRange | TzTable.PrintType | TzTable.Client | TzTable.Printer |
                     TzTable.FiscalYear | TzTable.NumRange | TzTable.NumRangeType | TzTable.NumRangeStatus | TzTable.VATPeriod |
                     TzTable.Country | TzTable.Language | TzTable.Currency | TzTable.Menu | TzTable.VAT |

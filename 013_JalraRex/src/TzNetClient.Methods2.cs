@@ -506,13 +506,13 @@ namespace JalraRex
         TzExportSettings expSettings = new TzExportSettings();
         expSettings.ExportKind = TzExportKind.MODULE;
         expSettings.TableFilter = TzTypesSettings.DefaultTableFilter ^ TzTable.CLIENT;
-        expSettings.SystemDataState = CheckState.Unchecked;
+        expSettings.SystemDataState = System.Windows.Forms.CheckState.Unchecked;
 
         TzDataManager classDM = new TzDataManager(this);
         classDM.isClientVerify = true;
         classDM.withValidation = false;
         classDM.clientID = this.ClientID;
-        classDM.systemDataState = CheckState.Unchecked;
+        classDM.systemDataState = System.Windows.Forms.CheckState.Unchecked;
         classDM.docHandlingKind = TzDocHandlingKind.CANCEL;
 
         using (var ds = new DataSet())
@@ -590,7 +590,7 @@ namespace JalraRex
       {
         TzExportSettings expSettings = new TzExportSettings();
         expSettings.ExportKind = TzExportKind.DATABASE;
-        expSettings.SystemDataState = CheckState.Unchecked;
+        expSettings.SystemDataState = System.Windows.Forms.CheckState.Unchecked;
 
         TzDataManager classDM = new TzDataManager(this);
         classDM.withValidation = false;

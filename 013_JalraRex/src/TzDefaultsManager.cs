@@ -1,0 +1,73 @@
+using System;
+using System.Data;
+
+using IxtaVik;
+using TelbeNix;
+
+namespace JalraRex
+{
+    /// <summary>
+    /// Takes over a client's defaults into another client: its IsDefault settings with the master
+    /// data they point to (countries, languages, currencies, payment terms, report languages, texts
+    /// and reminder settings), read by an export of the source client as import data.
+    /// </summary>
+    internal class TzDefaultsManager
+    {
+        private readonly TzNetClient TZ_CI;
+
+        internal TzDefaultsManager(TzNetClient TZ_CI)
+        {
+            this.TZ_CI = TZ_CI;
+        }
+
+        /// <summary>The tables of the defaults.</summary>
+        internal static TzFilter DefaultsTableFilter
+        {
+            get
+            {
+                return TzFilter.EmptyFilter | TzTable.IsDefault | TzTable.RepLanguage | TzTable.DefaultText | TzTable.Country
+                    | TzTable.Language | TzTable.Currency | TzTable.CurrencyRate | TzTable.PayTerm | TzTable.PayTermDetail
+                    | TzTable.ReminderFee | TzTable.ReminderMessage | TzTable.ReminderMessageTitle | TzTable.AutoText;
+            }
+        }
+
+        /// <summary>
+        /// Adds the defaults of the source client to ds: the tables ds does not hold yet (what the
+        /// import data brings itself stays). The session's client database is the target client's
+        /// again afterwards (none for a client that does not exist yet: Guid.Empty).
+        /// </summary>
+        internal TzCommandError PrepareDefaults(Guid sourceClientGuid, Guid targetClientGuid, DataSet ds)
+        {
+            TzCommandError err;
+            using (DataSet dsSource = new DataSet())
+            {
+                try
+                {
+                    TzDataManager manager = new TzDataManager(TZ_CI, false);
+                    manager.defaultClientGUID = sourceClientGuid;
+                    manager.withValidation = false;
+                    manager.Reset();
+                    TzExportSettings settings = new TzExportSettings();
+                    settings.TableFilter = DefaultsTableFilter;
+                    settings.SystemDataState = System.Windows.Forms.CheckState.Unchecked;
+                    settings.WithUserData = false;
+                    err = manager.Export(settings, dsSource);
+                }
+                finally
+                {
+                    if (targetClientGuid != Guid.Empty)
+                        TZ_CI.sqlHelper.SetClientDB(targetClientGuid);
+                }
+                if (err != TzCommandError.OK)
+                    return err;
+
+                foreach (DataTable table in dsSource.Tables)
+                {
+                    if (!ds.Tables.Contains(table.TableName))
+                        ds.Tables.Add(table.Copy());
+                }
+            }
+            return err;
+        }
+    }
+}
