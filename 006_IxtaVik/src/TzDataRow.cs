@@ -162,9 +162,14 @@ namespace IxtaVik
 
 		public DataRow Row { get { return m_row; } }
 
-		public static explicit operator DataRow(TzDataRow row)
+		public static implicit operator DataRow(TzDataRow row)
 		{
 			return row == null ? null : row.m_row;
+		}
+
+		public static explicit operator TzDataRow(DataRow row)
+		{
+			return row == null ? null : new TzDataRow(row);
 		}
 		public TzTableInfo TableInfo { get { return m_tableInfo; } }
 		public TzTable TableEnum { get { return m_tableInfo == null ? default(TzTable) : m_tableInfo.Table; } }

@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.ReminderMessageTitle)]
+	public enum TzReminderMessageTitleFilter
+	{
+		[TzField("reminderMessageTitleID", TzFieldType.Integer1m)]
+		ReminderMessageTitleID
+	}
+}

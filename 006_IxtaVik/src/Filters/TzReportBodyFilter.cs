@@ -1,0 +1,9 @@
+namespace IxtaVik
+{
+	[TzSetupTable(TzTable.ReportBody)]
+	public enum TzReportBodyFilter
+	{
+		[TzField("reportBodyID", TzFieldType.Guid)]
+		ReportBodyID
+	}
+}
