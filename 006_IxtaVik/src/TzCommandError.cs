@@ -361,6 +361,7 @@ namespace IxtaVik
 		ErrorClientSupportLocTreetItemWizardNotNeeded,
 		ErrorInsufficientAccessRights,
 		ErrorInternalLicenseServiceHealtProblem,
+		EnumOutOfRange,
 		eSetupNotFound,
 		ESRNumMissing,
 		ESRPartyNumMissing,

@@ -38,6 +38,17 @@ namespace IxtaVik
 		}
 
 		/// <summary>
+		/// CalcFCAmount that also gives back through factor the foreign units per home unit it
+		/// converted with (currencyUnit / rate, 6 places); without a rate factor stays as it is.
+		/// </summary>
+		public static decimal CalcFCAmount(decimal amount, decimal rate, decimal currencyUnit, ref decimal factor)
+		{
+			if (rate != decimal.Zero)
+				factor = decimal.Round(currencyUnit / rate, 6);
+			return CalcFCAmount(amount, rate, currencyUnit);
+		}
+
+		/// <summary>
 		/// Splits an amount that holds VAT at vatRate percent into net amount and VAT (107.70 at
 		/// 7.7 gives 100 + 7.70). A quote (percent) above 0 counts only that share of the VAT. With
 		/// round the VAT is rounded as CalcConvertion does. amount gets the net amount, vatAmount

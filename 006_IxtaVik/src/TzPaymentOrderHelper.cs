@@ -77,6 +77,21 @@ namespace IxtaVik
 		}
 
 		/// <summary>
+		/// A direct debit collects the invoice in the currency of the creditor's account: the
+		/// invoice currency must be that of the account; postal direct debits (with or without ESR
+		/// reference) collect only CHF and EUR.
+		/// </summary>
+		public static TzCommandError CheckDDPayment(string bankCurrency, string invoiceCurrency, DDPaymentOrderType orderType)
+		{
+			string invoice = (invoiceCurrency ?? string.Empty).Trim().ToUpperInvariant();
+			if (invoice != (bankCurrency ?? string.Empty).Trim().ToUpperInvariant())
+				return TzCommandError.InvalidCurrency;
+			if ((orderType == DDPaymentOrderType.Postal || orderType == DDPaymentOrderType.ESR9_31) && invoice != "CHF" && invoice != "EUR")
+				return TzCommandError.FCCurrencyNotAllowedForPaymentMethod;
+			return TzCommandError.Succeeded;
+		}
+
+		/// <summary>
 		/// A rejection holds for everything below it: a report that rejects the whole message
 		/// rejects all its payments, a rejected payment all its transactions, whatever state
 		/// they carry themselves.

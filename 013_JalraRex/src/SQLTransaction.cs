@@ -48,6 +48,13 @@ namespace JalraRex
         internal const string flVATReportSettings_WithWarning = "withWarning";
         #endregion
 
+        #region Result and id constants of the older handlers (OnPayMethod)
+        internal const TzCommandError cErrNoError = TzCommandError.None;
+        internal const TzCommandError cErrNoAccess = TzCommandError.NoAccess;
+        internal const TzCommandError cErrEnumOutOfRange = TzCommandError.EnumOutOfRange;
+        internal const int cIDUndefined = (int)TzConstants.UNKNOWN_ID;
+        #endregion
+
         #region Fiscal year dates (from the session)
         internal static TzCommandError GetDates(TzNetClient TZ_CI, ref DateTime dateFrom, ref DateTime dateUntil)
         {
@@ -98,12 +105,12 @@ namespace JalraRex
         /// fields is a flat list: a column name, its type name ("System.String"), and for a string
         /// a max length (negative: no length check) and optionally an int min length (a shorter
         /// value counts as too long too). The table must have
-        /// intRecordsNumber rows (any number, none too, for -1).
+        /// ShowErrorBox rows (the row count; any number, none too, for -1).
         /// </summary>
-        internal static TzCommandError CheckOnInputValues(DataSet ds_in, string strTableName, int intRecordsNumber, params object[] fields)
+        internal static TzCommandError CheckOnInputValues(DataSet ds_in, string tableName, int ShowErrorBox, params object[] fields)
         {
-            DataTable dt = ds_in == null ? null : ds_in.Tables[strTableName];
-            TzCommandError err = ds_in == null ? TzCommandError.TopApp : CheckRows(dt, intRecordsNumber, true);
+            DataTable dt = ds_in == null ? null : ds_in.Tables[tableName];
+            TzCommandError err = ds_in == null ? TzCommandError.TopApp : CheckRows(dt, ShowErrorBox, true);
             for (int i = 0; i < fields.Length && err == TzCommandError.TopOK; )
             {
                 string name = (string)fields[i];
@@ -151,7 +158,7 @@ namespace JalraRex
 
         #region Column helpers
         /// <summary>The values of a column (null for no table or no column name).</summary>
-        internal static IList TableColumnToArray(DataTable dt, string strColumnName)
+        internal static ArrayList TableColumnToArray(DataTable dt, string strColumnName)
         {
             if (dt == null || string.IsNullOrEmpty(strColumnName))
                 return null;
@@ -161,7 +168,7 @@ namespace JalraRex
             return list;
         }
 
-        internal static IList TableColumnToArray(DataTable dt, Enum field)
+        internal static ArrayList TableColumnToArray(DataTable dt, Enum field)
         {
             return TableColumnToArray(dt, TzAttributProvider.GetShortName(field));
         }

@@ -191,6 +191,21 @@ namespace IxtaVik {
         /// <summary>
         /// SEPA (EU Standard)
         /// </summary>
-        SEPA
+        SEPA,
+
+        /// <summary>
+        /// Outgoing postal payment (pain.008 of a postal account)
+        /// </summary>
+        IPS,
+
+        /// <summary>
+        /// Postal direct debit with an ESR reference (9/31 digits)
+        /// </summary>
+        ESR9_31,
+
+        /// <summary>
+        /// Postal direct debit
+        /// </summary>
+        Postal
     }
 }
