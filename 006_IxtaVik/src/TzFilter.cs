@@ -78,12 +78,10 @@ namespace IxtaVik
 			items.Clear();
 		}
 
-		/// <summary>Adds a member; returns the filter itself, so adds can be chained.</summary>
-		internal TzFilter Add(Enum value)
+		internal void Add(Enum value)
 		{
 			if (value != null && !items.Contains(value))
 				items.Add(value);
-			return this;
 		}
 
 		/// <summary>

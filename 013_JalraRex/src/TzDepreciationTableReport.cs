@@ -208,7 +208,7 @@ namespace JalraRex
             // load all posting grade accounts
             DataTable dtCOA = null;
             dbMan.Table = TzTable.COA;
-            (dbMan.SelFlt = dbMan.SelFlt.Empty).Add(TzCOATreeViewFilter.Account_FID);
+            dbMan.SelFlt = dbMan.SelFlt.Empty | TzCOATreeViewFilter.Account_FID;
             dbMan.FrnFlt = dbMan.FrnFlt.Empty;
             if (depFID == -1)
             {
@@ -232,7 +232,7 @@ namespace JalraRex
             // load all nominal depreciation accounts
             DataTable dtCOADepreciation = null;
             dbMan.Table = TzTable.COA;
-            (dbMan.SelFlt = dbMan.SelFlt.Empty).Add(TzCOATreeViewFilter.Account_FID);
+            dbMan.SelFlt = dbMan.SelFlt.Empty | TzCOATreeViewFilter.Account_FID;
             dbMan.FrnFlt = dbMan.FrnFlt.Empty;
             if (depFID == -1)
             {
@@ -299,7 +299,7 @@ namespace JalraRex
             else
             {
                 dbMan.Table = TzTable.Account;
-                (dbMan.SelFlt = dbMan.SelFlt.Empty).Add(TzAccountFilter.PKey).Add(TzAccountFilter.StartingBalance).Add(TzAccountFilter.Balance);
+                dbMan.SelFlt = dbMan.SelFlt.Empty | TzAccountFilter.PKey | TzAccountFilter.StartingBalance | TzAccountFilter.Balance;
                 // dbMan is reused from the COA queries; its criteria are not cleared here, so
                 // conditions added before still take part in these later queries.
                 dbMan.Criteria.Add(TzAccountFilter.PKey, TzSQLOperator.In, aryPostingGrades, true);
@@ -313,12 +313,12 @@ namespace JalraRex
             // get the appropriate posting data
             DataTable dtPostings = null;
             dbMan.Table = TzTable.Posting;
-            (dbMan.SelFlt = dbMan.SelFlt.Empty)
-                .Add(TzPostingFilter.Account_FID)
-                .Add(TzPostingFilter.VATAccount_FID).Add(TzPostingFilter.Amount)
-                .Add(TzPostingFilter.VATAmount)
-                .Add(TzPostingFilter.IsDebit)
-                .Add(TzPostingFilter.ContraAccount_FID);
+            dbMan.SelFlt = dbMan.SelFlt.Empty
+                | TzPostingFilter.Account_FID
+                | TzPostingFilter.VATAccount_FID | TzPostingFilter.Amount
+                | TzPostingFilter.VATAmount
+                | TzPostingFilter.IsDebit
+                | TzPostingFilter.ContraAccount_FID;
             dbMan.Criteria.BeginGroup();
             // A posting is taken if the account is either its main account or its VAT account;
             // GetAmounts then picks amount or vatAmount to match.
@@ -352,7 +352,7 @@ namespace JalraRex
             else
             {
                 dbMan.Table = TzTable.Account;
-                (dbMan.SelFlt = dbMan.SelFlt.Empty).Add(TzAccountFilter.PKey).Add(TzAccountFilter.StartingBalance).Add(TzAccountFilter.Balance);
+                dbMan.SelFlt = dbMan.SelFlt.Empty | TzAccountFilter.PKey | TzAccountFilter.StartingBalance | TzAccountFilter.Balance;
                 dbMan.Criteria.Add(TzAccountFilter.PKey, TzSQLOperator.In, aryPostingGrades, true);
                 tzErrorLocal = dbMan.dbSelect(out dtAccountsPrevPrevYear);
                 if (tzErrorLocal != TzCommandError.All_Ok)
@@ -368,12 +368,12 @@ namespace JalraRex
             if (TZ_CI.PreviousFiscalYearID != TZ_CI.FiscalYearID)
             {
                 dbMan.Table = TzTable.Posting;
-                (dbMan.SelFlt = dbMan.SelFlt.Empty)
-                    .Add(TzPostingFilter.Account_FID)
-                    .Add(TzPostingFilter.VATAccount_FID).Add(TzPostingFilter.Amount)
-                    .Add(TzPostingFilter.VATAmount)
-                    .Add(TzPostingFilter.IsDebit)
-                    .Add(TzPostingFilter.ContraAccount_FID);
+                dbMan.SelFlt = dbMan.SelFlt.Empty
+                    | TzPostingFilter.Account_FID
+                    | TzPostingFilter.VATAccount_FID | TzPostingFilter.Amount
+                    | TzPostingFilter.VATAmount
+                    | TzPostingFilter.IsDebit
+                    | TzPostingFilter.ContraAccount_FID;
                 dbMan.Criteria.BeginGroup();
                 dbMan.Criteria.Add(TzPostingFilter.Account_FID, TzSQLOperator.In, aryPostingGrades, true);
                 dbMan.Criteria.GroupOperator(TzSQLGroupOperator.Or);
