@@ -80,13 +80,11 @@ namespace IxtaVik
 			items.Clear();
 		}
 
-		/// <summary>Adds a member; returns the filter itself, so adds can be chained.</summary>
-		internal TzFilter Add(Enum value)
+		internal void Add(Enum value)
 		{
 			CheckUnlocked();
 			if (value != null && !items.Contains(value))
 				items.Add(value);
-			return this;
 		}
 
 		/// <summary>Makes the filter read-only: it can no longer be changed in place (| and ^ give new filters).</summary>
