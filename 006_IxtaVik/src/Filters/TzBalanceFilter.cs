@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Balance)]
 	public enum TzBalanceFilter
 	{
+		[TzField("BalanceID", TzFieldType.Integer1m)]
 		BalanceID,
 		Aac,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
@@ -53,8 +54,10 @@ namespace IxtaVik
 		numDebit = NumDebit,
 		OpenedBalance,
 		ResultCFCredit,
+		[TzField("ResultCFCreditAmount", TzFieldType.Decimal0)]
 		ResultCFCreditAmount,
 		ResultCFDebit,
+		[TzField("ResultCFDebitAmount", TzFieldType.Decimal0)]
 		ResultCFDebitAmount,
 		StartingBalance,
 		StartingBalanceFC,
