@@ -13,6 +13,7 @@ namespace IxtaVik
 	{
 		private readonly List<Enum> items = new List<Enum>();
 		private readonly Type enumType;
+		private bool locked;
 
 		/// <summary>A new empty filter.</summary>
 		public static TzFilter EmptyFilter
@@ -75,15 +76,29 @@ namespace IxtaVik
 
 		internal void Clear()
 		{
+			CheckUnlocked();
 			items.Clear();
 		}
 
 		/// <summary>Adds a member; returns the filter itself, so adds can be chained.</summary>
 		internal TzFilter Add(Enum value)
 		{
+			CheckUnlocked();
 			if (value != null && !items.Contains(value))
 				items.Add(value);
 			return this;
+		}
+
+		/// <summary>Makes the filter read-only: it can no longer be changed in place (| and ^ give new filters).</summary>
+		public void Lock()
+		{
+			locked = true;
+		}
+
+		private void CheckUnlocked()
+		{
+			if (locked)
+				throw new InvalidOperationException("The filter is locked.");
 		}
 
 		/// <summary>
@@ -94,7 +109,7 @@ namespace IxtaVik
 			get { return string.Join(";", items.Select(e => e.GetType().FullName + "." + e)); }
 			set
 			{
-				items.Clear();
+				Clear();
 				if (string.IsNullOrEmpty(value))
 					return;
 				foreach (string item in value.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
