@@ -364,14 +364,14 @@ namespace IxtaVik
 			return Equals(a, b);
 		}
 
-<<<<<<< HEAD
 		/// <summary>The row in a new table with every column of its table (own and foreign fields).</summary>
 		public DataTable ExportToFullDataTable()
 		{
 			DataTable table = CreateFullTableSchema();
 			ExportToDataRow(table);
 			return table;
-=======
+		}
+
 		/// <summary>
 		/// The rows of the database (the key first, then all columns of the table) that are the same
 		/// record as this row: equal in every field marked [TzCoincedenceField]. Empty when the table
@@ -406,7 +406,6 @@ namespace IxtaVik
 		public bool Contains(string column)
 		{
 			return m_row.Table.Columns.Contains(column);
->>>>>>> h-data
 		}
 
 		public DataTable ExportPrimaryToDataTable()
