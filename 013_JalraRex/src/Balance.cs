@@ -70,8 +70,8 @@ namespace JalraRex
                 return TzCommandError.None;
 
             dbm.CommandText = @"SELECT
-                    ISNULL(SUM(AmountDebit - AmountCredit + ResultCFDebitAmount - ResultCFCreditAmount), 0) AS balance,
-                    ISNULL(SUM(AmountDebitFC - AmountCreditFC), 0) AS balanceFC
+                    ISNULL(SUM(ISNULL(AmountDebit, 0) - ISNULL(AmountCredit, 0) + ISNULL(ResultCFDebitAmount, 0) - ISNULL(ResultCFCreditAmount, 0)), 0) AS balance,
+                    ISNULL(SUM(ISNULL(AmountDebitFC, 0) - ISNULL(AmountCreditFC, 0)), 0) AS balanceFC
                 FROM Balance WHERE FiscalYearFID = @fiscalYearFID AND AccountFID IN (" + accounts + @")
                 UNION ALL
                 SELECT
