@@ -1,26 +1,31 @@
 namespace IxtaVik
 {
+	/// <summary>
+	/// An item of a financial report tree: its key, its tree, its parent item (-1 for a root),
+	/// its short name and whether it is a group (View 0) or a formula item (View 1). The
+	/// first commit names the same columns differently in its versions.
+	/// </summary>
 	[TzSetupTable(TzTable.FRTreeView)]
 	public enum TzFRTreeViewFilter
 	{
-		[TzField("DataViewType", TzFieldType.Integer0)]
-		DataViewType,
-		FormulaReportID,
+		[TzField("FRTreeViewID", TzFieldType.Integer1m)]
+		FRTreeViewID,
+		PKey = FRTreeViewID,
+		HeaderID = FRTreeViewID,
+		tz_ID = FRTreeViewID,
+		[TzField("FRTreeFID", TzFieldType.Integer1m)]
 		FRTreeFID,
-		HeaderID,
-		[TzField("ParentID", TzFieldType.Integer1m)]
-		ParentID,
-		PKey,
+		TreeID = FRTreeFID,
+		FormulaReportID = FRTreeFID,
+		tz_FKTree = FRTreeFID,
+		[TzField("ParentItemFID", TzFieldType.Integer1m)]
+		ParentItemFID,
+		ParentID = ParentItemFID,
+		tz_ParentFID = ParentItemFID,
 		[TzField("ShortName", TzFieldType.String)]
 		ShortName,
-		[TzField("TreeID", TzFieldType.Integer1m)]
-		TreeID,
-		[TzField("tz_FKTree", TzFieldType.Integer0)]
-		tz_FKTree,
-		tz_ID,
-		[TzField("tz_ParentFID", TzFieldType.Integer1m)]
-		tz_ParentFID,
 		[TzField("View", TzFieldType.Integer0)]
-		View
+		View,
+		DataViewType = View
 	}
 }
