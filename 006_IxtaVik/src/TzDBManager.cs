@@ -92,7 +92,7 @@ namespace IxtaVik
 		}
 
 		/// <summary>The columns of a select (all of the table unless set).</summary>
-		public TzFilter SelFlt { get { return selFlt; } set { selFlt = value ?? NewFilter(); } }
+		public TzFilter SelFlt { get { return selFlt; } set { selFlt = value is TzSelectionFilter.AllColumns ? NewFilter().All : value ?? NewFilter(); } }
 		/// <summary>Looked up or computed columns of a select (none unless set).</summary>
 		public TzFilter FrnFlt { get { return frnFlt; } set { frnFlt = value ?? NewFrnFilter(); } }
 		/// <summary>The columns an update writes (all but the key unless set).</summary>
