@@ -182,7 +182,10 @@ namespace JalraRex
 		}
 	}
 
-	/// <summary>TA 830: a payment abroad, or in a foreign currency, to the beneficiary's bank of segment 03.</summary>
+	/// <summary>
+	/// TA 830: a payment abroad, or in a foreign currency, to the beneficiary's bank of segment
+	/// 03. The conversion rate (segment 02) stays blank: the bank converts at its own rate.
+	/// </summary>
 	public class TA830PaymentRecord : DTARecord
 	{
 		public TA830PaymentRecord()
@@ -211,8 +214,7 @@ namespace JalraRex
 		{
 			TzFixedRecord.Segment(sb, SegmentLength, "01", Header("000000", string.Empty),
 				Reference, DebitAccount, ValueDate.ToString(), TzFixedRecord.Text(Currency, 3), TzFixedRecord.CommaAmount(DecimalAmount, 15));
-			TzFixedRecord.Segment(sb, SegmentLength, "02", new string(' ', 12), TzFixedRecord.Text(AccountFrom.AddressLine1, 24),
-				TzFixedRecord.Text(AccountFrom.AddressLine3, 24), TzFixedRecord.Text(AccountFrom.AddressLine4, 24));
+			TzFixedRecord.Segment(sb, SegmentLength, "02", new string(' ', 12), AccountFrom.Address(24));
 			TzFixedRecord.Segment(sb, SegmentLength, "03", IdentificationOfBankAddress.ToString(), TzFixedRecord.Text(BeneficiaryBank.AccountNumber, 24), BeneficiaryBank.Address(24));
 			TzFixedRecord.Segment(sb, SegmentLength, "04", TzFixedRecord.Text(AccountTo.AccountNumber, 24), AccountTo.Address(24));
 			TzFixedRecord.Segment(sb, SegmentLength, "05", TzFixedRecord.Text(ReasonForPaymentLine1, 30), TzFixedRecord.Text(ReasonForPaymentLine2, 30),
@@ -222,7 +224,11 @@ namespace JalraRex
 		}
 	}
 
-	/// <summary>TA 836: a payment to an IBAN, in Switzerland in a foreign currency or abroad.</summary>
+	/// <summary>
+	/// TA 836: a payment to an IBAN, in Switzerland in a foreign currency or abroad; the conversion
+	/// rate stays blank as in TA 830, the ordering party and beneficiary have three lines (the
+	/// second address line, which the callers leave empty, is left out).
+	/// </summary>
 	public class TA836PaymentRecord : DTARecord
 	{
 		public TA836PaymentRecord()
