@@ -24,11 +24,15 @@ namespace JalraRex
         }
 
         /// <summary>
-        /// A chart-of-accounts node imported before names its account by number; the account
-        /// takes that node.
+        /// The account's chart-of-accounts node gets its new ID; a node imported before that names
+        /// its account by number gives the account that node.
         /// </summary>
         internal override TzCommandError OnCheckRow(TzDataRow row)
         {
+            int newTreeViewID = -1;
+            if (parent.FindID(TzTable.COATreeView, row[TzAccountFilter.COATreeViewFID].IntValue, ref newTreeViewID))
+                row[TzAccountFilter.COATreeViewFID].Value = newTreeViewID;
+
             TzCOATreeViewManager coaManager = parent.GetManager(TzTable.COATreeView) as TzCOATreeViewManager;
             List<object> treeViewIDs;
             if (coaManager != null && coaManager.Accounts.TryGetValue(row[TzAccountFilter.ExternAccountNumber].IntValue, out treeViewIDs))

@@ -33,8 +33,8 @@ namespace IxtaVik
 		ceAccountFID,
 		[TzField("ceCurrencyFID", TzFieldType.Integer1m)]
 		ceCurrencyFID,
-		CoaFID,
 		COATreeViewFID,
+		CoaFID = COATreeViewFID,
 		Code,
 		CompareFID,
 		CurrBalance,
