@@ -33,31 +33,33 @@ namespace JalraRex
 
         /// <summary>
         /// Adds the defaults of the source client to ds: the tables ds does not hold yet (what the
-        /// import data brings itself stays). The session's client database is the target client's
-        /// again afterwards (none for a client that does not exist yet: Guid.Empty).
+        /// import data brings itself stays). The session's database is the target client's again
+        /// afterwards, or the one it had for a client that does not exist yet (Guid.Empty).
         /// </summary>
         internal TzCommandError PrepareDefaults(Guid sourceClientGuid, Guid targetClientGuid, DataSet ds)
         {
             TzCommandError err;
+            ObbenixDB sessionDB = TZ_CI.sqlHelper.DB;
             using (DataSet dsSource = new DataSet())
             {
-                try
-                {
-                    TzDataManager manager = new TzDataManager(TZ_CI, false);
-                    manager.defaultClientGUID = sourceClientGuid;
-                    manager.withValidation = false;
-                    manager.Reset();
-                    TzExportSettings settings = new TzExportSettings();
-                    settings.TableFilter = DefaultsTableFilter;
-                    settings.SystemDataState = System.Windows.Forms.CheckState.Unchecked;
-                    settings.WithUserData = false;
-                    err = manager.Export(settings, dsSource);
-                }
-                finally
-                {
-                    if (targetClientGuid != Guid.Empty)
-                        TZ_CI.sqlHelper.SetClientDB(targetClientGuid);
-                }
+                TzDataManager manager = new TzDataManager(TZ_CI, false);
+                manager.defaultClientGUID = sourceClientGuid;
+                manager.withValidation = false;
+                manager.Reset();
+                TzExportSettings settings = new TzExportSettings();
+                settings.TableFilter = DefaultsTableFilter;
+                settings.SystemDataState = System.Windows.Forms.CheckState.Unchecked;
+                settings.WithUserData = false;
+                err = manager.Export(settings, dsSource);
+
+                // The source client's database stays the session's only until the export is done.
+                TzCommandError dbErr = TzCommandError.OK;
+                if (targetClientGuid != Guid.Empty)
+                    dbErr = TZ_CI.sqlHelper.SetClientDB(targetClientGuid);
+                else if (sessionDB != null && !TzIxtaVikHelper.EqualNoCase(sessionDB.ID, TZ_CI.sqlHelper.DB.ID))
+                    dbErr = TZ_CI.sqlHelper.InitSQL(sessionDB);
+                if (err == TzCommandError.OK)
+                    err = dbErr;
                 if (err != TzCommandError.OK)
                     return err;
 
