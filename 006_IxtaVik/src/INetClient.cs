@@ -92,7 +92,7 @@ namespace IxtaVik
 		event QueryEventHandler SystemQueryProcessed;
 
 		TzQuery ProcessQuery(TzQuery readQuery);
-		TzQuery ProcessQuery(TzQuery readQuery, bool withEvents, NullEventHandler handler);
+		TzQuery ProcessQuery(TzQuery readQuery, bool withEvents, NullEventHandler handler = null);
 		TzCommandError Query(TzQuery sendQuery);
 		void SendQueryAsync(ISynchronizeInvoke context, TzQuery readQuery, Action<TzQuery> callback, bool unregister, bool withDelay, bool withInvoke);
 	}

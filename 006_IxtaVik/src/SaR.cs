@@ -130,14 +130,19 @@ namespace IxtaVik
 			return sb.ToString();
 		}
 
-		public void StringToSar(string sar)
+		/// <summary>Reads the rights of the text; false when a part of it is not "A:area=n" or "R:report=n".</summary>
+		public bool StringToSar(string sar)
 		{
+			bool valid = true;
 			foreach (string part in (sar ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
 			{
-				string[] kv = part.Substring(2).Split('=');
+				string[] kv = part.Length < 2 ? new string[0] : part.Substring(2).Split('=');
 				int access;
-				if (kv.Length != 2 || !int.TryParse(kv[1], out access))
+				if (kv.Length != 2 || !int.TryParse(kv[1], out access) || !(part.StartsWith("A:") || part.StartsWith("R:")))
+				{
+					valid = false;
 					continue;
+				}
 				TzAccessArea area;
 				TzReportType report;
 				if (part.StartsWith("A:") && Enum.TryParse(kv[0], out area) && items.ContainsKey(area))
@@ -145,6 +150,7 @@ namespace IxtaVik
 				else if (part.StartsWith("R:") && Enum.TryParse(kv[0], out report) && reportItems.ContainsKey(report))
 					reportItems[report].access = (TzAccessMethod)access;
 			}
+			return valid;
 		}
 
 		public IEnumerator<TzSarInfo> GetEnumerator()

@@ -537,6 +537,12 @@ namespace IxtaVik
 			return err;
 		}
 
+		/// <summary>Selects the selection's columns and the given fields.</summary>
+		public TzCommandError dbSelect(out DataTable dt, params Enum[] fields)
+		{
+			return Fill(BuildSelect(false, Distinct(SelectColumns.Concat(fields)), true), tableInfo.TableName, out dt);
+		}
+
 		public TzCommandError dbSelectDistinct(out DataTable dt)
 		{
 			return Fill(BuildSelect(true, SelectColumns, true), tableInfo.TableName, out dt);

@@ -109,6 +109,12 @@ namespace IxtaVik
 			m_table.Clear();
 		}
 
+		/// <summary>The rows matching a DataTable filter expression.</summary>
+		public DataRow[] Select(string filterExpression)
+		{
+			return m_table.Select(filterExpression);
+		}
+
 		/// <summary>The values of one column, in row order.</summary>
 		public List<object> GetValuesList(Enum field)
 		{

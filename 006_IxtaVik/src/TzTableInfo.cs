@@ -228,6 +228,14 @@ namespace IxtaVik
 		public Enum enumClientFID { get { return FieldByName("clientFID"); } }
 		public Enum enumUserFID { get { return FieldByName("userFID"); } }
 		public Enum enumModifyDate { get { return FieldByName("modifyDate"); } }
+
+		/// <summary>How the table is kept: a table without a filter of its own columns is virtual (no storage).</summary>
+		public TzTableSettings Settings { get { return new TzTableSettings { IsVirtual = FilterType == null }; } }
+	}
+
+	public class TzTableSettings
+	{
+		public bool IsVirtual { get; set; }
 	}
 
 	/// <summary>

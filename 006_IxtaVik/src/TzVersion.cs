@@ -79,6 +79,11 @@ namespace IxtaVik
 			return Comparer(a, b) >= 0;
 		}
 
+		public static explicit operator Version(TzVersion version)
+		{
+			return ReferenceEquals(version, null) ? null : version.Value;
+		}
+
 		private static int Comparer(TzVersion a, TzVersion b)
 		{
 			return ReferenceEquals(a, null) ? (ReferenceEquals(b, null) ? 0 : -1) : a.CompareTo(b);

@@ -10,6 +10,8 @@ namespace JalraRex
 	{
 		/// <summary>The sessions of a user, by login.</summary>
 		List<INetClient> FindAllClientsByUserID(string login);
+		/// <summary>The logged in sessions of a user, by login.</summary>
+		List<INetClient> FindClientsByUserID(string login);
 		List<INetClient> FindClientsByClientGUID(System.Guid clientGUID);
 		void UninitClient(TzNetClient netClient);
 		bool IsRunning { get; }

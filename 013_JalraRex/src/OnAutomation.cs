@@ -266,7 +266,7 @@ namespace JalraRex
             IActionSettings settings = Settings.Deserialize((string)TZ_CI.ds_in.Tables["Settings"].Rows[0]["settings"]) as IActionSettings;
          
             
-            AutomationAction action = AutomationHelper.GetActionFromSettings(settings);
+            IAutomationAction action = AutomationHelper.GetActionFromSettings(settings) as IAutomationAction;
       
                 return (action as DatabaseJobAction).OnExecute(TZ_CI, settings);
 

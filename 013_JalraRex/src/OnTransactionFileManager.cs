@@ -341,7 +341,7 @@ namespace JalraRex
 				if ((err = GetClientSettings(TZ_CI, TZ_CI.ClientID, out strXML, out dmsType)) != TzCommandError.NoError)
 					return err;
 
-				if (dmsType == DMSType.LocalFiles)
+				if (dmsType == DMSType.Obbenix)
 					err = СheckInvoiceDocument(TZ_CI, invoiceID);
 				else
 					err = UpdateInvoiceDocument(TZ_CI, invoices.Rows[0].Guid, invoices.Rows[0][TzInvoiceFilter.InvoiceNumber].IntValue);
@@ -1974,10 +1974,10 @@ namespace JalraRex
 				switch (dmsProfile.DMSSProviderType)
 				{
 					case DMSType.None: break;
-					case DMSType.LocalFiles: docManager = new DocumentManager(new LocalDocumentProvider(), dmsProfile); break;
+					case DMSType.Obbenix: docManager = new DocumentManager(new LocalDocumentProvider(), dmsProfile); break;
 					case DMSType.SharePoint: docManager = new DocumentManager(new SharePointDocumentProvider(cacheConnection), dmsProfile); break;
-					case DMSType.Docuware: docManager = new DocumentManager(new DocuwareDocumentProvider(cacheConnection), dmsProfile); break;
-					case DMSType.KendoxDMS: docManager = new DocumentManager(new KendoxDocumentProvider(cacheConnection), dmsProfile); break;
+					case DMSType.DocuWare: docManager = new DocumentManager(new DocuwareDocumentProvider(cacheConnection), dmsProfile); break;
+					case DMSType.Kendox: docManager = new DocumentManager(new KendoxDocumentProvider(cacheConnection), dmsProfile); break;
 					default: break;	
 				}
 			}
@@ -1992,7 +1992,7 @@ namespace JalraRex
 		{
 			if (!TZ_CI.IsSysLogin && !TzLicenseManager.IsLicensed(TZ_CI.Login, TzLicenseItemType.BProcessDocumentProcess))
 			{
-				if (!(type == DMSType.LocalFiles && (TzLicenseManager.IsLicensed(TZ_CI.Login, TzLicenseItemType.ExtendedProcess) || 
+				if (!(type == DMSType.Obbenix && (TzLicenseManager.IsLicensed(TZ_CI.Login, TzLicenseItemType.ExtendedProcess) || 
 					TzLicenseManager.IsLicensed(TZ_CI.Login, TzLicenseItemType.ExtendedProcessHQ) || TzLicenseManager.IsLicensed(TZ_CI.Login, TzLicenseItemType.ExtendedProcessExport))))
 					return TzLicenseManager.IsLicensed(TZ_CI.Login, TzLicenseItemType.ExtendedProcessAddonHQ) && TZ_CI.useDMSViewer;
 			}

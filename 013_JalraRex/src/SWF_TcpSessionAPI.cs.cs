@@ -474,7 +474,7 @@ namespace JalraRex
                 templImport = new TzImportSettings()
                 {
                     ImportKind = TzImportKind.ImportBackup,
-                    SystemDataState = CheckState.Unchecked
+                    SystemDataState = System.Windows.Forms.CheckState.Unchecked
                 };
             }
 

@@ -765,7 +765,7 @@ namespace JalraRex
                                 // once. The same settings string is then written to every selected
                                 // client.
                                 DMSManager dms = new DMSManager(null, string.Empty);
-                                dms.Activate(DMSType.Local, null);
+                                dms.Activate(DMSType.Obbenix);
                                 DMSProviderItem dip = dms.Providers[0];
                                 dip.AddProfile();
                                 dip.Settings.DMSProfilesSettings[0].PayablesSettings = dip.Settings.DMSProfilesSettings[0].CreatePayablesSettings();

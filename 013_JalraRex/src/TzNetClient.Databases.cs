@@ -72,7 +72,7 @@ namespace JalraRex
 		/// Backs the database up into backupPath (empty: the server's backup folder, in subDir),
 		/// giving the path and size of the backup written; writeLog logs it in the server's log.
 		/// </summary>
-		private TzCommandError DBBackup(ObbenixDB db, ref string backupPath, out string msg, out string backupSize, bool writeLog, string subDir, bool allowOverwrite, bool useZip)
+		internal TzCommandError DBBackup(ObbenixDB db, ref string backupPath, out string msg, out string backupSize, bool writeLog, string subDir, bool allowOverwrite, bool useZip)
 		{
 			backupSize = null;
 			using (TzSQLManager sqlManager = new TzSQLManager())

@@ -538,7 +538,7 @@ namespace JalraRex
       if (dataRows.Count > 0)
       {
         var insertedRows = TzDataTable.FromList(dataRows);
-        this.sqlHelper.UserClientCache.Refresh(insertedRows, applyChanges: false);
+        this.sqlHelper.UserClientCache.Refresh(insertedRows, false);
       }
 
       //After replacing client need to refresh the global clients list for other 

@@ -110,6 +110,11 @@ namespace JalraRex
 			return GetSessions().Where(x => string.Equals(x.Login, login, StringComparison.OrdinalIgnoreCase)).Cast<INetClient>().ToList();
 		}
 
+		public List<INetClient> FindClientsByUserID(string login)
+		{
+			return FindAllClientsByUserID(login).Where(x => x.IsLogined).ToList();
+		}
+
 		public List<INetClient> FindClientsByClientGUID(Guid clientGUID)
 		{
 			return GetSessions().Where(x => x.ClientGUID == clientGUID).Cast<INetClient>().ToList();

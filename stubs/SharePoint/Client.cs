@@ -50,14 +50,22 @@ namespace Microsoft.SharePoint.Client
 		public ListCollection Lists { get; } = new ListCollection();
 	}
 
-	public class ListCollection
+	public class ListCollection : IEnumerable<List>
 	{
+		private readonly List<List> lists = new List<List>();
 		public List GetByTitle(string title) { return new List { Title = title }; }
+		public IEnumerator<List> GetEnumerator() { return lists.GetEnumerator(); }
+		IEnumerator IEnumerable.GetEnumerator() { return lists.GetEnumerator(); }
 	}
+
+	public enum BaseType { GenericList = 0, DocumentLibrary = 1 }
 
 	public class List
 	{
 		public string Title { get; set; }
+		public bool Hidden { get; set; }
+		public BaseType BaseType { get; set; }
+		public FieldCollection Fields { get; } = new FieldCollection();
 		public Folder RootFolder { get; } = new Folder();
 		public ListItem GetItemById(int id) { return new ListItem { Id = id }; }
 		public ListItemCollection GetItems(CamlQuery query) { return new ListItemCollection(); }
@@ -129,5 +137,16 @@ namespace Microsoft.SharePoint.Client
 	public class Field
 	{
 		public FieldType FieldTypeKind { get; set; }
+		public string Title { get; set; }
+		public string InternalName { get; set; }
+		public bool Hidden { get; set; }
+		public bool ReadOnlyField { get; set; }
+	}
+
+	public class FieldCollection : IEnumerable<Field>
+	{
+		private readonly List<Field> fields = new List<Field>();
+		public IEnumerator<Field> GetEnumerator() { return fields.GetEnumerator(); }
+		IEnumerator IEnumerable.GetEnumerator() { return fields.GetEnumerator(); }
 	}
 }

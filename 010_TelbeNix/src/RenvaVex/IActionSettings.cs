@@ -23,6 +23,8 @@ namespace RenvaVex {
         SyncBanks,
         DatabaseRebuildIndexes,
         DatabaseBackup,
-        BackupDBSettings
+        BackupDBSettings,
+        /// <summary>The tasks a client's user manages himself (client mode): reports.</summary>
+        Client = ReportAction
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data;
+using System.Linq;
 using IxtaVik;
 
 namespace JalraRex.MasterDB {
@@ -80,6 +81,19 @@ namespace JalraRex.MasterDB {
         public DateTime loginTryTime { get; set; }
         [NotMapped]
         public int loginTryCount { get; set; }
+
+        /// <summary>The name of the user's group (userGroupName).</summary>
+        [NotMapped]
+        public string userGroup { get { return userGroupName; } set { userGroupName = value; } }
+
+        /// <summary>The fiscal year open in a logged in session of the user on this server (-1: none).</summary>
+        [NotMapped]
+        public int fiscalYearID {
+            get {
+                TzServer server = TzServer.Instance;
+                return server == null ? -1 : server.FindClientsByUserID(login).Select(x => x.FiscalYearID).DefaultIfEmpty(-1).Max();
+            }
+        }
 
         [NotMapped]
         public bool IsAdmin { get { return TzIxtaVikHelper.EqualNoCase(userGroupName, "Administrator"); } }
