@@ -74,6 +74,12 @@ namespace IxtaVik
 
 		public List<TzDataRow> Rows { get { return m_rows; } }
 
+		/// <summary>The DataTable that holds the rows.</summary>
+		public static implicit operator DataTable(TzDataTable table)
+		{
+			return table == null ? null : table.m_table;
+		}
+
 		public IEnumerator<TzDataRow> GetEnumerator()
 		{
 			return m_rows.GetEnumerator();
@@ -109,7 +115,7 @@ namespace IxtaVik
 			m_table.Clear();
 		}
 
-		/// <summary>The rows matching a DataTable filter expression.</summary>
+		/// <summary>The rows that match a DataTable filter expression.</summary>
 		public DataRow[] Select(string filterExpression)
 		{
 			return m_table.Select(filterExpression);

@@ -13,6 +13,11 @@ namespace JalraRex
     /// </summary>
     internal class TransactionCommon : SQLTransaction
     {
+        /// <summary>Localization string IDs of the texts the handlers put into their lists.</summary>
+        protected const int balanceCFstringID = TzNetClient.balanceCFstringID;
+        protected const int positngStringID = TzNetClient.positngStringID;
+        protected const int hiddenStringID = TzNetClient.hiddenStringID;
+
         internal static class Posting
         {
             /// <summary>
@@ -56,6 +61,24 @@ namespace JalraRex
                     dt.Rows.Add(account, !usedIDs.Contains(account));
                 isUsed = usedIDs.Count > 0;
                 return err;
+            }
+        }
+
+        internal static class Transaction
+        {
+            /// <summary>
+            /// The first and last document date of the fiscal year's transactions that are not
+            /// deleted: dt gets one row (dateFrom, dateUntil), both NULL when there are none.
+            /// </summary>
+            internal static TzCommandError dbSelectExistingDateRange(TzNetClient TZ_CI, ref DataTable dt, int fiscalYearID)
+            {
+                TzDBManager dbm = new TzDBManager(TZ_CI, false);
+                string docDate = "[" + TzDataColumn.Get(TzTransactionFilter.DocDate).Name + "]";
+                dbm.CommandText = "SELECT MIN(" + docDate + ") AS dateFrom, MAX(" + docDate + ") AS dateUntil FROM [Transaction] WHERE ["
+                    + TzDataColumn.Get(TzTransactionFilter.FiscalYearFID).Name + "] = @fiscalYearID AND ["
+                    + TzDataColumn.Get(TzTransactionFilter.IsDeleted).Name + "] = 0";
+                dbm.CommandParameters.AddWithValue("@fiscalYearID", fiscalYearID);
+                return dbm.dbFill("ExistingDateRange", out dt);
             }
         }
     }
