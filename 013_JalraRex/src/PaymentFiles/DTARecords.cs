@@ -177,7 +177,7 @@ namespace JalraRex
 			TzFixedRecord.Segment(sb, SegmentLength, "01", Header(ProcessingDate.ToString(), string.Empty),
 				Reference, DebitAccount, new string(' ', 6), TzFixedRecord.Text(Currency, 3), TzFixedRecord.CommaAmount(DecimalAmount, 12));
 			TzFixedRecord.Segment(sb, SegmentLength, "02", AccountFrom.Address(20));
-			TzFixedRecord.Segment(sb, SegmentLength, "03", TzFixedRecord.Text("/C/" + TzFixedRecord.Number(AccountTo.AccountNumber, 9), 12), AccountTo.Address(20),
+			TzFixedRecord.Segment(sb, SegmentLength, "03", "/C/" + TzFixedRecord.PostalAccount(AccountTo.AccountNumber), AccountTo.Address(20),
 				TzFixedRecord.Number(TzFixedRecord.EsrReference(ESRReferenceNumber), 27), "  ");
 		}
 	}

@@ -159,7 +159,7 @@ namespace JalraRex.EZAG
 
 		protected override string Details()
 		{
-			return TzFixedRecord.Number((ESRCustomerNumber ?? string.Empty).Replace("-", string.Empty), 9) + TzFixedRecord.Number(TzFixedRecord.EsrReference(ESRReferenceNumber), 27);
+			return TzFixedRecord.PostalAccount(ESRCustomerNumber) + TzFixedRecord.Number(TzFixedRecord.EsrReference(ESRReferenceNumber), 27);
 		}
 	}
 

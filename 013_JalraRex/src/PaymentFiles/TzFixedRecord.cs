@@ -31,6 +31,18 @@ namespace JalraRex
 			return Number(value.ToString(CultureInfo.InvariantCulture), length);
 		}
 
+		/// <summary>
+		/// A postal account or ESR participant number as 9 digits: "01-162-8" gives "010001628"
+		/// (the middle part filled to 6 digits), a number without dashes is filled from the left.
+		/// </summary>
+		public static string PostalAccount(string value)
+		{
+			string[] parts = (value ?? string.Empty).Trim().Split('-');
+			if (parts.Length == 3)
+				return Number(parts[0], 2) + Number(parts[1], 6) + Number(parts[2], 1);
+			return Number(value, 9);
+		}
+
 		/// <summary>"1234,50" left aligned in length characters.</summary>
 		public static string CommaAmount(decimal amount, int length)
 		{

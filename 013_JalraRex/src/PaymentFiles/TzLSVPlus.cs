@@ -82,7 +82,7 @@ namespace JalraRex
 				.Append(TzFixedRecord.Text((CreditorIBAN ?? string.Empty).Replace(" ", string.Empty), 34)).Append(Address(CreditorAddress))
 				.Append(TzFixedRecord.Text(DebtorAccount, 34)).Append(Address(DebtorAddress)).Append(Message)
 				.Append(esr ? "A" : "B").Append(TzFixedRecord.Text(esr ? (ReferenceNum ?? string.Empty).Trim() : InvoiceNum, 27))
-				.Append(TzFixedRecord.Text(esr ? (EsrPartyNum ?? string.Empty).Replace("-", string.Empty) : string.Empty, 9));
+				.Append((esr ? TzFixedRecord.PostalAccount(EsrPartyNum) : new string(' ', 9)));
 			return sb.Append(TzFixedRecord.NewLine).ToString();
 		}
 	}
