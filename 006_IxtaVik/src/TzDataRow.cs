@@ -228,6 +228,14 @@ namespace IxtaVik
 			m_row.Delete();
 		}
 
+		/// <summary>The rows' own order: by their key.</summary>
+		public int CompareTo(TzDataRow other)
+		{
+			if (other == null)
+				return 1;
+			return IsGuid ? Guid.CompareTo(other.Guid) : ID.CompareTo(other.ID);
+		}
+
 		/// <summary>Sets every column back to its default, for reusing the row.</summary>
 		public virtual void Reset()
 		{
