@@ -59,6 +59,11 @@ namespace IxtaVik
 			Table = table;
 		}
 
+		/// <summary>A manager for a table given as Enum (a TzTable member).</summary>
+		public TzDBManager(IDBInfo dbInfo, Enum table) : this(dbInfo, (TzTable)table)
+		{
+		}
+
 		/// <summary>A manager for the table of row, writing row.</summary>
 		public TzDBManager(IDBInfo dbInfo, TzDataRow row) : this(dbInfo)
 		{
@@ -92,7 +97,7 @@ namespace IxtaVik
 		}
 
 		/// <summary>The columns of a select (all of the table unless set).</summary>
-		public TzFilter SelFlt { get { return selFlt; } set { selFlt = value ?? NewFilter(); } }
+		public TzFilter SelFlt { get { return selFlt; } set { selFlt = value is TzSelectionFilter.AllColumns ? NewFilter().All : value ?? NewFilter(); } }
 		/// <summary>Looked up or computed columns of a select (none unless set).</summary>
 		public TzFilter FrnFlt { get { return frnFlt; } set { frnFlt = value ?? NewFrnFilter(); } }
 		/// <summary>The columns an update writes (all but the key unless set).</summary>
@@ -535,6 +540,12 @@ namespace IxtaVik
 			TzCommandError err = dbSelect(out table);
 			dt = ToTzTable(table);
 			return err;
+		}
+
+		/// <summary>Selects the selection's columns and the given fields.</summary>
+		public TzCommandError dbSelect(out DataTable dt, params Enum[] fields)
+		{
+			return Fill(BuildSelect(false, Distinct(SelectColumns.Concat(fields)), true), tableInfo.TableName, out dt);
 		}
 
 		public TzCommandError dbSelectDistinct(out DataTable dt)

@@ -49,14 +49,14 @@ namespace IxtaVik
 				TzField info;
 				if (!cache.TryGetValue(field, out info))
 				{
-					info = new TzField(field);
+					info = new TzDataColumn(field);
 					cache.Add(field, info);
 				}
 				return info;
 			}
 		}
 
-		private TzField(Enum field)
+		protected TzField(Enum field)
 		{
 			Field = field;
 			Name = TzAttributProvider.GetShortName(field);
@@ -170,6 +170,18 @@ namespace IxtaVik
 			}
 		}
 
+		/// <summary>Every field of the table, its own and the foreign ones.</summary>
+		public TzFilter Filter
+		{
+			get
+			{
+				TzFilter filter = new TzFilter(FilterType);
+				foreach (TzField info in Fields)
+					filter.Add(info.Field);
+				return filter;
+			}
+		}
+
 		/// <summary>The table's own fields (its filter enum), without the foreign ones.</summary>
 		public TzFilter FilterPrimary
 		{
@@ -225,9 +237,35 @@ namespace IxtaVik
 			return field.Equals(linkedField) || (join != null && linkedField.Equals(join.Field));
 		}
 
+		/// <summary>A field of the table as its column (null when the table has no such field).</summary>
+		public TzDataColumn this[Enum field]
+		{
+			get { return field == null ? null : (TzDataColumn)TzField.Get(field); }
+		}
+
+		/// <summary>The column of that name (ignoring case), or null.</summary>
+		public TzDataColumn this[string columnName]
+		{
+			get { return this[FieldByName(columnName)]; }
+		}
+
+		/// <summary>The name of the key column.</summary>
+		public string IDColumnName { get { return PKey == null ? null : this[PKey].Name; } }
+
+		/// <summary>The table's setup (its filter's TzSetupTable attribute), null without a filter.</summary>
+		public TzSetupTableAttribute settingsAttribute { get { return FilterType == null ? null : TzAttributProvider.GetSetupTable(FilterType); } }
+
 		public Enum enumClientFID { get { return FieldByName("clientFID"); } }
 		public Enum enumUserFID { get { return FieldByName("userFID"); } }
 		public Enum enumModifyDate { get { return FieldByName("modifyDate"); } }
+
+		/// <summary>How the table is kept: a table without a filter of its own columns is virtual (no storage).</summary>
+		public TzTableSettings Settings { get { return new TzTableSettings { IsVirtual = FilterType == null }; } }
+	}
+
+	public class TzTableSettings
+	{
+		public bool IsVirtual { get; set; }
 	}
 
 	/// <summary>
