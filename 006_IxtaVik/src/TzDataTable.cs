@@ -16,6 +16,7 @@ namespace IxtaVik
 	{
 		private readonly DataTable m_table;
 		private readonly List<TzDataRow> m_rows = new List<TzDataRow>();
+		private readonly Dictionary<TzDataRow, DataRow> m_imported = new Dictionary<TzDataRow, DataRow>();
 		private TzTableInfo m_tableInfo;
 
 		/// <summary>An empty table with all its columns.</summary>
@@ -77,7 +78,36 @@ namespace IxtaVik
 		/// <summary>The DataTable that holds the rows.</summary>
 		public static implicit operator DataTable(TzDataTable table)
 		{
-			return table == null ? null : table.m_table;
+			return table == null ? null : table.Synced;
+		}
+
+		/// <summary>
+		/// The DataTable with the rows added to Rows from other tables too: such a row is imported
+		/// once (its missing columns added) and its values are taken again at each use.
+		/// </summary>
+		private DataTable Synced
+		{
+			get
+			{
+				foreach (TzDataRow row in m_rows)
+				{
+					if (row.Row.Table == m_table || row.Row.RowState == DataRowState.Deleted)
+						continue;
+					foreach (DataColumn column in row.Row.Table.Columns)
+						if (!m_table.Columns.Contains(column.ColumnName))
+							m_table.Columns.Add(column.ColumnName, column.DataType);
+					DataRow imported;
+					if (!m_imported.TryGetValue(row, out imported))
+					{
+						imported = m_table.NewRow();
+						m_table.Rows.Add(imported);
+						m_imported.Add(row, imported);
+					}
+					foreach (DataColumn column in row.Row.Table.Columns)
+						imported[column.ColumnName] = row.Row[column];
+				}
+				return m_table;
+			}
 		}
 
 		public IEnumerator<TzDataRow> GetEnumerator()
@@ -112,13 +142,14 @@ namespace IxtaVik
 		public void Clear()
 		{
 			m_rows.Clear();
+			m_imported.Clear();
 			m_table.Clear();
 		}
 
 		/// <summary>The rows that match a DataTable filter expression.</summary>
 		public DataRow[] Select(string filterExpression)
 		{
-			return m_table.Select(filterExpression);
+			return Synced.Select(filterExpression);
 		}
 
 		/// <summary>The values of one column, in row order.</summary>
@@ -130,20 +161,21 @@ namespace IxtaVik
 		/// <summary>The rows as a new DataTable with the filter's columns (all without one).</summary>
 		public DataTable Export(TzFilter filter = null)
 		{
+			DataTable table = Synced;
 			if (filter == null || filter.Count == 0)
-				return m_table.Copy();
-			DataTable result = new DataTable(m_table.TableName);
+				return table.Copy();
+			DataTable result = new DataTable(table.TableName);
 			List<string> names = new List<string>();
 			foreach (Enum field in filter)
 			{
 				string name = TzField.Get(field).Name;
-				if (m_table.Columns.Contains(name) && !names.Contains(name))
+				if (table.Columns.Contains(name) && !names.Contains(name))
 				{
 					names.Add(name);
-					result.Columns.Add(name, m_table.Columns[name].DataType);
+					result.Columns.Add(name, table.Columns[name].DataType);
 				}
 			}
-			foreach (DataRow row in m_table.Rows)
+			foreach (DataRow row in table.Rows)
 				if (row.RowState != DataRowState.Deleted)
 					result.Rows.Add(names.Select(n => row[n]).ToArray());
 			return result;
@@ -162,7 +194,7 @@ namespace IxtaVik
 		public string[] GenerateDataScripts(StringBuilder sql, bool identity, int bulkInsertLimit)
 		{
 			List<string> batches = new List<string>();
-			List<DataColumn> columns = m_table.Columns.Cast<DataColumn>().ToList();
+			List<DataColumn> columns = Synced.Columns.Cast<DataColumn>().ToList();
 			string header = string.Format("INSERT [dbo].[{0}]({1}) VALUES", TableName, string.Join(", ", columns.Select(c => "[" + c.ColumnName + "]")));
 			List<DataRow> rows = m_table.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted).ToList();
 			for (int i = 0; i < rows.Count; i += Math.Max(1, bulkInsertLimit))
@@ -204,7 +236,7 @@ namespace IxtaVik
 		{
 			if (ds.Tables.Contains(m_table.TableName))
 				ds.Tables.Remove(m_table.TableName);
-			ds.Tables.Add(m_table.Copy());
+			ds.Tables.Add(Synced.Copy());
 		}
 
 		/// <summary>Adds the rows to the DataSet's table of the same name (created when missing).</summary>
@@ -213,7 +245,7 @@ namespace IxtaVik
 			if (!ds.Tables.Contains(m_table.TableName))
 				ExportToDataSet(ds);
 			else
-				ds.Tables[m_table.TableName].Merge(m_table, false, MissingSchemaAction.Add);
+				ds.Tables[m_table.TableName].Merge(Synced, false, MissingSchemaAction.Add);
 		}
 	}
 }
