@@ -13,9 +13,18 @@ namespace JalraRex
 			return TzDBDataViewManager.GetTempTableName(this);
 		}
 
+		/// <summary>At the server's start: checks the database and brings it up to date; the server's log tells how it went.</summary>
+		internal TzCommandError CheckDatabaseOnStart(ObbenixDB db)
+		{
+			string message;
+			using (TzSQLHelper sqlHelper = this.sqlHelper = new TzSQLHelper(this))
+				return CheckDatabase(sqlHelper, db, null, out message, true, false, false, false, m => TzServer.LogMessage("TzServer.CheckDatabases", m), true);
+		}
+
 		/// <summary>
-		/// Checks a database of the instance: its server answers and it exists (checkConnection),
-		/// and its schema version (table DBInfo) is read. The state found goes into db and into the
+		/// Checks a database of the instance: its schema version (table DBInfo) is read, on a
+		/// connection of its own (so the server answers and the database is there: checkConnection
+		/// asks no more). The state found goes into db and into the
 		/// instance's entry of it (dbVersion, update needed, check done, Message, Error); message
 		/// tells it. update: an outdated database is brought to the newest schema; activate: the
 		/// database is taken into use (save: the instance is written, refresh: reloaded in
@@ -25,16 +34,10 @@ namespace JalraRex
 		private TzCommandError CheckDatabase(TzSQLHelper sqlHelper, ObbenixDB db, DataSet ds, out string message, bool update, bool activate, bool save, bool refresh, Action<string> progress, bool checkConnection)
 		{
 			TzCommandError err = TzCommandError.OK;
-			message = null;
-			if (checkConnection)
-				err = CheckConnectionDatabase(db, out message);
-			TzVersion version = null;
-			if (err == TzCommandError.OK)
-			{
-				message = ReadDBVersion(db, out version);
-				if (message != null)
-					err = TzCommandError.ClientDBIsWrong;
-			}
+			TzVersion version;
+			message = ReadDBVersion(db, out version);
+			if (message != null)
+				err = TzCommandError.ClientDBIsWrong;
 			if (err == TzCommandError.OK)
 			{
 				db.dbVersion = version;

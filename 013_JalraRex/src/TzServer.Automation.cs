@@ -1,14 +1,21 @@
+using System;
+using System.Linq;
+using IxtaVik;
 using RenvaVex;
 
 namespace JalraRex
 {
-	/// <summary>The server's automation: its scheduled tasks run while the server listens.</summary>
+	/// <summary>
+	/// The server's own jobs while it listens: at the start its databases are checked (sessions
+	/// work only on checked ones), then its scheduled tasks run.
+	/// </summary>
 	public sealed partial class TzServer
 	{
 		public AutomationManager AutomationManager { get; private set; }
 
 		partial void OnStarted()
 		{
+			CheckDatabases();
 			AutomationManager = new AutomationManager(this);
 			AutomationManager.Start();
 		}
@@ -17,6 +24,31 @@ namespace JalraRex
 		{
 			if (AutomationManager != null)
 				AutomationManager.Stop();
+		}
+
+		/// <summary>Each active database of the instance is checked and, when outdated, updated, by an internal session.</summary>
+		private void CheckDatabases()
+		{
+			TzNetClient netClient = CreateNetClient(null, true);
+			try
+			{
+				foreach (ObbenixDB db in Settings.Current.GetDatabases(true).ToList())
+				{
+					// A database whose check or update fails stays unchecked; the others are still checked.
+					try
+					{
+						netClient.CheckDatabaseOnStart(db);
+					}
+					catch (Exception ex)
+					{
+						LogException("TzServer.CheckDatabases", ex, true);
+					}
+				}
+			}
+			finally
+			{
+				UninitClient(netClient);
+			}
 		}
 	}
 }

@@ -5,9 +5,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using IxtaVik;
 using JalraRex;
 using JalraRex.MasterDB;
+using Obbenix.Tests.SqlServerStandIn;
 using SqlServerStandIn;
 using Xunit;
 
@@ -99,6 +101,49 @@ namespace Obbenix.Tests.JalraRex
                 SqlConnection.ClearAllPools();
                 Directory.Delete(data, true);
             }
+        }
+
+        /// <summary>
+        /// At its start the server reads the schema version of each database of its instance; an
+        /// up-to-date database is then checked, so that sessions may work on it.
+        /// </summary>
+        [Fact]
+        public void ServerStartChecksItsUpToDateDatabase()
+        {
+            StandInDatabase.With(cs =>
+            {
+                string version = TzServer.GetScriptFiles(null).Last().Version.ToString();
+                using (var cn = new SqlConnection(cs))
+                {
+                    cn.Open();
+                    foreach (TzScriptFile script in TzServer.GetScriptFiles(null))
+                        foreach (string command in Regex.Split(script.SqlScript, "GO").Where(c => c.Trim().Length > 0))
+                            new SqlCommand(command, cn).ExecuteNonQuery();
+                    new SqlCommand("UPDATE DBInfo SET dbVersion = @version", cn) { Parameters = { new SqlParameter("@version", version) } }.ExecuteNonQuery();
+                }
+                var builder = new SqlConnectionStringBuilder(cs);
+                var db = new ObbenixDB { Instance = builder.DataSource, Database = builder.InitialCatalog, Login = builder.UserID, Password = builder.Password };
+                ObbenixInstance instance = TzServer.Settings.Current;
+                ushort serverPort = instance.ServerPort;
+                instance.DBSettings.AddDB(db, false);
+                instance.ServerPort = FreePort();
+                try
+                {
+                    Assert.True(instance.DBSettings.GetDB(db.ID).IsCheckNeeded);
+                    using (var server = new TzServer(true))
+                        server.Start();
+                    ObbenixDB entry = instance.DBSettings.GetDB(db.ID);
+                    Assert.False(entry.IsCheckNeeded, entry.Message);
+                    Assert.False(entry.IsUpdateNeeded);
+                    Assert.Equal(version, entry.dbVersion.ToString());
+                }
+                finally
+                {
+                    instance.DBSettings.RemoveDB(instance.DBSettings.GetDB(db.ID));
+                    instance.ServerPort = serverPort;
+                    SqlConnection.ClearAllPools();
+                }
+            });
         }
 
         private static ushort FreePort()
