@@ -15,6 +15,7 @@ namespace JalraRex
 
 		partial void OnStarted()
 		{
+			InitCache();
 			CheckDatabases();
 			AutomationManager = new AutomationManager(this);
 			AutomationManager.Start();
@@ -24,6 +25,21 @@ namespace JalraRex
 		{
 			if (AutomationManager != null)
 				AutomationManager.Stop();
+		}
+
+		/// <summary>The master database's users and groups and the caches that sessions log in on; a failure is logged.</summary>
+		private void InitCache()
+		{
+			string message;
+			try
+			{
+				if (new TzSQLHelper(null).InitCache(out message) != TzCommandError.None)
+					LogMessage("TzServer.InitCache", message);
+			}
+			catch (Exception ex)
+			{
+				LogException("TzServer.InitCache", ex, true);
+			}
 		}
 
 		/// <summary>Each active database of the instance is checked and, when outdated, updated, by an internal session.</summary>

@@ -10,7 +10,7 @@ namespace IxtaVik
 		ClientGuid = ClientGUID,
 		clientGUID = ClientGUID,
 		clientGuid = ClientGUID,
-		[TzField("ClientID", TzFieldType.Guid)]
+		[TzField("ClientID", TzFieldType.Integer1m)]
 		ClientID,
 		[TzField("ClientName", TzFieldType.String)]
 		ClientName,

@@ -35,7 +35,8 @@ namespace JalraRex.MasterDB {
         public string login { get { return GetString(TzUserAccountFilter.login); } set { Set(TzUserAccountFilter.login, value); } }
         public string name { get { return GetString(TzUserAccountFilter.name); } set { Set(TzUserAccountFilter.name, value); } }
         public string userGroupName { get { return GetString(TzUserAccountFilter.userGroupName); } set { Set(TzUserAccountFilter.userGroupName, value); } }
-        /// <summary>The password's salt, kept as base64 text in the salt column.</summary>
+        /// <summary>The password's salt, kept as base64 text in the salt column (saltText).</summary>
+        [NotMapped]
         public byte[] salt { get { return Bytes(TzUserAccountFilter.salt); } set { SetBytes(TzUserAccountFilter.salt, value); } }
         public string passHash { get { return GetString(TzUserAccountFilter.passHash); } set { Set(TzUserAccountFilter.passHash, value); } }
         public DateTime syncTime { get { return GetDate(TzUserAccountFilter.syncTime); } set { Set(TzUserAccountFilter.syncTime, value); } }
@@ -49,8 +50,13 @@ namespace JalraRex.MasterDB {
         public bool isAutoAssign { get { return GetBool(TzUserAccountFilter.isAutoAssign); } set { Set(TzUserAccountFilter.isAutoAssign, value); } }
         public bool sspi { get { return GetBool(TzUserAccountFilter.sspi); } set { Set(TzUserAccountFilter.sspi, value); } }
         public int currLocLanguageFID { get { return GetInt(TzUserAccountFilter.currLocLanguageFID); } set { Set(TzUserAccountFilter.currLocLanguageFID, value); } }
-        /// <summary>The user's zipped settings, kept as base64 text in the config column.</summary>
+        /// <summary>The user's zipped settings, kept as base64 text in the config column (configText).</summary>
+        [NotMapped]
         public byte[] config { get { return Bytes(TzUserAccountFilter.config); } set { SetBytes(TzUserAccountFilter.config, value); } }
+        [Column("salt")]
+        public string saltText { get { return GetString(TzUserAccountFilter.salt); } set { Set(TzUserAccountFilter.salt, value); } }
+        [Column("config")]
+        public string configText { get { return GetString(TzUserAccountFilter.config); } set { Set(TzUserAccountFilter.config, value); } }
         public string certThumbprint { get { return GetString(TzUserAccountFilter.certThumbprint); } set { Set(TzUserAccountFilter.certThumbprint, value); } }
         /// <summary>The installation and computer a mobile user is bound to.</summary>
         public string installCode { get; set; }

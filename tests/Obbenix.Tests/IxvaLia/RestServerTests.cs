@@ -26,6 +26,9 @@ namespace Obbenix.Tests.IxvaLia
 			baseUri = new Lazy<Uri>(Start);
 		}
 
+		/// <summary>The application server's port (SERVERPORT=); 1: none is there.</summary>
+		public int ServerPort { get; set; } = 1;
+
 		public Uri BaseUri { get { return baseUri.Value; } }
 
 		public static string ShippedContact { get { return File.ReadAllText(Path.Combine(Root, "011_IxvaLia/Settings/Contact.json")); } }
@@ -38,7 +41,7 @@ namespace Obbenix.Tests.IxvaLia
 			listener.Stop();
 
 			dataDir = Path.Combine(Path.GetTempPath(), "ixvalia-test-" + Guid.NewGuid().ToString("N"));
-			var info = new ProcessStartInfo("mono", $"IxvaLia.exe HTTP ADDRESS=127.0.0.1 PORT={port} SERVERIP=127.0.0.1 SERVERPORT=1")
+			var info = new ProcessStartInfo("mono", $"IxvaLia.exe HTTP ADDRESS=127.0.0.1 PORT={port} SERVERIP=127.0.0.1 SERVERPORT={ServerPort}")
 			{
 				WorkingDirectory = Path.Combine(Root, "011_IxvaLia/bin/Debug"),
 				UseShellExecute = false,
