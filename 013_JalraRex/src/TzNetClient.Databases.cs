@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using IxtaVik;
 
@@ -17,16 +18,23 @@ namespace JalraRex
 			return sqlManager.Connect(db.Instance, db.SSPI, db.Login, db.Password);
 		}
 
-		/// <summary>The server of the database answers with the given credentials.</summary>
+		/// <summary>
+		/// The server of the database answers with the given credentials and the database is there
+		/// (a connection of its own opens on it).
+		/// </summary>
 		private TzCommandError CheckConnectionDatabase(ObbenixDB db, out string message)
 		{
-			using (TzSQLManager sqlManager = new TzSQLManager())
+			message = null;
+			try
 			{
-				message = ConnectDB(sqlManager, db);
-				if (message != null)
-					return TzCommandError.ExceptionNoMessage;
-				message = sqlManager.ExistDB(db.Database);
-				return message == null ? TzCommandError.OK : TzCommandError.ExceptionNoMessage;
+				using (SqlConnection connection = new SqlConnection(SQLServerQueries.GetConnectionString(db)))
+					connection.Open();
+				return TzCommandError.OK;
+			}
+			catch (SqlException ex)
+			{
+				message = ex.Message;
+				return TzCommandError.ExceptionNoMessage;
 			}
 		}
 
