@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -10,7 +9,6 @@ using IxtaVik;
 using JalraRex;
 using JalraRex.MasterDB;
 using Obbenix.Tests.SqlServerStandIn;
-using SqlServerStandIn;
 using Xunit;
 
 namespace Obbenix.Tests.JalraRex
@@ -38,31 +36,23 @@ namespace Obbenix.Tests.JalraRex
         [Fact]
         public void SystemLoginOverTcpGetsTheUsersOfTheMasterDatabaseThroughItsHandler()
         {
-            string data = Path.Combine(Path.GetTempPath(), "session-" + Guid.NewGuid().ToString("N"));
-            bool portable = TzTypesSettings.IsPortable;
-            string sqlInstance = TzTypesSettings.SqlInstance, user = TzTypesSettings.saUser, password = TzTypesSettings.saPassword;
             ObbenixInstance instance = TzServer.Settings.Current;
             string serverIP = instance.ServerIP;
             ushort serverPort = instance.ServerPort;
-            try
+            StandInDatabase.WithMasterServer(() =>
             {
-                using (var standIn = new TdsServer(0, data))
+                MasterDBContextFactory.CreateDatabase();
+                using (var db = MasterDBContext.Create())
                 {
-                    standIn.Start();
-                    TzTypesSettings.IsPortable = true;
-                    TzTypesSettings.SqlInstance = "127.0.0.1," + standIn.Port;
-                    TzTypesSettings.saUser = "sa";
-                    TzTypesSettings.saPassword = "-";
-                    MasterDBContextFactory.CreateDatabase();
-                    using (var db = MasterDBContext.Create())
-                    {
-                        db.UserGroup.Add(new UserGroup { name = "Administrator", sar = "rights", isSystem = true, syncTime = DateTime.Now });
-                        db.UserAccount.Add(new UserAccount { login = "TopUser", name = "Top", userGroupName = "Administrator", syncTime = DateTime.Now, currLocLanguageFID = 1 });
-                        db.SaveChanges();
-                    }
+                    db.UserGroup.Add(new UserGroup { name = "Administrator", sar = "rights", isSystem = true, syncTime = DateTime.Now });
+                    db.UserAccount.Add(new UserAccount { login = "TopUser", name = "Top", userGroupName = "Administrator", syncTime = DateTime.Now, currLocLanguageFID = 1 });
+                    db.SaveChanges();
+                }
 
-                    instance.ServerIP = "127.0.0.1";
-                    instance.ServerPort = FreePort();
+                instance.ServerIP = "127.0.0.1";
+                instance.ServerPort = FreePort();
+                try
+                {
                     using (var server = new TzServer(true))
                     {
                         server.Start();
@@ -87,20 +77,12 @@ namespace Obbenix.Tests.JalraRex
                         }
                     }
                 }
-            }
-            finally
-            {
-                instance.ServerIP = serverIP;
-                instance.ServerPort = serverPort;
-                if (File.Exists(TzTypesSettings.MasterDBFilePath))
-                    File.Delete(TzTypesSettings.MasterDBFilePath);
-                TzTypesSettings.IsPortable = portable;
-                TzTypesSettings.SqlInstance = sqlInstance;
-                TzTypesSettings.saUser = user;
-                TzTypesSettings.saPassword = password;
-                SqlConnection.ClearAllPools();
-                Directory.Delete(data, true);
-            }
+                finally
+                {
+                    instance.ServerIP = serverIP;
+                    instance.ServerPort = serverPort;
+                }
+            });
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.IO;
+using IxtaVik;
 using SqlServerStandIn;
 
 namespace Obbenix.Tests.SqlServerStandIn
@@ -28,6 +29,40 @@ namespace Obbenix.Tests.SqlServerStandIn
             }
             finally
             {
+                Directory.Delete(data, true);
+            }
+        }
+
+        /// <summary>
+        /// A stand-in on a free port as the SQL Server of the master database (TzTypesSettings),
+        /// the master database's files removed and the settings put back after the test.
+        /// </summary>
+        internal static void WithMasterServer(Action test)
+        {
+            string data = Path.Combine(Path.GetTempPath(), "master-" + Guid.NewGuid().ToString("N"));
+            bool portable = TzTypesSettings.IsPortable;
+            string instance = TzTypesSettings.SqlInstance, user = TzTypesSettings.saUser, password = TzTypesSettings.saPassword;
+            try
+            {
+                using (var server = new TdsServer(0, data))
+                {
+                    server.Start();
+                    TzTypesSettings.IsPortable = true;
+                    TzTypesSettings.SqlInstance = "127.0.0.1," + server.Port;
+                    TzTypesSettings.saUser = "sa";
+                    TzTypesSettings.saPassword = "-";
+                    test();
+                }
+            }
+            finally
+            {
+                if (File.Exists(TzTypesSettings.MasterDBFilePath))
+                    File.Delete(TzTypesSettings.MasterDBFilePath);
+                TzTypesSettings.IsPortable = portable;
+                TzTypesSettings.SqlInstance = instance;
+                TzTypesSettings.saUser = user;
+                TzTypesSettings.saPassword = password;
+                SqlConnection.ClearAllPools();
                 Directory.Delete(data, true);
             }
         }
