@@ -155,8 +155,11 @@ namespace IxtaVik
 			m_tableInfo = TzTableProvider.Instance[table];
 			DataTable dt = CreateTableSchema(m_tableInfo, null);
 			m_row = dt.NewRow();
+			// A column that two fields name (own and foreign, of other types) takes the default of
+			// the field it was made for.
 			foreach (TzField field in m_tableInfo.Fields)
-				m_row[field.Name] = field.DefaultValue;
+				if (dt.Columns[field.Name].DataType == field.Type)
+					m_row[field.Name] = field.DefaultValue;
 			dt.Rows.Add(m_row);
 		}
 

@@ -96,7 +96,7 @@ namespace IxtaVik
 			TzDataRow result = new TzDataRow(row);
 			if (m_tableInfo != null)
 				foreach (TzField field in m_tableInfo.Fields)
-					if (m_table.Columns.Contains(field.Name))
+					if (m_table.Columns.Contains(field.Name) && m_table.Columns[field.Name].DataType == field.Type)
 						row[field.Name] = field.DefaultValue;
 			m_table.Rows.Add(row);
 			m_rows.Add(result);
