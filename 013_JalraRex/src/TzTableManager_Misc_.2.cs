@@ -144,9 +144,9 @@ namespace JalraRex
         internal override TzCommandError OnCheckRow(TzDataRow row)
         {
             int newPayTermID = -1;
-            if (!parent.FindID(TzTable.PayTerm, row[TzPayTermDetailFilter.PaymentTermID].IntValue, ref newPayTermID))
+            if (!parent.FindID(TzTable.PayTerm, row[TzPayTermDetailFilter.PayTerm].IntValue, ref newPayTermID))
                 return TzCommandError.InvalidImportDataSource;
-            row[TzPayTermDetailFilter.PaymentTermID].Value = newPayTermID;
+            row[TzPayTermDetailFilter.PayTerm].Value = newPayTermID;
             return base.OnCheckRow(row);
         }
     }

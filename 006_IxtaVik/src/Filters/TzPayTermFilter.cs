@@ -3,6 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PayTerm)]
 	public enum TzPayTermFilter
 	{
+		/// <summary>The key (the first member).</summary>
+		[TzField("payTermID", TzFieldType.Integer1m)]
+		PayTerm,
 		BankFID,
 		[TzField("cePayDays", TzFieldType.Integer0)]
 		cePayDays,
@@ -17,7 +20,6 @@ namespace IxtaVik
 		description,
 		dueDays,
 		FirmFID,
-		PayMethodID,
-		PayTerm
+		PayMethodID
 	}
 }
