@@ -203,13 +203,20 @@ namespace JalraRex
         /// </summary>
         internal override TzCommandError OnCheckRow(TzDataRow row)
         {
-            TzCommandError err = MapLink(row, TzRecurrentTransactionLinkFilter.transactionFID, TzTable.Transaction);
+            TzCommandError err = GuidLinks.Map(parent, row, TzRecurrentTransactionLinkFilter.transactionFID, TzTable.Transaction);
             if (err == TzCommandError.OK)
-                err = MapLink(row, TzRecurrentTransactionLinkFilter.recurrentTransactionFID, TzTable.RecurrentTransaction);
+                err = GuidLinks.Map(parent, row, TzRecurrentTransactionLinkFilter.recurrentTransactionFID, TzTable.RecurrentTransaction);
             return err != TzCommandError.OK ? err : base.OnCheckRow(row);
         }
+    }
 
-        private TzCommandError MapLink(TzDataRow row, Enum field, TzTable table)
+    internal static class GuidLinks
+    {
+        /// <summary>
+        /// A Guid reference to a row of another table takes that row's new ID; an empty Guid (no
+        /// link) stays, an ID neither imported nor in the database rejects the row.
+        /// </summary>
+        internal static TzCommandError Map(TzDataManager parent, TzDataRow row, Enum field, TzTable table)
         {
             Guid id = row[field].GuidValue;
             if (id == Guid.Empty)
@@ -232,6 +239,15 @@ namespace JalraRex
     internal class TzReminderDetailManager : TzTableManager
     {
         internal override TzTable TableEnum { get { return TzTable.ReminderDetail; } }
+
+        /// <summary>A detail names its reminder and the invoice it reminds of.</summary>
+        internal override TzCommandError OnCheckRow(TzDataRow row)
+        {
+            TzCommandError err = GuidLinks.Map(parent, row, TzReminderDetailFilter.reminderFID, TzTable.Reminder);
+            if (err == TzCommandError.OK)
+                err = GuidLinks.Map(parent, row, TzReminderDetailFilter.invoiceFID, TzTable.Invoice);
+            return err != TzCommandError.OK ? err : base.OnCheckRow(row);
+        }
     }
 
     //ReminderFee TzReminderFee
