@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -10,7 +9,6 @@ using IxtaVik;
 using JalraRex;
 using JalraRex.MasterDB;
 using Obbenix.Tests.SqlServerStandIn;
-using SqlServerStandIn;
 using Xunit;
 
 namespace Obbenix.Tests.JalraRex
@@ -38,33 +36,53 @@ namespace Obbenix.Tests.JalraRex
         [Fact]
         public void SystemLoginOverTcpGetsTheUsersOfTheMasterDatabaseThroughItsHandler()
         {
-            using (var server = new ApplicationServer(db =>
+            ObbenixInstance instance = TzServer.Settings.Current;
+            string serverIP = instance.ServerIP;
+            ushort serverPort = instance.ServerPort;
+            StandInDatabase.WithMasterServer(() =>
             {
-                db.UserGroup.Add(new UserGroup { name = "Administrator", sar = "rights", isSystem = true, syncTime = DateTime.Now });
-                db.UserAccount.Add(new UserAccount { login = "TopUser", name = "Top", userGroupName = "Administrator", syncTime = DateTime.Now, currLocLanguageFID = 1 });
-            }))
-            {
-                ObbenixInstance instance = server.Instance;
-                Manager.Address = server.Address;
-                using (var manager = new Manager())
+                MasterDBContextFactory.CreateDatabase();
+                using (var db = MasterDBContext.Create())
                 {
-                    manager.LoginName = instance.SysLogin;
-                    manager.Settings.Password = instance.SysPassword;
-                    manager.IsSysLogin = true;
-                    Assert.True(manager.Login(null, true), manager.LoginMsg);
-                    using (TzQuery reply = manager.ProcessQuery(new TzQuery(TzCommand.GetObbenixUsers) { Empty = true }, false))
+                    db.UserGroup.Add(new UserGroup { name = "Administrator", sar = "rights", isSystem = true, syncTime = DateTime.Now });
+                    db.UserAccount.Add(new UserAccount { login = "TopUser", name = "Top", userGroupName = "Administrator", syncTime = DateTime.Now, currLocLanguageFID = 1 });
+                    db.SaveChanges();
+                }
+
+                instance.ServerIP = "127.0.0.1";
+                instance.ServerPort = FreePort();
+                try
+                {
+                    using (var server = new TzServer(true))
                     {
-                        Assert.Equal(TzCommandError.OK, reply.Result);
-                        // The master database's user, offline, and this session of the system user.
-                        var rows = reply.DS.Tables[TzTableProvider.Instance.GetTableName(TzTable.UserAccount)].Rows.Cast<DataRow>().ToList();
-                        Assert.Equal(2, rows.Count);
-                        Assert.False(Convert.ToBoolean(rows.Single(r => (string)r["login"] == "TopUser")["IsLogined"]));
-                        DataRow sys = rows.Single(r => (string)r["login"] == instance.SysLogin);
-                        Assert.True(Convert.ToBoolean(sys["IsSystem"]));
-                        Assert.True(Convert.ToBoolean(sys["IsLogined"]));
+                        server.Start();
+                        Manager.Address = "127.0.0.1:" + instance.ServerPort;
+                        using (var manager = new Manager())
+                        {
+                            manager.LoginName = instance.SysLogin;
+                            manager.Settings.Password = instance.SysPassword;
+                            manager.IsSysLogin = true;
+                            Assert.True(manager.Login(null, true), manager.LoginMsg);
+                            using (TzQuery reply = manager.ProcessQuery(new TzQuery(TzCommand.GetObbenixUsers) { Empty = true }, false))
+                            {
+                                Assert.Equal(TzCommandError.OK, reply.Result);
+                                // The master database's user, offline, and this session of the system user.
+                                var rows = reply.DS.Tables[TzTableProvider.Instance.GetTableName(TzTable.UserAccount)].Rows.Cast<DataRow>().ToList();
+                                Assert.Equal(2, rows.Count);
+                                Assert.False(Convert.ToBoolean(rows.Single(r => (string)r["login"] == "TopUser")["IsLogined"]));
+                                DataRow sys = rows.Single(r => (string)r["login"] == instance.SysLogin);
+                                Assert.True(Convert.ToBoolean(sys["IsSystem"]));
+                                Assert.True(Convert.ToBoolean(sys["IsLogined"]));
+                            }
+                        }
                     }
                 }
-            }
+                finally
+                {
+                    instance.ServerIP = serverIP;
+                    instance.ServerPort = serverPort;
+                }
+            });
         }
 
         /// <summary>
