@@ -249,6 +249,7 @@ CREATE TABLE [UserClient] (
 	[LastLoginTime] DATETIME NULL,
 	[LastLoginTimeCheck] NVARCHAR(255) NULL,
 	[LockedClientID] INT NULL,
+	[loginTime] DATETIME NULL,
 	[LogonLast] NVARCHAR(255) NULL,
 	[panelSettings] NVARCHAR(255) NULL,
 	[PermBookFI] NVARCHAR(255) NULL,
@@ -430,6 +431,2365 @@ CREATE TABLE [TemplateSettings] (
 	[UserAccountFID] INT NULL,
 	[UserClientFID] INT NULL,
 	[UserFID] INT NULL
+)
+GO
+
+CREATE TABLE [Account] (
+	[AccountID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Aac] NVARCHAR(255) NULL,
+	[accName] NVARCHAR(255) NULL,
+	[accountClassFID] INT NULL,
+	[AccountFID] INT NULL,
+	[AccountGroupFID] INT NULL,
+	[AccountNo] NVARCHAR(255) NULL,
+	[AccountTypeFID] INT NULL,
+	[AccountTypeID] INT NULL,
+	[accSubDescr] NVARCHAR(255) NULL,
+	[AccTypeFID] INT NULL,
+	[AccTypeID] INT NULL,
+	[actID] INT NULL,
+	[BookValue] NVARCHAR(255) NULL,
+	[ceAccountFID] INT NULL,
+	[ceCurrencyFID] INT NULL,
+	[COATreeViewFID] INT NULL,
+	[Code] NVARCHAR(255) NULL,
+	[CompareFID] INT NULL,
+	[CurrBalance] DECIMAL(19,4) NULL,
+	[Currency] INT NULL,
+	[CurrencyFID] INT NULL,
+	[DebitOB] NVARCHAR(255) NULL,
+	[ExternAccountNumber] INT NULL,
+	[FID] INT NULL,
+	[FiscalPeriodTypeID] INT NULL,
+	[FiscalStartingBal] NVARCHAR(255) NULL,
+	[FiscalYearStartingBalance] DECIMAL(19,4) NULL,
+	[Guid] UNIQUEIDENTIFIER NULL,
+	[InclInValuation] BIT NOT NULL DEFAULT 0,
+	[IsCashOrBankAccountAssigned] BIT NOT NULL DEFAULT 0,
+	[IsCCRequired] BIT NOT NULL DEFAULT 0,
+	[IsClosed] BIT NOT NULL DEFAULT 0,
+	[IsDebt] BIT NOT NULL DEFAULT 0,
+	[IsLiquidity] BIT NOT NULL DEFAULT 0,
+	[IsMoneyAcc] BIT NOT NULL DEFAULT 0,
+	[isUserAccount] INT NULL,
+	[ManualDebitCredit] NVARCHAR(255) NULL,
+	[MinBal] NVARCHAR(255) NULL,
+	[Name] NVARCHAR(255) NULL,
+	[Name2] NVARCHAR(255) NULL,
+	[NoAccDetails] BIT NOT NULL DEFAULT 0,
+	[NoDirectPosting] BIT NOT NULL DEFAULT 0,
+	[NoZeroPrint] NVARCHAR(255) NULL,
+	[OrigValue] NVARCHAR(255) NULL,
+	[PartnerFID] INT NULL,
+	[PID] INT NULL,
+	[PKey] NVARCHAR(255) NULL,
+	[PkID] INT NULL,
+	[PrimaryAccountCode] INT NULL,
+	[RemoteBalance] DECIMAL(19,4) NULL,
+	[SchedulingAccount] BIT NOT NULL DEFAULT 0,
+	[StartBal] NVARCHAR(255) NULL,
+	[StartBalances] NVARCHAR(255) NULL,
+	[StartingBalance] DECIMAL(19,4) NULL,
+	[StartingBalanceFC] DECIMAL(19,4) NULL,
+	[Type] INT NULL,
+	[tz_ID] INT NULL,
+	[tz_Type] INT NULL,
+	[vatFID] INT NULL
+)
+GO
+
+CREATE TABLE [AccountArea] (
+	[AccountAreaID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Aac] NVARCHAR(255) NULL,
+	[accountAreaBalanceOrNominal] BIT NOT NULL DEFAULT 0,
+	[AdcMandtNr] NVARCHAR(255) NULL,
+	[areClientFID] INT NULL,
+	[areID] INT NULL,
+	[areIsEBanking] BIT NOT NULL DEFAULT 0,
+	[BalanceOrNominal] BIT NOT NULL DEFAULT 0,
+	[C] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[COA] NVARCHAR(255) NULL,
+	[Code] NVARCHAR(255) NULL,
+	[fid] INT NULL,
+	[IsDeleted] BIT NOT NULL DEFAULT 0,
+	[IsMainArea] BIT NOT NULL DEFAULT 0,
+	[Name] NVARCHAR(255) NULL,
+	[Sequence] NVARCHAR(255) NULL,
+	[Text] NVARCHAR(MAX) NULL,
+	[UsePrintColumnText] BIT NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE [AccountType] (
+	[AccountTypeID] INT IDENTITY(1,1) PRIMARY KEY,
+	[creditDebit] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [Assignment] (
+	[AssignmentID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AccountID] INT NULL,
+	[asgAccountFID] INT NULL,
+	[asgCreditAccFID] INT NULL,
+	[asgDebitAccFID] INT NULL,
+	[asgInvoiceFID] INT NULL,
+	[asgVATKeyFID] INT NULL,
+	[CapitalPartnerFID] INT NULL,
+	[COATreeViewFID] INT NULL,
+	[ContentType] NVARCHAR(255) NULL,
+	[DepreciationFID] INT NULL,
+	[DisplayName] NVARCHAR(255) NULL,
+	[DocumentID] INT NULL,
+	[DocumentLinkKey] NVARCHAR(255) NULL,
+	[InterestFID] INT NULL,
+	[LiquidityGroupFID] INT NULL,
+	[PKey] NVARCHAR(255) NULL,
+	[PrivatePartnerFID] INT NULL,
+	[URI] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [AutoText] (
+	[ClientFID] INT NULL,
+	[ClientGUID] UNIQUEIDENTIFIER NULL,
+	[GUID] UNIQUEIDENTIFIER NULL
+)
+GO
+
+CREATE TABLE [Balance] (
+	[BalanceID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Aac] NVARCHAR(255) NULL,
+	[AccountFID] INT NULL,
+	[AccountID] INT NULL,
+	[AmountCredit] DECIMAL(19,4) NULL,
+	[AmountCreditFC] DECIMAL(19,4) NULL,
+	[AmountDebit] DECIMAL(19,4) NULL,
+	[AmountDebitFC] DECIMAL(19,4) NULL,
+	[Balance] DECIMAL(19,4) NULL,
+	[BalanceCF] NVARCHAR(255) NULL,
+	[BalanceFC] DECIMAL(19,4) NULL,
+	[BeginBalance] DECIMAL(19,4) NULL,
+	[COAAccountTemplateID] INT NULL,
+	[CostCenterFID] INT NULL,
+	[CreditAmount] DECIMAL(19,4) NULL,
+	[CreditForAmount] DECIMAL(19,4) NULL,
+	[CreditLocAmount] DECIMAL(19,4) NULL,
+	[DebitAmount] DECIMAL(19,4) NULL,
+	[DebitForAmount] DECIMAL(19,4) NULL,
+	[DebitLocAmount] DECIMAL(19,4) NULL,
+	[DiffCreditLocAmount] DECIMAL(19,4) NULL,
+	[DiffDebitLocAmount] DECIMAL(19,4) NULL,
+	[FiscalYear] NVARCHAR(255) NULL,
+	[FiscalYearFID] INT NULL,
+	[FiscalYearId] INT NULL,
+	[ForeignBeginBalance] DECIMAL(19,4) NULL,
+	[ForeignOpenedBalance] DECIMAL(19,4) NULL,
+	[FynAFID] INT NULL,
+	[IsEmpty] BIT NOT NULL DEFAULT 0,
+	[NumCredit] INT NULL,
+	[NumDebit] INT NULL,
+	[OpenedBalance] DECIMAL(19,4) NULL,
+	[ResultCFCredit] NVARCHAR(255) NULL,
+	[ResultCFCreditAmount] DECIMAL(19,4) NULL,
+	[ResultCFDebit] NVARCHAR(255) NULL,
+	[ResultCFDebitAmount] DECIMAL(19,4) NULL,
+	[StartingBalance] DECIMAL(19,4) NULL,
+	[StartingBalanceFC] NVARCHAR(255) NULL,
+	[tz_AccountFID] INT NULL,
+	[tz_AmountCredit] DECIMAL(19,4) NULL,
+	[tz_AmountCreditFC] DECIMAL(19,4) NULL,
+	[tz_AmountDebit] DECIMAL(19,4) NULL,
+	[tz_AmountDebitFC] DECIMAL(19,4) NULL,
+	[tz_FiscalYearFID] INT NULL,
+	[tz_NumCredit] NVARCHAR(255) NULL,
+	[tz_NumDebit] NVARCHAR(255) NULL,
+	[tz_ResultCFCreditAmount] DECIMAL(19,4) NULL,
+	[tz_ResultCFDebitAmount] DECIMAL(19,4) NULL,
+	[ValuatedBalance] DECIMAL(19,4) NULL
+)
+GO
+
+CREATE TABLE [Bank] (
+	[ID] INT IDENTITY(1,1) PRIMARY KEY,
+	[BankCode] NVARCHAR(255) NULL,
+	[BankFID] INT NULL,
+	[BCNumber] NVARCHAR(255) NULL,
+	[BIC] NVARCHAR(255) NULL,
+	[BnkCode] NVARCHAR(255) NULL,
+	[bnkInvCountryFID] INT NULL,
+	[bnkPostNo] NVARCHAR(255) NULL,
+	[ClearingNumber] NVARCHAR(255) NULL,
+	[Client] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[CltID] INT NULL,
+	[code] NVARCHAR(255) NULL,
+	[CustomerNo] NVARCHAR(255) NULL,
+	[Description] NVARCHAR(255) NULL,
+	[DirectoryEntry] NVARCHAR(255) NULL,
+	[IDFilter] NVARCHAR(255) NULL,
+	[Label] NVARCHAR(255) NULL,
+	[Name] NVARCHAR(255) NULL,
+	[Reference] NVARCHAR(255) NULL,
+	[RegularValueID] INT NULL,
+	[ShortName] NVARCHAR(255) NULL,
+	[SWIFTCode] NVARCHAR(255) NULL,
+	[Trainee] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [BankAccount] (
+	[BankAccountID] INT IDENTITY(1,1) PRIMARY KEY,
+	[accAccountFID] INT NULL,
+	[accBankFID] INT NULL,
+	[accIBAN] NVARCHAR(255) NULL,
+	[accLocalNoteFID] INT NULL,
+	[AccountFID] INT NULL,
+	[AccountID] INT NULL,
+	[accountNum] NVARCHAR(255) NULL,
+	[AccountNumber] NVARCHAR(255) NULL,
+	[BankFID] INT NULL,
+	[BankID] INT NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[COAAccountTemplateID] INT NULL,
+	[Code] NVARCHAR(255) NULL,
+	[CreditorIdentification] NVARCHAR(255) NULL,
+	[ElectronicCno] NVARCHAR(255) NULL,
+	[esrNum] NVARCHAR(255) NULL,
+	[expectedDirection] INT NULL,
+	[FID] INT NULL,
+	[GiroParticipantNumber] NVARCHAR(255) NULL,
+	[iban] NVARCHAR(255) NULL,
+	[IDFilter] NVARCHAR(255) NULL,
+	[IsDeleted] BIT NOT NULL DEFAULT 0,
+	[IsInactive] BIT NOT NULL DEFAULT 0,
+	[name] NVARCHAR(255) NULL,
+	[PostalAccountNumber] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [BankAccountType] (
+	[bankAccountTypeID] INT IDENTITY(1,1) PRIMARY KEY,
+	[name] NVARCHAR(255) NULL,
+	[AccountType] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [BankConnectionSettings] (
+	[Id] INT IDENTITY(1,1) PRIMARY KEY,
+	[Client] NVARCHAR(255) NULL,
+	[ClientGUID] UNIQUEIDENTIFIER NULL,
+	[GUID] UNIQUEIDENTIFIER NULL,
+	[name] NVARCHAR(255) NULL,
+	[Server] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [BankLink] (
+	[Id] INT IDENTITY(1,1) PRIMARY KEY,
+	[PostingFID] INT NULL,
+	[ReferenceData] NVARCHAR(255) NULL,
+	[TransactionFID] UNIQUEIDENTIFIER NULL,
+	[TransactionID] INT NULL
+)
+GO
+
+CREATE TABLE [Budget] (
+	[ID] INT IDENTITY(1,1) PRIMARY KEY,
+	[budFiscalYearFID] INT NULL,
+	[BudgetFlag] BIT NOT NULL DEFAULT 0,
+	[budID] INT NULL,
+	[Comment] NVARCHAR(255) NULL,
+	[FiscalYear] NVARCHAR(255) NULL,
+	[FiscalYearFID] INT NULL,
+	[FiscalYearID] INT NULL,
+	[IsDefault] BIT NOT NULL DEFAULT 0,
+	[Name] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [BudgetPeriod] (
+	[AccountFID] INT NULL,
+	[AccountID] INT NULL,
+	[Amount] DECIMAL(19,4) NULL,
+	[AmountNo] DECIMAL(19,4) NULL,
+	[bprAccountFID] INT NULL,
+	[bprAmount] DECIMAL(19,4) NULL,
+	[bprBudgetFID] INT NULL,
+	[bprCCTemplateFID] INT NULL,
+	[bprID] INT NULL,
+	[bprPeriodDate] DATETIME NULL,
+	[BudgetFID] INT NULL,
+	[BudgetID] INT NULL,
+	[BudgetScenarioFID] INT NULL,
+	[COAAccountTemplateID] INT NULL,
+	[CostCenterFID] INT NULL,
+	[DateFrom] DATETIME NULL,
+	[DocDate] DATETIME NULL,
+	[PeriodDate] DATETIME NULL,
+	[SetFID] INT NULL
+)
+GO
+
+CREATE TABLE [COA] (
+	[COAID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AccountingFlag] BIT NOT NULL DEFAULT 0,
+	[Client] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[coaIsMaster] BIT NOT NULL DEFAULT 0,
+	[coaName] NVARCHAR(255) NULL,
+	[Company_FID] INT NULL,
+	[CreationDate] DATETIME NULL,
+	[fid] INT NULL,
+	[ID_COAClientID] INT NULL,
+	[ID_COAID] INT NULL,
+	[ID_COAName] NVARCHAR(255) NULL,
+	[ID_COASortRule] NVARCHAR(255) NULL,
+	[Image] NVARCHAR(255) NULL,
+	[IsActive] BIT NOT NULL DEFAULT 0,
+	[IsDefault] BIT NOT NULL DEFAULT 0,
+	[IsFolder] BIT NOT NULL DEFAULT 0,
+	[IsMaster] BIT NOT NULL DEFAULT 0,
+	[IsReferenced] BIT NOT NULL DEFAULT 0,
+	[IsSubAccount] INT NULL,
+	[LedgerFID] INT NULL,
+	[masterAccounts] BIT NOT NULL DEFAULT 0,
+	[Name] NVARCHAR(255) NULL,
+	[NoCOAEdit] BIT NOT NULL DEFAULT 0,
+	[Principal] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [COAGridColumn] (
+	[ID] INT IDENTITY(1,1) PRIMARY KEY,
+	[balanceTitle] NVARCHAR(255) NULL,
+	[BalCarriedFwd] BIT NOT NULL DEFAULT 0,
+	[BudgetScenarioFID] INT NULL,
+	[ClientFID] INT NULL,
+	[clientId] INT NULL,
+	[COAGridColTypeFID] INT NULL,
+	[coaTreeViewFId] INT NULL,
+	[columnOrder] INT NULL,
+	[columnType] NVARCHAR(255) NULL,
+	[DateFrom] DATETIME NULL,
+	[dateTo] DATETIME NULL,
+	[DateUntil] DATETIME NULL,
+	[fiscalYearId] INT NULL,
+	[formatString] NVARCHAR(255) NULL,
+	[formula] NVARCHAR(MAX) NULL,
+	[ID_COAGridColumnBaseColID] INT NULL,
+	[ID_COAGridColumnClientID] INT NULL,
+	[ID_COAGridColumnColumnType] NVARCHAR(255) NULL,
+	[ID_COAGridColumnFromID] INT NULL,
+	[ID_COAGridColumnFromIDString] NVARCHAR(255) NULL,
+	[ID_COAGridColumnID] INT NULL,
+	[ID_COAGridColumnRepColID] INT NULL,
+	[ID_COAGridColumnSeparatorColumn] NVARCHAR(255) NULL,
+	[ID_COAGridColumnSortOrder] INT NULL,
+	[isCFColumn] BIT NOT NULL DEFAULT 0,
+	[isCFIColumn] BIT NOT NULL DEFAULT 0,
+	[isPercentage] BIT NOT NULL DEFAULT 0,
+	[ItemNo] NVARCHAR(255) NULL,
+	[jokerDateFrom] NVARCHAR(255) NULL,
+	[jokerDateTo] NVARCHAR(255) NULL,
+	[Name] NVARCHAR(255) NULL,
+	[plainTitle] NVARCHAR(255) NULL,
+	[Position] INT NULL,
+	[PrevYearBudget] BIT NOT NULL DEFAULT 0,
+	[PrintText] NVARCHAR(255) NULL,
+	[rowId] INT NULL,
+	[Text] NVARCHAR(MAX) NULL
+)
+GO
+
+CREATE TABLE [COATreeView] (
+	[COATreeViewID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Aac] NVARCHAR(255) NULL,
+	[AccAreaFID] INT NULL,
+	[accAreaFID_Old] INT NULL,
+	[AccFID] INT NULL,
+	[AccLayoutTypePath] NVARCHAR(255) NULL,
+	[AccountFID] INT NULL,
+	[AccountArea] NVARCHAR(255) NULL,
+	[accountAreaFID] INT NULL,
+	[accountFID_Old] INT NULL,
+	[accountID] INT NULL,
+	[AccTypeFID] INT NULL,
+	[ChangedTimestamp] NVARCHAR(255) NULL,
+	[ChangedUserFID] INT NULL,
+	[ChartFID] INT NULL,
+	[ChartOfAccountsFID] INT NULL,
+	[COA] NVARCHAR(255) NULL,
+	[CoaFID] INT NULL,
+	[COAAccountTemplateID] INT NULL,
+	[coaFID_Old] INT NULL,
+	[CoaGroup] INT NULL,
+	[COAID] INT NULL,
+	[CoaParent] INT NULL,
+	[CoaPrev] INT NULL,
+	[coaTreeViewFID] INT NULL,
+	[COATreeViewIDParent] INT NULL,
+	[COATreeViewIDPos] INT NULL,
+	[COATreeViewIDTreeView] INT NULL,
+	[COATreeViewParentFID_l] INT NULL,
+	[COAType] INT NULL,
+	[Code] NVARCHAR(255) NULL,
+	[CompareFID] INT NULL,
+	[COTACOTACategory] NVARCHAR(255) NULL,
+	[COTAID] INT NULL,
+	[credit] BIT NOT NULL DEFAULT 0,
+	[DataNodeReference] NVARCHAR(255) NULL,
+	[DescCount] INT NULL,
+	[Description] NVARCHAR(255) NULL,
+	[enumDesc1] NVARCHAR(255) NULL,
+	[enumDesc2] NVARCHAR(255) NULL,
+	[enumKeyId] NVARCHAR(255) NULL,
+	[ExternAccountNumber] INT NULL,
+	[fkCOATreeViewID] INT NULL,
+	[FrnCode] NVARCHAR(255) NULL,
+	[FrnName] NVARCHAR(255) NULL,
+	[GroupFID] INT NULL,
+	[GroupID] INT NULL,
+	[Grouping] NVARCHAR(255) NULL,
+	[GroupOnMainScreen] INT NULL,
+	[ID_COATreeViewCOAID] INT NULL,
+	[ID_COATreeViewID] INT NULL,
+	[ID_COATreeViewModelKind] NVARCHAR(255) NULL,
+	[isCredit] BIT NOT NULL DEFAULT 0,
+	[ItemID] INT NULL,
+	[ItemType] INT NULL,
+	[KeyCode] NVARCHAR(255) NULL,
+	[KeyState] INT NULL,
+	[Name] NVARCHAR(255) NULL,
+	[Name2] NVARCHAR(255) NULL,
+	[NameEnglish] NVARCHAR(255) NULL,
+	[NameGerman] NVARCHAR(255) NULL,
+	[nextID] INT NULL,
+	[Order] NVARCHAR(255) NULL,
+	[orderID] INT NULL,
+	[ParentCOATreeViewFID] INT NULL,
+	[ParentFID] INT NULL,
+	[ParentGroupFID] INT NULL,
+	[ParentID] INT NULL,
+	[PKey] INT NULL,
+	[PkID] INT NULL,
+	[Position] NVARCHAR(255) NULL,
+	[PreviousFID] INT NULL,
+	[remarks] NVARCHAR(255) NULL,
+	[Sequence] NVARCHAR(255) NULL,
+	[shortName] NVARCHAR(255) NULL,
+	[SNr] NVARCHAR(255) NULL,
+	[SubTreeNumBeginn] INT NULL,
+	[SubTreeNumEnd] INT NULL,
+	[tcfAccArFID] INT NULL,
+	[tcfCoaFID] INT NULL,
+	[tcfFRNGroupFID] INT NULL,
+	[tcfID] INT NULL,
+	[tcfTreeItemType] INT NULL,
+	[TreeItemType] NVARCHAR(255) NULL,
+	[TreeNum] INT NULL,
+	[TreeViewID] INT NULL,
+	[Type] INT NULL,
+	[ViewFID] INT NULL
+)
+GO
+
+CREATE TABLE [COATreeViewState] (
+	[COATreeViewStateID] INT IDENTITY(1,1) PRIMARY KEY,
+	[ChartOfAccountsViewFID] INT NULL,
+	[COATreeViewFID] INT NULL,
+	[COATreeViewID] INT NULL,
+	[COATreeViewIDEditItem] NVARCHAR(255) NULL,
+	[COAView] NVARCHAR(255) NULL,
+	[COAViewFID] INT NULL,
+	[COAViewID] INT NULL,
+	[fkfCOAViewID] INT NULL,
+	[ID_COATreeViewStateExpanded] NVARCHAR(255) NULL,
+	[ID_COATreeViewStateID] INT NULL,
+	[ID_COATreeViewStateTVID] INT NULL,
+	[ID_COATreeViewStateViewID] INT NULL,
+	[IsCollapsed] BIT NOT NULL DEFAULT 0,
+	[State] NVARCHAR(255) NULL,
+	[viewFID] INT NULL
+)
+GO
+
+CREATE TABLE [COAView] (
+	[COAViewID] INT IDENTITY(1,1) PRIMARY KEY,
+	[COAFID] INT NULL,
+	[COAID] INT NULL,
+	[ID_COAViewCOAID] INT NULL,
+	[ID_COAViewID] INT NULL,
+	[ID_COAViewName] NVARCHAR(255) NULL,
+	[Name] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [CostCenter] (
+	[CostCenterID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AccMethodFlag] BIT NOT NULL DEFAULT 0,
+	[AdcMandtNr] NVARCHAR(255) NULL,
+	[Class] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[COCCode] NVARCHAR(255) NULL,
+	[Code] NVARCHAR(255) NULL,
+	[Comment] NVARCHAR(255) NULL,
+	[completeMethod] BIT NOT NULL DEFAULT 0,
+	[CostCenterClientFID] INT NULL,
+	[CostCenterDescription] NVARCHAR(255) NULL,
+	[CostCenterGroupFID] INT NULL,
+	[CostCenterIsCU] BIT NOT NULL DEFAULT 0,
+	[CostCenterIsGroup] BIT NOT NULL DEFAULT 0,
+	[CostCenterParentFID] INT NULL,
+	[CostCenterType] NVARCHAR(255) NULL,
+	[Description] NVARCHAR(255) NULL,
+	[GroupFID] INT NULL,
+	[IDNumber] NVARCHAR(255) NULL,
+	[InactiveFlag] BIT NOT NULL DEFAULT 0,
+	[IsActive] BIT NOT NULL DEFAULT 0,
+	[IsDeactivated] BIT NOT NULL DEFAULT 0,
+	[IsEmpty] BIT NOT NULL DEFAULT 0,
+	[IsGroup] BIT NOT NULL DEFAULT 0,
+	[IsIncome] BIT NOT NULL DEFAULT 0,
+	[IsInterim] BIT NOT NULL DEFAULT 0,
+	[IsMethod] BIT NOT NULL DEFAULT 0,
+	[IsProject] BIT NOT NULL DEFAULT 0,
+	[Name] NVARCHAR(255) NULL,
+	[ParentId] INT NULL,
+	[PKey] NVARCHAR(255) NULL,
+	[SiblingId] INT NULL,
+	[SrcClientID] INT NULL,
+	[SubTreeFlag] BIT NOT NULL DEFAULT 0,
+	[SuperID] INT NULL,
+	[T] NVARCHAR(255) NULL,
+	[UserID] INT NULL,
+	[ValidDateFrom] DATETIME NULL,
+	[ValidDateUntil] DATETIME NULL,
+	[zComplete] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [CostCenterMethod] (
+	[CostCenterMethodID] INT IDENTITY(1,1) PRIMARY KEY,
+	[ChildID] INT NULL,
+	[ControllingCostCenter] INT NULL,
+	[CostCenterChildFID] INT NULL,
+	[CostCenterID] INT NULL,
+	[CostCenterMasterFID] INT NULL,
+	[MasterID] INT NULL,
+	[MethodID] INT NULL,
+	[Percentage] DECIMAL(19,4) NULL,
+	[PreferedCostCenter] INT NULL,
+	[Sequence] NVARCHAR(255) NULL,
+	[SourceCostCenterID] INT NULL,
+	[Weight] DECIMAL(19,4) NULL
+)
+GO
+
+CREATE TABLE [CounterDetail] (
+	[CounterDetailID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Aac] NVARCHAR(255) NULL,
+	[AccountFID] INT NULL,
+	[AccountingFID] INT NULL,
+	[Blocked] NVARCHAR(255) NULL,
+	[cdfID] INT NULL,
+	[COATreeViewFID] INT NULL,
+	[COATreeViewIDCOATreeViewAccount] INT NULL,
+	[COATreeViewIDCOATreeViewHeader] NVARCHAR(255) NULL,
+	[CounterDetailHeaderFID] INT NULL,
+	[CounterFID] INT NULL,
+	[CounterLevel] INT NULL,
+	[CounterpartFID] INT NULL,
+	[IncludeExclude] BIT NOT NULL DEFAULT 0,
+	[State] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [Country] (
+	[CountryID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Caption] NVARCHAR(255) NULL,
+	[Client] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[cntID] INT NULL,
+	[cntKFZKZ] NVARCHAR(255) NULL,
+	[code] NVARCHAR(255) NULL,
+	[Country_Guid] UNIQUEIDENTIFIER NULL,
+	[CountryCode] NVARCHAR(255) NULL,
+	[countryFID] INT NULL,
+	[CountryIsoCode] NVARCHAR(255) NULL,
+	[CountryName] NVARCHAR(255) NULL,
+	[Instance] NVARCHAR(255) NULL,
+	[IsDefaultLanguageFID] INT NULL,
+	[tz_ID] INT NULL
+)
+GO
+
+CREATE TABLE [Creditor] (
+	[CreditorID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AccountFID] INT NULL,
+	[AdrID] INT NULL,
+	[ceDefaultPayTermFID] INT NULL,
+	[cePartyFID] INT NULL,
+	[DefaultAccountFID] INT NULL,
+	[GAccID] INT NULL,
+	[InvoiceID] INT NULL,
+	[PartyFID] INT NULL,
+	[PartyID] INT NULL,
+	[PayChgDate] DATETIME NULL,
+	[PayChgUser] NVARCHAR(255) NULL,
+	[PayMethodFID] INT NULL,
+	[PayTermFID] INT NULL,
+	[PayTermID] INT NULL,
+	[PrID] INT NULL,
+	[tz_CreditorCurrencyFID] INT NULL,
+	[tz_CreditorPartyFID] INT NULL,
+	[tz_CreditorPaymentTermFID] INT NULL,
+	[tz_CreditorPayMethodFID] INT NULL
+)
+GO
+
+CREATE TABLE [CriteriaField] (
+	[ClientFID] INT NULL,
+	[Dataview_FID] INT NULL,
+	[dataViewID] UNIQUEIDENTIFIER NULL,
+	[firstValue] NVARCHAR(255) NULL,
+	[itemFID] INT NULL,
+	[lastValue] NVARCHAR(255) NULL,
+	[singleValue] NVARCHAR(255) NULL,
+	[FiscalYearFID] INT NULL,
+	[Number] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [Currency] (
+	[CurrencyID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Aac1] NVARCHAR(255) NULL,
+	[Aac2] NVARCHAR(255) NULL,
+	[AccountFID] INT NULL,
+	[AccountFIDFX] INT NULL,
+	[AccountReceivable] INT NULL,
+	[CachedGainFID] INT NULL,
+	[CachedLossFID] INT NULL,
+	[CachedRate] DECIMAL(19,4) NULL,
+	[ceFID] INT NULL,
+	[ceLocRoundingUnit] DECIMAL(19,4) NULL,
+	[Client] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[COAAccountIDNegative] NVARCHAR(255) NULL,
+	[COAAccountIDPositive] NVARCHAR(255) NULL,
+	[Code] NVARCHAR(255) NULL,
+	[Currency] NVARCHAR(255) NULL,
+	[CurrencyCode] NVARCHAR(255) NULL,
+	[CurrencyFID] INT NULL,
+	[CurrencyName] NVARCHAR(255) NULL,
+	[CurrencyUnit] DECIMAL(19,4) NULL,
+	[CurrSwitchCode] INT NULL,
+	[CurrSwitchIndex] INT NULL,
+	[descr] NVARCHAR(255) NULL,
+	[ExchangeRate] DECIMAL(19,4) NULL,
+	[ExchBValue] DECIMAL(19,4) NULL,
+	[ExchRate] DECIMAL(19,4) NULL,
+	[fid] INT NULL,
+	[GainLossAccount] INT NULL,
+	[Ign] NVARCHAR(255) NULL,
+	[Instance] NVARCHAR(255) NULL,
+	[IsMoneyAccFX] BIT NOT NULL DEFAULT 0,
+	[Iso4217Code] BIT NOT NULL DEFAULT 0,
+	[Isocode] NVARCHAR(255) NULL,
+	[LongName] NVARCHAR(255) NULL,
+	[Name] NVARCHAR(255) NULL,
+	[PID] INT NULL,
+	[PKey] NVARCHAR(255) NULL,
+	[PrimaryCurrency] NVARCHAR(255) NULL,
+	[Rate] DECIMAL(19,4) NULL,
+	[rateUnit] NVARCHAR(255) NULL,
+	[Rounding] NVARCHAR(255) NULL,
+	[ShortName] NVARCHAR(255) NULL,
+	[ShortText] NVARCHAR(255) NULL,
+	[StandardRate] DECIMAL(19,4) NULL,
+	[Symbol] NVARCHAR(255) NULL,
+	[tz_CurrencyBaseRate] DECIMAL(19,4) NULL,
+	[tz_CurrencyClientFID] INT NULL,
+	[tz_CurrencyCurrentRate] DECIMAL(19,4) NULL,
+	[tz_CurrencyFullName] NVARCHAR(255) NULL,
+	[tz_CurrencyISOLabel] NVARCHAR(255) NULL,
+	[tz_CurrencyLossGLAccountFID] INT NULL,
+	[tz_CurrencyProfitGLAccountFID] INT NULL,
+	[tz_CurrencyShortName] NVARCHAR(255) NULL,
+	[Unit] DECIMAL(19,4) NULL
+)
+GO
+
+CREATE TABLE [CurrencyRate] (
+	[CurrencyRateID] INT IDENTITY(1,1) PRIMARY KEY,
+	[CurrencyFID] INT NULL,
+	[CurrencyRate] DECIMAL(19,4) NULL,
+	[DateFrom] DATETIME NULL,
+	[DateTime] DATETIME NULL,
+	[DocDate] DATETIME NULL,
+	[DocumentDate] DATETIME NULL,
+	[ExchangeRate] DECIMAL(19,4) NULL,
+	[ModDate] DATETIME NULL,
+	[ModUserID] INT NULL,
+	[Rate] DECIMAL(19,4) NULL,
+	[TradeRate] DECIMAL(19,4) NULL,
+	[tz_CurrencyRateCurrencyFID] INT NULL,
+	[tz_CurrencyRateDate] DATETIME NULL,
+	[UserID] INT NULL,
+	[validFrom] DATETIME NULL,
+	[ValidFromDate] DATETIME NULL
+)
+GO
+
+CREATE TABLE [DataView] (
+	[dataViewID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[ClientFID] INT NULL,
+	[Dataview_Guid] UNIQUEIDENTIFIER NULL,
+	[DataViewEnumFID] INT NULL,
+	[comment] NVARCHAR(255) NULL,
+	[Description] NVARCHAR(255) NULL,
+	[isDefault] BIT NOT NULL DEFAULT 0,
+	[name] NVARCHAR(255) NULL,
+	[State] INT NULL,
+	[UserFID] INT NULL,
+	[topValue] INT NULL,
+	[useImmediate] BIT NOT NULL DEFAULT 0,
+	[ViewName] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [DataViewReport] (
+	[ClientFID] INT NULL,
+	[DataViewEnumFID] INT NULL,
+	[ReportBodyFID] INT NULL,
+	[UserFID] INT NULL
+)
+GO
+
+CREATE TABLE [Debtor] (
+	[DebtorID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AccountFID] INT NULL,
+	[AdrID] INT NULL,
+	[ceDefaultPayTermFID] INT NULL,
+	[cePartyFID] INT NULL,
+	[GAccID] INT NULL,
+	[maxReminderLevel] INT NULL,
+	[PartyFID] INT NULL,
+	[PartyID] INT NULL,
+	[PayChgDate] DATETIME NULL,
+	[PayChgUser] NVARCHAR(255) NULL,
+	[PayMethodFID] INT NULL,
+	[PayTermID] INT NULL,
+	[PrID] INT NULL,
+	[tz_DebtorDbCurrencyID] INT NULL,
+	[tz_DebtorDbPaymentTermID] INT NULL,
+	[tz_DebtorDbPayMethodFID] INT NULL,
+	[tz_DebtorPartyFID] INT NULL
+)
+GO
+
+CREATE TABLE [DefaultText] (
+	[ClientFID] INT NULL,
+	[JokerTypeFID] INT NULL,
+	[Text] NVARCHAR(MAX) NULL,
+	[TextIndex] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [Depreciation] (
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[Company_FID] INT NULL,
+	[DepreciationNumber] NVARCHAR(255) NULL,
+	[DepreciationTypeID] INT NULL,
+	[descr] NVARCHAR(255) NULL,
+	[fid] INT NULL,
+	[Name] NVARCHAR(255) NULL,
+	[PKey] NVARCHAR(255) NULL,
+	[shortName] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [ESRDetail] (
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[InvoiceNumIndex] INT NULL,
+	[InvoiceNumLength] INT NULL,
+	[PartyNumIndex] INT NULL,
+	[PartyNumLength] INT NULL,
+	[TrimInvoiceFreeNumber] BIT NOT NULL DEFAULT 0,
+	[TrimPartyFreeNumber] BIT NOT NULL DEFAULT 0,
+	[UseInvoiceFreeNumber] BIT NOT NULL DEFAULT 0,
+	[UsePartyFreeNumber] BIT NOT NULL DEFAULT 0,
+	[UseReferenceNumber] BIT NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE [FRFormulaItem] (
+	[FormulaTreeFID] INT NULL,
+	[PKey] NVARCHAR(255) NULL,
+	[TreeViewPKey] NVARCHAR(255) NULL,
+	[tz_FKTreeView] INT NULL
+)
+GO
+
+CREATE TABLE [FRGroupItem] (
+	[PKey] NVARCHAR(255) NULL,
+	[Separator] NVARCHAR(255) NULL,
+	[TreeViewPKey] NVARCHAR(255) NULL,
+	[tz_FKTreeView] INT NULL
+)
+GO
+
+CREATE TABLE [FRTree] (
+	[ID] INT IDENTITY(1,1) PRIMARY KEY,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[FRTreeType] NVARCHAR(255) NULL,
+	[Name] NVARCHAR(255) NULL,
+	[Position] INT NULL,
+	[SortIndex] NVARCHAR(255) NULL,
+	[TreeType] INT NULL,
+	[tz_ClientFID] INT NULL,
+	[tz_Number] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [FRTreeView] (
+	[FRTreeViewID] INT IDENTITY(1,1) PRIMARY KEY,
+	[FRTreeFID] INT NULL,
+	[ParentItemFID] INT NULL,
+	[ShortName] NVARCHAR(255) NULL,
+	[View] INT NULL
+)
+GO
+
+CREATE TABLE [GlobalLogin] (
+	[AppID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AppName] NVARCHAR(255) NULL,
+	[AppVersion] NVARCHAR(255) NULL,
+	[ClientVersion] NVARCHAR(255) NULL,
+	[InstallationCode] NVARCHAR(255) NULL,
+	[InstanceName] NVARCHAR(255) NULL,
+	[IsAPILogin] BIT NOT NULL DEFAULT 0,
+	[IsAutoClient] BIT NOT NULL DEFAULT 0,
+	[IsSysLogin] BIT NOT NULL DEFAULT 0,
+	[isTESTLogin] BIT NOT NULL DEFAULT 0,
+	[LocLanguage] NVARCHAR(255) NULL,
+	[LoginVersion] NVARCHAR(255) NULL,
+	[PassKey] NVARCHAR(255) NULL,
+	[Password] NVARCHAR(255) NULL,
+	[PID] UNIQUEIDENTIFIER NULL,
+	[SetContraAccount] BIT NOT NULL DEFAULT 0,
+	[SSO] BIT NOT NULL DEFAULT 0,
+	[SSPI] BIT NOT NULL DEFAULT 0,
+	[UserName] NVARCHAR(255) NULL,
+	[Version] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [Interest] (
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[descr] NVARCHAR(255) NULL,
+	[fid] INT NULL,
+	[InterestTypeID] INT NULL,
+	[Name] NVARCHAR(255) NULL,
+	[PKey] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [InterestRate] (
+	[InterestFID] INT NULL,
+	[Name1] NVARCHAR(255) NULL,
+	[Name2] NVARCHAR(255) NULL,
+	[Name3] NVARCHAR(255) NULL,
+	[PKey] NVARCHAR(255) NULL,
+	[tz_FKInterest] INT NULL
+)
+GO
+
+CREATE TABLE [Invoice] (
+	[InvoiceID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[AccessArea] INT NULL,
+	[AccountFID] INT NULL,
+	[accruals] NVARCHAR(255) NULL,
+	[Active] NVARCHAR(255) NULL,
+	[AdrID] INT NULL,
+	[Amount] DECIMAL(19,4) NULL,
+	[AmountBrutto] DECIMAL(19,4) NULL,
+	[amountFC] DECIMAL(19,4) NULL,
+	[Authorized] NVARCHAR(255) NULL,
+	[authorizerFID] INT NULL,
+	[Balance] DECIMAL(19,4) NULL,
+	[barCode] NVARCHAR(255) NULL,
+	[BaseVal] DECIMAL(19,4) NULL,
+	[BelongsTo] NVARCHAR(255) NULL,
+	[BrCreditFC] NVARCHAR(255) NULL,
+	[CantBePaid] INT NULL,
+	[CashBookType] INT NULL,
+	[CeasedInd] NVARCHAR(255) NULL,
+	[ceBaseAmount] DECIMAL(19,4) NULL,
+	[ceBookingText] NVARCHAR(255) NULL,
+	[ceChangeDate] DATETIME NULL,
+	[ceChangedByUserFID] INT NULL,
+	[ceClientFID] INT NULL,
+	[ceCreateDate] DATETIME NULL,
+	[ceCreatedByUserFID] INT NULL,
+	[ceCurrencyRate] DECIMAL(19,4) NULL,
+	[ceDocAmount] DECIMAL(19,4) NULL,
+	[ceDueDate] DATETIME NULL,
+	[ceEROBlackBoxList] NVARCHAR(255) NULL,
+	[ceFID] INT NULL,
+	[ceInvoiceDate] DATETIME NULL,
+	[ceInvoiceFreeNum] NVARCHAR(255) NULL,
+	[ceInvoiceNum] INT NULL,
+	[ceIsTempID] BIT NOT NULL DEFAULT 0,
+	[ceLastReminderText] NVARCHAR(255) NULL,
+	[cePartyNum] INT NULL,
+	[cePayMethodFID] INT NULL,
+	[cePayTermFID] INT NULL,
+	[cePersonRoleFID] INT NULL,
+	[cePrePaymentAccountFID] INT NULL,
+	[ceReminderFID] INT NULL,
+	[ceResponsibleUserFID] INT NULL,
+	[ChangedBy] NVARCHAR(255) NULL,
+	[Client] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[ClientReference] NVARCHAR(255) NULL,
+	[CompanyID] INT NULL,
+	[ContraAccount] INT NULL,
+	[CreationTime] DATETIME NULL,
+	[Creator] NVARCHAR(255) NULL,
+	[CreatorFID] INT NULL,
+	[CreditDebitCode] NVARCHAR(255) NULL,
+	[CreditLC] NVARCHAR(255) NULL,
+	[CreditorFID] INT NULL,
+	[CurrencyFID] INT NULL,
+	[CustomerPaydate] DATETIME NULL,
+	[Date] DATETIME NULL,
+	[DateUntil] DATETIME NULL,
+	[DebitFC] NVARCHAR(255) NULL,
+	[DebitLC] NVARCHAR(255) NULL,
+	[DebitorPersonReference] NVARCHAR(255) NULL,
+	[DebtorFID] INT NULL,
+	[DeletedFlag] BIT NOT NULL DEFAULT 0,
+	[DocDate] DATETIME NULL,
+	[DocumentDate] DATETIME NULL,
+	[DueDate] DATETIME NULL,
+	[EnumPersonRole] NVARCHAR(255) NULL,
+	[ESRPostalAccount] INT NULL,
+	[ESRReference] NVARCHAR(255) NULL,
+	[ExchangeRate] DECIMAL(19,4) NULL,
+	[ExRate] DECIMAL(19,4) NULL,
+	[Fd4] BIT NOT NULL DEFAULT 0,
+	[FID] UNIQUEIDENTIFIER NULL,
+	[FirmFID] INT NULL,
+	[FiscalYearEndDate] DATETIME NULL,
+	[FreeInvoiceNum] NVARCHAR(255) NULL,
+	[GrossAmount] DECIMAL(19,4) NULL,
+	[GUID] UNIQUEIDENTIFIER NULL,
+	[HasDocument] BIT NOT NULL DEFAULT 0,
+	[IBDCode] NVARCHAR(255) NULL,
+	[InsertDate] DATETIME NULL,
+	[Invoice] NVARCHAR(255) NULL,
+	[InvoiceCode] NVARCHAR(255) NULL,
+	[InvoiceDate] DATETIME NULL,
+	[InvoiceDirection] INT NULL,
+	[InvoiceFID] INT NULL,
+	[InvoiceFreeNum] NVARCHAR(255) NULL,
+	[InvoiceFreeNumber] NVARCHAR(255) NULL,
+	[InvoiceNo] NVARCHAR(255) NULL,
+	[InvoiceNum] INT NULL,
+	[InvoiceNumber] INT NULL,
+	[InvoiceText] NVARCHAR(255) NULL,
+	[InvoiceTotal] DECIMAL(19,4) NULL,
+	[InvoiceType] INT NULL,
+	[InvoiceTypeFID] INT NULL,
+	[IsAccounting] BIT NOT NULL DEFAULT 0,
+	[IsCancellation] BIT NOT NULL DEFAULT 0,
+	[IsCreatedFromDMS] BIT NOT NULL DEFAULT 0,
+	[IsDeleted] BIT NOT NULL DEFAULT 0,
+	[IsDocVoid] INT NULL,
+	[IsOpeningEntry] BIT NOT NULL DEFAULT 0,
+	[IsReversal] INT NULL,
+	[IsStorno] BIT NOT NULL DEFAULT 0,
+	[MarkedToDelete] NVARCHAR(255) NULL,
+	[MutationDate] DATETIME NULL,
+	[MutatorFID] INT NULL,
+	[NoESR] NVARCHAR(255) NULL,
+	[OpenGrossAmount] DECIMAL(19,4) NULL,
+	[OriginalPayslipCode] NVARCHAR(255) NULL,
+	[Other] NVARCHAR(255) NULL,
+	[OutputMethodID] INT NULL,
+	[PartyFID] INT NULL,
+	[PartyName1] NVARCHAR(255) NULL,
+	[paymentDate] DATETIME NULL,
+	[PaymentMethodFID] INT NULL,
+	[PayMethodFID] INT NULL,
+	[PayRate] DECIMAL(19,4) NULL,
+	[PayslipCode] NVARCHAR(255) NULL,
+	[payTermFID] INT NULL,
+	[PayVal] DECIMAL(19,4) NULL,
+	[PersonFID] INT NULL,
+	[PersonRole] INT NULL,
+	[PersonRoleFID] INT NULL,
+	[PersonRoleID] INT NULL,
+	[PID] INT NULL,
+	[Pk1] NVARCHAR(255) NULL,
+	[PrId] INT NULL,
+	[Reference] NVARCHAR(255) NULL,
+	[ReferenceNum] INT NULL,
+	[ReferenceNumber] NVARCHAR(255) NULL,
+	[remarks] NVARCHAR(255) NULL,
+	[reminderLevel] INT NULL,
+	[RoleFID] INT NULL,
+	[SafeID] INT NULL,
+	[Template] NVARCHAR(255) NULL,
+	[TermID] INT NULL,
+	[TermPaydate] DATETIME NULL,
+	[Text] NVARCHAR(MAX) NULL,
+	[TotalAmount] DECIMAL(19,4) NULL,
+	[TotalAmountFC] DECIMAL(19,4) NULL,
+	[TransactionFID] INT NULL,
+	[transactionID] INT NULL,
+	[TypeOfInvoice] NVARCHAR(255) NULL,
+	[userFID] INT NULL,
+	[valuationBalance] DECIMAL(19,4) NULL,
+	[valuationBalanceFC] NVARCHAR(255) NULL,
+	[valueDate] DATETIME NULL,
+	[ValueInConvertedCurrency] DECIMAL(19,4) NULL,
+	[ValueInForeignCurrency] DECIMAL(19,4) NULL,
+	[valueOfSettlementValuta] NVARCHAR(255) NULL,
+	[VATFC] NVARCHAR(255) NULL,
+	[VATLC] NVARCHAR(255) NULL,
+	[Versioned] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [InvoiceBalance] (
+	[invoiceBalanceID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[amountCredit] DECIMAL(19,4) NULL,
+	[amountCreditFC] DECIMAL(19,4) NULL,
+	[amountDebit] DECIMAL(19,4) NULL,
+	[amountDebitFC] DECIMAL(19,4) NULL,
+	[ceInvoiceFID] INT NULL,
+	[FiscalYearFID] INT NULL,
+	[FiscalYearPaid] INT NULL,
+	[Guid] UNIQUEIDENTIFIER NULL,
+	[invoicePersonRoleFID] INT NULL,
+	[LastPostingFID] INT NULL,
+	[newAmountCredit] DECIMAL(19,4) NULL,
+	[newAmountCreditFC] DECIMAL(19,4) NULL,
+	[newAmountDebit] DECIMAL(19,4) NULL,
+	[newAmountDebitFC] DECIMAL(19,4) NULL,
+	[OriginalBalance] DECIMAL(19,4) NULL,
+	[OriginalOpening] DECIMAL(19,4) NULL,
+	[OriginalOpeningWkz] DECIMAL(19,4) NULL,
+	[OriginalSimBalance] DECIMAL(19,4) NULL,
+	[OriginalSimOpening] DECIMAL(19,4) NULL,
+	[OriginalSimOpeningWkz] DECIMAL(19,4) NULL,
+	[OriginalSimWkzBalance] DECIMAL(19,4) NULL,
+	[OriginalWkzBalance] DECIMAL(19,4) NULL,
+	[PostingFID] UNIQUEIDENTIFIER NULL,
+	[TransactionID] INT NULL
+)
+GO
+
+CREATE TABLE [IsDefault] (
+	[ID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Acc2AdditionalExpenseVAT1InputFID] INT NULL,
+	[Acc2AdditionalExpenseVAT2InputFID] INT NULL,
+	[Acc2NonDeductibleVAT1InputFID] INT NULL,
+	[Acc2NonDeductibleVAT2InputFID] INT NULL,
+	[ADDRESS_NUMBER] NVARCHAR(255) NULL,
+	[ApAccountFID] INT NULL,
+	[ArAccountFID] INT NULL,
+	[Bank1FID] INT NULL,
+	[Bank2FID] INT NULL,
+	[BankAccFID] INT NULL,
+	[BankAccountFID] INT NULL,
+	[BaseCurrency] NVARCHAR(255) NULL,
+	[BILLADDRESS_FID] INT NULL,
+	[CashAccFID] INT NULL,
+	[ChargedAllowancesPayMethodFID] INT NULL,
+	[ChargedExpensesPayMethodFID] INT NULL,
+	[ChargedFeesPayMethodFID] INT NULL,
+	[ChargedRefundsPayMethodFID] INT NULL,
+	[ClearingAccFID] INT NULL,
+	[ClientFID] INT NULL,
+	[ClientGUID] UNIQUEIDENTIFIER NULL,
+	[ClientID] INT NULL,
+	[ClientNo] NVARCHAR(255) NULL,
+	[CltID] INT NULL,
+	[COAFID] INT NULL,
+	[CompanyID] INT NULL,
+	[CounterPostingAccFID] INT NULL,
+	[CountfolioDeferredAccFID] INT NULL,
+	[CountfolioIncomingSlipAccFID] INT NULL,
+	[CountryFID] INT NULL,
+	[CreditorAccountFID] INT NULL,
+	[CreditorFID] BIT NOT NULL DEFAULT 0,
+	[CreditorPayMethodFID] INT NULL,
+	[CreditorPayTermFID] INT NULL,
+	[CREDITORSORTBYNAME] BIT NOT NULL DEFAULT 0,
+	[CurrencyFID] INT NULL,
+	[CURRENCYID] INT NULL,
+	[CurrFreeInvPurNum] INT NULL,
+	[CurrFreeInvSlsNum] INT NULL,
+	[CurrInvPurNum] INT NULL,
+	[CurrInvSlsNum] INT NULL,
+	[DEBITORSORTBYNAME] BIT NOT NULL DEFAULT 0,
+	[DebtorAccountFID] INT NULL,
+	[DebtorFID] BIT NOT NULL DEFAULT 0,
+	[DebtorPayMethodFID] INT NULL,
+	[DebtorPayTermFID] INT NULL,
+	[DefaultBudget] NVARCHAR(255) NULL,
+	[DefBudgetPeriodFID] INT NULL,
+	[DefCreditorDiscountAccountFID] INT NULL,
+	[DefCreditorWriteOffAccountFID] INT NULL,
+	[DefCurrencyFID] INT NULL,
+	[DefDebitorDiscountAccountFID] INT NULL,
+	[DefDebitorWriteOffAccountFID] INT NULL,
+	[DefFeeAccountFID] INT NULL,
+	[DfltCred] NVARCHAR(255) NULL,
+	[DfltDebt] NVARCHAR(255) NULL,
+	[DocumClientFID] INT NULL,
+	[Duplex] NVARCHAR(255) NULL,
+	[ExcludedSettings] NVARCHAR(255) NULL,
+	[ExpenseAccountFID] INT NULL,
+	[FeeSuppPayMethodCAFID] INT NULL,
+	[FeeSuppPayMethodSAFID] INT NULL,
+	[FiscalYearFID] INT NULL,
+	[FreeCreditorCode] NVARCHAR(255) NULL,
+	[FreeDebitorCode] NVARCHAR(255) NULL,
+	[idfBankAccountFID] INT NULL,
+	[idfBudgetFID] INT NULL,
+	[idfClientFID] INT NULL,
+	[inclSenderAddressIR] NVARCHAR(255) NULL,
+	[Instance] NVARCHAR(255) NULL,
+	[IsDefault] INT NULL,
+	[IsDefaultAccFID] INT NULL,
+	[IsDefaultAccrualAccountFID] INT NULL,
+	[IsDefaultBankAccountFID] INT NULL,
+	[IsDefaultBudgetPeriodFID] INT NULL,
+	[IsDefaultChargeAccountFID] INT NULL,
+	[IsDefaultClientFID] INT NULL,
+	[IsDefaultControlMDISO] BIT NOT NULL DEFAULT 0,
+	[IsDefaultCountryFID] INT NULL,
+	[IsDefaultCreditorAccountFID] INT NULL,
+	[IsDefaultCreditorDiscountAccountFID] INT NULL,
+	[IsDefaultCreditorPaymentTermFID] INT NULL,
+	[IsDefaultCreditorWriteOffAccountFID] INT NULL,
+	[IsDefaultCreditPaymentTypeFID] INT NULL,
+	[IsDefaultCurrencyFID] INT NULL,
+	[IsDefaultDebitorAccount] INT NULL,
+	[IsDefaultDebitPaymentTypeFID] INT NULL,
+	[IsDefaultDebtorAccountFID] INT NULL,
+	[IsDefaultDebtorDiscountAccountFID] INT NULL,
+	[IsDefaultDebtorPartyFID] INT NULL,
+	[IsDefaultDebtorPaymentTermFID] INT NULL,
+	[IsDefaultDebtorWriteOffAccountFID] INT NULL,
+	[IsDefaultDeferralAccountFID] INT NULL,
+	[IsDefaultDiscountAccountFID] INT NULL,
+	[IsDefaultFID] INT NULL,
+	[IsDefaultLanguageFID] INT NULL,
+	[IsDefaultPartyCountryFID] INT NULL,
+	[IsDefaultPartyLanguageFID] INT NULL,
+	[IsDefaultPartyNumber] INT NULL,
+	[IsDefaultPurchaseAccountFID] INT NULL,
+	[IsDefaultPurchaseInvoiceFreeNumber] NVARCHAR(255) NULL,
+	[IsDefaultPurchaseInvoiceNumber] INT NULL,
+	[IsDefaultReminderNumber] INT NULL,
+	[IsDefaultRepLanguageFID] INT NULL,
+	[IsDefaultRoundDifferenceAccountFID] INT NULL,
+	[IsDefaultSalesInvoiceFreeNumber] NVARCHAR(255) NULL,
+	[IsDefaultSalesInvoiceNumber] INT NULL,
+	[IsDefaultShippingAccountFID] INT NULL,
+	[IsDefaultUpdateDailyRate] BIT NOT NULL DEFAULT 0,
+	[isLeftPositionIR] BIT NOT NULL DEFAULT 0,
+	[isVATIncludedIR] BIT NOT NULL DEFAULT 0,
+	[LanguageFID] INT NULL,
+	[NextCreditorInvoiceNum] INT NULL,
+	[NextDebitorInvoiceNum] INT NULL,
+	[Orientation] NVARCHAR(255) NULL,
+	[PaperBin] NVARCHAR(255) NULL,
+	[PaperSize] NVARCHAR(255) NULL,
+	[PartialPaymentAccFID] INT NULL,
+	[PKey] NVARCHAR(255) NULL,
+	[PostAccountFID] INT NULL,
+	[PrinterConfigString] NVARCHAR(255) NULL,
+	[PrinterName] NVARCHAR(255) NULL,
+	[ProcessChangesForInvoiceBookingFrom] BIT NOT NULL DEFAULT 0,
+	[ProcessChangesForInvoiceBookingTo] BIT NOT NULL DEFAULT 0,
+	[PurchaseAccFID] INT NULL,
+	[ReminderFeeFID] INT NULL,
+	[SalaryPayMethodFID] INT NULL,
+	[SalesAccFID] INT NULL,
+	[SCORReferenceid] INT NULL,
+	[SEPASCTCreditor] NVARCHAR(255) NULL,
+	[Transaction03XAccountFID] INT NULL,
+	[Transaction09XAccountFID] INT NULL,
+	[Transaction19XAccountFID] INT NULL,
+	[Transaction29XAccountFID] INT NULL,
+	[tz_ClientFID] INT NULL,
+	[tz_CtrlMDefaultCurrencyFID] INT NULL,
+	[UsedInCalculation] NVARCHAR(255) NULL,
+	[useTotalRow1IR] BIT NOT NULL DEFAULT 0,
+	[useVATIR] BIT NOT NULL DEFAULT 0,
+	[VATAccFID] INT NULL,
+	[VATBaseAccount] INT NULL,
+	[VatFID] INT NULL
+)
+GO
+
+CREATE TABLE [Language] (
+	[Client] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[Instance] NVARCHAR(255) NULL,
+	[IsDefault] BIT NOT NULL DEFAULT 0,
+	[ISOCode] NVARCHAR(255) NULL,
+	[Language] NVARCHAR(255) NULL,
+	[LanguageCaption] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [LiquidityGroupType] (
+	[LiquidityGroupTypeID] INT IDENTITY(1,1) PRIMARY KEY,
+	[groupTypeFID] INT NULL
+)
+GO
+
+CREATE TABLE [MandaLink] (
+	[ClientFID] INT NULL,
+	[CLIENTID] INT NULL,
+	[DocDate] DATETIME NULL,
+	[Instance] NVARCHAR(255) NULL,
+	[LastDocDateCheck] DATETIME NULL,
+	[LastModifyDateCheck] DATETIME NULL,
+	[LastTransactionCreationDatetime] DATETIME NULL,
+	[LastTransactionDate] DATETIME NULL,
+	[ModifyDate] DATETIME NULL
+)
+GO
+
+CREATE TABLE [NumRange] (
+	[NumRangeID] INT IDENTITY(1,1) PRIMARY KEY,
+	[BAFiscalYrID] INT NULL,
+	[CurrNum] INT NULL,
+	[description] NVARCHAR(255) NULL,
+	[DocumClientFID] INT NULL,
+	[FID] INT NULL,
+	[FiscalYear] INT NULL,
+	[FiscalYearFID] INT NULL,
+	[FiscalYearID] INT NULL,
+	[Fkey_FiscalYear] NVARCHAR(255) NULL,
+	[From] NVARCHAR(255) NULL,
+	[FromNum] INT NULL,
+	[NextFreeNum] INT NULL,
+	[NextNumber] NVARCHAR(255) NULL,
+	[Nr] NVARCHAR(255) NULL,
+	[NrFiscalPeriodID] INT NULL,
+	[Number] NVARCHAR(255) NULL,
+	[NumberRangeID] INT NULL,
+	[NumRange] INT NULL,
+	[NumRangeFID] INT NULL,
+	[OTRNumbering] INT NULL,
+	[prefix] NVARCHAR(255) NULL,
+	[rangeBegin] INT NULL,
+	[RangeCode] NVARCHAR(255) NULL,
+	[rangeEnd] INT NULL,
+	[RefNumberON] INT NULL,
+	[StartNum] INT NULL,
+	[StopNum] INT NULL
+)
+GO
+
+CREATE TABLE [OrderField] (
+	[ClientFID] INT NULL,
+	[Dataview_FID] INT NULL,
+	[dataViewID] UNIQUEIDENTIFIER NULL,
+	[dataViewEnumFID] INT NULL,
+	[isASC] BIT NOT NULL DEFAULT 0,
+	[isOrdered] BIT NOT NULL DEFAULT 0,
+	[itemFID] INT NULL,
+	[Number] NVARCHAR(255) NULL,
+	[UserFID] INT NULL
+)
+GO
+
+CREATE TABLE [Partner] (
+	[PartnerID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Client] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[creditorDebitorNo] NVARCHAR(255) NULL,
+	[Description] NVARCHAR(255) NULL,
+	[fid] INT NULL,
+	[fullName] NVARCHAR(255) NULL,
+	[Name] NVARCHAR(255) NULL,
+	[Number] NVARCHAR(255) NULL,
+	[Participation] DECIMAL(19,4) NULL,
+	[Partner] NVARCHAR(255) NULL,
+	[shortName] NVARCHAR(255) NULL,
+	[ShortText] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [Party] (
+	[PartyID] INT IDENTITY(1,1) PRIMARY KEY,
+	[address1] NVARCHAR(255) NULL,
+	[address2] NVARCHAR(255) NULL,
+	[ADDResSNUMBER] INT NULL,
+	[ceLocalFID] INT NULL,
+	[ceLocalNum] INT NULL,
+	[ceShortName] NVARCHAR(255) NULL,
+	[ceTechNotation] NVARCHAR(255) NULL,
+	[Childs] NVARCHAR(255) NULL,
+	[City] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[CompanyName1] NVARCHAR(255) NULL,
+	[CompanyName2] NVARCHAR(255) NULL,
+	[CountryFID] INT NULL,
+	[DunningBlock] NVARCHAR(255) NULL,
+	[Email] NVARCHAR(255) NULL,
+	[FID] INT NULL,
+	[FirstCommuncationFIDEmail] NVARCHAR(255) NULL,
+	[FirstName] NVARCHAR(255) NULL,
+	[freePartyNum] NVARCHAR(255) NULL,
+	[HOMEPAGE] NVARCHAR(255) NULL,
+	[IDFactorer] NVARCHAR(255) NULL,
+	[ISACTIVATED] BIT NOT NULL DEFAULT 0,
+	[IsEInvoicing] BIT NOT NULL DEFAULT 0,
+	[LanguageFID] INT NULL,
+	[LastName] NVARCHAR(255) NULL,
+	[MAILTO] NVARCHAR(255) NULL,
+	[Name] NVARCHAR(255) NULL,
+	[Party] NVARCHAR(255) NULL,
+	[PartyFID] INT NULL,
+	[PartyFreeNumber] NVARCHAR(255) NULL,
+	[PartyName] NVARCHAR(255) NULL,
+	[PartyNameLine1] NVARCHAR(255) NULL,
+	[PartyNameLine2] NVARCHAR(255) NULL,
+	[PartyNum] INT NULL,
+	[PartyNumber] INT NULL,
+	[PartyShortName] NVARCHAR(255) NULL,
+	[payslipCode] NVARCHAR(255) NULL,
+	[PersonTypeFID] INT NULL,
+	[pfAddress] NVARCHAR(255) NULL,
+	[pfCity] NVARCHAR(255) NULL,
+	[pfClient] NVARCHAR(255) NULL,
+	[pfCode] NVARCHAR(255) NULL,
+	[pfCountry] NVARCHAR(255) NULL,
+	[pfID] INT NULL,
+	[pfPostCode] NVARCHAR(255) NULL,
+	[pfSearchName] NVARCHAR(255) NULL,
+	[pfTitle] NVARCHAR(255) NULL,
+	[PHONE] NVARCHAR(255) NULL,
+	[POBox] NVARCHAR(255) NULL,
+	[Remarks] NVARCHAR(255) NULL,
+	[Salutation] NVARCHAR(255) NULL,
+	[shortName] NVARCHAR(255) NULL,
+	[Street] NVARCHAR(255) NULL,
+	[Telephone] NVARCHAR(255) NULL,
+	[TicketPrinter] NVARCHAR(255) NULL,
+	[tz_ClientFID] INT NULL,
+	[tz_Email] NVARCHAR(255) NULL,
+	[tz_EmailFrn] NVARCHAR(255) NULL,
+	[tz_ID] INT NULL,
+	[tz_Web] NVARCHAR(255) NULL,
+	[tz_WebFrn] NVARCHAR(255) NULL,
+	[VIRTUALFULLTYPENAME] NVARCHAR(255) NULL,
+	[Zip] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [PartyProduct] (
+	[PartyProductID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AccountFID] INT NULL,
+	[PartyFID] INT NULL,
+	[Pos] NVARCHAR(255) NULL,
+	[ProductCode] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [PartyTurnover] (
+	[invoiceCountCY] INT NULL,
+	[invoiceCountPY] INT NULL,
+	[invoiceCountPPY] INT NULL,
+	[invoiceCountAY] INT NULL,
+	[averagePaymentDaysAY] INT NULL,
+	[averagePaymentDaysCY] INT NULL,
+	[closeInvoiceCountCY] INT NULL,
+	[closeInvoiceCountAY] INT NULL,
+	[turnoverCY] DECIMAL(19,4) NULL,
+	[turnoverPY] DECIMAL(19,4) NULL,
+	[turnoverPPY] DECIMAL(19,4) NULL,
+	[turnoverAY] DECIMAL(19,4) NULL,
+	[currentBalance] DECIMAL(19,4) NULL
+)
+GO
+
+CREATE TABLE [Payment] (
+	[PaymentID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[AccountFID] INT NULL,
+	[Amount] DECIMAL(19,4) NULL,
+	[AmountClient] DECIMAL(19,4) NULL,
+	[AmountLocalCurrency] DECIMAL(19,4) NULL,
+	[BankAccountFID] INT NULL,
+	[CashAccount] INT NULL,
+	[CurrencyRate] DECIMAL(19,4) NULL,
+	[DebtorCreditorFID] INT NULL,
+	[FCAmount] DECIMAL(19,4) NULL,
+	[ForeignAmount] DECIMAL(19,4) NULL,
+	[ForeignCurrencyRate] DECIMAL(19,4) NULL,
+	[ItemAmount] DECIMAL(19,4) NULL,
+	[ItemAmountForeignCurrency] DECIMAL(19,4) NULL,
+	[MasterID] INT NULL,
+	[MoneyAmount] DECIMAL(19,4) NULL,
+	[PartyComponentFID] INT NULL,
+	[PartyFID] INT NULL,
+	[Payment] NVARCHAR(255) NULL,
+	[PaymentOrderDetailID] INT NULL,
+	[PaymentRun] NVARCHAR(255) NULL,
+	[PaymentText] NVARCHAR(255) NULL,
+	[PaymentTransactionType] INT NULL,
+	[PaymentTransactionTypeFID] INT NULL,
+	[PaymentTransType] INT NULL,
+	[PayMethodFID] INT NULL,
+	[PersonID] INT NULL,
+	[PersonRole] NVARCHAR(255) NULL,
+	[PersonRoleFID] INT NULL,
+	[Pk0] NVARCHAR(255) NULL,
+	[PostingPersonRole] INT NULL,
+	[PostingStock] NVARCHAR(255) NULL,
+	[Text] NVARCHAR(MAX) NULL,
+	[ToFromType] INT NULL,
+	[TransactionFID] INT NULL,
+	[transactionID] INT NULL,
+	[TransactionType] INT NULL
+)
+GO
+
+CREATE TABLE [PaymentOrder] (
+	[PaymentOrderID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[ClientFID] INT NULL,
+	[Date] DATETIME NULL,
+	[DocDate] DATETIME NULL,
+	[DocNoExternal] NVARCHAR(255) NULL,
+	[DrawProcessStatus] NVARCHAR(255) NULL,
+	[FiscalYearFID] INT NULL,
+	[FiscalYearID] INT NULL,
+	[Number] INT NULL,
+	[OrderDataDateCancel] DATETIME NULL,
+	[OrderSettings] NVARCHAR(255) NULL,
+	[OrderState] INT NULL,
+	[OrderStateMessage] NVARCHAR(255) NULL,
+	[OrderType] INT NULL,
+	[PaymentOrderTypeEnum] INT NULL,
+	[Text] NVARCHAR(MAX) NULL,
+	[Type] INT NULL
+)
+GO
+
+CREATE TABLE [PaymentOrderDetail] (
+	[PaymentOrderDetailID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[DispatchNumber] INT NULL,
+	[GiroParticipationNumber] INT NULL,
+	[OrderID] INT NULL,
+	[ParentID] INT NULL,
+	[PaymentID] INT NULL,
+	[PaymentOrderFID] INT NULL,
+	[PaymentOrderID] INT NULL,
+	[PaymentRunDetailFID] UNIQUEIDENTIFIER NULL,
+	[PositionNumber] INT NULL,
+	[State] NVARCHAR(255) NULL,
+	[StateMessage] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [PaymentOrderInvoice] (
+	[ceInvoiceFID] INT NULL,
+	[InvoiceFID] UNIQUEIDENTIFIER NULL,
+	[InvoiceID] UNIQUEIDENTIFIER NULL,
+	[PaymentOrderTransactionFID] INT NULL,
+	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NULL,
+	[PostingID] INT NULL
+)
+GO
+
+CREATE TABLE [PaymentOrderTransaction] (
+	[Nr] NVARCHAR(255) NULL,
+	[Number] NVARCHAR(255) NULL,
+	[ParentID] UNIQUEIDENTIFIER NULL,
+	[PaymentOrderDetailFID] INT NULL,
+	[PaymentOrderDetailID] UNIQUEIDENTIFIER NULL,
+	[PositionNumber] INT NULL,
+	[State] NVARCHAR(255) NULL,
+	[StateMessage] NVARCHAR(255) NULL,
+	[TransactionID] INT NULL
+)
+GO
+
+CREATE TABLE [PaymentRun] (
+	[PaymentRunID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[BankAccountFID] INT NULL,
+	[Date] DATETIME NULL,
+	[FID] INT NULL,
+	[Fk1] NVARCHAR(255) NULL,
+	[HasForeignCurrency] NVARCHAR(255) NULL,
+	[HasValuta] NVARCHAR(255) NULL,
+	[IsCancled] BIT NOT NULL DEFAULT 0,
+	[IsDispatched] BIT NOT NULL DEFAULT 0,
+	[IsFileCreated] BIT NOT NULL DEFAULT 0,
+	[IsPrinted] BIT NOT NULL DEFAULT 0,
+	[IsSent] BIT NOT NULL DEFAULT 0,
+	[NumberRangeFID] INT NULL,
+	[PaymentFID] INT NULL,
+	[PaymentID] INT NULL,
+	[PaymentMethod] INT NULL,
+	[PaymentOrderDetailID] INT NULL,
+	[PaymentRunDate] DATETIME NULL,
+	[PaymentRunNumber] NVARCHAR(255) NULL,
+	[Pk0] NVARCHAR(255) NULL,
+	[SentDate] DATETIME NULL,
+	[Transaction] NVARCHAR(255) NULL,
+	[TransactionFID] INT NULL,
+	[transactionID] INT NULL
+)
+GO
+
+CREATE TABLE [PayMethod] (
+	[PayMethodID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AccID] INT NULL,
+	[AccountFID] INT NULL,
+	[accountNum] NVARCHAR(255) NULL,
+	[BankAc] NVARCHAR(255) NULL,
+	[bankAccountFID] INT NULL,
+	[BankAcID] INT NULL,
+	[BankID] INT NULL,
+	[BelongsTo] NVARCHAR(255) NULL,
+	[CashbookType] INT NULL,
+	[ceAccountFID] INT NULL,
+	[ceEROBlackindex] NVARCHAR(255) NULL,
+	[ceFID] INT NULL,
+	[ceName] NVARCHAR(255) NULL,
+	[cePartyFID] INT NULL,
+	[cePersonRoleFID] INT NULL,
+	[Code] NVARCHAR(255) NULL,
+	[dateOfSigning] DATETIME NULL,
+	[IBAN] NVARCHAR(255) NULL,
+	[mandanteID] INT NULL,
+	[name] NVARCHAR(255) NULL,
+	[ParticipantNum] NVARCHAR(255) NULL,
+	[PartyFID] INT NULL,
+	[PartyID] INT NULL,
+	[PaTp] NVARCHAR(255) NULL,
+	[PayDChB] NVARCHAR(255) NULL,
+	[PayKey] NVARCHAR(255) NULL,
+	[PaymentMethodID] INT NULL,
+	[PayMethodFID] INT NULL,
+	[PayRole] NVARCHAR(255) NULL,
+	[Payslip] NVARCHAR(255) NULL,
+	[payslipCode] NVARCHAR(255) NULL,
+	[payTypeFID] INT NULL,
+	[Person] NVARCHAR(255) NULL,
+	[PersonFID] INT NULL,
+	[PersonRoleFID] INT NULL,
+	[Position] NVARCHAR(255) NULL,
+	[RoleFID] INT NULL,
+	[Secure] NVARCHAR(255) NULL,
+	[Type] NVARCHAR(255) NULL,
+	[tz_ClientFID] INT NULL,
+	[tz_Kind] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [PayTerm] (
+	[BankFID] INT NULL,
+	[cePayDays] INT NULL,
+	[cePayTermFID] INT NULL,
+	[Client] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[Code] NVARCHAR(255) NULL,
+	[Days] INT NULL,
+	[description] NVARCHAR(255) NULL,
+	[dueDays] INT NULL,
+	[FirmFID] INT NULL,
+	[PayMethodID] INT NULL,
+	[PayTerm] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [PayTermDetail] (
+	[CalcSeq] NVARCHAR(255) NULL,
+	[PaymentTermID] INT NULL,
+	[PayTerm] NVARCHAR(255) NULL,
+	[PayTermDetail] NVARCHAR(255) NULL,
+	[Rate] DECIMAL(19,4) NULL
+)
+GO
+
+CREATE TABLE [PayType] (
+	[PersonRoleFID] INT NULL
+)
+GO
+
+CREATE TABLE [Person] (
+	[PersonID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Declaration] NVARCHAR(255) NULL,
+	[PartyFID] INT NULL,
+	[PersonRole] INT NULL,
+	[PersonType] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [Posting] (
+	[PostingID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[Account] INT NULL,
+	[AccountFID] INT NULL,
+	[Account_IsDebitAccount] BIT NOT NULL DEFAULT 0,
+	[Account_NetAmountInConvertedCurrency] DECIMAL(19,4) NULL,
+	[Account_NetAmountInForeignCurrency] DECIMAL(19,4) NULL,
+	[Account_NetAmountInInvoiceCurrency] DECIMAL(19,4) NULL,
+	[accountCreditFID] INT NULL,
+	[accountDC] BIT NOT NULL DEFAULT 0,
+	[accountDebitFID] INT NULL,
+	[AccountID] INT NULL,
+	[AcctSentenceID] INT NULL,
+	[AfterOpenItem] NVARCHAR(255) NULL,
+	[Amount] DECIMAL(19,4) NULL,
+	[AmountFC] DECIMAL(19,4) NULL,
+	[AmountFlag] BIT NOT NULL DEFAULT 0,
+	[amountNBC] DECIMAL(19,4) NULL,
+	[amountNBCFC] DECIMAL(19,4) NULL,
+	[AmountNC] DECIMAL(19,4) NULL,
+	[AmountNetPostL1] DECIMAL(19,4) NULL,
+	[AmountSum] DECIMAL(19,4) NULL,
+	[AmountVAT] DECIMAL(19,4) NULL,
+	[BankAccountID] INT NULL,
+	[BaseAmount] DECIMAL(19,4) NULL,
+	[BDatetime] DATETIME NULL,
+	[BookingNumber] NVARCHAR(255) NULL,
+	[BookingText] NVARCHAR(255) NULL,
+	[BookSign] BIT NOT NULL DEFAULT 0,
+	[budgetAmount] DECIMAL(19,4) NULL,
+	[BuildSpecID] INT NULL,
+	[Calc] NVARCHAR(255) NULL,
+	[CanBeMoved] NVARCHAR(255) NULL,
+	[CategoryItemFID] INT NULL,
+	[CATFID] INT NULL,
+	[ceAccountFID] INT NULL,
+	[ceInvoice_FID] INT NULL,
+	[ceTransactionFID] INT NULL,
+	[ClosingFCurrTransID] INT NULL,
+	[ClosingTransferID] UNIQUEIDENTIFIER NULL,
+	[ContraAccount] INT NULL,
+	[ContraAccountFID] INT NULL,
+	[ContraAmount] DECIMAL(19,4) NULL,
+	[ContraValue] NVARCHAR(255) NULL,
+	[CostCenterFID] INT NULL,
+	[CostCenterID] INT NULL,
+	[costCenterMasterFID] INT NULL,
+	[CostFID] INT NULL,
+	[CostID] INT NULL,
+	[CounterAccountFID] INT NULL,
+	[Credit] NVARCHAR(255) NULL,
+	[CreditDebitInd] BIT NOT NULL DEFAULT 0,
+	[CreditFC] NVARCHAR(255) NULL,
+	[CreditLC] NVARCHAR(255) NULL,
+	[CreditQ] NVARCHAR(255) NULL,
+	[CurrencyTotal] NVARCHAR(255) NULL,
+	[customText] NVARCHAR(255) NULL,
+	[DateTypeFID] INT NULL,
+	[Debet] NVARCHAR(255) NULL,
+	[DebetQ] NVARCHAR(255) NULL,
+	[DebitFC] NVARCHAR(255) NULL,
+	[debitFlag] BIT NOT NULL DEFAULT 0,
+	[DebitLC] NVARCHAR(255) NULL,
+	[DebitOrKredit] BIT NOT NULL DEFAULT 0,
+	[Description] NVARCHAR(255) NULL,
+	[Discount] INT NULL,
+	[DiscountFlag] BIT NOT NULL DEFAULT 0,
+	[DiscountRate] DECIMAL(19,4) NULL,
+	[DOCDATE] DATETIME NULL,
+	[DocNum] INT NULL,
+	[DocnumNumeric] NVARCHAR(255) NULL,
+	[DocPostingID] INT NULL,
+	[DocTypeID] INT NULL,
+	[DueDate] DATETIME NULL,
+	[EmployeeFID] INT NULL,
+	[employeeTransactionID] UNIQUEIDENTIFIER NULL,
+	[enumDocumentNr] NVARCHAR(255) NULL,
+	[enumFrnPostingQuote] DECIMAL(19,4) NULL,
+	[enumFrnPostingValue] DECIMAL(19,4) NULL,
+	[enumIsDebitAccount] BIT NOT NULL DEFAULT 0,
+	[enumIsParity] BIT NOT NULL DEFAULT 0,
+	[enumLink] UNIQUEIDENTIFIER NULL,
+	[enumPosition] INT NULL,
+	[enumPostingNr] INT NULL,
+	[enumPostingQuote] DECIMAL(19,4) NULL,
+	[enumPostingType] INT NULL,
+	[ERPPostingOrderNumber] INT NULL,
+	[exchangeAmount] DECIMAL(19,4) NULL,
+	[ExchangeRate] DECIMAL(19,4) NULL,
+	[ExRate] DECIMAL(19,4) NULL,
+	[FCAmount] DECIMAL(19,4) NULL,
+	[fcValuatedAmount] DECIMAL(19,4) NULL,
+	[Fkey_Transaction] NVARCHAR(255) NULL,
+	[Fkey_VAT] INT NULL,
+	[ForeignCurrencyAmount] DECIMAL(19,4) NULL,
+	[Gid] UNIQUEIDENTIFIER NULL,
+	[Guid] UNIQUEIDENTIFIER NULL,
+	[hasForeignCurrency] NVARCHAR(255) NULL,
+	[InvenTableOwnerFID] INT NULL,
+	[InventarySerial] NVARCHAR(255) NULL,
+	[Invoice] NVARCHAR(255) NULL,
+	[invoiceBalanceCreation] INT NULL,
+	[invoiceBalanceFID] UNIQUEIDENTIFIER NULL,
+	[INVOICECURRENCYUNIT] NVARCHAR(255) NULL,
+	[InvoiceFID] UNIQUEIDENTIFIER NULL,
+	[InvoiceGuid] UNIQUEIDENTIFIER NULL,
+	[InvoiceID] INT NULL,
+	[InvoiceNo] NVARCHAR(255) NULL,
+	[InvoiceNum] INT NULL,
+	[INVOICEPAYMENTACCOUNTFID] INT NULL,
+	[INVOICERATE] DECIMAL(19,4) NULL,
+	[IsCash] BIT NOT NULL DEFAULT 0,
+	[IsCFPosting] BIT NOT NULL DEFAULT 0,
+	[isCostCenterLineTransaction] BIT NOT NULL DEFAULT 0,
+	[IsCounterpart] BIT NOT NULL DEFAULT 0,
+	[IsCreditMarker] BIT NOT NULL DEFAULT 0,
+	[IsDebit] BIT NOT NULL DEFAULT 0,
+	[IsExcluded] BIT NOT NULL DEFAULT 0,
+	[IsInvisible] BIT NOT NULL DEFAULT 0,
+	[IsPayment] BIT NOT NULL DEFAULT 0,
+	[isTaxTransaction] BIT NOT NULL DEFAULT 0,
+	[ItemDescription] NVARCHAR(255) NULL,
+	[KindItemFID] INT NULL,
+	[linkID] INT NULL,
+	[LngxType] NVARCHAR(255) NULL,
+	[LocalCurrencyAmount] DECIMAL(19,4) NULL,
+	[localGrossAmount] DECIMAL(19,4) NULL,
+	[localNetAmount] DECIMAL(19,4) NULL,
+	[LockFlag] BIT NOT NULL DEFAULT 0,
+	[LodgementFID] INT NULL,
+	[MainAccountFID] INT NULL,
+	[MainGroupUnit] NVARCHAR(255) NULL,
+	[MeasurementUnitFID] INT NULL,
+	[MODIFYDATE] DATETIME NULL,
+	[MultiPostingGUID] UNIQUEIDENTIFIER NULL,
+	[NetRevenue] DECIMAL(19,4) NULL,
+	[NetRevenueForeignCurrency] DECIMAL(19,4) NULL,
+	[OffAccountFID] INT NULL,
+	[OpenGrossAmount] DECIMAL(19,4) NULL,
+	[OpenItem] DECIMAL(19,4) NULL,
+	[OperType] NVARCHAR(255) NULL,
+	[OposAmount] DECIMAL(19,4) NULL,
+	[OposAmountSum] DECIMAL(19,4) NULL,
+	[OposFCurrTransactFID] INT NULL,
+	[OppIncomeTypeFID] INT NULL,
+	[PartyComponentID] INT NULL,
+	[PartyFID] INT NULL,
+	[PartyGroup] NVARCHAR(255) NULL,
+	[PaymentDiscountMaxPaymentDeliveryDays] NVARCHAR(255) NULL,
+	[PaymentDiscountMaxValueDate] DATETIME NULL,
+	[PaymentFID] INT NULL,
+	[PaymentID] INT NULL,
+	[PmtAmount] DECIMAL(19,4) NULL,
+	[PmtRate] DECIMAL(19,4) NULL,
+	[PostingDate] DATETIME NULL,
+	[PostingForeignAmount] DECIMAL(19,4) NULL,
+	[PostingGuid] UNIQUEIDENTIFIER NULL,
+	[PostingIndex] INT NULL,
+	[PostingMoneyAmount] DECIMAL(19,4) NULL,
+	[PostingNarration] NVARCHAR(255) NULL,
+	[PostingNumber] NVARCHAR(255) NULL,
+	[PostingOrder] NVARCHAR(255) NULL,
+	[PostingRate] DECIMAL(19,4) NULL,
+	[PostingRef] NVARCHAR(255) NULL,
+	[PostingSide] NVARCHAR(255) NULL,
+	[PostingSortIndex] NVARCHAR(255) NULL,
+	[PostingStatusID] INT NULL,
+	[PostingText] NVARCHAR(255) NULL,
+	[PostingTotal] DECIMAL(19,4) NULL,
+	[PostingTotalForeignCurrency] DECIMAL(19,4) NULL,
+	[PostingTransactionOrderID] UNIQUEIDENTIFIER NULL,
+	[PostingTypeFID] INT NULL,
+	[PostingTypeIndex] NVARCHAR(255) NULL,
+	[PreviousPostingGuid] UNIQUEIDENTIFIER NULL,
+	[ProductFID] INT NULL,
+	[ProjectFID] INT NULL,
+	[Quantity] DECIMAL(19,4) NULL,
+	[RelBillFID] UNIQUEIDENTIFIER NULL,
+	[Reversed] BIT NOT NULL DEFAULT 0,
+	[reversedDebit] NVARCHAR(255) NULL,
+	[Sapf] NVARCHAR(255) NULL,
+	[sequence] NVARCHAR(255) NULL,
+	[shouldNeverBeVisible] NVARCHAR(255) NULL,
+	[sourceNetCurrencyAmount] DECIMAL(19,4) NULL,
+	[SummaryType_FID] INT NULL,
+	[Tag] NVARCHAR(255) NULL,
+	[TaxCodeFID] INT NULL,
+	[TaxGroupFID] INT NULL,
+	[TaxPercent] DECIMAL(19,4) NULL,
+	[taxSettingsFID] INT NULL,
+	[TaxType] INT NULL,
+	[Text] NVARCHAR(MAX) NULL,
+	[Transaction] NVARCHAR(255) NULL,
+	[TransactionAmountVAT] DECIMAL(19,4) NULL,
+	[TransactionFID] UNIQUEIDENTIFIER NULL,
+	[TransactionGuid] UNIQUEIDENTIFIER NULL,
+	[TransactionID] INT NULL,
+	[TransactionRecord] INT NULL,
+	[TransactionTextDefault] NVARCHAR(255) NULL,
+	[transactionType] NVARCHAR(255) NULL,
+	[UomFID] INT NULL,
+	[Usage] NVARCHAR(255) NULL,
+	[Value] NVARCHAR(255) NULL,
+	[ValueBalance] DECIMAL(19,4) NULL,
+	[ValueBalanceClient] NVARCHAR(255) NULL,
+	[ValueClient] NVARCHAR(255) NULL,
+	[valueDate] DATETIME NULL,
+	[VATAccountFID] INT NULL,
+	[VATAmount] DECIMAL(19,4) NULL,
+	[VATCalculationMode] NVARCHAR(255) NULL,
+	[VATCode] NVARCHAR(255) NULL,
+	[VATFC] NVARCHAR(255) NULL,
+	[VATFCAmount] DECIMAL(19,4) NULL,
+	[vatFID] INT NULL,
+	[VatID] INT NULL,
+	[VATLC] NVARCHAR(255) NULL,
+	[VATPercent] DECIMAL(19,4) NULL,
+	[VatPostingFID] INT NULL,
+	[VATQuote] DECIMAL(19,4) NULL,
+	[VATRate] DECIMAL(19,4) NULL,
+	[VATType] NVARCHAR(255) NULL,
+	[VATValue] NVARCHAR(255) NULL,
+	[VATValueBalance] DECIMAL(19,4) NULL,
+	[VATValueBalanceClient] NVARCHAR(255) NULL,
+	[VATValueClient] NVARCHAR(255) NULL,
+	[VDatetime] DATETIME NULL,
+	[VouchDate] DATETIME NULL
+)
+GO
+
+CREATE TABLE [RecurrentPosting] (
+	[recurrentPostingID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[recurrentTransactionFID] UNIQUEIDENTIFIER NULL,
+	[invoiceFID] UNIQUEIDENTIFIER NULL,
+	[accountFID] INT NULL,
+	[contraAccountFID] INT NULL,
+	[costCenterFID] INT NULL,
+	[amount] DECIMAL(19,4) NULL,
+	[fcAmount] DECIMAL(19,4) NULL,
+	[exchangeRate] DECIMAL(19,4) NULL,
+	[text] NVARCHAR(MAX) NULL,
+	[freeCode] NVARCHAR(255) NULL,
+	[isDebit] BIT NOT NULL DEFAULT 0,
+	[postingIndex] INT NULL,
+	[postingTypeFID] INT NULL,
+	[BookingText] NVARCHAR(255) NULL,
+	[CostFID] INT NULL,
+	[CounterAccountFID] INT NULL,
+	[Currency] DECIMAL(19,4) NULL,
+	[EAmount] DECIMAL(19,4) NULL,
+	[ID] UNIQUEIDENTIFIER NULL,
+	[IncomeFlag] BIT NOT NULL DEFAULT 0,
+	[MwstFID] UNIQUEIDENTIFIER NULL,
+	[RecurrentInvoiceFID] UNIQUEIDENTIFIER NULL,
+	[ReferenceID] INT NULL,
+	[TaxKey] NVARCHAR(255) NULL,
+	[TaxKeyFID] INT NULL,
+	[TransactionFID] INT NULL
+)
+GO
+
+CREATE TABLE [RecurrentTransaction] (
+	[recurrentTransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[clientFID] INT NULL,
+	[userFID] INT NULL,
+	[docType] NVARCHAR(255) NULL,
+	[dateFrom] DATETIME NULL,
+	[dateUntil] DATETIME NULL,
+	[dateValue] DATETIME NULL,
+	[modifyDate] DATETIME NULL,
+	[deferralAccountFID] INT NULL,
+	[accrualAccountFID] INT NULL,
+	[AccountFID1] INT NULL,
+	[AccountFID2] INT NULL,
+	[beginDate] DATETIME NULL,
+	[Description] NVARCHAR(255) NULL,
+	[endDate] DATETIME NULL,
+	[RecurrentGuid] UNIQUEIDENTIFIER NULL,
+	[RecurrentTransactionFID] INT NULL,
+	[TimeStamp] NVARCHAR(255) NULL,
+	[valueDate] DATETIME NULL
+)
+GO
+
+CREATE TABLE [RecurrentTransactionLink] (
+	[recurrentTransactionLinkID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[transactionFID] UNIQUEIDENTIFIER NULL,
+	[recurrentTransactionFID] UNIQUEIDENTIFIER NULL,
+	[RecurrentGuid] UNIQUEIDENTIFIER NULL,
+	[TransactionID] INT NULL
+)
+GO
+
+CREATE TABLE [Reminder] (
+	[reminderID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[dayOrderCron] INT NULL,
+	[isPrinted] BIT NOT NULL DEFAULT 0,
+	[reminderDate] DATETIME NULL,
+	[ReminderFID] INT NULL,
+	[reminderLevel] INT NULL,
+	[valueDate] DATETIME NULL
+)
+GO
+
+CREATE TABLE [ReminderDetail] (
+	[reminderDetailID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[reminderFID] UNIQUEIDENTIFIER NULL,
+	[invoiceFID] UNIQUEIDENTIFIER NULL,
+	[reminderLevel] INT NULL,
+	[ceInvoiceFID] INT NULL
+)
+GO
+
+CREATE TABLE [ReminderFee] (
+	[reminderFeeID] INT IDENTITY(1,1) PRIMARY KEY,
+	[clientFID] INT NULL,
+	[dayorder] INT NULL,
+	[days] INT NULL,
+	[fee] DECIMAL(19,4) NULL,
+	[ClientID] INT NULL,
+	[cmID] INT NULL,
+	[ReminderBarLevel] INT NULL
+)
+GO
+
+CREATE TABLE [ReminderMessage] (
+	[reminderMessageID] INT IDENTITY(1,1) PRIMARY KEY
+)
+GO
+
+CREATE TABLE [ReminderMessageTitle] (
+	[reminderMessageTitleID] INT IDENTITY(1,1) PRIMARY KEY
+)
+GO
+
+CREATE TABLE [RepLanguage] (
+	[repLanguageID] INT IDENTITY(1,1) PRIMARY KEY
+)
+GO
+
+CREATE TABLE [Report] (
+	[ReportID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[ClientFID] INT NULL,
+	[Code] NVARCHAR(255) NULL,
+	[FilterTypeFID] INT NULL,
+	[fl_clientFId] INT NULL,
+	[fl_fiscalYearFId] INT NULL,
+	[fl_refID] INT NULL,
+	[ReportName] NVARCHAR(255) NULL,
+	[ReportTypeFID] INT NULL,
+	[Type] INT NULL
+)
+GO
+
+CREATE TABLE [ReportBody] (
+	[reportBodyID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY
+)
+GO
+
+CREATE TABLE [ReportCollection] (
+	[ReportCollectionID] INT IDENTITY(1,1) PRIMARY KEY,
+	[generalCaption] NVARCHAR(255) NULL,
+	[name] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [ReportFilter] (
+	[ReportFilterID] INT IDENTITY(1,1) PRIMARY KEY,
+	[ClientFID] INT NULL,
+	[CreationDate] DATETIME NULL,
+	[FID] INT NULL,
+	[IsBaseFilter] BIT NOT NULL DEFAULT 0,
+	[LedgerFID] INT NULL,
+	[ReportFID] UNIQUEIDENTIFIER NULL
+)
+GO
+
+CREATE TABLE [ReportFilterBody] (
+	[AccPeriodFID] INT NULL,
+	[NumValueFID] INT NULL,
+	[ReportFilterFID] INT NULL
+)
+GO
+
+CREATE TABLE [ReportString] (
+	[ClientFID] INT NULL,
+	[ReportCatFID] INT NULL,
+	[ReportFID] UNIQUEIDENTIFIER NULL
+)
+GO
+
+CREATE TABLE [ReportTitle] (
+	[languageFID] INT NULL,
+	[ReportFID] INT NULL
+)
+GO
+
+CREATE TABLE [ReportTransaction] (
+	[NewTransactionFID] INT NULL,
+	[OldTransactionFID] INT NULL,
+	[ReportFID] UNIQUEIDENTIFIER NULL,
+	[TransactionFID] UNIQUEIDENTIFIER NULL,
+	[TransactionID] INT NULL
+)
+GO
+
+CREATE TABLE [SelectField] (
+	[ClientFID] INT NULL,
+	[Dataview_FID] INT NULL,
+	[dataViewID] UNIQUEIDENTIFIER NULL,
+	[dataViewEnumFID] INT NULL,
+	[fieldOrder] INT NULL,
+	[isVisible] BIT NOT NULL DEFAULT 0,
+	[itemFID] INT NULL,
+	[Number] NVARCHAR(255) NULL,
+	[UserFID] INT NULL
+)
+GO
+
+CREATE TABLE [StandingOrder] (
+	[ID] INT IDENTITY(1,1) PRIMARY KEY,
+	[ClientID] INT NULL,
+	[IsDebit] BIT NOT NULL DEFAULT 0,
+	[StartDate] DATETIME NULL
+)
+GO
+
+CREATE TABLE [Template] (
+	[TemplateID] INT IDENTITY(1,1) PRIMARY KEY,
+	[ClientFID] INT NULL,
+	[Description] NVARCHAR(255) NULL,
+	[Fkey_Client] NVARCHAR(255) NULL,
+	[IsDefault] BIT NOT NULL DEFAULT 0,
+	[Name] NVARCHAR(255) NULL,
+	[TemplateGroupFID] INT NULL,
+	[Text] NVARCHAR(MAX) NULL,
+	[TransactionTypeFID] INT NULL
+)
+GO
+
+CREATE TABLE [TemplateClient] (
+	[TemplateClientID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[Code] NVARCHAR(255) NULL,
+	[DateFrom] DATETIME NULL,
+	[DateUntil] DATETIME NULL,
+	[ExcludeSysTable] BIT NOT NULL DEFAULT 0,
+	[Name] NVARCHAR(255) NULL,
+	[SetUp] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [TemplateRecord] (
+	[Fkey_Template] NVARCHAR(255) NULL,
+	[Name] NVARCHAR(255) NULL,
+	[TemplateFID] UNIQUEIDENTIFIER NULL,
+	[TemplateGUID] UNIQUEIDENTIFIER NULL
+)
+GO
+
+CREATE TABLE [Transaction] (
+	[TransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[AfterVATPeriod] BIT NOT NULL DEFAULT 0,
+	[BAFiscalYrFID] INT NULL,
+	[ceFID] INT NULL,
+	[ceTransactionDate] DATETIME NULL,
+	[ChangedTime] DATETIME NULL,
+	[ClientID] INT NULL,
+	[CreationDateTime] DATETIME NULL,
+	[CreationTime] DATETIME NULL,
+	[Creator] NVARCHAR(255) NULL,
+	[Date] DATETIME NULL,
+	[DateOfAddition] DATETIME NULL,
+	[DeletedFlag] BIT NOT NULL DEFAULT 0,
+	[DocDate] DATETIME NULL,
+	[DocNum] INT NULL,
+	[DocumentDate] DATETIME NULL,
+	[DocumentFID] INT NULL,
+	[DocumentNumber] INT NULL,
+	[DTimeOfLastChange] DATETIME NULL,
+	[editorID] INT NULL,
+	[Emitted] NVARCHAR(255) NULL,
+	[enumBelegDatum] DATETIME NULL,
+	[enumCounter] INT NULL,
+	[enumGroup] NVARCHAR(255) NULL,
+	[enumTransactionType] INT NULL,
+	[Fd0] NVARCHAR(255) NULL,
+	[FID] INT NULL,
+	[FiscalPeriodFID] INT NULL,
+	[FiscalYear] NVARCHAR(255) NULL,
+	[FiscalYearFID] INT NULL,
+	[FiscalYearID] INT NULL,
+	[Fk1] NVARCHAR(255) NULL,
+	[Fkey_DebitAccount] INT NULL,
+	[Fkey_FiscalYear] NVARCHAR(255) NULL,
+	[Fkey_ReversedTransaction] INT NULL,
+	[Fkey_User] NVARCHAR(255) NULL,
+	[Guid] UNIQUEIDENTIFIER NULL,
+	[HasDocument] BIT NOT NULL DEFAULT 0,
+	[isClientVerify] BIT NOT NULL DEFAULT 0,
+	[IsConfirmed] BIT NOT NULL DEFAULT 0,
+	[IsDeleted] BIT NOT NULL DEFAULT 0,
+	[IsEntryDeleted] BIT NOT NULL DEFAULT 0,
+	[IsLocked] BIT NOT NULL DEFAULT 0,
+	[isPosted] BIT NOT NULL DEFAULT 0,
+	[IsSAPApproved] BIT NOT NULL DEFAULT 0,
+	[IsSimulation] BIT NOT NULL DEFAULT 0,
+	[IsTemp] BIT NOT NULL DEFAULT 0,
+	[IsTotalAmount] BIT NOT NULL DEFAULT 0,
+	[LastChangedBy] DATETIME NULL,
+	[ModifierID] INT NULL,
+	[ModifyDate] DATETIME NULL,
+	[ModifyDatetime] DATETIME NULL,
+	[ModifyDateTXD] DATETIME NULL,
+	[Number] INT NULL,
+	[NumberRange01Applied] NVARCHAR(255) NULL,
+	[NumberRangeFID] INT NULL,
+	[NumberSuffix] NVARCHAR(255) NULL,
+	[NumRangeFID] INT NULL,
+	[NumRangeID] INT NULL,
+	[OpNum] INT NULL,
+	[OTRNumber] INT NULL,
+	[Priority] NVARCHAR(255) NULL,
+	[ReleaseStatus] NVARCHAR(255) NULL,
+	[SecondUpdateDate] DATETIME NULL,
+	[SecondUserID] INT NULL,
+	[TransactionDate] DATETIME NULL,
+	[TransactionFID] INT NULL,
+	[TransactionGuid] UNIQUEIDENTIFIER NULL,
+	[TransactionNumber] INT NULL,
+	[TransactionSetID] INT NULL,
+	[TransactionTextID] INT NULL,
+	[TransactionType] INT NULL,
+	[TransactionTypeEnum] INT NULL,
+	[TransactionTypeFID] INT NULL,
+	[Type] INT NULL,
+	[UserFID1] INT NULL,
+	[Year] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [TransactionLink] (
+	[Fkey_Transaction] NVARCHAR(255) NULL,
+	[FromTransactionFID] INT NULL,
+	[FromTransactionID] UNIQUEIDENTIFIER NULL,
+	[GuidTrLeft] UNIQUEIDENTIFIER NULL,
+	[GuidTrRight] UNIQUEIDENTIFIER NULL,
+	[LinkedTransactionFID] UNIQUEIDENTIFIER NULL,
+	[linkID] INT NULL,
+	[linkTransactionFID] UNIQUEIDENTIFIER NULL,
+	[LinkTransactionGuid] UNIQUEIDENTIFIER NULL,
+	[OriginTransactionFID] UNIQUEIDENTIFIER NULL,
+	[ReversedTransaction] NVARCHAR(255) NULL,
+	[ToTransactionFID] INT NULL,
+	[ToTransactionID] UNIQUEIDENTIFIER NULL,
+	[TransactionFID] INT NULL,
+	[TransactionGuid] UNIQUEIDENTIFIER NULL
+)
+GO
+
+CREATE TABLE [UserFiscalYear] (
+	[userFiscalYearID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AccCyclePeriodFromDate] DATETIME NULL,
+	[BAFiscalYrID] INT NULL,
+	[bookingPossible] NVARCHAR(255) NULL,
+	[CalcFromDate] DATETIME NULL,
+	[CalcUntilDate] DATETIME NULL,
+	[ClientFiscalYrID] INT NULL,
+	[closingBalanceConsistent] NVARCHAR(255) NULL,
+	[CreditorNumRangeFID] INT NULL,
+	[DebitorNumRangeFID] INT NULL,
+	[depreciationConsistent] NVARCHAR(255) NULL,
+	[DocumentNumberFID] INT NULL,
+	[DocumentNumberIncBaseFID] INT NULL,
+	[DocumentNumberIncCreditFID] INT NULL,
+	[DocumentNumberIncInvoiceFID] INT NULL,
+	[DocumentNumberIncPaymentFID] INT NULL,
+	[DocumentNumberOutBaseFID] INT NULL,
+	[DocumentNumberOutCreditFID] INT NULL,
+	[DocumentNumberOutInvoiceFID] INT NULL,
+	[DocumentNumberOutPaymentFID] INT NULL,
+	[FID] INT NULL,
+	[financialReportConsistent] NVARCHAR(255) NULL,
+	[FiscalYear] NVARCHAR(255) NULL,
+	[FiscalYearFID] INT NULL,
+	[FiscalYearID] INT NULL,
+	[IsCreditorInvoiceCreator] BIT NOT NULL DEFAULT 0,
+	[IsDebitorInvoiceCreator] BIT NOT NULL DEFAULT 0,
+	[midYearExpenseConsistent] NVARCHAR(255) NULL,
+	[NumRangeBankIncomePostID] INT NULL,
+	[NumRangeBankOutgoPostID] INT NULL,
+	[NumRangeCashIncomePostID] INT NULL,
+	[NumRangeCashOutgoPostID] INT NULL,
+	[NumRangeExchangePostID] INT NULL,
+	[NumRangeInRecID] INT NULL,
+	[NumRangeJournalID] INT NULL,
+	[NumRangeOutRecID] INT NULL,
+	[NumRangeSalaryID] INT NULL,
+	[openingBalanceConsistent] NVARCHAR(255) NULL,
+	[PaymentRunsClient] NVARCHAR(255) NULL,
+	[PaymentRunsSupplier] NVARCHAR(255) NULL,
+	[PaymentsClient] NVARCHAR(255) NULL,
+	[PaymentsDebitor] NVARCHAR(255) NULL,
+	[PaymentsSupplier] NVARCHAR(255) NULL,
+	[Period2FromDate] DATETIME NULL,
+	[Period2UntilDate] DATETIME NULL,
+	[PeriodFromDate] DATETIME NULL,
+	[PeriodUntilDate] DATETIME NULL,
+	[profitLossAllocationConsistent] NVARCHAR(255) NULL,
+	[ReportingFromDate] DATETIME NULL,
+	[ReportingUntilDate] DATETIME NULL,
+	[statisticReportConsistent] NVARCHAR(255) NULL,
+	[TransactionBankAccount] INT NULL,
+	[TransactionCreditor] NVARCHAR(255) NULL,
+	[TransactionDebitor] NVARCHAR(255) NULL,
+	[TransactionGlAccount] INT NULL,
+	[UserClientFID] INT NULL,
+	[userClientID] INT NULL,
+	[UserFID] INT NULL,
+	[UserID] INT NULL,
+	[yearEndApportionmentConsistent] NVARCHAR(255) NULL
+)
+GO
+
+CREATE TABLE [Vat] (
+	[VatID] INT IDENTITY(1,1) PRIMARY KEY,
+	[accountCostCtr] NVARCHAR(255) NULL,
+	[AccountFID] INT NULL,
+	[accountTransaction] NVARCHAR(255) NULL,
+	[accountVAT] NVARCHAR(255) NULL,
+	[AccountVatID] INT NULL,
+	[Client] NVARCHAR(255) NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[Code] NVARCHAR(255) NULL,
+	[descr] NVARCHAR(255) NULL,
+	[Description] NVARCHAR(255) NULL,
+	[enumCode] NVARCHAR(255) NULL,
+	[fid] INT NULL,
+	[Kind] NVARCHAR(255) NULL,
+	[MaybeNegative] BIT NOT NULL DEFAULT 0,
+	[OrderNum] INT NULL,
+	[Rate] NVARCHAR(255) NULL,
+	[ShortText] NVARCHAR(255) NULL,
+	[Tag] NVARCHAR(255) NULL,
+	[TzClientFID] INT NULL,
+	[TzVATID] INT NULL,
+	[TzVATName] NVARCHAR(255) NULL,
+	[VatCode] NVARCHAR(255) NULL,
+	[VATGroupId] INT NULL,
+	[VATQuoteAID] INT NULL
+)
+GO
+
+CREATE TABLE [VATGroup] (
+	[ID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Code] NVARCHAR(255) NULL,
+	[Description] NVARCHAR(255) NULL,
+	[GlobalID] INT NULL,
+	[GroupGUID] UNIQUEIDENTIFIER NULL,
+	[Guid] UNIQUEIDENTIFIER NULL,
+	[InvariantCode] NVARCHAR(255) NULL,
+	[TzVATGroupID] INT NULL
+)
+GO
+
+CREATE TABLE [VATGroupDetail] (
+	[TzVATFID] INT NULL,
+	[TzVATPeriodGroupID] INT NULL,
+	[VatFID] INT NULL,
+	[VatGroupFID] INT NULL,
+	[VATPeriodGroupFID] INT NULL
+)
+GO
+
+CREATE TABLE [VATPeriod] (
+	[ID] INT IDENTITY(1,1) PRIMARY KEY,
+	[Accountancy] DATETIME NULL,
+	[ClientFID] INT NULL,
+	[ClientID] INT NULL,
+	[DateBegin] DATETIME NULL,
+	[DateFrom] DATETIME NULL,
+	[DateTo] DATETIME NULL,
+	[DateVATPeriodFrom] DATETIME NULL,
+	[FilterBody] UNIQUEIDENTIFIER NULL,
+	[FiscalYearFID] INT NULL,
+	[Fkey_Client] NVARCHAR(255) NULL,
+	[LinkVATReport] UNIQUEIDENTIFIER NULL,
+	[ReportID] UNIQUEIDENTIFIER NULL,
+	[StartDate] DATETIME NULL,
+	[TzClientFID] INT NULL,
+	[TzDateFrom] DATETIME NULL,
+	[TzVATPeriodID] INT NULL,
+	[VatPerID] INT NULL,
+	[zsCPListType] INT NULL
+)
+GO
+
+CREATE TABLE [VATPeriodGroup] (
+	[ID] INT IDENTITY(1,1) PRIMARY KEY,
+	[GroupGUID] UNIQUEIDENTIFIER NULL,
+	[Tax] NVARCHAR(255) NULL,
+	[TzVATGroupID] INT NULL,
+	[TzVATPeriodGroupID] INT NULL,
+	[TzVATPeriodID] INT NULL,
+	[VATGroupLinks1] UNIQUEIDENTIFIER NULL,
+	[VATPeriodFID] INT NULL,
+	[VATPeriodID] INT NULL
+)
+GO
+
+CREATE TABLE [VATRate] (
+	[AccountID] INT IDENTITY(1,1) PRIMARY KEY,
+	[COAAccountTemplateID] INT NULL,
+	[IsInputTax] BIT NOT NULL DEFAULT 0,
+	[Rate] DECIMAL(19,4) NULL,
+	[Rate1] NVARCHAR(255) NULL,
+	[Rate2] NVARCHAR(255) NULL,
+	[Rate3] NVARCHAR(255) NULL,
+	[TzVATFID] INT NULL,
+	[TzVATPeriod] INT NULL,
+	[TzVATQuote] DECIMAL(19,4) NULL,
+	[TzVATRate] DECIMAL(19,4) NULL,
+	[VATCatID] INT NULL,
+	[VatFID] INT NULL,
+	[VATID] INT NULL,
+	[VATPeriodFID] INT NULL,
+	[VATPeriodID] INT NULL
+)
+GO
+
+CREATE TABLE [ZipCode] (
+	[ZipCodeID] INT IDENTITY(1,1) PRIMARY KEY,
+	[CityName] NVARCHAR(255) NULL,
+	[CountryCode] NVARCHAR(255) NULL,
+	[StateCode] NVARCHAR(255) NULL,
+	[ZipCode] NVARCHAR(255) NULL
 )
 GO
 
