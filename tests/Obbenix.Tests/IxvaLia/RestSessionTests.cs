@@ -18,7 +18,8 @@ namespace Obbenix.Tests.IxvaLia
         /// <summary>
         /// A token from /api/v1/Token is a user's session on the running application server (its
         /// login through bllLogin against the master database on the SQL Server stand-in), and an
-        /// authorized GET of the clients gets that session's list.
+        /// authorized GET of the clients gets that session's list (none: the server has no client
+        /// database).
         /// </summary>
         [Fact]
         public void TokenFromTheApplicationServerAuthorizesTheClientsList()
@@ -53,6 +54,7 @@ namespace Obbenix.Tests.IxvaLia
                         {
                             string answer = token.Content.ReadAsStringAsync().Result;
                             Assert.True(token.StatusCode == HttpStatusCode.OK, answer);
+                            Assert.Contains(server.GetLoginedClients(), c => c.Login == "rest");
                             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Regex.Match(answer, "\"access_token\":\"([^\"]+)\"").Groups[1].Value);
                         }
                         using (var clients = client.GetAsync(new Uri(rest.BaseUri, "api/v1/clients")).Result)
