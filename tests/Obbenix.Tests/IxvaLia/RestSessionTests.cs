@@ -16,7 +16,8 @@ namespace Obbenix.Tests.IxvaLia
     public class RestSessionTests
     {
         /// <summary>
-        /// A token from /api/v1/Token is a user's session on the running application server (its
+        /// A wrong password is refused by the server's login (400 with its message); a token from
+        /// /api/v1/Token is a user's session on the running application server (its
         /// login through bllLogin against the master database on the SQL Server stand-in), and an
         /// authorized GET of the clients gets that session's list (none: the server has no client
         /// database).
@@ -50,6 +51,12 @@ namespace Obbenix.Tests.IxvaLia
                     using (var form = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("grant_type", "password"), new KeyValuePair<string, string>("username", "rest"), new KeyValuePair<string, string>("password", "Pass-word1") }))
                     {
                         server.Start();
+                        using (var wrong = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("grant_type", "password"), new KeyValuePair<string, string>("username", "rest"), new KeyValuePair<string, string>("password", "wrong") }))
+                        using (var refused = client.PostAsync(new Uri(rest.BaseUri, "api/v1/Token"), wrong).Result)
+                        {
+                            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+                            Assert.Equal("{\"message\":\"ERR LOGIN INCORRECTLOGIN\"}", refused.Content.ReadAsStringAsync().Result);
+                        }
                         using (var token = client.PostAsync(new Uri(rest.BaseUri, "api/v1/Token"), form).Result)
                         {
                             string answer = token.Content.ReadAsStringAsync().Result;
