@@ -10,7 +10,8 @@ namespace JalraRex
 	{
 		/// <summary>
 		/// The bll handler of each command, by name: command X (or XCommand) is handled by bllX, a
-		/// command named bllX by bllX. Only handlers present in the build are found.
+		/// command named bllX by bllX; TzNetClient's own handlers first, then the static
+		/// bllX(TzNetClient) handlers of the business classes (OnAT, OnPayment, ...).
 		/// </summary>
 		private static readonly Dictionary<TzCommand, MethodInfo> bllHandlers = FindBllHandlers();
 
@@ -19,6 +20,10 @@ namespace JalraRex
 			Dictionary<string, MethodInfo> methods = typeof(TzNetClient)
 				.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
 				.Where(m => m.Name.StartsWith("bll") && m.ReturnType == typeof(TzCommandError) && m.GetParameters().Length == 0)
+				.Concat(typeof(TzNetClient).Assembly.GetTypes().Where(t => t.Namespace == typeof(TzNetClient).Namespace)
+					.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+					.Where(m => m.Name.StartsWith("bll") && m.ReturnType == typeof(TzCommandError)
+						&& m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(TzNetClient)))
 				.GroupBy(m => m.Name).ToDictionary(g => g.Key, g => g.First());
 			Dictionary<TzCommand, MethodInfo> result = new Dictionary<TzCommand, MethodInfo>();
 			foreach (string name in Enum.GetNames(typeof(TzCommand)))
@@ -87,7 +92,7 @@ namespace JalraRex
 				return CmdHandler();
 			try
 			{
-				return (TzCommandError)method.Invoke(this, null);
+				return (TzCommandError)(method.IsStatic ? method.Invoke(null, new object[] { this }) : method.Invoke(this, null));
 			}
 			catch (TargetInvocationException exc)
 			{
