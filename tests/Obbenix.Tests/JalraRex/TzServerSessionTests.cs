@@ -92,7 +92,7 @@ namespace Obbenix.Tests.JalraRex
         [Fact]
         public void ServerStartChecksItsUpToDateDatabase()
         {
-            StandInDatabase.With(cs =>
+            StandInDatabase.WithMasterServer(() => StandInDatabase.With(cs =>
             {
                 string version = TzServer.GetScriptFiles(null).Last().Version.ToString();
                 using (var cn = new SqlConnection(cs))
@@ -125,7 +125,7 @@ namespace Obbenix.Tests.JalraRex
                     instance.ServerPort = serverPort;
                     SqlConnection.ClearAllPools();
                 }
-            });
+            }));
         }
 
         private static ushort FreePort()
