@@ -39,7 +39,7 @@ namespace IxtaVik
 		public bool CheckLicense { get; set; }
 		/// <summary>CheckLicense turns on again after each command.</summary>
 		public bool AutoResetCheckLicense { get; set; }
-		/// <summary>Inserts and updates write the session's database id into a dbID column.</summary>
+		/// <summary>Inserts and updates write the session's database id into a dbID column; selects give it as their dbID column.</summary>
 		public bool AutoSetDBID { get; set; }
 		/// <summary>The key of the last row inserted.</summary>
 		public int LastID { get; private set; }
@@ -272,7 +272,7 @@ namespace IxtaVik
 			TzTableInfo own = TableOf(field);
 			if (own != null && field.GetType() == own.FrnFilterType)
 			{
-				object value = info.DefaultValue;
+				object value = AutoSetDBID && info.Name == "dbID" ? dbInfo.DBID : info.DefaultValue;
 				foreach (KeyValuePair<TzFieldParam, object> param in fieldParams)
 					if (param.Key.ToString().Equals(info.Name, StringComparison.OrdinalIgnoreCase))
 						value = param.Value;

@@ -13,12 +13,12 @@ namespace JalraRex
 			return TzDBDataViewManager.GetTempTableName(this);
 		}
 
-		/// <summary>At the server's start: checks the database and brings it up to date; the server's log tells how it went.</summary>
+		/// <summary>At the server's start: checks the database, brings it up to date and takes it into use; the server's log tells how it went.</summary>
 		internal TzCommandError CheckDatabaseOnStart(ObbenixDB db)
 		{
 			string message;
 			using (TzSQLHelper sqlHelper = this.sqlHelper = new TzSQLHelper(this))
-				return CheckDatabase(sqlHelper, db, null, out message, true, false, false, false, m => TzServer.LogMessage("TzServer.CheckDatabases", m), true);
+				return CheckDatabase(sqlHelper, db, null, out message, true, true, false, false, m => TzServer.LogMessage("TzServer.CheckDatabases", m), true);
 		}
 
 		/// <summary>

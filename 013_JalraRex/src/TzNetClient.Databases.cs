@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
@@ -143,9 +144,16 @@ namespace JalraRex
 			db.IsInactive = false;
 			if (sqlHelper != null)
 			{
+				List<string> logins;
 				if (refresh)
+				{
 					sqlHelper.dbCache.Remove(db.ID);
+					sqlHelper.CleanCache(db.ID, out logins);
+				}
 				sqlHelper.dbCache.Add(db);
+				TzCommandError err = LoadDBCache(db);
+				if (err != TzCommandError.OK)
+					return err;
 			}
 			if (save && InstanceSettings.DBSettings.IsDBExists(db))
 			{
@@ -155,12 +163,59 @@ namespace JalraRex
 			return TzCommandError.OK;
 		}
 
-		/// <summary>Takes the database out of use: marked inactive, sessions no longer find it.</summary>
+		/// <summary>
+		/// Fills the server's caches from the database taken into use: its clients with their fiscal
+		/// years and VAT periods, the users' client rows, its user groups and users (their ids in it).
+		/// </summary>
+		private TzCommandError LoadDBCache(ObbenixDB db)
+		{
+			Dictionary<TzTable, Enum[]> frnFields = new Dictionary<TzTable, Enum[]>
+			{
+				{ TzTable.Client, new Enum[] { TzClientFrnFilter.dbID } },
+				{ TzTable.FiscalYear, new Enum[] { TzFiscalYearFrnFilter.ClientGUID, TzFiscalYearFrnFilter.Client } },
+				{ TzTable.VATPeriod, new Enum[] { TzVATPeriodFrnFilter.ClientGUID } },
+				{ TzTable.UserClient, new Enum[] { TzUserClientFrnFilter.dbID, TzUserClientFrnFilter.Login, TzUserClientFrnFilter.ClientGUID, TzUserClientFrnFilter.GUID, TzUserClientFrnFilter.ClientName } },
+				{ TzTable.UserGroup, new Enum[] { TzUserGroupFrnFilter.dbID } },
+				{ TzTable.UserAccount, new Enum[] { TzUserAccountFrnFilter.dbID } },
+			};
+			Dictionary<TzTable, TzDataTable> tables = new Dictionary<TzTable, TzDataTable>();
+			TzCommandError err = sqlHelper.InitSQL(db, null, false);
+			foreach (KeyValuePair<TzTable, Enum[]> table in frnFields)
+			{
+				if (err != TzCommandError.OK)
+					break;
+				TzDBManager dbm = sqlHelper.DBM;
+				dbm.Table = table.Key;
+				dbm.AutoSetDBID = true;
+				foreach (Enum field in table.Value)
+					dbm.FrnFlt = dbm.FrnFlt | field;
+				TzDataTable dt;
+				err = dbm.dbSelect(out dt);
+				tables[table.Key] = dt;
+			}
+			if (err == TzCommandError.OK)
+			{
+				sqlHelper.ClientCache.Add(tables[TzTable.Client]);
+				sqlHelper.ClientCache.AddFiscalYears(db.ID, tables[TzTable.FiscalYear]);
+				sqlHelper.ClientCache.AddVATPeriods(db.ID, tables[TzTable.VATPeriod]);
+				sqlHelper.UserClientCache.Refresh(tables[TzTable.UserClient]);
+				err = sqlHelper.RefreshUserGroups(tables[TzTable.UserGroup].Rows);
+				if (err == TzCommandError.OK)
+					err = sqlHelper.RefreshUsers(tables[TzTable.UserAccount].Rows, tables[TzTable.UserClient].Rows, true);
+			}
+			return sqlHelper.DoneSQL(err);
+		}
+
+		/// <summary>Takes the database out of use: marked inactive, sessions no longer find it nor its clients and users.</summary>
 		private TzCommandError DeactivateDB(ObbenixDB db, bool clearPools)
 		{
 			db.IsInactive = true;
 			if (sqlHelper != null)
+			{
+				List<string> logins;
 				sqlHelper.dbCache.Remove(db.ID);
+				sqlHelper.CleanCache(db.ID, out logins);
+			}
 			if (clearPools)
 				System.Data.SqlClient.SqlConnection.ClearAllPools();
 			return TzCommandError.OK;

@@ -3,11 +3,11 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.FiscalYear, true)]
 	public enum TzFiscalYearFrnFilter
 	{
-		[TzField("Client", TzFieldType.Guid)]
+		[TzReference("Client", TzFiscalYearFilter.ClientFID, TzClientFilter.Guid)]
 		Client,
 		[TzField("ClientFrn", TzFieldType.Guid)]
 		ClientFrn,
-		[TzField("ClientGUID", TzFieldType.Guid)]
+		[TzReference("ClientGUID", TzFiscalYearFilter.ClientFID, TzClientFilter.Guid)]
 		ClientGUID,
 		clientGUID = ClientGUID,
 		ClientID,

@@ -4,15 +4,14 @@ namespace IxtaVik
 	public enum TzUserClientFrnFilter
 	{
 		All,
-		[TzField("ClientGUID", TzFieldType.Guid)]
+		[TzReference("ClientGUID", TzUserClientFilter.ClientID, TzClientFilter.Guid)]
 		ClientGUID,
 		CLIENTGUID = ClientGUID,
 		ClientGuid = ClientGUID,
 		clientGUID = ClientGUID,
 		clientGuid = ClientGUID,
-		[TzField("ClientID", TzFieldType.Integer1m)]
-		ClientID,
-		[TzField("ClientName", TzFieldType.String)]
+		ClientID = ClientGUID,
+		[TzReference("ClientName", TzUserClientFilter.ClientID, TzClientFilter.Name)]
 		ClientName,
 		[TzField("databaseName_S", TzFieldType.String)]
 		databaseName_S,
@@ -20,14 +19,14 @@ namespace IxtaVik
 		dbID,
 		DBID = dbID,
 		FiscalYearFID,
-		[TzField("GUID", TzFieldType.Guid)]
+		[TzReference("GUID", TzUserClientFilter.ClientID, TzClientFilter.Guid)]
 		GUID,
 		[TzField("guidid", TzFieldType.Guid)]
 		guidid,
 		IsChecked,
 		[TzField("licenseName", TzFieldType.String)]
 		licenseName,
-		[TzField("Login", TzFieldType.String)]
+		[TzReference("Login", TzUserClientFilter.UserID, TzUserAccountFilter.Login)]
 		Login,
 		LOGIN = Login,
 		login = Login,

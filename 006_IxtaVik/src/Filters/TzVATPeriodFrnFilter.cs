@@ -5,7 +5,7 @@ namespace IxtaVik
 	{
 		[TzField("Client", TzFieldType.Guid)]
 		Client,
-		[TzField("ClientGUID", TzFieldType.Guid)]
+		[TzReference("ClientGUID", TzVATPeriodFilter.ClientFID, TzClientFilter.Guid)]
 		ClientGUID,
 		clientGUID = ClientGUID,
 		DateFrom,

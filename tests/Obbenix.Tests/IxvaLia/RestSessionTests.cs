@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -19,8 +20,8 @@ namespace Obbenix.Tests.IxvaLia
         /// A wrong password is refused by the server's login (400 with its message); a token from
         /// /api/v1/Token is a user's session on the running application server (its
         /// login through bllLogin against the master database on the SQL Server stand-in), and an
-        /// authorized GET of the clients gets that session's list (none: the server has no client
-        /// database).
+        /// authorized GET of the clients gets that session's list: the client of the server's
+        /// database that the user has a client row for (loaded by the server at its start).
         /// </summary>
         [Fact]
         public void TokenFromTheApplicationServerAuthorizesTheClientsList()
@@ -28,16 +29,29 @@ namespace Obbenix.Tests.IxvaLia
             ObbenixInstance instance = TzServer.Settings.Current;
             string serverIP = instance.ServerIP;
             ushort serverPort = instance.ServerPort;
-            StandInDatabase.WithMasterServer(() =>
+            StandInDatabase.WithMasterServer(() => StandInDatabase.With(cs =>
             {
                 byte[] salt = { 1, 2, 3, 4 };
+                DateTime syncTime = new DateTime(2026, 1, 1);
                 MasterDBContextFactory.CreateDatabase();
                 using (var db = MasterDBContext.Create())
                 {
-                    db.UserGroup.Add(new UserGroup { name = "Administrator", sar = "rights", isSystem = true, syncTime = DateTime.Now });
-                    db.UserAccount.Add(new UserAccount { login = "rest", name = "Rest", userGroupName = "Administrator", isObbenixUser = true, salt = salt, passHash = TzUtils.getHashSHA256("rest" + "Pass-word1", salt), syncTime = DateTime.Now, currLocLanguageFID = 1 });
+                    db.UserGroup.Add(new UserGroup { name = "Administrator", sar = "rights", isSystem = true, syncTime = syncTime });
+                    db.UserAccount.Add(new UserAccount { login = "rest", name = "Rest", userGroupName = "Administrator", isObbenixUser = true, salt = salt, passHash = TzUtils.getHashSHA256("rest" + "Pass-word1", salt), syncTime = syncTime, currLocLanguageFID = 1 });
                     db.SaveChanges();
                 }
+                using (var cn = new SqlConnection(cs))
+                {
+                    cn.Open();
+                    StandInDatabase.CreateSchema(cn);
+                    new SqlCommand("INSERT INTO UserGroup (Name, isSystem, syncTime) VALUES ('Administrator', 1, @t); INSERT INTO UserAccount (UserID, Login, userGroupName, SyncTime) VALUES (1, 'rest', 'Administrator', @t);"
+                        + " INSERT INTO Client (Guid, Name, FN_Name) VALUES (@guid, 'Alpina', 'Alpina'); INSERT INTO FiscalYear (ClientFID) VALUES (1);"
+                        + " INSERT INTO VATPeriod (ClientFID) VALUES (1); INSERT INTO UserClient (ClientID, UserID) VALUES (1, 1)", cn)
+                    { Parameters = { new SqlParameter("@t", syncTime), new SqlParameter("@guid", Guid.NewGuid()) } }.ExecuteNonQuery();
+                }
+                var builder = new SqlConnectionStringBuilder(cs);
+                var clientDB = new ObbenixDB { Instance = builder.DataSource, Database = builder.InitialCatalog, Login = builder.UserID, Password = builder.Password };
+                instance.DBSettings.AddDB(clientDB, false);
                 var listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();
                 instance.ServerIP = "127.0.0.1";
@@ -51,6 +65,7 @@ namespace Obbenix.Tests.IxvaLia
                     using (var form = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("grant_type", "password"), new KeyValuePair<string, string>("username", "rest"), new KeyValuePair<string, string>("password", "Pass-word1") }))
                     {
                         server.Start();
+                        Assert.False(instance.DBSettings.GetDB(clientDB.ID).IsCheckNeeded, instance.DBSettings.GetDB(clientDB.ID).Message);
                         using (var wrong = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("grant_type", "password"), new KeyValuePair<string, string>("username", "rest"), new KeyValuePair<string, string>("password", "wrong") }))
                         using (var refused = client.PostAsync(new Uri(rest.BaseUri, "api/v1/Token"), wrong).Result)
                         {
@@ -67,16 +82,18 @@ namespace Obbenix.Tests.IxvaLia
                         using (var clients = client.GetAsync(new Uri(rest.BaseUri, "api/v1/clients")).Result)
                         {
                             Assert.Equal(HttpStatusCode.OK, clients.StatusCode);
-                            Assert.Equal("[]", clients.Content.ReadAsStringAsync().Result);
+                            Assert.Matches("^\\[\\{\"id\":1,.*\"name\":\"Alpina\".*\"fiscalYears\":\\[\\{\"id\":1,.*\"vatPeriods\":\\[\\{\"id\":1,.*\\}\\]$", clients.Content.ReadAsStringAsync().Result);
                         }
                     }
                 }
                 finally
                 {
+                    instance.DBSettings.RemoveDB(instance.DBSettings.GetDB(clientDB.ID));
                     instance.ServerIP = serverIP;
                     instance.ServerPort = serverPort;
+                    SqlConnection.ClearAllPools();
                 }
-            });
+            }));
         }
     }
 }

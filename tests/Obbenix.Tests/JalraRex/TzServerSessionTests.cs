@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using IxtaVik;
 using JalraRex;
 using JalraRex.MasterDB;
@@ -94,14 +93,12 @@ namespace Obbenix.Tests.JalraRex
         {
             StandInDatabase.WithMasterServer(() => StandInDatabase.With(cs =>
             {
-                string version = TzServer.GetScriptFiles(null).Last().Version.ToString();
+                MasterDBContextFactory.CreateDatabase();
+                string version;
                 using (var cn = new SqlConnection(cs))
                 {
                     cn.Open();
-                    foreach (TzScriptFile script in TzServer.GetScriptFiles(null))
-                        foreach (string command in Regex.Split(script.SqlScript, "GO").Where(c => c.Trim().Length > 0))
-                            new SqlCommand(command, cn).ExecuteNonQuery();
-                    new SqlCommand("UPDATE DBInfo SET dbVersion = @version", cn) { Parameters = { new SqlParameter("@version", version) } }.ExecuteNonQuery();
+                    version = StandInDatabase.CreateSchema(cn);
                 }
                 var builder = new SqlConnectionStringBuilder(cs);
                 var db = new ObbenixDB { Instance = builder.DataSource, Database = builder.InitialCatalog, Login = builder.UserID, Password = builder.Password };

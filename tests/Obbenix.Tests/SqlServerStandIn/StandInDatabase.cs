@@ -1,7 +1,10 @@
 using System;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using IxtaVik;
+using JalraRex;
 using SqlServerStandIn;
 
 namespace Obbenix.Tests.SqlServerStandIn
@@ -33,6 +36,17 @@ namespace Obbenix.Tests.SqlServerStandIn
             }
         }
 
+        /// <summary>The suite's schema scripts run on the database, which then holds their newest version; it is returned.</summary>
+        internal static string CreateSchema(SqlConnection cn)
+        {
+            string version = TzServer.GetScriptFiles(null).Last().Version.ToString();
+            foreach (TzScriptFile script in TzServer.GetScriptFiles(null))
+                foreach (string command in Regex.Split(script.SqlScript, "GO").Where(c => c.Trim().Length > 0))
+                    new SqlCommand(command, cn).ExecuteNonQuery();
+            new SqlCommand("UPDATE DBInfo SET dbVersion = @version", cn) { Parameters = { new SqlParameter("@version", version) } }.ExecuteNonQuery();
+            return version;
+        }
+
         /// <summary>
         /// A stand-in on a free port as the SQL Server of the master database (TzTypesSettings),
         /// the master database's files removed and the settings put back after the test.
@@ -51,7 +65,15 @@ namespace Obbenix.Tests.SqlServerStandIn
                     TzTypesSettings.SqlInstance = "127.0.0.1," + server.Port;
                     TzTypesSettings.saUser = "sa";
                     TzTypesSettings.saPassword = "-";
-                    test();
+                    try
+                    {
+                        test();
+                    }
+                    finally
+                    {
+                        // The server's user service caches the master's users for the process: they go with this master database.
+                        try { new TzSQLHelper(null).UserService.DeleteAll(); } catch (SqlException) { }
+                    }
                 }
             }
             finally
