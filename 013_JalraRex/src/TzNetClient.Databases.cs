@@ -199,6 +199,9 @@ namespace JalraRex
 				sqlHelper.ClientCache.AddFiscalYears(db.ID, tables[TzTable.FiscalYear]);
 				sqlHelper.ClientCache.AddVATPeriods(db.ID, tables[TzTable.VATPeriod]);
 				sqlHelper.UserClientCache.Refresh(tables[TzTable.UserClient]);
+				// The table's own DBID column comes before the looked-up one.
+				foreach (TzDataRow user in tables[TzTable.UserAccount].Rows)
+					user[TzUserAccountFrnFilter.dbID].Value = db.ID;
 				err = sqlHelper.RefreshUserGroups(tables[TzTable.UserGroup].Rows);
 				if (err == TzCommandError.OK)
 					err = sqlHelper.RefreshUsers(tables[TzTable.UserAccount].Rows, tables[TzTable.UserClient].Rows, true);

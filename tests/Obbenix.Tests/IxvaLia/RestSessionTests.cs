@@ -21,7 +21,8 @@ namespace Obbenix.Tests.IxvaLia
         /// /api/v1/Token is a user's session on the running application server (its
         /// login through bllLogin against the master database on the SQL Server stand-in), and an
         /// authorized GET of the clients gets that session's list: the client of the server's
-        /// database that the user has a client row for (loaded by the server at its start).
+        /// database that the user has a client row for (loaded by the server at its start, with the
+        /// user's id in that database).
         /// </summary>
         [Fact]
         public void TokenFromTheApplicationServerAuthorizesTheClientsList()
@@ -66,6 +67,7 @@ namespace Obbenix.Tests.IxvaLia
                     {
                         server.Start();
                         Assert.False(instance.DBSettings.GetDB(clientDB.ID).IsCheckNeeded, instance.DBSettings.GetDB(clientDB.ID).Message);
+                        Assert.Equal(1, new TzSQLHelper(null).FindUser("rest", clientDB.ID).userID);
                         using (var wrong = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("grant_type", "password"), new KeyValuePair<string, string>("username", "rest"), new KeyValuePair<string, string>("password", "wrong") }))
                         using (var refused = client.PostAsync(new Uri(rest.BaseUri, "api/v1/Token"), wrong).Result)
                         {
