@@ -24,14 +24,14 @@ namespace IxtaVik
 		public string ServerIP { get; set; } = TzTypesSettings.ServerIP;
 		public ushort ServerPort { get; set; } = TzTypesSettings.ServerPort;
 		public bool AllowRemoteConnections { get; set; }
-		public string CertThumbprint { get; set; }
+		public string CertThumbprint { get; set; } = string.Empty;
 		public bool OnlySSL { get; set; }
 		public bool CheckCertRevocation { get; set; }
 		public string SysLogin { get; set; } = TzTypesSettings.SysLogin;
 		public string SysPassword { get; set; } = TzTypesSettings.SysPassword;
 		public string SysPassHash { get; set; }
 		public byte[] Salt { get; set; }
-		public string SysCertThumbprint { get; set; }
+		public string SysCertThumbprint { get; set; } = string.Empty;
 		public string BackupDBPath { get; set; }
 		public bool HostRestApi { get; set; }
 		public bool HostWebApp { get; set; }

@@ -159,7 +159,6 @@ namespace IxtaVik
 		ChangeProfile,
 		ChangeUserAccountPassword,
 		CheckClientsArchive,
-		CheckObbenixInstanceName,
 		ClearServerErrorLog,
 		ClearServerLog,
 		ClientWizard,
@@ -185,7 +184,6 @@ namespace IxtaVik
 		DeleteProject,
 		DeleteUserAccount,
 		DeleteUserGroup,
-		EditObbenixInstance,
 		ExecuteSqlQuery,
 		ExportClient,
 		FindLocalization,
@@ -213,7 +211,6 @@ namespace IxtaVik
 		GetLocTreeItem,
 		GetLocalizationStrings,
 		GetLocalizationTreeView,
-		GetObbenixInstances,
 		GetObbenixUsers,
 		GetProfile,
 		GetProjectList,
@@ -232,10 +229,8 @@ namespace IxtaVik
 		NewCOATreeItem,
 		NewClient,
 		NewLocTreeItem,
-		NewObbenixInstance,
 		ProcessIBAN,
 		Reconnect,
-		RemoveObbenixInstance,
 		SaveAccArea,
 		SaveBank,
 		SaveBankAccount,
@@ -264,9 +259,7 @@ namespace IxtaVik
 		SetServerSettings,
 		SetSqlMemory,
 		SetUserCertificate,
-		StartObbenixInstance,
 		StateCOATreeView,
-		StopObbenixInstance,
 		SynchronizeBankFile,
 		UpdateLocalizationString,
 		VerifyClient,
@@ -282,6 +275,9 @@ namespace IxtaVik
 		CreateCompanyLicenses = 6507,
 		DeleteLicense = 6508,
 		GetLicenseInfo = 6501,
-		UpdateLicenseInfo = 6502
+		UpdateLicenseInfo = 6502,
+		// The agent's (012) instance, settings and state commands under the names of their handlers.
+		CheckObbenixInstanceName = CheckInstanceName, EditObbenixInstance = UpdateInstance, GetObbenixInstances = GetInstances, NewObbenixInstance = NewInstance,
+		RemoveObbenixInstance = RemoveInstance, StartObbenixInstance = StartInstance, StopObbenixInstance = StopInstance, GetServerSettings = GetSettings, GetState = GetServerState
 	}
 }

@@ -23,6 +23,19 @@ namespace JalraRex
 		}
 
 		/// <summary>
+		/// Starts (state true: after the answer is sent) or stops the server, as table ServerState,
+		/// column state asks.
+		/// </summary>
+		internal TzCommandError bllSetState()
+		{
+			if ((bool)ds_in.Tables[nameof(TzSystemProperties.ServerState)].Rows[0]["state"])
+				isStartNeeded = true;
+			else
+				server2.Stop();
+			return TzCommandError.None;
+		}
+
+		/// <summary>
 		/// Sends the settings of an instance (the one named in the Settings table, else this
 		/// server's) as the agent reads them: table Settings, the log files (Logs) and the
 		/// server's addresses.

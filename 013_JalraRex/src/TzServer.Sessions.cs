@@ -21,10 +21,11 @@ namespace JalraRex
 			started = true;
 		}
 
-		partial void CloseSessions()
+		partial void CloseSessions(bool withSysLogin)
 		{
 			foreach (TzNetClient netClient in GetSessions())
-				netClient.Close();
+				if (withSysLogin || !netClient.IsSysLogin)
+					netClient.Close();
 		}
 
 		partial void SendMessageToSessions(string message)

@@ -62,10 +62,8 @@ namespace JalraRex
 		/// <summary>The server of this process, or null.</summary>
 		public static TzServer Instance { get; private set; }
 
-		public bool IsRunning
-		{
-			get { return listener != null; }
-		}
+		/// <summary>The server serves its users; the listener stays open while it is stopped (system logins).</summary>
+		public bool IsRunning { get; private set; }
 
 		/// <summary>The listener is being started.</summary>
 		public bool IsInitServer { get; private set; }
@@ -135,23 +133,15 @@ namespace JalraRex
 		{
 			lock (syncStart)
 			{
-				if (listener != null)
+				if (IsRunning)
 					return;
 				IsInitServer = true;
 				try
 				{
 					ObbenixInstance instance = Settings.Current;
-					IPAddress address;
-					if (instance.AllowRemoteConnections)
-						address = IPAddress.Any;
-					else if (!IPAddress.TryParse(instance.ServerIP, out address))
-						address = IPAddress.Loopback;
-					TcpListener tcpListener = new TcpListener(address, instance.ServerPort);
-					tcpListener.Start();
-					ListenAddress = address;
-					listener = tcpListener;
-					LogMessage("TzServer.Start", string.Format("Instance '{0}' listening on {1}", instance.IsInstance ? instance.Name : "default", tcpListener.LocalEndpoint));
-					tcpListener.BeginAcceptTcpClient(AcceptCallback, tcpListener);
+					if (listener == null)
+						Listen(instance);
+					IsRunning = true;
 					if (instance.HostRestApi)
 						StartRestAPI();
 					OnStarted();
@@ -163,17 +153,30 @@ namespace JalraRex
 			}
 		}
 
-		/// <summary>Closes the listener and every session.</summary>
+		private void Listen(ObbenixInstance instance)
+		{
+			IPAddress address;
+			if (instance.AllowRemoteConnections)
+				address = IPAddress.Any;
+			else if (!IPAddress.TryParse(instance.ServerIP, out address))
+				address = IPAddress.Loopback;
+			TcpListener tcpListener = new TcpListener(address, instance.ServerPort);
+			tcpListener.Start();
+			ListenAddress = address;
+			listener = tcpListener;
+			LogMessage("TzServer.Start", string.Format("Instance '{0}' listening on {1}", instance.IsInstance ? instance.Name : "default", tcpListener.LocalEndpoint));
+			tcpListener.BeginAcceptTcpClient(AcceptCallback, tcpListener);
+		}
+
+		/// <summary>Closes the sessions of the users (not those of the system login).</summary>
 		public void Stop()
 		{
 			lock (syncStart)
 			{
-				TcpListener tcpListener = listener;
-				listener = null;
-				if (tcpListener == null)
+				if (!IsRunning)
 					return;
-				tcpListener.Stop();
-				CloseSessions();
+				IsRunning = false;
+				CloseSessions(false);
 				OnStopped();
 				StopRestAPI();
 				LogMessage("TzServer.Stop", "Stopped");
@@ -233,7 +236,7 @@ namespace JalraRex
 		/// <summary>Hands the connection to a new session (set started when one took it).</summary>
 		partial void StartSession(TcpClient tcpClient, ref bool started);
 
-		partial void CloseSessions();
+		partial void CloseSessions(bool withSysLogin);
 
 		/// <summary>The listener runs: the server's own jobs (automation) start.</summary>
 		partial void OnStarted();
@@ -253,6 +256,10 @@ namespace JalraRex
 			if (disposing)
 			{
 				Stop();
+				if (listener != null)
+					listener.Stop();
+				listener = null;
+				CloseSessions(true);
 				if (Instance == this)
 					Instance = null;
 				if (serverMutex != null)

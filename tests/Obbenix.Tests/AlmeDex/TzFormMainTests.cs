@@ -1,5 +1,12 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using AlmeDex;
+using IxtaVik;
+using JalraRex;
+using Obbenix.Tests.JalraRex;
 using TelbeNix;
 using Xunit;
 
@@ -45,6 +52,54 @@ namespace Obbenix.Tests.AlmeDex
 				Assert.Equal(2, grids[0].Rows.Count);
 				Assert.Equal(new object[] { settings["SQL1/A"].ID }, System.Linq.Enumerable.Select(grids[1].Rows, r => r["database"].Value));
 			}
+		}
+
+		/// <summary>
+		/// The agent starts and logs in to the running server as its system user: the instances page
+		/// lists the server's named instance; Stop and Start of the tray menu stop and start the
+		/// server (bllSetState), and Refresh reads the server's state (bllGetState).
+		/// </summary>
+		[Fact]
+		public void AgentLogsInListsTheInstancesAndStopsAndStartsTheServer()
+		{
+			RunningServer.With((server, instance) =>
+			{
+				ObbenixInstance books = new ObbenixInstance("BOOKS", true) { AliasName = "Books", ServerIP = "127.0.0.1", ServerPort = 1 };
+				TzServer.Settings.Instances.Add(books);
+				try
+				{
+					using (TzServerAgent agent = new TzServerAgent())
+					{
+						agent.ServerAddress = "127.0.0.1:" + instance.ServerPort;
+						agent.Start(false);
+						Assert.True(agent.IsLogined, agent.LoginMsg);
+						Assert.Equal(TzServerState.Running, agent.State);
+						using (TzFormMain form = new TzFormMain(agent))
+						{
+							form.Show();
+							TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
+							panel.SelectedNode = panel.FindNodes("instances_management").Single();
+							global::PelriDor.TzGrid grid = (global::PelriDor.TzGrid)form.Controls.Find("gridInstances", true)[0];
+							Assert.Equal(new object[] { "Books" }, grid.Rows.Select(r => r["aliasName"].Value));
+						}
+						Click(agent, "mi_StopServer", () => !server.IsRunning);
+						Click(agent, "mi_Refresh", () => agent.State == TzServerState.Stoped);
+						Click(agent, "mi_StartServer", () => server.IsRunning);
+						Click(agent, "mi_Refresh", () => agent.State == TzServerState.Running);
+					}
+				}
+				finally
+				{
+					TzServer.Settings.Instances.Remove(books);
+				}
+			});
+		}
+
+		/// <summary>Clicks the tray menu item and pumps messages until done holds.</summary>
+		private static void Click(TzServerAgent agent, string item, Func<bool> done)
+		{
+			((ToolStripItem)typeof(TzServerAgent).GetField(item, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(agent)).PerformClick();
+			Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return done(); }, TimeSpan.FromSeconds(20)), item);
 		}
 	}
 }
