@@ -34,6 +34,17 @@ namespace JalraRex
 				netClient.SendMessage(message, TzCommandError.OK);
 		}
 
+		/// <summary>Tells the sessions of the system login (the agents) that the server started or stopped.</summary>
+		private void SendStateToSysSessions(TzCommand cmd)
+		{
+			foreach (TzNetClient netClient in GetSysClients(true))
+				using (TzQuery query = netClient.CreateQuery(cmd))
+				{
+					query.QueryType = TzQueryType.SysQuery;
+					netClient.SendQuery(query);
+				}
+		}
+
 		/// <summary>A session on the connection, or (tcpClient null) an internal session of the server.</summary>
 		internal TzNetClient CreateNetClient(TcpClient tcpClient, bool isInternal)
 		{

@@ -145,6 +145,7 @@ namespace JalraRex
 					if (instance.HostRestApi)
 						StartRestAPI();
 					OnStarted();
+					SendStateToSysSessions(TzCommand.ServerStart);
 				}
 				finally
 				{
@@ -178,6 +179,7 @@ namespace JalraRex
 				IsRunning = false;
 				CloseSessions(false);
 				OnStopped();
+				SendStateToSysSessions(TzCommand.ServerStop);
 				StopRestAPI();
 				LogMessage("TzServer.Stop", "Stopped");
 			}

@@ -57,7 +57,7 @@ namespace Obbenix.Tests.AlmeDex
 		/// <summary>
 		/// The agent starts and logs in to the running server as its system user: the instances page
 		/// lists the server's named instance; Stop and Start of the tray menu stop and start the
-		/// server (bllSetState), and Refresh reads the server's state (bllGetState).
+		/// server (bllSetState), whose ServerStop and ServerStart queries set the agent's state.
 		/// </summary>
 		[Fact]
 		public void AgentLogsInListsTheInstancesAndStopsAndStartsTheServer()
@@ -82,10 +82,8 @@ namespace Obbenix.Tests.AlmeDex
 							global::PelriDor.TzGrid grid = (global::PelriDor.TzGrid)form.Controls.Find("gridInstances", true)[0];
 							Assert.Equal(new object[] { "Books" }, grid.Rows.Select(r => r["aliasName"].Value));
 						}
-						Click(agent, "mi_StopServer", () => !server.IsRunning);
-						Click(agent, "mi_Refresh", () => agent.State == TzServerState.Stoped);
-						Click(agent, "mi_StartServer", () => server.IsRunning);
-						Click(agent, "mi_Refresh", () => agent.State == TzServerState.Running);
+						Click(agent, "mi_StopServer", () => !server.IsRunning && agent.State == TzServerState.Stoped);
+						Click(agent, "mi_StartServer", () => server.IsRunning && agent.State == TzServerState.Running);
 					}
 				}
 				finally
