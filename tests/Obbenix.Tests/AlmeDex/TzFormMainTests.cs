@@ -1,12 +1,13 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using AlmeDex;
 using IxtaVik;
 using JalraRex;
-using Obbenix.Tests.JalraRex;
 using TelbeNix;
 using Xunit;
 
@@ -62,15 +63,19 @@ namespace Obbenix.Tests.AlmeDex
 		[Fact]
 		public void AgentLogsInListsTheInstancesAndStopsAndStartsTheServer()
 		{
-			RunningServer.With((server, instance) =>
+			ObbenixInstance instance = TzServer.Settings.Current;
+			ushort serverPort = instance.ServerPort;
+			ObbenixInstance books = new ObbenixInstance("BOOKS", true) { AliasName = "Books", ServerIP = "127.0.0.1", ServerPort = 1 };
+			TzServer.Settings.Instances.Add(books);
+			try
 			{
-				ObbenixInstance books = new ObbenixInstance("BOOKS", true) { AliasName = "Books", ServerIP = "127.0.0.1", ServerPort = 1 };
-				TzServer.Settings.Instances.Add(books);
-				try
+				instance.ServerPort = FreePort();
+				using (TzServer server = new TzServer(true))
 				{
+					server.Start();
 					using (TzServerAgent agent = new TzServerAgent())
 					{
-						agent.ServerAddress = "127.0.0.1:" + instance.ServerPort;
+						agent.UseInstanceSettings(instance);
 						agent.Start(false);
 						Assert.True(agent.IsLogined, agent.LoginMsg);
 						Assert.Equal(TzServerState.Running, agent.State);
@@ -86,11 +91,21 @@ namespace Obbenix.Tests.AlmeDex
 						Click(agent, "mi_StartServer", () => server.IsRunning && agent.State == TzServerState.Running);
 					}
 				}
-				finally
-				{
-					TzServer.Settings.Instances.Remove(books);
-				}
-			});
+			}
+			finally
+			{
+				TzServer.Settings.Instances.Remove(books);
+				instance.ServerPort = serverPort;
+			}
+		}
+
+		private static ushort FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return (ushort)port;
 		}
 
 		/// <summary>Clicks the tray menu item and pumps messages until done holds.</summary>
