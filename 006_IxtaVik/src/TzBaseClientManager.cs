@@ -557,7 +557,7 @@ namespace IxtaVik
 		#region Overridables
 		protected virtual void OnLogined(TzQuery query)
 		{
-			System.Data.DataTable info = query.DS.Tables["LoginInfo"];
+			System.Data.DataTable info = query.DS.Tables["Info"];
 			Version version;
 			if (info != null && info.Columns.Contains("productVersion") && info.Rows.Count > 0 && Version.TryParse(Convert.ToString(info.Rows[0]["productVersion"]), out version))
 				ServerVersion = version;

@@ -37,8 +37,8 @@ namespace JalraRex
 
 		/// <summary>
 		/// Sends the settings of an instance (the one named in the Settings table, else this
-		/// server's) as the agent reads them: table Settings, the log files (Logs) and the
-		/// server's addresses.
+		/// server's) as the agent reads them: table Settings, the log files (Logs), the
+		/// server's addresses and its instances (Instances).
 		/// </summary>
 		internal TzCommandError bllGetServerSettings()
 		{
@@ -82,7 +82,7 @@ namespace JalraRex
 			foreach (string file in Directory.GetFiles(TzTypesSettings.LogDirectory))
 				logs.Rows.Add(Path.GetFileName(file));
 			AddOutTable(logs, null, true);
-			return TzCommandError.None;
+			return bllGetObbenixInstances();
 		}
 
 		/// <summary>Columns of the given names, types and values (name, value, name, value, ...); returns the filled row.</summary>

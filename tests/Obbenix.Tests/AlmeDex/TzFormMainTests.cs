@@ -56,47 +56,74 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
-		/// The agent starts and logs in to the running server as its system user: the instances page
-		/// lists the server's named instance; Stop and Start of the tray menu stop and start the
-		/// server (bllSetState), whose ServerStop and ServerStart queries set the agent's state.
+		/// The agent starts and logs in to the running server as its system user; its window (tray
+		/// menu) shows the server's named instance in the tree and on the instances page; Stop and
+		/// Start of the tray menu stop and start the server (bllSetState), whose ServerStop and
+		/// ServerStart queries set the agent's state.
 		/// </summary>
 		[Fact]
 		public void AgentLogsInListsTheInstancesAndStopsAndStartsTheServer()
 		{
-			ObbenixInstance instance = TzServer.Settings.Current;
-			ushort serverPort = instance.ServerPort;
-			ObbenixInstance books = new ObbenixInstance("BOOKS", true) { AliasName = "Books", ServerIP = "127.0.0.1", ServerPort = 1 };
+			// The server serves its instance BOOKS, as FenvaVik -instance=BOOKS does.
+			string serverInstance = TzTypesSettings.ServerInstance;
+			ObbenixInstance books = new ObbenixInstance("BOOKS", true) { AliasName = "Books", ServerIP = "127.0.0.1", ServerPort = FreePort() };
 			TzServer.Settings.Instances.Add(books);
+			TzTypesSettings.ServerInstance = books.Name;
 			try
 			{
-				instance.ServerPort = FreePort();
 				using (TzServer server = new TzServer(true))
 				{
 					server.Start();
 					using (TzServerAgent agent = new TzServerAgent())
 					{
-						agent.UseInstanceSettings(instance);
-						agent.Start(false);
-						Assert.True(agent.IsLogined, agent.LoginMsg);
-						Assert.Equal(TzServerState.Running, agent.State);
-						using (TzFormMain form = new TzFormMain(agent))
+						// As the program does: the agent's message loop runs while it logs in and its window asks the server.
+						agent.ServerAddress = "127.0.0.1:" + books.ServerPort;
+						Exception failure = null;
+						EventHandler drive = null;
+						drive = (sender, e) =>
 						{
-							form.Show();
-							TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
-							panel.SelectedNode = panel.FindNodes("instances_management").Single();
-							global::PelriDor.TzGrid grid = (global::PelriDor.TzGrid)form.Controls.Find("gridInstances", true)[0];
-							Assert.Equal(new object[] { "Books" }, grid.Rows.Select(r => r["aliasName"].Value));
-						}
-						Click(agent, "mi_StopServer", () => !server.IsRunning && agent.State == TzServerState.Stoped);
-						Click(agent, "mi_StartServer", () => server.IsRunning && agent.State == TzServerState.Running);
+							Application.Idle -= drive;
+							try
+							{
+								Drive(agent, server);
+							}
+							catch (Exception ex)
+							{
+								failure = ex;
+							}
+							Application.ExitThread();
+						};
+						Application.Idle += drive;
+						Application.Run(agent);
+						if (failure != null)
+							System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
 					}
 				}
 			}
 			finally
 			{
 				TzServer.Settings.Instances.Remove(books);
-				instance.ServerPort = serverPort;
+				TzTypesSettings.ServerInstance = serverInstance;
 			}
+		}
+
+		private static void Drive(TzServerAgent agent, TzServer server)
+		{
+			agent.Start(false);
+			Assert.True(agent.IsLogined, agent.LoginMsg);
+			Assert.Equal(TzServerState.Running, agent.State);
+			Assert.Equal(new Version(TzUtils.GetFileVersion()), agent.ServerVersion);
+			Click(agent, "mi_ShowWindow", () => Application.OpenForms.OfType<TzFormMain>().Any());
+			using (TzFormMain form = Application.OpenForms.OfType<TzFormMain>().Single())
+			{
+				TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
+				Assert.Equal(new[] { "instance_BOOKS" }, panel.FindNodes("instance_").Select(n => n.Name));
+				Assert.Equal("instances_management", panel.SelectedName);
+				global::PelriDor.TzGrid grid = (global::PelriDor.TzGrid)form.Controls.Find("gridInstances", true)[0];
+				Assert.Equal(new object[] { "Books" }, grid.Rows.Select(r => r["aliasName"].Value));
+			}
+			Click(agent, "mi_StopServer", () => !server.IsRunning && agent.State == TzServerState.Stoped);
+			Click(agent, "mi_StartServer", () => server.IsRunning && agent.State == TzServerState.Running);
 		}
 
 		private static ushort FreePort()
