@@ -19,7 +19,16 @@ namespace SeldaRioExample
 		{
 			MethodInfo method = typeof(MelriNex).GetMethods(BindingFlags.Public | BindingFlags.Static)
 				.Single(m => m.Name == function && m.GetCustomAttributes(typeof(ExcelFunctionAttribute), false).Length > 0);
-			object result = method.Invoke(null, args);
+			object result;
+			try
+			{
+				result = method.Invoke(null, args);
+			}
+			catch (TargetInvocationException e)
+			{
+				// What a cell shows when its function throws.
+				result = "#VALUE! " + e.InnerException.Message;
+			}
 			Console.WriteLine("={0}({1}) -> {2}", function, string.Join(", ", args), result);
 			return result;
 		}
@@ -48,9 +57,9 @@ namespace SeldaRioExample
 			int exitCode = 1;
 			if (!manager.Login(null, true))
 				Console.WriteLine("login failed: " + manager.LoginMsg);
-			else
+			// Without the client the other functions have nothing to answer (the sheet dump shows its message box).
+			else if ((string)Call("TopalSetGlobalClient", args[3]) == "OK")
 			{
-				Call("TopalSetGlobalClient", args[3]);
 				Call("TopalSetGlobalFiscalYear", args[4]);
 				Call("TopalCurrentClientName");
 				Call("TopalBaeBalance", args[5]);

@@ -155,11 +155,28 @@ namespace JalraRex
 					if (instance.HostRestApi)
 						StartRestAPI();
 					OnStarted();
+					InitCache();
 				}
 				finally
 				{
 					IsInitServer = false;
 				}
+			}
+		}
+
+		/// <summary>The sessions' caches of the master database (users, groups, clients); an error is logged.</summary>
+		private void InitCache()
+		{
+			try
+			{
+				string message;
+				TzCommandError error = new TzSQLHelper(null).InitCache(out message);
+				if (error != TzCommandError.None)
+					LogMessage("TzServer.InitCache", message ?? error.ToString());
+			}
+			catch (Exception ex)
+			{
+				LogException("TzServer.InitCache", ex, true);
 			}
 		}
 

@@ -10,8 +10,8 @@ namespace IxtaVik
 		ClientGuid = ClientGUID,
 		clientGUID = ClientGUID,
 		clientGuid = ClientGUID,
-		[TzField("ClientID", TzFieldType.Guid)]
-		ClientID,
+		/// <summary>The client's GUID (the key of the client cache).</summary>
+		ClientID = ClientGUID,
 		[TzField("ClientName", TzFieldType.String)]
 		ClientName,
 		[TzField("databaseName_S", TzFieldType.String)]

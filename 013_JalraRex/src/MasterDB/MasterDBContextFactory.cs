@@ -68,9 +68,9 @@ namespace JalraRex.MasterDB {
                 new SqlCommand(
                     "CREATE TABLE [UserGroup] ([name] nvarchar(128) NOT NULL PRIMARY KEY, [description] nvarchar(max), [sar] nvarchar(max), [isSystem] bit NOT NULL, [syncTime] datetime NOT NULL); " +
                     "CREATE TABLE [UserAccount] ([login] nvarchar(128) NOT NULL PRIMARY KEY, [name] nvarchar(max), [userGroupName] nvarchar(128) REFERENCES [UserGroup]([name]), " +
-                    "[salt] nvarchar(max), [passHash] nvarchar(max), [syncTime] datetime NOT NULL, [isInactive] bit NOT NULL, [licenseName] nvarchar(max), " +
+                    "[salt] varbinary(max), [passHash] nvarchar(max), [syncTime] datetime NOT NULL, [isInactive] bit NOT NULL, [licenseName] nvarchar(max), " +
                     "[useGroupLicense] bit NOT NULL, [isObbenixUser] bit NOT NULL, [isWebUser] bit NOT NULL, [isAPIUser] bit NOT NULL, [isMobileUser] bit NOT NULL, " +
-                    "[isAutoAssign] bit NOT NULL, [sspi] bit NOT NULL, [currLocLanguageFID] int NOT NULL, [config] nvarchar(max), [certThumbprint] nvarchar(max), " +
+                    "[isAutoAssign] bit NOT NULL, [sspi] bit NOT NULL, [currLocLanguageFID] int NOT NULL, [config] varbinary(max), [certThumbprint] nvarchar(max), " +
                     "[installCode] nvarchar(max), [computerName] nvarchar(max))", cn).ExecuteNonQuery();
             }
             Directory.CreateDirectory(Path.GetDirectoryName(TzTypesSettings.MasterDBFilePath));

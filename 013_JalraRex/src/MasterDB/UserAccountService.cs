@@ -62,7 +62,7 @@ namespace JalraRex.MasterDB {
         /// Exactly one mode is used per call; get wins over set. get and set create an empty entry
         /// for an unknown login, while delete on an unknown login does nothing.
         /// </summary>
-        public void ProcessCacheData(UserAccount user, bool get = false, bool set = false, bool delete = false) {
+        public void ProcessCacheData(UserAccount user, bool get = false, bool set = true, bool delete = false) {
             if ( !get && !set && !delete ) { throw new ArgumentException(); }
             lock ( syncCache ) {
                 CacheData cacheData = null;
