@@ -10,8 +10,8 @@ namespace IxtaVik
 		ClientGuid = ClientGUID,
 		clientGUID = ClientGUID,
 		clientGuid = ClientGUID,
-		/// <summary>The client's GUID (the key of the client cache).</summary>
-		ClientID = ClientGUID,
+		[TzField("ClientID", TzFieldType.Integer1m)]
+		ClientID,
 		[TzField("ClientName", TzFieldType.String)]
 		ClientName,
 		[TzField("databaseName_S", TzFieldType.String)]
