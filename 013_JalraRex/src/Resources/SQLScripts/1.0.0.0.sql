@@ -2015,6 +2015,7 @@ CREATE TABLE [PayMethod] (
 GO
 
 CREATE TABLE [PayTerm] (
+	[payTermID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BankFID] INT NULL,
 	[cePayDays] INT NULL,
 	[cePayTermFID] INT NULL,
@@ -2026,16 +2027,14 @@ CREATE TABLE [PayTerm] (
 	[description] NVARCHAR(255) NULL,
 	[dueDays] INT NULL,
 	[FirmFID] INT NULL,
-	[PayMethodID] INT NULL,
-	[PayTerm] NVARCHAR(255) NULL
+	[PayMethodID] INT NULL
 )
 GO
 
 CREATE TABLE [PayTermDetail] (
+	[payTermDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[CalcSeq] NVARCHAR(255) NULL,
-	[PaymentTermID] INT NULL,
-	[PayTerm] NVARCHAR(255) NULL,
-	[PayTermDetail] NVARCHAR(255) NULL,
+	[payTermFID] INT NULL,
 	[Rate] DECIMAL(19,4) NULL
 )
 GO
