@@ -671,13 +671,6 @@ CREATE TABLE [BankAccount] (
 )
 GO
 
-CREATE TABLE [BankAccountType] (
-	[bankAccountTypeID] INT IDENTITY(1,1) PRIMARY KEY,
-	[name] NVARCHAR(255) NULL,
-	[AccountType] NVARCHAR(255) NULL
-)
-GO
-
 CREATE TABLE [BankConnectionSettings] (
 	[Id] INT IDENTITY(1,1) PRIMARY KEY,
 	[Client] NVARCHAR(255) NULL,
@@ -1822,23 +1815,6 @@ CREATE TABLE [PartyProduct] (
 )
 GO
 
-CREATE TABLE [PartyTurnover] (
-	[invoiceCountCY] INT NULL,
-	[invoiceCountPY] INT NULL,
-	[invoiceCountPPY] INT NULL,
-	[invoiceCountAY] INT NULL,
-	[averagePaymentDaysAY] INT NULL,
-	[averagePaymentDaysCY] INT NULL,
-	[closeInvoiceCountCY] INT NULL,
-	[closeInvoiceCountAY] INT NULL,
-	[turnoverCY] DECIMAL(19,4) NULL,
-	[turnoverPY] DECIMAL(19,4) NULL,
-	[turnoverPPY] DECIMAL(19,4) NULL,
-	[turnoverAY] DECIMAL(19,4) NULL,
-	[currentBalance] DECIMAL(19,4) NULL
-)
-GO
-
 CREATE TABLE [Payment] (
 	[PaymentID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -2409,13 +2385,6 @@ GO
 
 CREATE TABLE [ReportBody] (
 	[reportBodyID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY
-)
-GO
-
-CREATE TABLE [ReportCollection] (
-	[ReportCollectionID] INT IDENTITY(1,1) PRIMARY KEY,
-	[generalCaption] NVARCHAR(255) NULL,
-	[name] NVARCHAR(255) NULL
 )
 GO
 
