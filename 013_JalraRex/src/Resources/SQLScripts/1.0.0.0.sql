@@ -671,13 +671,6 @@ CREATE TABLE [BankAccount] (
 )
 GO
 
-CREATE TABLE [BankAccountType] (
-	[bankAccountTypeID] INT IDENTITY(1,1) PRIMARY KEY,
-	[name] NVARCHAR(255) NULL,
-	[AccountType] NVARCHAR(255) NULL
-)
-GO
-
 CREATE TABLE [BankConnectionSettings] (
 	[Id] INT IDENTITY(1,1) PRIMARY KEY,
 	[Client] NVARCHAR(255) NULL,
@@ -1822,23 +1815,6 @@ CREATE TABLE [PartyProduct] (
 )
 GO
 
-CREATE TABLE [PartyTurnover] (
-	[invoiceCountCY] INT NULL,
-	[invoiceCountPY] INT NULL,
-	[invoiceCountPPY] INT NULL,
-	[invoiceCountAY] INT NULL,
-	[averagePaymentDaysAY] INT NULL,
-	[averagePaymentDaysCY] INT NULL,
-	[closeInvoiceCountCY] INT NULL,
-	[closeInvoiceCountAY] INT NULL,
-	[turnoverCY] DECIMAL(19,4) NULL,
-	[turnoverPY] DECIMAL(19,4) NULL,
-	[turnoverPPY] DECIMAL(19,4) NULL,
-	[turnoverAY] DECIMAL(19,4) NULL,
-	[currentBalance] DECIMAL(19,4) NULL
-)
-GO
-
 CREATE TABLE [Payment] (
 	[PaymentID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -2015,6 +1991,7 @@ CREATE TABLE [PayMethod] (
 GO
 
 CREATE TABLE [PayTerm] (
+	[payTermID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BankFID] INT NULL,
 	[cePayDays] INT NULL,
 	[cePayTermFID] INT NULL,
@@ -2026,16 +2003,14 @@ CREATE TABLE [PayTerm] (
 	[description] NVARCHAR(255) NULL,
 	[dueDays] INT NULL,
 	[FirmFID] INT NULL,
-	[PayMethodID] INT NULL,
-	[PayTerm] NVARCHAR(255) NULL
+	[PayMethodID] INT NULL
 )
 GO
 
 CREATE TABLE [PayTermDetail] (
+	[payTermDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[CalcSeq] NVARCHAR(255) NULL,
-	[PaymentTermID] INT NULL,
-	[PayTerm] NVARCHAR(255) NULL,
-	[PayTermDetail] NVARCHAR(255) NULL,
+	[payTermFID] INT NULL,
 	[Rate] DECIMAL(19,4) NULL
 )
 GO
@@ -2410,13 +2385,6 @@ GO
 
 CREATE TABLE [ReportBody] (
 	[reportBodyID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY
-)
-GO
-
-CREATE TABLE [ReportCollection] (
-	[ReportCollectionID] INT IDENTITY(1,1) PRIMARY KEY,
-	[generalCaption] NVARCHAR(255) NULL,
-	[name] NVARCHAR(255) NULL
 )
 GO
 
