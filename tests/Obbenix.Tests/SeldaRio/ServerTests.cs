@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -7,7 +6,7 @@ using System.Net.Sockets;
 using IxtaVik;
 using JalraRex;
 using JalraRex.MasterDB;
-using SqlServerStandIn;
+using Obbenix.Tests.SqlServerStandIn;
 using Xunit;
 
 namespace Obbenix.Tests.SeldaRio
@@ -36,57 +35,41 @@ namespace Obbenix.Tests.SeldaRio
 			}
 		}
 
-		/// <summary>A server on a free port with the user "xl" (password "pw", an API user of the administrators).</summary>
+		/// <summary>A running server on a free port with the user "xl" (password "pw", an API user of the administrators).</summary>
 		static void WithServer(Action<string> test)
 		{
-			string data = Path.Combine(Path.GetTempPath(), "seldario-server-" + Guid.NewGuid().ToString("N"));
-			bool portable = TzTypesSettings.IsPortable;
-			string sqlInstance = TzTypesSettings.SqlInstance, user = TzTypesSettings.saUser, password = TzTypesSettings.saPassword;
 			ObbenixInstance instance = TzServer.Settings.Current;
 			string serverIP = instance.ServerIP;
 			ushort serverPort = instance.ServerPort;
-			try
+			StandInDatabase.WithMasterServer(() =>
 			{
-				using (var standIn = new TdsServer(0, data))
+				MasterDBContextFactory.CreateDatabase();
+				using (var db = MasterDBContext.Create())
 				{
-					standIn.Start();
-					TzTypesSettings.IsPortable = true;
-					TzTypesSettings.SqlInstance = "127.0.0.1," + standIn.Port;
-					TzTypesSettings.saUser = "sa";
-					TzTypesSettings.saPassword = "-";
-					MasterDBContextFactory.CreateDatabase();
-					using (var db = MasterDBContext.Create())
-					{
-						byte[] salt = { 1, 2, 3, 4 };
-						db.UserGroup.Add(new UserGroup { name = "Administrator", sar = new SaR().SetAdminRights().SarToString(), isSystem = true, syncTime = DateTime.Now });
-						db.UserAccount.Add(new UserAccount { login = "xl", name = "Excel", userGroupName = "Administrator", isAPIUser = true, salt = salt, passHash = TzUtils.getHashSHA256("xl" + "pw", salt), syncTime = DateTime.Now, currLocLanguageFID = 1 });
-						db.SaveChanges();
-					}
-					TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-					free.Start();
-					instance.ServerIP = "127.0.0.1";
-					instance.ServerPort = (ushort)((IPEndPoint)free.LocalEndpoint).Port;
-					free.Stop();
+					byte[] salt = { 1, 2, 3, 4 };
+					db.UserGroup.Add(new UserGroup { name = "Administrator", sar = new SaR().SetAdminRights().SarToString(), isSystem = true, syncTime = DateTime.Now });
+					db.UserAccount.Add(new UserAccount { login = "xl", name = "Excel", userGroupName = "Administrator", isAPIUser = true, salt = salt, passHash = TzUtils.getHashSHA256("xl" + "pw", salt), syncTime = DateTime.Now, currLocLanguageFID = 1 });
+					db.SaveChanges();
+				}
+				TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+				free.Start();
+				instance.ServerIP = "127.0.0.1";
+				instance.ServerPort = (ushort)((IPEndPoint)free.LocalEndpoint).Port;
+				free.Stop();
+				try
+				{
 					using (var server = new TzServer(true))
 					{
 						server.Start();
 						test("127.0.0.1:" + instance.ServerPort);
 					}
 				}
-			}
-			finally
-			{
-				instance.ServerIP = serverIP;
-				instance.ServerPort = serverPort;
-				if (File.Exists(TzTypesSettings.MasterDBFilePath))
-					File.Delete(TzTypesSettings.MasterDBFilePath);
-				TzTypesSettings.IsPortable = portable;
-				TzTypesSettings.SqlInstance = sqlInstance;
-				TzTypesSettings.saUser = user;
-				TzTypesSettings.saPassword = password;
-				SqlConnection.ClearAllPools();
-				Directory.Delete(data, true);
-			}
+				finally
+				{
+					instance.ServerIP = serverIP;
+					instance.ServerPort = serverPort;
+				}
+			});
 		}
 
 		/// <summary>
