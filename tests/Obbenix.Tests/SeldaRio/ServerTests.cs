@@ -73,14 +73,17 @@ namespace Obbenix.Tests.SeldaRio
 		}
 
 		/// <summary>
-		/// The add-in logs in as an API user (its login passes the server's password, user type and
-		/// licence steps); a client the user has no access to is not found.
+		/// A wrong password is refused by the server's login; the add-in logs in as an API user (its
+		/// login passes the server's password, user type and licence steps), and a client the user
+		/// has no access to is not found (the server has no client database: creating one takes SMO,
+		/// which does not run under Mono).
 		/// </summary>
 		[Fact]
 		public void AddInLogsInAndAnUnknownClientIsNotFound()
 		{
 			WithServer(address =>
 			{
+				Assert.Equal("login failed: ERR LOGIN INCORRECTLOGIN\n", RunExample(address + " xl wrong Demo 2026 1000"));
 				string output = RunExample(address + " xl pw Demo 2026 1000");
 				Assert.Contains("=TopalSetGlobalClient(Demo) -> #error: Please enter valid Client", output);
 			});
