@@ -8,6 +8,8 @@ using System.Windows.Forms;
 using AlmeDex;
 using IxtaVik;
 using JalraRex;
+using JalraRex.MasterDB;
+using Obbenix.Tests.SqlServerStandIn;
 using TelbeNix;
 using Xunit;
 
@@ -71,34 +73,38 @@ namespace Obbenix.Tests.AlmeDex
 			TzTypesSettings.ServerInstance = books.Name;
 			try
 			{
-				using (TzServer server = new TzServer(true))
+				StandInDatabase.WithMasterServer(() =>
 				{
-					server.Start();
-					using (TzServerAgent agent = new TzServerAgent())
+					MasterDBContextFactory.CreateDatabase();
+					using (TzServer server = new TzServer(true))
 					{
-						// As the program does: the agent's message loop runs while it logs in and its window asks the server.
-						agent.ServerAddress = "127.0.0.1:" + books.ServerPort;
-						Exception failure = null;
-						EventHandler drive = null;
-						drive = (sender, e) =>
+						server.Start();
+						using (TzServerAgent agent = new TzServerAgent())
 						{
-							Application.Idle -= drive;
-							try
+							// As the program does: the agent's message loop runs while it logs in and its window asks the server.
+							agent.ServerAddress = "127.0.0.1:" + books.ServerPort;
+							Exception failure = null;
+							EventHandler drive = null;
+							drive = (sender, e) =>
 							{
-								Drive(agent, server);
-							}
-							catch (Exception ex)
-							{
-								failure = ex;
-							}
-							Application.ExitThread();
-						};
-						Application.Idle += drive;
-						Application.Run(agent);
-						if (failure != null)
-							System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+								Application.Idle -= drive;
+								try
+								{
+									Drive(agent, server);
+								}
+								catch (Exception ex)
+								{
+									failure = ex;
+								}
+								Application.ExitThread();
+							};
+							Application.Idle += drive;
+							Application.Run(agent);
+							if (failure != null)
+								System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+						}
 					}
-				}
+				});
 			}
 			finally
 			{
