@@ -21,7 +21,7 @@ namespace IxtaVik
 		/// <summary>The right of the command's access area (null when it has none).</summary>
 		public TzSarInfo SarInfo
 		{
-			get { return (int)AccessArea == -1 ? null : new TzSarInfo { area = AccessArea, areaName = AccessArea.ToString() }; }
+			get { return (int)AccessArea == -1 ? null : SaR.CreateInfo(AccessArea); }
 		}
 
 		public TzCommandAttribute()

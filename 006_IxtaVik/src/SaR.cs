@@ -64,9 +64,19 @@ namespace IxtaVik
 			foreach (TzGroupAccessArea group in Enum.GetValues(typeof(TzGroupAccessArea)))
 				groups[group] = new TzSarGroup { GroupArea = group, Name = TzLocalization.GetEnumText(group) };
 			foreach (TzAccessArea area in Enum.GetValues(typeof(TzAccessArea)).Cast<TzAccessArea>().Distinct())
-				items[area] = new TzSarInfo { area = area, areaName = area.ToString() };
+				items[area] = CreateInfo(area);
 			foreach (TzReportType report in Enum.GetValues(typeof(TzReportType)).Cast<TzReportType>().Distinct())
 				reportItems[report] = new TzSarInfo { report = report, areaName = report.ToString(), IsSimple = true };
+		}
+
+		/// <summary>
+		/// No right on the area, with the kind, group and module of its TzSar attribute (without
+		/// one, a client area).
+		/// </summary>
+		public static TzSarInfo CreateInfo(TzAccessArea area)
+		{
+			TzSarAttribute attr = TzAttributProvider.GetAttribute<TzSarAttribute>(area) ?? new TzSarAttribute(TzSarKind.Client);
+			return new TzSarInfo { area = area, areaName = area.ToString(), kind = attr.Kind, GroupAccessArea = attr.Group, module = attr.Module };
 		}
 
 		public SaR(string sar) : this()

@@ -1,7 +1,13 @@
 namespace IxtaVik
 {
+	/// <summary>
+	/// An area of access rights. The administration areas (server, databases, users and rights,
+	/// server automation, clients of the master database) are apart from the client areas; None
+	/// is no area of the rights tree (a page or command open to everyone).
+	/// </summary>
 	public enum TzAccessArea
 	{
+		[TzSar(TzSarKind.Administration)]
 		aaAutomation,
 		aaAutomationTasks,
 		aaCoaAccount,
@@ -17,12 +23,15 @@ namespace IxtaVik
 		Accounting,
 		Accounts,
 		AccountSetting,
+		[TzSar(TzSarKind.Administration)]
 		Admin,
+		[TzSar(TzSarKind.Administration)]
 		App,
 		APPaymentRun,
 		ARPaymentRun,
 		atAccount,
 		AutoText,
+		[TzSar(TzSarKind.Administration)]
 		Backup,
 		BankAccount,
 		BankEMailExtraction,
@@ -80,8 +89,10 @@ namespace IxtaVik
 		Keysystem,
 		LMNTMoneyTransaction,
 		LMNTTransaction,
+		[TzSar(TzSarKind.Administration)]
 		MASTER_CLIENTDELETE,
 		MasterAccountSetting,
+		[TzSar(TzSarKind.Undefined)]
 		None,
 		Organization,
 		PayInInvoice,
@@ -107,7 +118,9 @@ namespace IxtaVik
 		ReportLineSetting,
 		SalesPaymentOrder,
 		SAP_Data,
+		[TzSar(TzSarKind.Administration)]
 		SAR_BASIC,
+		[TzSar(TzSarKind.Administration)]
 		Scheduler,
 		ShowAccountAmounts,
 		StartingBalanceRestrictedAccounts,

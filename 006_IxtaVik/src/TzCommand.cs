@@ -4,6 +4,10 @@ namespace IxtaVik
 	/// Command a query carries to the server. NONE is zero, the value of no command. The licence commands
 	/// keep the numbers the licence management control sends as plain numbers. NONE and DoNothing
 	/// carry a TzCommand attribute without access area: a session starts with them as its command.
+	/// A command's TzCommand attribute gives the access area and method its handler needs and whether
+	/// the handler works on (and changes) the session's database: a user without a client may run
+	/// only commands whose area is not a client area (None: open to everyone, or an administration
+	/// area). A command without one needs no right and a client.
 	/// </summary>
 	public enum TzCommand
 	{
@@ -54,6 +58,7 @@ namespace IxtaVik
 		CurrencySave,
 		CurrencySetAccount,
 		CurrencySynchronizeRates,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)]
 		DBBackupBatch,
 		DBClients,
 		DBShrink,
@@ -67,14 +72,18 @@ namespace IxtaVik
 		ExtLoginCommand,
 		ExtLoginCommand2,
 		FillTotalsCommand,
+		[TzCommand(TzAccessArea.Accounts, TzAccessMethod.Select, false)]
 		GetAccounts,
 		GetBanks,
 		GetCCAmounts,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Select, false)]
 		GetCOATree,
 		GetCountries,
 		GetFRTreeViewData,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		GetGlobalClients,
 		GetInstances,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		GetLocalizationLanguages,
 		GetLocalSqlInstanceDatabases,
 		GetLocalSqlInstances,
@@ -100,12 +109,14 @@ namespace IxtaVik
 		LoadInvoices,
 		LoadParties,
 		LoadRepFormsCommand,
+		[TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)]
 		LoadTransactions,
 		Login,
 		LoginCommand,
 		LoginMessage,
 		LoginStatus,
 		Logon,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		LogoutCommand,
 		NETLogin,
 		NewInstance,
@@ -137,8 +148,11 @@ namespace IxtaVik
 		ServerStateChanged,
 		ServerStop,
 		SetClientDatabase,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		SetGlobalClient,
+		[TzCommand(TzAccessArea.FiscalYear, TzAccessMethod.Select)]
 		SetGlobalFiscalYear,
+		[TzCommand(TzAccessArea.FiscalYear, TzAccessMethod.Select)]
 		SetGlobalVatPeriod,
 		SetState,
 		Sleep,
@@ -156,41 +170,57 @@ namespace IxtaVik
 		VatGet,
 		VerifyClientPass,
 		// The commands of the server's handlers: command X is handled by TzNetClient.bllX.
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		ChangeProfile,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		ChangeUserAccountPassword,
 		CheckClientsArchive,
 		CheckObbenixInstanceName,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Delete, false)]
 		ClearServerErrorLog,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Delete, false)]
 		ClearServerLog,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		ClientWizard,
 		CloneClient,
 		CoaMigration,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)]
 		DBBackup,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)]
 		DBBackupPrepare,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Insert, false, true)]
 		DBCreate,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Delete, false, true)]
 		DBDelete,
+		[TzCommand(TzAccessArea.Backup, TzAccessMethod.Restore, false, true)]
 		DBRestore,
 		DeleteAccArea,
 		DeleteBank,
 		DeleteBankAccount,
 		DeleteCCTreeItem,
 		DeleteCOATreeView,
+		[TzCommand(TzAccessArea.MASTER_CLIENTDELETE, TzAccessMethod.None, false, true)]
 		DeleteClient,
 		DeleteCoa,
 		DeleteCoaView,
 		DeleteFRTree,
 		DeleteFRTreeViewItem,
+		[TzCommand(TzAccessArea.FiscalYear, TzAccessMethod.Delete, true, true)]
 		DeleteFY,
 		DeleteLocTreeItem,
 		DeleteProject,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Delete, false, true)]
 		DeleteUserAccount,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Delete, false, true)]
 		DeleteUserGroup,
 		EditObbenixInstance,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, true, true)]
 		ExecuteSqlQuery,
 		ExportClient,
 		FindLocalization,
 		GeneratePasskey,
 		GetAccArea,
+		[TzCommand(TzAccessArea.Accounts, TzAccessMethod.Select)]
 		GetAccountInfo,
 		GetAssignedUsers,
 		GetBankAccounts,
@@ -201,7 +231,9 @@ namespace IxtaVik
 		GetCOACounter,
 		GetCOATreeItem,
 		GetCOATreeView,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		GetClient,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		GetClientList,
 		GetCoa,
 		GetExportFilters,
@@ -211,29 +243,38 @@ namespace IxtaVik
 		GetFRTreeViewNodata,
 		GetFRTrees,
 		GetLocTreeItem,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		GetLocalizationStrings,
 		GetLocalizationTreeView,
 		GetObbenixInstances,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		GetObbenixUsers,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		GetProfile,
 		GetProjectList,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		GetSaR,
 		GetSqlMemory,
 		GetTemplateSettings,
 		GetUserCertificate,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		GetUserCustomSettings,
 		ImportClient,
 		ImportPrepare,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, false)]
 		KickUsers,
 		MoveCCTreeItem,
 		MoveCOATreeView,
+		[TzCommand(TzAccessArea.AccountChartCreateAccounts, TzAccessMethod.New, true, true)]
 		NewAccount,
 		NewCCTreeItem,
 		NewCOATreeItem,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		NewClient,
 		NewLocTreeItem,
 		NewObbenixInstance,
 		ProcessIBAN,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		Reconnect,
 		RemoveObbenixInstance,
 		SaveAccArea,
@@ -245,13 +286,19 @@ namespace IxtaVik
 		SaveCoaView,
 		SaveFRTree,
 		SaveFRTreeViewItem,
+		[TzCommand(TzAccessArea.FiscalYear, TzAccessMethod.Update, true, true)]
 		SaveFY,
 		SaveLocTreeItem,
 		SaveProject,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false, true)]
 		SaveUserAccount,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		SaveUserConfig,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		SaveUserCustomSettings,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)]
 		SaveUserGroup,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, false)]
 		SendMessageToUsers,
 		SetArchivePath,
 		SetCOACounter,
@@ -259,8 +306,11 @@ namespace IxtaVik
 		SetDefault,
 		SetInstanceSettings,
 		SetPassword,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)]
 		SetSaR,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false)]
 		SetServerMode,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)]
 		SetServerSettings,
 		SetSqlMemory,
 		SetUserCertificate,
@@ -270,7 +320,9 @@ namespace IxtaVik
 		SynchronizeBankFile,
 		UpdateLocalizationString,
 		VerifyClient,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		ViewServerErrorLog,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		ViewServerLog,
 		WizardLocalizationTreeItem,
 		XMLBackup,
@@ -278,7 +330,7 @@ namespace IxtaVik
 		XMLRestore,
 		XMLRestoreWizard,
 		// The commands of the static handlers of 013's On* classes and master data lists (the REST client sends them).
-		DeleteCreditor, DeleteDebtor, DeleteInvoice, DeleteParty, DeleteTransaction, FindFreeInvoice, FindFreeParty, FindInvoice, FindParty, FindTransaction, GetInvoice, GetParty, GetTransaction, LoadPayments, SaveCreditor, SaveDebtor, SaveInvoice, SaveParty, SaveTransaction, BudgetGetList, DepreciationGet, GetDataView, InterestGet, NumRangeGet, PartnerGet, PayTermGet, PayTypeGet,
+		DeleteCreditor, DeleteDebtor, DeleteInvoice, DeleteParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Delete, true, true)] DeleteTransaction, FindFreeInvoice, FindFreeParty, FindInvoice, FindParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] FindTransaction, GetInvoice, GetParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] GetTransaction, LoadPayments, SaveCreditor, SaveDebtor, SaveInvoice, SaveParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Update, true, true)] SaveTransaction, BudgetGetList, DepreciationGet, GetDataView, InterestGet, NumRangeGet, PartnerGet, PayTermGet, PayTypeGet,
 		CreateCompanyLicenses = 6507,
 		DeleteLicense = 6508,
 		GetLicenseInfo = 6501,

@@ -213,4 +213,25 @@ namespace IxtaVik
 
 		public bool Visible { get; private set; }
 	}
+
+	/// <summary>
+	/// The rights of an access area (TzAccessArea member): its kind, group (node of the rights
+	/// tree) and module. SaR reads it for each area; an area without one is a client area.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Field)]
+	public class TzSarAttribute : Attribute
+	{
+		public TzSarAttribute(TzSarKind kind)
+		{
+			Kind = kind;
+			Group = TzGroupAccessArea.AdministrationClientReport;
+			Module = TzAccessModule.Administration;
+		}
+
+		public TzSarKind Kind { get; private set; }
+
+		public TzGroupAccessArea Group { get; set; }
+
+		public TzAccessModule Module { get; set; }
+	}
 }
