@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
@@ -74,6 +74,54 @@ namespace Obbenix.Tests.JalraRex
                                 Assert.True(Convert.ToBoolean(sys["IsSystem"]));
                                 Assert.True(Convert.ToBoolean(sys["IsLogined"]));
                             }
+                        }
+                    }
+                }
+                finally
+                {
+                    instance.ServerIP = serverIP;
+                    instance.ServerPort = serverPort;
+                }
+            });
+        }
+
+        /// <summary>
+        /// A user of the administrators logged in without a current client is refused a client
+        /// command (the accounts) but may run an administration command (the users' list).
+        /// </summary>
+        [Fact]
+        public void UserWithoutClientIsRefusedClientCommandsButNotAdministration()
+        {
+            ObbenixInstance instance = TzServer.Settings.Current;
+            string serverIP = instance.ServerIP;
+            ushort serverPort = instance.ServerPort;
+            StandInDatabase.WithMasterServer(() =>
+            {
+                MasterDBContextFactory.CreateDatabase();
+                byte[] salt = { 1, 2, 3, 4 };
+                using (var db = MasterDBContext.Create())
+                {
+                    db.UserGroup.Add(new UserGroup { name = "Administrator", sar = new SaR().SetAdminRights().SarToString(), isSystem = true, syncTime = DateTime.Now });
+                    db.UserAccount.Add(new UserAccount { login = "admin", name = "Admin", userGroupName = "Administrator", isObbenixUser = true, salt = salt, passHash = TzUtils.getHashSHA256("admin" + "pw", salt), syncTime = DateTime.Now, currLocLanguageFID = 1 });
+                    db.SaveChanges();
+                }
+                instance.ServerIP = "127.0.0.1";
+                instance.ServerPort = FreePort();
+                try
+                {
+                    using (var server = new TzServer(true))
+                    {
+                        server.Start();
+                        Manager.Address = "127.0.0.1:" + instance.ServerPort;
+                        using (var manager = new Manager())
+                        {
+                            manager.LoginName = "admin";
+                            manager.Settings.Password = "pw";
+                            Assert.True(manager.Login(null, true), manager.LoginMsg);
+                            using (TzQuery reply = manager.ProcessQuery(new TzQuery(TzCommand.GetAccounts) { Empty = true }, false))
+                                Assert.Equal(TzCommandError.tzNoClientForThisUser, reply.Result);
+                            using (TzQuery reply = manager.ProcessQuery(new TzQuery(TzCommand.GetObbenixUsers) { Empty = true }, false))
+                                Assert.Equal(TzCommandError.OK, reply.Result);
                         }
                     }
                 }
