@@ -21,16 +21,28 @@ namespace JalraRex
 			started = true;
 		}
 
-		partial void CloseSessions()
+		partial void CloseSessions(bool withSysLogin)
 		{
 			foreach (TzNetClient netClient in GetSessions())
-				netClient.Close();
+				if (withSysLogin || !netClient.IsSysLogin)
+					netClient.Close();
 		}
 
 		partial void SendMessageToSessions(string message)
 		{
 			foreach (TzNetClient netClient in GetSessions())
 				netClient.SendMessage(message, TzCommandError.OK);
+		}
+
+		/// <summary>Tells the sessions of the system login (the agents) that the server started or stopped.</summary>
+		private void SendStateToSysSessions(TzCommand cmd)
+		{
+			foreach (TzNetClient netClient in GetSysClients(true))
+				using (TzQuery query = netClient.CreateQuery(cmd))
+				{
+					query.QueryType = TzQueryType.SysQuery;
+					netClient.SendQuery(query);
+				}
 		}
 
 		/// <summary>A session on the connection, or (tcpClient null) an internal session of the server.</summary>

@@ -1,5 +1,15 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using AlmeDex;
+using IxtaVik;
+using JalraRex;
+using JalraRex.MasterDB;
+using Obbenix.Tests.SqlServerStandIn;
 using TelbeNix;
 using Xunit;
 
@@ -45,6 +55,97 @@ namespace Obbenix.Tests.AlmeDex
 				Assert.Equal(2, grids[0].Rows.Count);
 				Assert.Equal(new object[] { settings["SQL1/A"].ID }, System.Linq.Enumerable.Select(grids[1].Rows, r => r["database"].Value));
 			}
+		}
+
+		/// <summary>
+		/// The agent starts and logs in to the running server as its system user; its window (tray
+		/// menu) shows the server's named instance in the tree and on the instances page; Stop and
+		/// Start of the tray menu stop and start the server (bllSetState), whose ServerStop and
+		/// ServerStart queries set the agent's state.
+		/// </summary>
+		[Fact]
+		public void AgentLogsInListsTheInstancesAndStopsAndStartsTheServer()
+		{
+			// The server serves its instance BOOKS, as FenvaVik -instance=BOOKS does.
+			string serverInstance = TzTypesSettings.ServerInstance;
+			ObbenixInstance books = new ObbenixInstance("BOOKS", true) { AliasName = "Books", ServerIP = "127.0.0.1", ServerPort = FreePort() };
+			TzServer.Settings.Instances.Add(books);
+			TzTypesSettings.ServerInstance = books.Name;
+			try
+			{
+				StandInDatabase.WithMasterServer(() =>
+				{
+					MasterDBContextFactory.CreateDatabase();
+					using (TzServer server = new TzServer(true))
+					{
+						server.Start();
+						using (TzServerAgent agent = new TzServerAgent())
+						{
+							// As the program does: the agent's message loop runs while it logs in and its window asks the server.
+							agent.ServerAddress = "127.0.0.1:" + books.ServerPort;
+							Exception failure = null;
+							EventHandler drive = null;
+							drive = (sender, e) =>
+							{
+								Application.Idle -= drive;
+								try
+								{
+									Drive(agent, server);
+								}
+								catch (Exception ex)
+								{
+									failure = ex;
+								}
+								Application.ExitThread();
+							};
+							Application.Idle += drive;
+							Application.Run(agent);
+							if (failure != null)
+								System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+						}
+					}
+				});
+			}
+			finally
+			{
+				TzServer.Settings.Instances.Remove(books);
+				TzTypesSettings.ServerInstance = serverInstance;
+			}
+		}
+
+		private static void Drive(TzServerAgent agent, TzServer server)
+		{
+			agent.Start(false);
+			Assert.True(agent.IsLogined, agent.LoginMsg);
+			Assert.Equal(TzServerState.Running, agent.State);
+			Assert.Equal(new Version(TzUtils.GetFileVersion()), agent.ServerVersion);
+			Click(agent, "mi_ShowWindow", () => Application.OpenForms.OfType<TzFormMain>().Any());
+			using (TzFormMain form = Application.OpenForms.OfType<TzFormMain>().Single())
+			{
+				TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
+				Assert.Equal(new[] { "instance_BOOKS" }, panel.FindNodes("instance_").Select(n => n.Name));
+				Assert.Equal("instances_management", panel.SelectedName);
+				global::PelriDor.TzGrid grid = (global::PelriDor.TzGrid)form.Controls.Find("gridInstances", true)[0];
+				Assert.Equal(new object[] { "Books" }, grid.Rows.Select(r => r["aliasName"].Value));
+			}
+			Click(agent, "mi_StopServer", () => !server.IsRunning && agent.State == TzServerState.Stoped);
+			Click(agent, "mi_StartServer", () => server.IsRunning && agent.State == TzServerState.Running);
+		}
+
+		private static ushort FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return (ushort)port;
+		}
+
+		/// <summary>Clicks the tray menu item and pumps messages until done holds.</summary>
+		private static void Click(TzServerAgent agent, string item, Func<bool> done)
+		{
+			((ToolStripItem)typeof(TzServerAgent).GetField(item, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(agent)).PerformClick();
+			Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return done(); }, TimeSpan.FromSeconds(20)), item);
 		}
 	}
 }
