@@ -71,8 +71,8 @@ namespace Obbenix.Tests.SqlServerStandIn
                     }
                     finally
                     {
-                        // The server's user service caches the master's users for the process: they go with this master database.
-                        try { new TzSQLHelper(null).UserService.DeleteAll(); } catch (SqlException) { }
+                        // The server's user and group services cache the master's rows for the process: they go with this master database.
+                        try { new TzSQLHelper(null).UserService.DeleteAll(); new TzSQLHelper(null).UserGroupService.DeleteAll(); } catch (SqlException) { }
                     }
                 }
             }
