@@ -9,8 +9,8 @@ namespace IxtaVik
 	/// <summary>
 	/// One application server instance: its listener (address, port, SSL), its system login, its
 	/// REST host and its databases. The default instance has an empty name and runs in the main
-	/// server process; named instances (IsInstance) run as processes of their own
-	/// (FenvaVik -instance=NAME).
+	/// server process; named instances run as processes of their own (FenvaVik -instance=NAME).
+	/// Both are served instances (IsInstance), which the server lists.
 	/// </summary>
 	[Serializable]
 	public class ObbenixInstance

@@ -72,7 +72,9 @@ namespace IxtaVik
 		public override void OnLoad()
 		{
 			if (!Contains(string.Empty))
-				Instances.Insert(0, new ObbenixInstance(string.Empty, false));
+				Instances.Insert(0, new ObbenixInstance(string.Empty, true));
+			// The default instance is served and listed as the named ones; older files saved it unflagged.
+			this[string.Empty].IsInstance = true;
 		}
 
 		/// <summary>The instance of that name (the default one for an empty name), or null.</summary>

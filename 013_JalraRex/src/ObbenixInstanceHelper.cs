@@ -22,7 +22,7 @@ namespace JalraRex
 			List<ObbenixInstance> instances = new List<ObbenixInstance>(TzServer.Settings.Instances);
 			foreach (ObbenixInstance instance in instances)
 			{
-				if (!instance.IsInstance)
+				if (instance.NameIs(string.Empty))
 					instance.IsRunning = TzServer.Instance != null && TzServer.Instance.IsRunning;
 				else
 				{
@@ -132,7 +132,7 @@ namespace JalraRex
 		private static ObbenixInstance FindNamedInstance(string instanceName, out string msg)
 		{
 			ObbenixInstance instance = TzServer.Settings[instanceName];
-			msg = instance == null || !instance.IsInstance ? TzLocalization.GetEnumText(TzCommandError.InstanceDoesNotExist) : null;
+			msg = instance == null || instance.NameIs(string.Empty) ? TzLocalization.GetEnumText(TzCommandError.InstanceDoesNotExist) : null;
 			return msg == null ? instance : null;
 		}
 

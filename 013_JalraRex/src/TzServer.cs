@@ -165,7 +165,7 @@ namespace JalraRex
 			tcpListener.Start();
 			ListenAddress = address;
 			listener = tcpListener;
-			LogMessage("TzServer.Start", string.Format("Instance '{0}' listening on {1}", instance.IsInstance ? instance.Name : "default", tcpListener.LocalEndpoint));
+			LogMessage("TzServer.Start", string.Format("Instance '{0}' listening on {1}", instance.NameIs(string.Empty) ? "default" : instance.Name, tcpListener.LocalEndpoint));
 			tcpListener.BeginAcceptTcpClient(AcceptCallback, tcpListener);
 		}
 

@@ -59,18 +59,25 @@ namespace Obbenix.Tests.AlmeDex
 
 		/// <summary>
 		/// The agent starts and logs in to the running server as its system user; its window (tray
-		/// menu) shows the server's named instance in the tree and on the instances page; Stop and
-		/// Start of the tray menu stop and start the server (bllSetState), whose ServerStop and
-		/// ServerStart queries set the agent's state.
+		/// menu) shows the server's instances, the default and the named one, in the tree and on the
+		/// instances page; Stop and Start of the tray menu stop and start the server (bllSetState),
+		/// whose ServerStop and ServerStart queries set the agent's state.
 		/// </summary>
-		[Fact]
-		public void AgentLogsInListsTheInstancesAndStopsAndStartsTheServer()
+		[Theory]
+		[InlineData("")]
+		[InlineData("BOOKS")]
+		public void AgentLogsInListsTheInstancesAndStopsAndStartsTheServer(string served)
 		{
-			// The server serves its instance BOOKS, as FenvaVik -instance=BOOKS does.
+			// The server serves its default instance (FenvaVik -server) or BOOKS (FenvaVik -instance=BOOKS).
 			string serverInstance = TzTypesSettings.ServerInstance;
-			ObbenixInstance books = new ObbenixInstance("BOOKS", true) { AliasName = "Books", ServerIP = "127.0.0.1", ServerPort = FreePort() };
+			ObbenixInstance books = new ObbenixInstance("BOOKS", true) { AliasName = "Books" };
 			TzServer.Settings.Instances.Add(books);
-			TzTypesSettings.ServerInstance = books.Name;
+			TzTypesSettings.ServerInstance = served;
+			ObbenixInstance instance = TzServer.Settings.Current;
+			string serverIP = instance.ServerIP;
+			ushort serverPort = instance.ServerPort;
+			instance.ServerIP = "127.0.0.1";
+			instance.ServerPort = FreePort();
 			try
 			{
 				StandInDatabase.WithMasterServer(() =>
@@ -82,7 +89,7 @@ namespace Obbenix.Tests.AlmeDex
 						using (TzServerAgent agent = new TzServerAgent())
 						{
 							// As the program does: the agent's message loop runs while it logs in and its window asks the server.
-							agent.ServerAddress = "127.0.0.1:" + books.ServerPort;
+							agent.ServerAddress = "127.0.0.1:" + instance.ServerPort;
 							Exception failure = null;
 							EventHandler drive = null;
 							drive = (sender, e) =>
@@ -110,6 +117,8 @@ namespace Obbenix.Tests.AlmeDex
 			{
 				TzServer.Settings.Instances.Remove(books);
 				TzTypesSettings.ServerInstance = serverInstance;
+				instance.ServerIP = serverIP;
+				instance.ServerPort = serverPort;
 			}
 		}
 
@@ -123,10 +132,10 @@ namespace Obbenix.Tests.AlmeDex
 			using (TzFormMain form = Application.OpenForms.OfType<TzFormMain>().Single())
 			{
 				TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
-				Assert.Equal(new[] { "instance_BOOKS" }, panel.FindNodes("instance_").Select(n => n.Name));
+				Assert.Equal(new[] { "instance_", "instance_BOOKS" }, panel.FindNodes("instance_").Select(n => n.Name));
 				Assert.Equal("instances_management", panel.SelectedName);
 				global::PelriDor.TzGrid grid = (global::PelriDor.TzGrid)form.Controls.Find("gridInstances", true)[0];
-				Assert.Equal(new object[] { "Books" }, grid.Rows.Select(r => r["aliasName"].Value));
+				Assert.Equal(new object[] { "", "Books" }, grid.Rows.Select(r => r["aliasName"].Value));
 			}
 			Click(agent, "mi_StopServer", () => !server.IsRunning && agent.State == TzServerState.Stoped);
 			Click(agent, "mi_StartServer", () => server.IsRunning && agent.State == TzServerState.Running);

@@ -27,11 +27,11 @@ namespace Obbenix.Tests.TelbeNix
 		}
 
 		/// <summary>
-		/// The list shows the named instances only, selects the first and tells how to reach it:
+		/// The list shows the entries flagged IsInstance only, selects the first and tells how to reach it:
 		/// by its port and by its name.
 		/// </summary>
 		[Fact]
-		public void InstancesListShowsNamedInstancesWithTheirAddresses()
+		public void InstancesListShowsFlaggedInstancesWithTheirAddresses()
 		{
 			Manager manager = new Manager();
 			manager.Instances.Add(new ObbenixInstance("", false));
