@@ -1,7 +1,7 @@
 // Stand-in for Microsoft SQL Server: splits T-SQL batches into statements and turns the T-SQL the
 // application server sends into SQLite's dialect ([names], IsNull, TOP n, N'..', dbo., DATEADD parts,
 // @@version, master.dbo.sysdatabases, case-insensitive text columns, IDENTITY, SCOPE_IDENTITY, OBJECT_ID,
-// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) columns typed bit).
+// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) columns typed bit, CAST(... AS uniqueidentifier) as text).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -316,6 +316,8 @@ namespace SqlServerStandIn
                     tokens.RemoveRange(i, count);
                     i--;
                 }
+                else if (!createTable && t.Upper == "UNIQUEIDENTIFIER" && i > 0 && tokens[i - 1].Upper == "AS")
+                    t.Text = "TEXT"; // CAST(.. AS uniqueidentifier): the stand-in keeps GUIDs as text (SQLite's numeric affinity would make 0 of them)
                 else if (t.Upper == "MAX" && next != null && next.Is(")") && i > 1 && tokens[i - 1].Is("(")
                     && (TextTypes.Contains(tokens[i - 2].Upper ?? "") || tokens[i - 2].Upper == "VARBINARY"))
                     t.Text = "2147483647"; // nvarchar(max): SQLite takes a number only
