@@ -56,6 +56,7 @@ namespace IxtaVik
 		chargeBackFID,
 		CheckNo,
 		CheckRow,
+		[TzReference("ClientFID", TzPostingFilter.TransactionFID, TzTransactionFrnFilter.ClientFID)]
 		ClientFID,
 		clientFID = ClientFID,
 		ClientID,
@@ -128,6 +129,7 @@ namespace IxtaVik
 		DocNumber,
 		DocnumPrefixSort,
 		DocOpenAreaName,
+		[TzReference("DocRegDate", TzPostingFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		DocRegDate,
 		DocRelType,
 		DocText,
@@ -251,6 +253,7 @@ namespace IxtaVik
 		IsOpening,
 		IsPayment,
 		IsPosted,
+		[TzReference("IsRegistered", TzPostingFilter.TransactionFID, TzTransactionFilter.isPosted)]
 		IsRegistered,
 		IsSimulation,
 		IsSystem,

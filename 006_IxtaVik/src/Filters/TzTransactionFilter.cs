@@ -25,6 +25,7 @@ namespace IxtaVik
 		[TzField("DateOfAddition", TzFieldType.DateTime)]
 		DateOfAddition,
 		DeletedFlag,
+		[TzField("DocDate", TzFieldType.Date)]
 		DocDate,
 		docDate = DocDate,
 		[TzField("DocNum", TzFieldType.Integer0)]

@@ -4,6 +4,7 @@ namespace IxtaVik
 	public enum TzTransactionFrnFilter
 	{
 		Client,
+		[TzReference("ClientFID", TzTransactionFilter.FiscalYearFID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
 		clientFID = ClientFID,
 		ClientID,

@@ -111,5 +111,35 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Single(session.Errors);
             });
         }
+
+        /// <summary>
+        /// The postings the balances read (Balance.SelectPostings, TzReportCalculator): their date,
+        /// registered flag and client are their transaction's (its document date, posted flag, and
+        /// the client of its fiscal year).
+        /// </summary>
+        [Fact]
+        public void PostingsTakeDateRegisteredFlagAndClientFromTheirTransaction()
+        {
+            StandInDatabase.With(cs =>
+            {
+                using (var session = new Session(cs))
+                {
+                    StandInDatabase.CreateSchema(session.SQLConnection);
+                    new SqlCommand("INSERT INTO FiscalYear (ClientFID) VALUES (7); INSERT INTO [Transaction] (TransactionID, DocDate, isPosted, FiscalYearFID) VALUES (@a, '2026-03-05', 1, 1), (@b, '2026-03-06', 0, 1);"
+                        + " INSERT INTO Posting (TransactionFID, Amount) VALUES (@a, 10), (@b, 20)", session.SQLConnection)
+                    { Parameters = { new SqlParameter("@a", Guid.NewGuid()), new SqlParameter("@b", Guid.NewGuid()) } }.ExecuteNonQuery();
+                    var dbm = new TzDBManager(session, TzTable.Posting);
+                    dbm.SelFlt = dbm.SelFlt.Empty | TzPostingFilter.Amount;
+                    dbm.FrnFlt = dbm.FrnFlt.Empty | TzPostingFrnFilter.DocRegDate;
+                    dbm.Criteria.Add(TzPostingFrnFilter.DocRegDate, TzSQLOperator.GTE, new DateTime(2026, 3, 1));
+                    dbm.Criteria.Add(TzPostingFrnFilter.IsRegistered, TzSQLOperator.E, true);
+                    dbm.Criteria.Add(TzPostingFrnFilter.ClientFID, TzSQLOperator.E, 7);
+                    DataTable dt;
+                    Assert.Equal(TzCommandError.OK, dbm.dbSelect(out dt));
+                    Assert.Equal(new DateTime(2026, 3, 5), new TzDataRow(dt.Rows.Cast<DataRow>().Single())[TzPostingFrnFilter.DocRegDate].DateValue);
+                    Assert.Equal(10m, Convert.ToDecimal(dt.Rows[0]["Amount"]));
+                }
+            });
+        }
     }
 }
