@@ -148,7 +148,7 @@ namespace IxtaVik
 		ServerStateChanged,
 		ServerStop,
 		SetClientDatabase,
-		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		SetGlobalClient,
 		[TzCommand(TzAccessArea.FiscalYear, TzAccessMethod.Select)]
 		SetGlobalFiscalYear,
