@@ -98,8 +98,12 @@ namespace Obbenix.Tests.SeldaRio
 			info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Path.GetTempPath(), "seldario-test-" + Guid.NewGuid().ToString("N"));
 			using (Process process = Process.Start(info))
 			{
-				string output = process.StandardOutput.ReadToEnd();
-				Assert.True(process.WaitForExit(60000));
+				var read = process.StandardOutput.ReadToEndAsync();
+				bool exited = process.WaitForExit(60000);
+				if (!exited)
+					process.Kill();
+				Assert.True(exited);
+				string output = read.Result;
 				Assert.Contains("=TopalSetGlobalClient(Demo) -> OK", output);
 				Assert.Contains("=TopalSetGlobalFiscalYear(2026) -> OK", output);
 				Assert.Contains("=TopalBaeBalance(1000) -> 150.5", output);
