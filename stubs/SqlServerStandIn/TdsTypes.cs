@@ -14,7 +14,7 @@ namespace SqlServerStandIn
     {
         public const byte IntN = 0x26, BitN = 0x68, FloatN = 0x6D, DecimalN = 0x6A, NumericN = 0x6C, MoneyN = 0x6E, DateTimeN = 0x6F,
             Date = 0x28, Time = 0x29, DateTime2 = 0x2A, Guid = 0x24, NVarChar = 0xE7, NChar = 0xEF, VarChar = 0xA7, Char = 0xAF,
-            VarBinary = 0xA5, Binary = 0xAD;
+            VarBinary = 0xA5, Binary = 0xAD, NText = 0x63, Text = 0x23, Image = 0x22;
         private static readonly DateTime SqlEpoch = new DateTime(1900, 1, 1);
         private static readonly Regex DatePattern = new Regex(@"^\d{4}-\d{2}-\d{2} \d{2}:\d{2}:\d{2}\.\d{3}$");
         private static readonly Encoding Ansi = Encoding.GetEncoding(1252);
@@ -199,6 +199,19 @@ namespace SqlServerStandIn
             else if (code == IntN || code == BitN || code == FloatN || code == MoneyN || code == DateTimeN || code == Guid
                 || code == DecimalN || code == NumericN)
                 length = r.Byte();
+            else if (code == NText || code == Text || code == Image)
+            {
+                // Long types: a 4-byte maximum length, the collation of the texts, then a 4-byte length and the value.
+                r.UInt32();
+                if (code != Image)
+                    r.Skip(5);
+                uint longSize = r.UInt32();
+                type = new TdsType(code == Image ? VarBinary : NVarChar, 0xFFFF);
+                if (longSize == uint.MaxValue)
+                    return DBNull.Value;
+                byte[] data = r.Bytes((int)longSize);
+                return code == NText ? Encoding.Unicode.GetString(data) : code == Text ? (object)Ansi.GetString(data) : data;
+            }
             else
                 throw new TdsException(8016, string.Format("The SQL Server stand-in does not take parameters of TDS type 0x{0:X2}.", code));
             if (code == DecimalN || code == NumericN)
