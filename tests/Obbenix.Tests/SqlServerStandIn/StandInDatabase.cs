@@ -1,9 +1,11 @@
 using System;
+using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using IxtaVik;
 using JalraRex;
@@ -151,6 +153,80 @@ namespace Obbenix.Tests.SqlServerStandIn
                     instance.ServerPort = serverPort;
                 }
             }));
+        }
+    
+        /// <summary>
+        /// WithClientServer's server (user "chosen", password "pw", client "Demo") with a session of
+        /// the user logged in through the client class T (RestClient: the REST sessions' client;
+        /// SeldaRio.MelriNexClientManager: the add-in's). The licence check refuses the client's
+        /// selection, so the test itself sets that session's current client, its fiscal year 2026 and
+        /// VAT period on the server, as ApplyUserClient does once the check passes, and the client
+        /// class reads them as the "Current" table of that answer (with the clients, fiscal years and
+        /// VAT periods its login read). The test gets the server, the client database and the
+        /// logged-in client class, whose commands then run with the chosen client.
+        /// </summary>
+        internal static void WithChosenClient<T>(Action<TzServer, ObbenixDB, T> test) where T : PelvaTor.TzClientManager, new()
+        {
+            WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) =>
+            {
+                using (T manager = new T())
+                {
+                    manager.ServerAddress = "127.0.0.1:" + TzServer.Settings.Current.ServerPort;
+                    manager.LoginName = "chosen";
+                    manager.Settings.Password = "pw";
+                    Assert.True(manager.Login(null, true), manager.LoginMsg);
+                    var session = (TzNetClient)server.GetLoginedClients().Single(s => s.Login == "chosen");
+                    var cache = new TzSQLHelper(null);
+                    TzDataRow client = cache.ClientCache.Clients.Single(c => c[TzClientFilter.Name].StringTrimValue == "Demo");
+                    Guid guid = client[TzClientFilter.GUID].GuidValue;
+                    Set(session, "clientID", client.ID);
+                    Set(session, "clientGUID", guid);
+                    Set(session, "fiscalYearID", cache.ClientCache.GetData(guid).FiscalYears.Single().ID);
+                    Set(session, "vatPeriodID", cache.ClientCache.VATPeriods.First(v => v[TzVATPeriodFrnFilter.ClientGUID].GuidValue == guid).ID);
+                    session.InitClientData();
+                    Assert.Equal(TzCommandError.OK, (TzCommandError)typeof(TzNetClient).GetMethod("SetPreviousFiscalYear", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(session, null));
+                    cache.UserService.GetUser("chosen", false, true).currClientGUID = guid;
+
+                    var current = new DataSet();
+                    DataTable table = current.Tables.Add("Current");
+                    table.Columns.Add("currUserFID", typeof(int));
+                    table.Columns.Add("currClientGUID", typeof(Guid));
+                    table.Columns.Add("currClientFID", typeof(int));
+                    table.Columns.Add("currFiscalYearFID", typeof(int));
+                    table.Columns.Add("currVatPeriodFID", typeof(int));
+                    table.Rows.Add(session.UserID, guid, session.ClientID, session.FiscalYearID, session.VatPeriodID);
+                    typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { current });
+                    test(server, clientDB, manager);
+                }
+            });
+        }
+
+        private static void Set(TzNetClient session, string field, object value)
+        {
+            typeof(TzNetClient).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(session, value);
+        }
+
+        /// <summary>The REST sessions' client of the application server (as the REST server's RestClientManager makes it), its settings kept in memory.</summary>
+        internal sealed class RestClient : TelneZaClient.TzClientManager
+        {
+            private sealed class Settings : TzClientManagerSettings
+            {
+                public override string LoginApp { get { return "OBBENIX REST API"; } }
+                public override SettingsKind Type { get { return SettingsKind.Server; } }
+                protected override string SettingsPath { get { return null; } }
+            }
+
+            public RestClient()
+            {
+                appID = "OBBENIX REST API";
+                IsDropUser = true;
+                WithGUI = false;
+                AllowNonCompatibleLogin = true;
+                IsAsyncCommands = true;
+                AutoResetBalanceCache = true;
+            }
+
+            protected override TzClientManagerSettings OnCreateSettings() { return new Settings(); }
         }
     }
 }
