@@ -123,7 +123,7 @@ namespace Swashbuckle.Application
 					{
 						["name"] = p.Name,
 						["in"] = p.Source == ApiParameterSource.FromBody ? "body" : api.RelativePath.Contains("{" + p.Name + "}") ? "path" : "query",
-						["required"] = !p.ParameterDescriptor.IsOptional
+						["required"] = p.ParameterDescriptor == null || !p.ParameterDescriptor.IsOptional
 					})),
 					["responses"] = new JObject { ["200"] = new JObject { ["description"] = "OK" } }
 				};

@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Obbenix.Tests.IxvaLia
@@ -95,6 +97,23 @@ namespace Obbenix.Tests.IxvaLia
 				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 				Assert.Equal("application/json", response.Content.Headers.ContentType.MediaType);
 				Assert.Equal(RestServer.ShippedContact, response.Content.ReadAsStringAsync().Result);
+			}
+		}
+
+		/// <summary>
+		/// The Swagger document describes the routes under the controllers' route prefixes, their
+		/// prefix parameters (clientId, fiscalYearId: no action parameter of their own) in the path.
+		/// </summary>
+		[Fact]
+		public void SwaggerDocumentDescribesThePrefixedRoutes()
+		{
+			using (var client = new HttpClient())
+			using (var response = client.GetAsync(new Uri(server.BaseUri, "swagger/docs/1.0")).Result)
+			{
+				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+				var get = JObject.Parse(response.Content.ReadAsStringAsync().Result)["paths"]["/api/v1/clients/{clientId}/fiscalYears/{fiscalYearId}/transactions"]["get"];
+				Assert.Equal("Transactions", (string)get["tags"][0]);
+				Assert.Equal(new[] { "clientId", "fiscalYearId" }, get["parameters"].Where(p => (string)p["in"] == "path" && (bool)p["required"]).Select(p => (string)p["name"]).OrderBy(n => n));
 			}
 		}
 
