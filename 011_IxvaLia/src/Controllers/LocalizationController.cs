@@ -21,7 +21,7 @@ namespace IxvaLia.Controllers {
     [Route("localization/{code}")]
     [HttpGet]
     public HttpResponseMessage Get(string code) {
-      var baseDir = Path.GetFullPath(Path.Combine(GlobalSettings.WebAppRoot, "app\\i18n"));
+      var baseDir = Path.GetFullPath(Path.Combine(GlobalSettings.WebAppRoot, "app", "i18n"));
       // Both paths are made absolute first so that segments such as ".." in the code are resolved
       // before the prefix check below.
       var path = Path.GetFullPath(Path.Combine(baseDir, $"{code}.json"));

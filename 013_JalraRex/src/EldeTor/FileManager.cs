@@ -103,15 +103,15 @@ namespace EldeTor
 
         public string GeneratePath(params string[] pathParts)
         {
-            // Parts are joined with a backslash, not Path.Combine, so a rooted part does not
-            // discard the earlier parts.
-            var path = string.Join(@"\", pathParts);
+            // Parts are joined with the directory separator, not Path.Combine, so a rooted part does
+            // not discard the earlier parts.
+            var path = string.Join(Path.DirectorySeparatorChar.ToString(), pathParts);
             return path;
         }
 
         public string GenerateFullPath(params string[] pathParts)
         {
-            return Path.Combine(_mappedPath, string.Join(@"\", pathParts));
+            return Path.Combine(_mappedPath, GeneratePath(pathParts));
         }
 
         public string FindFilePath(params string[] pathParts)
@@ -351,9 +351,9 @@ namespace EldeTor
 
             foreach (var item in GetFiles(path))
             {
-                // The root prefix is cut off and the rest split on backslashes, giving path parts
-                // relative to the root that the other methods accept again.
-                var parts = item.Substring(_mappedPath.Length).Split(new string[] { @"\" }, StringSplitOptions.RemoveEmptyEntries);
+                // The root prefix is cut off and the rest split on directory separators, giving path
+                // parts relative to the root that the other methods accept again.
+                var parts = item.Substring(_mappedPath.Length).Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
 
                 files.Add(parts);
             }

@@ -33,6 +33,9 @@ namespace Obbenix.Tests.IxvaLia
 
 		public Uri BaseUri { get { return baseUri.Value; } }
 
+		/// <summary>The REST server's application data folder (its XDG_CONFIG_HOME), once it is started.</summary>
+		public string DataDir { get { return dataDir; } }
+
 		public static string ShippedContact { get { return File.ReadAllText(Path.Combine(Root, "011_IxvaLia/Settings/Contact.json")); } }
 
 		Uri Start()
@@ -51,6 +54,8 @@ namespace Obbenix.Tests.IxvaLia
 				RedirectStandardInput = true
 			};
 			info.EnvironmentVariables["XDG_CONFIG_HOME"] = dataDir;
+			// As the README starts it: without the test run's MONO_IOMAP, which would take a backslash for a separator.
+			info.EnvironmentVariables.Remove("MONO_IOMAP");
 			process = Process.Start(info);
 			process.BeginOutputReadLine();
 
@@ -114,6 +119,22 @@ namespace Obbenix.Tests.IxvaLia
 				var get = JObject.Parse(response.Content.ReadAsStringAsync().Result)["paths"]["/api/v1/clients/{clientId}/fiscalYears/{fiscalYearId}/transactions"]["get"];
 				Assert.Equal("Transactions", (string)get["tags"][0]);
 				Assert.Equal(new[] { "clientId", "fiscalYearId" }, get["parameters"].Where(p => (string)p["in"] == "path" && (bool)p["required"]).Select(p => (string)p["name"]).OrderBy(n => n));
+			}
+		}
+
+		/// <summary>The web app's translation file of a language, from its folder under the application data.</summary>
+		[Fact]
+		public void LocalizationFileIsAnsweredFromTheWebApp()
+		{
+			var uri = new Uri(server.BaseUri, "api/v1/localization/en");
+			string folder = Path.Combine(server.DataDir, "Obbenix", "WebApp", "app", "i18n");
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "en.json"), "{\"login\":\"Log in\"}");
+			using (var client = new HttpClient())
+			using (var response = client.GetAsync(uri).Result)
+			{
+				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+				Assert.Equal("{\"login\":\"Log in\"}", response.Content.ReadAsStringAsync().Result);
 			}
 		}
 
