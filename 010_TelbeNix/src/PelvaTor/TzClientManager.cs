@@ -27,8 +27,12 @@ namespace PelvaTor
 		public bool DefLoadCOAMirrorsBalance { get; set; }
 
 		public DataRowList<Client> Clients { get; } = new DataRowList<Client>();
-		public Client Client { get; private set; }
-		public FiscalYear FiscalYear { get { return Client == null ? null : Client.FiscalYear; } }
+		private Client globalClient;
+		private readonly Client noClient = new Client();
+		private readonly FiscalYear noFiscalYear = new FiscalYear();
+		/// <summary>The global client and its fiscal year; empty ones (ID -1) while none is chosen.</summary>
+		public Client Client { get { return globalClient ?? noClient; } private set { globalClient = value; } }
+		public FiscalYear FiscalYear { get { return Client.FiscalYear ?? noFiscalYear; } }
 		public VATPeriod VatPeriod { get; private set; }
 
 		public DataRowList<Country> Countries { get; } = new DataRowList<Country>();
@@ -165,7 +169,7 @@ namespace PelvaTor
 			object clientFID = Cell(row, "currClientFID");
 			if (clientGUID != null || clientFID != null)
 				Client = Clients.FirstOrDefault(c => clientGUID != null ? Equals(c.GUID, clientGUID) : c.ID == Convert.ToInt32(clientFID));
-			if (Client == null)
+			if (globalClient == null)
 				return;
 			object fiscalYearFID = Cell(row, "currFiscalYearFID");
 			if (fiscalYearFID != null)
@@ -212,7 +216,7 @@ namespace PelvaTor
 		/// <summary>The client of a name, the global client for an empty name; msg is "OK" or an "#error" text.</summary>
 		public Client FindClientByName(string clientName, out string msg)
 		{
-			Client client = string.IsNullOrEmpty(clientName) ? Client : Clients.FirstOrDefault(c => c.Name == clientName);
+			Client client = string.IsNullOrEmpty(clientName) ? globalClient : Clients.FirstOrDefault(c => c.Name == clientName);
 			msg = client == null ? "#error: Please enter valid Client" : "OK";
 			return client;
 		}
@@ -224,7 +228,7 @@ namespace PelvaTor
 
 		public Client FindClient(int clientID)
 		{
-			return clientID <= 0 ? Client : Clients.FirstOrDefault(c => c.ID == clientID);
+			return clientID <= 0 ? globalClient : Clients.FirstOrDefault(c => c.ID == clientID);
 		}
 		#endregion
 
