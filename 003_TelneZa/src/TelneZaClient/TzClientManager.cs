@@ -155,9 +155,19 @@ namespace TelneZaClient
 			return error;
 		}
 
+		/// <summary>
+		/// The user's own password, through the profile change (the server checks the old password
+		/// there); the profile goes with it as the server has it.
+		/// </summary>
 		public TzCommandError ChangeUserPassword(string oldPassword, string newPassword)
 		{
-			return Query(TzCommand.ChangeUserAccountPassword, null, InputTable("UserAccount", "login", LoginName, "newPassword", newPassword, "verifyPassword", newPassword));
+			TzCommandError error = LoadUserProfile(null);
+			if (error != TzCommandError.OK)
+				return error;
+			DataTable table = InputTable("UserAccount", "login", LoginName, "changePassword", true, "passwordUser", oldPassword, "passwordNew", newPassword, "passwordConfirm", newPassword);
+			foreach (string field in new[] { "name", "street", "zipCode", "city", "country", "businessEMail", "businessEMail2", "privateEMail", "businessPhone", "mobilePhone" })
+				table.Rows[0][table.Columns.Add(field, typeof(string))] = UserAccount[field].StringValue;
+			return Query(TzCommand.ChangeProfile, null, table);
 		}
 
 		public TzCommandError GetUserCustomSettings(string applicationID, ref string settings, UserAccount user)

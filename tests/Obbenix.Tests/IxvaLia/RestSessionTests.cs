@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Text;
 using System.Text.RegularExpressions;
 using JalraRex;
 using Obbenix.Tests.SqlServerStandIn;
@@ -61,6 +62,45 @@ namespace Obbenix.Tests.IxvaLia
                     {
                         Assert.Equal(HttpStatusCode.BadRequest, chosen.StatusCode);
                         Assert.Equal("{\"message\":\"LICENSE NO LICENSE\"}", chosen.Content.ReadAsStringAsync().Result);
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// The user's own password change (useraccount/changepassword) goes through the server's
+        /// profile change, which checks the current password: a wrong one is refused (400 with its
+        /// message), the right one sets the new password (the next login takes it, not the old one)
+        /// and keeps the profile.
+        /// </summary>
+        [Fact]
+        public void PasswordChangeChecksTheCurrentPassword()
+        {
+            StandInDatabase.WithClientServer("rest", "Pass-word1", false, "Alpina", (server, clientDB) =>
+            {
+                using (var rest = new RestServer { ServerPort = TzServer.Settings.Current.ServerPort })
+                using (var client = new HttpClient())
+                {
+                    using (var token = Token(client, rest, "rest", "Pass-word1"))
+                        Authorize(client, token);
+                    var uri = new Uri(rest.BaseUri, "api/v1/useraccount/changepassword");
+                    using (var body = new StringContent("{\"currentPassword\":\"wrong\",\"newPassword\":\"New-word2\"}", Encoding.UTF8, "application/json"))
+                    using (var refused = client.PostAsync(uri, body).Result)
+                    {
+                        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+                        Assert.Equal("{\"message\":\"Inv Password\"}", refused.Content.ReadAsStringAsync().Result);
+                    }
+                    using (var body = new StringContent("{\"currentPassword\":\"Pass-word1\",\"newPassword\":\"New-word2\"}", Encoding.UTF8, "application/json"))
+                    using (var changed = client.PostAsync(uri, body).Result)
+                        Assert.Equal("true", changed.Content.ReadAsStringAsync().Result);
+                    using (var profile = client.GetAsync(new Uri(rest.BaseUri, "api/v1/useraccount/profile")).Result)
+                        Assert.Contains("\"login\":\"rest\",\"name\":\"rest\"", profile.Content.ReadAsStringAsync().Result);
+                    using (var anon = new HttpClient())
+                    {
+                        using (var old = Token(anon, rest, "rest", "Pass-word1"))
+                            Assert.Equal(HttpStatusCode.BadRequest, old.StatusCode);
+                        using (var token = Token(anon, rest, "rest", "New-word2"))
+                            Authorize(anon, token);
                     }
                 }
             });
