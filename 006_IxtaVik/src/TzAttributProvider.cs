@@ -74,12 +74,13 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// The member's first declared name, or its number when it is no member.
+		/// The member's first declared name, or its number when it is no member. A table (TzTable) is
+		/// named as its ToString names it, the table's name (see TzTable).
 		/// </summary>
 		public static string GetName(Enum value)
 		{
 			List<FieldInfo> list = GetFields(value);
-			return list.Count > 0 ? list[0].Name : value.ToString();
+			return list.Count > 0 && !(value is TzTable) ? list[0].Name : value.ToString();
 		}
 
 		/// <summary>

@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using IxtaVik;
+using Xunit;
+
+namespace Obbenix.Tests.IxtaVik
+{
+	public class TzTableNameTests
+	{
+		/// <summary>
+		/// Every spelling of a table gives its table's name, by ToString (the DataSet tables of 013)
+		/// and by the data layer (SQL) alike: the last spelling of its value, declared in value order.
+		/// </summary>
+		[Fact]
+		public void EveryTableMemberGivesItsTablesName()
+		{
+			FieldInfo[] fields = typeof(TzTable).GetFields(BindingFlags.Public | BindingFlags.Static);
+			long[] values = fields.Select(f => Convert.ToInt64(f.GetRawConstantValue())).ToArray();
+			for (int i = 0; i < fields.Length; i++)
+			{
+				TzTable table = (TzTable)fields[i].GetValue(null);
+				string name = fields[Array.LastIndexOf(values, values[i])].Name;
+				Assert.True(i == 0 || values[i] >= values[i - 1], fields[i].Name + " out of value order");
+				Assert.Equal(name, table.ToString());
+				Assert.Equal(name, TzTableProvider.Instance.GetTableName(table));
+			}
+			Assert.Equal(1, values.Count(v => v == 0));
+			Assert.Equal("Party", TzTable.Party.ToString());
+			Assert.Equal("Debtor", TzTable.tz_Debtor.ToString());
+		}
+
+		/// <summary>
+		/// A table's older name reaches the schema's table (its filter and SQL name).
+		/// </summary>
+		[Fact]
+		public void AnAliasReachesItsTable()
+		{
+			TzTableInfo info = TzTableProvider.Instance[TzTable.NumberRange];
+			Assert.Equal("NumRange", info.TableName);
+			Assert.Equal(typeof(TzNumRangeFilter), info.FilterType);
+			Assert.Equal("IsDefault", TzTableProvider.Instance[TzTable.IsDefaultAcc].TableName);
+			Assert.Equal("[COATreeView].[COATreeViewID]", TzAttributProvider.GetFullName(TzCOATreeViewFilter.ID));
+		}
+	}
+}
