@@ -160,11 +160,10 @@ namespace IxtaVik
 			return Enum.GetNames(type).Any(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase) && value.Equals(Enum.Parse(type, n)));
 		}
 
+		/// <summary>Adds a member as its own filter takes it: one named All adds every member, Empty or None none.</summary>
 		public static TzFilter operator |(TzFilter filter, Enum value)
 		{
-			TzFilter result = new TzFilter(filter);
-			result.Add(value);
-			return result;
+			return filter | (value == null ? null : (TzFilter)value);
 		}
 
 		public static TzFilter operator |(TzFilter filter, TzFilter other)

@@ -31,8 +31,8 @@ namespace JalraRex
 
             TzDBManager dbm = new TzDBManager(TZ_CI, false);
             dbm.Table = TzTable.Account;
-            dbm.SelFlt |= TzAccountFilter.ID | TzAccountFilter.CurrencyFID | TzAccountFilter.IsMoneyAcc;
-            dbm.FrnFlt |= TzAccountFrnFilter.CurrencyUnit | TzAccountFrnFilter.CurrencyRate;
+            dbm.SelFlt |= TzFilter.EmptyFilter | TzAccountFilter.ID | TzAccountFilter.CurrencyFID | TzAccountFilter.IsMoneyAcc;
+            dbm.FrnFlt |= TzFilter.EmptyFilter | TzAccountFrnFilter.CurrencyUnit | TzAccountFrnFilter.CurrencyRate;
             dbm.Criteria.Add(TzAccountFilter.ID, TzSQLOperator.Equal, intContrAccountFID, true);
 
             DataTable dtContraAccount;
@@ -64,7 +64,7 @@ namespace JalraRex
 
             #region  client sytem
             dbm.Table = TzTable.Client;
-            dbm.SelFlt |= TzClientFilter.VatRequired | TzClientFilter.VatSimplefied;
+            dbm.SelFlt |= TzFilter.EmptyFilter | TzClientFilter.VatRequired | TzClientFilter.VatSimplefied;
             dbm.Criteria.Add(TzClientFilter.ID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
 
             DataTable dtClient;
@@ -266,7 +266,7 @@ namespace JalraRex
 
                         dbm.Reset();
                         dbm.Table = TzTable.Currency;
-                        dbm.SelFlt |= TzCurrencyFilter.IsMoneyAccFX | TzCurrencyFilter.AccountFID | TzCurrencyFilter.AccountFIDFX | TzCurrencyFilter.CurrencyUnit;
+                        dbm.SelFlt |= TzFilter.EmptyFilter | TzCurrencyFilter.IsMoneyAccFX | TzCurrencyFilter.AccountFID | TzCurrencyFilter.AccountFIDFX | TzCurrencyFilter.CurrencyUnit;
                         dbm.Criteria.Add(TzCurrencyFilter.ID, TzSQLOperator.Equal, intInvoiceCurrencyFID.Value, true);
 
                         TzDataTable tzdtCurrency;

@@ -225,7 +225,7 @@ namespace JalraRex
             TzDBManager dbManagerPayment = new TzDBManager((IDBInfo)TZ_CI, TzTable.Payment);
             dbManagerPayment.SelFlt = TzPaymentFilter.All;
 
-            dbManagerPayment.FrnFlt = TzPaymentFrnFilter.Empty |
+            dbManagerPayment.FrnFlt = TzFilter.EmptyFilter | TzPaymentFrnFilter.Empty |
 				TzPaymentFrnFilter.CreditorComment |
 				TzPaymentFrnFilter.SalesMarketing_NumberComment |
                 TzPaymentFrnFilter.DebitorCustomDate |
@@ -381,7 +381,7 @@ namespace JalraRex
                 {
                     TzDataTable dt = null;
                     dBManager.Table = TzTable.Payment;
-                    dBManager.SelFlt = TzPaymentFilter.Empty | TzPaymentFilter.PersonRoleFID | TzPaymentFilter.PaymentTransactionTypeFID;
+                    dBManager.SelFlt = TzFilter.EmptyFilter | TzPaymentFilter.Empty | TzPaymentFilter.PersonRoleFID | TzPaymentFilter.PaymentTransactionTypeFID;
                     dBManager.Criteria.Add(TzPaymentFilter.TransactionFID, TzSQLOperator.Equal, transactionFID);
                     error = dBManager.dbSelect(out dt);
                     if (error != TzCommandError.None)
@@ -407,7 +407,7 @@ namespace JalraRex
                     // get OO- Report (batch)
                     dBManager.Table = TzTable.Report;
                     dBManager.SelFlt = TzReportFilter.All;
-					dBManager.FrnFlt = TzReportFrnFilter.Empty |
+					dBManager.FrnFlt = TzFilter.EmptyFilter | TzReportFrnFilter.Empty |
 						TzReportFrnFilter.Language;
 
 					dBManager.Criteria.Add(
@@ -585,7 +585,7 @@ namespace JalraRex
                 {
                     dBManager.Table = TzTable.Invoice;
                     dBManager.SelFlt = TzInvoiceFilter.All;
-                    dBManager.FrnFlt = TzInvoiceFrnFilter.Empty |
+                    dBManager.FrnFlt = TzFilter.EmptyFilter | TzInvoiceFrnFilter.Empty |
                         TzInvoiceFrnFilter.PartyName;
 
                     dBManager.Criteria.Add(
@@ -689,7 +689,7 @@ namespace JalraRex
             // get number ranges of the fiscal year
             dBManager.Table = TzTable.NumRange;
             dBManager.SelFlt = TzNumRangeFilter.All;
-            dBManager.FrnFlt = TzNumRangeFrnFilter.Empty |
+            dBManager.FrnFlt = TzFilter.EmptyFilter | TzNumRangeFrnFilter.Empty |
                 TzNumRangeFrnFilter.IsDefault;
 
             dBManager.Criteria.Add(
@@ -763,7 +763,7 @@ namespace JalraRex
             // Get defaults of the client
             DataTable dt_IsDefault = null;
             dBManager.Table = TzTable.IsDefault;
-            dBManager.SelFlt = TzIsDefaultFilter.Empty |
+            dBManager.SelFlt = TzFilter.EmptyFilter | TzIsDefaultFilter.Empty |
                 TzIsDefaultFilter.SCORReferenceid |
                 TzIsDefaultFilter.SEPASCTCreditor |
                 TzIsDefaultFilter.Bank1FID |

@@ -325,7 +325,7 @@ namespace JalraRex
 		{
 			TzDBManager dmain = new TzDBManager(TZ_CI);
 			dmain.Table = TzTable.Invoice;
-			dmain.SelFlt |= TzInvoiceFilter.GUID | TzInvoiceFilter.HasDocument | TzInvoiceFilter.InvoiceNumber;
+			dmain.SelFlt |= TzFilter.EmptyFilter | TzInvoiceFilter.GUID | TzInvoiceFilter.HasDocument | TzInvoiceFilter.InvoiceNumber;
 			dmain.Criteria.Add(TzInvoiceFilter.GUID, TzSQLOperator.eq, invoiceID);
 
 			TzDataTable invoices;
@@ -900,7 +900,7 @@ namespace JalraRex
 					}
 
 					dbm.Table = TzTable.Transaction;
-					dbm.SelFlt |= TzTransactionFilter.DocNum | TzTransactionFilter.GUID | TzTransactionFilter.FiscalYearFID | TzTransactionFilter.TransactionTypeFID;
+					dbm.SelFlt |= TzFilter.EmptyFilter | TzTransactionFilter.DocNum | TzTransactionFilter.GUID | TzTransactionFilter.FiscalYearFID | TzTransactionFilter.TransactionTypeFID;
 					dbm.FrnFlt |= TzTransactionFrnFilter.fiscalYearFrnFilterUserCompanySearchKey;
 					dbm.Criteria.Add(TzTransactionFrnFilter.firmFrnFID, TzSQLOperator.eq, clientID);
 
@@ -928,7 +928,7 @@ namespace JalraRex
 					receivablesDocumentFileSettings = sourcereceivablesDocumentManager.GetInvoices(TZ_CI, clientName, personRole);
 
 					dbm.Table = TzTable.Invoice;
-					dbm.SelFlt |= TzInvoiceFilter.InvoiceNumber | TzInvoiceFilter.GUID | TzInvoiceFilter.TypeOfInvoice;
+					dbm.SelFlt |= TzFilter.EmptyFilter | TzInvoiceFilter.InvoiceNumber | TzInvoiceFilter.GUID | TzInvoiceFilter.TypeOfInvoice;
 					dbm.FrnFlt |= TzInvoiceFrnFilter.PersonSearchKey;
 					dbm.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.eq, (int)personRole);
 					dbm.Criteria.Add(TzInvoiceFilter.FirmFID, TzSQLOperator.eq, clientID);
@@ -957,7 +957,7 @@ namespace JalraRex
 					payablesDocumentFileSettings = sourcepayablesDocumentManager.GetInvoices(TZ_CI, clientName, personRole);
 
 					dbm.Table = TzTable.Invoice;
-					dbm.SelFlt |= TzInvoiceFilter.InvoiceNumber | TzInvoiceFilter.GUID | TzInvoiceFilter.TypeOfInvoice;
+					dbm.SelFlt |= TzFilter.EmptyFilter | TzInvoiceFilter.InvoiceNumber | TzInvoiceFilter.GUID | TzInvoiceFilter.TypeOfInvoice;
 					dbm.FrnFlt |= TzInvoiceFrnFilter.PersonSearchKey;
 					dbm.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.eq, (int)personRole);
 					dbm.Criteria.Add(TzInvoiceFilter.FirmFID, TzSQLOperator.eq, clientID);
@@ -1197,13 +1197,13 @@ namespace JalraRex
 				{
 					TzDataTable dbTransactions;
 					dbm.Table = TzTable.FiscalYear;
-					dbm.SelFlt |= TzFiscalYearFilter.Name | TzFiscalYearFilter.ID;
+					dbm.SelFlt |= TzFilter.EmptyFilter | TzFiscalYearFilter.Name | TzFiscalYearFilter.ID;
 					dbm.Criteria.Add(TzFiscalYearFilter.FirmFID, TzSQLOperator.eq, clientID);
 					err = dbm.dbSelect(out dbTransactions);
 					if (err != TzCommandError.NoError) return err;
 
 					dbm.Table = TzTable.Transaction;
-					dbm.SelFlt |= TzTransactionFilter.DocNum | TzTransactionFilter.GUID | TzTransactionFilter.FiscalYearFID | TzTransactionFilter.HasDocument;
+					dbm.SelFlt |= TzFilter.EmptyFilter | TzTransactionFilter.DocNum | TzTransactionFilter.GUID | TzTransactionFilter.FiscalYearFID | TzTransactionFilter.HasDocument;
 					dbm.FrnFlt |= TzTransactionFrnFilter.fiscalYearFrnFilterUserCompanySearchKey;
 					dbm.Criteria.Add(TzTransactionFrnFilter.firmFrnFID, TzSQLOperator.eq, clientID);
 					dbm.Criteria.Add(TzTransactionFilter.IsDeleted, TzSQLOperator.eq, false);
@@ -1299,8 +1299,8 @@ namespace JalraRex
 				{
 					var personRole = TzPersonRole.Customer;
 					dbm.Table = TzTable.Invoice;
-					dbm.SelFlt |= TzInvoiceFilter.InvoiceNumber | TzInvoiceFilter.GUID | TzInvoiceFilter.HasDocument | TzInvoiceFilter.TypeOfInvoice | TzInvoiceFilter.PersonRoleFID;
-					dbm.FrnFlt |= TzInvoiceFrnFilter.PersonSearchKey | TzInvoiceFrnFilter.VendorExtraInfo;
+					dbm.SelFlt |= TzFilter.EmptyFilter | TzInvoiceFilter.InvoiceNumber | TzInvoiceFilter.GUID | TzInvoiceFilter.HasDocument | TzInvoiceFilter.TypeOfInvoice | TzInvoiceFilter.PersonRoleFID;
+					dbm.FrnFlt |= TzFilter.EmptyFilter | TzInvoiceFrnFilter.PersonSearchKey | TzInvoiceFrnFilter.VendorExtraInfo;
 					dbm.Criteria.Add(TzInvoiceFilter.FirmFID, TzSQLOperator.eq, clientID);
 					dbm.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.eq, (int)personRole);
 					dbm.Criteria.Add(TzInvoiceFilter.IsDeleted, TzSQLOperator.eq, false);
@@ -1372,8 +1372,8 @@ namespace JalraRex
 				{
 					var personRole = TzPersonRole.Vendor;
 					dbm.Table = TzTable.Invoice;
-					dbm.SelFlt |= TzInvoiceFilter.InvoiceNumber | TzInvoiceFilter.GUID | TzInvoiceFilter.HasDocument | TzInvoiceFilter.TypeOfInvoice | TzInvoiceFilter.PersonRoleFID;
-					dbm.FrnFlt |= TzInvoiceFrnFilter.PersonSearchKey | TzInvoiceFrnFilter.VendorExtraInfo;
+					dbm.SelFlt |= TzFilter.EmptyFilter | TzInvoiceFilter.InvoiceNumber | TzInvoiceFilter.GUID | TzInvoiceFilter.HasDocument | TzInvoiceFilter.TypeOfInvoice | TzInvoiceFilter.PersonRoleFID;
+					dbm.FrnFlt |= TzFilter.EmptyFilter | TzInvoiceFrnFilter.PersonSearchKey | TzInvoiceFrnFilter.VendorExtraInfo;
 					dbm.Criteria.Add(TzInvoiceFilter.FirmFID, TzSQLOperator.eq, clientID);
 					dbm.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.eq, (int)personRole);
 					dbm.Criteria.Add(TzInvoiceFilter.IsDeleted, TzSQLOperator.eq, false);
@@ -1608,7 +1608,7 @@ namespace JalraRex
 					TzDataTable table = null;
 					dbm.Table = TzTable.LegalEntity;
 					dbm.SelFlt |= TzClientFilter.ClientConfig;
-					dbm.FrnFlt |= TzClientFrnFilter.PermReportSales | TzClientFrnFilter.PermReportPurchase | TzClientFrnFilter.PermReportFI | 
+					dbm.FrnFlt |= TzFilter.EmptyFilter | TzClientFrnFilter.PermReportSales | TzClientFrnFilter.PermReportPurchase | TzClientFrnFilter.PermReportFI | 
 						TzClientFrnFilter.PermViewSales | TzClientFrnFilter.PermViewPurchase | TzClientFrnFilter.PermViewFI;
 					dbm.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.eq, clientID);
 					dbm.SetParam(TzFieldParam.ParentID, TZ_CI.UserID);
@@ -1625,7 +1625,7 @@ namespace JalraRex
 				{
 					TzDataTable table = null;
 					dbm.Table = TzTable.UserCompany;
-					dbm.SelFlt |= TzUserClientFilter.PermBookSales | TzUserClientFilter.PermBookPurchase | TzUserClientFilter.PermBookFI;
+					dbm.SelFlt |= TzFilter.EmptyFilter | TzUserClientFilter.PermBookSales | TzUserClientFilter.PermBookPurchase | TzUserClientFilter.PermBookFI;
 					dbm.Criteria.Add(TzUserClientFilter.FirmFID, TzSQLOperator.eq, clientID);
 					dbm.Criteria.GroupOperator(TzSQLGroupOperator.and);
 					dbm.Criteria.BeginGroup();
@@ -2088,8 +2088,8 @@ namespace JalraRex
 			if (tranasctionID != Guid.Empty)
 			{
 				dbm.Table = TzTable.Transaction;
-				dbm.SelFlt |= TzTransactionFilter.DocNum | TzTransactionFilter.TransactionTypeFID;
-				dbm.FrnFlt |= TzTransactionFrnFilter.fiscalYearFrnFilterUserCompanySearchKey | TzTransactionFrnFilter.firmFrnFIDFilterCompSearchKey | TzTransactionFrnFilter.invoiceNumber | TzTransactionFrnFilter.personRoleFID;
+				dbm.SelFlt |= TzFilter.EmptyFilter | TzTransactionFilter.DocNum | TzTransactionFilter.TransactionTypeFID;
+				dbm.FrnFlt |= TzFilter.EmptyFilter | TzTransactionFrnFilter.fiscalYearFrnFilterUserCompanySearchKey | TzTransactionFrnFilter.firmFrnFIDFilterCompSearchKey | TzTransactionFrnFilter.invoiceNumber | TzTransactionFrnFilter.personRoleFID;
 				dbm.Criteria.Add(TzTransactionFilter.GUID, TzSQLOperator.eq, tranasctionID);
 				dbm.dbSelect(out transactions);
 				if (err != TzCommandError.NoError)
@@ -2116,7 +2116,7 @@ namespace JalraRex
 					return TzCommandError.DataCorrupted;
 				TzDataTable invoices = null;
 				dbm.Table = TzTable.Invoice;
-				dbm.SelFlt |= TzInvoiceFilter.InvoiceNumber | TzInvoiceFilter.PersonRoleFID;
+				dbm.SelFlt |= TzFilter.EmptyFilter | TzInvoiceFilter.InvoiceNumber | TzInvoiceFilter.PersonRoleFID;
 				dbm.FrnFlt |= TzInvoiceFrnFilter.CompSearchKey;
 				dbm.Criteria.Add(TzInvoiceFilter.GUID, TzSQLOperator.eq, invoiceID);
 				dbm.dbSelect(out invoices);

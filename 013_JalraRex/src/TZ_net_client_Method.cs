@@ -129,7 +129,7 @@ namespace JalraRex
                 // result is what is sent to the client.
                 dbManager.Table = TzTable.CostCenterMethod;
                 dbManager.SelFlt |= TzCostCenterMethodFilter.All;
-                dbManager.FrnFlt |= TzCostCenterMethodFrnFilter.CostCenterName | TzCostCenterMethodFrnFilter.CostCenterSourceName;
+                dbManager.FrnFlt |= TzFilter.EmptyFilter | TzCostCenterMethodFrnFilter.CostCenterName | TzCostCenterMethodFrnFilter.CostCenterSourceName;
                 dbManager.Criteria.Add(TzCostCenterMethodFilter.CostCenterID, TzSQLOperator.Equal, costCenterID);
                 dataTableIn = null;
                 error = dbManager.dbSelect(out dataTableIn);
@@ -487,7 +487,7 @@ namespace JalraRex
             var dbManager = new TzDBManager(this, false);
 
             dbManager.Table = TzTable.COA;
-            dbManager.SelFlt |= TzCOAFilter.None | TzCOAFilter.IsReferenced;
+            dbManager.SelFlt |= TzFilter.EmptyFilter | TzCOAFilter.None | TzCOAFilter.IsReferenced;
             dbManager.Criteria.Add(TzCOAFilter.ClientID, TzSQLOperator.Equal, this.ClientID);
             dbManager.Criteria.Add(TzCOAFilter.ID, TzSQLOperator.Equal, drIn.PKey.IntValue);
 

@@ -115,7 +115,7 @@ namespace JalraRex {
             // time, and new criteria are added for each.
             DBMan.Table = TzTable.SpecialPaymentDetail;
             DBMan.SelFlt = TzPaymentDetailsSelFilter.All;
-            DBMan.FrnFlt = TzPaymentDetailsFrnFilter.Empty |
+            DBMan.FrnFlt = TzFilter.EmptyFilter | TzPaymentDetailsFrnFilter.Empty |
                 TzPaymentDetailsFrnFilter.SPDConsignation |
                 TzPaymentDetailsFrnFilter.SPDCost |
                 TzPaymentDetailsFrnFilter.SPDCostGS |
@@ -187,7 +187,7 @@ namespace JalraRex {
             DataTable dtParty = null;
             DBMan.Table = TzTable.Party;
             DBMan.SelFlt = TzPartySelFilter.All;
-            DBMan.FrnFlt = TzPartyFrnFilter.Empty | TzPartyFrnFilter.Other;
+            DBMan.FrnFlt = TzFilter.EmptyFilter | TzPartyFrnFilter.Empty | TzPartyFrnFilter.Other;
             // With no parties, the filter compares to -1, which keeps the query valid and returns
             // no rows.
             if(alPartyList.Count > 0)
@@ -251,7 +251,7 @@ namespace JalraRex {
 
                     DBMan.Table = TzTable.PayableInvoice;
                     DBMan.SelFlt = TzInvoiceSelFilter.Empty | TzInvoiceFilter.Invoice | TzInvoiceFilter.Other;
-                    DBMan.FrnFlt = TzInvoiceFrnFilter.Empty | TzInvoiceFrnFilter.CurrencyCode | TzInvoiceFrnFilter.PayableInvDocumentType | TzInvoiceFrnFilter.PayableInvHuman | TzInvoiceFrnFilter.PayableInvDunLetter | TzInvoiceFrnFilter.PayableInvLC;
+                    DBMan.FrnFlt = TzFilter.EmptyFilter | TzInvoiceFrnFilter.Empty | TzInvoiceFrnFilter.CurrencyCode | TzInvoiceFrnFilter.PayableInvDocumentType | TzInvoiceFrnFilter.PayableInvHuman | TzInvoiceFrnFilter.PayableInvDunLetter | TzInvoiceFrnFilter.PayableInvLC;
 
                     DBMan.Criteria.Add(TzInvoiceFilter.Invoice, TzSQLOperator.In, arrayInvoices);
                     // The posting date and fiscal year are passed to the invoice query, so it runs

@@ -1242,7 +1242,7 @@ namespace JalraRex
             TzCommandError t5_err = TzCommandError.NotDefined;
 
             TzDBManager dbm = new TzDBManager(TZ_CI, TzTable.COATreeViewCounter);
-            dbm.SelFlt |= TzCounterDetailFilter.CounterLevel
+            dbm.SelFlt |= TzFilter.EmptyFilter | TzCounterDetailFilter.CounterLevel
                 | TzCounterDetailFilter.State;
             dbm.Criteria.Add(TzCounterDetailFilter.COATreeViewFID
                 , TzSQLOperator.Equal, intCounterFID);

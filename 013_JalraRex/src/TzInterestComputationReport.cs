@@ -93,7 +93,7 @@ namespace JalraRex
             DataTable accounts = null;
             manager.Table = TzTable.Account;
             manager.SelFlt = TzSelectionFilter.All;
-            manager.FrnFlt = TzAccountFrnFilter.Empty | TzAccountFrnFilter.Currency;
+            manager.FrnFlt = TzFilter.EmptyFilter | TzAccountFrnFilter.Empty | TzAccountFrnFilter.Currency;
             manager.Criteria.Add(TzAccountFrnFilter.clientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
 
             err = manager.dbSelect(out accounts);

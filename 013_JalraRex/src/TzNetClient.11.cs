@@ -84,7 +84,7 @@ namespace JalraRex
             // XOR with All drops Password and Logo from the selected columns, so neither is sent
             // to the caller.
             dbm.SelFlt = dbm.SelFlt.All ^ TzClientFilter.Password ^ TzClientFilter.Logo;
-            dbm.FrnFlt = dbm.FrnFlt.Empty | (TzClientFrnFilter.Empty | TzClientFrnFilter.ClientGUID | TzClientFrnFilter.ClientName | TzClientFrnFilter.ShortName
+            dbm.FrnFlt = dbm.FrnFlt.Empty | (TzFilter.EmptyFilter | TzClientFrnFilter.Empty | TzClientFrnFilter.ClientGUID | TzClientFrnFilter.ClientName | TzClientFrnFilter.ShortName
             | TzClientFrnFilter.ClientCode | TzClientFrnFilter.DatCurrCode | TzClientFrnFilter.DatCurrName
             | TzClientFrnFilter.ClientNo | TzClientFrnFilter.FrgnCurrCode | TzClientFrnFilter.FrgnCurrName | TzClientFrnFilter.RepCurrCode | TzClientFrnFilter.RepCurrName);
             // The same manager is reused for every table below, switching its table and filters on

@@ -403,7 +403,7 @@ namespace JalraRex
                 | TzUserAccountFilter.mobilePhone
                 ;
             if (changePassword)
-                filter |= TzUserAccountFilter.passHash | TzUserAccountFilter.salt;
+                filter |= TzFilter.EmptyFilter | TzUserAccountFilter.passHash | TzUserAccountFilter.salt;
 
 
             err = sqlHelper.UserService.SaveUser(dr, filter, false);

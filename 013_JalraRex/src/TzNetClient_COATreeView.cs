@@ -123,7 +123,7 @@ namespace JalraRex
 
             // Only NoCOAEdit and ClientID are read from the COA row; both are needed for the
             // ownership test and the editing mode.
-            dbManager.SelFlt = TzCOAFilter.NoCOAEdit | TzCOAFilter.ClientID;
+            dbManager.SelFlt = TzFilter.EmptyFilter | TzCOAFilter.NoCOAEdit | TzCOAFilter.ClientID;
             dbManager.Criteria.Add(TzCOAFilter.COAID, TzSQLOperator.Equal, coaFID, true);
 
             ec = dbManager.dbSelect(out tdWork);
@@ -181,7 +181,7 @@ namespace JalraRex
                 // The source row is read with its joined currency, account type and
                 // balance/nominal flag. These values act as the "before" state for the currency
                 // check and for the balance recalculation decision.
-                dbManager.FrnFlt = TzCOATreeViewFrnFilter.CurrencyFID | TzCOATreeViewFrnFilter.BalanceOrNominal | TzCOATreeViewFrnFilter.AccTypeFID;
+                dbManager.FrnFlt = TzFilter.EmptyFilter | TzCOATreeViewFrnFilter.CurrencyFID | TzCOATreeViewFrnFilter.BalanceOrNominal | TzCOATreeViewFrnFilter.AccTypeFID;
                 dbManager.Criteria.Add(TzCOATreeViewFilter.PKey, TzSQLOperator.Equal, coaTreeViewID_Src, true);
                 ec = dbManager.dbSelect(out tdCOATree_Src);
                 if (ec != TzCommandError._OK) return ec;
@@ -492,7 +492,7 @@ namespace JalraRex
                 // equal these old names are renamed further down.
                 TzDataTable tsrRes = null;
                 dbManager.Table = TzTable.COATreeView;
-                dbManager.SelFlt = TzCOATreeViewFilter.COATreeViewID |
+                dbManager.SelFlt = TzFilter.EmptyFilter | TzCOATreeViewFilter.COATreeViewID |
                                     TzCOATreeViewFilter.Code |
                                     TzCOATreeViewFilter.Name |
                                     TzCOATreeViewFilter.Name2;
@@ -501,11 +501,11 @@ namespace JalraRex
                 if (ec != TzCommandError._OK) return ec;
 
                 dbManager.DataRow = drCOATreeView;
-                dbManager.SelFlt = TzCOATreeViewFilter.AccountFID |
+                dbManager.SelFlt = TzFilter.EmptyFilter | TzCOATreeViewFilter.AccountFID |
                                    TzCOATreeViewFilter.COAFID;
                 // The joined bookmark, balance/nominal and account type values of the updated row
                 // are read back from tdRES. They serve as the "after" state below.
-                dbManager.FrnFlt = TzCOATreeViewFrnFilter.BookMark |
+                dbManager.FrnFlt = TzFilter.EmptyFilter | TzCOATreeViewFrnFilter.BookMark |
                                     TzCOATreeViewFrnFilter.BalanceOrNominal |
                                     TzCOATreeViewFrnFilter.AccTypeFID;
                 // The update leaves the item's key, type, account area, COA, parent and SNr
@@ -560,7 +560,7 @@ namespace JalraRex
                     // Look for counterpart
                     TzDataTable tdMarkCounterPart = null;
                     dbManager.Table = TzTable.COATreeView;
-                    dbManager.SelFlt = TzCOATreeViewFilter.PKey |
+                    dbManager.SelFlt = TzFilter.EmptyFilter | TzCOATreeViewFilter.PKey |
                                        TzCOATreeViewFilter.Code |
                                        TzCOATreeViewFilter.Name |
                                        TzCOATreeViewFilter.Name2;
@@ -575,7 +575,7 @@ namespace JalraRex
                     foreach (TzDataRow row in tdMarkCounterPart.Rows)
                     {
                         dbManager.DataRow = drCOATreeView;
-                        dbManager.SelFlt = TzCOATreeViewFilter.PKey |
+                        dbManager.SelFlt = TzFilter.EmptyFilter | TzCOATreeViewFilter.PKey |
                                            TzCOATreeViewFilter.Code;
                         // UpdFlt is reset on each pass because the name columns are added per row
                         // depending on that row's own names.
@@ -604,7 +604,7 @@ namespace JalraRex
             TzDataTable tdFormattedResult = null;
             dbManager.Table = TzTable.COATreeView;
             dbManager.SelFlt = TzCOATreeViewFilter.All;
-            dbManager.FrnFlt = TzCOATreeViewFrnFilter.COATreeViewParentCode |
+            dbManager.FrnFlt = TzFilter.EmptyFilter | TzCOATreeViewFrnFilter.COATreeViewParentCode |
                                 TzCOATreeViewFrnFilter.BookMark;
             dbManager.Criteria.Add(TzCOATreeViewFilter.COATreeViewID, TzSQLOperator.In, lsCheckForFormat, true);
             // The client filter keeps IDs from another client's COA out of ds_out.
@@ -622,7 +622,7 @@ namespace JalraRex
                 dbManager.Table = TzTable.Account;
 
                 dbManager.SelFlt = TzAccountFilter.All;
-                dbManager.FrnFlt = TzAccountFrnFilter.Client |
+                dbManager.FrnFlt = TzFilter.EmptyFilter | TzAccountFrnFilter.Client |
                                    TzAccountFrnFilter.FiscalYear |
                                    TzAccountFrnFilter.Total4COA |
                                    TzAccountFrnFilter.CurrencyMDiv |
@@ -767,7 +767,7 @@ namespace JalraRex
             {
                 TzDataTable tdRes;
                 dbManager.Table = TzTable.CounterDetail;
-                dbManager.SelFlt |= TzCounterDetailFilter.COATreeViewFID | TzCounterDetailFilter.AccountFID;
+                dbManager.SelFlt |= TzFilter.EmptyFilter | TzCounterDetailFilter.COATreeViewFID | TzCounterDetailFilter.AccountFID;
                 dbManager.Criteria.Add(TzCounterDetailFilter.CounterFID, TzSQLOperator.Equal, drCOATreeView[TzCOATreeViewFilter.PKey].IntValue, true);
 
                 ec = dbManager.dbSelect(out tdRes);

@@ -91,7 +91,7 @@ namespace JalraRex
 
 			dbm.Table = TzTable.Posting;
 			dbm.SelFlt = TzPostingFilter.All;
-			dbm.FrnFlt = TzPostingFrnFilter.None
+			dbm.FrnFlt = TzFilter.EmptyFilter | TzPostingFrnFilter.None
 						| TzPostingFrnFilter.AdvisorFID
 						| TzPostingFrnFilter.costCenterFID
 						| TzPostingFrnFilter.chargeBackFID
@@ -182,11 +182,11 @@ namespace JalraRex
 					}
 
 					dbm.Table = TzTable.Invoice;
-					dbm.SelFlt = TzInvoiceFilter.None
+					dbm.SelFlt = TzFilter.EmptyFilter | TzInvoiceFilter.None
 							   | TzInvoiceFilter.invoiceID
 							   | TzInvoiceFilter.valueOfSettlementValuta;
 
-					dbm.FrnFlt = TzInvoiceFrnFilter.None
+					dbm.FrnFlt = TzFilter.EmptyFilter | TzInvoiceFrnFilter.None
 							   | TzInvoiceFrnFilter.TotalOpenAmount
 							   | TzInvoiceFrnFilter.TotalEncashmentDiscountAmount
 							   | TzInvoiceFrnFilter.TotalPaidAmount

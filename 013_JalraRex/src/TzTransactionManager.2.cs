@@ -114,7 +114,7 @@ namespace JalraRex
 
 				// sales invoices
 				dbm.Table = TzTable.Invoice;
-				dbm.SelFlt = TzInvoiceFilter.Empty | TzInvoiceFilter.InvoiceID | TzInvoiceFilter.InvoiceNum;
+				dbm.SelFlt = TzFilter.EmptyFilter | TzInvoiceFilter.Empty | TzInvoiceFilter.InvoiceID | TzInvoiceFilter.InvoiceNum;
 				if (incSalesInvFreeNumber)
 					dbm.SelFlt |= TzInvoiceFilter.FreeInvoiceNum;
 				dbm.Order.Add(TzInvoiceFilter.InvoiceNum, SortOrder.Ascending);
@@ -146,7 +146,7 @@ namespace JalraRex
 
 				// purchase invoices
 				dbm.Table = TzTable.Invoice;
-				dbm.SelFlt = TzInvoiceFilter.Empty | TzInvoiceFilter.InvoiceID | TzInvoiceFilter.InvoiceNum;
+				dbm.SelFlt = TzFilter.EmptyFilter | TzInvoiceFilter.Empty | TzInvoiceFilter.InvoiceID | TzInvoiceFilter.InvoiceNum;
 				if (incPurchaseInvFreeNumber)
 					dbm.SelFlt |= TzInvoiceFilter.FreeInvoiceNum;
 				dbm.Order.Add(TzInvoiceFilter.InvoiceNum, SortOrder.Ascending);
@@ -325,7 +325,7 @@ namespace JalraRex
 				if (!parent.IsNewClient)
 				{
 					dbm.Table = TzTable.Transaction;
-					dbm.SelFlt = TzTransactionFilter.Empty | TzTransactionFilter.TransactionID | TzTransactionFilter.DocNum;
+					dbm.SelFlt = TzFilter.EmptyFilter | TzTransactionFilter.Empty | TzTransactionFilter.TransactionID | TzTransactionFilter.DocNum;
 					dbm.Order.Add(TzTransactionFilter.DocNum, SortOrder.Ascending);
 					dbm.Criteria.Add(TzTransactionFilter.FiscalYearFID, TzSQLOperator.Equal, fiscalYearFID, true);
 					dbm.Criteria.Add(TzTransactionFilter.IsTemp, TzSQLOperator.Equal, false, true);
@@ -497,7 +497,7 @@ namespace JalraRex
 
 					// get transactions from mandalink
 					dbm.Table = TzTable.Transaction;
-					dbm.SelFlt = TzTransactionFilter.Empty | TzTransactionFilter.TransactionID;
+					dbm.SelFlt = TzFilter.EmptyFilter | TzTransactionFilter.Empty | TzTransactionFilter.TransactionID;
 					dbm.FrnFlt = TzTransactionFrnFilter.Empty;
 					dbm.Criteria.Add(TzTransactionFrnFilter.ClientFID, TzSQLOperator.Equal, parent.clientID, true);
 					// Only transactions no newer than the link's document date and modify date are

@@ -316,7 +316,7 @@ namespace JalraRex {
                             // ImportInvoiceTransaction receive false.
                             if (transactionType == TzTransactionType.InvoicePayment) {
                                 dbm.Table = TzTable.Invoice2;
-                                dbm.SelFlt = TzInvoiceFilter.Empty | TzInvoiceFilter.TransactionFID;
+                                dbm.SelFlt = TzFilter.EmptyFilter | TzInvoiceFilter.Empty | TzInvoiceFilter.TransactionFID;
                                 dbm.Criteria.Add(TzInvoiceFilter.TransactionFID, TzSQLOperator.Equal, transactionGuid, true);
                                 dbm.Criteria.Add(TzInvoiceFilter.FiscalYearEndDate, TzSQLOperator.Greater, parent.DateBegin, true);
                                 TzDataTable table_invoice = null;
@@ -495,7 +495,7 @@ namespace JalraRex {
                         return TzCommandError.MissingParty;
                     }
                     dbm.Table = TzTable.PaymentMethod;
-                    dbm.SelFlt = TzPayMethodFilter.Empty | TzPayMethodFilter.PaymentMethodID | TzPayMethodFilter.CashbookType;
+                    dbm.SelFlt = TzFilter.EmptyFilter | TzPayMethodFilter.Empty | TzPayMethodFilter.PaymentMethodID | TzPayMethodFilter.CashbookType;
                     dbm.Criteria.Add(TzPayMethodFrnFilter.ClientFID, TzSQLOperator.Equal, parent.clientID, true);
                     dbm.Criteria.Add(TzPayMethodFilter.PersonFID, TzSQLOperator.Equal, personID, true);
                     dbm.Criteria.Add(TzPayMethodFilter.RoleFID, TzSQLOperator.Equal, (int)personRole, true);
@@ -841,7 +841,7 @@ namespace JalraRex {
                                 dbm.DataRow[TzTransactionFilter.isDeleted].Value = true;
                                 dbm.DataRow[TzTransactionFilter.UserFID1].Value = row_Transaction[TzTransactionFilter.UserFID1].Value;
                                 dbm.DataRow[TzTransactionFilter.ModifyDate].Value = row_Transaction[TzTransactionFilter.ModifyDate].Value;
-                                dbm.UpdFlt = TzTransactionFilter.Empty
+                                dbm.UpdFlt = TzFilter.EmptyFilter | TzTransactionFilter.Empty
                                     | TzTransactionFilter.isDeleted
                                     | TzTransactionFilter.UserFID1
                                     | TzTransactionFilter.ModifyDate;
@@ -856,7 +856,7 @@ namespace JalraRex {
                                 if (bankLinkTransactionIDs.Contains(row_duplicated_transaction.Guid)) {
                                     dbm.Table = TzTable.BankLink;
                                     dbm.DataRow[TzBankLinkFilter.TransactionFID].Value = transactionMandantGuid;
-                                    dbm.UpdFlt = TzBankLinkFilter.Empty | TzBankLinkFilter.TransactionFID;
+                                    dbm.UpdFlt = TzFilter.EmptyFilter | TzBankLinkFilter.Empty | TzBankLinkFilter.TransactionFID;
                                     dbm.Criteria.Add(TzBankLinkFilter.TransactionFID, TzSQLOperator.Equal, row_duplicated_transaction.Guid, true);
                                     error = dbm.dbUpdate();
                                     if (error != TzCommandError.None)
@@ -866,7 +866,7 @@ namespace JalraRex {
                                 if (recurrentInvoiceIDs.Contains(row_duplicated_transaction.Guid)) {
                                     dbm.Table = TzTable.RecurrentPosting2;
                                     dbm.DataRow[TzRecurrentPostingFilter.TransactionFID].Value = transactionMandantGuid;
-                                    dbm.UpdFlt = TzRecurrentPostingFilter.Empty | TzRecurrentPostingFilter.TransactionFID;
+                                    dbm.UpdFlt = TzFilter.EmptyFilter | TzRecurrentPostingFilter.Empty | TzRecurrentPostingFilter.TransactionFID;
                                     dbm.Criteria.Add(TzRecurrentPostingFilter.TransactionFID, TzSQLOperator.Equal, row_duplicated_transaction.Guid, true);
                                     error = dbm.dbUpdate();
                                     if (error != TzCommandError.None)
@@ -934,13 +934,13 @@ namespace JalraRex {
                     // postings of transaction types 3 and 4 that are not total postings.
                     if (parent.replaceBookingText && addBookingText) {
                         dbm.Table = TzTable.Posting2;
-                        dbm.SelFlt = TzPostingFilter.Empty
+                        dbm.SelFlt = TzFilter.EmptyFilter | TzPostingFilter.Empty
                             | TzPostingFilter.ERPPostingOrderNumber
                             | TzPostingFilter.BookingText
                             | TzPostingFilter.PreviousPostingGuid
                             | TzPostingFilter.guid
                             | TzPostingFilter.TransactionFID;
-                        dbm.FrnFlt = TzPostingFrnFilter.Empty
+                        dbm.FrnFlt = TzFilter.EmptyFilter | TzPostingFrnFilter.Empty
                             | TzPostingFrnFilter.FID_VendorNumber
                             | TzPostingFrnFilter.FID_VendorShortName
                             | TzPostingFrnFilter.FID_VendorName
@@ -1046,7 +1046,7 @@ namespace JalraRex {
                                     // Only changed texts are written.
                                     if (text != oldBookingText) {
                                         dbm.Table = TzTable.Posting2;
-                                        dbm.UpdFlt = TzPostingFilter.Empty
+                                        dbm.UpdFlt = TzFilter.EmptyFilter | TzPostingFilter.Empty
                                             | TzPostingFilter.BookingText;
 
                                         dbm.Criteria.Add(TzPostingFilter.guid, TzSQLOperator.Equal, row_posting.Guid, true);

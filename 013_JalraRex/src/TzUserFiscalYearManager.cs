@@ -40,7 +40,7 @@ namespace JalraRex
             }
 
             dbm.Table = TzTable.FiscalYear;
-            dbm.SelFlt = TzFiscalYearFilter.Empty | TzFiscalYearFilter.DefaultDocumentNumberFID;
+            dbm.SelFlt = TzFilter.EmptyFilter | TzFiscalYearFilter.Empty | TzFiscalYearFilter.DefaultDocumentNumberFID;
             dbm.Criteria.Add(TzFiscalYearFilter.ID, TzSQLOperator.Equal, fiscalYearFID, true);
             TzDataTable dataTable = null;
             err = dbm.dbSelect(out dataTable);
@@ -204,7 +204,7 @@ namespace JalraRex
                 dbm.Table = TzTable.FiscalYear;
                 // Ordered by the From column, so generated rows are created fiscal year by fiscal
                 // year in that order.
-                dbm.SelFlt = TzFiscalYearFilter.Empty | TzFiscalYearFilter.ID | TzFiscalYearFilter.DefaultDocumentNumberFID;
+                dbm.SelFlt = TzFilter.EmptyFilter | TzFiscalYearFilter.Empty | TzFiscalYearFilter.ID | TzFiscalYearFilter.DefaultDocumentNumberFID;
                 dbm.Criteria.Add(TzFiscalYearFilter.ClientFID, TzSQLOperator.Equal, parent.clientID, true);
                 dbm.Order.Add(TzFiscalYearFilter.From);
                 err = dbm.dbSelect(out dataTable);
@@ -218,7 +218,7 @@ namespace JalraRex
                 {
                     #region Alle Benutzer, keine Administratoren
                     dbm.Table = TzTable.User;
-                    dbm.SelFlt = TzUserAccountFilter.Empty | TzUserAccountFilter.ID | TzUserAccountFilter.Name;
+                    dbm.SelFlt = TzFilter.EmptyFilter | TzUserAccountFilter.Empty | TzUserAccountFilter.ID | TzUserAccountFilter.Name;
                     dbm.Criteria.Add(TzUserAccountFilter.Admin, TzSQLOperator.Equal, false, true);
                     err = dbm.dbSelect(out UserDataTable);
                     if (err != TzCommandError.NoError)
@@ -304,7 +304,7 @@ namespace JalraRex
                 foreach (TzDataRow r in frnDataTable.Rows)
                 {
                     dbm.Table = TzTable.UserFiscalYear;
-                    dbm.SelFlt = TzUserFiscalYearFilter.Empty | TzUserFiscalYearFilter.UserClientFID;
+                    dbm.SelFlt = TzFilter.EmptyFilter | TzUserFiscalYearFilter.Empty | TzUserFiscalYearFilter.UserClientFID;
                     // The count is narrowed to this client through the fiscal year's client,
                     // because the same user can have rows for other clients.
                     dbm.Criteria.Add(TzUserFiscalYearFilter.UserClientFID, TzSQLOperator.Equal, r[TzUserClientFilter.UserID].IntValue, true);

@@ -15,7 +15,7 @@ namespace JalraRex
         {
             base.Init();
             // Only the name and the security-entry link are updated on existing rows.
-            updFilter = TzUserGroupFilter.Empty | TzUserGroupFilter.Name | TzUserGroupFilter.UserGroupFrnSecEntry;
+            updFilter = TzFilter.EmptyFilter | TzUserGroupFilter.Empty | TzUserGroupFilter.Name | TzUserGroupFilter.UserGroupFrnSecEntry;
         }
 
         internal override TzCommandError Import()

@@ -63,7 +63,7 @@ namespace JalraRex
             if (warning)
             {
                 //check whether report is created for current VAT period
-                DBMan.Table = TzTable.tbVATPeriod; DBMan.SelFlt = TzVATPeriodFilter.ID | TzVATPeriodFilter.DateVATPeriodFrom;
+                DBMan.Table = TzTable.tbVATPeriod; DBMan.SelFlt = TzFilter.EmptyFilter | TzVATPeriodFilter.ID | TzVATPeriodFilter.DateVATPeriodFrom;
                 DBMan.Criteria.Add(TzVATPeriodFilter.ClientId, TzSQLOperator.Equal, TZ_CI.ClientID);
                 DBMan.Order.Add(TzVATPeriodFilter.DateVATPeriodFrom, SortOrder.Ascending);
 

@@ -143,7 +143,7 @@ namespace JalraRex
                 //select accounts by code, may but may not be completely specified
                 DataTable dtAccounts = null;
                 DBMan.Table = TzTable.tbAccount;
-                DBMan.SelFlt = TzAccountFilter.Code | TzAccountFilter.ID;
+                DBMan.SelFlt = TzFilter.EmptyFilter | TzAccountFilter.Code | TzAccountFilter.ID;
                 DBMan.FrnFlt = TzAccountFrnFilter.Balance;
                 DBMan.Criteria.Add(TzAccountFrnFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
 

@@ -202,7 +202,7 @@ namespace JalraRex.MasterDB {
                 // the user row.
                 updFilter = TzTableProvider.Instance[TzTable.UserAccount].FilterPrimary.All ^ TzUserAccountFilter.login ^ TzUserAccountFilter.sar; // -> next
             } else {
-                updFilter |= TzUserAccountFilter.login | TzUserAccountFilter.syncTime; // required
+                updFilter |= TzFilter.EmptyFilter | TzUserAccountFilter.login | TzUserAccountFilter.syncTime; // required
             }
             var useGroupLicense = !string.IsNullOrEmpty(user.licenseName);
             if ( useGroupLicense != user.useGroupLicense ) {

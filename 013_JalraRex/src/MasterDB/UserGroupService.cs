@@ -184,7 +184,7 @@ namespace JalraRex.MasterDB {
             if ( updFilter == null ) {
                 updFilter = TzTableProvider.Instance[TzTable.UserGroup].FilterPrimary.All ^ TzUserGroupFilter.name;
             } else {
-                updFilter |= TzUserGroupFilter.name | TzUserGroupFilter.syncTime; // required
+                updFilter |= TzFilter.EmptyFilter | TzUserGroupFilter.name | TzUserGroupFilter.syncTime; // required
             }
             // Taken before the admin check below, so rights forced onto an admin group do not by
             // themselves refresh the users.
