@@ -20,13 +20,21 @@ namespace IxtaVik
 		ADMIN_SERVER_VIEW_ERROR_LOG,
 		ADMIN_SERVER_VIEW_LOG_FOLDER,
 		ApplicationRequest,
+		[TzCommand(TzAccessArea.DMS, TzAccessMethod.Insert, true, true)]
 		AttachmentCreateWithFileSettingsByFilePath,
+		[TzCommand(TzAccessArea.aaAutomationTasks, TzAccessMethod.Execute, false)]
 		AutomationAbortTask,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		AutomationAddTask,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		AutomationDeleteTasks,
+		[TzCommand(TzAccessArea.aaAutomationTasks, TzAccessMethod.Execute, false)]
 		AutomationExecuteTask,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		AutomationGetRelatedClients,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		AutomationGetTasks,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		AutomationUpdate,
 		bllImportStart,
 		ChangeSysLoginPass,
@@ -52,11 +60,17 @@ namespace IxtaVik
 		CreateMobileRegister,
 		CreateMobileUnregister,
 		CurrencyCreate,
+		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Delete, true, true)]
 		CurrencyDelete,
+		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Select)]
 		CurrencyGet,
+		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Select)]
 		CurrencyGetByClientID,
+		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Update, true, true)]
 		CurrencySave,
+		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Update, true, true)]
 		CurrencySetAccount,
+		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Update, true, true)]
 		CurrencySynchronizeRates,
 		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)]
 		DBBackupBatch,
@@ -65,6 +79,7 @@ namespace IxtaVik
 		DBUsers,
 		DbConnectionCheck,
 		DefRecalcCommand,
+		[TzCommand(TzAccessArea.Organization, TzAccessMethod.Delete, true, true)]
 		DeleteCountry,
 		[TzCommand]
 		DoNothing,
@@ -74,11 +89,15 @@ namespace IxtaVik
 		FillTotalsCommand,
 		[TzCommand(TzAccessArea.Accounts, TzAccessMethod.Select, false)]
 		GetAccounts,
+		[TzCommand(TzAccessArea.BankAccount, TzAccessMethod.Select)]
 		GetBanks,
+		[TzCommand(TzAccessArea.CostCenter, TzAccessMethod.Select)]
 		GetCCAmounts,
 		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Select, false)]
 		GetCOATree,
+		[TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)]
 		GetCountries,
+		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Select)]
 		GetFRTreeViewData,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		GetGlobalClients,
@@ -95,6 +114,7 @@ namespace IxtaVik
 		GetTopServerCmds,
 		GetUsersInfo,
 		GetVerifyResultCommand,
+		[TzCommand(TzAccessArea.aaAutomationTasks, TzAccessMethod.Select, false)]
 		IC_GET_AUTOMATION_LOGS,
 		ImporterInit,
 		ImporterProcess,
@@ -106,7 +126,9 @@ namespace IxtaVik
 		LicenseDecriptedSet,
 		LicenseEncryptedSet,
 		LicenseSet,
+		[TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)]
 		LoadInvoices,
+		[TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)]
 		LoadParties,
 		LoadRepFormsCommand,
 		[TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)]
@@ -132,7 +154,9 @@ namespace IxtaVik
 		PUserLogout,
 		PUserSet,
 		PUUDBIDGet,
+		[TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)]
 		qmClientSettigns,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		qmRepLanguageForClient,
 		qmReportCollectionsForLanguageAndClient,
 		RedirectCommand,
@@ -142,6 +166,7 @@ namespace IxtaVik
 		ReportCreate,
 		Rights,
 		Sar,
+		[TzCommand(TzAccessArea.Organization, TzAccessMethod.Update, true, true)]
 		SaveCountries,
 		Script_ExecInObbenixService,
 		ServerStart,
@@ -167,6 +192,7 @@ namespace IxtaVik
 		TaskCommand,
 		UpdateGlobalClients,
 		UpdateInstance,
+		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Select)]
 		VatGet,
 		VerifyClientPass,
 		// The commands of the server's handlers: command X is handled by TzNetClient.bllX.
@@ -182,6 +208,7 @@ namespace IxtaVik
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		ClientWizard,
 		CloneClient,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Update, true, true)]
 		CoaMigration,
 		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)]
 		DBBackup,
@@ -193,20 +220,31 @@ namespace IxtaVik
 		DBDelete,
 		[TzCommand(TzAccessArea.Backup, TzAccessMethod.Restore, false, true)]
 		DBRestore,
+		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Delete, true, true)]
 		DeleteAccArea,
+		[TzCommand(TzAccessArea.BankAccount, TzAccessMethod.Delete, true, true)]
 		DeleteBank,
+		[TzCommand(TzAccessArea.BankAccount, TzAccessMethod.Delete, true, true)]
 		DeleteBankAccount,
+		[TzCommand(TzAccessArea.CostCenter, TzAccessMethod.Delete, true, true)]
 		DeleteCCTreeItem,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Delete, true, true)]
 		DeleteCOATreeView,
 		[TzCommand(TzAccessArea.MASTER_CLIENTDELETE, TzAccessMethod.None, false, true)]
 		DeleteClient,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Delete, true, true)]
 		DeleteCoa,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Delete, true, true)]
 		DeleteCoaView,
+		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Delete, true, true)]
 		DeleteFRTree,
+		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Delete, true, true)]
 		DeleteFRTreeViewItem,
 		[TzCommand(TzAccessArea.FiscalYear, TzAccessMethod.Delete, true, true)]
 		DeleteFY,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		DeleteLocTreeItem,
+		[TzCommand(TzAccessArea.CostCenter, TzAccessMethod.Delete, true, true)]
 		DeleteProject,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Delete, false, true)]
 		DeleteUserAccount,
@@ -215,43 +253,64 @@ namespace IxtaVik
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, true, true)]
 		ExecuteSqlQuery,
 		ExportClient,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		FindLocalization,
 		GeneratePasskey,
+		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Select)]
 		GetAccArea,
 		[TzCommand(TzAccessArea.Accounts, TzAccessMethod.Select)]
 		GetAccountInfo,
 		GetAssignedUsers,
+		[TzCommand(TzAccessArea.BankAccount, TzAccessMethod.Select)]
 		GetBankAccounts,
+		[TzCommand(TzAccessArea.BankAccount, TzAccessMethod.Select)]
 		GetBanksByClientID,
+		[TzCommand(TzAccessArea.CostCenter, TzAccessMethod.Select)]
 		GetCCPostings,
+		[TzCommand(TzAccessArea.CostCenter, TzAccessMethod.Select)]
 		GetCCTreeItem,
+		[TzCommand(TzAccessArea.CostCenter, TzAccessMethod.Select)]
 		GetCCTreeItems,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Select)]
 		GetCOACounter,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Select)]
 		GetCOATreeItem,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Select)]
 		GetCOATreeView,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		GetClient,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		GetClientList,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Select)]
 		GetCoa,
+		[TzCommand(TzAccessArea.Export, TzAccessMethod.Select)]
 		GetExportFilters,
+		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Select)]
 		GetFRFormula,
+		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Select)]
 		GetFRTree,
+		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Select)]
 		GetFRTreeView,
+		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Select)]
 		GetFRTreeViewNodata,
+		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Select)]
 		GetFRTrees,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		GetLocTreeItem,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		GetLocalizationStrings,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		GetLocalizationTreeView,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		GetObbenixUsers,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		GetProfile,
+		[TzCommand(TzAccessArea.CostCenter, TzAccessMethod.Select)]
 		GetProjectList,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		GetSaR,
 		GetSqlMemory,
+		[TzCommand(TzAccessArea.Templates, TzAccessMethod.Select)]
 		GetTemplateSettings,
 		GetUserCertificate,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
@@ -260,30 +319,47 @@ namespace IxtaVik
 		ImportPrepare,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, false)]
 		KickUsers,
+		[TzCommand(TzAccessArea.CostCenter, TzAccessMethod.Update, true, true)]
 		MoveCCTreeItem,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Update, true, true)]
 		MoveCOATreeView,
 		[TzCommand(TzAccessArea.AccountChartCreateAccounts, TzAccessMethod.New, true, true)]
 		NewAccount,
+		[TzCommand(TzAccessArea.CostCenter, TzAccessMethod.Insert, true, true)]
 		NewCCTreeItem,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Insert, true, true)]
 		NewCOATreeItem,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		NewClient,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		NewLocTreeItem,
+		[TzCommand(TzAccessArea.BankAccount, TzAccessMethod.Select)]
 		ProcessIBAN,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		Reconnect,
+		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Update, true, true)]
 		SaveAccArea,
+		[TzCommand(TzAccessArea.BankAccount, TzAccessMethod.Update, true, true)]
 		SaveBank,
+		[TzCommand(TzAccessArea.BankAccount, TzAccessMethod.Update, true, true)]
 		SaveBankAccount,
+		[TzCommand(TzAccessArea.CostCenter, TzAccessMethod.None, true, true)]
 		SaveCCTreeItem,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Update, true, true)]
 		SaveCOATreeItem,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.None, true, true)]
 		SaveCoa,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.None, true, true)]
 		SaveCoaView,
+		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Update, true, true)]
 		SaveFRTree,
+		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Update, true, true)]
 		SaveFRTreeViewItem,
 		[TzCommand(TzAccessArea.FiscalYear, TzAccessMethod.Update, true, true)]
 		SaveFY,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		SaveLocTreeItem,
+		[TzCommand(TzAccessArea.CostCenter, TzAccessMethod.None, true, true)]
 		SaveProject,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false, true)]
 		SaveUserAccount,
@@ -296,6 +372,7 @@ namespace IxtaVik
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, false)]
 		SendMessageToUsers,
 		SetArchivePath,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Update, true, true)]
 		SetCOACounter,
 		SetClientPass,
 		SetDefault,
@@ -309,21 +386,25 @@ namespace IxtaVik
 		SetServerSettings,
 		SetSqlMemory,
 		SetUserCertificate,
+		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Select, true, true)]
 		StateCOATreeView,
+		[TzCommand(TzAccessArea.BankAccount, TzAccessMethod.Update, true, true)]
 		SynchronizeBankFile,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		UpdateLocalizationString,
 		VerifyClient,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		ViewServerErrorLog,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		ViewServerLog,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		WizardLocalizationTreeItem,
 		XMLBackup,
 		XMLBackupWizard,
 		XMLRestore,
 		XMLRestoreWizard,
 		// The commands of the static handlers of 013's On* classes and master data lists (the REST client sends them).
-		DeleteCreditor, DeleteDebtor, DeleteInvoice, DeleteParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Delete, true, true)] DeleteTransaction, FindFreeInvoice, FindFreeParty, FindInvoice, FindParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] FindTransaction, GetInvoice, GetParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] GetTransaction, LoadPayments, SaveCreditor, SaveDebtor, SaveInvoice, SaveParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Update, true, true)] SaveTransaction, BudgetGetList, DepreciationGet, GetDataView, InterestGet, NumRangeGet, PartnerGet, PayTermGet, PayTypeGet,
+		[TzCommand(TzAccessArea.Organization, TzAccessMethod.Delete, true, true)] DeleteCreditor, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Delete, true, true)] DeleteDebtor, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Delete, true, true)] DeleteInvoice, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Delete, true, true)] DeleteParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Delete, true, true)] DeleteTransaction, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)] FindFreeInvoice, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)] FindFreeParty, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)] FindInvoice, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)] FindParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] FindTransaction, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)] GetInvoice, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)] GetParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] GetTransaction, [TzCommand(TzAccessArea.ZAHLUNGEN, TzAccessMethod.Select)] LoadPayments, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Update, true, true)] SaveCreditor, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Update, true, true)] SaveDebtor, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Update, true, true)] SaveInvoice, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Update, true, true)] SaveParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Update, true, true)] SaveTransaction, [TzCommand(TzAccessArea.Variances, TzAccessMethod.Select)] BudgetGetList, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] DepreciationGet, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] GetDataView, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] InterestGet, [TzCommand(TzAccessArea.Range, TzAccessMethod.Select)] NumRangeGet, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)] PartnerGet, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)] PayTermGet, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)] PayTypeGet,
 		CreateCompanyLicenses = 6507,
 		DeleteLicense = 6508,
 		GetLicenseInfo = 6501,
