@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using IxtaVik;
 
 namespace JalraRex
@@ -9,28 +11,36 @@ namespace JalraRex
 	public sealed partial class TzNetClient
 	{
 		/// <summary>
-		/// The bll handler of each command, by name: command X (or XCommand) is handled by bllX, a
-		/// command named bllX by bllX; TzNetClient's own handlers first, then the static
-		/// bllX(TzNetClient) handlers of the business classes (OnAT, OnPayment, ...).
+		/// The handler of each command, by name. A handler takes the session (TzNetClient or
+		/// INetClient) and the query's DataSets (ds_in, ds_out) or some of them: TzNetClient's own
+		/// bllX handle command X (or XCommand, a command named bllX by bllX); then the static
+		/// handlers bllX or X of the business classes (OnAT, OnPayment, ...) handle command X and,
+		/// named with their class (without On, OnMD, Tz and Manager), command ClassX: OnMDPayTerm.bllGet
+		/// handles PayTermGet, OnAutomation.bllGetTasks AutomationGetTasks, OnBudget.GetList BudgetGetList.
 		/// </summary>
 		private static readonly Dictionary<TzCommand, MethodInfo> bllHandlers = FindBllHandlers();
 
 		private static Dictionary<TzCommand, MethodInfo> FindBllHandlers()
 		{
-			Dictionary<string, MethodInfo> methods = typeof(TzNetClient)
-				.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-				.Where(m => m.Name.StartsWith("bll") && m.ReturnType == typeof(TzCommandError) && m.GetParameters().Length == 0)
+			Func<Type, bool> isSession = type => type == typeof(TzNetClient) || type == typeof(INetClient);
+			IEnumerable<MethodInfo> handlers = typeof(TzNetClient).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name.StartsWith("bll"))
 				.Concat(typeof(TzNetClient).Assembly.GetTypes().Where(t => t.Namespace == typeof(TzNetClient).Namespace)
-					.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-					.Where(m => m.Name.StartsWith("bll") && m.ReturnType == typeof(TzCommandError)
-						&& m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(TzNetClient)))
-				.GroupBy(m => m.Name).ToDictionary(g => g.Key, g => g.First());
+					.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					.Where(m => m.GetParameters().Any(p => isSession(p.ParameterType))));
+			Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+			foreach (MethodInfo m in handlers.Where(m => m.ReturnType == typeof(TzCommandError) && m.GetParameters().All(p => isSession(p.ParameterType) || p.ParameterType == typeof(DataSet))))
+			{
+				string name = m.Name.StartsWith("bll") ? m.Name.Substring(3) : m.Name;
+				foreach (string key in m.IsStatic ? new[] { name, Regex.Replace(m.DeclaringType.Name, "^(On(MD)?|Tz)|Manager$", "") + name } : new[] { name })
+					if (!methods.ContainsKey(key))
+						methods[key] = m;
+			}
 			Dictionary<TzCommand, MethodInfo> result = new Dictionary<TzCommand, MethodInfo>();
 			foreach (string name in Enum.GetNames(typeof(TzCommand)))
 			{
-				string stem = name.EndsWith("Command") ? name.Substring(0, name.Length - "Command".Length) : name;
+				string key = name.StartsWith("bll") ? name.Substring(3) : name;
 				MethodInfo method;
-				if (methods.TryGetValue(name.StartsWith("bll") ? name : "bll" + name, out method) || methods.TryGetValue("bll" + stem, out method))
+				if (methods.TryGetValue(key, out method) || (key.EndsWith("Command") && methods.TryGetValue(key.Substring(0, key.Length - "Command".Length), out method)))
 					result[(TzCommand)Enum.Parse(typeof(TzCommand), name)] = method;
 			}
 			return result;
@@ -92,7 +102,8 @@ namespace JalraRex
 				return CmdHandler();
 			try
 			{
-				return (TzCommandError)(method.IsStatic ? method.Invoke(null, new object[] { this }) : method.Invoke(this, null));
+				object[] args = method.GetParameters().Select(p => p.ParameterType == typeof(DataSet) ? (p.Name == "ds_in" ? ds_in : ds_out) : (object)this).ToArray();
+				return (TzCommandError)method.Invoke(method.IsStatic ? null : this, args);
 			}
 			catch (TargetInvocationException exc)
 			{
