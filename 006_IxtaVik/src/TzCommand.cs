@@ -421,6 +421,10 @@ namespace IxtaVik
 		UpdateLicenseInfo = 6502,
 		// The agent's (012) instance, settings and state commands under the names of their handlers.
 		CheckObbenixInstanceName = CheckInstanceName, EditObbenixInstance = UpdateInstance, GetObbenixInstances = GetInstances, NewObbenixInstance = NewInstance,
-		RemoveObbenixInstance = RemoveInstance, StartObbenixInstance = StartInstance, StopObbenixInstance = StopInstance, GetServerSettings = GetSettings, GetState = GetServerState
+		RemoveObbenixInstance = RemoveInstance, StartObbenixInstance = StartInstance, StopObbenixInstance = StopInstance, GetServerSettings = GetSettings, GetState = GetServerState,
+		// Commands that the first commit's callers send under another name than their handler's.
+		AutomationSaveTask = AutomationAddTask, AutomationEnd = AutomationUpdate, GetAutomationData = AutomationGetRelatedClients, AutomationGetLog = IC_GET_AUTOMATION_LOGS,
+		AutomationExecuteAction = Script_ExecInObbenixService, DBDataViewGet = GetDataView, GetDMSConfig = qmClientSettigns, LinkReportDocument = AttachmentCreateWithFileSettingsByFilePath,
+		GetReportLanguages = qmRepLanguageForClient
 	}
 }

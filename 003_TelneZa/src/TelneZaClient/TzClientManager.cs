@@ -491,7 +491,7 @@ namespace TelneZaClient
 		public TzCommandError GetReportFilter(Report report, out IReportFilter filter)
 		{
 			IReportFilter read = report.CreateReportFilter();
-			TzCommandError error = Query(TzCommand.ReportCollectionGetFilter, ds =>
+			TzCommandError error = Query(TzCommand.GetReportFilter, ds =>
 			{
 				DataTable table = FindTable(ds, "ReportFilter");
 				if (table != null && table.Rows.Count > 0 && read is TzDataRow)
