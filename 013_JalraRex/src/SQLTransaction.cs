@@ -105,7 +105,8 @@ namespace JalraRex
         /// fields is a flat list: a column name, its type name ("System.String"), and for a string
         /// a max length (negative: no length check) and optionally an int min length (a shorter
         /// value counts as too long too). The table must have
-        /// ShowErrorBox rows (the row count; any number, none too, for -1).
+        /// ShowErrorBox rows (the row count; any number, none too, for -1; any number for 0, the
+        /// attribute check).
         /// </summary>
         internal static TzCommandError CheckOnInputValues(DataSet ds_in, string tableName, int ShowErrorBox, params object[] fields)
         {
@@ -132,7 +133,7 @@ namespace JalraRex
         {
             if (dt == null)
                 return TzCommandError.TopIS_TableNotFound;
-            if (rowsCount == -1 ? dt.Rows.Count == 0 && !emptyAllowed : dt.Rows.Count != rowsCount)
+            if (rowsCount == -1 ? dt.Rows.Count == 0 && !emptyAllowed : rowsCount > 0 && dt.Rows.Count != rowsCount)
                 return TzCommandError.TopIS_TableIsEmpty;
             return TzCommandError.TopOK;
         }

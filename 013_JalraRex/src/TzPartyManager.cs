@@ -67,26 +67,26 @@ namespace JalraRex
             TzCommandError tzCommandError = TzCommandError.serOK;
             parent.currPartyNum = numArray.MaxNum;
             
-            dbm.Table = TzTable.Client;
+            dbm.Table = TzTable.CompanySetting;
             dbm.DataRow[TzIsDefaultFilter.ADDRESS_NUMBER].Value = parent.currPartyNum;
             dbm.UpdFlt = (dbm.UpdFlt.Empty | TzIsDefaultFilter.ADDRESS_NUMBER);
-            dbm.Criteria.Add(TzIsDefaultFilter.ID, TzSQLOperator.Equal, parent.clientID);
+            dbm.Criteria.Add(TzIsDefaultFilter.ClientFID, TzSQLOperator.Equal, parent.clientID);
             tzCommandError = dbm.dbUpdate();
             if (tzCommandError != 0)
             {
                 return tzCommandError;
             }
 
-            TzIsDefaultManager tzIsDefaultManager = (parent.GetManager(TzTable.Client) as TzIsDefaultManager);
+            TzIsDefaultManager tzIsDefaultManager = (parent.GetManager(TzTable.CompanySetting) as TzIsDefaultManager);
             if (tzIsDefaultManager.DefDebtorPartyFID != -1)
             {
                 int ID = -1;
                 if (parent.FindID(TzTable.Party, tzIsDefaultManager.DefDebtorPartyFID, ref ID))
                 {
-                    dbm.Table = TzTable.Client;
+                    dbm.Table = TzTable.CompanySetting;
                     dbm.DataRow[TzIsDefaultFilter.BILLADDRESS_FID].Value = ID;
                     dbm.UpdFlt = (dbm.UpdFlt.Empty | TzIsDefaultFilter.BILLADDRESS_FID);
-                    dbm.Criteria.Add(TzIsDefaultFilter.ID, TzSQLOperator.Equal, parent.clientID);
+                    dbm.Criteria.Add(TzIsDefaultFilter.ClientFID, TzSQLOperator.Equal, parent.clientID);
                     tzCommandError = dbm.dbUpdate();
                     if (tzCommandError != 0)
                     {

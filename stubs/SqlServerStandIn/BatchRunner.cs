@@ -246,7 +246,7 @@ namespace SqlServerStandIn
             w.UInt16((ushort)columns);
             for (int i = 0; i < columns; i++)
             {
-                types[i] = bits.Contains(i) ? new TdsType(TdsType.BitN, 1) : TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
+                types[i] = bits.Contains(result.Names[i]) || bits.Contains("#" + i) ? new TdsType(TdsType.BitN, 1) : TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
                 w.Int32(0);
                 w.UInt16(0x0001); // nullable
                 types[i].WriteInfo(w);

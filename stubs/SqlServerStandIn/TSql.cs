@@ -42,17 +42,29 @@ namespace SqlServerStandIn
         }
 
         /// <summary>The items of a SELECT's column list that are a CAST(... AS bit) (SQLite types none of them).</summary>
-        public static HashSet<int> BitColumns(List<Token> s)
+        public static HashSet<string> BitColumns(List<Token> s)
         {
-            var bits = new HashSet<int>();
+            // By the column's name (its alias, or its place when it has none and no * comes before
+            // it): a * stands for many columns.
+            var bits = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             int depth = 0, item = 0;
-            for (int i = 1; i < s.Count && s[0].Upper == "SELECT" && !(depth == 0 && s[i].Upper == "FROM"); i++)
+            bool bit = false, star = false;
+            for (int i = 1; i < s.Count && s[0].Upper == "SELECT"; i++)
             {
-                depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
-                if (depth == 0 && s[i].Is(","))
+                bool end = depth == 0 && (s[i].Is(",") || s[i].Upper == "FROM");
+                if (end && bit)
+                    bits.Add(s[i - 1].IsName && !s[i - 2].Is(".") ? s[i - 1].Name : star ? "" : "#" + item);
+                if (end)
+                {
+                    bit = false;
                     item++;
-                else if (s[i].Upper == "BIT" && s[i - 1].Upper == "AS" && i + 1 < s.Count && s[i + 1].Is(")"))
-                    bits.Add(item);
+                }
+                if (depth == 0 && s[i].Upper == "FROM")
+                    break;
+                star |= s[i].Is("*");
+                depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
+                if (s[i].Upper == "BIT" && s[i - 1].Upper == "AS" && i + 1 < s.Count && s[i + 1].Is(")"))
+                    bit = true;
             }
             return bits;
         }

@@ -26,7 +26,11 @@ namespace FenvaVikAPI
 	[TzTableName(TzTable.Person)]
 	public class Person : TzDataRow
 	{
-
+		public string Title { get { return this[TzPersonFilter.title].StringValue; } set { this[TzPersonFilter.title].Value = value; } }
+		public string FirstName { get { return this[TzPersonFilter.firstName].StringValue; } set { this[TzPersonFilter.firstName].Value = value; } }
+		public string LastName { get { return this[TzPersonFilter.lastName].StringValue; } set { this[TzPersonFilter.lastName].Value = value; } }
+		public string Phone { get { return this[TzPersonFilter.telephone].StringValue; } set { this[TzPersonFilter.telephone].Value = value; } }
+		public string Email { get { return this[TzPersonFilter.email].StringValue; } set { this[TzPersonFilter.email].Value = value; } }
 	}
 
 	[TzTableName(TzTable.PayMethod)]

@@ -388,9 +388,9 @@ namespace TelneZaClient
 			return table;
 		}
 
-		private static void ReadBack(DataSet ds, TzDataRow row)
+		private static void ReadBack(DataSet ds, TzDataRow row, string tableName = null)
 		{
-			DataTable table = FindTable(ds, row.TableName);
+			DataTable table = FindTable(ds, tableName ?? row.TableName);
 			if (table != null && table.Rows.Count > 0)
 				row.Import(table.Rows[0]);
 		}
@@ -410,25 +410,40 @@ namespace TelneZaClient
 			return Query(TzCommand.GetParty, ds =>
 			{
 				ReadBack(ds, party);
-				ReadBack(ds, party.Person);
+				ReadBack(ds, party.Person, "PartyPerson");
 				ReadBack(ds, party.Debtor);
+				ReadBack(ds, party.Debtor.Person, "DebtorPerson");
 				ReadBack(ds, party.Creditor);
+				ReadBack(ds, party.Creditor.Person, "CreditorPerson");
 				party.Debtor.PayMethods.Clear();
 				party.Creditor.PayMethods.Clear();
 				DataTable payMethods = FindTable(ds, new PayMethod().TableName);
 				if (payMethods != null)
 					foreach (PayMethod method in payMethods.Rows.Cast<DataRow>().Select(ReadRow<PayMethod>))
-						(method[TzPayMethodFilter.cePersonRoleFID].IntValue == (int)TzPersonRole.Creditor ? party.Creditor.PayMethods : party.Debtor.PayMethods).Add(method);
+						(method[TzPayMethodFilter.PersonRoleFID].IntValue == (int)TzPersonRole.Creditor ? party.Creditor.PayMethods : party.Debtor.PayMethods).Add(method);
 			}, RowTable(party), InputTable("Settings", "withAdditionalData", true));
 		}
 		public TzCommandError SaveParty(Party party)
 		{
+			party.Person[TzPersonFilter.PersonRole].Value = (int)TzPersonRole.CompanyContactPerson;
 			return Query(TzCommand.SaveParty, ds => ReadBack(ds, party), RowTable(party), RowTable(party.Person));
 		}
 		public TzCommandError DeleteParty(Party party) { return Send(TzCommand.DeleteParty, party); }
-		public TzCommandError SaveDebtor(Debtor debtor) { return Send(TzCommand.SaveDebtor, debtor); }
+		public TzCommandError SaveDebtor(Debtor debtor) { return SaveRole(TzCommand.SaveDebtor, debtor, debtor.Person, debtor.PayMethods); }
 		public TzCommandError DeleteDebtor(Debtor debtor) { return Send(TzCommand.DeleteDebtor, debtor); }
-		public TzCommandError SaveCreditor(Creditor creditor) { return Send(TzCommand.SaveCreditor, creditor); }
+		public TzCommandError SaveCreditor(Creditor creditor) { return SaveRole(TzCommand.SaveCreditor, creditor, creditor.Person, creditor.PayMethods); }
+
+		/// <summary>A debtor or creditor with its person and pay methods, as the server saves them; the saved rows are read back.</summary>
+		private TzCommandError SaveRole(TzCommand cmd, TzDataRow role, Person person, DataRowList<PayMethod> payMethods)
+		{
+			return Query(cmd, ds =>
+			{
+				ReadBack(ds, role);
+				ReadBack(ds, person);
+				if (FindTable(ds, new PayMethod().TableName) != null)
+					ReadList(ds, payMethods);
+			}, RowTable(role), RowTable(person), ListTable(payMethods));
+		}
 		public TzCommandError DeleteCreditor(Creditor creditor) { return Send(TzCommand.DeleteCreditor, creditor); }
 
 		public TzCommandError FindParty(int partyNum, out Party party)

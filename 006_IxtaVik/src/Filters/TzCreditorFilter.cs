@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Creditor)]
 	public enum TzCreditorFilter
 	{
+		[TzField("CreditorID", TzFieldType.Integer1m)]
 		CreditorID,
 		ID = CreditorID,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
@@ -11,30 +12,33 @@ namespace IxtaVik
 		AdrID,
 		[TzField("ceDefaultPayTermFID", TzFieldType.Integer1m)]
 		ceDefaultPayTermFID,
+		[TzField("cePartyFID", TzFieldType.Integer1m)]
 		cePartyFID,
 		[TzField("DefaultAccountFID", TzFieldType.Integer1m)]
 		DefaultAccountFID,
+		[TzField("GAccID", TzFieldType.Integer1m)]
 		GAccID,
+		[TzField("InvoiceID", TzFieldType.Guid)]
 		InvoiceID,
 		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
 		partyFID = PartyFID,
-		PartyID,
+		PartyID = PartyFID,
+		[TzField("PayChgDate", TzFieldType.SqlDateMin)]
 		PayChgDate,
 		PayChgUser,
 		[TzField("PayMethodFID", TzFieldType.Integer1m)]
 		PayMethodFID,
+		[TzField("PayTermFID", TzFieldType.Integer1m)]
 		PayTermFID,
+		[TzField("PayTermID", TzFieldType.Integer1m)]
 		PayTermID,
 		[TzField("PrID", TzFieldType.Integer1m)]
 		PrID,
 		[TzField("tz_CreditorCurrencyFID", TzFieldType.Integer1m)]
 		tz_CreditorCurrencyFID,
-		[TzField("tz_CreditorPartyFID", TzFieldType.Integer1m)]
-		tz_CreditorPartyFID,
-		[TzField("tz_CreditorPaymentTermFID", TzFieldType.Integer1m)]
-		tz_CreditorPaymentTermFID,
-		[TzField("tz_CreditorPayMethodFID", TzFieldType.Integer1m)]
-		tz_CreditorPayMethodFID
+		tz_CreditorPartyFID = PartyFID,
+		tz_CreditorPaymentTermFID = PayTermFID,
+		tz_CreditorPayMethodFID = PayMethodFID
 	}
 }

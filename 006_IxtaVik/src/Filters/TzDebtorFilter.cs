@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Debtor)]
 	public enum TzDebtorFilter
 	{
+		[TzField("DebtorID", TzFieldType.Integer1m)]
 		DebtorID,
 		ID = DebtorID,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
@@ -11,24 +12,27 @@ namespace IxtaVik
 		AdrID,
 		[TzField("ceDefaultPayTermFID", TzFieldType.Integer1m)]
 		ceDefaultPayTermFID,
+		[TzField("cePartyFID", TzFieldType.Integer1m)]
 		cePartyFID,
+		[TzField("GAccID", TzFieldType.Integer1m)]
 		GAccID,
+		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
 		partyFID = PartyFID,
-		PartyID,
+		PartyID = PartyFID,
+		[TzField("PayChgDate", TzFieldType.SqlDateMin)]
 		PayChgDate,
 		PayChgUser,
+		[TzField("PayMethodFID", TzFieldType.Integer1m)]
 		PayMethodFID,
+		[TzField("PayTermID", TzFieldType.Integer1m)]
 		PayTermID,
 		[TzField("PrID", TzFieldType.Integer1m)]
 		PrID,
 		[TzField("tz_DebtorDbCurrencyID", TzFieldType.Integer1m)]
 		tz_DebtorDbCurrencyID,
-		[TzField("tz_DebtorDbPaymentTermID", TzFieldType.Integer1m)]
-		tz_DebtorDbPaymentTermID,
-		[TzField("tz_DebtorDbPayMethodFID", TzFieldType.Integer1m)]
-		tz_DebtorDbPayMethodFID,
-		[TzField("tz_DebtorPartyFID", TzFieldType.Integer1m)]
-		tz_DebtorPartyFID
+		tz_DebtorDbPaymentTermID = PayTermID,
+		tz_DebtorDbPayMethodFID = PayMethodFID,
+		tz_DebtorPartyFID = PartyFID
 	}
 }

@@ -6,8 +6,9 @@ namespace IxtaVik
 		AccountCaption,
 		[TzField("AdrNr", TzFieldType.String)]
 		AdrNr,
+		[TzReference("ClientFID", TzDebtorFilter.PartyFID, TzPartyFilter.ClientFID)]
 		ClientFID,
-		CltID,
+		CltID = ClientFID,
 		GAccNr,
 		HasInvoices,
 		IntNr,

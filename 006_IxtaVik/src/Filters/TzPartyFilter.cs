@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Party)]
 	public enum TzPartyFilter
 	{
+		[TzField("PartyID", TzFieldType.Integer1m)]
 		PartyID,
 		partyID = PartyID,
 		ID = PartyID,
@@ -10,7 +11,9 @@ namespace IxtaVik
 		address2,
 		[TzField("ADDResSNUMBER", TzFieldType.Integer0)]
 		ADDResSNUMBER,
+		[TzField("ceLocalFID", TzFieldType.Integer1m)]
 		ceLocalFID,
+		[TzField("ceLocalNum", TzFieldType.Integer0)]
 		ceLocalNum,
 		ceShortName,
 		ceTechNotation,
@@ -19,6 +22,7 @@ namespace IxtaVik
 		City,
 		CITY = City,
 		city = City,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		CLIENTFID = ClientFID,
 		CompanyName1,
@@ -29,23 +33,28 @@ namespace IxtaVik
 		countryFID = CountryFID,
 		DunningBlock,
 		Email,
+		[TzField("FID", TzFieldType.Integer1m)]
 		FID,
 		FirstCommuncationFIDEmail,
 		FirstName,
 		freePartyNum,
 		HOMEPAGE,
 		IDFactorer,
+		[TzField("ISACTIVATED", TzFieldType.False)]
 		ISACTIVATED,
+		[TzField("IsEInvoicing", TzFieldType.False)]
 		IsEInvoicing,
 		[TzField("LanguageFID", TzFieldType.Integer1m)]
 		LanguageFID,
 		language_FID = LanguageFID,
 		LastName,
 		MAILTO,
+		[TzField("Name", TzFieldType.String, 1, 255)]
 		Name,
 		NAME = Name,
 		name = Name,
 		Party,
+		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
 		partyFID = PartyFID,
 		[TzField("PartyFreeNumber", TzFieldType.String)]
@@ -63,12 +72,14 @@ namespace IxtaVik
 		[TzField("PartyShortName", TzFieldType.String)]
 		PartyShortName,
 		payslipCode,
+		[TzField("PersonTypeFID", TzFieldType.Integer1m)]
 		PersonTypeFID,
 		pfAddress,
 		pfCity,
 		pfClient,
 		pfCode,
 		pfCountry,
+		[TzField("pfID", TzFieldType.Integer1m)]
 		pfID,
 		pfPostCode,
 		pfSearchName,
@@ -81,9 +92,11 @@ namespace IxtaVik
 		Street,
 		Telephone,
 		TicketPrinter,
+		[TzField("tz_ClientFID", TzFieldType.Integer1m)]
 		tz_ClientFID,
 		tz_Email,
 		tz_EmailFrn,
+		[TzField("tz_ID", TzFieldType.Integer1m)]
 		tz_ID,
 		tz_Web,
 		tz_WebFrn,

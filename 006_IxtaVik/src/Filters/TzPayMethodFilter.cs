@@ -3,8 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PayMethod)]
 	public enum TzPayMethodFilter
 	{
+		[TzField("PayMethodID", TzFieldType.Integer1m)]
 		PayMethodID,
 		ID = PayMethodID,
+		[TzField("AccID", TzFieldType.Integer1m)]
 		AccID,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
@@ -12,8 +14,11 @@ namespace IxtaVik
 		accountNum,
 		[TzField("BankAc", TzFieldType.String)]
 		BankAc,
+		[TzField("bankAccountFID", TzFieldType.Integer1m)]
 		bankAccountFID,
+		[TzField("BankAcID", TzFieldType.Integer1m)]
 		BankAcID,
+		[TzField("BankID", TzFieldType.Integer1m)]
 		BankID,
 		BelongsTo,
 		[TzField("CashbookType", TzFieldType.Integer0)]
@@ -21,6 +26,7 @@ namespace IxtaVik
 		[TzField("ceAccountFID", TzFieldType.Integer1m)]
 		ceAccountFID,
 		ceEROBlackindex,
+		[TzField("ceFID", TzFieldType.Integer1m)]
 		ceFID,
 		ceName,
 		[TzField("cePartyFID", TzFieldType.Integer1m)]
@@ -28,19 +34,23 @@ namespace IxtaVik
 		[TzField("cePersonRoleFID", TzFieldType.Integer1m)]
 		cePersonRoleFID,
 		Code,
+		[TzField("dateOfSigning", TzFieldType.SqlDateMin)]
 		dateOfSigning,
 		Empty,
 		[TzField("IBAN", TzFieldType.String)]
 		IBAN,
+		[TzField("mandanteID", TzFieldType.Integer1m)]
 		mandanteID,
 		name,
 		[TzField("ParticipantNum", TzFieldType.String)]
 		ParticipantNum,
+		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
-		PartyID,
+		PartyID = PartyFID,
 		PaTp,
 		PayDChB,
 		PayKey,
+		[TzField("PaymentMethodID", TzFieldType.Integer1m)]
 		PaymentMethodID,
 		[TzField("PayMethodFID", TzFieldType.Integer1m)]
 		PayMethodFID,
@@ -48,14 +58,19 @@ namespace IxtaVik
 		PayRole,
 		Payslip,
 		payslipCode,
+		[TzField("payTypeFID", TzFieldType.Integer1m)]
 		payTypeFID,
 		Person,
+		[TzField("PersonFID", TzFieldType.Integer1m)]
 		PersonFID,
+		[TzField("PersonRoleFID", TzFieldType.Integer1m)]
 		PersonRoleFID,
 		Position,
+		[TzField("RoleFID", TzFieldType.Integer1m)]
 		RoleFID,
 		Secure,
 		Type,
+		[TzField("tz_ClientFID", TzFieldType.Integer1m)]
 		tz_ClientFID,
 		tz_Kind
 	}

@@ -21,8 +21,9 @@ namespace IxtaVik
 		bankName = BankName,
 		bankSwift,
 		BankZipCode,
+		[TzReference("ClientFID", TzPayMethodFilter.PartyFID, TzPartyFilter.ClientFID)]
 		ClientFID,
-		CltID,
+		CltID = ClientFID,
 		CodeCaption,
 		CompPartyName,
 		CurrencyCode,

@@ -2025,7 +2025,18 @@ CREATE TABLE [Person] (
 	[Declaration] NVARCHAR(255) NULL,
 	[PartyFID] INT NULL,
 	[PersonRole] INT NULL,
-	[PersonType] NVARCHAR(255) NULL
+	[PersonType] NVARCHAR(255) NULL,
+	[isMale] BIT NOT NULL DEFAULT 0,
+	[firstName] NVARCHAR(50) NULL,
+	[middleName] NVARCHAR(50) NULL,
+	[lastName] NVARCHAR(50) NULL,
+	[titleSuffix] NVARCHAR(50) NULL,
+	[title] NVARCHAR(50) NULL,
+	[jobTitle] NVARCHAR(50) NULL,
+	[telephone] NVARCHAR(50) NULL,
+	[mobile] NVARCHAR(50) NULL,
+	[email] NVARCHAR(60) NULL,
+	[salutation] NVARCHAR(128) NULL
 )
 GO
 
