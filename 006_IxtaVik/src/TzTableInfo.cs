@@ -131,7 +131,7 @@ namespace IxtaVik
 
 	/// <summary>
 	/// A table: its SQL name, its filter enum (the enum marked [TzSetupTable(table)]) and foreign
-	/// filter (marked [TzSetupTable(table, true)]); the first member of the filter is the key.
+	/// filter (marked [TzSetupTable(table, true)]); its key (PKey).
 	/// </summary>
 	public class TzTableInfo
 	{
@@ -158,15 +158,23 @@ namespace IxtaVik
 			}
 		}
 
-		/// <summary>The key field, the filter's first member (null when the table has no filter).</summary>
+		private Enum pKey;
+
+		/// <summary>
+		/// The key field: the filter's member whose column is the table's name with ID (AccountID), else its
+		/// member ID, else PKey, else its first member (null when the table has no filter).
+		/// </summary>
 		public Enum PKey
 		{
 			get
 			{
-				if (FilterType == null)
-					return null;
-				Array values = TzAttributProvider.GetEnums(FilterType);
-				return values.Length == 0 ? null : (Enum)values.GetValue(0);
+				if (pKey != null || FilterType == null)
+					return pKey;
+				Enum[] members = TzAttributProvider.GetEnums(FilterType).Cast<Enum>().ToArray();
+				string name = Enum.GetNames(FilterType).FirstOrDefault(n => n == "ID" || n == "Id") ?? Enum.GetNames(FilterType).FirstOrDefault(n => n == "PKey");
+				pKey = members.FirstOrDefault(f => string.Equals(TzField.Get(f).Name, TableName + "ID", StringComparison.OrdinalIgnoreCase))
+					?? (name != null ? (Enum)Enum.Parse(FilterType, name) : members.FirstOrDefault());
+				return pKey;
 			}
 		}
 

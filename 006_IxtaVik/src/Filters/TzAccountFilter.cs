@@ -21,8 +21,7 @@ namespace IxtaVik
 		accountTypeFID = AccountTypeFID,
 		AccountTypeID,
 		accSubDescr,
-		[TzField("AccTypeFID", TzFieldType.Integer1m)]
-		AccTypeFID,
+		AccTypeFID = AccountTypeFID,
 		accTypeFID = AccTypeFID,
 		[TzField("AccTypeID", TzFieldType.Integer1m)]
 		AccTypeID,
@@ -72,8 +71,8 @@ namespace IxtaVik
 		OrigValue,
 		PartnerFID,
 		PID,
-		PKey,
-		PkID,
+		PKey = AccountID,
+		PkID = AccountID,
 		[TzField("PrimaryAccountCode", TzFieldType.Integer0)]
 		PrimaryAccountCode,
 		RemoteBalance,

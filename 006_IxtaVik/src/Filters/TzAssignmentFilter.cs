@@ -31,7 +31,7 @@ namespace IxtaVik
 		InterestFID,
 		[TzField("LiquidityGroupFID", TzFieldType.Integer1m)]
 		LiquidityGroupFID,
-		PKey,
+		PKey = AssignmentID,
 		[TzField("PrivatePartnerFID", TzFieldType.Integer1m)]
 		PrivatePartnerFID,
 		URI

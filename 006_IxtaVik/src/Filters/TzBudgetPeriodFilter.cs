@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.BudgetPeriod)]
 	public enum TzBudgetPeriodFilter
 	{
+		[TzField("BudgetPeriodID", TzFieldType.Integer1m)]
+		ID,
 		AccountFID,
 		accountFID = AccountFID,
 		AccountID,

@@ -134,9 +134,8 @@ namespace IxtaVik
 		[TzField("ParentID", TzFieldType.Integer1m)]
 		ParentID,
 		parentID = ParentID,
-		[TzField("PKey", TzFieldType.Integer0)]
-		PKey,
-		PkID,
+		PKey = COATreeViewID,
+		PkID = COATreeViewID,
 		Position,
 		[TzField("PreviousFID", TzFieldType.Integer1m)]
 		PreviousFID,

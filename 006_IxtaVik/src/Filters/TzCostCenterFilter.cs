@@ -9,11 +9,12 @@ namespace IxtaVik
 		ID = CostCenterID,
 		[TzField("AccMethodFlag", TzFieldType.False)]
 		AccMethodFlag,
-		AdcMandtNr,
 		All,
 		Class,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
-		ClientID,
+		ClientID = ClientFID,
+		AdcMandtNr = ClientFID,
 		COCCode,
 		[TzField("Code", TzFieldType.String)]
 		Code,
@@ -51,7 +52,7 @@ namespace IxtaVik
 		None,
 		[TzField("ParentId", TzFieldType.Integer1m)]
 		ParentId,
-		PKey,
+		PKey = CostCenterID,
 		[TzField("SiblingId", TzFieldType.Integer1m)]
 		SiblingId,
 		[TzField("SrcClientID", TzFieldType.Integer1m)]

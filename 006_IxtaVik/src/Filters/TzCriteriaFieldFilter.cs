@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.CriteriaField)]
 	public enum TzCriteriaFieldFilter
 	{
+		[TzField("CriteriaFieldID", TzFieldType.Integer1m)]
+		ID,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		Client_FID = ClientFID,

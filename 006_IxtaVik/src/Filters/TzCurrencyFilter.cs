@@ -60,7 +60,7 @@ namespace IxtaVik
 		LongName,
 		Name,
 		PID,
-		PKey,
+		PKey = CurrencyID,
 		PrimaryCurrency,
 		Rate,
 		rate = Rate,

@@ -12,6 +12,7 @@ namespace IxtaVik
 		descr,
 		fid,
 		Name,
+		[TzField("PKey", TzFieldType.Integer1m)]
 		PKey,
 		shortName
 	}

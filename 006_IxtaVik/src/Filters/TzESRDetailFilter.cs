@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.ESRDetail)]
 	public enum TzESRDetailFilter
 	{
+		[TzField("ESRDetailID", TzFieldType.Integer1m)]
+		ID,
 		AllFilters,
 		ClientFID,
 		ClientID,

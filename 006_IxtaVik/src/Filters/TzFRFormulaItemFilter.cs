@@ -4,6 +4,7 @@ namespace IxtaVik
 	public enum TzFRFormulaItemFilter
 	{
 		FormulaTreeFID,
+		[TzField("PKey", TzFieldType.Integer1m)]
 		PKey,
 		TreeViewPKey,
 		[TzField("tz_FKTreeView", TzFieldType.Integer0)]

@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.FRGroupItem)]
 	public enum TzFRGroupItemFilter
 	{
+		[TzField("PKey", TzFieldType.Integer1m)]
 		PKey,
 		Separator,
 		TreeViewPKey,

@@ -10,6 +10,7 @@ namespace IxtaVik
 		fid,
 		InterestTypeID,
 		Name,
+		[TzField("PKey", TzFieldType.Integer1m)]
 		PKey
 	}
 }

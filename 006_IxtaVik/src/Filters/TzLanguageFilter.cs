@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Language)]
 	public enum TzLanguageFilter
 	{
+		[TzField("LanguageID", TzFieldType.Integer1m)]
+		ID,
 		Client,
 		ClientFID,
 		clientFID = ClientFID,

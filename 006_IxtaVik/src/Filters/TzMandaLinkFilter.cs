@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.MandaLink)]
 	public enum TzMandaLinkFilter
 	{
+		[TzField("MandaLinkID", TzFieldType.Integer1m)]
+		ID,
 		ClientFID,
 		CLIENTID,
 		[TzField("DocDate", TzFieldType.Date)]

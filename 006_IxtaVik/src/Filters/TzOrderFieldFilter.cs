@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.OrderField)]
 	public enum TzOrderFieldFilter
 	{
+		[TzField("OrderFieldID", TzFieldType.Integer1m)]
+		ID,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		Client_FID = ClientFID,

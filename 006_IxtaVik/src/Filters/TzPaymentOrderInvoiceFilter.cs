@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PaymentOrderInvoice)]
 	public enum TzPaymentOrderInvoiceFilter
 	{
+		[TzField("PaymentOrderInvoiceID", TzFieldType.Integer1m)]
+		ID,
 		ceInvoiceFID,
 		[TzField("InvoiceFID", TzFieldType.Guid)]
 		InvoiceFID,

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PaymentOrderTransaction)]
 	public enum TzPaymentOrderTransactionFilter
 	{
+		[TzField("PaymentOrderTransactionID", TzFieldType.Integer1m)]
+		ID,
 		Nr,
 		Number,
 		[TzField("ParentID", TzFieldType.Guid)]

@@ -304,9 +304,11 @@ namespace IxtaVik
 		ValueBalanceClient,
 		ValueClient,
 		valueDate,
+		[TzField("VATAccountFID", TzFieldType.Integer1m)]
 		VATAccountFID,
 		VATAccount_FID = VATAccountFID,
 		VatAccountFID = VATAccountFID,
+		[TzField("VATAmount", TzFieldType.Decimal0)]
 		VATAmount,
 		VATAMOUNT = VATAmount,
 		VatAmount = VATAmount,
@@ -314,6 +316,7 @@ namespace IxtaVik
 		VATCode,
 		VatCode = VATCode,
 		VATFC,
+		[TzField("VATFCAmount", TzFieldType.Decimal0)]
 		VATFCAmount,
 		VatFCAmount = VATFCAmount,
 		VatFcAmount = VATFCAmount,

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.ReportString)]
 	public enum TzReportStringFilter
 	{
+		[TzField("ReportStringID", TzFieldType.Integer1m)]
+		ID,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		ReportCatFID,

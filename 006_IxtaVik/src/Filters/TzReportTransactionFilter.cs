@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.ReportTransaction)]
 	public enum TzReportTransactionFilter
 	{
+		[TzField("ReportTransactionID", TzFieldType.Integer1m)]
+		ID,
 		NewTransactionFID,
 		OldTransactionFID,
 		[TzField("ReportFID", TzFieldType.Guid)]

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.SelectField)]
 	public enum TzSelectFieldFilter
 	{
+		[TzField("SelectFieldID", TzFieldType.Integer1m)]
+		ID,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		Client_FID = ClientFID,

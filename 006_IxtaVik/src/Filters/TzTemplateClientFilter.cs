@@ -5,7 +5,8 @@ namespace IxtaVik
 	{
 		[TzField("TemplateClientID", TzFieldType.Guid)]
 		TemplateClientID,
-		ID = TemplateClientID,
+		[TzField("ID", TzFieldType.String)]
+		ID,
 		[TzField("Code", TzFieldType.String)]
 		Code,
 		[TzField("DateFrom", TzFieldType.Date)]

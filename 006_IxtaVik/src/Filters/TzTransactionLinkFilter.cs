@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.TransactionLink)]
 	public enum TzTransactionLinkFilter
 	{
+		[TzField("TransactionLinkID", TzFieldType.Integer1m)]
+		ID,
 		All,
 		Fkey_Transaction,
 		FromTransactionFID,

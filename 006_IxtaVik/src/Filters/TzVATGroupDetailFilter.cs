@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.VATGroupDetail)]
 	public enum TzVATGroupDetailFilter
 	{
+		[TzField("VATGroupDetailID", TzFieldType.Integer1m)]
+		ID,
 		[TzField("TzVATFID", TzFieldType.Integer1m)]
 		TzVATFID,
 		TzVATPeriodGroupID,

@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.VATRate)]
 	public enum TzVATRateFilter
 	{
+		[TzField("VATRateID", TzFieldType.Integer1m)]
+		ID,
 		[TzField("AccountID", TzFieldType.Integer1m)]
 		AccountID,
 		COAAccountTemplateID,

@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using IxtaVik;
+using JalraRex;
 using Xunit;
 
 namespace Obbenix.Tests.IxtaVik
@@ -41,6 +43,22 @@ namespace Obbenix.Tests.IxtaVik
 			Assert.Equal(typeof(TzNumRangeFilter), info.FilterType);
 			Assert.Equal("IsDefault", TzTableProvider.Instance[TzTable.IsDefaultAcc].TableName);
 			Assert.Equal("[COATreeView].[COATreeViewID]", TzAttributProvider.GetFullName(TzCOATreeViewFilter.ID));
+		}
+
+		/// <summary>
+		/// A table's key (TzTableInfo.PKey, by which rows are updated and new rows get their number) is
+		/// the primary key of its table in the schema script; a filter's PKey is that key.
+		/// </summary>
+		[Fact]
+		public void ATablesKeyIsTheSchemasPrimaryKey()
+		{
+			string script = TzServer.GetScriptFiles(null).First().SqlScript;
+			MatchCollection keys = Regex.Matches(script, @"CREATE TABLE \[(\w+)\] \(\s*\[(\w+)\] [^\n]*PRIMARY KEY");
+			Assert.True(keys.Count > 90);
+			foreach (Match key in keys)
+				Assert.Equal(key.Groups[1].Value + "." + key.Groups[2].Value, key.Groups[1].Value + "." + TzTableProvider.Instance[key.Groups[1].Value].IDColumnName);
+			Assert.Equal(TzVATRateFilter.ID, TzTableProvider.Instance[TzTable.VATRate].PKey);
+			Assert.Equal("COATreeViewID", TzField.Get(TzCOATreeViewFilter.PKey).Name);
 		}
 	}
 }

@@ -204,7 +204,9 @@ CREATE TABLE [Client] (
 	[Version] NVARCHAR(255) NULL,
 	[WebAccess] BIT NOT NULL DEFAULT 0,
 	[Zip] NVARCHAR(255) NULL,
-	[ZipCode] NVARCHAR(255) NULL
+	[ZipCode] NVARCHAR(255) NULL,
+	[incSalesInvFreeNum] BIT NOT NULL DEFAULT 0,
+	[incPurchaseInvFreeNum] BIT NOT NULL DEFAULT 0
 )
 GO
 
@@ -552,6 +554,7 @@ CREATE TABLE [Assignment] (
 GO
 
 CREATE TABLE [AutoText] (
+	[AutoTextID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientGUID] UNIQUEIDENTIFIER NULL,
 	[GUID] UNIQUEIDENTIFIER NULL
@@ -705,6 +708,7 @@ CREATE TABLE [Budget] (
 GO
 
 CREATE TABLE [BudgetPeriod] (
+	[BudgetPeriodID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
 	[AccountID] INT NULL,
 	[Amount] DECIMAL(19,4) NULL,
@@ -1048,6 +1052,7 @@ CREATE TABLE [Creditor] (
 GO
 
 CREATE TABLE [CriteriaField] (
+	[CriteriaFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[Dataview_FID] INT NULL,
 	[dataViewID] UNIQUEIDENTIFIER NULL,
@@ -1159,6 +1164,7 @@ CREATE TABLE [DataView] (
 GO
 
 CREATE TABLE [DataViewReport] (
+	[DataViewReportID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[DataViewEnumFID] INT NULL,
 	[ReportBodyFID] INT NULL,
@@ -1189,6 +1195,7 @@ CREATE TABLE [Debtor] (
 GO
 
 CREATE TABLE [DefaultText] (
+	[DefaultTextID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[JokerTypeFID] INT NULL,
 	[Text] NVARCHAR(MAX) NULL,
@@ -1197,6 +1204,7 @@ CREATE TABLE [DefaultText] (
 GO
 
 CREATE TABLE [Depreciation] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[Company_FID] INT NULL,
@@ -1205,12 +1213,12 @@ CREATE TABLE [Depreciation] (
 	[descr] NVARCHAR(255) NULL,
 	[fid] INT NULL,
 	[Name] NVARCHAR(255) NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL
 )
 GO
 
 CREATE TABLE [ESRDetail] (
+	[ESRDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[InvoiceNumIndex] INT NULL,
@@ -1226,15 +1234,15 @@ CREATE TABLE [ESRDetail] (
 GO
 
 CREATE TABLE [FRFormulaItem] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[FormulaTreeFID] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[TreeViewPKey] NVARCHAR(255) NULL,
 	[tz_FKTreeView] INT NULL
 )
 GO
 
 CREATE TABLE [FRGroupItem] (
-	[PKey] NVARCHAR(255) NULL,
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[Separator] NVARCHAR(255) NULL,
 	[TreeViewPKey] NVARCHAR(255) NULL,
 	[tz_FKTreeView] INT NULL
@@ -1289,22 +1297,22 @@ CREATE TABLE [GlobalLogin] (
 GO
 
 CREATE TABLE [Interest] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[descr] NVARCHAR(255) NULL,
 	[fid] INT NULL,
 	[InterestTypeID] INT NULL,
-	[Name] NVARCHAR(255) NULL,
-	[PKey] NVARCHAR(255) NULL
+	[Name] NVARCHAR(255) NULL
 )
 GO
 
 CREATE TABLE [InterestRate] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[InterestFID] INT NULL,
 	[Name1] NVARCHAR(255) NULL,
 	[Name2] NVARCHAR(255) NULL,
 	[Name3] NVARCHAR(255) NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[tz_FKInterest] INT NULL
 )
 GO
@@ -1645,6 +1653,7 @@ CREATE TABLE [IsDefault] (
 GO
 
 CREATE TABLE [Language] (
+	[LanguageID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
@@ -1663,6 +1672,7 @@ CREATE TABLE [LiquidityGroupType] (
 GO
 
 CREATE TABLE [MandaLink] (
+	[MandaLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[CLIENTID] INT NULL,
 	[DocDate] DATETIME NULL,
@@ -1708,6 +1718,7 @@ CREATE TABLE [NumRange] (
 GO
 
 CREATE TABLE [OrderField] (
+	[OrderFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[Dataview_FID] INT NULL,
 	[dataViewID] UNIQUEIDENTIFIER NULL,
@@ -1894,6 +1905,7 @@ CREATE TABLE [PaymentOrderDetail] (
 GO
 
 CREATE TABLE [PaymentOrderInvoice] (
+	[PaymentOrderInvoiceID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ceInvoiceFID] INT NULL,
 	[InvoiceFID] UNIQUEIDENTIFIER NULL,
 	[InvoiceID] UNIQUEIDENTIFIER NULL,
@@ -1904,6 +1916,7 @@ CREATE TABLE [PaymentOrderInvoice] (
 GO
 
 CREATE TABLE [PaymentOrderTransaction] (
+	[PaymentOrderTransactionID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Nr] NVARCHAR(255) NULL,
 	[Number] NVARCHAR(255) NULL,
 	[ParentID] UNIQUEIDENTIFIER NULL,
@@ -2016,6 +2029,7 @@ CREATE TABLE [PayTermDetail] (
 GO
 
 CREATE TABLE [PayType] (
+	[PayTypeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[PersonRoleFID] INT NULL
 )
 GO
@@ -2400,6 +2414,7 @@ CREATE TABLE [ReportFilter] (
 GO
 
 CREATE TABLE [ReportFilterBody] (
+	[ReportFilterBodyID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccPeriodFID] INT NULL,
 	[NumValueFID] INT NULL,
 	[ReportFilterFID] INT NULL
@@ -2407,6 +2422,7 @@ CREATE TABLE [ReportFilterBody] (
 GO
 
 CREATE TABLE [ReportString] (
+	[ReportStringID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ReportCatFID] INT NULL,
 	[ReportFID] UNIQUEIDENTIFIER NULL
@@ -2414,12 +2430,14 @@ CREATE TABLE [ReportString] (
 GO
 
 CREATE TABLE [ReportTitle] (
+	[ReportTitleID] INT IDENTITY(1,1) PRIMARY KEY,
 	[languageFID] INT NULL,
 	[ReportFID] INT NULL
 )
 GO
 
 CREATE TABLE [ReportTransaction] (
+	[ReportTransactionID] INT IDENTITY(1,1) PRIMARY KEY,
 	[NewTransactionFID] INT NULL,
 	[OldTransactionFID] INT NULL,
 	[ReportFID] UNIQUEIDENTIFIER NULL,
@@ -2429,6 +2447,7 @@ CREATE TABLE [ReportTransaction] (
 GO
 
 CREATE TABLE [SelectField] (
+	[SelectFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[Dataview_FID] INT NULL,
 	[dataViewID] UNIQUEIDENTIFIER NULL,
@@ -2464,6 +2483,7 @@ GO
 
 CREATE TABLE [TemplateClient] (
 	[TemplateClientID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[ID] NVARCHAR(255) NULL,
 	[Code] NVARCHAR(255) NULL,
 	[DateFrom] DATETIME NULL,
 	[DateUntil] DATETIME NULL,
@@ -2474,6 +2494,7 @@ CREATE TABLE [TemplateClient] (
 GO
 
 CREATE TABLE [TemplateRecord] (
+	[TemplateRecordID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Fkey_Template] NVARCHAR(255) NULL,
 	[Name] NVARCHAR(255) NULL,
 	[TemplateFID] UNIQUEIDENTIFIER NULL,
@@ -2563,6 +2584,7 @@ CREATE TABLE [Transaction] (
 GO
 
 CREATE TABLE [TransactionLink] (
+	[TransactionLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Fkey_Transaction] NVARCHAR(255) NULL,
 	[FromTransactionFID] INT NULL,
 	[FromTransactionID] UNIQUEIDENTIFIER NULL,
@@ -2688,6 +2710,7 @@ CREATE TABLE [VATGroup] (
 GO
 
 CREATE TABLE [VATGroupDetail] (
+	[VATGroupDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[TzVATFID] INT NULL,
 	[TzVATPeriodGroupID] INT NULL,
 	[VatFID] INT NULL,
@@ -2733,7 +2756,8 @@ CREATE TABLE [VATPeriodGroup] (
 GO
 
 CREATE TABLE [VATRate] (
-	[AccountID] INT IDENTITY(1,1) PRIMARY KEY,
+	[VATRateID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AccountID] INT NULL,
 	[COAAccountTemplateID] INT NULL,
 	[IsInputTax] BIT NOT NULL DEFAULT 0,
 	[Rate] DECIMAL(19,4) NULL,
