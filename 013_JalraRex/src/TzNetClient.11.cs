@@ -130,7 +130,7 @@ namespace JalraRex
             #region Get FiscalYear Info
             dbm.Table = TzTable.FiscalYear;
             dbm.SelFlt = dbm.SelFlt.Empty | TzFiscalYearFilter.WorkDateFrom | TzFiscalYearFilter.WorkDateUntil;
-            dbm.Criteria.Add(TzFiscalYearFilter.Instance, TzSQLOperator.Equal, clientID);
+            dbm.Criteria.Add(TzFiscalYearFilter.ClientFID, TzSQLOperator.Equal, clientID);
             dbm.Order.Add(TzFiscalYearFilter.DateFrom, System.Windows.Forms.SortOrder.Ascending);
 
             TzDataTable dtFiscalYears = null;

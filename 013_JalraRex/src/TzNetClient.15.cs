@@ -495,7 +495,7 @@ namespace JalraRex
                         db.Table = TzTable.LocLanguage;
                         db.SelFlt = db.SelFlt.All;
 
-                        db.Criteria.Add(TzLocLanguageFilter.LocLanguage_GUID, TzSQLOperator.ISEQUALTO, LocLanguageID);
+                        db.Criteria.Add(TzLocLanguageFilter.locLanguageID, TzSQLOperator.ISEQUALTO, LocLanguageID);
 
                         TzDataTable usDT = null;
                         err = db.dbSelect(out usDT);

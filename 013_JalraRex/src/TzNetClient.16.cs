@@ -17,7 +17,7 @@ namespace JalraRex
         /// <summary>
         /// Applies the chosen company to the login: resolves its fiscal year and VAT period, saves
         /// the last-login data, then fills ds when it is not null. Returns the first error hit; the
-        /// user-client rows saved before that error stay saved.
+        /// user-client rows saved before that error are rolled back with the command's database work.
         /// </summary>
         internal IxtaVik.TzCommandError ApplyUserClient(DataSet ds, bool resetCurrFY = false)
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using IxtaVik;
+using JalraRex.MasterDB;
 
 namespace JalraRex
 {
@@ -39,7 +40,8 @@ namespace JalraRex
 		/// <summary>
 		/// Runs one queued query: checks the command (login, SSL, rights, client), opens the
 		/// session's database work when the command's attribute asks for it, hands the command to
-		/// its handler (one a plugin registered, else its bll handler) and sends the answer.
+		/// its handler (one a plugin registered, else its bll handler), ends the database work and
+		/// sends the answer.
 		/// </summary>
 		private void ProcessMethod(TzQueryItem queryItem)
 		{
@@ -62,8 +64,35 @@ namespace JalraRex
 						result = sqlHelper.InitSQL();
 					if (result == TzCommandError.tzNOR)
 						result = RunHandler();
-					if (withSql)
-						result = sqlHelper.DoneSQL(result);
+				}
+			}
+			catch (Exception exc)
+			{
+				TzServer.LogException("TzNetClient.ProcessMethod", exc, true);
+				result = TzCommandError.tzServerSysError;
+			}
+			try
+			{
+				// The command's database work ends with it, whether the dispatcher or its handler
+				// opened it (a client's database chosen or checked): committed when it succeeded,
+				// else rolled back, so no failed command leaves its transaction open. A failed
+				// command's change of client goes back with it: the session's client (as SetClient
+				// saved it) and, where the change reached it, the user's cached current client.
+				if (sqlHelper != null)
+				{
+					result = sqlHelper.DoneSQL(result);
+					if (isClientIDChanged && result != TzCommandError.OK)
+					{
+						UserAccount user = string.IsNullOrEmpty(login) ? null : sqlHelper.UserService.GetUser(login, true);
+						if (user != null && user.currClientGUID == clientGUID)
+						{
+							user.currClientGUID = clientGUID_Save;
+							sqlHelper.UserService.ProcessCacheData(user);
+						}
+						clientID = clientID_Save;
+						clientGUID = clientGUID_Save;
+					}
+					isClientIDChanged = false;
 				}
 			}
 			catch (Exception exc)
@@ -96,7 +125,8 @@ namespace JalraRex
 			}
 			catch (TargetInvocationException exc)
 			{
-				throw exc.InnerException;
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(exc.InnerException).Throw();
+				throw;
 			}
 		}
 	}

@@ -26,5 +26,50 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
             });
         }
+
+        /// <summary>
+        /// With the user's client chosen, the user's clients are asked for again (GetGlobalClients
+        /// updates the client's user-client row) and refused by the licence check: that work is
+        /// rolled back, so the next login, which takes the user's current client, updates that row
+        /// and reaches its licence check instead of waiting on a locked database.
+        /// </summary>
+        [Fact]
+        public void FailedCommandIsFollowedByAWorkingLogin()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, first) =>
+            {
+                Assert.Equal(TzCommandError.COM_E_CLIENT_NOT_FOUND, first.LoadFiscalYears(first.Client));
+                using (var next = new StandInDatabase.RestClient { UseDefaults = true })
+                {
+                    string message;
+                    Assert.False(next.Login2(first.ServerAddress, "chosen", "pw", out message));
+                    Assert.Equal("LICENSE NO LICENSE", message);
+                }
+            });
+        }
+
+        /// <summary>
+        /// A selection of the client refused by the licence check leaves neither the session nor the
+        /// user's cached current client on that client: the session's client commands are refused
+        /// for want of a client, and the next login (as the REST server makes it, with the user's
+        /// current client) works without one.
+        /// </summary>
+        [Fact]
+        public void RefusedSelectionLeavesNoClient()
+        {
+            StandInDatabase.WithClientServer("rest", "pw", true, "Demo", (server, clientDB) =>
+            {
+                string address = "127.0.0.1:" + TzServer.Settings.Current.ServerPort, message;
+                using (var first = new StandInDatabase.RestClient())
+                using (var next = new StandInDatabase.RestClient { UseDefaults = true })
+                {
+                    Assert.True(first.Login2(address, "rest", "pw", out message), message);
+                    Assert.Equal(TzCommandError.LICENSE_NO_LICENSE, first.SetGlobalClientByName("Demo"));
+                    Assert.Equal(TzCommandError.tzNoClientForThisUser, first.LoadParties());
+                    Assert.Equal(Guid.Empty, new TzSQLHelper(null).UserService.GetUser("rest", false, true).currClientGUID);
+                    Assert.True(next.Login2(address, "rest", "pw", out message), message);
+                }
+            });
+        }
     }
 }

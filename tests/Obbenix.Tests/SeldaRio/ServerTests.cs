@@ -36,8 +36,8 @@ namespace Obbenix.Tests.SeldaRio
 		/// login passes the server's password, user type and licence steps). Selecting the client of
 		/// the server's database stops at the server's licence check of custom clients (no licence:
 		/// the licence stand-in refuses). The refused selection leaves the client database unlocked
-		/// (its work is ended), and the next login, which takes that client as the user's current
-		/// one, is refused by the same check.
+		/// (its work is rolled back) and the user without that client as the current one, so the
+		/// next login works and its selection stops at the same check.
 		/// </summary>
 		[Fact]
 		public void AddInLogsInAndSelectingAClientStopsAtTheLicenceCheck()
@@ -48,7 +48,7 @@ namespace Obbenix.Tests.SeldaRio
 				Assert.Equal("login failed: ERR LOGIN INCORRECTLOGIN\n", RunExample(address + " xl wrong Demo 2026 1000"));
 				string output = RunExample(address + " xl pw Demo 2026 1000");
 				Assert.Contains("=TopalSetGlobalClient(Demo) -> LICENSE NO LICENSE", output);
-				Assert.Equal("login failed: LICENSE NO LICENSE\n", RunExample(address + " xl pw Demo 2026 1000"));
+				Assert.Contains("=TopalSetGlobalClient(Demo) -> LICENSE NO LICENSE", RunExample(address + " xl pw Demo 2026 1000"));
 			});
 		}
 	}

@@ -185,7 +185,9 @@ namespace Obbenix.Tests.SqlServerStandIn
                     Set(session, "vatPeriodID", cache.ClientCache.VATPeriods.First(v => v[TzVATPeriodFrnFilter.ClientGUID].GuidValue == guid).ID);
                     session.InitClientData();
                     Assert.Equal(TzCommandError.OK, (TzCommandError)typeof(TzNetClient).GetMethod("SetPreviousFiscalYear", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(session, null));
-                    cache.UserService.GetUser("chosen", false, true).currClientGUID = guid;
+                    UserAccount user = cache.UserService.GetUser("chosen", false, true);
+                    user.currClientGUID = guid;
+                    cache.UserService.ProcessCacheData(user);
 
                     var current = new DataSet();
                     DataTable table = current.Tables.Add("Current");

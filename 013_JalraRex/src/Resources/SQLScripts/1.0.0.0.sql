@@ -2763,3 +2763,6 @@ GO
 
 INSERT INTO [DBInfo] ([dbVersion]) VALUES ('0.0.0.0')
 GO
+
+INSERT INTO [LocLanguage] ([Name], [Language], [Version]) VALUES ('English', 'en', '1.0')
+GO
