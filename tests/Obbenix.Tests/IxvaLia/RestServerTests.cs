@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Obbenix.Tests.IxvaLia
@@ -31,6 +33,9 @@ namespace Obbenix.Tests.IxvaLia
 
 		public Uri BaseUri { get { return baseUri.Value; } }
 
+		/// <summary>The REST server's application data folder (its XDG_CONFIG_HOME), once it is started.</summary>
+		public string DataDir { get { return dataDir; } }
+
 		public static string ShippedContact { get { return File.ReadAllText(Path.Combine(Root, "011_IxvaLia/Settings/Contact.json")); } }
 
 		Uri Start()
@@ -49,6 +54,8 @@ namespace Obbenix.Tests.IxvaLia
 				RedirectStandardInput = true
 			};
 			info.EnvironmentVariables["XDG_CONFIG_HOME"] = dataDir;
+			// As the README starts it: without the test run's MONO_IOMAP, which would take a backslash for a separator.
+			info.EnvironmentVariables.Remove("MONO_IOMAP");
 			process = Process.Start(info);
 			process.BeginOutputReadLine();
 
@@ -95,6 +102,39 @@ namespace Obbenix.Tests.IxvaLia
 				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 				Assert.Equal("application/json", response.Content.Headers.ContentType.MediaType);
 				Assert.Equal(RestServer.ShippedContact, response.Content.ReadAsStringAsync().Result);
+			}
+		}
+
+		/// <summary>
+		/// The Swagger document describes the routes under the controllers' route prefixes, their
+		/// prefix parameters (clientId, fiscalYearId: no action parameter of their own) in the path.
+		/// </summary>
+		[Fact]
+		public void SwaggerDocumentDescribesThePrefixedRoutes()
+		{
+			using (var client = new HttpClient())
+			using (var response = client.GetAsync(new Uri(server.BaseUri, "swagger/docs/1.0")).Result)
+			{
+				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+				var get = JObject.Parse(response.Content.ReadAsStringAsync().Result)["paths"]["/api/v1/clients/{clientId}/fiscalYears/{fiscalYearId}/transactions"]["get"];
+				Assert.Equal("Transactions", (string)get["tags"][0]);
+				Assert.Equal(new[] { "clientId", "fiscalYearId" }, get["parameters"].Where(p => (string)p["in"] == "path" && (bool)p["required"]).Select(p => (string)p["name"]).OrderBy(n => n));
+			}
+		}
+
+		/// <summary>The web app's translation file of a language, from its folder under the application data.</summary>
+		[Fact]
+		public void LocalizationFileIsAnsweredFromTheWebApp()
+		{
+			var uri = new Uri(server.BaseUri, "api/v1/localization/en");
+			string folder = Path.Combine(server.DataDir, "Obbenix", "WebApp", "app", "i18n");
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "en.json"), "{\"login\":\"Log in\"}");
+			using (var client = new HttpClient())
+			using (var response = client.GetAsync(uri).Result)
+			{
+				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+				Assert.Equal("{\"login\":\"Log in\"}", response.Content.ReadAsStringAsync().Result);
 			}
 		}
 
