@@ -4,7 +4,10 @@ namespace IxtaVik
 {
 	/// <summary>
 	/// Binds a filter enum to its table; Foreign marks the enum that lists the columns other tables
-	/// give to that table (joined or computed ones).
+	/// give to that table (joined or computed ones). A member that is another's spelling (an alias,
+	/// PKey = AccountID: it reads and writes that member's column) is declared right after that member
+	/// and its other spellings: a member without a value counts on from the one before it, so after an
+	/// alias elsewhere it would take another member's value and become a spelling of that column.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Enum)]
 	public class TzSetupTableAttribute : Attribute

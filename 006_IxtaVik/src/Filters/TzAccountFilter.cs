@@ -8,6 +8,8 @@ namespace IxtaVik
 		accountID = AccountID,
 		ID = AccountID,
 		id = AccountID,
+		PKey = AccountID,
+		PkID = AccountID,
 		Aac,
 		accName,
 		[TzField("accountClassFID", TzFieldType.Integer1m)]
@@ -19,10 +21,10 @@ namespace IxtaVik
 		[TzField("AccountTypeFID", TzFieldType.Integer1m)]
 		AccountTypeFID,
 		accountTypeFID = AccountTypeFID,
-		AccountTypeID,
-		accSubDescr,
 		AccTypeFID = AccountTypeFID,
 		accTypeFID = AccTypeFID,
+		AccountTypeID,
+		accSubDescr,
 		[TzField("AccTypeID", TzFieldType.Integer1m)]
 		AccTypeID,
 		actID,
@@ -71,8 +73,6 @@ namespace IxtaVik
 		OrigValue,
 		PartnerFID,
 		PID,
-		PKey = AccountID,
-		PkID = AccountID,
 		[TzField("PrimaryAccountCode", TzFieldType.Integer0)]
 		PrimaryAccountCode,
 		RemoteBalance,

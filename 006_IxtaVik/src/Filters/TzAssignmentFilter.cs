@@ -4,6 +4,7 @@ namespace IxtaVik
 	public enum TzAssignmentFilter
 	{
 		AssignmentID,
+		PKey = AssignmentID,
 		AccountID,
 		All,
 		[TzField("asgAccountFID", TzFieldType.Integer1m)]
@@ -31,7 +32,6 @@ namespace IxtaVik
 		InterestFID,
 		[TzField("LiquidityGroupFID", TzFieldType.Integer1m)]
 		LiquidityGroupFID,
-		PKey = AssignmentID,
 		[TzField("PrivatePartnerFID", TzFieldType.Integer1m)]
 		PrivatePartnerFID,
 		URI

@@ -8,6 +8,8 @@ namespace IxtaVik
 		coaTreeViewID = COATreeViewID,
 		ID = COATreeViewID,
 		id = COATreeViewID,
+		PKey = COATreeViewID,
+		PkID = COATreeViewID,
 		Aac,
 		[TzField("AccAreaFID", TzFieldType.Integer1m)]
 		AccAreaFID,
@@ -134,8 +136,6 @@ namespace IxtaVik
 		[TzField("ParentID", TzFieldType.Integer1m)]
 		ParentID,
 		parentID = ParentID,
-		PKey = COATreeViewID,
-		PkID = COATreeViewID,
 		Position,
 		[TzField("PreviousFID", TzFieldType.Integer1m)]
 		PreviousFID,

@@ -8,6 +8,7 @@ namespace IxtaVik
 		clientID = ClientID,
 		ID = ClientID,
 		id = ClientID,
+		PKey = ClientID,
 		[TzField("Address1", TzFieldType.String)]
 		Address1,
 		address1 = Address1,
@@ -36,10 +37,6 @@ namespace IxtaVik
 		[TzField("ClientDB", TzFieldType.Guid)]
 		ClientDB,
 		ClientFID,
-		[TzField("ClientGUID", TzFieldType.Guid)]
-		ClientGUID,
-		clientGUID = ClientGUID,
-		clientGuid = ClientGUID,
 		[TzField("ClientName", TzFieldType.String)]
 		ClientName,
 		[TzField("clientNumber", TzFieldType.String)]
@@ -76,14 +73,15 @@ namespace IxtaVik
 		[TzField("Guid", TzFieldType.Guid)]
 		Guid,
 		GUID = Guid,
+		ClientGUID = Guid,
+		clientGUID = ClientGUID,
+		clientGuid = ClientGUID,
+		ID_ClientGUID = ClientGUID,
+		guidid = Guid,
 		GUIDFilter,
-		[TzField("guidid", TzFieldType.Guid)]
-		guidid,
 		ID_ClientAllowDocBook,
 		[TzField("ID_ClientCreateSlibVersion", TzFieldType.String)]
 		ID_ClientCreateSlibVersion,
-		[TzField("ID_ClientGUID", TzFieldType.Guid)]
-		ID_ClientGUID,
 		ID_ClientID,
 		ID_ClientKeyDate,
 		[TzField("ID_ClientName", TzFieldType.String)]
@@ -121,7 +119,6 @@ namespace IxtaVik
 		PassKey,
 		Password,
 		person,
-		PKey,
 		Program,
 		remarks,
 		[TzField("Server", TzFieldType.String)]

@@ -7,6 +7,7 @@ namespace IxtaVik
 		CostCenterID,
 		costcenterID = CostCenterID,
 		ID = CostCenterID,
+		PKey = CostCenterID,
 		[TzField("AccMethodFlag", TzFieldType.False)]
 		AccMethodFlag,
 		All,
@@ -52,7 +53,6 @@ namespace IxtaVik
 		None,
 		[TzField("ParentId", TzFieldType.Integer1m)]
 		ParentId,
-		PKey = CostCenterID,
 		[TzField("SiblingId", TzFieldType.Integer1m)]
 		SiblingId,
 		[TzField("SrcClientID", TzFieldType.Integer1m)]

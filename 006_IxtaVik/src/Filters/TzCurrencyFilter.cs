@@ -6,6 +6,7 @@ namespace IxtaVik
 		CurrencyID,
 		currencyID = CurrencyID,
 		ID = CurrencyID,
+		PKey = CurrencyID,
 		Aac1,
 		Aac2,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
@@ -60,7 +61,6 @@ namespace IxtaVik
 		LongName,
 		Name,
 		PID,
-		PKey = CurrencyID,
 		PrimaryCurrency,
 		Rate,
 		rate = Rate,

@@ -7,6 +7,8 @@ namespace IxtaVik
 		FiscalYearID,
 		fiscalYearID = FiscalYearID,
 		ID = FiscalYearID,
+		PKey = FiscalYearID,
+		PkID = FiscalYearID,
 		AccountFID,
 		[TzField("AccountingKindFID", TzFieldType.Integer1m)]
 		AccountingKindFID,
@@ -112,8 +114,6 @@ namespace IxtaVik
 		[TzField("Number", TzFieldType.Integer0)]
 		Number,
 		PERIODEID,
-		PKey,
-		PkID,
 		[TzField("PostingFrom", TzFieldType.Date)]
 		PostingFrom,
 		[TzField("PostNumRangeID", TzFieldType.Integer1m)]

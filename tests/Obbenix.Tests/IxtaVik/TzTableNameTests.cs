@@ -46,6 +46,32 @@ namespace Obbenix.Tests.IxtaVik
 		}
 
 		/// <summary>
+		/// A filter member's alias reads and writes its member's column, both ways; in every filter enum a
+		/// member after an alias has a value of its own (declared after an alias elsewhere, it took another column's).
+		/// </summary>
+		[Fact]
+		public void AFilterAliasReachesItsColumn()
+		{
+			Assert.Equal("FiscalYearID", TzField.Get(TzFiscalYearFilter.PkID).Name);
+			Assert.Equal(TzFiscalYearFilter.PKey, TzTableProvider.Instance[TzTable.FiscalYear].PKey);
+			TzDataRow row = new TzDataTable(TzTable.Client).NewRow();
+			Guid guid = Guid.NewGuid();
+			row[TzClientFilter.ID_ClientGUID].Value = guid;
+			row[TzClientFilter.PKey].Value = 7;
+			Assert.Equal(guid, row["Guid"].GuidValue);
+			Assert.Equal(7, row[TzClientFilter.ClientID].IntValue);
+			foreach (Type filter in typeof(TzFilter).Assembly.GetTypes().Where(t => t.IsEnum && TzAttributProvider.GetSetupTable(t) != null))
+			{
+				FieldInfo[] fields = filter.GetFields(BindingFlags.Public | BindingFlags.Static);
+				long[] values = fields.Select(f => Convert.ToInt64(f.GetRawConstantValue())).ToArray();
+				for (int i = 1; i < fields.Length; i++)
+					Assert.False(Array.IndexOf(values, values[i - 1]) < i - 1 && values[i] == values[i - 1] + 1 && Array.IndexOf(values, values[i]) < i
+						&& !string.Equals(fields[Array.IndexOf(values, values[i])].Name, fields[i].Name, StringComparison.OrdinalIgnoreCase),
+						filter.Name + "." + fields[i].Name + " counts on from the alias " + fields[i - 1].Name);
+			}
+		}
+
+		/// <summary>
 		/// A table's key (TzTableInfo.PKey, by which rows are updated and new rows get their number) is
 		/// the primary key of its table in the schema script; a filter's PKey is that key.
 		/// </summary>
