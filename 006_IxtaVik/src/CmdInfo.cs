@@ -91,6 +91,21 @@ namespace IxtaVik
 			endTime = Convert.ToDateTime(Field(row, "endTime", DateTime.MinValue));
 		}
 
+		/// <summary>The command as a table of one row, as FromDataTable reads it.</summary>
+		public DataTable ToDataTable()
+		{
+			DataTable table = new DataTable("CmdInfo");
+			table.Columns.Add("state", typeof(int));
+			table.Columns.Add("cmd", typeof(int));
+			table.Columns.Add("cmdID", typeof(Guid));
+			table.Columns.Add("cmdResult", typeof(int));
+			table.Columns.Add("login", typeof(string));
+			table.Columns.Add("startTime", typeof(DateTime));
+			table.Columns.Add("endTime", typeof(DateTime));
+			table.Rows.Add((int)state, (int)cmd, cmdID, (int)cmdResult, login, startTime, endTime);
+			return table;
+		}
+
 		private static object Field(DataRow row, string column, object defaultValue)
 		{
 			return row.Table.Columns.Contains(column) && !row.IsNull(column) ? row[column] : defaultValue;

@@ -376,7 +376,9 @@ namespace IxtaVik
 				PendingQuery item = Send(query, new PendingQuery());
 				while (!item.Done.WaitOne(UseAppDoEvents ? 50 : 1000))
 				{
-					if (UseAppDoEvents && Application.MessageLoop)
+					// Mono's Application.MessageLoop turns false once a modal box (a nested loop) closes
+					// while the thread's loop still runs; its synchronization context stays.
+					if (UseAppDoEvents && (Application.MessageLoop || SynchronizationContext.Current is WindowsFormsSynchronizationContext))
 						Application.DoEvents();
 					if (!IsConnected)
 						break;

@@ -615,8 +615,6 @@ namespace IxtaVik
 		serPartyCountryNotFound,
 		serPartyInvClientNotFound,
 		serPartyLanguageNotFound,
-		SetPasswordNewVerifyMatch,
-		SetPasswordOldInvalid,
 		SkippedTransaction,
 		SNR_NotPossible,
 		Source_Parent_Corrupt,
@@ -780,6 +778,9 @@ namespace IxtaVik
 		YouCanNotModifyAsAdmin,
 		ZipImportDuplicatedEntryFound,
 		ZipImportEmptyStateCodeFound,
-		ZipImportInvalidStateCode
+		ZipImportInvalidStateCode,
+		// The system password's checks (bllSetPassword) as the agent reads them.
+		SetPasswordOldInvalid = InvalidSysPassword,
+		SetPasswordNewVerifyMatch = SysPasswordMismatch
 	}
 }

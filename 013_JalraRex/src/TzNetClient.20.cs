@@ -369,6 +369,8 @@ namespace JalraRex
 
 			ObbenixInstance instance = TzServer.Settings.Current;
 			instance.SysPassword = newPassword;
+			// The pass keys come from the password's hash: the old ones no longer log in.
+			instance.GeneratePassHash(null);
 			TzServer.Settings.SaveInstance(instance, null);
 
 			DataTable resultTable = new DataTable("Info");

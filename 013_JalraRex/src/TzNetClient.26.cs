@@ -47,6 +47,8 @@ namespace JalraRex
       listServerCmdManager = new List<IServerCmdPlugin>();
       listServerCmdManager.Add(new TzCountryCmdPlugin(this));
       listServerCmdManager.Add(new TzCurrencyCmdPlugin(this));
+      // The administration commands of the agent (012) and the user dialogs (010) whose handlers go by other names.
+      RegisterCmd(TzCommand.ChangeSysLoginPass, bllSetPassword);
       #endregion
 
       instanceSettings = TzServer.Settings.Current;

@@ -73,6 +73,8 @@ namespace JalraRex
 			}
 			cmdInfo.cmdResult = result;
 			cmdInfo.endTime = DateTime.Now;
+			if (!isSysLogin)
+				server2.SendCmdInfoToSysSessions(cmdInfo);
 			err = result;
 			TzQuery sendQuery = _sendQuery;
 			sendQuery.Result = result;

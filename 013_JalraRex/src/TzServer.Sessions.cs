@@ -45,6 +45,18 @@ namespace JalraRex
 				}
 		}
 
+		/// <summary>Tells the agents a command a user's session processed (their commands monitor).</summary>
+		internal void SendCmdInfoToSysSessions(CmdInfo cmdInfo)
+		{
+			foreach (TzNetClient netClient in GetSysClients(true))
+				using (TzQuery query = netClient.CreateQuery(TzCommand.GetTopServerCmds))
+				{
+					query.QueryType = TzQueryType.SysQuery;
+					query.DS.Tables.Add(cmdInfo.ToDataTable());
+					netClient.SendQuery(query);
+				}
+		}
+
 		/// <summary>A session on the connection, or (tcpClient null) an internal session of the server.</summary>
 		internal TzNetClient CreateNetClient(TcpClient tcpClient, bool isInternal)
 		{

@@ -110,9 +110,21 @@ namespace JalraRex
 			Settings.SaveInstance(instance);
 		}
 
-		/// <summary>Starts unless -nostart; a failure is logged, not thrown.</summary>
+		/// <summary>
+		/// The program's start (FenvaVik, its service): the master database goes on the first SQL
+		/// Server of the instance's settings, with its login, when they name one; then the server
+		/// starts unless -nostart. A failure is logged, not thrown.
+		/// </summary>
 		public void SafeStart()
 		{
+			ObbenixSQLServer sqlServer = Settings.Current.DBSettings.Servers.FirstOrDefault();
+			if (sqlServer != null)
+			{
+				TzTypesSettings.SqlInstance = sqlServer.Name;
+				TzTypesSettings.useSSPI = sqlServer.SSPI;
+				TzTypesSettings.saUser = sqlServer.Login ?? string.Empty;
+				TzTypesSettings.saPassword = sqlServer.Password ?? string.Empty;
+			}
 			if (noStart)
 				return;
 			try

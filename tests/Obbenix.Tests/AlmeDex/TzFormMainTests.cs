@@ -141,6 +141,149 @@ namespace Obbenix.Tests.AlmeDex
 			Click(agent, "mi_StartServer", () => server.IsRunning && agent.State == TzServerState.Running);
 		}
 
+		/// <summary>
+		/// The tray's password item opens the system login page: a new password that its
+		/// verification doesn't repeat is refused (a message box), then the right one is saved by
+		/// the server and the agent keeps its new pass key.
+		/// </summary>
+		[Fact]
+		public void SystemPasswordChangeRefusesAMismatch()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				Click(agent, "mi_SetSysTopUserPassword", () => Find<Panel>(form, "panelSysPassword").Visible);
+				Find<TextBox>(form, "tb_NewSysPassword").Text = "new";
+				Find<TextBox>(form, "tb_VerifyNewSysPassword").Text = "other";
+				Assert.Single(Answer(() => Find<Button>(form, "btn_SysOK").PerformClick()));
+				Assert.True(Find<Panel>(form, "panelSysPassword").Visible);
+				Find<TextBox>(form, "tb_VerifyNewSysPassword").Text = "new";
+				string passKey = agent.PassKey;
+				Assert.Empty(Answer(() => Find<Button>(form, "btn_SysOK").PerformClick()));
+				Assert.False(Find<Panel>(form, "panelSysPassword").Visible);
+				Assert.Equal("new", TzServer.Settings.Current.SysPassword);
+				Assert.NotEqual(passKey, agent.PassKey);
+			});
+		}
+
+		/// <summary>
+		/// The commands monitor lists the commands of the users' sessions, as the server reports
+		/// them to its agents (GetTopServerCmds).
+		/// </summary>
+		[Fact]
+		public void CommandsMonitorListsTheUsersCommands()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("commands");
+				global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager.Address = agent.ServerAddress;
+				using (var user = new global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager { LoginName = "admin" })
+				{
+					user.Settings.Password = "pass";
+					Assert.True(user.Login(null, true), user.LoginMsg);
+					user.ProcessQuery(new TzQuery(TzCommand.GetClientList) { Empty = true }, false).Dispose();
+				}
+				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridCommands");
+				Assert.True(SpinWait.SpinUntil(() =>
+				{
+					Application.DoEvents();
+					return grid.Rows.Any(r => Equals(r["cmd"].Value, TzCommand.GetClientList) && Equals(r["client"].Value, "admin") && Equals(r["res"].Value, TzCommandError.OK.ToString()));
+				}, TimeSpan.FromSeconds(20)), string.Join("; ", grid.Rows.Select(r => r["cmd"].Value + " " + r["client"].Value + " " + r["res"].Value)));
+			});
+		}
+
+		/// <summary>
+		/// The agent, logged in to the running server with a client database
+		/// (StandInDatabase.WithClientServer), its window opened from the tray menu, driven in the
+		/// agent's message loop as the program runs it. The system password is put back after.
+		/// </summary>
+		private static void WithAgentWindow(Action<TzServerAgent, TzFormMain, TzServer, ObbenixDB> drive)
+		{
+			ObbenixInstance instance = TzServer.Settings.Current;
+			string sysPassword = instance.SysPassword, sysPassHash = instance.SysPassHash;
+			byte[] salt = instance.Salt;
+			StandInDatabase.WithClientServer("admin", "pass", false, "Demo", (server, db) =>
+			{
+				// The settings files the agent and the server save (the pass key, the system password) are put back.
+				string[] files = { TzTypesSettings.ObbenixAgentSettingsXML, System.IO.Path.Combine(TzTypesSettings.GetAppDataDirectory(), "FenvaVikSettings.xml") };
+				string[] saved = files.Select(f => System.IO.File.Exists(f) ? System.IO.File.ReadAllText(f) : null).ToArray();
+				try
+				{
+					using (TzServerAgent agent = new TzServerAgent())
+					{
+						agent.ServerAddress = "127.0.0.1:" + instance.ServerPort;
+						RunLoop(agent, () =>
+						{
+							agent.Start(false);
+							Assert.True(agent.IsLogined, agent.LoginMsg);
+							Click(agent, "mi_ShowWindow", () => Application.OpenForms.OfType<TzFormMain>().Any());
+							using (TzFormMain form = Application.OpenForms.OfType<TzFormMain>().Single())
+								drive(agent, form, server, db);
+						});
+					}
+				}
+				finally
+				{
+					instance.SysPassword = sysPassword;
+					instance.SysPassHash = sysPassHash;
+					instance.Salt = salt;
+					for (int i = 0; i < files.Length; i++)
+						if (saved[i] == null)
+							System.IO.File.Delete(files[i]);
+						else
+							System.IO.File.WriteAllText(files[i], saved[i]);
+				}
+			});
+		}
+
+		/// <summary>Runs the agent's message loop (Application.Run, as the program) while drive runs in it.</summary>
+		private static void RunLoop(ApplicationContext agent, Action drive)
+		{
+			Exception failure = null;
+			EventHandler idle = null;
+			idle = (sender, e) =>
+			{
+				Application.Idle -= idle;
+				try
+				{
+					drive();
+				}
+				catch (Exception ex)
+				{
+					failure = ex;
+				}
+				Application.ExitThread();
+			};
+			Application.Idle += idle;
+			Application.Run(agent);
+			if (failure != null)
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+		}
+
+		private static T Find<T>(Control parent, string name) where T : Control
+		{
+			return parent.Controls.Find(name, true).OfType<T>().Single();
+		}
+
+		/// <summary>Runs action, answering the message boxes it shows (OK); returns their texts.</summary>
+		private static System.Collections.Generic.List<string> Answer(Action action)
+		{
+			var texts = new System.Collections.Generic.List<string>();
+			using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+			{
+				timer.Tick += (sender, e) =>
+				{
+					foreach (Form box in Application.OpenForms.OfType<Form>().Where(f => f.Modal && f.GetType().Name == "MessageBoxForm").ToList())
+					{
+						texts.Add(string.Join(" ", box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box))));
+						box.Close();
+					}
+				};
+				timer.Start();
+				action();
+			}
+			return texts;
+		}
+
 		private static ushort FreePort()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

@@ -14,14 +14,15 @@ namespace Obbenix.Tests.JalraRex
 {
     public class TzServerSessionTests
     {
-        private class Settings : TzClientManagerSettings
+        internal class Settings : TzClientManagerSettings
         {
             public override string LoginApp { get { return "Test"; } }
             public override SettingsKind Type { get { return SettingsKind.Server; } }
             protected override string SettingsPath { get { return null; } }
         }
 
-        private class Manager : TzBaseClientManager
+        /// <summary>A client session of the server at Address.</summary>
+        internal class Manager : TzBaseClientManager
         {
             public static string Address;
             protected override TzClientManagerSettings OnCreateSettings() { return new Settings { ServerAddress = Address }; }
