@@ -49,6 +49,8 @@ namespace JalraRex
       listServerCmdManager.Add(new TzCurrencyCmdPlugin(this));
       // The administration commands of the agent (012) and the user dialogs (010) whose handlers go by other names.
       RegisterCmd(TzCommand.ChangeSysLoginPass, bllSetPassword);
+      RegisterCmd(TzCommand.CreateDataBase, bllDBCreate);
+      RegisterCmd(TzCommand.ExecuteResultQuery, bllExecuteSqlQuery);
       #endregion
 
       instanceSettings = TzServer.Settings.Current;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using IxtaVik;
@@ -19,6 +20,88 @@ namespace JalraRex
 			string message;
 			using (TzSQLHelper sqlHelper = this.sqlHelper = new TzSQLHelper(this))
 				return CheckDatabase(sqlHelper, db, null, out message, true, true, false, false, m => TzServer.LogMessage("TzServer.CheckDatabases", m), true);
+		}
+
+		/// <summary>
+		/// The agent's check of a database (table ServerSettings: dbSettings holding it): checked,
+		/// brought up to date and taken into use as at the server's start, by an internal session
+		/// (a user's session may not open a database that needs its check); the answer's
+		/// ErrorMessage tells how it went, on success too.
+		/// </summary>
+		internal TzCommandError bllCheckForDatabase()
+		{
+			ObbenixDB db = ReadAgentDB();
+			string message;
+			TzCommandError err;
+			TzNetClient checker = server2.CreateNetClient(null, true);
+			try
+			{
+				using (TzSQLHelper helper = checker.sqlHelper = new TzSQLHelper(checker))
+					err = checker.CheckDatabase(helper, db, ds_in, out message, true, true, true, true, null, true);
+			}
+			finally
+			{
+				server2.UninitClient(checker);
+			}
+			AddErrorMessage(message);
+			return err;
+		}
+
+		/// <summary>The agent's connection check of a database (table ServerSettings: dbSettings holding it).</summary>
+		internal TzCommandError bllDbConnectionCheck()
+		{
+			string message;
+			TzCommandError err = CheckConnectionDatabase(ReadAgentDB(), out message);
+			return err == TzCommandError.OK ? err : AddErrorMessage(message);
+		}
+
+		/// <summary>The SQL Servers found (table SqlServer, column instance); Settings.useCache takes those found before.</summary>
+		internal TzCommandError bllGetLocalSqlInstances()
+		{
+			List<string> instances = new List<string>();
+			string message;
+			TzCommandError err = GetSqlInstances(instances, (bool)ds_in.Tables["Settings"].Rows[0]["useCache"], out message);
+			if (err != TzCommandError.OK)
+				return AddErrorMessage(message);
+			DataTable table = new DataTable("SqlServer");
+			table.Columns.Add("instance", typeof(string));
+			foreach (string instance in instances)
+				table.Rows.Add(instance);
+			AddOutTable(table);
+			return err;
+		}
+
+		/// <summary>
+		/// The databases of a SQL Server (table Settings: instance, login, password, sspi): table
+		/// Database (name) and table Instance (its data folder dbPath, isLocal).
+		/// </summary>
+		internal TzCommandError bllGetLocalSqlInstanceDatabases()
+		{
+			DataRow row = ds_in.Tables["Settings"].Rows[0];
+			ObbenixDB db = new ObbenixDB { Instance = (string)row["instance"], Login = row["login"] as string, Password = row["password"] as string, SSPI = (bool)row["sspi"] };
+			List<string> databases = new List<string>();
+			string dbPath, message;
+			bool? isLocal;
+			TzCommandError err = GetSqlDatabases(db, databases, true, out dbPath, out isLocal, out message);
+			if (err != TzCommandError.OK)
+				return AddErrorMessage(message);
+			DataTable instance = new DataTable("Instance");
+			instance.Columns.Add("dbPath", typeof(string));
+			instance.Columns.Add("isLocal", typeof(bool));
+			instance.Rows.Add(dbPath, isLocal.HasValue ? (object)isLocal.Value : DBNull.Value);
+			AddOutTable(instance);
+			DataTable table = new DataTable("Database");
+			table.Columns.Add("name", typeof(string));
+			foreach (string name in databases)
+				table.Rows.Add(name);
+			AddOutTable(table);
+			return err;
+		}
+
+		/// <summary>The database the agent sends (table ServerSettings, dbSettings: its XML).</summary>
+		private ObbenixDB ReadAgentDB()
+		{
+			return TzDBSettings.SettingsFromXML((string)ds_in.Tables["ServerSettings"].Rows[0]["dbSettings"]).Databases[0];
 		}
 
 		/// <summary>

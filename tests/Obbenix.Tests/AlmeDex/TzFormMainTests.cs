@@ -192,6 +192,58 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
+		/// The database page lists the instance's database; a database built from the schema script
+		/// is added as an existing one (the page's register item) and passes the agent's check
+		/// (CheckForDatabase), which the server's entry of it then tells.
+		/// </summary>
+		[Fact]
+		public void DatabasePageListsChecksAndAddsAnExistingDatabase()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				var builder = new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = "master", UserID = db.Login, Password = db.Password, Pooling = false };
+				using (var cn = new System.Data.SqlClient.SqlConnection(builder.ToString()))
+				{
+					cn.Open();
+					new System.Data.SqlClient.SqlCommand("CREATE DATABASE Ledger", cn).ExecuteNonQuery();
+					cn.ChangeDatabase("Ledger");
+					StandInDatabase.CreateSchema(cn);
+				}
+				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
+				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
+				Assert.Equal(new object[] { db.Database }, grid.Rows.Select(r => r["database"].Value));
+				Answer(() => Field<ToolStripItem>(form, "mi_RegisterNewDatabase").PerformClick(), dialog =>
+				{
+					Field<ComboBox>(dialog, "cb_Instance").Text = db.Instance;
+					Field<ComboBox>(dialog, "cb_Database").Text = "Ledger";
+					Field<TextBox>(dialog, "tb_Login").Text = db.Login;
+					Field<TextBox>(dialog, "tb_Password").Text = db.Password;
+					Field<CheckBox>(dialog, "chb_Existing").Checked = true;
+					dialog.AcceptButton.PerformClick();
+				});
+				ObbenixDB ledger = TzServer.Settings.Current.DBSettings.Databases.Single(d => d.Database == "Ledger");
+				try
+				{
+					Assert.Equal(new object[] { db.Database, "Ledger" }, grid.Rows.Select(r => r["database"].Value));
+					string message = null;
+					TzCommandError result = TzCommandError.Unknown;
+					Assert.Empty(Answer(() => result = agent.CheckDB(form, new ObbenixDB(ledger, false, false), out message, true)).Where(t => result == TzCommandError.OK));
+					Assert.True(result == TzCommandError.OK, result + ": " + message);
+					Assert.False(TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).IsCheckNeeded, message);
+				}
+				finally
+				{
+					TzServer.Settings.Current.DBSettings.RemoveDB(ledger);
+				}
+			});
+		}
+
+		private static T Field<T>(object owner, string name)
+		{
+			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+		}
+
+		/// <summary>
 		/// The agent, logged in to the running server with a client database
 		/// (StandInDatabase.WithClientServer), its window opened from the tray menu, driven in the
 		/// agent's message loop as the program runs it. The system password is put back after.
@@ -264,9 +316,13 @@ namespace Obbenix.Tests.AlmeDex
 			return parent.Controls.Find(name, true).OfType<T>().Single();
 		}
 
-		/// <summary>Runs action, answering the message boxes it shows (OK); returns their texts.</summary>
-		private static System.Collections.Generic.List<string> Answer(Action action)
+		/// <summary>
+		/// Runs action, closing the message boxes it shows (returned: their texts) and handing its
+		/// other dialogs to dialog.
+		/// </summary>
+		private static System.Collections.Generic.List<string> Answer(Action action, Action<Form> dialog = null)
 		{
+			var handled = new System.Collections.Generic.HashSet<Form>();
 			var texts = new System.Collections.Generic.List<string>();
 			using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
 			{
@@ -277,6 +333,8 @@ namespace Obbenix.Tests.AlmeDex
 						texts.Add(string.Join(" ", box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box))));
 						box.Close();
 					}
+					foreach (Form form in Application.OpenForms.OfType<Form>().Where(f => f.Modal && f.GetType().Name != "MessageBoxForm" && handled.Add(f)).ToList())
+						dialog(form);
 				};
 				timer.Start();
 				action();
