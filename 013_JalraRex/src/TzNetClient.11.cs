@@ -84,7 +84,7 @@ namespace JalraRex
             // XOR with All drops Password and Logo from the selected columns, so neither is sent
             // to the caller.
             dbm.SelFlt = dbm.SelFlt.All ^ TzClientFilter.Password ^ TzClientFilter.Logo;
-            dbm.FrnFlt = dbm.FrnFlt.Empty | (TzClientFrnFilter.Empty | TzClientFrnFilter.ClientGUID | TzClientFrnFilter.ClientName | TzClientFrnFilter.ShortName
+            dbm.FrnFlt = dbm.FrnFlt.Empty | (TzFilter.EmptyFilter | TzClientFrnFilter.Empty | TzClientFrnFilter.ClientGUID | TzClientFrnFilter.ClientName | TzClientFrnFilter.ShortName
             | TzClientFrnFilter.ClientCode | TzClientFrnFilter.DatCurrCode | TzClientFrnFilter.DatCurrName
             | TzClientFrnFilter.ClientNo | TzClientFrnFilter.FrgnCurrCode | TzClientFrnFilter.FrgnCurrName | TzClientFrnFilter.RepCurrCode | TzClientFrnFilter.RepCurrName);
             // The same manager is reused for every table below, switching its table and filters on
@@ -130,7 +130,7 @@ namespace JalraRex
             #region Get FiscalYear Info
             dbm.Table = TzTable.FiscalYear;
             dbm.SelFlt = dbm.SelFlt.Empty | TzFiscalYearFilter.WorkDateFrom | TzFiscalYearFilter.WorkDateUntil;
-            dbm.Criteria.Add(TzFiscalYearFilter.Instance, TzSQLOperator.Equal, clientID);
+            dbm.Criteria.Add(TzFiscalYearFilter.ClientFID, TzSQLOperator.Equal, clientID);
             dbm.Order.Add(TzFiscalYearFilter.DateFrom, System.Windows.Forms.SortOrder.Ascending);
 
             TzDataTable dtFiscalYears = null;
