@@ -41,8 +41,8 @@ namespace FenvaVikAPI
 	public class FiscalYear : TzDataRow
 	{
 		public string Name { get { return this[TzFiscalYearFilter.Name].StringValue; } set { this[TzFiscalYearFilter.Name].Value = value; } }
-		public DateTime DateFrom { get { return this[TzFiscalYearFilter.StartDate].DateTimeValue; } set { this[TzFiscalYearFilter.StartDate].Value = value; } }
-		public DateTime DateUntil { get { return this[TzFiscalYearFilter.EndDate].DateTimeValue; } set { this[TzFiscalYearFilter.EndDate].Value = value; } }
+		public DateTime DateFrom { get { return this[TzFiscalYearFilter.DateFrom].DateTimeValue; } set { this[TzFiscalYearFilter.DateFrom].Value = value; } }
+		public DateTime DateUntil { get { return this[TzFiscalYearFilter.DateUntil].DateTimeValue; } set { this[TzFiscalYearFilter.DateUntil].Value = value; } }
 		public DateTime DocDateFrom { get { return this[TzFiscalYearFilter.DocDateFrom].DateTimeValue; } set { this[TzFiscalYearFilter.DocDateFrom].Value = value; } }
 		public DateTime DocDateUntil { get { return this[TzFiscalYearFilter.DocDateUntil].DateTimeValue; } set { this[TzFiscalYearFilter.DocDateUntil].Value = value; } }
 	}

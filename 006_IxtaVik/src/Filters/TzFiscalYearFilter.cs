@@ -12,8 +12,6 @@ namespace IxtaVik
 		AccountFID,
 		[TzField("AccountingKindFID", TzFieldType.Integer1m)]
 		AccountingKindFID,
-		[TzField("BeginDate", TzFieldType.Date)]
-		BeginDate,
 		BudgetSet,
 		[TzField("CFyName", TzFieldType.String)]
 		CFyName,
@@ -29,16 +27,53 @@ namespace IxtaVik
 		ClosedFlag,
 		Code,
 		CURRENCYID,
-		[TzField("DateBegin", TzFieldType.Date)]
-		DateBegin,
-		[TzField("DateEnd", TzFieldType.Date)]
-		DateEnd,
+		[TzField("DateFrom", TzFieldType.Date)]
 		DateFrom,
 		dateFrom = DateFrom,
-		[TzField("DateTo", TzFieldType.Date)]
-		DateTo,
+		BeginDate = DateFrom,
+		DateBegin = DateFrom,
+		StartDate = DateFrom,
+		STARTDATE = DateFrom,
+		startDate = DateFrom,
+		From = DateFrom,
+		FromDate = DateFrom,
+		FROMDATE = DateFrom,
+		FYBeginDate = DateFrom,
+		FYDateBegin = DateFrom,
+		fiscalyearStart = DateFrom,
+		fyStart = DateFrom,
+		IBeginDate = DateFrom,
+		YearFromDate = DateFrom,
+		FirstDayOfYear = DateFrom,
+		tz_DateFrom = DateFrom,
+		[TzField("DateUntil", TzFieldType.Date)]
 		DateUntil,
 		dateUntil = DateUntil,
+		EndDate = DateUntil,
+		endDate = DateUntil,
+		DateEnd = DateUntil,
+		DateTo = DateUntil,
+		ToDate = DateUntil,
+		TODATE = DateUntil,
+		FYDateEnd = DateUntil,
+		FYEndDate = DateUntil,
+		fyEnd = DateUntil,
+		strDateUntil = DateUntil,
+		tz_DateUntil = DateUntil,
+		[TzField("DocDateFrom", TzFieldType.Date)]
+		DocDateFrom,
+		DocDateBegin = DocDateFrom,
+		DocumentDateFrom = DocDateFrom,
+		WorkDateFrom = DocDateFrom,
+		writeDateFrom = DocDateFrom,
+		tz_DatePlusFrom = DocDateFrom,
+		[TzField("DocDateUntil", TzFieldType.Date)]
+		DocDateUntil,
+		DocDateEnd = DocDateUntil,
+		DocumentDateUntil = DocDateUntil,
+		WorkDateUntil = DocDateUntil,
+		writeDateUntil = DocDateUntil,
+		tz_DatePlusUntil = DocDateUntil,
 		[TzField("DefaultDocumentNumberFID", TzFieldType.Integer1m)]
 		DefaultDocumentNumberFID,
 		[TzField("DefBudgetFID", TzFieldType.Integer1m)]
@@ -47,56 +82,19 @@ namespace IxtaVik
 		defNumberRange_FID,
 		DefPreyearBudgetFID,
 		Description,
-		[TzField("DocDateBegin", TzFieldType.Date)]
-		DocDateBegin,
-		[TzField("DocDateEnd", TzFieldType.Date)]
-		DocDateEnd,
-		[TzField("DocDateFrom", TzFieldType.DateTime)]
-		DocDateFrom,
-		[TzField("DocDateUntil", TzFieldType.DateTime)]
-		DocDateUntil,
 		DocumClientFID,
-		[TzField("DocumentDateFrom", TzFieldType.Date)]
-		DocumentDateFrom,
-		[TzField("DocumentDateUntil", TzFieldType.Date)]
-		DocumentDateUntil,
 		Empty,
-		[TzField("EndDate", TzFieldType.Date)]
-		EndDate,
-		endDate = EndDate,
 		[TzField("FID", TzFieldType.Integer1m)]
 		FID,
 		FirmFID,
-		FirstDayOfYear,
 		fiscalYear,
 		FISCALYEAR = fiscalYear,
-		[TzField("fiscalyearStart", TzFieldType.Date)]
-		fiscalyearStart,
 		[TzField("FiskalValuation", TzFieldType.Date)]
 		FiskalValuation,
 		Fkey_Client,
-		[TzField("From", TzFieldType.Date)]
-		From,
-		[TzField("FromDate", TzFieldType.DateTime)]
-		FromDate,
-		FROMDATE = FromDate,
-		[TzField("FYBeginDate", TzFieldType.Date)]
-		FYBeginDate,
 		fyBudgetFID,
-		[TzField("FYDateBegin", TzFieldType.Date)]
-		FYDateBegin,
-		[TzField("FYDateEnd", TzFieldType.Date)]
-		FYDateEnd,
-		[TzField("fyEnd", TzFieldType.Date)]
-		fyEnd,
-		[TzField("FYEndDate", TzFieldType.Date)]
-		FYEndDate,
 		fyID,
 		FynAFID,
-		[TzField("fyStart", TzFieldType.Date)]
-		fyStart,
-		[TzField("IBeginDate", TzFieldType.Date)]
-		IBeginDate,
 		[TzField("IDFiscalYr", TzFieldType.Integer0)]
 		IDFiscalYr,
 		IDFY,
@@ -122,27 +120,11 @@ namespace IxtaVik
 		PreviousFiscalYear,
 		[TzField("ResultAccountFID", TzFieldType.Integer1m)]
 		ResultAccountFID,
-		[TzField("StartDate", TzFieldType.Date)]
-		StartDate,
-		STARTDATE = StartDate,
-		startDate = StartDate,
-		strDateUntil,
 		[TzField("Text", TzFieldType.String)]
 		Text,
-		[TzField("ToDate", TzFieldType.DateTime)]
-		ToDate,
-		TODATE = ToDate,
 		[TzField("tz_AccountFID", TzFieldType.Integer1m)]
 		tz_AccountFID,
 		tz_ClientFID,
-		[TzField("tz_DateFrom", TzFieldType.Date)]
-		tz_DateFrom,
-		[TzField("tz_DatePlusFrom", TzFieldType.Date)]
-		tz_DatePlusFrom,
-		[TzField("tz_DatePlusUntil", TzFieldType.Date)]
-		tz_DatePlusUntil,
-		[TzField("tz_DateUntil", TzFieldType.Date)]
-		tz_DateUntil,
 		tz_ID,
 		tz_Name,
 		[TzField("tz_NumberRanges", TzFieldType.Integer0)]
@@ -155,15 +137,6 @@ namespace IxtaVik
 		ValuationFrom,
 		[TzField("ValuationTo", TzFieldType.Date)]
 		ValuationTo,
-		[TzField("WorkDateFrom", TzFieldType.DateTime)]
-		WorkDateFrom,
-		[TzField("WorkDateUntil", TzFieldType.DateTime)]
-		WorkDateUntil,
 		WorkingYear,
-		[TzField("writeDateFrom", TzFieldType.Date)]
-		writeDateFrom,
-		[TzField("writeDateUntil", TzFieldType.Date)]
-		writeDateUntil,
-		YearFromDate
 	}
 }

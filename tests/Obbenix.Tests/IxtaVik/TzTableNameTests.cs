@@ -53,6 +53,7 @@ namespace Obbenix.Tests.IxtaVik
 		public void AFilterAliasReachesItsColumn()
 		{
 			Assert.Equal("FiscalYearID", TzField.Get(TzFiscalYearFilter.PkID).Name);
+			Assert.Equal("DateFrom", TzField.Get(TzFiscalYearFilter.StartDate).Name);
 			Assert.Equal(TzFiscalYearFilter.PKey, TzTableProvider.Instance[TzTable.FiscalYear].PKey);
 			TzDataRow row = new TzDataTable(TzTable.Client).NewRow();
 			Guid guid = Guid.NewGuid();
