@@ -3,11 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Localization)]
 	public enum TzLocalizationFilter
 	{
+		[TzField("localizationID", TzFieldType.Guid)]
 		localizationID,
 		ID = localizationID,
-		FID,
 		LangID,
+		[TzField("locLanguageFID", TzFieldType.Integer1m)]
 		locLanguageFID,
+		FID = locLanguageFID,
 		[TzField("StringComment", TzFieldType.String)]
 		StringComment,
 		[TzField("StringContent", TzFieldType.String)]

@@ -286,8 +286,7 @@ CREATE TABLE [LocLanguage] (
 GO
 
 CREATE TABLE [Localization] (
-	[localizationID] INT IDENTITY(1,1) PRIMARY KEY,
-	[FID] INT NULL,
+	[localizationID] UNIQUEIDENTIFIER PRIMARY KEY,
 	[LangID] INT NULL,
 	[locLanguageFID] INT NULL,
 	[StringComment] NVARCHAR(255) NULL,
@@ -2762,4 +2761,8 @@ CREATE TABLE [ZipCode] (
 GO
 
 INSERT INTO [DBInfo] ([dbVersion]) VALUES ('0.0.0.0')
+GO
+
+-- The product language (TzTypesSettings.ProductLanguageFID), as the server's Localization/English.xml gives it.
+INSERT INTO [LocLanguage] ([Name], [Language], [Version]) VALUES ('English', 'en', '1.0')
 GO

@@ -1,0 +1,60 @@
+using System.Data;
+using System.Linq;
+using IxtaVik;
+using Obbenix.Tests.SqlServerStandIn;
+using Xunit;
+
+namespace Obbenix.Tests.JalraRex
+{
+    /// <summary>
+    /// The jobs of a chosen client's data (clients, master data, data views, localization,
+    /// documents), each sent through the REST sessions' client class to the running server.
+    /// </summary>
+    public class ClientDataTests
+    {
+        /// <summary>Sends a command with its input tables; the answer's result, its tables in answer.</summary>
+        private static TzCommandError Send(PelvaTor.TzClientManager manager, TzCommand cmd, out DataSet answer, params DataTable[] input)
+        {
+            using (TzQuery query = new TzQuery(cmd))
+            {
+                foreach (DataTable table in input)
+                    query.DS.Tables.Add(table);
+                query.Empty = input.Length == 0;
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                {
+                    answer = reply.DS.Copy();
+                    return reply.Result;
+                }
+            }
+        }
+
+        private static DataTable Row(string table, params object[] columns)
+        {
+            DataTable result = new DataTable(table);
+            for (int i = 0; i < columns.Length; i += 2)
+                result.Columns.Add((string)columns[i], columns[i + 1].GetType());
+            result.Rows.Add(Enumerable.Range(0, columns.Length / 2).Select(i => columns[2 * i + 1]).ToArray());
+            return result;
+        }
+
+        /// <summary>
+        /// A text of the session's language is written (a new string for every language of the
+        /// database), changed, and read back changed.
+        /// </summary>
+        [Fact]
+        public void LocalizationTextIsChangedAndReadBack()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.UpdateLocalizationString, out answer, Row("Localization", "StringID", 510024, "StringContent", "In use", "StringComment", "")));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.UpdateLocalizationString, out answer, Row("Localization", "StringID", 510024, "StringContent", "Client in use", "StringComment", "deletion")));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetLocalizationStrings, out answer));
+                DataRow text = answer.Tables["Localization"].Rows.Cast<DataRow>().Single();
+                Assert.Equal(510024, text["StringID"]);
+                Assert.Equal("Client in use", text["StringContent"]);
+                Assert.Equal("deletion", text["StringComment"]);
+            });
+        }
+    }
+}
