@@ -1,6 +1,10 @@
+using System;
 using System.Data;
+using System.IO;
 using System.Linq;
 using IxtaVik;
+using JalraRex;
+using TelbeNix;
 using Obbenix.Tests.SqlServerStandIn;
 using Xunit;
 
@@ -54,6 +58,42 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(510024, text["StringID"]);
                 Assert.Equal("Client in use", text["StringContent"]);
                 Assert.Equal("deletion", text["StringComment"]);
+            });
+        }
+
+        /// <summary>
+        /// The document of a posting in the local archive, as the server's document commands keep it
+        /// once the client's DMS settings give a local profile for postings (the commands themselves
+        /// stop at the document licence before): stored under the client, fiscal year and document
+        /// number, and read back with its content.
+        /// </summary>
+        [Fact]
+        public void PostingDocumentIsStoredInTheLocalArchiveAndReadBack()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var session = (TzNetClient)server.GetLoginedClients().Single();
+                string root = Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N"));
+                try
+                {
+                    Directory.CreateDirectory(Path.Combine(root, "read"));
+                    string receipt = Path.Combine(root, "receipt.pdf");
+                    File.WriteAllText(receipt, "%PDF receipt 1");
+                    var profile = new ObbenixDMSSettings();
+                    profile.TransactionSettings = profile.CreateTransactionSettings();
+                    var settings = new DMSManager(session);
+                    settings.Activate(DMSType.Obbenix, profile);
+                    var documents = new DocumentManager(new LocalDocumentProvider(root), new DMSManager(session, settings.GetDMSManagerSettings()).TransactionProfile);
+
+                    Assert.True(documents.LinkTransactionDocument(session, receipt, "receipt.pdf", manager.Client.Name, manager.FiscalYear.Name, "1", Guid.NewGuid()));
+                    Assert.True(File.Exists(Path.Combine(root, "Demo", "2026", "1.zip")));
+                    Assert.True(documents.GetTransactionDocument(session, Path.Combine(root, "read"), null, manager.Client.Name, manager.FiscalYear.Name, "1"));
+                    Assert.Equal("%PDF receipt 1", File.ReadAllText(Path.Combine(root, "read", "receipt.pdf")));
+                }
+                finally
+                {
+                    Directory.Delete(root, true);
+                }
             });
         }
     }
