@@ -8,6 +8,8 @@ namespace IxtaVik
 		accountID = AccountID,
 		ID = AccountID,
 		id = AccountID,
+		PKey = AccountID,
+		PkID = AccountID,
 		Aac,
 		accName,
 		[TzField("accountClassFID", TzFieldType.Integer1m)]
@@ -19,11 +21,10 @@ namespace IxtaVik
 		[TzField("AccountTypeFID", TzFieldType.Integer1m)]
 		AccountTypeFID,
 		accountTypeFID = AccountTypeFID,
+		AccTypeFID = AccountTypeFID,
+		accTypeFID = AccTypeFID,
 		AccountTypeID,
 		accSubDescr,
-		[TzField("AccTypeFID", TzFieldType.Integer1m)]
-		AccTypeFID,
-		accTypeFID = AccTypeFID,
 		[TzField("AccTypeID", TzFieldType.Integer1m)]
 		AccTypeID,
 		actID,
@@ -72,8 +73,6 @@ namespace IxtaVik
 		OrigValue,
 		PartnerFID,
 		PID,
-		PKey,
-		PkID,
 		[TzField("PrimaryAccountCode", TzFieldType.Integer0)]
 		PrimaryAccountCode,
 		RemoteBalance,

@@ -7,13 +7,15 @@ namespace IxtaVik
 		CostCenterID,
 		costcenterID = CostCenterID,
 		ID = CostCenterID,
+		PKey = CostCenterID,
 		[TzField("AccMethodFlag", TzFieldType.False)]
 		AccMethodFlag,
-		AdcMandtNr,
 		All,
 		Class,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
-		ClientID,
+		ClientID = ClientFID,
+		AdcMandtNr = ClientFID,
 		COCCode,
 		[TzField("Code", TzFieldType.String)]
 		Code,
@@ -51,7 +53,6 @@ namespace IxtaVik
 		None,
 		[TzField("ParentId", TzFieldType.Integer1m)]
 		ParentId,
-		PKey,
 		[TzField("SiblingId", TzFieldType.Integer1m)]
 		SiblingId,
 		[TzField("SrcClientID", TzFieldType.Integer1m)]

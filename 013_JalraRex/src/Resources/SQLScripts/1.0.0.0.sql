@@ -130,7 +130,6 @@ CREATE TABLE [Client] (
 	[CLIENTCREATIONDATE] DATETIME NULL,
 	[ClientDB] UNIQUEIDENTIFIER NULL,
 	[ClientFID] INT NULL,
-	[ClientGUID] UNIQUEIDENTIFIER NULL,
 	[ClientName] NVARCHAR(255) NULL,
 	[clientNumber] NVARCHAR(255) NULL,
 	[ClientVersion] NVARCHAR(255) NULL,
@@ -153,10 +152,8 @@ CREATE TABLE [Client] (
 	[GlobalUID] UNIQUEIDENTIFIER NULL,
 	[Guid] UNIQUEIDENTIFIER NULL,
 	[GUIDFilter] NVARCHAR(255) NULL,
-	[guidid] UNIQUEIDENTIFIER NULL,
 	[ID_ClientAllowDocBook] BIT NOT NULL DEFAULT 0,
 	[ID_ClientCreateSlibVersion] NVARCHAR(255) NULL,
-	[ID_ClientGUID] UNIQUEIDENTIFIER NULL,
 	[ID_ClientID] INT NULL,
 	[ID_ClientKeyDate] DATETIME NULL,
 	[ID_ClientName] NVARCHAR(255) NULL,
@@ -183,7 +180,6 @@ CREATE TABLE [Client] (
 	[PassKey] NVARCHAR(255) NULL,
 	[Password] NVARCHAR(255) NULL,
 	[person] NVARCHAR(255) NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[Program] NVARCHAR(255) NULL,
 	[remarks] NVARCHAR(255) NULL,
 	[Server] NVARCHAR(255) NULL,
@@ -204,7 +200,9 @@ CREATE TABLE [Client] (
 	[Version] NVARCHAR(255) NULL,
 	[WebAccess] BIT NOT NULL DEFAULT 0,
 	[Zip] NVARCHAR(255) NULL,
-	[ZipCode] NVARCHAR(255) NULL
+	[ZipCode] NVARCHAR(255) NULL,
+	[incSalesInvFreeNum] BIT NOT NULL DEFAULT 0,
+	[incPurchaseInvFreeNum] BIT NOT NULL DEFAULT 0
 )
 GO
 
@@ -381,8 +379,6 @@ CREATE TABLE [FiscalYear] (
 	[Name] NVARCHAR(255) NULL,
 	[Number] INT NULL,
 	[PERIODEID] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
-	[PkID] INT NULL,
 	[PostingFrom] DATETIME NULL,
 	[PostNumRangeID] INT NULL,
 	[PrevFiscalYearID] INT NULL,
@@ -481,8 +477,6 @@ CREATE TABLE [Account] (
 	[OrigValue] NVARCHAR(255) NULL,
 	[PartnerFID] INT NULL,
 	[PID] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
-	[PkID] INT NULL,
 	[PrimaryAccountCode] INT NULL,
 	[RemoteBalance] DECIMAL(19,4) NULL,
 	[SchedulingAccount] BIT NOT NULL DEFAULT 0,
@@ -544,13 +538,13 @@ CREATE TABLE [Assignment] (
 	[DocumentLinkKey] NVARCHAR(255) NULL,
 	[InterestFID] INT NULL,
 	[LiquidityGroupFID] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[PrivatePartnerFID] INT NULL,
 	[URI] NVARCHAR(255) NULL
 )
 GO
 
 CREATE TABLE [AutoText] (
+	[AutoTextID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientGUID] UNIQUEIDENTIFIER NULL,
 	[GUID] UNIQUEIDENTIFIER NULL
@@ -704,6 +698,7 @@ CREATE TABLE [Budget] (
 GO
 
 CREATE TABLE [BudgetPeriod] (
+	[BudgetPeriodID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
 	[AccountID] INT NULL,
 	[Amount] DECIMAL(19,4) NULL,
@@ -867,8 +862,6 @@ CREATE TABLE [COATreeView] (
 	[ParentFID] INT NULL,
 	[ParentGroupFID] INT NULL,
 	[ParentID] INT NULL,
-	[PKey] INT NULL,
-	[PkID] INT NULL,
 	[Position] NVARCHAR(255) NULL,
 	[PreviousFID] INT NULL,
 	[remarks] NVARCHAR(255) NULL,
@@ -924,7 +917,6 @@ GO
 CREATE TABLE [CostCenter] (
 	[CostCenterID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccMethodFlag] BIT NOT NULL DEFAULT 0,
-	[AdcMandtNr] NVARCHAR(255) NULL,
 	[Class] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
@@ -953,7 +945,6 @@ CREATE TABLE [CostCenter] (
 	[IsProject] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL,
 	[ParentId] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[SiblingId] INT NULL,
 	[SrcClientID] INT NULL,
 	[SubTreeFlag] BIT NOT NULL DEFAULT 0,
@@ -1047,6 +1038,7 @@ CREATE TABLE [Creditor] (
 GO
 
 CREATE TABLE [CriteriaField] (
+	[CriteriaFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[Dataview_FID] INT NULL,
 	[dataViewID] UNIQUEIDENTIFIER NULL,
@@ -1098,7 +1090,6 @@ CREATE TABLE [Currency] (
 	[LongName] NVARCHAR(255) NULL,
 	[Name] NVARCHAR(255) NULL,
 	[PID] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[PrimaryCurrency] NVARCHAR(255) NULL,
 	[Rate] DECIMAL(19,4) NULL,
 	[rateUnit] NVARCHAR(255) NULL,
@@ -1158,6 +1149,7 @@ CREATE TABLE [DataView] (
 GO
 
 CREATE TABLE [DataViewReport] (
+	[DataViewReportID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[DataViewEnumFID] INT NULL,
 	[ReportBodyFID] INT NULL,
@@ -1188,6 +1180,7 @@ CREATE TABLE [Debtor] (
 GO
 
 CREATE TABLE [DefaultText] (
+	[DefaultTextID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[JokerTypeFID] INT NULL,
 	[Text] NVARCHAR(MAX) NULL,
@@ -1196,6 +1189,7 @@ CREATE TABLE [DefaultText] (
 GO
 
 CREATE TABLE [Depreciation] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[Company_FID] INT NULL,
@@ -1204,12 +1198,12 @@ CREATE TABLE [Depreciation] (
 	[descr] NVARCHAR(255) NULL,
 	[fid] INT NULL,
 	[Name] NVARCHAR(255) NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL
 )
 GO
 
 CREATE TABLE [ESRDetail] (
+	[ESRDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[InvoiceNumIndex] INT NULL,
@@ -1225,15 +1219,15 @@ CREATE TABLE [ESRDetail] (
 GO
 
 CREATE TABLE [FRFormulaItem] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[FormulaTreeFID] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[TreeViewPKey] NVARCHAR(255) NULL,
 	[tz_FKTreeView] INT NULL
 )
 GO
 
 CREATE TABLE [FRGroupItem] (
-	[PKey] NVARCHAR(255) NULL,
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[Separator] NVARCHAR(255) NULL,
 	[TreeViewPKey] NVARCHAR(255) NULL,
 	[tz_FKTreeView] INT NULL
@@ -1288,22 +1282,22 @@ CREATE TABLE [GlobalLogin] (
 GO
 
 CREATE TABLE [Interest] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[descr] NVARCHAR(255) NULL,
 	[fid] INT NULL,
 	[InterestTypeID] INT NULL,
-	[Name] NVARCHAR(255) NULL,
-	[PKey] NVARCHAR(255) NULL
+	[Name] NVARCHAR(255) NULL
 )
 GO
 
 CREATE TABLE [InterestRate] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[InterestFID] INT NULL,
 	[Name1] NVARCHAR(255) NULL,
 	[Name2] NVARCHAR(255) NULL,
 	[Name3] NVARCHAR(255) NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[tz_FKInterest] INT NULL
 )
 GO
@@ -1644,6 +1638,7 @@ CREATE TABLE [IsDefault] (
 GO
 
 CREATE TABLE [Language] (
+	[LanguageID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
@@ -1662,6 +1657,7 @@ CREATE TABLE [LiquidityGroupType] (
 GO
 
 CREATE TABLE [MandaLink] (
+	[MandaLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[CLIENTID] INT NULL,
 	[DocDate] DATETIME NULL,
@@ -1707,6 +1703,7 @@ CREATE TABLE [NumRange] (
 GO
 
 CREATE TABLE [OrderField] (
+	[OrderFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[Dataview_FID] INT NULL,
 	[dataViewID] UNIQUEIDENTIFIER NULL,
@@ -1893,6 +1890,7 @@ CREATE TABLE [PaymentOrderDetail] (
 GO
 
 CREATE TABLE [PaymentOrderInvoice] (
+	[PaymentOrderInvoiceID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ceInvoiceFID] INT NULL,
 	[InvoiceFID] UNIQUEIDENTIFIER NULL,
 	[InvoiceID] UNIQUEIDENTIFIER NULL,
@@ -1903,6 +1901,7 @@ CREATE TABLE [PaymentOrderInvoice] (
 GO
 
 CREATE TABLE [PaymentOrderTransaction] (
+	[PaymentOrderTransactionID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Nr] NVARCHAR(255) NULL,
 	[Number] NVARCHAR(255) NULL,
 	[ParentID] UNIQUEIDENTIFIER NULL,
@@ -2015,6 +2014,7 @@ CREATE TABLE [PayTermDetail] (
 GO
 
 CREATE TABLE [PayType] (
+	[PayTypeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[PersonRoleFID] INT NULL
 )
 GO
@@ -2399,6 +2399,7 @@ CREATE TABLE [ReportFilter] (
 GO
 
 CREATE TABLE [ReportFilterBody] (
+	[ReportFilterBodyID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccPeriodFID] INT NULL,
 	[NumValueFID] INT NULL,
 	[ReportFilterFID] INT NULL
@@ -2406,6 +2407,7 @@ CREATE TABLE [ReportFilterBody] (
 GO
 
 CREATE TABLE [ReportString] (
+	[ReportStringID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ReportCatFID] INT NULL,
 	[ReportFID] UNIQUEIDENTIFIER NULL
@@ -2413,12 +2415,14 @@ CREATE TABLE [ReportString] (
 GO
 
 CREATE TABLE [ReportTitle] (
+	[ReportTitleID] INT IDENTITY(1,1) PRIMARY KEY,
 	[languageFID] INT NULL,
 	[ReportFID] INT NULL
 )
 GO
 
 CREATE TABLE [ReportTransaction] (
+	[ReportTransactionID] INT IDENTITY(1,1) PRIMARY KEY,
 	[NewTransactionFID] INT NULL,
 	[OldTransactionFID] INT NULL,
 	[ReportFID] UNIQUEIDENTIFIER NULL,
@@ -2428,6 +2432,7 @@ CREATE TABLE [ReportTransaction] (
 GO
 
 CREATE TABLE [SelectField] (
+	[SelectFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[Dataview_FID] INT NULL,
 	[dataViewID] UNIQUEIDENTIFIER NULL,
@@ -2463,6 +2468,7 @@ GO
 
 CREATE TABLE [TemplateClient] (
 	[TemplateClientID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[ID] NVARCHAR(255) NULL,
 	[Code] NVARCHAR(255) NULL,
 	[DateFrom] DATETIME NULL,
 	[DateUntil] DATETIME NULL,
@@ -2473,6 +2479,7 @@ CREATE TABLE [TemplateClient] (
 GO
 
 CREATE TABLE [TemplateRecord] (
+	[TemplateRecordID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Fkey_Template] NVARCHAR(255) NULL,
 	[Name] NVARCHAR(255) NULL,
 	[TemplateFID] UNIQUEIDENTIFIER NULL,
@@ -2562,6 +2569,7 @@ CREATE TABLE [Transaction] (
 GO
 
 CREATE TABLE [TransactionLink] (
+	[TransactionLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Fkey_Transaction] NVARCHAR(255) NULL,
 	[FromTransactionFID] INT NULL,
 	[FromTransactionID] UNIQUEIDENTIFIER NULL,
@@ -2687,6 +2695,7 @@ CREATE TABLE [VATGroup] (
 GO
 
 CREATE TABLE [VATGroupDetail] (
+	[VATGroupDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[TzVATFID] INT NULL,
 	[TzVATPeriodGroupID] INT NULL,
 	[VatFID] INT NULL,
@@ -2732,7 +2741,8 @@ CREATE TABLE [VATPeriodGroup] (
 GO
 
 CREATE TABLE [VATRate] (
-	[AccountID] INT IDENTITY(1,1) PRIMARY KEY,
+	[VATRateID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AccountID] INT NULL,
 	[COAAccountTemplateID] INT NULL,
 	[IsInputTax] BIT NOT NULL DEFAULT 0,
 	[Rate] DECIMAL(19,4) NULL,
