@@ -1,7 +1,8 @@
 namespace IxtaVik
 {
 	/// <summary>
-	/// Byte-backed, so Data is 0, Abort 1, System 2.
+	/// Byte-backed, so Data is 0, Abort 1, System 2. The server's own queries to its internal
+	/// sessions (Server, XmlToSQLAndXml: the automation's logon, reports and attachments) are data queries.
 	/// </summary>
 	public enum TzQueryType : byte
 	{
@@ -15,14 +16,14 @@ namespace IxtaVik
 		Notification,
 		QT_FAST,
 		Result,
-		Server,
 		ShowMsgOK,
 		Snd,
-		XmlToSQLAndXml,
 		Break = Abort,
 		DataSet = Data,
 		Query = Data,
 		Standard = Data,
-		SysQuery = System
+		SysQuery = System,
+		Server = Data,
+		XmlToSQLAndXml = Data
 	}
 }

@@ -63,6 +63,7 @@ namespace JalraRex
 			}
 			finally
 			{
+				netClient.Close();
 				UninitClient(netClient);
 			}
 		}

@@ -45,12 +45,23 @@ namespace JalraRex
 				}
 		}
 
-		/// <summary>A session on the connection, or (tcpClient null) an internal session of the server.</summary>
+		/// <summary>
+		/// A session on the connection, or (tcpClient null) an internal session of the server: logged
+		/// in as the server's system login, its Logon (the automation's: client and fiscal year by name)
+		/// is InitNetClient, and it is started here, as its callers (a session's async sessions, the
+		/// automation) send it queries at once.
+		/// </summary>
 		internal TzNetClient CreateNetClient(TcpClient tcpClient, bool isInternal)
 		{
 			TzNetClient netClient = new TzNetClient(this, tcpClient) { isInternal = isInternal };
 			lock (sessions)
 				sessions.Add(netClient);
+			if (tcpClient == null)
+			{
+				netClient.IsLogined = true;
+				netClient.RegisterCmd(TzCommand.Logon, netClient.InitNetClient);
+				netClient.Start();
+			}
 			return netClient;
 		}
 

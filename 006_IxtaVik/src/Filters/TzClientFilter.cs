@@ -71,14 +71,12 @@ namespace IxtaVik
 		FN_Name,
 		[TzField("FolderName", TzFieldType.String)]
 		FolderName,
-		[TzField("GlobalUID", TzFieldType.Guid)]
-		GlobalUID,
 		[TzField("Guid", TzFieldType.Guid)]
 		Guid,
 		GUID = Guid,
+		GlobalUID = Guid,
+		guidid = Guid,
 		GUIDFilter,
-		[TzField("guidid", TzFieldType.Guid)]
-		guidid,
 		ID_ClientAllowDocBook,
 		[TzField("ID_ClientCreateSlibVersion", TzFieldType.String)]
 		ID_ClientCreateSlibVersion,

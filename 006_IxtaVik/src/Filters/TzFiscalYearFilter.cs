@@ -15,11 +15,11 @@ namespace IxtaVik
 		BudgetSet,
 		[TzField("CFyName", TzFieldType.String)]
 		CFyName,
-		Client,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		client_FID = ClientFID,
 		clientFID = ClientFID,
+		Client = ClientFID,
 		ClientID,
 		CLIENTID = ClientID,
 		ClientNo,
