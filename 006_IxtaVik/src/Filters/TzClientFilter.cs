@@ -8,6 +8,7 @@ namespace IxtaVik
 		clientID = ClientID,
 		ID = ClientID,
 		id = ClientID,
+		PKey = ClientID,
 		[TzField("Address1", TzFieldType.String)]
 		Address1,
 		address1 = Address1,
@@ -36,10 +37,6 @@ namespace IxtaVik
 		[TzField("ClientDB", TzFieldType.Guid)]
 		ClientDB,
 		ClientFID,
-		[TzField("ClientGUID", TzFieldType.Guid)]
-		ClientGUID,
-		clientGUID = ClientGUID,
-		clientGuid = ClientGUID,
 		[TzField("ClientName", TzFieldType.String)]
 		ClientName,
 		[TzField("clientNumber", TzFieldType.String)]
@@ -75,13 +72,15 @@ namespace IxtaVik
 		Guid,
 		GUID = Guid,
 		GlobalUID = Guid,
+		ClientGUID = Guid,
+		clientGUID = ClientGUID,
+		clientGuid = ClientGUID,
+		ID_ClientGUID = ClientGUID,
 		guidid = Guid,
 		GUIDFilter,
 		ID_ClientAllowDocBook,
 		[TzField("ID_ClientCreateSlibVersion", TzFieldType.String)]
 		ID_ClientCreateSlibVersion,
-		[TzField("ID_ClientGUID", TzFieldType.Guid)]
-		ID_ClientGUID,
 		ID_ClientID,
 		ID_ClientKeyDate,
 		[TzField("ID_ClientName", TzFieldType.String)]
@@ -119,7 +118,6 @@ namespace IxtaVik
 		PassKey,
 		Password,
 		person,
-		PKey,
 		Program,
 		remarks,
 		[TzField("Server", TzFieldType.String)]
