@@ -49,7 +49,7 @@ namespace IxtaVik
 			set
 			{
 				if (!row.Row.Table.Columns.Contains(Name))
-					row.Row.Table.Columns.Add(Name, info != null ? info.Type : value == null ? typeof(object) : value.GetType());
+					row.Row.Table.Columns.Add(Name, info != null ? info.Type : value == null || value is DBNull ? typeof(object) : value.GetType());
 				DataColumn column = row.Row.Table.Columns[Name];
 				if (value == null || value is DBNull)
 					row.Row[Name] = DBNull.Value;

@@ -9,7 +9,8 @@ namespace JalraRex
     partial class OnAT
     {
         /// <summary>
-        /// The accounts of the client (clientFID; -1: the session's client) ordered by code, through
+        /// The accounts of the client (clientFID; -1: the session's client) ordered by code, with
+        /// their balance columns (balance, balanceFC) for the callers to fill, through
         /// DBManager (its table set to Account): of the account types accTypes (every type without
         /// them or with Full), only money accounts when onlyMoney, closed accounts only when
         /// withInactive. The accounts the postings of dt_Posting use (accountFID, vatAccountFID) are
@@ -36,7 +37,11 @@ namespace JalraRex
             if (!withInactive)
                 DBManager.Criteria.Add(TzAccountFilter.IsClosed, TzSQLOperator.Equal, false);
             TzCommandError err = DBManager.dbSelect(out dtAccount);
-            if (err != TzCommandError.OK || dt_Posting == null)
+            if (err != TzCommandError.OK)
+                return err;
+            foreach (string column in new[] { "balance", "balanceFC" })
+                dtAccount.Columns.Add(column, typeof(decimal));
+            if (dt_Posting == null)
                 return err;
 
             HashSet<int> listed = new HashSet<int>(dtAccount.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["accountID"])));

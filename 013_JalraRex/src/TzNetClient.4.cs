@@ -438,6 +438,14 @@ namespace JalraRex {
                 int realAccID = (int)((TzAccountManager)dataManager.GetManager(TzTable.Account)).hashIDs[dr_account.ID];
                 int realCoaTreeID = (int)((TzCOATreeViewManager)dataManager.GetManager(TzTable.COATreeView)).hashIDs[dr_coatreeview.ID];
 
+                // The tree item is the account's item (as the account is the item's).
+                dbm.Table = TzTable.COATreeView;
+                dbm.DataRow[TzCOATreeViewFilter.AccountFID].Value = realAccID;
+                dbm.UpdFlt = dbm.UpdFlt.Empty | TzCOATreeViewFilter.AccountFID;
+                dbm.Criteria.Add(TzCOATreeViewFilter.ID, TzSQLOperator.Equal, realCoaTreeID, true);
+                commandError = dbm.dbUpdate();
+                if(commandError != TzCommandError.OK) return commandError;
+
                 dbm.Table = TzTable.Account;
                 dbm.SelFlt = dbm.SelFlt.All;
                 dbm.FrnFlt = dbm.FrnFlt.Empty;

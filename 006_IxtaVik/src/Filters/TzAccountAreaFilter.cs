@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.AccountArea)]
 	public enum TzAccountAreaFilter
 	{
+		[TzField("AccountAreaID", TzFieldType.Integer1m)]
 		AccountAreaID,
 		accountAreaID = AccountAreaID,
 		ID = AccountAreaID,
@@ -15,6 +16,7 @@ namespace IxtaVik
 		areID,
 		[TzField("areIsEBanking", TzFieldType.False)]
 		areIsEBanking,
+		[TzField("BalanceOrNominal", TzFieldType.False)]
 		BalanceOrNominal,
 		balanceOrNominal = BalanceOrNominal,
 		C,

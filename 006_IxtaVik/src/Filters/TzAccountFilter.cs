@@ -24,8 +24,6 @@ namespace IxtaVik
 		[TzField("AccTypeFID", TzFieldType.Integer1m)]
 		AccTypeFID,
 		accTypeFID = AccTypeFID,
-		[TzField("AccTypeID", TzFieldType.Integer1m)]
-		AccTypeID,
 		actID,
 		All,
 		Balance,
@@ -35,6 +33,8 @@ namespace IxtaVik
 		ceCurrencyFID,
 		COATreeViewFID,
 		CoaFID = COATreeViewFID,
+		// An account has a code (the code by which users and the add-in find it).
+		[TzField("Code", TzFieldType.String, 1, 0)]
 		Code,
 		CompareFID,
 		CurrBalance,
@@ -90,6 +90,8 @@ namespace IxtaVik
 		tz_ID,
 		[TzField("tz_Type", TzFieldType.Integer0)]
 		tz_Type,
-		vatFID
+		vatFID,
+		// The account type as the balances read it.
+		AccTypeID = AccTypeFID
 	}
 }

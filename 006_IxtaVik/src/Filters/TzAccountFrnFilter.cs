@@ -24,14 +24,13 @@ namespace IxtaVik
 		BankAccountLabel,
 		BudgetSet,
 		Client,
-		[TzField("ClientFID", TzFieldType.Integer1m)]
+		// The client of the chart the account's tree item is in.
+		[TzReference("ClientFID", TzAccountFilter.COATreeViewFID, TzCOATreeViewFrnFilter.ClientID)]
 		ClientFID,
 		clientFID = ClientFID,
 		ClientFrnFiscalYear,
 		ClientFrnFiscalYearTransfrozenAccountHMO,
 		ClientFrnFSCTransfrozenAccount,
-		ClientID,
-		ClientId = ClientID,
 		COAAreaExtCode,
 		[TzField("COACode", TzFieldType.String)]
 		COACode,
@@ -73,8 +72,6 @@ namespace IxtaVik
 		FiscalYear,
 		fl_accountCode,
 		ForeignCurrency,
-		[TzField("FrnClientID", TzFieldType.Integer1m)]
-		FrnClientID,
 		GroupFID,
 		IsAccountItemizationCurrency,
 		IsAccountJournalCurrency,
@@ -113,6 +110,9 @@ namespace IxtaVik
 		tz_FKClient,
 		UserFID,
 		VatCode,
-		VATFID
+		VATFID,
+		ClientID = ClientFID,
+		ClientId = ClientFID,
+		FrnClientID = ClientFID
 	}
 }

@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.COA)]
 	public enum TzCOAFilter
 	{
+		[TzField("COAID", TzFieldType.Integer1m)]
 		COAID,
 		ID = COAID,
 		AccountingFlag,
@@ -11,9 +12,9 @@ namespace IxtaVik
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
-		[TzField("ClientID", TzFieldType.Integer1m)]
-		ClientID,
-		CLIENTID = ClientID,
+		// One client column: the import fills ClientFID (the table's clientFID), the chart's list reads ClientID.
+		ClientID = ClientFID,
+		CLIENTID = ClientFID,
 		[TzField("coaIsMaster", TzFieldType.False)]
 		coaIsMaster,
 		[TzField("coaName", TzFieldType.String)]

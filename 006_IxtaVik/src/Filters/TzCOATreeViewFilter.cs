@@ -14,26 +14,17 @@ namespace IxtaVik
 		accAreaFID = AccAreaFID,
 		[TzField("accAreaFID_Old", TzFieldType.Integer0)]
 		accAreaFID_Old,
-		AccFID,
 		AccLayoutTypePath,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		Account_FID = AccountFID,
 		accountFID = AccountFID,
-		AccountArea,
-		[TzField("accountAreaFID", TzFieldType.Integer1m)]
-		accountAreaFID,
 		[TzField("accountFID_Old", TzFieldType.Integer0)]
 		accountFID_Old,
-		[TzField("accountID", TzFieldType.Integer1m)]
-		accountID,
 		AccTypeFID,
 		All,
 		ChangedTimestamp,
 		ChangedUserFID,
-		[TzField("ChartFID", TzFieldType.Integer1m)]
-		ChartFID,
-		ChartOfAccountsFID,
 		COA,
 		[TzField("CoaFID", TzFieldType.Integer1m)]
 		CoaFID,
@@ -73,8 +64,6 @@ namespace IxtaVik
 		compareFID = CompareFID,
 		COTACOTACategory,
 		COTAID,
-		[TzField("credit", TzFieldType.False)]
-		credit,
 		[TzField("DataNodeReference", TzFieldType.String)]
 		DataNodeReference,
 		DescCount,
@@ -88,8 +77,6 @@ namespace IxtaVik
 		[TzField("ExternAccountNumber", TzFieldType.Integer0)]
 		ExternAccountNumber,
 		fkCOATreeViewID,
-		FrnCode,
-		FrnName,
 		[TzField("GroupFID", TzFieldType.Integer1m)]
 		GroupFID,
 		[TzField("GroupID", TzFieldType.Integer1m)]
@@ -127,16 +114,11 @@ namespace IxtaVik
 		orderID,
 		[TzField("ParentCOATreeViewFID", TzFieldType.Integer1m)]
 		ParentCOATreeViewFID,
-		[TzField("ParentFID", TzFieldType.Integer1m)]
-		ParentFID,
 		[TzField("ParentGroupFID", TzFieldType.Integer1m)]
 		ParentGroupFID,
 		[TzField("ParentID", TzFieldType.Integer1m)]
 		ParentID,
 		parentID = ParentID,
-		[TzField("PKey", TzFieldType.Integer0)]
-		PKey,
-		PkID,
 		Position,
 		[TzField("PreviousFID", TzFieldType.Integer1m)]
 		PreviousFID,
@@ -161,11 +143,26 @@ namespace IxtaVik
 		tcfTreeItemType,
 		TreeItemType,
 		TreeNum,
-		TreeViewID,
 		[TzField("Type", TzFieldType.Integer0)]
 		Type,
 		type = Type,
-		[TzField("ViewFID", TzFieldType.Integer1m)]
-		ViewFID
+		// The item shows no account amounts (to users without the right to see them).
+		[TzField("noAccBalance", TzFieldType.False)]
+		noAccBalance,
+		// The chart, its part (account area), account, code, name, parent and key of an item as the chart's several readers and writers name them.
+		ChartFID = CoaFID,
+		ChartOfAccountsFID = CoaFID,
+		TreeViewID = CoaFID,
+		ViewFID = AccAreaFID,
+		AccountArea = AccAreaFID,
+		accountAreaFID = AccAreaFID,
+		AccFID = AccountFID,
+		accountID = AccountFID,
+		FrnCode = Code,
+		FrnName = Name,
+		ParentFID = ParentID,
+		PKey = COATreeViewID,
+		PkID = COATreeViewID,
+		credit = isCredit
 	}
 }

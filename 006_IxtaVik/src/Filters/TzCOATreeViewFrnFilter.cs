@@ -32,10 +32,8 @@ namespace IxtaVik
 		budget,
 		cfFRNLiquidityGroupFID,
 		cfFRNPrivateParnertFID,
-		CID,
-		ClientFID,
-		clientFID = ClientFID,
-		[TzField("ClientID", TzFieldType.Integer1m)]
+		// The client of the item's chart.
+		[TzReference("ClientID", TzCOATreeViewFilter.CoaFID, TzCOAFilter.ClientFID)]
 		ClientID,
 		ClientId = ClientID,
 		clientID = ClientID,
@@ -52,7 +50,6 @@ namespace IxtaVik
 		[TzField("dn_OpenCount", TzFieldType.Integer0)]
 		dn_OpenCount,
 		Empty,
-		FrnClientID,
 		FrnClientNumber,
 		FrnOldCode,
 		[TzField("FrnParentGroupFID", TzFieldType.Integer1m)]
@@ -105,6 +102,10 @@ namespace IxtaVik
 		Type,
 		[TzField("UserID", TzFieldType.False)]
 		UserID,
-		WithAccount
+		WithAccount,
+		CID = ClientID,
+		ClientFID = ClientID,
+		clientFID = ClientID,
+		FrnClientID = ClientID
 	}
 }

@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.COAView)]
 	public enum TzCOAViewFilter
 	{
+		[TzField("COAViewID", TzFieldType.Integer1m)]
 		COAViewID,
 		ID = COAViewID,
 		All,

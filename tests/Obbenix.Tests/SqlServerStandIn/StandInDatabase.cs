@@ -100,7 +100,8 @@ namespace Obbenix.Tests.SqlServerStandIn
         /// port) with its master database on a stand-in holding the administrators' group and the
         /// user (login, password; an API user or a desktop user), and a client database built from
         /// the schema script (SMO's DBCreate does not run under Mono) with the client, its fiscal year
-        /// 2026, a VAT period and the user's row for it, checked by the server's start. The instance's
+        /// 2026, a VAT period, its defaults (IsDefault, as a new client gets them) and the user's row
+        /// for it, checked by the server's start. The instance's
         /// address and databases are put back after the test.
         /// </summary>
         internal static void WithClientServer(string login, string password, bool isAPIUser, string client, Action<TzServer, ObbenixDB> test)
@@ -125,7 +126,7 @@ namespace Obbenix.Tests.SqlServerStandIn
                     CreateSchema(cn);
                     new SqlCommand("INSERT INTO UserGroup (Name, isSystem, syncTime) VALUES ('Administrator', 1, @t); INSERT INTO UserAccount (UserID, Login, userGroupName, SyncTime) VALUES (1, @login, 'Administrator', @t);"
                         + " INSERT INTO Client (Guid, Name, FN_Name) VALUES (@guid, @client, @client); INSERT INTO FiscalYear (ClientFID, Name, StartDate, EndDate) VALUES (1, '2026', '2026-01-01', '2026-12-31');"
-                        + " INSERT INTO VATPeriod (ClientFID) VALUES (1); INSERT INTO UserClient (ClientID, ClientFID, UserID, UserFID) VALUES (1, 1, 1, 1)", cn)
+                        + " INSERT INTO VATPeriod (ClientFID) VALUES (1); INSERT INTO IsDefault (ClientFID) VALUES (1); INSERT INTO UserClient (ClientID, ClientFID, UserID, UserFID) VALUES (1, 1, 1, 1)", cn)
                     { Parameters = { new SqlParameter("@t", syncTime), new SqlParameter("@login", login), new SqlParameter("@client", client), new SqlParameter("@guid", Guid.NewGuid()) } }.ExecuteNonQuery();
                 }
                 var builder = new SqlConnectionStringBuilder(cs);

@@ -887,7 +887,8 @@ CREATE TABLE [COATreeView] (
 	[TreeNum] INT NULL,
 	[TreeViewID] INT NULL,
 	[Type] INT NULL,
-	[ViewFID] INT NULL
+	[ViewFID] INT NULL,
+	[noAccBalance] BIT NOT NULL DEFAULT 0
 )
 GO
 
