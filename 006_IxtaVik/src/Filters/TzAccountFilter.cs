@@ -8,6 +8,8 @@ namespace IxtaVik
 		accountID = AccountID,
 		ID = AccountID,
 		id = AccountID,
+		PKey = AccountID,
+		PkID = AccountID,
 		Aac,
 		accName,
 		[TzField("accountClassFID", TzFieldType.Integer1m)]
@@ -16,14 +18,15 @@ namespace IxtaVik
 		accountFID = AccountFID,
 		AccountGroupFID,
 		AccountNo,
-		[TzField("AccountTypeFID", TzFieldType.Integer1m)]
-		AccountTypeFID,
-		accountTypeFID = AccountTypeFID,
-		AccountTypeID,
-		accSubDescr,
+		// The account type: AccTypeFID, as the code reads it by name (row["accTypeFID"]).
 		[TzField("AccTypeFID", TzFieldType.Integer1m)]
 		AccTypeFID,
 		accTypeFID = AccTypeFID,
+		AccountTypeFID = AccTypeFID,
+		accountTypeFID = AccTypeFID,
+		AccTypeID = AccTypeFID,
+		AccountTypeID = AccTypeFID,
+		accSubDescr,
 		actID,
 		All,
 		Balance,
@@ -72,8 +75,6 @@ namespace IxtaVik
 		OrigValue,
 		PartnerFID,
 		PID,
-		PKey,
-		PkID,
 		[TzField("PrimaryAccountCode", TzFieldType.Integer0)]
 		PrimaryAccountCode,
 		RemoteBalance,
@@ -90,8 +91,6 @@ namespace IxtaVik
 		tz_ID,
 		[TzField("tz_Type", TzFieldType.Integer0)]
 		tz_Type,
-		vatFID,
-		// The account type as the balances read it.
-		AccTypeID = AccTypeFID
+		vatFID
 	}
 }

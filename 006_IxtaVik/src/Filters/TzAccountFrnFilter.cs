@@ -28,6 +28,9 @@ namespace IxtaVik
 		[TzReference("ClientFID", TzAccountFilter.COATreeViewFID, TzCOATreeViewFrnFilter.ClientID)]
 		ClientFID,
 		clientFID = ClientFID,
+		ClientID = ClientFID,
+		ClientId = ClientFID,
+		FrnClientID = ClientFID,
 		ClientFrnFiscalYear,
 		ClientFrnFiscalYearTransfrozenAccountHMO,
 		ClientFrnFSCTransfrozenAccount,
@@ -110,9 +113,6 @@ namespace IxtaVik
 		tz_FKClient,
 		UserFID,
 		VatCode,
-		VATFID,
-		ClientID = ClientFID,
-		ClientId = ClientFID,
-		FrnClientID = ClientFID
+		VATFID
 	}
 }

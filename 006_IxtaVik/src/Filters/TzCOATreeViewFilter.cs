@@ -8,10 +8,15 @@ namespace IxtaVik
 		coaTreeViewID = COATreeViewID,
 		ID = COATreeViewID,
 		id = COATreeViewID,
+		PKey = COATreeViewID,
+		PkID = COATreeViewID,
 		Aac,
 		[TzField("AccAreaFID", TzFieldType.Integer1m)]
 		AccAreaFID,
 		accAreaFID = AccAreaFID,
+		ViewFID = AccAreaFID,
+		AccountArea = AccAreaFID,
+		accountAreaFID = AccAreaFID,
 		[TzField("accAreaFID_Old", TzFieldType.Integer0)]
 		accAreaFID_Old,
 		AccLayoutTypePath,
@@ -19,6 +24,8 @@ namespace IxtaVik
 		AccountFID,
 		Account_FID = AccountFID,
 		accountFID = AccountFID,
+		AccFID = AccountFID,
+		accountID = AccountFID,
 		[TzField("accountFID_Old", TzFieldType.Integer0)]
 		accountFID_Old,
 		AccTypeFID,
@@ -32,6 +39,9 @@ namespace IxtaVik
 		COAFID = CoaFID,
 		cOAFID = CoaFID,
 		coaFID = CoaFID,
+		ChartOfAccountsFID = CoaFID,
+		TreeViewID = CoaFID,
+		ChartFID = CoaFID,
 		[TzField("COAAccountTemplateID", TzFieldType.Integer1m)]
 		COAAccountTemplateID,
 		[TzField("coaFID_Old", TzFieldType.Integer0)]
@@ -59,6 +69,7 @@ namespace IxtaVik
 		[TzField("Code", TzFieldType.String)]
 		Code,
 		code = Code,
+		FrnCode = Code,
 		[TzField("CompareFID", TzFieldType.Integer1m)]
 		CompareFID,
 		compareFID = CompareFID,
@@ -90,6 +101,7 @@ namespace IxtaVik
 		ID_COATreeViewModelKind,
 		[TzField("isCredit", TzFieldType.False)]
 		isCredit,
+		credit = isCredit,
 		[TzField("ItemID", TzFieldType.Integer1m)]
 		ItemID,
 		[TzField("ItemType", TzFieldType.Integer0)]
@@ -102,6 +114,7 @@ namespace IxtaVik
 		[TzField("Name", TzFieldType.String)]
 		Name,
 		name = Name,
+		FrnName = Name,
 		[TzField("Name2", TzFieldType.String)]
 		Name2,
 		name2 = Name2,
@@ -119,6 +132,7 @@ namespace IxtaVik
 		[TzField("ParentID", TzFieldType.Integer1m)]
 		ParentID,
 		parentID = ParentID,
+		ParentFID = ParentID,
 		Position,
 		[TzField("PreviousFID", TzFieldType.Integer1m)]
 		PreviousFID,
@@ -148,21 +162,6 @@ namespace IxtaVik
 		type = Type,
 		// The item shows no account amounts (to users without the right to see them).
 		[TzField("noAccBalance", TzFieldType.False)]
-		noAccBalance,
-		// The chart, its part (account area), account, code, name, parent and key of an item as the chart's several readers and writers name them.
-		ChartFID = CoaFID,
-		ChartOfAccountsFID = CoaFID,
-		TreeViewID = CoaFID,
-		ViewFID = AccAreaFID,
-		AccountArea = AccAreaFID,
-		accountAreaFID = AccAreaFID,
-		AccFID = AccountFID,
-		accountID = AccountFID,
-		FrnCode = Code,
-		FrnName = Name,
-		ParentFID = ParentID,
-		PKey = COATreeViewID,
-		PkID = COATreeViewID,
-		credit = isCredit
+		noAccBalance
 	}
 }

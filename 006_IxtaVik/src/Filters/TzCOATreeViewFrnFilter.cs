@@ -37,6 +37,10 @@ namespace IxtaVik
 		ClientID,
 		ClientId = ClientID,
 		clientID = ClientID,
+		CID = ClientID,
+		ClientFID = ClientID,
+		clientFID = ClientID,
+		FrnClientID = ClientID,
 		COATreeViewIDParentAccountsNumber,
 		COATreeViewKey,
 		COATreeViewParentCode,
@@ -102,10 +106,6 @@ namespace IxtaVik
 		Type,
 		[TzField("UserID", TzFieldType.False)]
 		UserID,
-		WithAccount,
-		CID = ClientID,
-		ClientFID = ClientID,
-		clientFID = ClientID,
-		FrnClientID = ClientID
+		WithAccount
 	}
 }

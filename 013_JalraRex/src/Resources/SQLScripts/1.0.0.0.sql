@@ -130,7 +130,6 @@ CREATE TABLE [Client] (
 	[CLIENTCREATIONDATE] DATETIME NULL,
 	[ClientDB] UNIQUEIDENTIFIER NULL,
 	[ClientFID] INT NULL,
-	[ClientGUID] UNIQUEIDENTIFIER NULL,
 	[ClientName] NVARCHAR(255) NULL,
 	[clientNumber] NVARCHAR(255) NULL,
 	[ClientVersion] NVARCHAR(255) NULL,
@@ -153,10 +152,8 @@ CREATE TABLE [Client] (
 	[GlobalUID] UNIQUEIDENTIFIER NULL,
 	[Guid] UNIQUEIDENTIFIER NULL,
 	[GUIDFilter] NVARCHAR(255) NULL,
-	[guidid] UNIQUEIDENTIFIER NULL,
 	[ID_ClientAllowDocBook] BIT NOT NULL DEFAULT 0,
 	[ID_ClientCreateSlibVersion] NVARCHAR(255) NULL,
-	[ID_ClientGUID] UNIQUEIDENTIFIER NULL,
 	[ID_ClientID] INT NULL,
 	[ID_ClientKeyDate] DATETIME NULL,
 	[ID_ClientName] NVARCHAR(255) NULL,
@@ -183,7 +180,6 @@ CREATE TABLE [Client] (
 	[PassKey] NVARCHAR(255) NULL,
 	[Password] NVARCHAR(255) NULL,
 	[person] NVARCHAR(255) NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[Program] NVARCHAR(255) NULL,
 	[remarks] NVARCHAR(255) NULL,
 	[Server] NVARCHAR(255) NULL,
@@ -204,7 +200,9 @@ CREATE TABLE [Client] (
 	[Version] NVARCHAR(255) NULL,
 	[WebAccess] BIT NOT NULL DEFAULT 0,
 	[Zip] NVARCHAR(255) NULL,
-	[ZipCode] NVARCHAR(255) NULL
+	[ZipCode] NVARCHAR(255) NULL,
+	[incSalesInvFreeNum] BIT NOT NULL DEFAULT 0,
+	[incPurchaseInvFreeNum] BIT NOT NULL DEFAULT 0
 )
 GO
 
@@ -325,7 +323,6 @@ CREATE TABLE [FiscalYear] (
 	[FiscalYearID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
 	[AccountingKindFID] INT NULL,
-	[BeginDate] DATETIME NULL,
 	[BudgetSet] NVARCHAR(255) NULL,
 	[CFyName] NVARCHAR(255) NULL,
 	[Client] NVARCHAR(255) NULL,
@@ -335,43 +332,24 @@ CREATE TABLE [FiscalYear] (
 	[ClosedFlag] BIT NOT NULL DEFAULT 0,
 	[Code] NVARCHAR(255) NULL,
 	[CURRENCYID] INT NULL,
-	[DateBegin] DATETIME NULL,
-	[DateEnd] DATETIME NULL,
 	[DateFrom] DATETIME NULL,
-	[DateTo] DATETIME NULL,
 	[DateUntil] DATETIME NULL,
 	[DefaultDocumentNumberFID] INT NULL,
 	[DefBudgetFID] INT NULL,
 	[defNumberRange_FID] INT NULL,
 	[DefPreyearBudgetFID] INT NULL,
 	[Description] NVARCHAR(255) NULL,
-	[DocDateBegin] DATETIME NULL,
-	[DocDateEnd] DATETIME NULL,
 	[DocDateFrom] DATETIME NULL,
 	[DocDateUntil] DATETIME NULL,
 	[DocumClientFID] INT NULL,
-	[DocumentDateFrom] DATETIME NULL,
-	[DocumentDateUntil] DATETIME NULL,
-	[EndDate] DATETIME NULL,
 	[FID] INT NULL,
 	[FirmFID] INT NULL,
-	[FirstDayOfYear] NVARCHAR(255) NULL,
 	[fiscalYear] NVARCHAR(255) NULL,
-	[fiscalyearStart] DATETIME NULL,
 	[FiskalValuation] DATETIME NULL,
 	[Fkey_Client] NVARCHAR(255) NULL,
-	[From] DATETIME NULL,
-	[FromDate] DATETIME NULL,
-	[FYBeginDate] DATETIME NULL,
 	[fyBudgetFID] INT NULL,
-	[FYDateBegin] DATETIME NULL,
-	[FYDateEnd] DATETIME NULL,
-	[fyEnd] DATETIME NULL,
-	[FYEndDate] DATETIME NULL,
 	[fyID] INT NULL,
 	[FynAFID] INT NULL,
-	[fyStart] DATETIME NULL,
-	[IBeginDate] DATETIME NULL,
 	[IDFiscalYr] INT NULL,
 	[IDFY] NVARCHAR(255) NULL,
 	[Instance] NVARCHAR(255) NULL,
@@ -382,23 +360,14 @@ CREATE TABLE [FiscalYear] (
 	[Name] NVARCHAR(255) NULL,
 	[Number] INT NULL,
 	[PERIODEID] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
-	[PkID] INT NULL,
 	[PostingFrom] DATETIME NULL,
 	[PostNumRangeID] INT NULL,
 	[PrevFiscalYearID] INT NULL,
 	[PreviousFiscalYear] NVARCHAR(255) NULL,
 	[ResultAccountFID] INT NULL,
-	[StartDate] DATETIME NULL,
-	[strDateUntil] DATETIME NULL,
 	[Text] NVARCHAR(MAX) NULL,
-	[ToDate] DATETIME NULL,
 	[tz_AccountFID] INT NULL,
 	[tz_ClientFID] INT NULL,
-	[tz_DateFrom] DATETIME NULL,
-	[tz_DatePlusFrom] DATETIME NULL,
-	[tz_DatePlusUntil] DATETIME NULL,
-	[tz_DateUntil] DATETIME NULL,
 	[tz_ID] INT NULL,
 	[tz_Name] NVARCHAR(255) NULL,
 	[tz_NumberRanges] INT NULL,
@@ -407,12 +376,7 @@ CREATE TABLE [FiscalYear] (
 	[UseDailyRates] BIT NOT NULL DEFAULT 0,
 	[ValuationFrom] DATETIME NULL,
 	[ValuationTo] DATETIME NULL,
-	[WorkDateFrom] DATETIME NULL,
-	[WorkDateUntil] DATETIME NULL,
-	[WorkingYear] NVARCHAR(255) NULL,
-	[writeDateFrom] DATETIME NULL,
-	[writeDateUntil] DATETIME NULL,
-	[YearFromDate] DATETIME NULL
+	[WorkingYear] NVARCHAR(255) NULL
 )
 GO
 
@@ -442,11 +406,8 @@ CREATE TABLE [Account] (
 	[AccountFID] INT NULL,
 	[AccountGroupFID] INT NULL,
 	[AccountNo] NVARCHAR(255) NULL,
-	[AccountTypeFID] INT NULL,
-	[AccountTypeID] INT NULL,
 	[accSubDescr] NVARCHAR(255) NULL,
 	[AccTypeFID] INT NULL,
-	[AccTypeID] INT NULL,
 	[actID] INT NULL,
 	[BookValue] NVARCHAR(255) NULL,
 	[ceAccountFID] INT NULL,
@@ -482,8 +443,6 @@ CREATE TABLE [Account] (
 	[OrigValue] NVARCHAR(255) NULL,
 	[PartnerFID] INT NULL,
 	[PID] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
-	[PkID] INT NULL,
 	[PrimaryAccountCode] INT NULL,
 	[RemoteBalance] DECIMAL(19,4) NULL,
 	[SchedulingAccount] BIT NOT NULL DEFAULT 0,
@@ -545,13 +504,13 @@ CREATE TABLE [Assignment] (
 	[DocumentLinkKey] NVARCHAR(255) NULL,
 	[InterestFID] INT NULL,
 	[LiquidityGroupFID] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[PrivatePartnerFID] INT NULL,
 	[URI] NVARCHAR(255) NULL
 )
 GO
 
 CREATE TABLE [AutoText] (
+	[AutoTextID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientGUID] UNIQUEIDENTIFIER NULL,
 	[GUID] UNIQUEIDENTIFIER NULL
@@ -705,6 +664,7 @@ CREATE TABLE [Budget] (
 GO
 
 CREATE TABLE [BudgetPeriod] (
+	[BudgetPeriodID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
 	[AccountID] INT NULL,
 	[Amount] DECIMAL(19,4) NULL,
@@ -732,7 +692,6 @@ CREATE TABLE [COA] (
 	[AccountingFlag] BIT NOT NULL DEFAULT 0,
 	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[coaIsMaster] BIT NOT NULL DEFAULT 0,
 	[coaName] NVARCHAR(255) NULL,
 	[Company_FID] INT NULL,
@@ -804,18 +763,12 @@ CREATE TABLE [COATreeView] (
 	[Aac] NVARCHAR(255) NULL,
 	[AccAreaFID] INT NULL,
 	[accAreaFID_Old] INT NULL,
-	[AccFID] INT NULL,
 	[AccLayoutTypePath] NVARCHAR(255) NULL,
 	[AccountFID] INT NULL,
-	[AccountArea] NVARCHAR(255) NULL,
-	[accountAreaFID] INT NULL,
 	[accountFID_Old] INT NULL,
-	[accountID] INT NULL,
 	[AccTypeFID] INT NULL,
 	[ChangedTimestamp] DATETIME NULL,
 	[ChangedUserFID] INT NULL,
-	[ChartFID] INT NULL,
-	[ChartOfAccountsFID] INT NULL,
 	[COA] NVARCHAR(255) NULL,
 	[CoaFID] INT NULL,
 	[COAAccountTemplateID] INT NULL,
@@ -834,7 +787,6 @@ CREATE TABLE [COATreeView] (
 	[CompareFID] INT NULL,
 	[COTACOTACategory] NVARCHAR(255) NULL,
 	[COTAID] INT NULL,
-	[credit] BIT NOT NULL DEFAULT 0,
 	[DataNodeReference] NVARCHAR(255) NULL,
 	[DescCount] INT NULL,
 	[Description] NVARCHAR(255) NULL,
@@ -843,8 +795,6 @@ CREATE TABLE [COATreeView] (
 	[enumKeyId] NVARCHAR(255) NULL,
 	[ExternAccountNumber] INT NULL,
 	[fkCOATreeViewID] INT NULL,
-	[FrnCode] NVARCHAR(255) NULL,
-	[FrnName] NVARCHAR(255) NULL,
 	[GroupFID] INT NULL,
 	[GroupID] INT NULL,
 	[Grouping] NVARCHAR(255) NULL,
@@ -865,11 +815,8 @@ CREATE TABLE [COATreeView] (
 	[Order] NVARCHAR(255) NULL,
 	[orderID] INT NULL,
 	[ParentCOATreeViewFID] INT NULL,
-	[ParentFID] INT NULL,
 	[ParentGroupFID] INT NULL,
 	[ParentID] INT NULL,
-	[PKey] INT NULL,
-	[PkID] INT NULL,
 	[Position] NVARCHAR(255) NULL,
 	[PreviousFID] INT NULL,
 	[remarks] NVARCHAR(255) NULL,
@@ -885,9 +832,7 @@ CREATE TABLE [COATreeView] (
 	[tcfTreeItemType] INT NULL,
 	[TreeItemType] NVARCHAR(255) NULL,
 	[TreeNum] INT NULL,
-	[TreeViewID] INT NULL,
 	[Type] INT NULL,
-	[ViewFID] INT NULL,
 	[noAccBalance] BIT NOT NULL DEFAULT 0
 )
 GO
@@ -926,7 +871,6 @@ GO
 CREATE TABLE [CostCenter] (
 	[CostCenterID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccMethodFlag] BIT NOT NULL DEFAULT 0,
-	[AdcMandtNr] NVARCHAR(255) NULL,
 	[Class] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
@@ -955,7 +899,6 @@ CREATE TABLE [CostCenter] (
 	[IsProject] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL,
 	[ParentId] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[SiblingId] INT NULL,
 	[SrcClientID] INT NULL,
 	[SubTreeFlag] BIT NOT NULL DEFAULT 0,
@@ -1049,6 +992,7 @@ CREATE TABLE [Creditor] (
 GO
 
 CREATE TABLE [CriteriaField] (
+	[CriteriaFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[Dataview_FID] INT NULL,
 	[dataViewID] UNIQUEIDENTIFIER NULL,
@@ -1100,7 +1044,6 @@ CREATE TABLE [Currency] (
 	[LongName] NVARCHAR(255) NULL,
 	[Name] NVARCHAR(255) NULL,
 	[PID] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[PrimaryCurrency] NVARCHAR(255) NULL,
 	[Rate] DECIMAL(19,4) NULL,
 	[rateUnit] NVARCHAR(255) NULL,
@@ -1160,6 +1103,7 @@ CREATE TABLE [DataView] (
 GO
 
 CREATE TABLE [DataViewReport] (
+	[DataViewReportID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[DataViewEnumFID] INT NULL,
 	[ReportBodyFID] INT NULL,
@@ -1190,6 +1134,7 @@ CREATE TABLE [Debtor] (
 GO
 
 CREATE TABLE [DefaultText] (
+	[DefaultTextID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[JokerTypeFID] INT NULL,
 	[Text] NVARCHAR(MAX) NULL,
@@ -1198,6 +1143,7 @@ CREATE TABLE [DefaultText] (
 GO
 
 CREATE TABLE [Depreciation] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[Company_FID] INT NULL,
@@ -1206,12 +1152,12 @@ CREATE TABLE [Depreciation] (
 	[descr] NVARCHAR(255) NULL,
 	[fid] INT NULL,
 	[Name] NVARCHAR(255) NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL
 )
 GO
 
 CREATE TABLE [ESRDetail] (
+	[ESRDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[InvoiceNumIndex] INT NULL,
@@ -1227,15 +1173,15 @@ CREATE TABLE [ESRDetail] (
 GO
 
 CREATE TABLE [FRFormulaItem] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[FormulaTreeFID] INT NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[TreeViewPKey] NVARCHAR(255) NULL,
 	[tz_FKTreeView] INT NULL
 )
 GO
 
 CREATE TABLE [FRGroupItem] (
-	[PKey] NVARCHAR(255) NULL,
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[Separator] NVARCHAR(255) NULL,
 	[TreeViewPKey] NVARCHAR(255) NULL,
 	[tz_FKTreeView] INT NULL
@@ -1290,22 +1236,22 @@ CREATE TABLE [GlobalLogin] (
 GO
 
 CREATE TABLE [Interest] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[descr] NVARCHAR(255) NULL,
 	[fid] INT NULL,
 	[InterestTypeID] INT NULL,
-	[Name] NVARCHAR(255) NULL,
-	[PKey] NVARCHAR(255) NULL
+	[Name] NVARCHAR(255) NULL
 )
 GO
 
 CREATE TABLE [InterestRate] (
+	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[InterestFID] INT NULL,
 	[Name1] NVARCHAR(255) NULL,
 	[Name2] NVARCHAR(255) NULL,
 	[Name3] NVARCHAR(255) NULL,
-	[PKey] NVARCHAR(255) NULL,
 	[tz_FKInterest] INT NULL
 )
 GO
@@ -1646,6 +1592,7 @@ CREATE TABLE [IsDefault] (
 GO
 
 CREATE TABLE [Language] (
+	[LanguageID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
@@ -1664,6 +1611,7 @@ CREATE TABLE [LiquidityGroupType] (
 GO
 
 CREATE TABLE [MandaLink] (
+	[MandaLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[CLIENTID] INT NULL,
 	[DocDate] DATETIME NULL,
@@ -1709,6 +1657,7 @@ CREATE TABLE [NumRange] (
 GO
 
 CREATE TABLE [OrderField] (
+	[OrderFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[Dataview_FID] INT NULL,
 	[dataViewID] UNIQUEIDENTIFIER NULL,
@@ -1895,6 +1844,7 @@ CREATE TABLE [PaymentOrderDetail] (
 GO
 
 CREATE TABLE [PaymentOrderInvoice] (
+	[PaymentOrderInvoiceID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ceInvoiceFID] INT NULL,
 	[InvoiceFID] UNIQUEIDENTIFIER NULL,
 	[InvoiceID] UNIQUEIDENTIFIER NULL,
@@ -1905,6 +1855,7 @@ CREATE TABLE [PaymentOrderInvoice] (
 GO
 
 CREATE TABLE [PaymentOrderTransaction] (
+	[PaymentOrderTransactionID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Nr] NVARCHAR(255) NULL,
 	[Number] NVARCHAR(255) NULL,
 	[ParentID] UNIQUEIDENTIFIER NULL,
@@ -2017,6 +1968,7 @@ CREATE TABLE [PayTermDetail] (
 GO
 
 CREATE TABLE [PayType] (
+	[PayTypeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[PersonRoleFID] INT NULL
 )
 GO
@@ -2401,6 +2353,7 @@ CREATE TABLE [ReportFilter] (
 GO
 
 CREATE TABLE [ReportFilterBody] (
+	[ReportFilterBodyID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccPeriodFID] INT NULL,
 	[NumValueFID] INT NULL,
 	[ReportFilterFID] INT NULL
@@ -2408,6 +2361,7 @@ CREATE TABLE [ReportFilterBody] (
 GO
 
 CREATE TABLE [ReportString] (
+	[ReportStringID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[ReportCatFID] INT NULL,
 	[ReportFID] UNIQUEIDENTIFIER NULL
@@ -2415,12 +2369,14 @@ CREATE TABLE [ReportString] (
 GO
 
 CREATE TABLE [ReportTitle] (
+	[ReportTitleID] INT IDENTITY(1,1) PRIMARY KEY,
 	[languageFID] INT NULL,
 	[ReportFID] INT NULL
 )
 GO
 
 CREATE TABLE [ReportTransaction] (
+	[ReportTransactionID] INT IDENTITY(1,1) PRIMARY KEY,
 	[NewTransactionFID] INT NULL,
 	[OldTransactionFID] INT NULL,
 	[ReportFID] UNIQUEIDENTIFIER NULL,
@@ -2430,6 +2386,7 @@ CREATE TABLE [ReportTransaction] (
 GO
 
 CREATE TABLE [SelectField] (
+	[SelectFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[Dataview_FID] INT NULL,
 	[dataViewID] UNIQUEIDENTIFIER NULL,
@@ -2465,6 +2422,7 @@ GO
 
 CREATE TABLE [TemplateClient] (
 	[TemplateClientID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[ID] NVARCHAR(255) NULL,
 	[Code] NVARCHAR(255) NULL,
 	[DateFrom] DATETIME NULL,
 	[DateUntil] DATETIME NULL,
@@ -2475,6 +2433,7 @@ CREATE TABLE [TemplateClient] (
 GO
 
 CREATE TABLE [TemplateRecord] (
+	[TemplateRecordID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Fkey_Template] NVARCHAR(255) NULL,
 	[Name] NVARCHAR(255) NULL,
 	[TemplateFID] UNIQUEIDENTIFIER NULL,
@@ -2564,6 +2523,7 @@ CREATE TABLE [Transaction] (
 GO
 
 CREATE TABLE [TransactionLink] (
+	[TransactionLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Fkey_Transaction] NVARCHAR(255) NULL,
 	[FromTransactionFID] INT NULL,
 	[FromTransactionID] UNIQUEIDENTIFIER NULL,
@@ -2689,6 +2649,7 @@ CREATE TABLE [VATGroup] (
 GO
 
 CREATE TABLE [VATGroupDetail] (
+	[VATGroupDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[TzVATFID] INT NULL,
 	[TzVATPeriodGroupID] INT NULL,
 	[VatFID] INT NULL,
@@ -2734,7 +2695,8 @@ CREATE TABLE [VATPeriodGroup] (
 GO
 
 CREATE TABLE [VATRate] (
-	[AccountID] INT IDENTITY(1,1) PRIMARY KEY,
+	[VATRateID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AccountID] INT NULL,
 	[COAAccountTemplateID] INT NULL,
 	[IsInputTax] BIT NOT NULL DEFAULT 0,
 	[Rate] DECIMAL(19,4) NULL,
@@ -2763,4 +2725,7 @@ CREATE TABLE [ZipCode] (
 GO
 
 INSERT INTO [DBInfo] ([dbVersion]) VALUES ('0.0.0.0')
+GO
+
+INSERT INTO [LocLanguage] ([Name], [Language], [Version]) VALUES ('English', 'en', '1.0')
 GO
