@@ -425,6 +425,8 @@ namespace IxtaVik
 			}
 			foreach (Enum field in Distinct(sumFlt.Concat(countFlt)).Where(f => !columns.Contains(f)))
 				items.Add((sumFlt.Contains(field) ? "SUM(" : "COUNT(") + FieldExpr(sql, field, alias) + ") AS " + Quote(TzField.Get(field).Name));
+			// Something is summed or counted: the plain columns are its groups (the table's own
+			// columns as alias.* are not).
 			bool summed = items.Count > plainExprs.Count;
 			if (all || items.Count == 0)
 				items.Insert(0, alias + ".*");

@@ -24,14 +24,16 @@ namespace IxtaVik
 		BankAccountLabel,
 		BudgetSet,
 		Client,
-		[TzField("ClientFID", TzFieldType.Integer1m)]
+		// The client of the chart the account's tree item is in.
+		[TzReference("ClientFID", TzAccountFilter.COATreeViewFID, TzCOATreeViewFrnFilter.ClientID)]
 		ClientFID,
 		clientFID = ClientFID,
+		ClientID = ClientFID,
+		ClientId = ClientFID,
+		FrnClientID = ClientFID,
 		ClientFrnFiscalYear,
 		ClientFrnFiscalYearTransfrozenAccountHMO,
 		ClientFrnFSCTransfrozenAccount,
-		ClientID,
-		ClientId = ClientID,
 		COAAreaExtCode,
 		[TzField("COACode", TzFieldType.String)]
 		COACode,
@@ -73,8 +75,6 @@ namespace IxtaVik
 		FiscalYear,
 		fl_accountCode,
 		ForeignCurrency,
-		[TzField("FrnClientID", TzFieldType.Integer1m)]
-		FrnClientID,
 		GroupFID,
 		IsAccountItemizationCurrency,
 		IsAccountJournalCurrency,

@@ -14,28 +14,24 @@ namespace IxtaVik
 		[TzField("AccAreaFID", TzFieldType.Integer1m)]
 		AccAreaFID,
 		accAreaFID = AccAreaFID,
+		ViewFID = AccAreaFID,
+		AccountArea = AccAreaFID,
+		accountAreaFID = AccAreaFID,
 		[TzField("accAreaFID_Old", TzFieldType.Integer0)]
 		accAreaFID_Old,
-		AccFID,
 		AccLayoutTypePath,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		Account_FID = AccountFID,
 		accountFID = AccountFID,
-		AccountArea,
-		[TzField("accountAreaFID", TzFieldType.Integer1m)]
-		accountAreaFID,
+		AccFID = AccountFID,
+		accountID = AccountFID,
 		[TzField("accountFID_Old", TzFieldType.Integer0)]
 		accountFID_Old,
-		[TzField("accountID", TzFieldType.Integer1m)]
-		accountID,
 		AccTypeFID,
 		All,
 		ChangedTimestamp,
 		ChangedUserFID,
-		[TzField("ChartFID", TzFieldType.Integer1m)]
-		ChartFID,
-		ChartOfAccountsFID,
 		COA,
 		[TzField("CoaFID", TzFieldType.Integer1m)]
 		CoaFID,
@@ -43,6 +39,9 @@ namespace IxtaVik
 		COAFID = CoaFID,
 		cOAFID = CoaFID,
 		coaFID = CoaFID,
+		ChartOfAccountsFID = CoaFID,
+		TreeViewID = CoaFID,
+		ChartFID = CoaFID,
 		[TzField("COAAccountTemplateID", TzFieldType.Integer1m)]
 		COAAccountTemplateID,
 		[TzField("coaFID_Old", TzFieldType.Integer0)]
@@ -70,13 +69,12 @@ namespace IxtaVik
 		[TzField("Code", TzFieldType.String)]
 		Code,
 		code = Code,
+		FrnCode = Code,
 		[TzField("CompareFID", TzFieldType.Integer1m)]
 		CompareFID,
 		compareFID = CompareFID,
 		COTACOTACategory,
 		COTAID,
-		[TzField("credit", TzFieldType.False)]
-		credit,
 		[TzField("DataNodeReference", TzFieldType.String)]
 		DataNodeReference,
 		DescCount,
@@ -90,8 +88,6 @@ namespace IxtaVik
 		[TzField("ExternAccountNumber", TzFieldType.Integer0)]
 		ExternAccountNumber,
 		fkCOATreeViewID,
-		FrnCode,
-		FrnName,
 		[TzField("GroupFID", TzFieldType.Integer1m)]
 		GroupFID,
 		[TzField("GroupID", TzFieldType.Integer1m)]
@@ -105,6 +101,7 @@ namespace IxtaVik
 		ID_COATreeViewModelKind,
 		[TzField("isCredit", TzFieldType.False)]
 		isCredit,
+		credit = isCredit,
 		[TzField("ItemID", TzFieldType.Integer1m)]
 		ItemID,
 		[TzField("ItemType", TzFieldType.Integer0)]
@@ -117,6 +114,7 @@ namespace IxtaVik
 		[TzField("Name", TzFieldType.String)]
 		Name,
 		name = Name,
+		FrnName = Name,
 		[TzField("Name2", TzFieldType.String)]
 		Name2,
 		name2 = Name2,
@@ -129,13 +127,12 @@ namespace IxtaVik
 		orderID,
 		[TzField("ParentCOATreeViewFID", TzFieldType.Integer1m)]
 		ParentCOATreeViewFID,
-		[TzField("ParentFID", TzFieldType.Integer1m)]
-		ParentFID,
 		[TzField("ParentGroupFID", TzFieldType.Integer1m)]
 		ParentGroupFID,
 		[TzField("ParentID", TzFieldType.Integer1m)]
 		ParentID,
 		parentID = ParentID,
+		ParentFID = ParentID,
 		Position,
 		[TzField("PreviousFID", TzFieldType.Integer1m)]
 		PreviousFID,
@@ -160,11 +157,11 @@ namespace IxtaVik
 		tcfTreeItemType,
 		TreeItemType,
 		TreeNum,
-		TreeViewID,
 		[TzField("Type", TzFieldType.Integer0)]
 		Type,
 		type = Type,
-		[TzField("ViewFID", TzFieldType.Integer1m)]
-		ViewFID
+		// The item shows no account amounts (to users without the right to see them).
+		[TzField("noAccBalance", TzFieldType.False)]
+		noAccBalance
 	}
 }

@@ -100,7 +100,8 @@ namespace Obbenix.Tests.SqlServerStandIn
         /// port) with its master database on a stand-in holding the administrators' group and the
         /// user (login, password; an API user or a desktop user), and a client database built from
         /// the schema script (SMO's DBCreate does not run under Mono) with the client, its fiscal year
-        /// 2026, a VAT period and the user's row for it, checked by the server's start. The instance's
+        /// 2026, a VAT period, its defaults (IsDefault, as a new client gets them) and the user's row
+        /// for it, checked by the server's start. The instance's
         /// address and databases are put back after the test.
         /// </summary>
         internal static void WithClientServer(string login, string password, bool isAPIUser, string client, Action<TzServer, ObbenixDB> test)
