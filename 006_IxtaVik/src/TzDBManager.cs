@@ -624,10 +624,23 @@ namespace IxtaVik
 			return Split(values, dbDelete);
 		}
 
-		/// <summary>The GrpFlt columns with the sums of the SumFlt columns.</summary>
+		/// <summary>
+		/// The GrpFlt columns with the sums of the SumFlt columns; without SumFlt columns the SelFlt
+		/// columns are the ones summed (one row when there are no groups).
+		/// </summary>
 		public TzCommandError dbSum(out DataTable dt)
 		{
-			return Fill(BuildSelect(false, grpFlt.Concat(sumFlt)), tableInfo.TableName, out dt);
+			TzFilter sums = sumFlt;
+			if (sumFlt.Count == 0)
+				sumFlt = selFlt;
+			try
+			{
+				return Fill(BuildSelect(false, grpFlt.Concat(sumFlt)), tableInfo.TableName, out dt);
+			}
+			finally
+			{
+				sumFlt = sums;
+			}
 		}
 
 		public TzCommandError dbCount(out int count)

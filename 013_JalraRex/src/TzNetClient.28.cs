@@ -203,9 +203,9 @@ namespace JalraRex
         {
             if (dt != null)
             {
-                // This renames the caller's table. Adding it throws if ds_out already has a table
-                // with that name.
-                dt.TableName = tableName;
+                // This renames the caller's table (a null name keeps its own). Adding it throws if
+                // ds_out already has a table with that name.
+                dt.TableName = tableName ?? dt.TableName;
                 ds_out.Tables.Add(dt);
             }
         }
@@ -214,7 +214,7 @@ namespace JalraRex
             if (dt != null)
             {
                 DataTable dt2 = dt.Export();
-                dt2.TableName = tableName;
+                dt2.TableName = tableName ?? dt2.TableName;
                 ds_out.Tables.Add(dt2);
             }
         }

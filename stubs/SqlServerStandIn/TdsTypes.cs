@@ -75,8 +75,9 @@ namespace SqlServerStandIn
             // Expressions over dates (MAX, DATEADD, GETDATE) give the text the stand-in stores dates in.
             if (expression && type == typeof(string) && dates)
                 return new TdsType(DateTimeN, 8);
+            // A column declared INT (not BIGINT) is an int as SQL Server gives it, though SQLite reads it as a long.
             if (type == typeof(long))
-                return new TdsType(IntN, expression && fitsInt ? 4 : 8);
+                return new TdsType(IntN, (expression || declared.IndexOf("BIG", StringComparison.OrdinalIgnoreCase) < 0) && fitsInt ? 4 : 8);
             if (type == typeof(int)) return new TdsType(IntN, 4);
             if (type == typeof(short)) return new TdsType(IntN, 2);
             if (type == typeof(byte)) return new TdsType(IntN, 1);

@@ -3,13 +3,15 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Partner)]
 	public enum TzPartnerFilter
 	{
+		[TzField("PartnerID", TzFieldType.Integer1m)]
 		PartnerID,
 		PartnerId = PartnerID,
 		ID = PartnerID,
-		Client,
+		Partner = PartnerID,
 		ClientFID,
 		client_FID = ClientFID,
 		clientFID = ClientFID,
+		Client = ClientFID,
 		ClientID,
 		creditorDebitorNo,
 		Description,
@@ -20,7 +22,6 @@ namespace IxtaVik
 		[TzField("Participation", TzFieldType.Decimal0)]
 		Participation,
 		participation = Participation,
-		Partner,
 		shortName,
 		ShortText
 	}

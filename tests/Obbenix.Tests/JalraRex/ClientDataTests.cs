@@ -42,6 +42,32 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// A master data class's kind (OnMDPartner): a partner saved (PartnerSave, the client's
+        /// column set by the server), listed by the client class (PartnerGet through its data view,
+        /// the answer's table named after the partners' table) and deleted by its key.
+        /// </summary>
+        [Fact]
+        public void MasterDataClassSavesListsAndDeletesItsKind()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var partner = new TzDataRow(TzTable.Partner);
+                partner[TzPartnerFilter.Name].Value = "Holding AG";
+                partner[TzPartnerFilter.Participation].Value = 40m;
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PartnerSave, out answer, partner.ExportToDataTable()));
+                int id = (int)answer.Tables["Partner"].Rows[0]["PartnerID"];
+
+                Assert.Equal(TzCommandError.OK, manager.LoadPartners());
+                Assert.Equal(new[] { "Holding AG" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PartnerDelete, out answer, Row("Partner", "PartnerID", id)));
+                Assert.Equal(TzCommandError.OK, manager.LoadPartners());
+                Assert.Empty(manager.Partners);
+            });
+        }
+
+        /// <summary>
         /// A text of the session's language is written (a new string for every language of the
         /// database), changed, and read back changed.
         /// </summary>

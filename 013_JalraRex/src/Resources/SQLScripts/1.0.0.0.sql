@@ -1718,7 +1718,6 @@ GO
 
 CREATE TABLE [Partner] (
 	[PartnerID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[creditorDebitorNo] NVARCHAR(255) NULL,
@@ -1728,7 +1727,6 @@ CREATE TABLE [Partner] (
 	[Name] NVARCHAR(255) NULL,
 	[Number] NVARCHAR(255) NULL,
 	[Participation] DECIMAL(19,4) NULL,
-	[Partner] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL,
 	[ShortText] NVARCHAR(255) NULL
 )
