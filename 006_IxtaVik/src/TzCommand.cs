@@ -207,6 +207,7 @@ namespace IxtaVik
 		ClearServerLog,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		ClientWizard,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		CloneClient,
 		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Update, true, true)]
 		CoaMigration,
@@ -252,6 +253,7 @@ namespace IxtaVik
 		DeleteUserGroup,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, true, true)]
 		ExecuteSqlQuery,
+		[TzCommand(TzAccessArea.Export, TzAccessMethod.Execute)]
 		ExportClient,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		FindLocalization,
@@ -315,7 +317,9 @@ namespace IxtaVik
 		GetUserCertificate,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		GetUserCustomSettings,
+		[TzCommand(TzAccessArea.Import, TzAccessMethod.Execute, false, true)]
 		ImportClient,
+		[TzCommand(TzAccessArea.Import, TzAccessMethod.Select, false)]
 		ImportPrepare,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, false)]
 		KickUsers,
@@ -374,6 +378,7 @@ namespace IxtaVik
 		SetArchivePath,
 		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Update, true, true)]
 		SetCOACounter,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		SetClientPass,
 		SetDefault,
 		SetInstanceSettings,
@@ -392,6 +397,7 @@ namespace IxtaVik
 		SynchronizeBankFile,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		UpdateLocalizationString,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		VerifyClient,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		ViewServerErrorLog,

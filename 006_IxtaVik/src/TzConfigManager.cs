@@ -98,8 +98,9 @@ namespace IxtaVik
 		private static void SetValue(MemberInfo member, object obj, object value)
 		{
 			Type type = MemberType(member);
+			Type target = Nullable.GetUnderlyingType(type) ?? type;
 			if (value != null && !type.IsInstanceOfType(value))
-				value = Convert.ChangeType(value, Nullable.GetUnderlyingType(type) ?? type);
+				value = target.IsEnum ? Enum.ToObject(target, value) : Convert.ChangeType(value, target);
 			if (member is FieldInfo)
 				((FieldInfo)member).SetValue(obj, value);
 			else

@@ -675,8 +675,9 @@ namespace IxtaVik
 
 		/// <summary>
 		/// Inserts the set columns of DataRow (the others take the table's defaults). A Guid key is
-		/// given (a new Guid when empty); any other key without a value, or with a new row's (-1, 0),
-		/// is numbered by the database unless withID. The key is kept in DataRow and in
+		/// given (a new Guid when empty); any other key is numbered by the database unless withID
+		/// (dbInsertWithID writes the key the row holds, dbInsert leaves the numbering to the
+		/// database, as the import's managers tell them apart). The key is kept in DataRow and in
 		/// LastID/LastGuid.
 		/// </summary>
 		private TzCommandError Insert(bool withID)
@@ -687,9 +688,8 @@ namespace IxtaVik
 			bool guidKey = pkey != null && TzField.Get(pkey).Type == typeof(Guid);
 			if (guidKey && DataRow[pkey].GuidValue == Guid.Empty)
 				DataRow[pkey].Value = Guid.NewGuid();
-			// A key holding a value other than a new row's (-1, 0) is written as it is.
 			int id;
-			bool numbered = pkey != null && !guidKey && !withID && (DataRow[pkey].IsNull || int.TryParse(DataRow[pkey].StringValue, out id) && id <= 0);
+			bool numbered = pkey != null && !guidKey && !withID;
 			SqlBuilder sql = new SqlBuilder();
 			List<string> names = new List<string>(), values = new List<string>();
 			foreach (Enum field in OwnColumns(Enum.GetValues(tableInfo.FilterType).Cast<Enum>()))

@@ -48,9 +48,10 @@ namespace IxtaVik
 			AddRows();
 		}
 
+		/// <summary>The rows of a DataTable, copied: the table can be cleared and refilled from them.</summary>
 		public TzDataTable(DataTable table)
 		{
-			m_table = table;
+			m_table = table.Copy();
 			m_tableInfo = TzTableProvider.Instance.Find(table.TableName);
 			AddRows();
 		}

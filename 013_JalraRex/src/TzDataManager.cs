@@ -1337,6 +1337,9 @@ namespace JalraRex
             this.ds_out = ds;
 
             exportFilter = CreateWorkFilter(settings.TableFilter);
+            // The exported tables take the place of the empty ones of a typed DataSet (TzTypesSettings.CreateDS).
+            foreach (DataTable empty in ds.Tables.Cast<DataTable>().Where(t => t.Rows.Count == 0 && TzTableProvider.Instance.Find(t.TableName) != null).ToList())
+                ds.Tables.Remove(empty);
             if (clientID != -1)
             {
                 dbm.Table = TzTable.Client;

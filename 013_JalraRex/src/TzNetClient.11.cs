@@ -341,7 +341,7 @@ namespace JalraRex
                     dtClient = DsTypes.Tables[tableName];
                     // Only row 0 is kept. The table is cleared, and this edited copy is written
                     // back as its single row.
-                    TzDataRow drClient = new TzDataRow(dtClient.Rows[0]);
+                    TzDataRow drClient = new TzDataRow(dtClient.Rows[0], true);
                     drClient[TzClientFilter.ClientCode].Value = clientCode;
                     drClient[TzClientFilter.ClientName].Value = name;
                     drClient[TzClientFilter.IP].Value = string.Empty;
@@ -364,7 +364,7 @@ namespace JalraRex
 
                     tableName = TzTableProvider.Instance.GetTableName(TzTable.FiscalYear);
                     dtClient = DsTypes.Tables[tableName];
-                    TzDataRow fiscalYearDataRow = new TzDataRow(dtClient.Rows[0]);
+                    TzDataRow fiscalYearDataRow = new TzDataRow(dtClient.Rows[0], true);
                     fiscalYearDataRow[TzFiscalYearFilter.Name].Value = fyName;
                     fiscalYearDataRow[TzFiscalYearFilter.DateFrom].Value = dateFrom.Date;
                     fiscalYearDataRow[TzFiscalYearFilter.DateUntil].Value = dateUntil.Date;
@@ -391,7 +391,7 @@ namespace JalraRex
                     TzDataTable dtPeriod = new TzDataTable(TzTable.VATPeriod);
                     for (int i = 0; i < rows.Length; i++)
                     {
-                        TzDataRow dr = new TzDataRow(rows[i]);
+                        TzDataRow dr = new TzDataRow(rows[i], true);
                         dtPeriod.Rows.Add(dr);
                         // Each period's end is set to the day before the next period starts, so
                         // the sorted periods leave no gap. For example, if the next period starts

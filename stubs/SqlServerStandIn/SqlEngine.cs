@@ -185,13 +185,30 @@ namespace SqlServerStandIn
                         while (reader.Read())
                         {
                             var row = new object[reader.FieldCount];
-                            reader.GetValues(row);
+                            for (int i = 0; i < row.Length; i++)
+                                row[i] = Value(reader, i, result.Types[i]);
                             result.Rows.Add(row);
                         }
                     }
                     result.Affected = reader.RecordsAffected;
                     return result;
                 }
+            }
+        }
+
+        /// <summary>
+        /// A column's value; a DATETIME column holding text that SQLite's own reading refuses (a date
+        /// written as a string parameter, which SQL Server converts on writing) is read as that date.
+        /// </summary>
+        private static object Value(SqliteDataReader reader, int i, Type type)
+        {
+            try
+            {
+                return reader.GetValue(i);
+            }
+            catch (FormatException) when (type == typeof(DateTime))
+            {
+                return TdsType.ToDateTime(reader.GetString(i));
             }
         }
 

@@ -9,6 +9,7 @@ namespace IxtaVik
 		ID = ClientID,
 		id = ClientID,
 		PKey = ClientID,
+		ID_ClientID = ClientID,
 		[TzField("Address1", TzFieldType.String)]
 		Address1,
 		address1 = Address1,
@@ -29,16 +30,12 @@ namespace IxtaVik
 		city = City,
 		[TzField("Client", TzFieldType.Guid)]
 		Client,
-		[TzField("ClientCode", TzFieldType.String)]
-		ClientCode,
 		[TzField("ClientConfig", TzFieldType.Integer0)]
 		ClientConfig,
 		CLIENTCREATIONDATE,
 		[TzField("ClientDB", TzFieldType.Guid)]
 		ClientDB,
 		ClientFID,
-		[TzField("ClientName", TzFieldType.String)]
-		ClientName,
 		[TzField("clientNumber", TzFieldType.String)]
 		clientNumber,
 		ClientVersion,
@@ -46,6 +43,8 @@ namespace IxtaVik
 		[TzField("Code", TzFieldType.String)]
 		Code,
 		code = Code,
+		ClientCode = Code,
+		ID_ClientNo = Code,
 		Config,
 		[TzField("countryID", TzFieldType.Integer1m)]
 		countryID,
@@ -82,11 +81,7 @@ namespace IxtaVik
 		ID_ClientAllowDocBook,
 		[TzField("ID_ClientCreateSlibVersion", TzFieldType.String)]
 		ID_ClientCreateSlibVersion,
-		ID_ClientID,
 		ID_ClientKeyDate,
-		[TzField("ID_ClientName", TzFieldType.String)]
-		ID_ClientName,
-		ID_ClientNo,
 		ID_ClientSlibVersion,
 		[TzField("InvestorFID", TzFieldType.Integer1m)]
 		InvestorFID,
@@ -112,6 +107,8 @@ namespace IxtaVik
 		Name,
 		NAME = Name,
 		name = Name,
+		ClientName = Name,
+		ID_ClientName = Name,
 		[TzField("Name1", TzFieldType.String)]
 		Name1,
 		PASS,

@@ -84,7 +84,11 @@ namespace IxtaVik
 		userID = UserID,
 		[TzField("useTime", TzFieldType.DateTime)]
 		useTime,
-		USETOPALSCAN,
+		[TzField("useObbenixScan", TzFieldType.False)]
+		useObbenixScan,
+		USETOPALSCAN = useObbenixScan,
+		[TzField("useDocuWare", TzFieldType.False)]
+		useDocuWare,
 		[TzField("VatPeriodFID", TzFieldType.Integer1m)]
 		VatPeriodFID,
 		vatPeriodFID = VatPeriodFID,

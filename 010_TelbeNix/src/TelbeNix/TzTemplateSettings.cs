@@ -81,6 +81,12 @@ namespace TelbeNix
 
 	public partial class TzExportSettings : TzTemplateSettings
 	{
+		/// <summary>An export covers every table of the data model unless it names its tables.</summary>
+		public TzExportSettings()
+		{
+			TableFilter = TzTypesSettings.DefaultTableFilter;
+		}
+
 		public bool IsVATConvert;
 		public TzVATConversionKind ExportVatConversionKind;
 		public string VatConvertPath;

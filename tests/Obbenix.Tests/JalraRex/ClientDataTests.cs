@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using IxtaVik;
@@ -64,6 +65,37 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PartnerDelete, out answer, Row("Partner", "PartnerID", id)));
                 Assert.Equal(TzCommandError.OK, manager.LoadPartners());
                 Assert.Empty(manager.Partners);
+            });
+        }
+
+        /// <summary>
+        /// The chosen client's export (ExportClient as an export of the client): its tables with the
+        /// client, its fiscal year and VAT period; then its deletion (DeleteClient): its rows are gone
+        /// and the server lists it no more. A second client keeps the database (the deletion of a
+        /// database's last client drops the database through SMO, which does not run under Mono).
+        /// </summary>
+        [Fact]
+        public void ClientIsExportedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out answer, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
+                Assert.Equal("Demo", answer.Tables["Client"].Rows.Cast<DataRow>().Single()["Name"]);
+                Assert.Equal("2026", answer.Tables["FiscalYear"].Rows.Cast<DataRow>().Single()["Name"]);
+                Assert.Single(answer.Tables["VATPeriod"].Rows);
+
+                var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
+                using (var cn = new SqlConnection(builder.ToString()))
+                {
+                    cn.Open();
+                    new SqlCommand("INSERT INTO Client (Guid, Name) VALUES (NEWID(), 'Archive')", cn).ExecuteNonQuery();
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteClient, out answer, Row("Client", "GUID", manager.Client.GUID, "removeDMS", false)));
+                    Assert.Equal("Archive", new SqlCommand("SELECT Name FROM Client", cn).ExecuteScalar());
+                    Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM FiscalYear", cn).ExecuteScalar());
+                }
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
+                Assert.DoesNotContain(answer.Tables["Client"].Rows.Cast<DataRow>(), r => (string)r["Name"] == "Demo");
             });
         }
 
