@@ -125,12 +125,10 @@ CREATE TABLE [Client] (
 	[CHANGEUSERID] INT NULL,
 	[City] NVARCHAR(255) NULL,
 	[Client] UNIQUEIDENTIFIER NULL,
-	[ClientCode] NVARCHAR(255) NULL,
 	[ClientConfig] INT NULL,
 	[CLIENTCREATIONDATE] DATETIME NULL,
 	[ClientDB] UNIQUEIDENTIFIER NULL,
 	[ClientFID] INT NULL,
-	[ClientName] NVARCHAR(255) NULL,
 	[clientNumber] NVARCHAR(255) NULL,
 	[ClientVersion] NVARCHAR(255) NULL,
 	[Code] NVARCHAR(255) NULL,
@@ -153,10 +151,7 @@ CREATE TABLE [Client] (
 	[GUIDFilter] NVARCHAR(255) NULL,
 	[ID_ClientAllowDocBook] BIT NOT NULL DEFAULT 0,
 	[ID_ClientCreateSlibVersion] NVARCHAR(255) NULL,
-	[ID_ClientID] INT NULL,
 	[ID_ClientKeyDate] DATETIME NULL,
-	[ID_ClientName] NVARCHAR(255) NULL,
-	[ID_ClientNo] NVARCHAR(255) NULL,
 	[ID_ClientSlibVersion] NVARCHAR(255) NULL,
 	[InvestorFID] INT NULL,
 	[IP] NVARCHAR(255) NULL,
@@ -266,7 +261,8 @@ CREATE TABLE [UserClient] (
 	[UserGroupFIDCheck] NVARCHAR(255) NULL,
 	[UserID] INT NULL,
 	[useTime] DATETIME NULL,
-	[USETOPALSCAN] BIT NOT NULL DEFAULT 0,
+	[useObbenixScan] BIT NOT NULL DEFAULT 0,
+	[useDocuWare] BIT NOT NULL DEFAULT 0,
 	[VatPeriodFID] INT NULL,
 	[VatPeriodID] INT NULL
 )
@@ -1669,7 +1665,6 @@ GO
 
 CREATE TABLE [Partner] (
 	[PartnerID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[creditorDebitorNo] NVARCHAR(255) NULL,
@@ -1679,7 +1674,6 @@ CREATE TABLE [Partner] (
 	[Name] NVARCHAR(255) NULL,
 	[Number] NVARCHAR(255) NULL,
 	[Participation] DECIMAL(19,4) NULL,
-	[Partner] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL,
 	[ShortText] NVARCHAR(255) NULL
 )
