@@ -48,14 +48,23 @@ namespace IxtaVik
 		CompletedCommand,
 		ConfirmImport,
 		[TzCommand(TzAccessArea.App, TzAccessMethod.Insert, false, true)] CreateDataBase,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Delete, false, true)]
 		CreateDialogGroupsDelete,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		CreateDialogGroupsGetSar,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)]
 		CreateDialogGroupsSave,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)]
 		CreateDialogGroupsSaveSar,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		CreateDialogUsersData,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Delete, false, true)]
 		CreateDialogUsersDeleteUser,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		CreateDialogUsersGetUserClient,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false, true)]
 		CreateDialogUsersSaveUser,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)]
 		CreateDialogUsersSaveUserClient,
 		CreateMobileRegister,
 		CreateMobileUnregister,
@@ -164,6 +173,7 @@ namespace IxtaVik
 		RemoveInstance,
 		ReportCollectionGetFilter,
 		ReportCreate,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)]
 		Rights,
 		Sar,
 		[TzCommand(TzAccessArea.Organization, TzAccessMethod.Update, true, true)]
@@ -198,7 +208,7 @@ namespace IxtaVik
 		// The commands of the server's handlers: command X is handled by TzNetClient.bllX.
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		ChangeProfile,
-		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)]
 		ChangeUserAccountPassword,
 		CheckClientsArchive,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Delete, false)]
@@ -421,9 +431,13 @@ namespace IxtaVik
 		[TzCommand(TzAccessArea.Variances, TzAccessMethod.Select)] BudgetGet, [TzCommand(TzAccessArea.Variances, TzAccessMethod.Select)] BudgetGetBudgetAccount, [TzCommand(TzAccessArea.Variances, TzAccessMethod.Select)] BudgetGetAccountBudgets, [TzCommand(TzAccessArea.Variances, TzAccessMethod.Select)] BudgetGetBudgetProperties, [TzCommand(TzAccessArea.Variances, TzAccessMethod.Update, true, true)] BudgetSaveBudget, [TzCommand(TzAccessArea.Variances, TzAccessMethod.Update, true, true)] BudgetSaveAmount, [TzCommand(TzAccessArea.Variances, TzAccessMethod.Update, true, true)] BudgetImportBudget, [TzCommand(TzAccessArea.Variances, TzAccessMethod.Delete, true, true)] BudgetDeleteBudget, [TzCommand(TzAccessArea.Variances, TzAccessMethod.Delete, true, true)] BudgetDeleteAccount, [TzCommand(TzAccessArea.Variances, TzAccessMethod.Delete, true, true)] BudgetDeleteCostCenter,
 		[TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Select)] GetPaymentOrderList, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Select)] GetPaymentOrder, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Select)] GetPaymentOrderPayments, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Update, true, true)] SavePaymentOrder, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Update, true, true)] GeneratePaymentOrder, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Update, true, true)] CreatePaymentOrder, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Update, true, true)] SyncPaymentOrder, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Update, true, true)] SetOrderState, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Select)] GetSyncOrders, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Delete, true, true)] DeletePaymentOrder,
 		[TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] GetTransactionDocument, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Update, true, true)] LinkTransactionDocument, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Delete, true, true)] DeleteTransactionDocument, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] GetDocument, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] GetInvoiceDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] GetTransactionDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] ConnectToDMS, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] ExportDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Update, true, true)] ImportDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Update, true, true)] MigrateDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Update, true, true)] SyncDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Update, true, true)] UploadFile, [TzCommand(TzAccessArea.Print, TzAccessMethod.Select)] GetReportFilter,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		CreateCompanyLicenses = 6507,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Delete, false, true)]
 		DeleteLicense = 6508,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		GetLicenseInfo = 6501,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)]
 		UpdateLicenseInfo = 6502,
 		// The agent's (012) instance, settings and state commands under the names of their handlers.
 		CheckObbenixInstanceName = CheckInstanceName, EditObbenixInstance = UpdateInstance, GetObbenixInstances = GetInstances, NewObbenixInstance = NewInstance,

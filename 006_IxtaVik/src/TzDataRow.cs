@@ -59,6 +59,8 @@ namespace IxtaVik
 					row.Row[Name] = value is Guid ? value : new Guid(value.ToString());
 				else if (column.DataType.IsEnum || value is Enum)
 					row.Row[Name] = Convert.ChangeType(value, column.DataType.IsEnum ? Enum.GetUnderlyingType(column.DataType) : column.DataType);
+				else if (column.DataType == typeof(string) && value is byte[])
+					row.Row[Name] = Convert.ToBase64String((byte[])value);
 				else if (column.DataType == typeof(string) && !(value is IConvertible))
 					row.Row[Name] = value.ToString();
 				else

@@ -103,7 +103,8 @@ namespace IxtaVik
 		{
 			FileName = fileName;
 			GroupName = string.IsNullOrEmpty(fileName) ? string.Empty : Path.GetFileNameWithoutExtension(fileName);
-			LicenseXML = !string.IsNullOrEmpty(fileName) && File.Exists(fileName) ? File.ReadAllText(fileName) : string.Empty;
+			// Without a licence file: a licence document that holds no licence (its callers read it as XML).
+			LicenseXML = !string.IsNullOrEmpty(fileName) && File.Exists(fileName) ? File.ReadAllText(fileName) : "<license />";
 			validated = LicenseService.Validate(LicenseXML, NativeInstallCode);
 		}
 

@@ -575,7 +575,6 @@ namespace JalraRex
                  , TzFilter.EmptyFilter
                  | TzUserGroupFilter.userGroupID
                  | TzUserGroupFilter.userGroupName
-                 | TzUserGroupFilter.isSystem
                  | TzUserGroupFrnFilter.copyUserGroupRightsFromUserGroup
              );
 

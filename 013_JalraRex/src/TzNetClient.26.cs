@@ -51,6 +51,18 @@ namespace JalraRex
       RegisterCmd(TzCommand.ChangeSysLoginPass, bllSetPassword);
       RegisterCmd(TzCommand.CreateDataBase, bllDBCreate);
       RegisterCmd(TzCommand.ExecuteResultQuery, bllExecuteSqlQuery);
+      RegisterCmd(TzCommand.GetLicenseInfo, GetLicenseInfo);
+      RegisterCmd(TzCommand.CreateCompanyLicenses, GetCompanyLincenses);
+      RegisterCmd(TzCommand.UpdateLicenseInfo, UpdateLicense);
+      RegisterCmd(TzCommand.DeleteLicense, DeleteCompanyLicense);
+      RegisterCmd(TzCommand.CreateDialogUsersSaveUser, bllSaveUserAccount);
+      RegisterCmd(TzCommand.CreateDialogUsersDeleteUser, bllDeleteUserAccount);
+      RegisterCmd(TzCommand.CreateDialogUsersSaveUserClient, () => bllSetUsedClient(ds_in));
+      RegisterCmd(TzCommand.CreateDialogGroupsSave, bllSaveUserGroup);
+      RegisterCmd(TzCommand.CreateDialogGroupsGetSar, bllGetSaR);
+      RegisterCmd(TzCommand.CreateDialogGroupsSaveSar, bllSetSaR);
+      RegisterCmd(TzCommand.Rights, bllSetSaR);
+      RegisterCmd(TzCommand.CreateDialogGroupsDelete, bllDeleteUserGroup);
       #endregion
 
       instanceSettings = TzServer.Settings.Current;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
 using IxtaVik;
 
 namespace JalraRex
@@ -95,6 +96,47 @@ namespace JalraRex
 			foreach (string name in databases)
 				table.Rows.Add(name);
 			AddOutTable(table);
+			return err;
+		}
+
+		/// <summary>
+		/// The users dialog's data (010 TzFormUsers): the users (UserAccount, without their passwords
+		/// and hashes) and groups (UserGroup) of the master database, the languages of the server's
+		/// localization files (LocLanguage, as the login sends them), the clients (Client) and the
+		/// company licences (CompanyLicense, LicenseInfo).
+		/// </summary>
+		internal TzCommandError bllCreateDialogUsersData()
+		{
+			TzDataTable users = new TzDataTable(TzTable.UserAccount);
+			foreach (JalraRex.MasterDB.UserAccount user in sqlHelper.UserAccounts.OrderBy(u => u.login))
+				users.Rows.Add(user.Row);
+			AddOutTable(users.Export(users.TableInfo.FilterPrimary.All ^ TzUserAccountFilter.salt ^ TzUserAccountFilter.passHash ^ TzUserAccountFilter.Password ^ TzUserAccountFilter.userCustomSettings | TzUserAccountFrnFilter.UserGroupName));
+			TzDataTable groups = new TzDataTable(TzTable.UserGroup);
+			foreach (JalraRex.MasterDB.UserGroup group in sqlHelper.UserGroups.OrderBy(g => g.name))
+				groups.Rows.Add(group.Row);
+			AddOutTable(groups.Export());
+			DataTable languages = new TzDataTable(TzTable.LocLanguage).Export();
+			foreach (TzXMLFile file in new TzLocalizationFiles().Files)
+				using (DataSet ds = new DataSet())
+				{
+					ds.ReadXml(file.FilePath, XmlReadMode.Auto);
+					new TzDataRow(ds.Tables["LocLanguage"].Rows[0]).ExportToDataRow(languages);
+				}
+			AddOutTable(languages);
+			TzCommandError err = bllGetClientList();
+			return err == TzCommandError.OK ? GetCompanyLincenses() : err;
+		}
+
+		/// <summary>The clients a user has (table UserClient: login): the user's UserClient rows with their client's GUID.</summary>
+		internal TzCommandError bllCreateDialogUsersGetUserClient()
+		{
+			TzCommandError err = CheckOnInputValues(ds_in, "UserClient", 1, "login", "System.String", -1);
+			if (err != TzCommandError.OK)
+				return err;
+			TzDataTable table = new TzDataTable(TzTable.UserClient);
+			foreach (TzDataRow row in sqlHelper.UserClientCache.FindUserClients((string)ds_in.Tables["UserClient"].Rows[0]["login"]))
+				table.Rows.Add(row);
+			AddOutTable(table.Export(TzFilter.EmptyFilter | TzUserClientFrnFilter.ClientGUID | TzUserClientFrnFilter.dbID));
 			return err;
 		}
 

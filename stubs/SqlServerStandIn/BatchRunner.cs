@@ -242,11 +242,15 @@ namespace SqlServerStandIn
             int columns = result.Names.Count;
             var types = new TdsType[columns];
             var bits = TSql.BitColumns(s);
+            var texts = TSql.BitColumns(s, "NVARCHAR");
             w.Byte(0x81); // COLMETADATA
             w.UInt16((ushort)columns);
             for (int i = 0; i < columns; i++)
             {
                 types[i] = bits.Contains(result.Names[i]) || bits.Contains("#" + i) ? new TdsType(TdsType.BitN, 1) : TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
+                // A CAST(NULL AS nvarchar) is text, as SQL Server types it (SQLite gives NULL no type).
+                if ((texts.Contains(result.Names[i]) || texts.Contains("#" + i)) && result.Rows.All(r => r[i] == null || r[i] is DBNull))
+                    types[i] = new TdsType(TdsType.NVarChar, 8000);
                 w.Int32(0);
                 w.UInt16(0x0001); // nullable
                 types[i].WriteInfo(w);

@@ -1,7 +1,8 @@
 // Stand-in for Microsoft SQL Server: splits T-SQL batches into statements and turns the T-SQL the
 // application server sends into SQLite's dialect ([names], IsNull, TOP n, N'..', dbo., DATEADD parts,
 // @@version, master.dbo.sysdatabases, case-insensitive text columns, IDENTITY, SCOPE_IDENTITY, OBJECT_ID,
-// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) columns typed bit, CAST(... AS uniqueidentifier) as text).
+// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) columns typed bit, CAST(NULL AS nvarchar) typed text,
+// CAST(... AS uniqueidentifier) as text).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,8 +42,8 @@ namespace SqlServerStandIn
             return Math.Min(i, tokens.Count - 1);
         }
 
-        /// <summary>The items of a SELECT's column list that are a CAST(... AS bit) (SQLite types none of them).</summary>
-        public static HashSet<string> BitColumns(List<Token> s)
+        /// <summary>The items of a SELECT's column list that are a CAST(... AS type) (type: bit, nvarchar ...; SQLite types none of them).</summary>
+        public static HashSet<string> BitColumns(List<Token> s, string type = "BIT")
         {
             // By the column's name (its alias, or its place when it has none and no * comes before
             // it): a * stands for many columns.
@@ -63,7 +64,7 @@ namespace SqlServerStandIn
                     break;
                 star |= s[i].Is("*");
                 depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
-                if (s[i].Upper == "BIT" && s[i - 1].Upper == "AS" && i + 1 < s.Count && s[i + 1].Is(")"))
+                if (s[i].Upper == type && s[i - 1].Upper == "AS" && i + 1 < s.Count && (s[i + 1].Is(")") || s[i + 1].Is("(")))
                     bit = true;
             }
             return bits;

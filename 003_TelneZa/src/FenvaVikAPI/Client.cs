@@ -79,11 +79,26 @@ namespace FenvaVikAPI
 	[TzTableName(TzTable.UserAccount)]
 	public class UserAccount : TzDataRow, IUserAccount
 	{
+		/// <summary>
+		/// A new user is a desktop user (isObbenixUser): the users dialogs have no such option (only
+		/// API and web user), while the server takes a user of at least one kind.
+		/// </summary>
+		public UserAccount()
+		{
+			this[TzUserAccountFilter.isObbenixUser].Value = true;
+		}
+
 		public string Login { get { return this[TzUserAccountFilter.Login].StringValue; } set { this[TzUserAccountFilter.Login].Value = value; } }
 		public string Name { get { return this[TzUserAccountFilter.Name].StringValue; } set { this[TzUserAccountFilter.Name].Value = value; } }
 		public string Email { get { return this[TzUserAccountFilter.Email].StringValue; } set { this[TzUserAccountFilter.Email].Value = value; } }
 		public int LanguageFID { get { return this[TzUserAccountFilter.LanguageFID].IntValue; } set { this[TzUserAccountFilter.LanguageFID].Value = value; } }
 		public int UserGroupFID { get { return this[TzUserAccountFilter.UserGroupFID].IntValue; } set { this[TzUserAccountFilter.UserGroupFID].Value = value; } }
+
+		/// <summary>A pick list shows the login.</summary>
+		public override string ToString()
+		{
+			return Login;
+		}
 	}
 
 	/// <summary>A user account as the profile calls save it.</summary>

@@ -39,10 +39,10 @@ namespace IxtaVik
 		[TzField("dbID", TzFieldType.String)]
 		dbID,
 		DBID = dbID,
+		DBname = dbID,
+		dbName = dbID,
+		ServerName = dbID,
 		DBLOGIN,
-		[TzField("DBname", TzFieldType.String)]
-		DBname,
-		dbName = DBname,
 		DBPASS,
 		DBSIZE,
 		DBSTATE,
@@ -94,8 +94,6 @@ namespace IxtaVik
 		RecentClientIndex,
 		RepCurrCode,
 		RepCurrName,
-		[TzField("ServerName", TzFieldType.String)]
-		ServerName,
 		ShortName,
 		TaxCalculation,
 		TaxRate,

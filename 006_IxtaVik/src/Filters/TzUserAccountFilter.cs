@@ -3,12 +3,17 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.UserAccount)]
 	public enum TzUserAccountFilter
 	{
+		[TzField("UserID", TzFieldType.Integer1m)]
 		userAccountID,
 		ID = userAccountID,
+		UserID = userAccountID,
+		userID = userAccountID,
 		AccountName,
 		Admin,
-		[TzField("AutoAssign", TzFieldType.False)]
+		[TzField("isAutoAssign", TzFieldType.False)]
 		AutoAssign,
+		IsAutoAssign = AutoAssign,
+		isAutoAssign = AutoAssign,
 		businessEMail,
 		businessEMail2,
 		businessPhone,
@@ -25,8 +30,11 @@ namespace IxtaVik
 		CompanyName,
 		config,
 		country,
+		[TzField("CurrLocLanguageFID", TzFieldType.Integer1m)]
 		CurrLocLanguageFID,
 		currLocLanguageFID = CurrLocLanguageFID,
+		LocLanguageFID = CurrLocLanguageFID,
+		LanguageFID = CurrLocLanguageFID,
 		DBID,
 		DBName,
 		Email,
@@ -39,8 +47,6 @@ namespace IxtaVik
 		IsAPIUser,
 		IsApiUser = IsAPIUser,
 		isAPIUser = IsAPIUser,
-		IsAutoAssign,
-		isAutoAssign = IsAutoAssign,
 		[TzField("IsInactive", TzFieldType.False)]
 		IsInactive,
 		isInactive = IsInactive,
@@ -48,15 +54,17 @@ namespace IxtaVik
 		isLogin,
 		isMobileUser,
 		isNewPassword,
+		[TzField("isObbenixUser", TzFieldType.False)]
 		isObbenixUser,
-		[TzField("IsSingleSignOnUser", TzFieldType.False)]
+		[TzField("sspi", TzFieldType.False)]
 		IsSingleSignOnUser,
-		IsSSO,
+		IsSSO = IsSingleSignOnUser,
+		sspi = IsSingleSignOnUser,
 		isSysInform,
+		[TzField("isWebUser", TzFieldType.False)]
 		isWebUser,
 		[TzField("Language", TzFieldType.Integer0)]
 		Language,
-		LanguageFID,
 		LastClientGUID,
 		LastClientTime,
 		LastLoginClientTime,
@@ -67,11 +75,10 @@ namespace IxtaVik
 		[TzField("LicenseName", TzFieldType.String)]
 		LicenseName,
 		licenseName = LicenseName,
-		[TzField("LocLanguageFID", TzFieldType.Integer1m)]
-		LocLanguageFID,
 		[TzField("Login", TzFieldType.String)]
 		Login,
 		login = Login,
+		Sqlf_Login = Login,
 		LogInName,
 		LoginName = LogInName,
 		maintenance,
@@ -96,9 +103,6 @@ namespace IxtaVik
 		sar,
 		SarCheck,
 		SarCheck2,
-		[TzField("Sqlf_Login", TzFieldType.String)]
-		Sqlf_Login,
-		sspi,
 		street,
 		SyncTime,
 		syncTime = SyncTime,
@@ -119,8 +123,6 @@ namespace IxtaVik
 		userGroupFID = UserGroupFID,
 		userGroupID,
 		userGroupName,
-		UserID,
-		userID = UserID,
 		[TzField("userLogin", TzFieldType.String)]
 		userLogin,
 		UserType,

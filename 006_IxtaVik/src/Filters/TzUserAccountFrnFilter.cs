@@ -10,7 +10,6 @@ namespace IxtaVik
 		Cmd,
 		CurrentClient,
 		dbID,
-		GroupName,
 		ID,
 		IS_SUPER,
 		[TzField("IsLogin", TzFieldType.False)]
@@ -22,18 +21,19 @@ namespace IxtaVik
 		isSystemAdminCertificate,
 		[TzField("IsWebUser", TzFieldType.False)]
 		IsWebUser,
+		[TzField("CurrLocLanguageFID", TzFieldType.Integer1m)]
 		LocLanguageFID,
 		LoginTime,
 		name,
 		NetInfo,
 		Password,
-		[TzField("passwordUser", TzFieldType.String)]
-		passwordUser,
+		passwordUser = Password,
 		PrevCmd,
 		sar,
 		SysControl,
 		UserGroup,
 		[TzField("UserGroupName", TzFieldType.String)]
-		UserGroupName
+		UserGroupName,
+		GroupName = UserGroupName
 	}
 }

@@ -23,7 +23,6 @@ namespace IxtaVik
 		GUID,
 		[TzField("guidid", TzFieldType.Guid)]
 		guidid,
-		IsChecked,
 		[TzField("licenseName", TzFieldType.String)]
 		licenseName,
 		[TzReference("Login", TzUserClientFilter.UserID, TzUserAccountFilter.Login)]
@@ -38,6 +37,7 @@ namespace IxtaVik
 		uIDSName,
 		[TzField("useParentClientGroupData", TzFieldType.False)]
 		useParentClientGroupData,
+		IsChecked = useParentClientGroupData,
 		[TzField("UserCode", TzFieldType.String)]
 		UserCode,
 		[TzField("UserLogin", TzFieldType.String)]

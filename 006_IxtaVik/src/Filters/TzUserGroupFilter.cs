@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.UserGroup)]
 	public enum TzUserGroupFilter
 	{
+		[TzField("UserGroupID", TzFieldType.Integer1m)]
 		UserGroupID,
 		userGroupID = UserGroupID,
 		ID = UserGroupID,
@@ -16,6 +17,8 @@ namespace IxtaVik
 		[TzField("Name", TzFieldType.String)]
 		Name,
 		name = Name,
+		UserGroupName = Name,
+		userGroupName = Name,
 		None,
 		[TzField("Sar", TzFieldType.String)]
 		Sar,
@@ -25,9 +28,6 @@ namespace IxtaVik
 		syncTime,
 		Updated,
 		UserGroupFrnSecEntry,
-		userGroupLevel,
-		[TzField("UserGroupName", TzFieldType.String)]
-		UserGroupName,
-		userGroupName = UserGroupName
+		userGroupLevel
 	}
 }

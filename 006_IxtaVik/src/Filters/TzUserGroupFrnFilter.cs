@@ -3,13 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.UserGroup, true)]
 	public enum TzUserGroupFrnFilter
 	{
-		[TzField("copyUserGroupRightsFromUserGroup", TzFieldType.String)]
+		[TzField("templateGroupName", TzFieldType.String)]
 		copyUserGroupRightsFromUserGroup,
+		SarTemplateGroupName = copyUserGroupRightsFromUserGroup,
 		dbID,
-		internalGroup,
 		[TzField("IsNew", TzFieldType.False)]
 		IsNew,
-		SarTemplateGroupName,
+		internalGroup = IsNew,
 		[TzField("Sqlf_Name", TzFieldType.String)]
 		Sqlf_Name,
 		UserDB_ID

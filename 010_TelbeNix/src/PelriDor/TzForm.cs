@@ -6,9 +6,9 @@ using IxtaVik;
 namespace PelriDor
 {
   /// <summary>
-  /// Base window of the kit. Its steps run in this order: InitForm (called by the subclass
-  /// constructor that builds the controls), Localization and ApplySchema when the form loads,
-  /// OnShowed once it is shown, DoneForm when it is disposed.
+  /// Base window of the kit. Its steps run in this order: InitForm (called by the default
+  /// constructor, or by the subclass constructor that builds the controls), Localization and
+  /// ApplySchema when the form loads, OnShowed once it is shown, DoneForm when it is disposed.
   /// </summary>
   public class TzForm : Form
   {
@@ -26,8 +26,12 @@ namespace PelriDor
     /// </summary>
     protected bool isDisposed;
 
+    /// <summary>
+    /// Builds the controls of the form (InitForm).
+    /// </summary>
     public TzForm()
     {
+      InitForm();
     }
 
     /// <summary>

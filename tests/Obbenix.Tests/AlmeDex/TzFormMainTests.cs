@@ -238,6 +238,134 @@ namespace Obbenix.Tests.AlmeDex
 			});
 		}
 
+		/// <summary>
+		/// The licence pages show the unlicensed state (the licence stand-in refuses every licence):
+		/// the server licence page its installation code, the company licences page no licence and
+		/// no licence key; a new company licence is refused by the licence service (a message box)
+		/// and none is listed.
+		/// </summary>
+		[Fact]
+		public void LicencePagesShowTheUnlicensedState()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
+				Assert.Empty(Answer(() => panel.Select("license")));
+				Assert.Contains(TzLicenseServer.LicenseInstance.InstallCode, Find<Control>(form, "licenseControl").Controls.OfType<TextBox>().Single().Text);
+				Assert.Empty(Answer(() => panel.Select("licenses")));
+				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "grid_CompanyLicense");
+				Assert.Empty(grid.Rows);
+				Assert.Equal("", Find<TextBox>(form, "tb_licenseKey").Text);
+				var texts = Answer(() => Find<Button>(form, "btn_NewCompanyLicense").PerformClick(), dialog =>
+				{
+					dialog.Controls.OfType<TextBox>().Single().Text = "Acme";
+					dialog.AcceptButton.PerformClick();
+				});
+				Assert.Contains(global::ObbenixLicenseLib.LicenseService.RefusedMessage, Assert.Single(texts));
+				Assert.Empty(grid.Rows);
+			});
+		}
+
+		/// <summary>
+		/// The users page opens 010's users dialog (TzFormUsers) on a double-click: a new group takes
+		/// the administrators' rights less the administration's (TzFormRights), a new user of it
+		/// logs in with those rights (the administrators' reset of a password refused); then the user
+		/// and the group are deleted there.
+		/// </summary>
+		[Fact]
+		public void UsersPageCreatesAGroupWithRightsAndAUserThatLogsInThenDeletesThem()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
+				Assert.Empty(Answer(() => panel.Select("users")));
+				DataGridView users = Find<DataGridView>(Find<Control>(form, "users"), "");
+				Assert.Empty(Answer(() => DoubleClick(users), dialog =>
+				{
+					if (dialog is TzFormUsers)
+					{
+						Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 1;
+						Find<Button>(dialog, "btn_NewGroup").PerformClick();
+						Assert.Equal("Clerks", Find<ComboBox>(dialog, "cb_Groups").Text);
+						Find<Button>(dialog, "btn_GroupRights").PerformClick();
+						Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 0;
+						Find<Button>(dialog, "btn_NewUser").PerformClick();
+						Assert.Equal("clerk", Find<ComboBox>(dialog, "cb_Users").Text);
+						Find<CheckBox>(dialog, "chb_ClientsAll").Checked = true;
+						dialog.Close();
+					}
+					else if (dialog is TzUserGroupForm)
+					{
+						Find<TextBox>(dialog, "tb_Name").Text = "Clerks";
+						Accept(dialog, dialog.AcceptButton);
+					}
+					else if (dialog is TzFormRights)
+					{
+						TreeView rights = Find<TreeView>(dialog, "tv_Rights");
+						rights.SelectedNode = Nodes(rights.Nodes[0].Nodes).First(n => n.Tag is TzSarInfo && ((TzSarInfo)n.Tag).area == TzAccessArea.Admin);
+						Find<CheckBox>(dialog, "chb_Select").Checked = false;
+						Find<Button>(dialog, "btn_Finish").PerformClick();
+					}
+					else if (dialog is TzUserAccountForm)
+					{
+						Find<TextBox>(dialog, "tb_Login").Text = "clerk";
+						Find<TextBox>(dialog, "tb_Name").Text = "Clerk";
+						Find<TextBox>(dialog, "tb_Password").Text = "pw";
+						Find<TextBox>(dialog, "tb_Verify").Text = "pw";
+						Find<ComboBox>(dialog, "cb_Groups").SelectedIndex = Find<ComboBox>(dialog, "cb_Groups").FindStringExact("Clerks");
+						Find<ComboBox>(dialog, "cb_Languages").SelectedIndex = 0;
+						Accept(dialog, Find<Button>(dialog, "btn_OK"));
+					}
+					else
+						dialog.Close();
+				}));
+				Assert.Contains("clerk", Find<global::PelriDor.TzGrid>(Find<Control>(form, "users"), "").Rows.Select(r => r["Login"].Value));
+				global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager.Address = agent.ServerAddress;
+				using (var clerk = new global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager { LoginName = "clerk" })
+				{
+					clerk.Settings.Password = "pw";
+					Assert.True(clerk.Login(null, true), clerk.LoginMsg);
+					var reset = new TzQuery(TzCommand.ChangeUserAccountPassword);
+					reset.DS.Tables.Add("UserAccount").Columns.AddRange(new[] { new System.Data.DataColumn("login"), new System.Data.DataColumn("newPassword"), new System.Data.DataColumn("verifyPassword") });
+					reset.DS.Tables[0].Rows.Add("admin", "x", "x");
+					using (TzQuery answer = clerk.ProcessQuery(reset, false))
+						Assert.Equal(TzCommandError.tzNoAccessToClient, answer.Result);
+				}
+				Assert.Empty(Answer(() => DoubleClick(users), dialog =>
+				{
+					ComboBox list = Find<ComboBox>(dialog, "cb_Users");
+					list.SelectedIndex = list.FindStringExact("clerk");
+					Find<Button>(dialog, "btn_DeleteUser").PerformClick();
+					Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 1;
+					list = Find<ComboBox>(dialog, "cb_Groups");
+					list.SelectedIndex = list.FindStringExact("Clerks");
+					Find<Button>(dialog, "btn_DeleteGroup").PerformClick();
+					dialog.Close();
+				}));
+				var master = new TzSQLHelper(null);
+				Assert.DoesNotContain(master.UserAccounts, u => u.login == "clerk");
+				Assert.DoesNotContain(master.UserGroups, g => g.name == "Clerks");
+			});
+		}
+
+		private static System.Collections.Generic.IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
+		{
+			return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
+		}
+
+		/// <summary>Clicks the dialog's button, which closes it.</summary>
+		private static void Accept(Form dialog, IButtonControl button)
+		{
+			Assert.True(((Control)button).Enabled, dialog.Text);
+			button.PerformClick();
+			Assert.Equal(DialogResult.OK, dialog.DialogResult);
+		}
+
+		private static void DoubleClick(DataGridView view)
+		{
+			typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { new DataGridViewCellEventArgs(0, 0) });
+		}
+
 		private static T Field<T>(object owner, string name)
 		{
 			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
@@ -313,7 +441,12 @@ namespace Obbenix.Tests.AlmeDex
 
 		private static T Find<T>(Control parent, string name) where T : Control
 		{
-			return parent.Controls.Find(name, true).OfType<T>().Single();
+			return (name == "" ? Descendants(parent) : parent.Controls.Find(name, true)).OfType<T>().Single();
+		}
+
+		private static System.Collections.Generic.IEnumerable<Control> Descendants(Control parent)
+		{
+			return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
 		}
 
 		/// <summary>
@@ -324,6 +457,7 @@ namespace Obbenix.Tests.AlmeDex
 		{
 			var handled = new System.Collections.Generic.HashSet<Form>();
 			var texts = new System.Collections.Generic.List<string>();
+			Exception failure = null;
 			using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
 			{
 				timer.Tick += (sender, e) =>
@@ -333,12 +467,26 @@ namespace Obbenix.Tests.AlmeDex
 						texts.Add(string.Join(" ", box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box))));
 						box.Close();
 					}
+					// Posted, so that the dialogs the handling opens are handled in their own loops.
 					foreach (Form form in Application.OpenForms.OfType<Form>().Where(f => f.Modal && f.GetType().Name != "MessageBoxForm" && handled.Add(f)).ToList())
-						dialog(form);
+						form.BeginInvoke((Action)(() =>
+						{
+							try
+							{
+								dialog(form);
+							}
+							catch (Exception ex)
+							{
+								failure = failure ?? ex;
+								form.Close();
+							}
+						}));
 				};
 				timer.Start();
 				action();
 			}
+			if (failure != null)
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
 			return texts;
 		}
 

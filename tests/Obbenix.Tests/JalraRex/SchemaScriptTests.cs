@@ -41,7 +41,7 @@ namespace Obbenix.Tests.JalraRex
 					dbm.Table = TzTable.UserAccount;
 					dbm.Criteria.Add(TzUserAccountFilter.Login, TzSQLOperator.Equal, "TopUser");
 					Assert.Equal(TzCommandError.OK, dbm.dbSelect(out dt));
-					Assert.Equal(dbm.LastID, Convert.ToInt32(dt.Rows.Cast<DataRow>().Single()["userAccountID"]));
+					Assert.Equal(dbm.LastID, Convert.ToInt32(dt.Rows.Cast<DataRow>().Single()["UserID"]));
 				}
 			});
 		}

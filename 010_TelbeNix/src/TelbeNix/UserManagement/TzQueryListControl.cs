@@ -1,6 +1,7 @@
 using System.Data;
 using System.Windows.Forms;
 
+using FenvaVikAPI;
 using IxtaVik;
 using PelriDor;
 
@@ -12,6 +13,7 @@ namespace TelbeNix.UserManagement
 	public abstract class TzQueryListControl : UserControl
 	{
 		protected readonly TzGrid grid = new TzGrid();
+		protected TzBaseClientManager manager;
 
 		protected TzQueryListControl()
 		{
@@ -26,6 +28,7 @@ namespace TelbeNix.UserManagement
 
 		public void RefreshData(TzBaseClientManager manager)
 		{
+			this.manager = manager;
 			using (TzQuery cmd = new TzQuery(this, Command))
 			using (TzQuery qry = manager.ProcessQuery(cmd))
 			{
@@ -71,17 +74,46 @@ namespace TelbeNix.UserManagement
 		}
 	}
 
-	/// <summary>The user accounts of the server.</summary>
+	/// <summary>
+	/// The user accounts of the server; a double-click opens the users dialog (TzFormUsers) on the
+	/// user, as the licence list opens a licence's dialog, and the list is read again after it.
+	/// </summary>
 	public class UserListControl : TzQueryListControl
 	{
+		public UserListControl()
+		{
+			grid.MouseDoubleClicked += (sender, e) => ShowUsers();
+		}
+
+		/// <summary>The tab the users dialog opens on (0 users, 1 groups).</summary>
+		protected virtual int Tab { get { return 0; } }
+
 		protected override TzCommand Command { get { return TzCommand.CreateDialogUsersData; } }
 		protected override string TableName { get { return "UserAccount"; } }
+
+		/// <summary>Shows the users dialog on its tab, on the selected user.</summary>
+		private void ShowUsers()
+		{
+			UserAccount user = null;
+			if (Tab == 0 && grid.SelectedRow != null)
+			{
+				user = new UserAccount();
+				user.Import((DataRow)grid.SelectedRow.Tag);
+			}
+			using (TzFormUsers form = new TzFormUsers())
+			{
+				form.FillData(manager, user);
+				((TabControl)form.Controls.Find("tabs_Control", true)[0]).SelectedIndex = Tab;
+				form.ShowDialog(FindForm());
+			}
+			RefreshData(manager);
+		}
 	}
 
-	/// <summary>The user groups of the server.</summary>
-	public class UserGroupsListControl : TzQueryListControl
+	/// <summary>The user groups of the server; a double-click opens the users dialog on its groups.</summary>
+	public class UserGroupsListControl : UserListControl
 	{
-		protected override TzCommand Command { get { return TzCommand.CreateDialogUsersData; } }
+		protected override int Tab { get { return 1; } }
 		protected override string TableName { get { return "UserGroup"; } }
 	}
 
