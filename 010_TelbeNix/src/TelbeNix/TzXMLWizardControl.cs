@@ -163,6 +163,10 @@ namespace TelbeNix
 			settings.Columns.Add("fileName", typeof(string));
 			settings.Columns.Add("useZip", typeof(bool));
 			settings.Rows.Add(fileName, useZip);
+			// The export or import template of the settings (none: the server's backup template).
+			DataTable template = query.DS.Tables.Add("TemplateSettings");
+			template.Columns.Add("name", typeof(string));
+			template.Rows.Add(Settings.TemplateName ?? string.Empty);
 			return query;
 		}
 

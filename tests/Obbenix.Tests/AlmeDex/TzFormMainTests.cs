@@ -348,6 +348,45 @@ namespace Obbenix.Tests.AlmeDex
 			});
 		}
 
+		/// <summary>
+		/// The XML backup page backs the client up into a file of its backup folder (XMLBackup: the
+		/// file the server writes and sends); the restore page lists that file and restores the
+		/// client from it (XMLRestore).
+		/// </summary>
+		[Fact]
+		public void XmlBackupOfAClientToAFileAndItsRestore()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "xmlbackup-" + Guid.NewGuid().ToString("N"));
+				try
+				{
+					TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
+					Assert.Empty(Answer(() => panel.Select("xml_Backup")));
+					TzXMLWizardControl backup = Find<TzXMLWizardControl>(form, "xml_Backup");
+					backup.Settings.BackupPath = folder;
+					backup.Settings.UseDateFolder = false;
+					CheckedListBox clients = Find<CheckedListBox>(backup, "");
+					clients.SetItemChecked(clients.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Demo"), true);
+					Assert.Empty(Answer(() => Find<Button>(backup, "").PerformClick()));
+					string file = Assert.Single(System.IO.Directory.GetFiles(folder));
+					Assert.Contains("<Client", System.IO.File.ReadAllText(file));
+					Assert.Empty(Answer(() => panel.Select("xml_Restore")));
+					TzXMLWizardControl restore = Find<TzXMLWizardControl>(form, "xml_Restore");
+					CheckedListBox files = Find<CheckedListBox>(restore, "");
+					Assert.Equal(new[] { file }, files.Items.Cast<object>().Select(i => i.ToString()));
+					files.SetItemChecked(0, true);
+					Assert.Empty(Answer(() => Find<Button>(restore, "").PerformClick()));
+					Assert.Equal(TzXMLWizardAction.Process.GetEnumText() + " 1", Find<Label>(restore, "").Text);
+				}
+				finally
+				{
+					if (System.IO.Directory.Exists(folder))
+						System.IO.Directory.Delete(folder, true);
+				}
+			});
+		}
+
 		private static System.Collections.Generic.IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
 		{
 			return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
@@ -384,7 +423,7 @@ namespace Obbenix.Tests.AlmeDex
 			StandInDatabase.WithClientServer("admin", "pass", false, "Demo", (server, db) =>
 			{
 				// The settings files the agent and the server save (the pass key, the system password) are put back.
-				string[] files = { TzTypesSettings.ObbenixAgentSettingsXML, System.IO.Path.Combine(TzTypesSettings.GetAppDataDirectory(), "FenvaVikSettings.xml") };
+				string[] files = { TzTypesSettings.ObbenixAgentSettingsXML, System.IO.Path.Combine(TzTypesSettings.GetAppDataDirectory(), "FenvaVikSettings.xml"), TzTypesSettings.ObbenixXMLWizardSettingsXML };
 				string[] saved = files.Select(f => System.IO.File.Exists(f) ? System.IO.File.ReadAllText(f) : null).ToArray();
 				try
 				{
