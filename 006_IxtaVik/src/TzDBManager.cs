@@ -14,7 +14,7 @@ namespace IxtaVik
 	/// delete from the table's filter enums (SelFlt/FrnFlt/UpdFlt/GrpFlt/SumFlt/CountFlt), the
 	/// conditions of Criteria and the sort of Order; values always go as parameters. Setting Table
 	/// starts over (filters, criteria, order and data row); Reset does the same for the current
-	/// table. Commands run on the session's connection and transaction (IDBInfo) and report their
+	/// table; a command's criteria are its own (the next command starts without them). Commands run on the session's connection and transaction (IDBInfo) and report their
 	/// state through its CheckState.
 	/// </summary>
 	public class TzDBManager
@@ -534,7 +534,7 @@ namespace IxtaVik
 
 		public TzCommandError dbSelect(out DataTable dt)
 		{
-			return Fill(BuildSelect(false, SelectColumns, true), tableInfo.TableName, out dt);
+			return Done(Fill(BuildSelect(false, SelectColumns, true), tableInfo.TableName, out dt));
 		}
 
 		public TzCommandError dbSelect(out TzDataTable dt)
@@ -548,12 +548,12 @@ namespace IxtaVik
 		/// <summary>Selects the selection's columns and the given fields.</summary>
 		public TzCommandError dbSelect(out DataTable dt, params Enum[] fields)
 		{
-			return Fill(BuildSelect(false, Distinct(SelectColumns.Concat(fields)), true), tableInfo.TableName, out dt);
+			return Done(Fill(BuildSelect(false, Distinct(SelectColumns.Concat(fields)), true), tableInfo.TableName, out dt));
 		}
 
 		public TzCommandError dbSelectDistinct(out DataTable dt)
 		{
-			return Fill(BuildSelect(true, SelectColumns, true), tableInfo.TableName, out dt);
+			return Done(Fill(BuildSelect(true, SelectColumns, true), tableInfo.TableName, out dt));
 		}
 
 		public TzCommandError dbSelectDistinct(out TzDataTable dt)
@@ -618,19 +618,19 @@ namespace IxtaVik
 			if (distinct && result != null)
 				result = result.DefaultView.ToTable(true);
 			dt = ToTzTable(result);
-			return err;
+			return Done(err);
 		}
 
 		/// <summary>A delete whose list condition holds values, in parts (see Split).</summary>
 		public TzCommandError dbDeleteSplit(IList values)
 		{
-			return Split(values, dbDelete);
+			return Done(Split(values, dbDelete));
 		}
 
 		/// <summary>The GrpFlt columns with the sums of the SumFlt columns.</summary>
 		public TzCommandError dbSum(out DataTable dt)
 		{
-			return Fill(BuildSelect(false, grpFlt.Concat(sumFlt)), tableInfo.TableName, out dt);
+			return Done(Fill(BuildSelect(false, grpFlt.Concat(sumFlt)), tableInfo.TableName, out dt));
 		}
 
 		public TzCommandError dbCount(out int count)
@@ -642,7 +642,7 @@ namespace IxtaVik
 			object result = null;
 			TzCommandError err = Run(CreateCommand(sql.Text.ToString(), sql.Parameters), c => result = c.ExecuteScalar());
 			count = result == null || result is DBNull ? 0 : Convert.ToInt32(result);
-			return err;
+			return Done(err);
 		}
 
 		public TzCommandError dbCount(out bool any)
@@ -712,7 +712,7 @@ namespace IxtaVik
 		private TzCommandError Write(Func<TzCommandError> write)
 		{
 			if (!useTransaction || Transaction != null)
-				return write();
+				return Done(write());
 			ownTransaction = dbInfo.SQLConnection.BeginTransaction();
 			TzCommandError err = TzCommandError.SQLError;
 			try
@@ -727,6 +727,16 @@ namespace IxtaVik
 					ownTransaction.Rollback();
 				ownTransaction = null;
 			}
+			return Done(err);
+		}
+
+		/// <summary>
+		/// A command's criteria hold for that command only: the next command on the table starts
+		/// without them (the callers add the next command's conditions without setting the table again).
+		/// </summary>
+		private TzCommandError Done(TzCommandError err)
+		{
+			criteria = new TzCriteria();
 			return err;
 		}
 

@@ -2,6 +2,7 @@ namespace IxtaVik
 {
 	public enum TzPExcludeReason
 	{
-		Visibility2
+		// 0: the posting is not excluded.
+		Visibility2 = 2
 	}
 }

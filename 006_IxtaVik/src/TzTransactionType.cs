@@ -2,7 +2,10 @@ namespace IxtaVik
 {
 	public enum TzTransactionType
 	{
-		BalancedPosting,
+		// The numbers the clients send: 2 a booking on G/L accounts (a new REST transaction's type), 3 an invoice's.
+		GlAccount = 2,
+		Invoice = 3,
+		BalancedPosting = 10,
 		balNextYearBefore,
 		balThisYearAfter,
 		balThisYearBefore,
@@ -15,8 +18,6 @@ namespace IxtaVik
 		Delete,
 		General,
 		GeneralJournal,
-		GlAccount,
-		Invoice,
 		InvoicePayment,
 		InvoiceWithAmountGross,
 		Journal,

@@ -446,6 +446,21 @@ namespace JalraRex {
                 commandError = dbm.dbUpdate();
                 if(commandError != TzCommandError.OK) return commandError;
 
+                // The account's balance row in each fiscal year of the client (as SaveCOATreeItem makes them).
+                dbm.Table = TzTable.FiscalYear;
+                dbm.SelFlt = dbm.SelFlt.Empty | TzFiscalYearFilter.ID;
+                dbm.Criteria.Add(TzFiscalYearFilter.ClientFID, TzSQLOperator.Equal, this.ClientID, true);
+                TzDataTable dt_fiscalYears = null;
+                commandError = dbm.dbSelect(out dt_fiscalYears);
+                if(commandError != TzCommandError.OK) return commandError;
+                foreach(TzDataRow dr_fiscalYear in dt_fiscalYears.Rows) {
+                    dbm.Table = TzTable.Balance;
+                    dbm.DataRow[TzBalanceFilter.AccountFID].Value = realAccID;
+                    dbm.DataRow[TzBalanceFilter.FiscalYearFID].Value = dr_fiscalYear.ID;
+                    commandError = dbm.dbInsert();
+                    if(commandError != TzCommandError.OK) return commandError;
+                }
+
                 dbm.Table = TzTable.Account;
                 dbm.SelFlt = dbm.SelFlt.All;
                 dbm.FrnFlt = dbm.FrnFlt.Empty;

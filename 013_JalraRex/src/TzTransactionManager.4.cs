@@ -702,6 +702,10 @@ namespace JalraRex {
                             return error;
 
                         switch (transactionType) {
+                            // A booking on G/L or bank accounts has postings only.
+                            case TzTransactionType.GlAccount:
+                            case TzTransactionType.BankAccount:
+                                break;
                             case TzTransactionType.Invoice:
                             case TzTransactionType.InvoiceWithAmountGross:
                                 if (parent.IsLocal) {
@@ -752,6 +756,10 @@ namespace JalraRex {
                             return error;
 
                         switch (transactionType) {
+                            // A booking on G/L or bank accounts has postings only.
+                            case TzTransactionType.GlAccount:
+                            case TzTransactionType.BankAccount:
+                                break;
                             case TzTransactionType.Invoice:
                             case TzTransactionType.InvoiceWithAmountGross:
                                 if (parent.IsLocal) {
@@ -884,6 +892,8 @@ namespace JalraRex {
                         break;
                     case TzCoincidenceAction.MatchValidatedTransaction:
                         switch (transactionType) {
+                            case TzTransactionType.GlAccount:
+                            case TzTransactionType.BankAccount:
                             case TzTransactionType.Invoice:
                             case TzTransactionType.InvoiceWithAmountGross:
                             case TzTransactionType.Payment:

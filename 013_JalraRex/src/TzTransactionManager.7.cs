@@ -275,7 +275,10 @@ namespace JalraRex
                     | TzPostingFilter.amountNBCFC
                     | TzPostingFilter.accountFID
                     | TzPostingFilter.accountCreditFID
-                    | TzPostingFilter.accountDebitFID;
+                    | TzPostingFilter.accountDebitFID
+                    | TzPostingFilter.VATAccountFID
+                    | TzPostingFilter.VATAmount
+                    | TzPostingFilter.VATFCAmount;
                 // Invoice-balance columns are read only for types other than balThisYearAfter,
                 // which matches the later invoice-balance block being skipped for that type.
                 if (row_Transaction[TzTransactionFilter.transactionTypeFID].IntValue != (int)TzTransactionType.balThisYearAfter)
@@ -355,6 +358,12 @@ namespace JalraRex
 
                                 balanceManager.AddRecord(fiscalYears, accountCreditFID, amountNBC, amountNBCFC, DebitCredit, false);
                             }
+
+                            // The VAT amount goes back off the posting's VAT account, as ImportPostings booked it.
+                            int vatAccountFID = row_Posting[TzPostingFilter.VATAccountFID].IntValue;
+                            if (vatAccountFID != -1)
+                                balanceManager.AddRecord(BalanceFiscalYears(vatAccountFID, fiscalYearCurrent, fiscalYearAll), vatAccountFID,
+                                    row_Posting[TzPostingFilter.VATAmount].DecimalValue, row_Posting[TzPostingFilter.VATFCAmount].DecimalValue, DebitCredit, false);
                         }
                     }
                 }

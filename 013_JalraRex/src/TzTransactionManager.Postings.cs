@@ -12,7 +12,8 @@ namespace JalraRex
 		/// a new Guid (links to earlier postings of the same transaction follow it) and this
 		/// client's accounts in place of the file's. The postings of a posted transaction are
 		/// booked into the balances the way DeletePostings takes them back (accounts of cost and
-		/// profit class in the transaction's year only, the others in every year from its date on).
+		/// profit class in the transaction's year only, the others in every year from its date on;
+		/// a posting's VAT amount on its VAT account, as the balances from the postings count it).
 		/// </summary>
 		private TzCommandError ImportPostings(TzDataRow row_Transaction, Guid transactionID_New, TzDataTable dt_Postings)
 		{
@@ -63,6 +64,10 @@ namespace JalraRex
 					if (row_Posting[TzPostingFilter.accountDebitFID].IntValue != -1 && accountFID != accountCreditFID)
 						balanceManager.AddRecord(BalanceFiscalYears(accountCreditFID, fiscalYearCurrent, fiscalYearAll), accountCreditFID,
 							row_Posting[TzPostingFilter.amountNBC].DecimalValue, row_Posting[TzPostingFilter.amountNBCFC].DecimalValue, debitCredit, true);
+					int vatAccountFID = row_Posting[TzPostingFilter.VATAccountFID].IntValue;
+					if (vatAccountFID != -1)
+						balanceManager.AddRecord(BalanceFiscalYears(vatAccountFID, fiscalYearCurrent, fiscalYearAll), vatAccountFID,
+							row_Posting[TzPostingFilter.VATAmount].DecimalValue, row_Posting[TzPostingFilter.VATFCAmount].DecimalValue, debitCredit, true);
 				}
 			}
 			return error;

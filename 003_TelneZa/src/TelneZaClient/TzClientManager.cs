@@ -240,7 +240,8 @@ namespace TelneZaClient
 
 		/// <summary>
 		/// The VAT share of a gross amount (or of the net amount when not inclusive) at the code's
-		/// rate, into the posting with the code's account.
+		/// rate, into the posting with the code's account; the posting's amount is the net amount
+		/// (the server books amount and VAT amount apart).
 		/// </summary>
 		public void FillVATPostingAmount(Posting posting, VAT vat, decimal grossAmount, decimal grossFcAmount, bool isInclusive)
 		{
@@ -251,10 +252,10 @@ namespace TelneZaClient
 			posting.VatFID = vat.ID;
 			posting.VatAccountFID = vat.AccountFID;
 			posting.VatPercent = vat.Rate;
-			posting.Amount = grossAmount;
-			posting.FcAmount = grossFcAmount;
 			posting.VatAmount = Math.Round(grossAmount * factor, 2);
 			posting.VatFcAmount = Math.Round(grossFcAmount * factor, 2);
+			posting.Amount = isInclusive ? grossAmount - posting.VatAmount : grossAmount;
+			posting.FcAmount = isInclusive ? grossFcAmount - posting.VatFcAmount : grossFcAmount;
 		}
 
 		public TzCommandError GetCustomClientSettings(string name, out string value)

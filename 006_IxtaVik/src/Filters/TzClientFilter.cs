@@ -9,6 +9,7 @@ namespace IxtaVik
 		ID = ClientID,
 		id = ClientID,
 		PKey = ClientID,
+		ID_ClientID = ClientID,
 		[TzField("Address1", TzFieldType.String)]
 		Address1,
 		address1 = Address1,
@@ -82,7 +83,6 @@ namespace IxtaVik
 		ID_ClientAllowDocBook,
 		[TzField("ID_ClientCreateSlibVersion", TzFieldType.String)]
 		ID_ClientCreateSlibVersion,
-		ID_ClientID,
 		ID_ClientKeyDate,
 		[TzField("ID_ClientName", TzFieldType.String)]
 		ID_ClientName,

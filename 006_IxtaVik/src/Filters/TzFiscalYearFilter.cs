@@ -15,13 +15,14 @@ namespace IxtaVik
 		BudgetSet,
 		[TzField("CFyName", TzFieldType.String)]
 		CFyName,
-		Client,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		client_FID = ClientFID,
 		clientFID = ClientFID,
-		ClientID,
-		CLIENTID = ClientID,
+		Client = ClientFID,
+		ClientID = ClientFID,
+		CLIENTID = ClientFID,
+		tz_ClientFID = ClientFID,
 		ClientNo,
 		[TzField("ClosedFlag", TzFieldType.False)]
 		ClosedFlag,
@@ -124,7 +125,6 @@ namespace IxtaVik
 		Text,
 		[TzField("tz_AccountFID", TzFieldType.Integer1m)]
 		tz_AccountFID,
-		tz_ClientFID,
 		tz_ID,
 		tz_Name,
 		[TzField("tz_NumberRanges", TzFieldType.Integer0)]

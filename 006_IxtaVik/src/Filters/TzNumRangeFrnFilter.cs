@@ -3,9 +3,11 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.NumRange, true)]
 	public enum TzNumRangeFrnFilter
 	{
-		Client,
+		// The client of the range's fiscal year.
+		[TzReference("ClientFID", TzNumRangeFilter.FiscalYearFID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
-		ClientID,
+		Client = ClientFID,
+		ClientID = ClientFID,
 		Country,
 		CountryCode,
 		Empty,

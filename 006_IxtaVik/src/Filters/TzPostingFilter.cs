@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Posting)]
 	public enum TzPostingFilter
 	{
+		[TzField("PostingID", TzFieldType.Integer1m)]
 		PostingID,
 		ID = PostingID,
 		[TzField("Account", TzFieldType.Integer0)]
@@ -21,8 +22,6 @@ namespace IxtaVik
 		Account_NetAmountInInvoiceCurrency,
 		[TzField("accountCreditFID", TzFieldType.Integer1m)]
 		accountCreditFID,
-		[TzField("accountDC", TzFieldType.False)]
-		accountDC,
 		[TzField("accountDebitFID", TzFieldType.Integer1m)]
 		accountDebitFID,
 		AccountID,
@@ -33,9 +32,6 @@ namespace IxtaVik
 		Amount,
 		AMOUNT = Amount,
 		amount = Amount,
-		[TzField("AmountFC", TzFieldType.Decimal0)]
-		AmountFC,
-		amountFC = AmountFC,
 		AmountFlag,
 		[TzField("amountNBC", TzFieldType.Decimal0)]
 		amountNBC,
@@ -146,6 +142,8 @@ namespace IxtaVik
 		FCAmount,
 		FcAmount = FCAmount,
 		fcAmount = FCAmount,
+		AmountFC = FCAmount,
+		amountFC = FCAmount,
 		[TzField("fcValuatedAmount", TzFieldType.Decimal0)]
 		fcValuatedAmount,
 		Fkey_Transaction,
@@ -183,7 +181,9 @@ namespace IxtaVik
 		IsDebit,
 		ISDEBIT = IsDebit,
 		isDebit = IsDebit,
+		accountDC = IsDebit,
 		IsExcluded,
+		[TzField("IsInvisible", TzFieldType.False)]
 		IsInvisible,
 		[TzField("IsPayment", TzFieldType.False)]
 		IsPayment,
@@ -290,9 +290,8 @@ namespace IxtaVik
 		TransactionFID,
 		TRANSACTIONFID = TransactionFID,
 		transactionFID = TransactionFID,
-		[TzField("TransactionGuid", TzFieldType.Guid)]
-		TransactionGuid,
-		TransactionID,
+		TransactionID = TransactionFID,
+		TransactionGuid = TransactionFID,
 		[TzField("TransactionRecord", TzFieldType.Integer0)]
 		TransactionRecord,
 		TransactionTextDefault,

@@ -120,17 +120,16 @@ namespace IxtaVik
 		DocCurrencyDescr,
 		DocCurrencyID,
 		DocCurrencyName,
-		[TzField("DocDate", TzFieldType.Date)]
+		[TzReference("DocDate", TzPostingFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		DocDate,
 		DOCDATE = DocDate,
+		DocRegDate = DocDate,
 		DocEntryID,
 		DocID,
 		DocNum,
 		DocNumber,
 		DocnumPrefixSort,
 		DocOpenAreaName,
-		[TzReference("DocRegDate", TzPostingFilter.TransactionFID, TzTransactionFilter.DocDate)]
-		DocRegDate,
 		DocRelType,
 		DocText,
 		DocTypeName,
@@ -170,6 +169,8 @@ namespace IxtaVik
 		FID_VendorShortName,
 		FiscalPeriodIndex,
 		FiscalYear,
+		// The fiscal year, the date and the simulation flag of the posting's transaction.
+		[TzReference("FiscalYearFID", TzPostingFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]
 		FiscalYearFID,
 		FiscalYear_FID = FiscalYearFID,
 		fiscalYearFId = FiscalYearFID,
@@ -255,10 +256,13 @@ namespace IxtaVik
 		IsPosted,
 		[TzReference("IsRegistered", TzPostingFilter.TransactionFID, TzTransactionFilter.isPosted)]
 		IsRegistered,
+		[TzReference("IsSimulation", TzPostingFilter.TransactionFID, TzTransactionFilter.IsSimulation)]
 		IsSimulation,
 		IsSystem,
 		IsTaxStatementPosting,
 		IsTotalPosting,
+		// The balances take the postings whose IsVisible is false: those not hidden (the posting's IsInvisible).
+		[TzReference("IsVisible", TzPostingFilter.PostingID, TzPostingFilter.IsInvisible)]
 		IsVisible,
 		ITCAccount,
 		ITCPosting,

@@ -72,7 +72,6 @@ namespace IxtaVik
 		HasDocument,
 		[TzField("isClientVerify", TzFieldType.False)]
 		isClientVerify,
-		IsConfirmed,
 		[TzField("IsDeleted", TzFieldType.False)]
 		IsDeleted,
 		isDeleted = IsDeleted,
@@ -81,7 +80,9 @@ namespace IxtaVik
 		IsLocked,
 		[TzField("isPosted", TzFieldType.False)]
 		isPosted,
+		IsConfirmed = isPosted,
 		IsSAPApproved,
+		[TzField("IsSimulation", TzFieldType.False)]
 		IsSimulation,
 		IsTemp,
 		[TzField("IsTotalAmount", TzFieldType.False)]
@@ -98,12 +99,11 @@ namespace IxtaVik
 		[TzField("Number", TzFieldType.Integer0)]
 		Number,
 		NumberRange01Applied,
-		NumberRangeFID,
 		NumberSuffix,
 		[TzField("NumRangeFID", TzFieldType.Integer1m)]
 		NumRangeFID,
-		[TzField("NumRangeID", TzFieldType.Integer1m)]
-		NumRangeID,
+		NumberRangeFID = NumRangeFID,
+		NumRangeID = NumRangeFID,
 		OpNum,
 		[TzField("OTRNumber", TzFieldType.Integer0)]
 		OTRNumber,

@@ -26,8 +26,6 @@ namespace IxtaVik
 		FrnCheckDocNum,
 		[TzField("FrnFromTransactionFID", TzFieldType.Guid)]
 		FrnFromTransactionFID,
-		[TzField("FrnNumRange", TzFieldType.Integer0)]
-		FrnNumRange,
 		[TzField("FrnWithWarnings", TzFieldType.False)]
 		FrnWithWarnings,
 		ID,
@@ -51,11 +49,12 @@ namespace IxtaVik
 		IsUpdateOnly,
 		[TzField("ModifiedBy", TzFieldType.String)]
 		ModifiedBy,
-		[TzField("NumberArray", TzFieldType.Integer0)]
-		NumberArray,
-		NumberRangeID,
 		[TzField("NumRangeFID", TzFieldType.Integer1m)]
 		NumRangeFID,
+		// The transaction's number range (its NumRangeFID) as the save's steps name it.
+		FrnNumRange = NumRangeFID,
+		NumberArray = NumRangeFID,
+		NumberRangeID = NumRangeFID,
 		OnATReportFID,
 		[TzField("OriginalDocNum", TzFieldType.Integer0)]
 		OriginalDocNum,

@@ -17,9 +17,9 @@ namespace Obbenix.Tests.JalraRex
     {
         /// <summary>
         /// A chart "Main" with the account areas Balance (balance sheet) and Result (profit and
-        /// loss) and the accounts Cash 1000, Loan 2000, Sales 3000 and Rent 4000, made by the
-        /// chart commands (SaveCoa, SaveAccArea, NewAccount) as the chart's screens send them; the
-        /// test gets the accounts' IDs by code.
+        /// loss) and the accounts Cash 1000, Loan 2000, VAT 2200, Sales 3000 and Rent 4000, made
+        /// by the chart commands (SaveCoa, SaveAccArea, NewAccount) as the chart's screens send
+        /// them; the test gets the accounts' IDs by code.
         /// </summary>
         private static void WithChart(Action<StandInDatabase.RestClient, Dictionary<string, int>, ObbenixDB> test)
         {
@@ -39,7 +39,7 @@ namespace Obbenix.Tests.JalraRex
                     Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveAccArea, area).Result);
                 }
                 Dictionary<string, int> accounts = new Dictionary<string, int>();
-                foreach (var account in new[] { Tuple.Create("1000", "Cash", 1), Tuple.Create("2000", "Loan", 2), Tuple.Create("3000", "Sales", 3), Tuple.Create("4000", "Rent", 4) })
+                foreach (var account in new[] { Tuple.Create("1000", "Cash", 1), Tuple.Create("2000", "Loan", 2), Tuple.Create("2200", "VAT", 2), Tuple.Create("3000", "Sales", 3), Tuple.Create("4000", "Rent", 4) })
                     using (TzQuery reply = NewAccount(manager, account.Item1, account.Item2, account.Item3))
                     {
                         Assert.Equal(TzCommandError.OK, reply.Result);
@@ -47,6 +47,49 @@ namespace Obbenix.Tests.JalraRex
                     }
                 test(manager, accounts, clientDB);
             });
+        }
+
+        /// <summary>
+        /// WithChart's client with its number range 1.. of 2026 (NumRangeSave) and two bookings
+        /// saved through the client class: on 2026-02-10 Cash to Sales 100.00 and on 2026-03-15
+        /// Cash 107.70 to Sales in two postings of 53.85 with VAT 7.7 % included (50.00 each and
+        /// VAT 3.85 on the VAT account), as the REST session's VAT posting fills them.
+        /// </summary>
+        private static void WithPostings(Action<StandInDatabase.RestClient, Dictionary<string, int>, FenvaVikAPI.Transaction[]> test)
+        {
+            WithChart((manager, accounts, clientDB) =>
+            {
+                TzDataRow range = new TzDataRow(TzTable.NumRange);
+                range[TzNumRangeFilter.StartNum].Value = 1;
+                range[TzNumRangeFilter.CurrNum].Value = 1;
+                range[TzNumRangeFilter.StopNum].Value = 99999;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NumRangeSave, range).Result);
+                FenvaVikAPI.Transaction single = Booking(new DateTime(2026, 2, 10),
+                    new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 100m, FcAmount = 100m },
+                    new FenvaVikAPI.Posting { AccountFID = accounts["3000"], Amount = 100m, FcAmount = 100m });
+                FenvaVikAPI.VAT vat = new FenvaVikAPI.VAT { Rate = 7.7m, AccountFID = accounts["2200"] };
+                FenvaVikAPI.Transaction split = Booking(new DateTime(2026, 3, 15),
+                    new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 107.70m, FcAmount = 107.70m },
+                    new FenvaVikAPI.Posting { AccountFID = accounts["3000"] }, new FenvaVikAPI.Posting { AccountFID = accounts["3000"] });
+                manager.FillVATPostingAmount(split.Postings[1], vat, 53.85m, 53.85m, true);
+                manager.FillVATPostingAmount(split.Postings[2], vat, 53.85m, 53.85m, true);
+                Assert.Equal(TzCommandError.OK, manager.SaveTransaction(single));
+                Assert.Equal(TzCommandError.OK, manager.SaveTransaction(split));
+                test(manager, accounts, new[] { single, split });
+            });
+        }
+
+        private static FenvaVikAPI.Transaction Booking(DateTime date, params FenvaVikAPI.Posting[] postings)
+        {
+            FenvaVikAPI.Transaction transaction = new FenvaVikAPI.Transaction { TransactionTypeFID = (int)TzTransactionType.GlAccount, DocDate = date, DocNum = -1, IsConfirmed = true };
+            for (int i = 0; i < postings.Length; i++)
+            {
+                postings[i].PostingIndex = i;
+                postings[i].ExchangeRate = 1m;
+                postings[i].Text = "Booking";
+                transaction.Postings.Add(postings[i]);
+            }
+            return transaction;
         }
 
         private static TzQuery NewAccount(PelvaTor.TzClientManager manager, string code, string name, int accountType)
@@ -92,12 +135,48 @@ namespace Obbenix.Tests.JalraRex
             WithChart((manager, accounts, clientDB) =>
             {
                 Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
-                Assert.Equal(new[] { "1000", "2000", "3000", "4000" }, manager.Accounts.Select(a => a.Code).ToArray());
+                Assert.Equal(new[] { "1000", "2000", "2200", "3000", "4000" }, manager.Accounts.Select(a => a.Code).ToArray());
                 Assert.Equal(TzCommandError.OK, manager.LoadCOATree());
                 Assert.Equal("Main", manager.COAs.Single().Name);
-                Assert.Equal(new[] { "1000", "2000", "3000", "4000" }, manager.COAs.Single().TreeItems.Select(i => i.Code).OrderBy(c => c).ToArray());
+                Assert.Equal(new[] { "1000", "2000", "2200", "3000", "4000" }, manager.COAs.Single().TreeItems.Select(i => i.Code).OrderBy(c => c).ToArray());
                 using (TzQuery reply = NewAccount(manager, "", "No code", 4))
                     Assert.Equal(TzCommandError.CheckInput_ColumnStringSymbols, reply.Result);
+            });
+        }
+
+        /// <summary>
+        /// A single booking and a split one with VAT are saved with the next document numbers
+        /// and listed (LoadTransactions) with their postings.
+        /// </summary>
+        [Fact]
+        public void PostingsAreSavedAndListed()
+        {
+            WithPostings((manager, accounts, bookings) =>
+            {
+                Assert.Equal(new[] { 1, 2 }, bookings.Select(b => b.DocNum).ToArray());
+                Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
+                Assert.Equal(bookings.Select(b => b.ID).ToArray(), manager.Transactions.Select(t => t.ID).ToArray());
+                FenvaVikAPI.Transaction split = manager.Transactions[1];
+                Assert.Equal(new[] { 107.70m, 50m, 50m }, split.Postings.Select(p => p.Amount).ToArray());
+                Assert.Equal(new[] { 0m, 3.85m, 3.85m }, split.Postings.Select(p => p.VatAmount).ToArray());
+                Assert.All(split.Postings.Skip(1), p => Assert.Equal(accounts["2200"], p.VatAccountFID));
+            });
+        }
+
+        /// <summary>
+        /// The balance of each account over the fiscal year and over 2026-01-01..02-28 is the sum
+        /// of its postings and VAT amounts in those dates (GetAccounts; liabilities and revenue
+        /// with their credit balance positive).
+        /// </summary>
+        [Fact]
+        public void BalancesOverDatesAreThePostings()
+        {
+            WithPostings((manager, accounts, bookings) =>
+            {
+                Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
+                Assert.Equal(new[] { 207.70m, 0m, 7.70m, 200m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
+                Assert.Equal(TzCommandError.OK, manager.LoadAccountsByDates(new DateTime(2026, 1, 1), new DateTime(2026, 2, 28), -1));
+                Assert.Equal(new[] { 100m, 0m, 0m, 100m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
             });
         }
     }
