@@ -20,8 +20,9 @@ namespace IxtaVik
 		client_FID = ClientFID,
 		clientFID = ClientFID,
 		Client = ClientFID,
-		ClientID,
-		CLIENTID = ClientID,
+		ClientID = ClientFID,
+		CLIENTID = ClientFID,
+		tz_ClientFID = ClientFID,
 		ClientNo,
 		[TzField("ClosedFlag", TzFieldType.False)]
 		ClosedFlag,
@@ -124,7 +125,6 @@ namespace IxtaVik
 		Text,
 		[TzField("tz_AccountFID", TzFieldType.Integer1m)]
 		tz_AccountFID,
-		tz_ClientFID,
 		tz_ID,
 		tz_Name,
 		[TzField("tz_NumberRanges", TzFieldType.Integer0)]
