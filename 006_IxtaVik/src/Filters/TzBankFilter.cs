@@ -3,7 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Bank)]
 	public enum TzBankFilter
 	{
+		[TzField("ID", TzFieldType.Integer1m)]
 		ID,
+		IDFilter = ID,
 		BankCode,
 		BankFID,
 		bankFID = BankFID,
@@ -26,7 +28,6 @@ namespace IxtaVik
 		Description,
 		[TzField("DirectoryEntry", TzFieldType.String)]
 		DirectoryEntry,
-		IDFilter,
 		Label,
 		[TzField("Name", TzFieldType.String)]
 		Name,

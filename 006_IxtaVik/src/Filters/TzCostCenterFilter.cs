@@ -61,6 +61,7 @@ namespace IxtaVik
 		SubTreeFlag,
 		[TzField("SuperID", TzFieldType.Integer1m)]
 		SuperID,
+		[TzField("T", TzFieldType.False)]
 		T,
 		UserID,
 		[TzField("ValidDateFrom", TzFieldType.Date)]

@@ -3,24 +3,25 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Country)]
 	public enum TzCountryFilter
 	{
+		[TzField("CountryID", TzFieldType.Integer1m)]
 		CountryID,
 		ID = CountryID,
+		Country_Guid = CountryID,
 		Caption,
-		Client,
 		ClientFID,
 		Client_FID = ClientFID,
-		ClientID,
+		Client = ClientFID,
+		ClientID = ClientFID,
+		Instance = ClientFID,
 		cntID,
 		[TzField("cntKFZKZ", TzFieldType.String)]
 		cntKFZKZ,
 		code,
-		Country_Guid,
 		CountryCode,
 		countryFID,
 		[TzField("CountryIsoCode", TzFieldType.String)]
 		CountryIsoCode,
 		CountryName,
-		Instance,
 		IsDefaultLanguageFID,
 		tz_ID
 	}

@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Currency)]
 	public enum TzCurrencyFilter
 	{
+		[TzField("CurrencyID", TzFieldType.Integer1m)]
 		CurrencyID,
 		currencyID = CurrencyID,
 		ID = CurrencyID,
@@ -25,10 +26,11 @@ namespace IxtaVik
 		ceFID,
 		[TzField("ceLocRoundingUnit", TzFieldType.Decimal0)]
 		ceLocRoundingUnit,
-		Client,
 		ClientFID,
 		clientFID = ClientFID,
-		ClientID,
+		Client = ClientFID,
+		ClientID = ClientFID,
+		Instance = ClientFID,
 		COAAccountIDNegative,
 		COAAccountIDPositive,
 		Code,
@@ -54,7 +56,6 @@ namespace IxtaVik
 		[TzField("GainLossAccount", TzFieldType.Integer0)]
 		GainLossAccount,
 		Ign,
-		Instance,
 		IsMoneyAccFX,
 		Iso4217Code,
 		Isocode,

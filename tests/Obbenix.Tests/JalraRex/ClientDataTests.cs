@@ -69,6 +69,77 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// The plugins' kinds (TzCountryCmdPlugin, TzCurrencyCmdPlugin): a country and a currency
+        /// saved, listed by the client class, deleted by their key and no more listed.
+        /// </summary>
+        [Fact]
+        public void PluginsSaveListAndDeleteCountriesAndCurrencies()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var country = new TzDataRow(TzTable.Country);
+                country[TzCountryFilter.CountryCode].Value = "CH";
+                var currency = new TzDataRow(TzTable.Currency);
+                currency[TzCurrencyFilter.Code].Value = "CHF";
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveCountries, out answer, country.ExportToDataTable()));
+                int countryID = (int)answer.Tables["Country"].Rows[0]["CountryID"];
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencySave, out answer, currency.ExportToDataTable()));
+                int currencyID = (int)answer.Tables["Currency"].Rows[0]["CurrencyID"];
+
+                Assert.Equal(TzCommandError.OK, manager.LoadCountries());
+                Assert.Equal(new[] { "CH" }, manager.Countries.Select(c => c[TzCountryFilter.CountryCode].StringValue));
+                Assert.Equal(TzCommandError.OK, manager.LoadCurrencies());
+                Assert.Equal(new[] { "CHF" }, manager.Currencies.Select(c => c[TzCurrencyFilter.Code].StringValue));
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteCountry, out answer, Row("Country", "CountryID", countryID)));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencyDelete, out answer, Row("Currency", "CurrencyID", currencyID)));
+                Assert.Equal(TzCommandError.OK, manager.LoadCountries());
+                Assert.Empty(manager.Countries);
+                Assert.Equal(TzCommandError.OK, manager.LoadCurrencies());
+                Assert.Empty(manager.Currencies);
+            });
+        }
+
+        /// <summary>A bank saved, listed and deleted by the client class (SaveBank, GetBanks, DeleteBank).</summary>
+        [Fact]
+        public void BankIsSavedListedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var bank = new FenvaVikAPI.Bank { Name = "Kantonalbank", Swift = "KBBECH22" };
+                Assert.Equal(TzCommandError.OK, manager.SaveBank(bank));
+                Assert.Equal(TzCommandError.OK, manager.LoadBanks());
+                Assert.Equal(new[] { "KBBECH22" }, manager.Banks.Select(b => b.Swift));
+
+                Assert.Equal(TzCommandError.OK, manager.DeleteBank(bank));
+                Assert.Equal(TzCommandError.OK, manager.LoadBanks());
+                Assert.Empty(manager.Banks);
+            });
+        }
+
+        /// <summary>
+        /// A cost centre saved and listed by the client class (SaveCCTreeItem, GetCCTreeItems: the list
+        /// takes the client's cost centres that are no templates), deleted (DeleteCCTreeItem).
+        /// </summary>
+        [Fact]
+        public void CostCenterIsSavedListedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var costCenter = new FenvaVikAPI.CostCenter { Code = "100", Name = "Sales" };
+                Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(costCenter));
+                Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                Assert.Equal(new[] { "Sales" }, manager.CostCenters.Select(c => c.Name));
+
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteCCTreeItem, out answer, Row("CostCenter", "CostCenterID", manager.CostCenters[0].ID)));
+                Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                Assert.Empty(manager.CostCenters);
+            });
+        }
+
+        /// <summary>
         /// The chosen client's export (ExportClient as an export of the client): its tables with the
         /// client, its fiscal year and VAT period; then its deletion (DeleteClient): its rows are gone
         /// and the server lists it no more. A second client keeps the database (the deletion of a
