@@ -190,9 +190,15 @@ namespace TelneZaClient
 		#endregion
 
 		#region Clients and fiscal years
+		/// <summary>
+		/// A new client is made (NewClient); a changed one, the session's current client, is imported
+		/// over its row (ImportClient as an update: the server's client manager takes the changes).
+		/// </summary>
 		public TzCommandError SaveClient(Client client)
 		{
-			return Send(client.IsNew ? TzCommand.NewClient : TzCommand.SetGlobalClient, client);
+			if (client.IsNew)
+				return Send(TzCommand.NewClient, client);
+			return Query(TzCommand.ImportClient, ds => ReadBack(ds, client), RowTable(client), InputTable("ImportSettings", "ImportKind", (int)TzImportKind.Update, "withConfirmation", false));
 		}
 
 		/// <summary>Reloads the user's clients with their fiscal years (client's list included).</summary>
