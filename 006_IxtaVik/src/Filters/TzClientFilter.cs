@@ -67,11 +67,10 @@ namespace IxtaVik
 		FN_Name,
 		[TzField("FolderName", TzFieldType.String)]
 		FolderName,
-		[TzField("GlobalUID", TzFieldType.Guid)]
-		GlobalUID,
 		[TzField("Guid", TzFieldType.Guid)]
 		Guid,
 		GUID = Guid,
+		GlobalUID = Guid,
 		ClientGUID = Guid,
 		clientGUID = ClientGUID,
 		clientGuid = ClientGUID,
