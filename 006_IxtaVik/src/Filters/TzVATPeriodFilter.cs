@@ -11,11 +11,10 @@ namespace IxtaVik
 		clientFID = ClientFID,
 		ClientID,
 		ClientId = ClientID,
-		[TzField("DateBegin", TzFieldType.Date)]
-		DateBegin,
 		[TzField("DateFrom", TzFieldType.Date)]
 		DateFrom,
 		dateFrom = DateFrom,
+		DateBegin = DateFrom,
 		[TzField("DateTo", TzFieldType.Date)]
 		DateTo,
 		[TzField("DateVATPeriodFrom", TzFieldType.Date)]

@@ -196,7 +196,8 @@ CREATE TABLE [Client] (
 	[Zip] NVARCHAR(255) NULL,
 	[ZipCode] NVARCHAR(255) NULL,
 	[incSalesInvFreeNum] BIT NOT NULL DEFAULT 0,
-	[incPurchaseInvFreeNum] BIT NOT NULL DEFAULT 0
+	[incPurchaseInvFreeNum] BIT NOT NULL DEFAULT 0,
+	[autoCreateCCPosting] BIT NOT NULL DEFAULT 0
 )
 GO
 
@@ -2672,7 +2673,6 @@ CREATE TABLE [VATPeriod] (
 	[Accountancy] DATETIME NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
-	[DateBegin] DATETIME NULL,
 	[DateFrom] DATETIME NULL,
 	[DateTo] DATETIME NULL,
 	[DateVATPeriodFrom] DATETIME NULL,
