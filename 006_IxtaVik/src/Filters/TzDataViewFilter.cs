@@ -5,6 +5,7 @@ namespace IxtaVik
 	{
 		[TzField("dataViewID", TzFieldType.Guid)]
 		ID,
+		Empty = ID,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		Client_FID = ClientFID,
@@ -14,7 +15,6 @@ namespace IxtaVik
 		[TzField("comment", TzFieldType.String)]
 		Comment,
 		Description,
-		Empty,
 		[TzField("isDefault", TzFieldType.False)]
 		IsDefault,
 		[TzField("name", TzFieldType.String)]

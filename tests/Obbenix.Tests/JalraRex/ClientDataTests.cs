@@ -171,6 +171,33 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// The accounts' data view (GetDataView): a view of the user's saved under its name, answered
+        /// with the view's list (the default and main views and the saved one), the accounts and the
+        /// client's currency codes; asked for again, the saved view stays in the list.
+        /// </summary>
+        [Fact]
+        public void AccountDataViewIsSavedAndListed()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Func<string, TzDVActionEnum, TzDataViewState, DataTable[]> view = (name, action, state) => new[]
+                {
+                    Row("DataView", "dataViewID", Guid.Empty, "dataViewEnumFID", (int)TzDataViewEnum.Account, "name", name, "topValue", 0, "comment", "", "isDefault", false, "state", (int)state, "useImmediate", false),
+                    Row("DataViewInfo", "action", (int)action, "mode", (int)TzDataViewMode.GRID, "withSchema", true)
+                };
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetDataView, out answer, view("Cash accounts", TzDVActionEnum.Save, TzDataViewState.New)));
+                Assert.NotNull(answer.Tables["Account"]);
+                Assert.NotNull(answer.Tables["Currency"]);
+                Guid saved = (Guid)answer.Tables["DataView"].Rows[0]["dataViewID"];
+                Assert.NotEqual(Guid.Empty, saved);
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetDataView, out answer, view("", TzDVActionEnum.NONE, TzDataViewState.Default)));
+                Assert.Equal("Cash accounts", answer.Tables["DataViewList"].Rows.Cast<DataRow>().Single(r => (Guid)r["dataViewID"] == saved)["name"]);
+            });
+        }
+
+        /// <summary>
         /// A text of the session's language is written (a new string for every language of the
         /// database), changed, and read back changed.
         /// </summary>
