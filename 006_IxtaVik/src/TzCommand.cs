@@ -59,7 +59,6 @@ namespace IxtaVik
 		CreateDialogUsersSaveUserClient,
 		CreateMobileRegister,
 		CreateMobileUnregister,
-		CurrencyCreate,
 		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Delete, true, true)]
 		CurrencyDelete,
 		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Select)]
@@ -431,6 +430,6 @@ namespace IxtaVik
 		// Commands that the first commit's callers send under another name than their handler's.
 		AutomationSaveTask = AutomationAddTask, AutomationEnd = AutomationUpdate, GetAutomationData = AutomationGetRelatedClients, AutomationGetLog = IC_GET_AUTOMATION_LOGS,
 		AutomationExecuteAction = Script_ExecInObbenixService, DBDataViewGet = GetDataView, GetDMSConfig = qmClientSettigns, LinkReportDocument = AttachmentCreateWithFileSettingsByFilePath,
-		GetReportLanguages = qmRepLanguageForClient
+		GetReportLanguages = qmRepLanguageForClient, CurrencyCreate = CurrencySynchronizeRates
 	}
 }

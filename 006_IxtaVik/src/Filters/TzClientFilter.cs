@@ -33,8 +33,6 @@ namespace IxtaVik
 		[TzField("ClientConfig", TzFieldType.Integer0)]
 		ClientConfig,
 		CLIENTCREATIONDATE,
-		[TzField("ClientDB", TzFieldType.Guid)]
-		ClientDB,
 		ClientFID,
 		[TzField("clientNumber", TzFieldType.String)]
 		clientNumber,
@@ -72,11 +70,12 @@ namespace IxtaVik
 		GUID = Guid,
 		GlobalUID = Guid,
 		ClientGUID = Guid,
+		ClientDB = Guid,
 		clientGUID = ClientGUID,
 		clientGuid = ClientGUID,
 		ID_ClientGUID = ClientGUID,
 		guidid = Guid,
-		GUIDFilter,
+		GUIDFilter = Guid,
 		ID_ClientAllowDocBook,
 		[TzField("ID_ClientCreateSlibVersion", TzFieldType.String)]
 		ID_ClientCreateSlibVersion,
