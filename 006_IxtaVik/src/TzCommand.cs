@@ -158,11 +158,14 @@ namespace IxtaVik
 		qmClientSettigns,
 		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		qmRepLanguageForClient,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		qmReportCollectionsForLanguageAndClient,
 		RedirectCommand,
 		ReEnterCommand,
 		RemoveInstance,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		ReportCollectionGetFilter,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		ReportCreate,
 		Rights,
 		Sar,
@@ -425,6 +428,6 @@ namespace IxtaVik
 		// Commands that the first commit's callers send under another name than their handler's.
 		AutomationSaveTask = AutomationAddTask, AutomationEnd = AutomationUpdate, GetAutomationData = AutomationGetRelatedClients, AutomationGetLog = IC_GET_AUTOMATION_LOGS,
 		AutomationExecuteAction = Script_ExecInObbenixService, DBDataViewGet = GetDataView, GetDMSConfig = qmClientSettigns, LinkReportDocument = AttachmentCreateWithFileSettingsByFilePath,
-		GetReportLanguages = qmRepLanguageForClient
+		GetReportLanguages = qmRepLanguageForClient, GetReportCollections = qmReportCollectionsForLanguageAndClient
 	}
 }

@@ -425,6 +425,8 @@ namespace IxtaVik
 			}
 			foreach (Enum field in Distinct(sumFlt.Concat(countFlt)).Where(f => !columns.Contains(f)))
 				items.Add((sumFlt.Contains(field) ? "SUM(" : "COUNT(") + FieldExpr(sql, field, alias) + ") AS " + Quote(TzField.Get(field).Name));
+			// Something summed or counted groups by the plain columns (the table's own, with alias.*, are not grouped).
+			bool aggregated = items.Count > plainExprs.Count;
 			if (all || items.Count == 0)
 				items.Insert(0, alias + ".*");
 			sql.Text.Append("SELECT ");
@@ -435,7 +437,7 @@ namespace IxtaVik
 			sql.Text.Append(string.Join(", ", items)).Append(" FROM ").Append(alias);
 			Where(sql, alias);
 			List<string> groups = grpFlt.Select(f => FieldExpr(sql, f, alias)).ToList();
-			if (groups.Count == 0 && items.Count > plainExprs.Count && plainExprs.Count > 0)
+			if (groups.Count == 0 && aggregated && plainExprs.Count > 0)
 				groups = plainExprs;
 			if (groups.Count > 0)
 				sql.Text.Append(" GROUP BY ").Append(string.Join(", ", groups));

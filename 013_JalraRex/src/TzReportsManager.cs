@@ -94,6 +94,111 @@ namespace JalraRex
         }
 
         /// <summary>
+        /// The client's report collections in a report language (the query's "Report" row may give
+        /// its repLanguageFID; else the session's) as "ReportCollection", and the client's reports
+        /// the user may print (without layouts) as "Report".
+        /// </summary>
+        internal static TzCommandError GetReportCollections(TzNetClient TZ_CI)
+        {
+            DataTable dt = TZ_CI.ds_in == null ? null : TZ_CI.ds_in.Tables["Report"];
+            int repLanguageID = dt != null && dt.Rows.Count > 0 && dt.Columns.Contains("repLanguageFID") && !dt.Rows[0].IsNull("repLanguageFID")
+                ? Convert.ToInt32(dt.Rows[0]["repLanguageFID"]) : TZ_CI.RepLanguageID;
+            TzDBManager dbm = new TzDBManager(TZ_CI);
+            dbm.Table = TzTable.ReportCollection;
+            dbm.Criteria.Add(TzReportCollectionFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
+            dbm.Criteria.Add(TzReportCollectionFilter.repLanguageFID, TzSQLOperator.Equal, repLanguageID);
+            dbm.Order.Add(TzReportCollectionFilter.name);
+            DataTable collections;
+            TzCommandError err = dbm.dbSelect(out collections);
+            if (err != TzCommandError.OK)
+                return err;
+            DataTable reports = null;
+            err = SelectReportList(true, new TzDBManager(TZ_CI), TzReportGroup.All, null, TZ_CI.ClientID, TZ_CI.FiscalYearID, TZ_CI.VatPeriodID, repLanguageID,
+                TzReportHelper.GetNotAllowedGroups(TZ_CI), TzReportHelper.GetNotAllowedTypes(TZ_CI), ref reports);
+            if (err == TzCommandError.OK)
+            {
+                TZ_CI.AddOutTable(collections);
+                TZ_CI.AddOutTable(reports);
+            }
+            return err;
+        }
+
+        /// <summary>
+        /// The items of the client's report collection (the query's "ReportCollection" row, by its
+        /// ID) as "ReportCollectionItem": each a report (reportFID) with one of its saved filters
+        /// (reportFilterFID), in the collection's order.
+        /// </summary>
+        internal static TzCommandError ReportCollectionGetFilter(TzNetClient TZ_CI)
+        {
+            TzCommandError err = TzDataManager.CheckInputValues(TZ_CI, TzTable.ReportCollection, 1, TzFilter.EmptyFilter | TzReportCollectionFilter.ID);
+            if (err != TzCommandError.OK)
+                return err;
+            TzDBManager dbm = new TzDBManager(TZ_CI);
+            dbm.Table = TzTable.ReportCollection;
+            dbm.Criteria.Add(TzReportCollectionFilter.ID, TzSQLOperator.Equal, new TzDataRow(TZ_CI.GetDataTableIn(TzTable.ReportCollection).Rows[0]).ID);
+            dbm.Criteria.Add(TzReportCollectionFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
+            DataTable collection;
+            if ((err = dbm.dbSelect(out collection)) != TzCommandError.OK)
+                return err;
+            if (collection.Rows.Count == 0)
+                return TzCommandError.NO_DATA;
+            dbm.Table = TzTable.ReportCollectionItem;
+            dbm.Criteria.Add(TzReportCollectionItemFilter.reportCollectionFID, TzSQLOperator.Equal, collection.Rows[0]["ReportCollectionID"]);
+            dbm.Order.Add(TzReportCollectionItemFilter.ID);
+            DataTable items;
+            if ((err = dbm.dbSelect(out items)) == TzCommandError.OK)
+                TZ_CI.AddOutTable(items);
+            return err;
+        }
+
+        /// <summary>
+        /// Runs a report of the client (the query's "Report" row, by its reportID): its filter (the
+        /// query's "ReportFilter", else the report's saved one, else its own), its data and its row
+        /// for printing (name, reportType, dataMember, isLabel, reportBody), answered as the report's
+        /// tables ("_Report_" + table: Report, ReportFilter, the data member; the filter's lists as
+        /// "_Filter_" tables).
+        /// </summary>
+        internal static TzCommandError ReportCreate(TzNetClient TZ_CI)
+        {
+            DataTable dt = TZ_CI.ds_in == null ? null : TZ_CI.ds_in.Tables["Report"];
+            if (dt == null || dt.Rows.Count == 0 || !dt.Columns.Contains("reportID"))
+                return TzCommandError.CheckInput_TableNotFound;
+            TzDBManager dbm = new TzDBManager(TZ_CI);
+            dbm.Table = TzTable.Report;
+            dbm.Criteria.Add(TzReportFilter.ReportID, TzSQLOperator.Equal, dt.Rows[0]["reportID"]);
+            dbm.Criteria.Add(TzReportFilter.ClientFID, TzSQLOperator.In, new[] { TZ_CI.ClientID, -1 });
+            DataTable stored;
+            TzCommandError err = dbm.dbSelect(out stored);
+            if (err != TzCommandError.OK)
+                return err;
+            if (stored.Rows.Count == 0)
+                return TzCommandError.NO_DATA;
+            TzReportBase report = null;
+            DataTable filter = TZ_CI.ds_in.Tables[SQLTransaction.fltRep];
+            if ((err = CreateReportInstance(stored, ref report)) == TzCommandError.OK)
+                err = report.GetFilter(TZ_CI, filter != null && filter.Rows.Count > 0 ? filter : null);
+            if (err == TzCommandError.OK)
+                err = report.GetDataMember(TZ_CI);
+            if (err != TzCommandError.OK)
+                return err;
+            DataTable info = stored.Copy();
+            info.TableName = TzTableProvider.Instance.GetTableName(TzTable.Report);
+            info.Columns.Add("name", typeof(string));
+            info.Columns.Add("dataMember", typeof(string));
+            info.Columns.Add("isLabel", typeof(bool));
+            if (!info.Columns.Contains("reportBody"))
+                info.Columns.Add("reportBody", typeof(string)).DefaultValue = string.Empty;
+            info.Rows[0]["name"] = new TzDataRow(stored.Rows[0])[TzReportFilter.ReportName].StringTrimValue;
+            info.Rows[0]["dataMember"] = report.DataMember == null ? string.Empty : report.DataMember.TableName;
+            info.Rows[0]["isLabel"] = report.IsLabel;
+            if (info.Rows[0].IsNull("reportBody"))
+                info.Rows[0]["reportBody"] = string.Empty;
+            if ((err = report.GetDataTable(TZ_CI, ref info, false)) == TzCommandError.OK && (err = report.FinalyzeDataSet(TZ_CI)) == TzCommandError.OK)
+                TzReportBase.AddOutReportTable(TZ_CI, info);
+            return err;
+        }
+
+        /// <summary>
         /// The stored reports of the client (and the common ones, client -1) of the given types that
         /// belong to group (all for TzReportGroup.All) and are not in the groups or types not allowed
         /// to the user; withoutBody leaves out the layouts (reportBody). The list has no fiscal year,

@@ -75,8 +75,9 @@ namespace SqlServerStandIn
             // Expressions over dates (MAX, DATEADD, GETDATE) give the text the stand-in stores dates in.
             if (expression && type == typeof(string) && dates)
                 return new TdsType(DateTimeN, 8);
+            // INTEGER is the stand-in's int IDENTITY key (T-SQL's INTEGER is int): SQLite gives it as a long.
             if (type == typeof(long))
-                return new TdsType(IntN, expression && fitsInt ? 4 : 8);
+                return new TdsType(IntN, (expression || declared.ToUpperInvariant() == "INTEGER") && fitsInt ? 4 : 8);
             if (type == typeof(int)) return new TdsType(IntN, 4);
             if (type == typeof(short)) return new TdsType(IntN, 2);
             if (type == typeof(byte)) return new TdsType(IntN, 1);

@@ -540,7 +540,10 @@ namespace TelneZaClient
 			return table;
 		}
 
-		/// <summary>The server renders the report; its first attachment is written to filePath.</summary>
+		/// <summary>
+		/// The server runs the report (ReportCreate: its data set); List & Label exports it to filePath
+		/// in the target printType numbers (the REST server's ReportPrintType: Pdf 0, Html 1, ...).
+		/// </summary>
 		private TzCommandError Print(Report report, IReportFilter filter, int printType, string filePath)
 		{
 			if (!IsConnected || !IsLogined)
@@ -548,13 +551,14 @@ namespace TelneZaClient
 			using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
 			{
 				query.DS.Tables.Add(RowTable(report));
-				query.DS.Tables.Add(InputTable("Print", "printType", printType));
 				if (filter != null)
 					query.DS.Tables.Add(FilterTable(filter));
 				using (TzQuery reply = ProcessQuery(query, false))
+				using (TzReportManagerCore reports = new TzReportManagerCore())
 				{
-					if (reply.Result == TzCommandError.OK && reply.Attachments.Count > 0)
-						File.Copy(reply.Attachments[0].filePath, filePath, true);
+					string message;
+					if (reply.Result == TzCommandError.OK && !reports.Export(reply.DS, filePath, (combit.ListLabel21.LlExportTarget)printType, false, out message))
+						return TzCommandError.ReportCreationCommandFailed;
 					return reply.Result;
 				}
 			}

@@ -18,15 +18,14 @@ namespace IxtaVik
 		accountFID = AccountFID,
 		AccountGroupFID,
 		AccountNo,
-		[TzField("AccountTypeFID", TzFieldType.Integer1m)]
+		[TzField("AccTypeFID", TzFieldType.Integer1m)]
 		AccountTypeFID,
 		accountTypeFID = AccountTypeFID,
 		AccTypeFID = AccountTypeFID,
 		accTypeFID = AccTypeFID,
-		AccountTypeID,
+		AccountTypeID = AccountTypeFID,
+		AccTypeID = AccountTypeFID,
 		accSubDescr,
-		[TzField("AccTypeID", TzFieldType.Integer1m)]
-		AccTypeID,
 		actID,
 		All,
 		Balance,

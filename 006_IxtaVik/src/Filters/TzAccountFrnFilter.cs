@@ -24,14 +24,14 @@ namespace IxtaVik
 		BankAccountLabel,
 		BudgetSet,
 		Client,
-		[TzField("ClientFID", TzFieldType.Integer1m)]
+		[TzReference("ClientFID", TzAccountFilter.COATreeViewFID, TzCOATreeViewFrnFilter.ClientFID)]
 		ClientFID,
 		clientFID = ClientFID,
+		ClientID = ClientFID,
+		ClientId = ClientFID,
 		ClientFrnFiscalYear,
 		ClientFrnFiscalYearTransfrozenAccountHMO,
 		ClientFrnFSCTransfrozenAccount,
-		ClientID,
-		ClientId = ClientID,
 		COAAreaExtCode,
 		[TzField("COACode", TzFieldType.String)]
 		COACode,

@@ -33,6 +33,7 @@ namespace IxtaVik
 		cfFRNLiquidityGroupFID,
 		cfFRNPrivateParnertFID,
 		CID,
+		[TzReference("ClientFID", TzCOATreeViewFilter.CoaFID, TzCOAFilter.ClientFID)]
 		ClientFID,
 		clientFID = ClientFID,
 		[TzField("ClientID", TzFieldType.Integer1m)]

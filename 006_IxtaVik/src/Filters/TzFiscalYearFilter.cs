@@ -20,9 +20,9 @@ namespace IxtaVik
 		client_FID = ClientFID,
 		clientFID = ClientFID,
 		Client = ClientFID,
-		ClientID,
-		CLIENTID = ClientID,
-		ClientNo,
+		ClientID = ClientFID,
+		CLIENTID = ClientFID,
+		ClientNo = ClientFID,
 		[TzField("ClosedFlag", TzFieldType.False)]
 		ClosedFlag,
 		Code,

@@ -129,7 +129,7 @@ namespace IxtaVik
 		DocNumber,
 		DocnumPrefixSort,
 		DocOpenAreaName,
-		[TzReference("DocRegDate", TzPostingFilter.TransactionFID, TzTransactionFilter.DocDate)]
+		[TzReference("docDate", TzPostingFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		DocRegDate,
 		DocRelType,
 		DocText,
@@ -259,6 +259,7 @@ namespace IxtaVik
 		IsSystem,
 		IsTaxStatementPosting,
 		IsTotalPosting,
+		[TzField("IsVisible", TzFieldType.False)]
 		IsVisible,
 		ITCAccount,
 		ITCPosting,

@@ -7,9 +7,13 @@ namespace IxtaVik
 		ReportCollectionID,
 		reportCollectionID = ReportCollectionID,
 		ID = ReportCollectionID,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
+		ClientFID,
 		[TzField("generalCaption", TzFieldType.String)]
 		generalCaption,
 		[TzField("name", TzFieldType.String)]
-		name
+		name,
+		[TzField("repLanguageFID", TzFieldType.Integer1m)]
+		repLanguageFID
 	}
 }

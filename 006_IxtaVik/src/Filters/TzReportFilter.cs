@@ -16,6 +16,7 @@ namespace IxtaVik
 		fl_refID,
 		ReportName,
 		ReportTypeFID,
+		[TzField("reportType", TzFieldType.Integer1m)]
 		Type
 	}
 }

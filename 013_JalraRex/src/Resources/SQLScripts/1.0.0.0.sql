@@ -325,8 +325,6 @@ CREATE TABLE [FiscalYear] (
 	[BudgetSet] NVARCHAR(255) NULL,
 	[CFyName] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
-	[ClientNo] NVARCHAR(255) NULL,
 	[ClosedFlag] BIT NOT NULL DEFAULT 0,
 	[Code] NVARCHAR(255) NULL,
 	[CURRENCYID] INT NULL,
@@ -404,11 +402,8 @@ CREATE TABLE [Account] (
 	[AccountFID] INT NULL,
 	[AccountGroupFID] INT NULL,
 	[AccountNo] NVARCHAR(255) NULL,
-	[AccountTypeFID] INT NULL,
-	[AccountTypeID] INT NULL,
 	[accSubDescr] NVARCHAR(255) NULL,
 	[AccTypeFID] INT NULL,
-	[AccTypeID] INT NULL,
 	[actID] INT NULL,
 	[BookValue] NVARCHAR(255) NULL,
 	[ceAccountFID] INT NULL,
@@ -2345,7 +2340,25 @@ CREATE TABLE [Report] (
 	[fl_refID] UNIQUEIDENTIFIER NULL,
 	[ReportName] NVARCHAR(255) NULL,
 	[ReportTypeFID] INT NULL,
-	[Type] INT NULL
+	[reportType] INT NULL
+)
+GO
+
+CREATE TABLE [ReportCollection] (
+	[ReportCollectionID] INT IDENTITY(1,1) PRIMARY KEY,
+	[ClientFID] INT NULL,
+	[generalCaption] NVARCHAR(255) NULL,
+	[name] NVARCHAR(255) NULL,
+	[repLanguageFID] INT NULL
+)
+GO
+
+CREATE TABLE [ReportCollectionItem] (
+	[ReportCollectionItemID] INT IDENTITY(1,1) PRIMARY KEY,
+	[filePath] NVARCHAR(255) NULL,
+	[reportCollectionFID] INT NULL,
+	[reportFID] UNIQUEIDENTIFIER NULL,
+	[reportFilterFID] INT NULL
 )
 GO
 

@@ -1,0 +1,135 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using combit.ListLabel21;
+using IxtaVik;
+using Obbenix.Tests.SqlServerStandIn;
+using Xunit;
+
+namespace Obbenix.Tests.JalraRex
+{
+	/// <summary>Reports of a chosen client run by the server (ReportCreate) with their figures from the client's postings.</summary>
+	public class ReportTests
+	{
+		/// <summary>
+		/// The client's ledger as the chart of accounts and the ledger leave it (the ledger's saves are
+		/// mended elsewhere): a chart with liquid accounts Cash (1000, starting balance 100) and Bank
+		/// (1020), a revenue account, their balances of 2026, and a posted transaction of
+		/// 2026-03-05 with Bank 1234.50 debit to revenue; the client's liquidity planning report and a
+		/// report collection holding it, in report language 2 (and one in language 1). Gives the report's ID.
+		/// </summary>
+		internal static Guid SeedLedgerAndReport(ObbenixDB clientDB)
+		{
+			Guid report = Guid.NewGuid(), transaction = Guid.NewGuid();
+			Exec(clientDB, "INSERT INTO COA (ClientFID, AccountingFlag, Name) VALUES (1, 1, 'Chart'); INSERT INTO COATreeView (CoaFID) VALUES (1);"
+				+ " INSERT INTO Account (Code, Name, AccTypeFID, COATreeViewFID, IsLiquidity, StartingBalance, StartingBalanceFC) VALUES ('1000', 'Cash', @p0, 1, 1, 100, 100), ('1020', 'Bank', @p0, 1, 1, 0, 0), ('3000', 'Revenue', @p1, 1, 0, 0, 0);"
+				+ " INSERT INTO Balance (AccountFID, FiscalYearFID, ResultCFDebitAmount, ResultCFCreditAmount, AmountDebit, AmountCredit, AmountDebitFC, AmountCreditFC, NumDebit, NumCredit) VALUES (1, 1, 0, 0, 0, 0, 0, 0, 0, 0), (2, 1, 0, 0, 1234.5, 0, 1234.5, 0, 1, 0), (3, 1, 0, 0, 0, 1234.5, 0, 1234.5, 0, 1);"
+				+ " INSERT INTO [Transaction] (TransactionID, FiscalYearFID, Date, DocDate, DocNum, isPosted) VALUES (@p2, 1, '2026-03-05', '2026-03-05', 1, 1);"
+				+ " INSERT INTO Posting (TransactionFID, AccountFID, Amount, FCAmount, VATAccountFID, VATAmount, VATFCAmount, IsDebit) VALUES (@p2, 2, 1234.5, 1234.5, -1, 0, 0, 1), (@p2, 3, 1234.5, 1234.5, -1, 0, 0, 0);"
+				+ " INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p3, 1, 'Liquidity', @p4);"
+				+ " INSERT INTO ReportCollection (ClientFID, name, generalCaption, repLanguageFID) VALUES (1, 'Month end', 'Month end reports', 2), (1, 'Year end', 'Year end reports', 1);"
+				+ " INSERT INTO ReportCollectionItem (reportCollectionFID, reportFID, reportFilterFID) VALUES (1, @p3, -1)",
+				(int)TzAccountType.Assets, (int)TzAccountType.Revenue, transaction, report, (int)TzReportType.LiquidityPlaning);
+			return report;
+		}
+
+		private static void Exec(ObbenixDB db, string sql, params object[] values)
+		{
+			var cs = new SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = db.Database, UserID = db.Login, Password = db.Password, Pooling = false };
+			using (var cn = new SqlConnection(cs.ToString()))
+			{
+				cn.Open();
+				var command = new SqlCommand(sql, cn);
+				for (int i = 0; i < values.Length; i++)
+					command.Parameters.AddWithValue("@p" + i, values[i]);
+				command.ExecuteNonQuery();
+			}
+		}
+
+		/// <summary>
+		/// The reports the client class lists (qmReportCollectionsForLanguageAndClient) and, as the
+		/// automation's print setup asks for them, the client's report collections of a report language.
+		/// </summary>
+		[Fact]
+		public void ReportListAndTheCollectionsOfTheClientsLanguage()
+		{
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				Guid report = SeedLedgerAndReport(clientDB);
+				Assert.Equal(TzCommandError.OK, manager.LoadReports());
+				FenvaVikAPI.Report listed = manager.Reports.Single();
+				Assert.Equal((report, "Liquidity", (int)TzReportType.LiquidityPlaning), (listed.ID, listed.Name, listed.Type));
+				using (TzQuery query = new TzQuery(TzCommand.qmReportCollectionsForLanguageAndClient))
+				{
+					DataTable settings = query.DS.Tables.Add("Report");
+					settings.Columns.Add("repLanguageFID", typeof(int));
+					settings.Columns.Add("clientName", typeof(string));
+					settings.Rows.Add(2, "Demo");
+					using (TzQuery reply = manager.ProcessQuery(query, false))
+					{
+						Assert.Equal(TzCommandError.OK, reply.Result);
+						Assert.Equal("Month end", reply.DS.Tables["ReportCollection"].Rows.Cast<DataRow>().Single()["name"]);
+					}
+				}
+			});
+		}
+
+		/// <summary>
+		/// The server runs the liquidity planning (ReportCreate, with a value date in the filter): the
+		/// liquid accounts with their balances from the starting balance and the postings; List &amp;
+		/// Label previews it (a page in the preview control) and exports it as CSV.
+		/// </summary>
+		[Fact]
+		public void ReportRunsWithItsFiguresFromThePostingsPreviewedAndExportedAsCsv()
+		{
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				Guid report = SeedLedgerAndReport(clientDB);
+				string csv = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+				using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
+				{
+					query.DS.Tables.Add("Report").Columns.Add("reportID", typeof(Guid));
+					query.DS.Tables["Report"].Rows.Add(report);
+					query.DS.Tables.Add("ReportFilter").Columns.Add("valueDate", typeof(DateTime));
+					query.DS.Tables["ReportFilter"].Rows.Add(new DateTime(2026, 6, 30));
+					using (TzQuery reply = manager.ProcessQuery(query, false))
+					using (TzReportManagerCore reports = new TzReportManagerCore())
+					using (ListLabelPreviewControl preview = new ListLabelPreviewControl())
+					{
+						Assert.Equal(TzCommandError.OK, reply.Result);
+						DataTable data = reply.DS.Tables["_Report_LiquidityStructure"];
+						Assert.Equal(new[] { "1000 Cash 100", "1020 Bank 1234.5" }, data.Rows.Cast<DataRow>().Select(r => r["code"] + " " + r["name"] + " " + ((decimal)r["balance"]).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)));
+						reports.Print(reply.DS, 0, IntPtr.Zero, preview);
+						Assert.Equal(1, preview.PageCount);
+						string message;
+						Assert.True(reports.Export(reply.DS, csv, LlExportTarget.Csv, false, out message), message);
+						Assert.Contains(File.ReadAllLines(csv), line => line.Contains("1020") && line.Contains("Bank") && line.Contains("1234"));
+					}
+				}
+				File.Delete(csv);
+			});
+		}
+
+		/// <summary>
+		/// The REST preview's report (the REST sessions' client class printing a listed report as
+		/// HTML, print type 1): the report's page as HTML with the accounts' figures.
+		/// </summary>
+		[Fact]
+		public void RestSessionsPrintTheReportAsHtml()
+		{
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				SeedLedgerAndReport(clientDB);
+				string html = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".html");
+				Assert.Equal(TzCommandError.OK, manager.LoadReports());
+				Assert.Equal(TzCommandError.OK, manager.PrintReport(manager.Reports.Single(), 1, html));
+				string page = File.ReadAllText(html);
+				File.Delete(html);
+				Assert.Contains("<html", page);
+				Assert.Matches("Bank.*1234", page.Replace("\n", " "));
+			});
+		}
+	}
+}
