@@ -210,6 +210,7 @@ namespace IxtaVik
 		ClearServerLog,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		ClientWizard,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		CloneClient,
 		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Update, true, true)]
 		CoaMigration,
@@ -255,6 +256,7 @@ namespace IxtaVik
 		DeleteUserGroup,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, true, true)]
 		ExecuteSqlQuery,
+		[TzCommand(TzAccessArea.Export, TzAccessMethod.Execute)]
 		ExportClient,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		FindLocalization,
@@ -318,7 +320,9 @@ namespace IxtaVik
 		GetUserCertificate,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		GetUserCustomSettings,
+		[TzCommand(TzAccessArea.Import, TzAccessMethod.Execute, false, true)]
 		ImportClient,
+		[TzCommand(TzAccessArea.Import, TzAccessMethod.Select, false)]
 		ImportPrepare,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, false)]
 		KickUsers,
@@ -377,6 +381,7 @@ namespace IxtaVik
 		SetArchivePath,
 		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Update, true, true)]
 		SetCOACounter,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		SetClientPass,
 		SetDefault,
 		SetInstanceSettings,
@@ -395,6 +400,7 @@ namespace IxtaVik
 		SynchronizeBankFile,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		UpdateLocalizationString,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		VerifyClient,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		ViewServerErrorLog,

@@ -425,8 +425,9 @@ namespace IxtaVik
 			}
 			foreach (Enum field in Distinct(sumFlt.Concat(countFlt)).Where(f => !columns.Contains(f)))
 				items.Add((sumFlt.Contains(field) ? "SUM(" : "COUNT(") + FieldExpr(sql, field, alias) + ") AS " + Quote(TzField.Get(field).Name));
-			// Something summed or counted groups by the plain columns (the table's own, with alias.*, are not grouped).
-			bool aggregated = items.Count > plainExprs.Count;
+			// Something is summed or counted: the plain columns are its groups (the table's own
+			// columns as alias.* are not).
+			bool summed = items.Count > plainExprs.Count;
 			if (all || items.Count == 0)
 				items.Insert(0, alias + ".*");
 			sql.Text.Append("SELECT ");
@@ -437,7 +438,7 @@ namespace IxtaVik
 			sql.Text.Append(string.Join(", ", items)).Append(" FROM ").Append(alias);
 			Where(sql, alias);
 			List<string> groups = grpFlt.Select(f => FieldExpr(sql, f, alias)).ToList();
-			if (groups.Count == 0 && aggregated && plainExprs.Count > 0)
+			if (groups.Count == 0 && summed && plainExprs.Count > 0)
 				groups = plainExprs;
 			if (groups.Count > 0)
 				sql.Text.Append(" GROUP BY ").Append(string.Join(", ", groups));
@@ -626,10 +627,23 @@ namespace IxtaVik
 			return Split(values, dbDelete);
 		}
 
-		/// <summary>The GrpFlt columns with the sums of the SumFlt columns.</summary>
+		/// <summary>
+		/// The GrpFlt columns with the sums of the SumFlt columns; without SumFlt columns the SelFlt
+		/// columns are the ones summed (one row when there are no groups).
+		/// </summary>
 		public TzCommandError dbSum(out DataTable dt)
 		{
-			return Fill(BuildSelect(false, grpFlt.Concat(sumFlt)), tableInfo.TableName, out dt);
+			TzFilter sums = sumFlt;
+			if (sumFlt.Count == 0)
+				sumFlt = selFlt;
+			try
+			{
+				return Fill(BuildSelect(false, grpFlt.Concat(sumFlt)), tableInfo.TableName, out dt);
+			}
+			finally
+			{
+				sumFlt = sums;
+			}
 		}
 
 		public TzCommandError dbCount(out int count)
@@ -664,8 +678,9 @@ namespace IxtaVik
 
 		/// <summary>
 		/// Inserts the set columns of DataRow (the others take the table's defaults). A Guid key is
-		/// given (a new Guid when empty); any other key without a value, or with a new row's (-1, 0),
-		/// is numbered by the database unless withID. The key is kept in DataRow and in
+		/// given (a new Guid when empty); any other key is numbered by the database unless withID
+		/// (dbInsertWithID writes the key the row holds, dbInsert leaves the numbering to the
+		/// database, as the import's managers tell them apart). The key is kept in DataRow and in
 		/// LastID/LastGuid.
 		/// </summary>
 		private TzCommandError Insert(bool withID)
@@ -676,9 +691,8 @@ namespace IxtaVik
 			bool guidKey = pkey != null && TzField.Get(pkey).Type == typeof(Guid);
 			if (guidKey && DataRow[pkey].GuidValue == Guid.Empty)
 				DataRow[pkey].Value = Guid.NewGuid();
-			// A key holding a value other than a new row's (-1, 0) is written as it is.
 			int id;
-			bool numbered = pkey != null && !guidKey && !withID && (DataRow[pkey].IsNull || int.TryParse(DataRow[pkey].StringValue, out id) && id <= 0);
+			bool numbered = pkey != null && !guidKey && !withID;
 			SqlBuilder sql = new SqlBuilder();
 			List<string> names = new List<string>(), values = new List<string>();
 			foreach (Enum field in OwnColumns(Enum.GetValues(tableInfo.FilterType).Cast<Enum>()))

@@ -18,13 +18,14 @@ namespace IxtaVik
 		accountFID = AccountFID,
 		AccountGroupFID,
 		AccountNo,
+		// The account type: AccTypeFID, as the code reads it by name (row["accTypeFID"]).
 		[TzField("AccTypeFID", TzFieldType.Integer1m)]
-		AccountTypeFID,
-		accountTypeFID = AccountTypeFID,
-		AccTypeFID = AccountTypeFID,
+		AccTypeFID,
 		accTypeFID = AccTypeFID,
-		AccountTypeID = AccountTypeFID,
-		AccTypeID = AccountTypeFID,
+		AccountTypeFID = AccTypeFID,
+		accountTypeFID = AccTypeFID,
+		AccTypeID = AccTypeFID,
+		AccountTypeID = AccTypeFID,
 		accSubDescr,
 		actID,
 		All,
@@ -35,6 +36,8 @@ namespace IxtaVik
 		ceCurrencyFID,
 		COATreeViewFID,
 		CoaFID = COATreeViewFID,
+		// An account has a code (the code by which users and the add-in find it).
+		[TzField("Code", TzFieldType.String, 1, 0)]
 		Code,
 		CompareFID,
 		CurrBalance,

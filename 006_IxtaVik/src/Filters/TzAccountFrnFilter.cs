@@ -24,11 +24,13 @@ namespace IxtaVik
 		BankAccountLabel,
 		BudgetSet,
 		Client,
-		[TzReference("ClientFID", TzAccountFilter.COATreeViewFID, TzCOATreeViewFrnFilter.ClientFID)]
+		// The client of the chart the account's tree item is in.
+		[TzReference("ClientFID", TzAccountFilter.COATreeViewFID, TzCOATreeViewFrnFilter.ClientID)]
 		ClientFID,
 		clientFID = ClientFID,
 		ClientID = ClientFID,
 		ClientId = ClientFID,
+		FrnClientID = ClientFID,
 		ClientFrnFiscalYear,
 		ClientFrnFiscalYearTransfrozenAccountHMO,
 		ClientFrnFSCTransfrozenAccount,
@@ -73,8 +75,6 @@ namespace IxtaVik
 		FiscalYear,
 		fl_accountCode,
 		ForeignCurrency,
-		[TzField("FrnClientID", TzFieldType.Integer1m)]
-		FrnClientID,
 		GroupFID,
 		IsAccountItemizationCurrency,
 		IsAccountJournalCurrency,

@@ -32,14 +32,15 @@ namespace IxtaVik
 		budget,
 		cfFRNLiquidityGroupFID,
 		cfFRNPrivateParnertFID,
-		CID,
-		[TzReference("ClientFID", TzCOATreeViewFilter.CoaFID, TzCOAFilter.ClientFID)]
-		ClientFID,
-		clientFID = ClientFID,
-		[TzField("ClientID", TzFieldType.Integer1m)]
+		// The client of the item's chart.
+		[TzReference("ClientID", TzCOATreeViewFilter.CoaFID, TzCOAFilter.ClientFID)]
 		ClientID,
 		ClientId = ClientID,
 		clientID = ClientID,
+		CID = ClientID,
+		ClientFID = ClientID,
+		clientFID = ClientID,
+		FrnClientID = ClientID,
 		COATreeViewIDParentAccountsNumber,
 		COATreeViewKey,
 		COATreeViewParentCode,
@@ -53,7 +54,6 @@ namespace IxtaVik
 		[TzField("dn_OpenCount", TzFieldType.Integer0)]
 		dn_OpenCount,
 		Empty,
-		FrnClientID,
 		FrnClientNumber,
 		FrnOldCode,
 		[TzField("FrnParentGroupFID", TzFieldType.Integer1m)]

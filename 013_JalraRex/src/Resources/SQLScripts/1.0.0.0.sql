@@ -125,12 +125,10 @@ CREATE TABLE [Client] (
 	[CHANGEUSERID] INT NULL,
 	[City] NVARCHAR(255) NULL,
 	[Client] UNIQUEIDENTIFIER NULL,
-	[ClientCode] NVARCHAR(255) NULL,
 	[ClientConfig] INT NULL,
 	[CLIENTCREATIONDATE] DATETIME NULL,
 	[ClientDB] UNIQUEIDENTIFIER NULL,
 	[ClientFID] INT NULL,
-	[ClientName] NVARCHAR(255) NULL,
 	[clientNumber] NVARCHAR(255) NULL,
 	[ClientVersion] NVARCHAR(255) NULL,
 	[Code] NVARCHAR(255) NULL,
@@ -153,10 +151,7 @@ CREATE TABLE [Client] (
 	[GUIDFilter] NVARCHAR(255) NULL,
 	[ID_ClientAllowDocBook] BIT NOT NULL DEFAULT 0,
 	[ID_ClientCreateSlibVersion] NVARCHAR(255) NULL,
-	[ID_ClientID] INT NULL,
 	[ID_ClientKeyDate] DATETIME NULL,
-	[ID_ClientName] NVARCHAR(255) NULL,
-	[ID_ClientNo] NVARCHAR(255) NULL,
 	[ID_ClientSlibVersion] NVARCHAR(255) NULL,
 	[InvestorFID] INT NULL,
 	[IP] NVARCHAR(255) NULL,
@@ -266,7 +261,8 @@ CREATE TABLE [UserClient] (
 	[UserGroupFIDCheck] NVARCHAR(255) NULL,
 	[UserID] INT NULL,
 	[useTime] DATETIME NULL,
-	[USETOPALSCAN] BIT NOT NULL DEFAULT 0,
+	[useObbenixScan] BIT NOT NULL DEFAULT 0,
+	[useDocuWare] BIT NOT NULL DEFAULT 0,
 	[VatPeriodFID] INT NULL,
 	[VatPeriodID] INT NULL
 )
@@ -283,8 +279,7 @@ CREATE TABLE [LocLanguage] (
 GO
 
 CREATE TABLE [Localization] (
-	[localizationID] INT IDENTITY(1,1) PRIMARY KEY,
-	[FID] INT NULL,
+	[localizationID] UNIQUEIDENTIFIER PRIMARY KEY,
 	[LangID] INT NULL,
 	[locLanguageFID] INT NULL,
 	[StringComment] NVARCHAR(255) NULL,
@@ -688,7 +683,6 @@ CREATE TABLE [COA] (
 	[AccountingFlag] BIT NOT NULL DEFAULT 0,
 	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[coaIsMaster] BIT NOT NULL DEFAULT 0,
 	[coaName] NVARCHAR(255) NULL,
 	[Company_FID] INT NULL,
@@ -760,18 +754,12 @@ CREATE TABLE [COATreeView] (
 	[Aac] NVARCHAR(255) NULL,
 	[AccAreaFID] INT NULL,
 	[accAreaFID_Old] INT NULL,
-	[AccFID] INT NULL,
 	[AccLayoutTypePath] NVARCHAR(255) NULL,
 	[AccountFID] INT NULL,
-	[AccountArea] NVARCHAR(255) NULL,
-	[accountAreaFID] INT NULL,
 	[accountFID_Old] INT NULL,
-	[accountID] INT NULL,
 	[AccTypeFID] INT NULL,
 	[ChangedTimestamp] DATETIME NULL,
 	[ChangedUserFID] INT NULL,
-	[ChartFID] INT NULL,
-	[ChartOfAccountsFID] INT NULL,
 	[COA] NVARCHAR(255) NULL,
 	[CoaFID] INT NULL,
 	[COAAccountTemplateID] INT NULL,
@@ -790,7 +778,6 @@ CREATE TABLE [COATreeView] (
 	[CompareFID] INT NULL,
 	[COTACOTACategory] NVARCHAR(255) NULL,
 	[COTAID] INT NULL,
-	[credit] BIT NOT NULL DEFAULT 0,
 	[DataNodeReference] NVARCHAR(255) NULL,
 	[DescCount] INT NULL,
 	[Description] NVARCHAR(255) NULL,
@@ -799,8 +786,6 @@ CREATE TABLE [COATreeView] (
 	[enumKeyId] NVARCHAR(255) NULL,
 	[ExternAccountNumber] INT NULL,
 	[fkCOATreeViewID] INT NULL,
-	[FrnCode] NVARCHAR(255) NULL,
-	[FrnName] NVARCHAR(255) NULL,
 	[GroupFID] INT NULL,
 	[GroupID] INT NULL,
 	[Grouping] NVARCHAR(255) NULL,
@@ -821,7 +806,6 @@ CREATE TABLE [COATreeView] (
 	[Order] NVARCHAR(255) NULL,
 	[orderID] INT NULL,
 	[ParentCOATreeViewFID] INT NULL,
-	[ParentFID] INT NULL,
 	[ParentGroupFID] INT NULL,
 	[ParentID] INT NULL,
 	[Position] NVARCHAR(255) NULL,
@@ -839,9 +823,8 @@ CREATE TABLE [COATreeView] (
 	[tcfTreeItemType] INT NULL,
 	[TreeItemType] NVARCHAR(255) NULL,
 	[TreeNum] INT NULL,
-	[TreeViewID] INT NULL,
 	[Type] INT NULL,
-	[ViewFID] INT NULL
+	[noAccBalance] BIT NOT NULL DEFAULT 0
 )
 GO
 
@@ -1680,7 +1663,6 @@ GO
 
 CREATE TABLE [Partner] (
 	[PartnerID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[creditorDebitorNo] NVARCHAR(255) NULL,
@@ -1690,7 +1672,6 @@ CREATE TABLE [Partner] (
 	[Name] NVARCHAR(255) NULL,
 	[Number] NVARCHAR(255) NULL,
 	[Participation] DECIMAL(19,4) NULL,
-	[Partner] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL,
 	[ShortText] NVARCHAR(255) NULL
 )
@@ -1986,7 +1967,18 @@ CREATE TABLE [Person] (
 	[Declaration] NVARCHAR(255) NULL,
 	[PartyFID] INT NULL,
 	[PersonRole] INT NULL,
-	[PersonType] NVARCHAR(255) NULL
+	[PersonType] NVARCHAR(255) NULL,
+	[isMale] BIT NOT NULL DEFAULT 0,
+	[firstName] NVARCHAR(50) NULL,
+	[middleName] NVARCHAR(50) NULL,
+	[lastName] NVARCHAR(50) NULL,
+	[titleSuffix] NVARCHAR(50) NULL,
+	[title] NVARCHAR(50) NULL,
+	[jobTitle] NVARCHAR(50) NULL,
+	[telephone] NVARCHAR(50) NULL,
+	[mobile] NVARCHAR(50) NULL,
+	[email] NVARCHAR(60) NULL,
+	[salutation] NVARCHAR(128) NULL
 )
 GO
 
@@ -2753,5 +2745,6 @@ GO
 INSERT INTO [DBInfo] ([dbVersion]) VALUES ('0.0.0.0')
 GO
 
+-- The product language (TzTypesSettings.ProductLanguageFID), as the server's Localization/English.xml gives it.
 INSERT INTO [LocLanguage] ([Name], [Language], [Version]) VALUES ('English', 'en', '1.0')
 GO
