@@ -2,6 +2,7 @@ namespace IxtaVik
 {
 	public enum TzFieldType
 	{
+		Binary,
 		Bool,
 		Bit = Bool,
 		Date,

@@ -474,7 +474,7 @@ namespace JalraRex
 				
 				dmain.Table = TzTable.LegalEntity;
 				dmain.SelFlt |= TzClientFilter.ClientName;
-				dmain.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.eq, TZ_CI.ClientID);
+				dmain.Criteria.Add(TzClientFilter.ID, TzSQLOperator.eq, TZ_CI.ClientID);
 				TzDataTable dataTable;
 				if ((err = dmain.dbSelect(out dataTable)) != TzCommandError.NoError)
 					return err;
@@ -1610,7 +1610,7 @@ namespace JalraRex
 					dbm.SelFlt |= TzClientFilter.ClientConfig;
 					dbm.FrnFlt |= TzFilter.EmptyFilter | TzClientFrnFilter.PermReportSales | TzClientFrnFilter.PermReportPurchase | TzClientFrnFilter.PermReportFI | 
 						TzClientFrnFilter.PermViewSales | TzClientFrnFilter.PermViewPurchase | TzClientFrnFilter.PermViewFI;
-					dbm.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.eq, clientID);
+					dbm.Criteria.Add(TzClientFilter.ID, TzSQLOperator.eq, clientID);
 					dbm.SetParam(TzFieldParam.ParentID, TZ_CI.UserID);
 					err = dbm.dbSelect(out table);
 					if (err != TzCommandError.NoError)
@@ -2009,7 +2009,7 @@ namespace JalraRex
 
 			dbm.SelFlt |= TzClientFilter.ClientConfig;
 			dbm.FrnFlt |= TzClientFrnFilter.ClientConfigBLOB;
-			dbm.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.eq, clientID);
+			dbm.Criteria.Add(TzClientFilter.ID, TzSQLOperator.eq, clientID);
 
 			TzCommandError err = dbm.dbSelect(out table);
 			if (err != TzCommandError.NoError)
@@ -2032,7 +2032,7 @@ namespace JalraRex
 			
 			dbm.SelFlt |= TzClientFilter.ClientConfig;
 			dbm.FrnFlt |= TzClientFrnFilter.ClientConfigBLOB;
-			dbm.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.eq, clientID);
+			dbm.Criteria.Add(TzClientFilter.ID, TzSQLOperator.eq, clientID);
 			
 			TzCommandError err = dbm.dbSelect(out table);
 			if (err != TzCommandError.NoError)

@@ -45,6 +45,7 @@ namespace IxtaVik
 		code = Code,
 		ClientCode = Code,
 		ID_ClientNo = Code,
+		[TzField("Config", TzFieldType.Binary)]
 		Config,
 		[TzField("countryID", TzFieldType.Integer1m)]
 		countryID,

@@ -17,6 +17,7 @@ namespace IxtaVik
 		[TzField("CAT", TzFieldType.String)]
 		CAT,
 		ClientCode,
+		[TzReference("ClientConfigBLOB", TzClientFilter.ID, TzClientFilter.Config)]
 		ClientConfigBLOB,
 		ClientGUID,
 		ClientName,

@@ -15,6 +15,7 @@ namespace IxtaVik
 		adminLevel,
 		All,
 		ClientFID,
+		FirmFID = ClientFID,
 		[TzField("ClientID", TzFieldType.Integer1m)]
 		ClientID,
 		CLIENTID = ClientID,
@@ -34,7 +35,6 @@ namespace IxtaVik
 		defaultFiscalYearID,
 		defaultVATPeriodID,
 		dmsProfileID,
-		FirmFID,
 		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
 		fiscalYearFID = FiscalYearFID,

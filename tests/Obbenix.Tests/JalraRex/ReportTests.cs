@@ -35,7 +35,7 @@ namespace Obbenix.Tests.JalraRex
 			return report;
 		}
 
-		private static void Exec(ObbenixDB db, string sql, params object[] values)
+		internal static void Exec(ObbenixDB db, string sql, params object[] values)
 		{
 			var cs = new SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = db.Database, UserID = db.Login, Password = db.Password, Pooling = false };
 			using (var cn = new SqlConnection(cs.ToString()))

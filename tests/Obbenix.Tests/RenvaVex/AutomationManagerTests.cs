@@ -1,7 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security;
+using System.Text;
+using System.Threading;
+using combit.ListLabel21;
 using IxtaVik;
+using JalraRex;
+using Obbenix.Tests.JalraRex;
 using Obbenix.Tests.SqlServerStandIn;
 using RenvaVex;
+using TelbeNix;
 using Xunit;
 
 namespace Obbenix.Tests.RenvaVex
@@ -9,6 +18,15 @@ namespace Obbenix.Tests.RenvaVex
 	/// <summary>The running server's automation manager executes tasks in an internal session logged on to the task's client.</summary>
 	public class AutomationManagerTests
 	{
+		/// <summary>The task run as the scheduler starts it (ExecuteAsync), waited for.</summary>
+		private static void Run(TzServer server, AutomationTask task)
+		{
+			DateTime start = DateTime.Now;
+			server.AutomationManager.ExecuteAsync(task);
+			for (int i = 0; i < 600 && task.LastExecution < start; i++)
+				Thread.Sleep(100);
+		}
+
 		/// <summary>A task of a client the server does not have is refused by its logon, before its action runs.</summary>
 		[Fact]
 		public void TaskOfAnUnknownClientIsRefused()
@@ -19,6 +37,64 @@ namespace Obbenix.Tests.RenvaVex
 				server.AutomationManager.Execute(task);
 				Assert.False(task.IsLastSuccessfull);
 				Assert.Equal(TzLocalization.GetEnumText(TzCommandError.ClientNameNotFound), task.LastError);
+			});
+		}
+
+		/// <summary>
+		/// A report print task of the client (its report collection in the task's report language, a
+		/// report storage of the client's local document archive) runs the collection's report, exports
+		/// it as CSV and stores it in the archive under the task's report name.
+		/// </summary>
+		[Fact]
+		public void ReportPrintTaskWritesItsFileIntoTheClientsArchive()
+		{
+			StandInDatabase.WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) =>
+			{
+				ReportTests.SeedLedgerAndReport(clientDB);
+				var profile = new ObbenixDMSSettings();
+				IDMSReportFileSettings storage = profile.CreateReportSettings();
+				profile.ReportSettings.Add(storage);
+				var dms = new DMSManager(null);
+				dms.Activate(DMSType.Obbenix, profile);
+				string config = "<ObbenixConfig><PelvaTor.TzClientConfig><DMSManagerSettings value=\"" + SecurityElement.Escape(dms.GetDMSManagerSettings()) + "\" /></PelvaTor.TzClientConfig></ObbenixConfig>";
+				byte[] blob = TzUtils.ZipWithNames((int)TzTypesSettings.CompressionLevel, new Dictionary<string, byte[]> { { "DATA", Encoding.UTF8.GetBytes(config) } });
+				ReportTests.Exec(clientDB, "UPDATE Client SET Config = @p0, ClientConfig = @p1; UPDATE UserClient SET PermBookFI = 1", blob, (int)DMSType.Obbenix);
+				string archive = TzServer.Settings.Current.ArchivePath;
+				TzServer.Settings.Current.ArchivePath = Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N"));
+				try
+				{
+					var task = new AutomationTask(new PrintReportSettings { ReportCollectionID = 1, ReportLanguage = 2, StorageID = storage.ID, ReportName = "Month end", FileType = LlExportTarget.Csv }) { Name = "Month end", ClientName = "Demo" };
+					Run(server, task);
+					Assert.True(task.IsLastSuccessfull, task.LastError);
+					string stored = Assert.Single(Directory.GetFiles(Path.Combine(TzServer.Settings.Current.ArchivePath, "Demo"), "Month end.*", SearchOption.AllDirectories));
+					string csv = TzUtils.UnZipFile(stored, Path.Combine(Path.GetDirectoryName(stored), "unzipped"), false);
+					Assert.Equal("Month end.csv", Path.GetFileName(csv));
+					Assert.Contains(File.ReadAllLines(csv), line => line.Contains("Bank") && line.Contains("1234"));
+				}
+				finally
+				{
+					if (Directory.Exists(TzServer.Settings.Current.ArchivePath))
+						Directory.Delete(TzServer.Settings.Current.ArchivePath, true);
+					TzServer.Settings.Current.ArchivePath = archive;
+				}
+			});
+		}
+
+		/// <summary>
+		/// A database backup task runs in the server's internal session without a client and hands its
+		/// databases to the server's database job (Script_ExecInObbenixService), which backs up each
+		/// one through SMO. SMO's SQL client does not start under Mono, and its failed start also breaks
+		/// the unloading of the test run, so the task here names no database of the instance: it runs
+		/// through everything before SMO.
+		/// </summary>
+		[Fact]
+		public void BackupTaskRunsUpToTheDatabasesBackup()
+		{
+			StandInDatabase.WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) =>
+			{
+				var task = new AutomationTask(new DBBackupSettings { AllDatabases = false, DataBases = { "Archive" } }) { Name = "Backup" };
+				Run(server, task);
+				Assert.True(task.IsLastSuccessfull, task.LastError);
 			});
 		}
 	}
