@@ -131,7 +131,7 @@ CREATE TABLE [Client] (
 	[clientNumber] NVARCHAR(255) NULL,
 	[ClientVersion] NVARCHAR(255) NULL,
 	[Code] NVARCHAR(255) NULL,
-	[Config] NVARCHAR(MAX) NULL,
+	[Config] VARBINARY(MAX) NULL,
 	[countryID] INT NULL,
 	[CreateDate] DATETIME NULL,
 	[creationDate] DATETIME NULL,
@@ -222,7 +222,6 @@ CREATE TABLE [UserClient] (
 	[defaultFiscalYearID] INT NULL,
 	[defaultVATPeriodID] INT NULL,
 	[dmsProfileID] INT NULL,
-	[FirmFID] INT NULL,
 	[FiscalYearFID] INT NULL,
 	[FiscalYearID] INT NULL,
 	[IsBookkeepingLog] BIT NOT NULL DEFAULT 0,
@@ -319,7 +318,6 @@ CREATE TABLE [FiscalYear] (
 	[BudgetSet] NVARCHAR(255) NULL,
 	[CFyName] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientNo] NVARCHAR(255) NULL,
 	[ClosedFlag] BIT NOT NULL DEFAULT 0,
 	[Code] NVARCHAR(255) NULL,
 	[CURRENCYID] INT NULL,
@@ -2287,7 +2285,25 @@ CREATE TABLE [Report] (
 	[fl_refID] UNIQUEIDENTIFIER NULL,
 	[ReportName] NVARCHAR(255) NULL,
 	[ReportTypeFID] INT NULL,
-	[Type] INT NULL
+	[reportType] INT NULL
+)
+GO
+
+CREATE TABLE [ReportCollection] (
+	[ReportCollectionID] INT IDENTITY(1,1) PRIMARY KEY,
+	[ClientFID] INT NULL,
+	[generalCaption] NVARCHAR(255) NULL,
+	[name] NVARCHAR(255) NULL,
+	[repLanguageFID] INT NULL
+)
+GO
+
+CREATE TABLE [ReportCollectionItem] (
+	[ReportCollectionItemID] INT IDENTITY(1,1) PRIMARY KEY,
+	[filePath] NVARCHAR(255) NULL,
+	[reportCollectionFID] INT NULL,
+	[reportFID] UNIQUEIDENTIFIER NULL,
+	[reportFilterFID] INT NULL
 )
 GO
 
