@@ -187,7 +187,7 @@ namespace JalraRex
             info.Columns.Add("dataMember", typeof(string));
             info.Columns.Add("isLabel", typeof(bool));
             if (!info.Columns.Contains("reportBody"))
-                info.Columns.Add("reportBody", typeof(string)).DefaultValue = string.Empty;
+                info.Columns.Add("reportBody", typeof(string));
             info.Rows[0]["name"] = new TzDataRow(stored.Rows[0])[TzReportFilter.ReportName].StringTrimValue;
             info.Rows[0]["dataMember"] = report.DataMember == null ? string.Empty : report.DataMember.TableName;
             info.Rows[0]["isLabel"] = report.IsLabel;
