@@ -28,6 +28,30 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// GetClient answers the chosen client's data with the span of its fiscal years' document
+        /// dates (FiscalYearInfo).
+        /// </summary>
+        [Fact]
+        public void GetClientAnswersTheClientWithItsFiscalYears()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                using (TzQuery query = new TzQuery(TzCommand.GetClient))
+                {
+                    System.Data.DataTable client = query.DS.Tables.Add("Client");
+                    client.Columns.Add("GUID", typeof(Guid));
+                    client.Rows.Add(new TzSQLHelper(null).ClientCache.Clients.Single()[TzClientFilter.GUID].GuidValue);
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                    {
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                        Assert.Equal("Demo", reply.DS.Tables["Client"].Rows[0]["Name"]);
+                        Assert.Equal(new DateTime(2026, 12, 31), reply.DS.Tables["FiscalYearInfo"].Rows[0]["docdateUntil"]);
+                    }
+                }
+            });
+        }
+
+        /// <summary>
         /// With the user's client chosen, the user's clients are asked for again (GetGlobalClients
         /// updates the client's user-client row) and refused by the licence check: that work is
         /// rolled back, so the next login, which takes the user's current client, updates that row
