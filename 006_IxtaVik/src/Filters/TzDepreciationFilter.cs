@@ -5,7 +5,7 @@ namespace IxtaVik
 	{
 		ClientFID,
 		clientFID = ClientFID,
-		ClientID,
+		ClientID = ClientFID,
 		Company_FID,
 		DepreciationNumber,
 		DepreciationTypeID,

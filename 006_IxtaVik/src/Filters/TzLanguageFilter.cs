@@ -5,11 +5,11 @@ namespace IxtaVik
 	{
 		[TzField("LanguageID", TzFieldType.Integer1m)]
 		ID,
-		Client,
 		ClientFID,
 		clientFID = ClientFID,
-		ClientID,
-		Instance,
+		Client = ClientFID,
+		ClientID = ClientFID,
+		Instance = ClientFID,
 		IsDefault,
 		[TzField("ISOCode", TzFieldType.String)]
 		ISOCode,

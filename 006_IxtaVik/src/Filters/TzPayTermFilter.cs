@@ -10,9 +10,9 @@ namespace IxtaVik
 		[TzField("cePayDays", TzFieldType.Integer0)]
 		cePayDays,
 		cePayTermFID,
-		Client,
 		ClientFID,
-		ClientID,
+		Client = ClientFID,
+		ClientID = ClientFID,
 		Code,
 		code = Code,
 		[TzField("Days", TzFieldType.Integer0)]

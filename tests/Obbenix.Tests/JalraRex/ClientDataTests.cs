@@ -43,28 +43,47 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// A master data class's kind (OnMDPartner): a partner saved (PartnerSave, the client's
-        /// column set by the server), listed by the client class (PartnerGet through its data view,
-        /// the answer's table named after the partners' table) and deleted by its key.
+        /// The master data classes' kinds (OnMDPartner, OnMDLanguage, OnMDInterest, OnMDDepreciation,
+        /// OnMDPayTerm): each saved (its Save command, the client's column set by the server), listed
+        /// (its Get command through its data view, the answer's table named after the kind's table)
+        /// and deleted by its key, then no more listed. The partners are listed by the client class.
         /// </summary>
         [Fact]
-        public void MasterDataClassSavesListsAndDeletesItsKind()
+        public void MasterDataClassesSaveListAndDeleteTheirKinds()
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
-                var partner = new TzDataRow(TzTable.Partner);
-                partner[TzPartnerFilter.Name].Value = "Holding AG";
-                partner[TzPartnerFilter.Participation].Value = 40m;
-                DataSet answer;
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PartnerSave, out answer, partner.ExportToDataTable()));
-                int id = (int)answer.Tables["Partner"].Rows[0]["PartnerID"];
+                var kinds = new[]
+                {
+                    new { Table = TzTable.Partner, Field = (Enum)TzPartnerFilter.Name, Save = TzCommand.PartnerSave, Get = TzCommand.PartnerGet, Delete = TzCommand.PartnerDelete, Key = "PartnerID" },
+                    new { Table = TzTable.Language, Field = (Enum)TzLanguageFilter.Language, Save = TzCommand.LanguageSave, Get = TzCommand.LanguageGet, Delete = TzCommand.LanguageDelete, Key = "LanguageID" },
+                    new { Table = TzTable.Interest, Field = (Enum)TzInterestFilter.Name, Save = TzCommand.InterestSave, Get = TzCommand.InterestGet, Delete = TzCommand.InterestDelete, Key = "PKey" },
+                    new { Table = TzTable.Depreciation, Field = (Enum)TzDepreciationFilter.Name, Save = TzCommand.DepreciationSave, Get = TzCommand.DepreciationGet, Delete = TzCommand.DepreciationDelete, Key = "PKey" },
+                    new { Table = TzTable.PayTerm, Field = (Enum)TzPayTermFilter.Code, Save = TzCommand.PayTermSave, Get = TzCommand.PayTermGet, Delete = TzCommand.PayTermDelete, Key = "payTermID" },
+                };
+                foreach (var kind in kinds)
+                {
+                    string table = TzTableProvider.Instance.GetTableName(kind.Table);
+                    var row = new TzDataRow(kind.Table);
+                    row[kind.Field].Value = "Holding AG";
+                    DataSet answer;
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Save, out answer, row.ExportToDataTable()));
+                    int id = (int)answer.Tables[table].Rows[0][kind.Key];
 
-                Assert.Equal(TzCommandError.OK, manager.LoadPartners());
-                Assert.Equal(new[] { "Holding AG" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Get, out answer));
+                    Assert.Equal(new object[] { "Holding AG" }, answer.Tables[table].Rows.Cast<DataRow>().Select(r => r[TzField.Get(kind.Field).Name]));
+                    if (kind.Table == TzTable.Partner)
+                    {
+                        Assert.Equal(TzCommandError.OK, manager.LoadPartners());
+                        Assert.Equal(new[] { "Holding AG" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
+                    }
 
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PartnerDelete, out answer, Row("Partner", "PartnerID", id)));
-                Assert.Equal(TzCommandError.OK, manager.LoadPartners());
-                Assert.Empty(manager.Partners);
+                    DataTable delete = Row(table, kind.Key, id);
+                    delete.Columns.Add(TzField.Get(kind.Field).Name, typeof(string));
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Delete, out answer, delete));
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Get, out answer));
+                    Assert.Empty(answer.Tables[table].Rows);
+                }
             });
         }
 

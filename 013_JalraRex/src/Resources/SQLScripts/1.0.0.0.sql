@@ -1144,7 +1144,6 @@ GO
 CREATE TABLE [Depreciation] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[Company_FID] INT NULL,
 	[DepreciationNumber] NVARCHAR(255) NULL,
 	[DepreciationTypeID] INT NULL,
@@ -1237,7 +1236,6 @@ GO
 CREATE TABLE [Interest] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[descr] NVARCHAR(255) NULL,
 	[fid] INT NULL,
 	[InterestTypeID] INT NULL,
@@ -1592,10 +1590,7 @@ GO
 
 CREATE TABLE [Language] (
 	[LanguageID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
-	[Instance] NVARCHAR(255) NULL,
 	[IsDefault] BIT NOT NULL DEFAULT 0,
 	[ISOCode] NVARCHAR(255) NULL,
 	[Language] NVARCHAR(255) NULL,
@@ -1944,9 +1939,7 @@ CREATE TABLE [PayTerm] (
 	[BankFID] INT NULL,
 	[cePayDays] INT NULL,
 	[cePayTermFID] INT NULL,
-	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[Code] NVARCHAR(255) NULL,
 	[Days] INT NULL,
 	[description] NVARCHAR(255) NULL,
