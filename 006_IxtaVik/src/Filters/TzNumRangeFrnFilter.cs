@@ -3,9 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.NumRange, true)]
 	public enum TzNumRangeFrnFilter
 	{
-		Client,
+		[TzReference("ClientFID", TzNumRangeFilter.FiscalYearFID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
-		ClientID,
+		Client = ClientFID,
+		ClientID = ClientFID,
 		Country,
 		CountryCode,
 		Empty,

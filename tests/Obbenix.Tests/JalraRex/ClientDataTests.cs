@@ -44,7 +44,7 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// The master data classes' kinds (OnMDPartner, OnMDLanguage, OnMDInterest, OnMDDepreciation,
-        /// OnMDPayTerm): each saved (its Save command, the client's column set by the server), listed
+        /// OnMDPayTerm, OnMDNumRange, the number range in the current fiscal year): each saved (its Save command, the client's column set by the server), listed
         /// (its Get command through its data view, the answer's table named after the kind's table)
         /// and deleted by its key, then no more listed. The partners are listed by the client class.
         /// </summary>
@@ -55,11 +55,12 @@ namespace Obbenix.Tests.JalraRex
             {
                 var kinds = new[]
                 {
-                    new { Table = TzTable.Partner, Field = (Enum)TzPartnerFilter.Name, Save = TzCommand.PartnerSave, Get = TzCommand.PartnerGet, Delete = TzCommand.PartnerDelete, Key = "PartnerID" },
-                    new { Table = TzTable.Language, Field = (Enum)TzLanguageFilter.Language, Save = TzCommand.LanguageSave, Get = TzCommand.LanguageGet, Delete = TzCommand.LanguageDelete, Key = "LanguageID" },
-                    new { Table = TzTable.Interest, Field = (Enum)TzInterestFilter.Name, Save = TzCommand.InterestSave, Get = TzCommand.InterestGet, Delete = TzCommand.InterestDelete, Key = "PKey" },
-                    new { Table = TzTable.Depreciation, Field = (Enum)TzDepreciationFilter.Name, Save = TzCommand.DepreciationSave, Get = TzCommand.DepreciationGet, Delete = TzCommand.DepreciationDelete, Key = "PKey" },
-                    new { Table = TzTable.PayTerm, Field = (Enum)TzPayTermFilter.Code, Save = TzCommand.PayTermSave, Get = TzCommand.PayTermGet, Delete = TzCommand.PayTermDelete, Key = "payTermID" },
+                    new { Table = TzTable.Partner, Field = (Enum)TzPartnerFilter.Name, Save = TzCommand.PartnerSave, Get = TzCommand.PartnerGet, Delete = TzCommand.PartnerDelete, Key = new object[] { "PartnerID" } },
+                    new { Table = TzTable.Language, Field = (Enum)TzLanguageFilter.Language, Save = TzCommand.LanguageSave, Get = TzCommand.LanguageGet, Delete = TzCommand.LanguageDelete, Key = new object[] { "LanguageID", "Language", "" } },
+                    new { Table = TzTable.Interest, Field = (Enum)TzInterestFilter.Name, Save = TzCommand.InterestSave, Get = TzCommand.InterestGet, Delete = TzCommand.InterestDelete, Key = new object[] { "PKey" } },
+                    new { Table = TzTable.Depreciation, Field = (Enum)TzDepreciationFilter.Name, Save = TzCommand.DepreciationSave, Get = TzCommand.DepreciationGet, Delete = TzCommand.DepreciationDelete, Key = new object[] { "PKey" } },
+                    new { Table = TzTable.PayTerm, Field = (Enum)TzPayTermFilter.Code, Save = TzCommand.PayTermSave, Get = TzCommand.PayTermGet, Delete = TzCommand.PayTermDelete, Key = new object[] { "payTermID" } },
+                    new { Table = TzTable.NumRange, Field = (Enum)TzNumRangeFilter.prefix, Save = TzCommand.NumRangeSave, Get = TzCommand.NumRangeGet, Delete = TzCommand.NumRangeDelete, Key = new object[] { "NumRangeID", "NumRange", 0 } },
                 };
                 foreach (var kind in kinds)
                 {
@@ -68,7 +69,7 @@ namespace Obbenix.Tests.JalraRex
                     row[kind.Field].Value = "Holding AG";
                     DataSet answer;
                     Assert.Equal(TzCommandError.OK, Send(manager, kind.Save, out answer, row.ExportToDataTable()));
-                    int id = (int)answer.Tables[table].Rows[0][kind.Key];
+                    int id = (int)answer.Tables[table].Rows[0][(string)kind.Key[0]];
 
                     Assert.Equal(TzCommandError.OK, Send(manager, kind.Get, out answer));
                     Assert.Equal(new object[] { "Holding AG" }, answer.Tables[table].Rows.Cast<DataRow>().Select(r => r[TzField.Get(kind.Field).Name]));
@@ -78,9 +79,7 @@ namespace Obbenix.Tests.JalraRex
                         Assert.Equal(new[] { "Holding AG" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
                     }
 
-                    DataTable delete = Row(table, kind.Key, id);
-                    delete.Columns.Add(TzField.Get(kind.Field).Name, typeof(string));
-                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Delete, out answer, delete));
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Delete, out answer, Row(table, new object[] { kind.Key[0], id }.Concat(kind.Key.Skip(1)).ToArray())));
                     Assert.Equal(TzCommandError.OK, Send(manager, kind.Get, out answer));
                     Assert.Empty(answer.Tables[table].Rows);
                 }
