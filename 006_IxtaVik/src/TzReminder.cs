@@ -186,10 +186,10 @@ namespace IxtaVik {
     [TzDescription ("Fee of reminder ", TzRequieredState.optional)]
     [TzField ("fee", TzFieldType.Decimal0)]
     fee,
-    ClientID,
-    cmID,
     ReminderBarLevel,
     ClientFID = clientFID,
+    ClientID = clientFID,
+    cmID = clientFID,
     dayOrder = dayorder,
     ReminderFeeID = reminderFeeID
   }

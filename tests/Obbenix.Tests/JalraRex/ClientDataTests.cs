@@ -44,7 +44,7 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// The master data classes' kinds (OnMDPartner, OnMDLanguage, OnMDInterest, OnMDDepreciation,
-        /// OnMDPayTerm, OnMDNumRange, the number range in the current fiscal year): each saved (its Save command, the client's column set by the server), listed
+        /// OnMDPayTerm, OnMDNumRange, the number range in the current fiscal year; OnMDReminderFee): each saved (its Save command, the client's column set by the server), listed
         /// (its Get command through its data view, the answer's table named after the kind's table)
         /// and deleted by its key, then no more listed. The partners are listed by the client class.
         /// </summary>
@@ -83,6 +83,15 @@ namespace Obbenix.Tests.JalraRex
                     Assert.Equal(TzCommandError.OK, Send(manager, kind.Get, out answer));
                     Assert.Empty(answer.Tables[table].Rows);
                 }
+
+                // A reminder fee level (OnMDReminderFee: its own input, a new level's key -1).
+                DataSet fees;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeSave, out fees, Row("ReminderFee", "reminderfeeID", -1, "days", 10, "fee", 5m)));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeGet, out fees));
+                Assert.Equal(10, fees.Tables["ReminderFee"].Rows.Cast<DataRow>().Single()["days"]);
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeDelete, out fees, Row("ReminderFee", "reminderfeeID", 1)));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeGet, out fees));
+                Assert.Empty(fees.Tables["ReminderFee"].Rows);
             });
         }
 

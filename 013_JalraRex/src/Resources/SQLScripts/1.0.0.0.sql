@@ -2302,8 +2302,6 @@ CREATE TABLE [ReminderFee] (
 	[dayorder] INT NULL,
 	[days] INT NULL,
 	[fee] DECIMAL(19,4) NULL,
-	[ClientID] INT NULL,
-	[cmID] INT NULL,
 	[ReminderBarLevel] INT NULL
 )
 GO
