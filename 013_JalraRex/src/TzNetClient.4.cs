@@ -438,6 +438,29 @@ namespace JalraRex {
                 int realAccID = (int)((TzAccountManager)dataManager.GetManager(TzTable.Account)).hashIDs[dr_account.ID];
                 int realCoaTreeID = (int)((TzCOATreeViewManager)dataManager.GetManager(TzTable.COATreeView)).hashIDs[dr_coatreeview.ID];
 
+                // The tree item is the account's item (as the account is the item's).
+                dbm.Table = TzTable.COATreeView;
+                dbm.DataRow[TzCOATreeViewFilter.AccountFID].Value = realAccID;
+                dbm.UpdFlt = dbm.UpdFlt.Empty | TzCOATreeViewFilter.AccountFID;
+                dbm.Criteria.Add(TzCOATreeViewFilter.ID, TzSQLOperator.Equal, realCoaTreeID, true);
+                commandError = dbm.dbUpdate();
+                if(commandError != TzCommandError.OK) return commandError;
+
+                // The account's balance row in each fiscal year of the client (as SaveCOATreeItem makes them).
+                dbm.Table = TzTable.FiscalYear;
+                dbm.SelFlt = dbm.SelFlt.Empty | TzFiscalYearFilter.ID;
+                dbm.Criteria.Add(TzFiscalYearFilter.ClientFID, TzSQLOperator.Equal, this.ClientID, true);
+                TzDataTable dt_fiscalYears = null;
+                commandError = dbm.dbSelect(out dt_fiscalYears);
+                if(commandError != TzCommandError.OK) return commandError;
+                foreach(TzDataRow dr_fiscalYear in dt_fiscalYears.Rows) {
+                    dbm.Table = TzTable.Balance;
+                    dbm.DataRow[TzBalanceFilter.AccountFID].Value = realAccID;
+                    dbm.DataRow[TzBalanceFilter.FiscalYearFID].Value = dr_fiscalYear.ID;
+                    commandError = dbm.dbInsert();
+                    if(commandError != TzCommandError.OK) return commandError;
+                }
+
                 dbm.Table = TzTable.Account;
                 dbm.SelFlt = dbm.SelFlt.All;
                 dbm.FrnFlt = dbm.FrnFlt.Empty;

@@ -18,15 +18,15 @@ namespace IxtaVik
 		accountFID = AccountFID,
 		AccountGroupFID,
 		AccountNo,
-		[TzField("AccountTypeFID", TzFieldType.Integer1m)]
-		AccountTypeFID,
-		accountTypeFID = AccountTypeFID,
-		AccTypeFID = AccountTypeFID,
+		// The account type: AccTypeFID, as the code reads it by name (row["accTypeFID"]).
+		[TzField("AccTypeFID", TzFieldType.Integer1m)]
+		AccTypeFID,
 		accTypeFID = AccTypeFID,
-		AccountTypeID,
+		AccountTypeFID = AccTypeFID,
+		accountTypeFID = AccTypeFID,
+		AccTypeID = AccTypeFID,
+		AccountTypeID = AccTypeFID,
 		accSubDescr,
-		[TzField("AccTypeID", TzFieldType.Integer1m)]
-		AccTypeID,
 		actID,
 		All,
 		Balance,
@@ -36,6 +36,8 @@ namespace IxtaVik
 		ceCurrencyFID,
 		COATreeViewFID,
 		CoaFID = COATreeViewFID,
+		// An account has a code (the code by which users and the add-in find it).
+		[TzField("Code", TzFieldType.String, 1, 0)]
 		Code,
 		CompareFID,
 		CurrBalance,

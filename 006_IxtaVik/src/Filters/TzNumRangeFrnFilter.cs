@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.NumRange, true)]
 	public enum TzNumRangeFrnFilter
 	{
+		// The client of the range's fiscal year.
 		[TzReference("ClientFID", TzNumRangeFilter.FiscalYearFID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
 		Client = ClientFID,
