@@ -43,28 +43,55 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// A master data class's kind (OnMDPartner): a partner saved (PartnerSave, the client's
-        /// column set by the server), listed by the client class (PartnerGet through its data view,
-        /// the answer's table named after the partners' table) and deleted by its key.
+        /// The master data classes' kinds (OnMDPartner, OnMDLanguage, OnMDInterest, OnMDDepreciation,
+        /// OnMDPayTerm, OnMDNumRange, the number range in the current fiscal year; OnMDReminderFee): each saved (its Save command, the client's column set by the server), listed
+        /// (its Get command through its data view, the answer's table named after the kind's table)
+        /// and deleted by its key, then no more listed. The partners are listed by the client class.
         /// </summary>
         [Fact]
-        public void MasterDataClassSavesListsAndDeletesItsKind()
+        public void MasterDataClassesSaveListAndDeleteTheirKinds()
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
-                var partner = new TzDataRow(TzTable.Partner);
-                partner[TzPartnerFilter.Name].Value = "Holding AG";
-                partner[TzPartnerFilter.Participation].Value = 40m;
-                DataSet answer;
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PartnerSave, out answer, partner.ExportToDataTable()));
-                int id = (int)answer.Tables["Partner"].Rows[0]["PartnerID"];
+                var kinds = new[]
+                {
+                    new { Table = TzTable.Partner, Field = (Enum)TzPartnerFilter.Name, Save = TzCommand.PartnerSave, Get = TzCommand.PartnerGet, Delete = TzCommand.PartnerDelete, Key = new object[] { "PartnerID" } },
+                    new { Table = TzTable.Language, Field = (Enum)TzLanguageFilter.Language, Save = TzCommand.LanguageSave, Get = TzCommand.LanguageGet, Delete = TzCommand.LanguageDelete, Key = new object[] { "LanguageID", "Language", "" } },
+                    new { Table = TzTable.Interest, Field = (Enum)TzInterestFilter.Name, Save = TzCommand.InterestSave, Get = TzCommand.InterestGet, Delete = TzCommand.InterestDelete, Key = new object[] { "PKey" } },
+                    new { Table = TzTable.Depreciation, Field = (Enum)TzDepreciationFilter.Name, Save = TzCommand.DepreciationSave, Get = TzCommand.DepreciationGet, Delete = TzCommand.DepreciationDelete, Key = new object[] { "PKey" } },
+                    new { Table = TzTable.PayTerm, Field = (Enum)TzPayTermFilter.Code, Save = TzCommand.PayTermSave, Get = TzCommand.PayTermGet, Delete = TzCommand.PayTermDelete, Key = new object[] { "payTermID" } },
+                    new { Table = TzTable.NumRange, Field = (Enum)TzNumRangeFilter.prefix, Save = TzCommand.NumRangeSave, Get = TzCommand.NumRangeGet, Delete = TzCommand.NumRangeDelete, Key = new object[] { "NumRangeID", "NumRange", 0 } },
+                };
+                foreach (var kind in kinds)
+                {
+                    string table = TzTableProvider.Instance.GetTableName(kind.Table);
+                    var row = new TzDataRow(kind.Table);
+                    row[kind.Field].Value = "Holding AG";
+                    DataSet answer;
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Save, out answer, row.ExportToDataTable()));
+                    int id = (int)answer.Tables[table].Rows[0][(string)kind.Key[0]];
 
-                Assert.Equal(TzCommandError.OK, manager.LoadPartners());
-                Assert.Equal(new[] { "Holding AG" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Get, out answer));
+                    Assert.Equal(new object[] { "Holding AG" }, answer.Tables[table].Rows.Cast<DataRow>().Select(r => r[TzField.Get(kind.Field).Name]));
+                    if (kind.Table == TzTable.Partner)
+                    {
+                        Assert.Equal(TzCommandError.OK, manager.LoadPartners());
+                        Assert.Equal(new[] { "Holding AG" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
+                    }
 
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PartnerDelete, out answer, Row("Partner", "PartnerID", id)));
-                Assert.Equal(TzCommandError.OK, manager.LoadPartners());
-                Assert.Empty(manager.Partners);
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Delete, out answer, Row(table, new object[] { kind.Key[0], id }.Concat(kind.Key.Skip(1)).ToArray())));
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Get, out answer));
+                    Assert.Empty(answer.Tables[table].Rows);
+                }
+
+                // A reminder fee level (OnMDReminderFee: its own input, a new level's key -1).
+                DataSet fees;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeSave, out fees, Row("ReminderFee", "reminderfeeID", -1, "days", 10, "fee", 5m)));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeGet, out fees));
+                Assert.Equal(10, fees.Tables["ReminderFee"].Rows.Cast<DataRow>().Single()["days"]);
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeDelete, out fees, Row("ReminderFee", "reminderfeeID", 1)));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeGet, out fees));
+                Assert.Empty(fees.Tables["ReminderFee"].Rows);
             });
         }
 
