@@ -68,7 +68,6 @@ namespace IxtaVik
 		CreateDialogUsersSaveUserClient,
 		CreateMobileRegister,
 		CreateMobileUnregister,
-		CurrencyCreate,
 		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Delete, true, true)]
 		CurrencyDelete,
 		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Select)]
@@ -167,11 +166,14 @@ namespace IxtaVik
 		qmClientSettigns,
 		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		qmRepLanguageForClient,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		qmReportCollectionsForLanguageAndClient,
 		RedirectCommand,
 		ReEnterCommand,
 		RemoveInstance,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		ReportCollectionGetFilter,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		ReportCreate,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)]
 		Rights,
@@ -445,6 +447,6 @@ namespace IxtaVik
 		// Commands that the first commit's callers send under another name than their handler's.
 		AutomationSaveTask = AutomationAddTask, AutomationEnd = AutomationUpdate, GetAutomationData = AutomationGetRelatedClients, AutomationGetLog = IC_GET_AUTOMATION_LOGS,
 		AutomationExecuteAction = Script_ExecInObbenixService, DBDataViewGet = GetDataView, GetDMSConfig = qmClientSettigns, LinkReportDocument = AttachmentCreateWithFileSettingsByFilePath,
-		GetReportLanguages = qmRepLanguageForClient
+		GetReportLanguages = qmRepLanguageForClient, CurrencyCreate = CurrencySynchronizeRates, GetReportCollections = qmReportCollectionsForLanguageAndClient
 	}
 }

@@ -33,8 +33,6 @@ namespace IxtaVik
 		[TzField("ClientConfig", TzFieldType.Integer0)]
 		ClientConfig,
 		CLIENTCREATIONDATE,
-		[TzField("ClientDB", TzFieldType.Guid)]
-		ClientDB,
 		ClientFID,
 		[TzField("clientNumber", TzFieldType.String)]
 		clientNumber,
@@ -45,6 +43,7 @@ namespace IxtaVik
 		code = Code,
 		ClientCode = Code,
 		ID_ClientNo = Code,
+		[TzField("Config", TzFieldType.Binary)]
 		Config,
 		[TzField("countryID", TzFieldType.Integer1m)]
 		countryID,
@@ -72,11 +71,12 @@ namespace IxtaVik
 		GUID = Guid,
 		GlobalUID = Guid,
 		ClientGUID = Guid,
+		ClientDB = Guid,
 		clientGUID = ClientGUID,
 		clientGuid = ClientGUID,
 		ID_ClientGUID = ClientGUID,
 		guidid = Guid,
-		GUIDFilter,
+		GUIDFilter = Guid,
 		ID_ClientAllowDocBook,
 		[TzField("ID_ClientCreateSlibVersion", TzFieldType.String)]
 		ID_ClientCreateSlibVersion,

@@ -20,9 +20,10 @@ namespace IxtaVik
 		client_FID = ClientFID,
 		clientFID = ClientFID,
 		Client = ClientFID,
-		ClientID,
-		CLIENTID = ClientID,
-		ClientNo,
+		ClientID = ClientFID,
+		CLIENTID = ClientFID,
+		tz_ClientFID = ClientFID,
+		ClientNo = ClientFID,
 		[TzField("ClosedFlag", TzFieldType.False)]
 		ClosedFlag,
 		Code,
@@ -124,7 +125,6 @@ namespace IxtaVik
 		Text,
 		[TzField("tz_AccountFID", TzFieldType.Integer1m)]
 		tz_AccountFID,
-		tz_ClientFID,
 		tz_ID,
 		tz_Name,
 		[TzField("tz_NumberRanges", TzFieldType.Integer0)]

@@ -43,28 +43,126 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// A master data class's kind (OnMDPartner): a partner saved (PartnerSave, the client's
-        /// column set by the server), listed by the client class (PartnerGet through its data view,
-        /// the answer's table named after the partners' table) and deleted by its key.
+        /// The master data classes' kinds (OnMDPartner, OnMDLanguage, OnMDInterest, OnMDDepreciation,
+        /// OnMDPayTerm, OnMDNumRange, the number range in the current fiscal year; OnMDReminderFee): each saved (its Save command, the client's column set by the server), listed
+        /// (its Get command through its data view, the answer's table named after the kind's table)
+        /// and deleted by its key, then no more listed. The partners are listed by the client class.
         /// </summary>
         [Fact]
-        public void MasterDataClassSavesListsAndDeletesItsKind()
+        public void MasterDataClassesSaveListAndDeleteTheirKinds()
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
-                var partner = new TzDataRow(TzTable.Partner);
-                partner[TzPartnerFilter.Name].Value = "Holding AG";
-                partner[TzPartnerFilter.Participation].Value = 40m;
+                var kinds = new[]
+                {
+                    new { Table = TzTable.Partner, Field = (Enum)TzPartnerFilter.Name, Save = TzCommand.PartnerSave, Get = TzCommand.PartnerGet, Delete = TzCommand.PartnerDelete, Key = new object[] { "PartnerID" } },
+                    new { Table = TzTable.Language, Field = (Enum)TzLanguageFilter.Language, Save = TzCommand.LanguageSave, Get = TzCommand.LanguageGet, Delete = TzCommand.LanguageDelete, Key = new object[] { "LanguageID", "Language", "" } },
+                    new { Table = TzTable.Interest, Field = (Enum)TzInterestFilter.Name, Save = TzCommand.InterestSave, Get = TzCommand.InterestGet, Delete = TzCommand.InterestDelete, Key = new object[] { "PKey" } },
+                    new { Table = TzTable.Depreciation, Field = (Enum)TzDepreciationFilter.Name, Save = TzCommand.DepreciationSave, Get = TzCommand.DepreciationGet, Delete = TzCommand.DepreciationDelete, Key = new object[] { "PKey" } },
+                    new { Table = TzTable.PayTerm, Field = (Enum)TzPayTermFilter.Code, Save = TzCommand.PayTermSave, Get = TzCommand.PayTermGet, Delete = TzCommand.PayTermDelete, Key = new object[] { "payTermID" } },
+                    new { Table = TzTable.NumRange, Field = (Enum)TzNumRangeFilter.prefix, Save = TzCommand.NumRangeSave, Get = TzCommand.NumRangeGet, Delete = TzCommand.NumRangeDelete, Key = new object[] { "NumRangeID", "NumRange", 0 } },
+                };
+                foreach (var kind in kinds)
+                {
+                    string table = TzTableProvider.Instance.GetTableName(kind.Table);
+                    var row = new TzDataRow(kind.Table);
+                    row[kind.Field].Value = "Holding AG";
+                    DataSet answer;
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Save, out answer, row.ExportToDataTable()));
+                    int id = (int)answer.Tables[table].Rows[0][(string)kind.Key[0]];
+
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Get, out answer));
+                    Assert.Equal(new object[] { "Holding AG" }, answer.Tables[table].Rows.Cast<DataRow>().Select(r => r[TzField.Get(kind.Field).Name]));
+                    if (kind.Table == TzTable.Partner)
+                    {
+                        Assert.Equal(TzCommandError.OK, manager.LoadPartners());
+                        Assert.Equal(new[] { "Holding AG" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
+                    }
+
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Delete, out answer, Row(table, new object[] { kind.Key[0], id }.Concat(kind.Key.Skip(1)).ToArray())));
+                    Assert.Equal(TzCommandError.OK, Send(manager, kind.Get, out answer));
+                    Assert.Empty(answer.Tables[table].Rows);
+                }
+
+                // A reminder fee level (OnMDReminderFee: its own input, a new level's key -1).
+                DataSet fees;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeSave, out fees, Row("ReminderFee", "reminderfeeID", -1, "days", 10, "fee", 5m)));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeGet, out fees));
+                Assert.Equal(10, fees.Tables["ReminderFee"].Rows.Cast<DataRow>().Single()["days"]);
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeDelete, out fees, Row("ReminderFee", "reminderfeeID", 1)));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeGet, out fees));
+                Assert.Empty(fees.Tables["ReminderFee"].Rows);
+            });
+        }
+
+        /// <summary>
+        /// The plugins' kinds (TzCountryCmdPlugin, TzCurrencyCmdPlugin): a country and a currency
+        /// saved, listed by the client class, deleted by their key and no more listed.
+        /// </summary>
+        [Fact]
+        public void PluginsSaveListAndDeleteCountriesAndCurrencies()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var country = new TzDataRow(TzTable.Country);
+                country[TzCountryFilter.CountryCode].Value = "CH";
+                var currency = new TzDataRow(TzTable.Currency);
+                currency[TzCurrencyFilter.Code].Value = "CHF";
                 DataSet answer;
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PartnerSave, out answer, partner.ExportToDataTable()));
-                int id = (int)answer.Tables["Partner"].Rows[0]["PartnerID"];
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveCountries, out answer, country.ExportToDataTable()));
+                int countryID = (int)answer.Tables["Country"].Rows[0]["CountryID"];
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencySave, out answer, currency.ExportToDataTable()));
+                int currencyID = (int)answer.Tables["Currency"].Rows[0]["CurrencyID"];
 
-                Assert.Equal(TzCommandError.OK, manager.LoadPartners());
-                Assert.Equal(new[] { "Holding AG" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
+                Assert.Equal(TzCommandError.OK, manager.LoadCountries());
+                Assert.Equal(new[] { "CH" }, manager.Countries.Select(c => c[TzCountryFilter.CountryCode].StringValue));
+                Assert.Equal(TzCommandError.OK, manager.LoadCurrencies());
+                Assert.Equal(new[] { "CHF" }, manager.Currencies.Select(c => c[TzCurrencyFilter.Code].StringValue));
 
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PartnerDelete, out answer, Row("Partner", "PartnerID", id)));
-                Assert.Equal(TzCommandError.OK, manager.LoadPartners());
-                Assert.Empty(manager.Partners);
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteCountry, out answer, Row("Country", "CountryID", countryID)));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencyDelete, out answer, Row("Currency", "CurrencyID", currencyID)));
+                Assert.Equal(TzCommandError.OK, manager.LoadCountries());
+                Assert.Empty(manager.Countries);
+                Assert.Equal(TzCommandError.OK, manager.LoadCurrencies());
+                Assert.Empty(manager.Currencies);
+            });
+        }
+
+        /// <summary>A bank saved, listed and deleted by the client class (SaveBank, GetBanks, DeleteBank).</summary>
+        [Fact]
+        public void BankIsSavedListedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var bank = new FenvaVikAPI.Bank { Name = "Kantonalbank", Swift = "KBBECH22" };
+                Assert.Equal(TzCommandError.OK, manager.SaveBank(bank));
+                Assert.Equal(TzCommandError.OK, manager.LoadBanks());
+                Assert.Equal(new[] { "KBBECH22" }, manager.Banks.Select(b => b.Swift));
+
+                Assert.Equal(TzCommandError.OK, manager.DeleteBank(bank));
+                Assert.Equal(TzCommandError.OK, manager.LoadBanks());
+                Assert.Empty(manager.Banks);
+            });
+        }
+
+        /// <summary>
+        /// A cost centre saved and listed by the client class (SaveCCTreeItem, GetCCTreeItems: the list
+        /// takes the client's cost centres that are no templates), deleted (DeleteCCTreeItem).
+        /// </summary>
+        [Fact]
+        public void CostCenterIsSavedListedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var costCenter = new FenvaVikAPI.CostCenter { Code = "100", Name = "Sales" };
+                Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(costCenter));
+                Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                Assert.Equal(new[] { "Sales" }, manager.CostCenters.Select(c => c.Name));
+
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteCCTreeItem, out answer, Row("CostCenter", "CostCenterID", manager.CostCenters[0].ID)));
+                Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                Assert.Empty(manager.CostCenters);
             });
         }
 
@@ -96,6 +194,33 @@ namespace Obbenix.Tests.JalraRex
                 }
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
                 Assert.DoesNotContain(answer.Tables["Client"].Rows.Cast<DataRow>(), r => (string)r["Name"] == "Demo");
+            });
+        }
+
+        /// <summary>
+        /// The accounts' data view (GetDataView): a view of the user's saved under its name, answered
+        /// with the view's list (the default and main views and the saved one), the accounts and the
+        /// client's currency codes; asked for again, the saved view stays in the list.
+        /// </summary>
+        [Fact]
+        public void AccountDataViewIsSavedAndListed()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Func<string, TzDVActionEnum, TzDataViewState, DataTable[]> view = (name, action, state) => new[]
+                {
+                    Row("DataView", "dataViewID", Guid.Empty, "dataViewEnumFID", (int)TzDataViewEnum.Account, "name", name, "topValue", 0, "comment", "", "isDefault", false, "state", (int)state, "useImmediate", false),
+                    Row("DataViewInfo", "action", (int)action, "mode", (int)TzDataViewMode.GRID, "withSchema", true)
+                };
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetDataView, out answer, view("Cash accounts", TzDVActionEnum.Save, TzDataViewState.New)));
+                Assert.NotNull(answer.Tables["Account"]);
+                Assert.NotNull(answer.Tables["Currency"]);
+                Guid saved = (Guid)answer.Tables["DataView"].Rows[0]["dataViewID"];
+                Assert.NotEqual(Guid.Empty, saved);
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetDataView, out answer, view("", TzDVActionEnum.NONE, TzDataViewState.Default)));
+                Assert.Equal("Cash accounts", answer.Tables["DataViewList"].Rows.Cast<DataRow>().Single(r => (Guid)r["dataViewID"] == saved)["name"]);
             });
         }
 
