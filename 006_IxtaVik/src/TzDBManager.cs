@@ -627,10 +627,23 @@ namespace IxtaVik
 			return Done(Split(values, dbDelete));
 		}
 
-		/// <summary>The GrpFlt columns with the sums of the SumFlt columns.</summary>
+		/// <summary>
+		/// The GrpFlt columns with the sums of the SumFlt columns; without SumFlt columns the SelFlt
+		/// columns are the ones summed (one row when there are no groups).
+		/// </summary>
 		public TzCommandError dbSum(out DataTable dt)
 		{
-			return Done(Fill(BuildSelect(false, grpFlt.Concat(sumFlt)), tableInfo.TableName, out dt));
+			TzFilter sums = sumFlt;
+			if (sumFlt.Count == 0)
+				sumFlt = selFlt;
+			try
+			{
+				return Done(Fill(BuildSelect(false, grpFlt.Concat(sumFlt)), tableInfo.TableName, out dt));
+			}
+			finally
+			{
+				sumFlt = sums;
+			}
 		}
 
 		public TzCommandError dbCount(out int count)
@@ -665,8 +678,9 @@ namespace IxtaVik
 
 		/// <summary>
 		/// Inserts the set columns of DataRow (the others take the table's defaults). A Guid key is
-		/// given (a new Guid when empty); any other key without a value, or with a new row's (-1, 0),
-		/// is numbered by the database unless withID. The key is kept in DataRow and in
+		/// given (a new Guid when empty); any other key is numbered by the database unless withID
+		/// (dbInsertWithID writes the key the row holds, dbInsert leaves the numbering to the
+		/// database, as the import's managers tell them apart). The key is kept in DataRow and in
 		/// LastID/LastGuid.
 		/// </summary>
 		private TzCommandError Insert(bool withID)
@@ -677,9 +691,8 @@ namespace IxtaVik
 			bool guidKey = pkey != null && TzField.Get(pkey).Type == typeof(Guid);
 			if (guidKey && DataRow[pkey].GuidValue == Guid.Empty)
 				DataRow[pkey].Value = Guid.NewGuid();
-			// A key holding a value other than a new row's (-1, 0) is written as it is.
 			int id;
-			bool numbered = pkey != null && !guidKey && !withID && (DataRow[pkey].IsNull || int.TryParse(DataRow[pkey].StringValue, out id) && id <= 0);
+			bool numbered = pkey != null && !guidKey && !withID;
 			SqlBuilder sql = new SqlBuilder();
 			List<string> names = new List<string>(), values = new List<string>();
 			foreach (Enum field in OwnColumns(Enum.GetValues(tableInfo.FilterType).Cast<Enum>()))

@@ -30,16 +30,12 @@ namespace IxtaVik
 		city = City,
 		[TzField("Client", TzFieldType.Guid)]
 		Client,
-		[TzField("ClientCode", TzFieldType.String)]
-		ClientCode,
 		[TzField("ClientConfig", TzFieldType.Integer0)]
 		ClientConfig,
 		CLIENTCREATIONDATE,
 		[TzField("ClientDB", TzFieldType.Guid)]
 		ClientDB,
 		ClientFID,
-		[TzField("ClientName", TzFieldType.String)]
-		ClientName,
 		[TzField("clientNumber", TzFieldType.String)]
 		clientNumber,
 		ClientVersion,
@@ -47,6 +43,8 @@ namespace IxtaVik
 		[TzField("Code", TzFieldType.String)]
 		Code,
 		code = Code,
+		ClientCode = Code,
+		ID_ClientNo = Code,
 		Config,
 		[TzField("countryID", TzFieldType.Integer1m)]
 		countryID,
@@ -69,11 +67,10 @@ namespace IxtaVik
 		FN_Name,
 		[TzField("FolderName", TzFieldType.String)]
 		FolderName,
-		[TzField("GlobalUID", TzFieldType.Guid)]
-		GlobalUID,
 		[TzField("Guid", TzFieldType.Guid)]
 		Guid,
 		GUID = Guid,
+		GlobalUID = Guid,
 		ClientGUID = Guid,
 		clientGUID = ClientGUID,
 		clientGuid = ClientGUID,
@@ -84,9 +81,6 @@ namespace IxtaVik
 		[TzField("ID_ClientCreateSlibVersion", TzFieldType.String)]
 		ID_ClientCreateSlibVersion,
 		ID_ClientKeyDate,
-		[TzField("ID_ClientName", TzFieldType.String)]
-		ID_ClientName,
-		ID_ClientNo,
 		ID_ClientSlibVersion,
 		[TzField("InvestorFID", TzFieldType.Integer1m)]
 		InvestorFID,
@@ -112,6 +106,8 @@ namespace IxtaVik
 		Name,
 		NAME = Name,
 		name = Name,
+		ClientName = Name,
+		ID_ClientName = Name,
 		[TzField("Name1", TzFieldType.String)]
 		Name1,
 		PASS,

@@ -125,12 +125,10 @@ CREATE TABLE [Client] (
 	[CHANGEUSERID] INT NULL,
 	[City] NVARCHAR(255) NULL,
 	[Client] UNIQUEIDENTIFIER NULL,
-	[ClientCode] NVARCHAR(255) NULL,
 	[ClientConfig] INT NULL,
 	[CLIENTCREATIONDATE] DATETIME NULL,
 	[ClientDB] UNIQUEIDENTIFIER NULL,
 	[ClientFID] INT NULL,
-	[ClientName] NVARCHAR(255) NULL,
 	[clientNumber] NVARCHAR(255) NULL,
 	[ClientVersion] NVARCHAR(255) NULL,
 	[Code] NVARCHAR(255) NULL,
@@ -149,14 +147,11 @@ CREATE TABLE [Client] (
 	[FiscalyearDateUntil] DATETIME NULL,
 	[FN_Name] NVARCHAR(255) NULL,
 	[FolderName] NVARCHAR(255) NULL,
-	[GlobalUID] UNIQUEIDENTIFIER NULL,
 	[Guid] UNIQUEIDENTIFIER NULL,
 	[GUIDFilter] NVARCHAR(255) NULL,
 	[ID_ClientAllowDocBook] BIT NOT NULL DEFAULT 0,
 	[ID_ClientCreateSlibVersion] NVARCHAR(255) NULL,
 	[ID_ClientKeyDate] DATETIME NULL,
-	[ID_ClientName] NVARCHAR(255) NULL,
-	[ID_ClientNo] NVARCHAR(255) NULL,
 	[ID_ClientSlibVersion] NVARCHAR(255) NULL,
 	[InvestorFID] INT NULL,
 	[IP] NVARCHAR(255) NULL,
@@ -267,7 +262,8 @@ CREATE TABLE [UserClient] (
 	[UserGroupFIDCheck] NVARCHAR(255) NULL,
 	[UserID] INT NULL,
 	[useTime] DATETIME NULL,
-	[USETOPALSCAN] BIT NOT NULL DEFAULT 0,
+	[useObbenixScan] BIT NOT NULL DEFAULT 0,
+	[useDocuWare] BIT NOT NULL DEFAULT 0,
 	[VatPeriodFID] INT NULL,
 	[VatPeriodID] INT NULL
 )
@@ -284,8 +280,7 @@ CREATE TABLE [LocLanguage] (
 GO
 
 CREATE TABLE [Localization] (
-	[localizationID] INT IDENTITY(1,1) PRIMARY KEY,
-	[FID] INT NULL,
+	[localizationID] UNIQUEIDENTIFIER PRIMARY KEY,
 	[LangID] INT NULL,
 	[locLanguageFID] INT NULL,
 	[StringComment] NVARCHAR(255) NULL,
@@ -1637,7 +1632,6 @@ GO
 
 CREATE TABLE [Partner] (
 	[PartnerID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[creditorDebitorNo] NVARCHAR(255) NULL,
@@ -1647,7 +1641,6 @@ CREATE TABLE [Partner] (
 	[Name] NVARCHAR(255) NULL,
 	[Number] NVARCHAR(255) NULL,
 	[Participation] DECIMAL(19,4) NULL,
-	[Partner] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL,
 	[ShortText] NVARCHAR(255) NULL
 )
@@ -1943,7 +1936,18 @@ CREATE TABLE [Person] (
 	[Declaration] NVARCHAR(255) NULL,
 	[PartyFID] INT NULL,
 	[PersonRole] INT NULL,
-	[PersonType] NVARCHAR(255) NULL
+	[PersonType] NVARCHAR(255) NULL,
+	[isMale] BIT NOT NULL DEFAULT 0,
+	[firstName] NVARCHAR(50) NULL,
+	[middleName] NVARCHAR(50) NULL,
+	[lastName] NVARCHAR(50) NULL,
+	[titleSuffix] NVARCHAR(50) NULL,
+	[title] NVARCHAR(50) NULL,
+	[jobTitle] NVARCHAR(50) NULL,
+	[telephone] NVARCHAR(50) NULL,
+	[mobile] NVARCHAR(50) NULL,
+	[email] NVARCHAR(60) NULL,
+	[salutation] NVARCHAR(128) NULL
 )
 GO
 
@@ -2685,5 +2689,6 @@ GO
 INSERT INTO [DBInfo] ([dbVersion]) VALUES ('0.0.0.0')
 GO
 
+-- The product language (TzTypesSettings.ProductLanguageFID), as the server's Localization/English.xml gives it.
 INSERT INTO [LocLanguage] ([Name], [Language], [Version]) VALUES ('English', 'en', '1.0')
 GO
