@@ -14,7 +14,8 @@ namespace IxtaVik
 		Execute = 16,
 		EXECUTE = Execute,
 		EXE = Execute,
-		Full = 511,
+		// Every right of an area: the methods up to ReadCondidential and ECR (the transactions' delete).
+		Full = 511 | ECR,
 		FULL = Full,
 		Import = 32,
 		Insert = 2,

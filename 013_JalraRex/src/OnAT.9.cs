@@ -541,8 +541,9 @@ namespace JalraRex
             #region OnPosting
 
             // Postings are removed before the transaction row, and their cleanup takes the date,
-            // VAT-period flag, number range and type read from the transaction.
-            objError = DeletePostingsByTransactionGuid(TZ_CI, clientID, guidTransactionID, transactionDate, afterVATPeriod, numberRangeID, transactionType, deletePhisically);
+            // posted flag (a posted transaction's balances are taken back), fiscal year and type
+            // read from the transaction.
+            objError = DeletePostingsByTransactionGuid(TZ_CI, clientID, guidTransactionID, transactionDate, dr_Transaction[TzTransactionFilter.isPosted].BooleanValue, dr_Transaction[TzTransactionFilter.FiscalYearFID].IntValue, transactionType, deletePhisically);
             if (objError != TzCommandError.None)
             {
                 return objError;

@@ -39,6 +39,8 @@ namespace JalraRex
             // Simulation transactions are always left out. Only the current fiscal year is read.
             dbm.Criteria.Add(TzTransactionFilter.FiscalYearFID, TzSQLOperator.soEqual, TZ_CI.FiscalYearID, true);
             dbm.Criteria.Add(TzTransactionFilter.IsSimulation, TzSQLOperator.soEqual, false, true);
+            // Deleted transactions (DeleteTransaction keeps them marked) are not listed.
+            dbm.Criteria.Add(TzTransactionFilter.IsDeleted, TzSQLOperator.soEqual, false, true);
             // The same ID list limits the postings below, so both output tables describe the same
             // transactions.
             if (GuidList != null)
@@ -71,6 +73,7 @@ namespace JalraRex
             dbm.Order.Add(TzPostingFrnFilter.DocDate);
             dbm.Criteria.Add(TzPostingFrnFilter.FiscalYearFID, TzSQLOperator.soEqual, TZ_CI.FiscalYearID, true);
             dbm.Criteria.Add(TzPostingFrnFilter.IsSimulation, TzSQLOperator.soEqual, false, true);
+            dbm.Criteria.Add(TzPostingFrnFilter.IsDeleted, TzSQLOperator.soEqual, false, true);
             if (GuidList != null)
                 dbm.Criteria.Add(TzPostingFilter.TransactionID, TzSQLOperator.soIn, GuidList, true);
             dbm.Order.Add(TzPostingFrnFilter.DocnumPrefixSort);

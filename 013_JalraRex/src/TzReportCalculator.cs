@@ -547,6 +547,8 @@ namespace JalraRex
 					manager.Criteria.Add(TzPostingFrnFilter.DocRegDate, TzSQLOperator.LTE, dateUntil);
 					manager.Criteria.Add(TzPostingFrnFilter.IsRegistered, TzSQLOperator.E, true);
 					manager.Criteria.Add(TzPostingFrnFilter.IsVisible, TzSQLOperator.E, false);
+					// A deleted transaction (kept marked, its balances taken back) counts no more.
+					manager.Criteria.Add(TzPostingFrnFilter.IsDeleted, TzSQLOperator.E, false);
 
 					// Verifica se dalla vista corrente viene forzato il CC
 					// NOTA : se la vista corrente è quella in uso dagli sbilanci occorre usare anche gli eventuali filtri impostati

@@ -276,6 +276,7 @@ namespace JalraRex
                     | TzPostingFilter.accountFID
                     | TzPostingFilter.accountCreditFID
                     | TzPostingFilter.accountDebitFID
+                    | TzPostingFilter.vatFID
                     | TzPostingFilter.VATAccountFID
                     | TzPostingFilter.VATAmount
                     | TzPostingFilter.VATFCAmount;
@@ -361,7 +362,7 @@ namespace JalraRex
 
                             // The VAT amount goes back off the posting's VAT account, as ImportPostings booked it.
                             int vatAccountFID = row_Posting[TzPostingFilter.VATAccountFID].IntValue;
-                            if (vatAccountFID != -1)
+                            if (row_Posting[TzPostingFilter.vatFID].IntValue != -1 && vatAccountFID != -1 && vatAccountFID != accFID)
                                 balanceManager.AddRecord(BalanceFiscalYears(vatAccountFID, fiscalYearCurrent, fiscalYearAll), vatAccountFID,
                                     row_Posting[TzPostingFilter.VATAmount].DecimalValue, row_Posting[TzPostingFilter.VATFCAmount].DecimalValue, DebitCredit, false);
                         }

@@ -13,7 +13,8 @@ namespace JalraRex
 		/// client's accounts in place of the file's. The postings of a posted transaction are
 		/// booked into the balances the way DeletePostings takes them back (accounts of cost and
 		/// profit class in the transaction's year only, the others in every year from its date on;
-		/// a posting's VAT amount on its VAT account, as the balances from the postings count it).
+		/// a posting's VAT amount on its VAT account, as the balances from the postings count it and a
+		/// deletion takes it back).
 		/// </summary>
 		private TzCommandError ImportPostings(TzDataRow row_Transaction, Guid transactionID_New, TzDataTable dt_Postings)
 		{
@@ -65,7 +66,7 @@ namespace JalraRex
 						balanceManager.AddRecord(BalanceFiscalYears(accountCreditFID, fiscalYearCurrent, fiscalYearAll), accountCreditFID,
 							row_Posting[TzPostingFilter.amountNBC].DecimalValue, row_Posting[TzPostingFilter.amountNBCFC].DecimalValue, debitCredit, true);
 					int vatAccountFID = row_Posting[TzPostingFilter.VATAccountFID].IntValue;
-					if (vatAccountFID != -1)
+					if (row_Posting[TzPostingFilter.vatFID].IntValue != -1 && vatAccountFID != -1 && vatAccountFID != accountFID)
 						balanceManager.AddRecord(BalanceFiscalYears(vatAccountFID, fiscalYearCurrent, fiscalYearAll), vatAccountFID,
 							row_Posting[TzPostingFilter.VATAmount].DecimalValue, row_Posting[TzPostingFilter.VATFCAmount].DecimalValue, debitCredit, true);
 				}

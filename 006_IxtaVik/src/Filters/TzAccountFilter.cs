@@ -10,6 +10,7 @@ namespace IxtaVik
 		id = AccountID,
 		PKey = AccountID,
 		PkID = AccountID,
+		Guid = AccountID,
 		Aac,
 		accName,
 		[TzField("accountClassFID", TzFieldType.Integer1m)]
@@ -53,7 +54,6 @@ namespace IxtaVik
 		FiscalStartingBal,
 		[TzField("FiscalYearStartingBalance", TzFieldType.Decimal0)]
 		FiscalYearStartingBalance,
-		Guid,
 		InclInValuation,
 		[TzField("IsCashOrBankAccountAssigned", TzFieldType.False)]
 		IsCashOrBankAccountAssigned,

@@ -319,6 +319,7 @@ namespace IxtaVik
 		VATFCAmount,
 		VatFCAmount = VATFCAmount,
 		VatFcAmount = VATFCAmount,
+		[TzField("vatFID", TzFieldType.Integer1m)]
 		vatFID,
 		VATFID = vatFID,
 		VatID,

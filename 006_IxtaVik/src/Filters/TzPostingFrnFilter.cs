@@ -245,6 +245,7 @@ namespace IxtaVik
 		isCarryForward,
 		IsDebit,
 		IsDebitTransaction,
+		[TzReference("IsDeleted", TzPostingFilter.TransactionFID, TzTransactionFilter.IsDeleted)]
 		IsDeleted,
 		isExportCostCtr,
 		IsExportPst,

@@ -20,14 +20,14 @@ namespace IxtaVik
 		CreationDateTime,
 		CreationTime,
 		Creator,
-		[TzField("Date", TzFieldType.Date)]
-		Date,
 		[TzField("DateOfAddition", TzFieldType.DateTime)]
 		DateOfAddition,
 		DeletedFlag,
 		[TzField("DocDate", TzFieldType.Date)]
 		DocDate,
 		docDate = DocDate,
+		Date = DocDate,
+		TransactionDate = DocDate,
 		[TzField("DocNum", TzFieldType.Integer0)]
 		DocNum,
 		docNum = DocNum,
@@ -111,8 +111,6 @@ namespace IxtaVik
 		ReleaseStatus,
 		SecondUpdateDate,
 		SecondUserID,
-		[TzField("TransactionDate", TzFieldType.Date)]
-		TransactionDate,
 		TransactionFID,
 		TransactionGuid,
 		[TzField("TransactionNumber", TzFieldType.Integer0)]
@@ -120,16 +118,13 @@ namespace IxtaVik
 		TransactionSetID,
 		[TzField("TransactionTextID", TzFieldType.Integer1m)]
 		TransactionTextID,
-		[TzField("TransactionType", TzFieldType.Integer0)]
-		TransactionType,
-		transactionType = TransactionType,
-		[TzField("TransactionTypeEnum", TzFieldType.Integer0)]
-		TransactionTypeEnum,
 		[TzField("TransactionTypeFID", TzFieldType.Integer1m)]
 		TransactionTypeFID,
 		transactionTypeFID = TransactionTypeFID,
-		[TzField("Type", TzFieldType.Integer0)]
-		Type,
+		TransactionType = TransactionTypeFID,
+		transactionType = TransactionTypeFID,
+		TransactionTypeEnum = TransactionTypeFID,
+		Type = TransactionTypeFID,
 		[TzField("UserFID1", TzFieldType.Integer0)]
 		UserFID1,
 		Year

@@ -67,7 +67,7 @@ namespace Obbenix.Tests.JalraRex
                 FenvaVikAPI.Transaction single = Booking(new DateTime(2026, 2, 10),
                     new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 100m, FcAmount = 100m },
                     new FenvaVikAPI.Posting { AccountFID = accounts["3000"], Amount = 100m, FcAmount = 100m });
-                FenvaVikAPI.VAT vat = new FenvaVikAPI.VAT { Rate = 7.7m, AccountFID = accounts["2200"] };
+                FenvaVikAPI.VAT vat = new FenvaVikAPI.VAT { ID = 1, Rate = 7.7m, AccountFID = accounts["2200"] };
                 FenvaVikAPI.Transaction split = Booking(new DateTime(2026, 3, 15),
                     new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 107.70m, FcAmount = 107.70m },
                     new FenvaVikAPI.Posting { AccountFID = accounts["3000"] }, new FenvaVikAPI.Posting { AccountFID = accounts["3000"] });
@@ -177,6 +177,25 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new[] { 207.70m, 0m, 7.70m, 200m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
                 Assert.Equal(TzCommandError.OK, manager.LoadAccountsByDates(new DateTime(2026, 1, 1), new DateTime(2026, 2, 28), -1));
                 Assert.Equal(new[] { 100m, 0m, 0m, 100m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
+            });
+        }
+
+        /// <summary>
+        /// A deleted booking (DeleteTransaction, as the administrators' user) is no more listed
+        /// and its postings no more in the balances, over the year or over given dates.
+        /// </summary>
+        [Fact]
+        public void DeletedBookingLeavesListAndBalances()
+        {
+            WithPostings((manager, accounts, bookings) =>
+            {
+                Assert.Equal(TzCommandError.OK, manager.DeleteTransaction(bookings[0]));
+                Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
+                Assert.Equal(bookings[1].ID, manager.Transactions.Single().ID);
+                Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
+                Assert.Equal(new[] { 107.70m, 0m, 7.70m, 100m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
+                Assert.Equal(TzCommandError.OK, manager.LoadAccountsByDates(new DateTime(2026, 1, 1), new DateTime(2026, 2, 28), -1));
+                Assert.All(manager.Accounts, a => Assert.Equal(0m, a.Balance));
             });
         }
     }
