@@ -1655,7 +1655,7 @@ namespace JalraRex
 			if( columnType.Equals(typeof( DateTime )))
 				dt.Columns[columnName].DefaultValue = dateFrom.Date;
 			if( columnType.Equals(typeof( decimal )))
-				dt.Columns[columnName].DefaultValue = 0;
+				dt.Columns[columnName].DefaultValue = 0m;
 			if( columnType.Equals( typeof( int)))
 				dt.Columns[columnName].DefaultValue = (int)period;
 		}

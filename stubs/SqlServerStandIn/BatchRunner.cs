@@ -242,11 +242,17 @@ namespace SqlServerStandIn
             int columns = result.Names.Count;
             var types = new TdsType[columns];
             var bits = TSql.BitColumns(s);
+            var sums = TSql.SumColumns(s);
             w.Byte(0x81); // COLMETADATA
             w.UInt16((ushort)columns);
             for (int i = 0; i < columns; i++)
             {
-                types[i] = bits.Contains(result.Names[i]) || bits.Contains("#" + i) ? new TdsType(TdsType.BitN, 1) : TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
+                string declared = result.Declared[i];
+                if (string.IsNullOrEmpty(declared) && sums.ContainsKey(i) && sums[i][0] != null)
+                    declared = engine.DeclaredType(sums[i][0], sums[i][1]);
+                types[i] = bits.Contains(result.Names[i]) || bits.Contains("#" + i) ? new TdsType(TdsType.BitN, 1)
+                    : declared != result.Declared[i] && declared != null && declared.ToUpperInvariant().StartsWith("DECIMAL") ? TdsType.ForColumn(declared, typeof(decimal), result.Rows.Select(r => r[i] == null || r[i] is DBNull ? r[i] : (object)Convert.ToDecimal(r[i])))
+                    : TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
                 w.Int32(0);
                 w.UInt16(0x0001); // nullable
                 types[i].WriteInfo(w);

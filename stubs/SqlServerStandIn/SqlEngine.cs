@@ -159,6 +159,18 @@ namespace SqlServerStandIn
                 Run("INSERT INTO temp.sysdatabases (name, dbid) VALUES (@name, @id)", new Dictionary<string, object> { { "@name", name }, { "@id", id++ } });
         }
 
+        /// <summary>The declared type of a table's column (as its CREATE TABLE gives it), null when there is none.</summary>
+        public string DeclaredType(string table, string column)
+        {
+            using (var command = connection.CreateCommand())
+            {
+                command.CommandText = "SELECT type FROM pragma_table_info($table) WHERE name = $column COLLATE NOCASE";
+                command.Parameters.Add(new SqliteParameter("$table", table));
+                command.Parameters.Add(new SqliteParameter("$column", column));
+                return command.ExecuteScalar() as string;
+            }
+        }
+
         public StatementResult Run(string sql, IDictionary<string, object> parameters)
         {
             using (var command = connection.CreateCommand())

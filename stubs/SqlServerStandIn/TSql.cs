@@ -69,6 +69,32 @@ namespace SqlServerStandIn
             return bits;
         }
 
+        /// <summary>
+        /// The select items SUM(column) or SUM(table.column), by their place: the column's table (the
+        /// FROM table when not named) and name. SQL Server sums a decimal column as decimal, SQLite
+        /// as the integer or real its values are.
+        /// </summary>
+        public static Dictionary<int, string[]> SumColumns(List<Token> s)
+        {
+            var sums = new Dictionary<int, string[]>();
+            int item = 0, from = s.FindIndex(t => t.Upper == "FROM");
+            string fromTable = from > 0 && from + 1 < s.Count && s[from + 1].IsName ? s[from + 1].Name : null;
+            for (int i = 1, depth = 0; i < s.Count && s[0].Upper == "SELECT" && i != from; i++)
+            {
+                if (depth == 0 && s[i].Is(","))
+                    item++;
+                if (depth == 0 && s[i].Upper == "SUM" && i + 3 < s.Count && s[i + 1].Is("(") && s[i + 2].IsName)
+                {
+                    if (s[i + 3].Is(")"))
+                        sums[item] = new[] { fromTable, s[i + 2].Name };
+                    else if (i + 5 < s.Count && s[i + 3].Is(".") && s[i + 4].IsName && s[i + 5].Is(")"))
+                        sums[item] = new[] { s[i + 2].Name, s[i + 4].Name };
+                }
+                depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
+            }
+            return sums;
+        }
+
         public static string Unquote(string literal) => literal.Substring(1, literal.Length - 2).Replace("''", "'");
 
         public static List<Token> Tokenize(string sql)

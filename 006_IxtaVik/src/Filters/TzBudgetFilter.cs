@@ -3,17 +3,18 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Budget)]
 	public enum TzBudgetFilter
 	{
-		ID,
-		[TzField("budFiscalYearFID", TzFieldType.Integer1m)]
-		budFiscalYearFID,
+		// The budget's key: the code reads and sends it as budgetID.
+		[TzField("BudgetID", TzFieldType.Integer1m)]
+		BudgetID,
+		ID = BudgetID,
+		budID = BudgetID,
 		BudgetFlag,
-		[TzField("budID", TzFieldType.Integer1m)]
-		budID,
 		Comment,
-		FiscalYear,
 		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
-		FiscalYearID,
+		budFiscalYearFID = FiscalYearFID,
+		FiscalYearID = FiscalYearFID,
+		FiscalYear = FiscalYearFID,
 		IsDefault,
 		[TzField("Name", TzFieldType.String)]
 		Name,

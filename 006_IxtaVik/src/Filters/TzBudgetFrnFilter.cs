@@ -6,8 +6,10 @@ namespace IxtaVik
 		BudgetFlag,
 		BudgetScenario,
 		budModDate,
+		// The client of the budget's fiscal year.
+		[TzReference("ClientFID", TzBudgetFilter.FiscalYearFID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
-		ClientID,
+		ClientID = ClientFID,
 		EffectiveDateFrom,
 		EffectiveDateUntil,
 		FiscalYearFID,

@@ -5,32 +5,33 @@ namespace IxtaVik
 	{
 		[TzField("BudgetPeriodID", TzFieldType.Integer1m)]
 		ID,
+		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		accountFID = AccountFID,
-		AccountID,
+		AccountID = AccountFID,
+		bprAccountFID = AccountFID,
+		[TzField("Amount", TzFieldType.Decimal0)]
 		Amount,
 		amount = Amount,
+		bprAmount = Amount,
 		AmountNo,
-		[TzField("bprAccountFID", TzFieldType.Integer1m)]
-		bprAccountFID,
-		[TzField("bprAmount", TzFieldType.Decimal0)]
-		bprAmount,
-		[TzField("bprBudgetFID", TzFieldType.Integer1m)]
-		bprBudgetFID,
 		[TzField("bprCCTemplateFID", TzFieldType.Integer1m)]
 		bprCCTemplateFID,
 		bprID,
-		[TzField("bprPeriodDate", TzFieldType.Date)]
-		bprPeriodDate,
+		[TzField("BudgetFID", TzFieldType.Integer1m)]
 		BudgetFID,
-		BudgetID,
+		BudgetID = BudgetFID,
+		bprBudgetFID = BudgetFID,
 		BudgetScenarioFID,
 		COAAccountTemplateID,
+		[TzField("CostCenterFID", TzFieldType.Integer1m)]
 		CostCenterFID,
 		DateFrom,
 		DocDate,
+		[TzField("PeriodDate", TzFieldType.Date)]
 		PeriodDate,
 		periodDate = PeriodDate,
+		bprPeriodDate = PeriodDate,
 		SetFID
 	}
 }

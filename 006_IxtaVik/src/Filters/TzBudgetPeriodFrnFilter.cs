@@ -3,16 +3,22 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.BudgetPeriod, true)]
 	public enum TzBudgetPeriodFrnFilter
 	{
+		// The account's code, the cost center's name and the client of a budget's period.
+		[TzReference("AccountCode", TzBudgetPeriodFilter.AccountFID, TzAccountFilter.Code)]
 		AccountCode,
 		budFiscalYearFID,
 		Budget,
 		BudgetIsActive,
 		budModDate,
+		[TzReference("ClientFID", TzBudgetPeriodFilter.BudgetFID, TzBudgetFrnFilter.ClientFID)]
 		ClientFID,
 		clientFID = ClientFID,
+		[TzReference("CostCenterName", TzBudgetPeriodFilter.CostCenterFID, TzCostCenterFilter.Name)]
 		CostCenterName,
 		FiscalYear,
 		IsCredit,
+		// The user sees the period's cost center (every one here).
+		[TzField("isVisibleCCCUser", TzFieldType.True)]
 		isVisibleCCCUser
 	}
 }

@@ -64,7 +64,11 @@ namespace IxtaVik
 		DebtorPayMethodFID,
 		DebtorPayTermFID,
 		DefaultBudget,
+		// The period a budget's amounts are shown in (TzBudgetPeriods), as the budget reads it by name.
+		[TzField("DefBudgetPeriodFID", TzFieldType.Integer1m)]
 		DefBudgetPeriodFID,
+		IsDefaultBudgetPeriodFID = DefBudgetPeriodFID,
+		idfBudgetFID = DefBudgetPeriodFID,
 		DefCreditorDiscountAccountFID,
 		DefCreditorWriteOffAccountFID,
 		[TzField("DefCurrencyFID", TzFieldType.Integer1m)]
@@ -88,7 +92,6 @@ namespace IxtaVik
 		[TzField("FreeDebitorCode", TzFieldType.String)]
 		FreeDebitorCode,
 		idfBankAccountFID,
-		idfBudgetFID,
 		idfClientFID,
 		inclSenderAddressIR,
 		Instance,
@@ -100,8 +103,6 @@ namespace IxtaVik
 		IsDefaultAccrualAccountFID,
 		[TzField("IsDefaultBankAccountFID", TzFieldType.Integer1m)]
 		IsDefaultBankAccountFID,
-		[TzField("IsDefaultBudgetPeriodFID", TzFieldType.Integer1m)]
-		IsDefaultBudgetPeriodFID,
 		[TzField("IsDefaultChargeAccountFID", TzFieldType.Integer1m)]
 		IsDefaultChargeAccountFID,
 		IsDefaultClientFID,

@@ -198,5 +198,58 @@ namespace Obbenix.Tests.JalraRex
                 Assert.All(manager.Accounts, a => Assert.Equal(0m, a.Balance));
             });
         }
+
+        /// <summary>The one-row input table of the given columns (name, value pairs).</summary>
+        private static DataTable Input(string name, params object[] columns)
+        {
+            DataTable table = new DataTable(name);
+            DataRow row = table.NewRow();
+            for (int i = 0; i < columns.Length; i += 2)
+                table.Columns.Add((string)columns[i], columns[i + 1].GetType());
+            table.Rows.Add(row);
+            for (int i = 0; i < columns.Length; i += 2)
+                row[i / 2] = columns[i + 1];
+            return table;
+        }
+
+        /// <summary>
+        /// A budget of the fiscal year for Rent (BudgetSaveBudget) with 1200.00 for the year
+        /// (BudgetSaveAmount) is listed (the client class's budgets), read back by quarter
+        /// (BudgetGet: 300.00 each, the client's default period).
+        /// </summary>
+        [Fact]
+        public void BudgetSavedAndReadBack()
+        {
+            WithChart((manager, accounts, clientDB) =>
+            {
+                using (TzQuery query = new TzQuery(TzCommand.BudgetSaveBudget))
+                {
+                    query.DS.Tables.Add(Input("Budget", "budgetID", -1, "name", "Plan 2026", "comment", "Rent", "templateFID", -1, "fiscalYearFID", -1, "updateAmounts", false));
+                    query.DS.Tables.Add(Input("BudgetAccounts", "accountFID", accounts["4000"], "costCenterFID", -1));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                }
+                Assert.Equal(TzCommandError.OK, manager.LoadBudgets());
+                FenvaVikAPI.Budget budget = manager.Budgets.Single();
+                Assert.Equal("Plan 2026", budget.Name);
+                using (TzQuery query = new TzQuery(TzCommand.BudgetSaveAmount))
+                {
+                    query.DS.Tables.Add(Input("Budget", "budgetID", budget.ID, "accountFID", accounts["4000"], "costCenterFID", -1, "periodDate", new DateTime(2026, 1, 1), "amount", 1200m, "editedPeriod", (int)TzBudgetPeriods.Year));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                }
+                using (TzQuery query = new TzQuery(TzCommand.BudgetGet))
+                {
+                    query.DS.Tables.Add(Input("Budget", "budgetID", budget.ID, "costCenterID", -1));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                    {
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                        DataRow rent = reply.DS.Tables["Budget"].Rows.Cast<DataRow>().Single();
+                        Assert.Equal(accounts["4000"], rent["accountFID"]);
+                        Assert.Equal(new[] { 300m, 300m, 300m, 300m }, reply.DS.Tables["Periods"].Columns.Cast<DataColumn>().Select(c => (decimal)rent[c.ColumnName]).ToArray());
+                    }
+                }
+            });
+        }
     }
 }

@@ -126,7 +126,7 @@ namespace Obbenix.Tests.SqlServerStandIn
                     CreateSchema(cn);
                     new SqlCommand("INSERT INTO UserGroup (Name, isSystem, syncTime) VALUES ('Administrator', 1, @t); INSERT INTO UserAccount (UserID, Login, userGroupName, SyncTime) VALUES (1, @login, 'Administrator', @t);"
                         + " INSERT INTO Client (Guid, Name, FN_Name) VALUES (@guid, @client, @client); INSERT INTO FiscalYear (ClientFID, Name, DateFrom, DateUntil, DocDateFrom, DocDateUntil) VALUES (1, '2026', '2026-01-01', '2026-12-31', '2026-01-01', '2026-12-31');"
-                        + " INSERT INTO VATPeriod (ClientFID) VALUES (1); INSERT INTO IsDefault (ClientFID) VALUES (1); INSERT INTO UserClient (ClientID, ClientFID, UserID, UserFID) VALUES (1, 1, 1, 1)", cn)
+                        + " INSERT INTO VATPeriod (ClientFID) VALUES (1); INSERT INTO IsDefault (ClientFID, DefBudgetPeriodFID) VALUES (1, 2); INSERT INTO UserClient (ClientID, ClientFID, UserID, UserFID) VALUES (1, 1, 1, 1)", cn)
                     { Parameters = { new SqlParameter("@t", syncTime), new SqlParameter("@login", login), new SqlParameter("@client", client), new SqlParameter("@guid", Guid.NewGuid()) } }.ExecuteNonQuery();
                 }
                 var builder = new SqlConnectionStringBuilder(cs);

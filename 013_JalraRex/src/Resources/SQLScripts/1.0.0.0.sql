@@ -619,14 +619,10 @@ CREATE TABLE [BankLink] (
 GO
 
 CREATE TABLE [Budget] (
-	[ID] INT IDENTITY(1,1) PRIMARY KEY,
-	[budFiscalYearFID] INT NULL,
+	[BudgetID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BudgetFlag] BIT NOT NULL DEFAULT 0,
-	[budID] INT NULL,
 	[Comment] NVARCHAR(255) NULL,
-	[FiscalYear] NVARCHAR(255) NULL,
 	[FiscalYearFID] INT NULL,
-	[FiscalYearID] INT NULL,
 	[IsDefault] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL
 )
@@ -635,17 +631,11 @@ GO
 CREATE TABLE [BudgetPeriod] (
 	[BudgetPeriodID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
-	[AccountID] INT NULL,
 	[Amount] DECIMAL(19,4) NULL,
 	[AmountNo] DECIMAL(19,4) NULL,
-	[bprAccountFID] INT NULL,
-	[bprAmount] DECIMAL(19,4) NULL,
-	[bprBudgetFID] INT NULL,
 	[bprCCTemplateFID] INT NULL,
 	[bprID] INT NULL,
-	[bprPeriodDate] DATETIME NULL,
 	[BudgetFID] INT NULL,
-	[BudgetID] INT NULL,
 	[BudgetScenarioFID] INT NULL,
 	[COAAccountTemplateID] INT NULL,
 	[CostCenterFID] INT NULL,
@@ -1481,7 +1471,6 @@ CREATE TABLE [IsDefault] (
 	[FreeCreditorCode] NVARCHAR(255) NULL,
 	[FreeDebitorCode] NVARCHAR(255) NULL,
 	[idfBankAccountFID] INT NULL,
-	[idfBudgetFID] INT NULL,
 	[idfClientFID] INT NULL,
 	[inclSenderAddressIR] NVARCHAR(255) NULL,
 	[Instance] NVARCHAR(255) NULL,
@@ -1489,7 +1478,6 @@ CREATE TABLE [IsDefault] (
 	[IsDefaultAccFID] INT NULL,
 	[IsDefaultAccrualAccountFID] INT NULL,
 	[IsDefaultBankAccountFID] INT NULL,
-	[IsDefaultBudgetPeriodFID] INT NULL,
 	[IsDefaultChargeAccountFID] INT NULL,
 	[IsDefaultClientFID] INT NULL,
 	[IsDefaultControlMDISO] BIT NOT NULL DEFAULT 0,
