@@ -1,8 +1,8 @@
 namespace IxtaVik
 {
+	/// <summary>Why a posting is left out of the balances (Posting.IsExcluded; 0: not excluded).</summary>
 	public enum TzPExcludeReason
 	{
-		// 0: the posting is not excluded.
 		Visibility2 = 2
 	}
 }

@@ -23,7 +23,7 @@ namespace IxtaVik
 		ClientID = ClientFID,
 		CLIENTID = ClientFID,
 		tz_ClientFID = ClientFID,
-		ClientNo,
+		ClientNo = ClientFID,
 		[TzField("ClosedFlag", TzFieldType.False)]
 		ClosedFlag,
 		Code,

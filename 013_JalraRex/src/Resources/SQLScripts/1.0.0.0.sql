@@ -127,12 +127,11 @@ CREATE TABLE [Client] (
 	[Client] UNIQUEIDENTIFIER NULL,
 	[ClientConfig] INT NULL,
 	[CLIENTCREATIONDATE] DATETIME NULL,
-	[ClientDB] UNIQUEIDENTIFIER NULL,
 	[ClientFID] INT NULL,
 	[clientNumber] NVARCHAR(255) NULL,
 	[ClientVersion] NVARCHAR(255) NULL,
 	[Code] NVARCHAR(255) NULL,
-	[Config] NVARCHAR(MAX) NULL,
+	[Config] VARBINARY(MAX) NULL,
 	[countryID] INT NULL,
 	[CreateDate] DATETIME NULL,
 	[creationDate] DATETIME NULL,
@@ -148,7 +147,6 @@ CREATE TABLE [Client] (
 	[FN_Name] NVARCHAR(255) NULL,
 	[FolderName] NVARCHAR(255) NULL,
 	[Guid] UNIQUEIDENTIFIER NULL,
-	[GUIDFilter] NVARCHAR(255) NULL,
 	[ID_ClientAllowDocBook] BIT NOT NULL DEFAULT 0,
 	[ID_ClientCreateSlibVersion] NVARCHAR(255) NULL,
 	[ID_ClientKeyDate] DATETIME NULL,
@@ -224,7 +222,6 @@ CREATE TABLE [UserClient] (
 	[defaultFiscalYearID] INT NULL,
 	[defaultVATPeriodID] INT NULL,
 	[dmsProfileID] INT NULL,
-	[FirmFID] INT NULL,
 	[FiscalYearFID] INT NULL,
 	[FiscalYearID] INT NULL,
 	[IsBookkeepingLog] BIT NOT NULL DEFAULT 0,
@@ -321,7 +318,6 @@ CREATE TABLE [FiscalYear] (
 	[BudgetSet] NVARCHAR(255) NULL,
 	[CFyName] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientNo] NVARCHAR(255) NULL,
 	[ClosedFlag] BIT NOT NULL DEFAULT 0,
 	[Code] NVARCHAR(255) NULL,
 	[CURRENCYID] INT NULL,
@@ -557,7 +553,6 @@ CREATE TABLE [Bank] (
 	[CustomerNo] NVARCHAR(255) NULL,
 	[Description] NVARCHAR(255) NULL,
 	[DirectoryEntry] NVARCHAR(255) NULL,
-	[IDFilter] NVARCHAR(255) NULL,
 	[Label] NVARCHAR(255) NULL,
 	[Name] NVARCHAR(255) NULL,
 	[Reference] NVARCHAR(255) NULL,
@@ -862,7 +857,7 @@ CREATE TABLE [CostCenter] (
 	[SrcClientID] INT NULL,
 	[SubTreeFlag] BIT NOT NULL DEFAULT 0,
 	[SuperID] INT NULL,
-	[T] NVARCHAR(255) NULL,
+	[T] BIT NOT NULL DEFAULT 0,
 	[UserID] INT NULL,
 	[ValidDateFrom] DATETIME NULL,
 	[ValidDateUntil] DATETIME NULL,
@@ -909,18 +904,14 @@ GO
 CREATE TABLE [Country] (
 	[CountryID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Caption] NVARCHAR(255) NULL,
-	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[cntID] INT NULL,
 	[cntKFZKZ] NVARCHAR(255) NULL,
 	[code] NVARCHAR(255) NULL,
-	[Country_Guid] UNIQUEIDENTIFIER NULL,
 	[CountryCode] NVARCHAR(255) NULL,
 	[countryFID] INT NULL,
 	[CountryIsoCode] NVARCHAR(255) NULL,
 	[CountryName] NVARCHAR(255) NULL,
-	[Instance] NVARCHAR(255) NULL,
 	[IsDefaultLanguageFID] INT NULL,
 	[tz_ID] INT NULL
 )
@@ -976,9 +967,7 @@ CREATE TABLE [Currency] (
 	[CachedRate] DECIMAL(19,4) NULL,
 	[ceFID] INT NULL,
 	[ceLocRoundingUnit] DECIMAL(19,4) NULL,
-	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[COAAccountIDNegative] NVARCHAR(255) NULL,
 	[COAAccountIDPositive] NVARCHAR(255) NULL,
 	[Code] NVARCHAR(255) NULL,
@@ -996,7 +985,6 @@ CREATE TABLE [Currency] (
 	[fid] INT NULL,
 	[GainLossAccount] INT NULL,
 	[Ign] NVARCHAR(255) NULL,
-	[Instance] NVARCHAR(255) NULL,
 	[IsMoneyAccFX] BIT NOT NULL DEFAULT 0,
 	[Iso4217Code] BIT NOT NULL DEFAULT 0,
 	[Isocode] NVARCHAR(255) NULL,
@@ -1104,7 +1092,6 @@ GO
 CREATE TABLE [Depreciation] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[Company_FID] INT NULL,
 	[DepreciationNumber] NVARCHAR(255) NULL,
 	[DepreciationTypeID] INT NULL,
@@ -1197,7 +1184,6 @@ GO
 CREATE TABLE [Interest] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[descr] NVARCHAR(255) NULL,
 	[fid] INT NULL,
 	[InterestTypeID] INT NULL,
@@ -1550,10 +1536,7 @@ GO
 
 CREATE TABLE [Language] (
 	[LanguageID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
-	[Instance] NVARCHAR(255) NULL,
 	[IsDefault] BIT NOT NULL DEFAULT 0,
 	[ISOCode] NVARCHAR(255) NULL,
 	[Language] NVARCHAR(255) NULL,
@@ -1892,9 +1875,7 @@ CREATE TABLE [PayTerm] (
 	[BankFID] INT NULL,
 	[cePayDays] INT NULL,
 	[cePayTermFID] INT NULL,
-	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[Code] NVARCHAR(255) NULL,
 	[Days] INT NULL,
 	[description] NVARCHAR(255) NULL,
@@ -2253,8 +2234,6 @@ CREATE TABLE [ReminderFee] (
 	[dayorder] INT NULL,
 	[days] INT NULL,
 	[fee] DECIMAL(19,4) NULL,
-	[ClientID] INT NULL,
-	[cmID] INT NULL,
 	[ReminderBarLevel] INT NULL
 )
 GO
@@ -2284,7 +2263,25 @@ CREATE TABLE [Report] (
 	[fl_refID] UNIQUEIDENTIFIER NULL,
 	[ReportName] NVARCHAR(255) NULL,
 	[ReportTypeFID] INT NULL,
-	[Type] INT NULL
+	[reportType] INT NULL
+)
+GO
+
+CREATE TABLE [ReportCollection] (
+	[ReportCollectionID] INT IDENTITY(1,1) PRIMARY KEY,
+	[ClientFID] INT NULL,
+	[generalCaption] NVARCHAR(255) NULL,
+	[name] NVARCHAR(255) NULL,
+	[repLanguageFID] INT NULL
+)
+GO
+
+CREATE TABLE [ReportCollectionItem] (
+	[ReportCollectionItemID] INT IDENTITY(1,1) PRIMARY KEY,
+	[filePath] NVARCHAR(255) NULL,
+	[reportCollectionFID] INT NULL,
+	[reportFID] UNIQUEIDENTIFIER NULL,
+	[reportFilterFID] INT NULL
 )
 GO
 
@@ -2607,7 +2604,6 @@ CREATE TABLE [VATPeriod] (
 	[Accountancy] DATETIME NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
-	[DateBegin] DATETIME NULL,
 	[DateFrom] DATETIME NULL,
 	[DateTo] DATETIME NULL,
 	[DateVATPeriodFrom] DATETIME NULL,
