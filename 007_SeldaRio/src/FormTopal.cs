@@ -7,6 +7,9 @@ namespace SeldaRio
 {
     public partial class FormTopal : TzForm
     {
-
+        public FormTopal() : base(false, true)
+        {
+            InitForm();
+        }
     }
 }

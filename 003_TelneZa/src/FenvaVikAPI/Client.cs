@@ -45,12 +45,22 @@ namespace FenvaVikAPI
 		public DateTime DateUntil { get { return this[TzFiscalYearFilter.EndDate].DateTimeValue; } set { this[TzFiscalYearFilter.EndDate].Value = value; } }
 		public DateTime DocDateFrom { get { return this[TzFiscalYearFilter.DocDateFrom].DateTimeValue; } set { this[TzFiscalYearFilter.DocDateFrom].Value = value; } }
 		public DateTime DocDateUntil { get { return this[TzFiscalYearFilter.DocDateUntil].DateTimeValue; } set { this[TzFiscalYearFilter.DocDateUntil].Value = value; } }
+
+		public override string ToString()
+		{
+			return Name;
+		}
 	}
 
 	[TzTableName(TzTable.VATPeriod)]
 	public class VATPeriod : TzDataRow
 	{
 		public DateTime DateFrom { get { return this[TzVATPeriodFilter.DateFrom].DateTimeValue; } set { this[TzVATPeriodFilter.DateFrom].Value = value; } }
+
+		public override string ToString()
+		{
+			return DateFrom.ToShortDateString();
+		}
 	}
 
 	/// <summary>Default number ranges of the current client.</summary>

@@ -160,13 +160,13 @@ namespace FenvaVikAPI
 	public class Country : TzDataRow
 	{
 		public string Code { get { return this[TzCountryFilter.code].StringValue; } set { this[TzCountryFilter.code].Value = value; } }
-		public string Name { get { return this["name"].StringValue; } set { this["name"].Value = value; } }
+		public string Name { get { return this[TzCountryFilter.CountryName].StringValue; } set { this[TzCountryFilter.CountryName].Value = value; } }
 	}
 
-	[TzTableName(TzTable.Language)]
+	[TzTableName(TzTable.LocLanguage)]
 	public class Language : TzDataRow
 	{
-		public string Code { get { return this["code"].StringValue; } set { this["code"].Value = value; } }
-		public string Name { get { return this["name"].StringValue; } set { this["name"].Value = value; } }
+		public string Code { get { return this[TzLocLanguageFilter.Language].StringValue; } set { this[TzLocLanguageFilter.Language].Value = value; } }
+		public string Name { get { return this[TzLocLanguageFilter.Name].StringValue; } set { this[TzLocLanguageFilter.Name].Value = value; } }
 	}
 }

@@ -103,7 +103,7 @@ namespace Obbenix.Tests.SqlServerStandIn
         /// 2026, a VAT period and the user's row for it, checked by the server's start. The instance's
         /// address and databases are put back after the test.
         /// </summary>
-        internal static void WithClientServer(string login, string password, bool isAPIUser, string client, Action<TzServer, ObbenixDB> test)
+        internal static void WithClientServer(string login, string password, bool isAPIUser, string client, Action<TzServer, ObbenixDB> test, string seed = null)
         {
             ObbenixInstance instance = TzServer.Settings.Current;
             string serverIP = instance.ServerIP;
@@ -127,6 +127,8 @@ namespace Obbenix.Tests.SqlServerStandIn
                         + " INSERT INTO Client (Guid, Name, FN_Name) VALUES (@guid, @client, @client); INSERT INTO FiscalYear (ClientFID, Name, StartDate, EndDate) VALUES (1, '2026', '2026-01-01', '2026-12-31');"
                         + " INSERT INTO VATPeriod (ClientFID) VALUES (1); INSERT INTO UserClient (ClientID, ClientFID, UserID, UserFID) VALUES (1, 1, 1, 1)", cn)
                     { Parameters = { new SqlParameter("@t", syncTime), new SqlParameter("@login", login), new SqlParameter("@client", client), new SqlParameter("@guid", Guid.NewGuid()) } }.ExecuteNonQuery();
+                    if (seed != null)
+                        new SqlCommand(seed, cn).ExecuteNonQuery();
                 }
                 var builder = new SqlConnectionStringBuilder(cs);
                 var clientDB = new ObbenixDB { Instance = builder.DataSource, Database = builder.InitialCatalog, Login = builder.UserID, Password = builder.Password };
@@ -175,32 +177,42 @@ namespace Obbenix.Tests.SqlServerStandIn
                     manager.LoginName = "chosen";
                     manager.Settings.Password = "pw";
                     Assert.True(manager.Login(null, true), manager.LoginMsg);
-                    var session = (TzNetClient)server.GetLoginedClients().Single(s => s.Login == "chosen");
-                    var cache = new TzSQLHelper(null);
-                    TzDataRow client = cache.ClientCache.Clients.Single(c => c[TzClientFilter.Name].StringTrimValue == "Demo");
-                    Guid guid = client[TzClientFilter.GUID].GuidValue;
-                    Set(session, "clientID", client.ID);
-                    Set(session, "clientGUID", guid);
-                    Set(session, "fiscalYearID", cache.ClientCache.GetData(guid).FiscalYears.Single().ID);
-                    Set(session, "vatPeriodID", cache.ClientCache.VATPeriods.First(v => v[TzVATPeriodFrnFilter.ClientGUID].GuidValue == guid).ID);
-                    session.InitClientData();
-                    Assert.Equal(TzCommandError.OK, (TzCommandError)typeof(TzNetClient).GetMethod("SetPreviousFiscalYear", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(session, null));
-                    UserAccount user = cache.UserService.GetUser("chosen", false, true);
-                    user.currClientGUID = guid;
-                    cache.UserService.ProcessCacheData(user);
-
-                    var current = new DataSet();
-                    DataTable table = current.Tables.Add("Current");
-                    table.Columns.Add("currUserFID", typeof(int));
-                    table.Columns.Add("currClientGUID", typeof(Guid));
-                    table.Columns.Add("currClientFID", typeof(int));
-                    table.Columns.Add("currFiscalYearFID", typeof(int));
-                    table.Columns.Add("currVatPeriodFID", typeof(int));
-                    table.Rows.Add(session.UserID, guid, session.ClientID, session.FiscalYearID, session.VatPeriodID);
-                    typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { current });
+                    typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { ChooseClient(server, "chosen") });
                     test(server, clientDB, manager);
                 }
             });
+        }
+
+        /// <summary>
+        /// Sets the logged-in session's current client "Demo", its fiscal year and VAT period on the
+        /// server as ApplyUserClient does once the licence check passes; answers them as the
+        /// "Current" table the client classes read.
+        /// </summary>
+        internal static DataSet ChooseClient(TzServer server, string login)
+        {
+            var session = (TzNetClient)server.GetLoginedClients().Single(s => s.Login == login);
+            var cache = new TzSQLHelper(null);
+            TzDataRow client = cache.ClientCache.Clients.Single(c => c[TzClientFilter.Name].StringTrimValue == "Demo");
+            Guid guid = client[TzClientFilter.GUID].GuidValue;
+            Set(session, "clientID", client.ID);
+            Set(session, "clientGUID", guid);
+            Set(session, "fiscalYearID", cache.ClientCache.GetData(guid).FiscalYears.Single().ID);
+            Set(session, "vatPeriodID", cache.ClientCache.VATPeriods.First(v => v[TzVATPeriodFrnFilter.ClientGUID].GuidValue == guid).ID);
+            session.InitClientData();
+            Assert.Equal(TzCommandError.OK, (TzCommandError)typeof(TzNetClient).GetMethod("SetPreviousFiscalYear", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(session, null));
+            UserAccount user = cache.UserService.GetUser(login, false, true);
+            user.currClientGUID = guid;
+            cache.UserService.ProcessCacheData(user);
+
+            var current = new DataSet();
+            DataTable table = current.Tables.Add("Current");
+            table.Columns.Add("currUserFID", typeof(int));
+            table.Columns.Add("currClientGUID", typeof(Guid));
+            table.Columns.Add("currClientFID", typeof(int));
+            table.Columns.Add("currFiscalYearFID", typeof(int));
+            table.Columns.Add("currVatPeriodFID", typeof(int));
+            table.Rows.Add(session.UserID, guid, session.ClientID, session.FiscalYearID, session.VatPeriodID);
+            return current;
         }
 
         private static void Set(TzNetClient session, string field, object value)

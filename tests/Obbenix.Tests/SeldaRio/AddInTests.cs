@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ExcelDna.Integration;
+using JalraRex;
+using Microsoft.Office.Interop.Excel;
+using Obbenix.Tests.SqlServerStandIn;
+using SeldaRio;
+using Xunit;
+using Form = System.Windows.Forms.Form;
+
+namespace Obbenix.Tests.SeldaRio
+{
+	/// <summary>
+	/// The add-in's worksheet functions as the example loads the add-in (the XLL's path, the
+	/// application object, AutoOpen and the add-in's own client class), behind a chosen client:
+	/// the client "Demo" (code D1, Bern) with the fiscal year 2026. The add-in registers
+	/// process-wide handlers that show message boxes, so it runs in an application domain of its
+	/// own (the server stays in the test's: Entity Framework, which its master database uses,
+	/// crashes Mono when loaded again in a new domain); a message box a function shows is closed
+	/// and fails the test.
+	/// </summary>
+	public class AddInTests
+	{
+		const string Seed = "UPDATE Client SET Code = 'D1', City = 'Bern', Street = 'Main Street 1', Zip = '3000' WHERE ClientID = 1;"
+			+ " INSERT INTO Country (ClientFID, code, CountryName) VALUES (1, 'CH', 'Switzerland');"
+			+ " INSERT INTO Currency (ClientID, Isocode, Name, Rate, Unit) VALUES (1, 'CHF', 'Swiss Franc', 1, 1);"
+			+ " INSERT INTO Bank (ClientFID, code, Name, SWIFTCode) VALUES (1, '700', 'Cantonal Bank', 'KBZHCHZZ');"
+			+ " INSERT INTO Party (ClientFID, PartyNum, shortName, Name, City, address1) VALUES (1, 1, 'ACME', 'Acme Ltd', 'Zurich', 'Station Road 2');";
+
+		public class Runner : MarshalByRefObject
+		{
+			private Application excel;
+			private IExcelAddIn addIn;
+			private MelriNexClientManager manager;
+			private readonly List<string> messageBoxes = new List<string>();
+
+			/// <summary>Loads the add-in as the example does and logs it in with the login its dialog would take.</summary>
+			public void Load(string serverAddress, string login, string password)
+			{
+				// The host's UI is up before it loads add-ins (the example enables visual styles:
+				// under Mono that start probes an optional assembly, which the add-in's resolve
+				// handler answers with a message box), here without windows of the test's thread:
+				// Mono posts the end of a message loop to the first thread with windows, which
+				// is to be the manager's.
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(System.Windows.Forms.Application).TypeHandle);
+				excel = new Application();
+				excel.Workbooks.Add();
+				ExcelDnaUtil.Application = excel;
+				XlCall.XllPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MelriNex.xll");
+				addIn = new MelriNex();
+				addIn.AutoOpen();
+				manager = (MelriNexClientManager)MelriNex.Manager;
+				new Thread(CloseMessageBoxes) { IsBackground = true }.Start();
+				manager.ServerAddress = serverAddress;
+				manager.LoginName = login;
+				manager.Settings.Password = password;
+				if (!manager.Login(null, true))
+					throw new InvalidOperationException(manager.LoginMsg);
+			}
+
+			/// <summary>The client class reads the chosen client (the "Current" table of an answer).</summary>
+			public void ReadCurrent(System.Data.DataSet current)
+			{
+				typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(manager, new object[] { current });
+			}
+
+			/// <summary>Ends the manager's thread and the add-in; answers the message boxes shown meanwhile.</summary>
+			public string[] Close()
+			{
+				manager.Dispose();
+				// The manager's thread ends with its message loop before the domain goes (an abort
+				// there is an exception its handler shows in a message box). Under Mono a thread's
+				// end of loop may miss its wake-up while another thread talks to the display: posted
+				// again until it ends.
+				var field = typeof(MelriNex).GetField("manager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+				var loop = (System.Windows.Forms.Control)typeof(PelvaTor.TzClientManager).GetField("loopInvoker", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(manager);
+				for (int i = 0; field.GetValue(null) != null && i < 100; i++)
+				{
+					Thread.Sleep(100);
+					if (i % 10 == 9)
+						loop.BeginInvoke(new Action(System.Windows.Forms.Application.ExitThread));
+				}
+				addIn.AutoClose();
+				return messageBoxes.ToArray();
+			}
+
+			private void CloseMessageBoxes()
+			{
+				while (true)
+				{
+					Thread.Sleep(500);
+					try
+					{
+						foreach (Form box in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+						{
+							messageBoxes.Add(box.Text + " " + box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(box));
+							box.BeginInvoke(new Action(box.Close));
+						}
+					}
+					catch (InvalidOperationException)
+					{
+					}
+				}
+			}
+
+			/// <summary>The rows of a sheet, each its cells' formulas joined by tabs.</summary>
+			private string[] Sheet(string name)
+			{
+				Worksheet sheet = excel.Worksheets.Cast<Worksheet>().Single(w => w.Name == name);
+				object[,] cells = (object[,])sheet.UsedRange.Formula;
+				return Enumerable.Range(0, cells.GetLength(0)).Select(r => string.Join("\t", Enumerable.Range(0, cells.GetLength(1)).Select(c => cells[r, c]))).ToArray();
+			}
+
+			public object[] ClientAndFiscalYearCells()
+			{
+				return new object[]
+				{
+					MelriNex.TopalCurrentClientName(), MelriNex.TopalCurrentClientCode(), MelriNex.PelvaTorCode("Demo"), MelriNex.PelvaTorCity("Demo"),
+					MelriNex.PelvaTorStreet("Demo"), MelriNex.PelvaTorZip("Demo"), MelriNex.PelvaTorZip("Other"),
+					MelriNex.TopalCurrentFiscalYear(), MelriNex.TopalCurrentFiscalYearDateFrom(), MelriNex.TopalCurrentFiscalYearDateUntil(),
+					MelriNex.TopalGetFiscalYearDateFrom("2026"), MelriNex.TopalGetFiscalYearDateUntil("2026"), MelriNex.TopalGetPreviousYear("2026"),
+					MelriNex.TopalSetGlobalFiscalYear("2026"), MelriNex.TopalSetGlobalFiscalYear("1999")
+				};
+			}
+
+			public object[] SheetDumps()
+			{
+				MelriNex.TopalGetCountries();
+				MelriNex.TopalGetCurrencies();
+				MelriNex.TopalGetLanguages();
+				MelriNex.TopalGetBanks();
+				MelriNex.TopalGetParties();
+				return new[] { "Settings", "Countries", "Currencies", "Languages", "Banks", "Parties" }.Select(Sheet).ToArray<object>();
+			}
+
+			public object[] PropertiesForm()
+			{
+				MelriNex.TopalShowProperties();
+				Form form = System.Windows.Forms.Application.OpenForms.OfType<FormTopal>().Single();
+				return new object[] { form.Visible }.Concat(new[] { "cb_Clients", "cb_FiscalYears", "cb_VATPeriods" }.Select(name =>
+				{
+					var comboBox = (System.Windows.Forms.ToolStripComboBox)typeof(FormTopal).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+					return (object)(comboBox.Items.Count + " " + comboBox.Text);
+				})).ToArray();
+			}
+
+			public string Logout()
+			{
+				return MelriNex.TopalLogout();
+			}
+		}
+
+		/// <summary>
+		/// WithClientServer's server (user "chosen", client "Demo" with the seed's rows); the add-in,
+		/// in an application domain of its own, logged in, with the chosen client set on the server
+		/// as ApplyUserClient does once the licence check passes (ChooseClient) and read by it.
+		/// </summary>
+		private static T Run<T>(Func<Runner, TzServer, T> job)
+		{
+			T result = default(T);
+			string[] messageBoxes = null;
+			StandInDatabase.WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) =>
+			{
+				AppDomain domain = AppDomain.CreateDomain("SeldaRio", null, AppDomain.CurrentDomain.SetupInformation);
+				Runner runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+				try
+				{
+					runner.Load("127.0.0.1:" + TzServer.Settings.Current.ServerPort, "chosen", "pw");
+					runner.ReadCurrent(StandInDatabase.ChooseClient(server, "chosen"));
+					result = job(runner, server);
+				}
+				finally
+				{
+					messageBoxes = runner.Close();
+					AppDomain.Unload(domain);
+				}
+			}, Seed);
+			Assert.Empty(messageBoxes);
+			return result;
+		}
+
+		/// <summary>
+		/// The client's cells (name, code, city, street, zip; an unknown client is refused) and the
+		/// fiscal year's (name, dates as the server's rows give them, the previous year of the first
+		/// year is itself); a fiscal year the client doesn't have is refused.
+		/// </summary>
+		[Fact]
+		public void ClientAndFiscalYearCells()
+		{
+			DateTime from = new DateTime(2026, 1, 1), until = new DateTime(2026, 12, 31);
+			Assert.Equal(new object[] { "Demo", "D1", "D1", "Bern", "Main Street 1", "3000", "#error: Please enter valid Client", "2026", from, until,
+				from.ToShortDateString(), until.ToShortDateString(), "2026", "OK", "#error: Please enter valid FiscalYear" }, Run((r, server) => r.ClientAndFiscalYearCells()));
+		}
+
+		/// <summary>
+		/// Each sheet dump fills its sheet with a header row and the client's rows; the first dump
+		/// makes the Settings sheet with the client's code, name and fiscal year and the formulas
+		/// that set them.
+		/// </summary>
+		[Fact]
+		public void SheetDumpsFillTheirSheetsWithTheClientsRows()
+		{
+			object[] sheets = Run((r, server) => r.SheetDumps());
+			Assert.Equal(new[] { "Client Code", "D1", "=TopalSetGlobalClientByCode(B1)" }, ((string[])sheets[0])[0].Split('\t'));
+			Assert.Equal(new[] { "Client Name\tDemo\t=TopalSetGlobalClient(B2)", "Fiscal Year\t2026\t=TopalSetGlobalFiscalYear(B3)" }, ((string[])sheets[0]).Skip(1).Take(2));
+			Assert.Equal(new[] { "Code\tName", "CH\tSwitzerland" }, sheets[1]);
+			Assert.Equal(new[] { "Code\tName\tRate\tUnit", "CHF\tSwiss Franc\t1.0000\t1.0000" }, sheets[2]);
+			Assert.Equal(new[] { "Code\tName", "en\tEnglish" }, sheets[3]);
+			Assert.Equal("700\tCantonal Bank\t\t\t\tKBZHCHZZ", ((string[])sheets[4])[1]);
+			Assert.Equal("1\tACME\tAcme Ltd\t\t\tZurich\tStation Road 2\t", ((string[])sheets[5])[1]);
+		}
+
+		/// <summary>The properties form lists the user's client, its fiscal years and VAT periods with the current ones chosen.</summary>
+		[Fact]
+		public void PropertiesFormListsTheChosenClient()
+		{
+			Assert.Equal(new object[] { true, "1 DemoD1", "1 2026", "1 " + DateTime.MinValue.ToShortDateString() }, Run((r, server) => r.PropertiesForm()));
+		}
+
+		/// <summary>Logout ends the add-in's session on the server.</summary>
+		[Fact]
+		public void LogoutEndsTheSession()
+		{
+			Assert.Equal(new object[] { "No Error", 0 }, Run((r, server) => new object[] { r.Logout(), server.GetLoginedClients().Count }));
+		}
+	}
+}
