@@ -37,8 +37,8 @@ namespace IxtaVik
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		AutomationUpdate,
 		bllImportStart,
-		ChangeSysLoginPass,
-		CheckForDatabase,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)] ChangeSysLoginPass,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Update, false, true)] CheckForDatabase,
 		CheckInstanceName,
 		ClientProgress,
 		CMD_SYSTEM_MESSAGE,
@@ -47,7 +47,7 @@ namespace IxtaVik
 		CmdQuery,
 		CompletedCommand,
 		ConfirmImport,
-		CreateDataBase,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Insert, false, true)] CreateDataBase,
 		CreateDialogGroupsDelete,
 		CreateDialogGroupsGetSar,
 		CreateDialogGroupsSave,
@@ -59,7 +59,6 @@ namespace IxtaVik
 		CreateDialogUsersSaveUserClient,
 		CreateMobileRegister,
 		CreateMobileUnregister,
-		CurrencyCreate,
 		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Delete, true, true)]
 		CurrencyDelete,
 		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Select)]
@@ -77,13 +76,13 @@ namespace IxtaVik
 		DBClients,
 		DBShrink,
 		DBUsers,
-		DbConnectionCheck,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)] DbConnectionCheck,
 		DefRecalcCommand,
 		[TzCommand(TzAccessArea.Organization, TzAccessMethod.Delete, true, true)]
 		DeleteCountry,
 		[TzCommand]
 		DoNothing,
-		ExecuteResultQuery,
+		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, true, true)] ExecuteResultQuery,
 		ExtLoginCommand,
 		ExtLoginCommand2,
 		FillTotalsCommand,
@@ -104,8 +103,8 @@ namespace IxtaVik
 		GetInstances,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		GetLocalizationLanguages,
-		GetLocalSqlInstanceDatabases,
-		GetLocalSqlInstances,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)] GetLocalSqlInstanceDatabases,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)] GetLocalSqlInstances,
 		GetReadVerifyPassKeyCommand,
 		GetServerState,
 		GetSettings,
@@ -158,11 +157,14 @@ namespace IxtaVik
 		qmClientSettigns,
 		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		qmRepLanguageForClient,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		qmReportCollectionsForLanguageAndClient,
 		RedirectCommand,
 		ReEnterCommand,
 		RemoveInstance,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		ReportCollectionGetFilter,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		ReportCreate,
 		Rights,
 		Sar,
@@ -207,6 +209,7 @@ namespace IxtaVik
 		ClearServerLog,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		ClientWizard,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		CloneClient,
 		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Update, true, true)]
 		CoaMigration,
@@ -252,6 +255,7 @@ namespace IxtaVik
 		DeleteUserGroup,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, true, true)]
 		ExecuteSqlQuery,
+		[TzCommand(TzAccessArea.Export, TzAccessMethod.Execute)]
 		ExportClient,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		FindLocalization,
@@ -315,7 +319,9 @@ namespace IxtaVik
 		GetUserCertificate,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		GetUserCustomSettings,
+		[TzCommand(TzAccessArea.Import, TzAccessMethod.Execute, false, true)]
 		ImportClient,
+		[TzCommand(TzAccessArea.Import, TzAccessMethod.Select, false)]
 		ImportPrepare,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Execute, false)]
 		KickUsers,
@@ -374,6 +380,7 @@ namespace IxtaVik
 		SetArchivePath,
 		[TzCommand(TzAccessArea.COatree, TzAccessMethod.Update, true, true)]
 		SetCOACounter,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		SetClientPass,
 		SetDefault,
 		SetInstanceSettings,
@@ -392,6 +399,7 @@ namespace IxtaVik
 		SynchronizeBankFile,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		UpdateLocalizationString,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, true, true)]
 		VerifyClient,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		ViewServerErrorLog,
@@ -425,6 +433,6 @@ namespace IxtaVik
 		// Commands that the first commit's callers send under another name than their handler's.
 		AutomationSaveTask = AutomationAddTask, AutomationEnd = AutomationUpdate, GetAutomationData = AutomationGetRelatedClients, AutomationGetLog = IC_GET_AUTOMATION_LOGS,
 		AutomationExecuteAction = Script_ExecInObbenixService, DBDataViewGet = GetDataView, GetDMSConfig = qmClientSettigns, LinkReportDocument = AttachmentCreateWithFileSettingsByFilePath,
-		GetReportLanguages = qmRepLanguageForClient
+		GetReportLanguages = qmRepLanguageForClient, CurrencyCreate = CurrencySynchronizeRates, GetReportCollections = qmReportCollectionsForLanguageAndClient
 	}
 }

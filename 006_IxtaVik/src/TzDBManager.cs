@@ -14,7 +14,7 @@ namespace IxtaVik
 	/// delete from the table's filter enums (SelFlt/FrnFlt/UpdFlt/GrpFlt/SumFlt/CountFlt), the
 	/// conditions of Criteria and the sort of Order; values always go as parameters. Setting Table
 	/// starts over (filters, criteria, order and data row); Reset does the same for the current
-	/// table. Commands run on the session's connection and transaction (IDBInfo) and report their
+	/// table; a command's criteria are its own (the next command starts without them). Commands run on the session's connection and transaction (IDBInfo) and report their
 	/// state through its CheckState.
 	/// </summary>
 	public class TzDBManager
@@ -425,6 +425,9 @@ namespace IxtaVik
 			}
 			foreach (Enum field in Distinct(sumFlt.Concat(countFlt)).Where(f => !columns.Contains(f)))
 				items.Add((sumFlt.Contains(field) ? "SUM(" : "COUNT(") + FieldExpr(sql, field, alias) + ") AS " + Quote(TzField.Get(field).Name));
+			// Something is summed or counted: the plain columns are its groups (the table's own
+			// columns as alias.* are not).
+			bool summed = items.Count > plainExprs.Count;
 			if (all || items.Count == 0)
 				items.Insert(0, alias + ".*");
 			sql.Text.Append("SELECT ");
@@ -435,7 +438,7 @@ namespace IxtaVik
 			sql.Text.Append(string.Join(", ", items)).Append(" FROM ").Append(alias);
 			Where(sql, alias);
 			List<string> groups = grpFlt.Select(f => FieldExpr(sql, f, alias)).ToList();
-			if (groups.Count == 0 && items.Count > plainExprs.Count && plainExprs.Count > 0)
+			if (groups.Count == 0 && summed && plainExprs.Count > 0)
 				groups = plainExprs;
 			if (groups.Count > 0)
 				sql.Text.Append(" GROUP BY ").Append(string.Join(", ", groups));
@@ -531,7 +534,7 @@ namespace IxtaVik
 
 		public TzCommandError dbSelect(out DataTable dt)
 		{
-			return Fill(BuildSelect(false, SelectColumns, true), tableInfo.TableName, out dt);
+			return Done(Fill(BuildSelect(false, SelectColumns, true), tableInfo.TableName, out dt));
 		}
 
 		public TzCommandError dbSelect(out TzDataTable dt)
@@ -545,12 +548,12 @@ namespace IxtaVik
 		/// <summary>Selects the selection's columns and the given fields.</summary>
 		public TzCommandError dbSelect(out DataTable dt, params Enum[] fields)
 		{
-			return Fill(BuildSelect(false, Distinct(SelectColumns.Concat(fields)), true), tableInfo.TableName, out dt);
+			return Done(Fill(BuildSelect(false, Distinct(SelectColumns.Concat(fields)), true), tableInfo.TableName, out dt));
 		}
 
 		public TzCommandError dbSelectDistinct(out DataTable dt)
 		{
-			return Fill(BuildSelect(true, SelectColumns, true), tableInfo.TableName, out dt);
+			return Done(Fill(BuildSelect(true, SelectColumns, true), tableInfo.TableName, out dt));
 		}
 
 		public TzCommandError dbSelectDistinct(out TzDataTable dt)
@@ -615,19 +618,32 @@ namespace IxtaVik
 			if (distinct && result != null)
 				result = result.DefaultView.ToTable(true);
 			dt = ToTzTable(result);
-			return err;
+			return Done(err);
 		}
 
 		/// <summary>A delete whose list condition holds values, in parts (see Split).</summary>
 		public TzCommandError dbDeleteSplit(IList values)
 		{
-			return Split(values, dbDelete);
+			return Done(Split(values, dbDelete));
 		}
 
-		/// <summary>The GrpFlt columns with the sums of the SumFlt columns.</summary>
+		/// <summary>
+		/// The GrpFlt columns with the sums of the SumFlt columns; without SumFlt columns the SelFlt
+		/// columns are the ones summed (one row when there are no groups).
+		/// </summary>
 		public TzCommandError dbSum(out DataTable dt)
 		{
-			return Fill(BuildSelect(false, grpFlt.Concat(sumFlt)), tableInfo.TableName, out dt);
+			TzFilter sums = sumFlt;
+			if (sumFlt.Count == 0)
+				sumFlt = selFlt;
+			try
+			{
+				return Done(Fill(BuildSelect(false, grpFlt.Concat(sumFlt)), tableInfo.TableName, out dt));
+			}
+			finally
+			{
+				sumFlt = sums;
+			}
 		}
 
 		public TzCommandError dbCount(out int count)
@@ -639,7 +655,7 @@ namespace IxtaVik
 			object result = null;
 			TzCommandError err = Run(CreateCommand(sql.Text.ToString(), sql.Parameters), c => result = c.ExecuteScalar());
 			count = result == null || result is DBNull ? 0 : Convert.ToInt32(result);
-			return err;
+			return Done(err);
 		}
 
 		public TzCommandError dbCount(out bool any)
@@ -662,8 +678,9 @@ namespace IxtaVik
 
 		/// <summary>
 		/// Inserts the set columns of DataRow (the others take the table's defaults). A Guid key is
-		/// given (a new Guid when empty); any other key without a value, or with a new row's (-1, 0),
-		/// is numbered by the database unless withID. The key is kept in DataRow and in
+		/// given (a new Guid when empty); any other key is numbered by the database unless withID
+		/// (dbInsertWithID writes the key the row holds, dbInsert leaves the numbering to the
+		/// database, as the import's managers tell them apart). The key is kept in DataRow and in
 		/// LastID/LastGuid.
 		/// </summary>
 		private TzCommandError Insert(bool withID)
@@ -674,9 +691,8 @@ namespace IxtaVik
 			bool guidKey = pkey != null && TzField.Get(pkey).Type == typeof(Guid);
 			if (guidKey && DataRow[pkey].GuidValue == Guid.Empty)
 				DataRow[pkey].Value = Guid.NewGuid();
-			// A key holding a value other than a new row's (-1, 0) is written as it is.
 			int id;
-			bool numbered = pkey != null && !guidKey && !withID && (DataRow[pkey].IsNull || int.TryParse(DataRow[pkey].StringValue, out id) && id <= 0);
+			bool numbered = pkey != null && !guidKey && !withID;
 			SqlBuilder sql = new SqlBuilder();
 			List<string> names = new List<string>(), values = new List<string>();
 			foreach (Enum field in OwnColumns(Enum.GetValues(tableInfo.FilterType).Cast<Enum>()))
@@ -709,7 +725,7 @@ namespace IxtaVik
 		private TzCommandError Write(Func<TzCommandError> write)
 		{
 			if (!useTransaction || Transaction != null)
-				return write();
+				return Done(write());
 			ownTransaction = dbInfo.SQLConnection.BeginTransaction();
 			TzCommandError err = TzCommandError.SQLError;
 			try
@@ -724,6 +740,16 @@ namespace IxtaVik
 					ownTransaction.Rollback();
 				ownTransaction = null;
 			}
+			return Done(err);
+		}
+
+		/// <summary>
+		/// A command's criteria hold for that command only: the next command on the table starts
+		/// without them (the callers add the next command's conditions without setting the table again).
+		/// </summary>
+		private TzCommandError Done(TzCommandError err)
+		{
+			criteria = new TzCriteria();
 			return err;
 		}
 

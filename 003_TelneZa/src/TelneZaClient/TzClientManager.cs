@@ -190,9 +190,15 @@ namespace TelneZaClient
 		#endregion
 
 		#region Clients and fiscal years
+		/// <summary>
+		/// A new client is made (NewClient); a changed one, the session's current client, is imported
+		/// over its row (ImportClient as an update: the server's client manager takes the changes).
+		/// </summary>
 		public TzCommandError SaveClient(Client client)
 		{
-			return Send(client.IsNew ? TzCommand.NewClient : TzCommand.SetGlobalClient, client);
+			if (client.IsNew)
+				return Send(TzCommand.NewClient, client);
+			return Query(TzCommand.ImportClient, ds => ReadBack(ds, client), RowTable(client), InputTable("ImportSettings", "ImportKind", (int)TzImportKind.Update, "withConfirmation", false));
 		}
 
 		/// <summary>Reloads the user's clients with their fiscal years (client's list included).</summary>
@@ -240,7 +246,8 @@ namespace TelneZaClient
 
 		/// <summary>
 		/// The VAT share of a gross amount (or of the net amount when not inclusive) at the code's
-		/// rate, into the posting with the code's account.
+		/// rate, into the posting with the code's account; the posting's amount is the net amount
+		/// (the server books amount and VAT amount apart).
 		/// </summary>
 		public void FillVATPostingAmount(Posting posting, VAT vat, decimal grossAmount, decimal grossFcAmount, bool isInclusive)
 		{
@@ -251,10 +258,10 @@ namespace TelneZaClient
 			posting.VatFID = vat.ID;
 			posting.VatAccountFID = vat.AccountFID;
 			posting.VatPercent = vat.Rate;
-			posting.Amount = grossAmount;
-			posting.FcAmount = grossFcAmount;
 			posting.VatAmount = Math.Round(grossAmount * factor, 2);
 			posting.VatFcAmount = Math.Round(grossFcAmount * factor, 2);
+			posting.Amount = isInclusive ? grossAmount - posting.VatAmount : grossAmount;
+			posting.FcAmount = isInclusive ? grossFcAmount - posting.VatFcAmount : grossFcAmount;
 		}
 
 		public TzCommandError GetCustomClientSettings(string name, out string value)
@@ -388,9 +395,9 @@ namespace TelneZaClient
 			return table;
 		}
 
-		private static void ReadBack(DataSet ds, TzDataRow row)
+		private static void ReadBack(DataSet ds, TzDataRow row, string tableName = null)
 		{
-			DataTable table = FindTable(ds, row.TableName);
+			DataTable table = FindTable(ds, tableName ?? row.TableName);
 			if (table != null && table.Rows.Count > 0)
 				row.Import(table.Rows[0]);
 		}
@@ -410,25 +417,40 @@ namespace TelneZaClient
 			return Query(TzCommand.GetParty, ds =>
 			{
 				ReadBack(ds, party);
-				ReadBack(ds, party.Person);
+				ReadBack(ds, party.Person, "PartyPerson");
 				ReadBack(ds, party.Debtor);
+				ReadBack(ds, party.Debtor.Person, "DebtorPerson");
 				ReadBack(ds, party.Creditor);
+				ReadBack(ds, party.Creditor.Person, "CreditorPerson");
 				party.Debtor.PayMethods.Clear();
 				party.Creditor.PayMethods.Clear();
 				DataTable payMethods = FindTable(ds, new PayMethod().TableName);
 				if (payMethods != null)
 					foreach (PayMethod method in payMethods.Rows.Cast<DataRow>().Select(ReadRow<PayMethod>))
-						(method[TzPayMethodFilter.cePersonRoleFID].IntValue == (int)TzPersonRole.Creditor ? party.Creditor.PayMethods : party.Debtor.PayMethods).Add(method);
+						(method[TzPayMethodFilter.PersonRoleFID].IntValue == (int)TzPersonRole.Creditor ? party.Creditor.PayMethods : party.Debtor.PayMethods).Add(method);
 			}, RowTable(party), InputTable("Settings", "withAdditionalData", true));
 		}
 		public TzCommandError SaveParty(Party party)
 		{
+			party.Person[TzPersonFilter.PersonRole].Value = (int)TzPersonRole.CompanyContactPerson;
 			return Query(TzCommand.SaveParty, ds => ReadBack(ds, party), RowTable(party), RowTable(party.Person));
 		}
 		public TzCommandError DeleteParty(Party party) { return Send(TzCommand.DeleteParty, party); }
-		public TzCommandError SaveDebtor(Debtor debtor) { return Send(TzCommand.SaveDebtor, debtor); }
+		public TzCommandError SaveDebtor(Debtor debtor) { return SaveRole(TzCommand.SaveDebtor, debtor, debtor.Person, debtor.PayMethods); }
 		public TzCommandError DeleteDebtor(Debtor debtor) { return Send(TzCommand.DeleteDebtor, debtor); }
-		public TzCommandError SaveCreditor(Creditor creditor) { return Send(TzCommand.SaveCreditor, creditor); }
+		public TzCommandError SaveCreditor(Creditor creditor) { return SaveRole(TzCommand.SaveCreditor, creditor, creditor.Person, creditor.PayMethods); }
+
+		/// <summary>A debtor or creditor with its person and pay methods, as the server saves them; the saved rows are read back.</summary>
+		private TzCommandError SaveRole(TzCommand cmd, TzDataRow role, Person person, DataRowList<PayMethod> payMethods)
+		{
+			return Query(cmd, ds =>
+			{
+				ReadBack(ds, role);
+				ReadBack(ds, person);
+				if (FindTable(ds, new PayMethod().TableName) != null)
+					ReadList(ds, payMethods);
+			}, RowTable(role), RowTable(person), ListTable(payMethods));
+		}
 		public TzCommandError DeleteCreditor(Creditor creditor) { return Send(TzCommand.DeleteCreditor, creditor); }
 
 		public TzCommandError FindParty(int partyNum, out Party party)
@@ -540,7 +562,10 @@ namespace TelneZaClient
 			return table;
 		}
 
-		/// <summary>The server renders the report; its first attachment is written to filePath.</summary>
+		/// <summary>
+		/// The server runs the report (ReportCreate: its data set); List & Label exports it to filePath
+		/// in the target printType numbers (the REST server's ReportPrintType: Pdf 0, Html 1, ...).
+		/// </summary>
 		private TzCommandError Print(Report report, IReportFilter filter, int printType, string filePath)
 		{
 			if (!IsConnected || !IsLogined)
@@ -548,13 +573,14 @@ namespace TelneZaClient
 			using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
 			{
 				query.DS.Tables.Add(RowTable(report));
-				query.DS.Tables.Add(InputTable("Print", "printType", printType));
 				if (filter != null)
 					query.DS.Tables.Add(FilterTable(filter));
 				using (TzQuery reply = ProcessQuery(query, false))
+				using (TzReportManagerCore reports = new TzReportManagerCore())
 				{
-					if (reply.Result == TzCommandError.OK && reply.Attachments.Count > 0)
-						File.Copy(reply.Attachments[0].filePath, filePath, true);
+					string message;
+					if (reply.Result == TzCommandError.OK && !reports.Export(reply.DS, filePath, (combit.ListLabel21.LlExportTarget)printType, false, out message))
+						return TzCommandError.ReportCreationCommandFailed;
 					return reply.Result;
 				}
 			}

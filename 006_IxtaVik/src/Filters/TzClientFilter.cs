@@ -9,6 +9,7 @@ namespace IxtaVik
 		ID = ClientID,
 		id = ClientID,
 		PKey = ClientID,
+		ID_ClientID = ClientID,
 		[TzField("Address1", TzFieldType.String)]
 		Address1,
 		address1 = Address1,
@@ -29,16 +30,10 @@ namespace IxtaVik
 		city = City,
 		[TzField("Client", TzFieldType.Guid)]
 		Client,
-		[TzField("ClientCode", TzFieldType.String)]
-		ClientCode,
 		[TzField("ClientConfig", TzFieldType.Integer0)]
 		ClientConfig,
 		CLIENTCREATIONDATE,
-		[TzField("ClientDB", TzFieldType.Guid)]
-		ClientDB,
 		ClientFID,
-		[TzField("ClientName", TzFieldType.String)]
-		ClientName,
 		[TzField("clientNumber", TzFieldType.String)]
 		clientNumber,
 		ClientVersion,
@@ -46,6 +41,9 @@ namespace IxtaVik
 		[TzField("Code", TzFieldType.String)]
 		Code,
 		code = Code,
+		ClientCode = Code,
+		ID_ClientNo = Code,
+		[TzField("Config", TzFieldType.Binary)]
 		Config,
 		[TzField("countryID", TzFieldType.Integer1m)]
 		countryID,
@@ -68,25 +66,21 @@ namespace IxtaVik
 		FN_Name,
 		[TzField("FolderName", TzFieldType.String)]
 		FolderName,
-		[TzField("GlobalUID", TzFieldType.Guid)]
-		GlobalUID,
 		[TzField("Guid", TzFieldType.Guid)]
 		Guid,
 		GUID = Guid,
+		GlobalUID = Guid,
 		ClientGUID = Guid,
+		ClientDB = Guid,
 		clientGUID = ClientGUID,
 		clientGuid = ClientGUID,
 		ID_ClientGUID = ClientGUID,
 		guidid = Guid,
-		GUIDFilter,
+		GUIDFilter = Guid,
 		ID_ClientAllowDocBook,
 		[TzField("ID_ClientCreateSlibVersion", TzFieldType.String)]
 		ID_ClientCreateSlibVersion,
-		ID_ClientID,
 		ID_ClientKeyDate,
-		[TzField("ID_ClientName", TzFieldType.String)]
-		ID_ClientName,
-		ID_ClientNo,
 		ID_ClientSlibVersion,
 		[TzField("InvestorFID", TzFieldType.Integer1m)]
 		InvestorFID,
@@ -112,6 +106,8 @@ namespace IxtaVik
 		Name,
 		NAME = Name,
 		name = Name,
+		ClientName = Name,
+		ID_ClientName = Name,
 		[TzField("Name1", TzFieldType.String)]
 		Name1,
 		PASS,

@@ -26,7 +26,7 @@ namespace Obbenix.Tests.SeldaRio
 	{
 		const string Seed = "UPDATE Client SET Code = 'D1', City = 'Bern', Street = 'Main Street 1', Zip = '3000' WHERE ClientID = 1;"
 			+ " INSERT INTO Country (ClientFID, code, CountryName) VALUES (1, 'CH', 'Switzerland');"
-			+ " INSERT INTO Currency (ClientID, Isocode, Name, Rate, Unit) VALUES (1, 'CHF', 'Swiss Franc', 1, 1);"
+			+ " INSERT INTO Currency (ClientFID, Isocode, Name, Rate, Unit) VALUES (1, 'CHF', 'Swiss Franc', 1, 1);"
 			+ " INSERT INTO Bank (ClientFID, code, Name, SWIFTCode) VALUES (1, '700', 'Cantonal Bank', 'KBZHCHZZ');"
 			+ " INSERT INTO Party (ClientFID, PartyNum, shortName, Name, City, address1) VALUES (1, 1, 'ACME', 'Acme Ltd', 'Zurich', 'Station Road 2');";
 
@@ -217,7 +217,7 @@ namespace Obbenix.Tests.SeldaRio
 		[Fact]
 		public void PropertiesFormListsTheChosenClient()
 		{
-			Assert.Equal(new object[] { true, "1 DemoD1", "1 2026", "1 " + DateTime.MinValue.ToShortDateString() }, Run((r, server) => r.PropertiesForm()));
+			Assert.Equal(new object[] { true, "1 DemoD1", "1 2026", "1 " + new DateTime(2026, 1, 1).ToShortDateString() }, Run((r, server) => r.PropertiesForm()));
 		}
 
 		/// <summary>Logout ends the add-in's session on the server.</summary>

@@ -1,0 +1,256 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using IxtaVik;
+using JalraRex;
+using TelbeNix;
+using Obbenix.Tests.SqlServerStandIn;
+using Xunit;
+
+namespace Obbenix.Tests.JalraRex
+{
+    /// <summary>
+    /// The jobs of a chosen client's data (clients, master data, data views, localization,
+    /// documents), each sent through the REST sessions' client class to the running server.
+    /// </summary>
+    public class ClientDataTests
+    {
+        /// <summary>Sends a command with its input tables; the answer's result, its tables in answer.</summary>
+        private static TzCommandError Send(PelvaTor.TzClientManager manager, TzCommand cmd, out DataSet answer, params DataTable[] input)
+        {
+            using (TzQuery query = new TzQuery(cmd))
+            {
+                foreach (DataTable table in input)
+                    query.DS.Tables.Add(table);
+                query.Empty = input.Length == 0;
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                {
+                    answer = reply.DS.Copy();
+                    return reply.Result;
+                }
+            }
+        }
+
+        private static DataTable Row(string table, params object[] columns)
+        {
+            DataTable result = new DataTable(table);
+            for (int i = 0; i < columns.Length; i += 2)
+                result.Columns.Add((string)columns[i], columns[i + 1].GetType());
+            result.Rows.Add(Enumerable.Range(0, columns.Length / 2).Select(i => columns[2 * i + 1]).ToArray());
+            return result;
+        }
+
+        /// <summary>
+        /// A master data class's kind (OnMDPartner): a partner saved (PartnerSave, the client's
+        /// column set by the server), listed by the client class (PartnerGet through its data view,
+        /// the answer's table named after the partners' table) and deleted by its key.
+        /// </summary>
+        [Fact]
+        public void MasterDataClassSavesListsAndDeletesItsKind()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var partner = new TzDataRow(TzTable.Partner);
+                partner[TzPartnerFilter.Name].Value = "Holding AG";
+                partner[TzPartnerFilter.Participation].Value = 40m;
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PartnerSave, out answer, partner.ExportToDataTable()));
+                int id = (int)answer.Tables["Partner"].Rows[0]["PartnerID"];
+
+                Assert.Equal(TzCommandError.OK, manager.LoadPartners());
+                Assert.Equal(new[] { "Holding AG" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PartnerDelete, out answer, Row("Partner", "PartnerID", id)));
+                Assert.Equal(TzCommandError.OK, manager.LoadPartners());
+                Assert.Empty(manager.Partners);
+            });
+        }
+
+        /// <summary>
+        /// The plugins' kinds (TzCountryCmdPlugin, TzCurrencyCmdPlugin): a country and a currency
+        /// saved, listed by the client class, deleted by their key and no more listed.
+        /// </summary>
+        [Fact]
+        public void PluginsSaveListAndDeleteCountriesAndCurrencies()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var country = new TzDataRow(TzTable.Country);
+                country[TzCountryFilter.CountryCode].Value = "CH";
+                var currency = new TzDataRow(TzTable.Currency);
+                currency[TzCurrencyFilter.Code].Value = "CHF";
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveCountries, out answer, country.ExportToDataTable()));
+                int countryID = (int)answer.Tables["Country"].Rows[0]["CountryID"];
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencySave, out answer, currency.ExportToDataTable()));
+                int currencyID = (int)answer.Tables["Currency"].Rows[0]["CurrencyID"];
+
+                Assert.Equal(TzCommandError.OK, manager.LoadCountries());
+                Assert.Equal(new[] { "CH" }, manager.Countries.Select(c => c[TzCountryFilter.CountryCode].StringValue));
+                Assert.Equal(TzCommandError.OK, manager.LoadCurrencies());
+                Assert.Equal(new[] { "CHF" }, manager.Currencies.Select(c => c[TzCurrencyFilter.Code].StringValue));
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteCountry, out answer, Row("Country", "CountryID", countryID)));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencyDelete, out answer, Row("Currency", "CurrencyID", currencyID)));
+                Assert.Equal(TzCommandError.OK, manager.LoadCountries());
+                Assert.Empty(manager.Countries);
+                Assert.Equal(TzCommandError.OK, manager.LoadCurrencies());
+                Assert.Empty(manager.Currencies);
+            });
+        }
+
+        /// <summary>A bank saved, listed and deleted by the client class (SaveBank, GetBanks, DeleteBank).</summary>
+        [Fact]
+        public void BankIsSavedListedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var bank = new FenvaVikAPI.Bank { Name = "Kantonalbank", Swift = "KBBECH22" };
+                Assert.Equal(TzCommandError.OK, manager.SaveBank(bank));
+                Assert.Equal(TzCommandError.OK, manager.LoadBanks());
+                Assert.Equal(new[] { "KBBECH22" }, manager.Banks.Select(b => b.Swift));
+
+                Assert.Equal(TzCommandError.OK, manager.DeleteBank(bank));
+                Assert.Equal(TzCommandError.OK, manager.LoadBanks());
+                Assert.Empty(manager.Banks);
+            });
+        }
+
+        /// <summary>
+        /// A cost centre saved and listed by the client class (SaveCCTreeItem, GetCCTreeItems: the list
+        /// takes the client's cost centres that are no templates), deleted (DeleteCCTreeItem).
+        /// </summary>
+        [Fact]
+        public void CostCenterIsSavedListedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var costCenter = new FenvaVikAPI.CostCenter { Code = "100", Name = "Sales" };
+                Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(costCenter));
+                Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                Assert.Equal(new[] { "Sales" }, manager.CostCenters.Select(c => c.Name));
+
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteCCTreeItem, out answer, Row("CostCenter", "CostCenterID", manager.CostCenters[0].ID)));
+                Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                Assert.Empty(manager.CostCenters);
+            });
+        }
+
+        /// <summary>
+        /// The chosen client's export (ExportClient as an export of the client): its tables with the
+        /// client, its fiscal year and VAT period; then its deletion (DeleteClient): its rows are gone
+        /// and the server lists it no more. A second client keeps the database (the deletion of a
+        /// database's last client drops the database through SMO, which does not run under Mono).
+        /// </summary>
+        [Fact]
+        public void ClientIsExportedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out answer, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
+                Assert.Equal("Demo", answer.Tables["Client"].Rows.Cast<DataRow>().Single()["Name"]);
+                Assert.Equal("2026", answer.Tables["FiscalYear"].Rows.Cast<DataRow>().Single()["Name"]);
+                Assert.Single(answer.Tables["VATPeriod"].Rows);
+
+                var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
+                using (var cn = new SqlConnection(builder.ToString()))
+                {
+                    cn.Open();
+                    new SqlCommand("INSERT INTO Client (Guid, Name) VALUES (NEWID(), 'Archive')", cn).ExecuteNonQuery();
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteClient, out answer, Row("Client", "GUID", manager.Client.GUID, "removeDMS", false)));
+                    Assert.Equal("Archive", new SqlCommand("SELECT Name FROM Client", cn).ExecuteScalar());
+                    Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM FiscalYear", cn).ExecuteScalar());
+                }
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
+                Assert.DoesNotContain(answer.Tables["Client"].Rows.Cast<DataRow>(), r => (string)r["Name"] == "Demo");
+            });
+        }
+
+        /// <summary>
+        /// The accounts' data view (GetDataView): a view of the user's saved under its name, answered
+        /// with the view's list (the default and main views and the saved one), the accounts and the
+        /// client's currency codes; asked for again, the saved view stays in the list.
+        /// </summary>
+        [Fact]
+        public void AccountDataViewIsSavedAndListed()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Func<string, TzDVActionEnum, TzDataViewState, DataTable[]> view = (name, action, state) => new[]
+                {
+                    Row("DataView", "dataViewID", Guid.Empty, "dataViewEnumFID", (int)TzDataViewEnum.Account, "name", name, "topValue", 0, "comment", "", "isDefault", false, "state", (int)state, "useImmediate", false),
+                    Row("DataViewInfo", "action", (int)action, "mode", (int)TzDataViewMode.GRID, "withSchema", true)
+                };
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetDataView, out answer, view("Cash accounts", TzDVActionEnum.Save, TzDataViewState.New)));
+                Assert.NotNull(answer.Tables["Account"]);
+                Assert.NotNull(answer.Tables["Currency"]);
+                Guid saved = (Guid)answer.Tables["DataView"].Rows[0]["dataViewID"];
+                Assert.NotEqual(Guid.Empty, saved);
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetDataView, out answer, view("", TzDVActionEnum.NONE, TzDataViewState.Default)));
+                Assert.Equal("Cash accounts", answer.Tables["DataViewList"].Rows.Cast<DataRow>().Single(r => (Guid)r["dataViewID"] == saved)["name"]);
+            });
+        }
+
+        /// <summary>
+        /// A text of the session's language is written (a new string for every language of the
+        /// database), changed, and read back changed.
+        /// </summary>
+        [Fact]
+        public void LocalizationTextIsChangedAndReadBack()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.UpdateLocalizationString, out answer, Row("Localization", "StringID", 510024, "StringContent", "In use", "StringComment", "")));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.UpdateLocalizationString, out answer, Row("Localization", "StringID", 510024, "StringContent", "Client in use", "StringComment", "deletion")));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetLocalizationStrings, out answer));
+                DataRow text = answer.Tables["Localization"].Rows.Cast<DataRow>().Single();
+                Assert.Equal(510024, text["StringID"]);
+                Assert.Equal("Client in use", text["StringContent"]);
+                Assert.Equal("deletion", text["StringComment"]);
+            });
+        }
+
+        /// <summary>
+        /// The document of a posting in the local archive, as the server's document commands keep it
+        /// once the client's DMS settings give a local profile for postings (the commands themselves
+        /// stop at the document licence before): stored under the client, fiscal year and document
+        /// number, and read back with its content.
+        /// </summary>
+        [Fact]
+        public void PostingDocumentIsStoredInTheLocalArchiveAndReadBack()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var session = (TzNetClient)server.GetLoginedClients().Single();
+                string root = Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N"));
+                try
+                {
+                    Directory.CreateDirectory(Path.Combine(root, "read"));
+                    string receipt = Path.Combine(root, "receipt.pdf");
+                    File.WriteAllText(receipt, "%PDF receipt 1");
+                    var profile = new ObbenixDMSSettings();
+                    profile.TransactionSettings = profile.CreateTransactionSettings();
+                    var settings = new DMSManager(session);
+                    settings.Activate(DMSType.Obbenix, profile);
+                    var documents = new DocumentManager(new LocalDocumentProvider(root), new DMSManager(session, settings.GetDMSManagerSettings()).TransactionProfile);
+
+                    Assert.True(documents.LinkTransactionDocument(session, receipt, "receipt.pdf", manager.Client.Name, manager.FiscalYear.Name, "1", Guid.NewGuid()));
+                    Assert.True(File.Exists(Path.Combine(root, "Demo", "2026", "1.zip")));
+                    Assert.True(documents.GetTransactionDocument(session, Path.Combine(root, "read"), null, manager.Client.Name, manager.FiscalYear.Name, "1"));
+                    Assert.Equal("%PDF receipt 1", File.ReadAllText(Path.Combine(root, "read", "receipt.pdf")));
+                }
+                finally
+                {
+                    Directory.Delete(root, true);
+                }
+            });
+        }
+    }
+}
