@@ -26,7 +26,7 @@ namespace Obbenix.Tests.JalraRex
 			Exec(clientDB, "INSERT INTO COA (ClientFID, AccountingFlag, Name) VALUES (1, 1, 'Chart'); INSERT INTO COATreeView (CoaFID) VALUES (1);"
 				+ " INSERT INTO Account (Code, Name, AccTypeFID, COATreeViewFID, IsLiquidity, StartingBalance, StartingBalanceFC) VALUES ('1000', 'Cash', @p0, 1, 1, 100, 100), ('1020', 'Bank', @p0, 1, 1, 0, 0), ('3000', 'Revenue', @p1, 1, 0, 0, 0);"
 				+ " INSERT INTO Balance (AccountFID, FiscalYearFID, ResultCFDebitAmount, ResultCFCreditAmount, AmountDebit, AmountCredit, AmountDebitFC, AmountCreditFC, NumDebit, NumCredit) VALUES (1, 1, 0, 0, 0, 0, 0, 0, 0, 0), (2, 1, 0, 0, 1234.5, 0, 1234.5, 0, 1, 0), (3, 1, 0, 0, 0, 1234.5, 0, 1234.5, 0, 1);"
-				+ " INSERT INTO [Transaction] (TransactionID, FiscalYearFID, Date, DocDate, DocNum, isPosted) VALUES (@p2, 1, '2026-03-05', '2026-03-05', 1, 1);"
+				+ " INSERT INTO [Transaction] (TransactionID, FiscalYearFID, DocDate, DocNum, isPosted) VALUES (@p2, 1, '2026-03-05', 1, 1);"
 				+ " INSERT INTO Posting (TransactionFID, AccountFID, Amount, FCAmount, VATAccountFID, VATAmount, VATFCAmount, IsDebit) VALUES (@p2, 2, 1234.5, 1234.5, -1, 0, 0, 1), (@p2, 3, 1234.5, 1234.5, -1, 0, 0, 0);"
 				+ " INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p3, 1, 'Liquidity', @p4);"
 				+ " INSERT INTO ReportCollection (ClientFID, name, generalCaption, repLanguageFID) VALUES (1, 'Month end', 'Month end reports', 2), (1, 'Year end', 'Year end reports', 1);"
