@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Data.SqlTypes;
 using System.Linq;
 using System.Text;
 using SortOrder = System.Windows.Forms.SortOrder;
@@ -270,9 +271,16 @@ namespace IxtaVik
 				return string.IsNullOrEmpty(reference.Template) ? inner : reference.Template.Replace("<?>", inner);
 			}
 			TzTableInfo own = TableOf(field);
+			TzFieldAttribute computed = TzAttributProvider.GetAttribute<TzFieldAttribute>(field);
+			string criterion;
+			if (computed != null && computed.HasCriteria && criteriaSql.TryGetValue(computed.Criteria, out criterion))
+				return string.Format(criterion, alias);
 			if (own != null && field.GetType() == own.FrnFilterType)
 			{
 				object value = AutoSetDBID && info.Name == "dbID" ? dbInfo.DBID : info.DefaultValue;
+				// A date column's default before SQL's first date (DateMin) is no date.
+				if (value is DateTime && (DateTime)value < SqlDateTime.MinValue.Value)
+					value = DBNull.Value;
 				foreach (KeyValuePair<TzFieldParam, object> param in fieldParams)
 					if (param.Key.ToString().Equals(info.Name, StringComparison.OrdinalIgnoreCase))
 						value = param.Value;
@@ -281,6 +289,40 @@ namespace IxtaVik
 			if (own != null && own != tableInfo && alias == TableName)
 				alias = Quote(own.TableName);
 			return alias + "." + Quote(info.Name);
+		}
+
+		/// <summary>
+		/// The SQL of the columns computed by a criterion (TzField with a TzCriteriaFilter), seen
+		/// from a row of their table ({0}: its alias). An invoice's balance is its total less what
+		/// the postings of other transactions on it (payments) settled: a debtor's is lowered by
+		/// credits, a creditor's by debits; an invoice is open while its balance is not 0.
+		/// </summary>
+		private static readonly Dictionary<TzCriteriaFilter, string> criteriaSql = new Dictionary<TzCriteriaFilter, string>
+		{
+			{ TzCriteriaFilter.invoice_ConfirmedBalance, InvoiceBalance("TotalAmount", "Amount") },
+			{ TzCriteriaFilter.invoice_ConfirmedBalanceFC, InvoiceBalance("TotalAmountFC", "FCAmount") },
+			{ TzCriteriaFilter.invoice_isOpen, "CAST(CASE WHEN " + InvoiceBalance("TotalAmount", "Amount") + " <> 0 THEN 1 ELSE 0 END AS bit)" },
+		};
+
+		/// <summary>
+		/// The greatest value of a column among its table's rows, those of the fiscal year and
+		/// type the parameters FYearID and TType give when they are set (the last transaction of a
+		/// year and kind).
+		/// </summary>
+		private string MaxValue(SqlBuilder sql, Enum field)
+		{
+			string max = "(SELECT MAX(m." + Quote(TzField.Get(field).Name) + ") FROM " + TableName + " m WHERE 1 = 1";
+			foreach (KeyValuePair<TzFieldParam, object> param in fieldParams)
+				if (param.Key == TzFieldParam.FYearID || param.Key == TzFieldParam.TType)
+					max += " AND m." + Quote(param.Key == TzFieldParam.FYearID ? "FiscalYearFID" : "TransactionTypeFID") + " = " + sql.Param(param.Value);
+			return max + ")";
+		}
+
+		private static string InvoiceBalance(string total, string amount)
+		{
+			return "(IsNull({0}.[" + total + "], 0) + (CASE WHEN {0}.[PersonRoleFID] = " + (int)TzPersonRole.Debtor + " THEN 1 ELSE -1 END)"
+				+ " * IsNull((SELECT SUM(CASE WHEN p.[IsDebit] = 1 THEN p.[" + amount + "] ELSE -p.[" + amount + "] END) FROM [Posting] p"
+				+ " WHERE p.[InvoiceFID] = {0}.[InvoiceID] AND p.[TransactionFID] <> {0}.[InvoiceID]), 0))";
 		}
 
 		private static string SqlType(Type type)
@@ -338,6 +380,8 @@ namespace IxtaVik
 			string op;
 			if (!operators.Value.TryGetValue(item.Operator, out op))
 				throw new NotSupportedException("TzDBManager: operator " + item.Operator);
+			if (item.OtherField is TzCriteriaFilter && (TzCriteriaFilter)item.OtherField == TzCriteriaFilter.MaxValue)
+				return field + " " + op + " " + MaxValue(sql, item.Field);
 			if (item.OtherField != null)
 				return field + " " + (op == "= OR NULL" ? "=" : op) + " " + FieldExpr(sql, item.OtherField, alias);
 			object value = item.Value is TzDataCell ? ((TzDataCell)item.Value).Value : item.Value;
@@ -406,7 +450,7 @@ namespace IxtaVik
 			// Every member of the filter: all columns of the table, as the table has them.
 			bool all = allColumns && tableInfo.FilterType != null && Enum.GetValues(tableInfo.FilterType).Cast<Enum>().All(f => selFlt.Contains(f));
 			if (all)
-				columns.RemoveAll(f => f.GetType() == tableInfo.FilterType);
+				columns.RemoveAll(f => IsOwnColumn(tableInfo, f));
 			List<string> items = new List<string>();
 			List<string> plainExprs = new List<string>();
 			foreach (Enum field in columns)

@@ -611,8 +611,6 @@ namespace IxtaVik
         IntNr,
         InvoiceAbsCurrencyFID,
         InvoiceAmount,
-        InvoiceBalance,
-        InvoiceBalanceFC,
         InvoiceCurrencyFID,
         InvoiceCustomBalance,
         InvoiceDate,
@@ -853,6 +851,7 @@ namespace IxtaVik
         writtenOff,
         AdditionalText = additionalText,
         Balance = balance,
+        InvoiceBalance = balance,
         BankAccountFID = bankAccountFID,
         ClientName = clientName,
         CurrencyCode = currencyCode,
@@ -870,6 +869,7 @@ namespace IxtaVik
         PartyNum = partyNum,
         PartyShortName = partyShortName,
         PayTermCode = payTermCode,
-        State = state
+        State = state,
+        InvoiceBalanceFC = balanceFC
     }
 }

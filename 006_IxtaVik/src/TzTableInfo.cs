@@ -23,7 +23,7 @@ namespace IxtaVik
 		public object DefaultValue { get; private set; }
 		public int minSymbols { get; private set; }
 		public int maxSymbols { get; private set; }
-		/// <summary>The column comes from another table (TzReference).</summary>
+		/// <summary>The column is no column of its table: taken from another table (TzReference) or computed (TzField's criterion).</summary>
 		public bool IsReference { get; private set; }
 
 		public static implicit operator Enum(TzField field)
@@ -66,6 +66,7 @@ namespace IxtaVik
 			if (fieldAttr != null)
 			{
 				SetFieldType(fieldAttr.FieldType);
+				IsReference = fieldAttr.HasCriteria;
 				minSymbols = fieldAttr.MinLength;
 				maxSymbols = fieldAttr.MaxLength;
 			}

@@ -2,14 +2,18 @@ namespace IxtaVik
 {
 	public enum TzTransactionType
 	{
+		// As the REST models number them: a booking (payment) 2, an invoice's booking with its invoice 3.
+		Payment = 2,
+		PAYMENT = Payment,
+		cPAYMENT = Payment,
+		InvoicePayment = 3,
+		cINVOICE = InvoicePayment,
 		BalancedPosting,
 		balNextYearBefore,
 		balThisYearAfter,
 		balThisYearBefore,
 		BankAccount,
-		cINVOICE,
 		closingTransaction,
-		cPAYMENT,
 		createInvoiceBalance,
 		Credit,
 		Delete,
@@ -17,7 +21,6 @@ namespace IxtaVik
 		GeneralJournal,
 		GlAccount,
 		Invoice,
-		InvoicePayment,
 		InvoiceWithAmountGross,
 		Journal,
 		No,
@@ -27,8 +30,6 @@ namespace IxtaVik
 		OPCreditCollection,
 		OPDebitCollection,
 		Opening,
-		Payment,
-		PAYMENT = Payment,
 		Salary,
 		SOLVED_INVOICE,
 		Standard,

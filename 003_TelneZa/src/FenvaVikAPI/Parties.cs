@@ -79,7 +79,7 @@ namespace FenvaVikAPI
 		public decimal TotalAmountFC { get { return this[TzInvoiceFilter.TotalAmountFC].DecimalValue; } set { this[TzInvoiceFilter.TotalAmountFC].Value = value; } }
 		public decimal ExchangeRate { get { return this[TzInvoiceFilter.ExchangeRate].DecimalValue; } set { this[TzInvoiceFilter.ExchangeRate].Value = value; } }
 		public string Remarks { get { return this[TzInvoiceFilter.remarks].StringValue; } set { this[TzInvoiceFilter.remarks].Value = value; } }
-		public decimal Balance { get { return this[TzInvoiceFilter.Balance].DecimalValue; } set { this[TzInvoiceFilter.Balance].Value = value; } }
+		public decimal Balance { get { return this[TzInvoiceFrnFilter.balance].DecimalValue; } set { this[TzInvoiceFrnFilter.balance].Value = value; } }
 		public string BarCode { get { return this[TzInvoiceFilter.barCode].StringValue; } set { this[TzInvoiceFilter.barCode].Value = value; } }
 		public int HasDocument { get { return this[TzInvoiceFilter.HasDocument].IntValue; } set { this[TzInvoiceFilter.HasDocument].Value = value; } }
 		public TzPersonRole PersonRole { get { return (TzPersonRole)PersonRoleFID; } }

@@ -457,7 +457,23 @@ namespace TelneZaClient
 		}
 
 		public TzCommandError LoadInvoices() { return Load(TzCommand.LoadInvoices, Invoices); }
-		public TzCommandError LoadInvoice(Invoice invoice) { return Send(TzCommand.GetInvoice, invoice); }
+		/// <summary>
+		/// An invoice with its booking (the transaction of the invoice's key, as GetInvoice reads
+		/// it) and the postings that paid it.
+		/// </summary>
+		public TzCommandError LoadInvoice(Invoice invoice)
+		{
+			DataTable invoiceTable = RowTable(invoice);
+			invoiceTable.Columns.Add("withPaymentPostings", typeof(bool));
+			invoiceTable.Rows[0]["withPaymentPostings"] = true;
+			return Query(TzCommand.GetInvoice, ds =>
+			{
+				ReadBack(ds, invoice);
+				ReadBack(ds, invoice.Transaction);
+				ReadList(ds, invoice.Transaction.Postings);
+				ReadList(ds, invoice.PaymentPostings, "PaymentPosting");
+			}, invoiceTable, RowTable(new Transaction { ID = invoice.ID }));
+		}
 		public TzCommandError SaveInvoice(Invoice invoice)
 		{
 			return Booked(Query(TzCommand.SaveInvoice, ds => ReadBack(ds, invoice), RowTable(invoice), RowTable(invoice.Transaction), ListTable(invoice.Transaction.Postings)));

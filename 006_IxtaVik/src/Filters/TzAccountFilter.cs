@@ -10,6 +10,7 @@ namespace IxtaVik
 		id = AccountID,
 		PKey = AccountID,
 		PkID = AccountID,
+		ceAccountFID = AccountID,
 		Aac,
 		accName,
 		[TzField("accountClassFID", TzFieldType.Integer1m)]
@@ -31,9 +32,6 @@ namespace IxtaVik
 		All,
 		Balance,
 		BookValue,
-		ceAccountFID,
-		[TzField("ceCurrencyFID", TzFieldType.Integer1m)]
-		ceCurrencyFID,
 		COATreeViewFID,
 		CoaFID = COATreeViewFID,
 		// An account has a code (the code by which users and the add-in find it).
@@ -46,6 +44,7 @@ namespace IxtaVik
 		[TzField("CurrencyFID", TzFieldType.Integer1m)]
 		CurrencyFID,
 		currencyFID = CurrencyFID,
+		ceCurrencyFID = CurrencyFID,
 		DebitOB,
 		ExternAccountNumber,
 		FID,
@@ -91,6 +90,7 @@ namespace IxtaVik
 		tz_ID,
 		[TzField("tz_Type", TzFieldType.Integer0)]
 		tz_Type,
+		[TzField("vatFID", TzFieldType.Integer1m)]
 		vatFID
 	}
 }

@@ -9,6 +9,7 @@ namespace IxtaVik
 		ID = ClientID,
 		id = ClientID,
 		PKey = ClientID,
+		ClientFID = ClientID,
 		ID_ClientID = ClientID,
 		[TzField("Address1", TzFieldType.String)]
 		Address1,
@@ -35,7 +36,6 @@ namespace IxtaVik
 		CLIENTCREATIONDATE,
 		[TzField("ClientDB", TzFieldType.Guid)]
 		ClientDB,
-		ClientFID,
 		[TzField("clientNumber", TzFieldType.String)]
 		clientNumber,
 		ClientVersion,

@@ -10,10 +10,6 @@ namespace IxtaVik
 		AccountFID,
 		[TzField("AdrID", TzFieldType.Integer1m)]
 		AdrID,
-		[TzField("ceDefaultPayTermFID", TzFieldType.Integer1m)]
-		ceDefaultPayTermFID,
-		[TzField("cePartyFID", TzFieldType.Integer1m)]
-		cePartyFID,
 		[TzField("DefaultAccountFID", TzFieldType.Integer1m)]
 		DefaultAccountFID,
 		[TzField("GAccID", TzFieldType.Integer1m)]
@@ -24,21 +20,23 @@ namespace IxtaVik
 		PartyFID,
 		partyFID = PartyFID,
 		PartyID = PartyFID,
+		cePartyFID = PartyFID,
+		tz_CreditorPartyFID = PartyFID,
 		[TzField("PayChgDate", TzFieldType.SqlDateMin)]
 		PayChgDate,
 		PayChgUser,
 		[TzField("PayMethodFID", TzFieldType.Integer1m)]
 		PayMethodFID,
+		tz_CreditorPayMethodFID = PayMethodFID,
 		[TzField("PayTermFID", TzFieldType.Integer1m)]
 		PayTermFID,
+		ceDefaultPayTermFID = PayTermFID,
+		tz_CreditorPaymentTermFID = PayTermFID,
 		[TzField("PayTermID", TzFieldType.Integer1m)]
 		PayTermID,
 		[TzField("PrID", TzFieldType.Integer1m)]
 		PrID,
 		[TzField("tz_CreditorCurrencyFID", TzFieldType.Integer1m)]
-		tz_CreditorCurrencyFID,
-		tz_CreditorPartyFID = PartyFID,
-		tz_CreditorPaymentTermFID = PayTermFID,
-		tz_CreditorPayMethodFID = PayMethodFID
+		tz_CreditorCurrencyFID
 	}
 }

@@ -7,6 +7,7 @@ namespace IxtaVik
 		currencyID = CurrencyID,
 		ID = CurrencyID,
 		PKey = CurrencyID,
+		ceFID = CurrencyID,
 		Aac1,
 		Aac2,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
@@ -22,7 +23,6 @@ namespace IxtaVik
 		CachedLossFID,
 		[TzField("CachedRate", TzFieldType.Decimal0)]
 		CachedRate,
-		ceFID,
 		[TzField("ceLocRoundingUnit", TzFieldType.Decimal0)]
 		ceLocRoundingUnit,
 		Client,

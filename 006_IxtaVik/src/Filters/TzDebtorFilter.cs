@@ -10,29 +10,27 @@ namespace IxtaVik
 		AccountFID,
 		[TzField("AdrID", TzFieldType.Integer1m)]
 		AdrID,
-		[TzField("ceDefaultPayTermFID", TzFieldType.Integer1m)]
-		ceDefaultPayTermFID,
-		[TzField("cePartyFID", TzFieldType.Integer1m)]
-		cePartyFID,
 		[TzField("GAccID", TzFieldType.Integer1m)]
 		GAccID,
 		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
 		partyFID = PartyFID,
 		PartyID = PartyFID,
+		cePartyFID = PartyFID,
+		tz_DebtorPartyFID = PartyFID,
 		[TzField("PayChgDate", TzFieldType.SqlDateMin)]
 		PayChgDate,
 		PayChgUser,
 		[TzField("PayMethodFID", TzFieldType.Integer1m)]
 		PayMethodFID,
+		tz_DebtorDbPayMethodFID = PayMethodFID,
 		[TzField("PayTermID", TzFieldType.Integer1m)]
 		PayTermID,
+		ceDefaultPayTermFID = PayTermID,
+		tz_DebtorDbPaymentTermID = PayTermID,
 		[TzField("PrID", TzFieldType.Integer1m)]
 		PrID,
 		[TzField("tz_DebtorDbCurrencyID", TzFieldType.Integer1m)]
-		tz_DebtorDbCurrencyID,
-		tz_DebtorDbPaymentTermID = PayTermID,
-		tz_DebtorDbPayMethodFID = PayMethodFID,
-		tz_DebtorPartyFID = PartyFID
+		tz_DebtorDbCurrencyID
 	}
 }

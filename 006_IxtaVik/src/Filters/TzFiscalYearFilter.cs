@@ -10,8 +10,6 @@ namespace IxtaVik
 		PKey = FiscalYearID,
 		PkID = FiscalYearID,
 		AccountFID,
-		[TzField("AccountingKindFID", TzFieldType.Integer1m)]
-		AccountingKindFID,
 		BudgetSet,
 		[TzField("CFyName", TzFieldType.String)]
 		CFyName,
@@ -76,10 +74,10 @@ namespace IxtaVik
 		tz_DatePlusUntil = DocDateUntil,
 		[TzField("DefaultDocumentNumberFID", TzFieldType.Integer1m)]
 		DefaultDocumentNumberFID,
+		AccountingKindFID = DefaultDocumentNumberFID,
+		defNumberRange_FID = DefaultDocumentNumberFID,
 		[TzField("DefBudgetFID", TzFieldType.Integer1m)]
 		DefBudgetFID,
-		[TzField("defNumberRange_FID", TzFieldType.Integer1m)]
-		defNumberRange_FID,
 		DefPreyearBudgetFID,
 		Description,
 		DocumClientFID,

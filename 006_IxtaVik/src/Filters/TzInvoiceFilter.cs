@@ -3,10 +3,14 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Invoice)]
 	public enum TzInvoiceFilter
 	{
+		[TzField("InvoiceID", TzFieldType.Guid)]
 		InvoiceID,
 		invoiceID = InvoiceID,
 		ID = InvoiceID,
 		Id = InvoiceID,
+		GUID = InvoiceID,
+		InvoiceFID = InvoiceID,
+		ceFID = InvoiceID,
 		[TzField("AccessArea", TzFieldType.Integer0)]
 		AccessArea,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
@@ -14,6 +18,7 @@ namespace IxtaVik
 		accountFID = AccountFID,
 		accruals,
 		Active,
+		[TzField("AdrID", TzFieldType.Integer1m)]
 		AdrID,
 		All,
 		[TzField("Amount", TzFieldType.Decimal0)]
@@ -24,56 +29,31 @@ namespace IxtaVik
 		[TzField("amountFC", TzFieldType.Decimal0)]
 		amountFC,
 		Authorized,
+		[TzField("authorizerFID", TzFieldType.Integer1m)]
 		authorizerFID,
+		[TzField("balance", TzFieldType.Decimal0, TzCriteriaFilter.invoice_ConfirmedBalance)]
 		Balance,
 		barCode,
 		[TzField("BaseVal", TzFieldType.Decimal0)]
 		BaseVal,
 		BelongsTo,
 		BrCreditFC,
+		[TzField("CantBePaid", TzFieldType.Integer0)]
 		CantBePaid,
 		[TzField("CashBookType", TzFieldType.Integer0)]
 		CashBookType,
 		CeasedInd,
-		[TzField("ceBaseAmount", TzFieldType.Decimal0)]
-		ceBaseAmount,
-		[TzField("ceBookingText", TzFieldType.String)]
-		ceBookingText,
 		[TzField("ceChangeDate", TzFieldType.DateTime)]
 		ceChangeDate,
 		[TzField("ceChangedByUserFID", TzFieldType.Integer1m)]
 		ceChangedByUserFID,
-		ceClientFID,
 		[TzField("ceCreateDate", TzFieldType.DateTime)]
 		ceCreateDate,
 		[TzField("ceCreatedByUserFID", TzFieldType.Integer1m)]
 		ceCreatedByUserFID,
-		[TzField("ceCurrencyRate", TzFieldType.Decimal0)]
-		ceCurrencyRate,
-		[TzField("ceDocAmount", TzFieldType.Decimal0)]
-		ceDocAmount,
-		[TzField("ceDueDate", TzFieldType.DateTime)]
-		ceDueDate,
-		[TzField("ceEROBlackBoxList", TzFieldType.String)]
-		ceEROBlackBoxList,
-		ceFID,
-		[TzField("ceInvoiceDate", TzFieldType.Date)]
-		ceInvoiceDate,
-		[TzField("ceInvoiceFreeNum", TzFieldType.String)]
-		ceInvoiceFreeNum,
-		[TzField("ceInvoiceNum", TzFieldType.Integer0)]
-		ceInvoiceNum,
 		[TzField("ceIsTempID", TzFieldType.False)]
 		ceIsTempID,
 		ceLastReminderText,
-		[TzField("cePartyNum", TzFieldType.Integer0)]
-		cePartyNum,
-		[TzField("cePayMethodFID", TzFieldType.Integer1m)]
-		cePayMethodFID,
-		[TzField("cePayTermFID", TzFieldType.Integer1m)]
-		cePayTermFID,
-		[TzField("cePersonRoleFID", TzFieldType.Integer1m)]
-		cePersonRoleFID,
 		[TzField("cePrePaymentAccountFID", TzFieldType.Integer1m)]
 		cePrePaymentAccountFID,
 		[TzField("ceReminderFID", TzFieldType.Integer1m)]
@@ -82,21 +62,28 @@ namespace IxtaVik
 		ceResponsibleUserFID,
 		ChangedBy,
 		Client,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
+		ceClientFID = ClientFID,
+		[TzField("ClientID", TzFieldType.Integer1m)]
 		ClientID,
 		ClientId = ClientID,
 		ClientReference,
+		[TzField("CompanyID", TzFieldType.Integer1m)]
 		CompanyID,
 		[TzField("ContraAccount", TzFieldType.Integer0)]
 		ContraAccount,
+		[TzField("CreationTime", TzFieldType.SqlDateMin)]
 		CreationTime,
 		Creator,
 		[TzField("CreatorFID", TzFieldType.Integer1m)]
 		CreatorFID,
 		CreditDebitCode,
 		CreditLC,
+		[TzField("CreditorFID", TzFieldType.Integer1m)]
 		CreditorFID,
+		[TzField("CurrencyFID", TzFieldType.Integer1m)]
 		CurrencyFID,
 		[TzField("CustomerPaydate", TzFieldType.Date)]
 		CustomerPaydate,
@@ -109,56 +96,69 @@ namespace IxtaVik
 		DebitorPersonReference,
 		[TzField("DebtorFID", TzFieldType.Integer1m)]
 		DebtorFID,
+		[TzField("DeletedFlag", TzFieldType.False)]
 		DeletedFlag,
+		[TzField("DocDate", TzFieldType.SqlDateMin)]
 		DocDate,
+		[TzField("DocumentDate", TzFieldType.SqlDateMin)]
 		DocumentDate,
+		[TzField("DueDate", TzFieldType.SqlDateMin)]
 		DueDate,
 		dueDate = DueDate,
+		ceDueDate = DueDate,
 		Empty,
 		EnumPersonRole,
+		[TzField("ESRPostalAccount", TzFieldType.Integer0)]
 		ESRPostalAccount,
 		ESRReference,
 		[TzField("ExchangeRate", TzFieldType.Decimal0)]
 		ExchangeRate,
 		exchangeRate = ExchangeRate,
+		ceCurrencyRate = ExchangeRate,
 		[TzField("ExRate", TzFieldType.Decimal0)]
 		ExRate,
 		[TzField("Fd4", TzFieldType.False)]
 		Fd4,
 		[TzField("FID", TzFieldType.Guid)]
 		FID,
+		[TzField("FirmFID", TzFieldType.Integer1m)]
 		FirmFID,
+		[TzField("FiscalYearEndDate", TzFieldType.SqlDateMin)]
 		FiscalYearEndDate,
 		FreeInvoiceNum,
 		freeInvoiceNum = FreeInvoiceNum,
+		ceInvoiceFreeNum = FreeInvoiceNum,
+		InvoiceFreeNum = FreeInvoiceNum,
+		InvoiceFreeNumber = FreeInvoiceNum,
+		[TzField("GrossAmount", TzFieldType.Decimal0)]
 		GrossAmount,
-		GUID,
 		[TzField("HasDocument", TzFieldType.False)]
 		HasDocument,
 		IBDCode,
+		[TzField("InsertDate", TzFieldType.SqlDateMin)]
 		InsertDate,
 		Invoice,
 		InvoiceCode,
+		[TzField("InvoiceDate", TzFieldType.SqlDateMin)]
 		InvoiceDate,
 		invoiceDate = InvoiceDate,
+		ceInvoiceDate = InvoiceDate,
 		[TzField("InvoiceDirection", TzFieldType.Integer0)]
 		InvoiceDirection,
-		InvoiceFID,
-		[TzField("InvoiceFreeNum", TzFieldType.String)]
-		InvoiceFreeNum,
-		InvoiceFreeNumber,
 		InvoiceNo,
 		[TzField("InvoiceNum", TzFieldType.Integer0)]
 		InvoiceNum,
 		invoiceNum = InvoiceNum,
-		[TzField("InvoiceNumber", TzFieldType.Integer0)]
-		InvoiceNumber,
+		InvoiceNumber = InvoiceNum,
+		ceInvoiceNum = InvoiceNum,
 		InvoiceText,
 		[TzField("InvoiceTotal", TzFieldType.Decimal0)]
 		InvoiceTotal,
 		[TzField("InvoiceType", TzFieldType.Integer0)]
 		InvoiceType,
+		[TzField("InvoiceTypeFID", TzFieldType.Integer1m)]
 		InvoiceTypeFID,
+		[TzField("IsAccounting", TzFieldType.False)]
 		IsAccounting,
 		[TzField("IsCancellation", TzFieldType.False)]
 		IsCancellation,
@@ -167,75 +167,103 @@ namespace IxtaVik
 		[TzField("IsDeleted", TzFieldType.False)]
 		IsDeleted,
 		isDeleted = IsDeleted,
+		[TzField("IsDocVoid", TzFieldType.Integer0)]
 		IsDocVoid,
 		[TzField("IsOpeningEntry", TzFieldType.False)]
 		IsOpeningEntry,
 		[TzField("IsReversal", TzFieldType.Integer0)]
 		IsReversal,
+		[TzField("IsStorno", TzFieldType.False)]
 		IsStorno,
 		MarkedToDelete,
+		[TzField("MutationDate", TzFieldType.SqlDateMin)]
 		MutationDate,
+		[TzField("MutatorFID", TzFieldType.Integer1m)]
 		MutatorFID,
 		NoESR,
 		None,
+		[TzField("OpenGrossAmount", TzFieldType.Decimal0)]
 		OpenGrossAmount,
 		[TzField("OriginalPayslipCode", TzFieldType.String)]
 		OriginalPayslipCode,
 		Other,
+		[TzField("OutputMethodID", TzFieldType.Integer1m)]
 		OutputMethodID,
 		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
 		partyFID = PartyFID,
+		cePartyNum = PartyFID,
 		PartyName1,
+		[TzField("paymentDate", TzFieldType.SqlDateMin)]
 		paymentDate,
-		[TzField("PaymentMethodFID", TzFieldType.Integer1m)]
-		PaymentMethodFID,
+		[TzField("PayMethodFID", TzFieldType.Integer1m)]
 		PayMethodFID,
 		payMethodFID = PayMethodFID,
+		cePayMethodFID = PayMethodFID,
+		PaymentMethodFID = PayMethodFID,
+		[TzField("PayRate", TzFieldType.Decimal0)]
 		PayRate,
 		PayslipCode,
 		PAYSLIPCODE = PayslipCode,
 		payslipCode = PayslipCode,
+		ceEROBlackBoxList = PayslipCode,
+		[TzField("payTermFID", TzFieldType.Integer1m)]
 		payTermFID,
+		cePayTermFID = payTermFID,
 		[TzField("PayVal", TzFieldType.Decimal0)]
 		PayVal,
 		[TzField("PersonFID", TzFieldType.Integer1m)]
 		PersonFID,
-		[TzField("PersonRole", TzFieldType.Integer0)]
-		PersonRole,
 		[TzField("PersonRoleFID", TzFieldType.Integer1m)]
 		PersonRoleFID,
 		personRoleFID = PersonRoleFID,
 		persRoleFID = PersonRoleFID,
+		cePersonRoleFID = PersonRoleFID,
+		PersonRole = PersonRoleFID,
+		[TzField("PersonRoleID", TzFieldType.Integer1m)]
 		PersonRoleID,
 		[TzField("PID", TzFieldType.Integer1m)]
 		PID,
 		Pk1,
+		[TzField("PrId", TzFieldType.Integer1m)]
 		PrId,
 		Reference,
+		[TzField("ReferenceNum", TzFieldType.Integer0)]
 		ReferenceNum,
 		ReferenceNumber,
 		remarks,
 		[TzField("RoleFID", TzFieldType.Integer1m)]
 		RoleFID,
+		[TzField("SafeID", TzFieldType.Integer1m)]
 		SafeID,
+		[TzField("Template", TzFieldType.False)]
 		Template,
+		[TzField("TermID", TzFieldType.Integer1m)]
 		TermID,
+		[TzField("TermPaydate", TzFieldType.SqlDateMin)]
 		TermPaydate,
 		Text,
 		text = Text,
+		ceBookingText = Text,
 		[TzField("TotalAmount", TzFieldType.Decimal0)]
 		TotalAmount,
 		totalAmount = TotalAmount,
+		ceBaseAmount = TotalAmount,
 		[TzField("TotalAmountFC", TzFieldType.Decimal0)]
 		TotalAmountFC,
 		totalAmountFC = TotalAmountFC,
+		ceDocAmount = TotalAmountFC,
+		[TzField("TransactionFID", TzFieldType.Guid)]
 		TransactionFID,
 		transactionFID = TransactionFID,
+		[TzField("transactionID", TzFieldType.Integer1m)]
 		transactionID,
 		TypeOfInvoice,
+		[TzField("userFID", TzFieldType.Integer1m)]
 		userFID,
+		[TzField("valuationBalance", TzFieldType.Decimal0)]
 		valuationBalance,
+		[TzField("valuationBalanceFC", TzFieldType.Decimal0)]
 		valuationBalanceFC,
 		[TzField("valueDate", TzFieldType.Date)]
 		valueDate,

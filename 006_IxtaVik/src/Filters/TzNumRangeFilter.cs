@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.NumRange)]
 	public enum TzNumRangeFilter
 	{
+		[TzField("NumRangeID", TzFieldType.Integer1m)]
 		NumRangeID,
 		ID = NumRangeID,
 		All,

@@ -7,16 +7,11 @@ namespace IxtaVik
 		PartyID,
 		partyID = PartyID,
 		ID = PartyID,
+		ceLocalFID = PartyID,
 		address1,
 		address2,
 		[TzField("ADDResSNUMBER", TzFieldType.Integer0)]
 		ADDResSNUMBER,
-		[TzField("ceLocalFID", TzFieldType.Integer1m)]
-		ceLocalFID,
-		[TzField("ceLocalNum", TzFieldType.Integer0)]
-		ceLocalNum,
-		ceShortName,
-		ceTechNotation,
 		Childs,
 		[TzField("City", TzFieldType.String)]
 		City,
@@ -53,6 +48,7 @@ namespace IxtaVik
 		Name,
 		NAME = Name,
 		name = Name,
+		ceTechNotation = Name,
 		Party,
 		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
@@ -66,6 +62,7 @@ namespace IxtaVik
 		[TzField("PartyNum", TzFieldType.Integer0)]
 		PartyNum,
 		partyNum = PartyNum,
+		ceLocalNum = PartyNum,
 		[TzField("PartyNumber", TzFieldType.Integer0)]
 		PartyNumber,
 		PARTYNUMBER = PartyNumber,
@@ -89,6 +86,7 @@ namespace IxtaVik
 		Remarks,
 		Salutation,
 		shortName,
+		ceShortName = shortName,
 		Street,
 		Telephone,
 		TicketPrinter,

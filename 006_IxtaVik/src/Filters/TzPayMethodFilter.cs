@@ -6,11 +6,13 @@ namespace IxtaVik
 		[TzField("PayMethodID", TzFieldType.Integer1m)]
 		PayMethodID,
 		ID = PayMethodID,
+		ceFID = PayMethodID,
 		[TzField("AccID", TzFieldType.Integer1m)]
 		AccID,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		accountFID = AccountFID,
+		ceAccountFID = AccountFID,
 		accountNum,
 		[TzField("BankAc", TzFieldType.String)]
 		BankAc,
@@ -23,16 +25,6 @@ namespace IxtaVik
 		BelongsTo,
 		[TzField("CashbookType", TzFieldType.Integer0)]
 		CashbookType,
-		[TzField("ceAccountFID", TzFieldType.Integer1m)]
-		ceAccountFID,
-		ceEROBlackindex,
-		[TzField("ceFID", TzFieldType.Integer1m)]
-		ceFID,
-		ceName,
-		[TzField("cePartyFID", TzFieldType.Integer1m)]
-		cePartyFID,
-		[TzField("cePersonRoleFID", TzFieldType.Integer1m)]
-		cePersonRoleFID,
 		Code,
 		[TzField("dateOfSigning", TzFieldType.SqlDateMin)]
 		dateOfSigning,
@@ -42,11 +34,13 @@ namespace IxtaVik
 		[TzField("mandanteID", TzFieldType.Integer1m)]
 		mandanteID,
 		name,
+		ceName = name,
 		[TzField("ParticipantNum", TzFieldType.String)]
 		ParticipantNum,
 		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
 		PartyID = PartyFID,
+		cePartyFID = PartyFID,
 		PaTp,
 		PayDChB,
 		PayKey,
@@ -60,11 +54,13 @@ namespace IxtaVik
 		payslipCode,
 		[TzField("payTypeFID", TzFieldType.Integer1m)]
 		payTypeFID,
+		ceEROBlackindex = payTypeFID,
 		Person,
 		[TzField("PersonFID", TzFieldType.Integer1m)]
 		PersonFID,
 		[TzField("PersonRoleFID", TzFieldType.Integer1m)]
 		PersonRoleFID,
+		cePersonRoleFID = PersonRoleFID,
 		Position,
 		[TzField("RoleFID", TzFieldType.Integer1m)]
 		RoleFID,

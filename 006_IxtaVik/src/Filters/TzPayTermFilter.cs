@@ -6,10 +6,8 @@ namespace IxtaVik
 		/// <summary>The key (the first member).</summary>
 		[TzField("payTermID", TzFieldType.Integer1m)]
 		PayTerm,
+		cePayTermFID = PayTerm,
 		BankFID,
-		[TzField("cePayDays", TzFieldType.Integer0)]
-		cePayDays,
-		cePayTermFID,
 		Client,
 		ClientFID,
 		ClientID,
@@ -18,7 +16,9 @@ namespace IxtaVik
 		[TzField("Days", TzFieldType.Integer0)]
 		Days,
 		description,
+		[TzField("dueDays", TzFieldType.Integer0)]
 		dueDays,
+		cePayDays = dueDays,
 		FirmFID,
 		PayMethodID
 	}

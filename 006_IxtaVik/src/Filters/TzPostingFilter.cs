@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Posting)]
 	public enum TzPostingFilter
 	{
+		[TzField("PostingID", TzFieldType.Integer1m)]
 		PostingID,
 		ID = PostingID,
 		[TzField("Account", TzFieldType.Integer0)]
@@ -11,6 +12,7 @@ namespace IxtaVik
 		AccountFID,
 		Account_FID = AccountFID,
 		accountFID = AccountFID,
+		ceAccountFID = AccountFID,
 		[TzField("Account_IsDebitAccount", TzFieldType.False)]
 		Account_IsDebitAccount,
 		[TzField("Account_NetAmountInConvertedCurrency", TzFieldType.Decimal0)]
@@ -25,8 +27,11 @@ namespace IxtaVik
 		accountDC,
 		[TzField("accountDebitFID", TzFieldType.Integer1m)]
 		accountDebitFID,
+		[TzField("AccountID", TzFieldType.Integer1m)]
 		AccountID,
+		[TzField("AcctSentenceID", TzFieldType.Integer1m)]
 		AcctSentenceID,
+		[TzField("AfterOpenItem", TzFieldType.False)]
 		AfterOpenItem,
 		All,
 		[TzField("Amount", TzFieldType.Decimal0)]
@@ -36,6 +41,7 @@ namespace IxtaVik
 		[TzField("AmountFC", TzFieldType.Decimal0)]
 		AmountFC,
 		amountFC = AmountFC,
+		[TzField("AmountFlag", TzFieldType.False)]
 		AmountFlag,
 		[TzField("amountNBC", TzFieldType.Decimal0)]
 		amountNBC,
@@ -47,43 +53,57 @@ namespace IxtaVik
 		AmountNetPostL1,
 		[TzField("AmountSum", TzFieldType.Decimal0)]
 		AmountSum,
+		[TzField("AmountVAT", TzFieldType.Decimal0)]
 		AmountVAT,
+		[TzField("BankAccountID", TzFieldType.Integer1m)]
 		BankAccountID,
 		[TzField("BaseAmount", TzFieldType.Decimal0)]
 		BaseAmount,
 		baseAmount = BaseAmount,
+		[TzField("BDatetime", TzFieldType.SqlDateMin)]
 		BDatetime,
 		BookingNumber,
 		[TzField("BookingText", TzFieldType.String)]
 		BookingText,
 		[TzField("BookSign", TzFieldType.False)]
 		BookSign,
+		[TzField("budgetAmount", TzFieldType.Decimal0)]
 		budgetAmount,
+		[TzField("BuildSpecID", TzFieldType.Integer1m)]
 		BuildSpecID,
+		[TzField("Calc", TzFieldType.False)]
 		Calc,
 		CanBeMoved,
+		[TzField("CategoryItemFID", TzFieldType.Integer1m)]
 		CategoryItemFID,
+		[TzField("CATFID", TzFieldType.Integer1m)]
 		CATFID,
-		[TzField("ceAccountFID", TzFieldType.Integer1m)]
-		ceAccountFID,
-		ceInvoice_FID,
-		ceTransactionFID,
+		[TzField("ClosingFCurrTransID", TzFieldType.Integer1m)]
 		ClosingFCurrTransID,
 		[TzField("ClosingTransferID", TzFieldType.Guid)]
 		ClosingTransferID,
+		[TzField("ContraAccount", TzFieldType.Integer0)]
 		ContraAccount,
+		[TzField("ContraAccountFID", TzFieldType.Integer1m)]
 		ContraAccountFID,
 		ContraAccount_FID = ContraAccountFID,
+		[TzField("ContraAmount", TzFieldType.Decimal0)]
 		ContraAmount,
+		[TzField("ContraValue", TzFieldType.Integer0)]
 		ContraValue,
+		[TzField("CostCenterFID", TzFieldType.Integer1m)]
 		CostCenterFID,
+		[TzField("CostCenterID", TzFieldType.Integer1m)]
 		CostCenterID,
 		[TzField("costCenterMasterFID", TzFieldType.Integer1m)]
 		costCenterMasterFID,
+		[TzField("CostFID", TzFieldType.Integer1m)]
 		CostFID,
+		[TzField("CostID", TzFieldType.Integer1m)]
 		CostID,
 		[TzField("CounterAccountFID", TzFieldType.Integer1m)]
 		CounterAccountFID,
+		[TzField("Credit", TzFieldType.Decimal0)]
 		Credit,
 		[TzField("CreditDebitInd", TzFieldType.False)]
 		CreditDebitInd,
@@ -103,15 +123,24 @@ namespace IxtaVik
 		[TzField("DebitOrKredit", TzFieldType.False)]
 		DebitOrKredit,
 		Description,
+		[TzField("Discount", TzFieldType.Decimal0)]
 		Discount,
+		[TzField("DiscountFlag", TzFieldType.False)]
 		DiscountFlag,
+		[TzField("DiscountRate", TzFieldType.Decimal0)]
 		DiscountRate,
+		[TzField("DOCDATE", TzFieldType.SqlDateMin)]
 		DOCDATE,
+		[TzField("DocNum", TzFieldType.Integer0)]
 		DocNum,
 		DocnumNumeric,
+		[TzField("DocPostingID", TzFieldType.Integer1m)]
 		DocPostingID,
+		[TzField("DocTypeID", TzFieldType.Integer1m)]
 		DocTypeID,
+		[TzField("DueDate", TzFieldType.SqlDateMin)]
 		DueDate,
+		[TzField("EmployeeFID", TzFieldType.Integer1m)]
 		EmployeeFID,
 		[TzField("employeeTransactionID", TzFieldType.Guid)]
 		employeeTransactionID,
@@ -138,9 +167,11 @@ namespace IxtaVik
 		enumPostingType,
 		[TzField("ERPPostingOrderNumber", TzFieldType.Integer0)]
 		ERPPostingOrderNumber,
+		[TzField("exchangeAmount", TzFieldType.Decimal0)]
 		exchangeAmount,
 		[TzField("ExchangeRate", TzFieldType.Decimal0)]
 		ExchangeRate,
+		[TzField("ExRate", TzFieldType.Decimal0)]
 		ExRate,
 		[TzField("FCAmount", TzFieldType.Decimal0)]
 		FCAmount,
@@ -151,6 +182,7 @@ namespace IxtaVik
 		Fkey_Transaction,
 		[TzField("Fkey_VAT", TzFieldType.Integer0)]
 		Fkey_VAT,
+		[TzField("ForeignCurrencyAmount", TzFieldType.Decimal0)]
 		ForeignCurrencyAmount,
 		[TzField("Gid", TzFieldType.Guid)]
 		Gid,
@@ -158,6 +190,7 @@ namespace IxtaVik
 		Guid,
 		guid = Guid,
 		hasForeignCurrency,
+		[TzField("InvenTableOwnerFID", TzFieldType.Integer1m)]
 		InvenTableOwnerFID,
 		InventarySerial,
 		Invoice,
@@ -165,51 +198,76 @@ namespace IxtaVik
 		invoiceBalanceCreation,
 		[TzField("invoiceBalanceFID", TzFieldType.Guid)]
 		invoiceBalanceFID,
+		[TzField("INVOICECURRENCYUNIT", TzFieldType.Decimal0)]
 		INVOICECURRENCYUNIT,
 		[TzField("InvoiceFID", TzFieldType.Guid)]
 		InvoiceFID,
+		ceInvoice_FID = InvoiceFID,
+		[TzField("InvoiceGuid", TzFieldType.Guid)]
 		InvoiceGuid,
+		[TzField("InvoiceID", TzFieldType.Guid)]
 		InvoiceID,
 		InvoiceNo,
+		[TzField("InvoiceNum", TzFieldType.Integer0)]
 		InvoiceNum,
+		[TzField("INVOICEPAYMENTACCOUNTFID", TzFieldType.Integer1m)]
 		INVOICEPAYMENTACCOUNTFID,
+		[TzField("INVOICERATE", TzFieldType.Decimal0)]
 		INVOICERATE,
+		[TzField("IsCash", TzFieldType.False)]
 		IsCash,
+		[TzField("IsCFPosting", TzFieldType.False)]
 		IsCFPosting,
+		[TzField("isCostCenterLineTransaction", TzFieldType.False)]
 		isCostCenterLineTransaction,
+		[TzField("IsCounterpart", TzFieldType.False)]
 		IsCounterpart,
+		[TzField("IsCreditMarker", TzFieldType.False)]
 		IsCreditMarker,
 		[TzField("IsDebit", TzFieldType.False)]
 		IsDebit,
 		ISDEBIT = IsDebit,
 		isDebit = IsDebit,
+		[TzField("IsExcluded", TzFieldType.False)]
 		IsExcluded,
+		[TzField("IsInvisible", TzFieldType.False)]
 		IsInvisible,
 		[TzField("IsPayment", TzFieldType.False)]
 		IsPayment,
+		[TzField("isTaxTransaction", TzFieldType.False)]
 		isTaxTransaction,
 		ItemDescription,
+		[TzField("KindItemFID", TzFieldType.Integer1m)]
 		KindItemFID,
+		[TzField("linkID", TzFieldType.Integer1m)]
 		linkID,
 		LngxType,
+		[TzField("LocalCurrencyAmount", TzFieldType.Decimal0)]
 		LocalCurrencyAmount,
 		[TzField("localGrossAmount", TzFieldType.Decimal0)]
 		localGrossAmount,
 		[TzField("localNetAmount", TzFieldType.Decimal0)]
 		localNetAmount,
+		[TzField("LockFlag", TzFieldType.False)]
 		LockFlag,
+		[TzField("LodgementFID", TzFieldType.Integer1m)]
 		LodgementFID,
 		[TzField("MainAccountFID", TzFieldType.Integer1m)]
 		MainAccountFID,
 		MainGroupUnit,
+		[TzField("MeasurementUnitFID", TzFieldType.Integer1m)]
 		MeasurementUnitFID,
+		[TzField("MODIFYDATE", TzFieldType.SqlDateMin)]
 		MODIFYDATE,
+		[TzField("MultiPostingGUID", TzFieldType.Guid)]
 		MultiPostingGUID,
 		[TzField("NetRevenue", TzFieldType.Decimal0)]
 		NetRevenue,
 		[TzField("NetRevenueForeignCurrency", TzFieldType.Decimal0)]
 		NetRevenueForeignCurrency,
+		[TzField("OffAccountFID", TzFieldType.Integer1m)]
 		OffAccountFID,
+		[TzField("OpenGrossAmount", TzFieldType.Decimal0)]
 		OpenGrossAmount,
 		[TzField("OpenItem", TzFieldType.Decimal0)]
 		OpenItem,
@@ -218,34 +276,47 @@ namespace IxtaVik
 		OposAmount,
 		[TzField("OposAmountSum", TzFieldType.Decimal0)]
 		OposAmountSum,
+		[TzField("OposFCurrTransactFID", TzFieldType.Integer1m)]
 		OposFCurrTransactFID,
+		[TzField("OppIncomeTypeFID", TzFieldType.Integer1m)]
 		OppIncomeTypeFID,
+		[TzField("PartyComponentID", TzFieldType.Integer1m)]
 		PartyComponentID,
+		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
 		PartyGroup,
 		PaymentDiscountMaxPaymentDeliveryDays,
+		[TzField("PaymentDiscountMaxValueDate", TzFieldType.SqlDateMin)]
 		PaymentDiscountMaxValueDate,
+		[TzField("PaymentFID", TzFieldType.Guid)]
 		PaymentFID,
+		[TzField("PaymentID", TzFieldType.Guid)]
 		PaymentID,
 		[TzField("PmtAmount", TzFieldType.Decimal0)]
 		PmtAmount,
 		[TzField("PmtRate", TzFieldType.Decimal0)]
 		PmtRate,
+		[TzField("PostingDate", TzFieldType.SqlDateMin)]
 		PostingDate,
+		[TzField("PostingForeignAmount", TzFieldType.Decimal0)]
 		PostingForeignAmount,
+		[TzField("PostingGuid", TzFieldType.Guid)]
 		PostingGuid,
 		[TzField("PostingIndex", TzFieldType.Integer0)]
 		PostingIndex,
 		POSTINGINDEX = PostingIndex,
 		postingIndex = PostingIndex,
+		[TzField("PostingMoneyAmount", TzFieldType.Decimal0)]
 		PostingMoneyAmount,
 		PostingNarration,
 		PostingNumber,
 		PostingOrder,
+		[TzField("PostingRate", TzFieldType.Decimal0)]
 		PostingRate,
 		PostingRef,
 		PostingSide,
 		PostingSortIndex,
+		[TzField("PostingStatusID", TzFieldType.Integer1m)]
 		PostingStatusID,
 		PostingText,
 		[TzField("PostingTotal", TzFieldType.Decimal0)]
@@ -260,7 +331,9 @@ namespace IxtaVik
 		PostingTypeIndex,
 		[TzField("PreviousPostingGuid", TzFieldType.Guid)]
 		PreviousPostingGuid,
+		[TzField("ProductFID", TzFieldType.Integer1m)]
 		ProductFID,
+		[TzField("ProjectFID", TzFieldType.Integer1m)]
 		ProjectFID,
 		[TzField("Quantity", TzFieldType.Decimal0)]
 		Quantity,
@@ -269,40 +342,52 @@ namespace IxtaVik
 		RelBillFID,
 		[TzField("Reversed", TzFieldType.False)]
 		Reversed,
+		[TzField("reversedDebit", TzFieldType.False)]
 		reversedDebit,
 		Sapf,
 		sequence,
 		shouldNeverBeVisible,
 		[TzField("sourceNetCurrencyAmount", TzFieldType.Decimal0)]
 		sourceNetCurrencyAmount,
+		[TzField("SummaryType_FID", TzFieldType.Integer1m)]
 		SummaryType_FID,
 		Tag,
+		[TzField("TaxCodeFID", TzFieldType.Integer1m)]
 		TaxCodeFID,
+		[TzField("TaxGroupFID", TzFieldType.Integer1m)]
 		TaxGroupFID,
+		[TzField("TaxPercent", TzFieldType.Decimal0)]
 		TaxPercent,
+		[TzField("taxSettingsFID", TzFieldType.Integer1m)]
 		taxSettingsFID,
 		[TzField("TaxType", TzFieldType.Integer0)]
 		TaxType,
 		Text,
 		Transaction,
+		[TzField("TransactionAmountVAT", TzFieldType.Decimal0)]
 		TransactionAmountVAT,
 		[TzField("TransactionFID", TzFieldType.Guid)]
 		TransactionFID,
 		TRANSACTIONFID = TransactionFID,
 		transactionFID = TransactionFID,
+		ceTransactionFID = TransactionFID,
 		[TzField("TransactionGuid", TzFieldType.Guid)]
 		TransactionGuid,
+		[TzField("TransactionID", TzFieldType.Integer1m)]
 		TransactionID,
 		[TzField("TransactionRecord", TzFieldType.Integer0)]
 		TransactionRecord,
 		TransactionTextDefault,
 		transactionType,
+		[TzField("UomFID", TzFieldType.Integer1m)]
 		UomFID,
 		Usage,
 		Value,
+		[TzField("ValueBalance", TzFieldType.Decimal0)]
 		ValueBalance,
 		ValueBalanceClient,
 		ValueClient,
+		[TzField("valueDate", TzFieldType.SqlDateMin)]
 		valueDate,
 		[TzField("VATAccountFID", TzFieldType.Integer1m)]
 		VATAccountFID,
@@ -320,23 +405,31 @@ namespace IxtaVik
 		VATFCAmount,
 		VatFCAmount = VATFCAmount,
 		VatFcAmount = VATFCAmount,
+		[TzField("vatFID", TzFieldType.Integer1m)]
 		vatFID,
 		VATFID = vatFID,
+		[TzField("VatID", TzFieldType.Integer1m)]
 		VatID,
 		VATID = VatID,
 		VATLC,
+		[TzField("VATPercent", TzFieldType.Decimal0)]
 		VATPercent,
+		[TzField("VatPostingFID", TzFieldType.Integer1m)]
 		VatPostingFID,
+		[TzField("VATQuote", TzFieldType.Decimal0)]
 		VATQuote,
 		[TzField("VATRate", TzFieldType.Decimal0)]
 		VATRate,
 		VatRate = VATRate,
 		VATType,
 		VATValue,
+		[TzField("VATValueBalance", TzFieldType.Decimal0)]
 		VATValueBalance,
 		VATValueBalanceClient,
 		VATValueClient,
+		[TzField("VDatetime", TzFieldType.SqlDateMin)]
 		VDatetime,
+		[TzField("VouchDate", TzFieldType.SqlDateMin)]
 		VouchDate
 	}
 }

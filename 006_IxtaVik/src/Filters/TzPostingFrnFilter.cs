@@ -92,6 +92,8 @@ namespace IxtaVik
 		CurrencyCode,
 		currencyCode = CurrencyCode,
 		CurrencyDescr,
+		// The currency of the posting's account.
+		[TzReference("CurrencyFID", TzPostingFilter.AccountFID, TzAccountFilter.CurrencyFID)]
 		CurrencyFID,
 		currencyFID = CurrencyFID,
 		CurrencyID,
@@ -244,6 +246,8 @@ namespace IxtaVik
 		isCarryForward,
 		IsDebit,
 		IsDebitTransaction,
+		// A posting is deleted with its transaction.
+		[TzReference("IsDeleted", TzPostingFilter.TransactionFID, TzTransactionFilter.IsDeleted)]
 		IsDeleted,
 		isExportCostCtr,
 		IsExportPst,

@@ -8,13 +8,15 @@ namespace IxtaVik
 		transactionID = TransactionID,
 		ID = TransactionID,
 		Id = TransactionID,
+		ceFID = TransactionID,
+		TransactionFID = TransactionID,
+		TransactionGuid = TransactionID,
+		Guid = TransactionID,
+		GUID = Guid,
 		[TzField("AfterVATPeriod", TzFieldType.False)]
 		AfterVATPeriod,
 		All,
 		BAFiscalYrFID,
-		ceFID,
-		[TzField("ceTransactionDate", TzFieldType.Date)]
-		ceTransactionDate,
 		ChangedTime,
 		ClientID,
 		CreationDateTime,
@@ -28,10 +30,11 @@ namespace IxtaVik
 		[TzField("DocDate", TzFieldType.Date)]
 		DocDate,
 		docDate = DocDate,
+		DocumentDate = DocDate,
+		ceTransactionDate = DocDate,
 		[TzField("DocNum", TzFieldType.Integer0)]
 		DocNum,
 		docNum = DocNum,
-		DocumentDate,
 		[TzField("DocumentFID", TzFieldType.Integer1m)]
 		DocumentFID,
 		[TzField("DocumentNumber", TzFieldType.Integer0)]
@@ -66,8 +69,6 @@ namespace IxtaVik
 		[TzField("Fkey_ReversedTransaction", TzFieldType.Integer0)]
 		Fkey_ReversedTransaction,
 		Fkey_User,
-		Guid,
-		GUID = Guid,
 		[TzField("HasDocument", TzFieldType.False)]
 		HasDocument,
 		[TzField("isClientVerify", TzFieldType.False)]
@@ -108,13 +109,10 @@ namespace IxtaVik
 		[TzField("OTRNumber", TzFieldType.Integer0)]
 		OTRNumber,
 		Priority,
-		ReleaseStatus,
 		SecondUpdateDate,
 		SecondUserID,
 		[TzField("TransactionDate", TzFieldType.Date)]
 		TransactionDate,
-		TransactionFID,
-		TransactionGuid,
 		[TzField("TransactionNumber", TzFieldType.Integer0)]
 		TransactionNumber,
 		TransactionSetID,
@@ -128,6 +126,7 @@ namespace IxtaVik
 		[TzField("TransactionTypeFID", TzFieldType.Integer1m)]
 		TransactionTypeFID,
 		transactionTypeFID = TransactionTypeFID,
+		ReleaseStatus = TransactionTypeFID,
 		[TzField("Type", TzFieldType.Integer0)]
 		Type,
 		[TzField("UserFID1", TzFieldType.Integer0)]

@@ -7,7 +7,7 @@ namespace IxtaVik
 		[TzReference("ClientFID", TzTransactionFilter.FiscalYearFID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
 		clientFID = ClientFID,
-		ClientID,
+		ClientID = ClientFID,
 		CreditAccount,
 		[TzField("CurrencyRateFID", TzFieldType.Integer1m)]
 		CurrencyRateFID,
@@ -51,7 +51,7 @@ namespace IxtaVik
 		IsUpdateOnly,
 		[TzField("ModifiedBy", TzFieldType.String)]
 		ModifiedBy,
-		[TzField("NumberArray", TzFieldType.Integer0)]
+		[TzField("numRangeFID", TzFieldType.Integer1m)]
 		NumberArray,
 		NumberRangeID,
 		[TzField("NumRangeFID", TzFieldType.Integer1m)]

@@ -3,15 +3,18 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Vat)]
 	public enum TzVATFilter
 	{
+		[TzField("VatID", TzFieldType.Integer1m)]
 		VatID,
 		VATID = VatID,
 		ID = VatID,
 		accountCostCtr,
+		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		accountTransaction,
 		accountVAT,
 		AccountVatID,
 		Client,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
 		ClientID,

@@ -31,9 +31,11 @@ namespace IxtaVik
 		TzVATPeriodFID,
 		[TzField("TzVATRate", TzFieldType.Decimal0)]
 		TzVATRate,
+		[TzField("VatAccountFID", TzFieldType.Integer1m)]
 		VatAccountFID,
 		[TzField("VATExt", TzFieldType.String)]
 		VATExt,
+		[TzField("VatPercent", TzFieldType.Decimal0)]
 		VatPercent,
 		VatPerID,
 		VATPeriod,
@@ -41,6 +43,7 @@ namespace IxtaVik
 		VatPeriodFID = VATPeriodFID,
 		VATPeriodID,
 		VatPeriodID = VATPeriodID,
+		[TzField("VatQuote", TzFieldType.Decimal0)]
 		VatQuote
 	}
 }

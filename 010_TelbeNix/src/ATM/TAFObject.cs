@@ -101,7 +101,11 @@ namespace ATM
 		public virtual void Init()
 		{
 			row = new TzDataRow(TableInfo.Table);
-			row.ID = Parser.NewID();
+			// A table keyed by a Guid (the open items' invoices) gets a new one.
+			if (row.IsGuid)
+				row.Guid = Guid.NewGuid();
+			else
+				row.ID = Parser.NewID();
 			foreach (KeyValuePair<int, Enum> field in TableInfo.Fields)
 			{
 				TAFValue value = Field(field.Key);

@@ -265,14 +265,15 @@ namespace PelvaTor
 
 		/// <summary>
 		/// The global client's invoices of the debtors (person role 2, as the server filters them)
-		/// or the creditors up to the value date, only the open ones when isOpen.
+		/// or the creditors up to the value date (DateTime.MinValue: any date), only the open ones
+		/// when isOpen.
 		/// </summary>
 		public TzCommandError LoadInvoicesByValueDate(DateTime valueDate, bool isDebtor, bool isOpen)
 		{
 			return Query(TzCommand.LoadInvoices, ds =>
 			{
 				ReadList(ds, Invoices);
-				Invoices.RemoveAll(i => (i.PersonRoleFID == 2) != isDebtor || i.InvoiceDate > valueDate || (isOpen && i.Balance == 0));
+				Invoices.RemoveAll(i => (i.PersonRoleFID == 2) != isDebtor || (valueDate != DateTime.MinValue && i.InvoiceDate > valueDate) || (isOpen && i.Balance == 0));
 			});
 		}
 

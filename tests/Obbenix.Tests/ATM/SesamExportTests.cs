@@ -32,8 +32,8 @@ namespace Obbenix.Tests.ATM
 			ds.Tables.Add(ps);
 			var guid = Guid.NewGuid();
 			tr.Rows.Add(guid, 7, "2024-05-02", "3", (int)TzTransactionType.General);
-			ps.Rows.Add("p1", guid, 100m, "R-7", true, "1020", "", 1, (int)TzPostingType.Debit);
-			ps.Rows.Add("p2", guid, 100m, "R-7", false, "3200", vat, 2, (int)TzPostingType.Credit);
+			ps.Rows.Add(1, guid, 100m, "R-7", true, "1020", "", 1, (int)TzPostingType.Debit);
+			ps.Rows.Add(2, guid, 100m, "R-7", false, "3200", vat, 2, (int)TzPostingType.Credit);
 
 			string error = null;
 			var done = new ManualResetEvent(false);

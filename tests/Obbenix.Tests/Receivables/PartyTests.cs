@@ -19,7 +19,7 @@ namespace Obbenix.Tests.Receivables
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
-                Books.Seed(clientDB);
+                Books.Seed(manager, clientDB);
                 var party = new Party { Name = "Muster AG", City = "Bern" };
                 party.Person.LastName = "Muster";
                 Assert.Equal(TzCommandError.OK, manager.SaveParty(party));

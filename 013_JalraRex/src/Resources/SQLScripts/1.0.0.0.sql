@@ -196,7 +196,8 @@ CREATE TABLE [Client] (
 	[Zip] NVARCHAR(255) NULL,
 	[ZipCode] NVARCHAR(255) NULL,
 	[incSalesInvFreeNum] BIT NOT NULL DEFAULT 0,
-	[incPurchaseInvFreeNum] BIT NOT NULL DEFAULT 0
+	[incPurchaseInvFreeNum] BIT NOT NULL DEFAULT 0,
+	[autoCreateCCPosting] BIT NOT NULL DEFAULT 0
 )
 GO
 
@@ -1261,7 +1262,6 @@ CREATE TABLE [Invoice] (
 	[amountFC] DECIMAL(19,4) NULL,
 	[Authorized] NVARCHAR(255) NULL,
 	[authorizerFID] INT NULL,
-	[Balance] DECIMAL(19,4) NULL,
 	[barCode] NVARCHAR(255) NULL,
 	[BaseVal] DECIMAL(19,4) NULL,
 	[BelongsTo] NVARCHAR(255) NULL,

@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using FenvaVikAPI;
+using IxtaVik;
+using Obbenix.Tests.IxvaLia;
+using Obbenix.Tests.SqlServerStandIn;
+using Xunit;
+
+namespace Obbenix.Tests.Receivables
+{
+    /// <summary>Invoices of debtors and creditors, through the REST sessions' client class behind a chosen client.</summary>
+    public class InvoiceTests
+    {
+        /// <summary>
+        /// A debtor invoice of 1,077.00 and a creditor invoice of 538.50, both with VAT 7.7 %
+        /// included, are booked and listed as open items of their side with their full balance.
+        /// </summary>
+        [Fact]
+        public void DebtorAndCreditorInvoiceWithVatAreOpenItems()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                Party party = Books.Party(manager, "Muster AG");
+                Invoice sales = Books.Invoice(manager, party, true, 1077m, new DateTime(2026, 3, 2));
+                Invoice purchase = Books.Invoice(manager, party, false, 538.5m, new DateTime(2026, 3, 3));
+
+                Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(new DateTime(2026, 12, 31), true, true));
+                Invoice open = manager.Invoices.Single();
+                Assert.Equal(sales.ID, open.ID);
+                Assert.Equal(1077m, open.Balance);
+                Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(new DateTime(2026, 12, 31), false, true));
+                Assert.Equal(538.5m, manager.Invoices.Single().Balance);
+
+                var read = new Invoice { ID = sales.ID };
+                Assert.Equal(TzCommandError.OK, manager.LoadInvoice(read));
+                Assert.Equal(1077m, read.TotalAmount);
+                Assert.Equal(77m, read.Transaction.Postings.Sum(p => p.VatAmount));
+            });
+        }
+
+        /// <summary>
+        /// The REST lists of payables' and receivables' invoices without their optional onlyOpen
+        /// filter reach their action (here refused 401 without a token; before, no action took the
+        /// request: 405).
+        /// </summary>
+        [Fact]
+        public void InvoiceListsWithoutTheirFilterReachTheirAction()
+        {
+            using (var rest = new RestServer())
+            using (var client = new HttpClient())
+                foreach (string side in new[] { "payables", "receivables" })
+                    using (var response = client.GetAsync(new Uri(rest.BaseUri, "api/v1/clients/1/fiscalYears/1/" + side + "/invoices")).Result)
+                        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+        }
+    }
+}
