@@ -145,8 +145,11 @@ namespace IxtaVik
 		{
 		}
 
-		/// <summary>copy: work on a copy of the other row's DataRow instead of the row itself.</summary>
-		public TzDataRow(TzDataRow row, bool copy) : this(row.Row, copy)
+		/// <summary>
+		/// shared: work on the other row's DataRow itself, else on a copy of it (as the callers take
+		/// it: a copy, clone or snapshot of a row they go on changing).
+		/// </summary>
+		public TzDataRow(TzDataRow row, bool shared) : this(row.Row, !shared)
 		{
 		}
 

@@ -12,7 +12,6 @@ namespace IxtaVik
 		CashOut,
 		Clearing,
 		ClearingPosting,
-		Collective,
 		DebtorPaymentRun,
 		DepositOrCheck,
 		DirectPayment,
@@ -21,7 +20,6 @@ namespace IxtaVik
 		Exchange,
 		Inbound,
 		Incoming,
-		Multiple,
 		None,
 		Payment,
 		PaymentOrder,
@@ -29,7 +27,11 @@ namespace IxtaVik
 		PostingIn,
 		PostingOut,
 		Purchase,
-		Sales,
-		Standard
+		// A payment of one party's invoices (a manual payment, as the payments' list takes it) and
+		// one of several parties' (a collective one), as the payments' import takes them.
+		Standard = CashIn,
+		Sales = CashIn,
+		Multiple = CashOut,
+		Collective = CashOut
 	}
 }

@@ -241,12 +241,16 @@ namespace SqlServerStandIn
             }
             int columns = result.Names.Count;
             var types = new TdsType[columns];
-            var bits = TSql.BitColumns(s);
+            var casts = TSql.CastColumns(s);
             w.Byte(0x81); // COLMETADATA
             w.UInt16((ushort)columns);
             for (int i = 0; i < columns; i++)
             {
-                types[i] = bits.Contains(result.Names[i]) || bits.Contains("#" + i) ? new TdsType(TdsType.BitN, 1) : TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
+                string cast;
+                if (!casts.TryGetValue(result.Names[i], out cast))
+                    casts.TryGetValue("#" + i, out cast);
+                types[i] = cast == "BIT" ? new TdsType(TdsType.BitN, 1) : cast == "DECIMAL" ? new TdsType(TdsType.DecimalN, 17, 38, 4)
+                    : TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
                 w.Int32(0);
                 w.UInt16(0x0001); // nullable
                 types[i].WriteInfo(w);

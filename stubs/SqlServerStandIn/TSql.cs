@@ -1,7 +1,7 @@
 // Stand-in for Microsoft SQL Server: splits T-SQL batches into statements and turns the T-SQL the
 // application server sends into SQLite's dialect ([names], IsNull, TOP n, N'..', dbo., DATEADD parts,
 // @@version, master.dbo.sysdatabases, case-insensitive text columns, IDENTITY, SCOPE_IDENTITY, OBJECT_ID,
-// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) columns typed bit, CAST(... AS uniqueidentifier) as text).
+// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) and CAST(... AS decimal) columns typed so, CAST(... AS uniqueidentifier) as text).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,32 +41,37 @@ namespace SqlServerStandIn
             return Math.Min(i, tokens.Count - 1);
         }
 
-        /// <summary>The items of a SELECT's column list that are a CAST(... AS bit) (SQLite types none of them).</summary>
-        public static HashSet<string> BitColumns(List<Token> s)
+        /// <summary>
+        /// The items of a SELECT's column list that are a CAST(... AS bit) or CAST(... AS decimal)
+        /// (SQLite types neither: a bit is a number, a decimal of whole value an integer), with the
+        /// type cast to (BIT, DECIMAL).
+        /// </summary>
+        public static Dictionary<string, string> CastColumns(List<Token> s)
         {
             // By the column's name (its alias, or its place when it has none and no * comes before
             // it): a * stands for many columns.
-            var bits = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            var casts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             int depth = 0, item = 0;
-            bool bit = false, star = false;
+            string cast = null;
+            bool star = false;
             for (int i = 1; i < s.Count && s[0].Upper == "SELECT"; i++)
             {
                 bool end = depth == 0 && (s[i].Is(",") || s[i].Upper == "FROM");
-                if (end && bit)
-                    bits.Add(s[i - 1].IsName && !s[i - 2].Is(".") ? s[i - 1].Name : star ? "" : "#" + item);
+                if (end && cast != null)
+                    casts[s[i - 1].IsName && !s[i - 2].Is(".") ? s[i - 1].Name : star ? "" : "#" + item] = cast;
                 if (end)
                 {
-                    bit = false;
+                    cast = null;
                     item++;
                 }
                 if (depth == 0 && s[i].Upper == "FROM")
                     break;
                 star |= s[i].Is("*");
                 depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
-                if (s[i].Upper == "BIT" && s[i - 1].Upper == "AS" && i + 1 < s.Count && s[i + 1].Is(")"))
-                    bit = true;
+                if (s[i - 1].Upper == "AS" && i + 1 < s.Count && (s[i].Upper == "BIT" && s[i + 1].Is(")") || s[i].Upper == "DECIMAL"))
+                    cast = s[i].Upper;
             }
-            return bits;
+            return casts;
         }
 
         public static string Unquote(string literal) => literal.Substring(1, literal.Length - 2).Replace("''", "'");

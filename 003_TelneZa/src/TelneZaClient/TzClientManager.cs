@@ -511,9 +511,16 @@ namespace TelneZaClient
 
 		public TzCommandError LoadManualPayment(Payment payment) { return Send(TzCommand.LoadPayments, payment); }
 
-		/// <summary>A manual payment is booked as its transaction (with the payment's row).</summary>
+		/// <summary>
+		/// A manual payment is booked as its transaction (with the payment's row); a new one is sent
+		/// with its new key, by which the server finds the payment it makes of the transaction.
+		/// </summary>
 		public TzCommandError SaveManualPayment(Payment payment)
 		{
+			if (payment.Transaction.ID == Guid.Empty)
+				payment.Transaction.ID = Guid.NewGuid();
+			foreach (Posting posting in payment.Transaction.Postings)
+				posting.TransactionFID = payment.Transaction.ID;
 			return Booked(Query(TzCommand.SaveTransaction, ds => ReadBack(ds, payment.Transaction), RowTable(payment.Transaction), ListTable(payment.Transaction.Postings), RowTable(payment)));
 		}
 

@@ -91,6 +91,11 @@ namespace IxtaVik
 		[TzField("tz_Type", TzFieldType.Integer0)]
 		tz_Type,
 		[TzField("vatFID", TzFieldType.Integer1m)]
-		vatFID
+		vatFID,
+		// The rate and unit of the account's currency (1 without one), as a money account's row gives them.
+		[TzReference("currencyRate", "CAST(IsNull(<?>, 1) AS decimal(19,4))", TzAccountFilter.CurrencyFID, TzCurrencyFilter.Rate)]
+		currencyRate,
+		[TzReference("currencyUnit", "CAST(IsNull(<?>, 1) AS decimal(19,4))", TzAccountFilter.CurrencyFID, TzCurrencyFilter.CurrencyUnit)]
+		currencyUnit
 	}
 }

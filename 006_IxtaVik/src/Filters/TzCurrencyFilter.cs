@@ -62,6 +62,7 @@ namespace IxtaVik
 		Name,
 		PID,
 		PrimaryCurrency,
+		[TzField("Rate", TzFieldType.Decimal1)]
 		Rate,
 		rate = Rate,
 		rateUnit,

@@ -220,8 +220,7 @@ namespace IxtaVik
 		persRoleFID = PersonRoleFID,
 		cePersonRoleFID = PersonRoleFID,
 		PersonRole = PersonRoleFID,
-		[TzField("PersonRoleID", TzFieldType.Integer1m)]
-		PersonRoleID,
+		PersonRoleID = PersonRoleFID,
 		[TzField("PID", TzFieldType.Integer1m)]
 		PID,
 		Pk1,

@@ -3,20 +3,31 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Payment)]
 	public enum TzPaymentFilter
 	{
+		[TzField("PaymentID", TzFieldType.Guid)]
 		PaymentID,
 		paymentID = PaymentID,
+		MasterID = PaymentID,
+		TransactionFID = PaymentID,
+		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		All,
+		[TzField("Amount", TzFieldType.Decimal0)]
 		Amount,
+		[TzField("AmountClient", TzFieldType.Decimal0)]
 		AmountClient,
+		[TzField("AmountLocalCurrency", TzFieldType.Decimal0)]
 		AmountLocalCurrency,
+		[TzField("BankAccountFID", TzFieldType.Integer1m)]
 		BankAccountFID,
-		[TzField("CashAccount", TzFieldType.Integer0)]
-		CashAccount,
+		CashAccount = BankAccountFID,
+		[TzField("CurrencyRate", TzFieldType.Decimal0)]
 		CurrencyRate,
+		[TzField("DebtorCreditorFID", TzFieldType.Integer1m)]
 		DebtorCreditorFID,
 		Empty,
+		[TzField("FCAmount", TzFieldType.Decimal0)]
 		FCAmount,
+		[TzField("ForeignAmount", TzFieldType.Decimal0)]
 		ForeignAmount,
 		[TzField("ForeignCurrencyRate", TzFieldType.Decimal0)]
 		ForeignCurrencyRate,
@@ -24,34 +35,36 @@ namespace IxtaVik
 		ItemAmount,
 		[TzField("ItemAmountForeignCurrency", TzFieldType.Decimal0)]
 		ItemAmountForeignCurrency,
-		MasterID,
+		[TzField("MoneyAmount", TzFieldType.Decimal0)]
 		MoneyAmount,
+		[TzField("PartyComponentFID", TzFieldType.Integer1m)]
 		PartyComponentFID,
+		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
 		Payment,
+		[TzField("PaymentOrderDetailID", TzFieldType.Integer1m)]
 		PaymentOrderDetailID,
 		PaymentRun,
 		PaymentText,
-		[TzField("PaymentTransactionType", TzFieldType.Integer0)]
-		PaymentTransactionType,
 		[TzField("PaymentTransactionTypeFID", TzFieldType.Integer1m)]
 		PaymentTransactionTypeFID,
+		PaymentTransactionType = PaymentTransactionTypeFID,
 		[TzField("PaymentTransType", TzFieldType.Integer0)]
 		PaymentTransType,
+		[TzField("PayMethodFID", TzFieldType.Integer1m)]
 		PayMethodFID,
 		[TzField("PersonID", TzFieldType.Integer1m)]
 		PersonID,
 		PersonRole,
 		[TzField("PersonRoleFID", TzFieldType.Integer1m)]
 		PersonRoleFID,
+		ToFromType = PersonRoleFID,
 		Pk0,
 		[TzField("PostingPersonRole", TzFieldType.Integer0)]
 		PostingPersonRole,
 		PostingStock,
 		Text,
-		[TzField("ToFromType", TzFieldType.Integer0)]
-		ToFromType,
-		TransactionFID,
+		[TzField("transactionID", TzFieldType.Integer1m)]
 		transactionID,
 		[TzField("TransactionType", TzFieldType.Integer0)]
 		TransactionType

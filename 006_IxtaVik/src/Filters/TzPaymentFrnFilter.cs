@@ -6,11 +6,14 @@ namespace IxtaVik
 		All,
 		BankCustomerNumber,
 		ChangerFiscalID,
+		// A payment's client and date are its transaction's.
+		[TzReference("ClientFID", TzPaymentFilter.TransactionFID, TzTransactionFrnFilter.ClientFID)]
 		ClientFID,
-		ClientID,
+		ClientID = ClientFID,
 		ClientName,
 		CreditIsPayable,
 		CreditorComment,
+		[TzReference("Date", TzPaymentFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		Date,
 		debFID,
 		DebitorComment,
@@ -24,6 +27,7 @@ namespace IxtaVik
 		ExportKind,
 		FiscalYear,
 		Fiscalyear = FiscalYear,
+		[TzReference("FiscalYearFID", TzPaymentFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]
 		FiscalYearFID,
 		FiscalYearID,
 		FormattedForeign,
@@ -36,6 +40,7 @@ namespace IxtaVik
 		IsDraft,
 		[TzField("IsFRNTable", TzFieldType.False)]
 		IsFRNTable,
+		[TzReference("MarkedToDelete", TzPaymentFilter.TransactionFID, TzTransactionFilter.IsDeleted)]
 		MarkedToDelete,
 		MoneyCurrencyCode_ISO4217_Alpha,
 		NonESRDebitBlanco,

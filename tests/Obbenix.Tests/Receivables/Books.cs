@@ -95,16 +95,16 @@ namespace Obbenix.Tests.Receivables
             return Send(manager, cmd, null, rows);
         }
 
-        /// <summary>A party with a debtor and a creditor role, each with a pay method on the bank account.</summary>
+        /// <summary>A party with a debtor and a creditor role, each with a pay method on its collective account (1100, 2000).</summary>
         internal static Party Party(StandInDatabase.RestClient manager, string name)
         {
             var party = new Party { Name = name };
             Assert.Equal(TzCommandError.OK, manager.SaveParty(party));
             var debtor = new Debtor { PartyFID = party.ID };
-            debtor.PayMethods.Add(new PayMethod { AccountFID = Bank, Iban = "CH9300762011623852957" });
+            debtor.PayMethods.Add(new PayMethod { AccountFID = Debtors, Iban = "CH9300762011623852957" });
             Assert.Equal(TzCommandError.OK, manager.SaveDebtor(debtor));
             var creditor = new Creditor { PartyFID = party.ID };
-            creditor.PayMethods.Add(new PayMethod { AccountFID = Bank, Iban = "CH5604835012345678009" });
+            creditor.PayMethods.Add(new PayMethod { AccountFID = Creditors, Iban = "CH5604835012345678009" });
             Assert.Equal(TzCommandError.OK, manager.SaveCreditor(creditor));
             Assert.Equal(TzCommandError.OK, manager.LoadParty(party));
             return party;
