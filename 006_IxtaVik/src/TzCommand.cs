@@ -59,7 +59,6 @@ namespace IxtaVik
 		CreateDialogUsersSaveUserClient,
 		CreateMobileRegister,
 		CreateMobileUnregister,
-		CurrencyCreate,
 		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Delete, true, true)]
 		CurrencyDelete,
 		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Select)]
@@ -158,11 +157,14 @@ namespace IxtaVik
 		qmClientSettigns,
 		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		qmRepLanguageForClient,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		qmReportCollectionsForLanguageAndClient,
 		RedirectCommand,
 		ReEnterCommand,
 		RemoveInstance,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		ReportCollectionGetFilter,
+		[TzCommand(TzAccessArea.Print, TzAccessMethod.Select)]
 		ReportCreate,
 		Rights,
 		Sar,
@@ -431,6 +433,6 @@ namespace IxtaVik
 		// Commands that the first commit's callers send under another name than their handler's.
 		AutomationSaveTask = AutomationAddTask, AutomationEnd = AutomationUpdate, GetAutomationData = AutomationGetRelatedClients, AutomationGetLog = IC_GET_AUTOMATION_LOGS,
 		AutomationExecuteAction = Script_ExecInObbenixService, DBDataViewGet = GetDataView, GetDMSConfig = qmClientSettigns, LinkReportDocument = AttachmentCreateWithFileSettingsByFilePath,
-		GetReportLanguages = qmRepLanguageForClient
+		GetReportLanguages = qmRepLanguageForClient, CurrencyCreate = CurrencySynchronizeRates, GetReportCollections = qmReportCollectionsForLanguageAndClient
 	}
 }

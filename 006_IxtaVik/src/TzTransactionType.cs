@@ -2,13 +2,16 @@ namespace IxtaVik
 {
 	public enum TzTransactionType
 	{
-		// As the REST models number them: a booking (payment) 2, an invoice's booking with its invoice 3.
-		Payment = 2,
-		PAYMENT = Payment,
-		cPAYMENT = Payment,
+		// The numbers the clients send: 2 a booking on G/L accounts (a new REST transaction's type), 3 an invoice
+		// with its header (a REST invoice's, which the import books with its invoice), 4 a payment (the booking
+		// texts' types 3 and 4); cINVOICE and cPAYMENT are the first commit's constants for them (OnInvoice).
+		GlAccount = 2,
 		InvoicePayment = 3,
 		cINVOICE = InvoicePayment,
-		BalancedPosting,
+		Payment = 4,
+		PAYMENT = Payment,
+		cPAYMENT = Payment,
+		BalancedPosting = 10,
 		balNextYearBefore,
 		balThisYearAfter,
 		balThisYearBefore,
@@ -19,7 +22,6 @@ namespace IxtaVik
 		Delete,
 		General,
 		GeneralJournal,
-		GlAccount,
 		Invoice,
 		InvoiceWithAmountGross,
 		Journal,

@@ -190,9 +190,15 @@ namespace TelneZaClient
 		#endregion
 
 		#region Clients and fiscal years
+		/// <summary>
+		/// A new client is made (NewClient); a changed one, the session's current client, is imported
+		/// over its row (ImportClient as an update: the server's client manager takes the changes).
+		/// </summary>
 		public TzCommandError SaveClient(Client client)
 		{
-			return Send(client.IsNew ? TzCommand.NewClient : TzCommand.SetGlobalClient, client);
+			if (client.IsNew)
+				return Send(TzCommand.NewClient, client);
+			return Query(TzCommand.ImportClient, ds => ReadBack(ds, client), RowTable(client), InputTable("ImportSettings", "ImportKind", (int)TzImportKind.Update, "withConfirmation", false));
 		}
 
 		/// <summary>Reloads the user's clients with their fiscal years (client's list included).</summary>
@@ -240,7 +246,8 @@ namespace TelneZaClient
 
 		/// <summary>
 		/// The VAT share of a gross amount (or of the net amount when not inclusive) at the code's
-		/// rate, into the posting with the code's account.
+		/// rate, into the posting with the code's account; the posting's amount is the net amount
+		/// (the server books amount and VAT amount apart).
 		/// </summary>
 		public void FillVATPostingAmount(Posting posting, VAT vat, decimal grossAmount, decimal grossFcAmount, bool isInclusive)
 		{
@@ -251,10 +258,10 @@ namespace TelneZaClient
 			posting.VatFID = vat.ID;
 			posting.VatAccountFID = vat.AccountFID;
 			posting.VatPercent = vat.Rate;
-			posting.Amount = grossAmount;
-			posting.FcAmount = grossFcAmount;
 			posting.VatAmount = Math.Round(grossAmount * factor, 2);
 			posting.VatFcAmount = Math.Round(grossFcAmount * factor, 2);
+			posting.Amount = isInclusive ? grossAmount - posting.VatAmount : grossAmount;
+			posting.FcAmount = isInclusive ? grossFcAmount - posting.VatFcAmount : grossFcAmount;
 		}
 
 		public TzCommandError GetCustomClientSettings(string name, out string value)
@@ -513,10 +520,12 @@ namespace TelneZaClient
 
 		/// <summary>
 		/// A manual payment is booked as its transaction (with the payment's row); a new one is sent
-		/// with its new key, by which the server finds the payment it makes of the transaction.
+		/// with its new key, by which the server finds the payment it makes of the transaction, and as a
+		/// payment (a REST transaction comes as a booking on G/L accounts).
 		/// </summary>
 		public TzCommandError SaveManualPayment(Payment payment)
 		{
+			payment.Transaction.TransactionTypeFID = (int)TzTransactionType.Payment;
 			if (payment.Transaction.ID == Guid.Empty)
 				payment.Transaction.ID = Guid.NewGuid();
 			foreach (Posting posting in payment.Transaction.Postings)
@@ -578,7 +587,10 @@ namespace TelneZaClient
 			return table;
 		}
 
-		/// <summary>The server renders the report; its first attachment is written to filePath.</summary>
+		/// <summary>
+		/// The server runs the report (ReportCreate: its data set); List & Label exports it to filePath
+		/// in the target printType numbers (the REST server's ReportPrintType: Pdf 0, Html 1, ...).
+		/// </summary>
 		private TzCommandError Print(Report report, IReportFilter filter, int printType, string filePath)
 		{
 			if (!IsConnected || !IsLogined)
@@ -586,13 +598,14 @@ namespace TelneZaClient
 			using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
 			{
 				query.DS.Tables.Add(RowTable(report));
-				query.DS.Tables.Add(InputTable("Print", "printType", printType));
 				if (filter != null)
 					query.DS.Tables.Add(FilterTable(filter));
 				using (TzQuery reply = ProcessQuery(query, false))
+				using (TzReportManagerCore reports = new TzReportManagerCore())
 				{
-					if (reply.Result == TzCommandError.OK && reply.Attachments.Count > 0)
-						File.Copy(reply.Attachments[0].filePath, filePath, true);
+					string message;
+					if (reply.Result == TzCommandError.OK && !reports.Export(reply.DS, filePath, (combit.ListLabel21.LlExportTarget)printType, false, out message))
+						return TzCommandError.ReportCreationCommandFailed;
 					return reply.Result;
 				}
 			}

@@ -8,9 +8,9 @@ namespace IxtaVik
 		PayTerm,
 		cePayTermFID = PayTerm,
 		BankFID,
-		Client,
 		ClientFID,
-		ClientID,
+		Client = ClientFID,
+		ClientID = ClientFID,
 		Code,
 		code = Code,
 		[TzField("Days", TzFieldType.Integer0)]

@@ -23,8 +23,6 @@ namespace IxtaVik
 		Account_NetAmountInInvoiceCurrency,
 		[TzField("accountCreditFID", TzFieldType.Integer1m)]
 		accountCreditFID,
-		[TzField("accountDC", TzFieldType.False)]
-		accountDC,
 		[TzField("accountDebitFID", TzFieldType.Integer1m)]
 		accountDebitFID,
 		[TzField("AccountID", TzFieldType.Integer1m)]
@@ -38,9 +36,6 @@ namespace IxtaVik
 		Amount,
 		AMOUNT = Amount,
 		amount = Amount,
-		[TzField("AmountFC", TzFieldType.Decimal0)]
-		AmountFC,
-		amountFC = AmountFC,
 		[TzField("AmountFlag", TzFieldType.False)]
 		AmountFlag,
 		[TzField("amountNBC", TzFieldType.Decimal0)]
@@ -177,6 +172,8 @@ namespace IxtaVik
 		FCAmount,
 		FcAmount = FCAmount,
 		fcAmount = FCAmount,
+		AmountFC = FCAmount,
+		amountFC = FCAmount,
 		[TzField("fcValuatedAmount", TzFieldType.Decimal0)]
 		fcValuatedAmount,
 		Fkey_Transaction,
@@ -228,6 +225,7 @@ namespace IxtaVik
 		IsDebit,
 		ISDEBIT = IsDebit,
 		isDebit = IsDebit,
+		accountDC = IsDebit,
 		[TzField("IsExcluded", TzFieldType.False)]
 		IsExcluded,
 		[TzField("IsInvisible", TzFieldType.False)]
@@ -371,10 +369,8 @@ namespace IxtaVik
 		TRANSACTIONFID = TransactionFID,
 		transactionFID = TransactionFID,
 		ceTransactionFID = TransactionFID,
-		[TzField("TransactionGuid", TzFieldType.Guid)]
-		TransactionGuid,
-		[TzField("TransactionID", TzFieldType.Integer1m)]
-		TransactionID,
+		TransactionID = TransactionFID,
+		TransactionGuid = TransactionFID,
 		[TzField("TransactionRecord", TzFieldType.Integer0)]
 		TransactionRecord,
 		TransactionTextDefault,

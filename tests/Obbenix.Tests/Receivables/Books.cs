@@ -35,7 +35,7 @@ namespace Obbenix.Tests.Receivables
         {
             Run(clientDB, "INSERT INTO PayTerm (ClientFID, Code, description, dueDays) VALUES (1, '30', '30 days net', 30);"
                 + " INSERT INTO Currency (ClientFID, Code, Name, Rate) VALUES (1, 'CHF', 'Swiss franc', 1);"
-                + " INSERT INTO NumRange (FiscalYearFID, description, StartNum, CurrNum, FromNum) VALUES (1, 'Documents', 1, 0, 1); UPDATE FiscalYear SET DefaultDocumentNumberFID = 1");
+                + " INSERT INTO NumRange (FiscalYearFID, description, StartNum, CurrNum) VALUES (1, 'Documents', 1, 0); UPDATE FiscalYear SET DefaultDocumentNumberFID = 1");
             var coa = new TzDataRow(TzTable.COA);
             coa[TzCOAFilter.Name].Value = "Main";
             coa[TzCOAFrnFilter.ParentID].Value = -1;

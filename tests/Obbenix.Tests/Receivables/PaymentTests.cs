@@ -28,7 +28,6 @@ namespace Obbenix.Tests.Receivables
                 var payment = new Payment { PartyFID = party.ID, PersonRoleFID = (int)TzPersonRole.Debtor, AccountFID = Books.Bank, Text = "Payment Muster AG" };
                 payment.PayInvoice(sales);
                 payment.Transaction.DocDate = new DateTime(2026, 4, 1);
-                payment.Transaction.TransactionTypeFID = (int)TzTransactionType.Payment;
                 payment.Transaction.Postings.Add(new Posting { AccountFID = Books.Bank, Amount = 1077m, FcAmount = 1077m, ExchangeRate = 1, IsDebit = true, Text = payment.Text });
                 payment.Transaction.Postings.Add(new Posting { AccountFID = Books.Debtors, InvoiceFID = sales.ID, Amount = 1077m, FcAmount = 1077m, ExchangeRate = 1, IsDebit = false, Text = payment.Text });
                 Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(payment));
