@@ -1,7 +1,7 @@
 // Stand-in for Microsoft SQL Server: splits T-SQL batches into statements and turns the T-SQL the
 // application server sends into SQLite's dialect ([names], IsNull, TOP n, N'..', dbo., DATEADD parts,
 // @@version, master.dbo.sysdatabases, case-insensitive text columns, IDENTITY, SCOPE_IDENTITY, OBJECT_ID,
-// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) columns typed bit, CAST(NULL AS nvarchar) typed text,
+// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) and CAST(... AS decimal) columns typed so, CAST(NULL AS nvarchar) typed text,
 // CAST(... AS uniqueidentifier) as text).
 using System;
 using System.Collections.Generic;

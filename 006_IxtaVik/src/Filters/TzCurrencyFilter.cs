@@ -8,6 +8,7 @@ namespace IxtaVik
 		currencyID = CurrencyID,
 		ID = CurrencyID,
 		PKey = CurrencyID,
+		ceFID = CurrencyID,
 		Aac1,
 		Aac2,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
@@ -23,7 +24,6 @@ namespace IxtaVik
 		CachedLossFID,
 		[TzField("CachedRate", TzFieldType.Decimal0)]
 		CachedRate,
-		ceFID,
 		[TzField("ceLocRoundingUnit", TzFieldType.Decimal0)]
 		ceLocRoundingUnit,
 		ClientFID,
@@ -63,6 +63,7 @@ namespace IxtaVik
 		Name,
 		PID,
 		PrimaryCurrency,
+		[TzField("Rate", TzFieldType.Decimal1)]
 		Rate,
 		rate = Rate,
 		rateUnit,

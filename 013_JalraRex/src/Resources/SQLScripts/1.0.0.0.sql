@@ -1205,7 +1205,6 @@ CREATE TABLE [Invoice] (
 	[amountFC] DECIMAL(19,4) NULL,
 	[Authorized] NVARCHAR(255) NULL,
 	[authorizerFID] INT NULL,
-	[Balance] DECIMAL(19,4) NULL,
 	[barCode] NVARCHAR(255) NULL,
 	[BaseVal] DECIMAL(19,4) NULL,
 	[BelongsTo] NVARCHAR(255) NULL,
