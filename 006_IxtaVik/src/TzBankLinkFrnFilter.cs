@@ -13,11 +13,11 @@ namespace IxtaVik
         clientFID,
 		[TzReference(nameof(fiscalYearFID), (object)TzBankLinkFilter.transactionFID, (object)TzTransactionFilter.fiscalYearFID)]
 		fiscalYearFID,
+		FiscalYear = fiscalYearFID,
+		FiscalYearID = fiscalYearFID,
 		[TzReference(nameof(docDate), (object)TzBankLinkFilter.transactionFID, (object)TzTransactionFilter.docDate)]
 		docDate,
 		ClientNum,
-		FiscalYear,
-		FiscalYearID,
 		JournalClientOutsideID,
 		PaymentDocDate,
 		ClientFID = clientFID

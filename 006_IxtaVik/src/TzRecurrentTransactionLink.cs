@@ -42,9 +42,9 @@ namespace IxtaVik
         /// </summary>
         [TzReference("fiscalYearFID", TzRecurrentTransactionLinkFilter.transactionFID, TzTransactionFilter.fiscalYearFID)]
         fiscalYearFID = 1,
+        FiscalYear = fiscalYearFID,
         [TzReference("docDate", TzRecurrentTransactionLinkFilter.transactionFID, TzTransactionFilter.docDate)]
         docDate = 2,
-        FiscalYear,
         ClientFID = clientFID
     }
 

@@ -24,10 +24,10 @@ namespace JalraRex
             dbm.Table = TzTable.FiscalYear;
             // Reads the year rows before anything is deleted, because TzRemover needs them at the
             // end, after these rows are gone from the database.
-            dbm.SelFlt = dbm.SelFlt.Empty | TzFiscalYearFilter.Number;
+            dbm.SelFlt = dbm.SelFlt.Empty | TzFiscalYearFilter.FiscalYearID;
             dbm.FrnFlt = dbm.FrnFlt.Empty | TzFiscalYearFrnFilter.Client;
             dbm.Criteria.Add(TzFiscalYearFilter.Client, TzSQLOperator.Equal, clientID);
-            dbm.Criteria.Add(TzFiscalYearFilter.Number, TzSQLOperator.In, fiscalYears);
+            dbm.Criteria.Add(TzFiscalYearFilter.FiscalYearID, TzSQLOperator.In, fiscalYears);
             ce = dbm.dbSelect(out selection);
             if (ce != TzCommandError.None) return ce;
 
@@ -205,7 +205,7 @@ namespace JalraRex
             if (ce != TzCommandError.None) return ce;
 
             dbm.Table = TzTable.FiscalYear;
-            dbm.Criteria.Add(TzFiscalYearFilter.Number, TzSQLOperator.In, fiscalYears);
+            dbm.Criteria.Add(TzFiscalYearFilter.FiscalYearID, TzSQLOperator.In, fiscalYears);
             ce = dbm.dbDelete();
             if (ce != TzCommandError.None) return ce;
 

@@ -41,6 +41,23 @@ namespace JalraRex
 
 			TzDBManager dbMgr = new TzDBManager(this, TzTable.FiscalYears);
 
+			// A new year (key -1) goes through the fiscal years' import, which appends a year that
+			// continues the last one with its balances carried forward.
+			if (FiscalYearID == -1)
+			{
+				InRow[TzFiscalYearFilter.ClientFID].Value = ClientID;
+				if ((eRetVal = new TzDataManager(this, true).ImportLocalRow(InRow)) != TzCommandError.OK)
+				{
+					return eRetVal;
+				}
+				AddOutTable(InRow.ExportToDataTable());
+				foreach (INetClient client in Server2.FindClientsByClientGUID(ClientGUID))
+				{
+					client.SendGlobalClients(this);
+				}
+				return eRetVal;
+			}
+
 			DataTable tbl = null;
 
 			dbMgr.Reset();

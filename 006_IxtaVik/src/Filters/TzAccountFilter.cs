@@ -11,6 +11,7 @@ namespace IxtaVik
 		PKey = AccountID,
 		PkID = AccountID,
 		Guid = AccountID,
+		tz_ID = AccountID,
 		Aac,
 		accName,
 		[TzField("accountClassFID", TzFieldType.Integer1m)]
@@ -27,6 +28,7 @@ namespace IxtaVik
 		accountTypeFID = AccTypeFID,
 		AccTypeID = AccTypeFID,
 		AccountTypeID = AccTypeFID,
+		tz_Type = AccTypeFID,
 		accSubDescr,
 		actID,
 		All,
@@ -88,9 +90,6 @@ namespace IxtaVik
 		StartingBalanceFC,
 		[TzField("Type", TzFieldType.Integer0)]
 		Type,
-		tz_ID,
-		[TzField("tz_Type", TzFieldType.Integer0)]
-		tz_Type,
 		vatFID
 	}
 }

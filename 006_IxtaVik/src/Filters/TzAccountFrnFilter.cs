@@ -31,6 +31,7 @@ namespace IxtaVik
 		ClientID = ClientFID,
 		ClientId = ClientFID,
 		FrnClientID = ClientFID,
+		tz_FKClient = ClientFID,
 		ClientFrnFiscalYear,
 		ClientFrnFiscalYearTransfrozenAccountHMO,
 		ClientFrnFSCTransfrozenAccount,
@@ -110,7 +111,6 @@ namespace IxtaVik
 		startingBalanceFC,
 		[TzField("Total4COA", TzFieldType.Decimal0)]
 		Total4COA,
-		tz_FKClient,
 		UserFID,
 		VatCode,
 		VATFID

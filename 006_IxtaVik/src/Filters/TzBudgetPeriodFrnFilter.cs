@@ -6,7 +6,6 @@ namespace IxtaVik
 		// The account's code, the cost center's name and the client of a budget's period.
 		[TzReference("AccountCode", TzBudgetPeriodFilter.AccountFID, TzAccountFilter.Code)]
 		AccountCode,
-		budFiscalYearFID,
 		Budget,
 		BudgetIsActive,
 		budModDate,
@@ -15,7 +14,10 @@ namespace IxtaVik
 		clientFID = ClientFID,
 		[TzReference("CostCenterName", TzBudgetPeriodFilter.CostCenterFID, TzCostCenterFilter.Name)]
 		CostCenterName,
+		// The fiscal year of the period's budget.
+		[TzReference("FiscalYearFID", TzBudgetPeriodFilter.BudgetFID, TzBudgetFilter.FiscalYearFID)]
 		FiscalYear,
+		budFiscalYearFID = FiscalYear,
 		IsCredit,
 		// The user sees the period's cost center (every one here).
 		[TzField("isVisibleCCCUser", TzFieldType.True)]

@@ -9,7 +9,12 @@ namespace IxtaVik
 		ID = FiscalYearID,
 		PKey = FiscalYearID,
 		PkID = FiscalYearID,
-		AccountFID,
+		FID = FiscalYearID,
+		tz_ID = FiscalYearID,
+		fyID = FiscalYearID,
+		IDFY = FiscalYearID,
+		IDFiscalYr = FiscalYearID,
+		FynAFID = FiscalYearID,
 		[TzField("AccountingKindFID", TzFieldType.Integer1m)]
 		AccountingKindFID,
 		BudgetSet,
@@ -24,6 +29,7 @@ namespace IxtaVik
 		CLIENTID = ClientFID,
 		tz_ClientFID = ClientFID,
 		ClientNo = ClientFID,
+		Fkey_Client = ClientFID,
 		[TzField("ClosedFlag", TzFieldType.False)]
 		ClosedFlag,
 		Code,
@@ -85,20 +91,12 @@ namespace IxtaVik
 		Description,
 		DocumClientFID,
 		Empty,
-		[TzField("FID", TzFieldType.Integer1m)]
-		FID,
 		FirmFID,
 		fiscalYear,
 		FISCALYEAR = fiscalYear,
 		[TzField("FiskalValuation", TzFieldType.Date)]
 		FiskalValuation,
-		Fkey_Client,
 		fyBudgetFID,
-		fyID,
-		FynAFID,
-		[TzField("IDFiscalYr", TzFieldType.Integer0)]
-		IDFiscalYr,
-		IDFY,
 		Instance,
 		[TzField("IsClosed", TzFieldType.False)]
 		IsClosed,
@@ -110,6 +108,7 @@ namespace IxtaVik
 		[TzField("Name", TzFieldType.String)]
 		Name,
 		NAME = Name,
+		tz_Name = Name,
 		[TzField("Number", TzFieldType.Integer0)]
 		Number,
 		PERIODEID,
@@ -121,15 +120,13 @@ namespace IxtaVik
 		PreviousFiscalYear,
 		[TzField("ResultAccountFID", TzFieldType.Integer1m)]
 		ResultAccountFID,
+		AccountFID = ResultAccountFID,
+		tz_AccountFID = ResultAccountFID,
+		tz_ProfitAccountFID = ResultAccountFID,
 		[TzField("Text", TzFieldType.String)]
 		Text,
-		[TzField("tz_AccountFID", TzFieldType.Integer1m)]
-		tz_AccountFID,
-		tz_ID,
-		tz_Name,
 		[TzField("tz_NumberRanges", TzFieldType.Integer0)]
 		tz_NumberRanges,
-		tz_ProfitAccountFID,
 		tz_UseForDocImport,
 		[TzField("UseDailyRates", TzFieldType.False)]
 		UseDailyRates,

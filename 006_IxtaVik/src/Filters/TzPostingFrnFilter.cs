@@ -168,14 +168,14 @@ namespace IxtaVik
 		[TzField("FID_VendorShortName", TzFieldType.String)]
 		FID_VendorShortName,
 		FiscalPeriodIndex,
-		FiscalYear,
 		// The fiscal year, the date and the simulation flag of the posting's transaction.
 		[TzReference("FiscalYearFID", TzPostingFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]
 		FiscalYearFID,
 		FiscalYear_FID = FiscalYearFID,
 		fiscalYearFId = FiscalYearFID,
-		FiscalYearID,
-		Fkey_FiscalYear,
+		FiscalYear = FiscalYearFID,
+		FiscalYearID = FiscalYearFID,
+		Fkey_FiscalYear = FiscalYearFID,
 		fl_transactionDate,
 		FreeInvoiceNum,
 		FreePartyNum,

@@ -53,16 +53,15 @@ namespace IxtaVik
 		Fd0,
 		FID,
 		FiscalPeriodFID,
-		FiscalYear,
 		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
 		fiscalYearFID = FiscalYearFID,
-		[TzField("FiscalYearID", TzFieldType.Integer1m)]
-		FiscalYearID,
+		FiscalYear = FiscalYearFID,
+		FiscalYearID = FiscalYearFID,
+		Fkey_FiscalYear = FiscalYearFID,
 		Fk1,
 		[TzField("Fkey_DebitAccount", TzFieldType.Integer0)]
 		Fkey_DebitAccount,
-		Fkey_FiscalYear,
 		[TzField("Fkey_ReversedTransaction", TzFieldType.Integer0)]
 		Fkey_ReversedTransaction,
 		Fkey_User,

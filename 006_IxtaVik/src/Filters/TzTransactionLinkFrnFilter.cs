@@ -10,7 +10,10 @@ namespace IxtaVik
 		EffectiveDate,
 		EffectiveFYid,
 		FiscalYearID,
+		// The fiscal years of the link's two transactions.
+		[TzReference("FiscalYearLeft", TzTransactionLinkFilter.GuidTrLeft, TzTransactionFilter.FiscalYearFID)]
 		FiscalYearLeft,
+		[TzReference("FiscalYearRight", TzTransactionLinkFilter.GuidTrRight, TzTransactionFilter.FiscalYearFID)]
 		FiscalYearRight,
 		FromClientID,
 		LinkedClientFID,

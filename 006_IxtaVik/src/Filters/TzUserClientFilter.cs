@@ -11,7 +11,6 @@ namespace IxtaVik
 		AccessLMaster,
 		AccessLSalary,
 		AccessLWaterfall,
-		Action,
 		adminLevel,
 		All,
 		ClientFID,
@@ -26,8 +25,6 @@ namespace IxtaVik
 		[TzField("ConvertOrigAmountTo1StRepCurr", TzFieldType.False)]
 		ConvertOrigAmountTo1StRepCurr,
 		creditorAccess,
-		CurrentFiscalYearFID,
-		CurrentVATPeriodFID,
 		[TzField("dateOfLastUse", TzFieldType.DateTime)]
 		dateOfLastUse,
 		debitorAccess,
@@ -38,7 +35,8 @@ namespace IxtaVik
 		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
 		fiscalYearFID = FiscalYearFID,
-		FiscalYearID,
+		CurrentFiscalYearFID = FiscalYearFID,
+		FiscalYearID = FiscalYearFID,
 		IsBookkeepingLog,
 		IsCheckLog,
 		isDeclarationer,
@@ -84,6 +82,8 @@ namespace IxtaVik
 		userID = UserID,
 		[TzField("useTime", TzFieldType.DateTime)]
 		useTime,
+		// The time of the user's last action on the client (its fiscal year or VAT period switched).
+		Action = useTime,
 		[TzField("useObbenixScan", TzFieldType.False)]
 		useObbenixScan,
 		USETOPALSCAN = useObbenixScan,
@@ -92,6 +92,7 @@ namespace IxtaVik
 		[TzField("VatPeriodFID", TzFieldType.Integer1m)]
 		VatPeriodFID,
 		vatPeriodFID = VatPeriodFID,
-		VatPeriodID
+		CurrentVATPeriodFID = VatPeriodFID,
+		VatPeriodID = VatPeriodFID,
 	}
 }

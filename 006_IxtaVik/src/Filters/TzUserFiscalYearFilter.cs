@@ -36,11 +36,11 @@ namespace IxtaVik
 		Empty,
 		FID,
 		financialReportConsistent,
-		FiscalYear,
-		FiscalYearFID,
 		[TzField("FiscalYearID", TzFieldType.Integer1m)]
 		FiscalYearID,
 		fiscalYearID = FiscalYearID,
+		FiscalYear = FiscalYearID,
+		FiscalYearFID = FiscalYearID,
 		IsCreditorInvoiceCreator,
 		IsDebitorInvoiceCreator,
 		midYearExpenseConsistent,

@@ -55,7 +55,7 @@ namespace Obbenix.Tests.JalraRex
         /// Cash 107.70 to Sales in two postings of 53.85 with VAT 7.7 % included (50.00 each and
         /// VAT 3.85 on the VAT account), as the REST session's VAT posting fills them.
         /// </summary>
-        private static void WithPostings(Action<StandInDatabase.RestClient, Dictionary<string, int>, FenvaVikAPI.Transaction[]> test)
+        private static void WithPostings(Action<StandInDatabase.RestClient, Dictionary<string, int>, FenvaVikAPI.Transaction[], ObbenixDB> test)
         {
             WithChart((manager, accounts, clientDB) =>
             {
@@ -75,7 +75,7 @@ namespace Obbenix.Tests.JalraRex
                 manager.FillVATPostingAmount(split.Postings[2], vat, 53.85m, 53.85m, true);
                 Assert.Equal(TzCommandError.OK, manager.SaveTransaction(single));
                 Assert.Equal(TzCommandError.OK, manager.SaveTransaction(split));
-                test(manager, accounts, new[] { single, split });
+                test(manager, accounts, new[] { single, split }, clientDB);
             });
         }
 
@@ -117,12 +117,7 @@ namespace Obbenix.Tests.JalraRex
 
         private static void Sql(ObbenixDB db, string sql)
         {
-            var cs = new SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = db.Database, UserID = db.Login, Password = db.Password, Pooling = false };
-            using (var cn = new SqlConnection(cs.ToString()))
-            {
-                cn.Open();
-                new SqlCommand(sql, cn).ExecuteNonQuery();
-            }
+            Rows(db, sql);
         }
 
         /// <summary>
@@ -151,7 +146,7 @@ namespace Obbenix.Tests.JalraRex
         [Fact]
         public void PostingsAreSavedAndListed()
         {
-            WithPostings((manager, accounts, bookings) =>
+            WithPostings((manager, accounts, bookings, clientDB) =>
             {
                 Assert.Equal(new[] { 1, 2 }, bookings.Select(b => b.DocNum).ToArray());
                 Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
@@ -171,7 +166,7 @@ namespace Obbenix.Tests.JalraRex
         [Fact]
         public void BalancesOverDatesAreThePostings()
         {
-            WithPostings((manager, accounts, bookings) =>
+            WithPostings((manager, accounts, bookings, clientDB) =>
             {
                 Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
                 Assert.Equal(new[] { 207.70m, 0m, 7.70m, 200m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
@@ -187,7 +182,7 @@ namespace Obbenix.Tests.JalraRex
         [Fact]
         public void DeletedBookingLeavesListAndBalances()
         {
-            WithPostings((manager, accounts, bookings) =>
+            WithPostings((manager, accounts, bookings, clientDB) =>
             {
                 Assert.Equal(TzCommandError.OK, manager.DeleteTransaction(bookings[0]));
                 Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
@@ -250,6 +245,35 @@ namespace Obbenix.Tests.JalraRex
                     }
                 }
             });
+        }
+
+        /// <summary>
+        /// The next fiscal year 2027 (SaveFY of a new year, as the fiscal years' route sends it) follows
+        /// 2026 with the asset and liability balances carried forward (Cash 207.70 debit, VAT 7.70
+        /// credit; Sales not); deleted while empty (DeleteFY), it leaves 2026 alone with its balances.
+        /// </summary>
+        [Fact]
+        public void NextFiscalYearMadeAndEmptyOneDeleted()
+        {
+            WithPostings((manager, accounts, bookings, clientDB) =>
+            {
+                var next = new FenvaVikAPI.FiscalYear { ID = -1, Name = "2027", DateFrom = new DateTime(2027, 1, 1), DateUntil = new DateTime(2027, 12, 31), DocDateFrom = new DateTime(2027, 1, 1), DocDateUntil = new DateTime(2027, 12, 31) };
+                Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(next));
+                string balances = "SELECT AccountFID, AmountDebit - AmountCredit FROM Balance WHERE FiscalYearFID = " + next.ID + " AND AmountDebit + AmountCredit <> 0 ORDER BY AccountFID";
+                Assert.Equal(new object[] { accounts["1000"], 207.70m, accounts["2200"], -7.70m }, Rows(clientDB, balances).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray).ToArray());
+                Assert.Equal(TzCommandError.OK, manager.DeleteFiscalYear(next));
+                Assert.Equal(new object[] { "2026" }, Rows(clientDB, "SELECT Name FROM FiscalYear").Rows.Cast<DataRow>().Select(r => r[0]).ToArray());
+                Assert.Equal(0, Rows(clientDB, balances).Rows.Count);
+            });
+        }
+
+        private static DataTable Rows(ObbenixDB db, string sql)
+        {
+            var cs = new SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = db.Database, UserID = db.Login, Password = db.Password, Pooling = false };
+            DataTable table = new DataTable();
+            using (var cn = new SqlConnection(cs.ToString()))
+                new SqlDataAdapter(sql, cn).Fill(table);
+            return table;
         }
     }
 }

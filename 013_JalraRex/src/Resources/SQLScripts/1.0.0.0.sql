@@ -206,8 +206,6 @@ CREATE TABLE [UserClient] (
 	[Config] NVARCHAR(MAX) NULL,
 	[ConvertOrigAmountTo1StRepCurr] BIT NOT NULL DEFAULT 0,
 	[creditorAccess] NVARCHAR(255) NULL,
-	[CurrentFiscalYearFID] INT NULL,
-	[CurrentVATPeriodFID] INT NULL,
 	[dateOfLastUse] DATETIME NULL,
 	[debitorAccess] NVARCHAR(255) NULL,
 	[defaultConfigID] INT NULL,
@@ -215,7 +213,6 @@ CREATE TABLE [UserClient] (
 	[defaultVATPeriodID] INT NULL,
 	[dmsProfileID] INT NULL,
 	[FiscalYearFID] INT NULL,
-	[FiscalYearID] INT NULL,
 	[IsBookkeepingLog] BIT NOT NULL DEFAULT 0,
 	[IsCheckLog] BIT NOT NULL DEFAULT 0,
 	[isDeclarationer] BIT NOT NULL DEFAULT 0,
@@ -253,8 +250,7 @@ CREATE TABLE [UserClient] (
 	[useTime] DATETIME NULL,
 	[useObbenixScan] BIT NOT NULL DEFAULT 0,
 	[useDocuWare] BIT NOT NULL DEFAULT 0,
-	[VatPeriodFID] INT NULL,
-	[VatPeriodID] INT NULL
+	[VatPeriodFID] INT NULL
 )
 GO
 
@@ -305,7 +301,6 @@ GO
 
 CREATE TABLE [FiscalYear] (
 	[FiscalYearID] INT IDENTITY(1,1) PRIMARY KEY,
-	[AccountFID] INT NULL,
 	[AccountingKindFID] INT NULL,
 	[BudgetSet] NVARCHAR(255) NULL,
 	[CFyName] NVARCHAR(255) NULL,
@@ -323,16 +318,10 @@ CREATE TABLE [FiscalYear] (
 	[DocDateFrom] DATETIME NULL,
 	[DocDateUntil] DATETIME NULL,
 	[DocumClientFID] INT NULL,
-	[FID] INT NULL,
 	[FirmFID] INT NULL,
 	[fiscalYear] NVARCHAR(255) NULL,
 	[FiskalValuation] DATETIME NULL,
-	[Fkey_Client] NVARCHAR(255) NULL,
 	[fyBudgetFID] INT NULL,
-	[fyID] INT NULL,
-	[FynAFID] INT NULL,
-	[IDFiscalYr] INT NULL,
-	[IDFY] NVARCHAR(255) NULL,
 	[Instance] NVARCHAR(255) NULL,
 	[IsClosed] BIT NOT NULL DEFAULT 0,
 	[IsDefault] INT NULL,
@@ -347,11 +336,7 @@ CREATE TABLE [FiscalYear] (
 	[PreviousFiscalYear] NVARCHAR(255) NULL,
 	[ResultAccountFID] INT NULL,
 	[Text] NVARCHAR(MAX) NULL,
-	[tz_AccountFID] INT NULL,
-	[tz_ID] INT NULL,
-	[tz_Name] NVARCHAR(255) NULL,
 	[tz_NumberRanges] INT NULL,
-	[tz_ProfitAccountFID] INT NULL,
 	[tz_UseForDocImport] BIT NOT NULL DEFAULT 0,
 	[UseDailyRates] BIT NOT NULL DEFAULT 0,
 	[ValuationFrom] DATETIME NULL,
@@ -430,8 +415,6 @@ CREATE TABLE [Account] (
 	[StartingBalance] DECIMAL(19,4) NULL,
 	[StartingBalanceFC] DECIMAL(19,4) NULL,
 	[Type] INT NULL,
-	[tz_ID] INT NULL,
-	[tz_Type] INT NULL,
 	[vatFID] INT NULL
 )
 GO
@@ -2409,12 +2392,9 @@ CREATE TABLE [Transaction] (
 	[Fd0] NVARCHAR(255) NULL,
 	[FID] INT NULL,
 	[FiscalPeriodFID] INT NULL,
-	[FiscalYear] NVARCHAR(255) NULL,
 	[FiscalYearFID] INT NULL,
-	[FiscalYearID] INT NULL,
 	[Fk1] NVARCHAR(255) NULL,
 	[Fkey_DebitAccount] INT NULL,
-	[Fkey_FiscalYear] NVARCHAR(255) NULL,
 	[Fkey_ReversedTransaction] INT NULL,
 	[Fkey_User] NVARCHAR(255) NULL,
 	[Guid] UNIQUEIDENTIFIER NULL,
@@ -2497,8 +2477,6 @@ CREATE TABLE [UserFiscalYear] (
 	[DocumentNumberOutPaymentFID] INT NULL,
 	[FID] INT NULL,
 	[financialReportConsistent] NVARCHAR(255) NULL,
-	[FiscalYear] NVARCHAR(255) NULL,
-	[FiscalYearFID] INT NULL,
 	[FiscalYearID] INT NULL,
 	[IsCreditorInvoiceCreator] BIT NOT NULL DEFAULT 0,
 	[IsDebitorInvoiceCreator] BIT NOT NULL DEFAULT 0,
