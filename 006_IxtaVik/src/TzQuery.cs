@@ -184,14 +184,18 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// The message of the result: the text the server sent (table "Message", column "msg"),
-		/// else the localized text of the result.
+		/// The message of the result: the text the server sent (table "Message", column "msg", or
+		/// its handler's error message: table "ErrorMessage", column "message"), else the localized
+		/// text of the result.
 		/// </summary>
 		public string GetMessage()
 		{
-			DataTable table = m_ds == null ? null : m_ds.Tables["Message"];
-			if (table != null && table.Columns.Contains("msg") && table.Rows.Count > 0 && !table.Rows[0].IsNull("msg"))
-				return table.Rows[0]["msg"].ToString();
+			foreach (string[] source in new[] { new[] { "Message", "msg" }, new[] { "ErrorMessage", "message" } })
+			{
+				DataTable table = m_ds == null ? null : m_ds.Tables[source[0]];
+				if (table != null && table.Columns.Contains(source[1]) && table.Rows.Count > 0 && !table.Rows[0].IsNull(source[1]))
+					return table.Rows[0][source[1]].ToString();
+			}
 			return TzLocalization.GetEnumText(Result);
 		}
 

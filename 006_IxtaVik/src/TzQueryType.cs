@@ -1,8 +1,11 @@
 namespace IxtaVik
 {
 	/// <summary>
-	/// Byte-backed, so Data is 0, Abort 1, System 2. The server's own queries to its internal
-	/// sessions (Server, XmlToSQLAndXml: the automation's logon, reports and attachments) are data queries.
+	/// Byte-backed, so Data is 0, Abort 1, System 2. The server's own queries (Server: the automation's
+	/// logon on its internal session, and the task list it sends to the automation pages, which take it
+	/// as a system query) are system queries, which a session serves as data queries; XmlToSQLAndXml
+	/// (reports and attachments) and the automation page's (Notification, QT_FAST: answered, the
+	/// server serves no other kind) are data queries.
 	/// </summary>
 	public enum TzQueryType : byte
 	{
@@ -13,8 +16,6 @@ namespace IxtaVik
 		ClientService,
 		Naked,
 		Notice,
-		Notification,
-		QT_FAST,
 		Result,
 		ShowMsgOK,
 		Snd,
@@ -23,7 +24,9 @@ namespace IxtaVik
 		Query = Data,
 		Standard = Data,
 		SysQuery = System,
-		Server = Data,
+		Server = System,
+		Notification = Data,
+		QT_FAST = Data,
 		XmlToSQLAndXml = Data
 	}
 }

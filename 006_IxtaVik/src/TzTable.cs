@@ -213,6 +213,7 @@ namespace IxtaVik
 		tz_FiscalYear = FiscalYear,
 		tb_K0474 = FiscalYear,
 		tblFiscalYear = FiscalYear,
+		vfiscalyears = FiscalYear,
 		FiscalYear = FISCALYEAR,
 		FiscalYearBalance,
 		FiscalYearTable,
@@ -523,7 +524,6 @@ namespace IxtaVik
 		VehicleLogBook,
 		VENDOR,
 		VersionInfo,
-		vfiscalyears,
 		ZIP,
 		ZipCodes,
 		ZipCode = ZipCodes

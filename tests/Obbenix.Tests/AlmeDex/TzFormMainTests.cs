@@ -387,6 +387,43 @@ namespace Obbenix.Tests.AlmeDex
 			});
 		}
 
+		/// <summary>
+		/// The automation page creates a task (its add menu's backup of the database settings, the
+		/// task dialog: the backup file), lists it and runs it (the task's run button): the server's
+		/// automation manager executes it, writes the file and sends the tasks back with the result.
+		/// </summary>
+		[Fact]
+		public void AutomationPageCreatesATaskAndRunsIt()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dbsettings-" + Guid.NewGuid().ToString("N") + ".xml");
+				try
+				{
+					TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
+					Assert.Empty(Answer(() => panel.Select("automation")));
+					Control page = Find<Control>(form, "AutomationControl");
+					Assert.Empty(Answer(() => Field<ToolStripItem>(page, "backupDBSettingsToolStripMenuItem").PerformClick(), dialog =>
+					{
+						Find<TextBox>(dialog, "tb_Path").Text = file;
+						Accept(dialog, Find<Button>(dialog, "btn_OK"));
+					}));
+					global::PelriDor.TzGrid grid = Field<global::PelriDor.TzGrid>(page, "tasksGrid");
+					Func<global::RenvaVex.AutomationTask> task = () => grid.Rows.Select(r => r.Tag as global::RenvaVex.AutomationTask).SingleOrDefault();
+					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return task() != null; }, TimeSpan.FromSeconds(20)));
+					Assert.Equal(DateTime.MinValue, task().LastExecution);
+					Assert.Empty(Answer(() => typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Find<DataGridView>(grid, ""), new object[] { new DataGridViewCellEventArgs(0, 0) })));
+					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return task().LastExecution != DateTime.MinValue && !task().IsExecuting; }, TimeSpan.FromSeconds(30)));
+					Assert.True(task().IsLastSuccessfull, task().LastError);
+					Assert.Contains(db.Database, System.IO.File.ReadAllText(file));
+				}
+				finally
+				{
+					System.IO.File.Delete(file);
+				}
+			});
+		}
+
 		private static System.Collections.Generic.IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
 		{
 			return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
@@ -423,7 +460,7 @@ namespace Obbenix.Tests.AlmeDex
 			StandInDatabase.WithClientServer("admin", "pass", false, "Demo", (server, db) =>
 			{
 				// The settings files the agent and the server save (the pass key, the system password) are put back.
-				string[] files = { TzTypesSettings.ObbenixAgentSettingsXML, System.IO.Path.Combine(TzTypesSettings.GetAppDataDirectory(), "FenvaVikSettings.xml"), TzTypesSettings.ObbenixXMLWizardSettingsXML };
+				string[] files = { TzTypesSettings.ObbenixAgentSettingsXML, System.IO.Path.Combine(TzTypesSettings.GetAppDataDirectory(), "FenvaVikSettings.xml"), TzTypesSettings.ObbenixXMLWizardSettingsXML, TzTypesSettings.TasksPath };
 				string[] saved = files.Select(f => System.IO.File.Exists(f) ? System.IO.File.ReadAllText(f) : null).ToArray();
 				try
 				{
