@@ -37,8 +37,8 @@ namespace JalraRex
 
 		/// <summary>
 		/// Sends the settings of an instance (the one named in the Settings table, else this
-		/// server's) as the agent reads them: table Settings, the log files (Logs), the
-		/// server's addresses and its instances (Instances).
+		/// server's) as the agent reads them: table Settings, the log files (Logs), its databases'
+		/// state and counts (DB), the server's addresses and its instances (Instances).
 		/// </summary>
 		internal TzCommandError bllGetServerSettings()
 		{
@@ -82,6 +82,25 @@ namespace JalraRex
 			foreach (string file in Directory.GetFiles(TzTypesSettings.LogDirectory))
 				logs.Rows.Add(Path.GetFileName(file));
 			AddOutTable(logs, null, true);
+
+			// The database page's figures (SystemDBInfoQueryData, one row a database): its state and
+			// how many clients and users the server's caches hold of it.
+			DataTable dbInfo = new DataTable(TzDBQueryData.TableName);
+			foreach (ObbenixDB database in instance.DBSettings.Databases)
+			{
+				string dbID = database.ID;
+				DataTable one = new DataTable(TzDBQueryData.TableName);
+				one.Rows.Add(AddColumns(one,
+					"dbID", dbID,
+					"err", (int)database.Error,
+					"errMessage", database.Message ?? string.Empty,
+					"countClients", sqlHelper.ClientCache.Count(c => string.Equals(c[TzClientFrnFilter.dbID].StringTrimValue, dbID, StringComparison.OrdinalIgnoreCase)),
+					"countUsers", sqlHelper.UserAccounts.Count(u => string.Equals(u.dbID, dbID, StringComparison.OrdinalIgnoreCase)),
+					"isInactive", database.IsInactive,
+					"dbSize", database.DatabaseSize));
+				dbInfo.Merge(one);
+			}
+			AddOutTable(dbInfo, null, true);
 			return bllGetObbenixInstances();
 		}
 

@@ -192,7 +192,8 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
-		/// The database page lists the instance's database; a database built from the schema script
+		/// The database page lists the instance's database (its state and its client, as the
+		/// server's settings tell them); a database built from the schema script
 		/// is added as an existing one (the page's register item) and passes the agent's check
 		/// (CheckForDatabase), which the server's entry of it then tells.
 		/// </summary>
@@ -212,6 +213,7 @@ namespace Obbenix.Tests.AlmeDex
 				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
 				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
 				Assert.Equal(new object[] { db.Database }, grid.Rows.Select(r => r["database"].Value));
+				Assert.Equal(new object[] { "OK", 1 }, new[] { grid.Rows[0]["state"].Value, grid.Rows[0]["countClients"].Value });
 				Answer(() => Field<ToolStripItem>(form, "mi_RegisterNewDatabase").PerformClick(), dialog =>
 				{
 					Field<ComboBox>(dialog, "cb_Instance").Text = db.Instance;
