@@ -192,7 +192,8 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
-		/// The database page lists the instance's database; a database built from the schema script
+		/// The database page lists the instance's database (its state and its client, as the
+		/// server's settings tell them); a database built from the schema script
 		/// is added as an existing one (the page's register item) and passes the agent's check
 		/// (CheckForDatabase), which the server's entry of it then tells.
 		/// </summary>
@@ -212,6 +213,7 @@ namespace Obbenix.Tests.AlmeDex
 				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
 				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
 				Assert.Equal(new object[] { db.Database }, grid.Rows.Select(r => r["database"].Value));
+				Assert.Equal(new object[] { "OK", 1 }, new[] { grid.Rows[0]["state"].Value, grid.Rows[0]["countClients"].Value });
 				Answer(() => Field<ToolStripItem>(form, "mi_RegisterNewDatabase").PerformClick(), dialog =>
 				{
 					Field<ComboBox>(dialog, "cb_Instance").Text = db.Instance;
@@ -387,6 +389,43 @@ namespace Obbenix.Tests.AlmeDex
 			});
 		}
 
+		/// <summary>
+		/// The automation page creates a task (its add menu's backup of the database settings, the
+		/// task dialog: the backup file), lists it and runs it (the task's run button): the server's
+		/// automation manager executes it, writes the file and sends the tasks back with the result.
+		/// </summary>
+		[Fact]
+		public void AutomationPageCreatesATaskAndRunsIt()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dbsettings-" + Guid.NewGuid().ToString("N") + ".xml");
+				try
+				{
+					TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
+					Assert.Empty(Answer(() => panel.Select("automation")));
+					Control page = Find<Control>(form, "AutomationControl");
+					Assert.Empty(Answer(() => Field<ToolStripItem>(page, "backupDBSettingsToolStripMenuItem").PerformClick(), dialog =>
+					{
+						Find<TextBox>(dialog, "tb_Path").Text = file;
+						Accept(dialog, Find<Button>(dialog, "btn_OK"));
+					}));
+					global::PelriDor.TzGrid grid = Field<global::PelriDor.TzGrid>(page, "tasksGrid");
+					Func<global::RenvaVex.AutomationTask> task = () => grid.Rows.Select(r => r.Tag as global::RenvaVex.AutomationTask).SingleOrDefault();
+					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return task() != null; }, TimeSpan.FromSeconds(20)));
+					Assert.Equal(DateTime.MinValue, task().LastExecution);
+					Assert.Empty(Answer(() => typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Find<DataGridView>(grid, ""), new object[] { new DataGridViewCellEventArgs(0, 0) })));
+					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return task().LastExecution != DateTime.MinValue && !task().IsExecuting; }, TimeSpan.FromSeconds(30)));
+					Assert.True(task().IsLastSuccessfull, task().LastError);
+					Assert.Contains(db.Database, System.IO.File.ReadAllText(file));
+				}
+				finally
+				{
+					System.IO.File.Delete(file);
+				}
+			});
+		}
+
 		private static System.Collections.Generic.IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
 		{
 			return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
@@ -423,7 +462,7 @@ namespace Obbenix.Tests.AlmeDex
 			StandInDatabase.WithClientServer("admin", "pass", false, "Demo", (server, db) =>
 			{
 				// The settings files the agent and the server save (the pass key, the system password) are put back.
-				string[] files = { TzTypesSettings.ObbenixAgentSettingsXML, System.IO.Path.Combine(TzTypesSettings.GetAppDataDirectory(), "FenvaVikSettings.xml"), TzTypesSettings.ObbenixXMLWizardSettingsXML };
+				string[] files = { TzTypesSettings.ObbenixAgentSettingsXML, System.IO.Path.Combine(TzTypesSettings.GetAppDataDirectory(), "FenvaVikSettings.xml"), TzTypesSettings.ObbenixXMLWizardSettingsXML, TzTypesSettings.TasksPath };
 				string[] saved = files.Select(f => System.IO.File.Exists(f) ? System.IO.File.ReadAllText(f) : null).ToArray();
 				try
 				{
