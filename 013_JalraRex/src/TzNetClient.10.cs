@@ -157,7 +157,8 @@ namespace JalraRex
          
             DataTable dtAccount = null;
             dbm.Table = TzTable.Account;
-            dbm.SelFlt = dbm.SelFlt.Empty | TzAccountFilter.ID | TzAccountFilter.Code | TzAccountFilter.Name;
+            // The starting balance is the previous year's balance of a first fiscal year (COAItemManager.BuildCOA).
+            dbm.SelFlt = dbm.SelFlt.Empty | TzAccountFilter.ID | TzAccountFilter.Code | TzAccountFilter.Name | TzAccountFilter.StartingBalance;
             dbm.FrnFlt = dbm.FrnFlt.Empty | TzAccountFrnFilter.AccTypeFID;
             dbm.Criteria.Add(TzAccountFrnFilter.ClientFID, TzSQLOperator.Equal, clientID);
             result = dbm.dbSelect(out dtAccount);

@@ -13,6 +13,8 @@ namespace IxtaVik
 		AccountCode1,
 		AccTypeCode,
 		AccTypeDesc,
+		// The account's own type (GetMonthlyAccountBalances reads it as the account's).
+		[TzReference("AccTypeFID", TzAccountFilter.AccountID, TzAccountFilter.AccTypeFID)]
 		AccTypeFID,
 		accTypeFID = AccTypeFID,
 		AccTypeName,
@@ -39,7 +41,8 @@ namespace IxtaVik
 		COACode,
 		COAExtCode,
 		COAName,
-		[TzField("Code", TzFieldType.String)]
+		// The account's code in the chart its tree item is in.
+		[TzReference("Code", TzAccountFilter.COATreeViewFID, TzCOATreeViewFilter.Code)]
 		Code,
 		code = Code,
 		CostCenter1Required,
@@ -51,7 +54,8 @@ namespace IxtaVik
 		Currency,
 		Currency1FID,
 		Currency2FID,
-		[TzField("CurrencyCode", TzFieldType.String)]
+		// The code of the account's currency.
+		[TzReference("CurrencyCode", TzAccountFilter.CurrencyFID, TzCurrencyFilter.Isocode)]
 		CurrencyCode,
 		currencyCode = CurrencyCode,
 		CurrencyFID,

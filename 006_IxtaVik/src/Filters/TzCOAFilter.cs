@@ -32,9 +32,10 @@ namespace IxtaVik
 		IsDefault,
 		IsFolder,
 		IsMaster,
+		// The client's master chart, whose tree holds every account: the financial report's monthly balances read it.
+		IsSubAccount = IsMaster,
 		[TzField("IsReferenced", TzFieldType.False)]
 		IsReferenced,
-		IsSubAccount,
 		LedgerFID,
 		[TzField("masterAccounts", TzFieldType.False)]
 		masterAccounts,

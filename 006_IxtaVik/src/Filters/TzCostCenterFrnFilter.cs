@@ -10,6 +10,7 @@ namespace IxtaVik
 		Invisible,
 		[TzField("InWorkFlag", TzFieldType.False)]
 		InWorkFlag,
+		[TzField("IsCover", TzFieldType.False)]
 		IsCover,
 		[TzField("IsGroup", TzFieldType.False)]
 		IsGroup,

@@ -350,18 +350,21 @@ namespace PelvaTor
 				COAs = coas;
 				return TzCommandError.OK;
 			}
-			TzCommandError error = Query(TzCommand.GetCOATree, ds => coas = ReadCOAs(ds), InputTable("COA", "clientGUID", client.GUID, "dateFrom", dateFrom, "dateUntil", dateUntil,
-				"generateMonths", DefLoadCOAMonthsBalance, "plainBalance", DefLoadCOAPlainBalance, "withoutMirrors", !DefLoadCOAMirrorsBalance));
+			// GetCOATree answers the tree without its accounts: the account items take theirs from the accounts of those dates.
+			TzCommandError error = LoadAccountsByDates(dateFrom, dateUntil, clientID);
+			DataRowList<Account> accounts = Accounts;
+			if (error == TzCommandError.OK)
+				error = Query(TzCommand.GetCOATree, ds => coas = ReadCOAs(ds, accounts), InputTable("COA", "clientGUID", client.GUID, "dateFrom", dateFrom, "dateUntil", dateUntil,
+					"generateMonths", DefLoadCOAMonthsBalance, "plainBalance", DefLoadCOAPlainBalance, "withoutMirrors", !DefLoadCOAMirrorsBalance));
 			if (error == TzCommandError.OK)
 				COAs = coaCache[key] = coas;
 			return error;
 		}
 
-		/// <summary>The charts (active first, as the server orders them) with their tree items under their parents.</summary>
-		private static DataRowList<COA> ReadCOAs(DataSet ds)
+		/// <summary>The charts (active first, as the server orders them) with their tree items under their parents and their accounts.</summary>
+		private static DataRowList<COA> ReadCOAs(DataSet ds, DataRowList<Account> accounts)
 		{
 			DataRowList<COA> coas = ReadList<COA>(ds);
-			DataRowList<Account> accounts = ReadList<Account>(ds);
 			DataRowList<AccountArea> areas = ReadList<AccountArea>(ds);
 			DataRowList<COAView> views = ReadList<COAView>(ds);
 			foreach (COA coa in coas)

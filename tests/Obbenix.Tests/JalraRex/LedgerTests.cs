@@ -21,7 +21,7 @@ namespace Obbenix.Tests.JalraRex
         /// by the chart commands (SaveCoa, SaveAccArea, NewAccount) as the chart's screens send
         /// them; the test gets the accounts' IDs by code.
         /// </summary>
-        private static void WithChart(Action<StandInDatabase.RestClient, Dictionary<string, int>, ObbenixDB> test)
+        internal static void WithChart(Action<StandInDatabase.RestClient, Dictionary<string, int>, ObbenixDB> test)
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
@@ -79,7 +79,7 @@ namespace Obbenix.Tests.JalraRex
             });
         }
 
-        private static FenvaVikAPI.Transaction Booking(DateTime date, params FenvaVikAPI.Posting[] postings)
+        internal static FenvaVikAPI.Transaction Booking(DateTime date, params FenvaVikAPI.Posting[] postings)
         {
             FenvaVikAPI.Transaction transaction = new FenvaVikAPI.Transaction { TransactionTypeFID = (int)TzTransactionType.GlAccount, DocDate = date, DocNum = -1, IsConfirmed = true };
             for (int i = 0; i < postings.Length; i++)
@@ -105,7 +105,7 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>A command no client class method sends, through the client class's query.</summary>
-        private static TzQuery Send(PelvaTor.TzClientManager manager, TzCommand cmd, params TzDataRow[] rows)
+        internal static TzQuery Send(PelvaTor.TzClientManager manager, TzCommand cmd, params TzDataRow[] rows)
         {
             using (TzQuery query = new TzQuery(cmd))
             {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using ExcelDna.Integration;
+using IxtaVik;
 using JalraRex;
 using Microsoft.Office.Interop.Excel;
 using Obbenix.Tests.SqlServerStandIn;
@@ -147,37 +148,101 @@ namespace Obbenix.Tests.SeldaRio
 				})).ToArray();
 			}
 
+			public object[] Balances()
+			{
+				DateTime from = new DateTime(2026, 1, 1), february = new DateTime(2026, 2, 28);
+				return new object[]
+				{
+					MelriNex.TopalBaeBalance("1000"), MelriNex.TopalBaeBalance("2000"), MelriNex.TopalBaeBalance("4000"), MelriNex.TopalBaeBalance("3000"),
+					MelriNex.TopalBaeBalanceByDates("1000", from, february), MelriNex.TopalBaeBalanceByDate("1000", february), MelriNex.TopalBaeBalanceFC("1000"),
+					MelriNex.TopalBaeBalanceCF("1000"), MelriNex.TopalBaeBudgetByDates("4000", from, new DateTime(2026, 12, 31)), MelriNex.TopalResetAccounts(),
+					MelriNex.TopalBaeName("1000"), MelriNex.TopalBaeParentCode("1000"), MelriNex.TopalBaeCOAType("1000"), MelriNex.TopalBaeAccountType("2000"),
+					MelriNex.TopalBaeActive("1000"), MelriNex.TopalBaeCurrency("1000"), MelriNex.TopalBaeName("9999"), MelriNex.TopalBaeBalance("9999")
+				};
+			}
+
+			public object[] CostCentreAndKpiValues()
+			{
+				DateTime from = new DateTime(2026, 1, 1), until = new DateTime(2026, 12, 31);
+				return new object[]
+				{
+					MelriNex.TopalBaeBalCcByDates("4000", "CC1", from, until), MelriNex.TopalBaeBalCcByDates("4000", "CC1", from, new DateTime(2026, 2, 28)),
+					MelriNex.TopalBaeBudgetCcByDates("4000", "CC1", from, until), MelriNex.TopalBaeKpiValueByDates("Cash", from, until),
+					MelriNex.TopalBaeKpiValueByDates("Loan", from, until), MelriNex.TopalBaeKpiValueByDates("Rent", from, new DateTime(2026, 2, 28))
+				};
+			}
+
 			public string Logout()
 			{
 				return MelriNex.TopalLogout();
 			}
 		}
 
-		/// <summary>
-		/// WithClientServer's server (user "chosen", client "Demo" with the seed's rows); the add-in,
-		/// in an application domain of its own, logged in, with the chosen client set on the server
-		/// as ApplyUserClient does once the licence check passes (ChooseClient) and read by it.
-		/// </summary>
+		/// <summary>WithClientServer's server (user "chosen", client "Demo" with the seed's rows) and the add-in (InAddIn).</summary>
 		private static T Run<T>(Func<Runner, TzServer, T> job)
 		{
 			T result = default(T);
-			string[] messageBoxes = null;
-			StandInDatabase.WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) =>
+			StandInDatabase.WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) => result = InAddIn(server, job), Seed);
+			return result;
+		}
+
+		/// <summary>
+		/// The client's chart (LedgerTests.WithChart: Cash 1000, Loan 2000, VAT 2200, Sales 3000, Rent
+		/// 4000) with a cost centre CC1 and two bookings saved through the REST sessions' client
+		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1 to Cash on 2026-03-15), whose
+		/// session then ends; then the add-in (InAddIn).
+		/// </summary>
+		private static T RunWithBookings<T>(Func<Runner, TzServer, T> job)
+		{
+			T result = default(T);
+			JalraRex.LedgerTests.WithChart((rest, accounts, clientDB) =>
 			{
-				AppDomain domain = AppDomain.CreateDomain("SeldaRio", null, AppDomain.CurrentDomain.SetupInformation);
-				Runner runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
-				try
-				{
-					runner.Load("127.0.0.1:" + TzServer.Settings.Current.ServerPort, "chosen", "pw");
-					runner.ReadCurrent(StandInDatabase.ChooseClient(server, "chosen"));
-					result = job(runner, server);
-				}
-				finally
-				{
-					messageBoxes = runner.Close();
-					AppDomain.Unload(domain);
-				}
-			}, Seed);
+				TzDataRow range = new TzDataRow(TzTable.NumRange);
+				range[TzNumRangeFilter.StartNum].Value = 1;
+				range[TzNumRangeFilter.CurrNum].Value = 1;
+				range[TzNumRangeFilter.StopNum].Value = 99999;
+				Assert.Equal(TzCommandError.OK, JalraRex.LedgerTests.Send(rest, TzCommand.NumRangeSave, range).Result);
+				Assert.Equal(TzCommandError.OK, rest.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = "CC1", Name = "Office" }));
+				Assert.Equal(TzCommandError.OK, rest.LoadCostCenters());
+				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 2, 10),
+					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 1000m, FcAmount = 1000m },
+					new FenvaVikAPI.Posting { AccountFID = accounts["2000"], Amount = 1000m, FcAmount = 1000m })));
+				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 3, 15),
+					new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 300m, FcAmount = 300m, CostCenterFID = rest.CostCenters.Single().ID },
+					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 300m, FcAmount = 300m })));
+				Assert.Equal(TzCommandError.OK, rest.Logout());
+				// Its chosen client stays the user's current one, which the add-in's login would take (and the licence check refuse).
+				var users = new TzSQLHelper(null).UserService;
+				global::JalraRex.MasterDB.UserAccount user = users.GetUser("chosen", false, true);
+				user.currClientGUID = Guid.Empty;
+				users.ProcessCacheData(user);
+				result = InAddIn(TzServer.Instance, job);
+			});
+			return result;
+		}
+
+		/// <summary>
+		/// The add-in, in an application domain of its own, logged in, with the chosen client set on
+		/// the server as ApplyUserClient does once the licence check passes (ChooseClient) and read
+		/// by it.
+		/// </summary>
+		private static T InAddIn<T>(TzServer server, Func<Runner, TzServer, T> job)
+		{
+			T result;
+			string[] messageBoxes;
+			AppDomain domain = AppDomain.CreateDomain("SeldaRio", null, AppDomain.CurrentDomain.SetupInformation);
+			Runner runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+			try
+			{
+				runner.Load("127.0.0.1:" + TzServer.Settings.Current.ServerPort, "chosen", "pw");
+				runner.ReadCurrent(StandInDatabase.ChooseClient(server, "chosen"));
+				result = job(runner, server);
+			}
+			finally
+			{
+				messageBoxes = runner.Close();
+				AppDomain.Unload(domain);
+			}
 			Assert.Empty(messageBoxes);
 			return result;
 		}
@@ -218,6 +283,25 @@ namespace Obbenix.Tests.SeldaRio
 		public void PropertiesFormListsTheChosenClient()
 		{
 			Assert.Equal(new object[] { true, "1 DemoD1", "1 2026", "1 " + new DateTime(2026, 1, 1).ToShortDateString() }, Run((r, server) => r.PropertiesForm()));
+		}
+
+		/// <summary>
+		/// The account functions over the bookings: balances over the fiscal year, up to a date and
+		/// by dates, in foreign currency and carried forward, the budget (none), the account's cells;
+		/// an unknown code is answered with the functions' error text.
+		/// </summary>
+		[Fact]
+		public void AccountBalancesAndCells()
+		{
+			Assert.Equal(new object[] { 700m, 1000m, 300m, 0m, 1000m, 1000m, 700m, 0m, 0m, "OK", "Cash", "1000", "Account", "Liabilities", true, "",
+				"#error: Please enter valid Code", "#error: Please enter valid Code" }, RunWithBookings((r, server) => r.Balances()));
+		}
+
+		/// <summary>Rent's balance on the cost centre CC1 (over the year; none up to February, before its booking) and the budget (none); financial report values of the accounts computed from the postings.</summary>
+		[Fact]
+		public void CostCentreBalanceAndKpiValues()
+		{
+			Assert.Equal(new object[] { 300m, 0m, 0m, 700m, 1000m, 0m }, RunWithBookings((r, server) => r.CostCentreAndKpiValues()));
 		}
 
 		/// <summary>Logout ends the add-in's session on the server.</summary>

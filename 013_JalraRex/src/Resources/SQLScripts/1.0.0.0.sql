@@ -653,7 +653,6 @@ CREATE TABLE [COA] (
 	[IsFolder] BIT NOT NULL DEFAULT 0,
 	[IsMaster] BIT NOT NULL DEFAULT 0,
 	[IsReferenced] BIT NOT NULL DEFAULT 0,
-	[IsSubAccount] INT NULL,
 	[LedgerFID] INT NULL,
 	[masterAccounts] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL,
