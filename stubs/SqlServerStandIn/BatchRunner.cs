@@ -241,16 +241,24 @@ namespace SqlServerStandIn
             }
             int columns = result.Names.Count;
             var types = new TdsType[columns];
-            var casts = TSql.CastColumns(s);
+            var bits = TSql.BitColumns(s);
+            var decimals = TSql.BitColumns(s, "DECIMAL");
+            var texts = TSql.BitColumns(s, "NVARCHAR");
+            var sums = TSql.SumColumns(s);
             w.Byte(0x81); // COLMETADATA
             w.UInt16((ushort)columns);
             for (int i = 0; i < columns; i++)
             {
-                string cast;
-                if (!casts.TryGetValue(result.Names[i], out cast))
-                    casts.TryGetValue("#" + i, out cast);
-                types[i] = cast == "BIT" ? new TdsType(TdsType.BitN, 1) : cast == "DECIMAL" ? new TdsType(TdsType.DecimalN, 17, 38, 4)
+                string declared = result.Declared[i];
+                if (string.IsNullOrEmpty(declared) && sums.ContainsKey(i) && sums[i][0] != null)
+                    declared = engine.DeclaredType(sums[i][0], sums[i][1]);
+                types[i] = bits.Contains(result.Names[i]) || bits.Contains("#" + i) ? new TdsType(TdsType.BitN, 1)
+                    : decimals.Contains(result.Names[i]) || decimals.Contains("#" + i) ? new TdsType(TdsType.DecimalN, 17, 38, 4)
+                    : declared != result.Declared[i] && declared != null && declared.ToUpperInvariant().StartsWith("DECIMAL") ? TdsType.ForColumn(declared, typeof(decimal), result.Rows.Select(r => r[i] == null || r[i] is DBNull ? r[i] : (object)Convert.ToDecimal(r[i])))
                     : TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
+                // A CAST(NULL AS nvarchar) is text, as SQL Server types it (SQLite gives NULL no type).
+                if ((texts.Contains(result.Names[i]) || texts.Contains("#" + i)) && result.Rows.All(r => r[i] == null || r[i] is DBNull))
+                    types[i] = new TdsType(TdsType.NVarChar, 8000);
                 w.Int32(0);
                 w.UInt16(0x0001); // nullable
                 types[i].WriteInfo(w);

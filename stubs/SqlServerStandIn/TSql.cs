@@ -1,7 +1,8 @@
 // Stand-in for Microsoft SQL Server: splits T-SQL batches into statements and turns the T-SQL the
 // application server sends into SQLite's dialect ([names], IsNull, TOP n, N'..', dbo., DATEADD parts,
 // @@version, master.dbo.sysdatabases, case-insensitive text columns, IDENTITY, SCOPE_IDENTITY, OBJECT_ID,
-// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) and CAST(... AS decimal) columns typed so, CAST(... AS uniqueidentifier) as text).
+// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) columns typed bit, CAST(... AS decimal) typed decimal,
+// CAST(NULL AS nvarchar) typed text, CAST(... AS uniqueidentifier) as text).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,37 +42,58 @@ namespace SqlServerStandIn
             return Math.Min(i, tokens.Count - 1);
         }
 
-        /// <summary>
-        /// The items of a SELECT's column list that are a CAST(... AS bit) or CAST(... AS decimal)
-        /// (SQLite types neither: a bit is a number, a decimal of whole value an integer), with the
-        /// type cast to (BIT, DECIMAL).
-        /// </summary>
-        public static Dictionary<string, string> CastColumns(List<Token> s)
+        /// <summary>The items of a SELECT's column list that are a CAST(... AS type) (type: bit, nvarchar ...; SQLite types none of them).</summary>
+        public static HashSet<string> BitColumns(List<Token> s, string type = "BIT")
         {
             // By the column's name (its alias, or its place when it has none and no * comes before
             // it): a * stands for many columns.
-            var casts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var bits = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             int depth = 0, item = 0;
-            string cast = null;
-            bool star = false;
+            bool bit = false, star = false;
             for (int i = 1; i < s.Count && s[0].Upper == "SELECT"; i++)
             {
                 bool end = depth == 0 && (s[i].Is(",") || s[i].Upper == "FROM");
-                if (end && cast != null)
-                    casts[s[i - 1].IsName && !s[i - 2].Is(".") ? s[i - 1].Name : star ? "" : "#" + item] = cast;
+                if (end && bit)
+                    bits.Add(s[i - 1].IsName && !s[i - 2].Is(".") ? s[i - 1].Name : star ? "" : "#" + item);
                 if (end)
                 {
-                    cast = null;
+                    bit = false;
                     item++;
                 }
                 if (depth == 0 && s[i].Upper == "FROM")
                     break;
                 star |= s[i].Is("*");
                 depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
-                if (s[i - 1].Upper == "AS" && i + 1 < s.Count && (s[i].Upper == "BIT" && s[i + 1].Is(")") || s[i].Upper == "DECIMAL"))
-                    cast = s[i].Upper;
+                if (s[i].Upper == type && s[i - 1].Upper == "AS" && i + 1 < s.Count && (s[i + 1].Is(")") || s[i + 1].Is("(")))
+                    bit = true;
             }
-            return casts;
+            return bits;
+        }
+
+        /// <summary>
+        /// The select items SUM(column) or SUM(table.column), by their place: the column's table (the
+        /// FROM table when not named) and name. SQL Server sums a decimal column as decimal, SQLite
+        /// as the integer or real its values are.
+        /// </summary>
+        public static Dictionary<int, string[]> SumColumns(List<Token> s)
+        {
+            var sums = new Dictionary<int, string[]>();
+            int item = 0, from = s.FindIndex(t => t.Upper == "FROM");
+            string fromTable = from > 0 && from + 1 < s.Count && s[from + 1].IsName ? s[from + 1].Name : null;
+            for (int i = 1, depth = 0; i < s.Count && s[0].Upper == "SELECT" && i != from; i++)
+            {
+                if (depth == 0 && s[i].Is(","))
+                    item++;
+                if (depth == 0 && s[i].Upper == "SUM" && i + 3 < s.Count && s[i + 1].Is("(") && s[i + 2].IsName)
+                {
+                    if (s[i + 3].Is(")"))
+                        sums[item] = new[] { fromTable, s[i + 2].Name };
+                    else if (i + 5 < s.Count && s[i + 3].Is(".") && s[i + 4].IsName && s[i + 5].Is(")"))
+                        sums[item] = new[] { s[i + 2].Name, s[i + 4].Name };
+                }
+                depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
+            }
+            return sums;
         }
 
         public static string Unquote(string literal) => literal.Substring(1, literal.Length - 2).Replace("''", "'");

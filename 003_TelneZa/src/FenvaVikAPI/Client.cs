@@ -45,12 +45,22 @@ namespace FenvaVikAPI
 		public DateTime DateUntil { get { return this[TzFiscalYearFilter.DateUntil].DateTimeValue; } set { this[TzFiscalYearFilter.DateUntil].Value = value; } }
 		public DateTime DocDateFrom { get { return this[TzFiscalYearFilter.DocDateFrom].DateTimeValue; } set { this[TzFiscalYearFilter.DocDateFrom].Value = value; } }
 		public DateTime DocDateUntil { get { return this[TzFiscalYearFilter.DocDateUntil].DateTimeValue; } set { this[TzFiscalYearFilter.DocDateUntil].Value = value; } }
+
+		public override string ToString()
+		{
+			return Name;
+		}
 	}
 
 	[TzTableName(TzTable.VATPeriod)]
 	public class VATPeriod : TzDataRow
 	{
 		public DateTime DateFrom { get { return this[TzVATPeriodFilter.DateFrom].DateTimeValue; } set { this[TzVATPeriodFilter.DateFrom].Value = value; } }
+
+		public override string ToString()
+		{
+			return DateFrom.ToShortDateString();
+		}
 	}
 
 	/// <summary>Default number ranges of the current client.</summary>
@@ -79,11 +89,26 @@ namespace FenvaVikAPI
 	[TzTableName(TzTable.UserAccount)]
 	public class UserAccount : TzDataRow, IUserAccount
 	{
+		/// <summary>
+		/// A new user is a desktop user (isObbenixUser): the users dialogs have no such option (only
+		/// API and web user), while the server takes a user of at least one kind.
+		/// </summary>
+		public UserAccount()
+		{
+			this[TzUserAccountFilter.isObbenixUser].Value = true;
+		}
+
 		public string Login { get { return this[TzUserAccountFilter.Login].StringValue; } set { this[TzUserAccountFilter.Login].Value = value; } }
 		public string Name { get { return this[TzUserAccountFilter.Name].StringValue; } set { this[TzUserAccountFilter.Name].Value = value; } }
 		public string Email { get { return this[TzUserAccountFilter.Email].StringValue; } set { this[TzUserAccountFilter.Email].Value = value; } }
 		public int LanguageFID { get { return this[TzUserAccountFilter.LanguageFID].IntValue; } set { this[TzUserAccountFilter.LanguageFID].Value = value; } }
 		public int UserGroupFID { get { return this[TzUserAccountFilter.UserGroupFID].IntValue; } set { this[TzUserAccountFilter.UserGroupFID].Value = value; } }
+
+		/// <summary>A pick list shows the login.</summary>
+		public override string ToString()
+		{
+			return Login;
+		}
 	}
 
 	/// <summary>A user account as the profile calls save it.</summary>

@@ -11,6 +11,7 @@ namespace IxtaVik
 		PKey = AccountID,
 		PkID = AccountID,
 		ceAccountFID = AccountID,
+		Guid = AccountID,
 		Aac,
 		accName,
 		[TzField("accountClassFID", TzFieldType.Integer1m)]
@@ -52,7 +53,6 @@ namespace IxtaVik
 		FiscalStartingBal,
 		[TzField("FiscalYearStartingBalance", TzFieldType.Decimal0)]
 		FiscalYearStartingBalance,
-		Guid,
 		InclInValuation,
 		[TzField("IsCashOrBankAccountAssigned", TzFieldType.False)]
 		IsCashOrBankAccountAssigned,

@@ -22,8 +22,6 @@ namespace IxtaVik
 		CreationDateTime,
 		CreationTime,
 		Creator,
-		[TzField("Date", TzFieldType.Date)]
-		Date,
 		[TzField("DateOfAddition", TzFieldType.DateTime)]
 		DateOfAddition,
 		DeletedFlag,
@@ -32,6 +30,8 @@ namespace IxtaVik
 		docDate = DocDate,
 		DocumentDate = DocDate,
 		ceTransactionDate = DocDate,
+		Date = DocDate,
+		TransactionDate = DocDate,
 		[TzField("DocNum", TzFieldType.Integer0)]
 		DocNum,
 		docNum = DocNum,
@@ -111,24 +111,19 @@ namespace IxtaVik
 		Priority,
 		SecondUpdateDate,
 		SecondUserID,
-		[TzField("TransactionDate", TzFieldType.Date)]
-		TransactionDate,
 		[TzField("TransactionNumber", TzFieldType.Integer0)]
 		TransactionNumber,
 		TransactionSetID,
 		[TzField("TransactionTextID", TzFieldType.Integer1m)]
 		TransactionTextID,
-		[TzField("TransactionType", TzFieldType.Integer0)]
-		TransactionType,
-		transactionType = TransactionType,
-		[TzField("TransactionTypeEnum", TzFieldType.Integer0)]
-		TransactionTypeEnum,
 		[TzField("TransactionTypeFID", TzFieldType.Integer1m)]
 		TransactionTypeFID,
 		transactionTypeFID = TransactionTypeFID,
 		ReleaseStatus = TransactionTypeFID,
-		[TzField("Type", TzFieldType.Integer0)]
-		Type,
+		TransactionType = TransactionTypeFID,
+		transactionType = TransactionTypeFID,
+		TransactionTypeEnum = TransactionTypeFID,
+		Type = TransactionTypeFID,
 		[TzField("UserFID1", TzFieldType.Integer0)]
 		UserFID1,
 		Year
