@@ -242,6 +242,7 @@ namespace SqlServerStandIn
             int columns = result.Names.Count;
             var types = new TdsType[columns];
             var bits = TSql.BitColumns(s);
+            var decimals = TSql.BitColumns(s, "DECIMAL");
             var texts = TSql.BitColumns(s, "NVARCHAR");
             var decimals = TSql.BitColumns(s, "DECIMAL");
             var sums = TSql.SumColumns(s);
