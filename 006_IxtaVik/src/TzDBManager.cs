@@ -406,7 +406,7 @@ namespace IxtaVik
 			// Every member of the filter: all columns of the table, as the table has them.
 			bool all = allColumns && tableInfo.FilterType != null && Enum.GetValues(tableInfo.FilterType).Cast<Enum>().All(f => selFlt.Contains(f));
 			if (all)
-				columns.RemoveAll(f => f.GetType() == tableInfo.FilterType);
+				columns.RemoveAll(f => IsOwnColumn(tableInfo, f));
 			List<string> items = new List<string>();
 			List<string> plainExprs = new List<string>();
 			foreach (Enum field in columns)

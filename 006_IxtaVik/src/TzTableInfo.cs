@@ -73,7 +73,8 @@ namespace IxtaVik
 			if (refAttr != null)
 			{
 				IsReference = true;
-				if (refAttr.Target != null && !refAttr.Target.Equals(field))
+				// A reference declared with a type of its own (TzField) keeps it.
+				if (refAttr.Target != null && !refAttr.Target.Equals(field) && fieldAttr == null)
 				{
 					TzField target = Get(refAttr.Target);
 					SetFieldType(target.FieldType);

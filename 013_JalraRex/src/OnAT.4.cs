@@ -279,7 +279,7 @@ namespace JalraRex
 						}
 					}
 
-					aPosting.ExportToDataRow(aClonedPostingTable);
+					aPosting.ExportToDataRow(aRow1);
 					aClonedPostingTable.ImportRow(aRow1);
 				}
 
@@ -288,7 +288,7 @@ namespace JalraRex
 				aTransactionLinkTable.Rows.Add(aTransRef);
 
 				//Liste vervollständigen
-				aTransaction.ExportToDataRow(aClonedTransactionTable);
+				aTransaction.ExportToDataRow(aRow);
 				aClonedTransactionTable.ImportRow(aRow);
 			}
 

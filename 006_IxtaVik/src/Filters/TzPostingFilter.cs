@@ -146,7 +146,6 @@ namespace IxtaVik
 		amountFC = FCAmount,
 		[TzField("fcValuatedAmount", TzFieldType.Decimal0)]
 		fcValuatedAmount,
-		Fkey_Transaction,
 		[TzField("Fkey_VAT", TzFieldType.Integer0)]
 		Fkey_VAT,
 		ForeignCurrencyAmount,
@@ -292,6 +291,7 @@ namespace IxtaVik
 		transactionFID = TransactionFID,
 		TransactionID = TransactionFID,
 		TransactionGuid = TransactionFID,
+		Fkey_Transaction = TransactionFID,
 		[TzField("TransactionRecord", TzFieldType.Integer0)]
 		TransactionRecord,
 		TransactionTextDefault,

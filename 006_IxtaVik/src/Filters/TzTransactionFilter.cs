@@ -60,7 +60,9 @@ namespace IxtaVik
 		FiscalYearID = FiscalYearFID,
 		Fkey_FiscalYear = FiscalYearFID,
 		Fk1,
+		// The type of the transaction's first debit account (a reversal takes balance sheet accounts only).
 		[TzField("Fkey_DebitAccount", TzFieldType.Integer0)]
+		[TzReference("Fkey_DebitAccount", "(SELECT TOP 1 A.[AccTypeFID] FROM [Posting] P, [Account] A WHERE P.[TransactionFID] = <?> AND P.[IsDebit] = 1 AND A.[AccountID] = P.[AccountFID] ORDER BY P.[PostingIndex])", TzTransactionFilter.TransactionID, TzTransactionFilter.TransactionID)]
 		Fkey_DebitAccount,
 		[TzField("Fkey_ReversedTransaction", TzFieldType.Integer0)]
 		Fkey_ReversedTransaction,

@@ -275,5 +275,33 @@ namespace Obbenix.Tests.JalraRex
                 new SqlDataAdapter(sql, cn).Fill(table);
             return table;
         }
+
+        /// <summary>
+        /// The reversal of the single booking (ReverseTransaction, debit and credit swapped) is booked
+        /// the day after it with the next number, Cash credited and Sales debited 100.00, and takes
+        /// the booking out of the balances.
+        /// </summary>
+        [Fact]
+        public void ReversalSwapsTheBooking()
+        {
+            WithPostings((manager, accounts, bookings, clientDB) =>
+            {
+                using (TzQuery query = new TzQuery(TzCommand.ReverseTransaction))
+                {
+                    query.DS.Tables.Add(Input("Transaction", "transactionID", bookings[0].ID));
+                    query.DS.Tables.Add(Input("ReverseFilter", "swapDebit", true, "useCustomText", false, "customText", "", "docGroup", ""));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                }
+                Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
+                FenvaVikAPI.Transaction reversal = manager.Transactions.Single(t => t.ID != bookings[0].ID && t.ID != bookings[1].ID);
+                Assert.Equal(new DateTime(2026, 2, 11), reversal.DocDate);
+                Assert.Equal(3, reversal.DocNum);
+                Assert.Equal(new[] { "1000 C 100", "3000 D 100" }, reversal.Postings.Select(p => accounts.Single(a => a.Value == p.AccountFID).Key + (p.IsDebit ? " D " : " C ") + p.Amount.ToString("0.##")).OrderBy(p => p).ToArray());
+                Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
+                Assert.Equal(new[] { 107.70m, 0m, 7.70m, 100m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
+            });
+        }
+
     }
 }
