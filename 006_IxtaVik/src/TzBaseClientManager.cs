@@ -320,8 +320,11 @@ namespace IxtaVik
 				item.Reply = query;
 				if (item.Callback != null)
 				{
+					SynchronizationContext context = synchronizationContext;
 					if (item.WithInvoke && item.Context != null && item.Context.InvokeRequired)
 						item.Context.BeginInvoke(item.Callback, new object[] { query });
+					else if (item.WithInvoke && item.Context == null && context != null && SynchronizationContext.Current != context)
+						context.Post(state => item.Callback(query), null);
 					else
 						item.Callback(query);
 				}
@@ -418,8 +421,8 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// Sends a query and returns at once; callback gets the answer (on context's thread when
-		/// withInvoke). The callbacks of an owner (the context) can be dropped with UnregisterCallbacks.
+		/// Sends a query and returns at once; callback gets the answer (when withInvoke: on context's
+		/// thread, without a context on the thread that made the manager, as its messages). The callbacks of an owner (the context) can be dropped with UnregisterCallbacks.
 		/// </summary>
 		public void SendQueryAsync(ISynchronizeInvoke context, TzQuery query, Action<TzQuery> callback, bool unregister = false, bool withDelay = false, bool withInvoke = true)
 		{

@@ -82,8 +82,10 @@ namespace IxtaVik
 		CurrencySynchronizeRates,
 		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)]
 		DBBackupBatch,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)]
 		DBClients,
 		DBShrink,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)]
 		DBUsers,
 		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)] DbConnectionCheck,
 		DefRecalcCommand,

@@ -140,6 +140,31 @@ namespace JalraRex
 			return err;
 		}
 
+		/// <summary>The users of a database (the database page's users count): its copies of the master database's users, without their passwords and hashes.</summary>
+		internal TzCommandError bllDBUsers()
+		{
+			DBUsersQueryData d = new DBUsersQueryData();
+			if ((d.err = d.ServerRead(readQuery)) == TzCommandError.None)
+			{
+				TzDataTable users = new TzDataTable(TzTable.UserAccount);
+				foreach (JalraRex.MasterDB.UserAccount user in sqlHelper.GetDBUsersByDBID(d.dbID).OrderBy(u => u.login))
+					users.Rows.Add(user.Row);
+				d.users = users.Export(users.TableInfo.FilterPrimary.All ^ TzUserAccountFilter.salt ^ TzUserAccountFilter.passHash ^ TzUserAccountFilter.Password ^ TzUserAccountFilter.userCustomSettings);
+			}
+			d.ServerSend(sendQuery);
+			return d.err;
+		}
+
+		/// <summary>The clients of a database (the database page's clients count), as the server's cache holds them.</summary>
+		internal TzCommandError bllDBClients()
+		{
+			DBClientsQueryData d = new DBClientsQueryData();
+			if ((d.err = d.ServerRead(readQuery)) == TzCommandError.None)
+				d.clients = TzDataTable.FromList(sqlHelper.ClientCache.Clients.Where(c => TzIxtaVikHelper.EqualNoCase(c[TzClientFrnFilter.dbID].StringTrimValue, d.dbID)).ToList(), "Client").Export();
+			d.ServerSend(sendQuery);
+			return d.err;
+		}
+
 		/// <summary>The database the agent sends (table ServerSettings, dbSettings: its XML).</summary>
 		private ObbenixDB ReadAgentDB()
 		{

@@ -84,7 +84,7 @@ namespace JalraRex
 			AddOutTable(logs, null, true);
 
 			// The database page's figures (SystemDBInfoQueryData, one row a database): its state and
-			// how many clients and users the server's caches hold of it.
+			// how many clients and users (its copies of the master's users) the server's caches hold of it.
 			DataTable dbInfo = new DataTable(TzDBQueryData.TableName);
 			foreach (ObbenixDB database in instance.DBSettings.Databases)
 			{
@@ -95,7 +95,7 @@ namespace JalraRex
 					"err", (int)database.Error,
 					"errMessage", database.Message ?? string.Empty,
 					"countClients", sqlHelper.ClientCache.Count(c => string.Equals(c[TzClientFrnFilter.dbID].StringTrimValue, dbID, StringComparison.OrdinalIgnoreCase)),
-					"countUsers", sqlHelper.UserAccounts.Count(u => string.Equals(u.dbID, dbID, StringComparison.OrdinalIgnoreCase)),
+					"countUsers", sqlHelper.GetDBUsersByDBID(dbID).Count,
 					"isInactive", database.IsInactive,
 					"dbSize", database.DatabaseSize));
 				dbInfo.Merge(one);

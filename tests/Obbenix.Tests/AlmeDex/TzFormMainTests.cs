@@ -192,8 +192,8 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
-		/// The database page lists the instance's database (its state and its client, as the
-		/// server's settings tell them); a database built from the schema script
+		/// The database page lists the instance's database (its state, its client and user, as the
+		/// server's settings tell them; its count cells list them); a database built from the schema script
 		/// is added as an existing one (the page's register item) and passes the agent's check
 		/// (CheckForDatabase), which the server's entry of it then tells.
 		/// </summary>
@@ -213,7 +213,24 @@ namespace Obbenix.Tests.AlmeDex
 				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
 				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
 				Assert.Equal(new object[] { db.Database }, grid.Rows.Select(r => r["database"].Value));
-				Assert.Equal(new object[] { "OK", 1 }, new[] { grid.Rows[0]["state"].Value, grid.Rows[0]["countClients"].Value });
+				Assert.Equal(new object[] { "OK", 1, 1 }, new[] { grid.Rows[0]["state"].Value, grid.Rows[0]["countClients"].Value, grid.Rows[0]["countUsers"].Value });
+				grid.SelectedRow = grid.Rows[0];
+				// The count cells' buttons list the database's clients and users, in a dialog on the window's thread.
+				var listed = new System.Collections.Generic.List<object>();
+				foreach (string button in new[] { "gbtnClients_Click", "gbtnUsers_Click" })
+					Answer(() =>
+					{
+						int count = listed.Count;
+						form.GetType().GetMethod(button, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+						Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return listed.Count > count; }, TimeSpan.FromSeconds(20)));
+					}, dialog =>
+					{
+						Assert.False(form.InvokeRequired);
+						global::PelriDor.TzGrid list = Find<global::PelriDor.TzGrid>(dialog, "");
+						listed.AddRange(list.Rows.Select(r => r[list.Columns["Login"] != null ? "Login" : "Name"].Value));
+						dialog.Close();
+					});
+				Assert.Equal(new object[] { "Demo", "admin" }, listed);
 				Answer(() => Field<ToolStripItem>(form, "mi_RegisterNewDatabase").PerformClick(), dialog =>
 				{
 					Field<ComboBox>(dialog, "cb_Instance").Text = db.Instance;
