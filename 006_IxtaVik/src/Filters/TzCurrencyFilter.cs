@@ -26,6 +26,7 @@ namespace IxtaVik
 		ceFID,
 		[TzField("ceLocRoundingUnit", TzFieldType.Decimal0)]
 		ceLocRoundingUnit,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
 		Client = ClientFID,

@@ -3,33 +3,32 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.CurrencyRate)]
 	public enum TzCurrencyRateFilter
 	{
+		[TzField("CurrencyRateID", TzFieldType.Integer1m)]
 		CurrencyRateID,
 		ID = CurrencyRateID,
+		[TzField("CurrencyFID", TzFieldType.Integer1m)]
 		CurrencyFID,
 		currencyFID = CurrencyFID,
-		[TzField("CurrencyRate", TzFieldType.Decimal0)]
-		CurrencyRate,
-		currencyRate = CurrencyRate,
+		tz_CurrencyRateCurrencyFID = CurrencyFID,
+		[TzField("Rate", TzFieldType.Decimal0)]
+		Rate,
+		CurrencyRate = Rate,
+		currencyRate = Rate,
+		ExchangeRate = Rate,
+		TradeRate = Rate,
+		[TzField("DateFrom", TzFieldType.Date)]
 		DateFrom,
 		dateFrom = DateFrom,
-		DateTime,
-		[TzField("DocDate", TzFieldType.Date)]
-		DocDate,
-		DocumentDate,
-		[TzField("ExchangeRate", TzFieldType.Decimal0)]
-		ExchangeRate,
+		DateTime = DateFrom,
+		DocDate = DateFrom,
+		DocumentDate = DateFrom,
+		tz_CurrencyRateDate = DateFrom,
+		validFrom = DateFrom,
+		ValidFromDate = DateFrom,
+		[TzField("ModDate", TzFieldType.DateTime)]
 		ModDate,
+		[TzField("ModUserID", TzFieldType.Integer1m)]
 		ModUserID,
-		Rate,
-		[TzField("TradeRate", TzFieldType.Decimal0)]
-		TradeRate,
-		[TzField("tz_CurrencyRateCurrencyFID", TzFieldType.Integer1m)]
-		tz_CurrencyRateCurrencyFID,
-		[TzField("tz_CurrencyRateDate", TzFieldType.Date)]
-		tz_CurrencyRateDate,
-		UserID,
-		[TzField("validFrom", TzFieldType.Date)]
-		validFrom,
-		ValidFromDate
+		UserID = ModUserID
 	}
 }

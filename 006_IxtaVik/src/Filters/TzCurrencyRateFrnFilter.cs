@@ -3,8 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.CurrencyRate, true)]
 	public enum TzCurrencyRateFrnFilter
 	{
+		// The client of the rate's currency.
+		[TzReference("ClientFID", TzCurrencyRateFilter.CurrencyFID, TzCurrencyFilter.ClientFID)]
 		ClientFID,
-		ClientID,
+		ClientID = ClientFID,
 		Currency,
 		CurrencyCode,
 		CurrencyFlt,

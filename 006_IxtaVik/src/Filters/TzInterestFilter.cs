@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Interest)]
 	public enum TzInterestFilter
 	{
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
 		ClientID = ClientFID,

@@ -3,13 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.InterestRate)]
 	public enum TzInterestRateFilter
 	{
-		InterestFID,
-		Name1,
-		Name2,
-		Name3,
 		[TzField("PKey", TzFieldType.Integer1m)]
 		PKey,
-		[TzField("tz_FKInterest", TzFieldType.Integer0)]
-		tz_FKInterest
+		[TzField("InterestFID", TzFieldType.Integer1m)]
+		InterestFID,
+		tz_FKInterest = InterestFID,
+		Name1,
+		Name2,
+		Name3
 	}
 }

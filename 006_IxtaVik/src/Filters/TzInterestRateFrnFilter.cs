@@ -3,9 +3,11 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.InterestRate, true)]
 	public enum TzInterestRateFrnFilter
 	{
+		// The client of the rate's interest.
+		[TzReference("ClientFID", TzInterestRateFilter.InterestFID, TzInterestFilter.ClientFID)]
 		ClientFID,
 		clientFID = ClientFID,
-		ClientID,
+		ClientID = ClientFID,
 		IntRateName
 	}
 }

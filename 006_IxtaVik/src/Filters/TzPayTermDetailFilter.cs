@@ -11,6 +11,7 @@ namespace IxtaVik
 		[TzField("payTermFID", TzFieldType.Integer1m)]
 		PayTerm,
 		PaymentTermID = PayTerm,
+		[TzField("Rate", TzFieldType.Decimal0)]
 		Rate
 	}
 }

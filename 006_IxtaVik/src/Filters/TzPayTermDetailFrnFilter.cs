@@ -3,8 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PayTermDetail, true)]
 	public enum TzPayTermDetailFrnFilter
 	{
-		Client,
+		// The client of the detail's payment term.
+		[TzReference("ClientFID", TzPayTermDetailFilter.PayTerm, TzPayTermFilter.ClientFID)]
 		ClientFID,
+		Client = ClientFID,
 		Country,
 		CountryCode,
 		DateDelta,

@@ -10,6 +10,7 @@ namespace IxtaVik
 		[TzField("cePayDays", TzFieldType.Integer0)]
 		cePayDays,
 		cePayTermFID,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		Client = ClientFID,
 		ClientID = ClientFID,

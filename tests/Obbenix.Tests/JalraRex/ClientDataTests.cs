@@ -96,6 +96,59 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// The rows of a master-data row (OnMDCurrencyRate, OnMDInterestRate, OnMDPayTermDet): a
+        /// currency's rate, an interest's rate and a pay term's detail, each saved and read back by
+        /// its parent (its Get command; the pay term's detail also with the client's pay terms).
+        /// </summary>
+        [Fact]
+        public void MasterDataRatesAndDetailsAreSavedAndReadBack()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var currency = new TzDataRow(TzTable.Currency);
+                currency[TzCurrencyFilter.Code].Value = "EUR";
+                var interest = new TzDataRow(TzTable.Interest);
+                interest[TzInterestFilter.Name].Value = "Loan";
+                var term = new TzDataRow(TzTable.PayTerm);
+                term[TzPayTermFilter.Code].Value = "30N";
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencySave, out answer, currency.ExportToDataTable()));
+                int currencyID = (int)answer.Tables["Currency"].Rows[0]["CurrencyID"];
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.InterestSave, out answer, interest.ExportToDataTable()));
+                int interestID = (int)answer.Tables["Interest"].Rows[0]["PKey"];
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PayTermSave, out answer, term.ExportToDataTable()));
+                int termID = (int)answer.Tables["PayTerm"].Rows[0]["payTermID"];
+
+                var rate = new TzDataRow(TzTable.CurrencyRate);
+                rate[TzCurrencyRateFilter.CurrencyFID].Value = currencyID;
+                rate[TzCurrencyRateFilter.DateFrom].Value = new DateTime(2026, 3, 1);
+                rate[TzCurrencyRateFilter.Rate].Value = 0.95m;
+                rate[TzCurrencyRateFilter.ModDate].Value = new DateTime(2026, 3, 1);
+                rate[TzCurrencyRateFilter.ModUserID].Value = 1;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencyRateSave, out answer, rate.ExportToDataTable()));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencyRateGet, out answer, Row("CurrencyRate", "currencyFID", currencyID)));
+                Assert.Equal(0.95m, answer.Tables["CurrencyRate"].Rows.Cast<DataRow>().Single()["Rate"]);
+
+                var interestRate = new TzDataRow(TzTable.InterestRate);
+                interestRate[TzInterestRateFilter.InterestFID].Value = interestID;
+                interestRate[TzInterestRateFilter.Name1].Value = "5%";
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.InterestRateSave, out answer, interestRate.ExportToDataTable()));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.InterestRateGet, out answer, Row("InterestRate", "interestFID", interestID)));
+                Assert.Equal("5%", answer.Tables["InterestRate"].Rows.Cast<DataRow>().Single()["Name1"]);
+
+                var detail = new TzDataRow(TzTable.PayTermDetail);
+                detail[TzPayTermDetailFilter.PayTerm].Value = termID;
+                detail[TzPayTermDetailFilter.CalcSeq].Value = "1";
+                detail[TzPayTermDetailFilter.Rate].Value = 2m;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PayTermDetSave, out answer, detail.ExportToDataTable()));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PayTermDetGet, out answer, Row("PayTermDetail", "payTermFID", termID)));
+                Assert.Equal(2m, answer.Tables["PayTermDetail"].Rows.Cast<DataRow>().Single()["Rate"]);
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PayTermGet, out answer));
+                Assert.Equal(termID, answer.Tables["PayTermDetail"].Rows.Cast<DataRow>().Single()["payTermFID"]);
+            });
+        }
+
+        /// <summary>
         /// The plugins' kinds (TzCountryCmdPlugin, TzCurrencyCmdPlugin): a country and a currency
         /// saved, listed by the client class, deleted by their key and no more listed.
         /// </summary>

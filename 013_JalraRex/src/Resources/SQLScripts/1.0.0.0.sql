@@ -1006,21 +1006,10 @@ GO
 CREATE TABLE [CurrencyRate] (
 	[CurrencyRateID] INT IDENTITY(1,1) PRIMARY KEY,
 	[CurrencyFID] INT NULL,
-	[CurrencyRate] DECIMAL(19,4) NULL,
 	[DateFrom] DATETIME NULL,
-	[DateTime] DATETIME NULL,
-	[DocDate] DATETIME NULL,
-	[DocumentDate] DATETIME NULL,
-	[ExchangeRate] DECIMAL(19,4) NULL,
 	[ModDate] DATETIME NULL,
 	[ModUserID] INT NULL,
-	[Rate] DECIMAL(19,4) NULL,
-	[TradeRate] DECIMAL(19,4) NULL,
-	[tz_CurrencyRateCurrencyFID] INT NULL,
-	[tz_CurrencyRateDate] DATETIME NULL,
-	[UserID] INT NULL,
-	[validFrom] DATETIME NULL,
-	[ValidFromDate] DATETIME NULL
+	[Rate] DECIMAL(19,4) NULL
 )
 GO
 
@@ -1188,8 +1177,7 @@ CREATE TABLE [InterestRate] (
 	[InterestFID] INT NULL,
 	[Name1] NVARCHAR(255) NULL,
 	[Name2] NVARCHAR(255) NULL,
-	[Name3] NVARCHAR(255) NULL,
-	[tz_FKInterest] INT NULL
+	[Name3] NVARCHAR(255) NULL
 )
 GO
 
