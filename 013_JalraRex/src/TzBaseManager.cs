@@ -156,12 +156,13 @@ namespace JalraRex
 
         /// <summary>
         /// What becomes of an imported row that matches a row already there: the kinds of import
-        /// that replace data (Replace, Update, Restore, ReplaceClient, ReplaceCompany) overwrite it,
-        /// every other kind uses the row that is there.
+        /// that replace data (Replace, Update, Restore, ReplaceClient, ReplaceCompany) and a local
+        /// save (a client's edited row, found by its key) overwrite it, every other kind uses the
+        /// row that is there.
         /// </summary>
         internal virtual TzCommandError GetAction(TzDataRow row, out TzCoincidenceAction action)
         {
-            switch (parent.ImportKind)
+            switch (parent.IsLocal ? TzImportKind.Update : parent.ImportKind)
             {
                 case TzImportKind.Replace:
                 case TzImportKind.Update:

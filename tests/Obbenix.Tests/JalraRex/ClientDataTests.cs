@@ -46,7 +46,8 @@ namespace Obbenix.Tests.JalraRex
         /// The master data classes' kinds (OnMDPartner, OnMDLanguage, OnMDInterest, OnMDDepreciation,
         /// OnMDPayTerm, OnMDNumRange, the number range in the current fiscal year; OnMDReminderFee): each saved (its Save command, the client's column set by the server), listed
         /// (its Get command through its data view, the answer's table named after the kind's table)
-        /// and deleted by its key, then no more listed. The partners are listed by the client class.
+        /// and deleted by its key, then no more listed. A partner is also changed (saved again with
+        /// its key) and listed changed by the client class.
         /// </summary>
         [Fact]
         public void MasterDataClassesSaveListAndDeleteTheirKinds()
@@ -75,8 +76,12 @@ namespace Obbenix.Tests.JalraRex
                     Assert.Equal(new object[] { "Holding AG" }, answer.Tables[table].Rows.Cast<DataRow>().Select(r => r[TzField.Get(kind.Field).Name]));
                     if (kind.Table == TzTable.Partner)
                     {
+                        // Saved again with a change, the row of its key is updated.
+                        var saved = new TzDataRow(kind.Table) { ID = id };
+                        saved[TzPartnerFilter.Name].Value = "Holding SA";
+                        Assert.Equal(TzCommandError.OK, Send(manager, kind.Save, out answer, saved.ExportToDataTable()));
                         Assert.Equal(TzCommandError.OK, manager.LoadPartners());
-                        Assert.Equal(new[] { "Holding AG" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
+                        Assert.Equal(new[] { "Holding SA" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
                     }
 
                     Assert.Equal(TzCommandError.OK, Send(manager, kind.Delete, out answer, Row(table, new object[] { kind.Key[0], id }.Concat(kind.Key.Skip(1)).ToArray())));
