@@ -8,6 +8,7 @@ namespace IxtaVik
 		PayTerm,
 		cePayTermFID = PayTerm,
 		BankFID,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		Client = ClientFID,
 		ClientID = ClientFID,
