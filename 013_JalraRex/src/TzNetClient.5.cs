@@ -302,6 +302,7 @@ namespace JalraRex
             // column for budget
             dtAccountsBalance.Columns.Add("budget", typeof(decimal));
             dtAccountsBalanceCF.Columns.Add("budget", typeof(decimal));
+            additionalColumns.Add("budget");
 
             // fill current budget values as budget column
             System.Data.DataTable dtAccountBudgets = null;

@@ -26,12 +26,13 @@ namespace IxtaVik
 		COAAccountTemplateID,
 		[TzField("CostCenterFID", TzFieldType.Integer1m)]
 		CostCenterFID,
-		DateFrom,
-		DocDate,
 		[TzField("PeriodDate", TzFieldType.Date)]
 		PeriodDate,
 		periodDate = PeriodDate,
 		bprPeriodDate = PeriodDate,
+		// The period's date under the names the cost centres' budget and the chart's budget columns read.
+		DateFrom = PeriodDate,
+		DocDate = PeriodDate,
 		SetFID
 	}
 }

@@ -200,7 +200,7 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>The one-row input table of the given columns (name, value pairs).</summary>
-        private static DataTable Input(string name, params object[] columns)
+        internal static DataTable Input(string name, params object[] columns)
         {
             DataTable table = new DataTable(name);
             DataRow row = table.NewRow();

@@ -190,7 +190,7 @@ namespace Obbenix.Tests.SeldaRio
 		/// The client's chart (LedgerTests.WithChart: Cash 1000, Loan 2000, VAT 2200, Sales 3000, Rent
 		/// 4000) with a cost centre CC1 and two bookings saved through the REST sessions' client
 		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1 to Cash on 2026-03-15), whose
-		/// session then ends; then the add-in (InAddIn).
+		/// session then ends, and a budget of 1200.00 for Rent on CC1 over 2026; then the add-in (InAddIn).
 		/// </summary>
 		private static T RunWithBookings<T>(Func<Runner, TzServer, T> job)
 		{
@@ -204,12 +204,26 @@ namespace Obbenix.Tests.SeldaRio
 				Assert.Equal(TzCommandError.OK, JalraRex.LedgerTests.Send(rest, TzCommand.NumRangeSave, range).Result);
 				Assert.Equal(TzCommandError.OK, rest.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = "CC1", Name = "Office" }));
 				Assert.Equal(TzCommandError.OK, rest.LoadCostCenters());
+				int cc1 = rest.CostCenters.Single().ID;
 				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 2, 10),
 					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 1000m, FcAmount = 1000m },
 					new FenvaVikAPI.Posting { AccountFID = accounts["2000"], Amount = 1000m, FcAmount = 1000m })));
 				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 3, 15),
-					new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 300m, FcAmount = 300m, CostCenterFID = rest.CostCenters.Single().ID },
+					new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 300m, FcAmount = 300m, CostCenterFID = cc1 },
 					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 300m, FcAmount = 300m })));
+				using (TzQuery query = new TzQuery(TzCommand.BudgetSaveBudget))
+				{
+					query.DS.Tables.Add(JalraRex.LedgerTests.Input("Budget", "budgetID", -1, "name", "Plan 2026", "comment", "Rent", "templateFID", -1, "fiscalYearFID", -1, "updateAmounts", false));
+					query.DS.Tables.Add(JalraRex.LedgerTests.Input("BudgetAccounts", "accountFID", accounts["4000"], "costCenterFID", cc1));
+					Assert.Equal(TzCommandError.OK, rest.ProcessQuery(query, false).Result);
+				}
+				Assert.Equal(TzCommandError.OK, rest.LoadBudgets());
+				using (TzQuery query = new TzQuery(TzCommand.BudgetSaveAmount))
+				{
+					query.DS.Tables.Add(JalraRex.LedgerTests.Input("Budget", "budgetID", rest.Budgets.Single().ID, "accountFID", accounts["4000"], "costCenterFID", cc1,
+						"periodDate", new DateTime(2026, 1, 1), "amount", 1200m, "editedPeriod", (int)TzBudgetPeriods.Year));
+					Assert.Equal(TzCommandError.OK, rest.ProcessQuery(query, false).Result);
+				}
 				Assert.Equal(TzCommandError.OK, rest.Logout());
 				// Its chosen client stays the user's current one, which the add-in's login would take (and the licence check refuse).
 				var users = new TzSQLHelper(null).UserService;
@@ -287,21 +301,21 @@ namespace Obbenix.Tests.SeldaRio
 
 		/// <summary>
 		/// The account functions over the bookings: balances over the fiscal year, up to a date and
-		/// by dates, in foreign currency and carried forward, the budget (none), the account's cells;
+		/// by dates, in foreign currency and carried forward, the budget, the account's cells;
 		/// an unknown code is answered with the functions' error text.
 		/// </summary>
 		[Fact]
 		public void AccountBalancesAndCells()
 		{
-			Assert.Equal(new object[] { 700m, 1000m, 300m, 0m, 1000m, 1000m, 700m, 0m, 0m, "OK", "Cash", "1000", "Account", "Liabilities", true, "",
+			Assert.Equal(new object[] { 700m, 1000m, 300m, 0m, 1000m, 1000m, 700m, 0m, 1200m, "OK", "Cash", "1000", "Account", "Liabilities", true, "",
 				"#error: Please enter valid Code", "#error: Please enter valid Code" }, RunWithBookings((r, server) => r.Balances()));
 		}
 
-		/// <summary>Rent's balance on the cost centre CC1 (over the year; none up to February, before its booking) and the budget (none); financial report values of the accounts computed from the postings.</summary>
+		/// <summary>Rent on the cost centre CC1: its balance over the year and up to February (before its booking), its budget; financial-report values of the accounts computed from the postings.</summary>
 		[Fact]
 		public void CostCentreBalanceAndKpiValues()
 		{
-			Assert.Equal(new object[] { 300m, 0m, 0m, 700m, 1000m, 0m }, RunWithBookings((r, server) => r.CostCentreAndKpiValues()));
+			Assert.Equal(new object[] { 300m, 0m, 1200m, 700m, 1000m, 0m }, RunWithBookings((r, server) => r.CostCentreAndKpiValues()));
 		}
 
 		/// <summary>Logout ends the add-in's session on the server.</summary>

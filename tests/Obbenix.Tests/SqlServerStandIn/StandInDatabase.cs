@@ -124,9 +124,10 @@ namespace Obbenix.Tests.SqlServerStandIn
                     cn.Open();
                     CreateSchema(cn);
                     new SqlCommand("INSERT INTO UserGroup (Name, isSystem, syncTime) VALUES ('Administrator', 1, @t); INSERT INTO UserAccount (Login, userGroupName, SyncTime) VALUES (@login, 'Administrator', @t);"
-                        + " INSERT INTO Client (Guid, Code, Name, FN_Name) VALUES (@guid, @client, @client, @client); INSERT INTO FiscalYear (ClientFID, Name, DateFrom, DateUntil, DocDateFrom, DocDateUntil) VALUES (1, '2026', '2026-01-01', '2026-12-31', '2026-01-01', '2026-12-31');"
-                        + " INSERT INTO VATPeriod (ClientFID, DateFrom) VALUES (1, '2026-01-01'); INSERT INTO IsDefault (ClientFID, DefBudgetPeriodFID) VALUES (1, 2); INSERT INTO UserClient (ClientID, ClientFID, UserID, UserFID) VALUES (1, 1, 1, 1)", cn)
-                    { Parameters = { new SqlParameter("@t", syncTime), new SqlParameter("@login", login), new SqlParameter("@client", client), new SqlParameter("@guid", Guid.NewGuid()) } }.ExecuteNonQuery();
+                        + " INSERT INTO Client (Guid, Code, Name, FN_Name) VALUES (@guid, @client, @client, @client); INSERT INTO FiscalYear (ClientFID, Name, DateFrom, DateUntil, DocDateFrom, DocDateUntil) VALUES (1, '2026', @from, @until, @from, @until);"
+                        + " INSERT INTO VATPeriod (ClientFID, DateFrom) VALUES (1, @from); INSERT INTO IsDefault (ClientFID, DefBudgetPeriodFID) VALUES (1, 2); INSERT INTO UserClient (ClientID, ClientFID, UserID, UserFID) VALUES (1, 1, 1, 1)", cn)
+                    { Parameters = { new SqlParameter("@t", syncTime), new SqlParameter("@login", login), new SqlParameter("@client", client), new SqlParameter("@guid", Guid.NewGuid()),
+                        new SqlParameter("@from", new DateTime(2026, 1, 1)), new SqlParameter("@until", new DateTime(2026, 12, 31)) } }.ExecuteNonQuery();
                     if (seed != null)
                         new SqlCommand(seed, cn).ExecuteNonQuery();
                 }

@@ -626,8 +626,6 @@ CREATE TABLE [BudgetPeriod] (
 	[BudgetScenarioFID] INT NULL,
 	[COAAccountTemplateID] INT NULL,
 	[CostCenterFID] INT NULL,
-	[DateFrom] DATETIME NULL,
-	[DocDate] DATETIME NULL,
 	[PeriodDate] DATETIME NULL,
 	[SetFID] INT NULL
 )
