@@ -172,6 +172,14 @@ namespace Obbenix.Tests.SeldaRio
 				};
 			}
 
+			public object[] LedgerSheetDumps()
+			{
+				MelriNex.TopalGetAccounts();
+				MelriNex.TopalGetTransactions();
+				MelriNex.TopalGetCOATree();
+				return new[] { "Accounts", "Transactions", "COA" }.Select(Sheet).ToArray<object>();
+			}
+
 			public string Logout()
 			{
 				return MelriNex.TopalLogout();
@@ -316,6 +324,21 @@ namespace Obbenix.Tests.SeldaRio
 		public void CostCentreBalanceAndKpiValues()
 		{
 			Assert.Equal(new object[] { 300m, 0m, 1200m, 700m, 1000m, 0m }, RunWithBookings((r, server) => r.CostCentreAndKpiValues()));
+		}
+
+		/// <summary>
+		/// The ledger's sheet dumps: the accounts with the cells' formulas, the bookings' postings
+		/// (date, number, text, debit or credit) and the chart with its balances.
+		/// </summary>
+		[Fact]
+		public void LedgerSheetDumpsFillTheirSheets()
+		{
+			object[] sheets = RunWithBookings((r, server) => r.LedgerSheetDumps());
+			Assert.Equal(6, ((string[])sheets[0]).Length);
+			Assert.Equal("1000\t=TopalBaeName(A2)\t=TopalBaeBalance(A2)\t=TopalBaeCurrency(A2)\t=TopalBaeBalanceFC(A2)", ((string[])sheets[0])[1]);
+			Assert.Equal(new[] { new DateTime(2026, 2, 10) + "|1|Booking|1000.0000|", new DateTime(2026, 2, 10) + "|1|Booking||1000.0000", new DateTime(2026, 3, 15) + "|2|Booking|300.0000|",
+				new DateTime(2026, 3, 15) + "|2|Booking||300.0000" }, ((string[])sheets[1]).Skip(1).Select(row => string.Join("|", row.Split('\t').Where((cell, i) => new[] { 0, 2, 3, 5, 6 }.Contains(i)))));
+			Assert.Superset(new HashSet<string>(new[] { "1000\tCash\t700.0000\t\t700.0000", "2000\tLoan\t1000.0000\t\t1000.0000", "4000\tRent\t300.0000\t\t300.0000" }), new HashSet<string>((string[])sheets[2]));
 		}
 
 		/// <summary>Logout ends the add-in's session on the server.</summary>
