@@ -609,8 +609,6 @@ CREATE TABLE [BudgetPeriod] (
 	[BudgetScenarioFID] INT NULL,
 	[COAAccountTemplateID] INT NULL,
 	[CostCenterFID] INT NULL,
-	[DateFrom] DATETIME NULL,
-	[DocDate] DATETIME NULL,
 	[PeriodDate] DATETIME NULL,
 	[SetFID] INT NULL
 )
