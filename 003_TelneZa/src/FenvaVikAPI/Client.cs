@@ -100,7 +100,7 @@ namespace FenvaVikAPI
 
 		public string Login { get { return this[TzUserAccountFilter.Login].StringValue; } set { this[TzUserAccountFilter.Login].Value = value; } }
 		public string Name { get { return this[TzUserAccountFilter.Name].StringValue; } set { this[TzUserAccountFilter.Name].Value = value; } }
-		public string Email { get { return this[TzUserAccountFilter.Email].StringValue; } set { this[TzUserAccountFilter.Email].Value = value; } }
+		public string Email { get { return this[TzUserAccountFilter.businessEMail].StringValue; } set { this[TzUserAccountFilter.businessEMail].Value = value; } }
 		public int LanguageFID { get { return this[TzUserAccountFilter.LanguageFID].IntValue; } set { this[TzUserAccountFilter.LanguageFID].Value = value; } }
 		public int UserGroupFID { get { return this[TzUserAccountFilter.UserGroupFID].IntValue; } set { this[TzUserAccountFilter.UserGroupFID].Value = value; } }
 

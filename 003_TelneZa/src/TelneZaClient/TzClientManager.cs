@@ -144,14 +144,21 @@ namespace TelneZaClient
 			return error;
 		}
 
+		/// <summary>The profile's name and e-mail (the other fields as the server has them) through the profile change.</summary>
 		public TzCommandError SaveUserProfile(IUserAccount user)
 		{
 			UserAccount row = user as UserAccount;
 			if (row == null)
 				return TzCommandError.WrongInputValues;
-			TzCommandError error = Send(TzCommand.ChangeProfile, row);
+			TzCommandError error = LoadUserProfile(null);
+			if (error != TzCommandError.OK)
+				return error;
+			UserAccount.Name = row.Name;
+			UserAccount.Email = row.Email;
+			UserAccount profile = UserAccount;
+			error = Query(TzCommand.ChangeProfile, ds => ReadBack(ds, profile), ProfileTable(false, string.Empty, string.Empty));
 			if (error == TzCommandError.OK)
-				UserAccount = row;
+				row.Import(profile);
 			return error;
 		}
 
@@ -164,10 +171,16 @@ namespace TelneZaClient
 			TzCommandError error = LoadUserProfile(null);
 			if (error != TzCommandError.OK)
 				return error;
-			DataTable table = InputTable("UserAccount", "login", LoginName, "changePassword", true, "passwordUser", oldPassword, "passwordNew", newPassword, "passwordConfirm", newPassword);
+			return Query(TzCommand.ChangeProfile, null, ProfileTable(true, oldPassword, newPassword));
+		}
+
+		/// <summary>The profile change's input: the loaded profile's fields, with or without a new password.</summary>
+		private DataTable ProfileTable(bool changePassword, string oldPassword, string newPassword)
+		{
+			DataTable table = InputTable("UserAccount", "login", LoginName, "changePassword", changePassword, "passwordUser", oldPassword, "passwordNew", newPassword, "passwordConfirm", newPassword);
 			foreach (string field in new[] { "name", "street", "zipCode", "city", "country", "businessEMail", "businessEMail2", "privateEMail", "businessPhone", "mobilePhone" })
 				table.Rows[0][table.Columns.Add(field, typeof(string))] = UserAccount[field].StringValue;
-			return Query(TzCommand.ChangeProfile, null, table);
+			return table;
 		}
 
 		public TzCommandError GetUserCustomSettings(string applicationID, ref string settings, UserAccount user)
@@ -512,9 +525,17 @@ namespace TelneZaClient
 		#endregion
 
 		#region Reports
+		/// <summary>The reports the user may print, the report collections (the jobs the print tasks run) and the report languages.</summary>
 		public TzCommandError LoadReports()
 		{
-			TzCommandError error = Query(TzCommand.qmReportCollectionsForLanguageAndClient, ds => ReadList(ds, Reports));
+			TzCommandError error = Query(TzCommand.qmReportCollectionsForLanguageAndClient, ds =>
+			{
+				ReadList(ds, Reports);
+				ReportJobs.Clear();
+				DataTable collections = FindTable(ds, "ReportCollection");
+				if (collections != null)
+					ReportJobs.AddRange(collections.Rows.Cast<DataRow>().Select(r => new ReportJob { Id = Convert.ToInt32(r["reportCollectionID"]), Name = Convert.ToString(Cell(r, "name")), Description = Convert.ToString(Cell(r, "generalCaption")) }));
+			});
 			if (error == TzCommandError.OK)
 				Query(TzCommand.qmRepLanguageForClient, ds => ReadList(ds, RepLanguages));
 			return error;

@@ -16,11 +16,11 @@ namespace IxtaVik
 		cntID,
 		[TzField("cntKFZKZ", TzFieldType.String)]
 		cntKFZKZ,
-		code,
-		CountryCode,
 		countryFID,
 		[TzField("CountryIsoCode", TzFieldType.String)]
 		CountryIsoCode,
+		code = CountryIsoCode,
+		CountryCode = CountryIsoCode,
 		CountryName,
 		IsDefaultLanguageFID,
 		tz_ID

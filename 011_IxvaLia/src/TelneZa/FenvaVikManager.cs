@@ -1746,6 +1746,10 @@ namespace IxvaLia.TelneZa
 
         public IList<RepLanguage> GetRepLanguages()
         {
+            TzCommandError ret = _manager.LoadReports();
+            if (ret != TzCommandError.Success)
+                throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
+
             return Mapper.Map<IList<FenvaVikAPI.RepLanguage>, IList<RepLanguage>>(_manager.RepLanguages);
         }
 
@@ -1760,6 +1764,10 @@ namespace IxvaLia.TelneZa
 
         public IList<ReportJob> GetReportJobs()
         {
+            TzCommandError ret = _manager.LoadReports();
+            if (ret != TzCommandError.Success)
+                throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
+
             return Mapper.Map<IList<FenvaVikAPI.ReportJob>, IList<ReportJob>>(_manager.ReportJobs);
         }
 

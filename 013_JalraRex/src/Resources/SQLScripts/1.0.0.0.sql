@@ -899,8 +899,6 @@ CREATE TABLE [Country] (
 	[ClientFID] INT NULL,
 	[cntID] INT NULL,
 	[cntKFZKZ] NVARCHAR(255) NULL,
-	[code] NVARCHAR(255) NULL,
-	[CountryCode] NVARCHAR(255) NULL,
 	[countryFID] INT NULL,
 	[CountryIsoCode] NVARCHAR(255) NULL,
 	[CountryName] NVARCHAR(255) NULL,
