@@ -29,7 +29,7 @@ namespace IxvaLia.Controllers
         [Route("payables/invoices")]
         [ResponseType(typeof(IList<Invoice>))]
         [HttpGet]
-        public IHttpActionResult Get(bool? onlyOpen)
+        public IHttpActionResult Get(bool? onlyOpen = null)
         {
             // A missing onlyOpen query value counts as false, so all invoices are returned, the
             // same as "payables/invoices/all".
@@ -145,7 +145,7 @@ namespace IxvaLia.Controllers
         [Route("payables/parties/{id}/invoices")]
         [ResponseType(typeof(IList<Invoice>))]
         [HttpGet]
-        public IHttpActionResult GetPartyInvoices(int id, bool? onlyOpen)
+        public IHttpActionResult GetPartyInvoices(int id, bool? onlyOpen = null)
         {
             // As with the invoice list, a missing onlyOpen means every invoice of the party is
             // returned.

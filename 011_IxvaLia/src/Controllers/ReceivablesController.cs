@@ -26,7 +26,7 @@ namespace IxvaLia.Controllers {
     [Route("receivables/invoices")]
     [ResponseType(typeof(IList<Invoice>))]
     [HttpGet]
-    public IHttpActionResult Get(bool? onlyOpen) {
+    public IHttpActionResult Get(bool? onlyOpen = null) {
       return Ok(GetFenvaVikManager().GetInvoices(isDebtor, onlyOpen ?? false));
     }
 
@@ -97,7 +97,7 @@ namespace IxvaLia.Controllers {
     [Route("receivables/parties/{id}/invoices")]
     [ResponseType(typeof(IList<Invoice>))]
     [HttpGet]
-    public IHttpActionResult GetPartyInvoices(int id, bool? onlyOpen) {
+    public IHttpActionResult GetPartyInvoices(int id, bool? onlyOpen = null) {
       return Ok(GetFenvaVikManager().GetPartyInvoices(id, isDebtor, onlyOpen ?? false));
     }
 

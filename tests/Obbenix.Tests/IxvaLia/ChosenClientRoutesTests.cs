@@ -125,8 +125,9 @@ namespace Obbenix.Tests.IxvaLia
         /// <summary>
         /// Parties (the client with a payment term, as a new client has it): a party created with
         /// its contact person is listed and read; its debtor and its creditor, each with a person
-        /// and a bank account, are read back with the party; the party is deleted and no more
-        /// listed; a party without a name is refused.
+        /// and a bank account, are read back with the party, its receivables and the payables
+        /// (without the onlyOpen query) listed empty; the party is deleted and no more listed; a
+        /// party without a name is refused.
         /// </summary>
         [Fact]
         public void PartyRoutesCreateReadAndDeleteAPartyWithItsRoles()
@@ -144,6 +145,8 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.True((bool)read["isHaveDebtor"] && (bool)read["isHaveCreditor"]);
                 Assert.Equal(("Keller", "CH9300762011623852957"), ((string)read["debtor"]["person"]["lastName"], (string)read["debtor"]["payMethods"].Single()["iban"]));
                 Assert.Equal(("Huber", "CH5604835012345678009"), ((string)read["creditor"]["person"]["lastName"], (string)read["creditor"]["payMethods"].Single()["iban"]));
+                Assert.Empty(Call(client, HttpMethod.Get, Year + "receivables/parties/" + party["id"] + "/invoices"));
+                Assert.Empty(Call(client, HttpMethod.Get, Year + "payables/invoices"));
 
                 Call(client, HttpMethod.Delete, route);
                 Assert.Empty(Call(client, HttpMethod.Get, Client + "parties"));
