@@ -244,7 +244,6 @@ namespace SqlServerStandIn
             var bits = TSql.BitColumns(s);
             var decimals = TSql.BitColumns(s, "DECIMAL");
             var texts = TSql.BitColumns(s, "NVARCHAR");
-            var decimals = TSql.BitColumns(s, "DECIMAL");
             var sums = TSql.SumColumns(s);
             w.Byte(0x81); // COLMETADATA
             w.UInt16((ushort)columns);

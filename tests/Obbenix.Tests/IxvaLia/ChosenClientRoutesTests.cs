@@ -134,7 +134,7 @@ namespace Obbenix.Tests.IxvaLia
         {
             HostedRestServer.WithChosenClient((client, manager, clientDB) =>
             {
-                Receivables.Books.Seed(clientDB);
+                Receivables.Books.Run(clientDB, "INSERT INTO PayTerm (ClientFID, Code, description, dueDays) VALUES (1, '30', '30 days net', 30)");
                 JToken party = Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Muster AG\",\"shortName\":\"MUSTER\",\"person\":{\"lastName\":\"Muster\"}}");
                 string route = Client + "parties/" + party["id"];
                 Assert.Equal("MUSTER", (string)Call(client, HttpMethod.Get, Client + "parties").Single()["shortName"]);
