@@ -302,6 +302,5 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new[] { 107.70m, 0m, 7.70m, 100m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
             });
         }
-
     }
 }
