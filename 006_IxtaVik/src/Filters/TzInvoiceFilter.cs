@@ -11,6 +11,7 @@ namespace IxtaVik
 		GUID = InvoiceID,
 		InvoiceFID = InvoiceID,
 		ceFID = InvoiceID,
+		FID = InvoiceID,
 		[TzField("AccessArea", TzFieldType.Integer0)]
 		AccessArea,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
@@ -79,7 +80,6 @@ namespace IxtaVik
 		Creator,
 		[TzField("CreatorFID", TzFieldType.Integer1m)]
 		CreatorFID,
-		CreditDebitCode,
 		CreditLC,
 		[TzField("CreditorFID", TzFieldType.Integer1m)]
 		CreditorFID,
@@ -119,8 +119,6 @@ namespace IxtaVik
 		ExRate,
 		[TzField("Fd4", TzFieldType.False)]
 		Fd4,
-		[TzField("FID", TzFieldType.Guid)]
-		FID,
 		[TzField("FirmFID", TzFieldType.Integer1m)]
 		FirmFID,
 		[TzField("FiscalYearEndDate", TzFieldType.SqlDateMin)]
@@ -180,6 +178,7 @@ namespace IxtaVik
 		MutationDate,
 		[TzField("MutatorFID", TzFieldType.Integer1m)]
 		MutatorFID,
+		[TzField("NoESR", TzFieldType.False)]
 		NoESR,
 		None,
 		[TzField("OpenGrossAmount", TzFieldType.Decimal0)]
@@ -221,6 +220,8 @@ namespace IxtaVik
 		cePersonRoleFID = PersonRoleFID,
 		PersonRole = PersonRoleFID,
 		PersonRoleID = PersonRoleFID,
+		// A bank file's credit or debit is matched against the invoices of its person role.
+		CreditDebitCode = PersonRoleFID,
 		[TzField("PID", TzFieldType.Integer1m)]
 		PID,
 		Pk1,

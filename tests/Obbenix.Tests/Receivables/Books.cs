@@ -114,7 +114,7 @@ namespace Obbenix.Tests.Receivables
         /// An invoice of the party's debtor (on revenue) or creditor (on expense) with VAT 7.7 %
         /// included in its gross amount, saved through the client class.
         /// </summary>
-        internal static Invoice Invoice(StandInDatabase.RestClient manager, Party party, bool debtor, decimal gross, DateTime date)
+        internal static Invoice Invoice(StandInDatabase.RestClient manager, Party party, bool debtor, decimal gross, DateTime date, string reference = null)
         {
             // The seed's VAT code (the master data list VatGet answers Error yet).
             var vat = new VAT { Code = "V77", Rate = 7.7m, AccountFID = OutputVat };
@@ -130,6 +130,8 @@ namespace Obbenix.Tests.Receivables
                 Text = debtor ? "Consulting" : "Office supplies",
             };
             invoice[TzInvoiceFilter.CurrencyFID].Value = 1;
+            if (reference != null)
+                invoice[TzInvoiceFilter.PayslipCode].Value = reference;
             invoice.Transaction.DocDate = date;
             invoice.Transaction.TransactionTypeFID = (int)TzTransactionType.InvoicePayment;
             var partyPosting = new Posting { AccountFID = debtor ? Debtors : Creditors, Amount = gross, FcAmount = gross, ExchangeRate = 1, IsDebit = debtor, Text = invoice.Text };

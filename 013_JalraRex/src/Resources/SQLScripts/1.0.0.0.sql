@@ -1301,7 +1301,7 @@ CREATE TABLE [Invoice] (
 	[MarkedToDelete] NVARCHAR(255) NULL,
 	[MutationDate] DATETIME NULL,
 	[MutatorFID] INT NULL,
-	[NoESR] NVARCHAR(255) NULL,
+	[NoESR] BIT NOT NULL DEFAULT 0,
 	[OpenGrossAmount] DECIMAL(19,4) NULL,
 	[OriginalPayslipCode] NVARCHAR(255) NULL,
 	[Other] NVARCHAR(255) NULL,
