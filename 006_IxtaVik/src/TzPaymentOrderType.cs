@@ -2,6 +2,11 @@ namespace IxtaVik
 {
 	public enum TzPaymentOrderType
 	{
+		// The XML orders, pain.001 and pain.008, whose status the bank reports in pain.002 (SyncPaymentOrder: 5 and 6).
+		[TzPersonRole(TzPersonRole.Creditor)]
+		pmoXML_PAY = 5,
+		[TzPersonRole(TzPersonRole.Debtor)]
+		pmoXML_DD = 6,
 		[TzPersonRole(TzPersonRole.Creditor)]
 		BankWire,
 		[TzPersonRole(TzPersonRole.Creditor)]
@@ -40,10 +45,6 @@ namespace IxtaVik
 		pmoEuropean,
 		[TzPersonRole(TzPersonRole.Debtor)]
 		pmoLSVPlus,
-		[TzPersonRole(TzPersonRole.Debtor)]
-		pmoXML_DD,
-		[TzPersonRole(TzPersonRole.Creditor)]
-		pmoXML_PAY,
 		[TzPersonRole(TzPersonRole.Debtor)]
 		ReceivablesDebitBlanco,
 		[TzPersonRole(TzPersonRole.Debtor)]

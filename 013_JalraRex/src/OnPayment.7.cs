@@ -420,6 +420,8 @@ namespace JalraRex
             {
                 TzDataTable allOrders = null;
                 DateTime date = DateTime.Now;
+                // To the second, as the order's message id (GetOrderID) carries it: a status report finds the order by it.
+                date = date.AddTicks(-(date.Ticks % TimeSpan.TicksPerSecond));
                 dbm.Table = TzTable.PaymentOrder;
                 dbm.SelFlt = dbm.SelFlt.Empty | TzPaymentOrderFilter.Number;
                 dbm.Criteria.Add(TzPaymentOrderFrnFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID, true);

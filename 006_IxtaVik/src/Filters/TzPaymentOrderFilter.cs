@@ -14,7 +14,7 @@ namespace IxtaVik
 		DrawProcessStatus,
 		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
-		FiscalYearID,
+		FiscalYearID = FiscalYearFID,
 		[TzField("Number", TzFieldType.Integer0)]
 		Number,
 		OrderDataDateCancel,
@@ -26,10 +26,8 @@ namespace IxtaVik
 		OrderStateMessage,
 		[TzField("OrderType", TzFieldType.Integer0)]
 		OrderType,
-		[TzField("PaymentOrderTypeEnum", TzFieldType.Integer0)]
-		PaymentOrderTypeEnum,
-		Text,
-		[TzField("Type", TzFieldType.Integer0)]
-		Type
+		PaymentOrderTypeEnum = OrderType,
+		Type = OrderType,
+		Text
 	}
 }

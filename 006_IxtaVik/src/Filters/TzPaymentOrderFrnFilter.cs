@@ -5,8 +5,10 @@ namespace IxtaVik
 	{
 		Active,
 		BankConnectionSettingsFID,
+		// The order's client is its fiscal year's.
+		[TzReference("ClientFID", TzPaymentOrderFilter.FiscalYearFID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
-		ClientID,
-		Freelancer
+		ClientID = ClientFID,
+		Freelancer = ClientFID
 	}
 }

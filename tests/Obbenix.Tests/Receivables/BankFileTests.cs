@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using FenvaVikAPI;
 using IxtaVik;
+using IxtaVik.PaymentOrder;
 using Obbenix.Tests.SqlServerStandIn;
 using Xunit;
 
@@ -53,6 +54,55 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal(sales.ID, (Guid)detail["invoiceFID"]);
                 Assert.Equal(1077m, (decimal)detail["toPay"]);
                 Assert.Equal(new DateTime(2026, 4, 1), (DateTime)answer.Tables["Transaction"].Rows[0]["docDate"]);
+            });
+        }
+        /// <summary>A command with the given tables through the client class's query; the answer's tables.</summary>
+        private static DataSet Send(PelvaTor.TzClientManager manager, TzCommand cmd, params DataTable[] tables)
+        {
+            using (var query = new TzQuery(cmd))
+            {
+                foreach (DataTable table in tables)
+                    query.DS.Tables.Add(table);
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                {
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                    return reply.DS.Copy();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The bank's pain.002 status report of a pain.001 payment order (SavePaymentOrder) is read
+        /// back against it (SyncPaymentOrder): the order takes the report's group status.
+        /// </summary>
+        [Fact]
+        public void Pain002ReadBackAgainstItsOrder()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                var order = new DataTable("PaymentOrder");
+                order.Columns.Add("paymentOrderID", typeof(Guid));
+                order.Columns.Add("text", typeof(string));
+                order.Columns.Add("orderSettings", typeof(string));
+                order.Rows.Add(Guid.Empty, "Creditors April", PaymentOrderSettingsManager.SettingsToString(new PayblesOrderSettings_Pain001()));
+                var payments = new DataTable("Payment");
+                payments.Columns.Add("paymentID", typeof(Guid));
+                Send(manager, TzCommand.SavePaymentOrder, order, payments);
+
+                string orderID = TzPaymentOrderHelper.GetOrderID((int)Books.Scalar(clientDB, "SELECT Number FROM PaymentOrder"), (DateTime)Books.Scalar(clientDB, "SELECT Date FROM PaymentOrder"));
+                string report = @"<?xml version=""1.0"" encoding=""UTF-8""?><Document xmlns=""urn:iso:std:iso:20022:tech:xsd:pain.002.001.03""><CstmrPmtStsRpt>"
+                    + @"<GrpHdr><MsgId>STS-1</MsgId><CreDtTm>2026-04-02T08:00:00</CreDtTm></GrpHdr>"
+                    + "<OrgnlGrpInfAndSts><OrgnlMsgId>" + orderID + "</OrgnlMsgId><OrgnlMsgNmId>pain.001.001.03.ch.02</OrgnlMsgNmId><GrpSts>RJCT</GrpSts></OrgnlGrpInfAndSts></CstmrPmtStsRpt></Document>";
+                var file = new DataTable("DocumentManager");
+                file.Columns.Add("manager", typeof(string));
+                file.Rows.Add(report);
+                Send(manager, TzCommand.SyncPaymentOrder, file);
+
+                var read = (global::ZALVILIX.pain_002_001Manager)global::ZALVILIX.XmlDocumentManager.CreateXmlDocumentManger(report);
+                TzPaymentOrderHelper.FixStates(read);
+                Assert.Equal(1, Convert.ToInt32(Books.Scalar(clientDB, "SELECT COUNT(*) FROM PaymentOrder")));
+                Assert.Equal((int)read.GroupInformation.GrpSts, Convert.ToInt32(Books.Scalar(clientDB, "SELECT OrderState FROM PaymentOrder")));
             });
         }
     }

@@ -31,6 +31,16 @@ namespace Obbenix.Tests.Receivables
             }
         }
 
+        internal static object Scalar(ObbenixDB clientDB, string sql)
+        {
+            var cs = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
+            using (var cn = new SqlConnection(cs.ToString()))
+            {
+                cn.Open();
+                return new SqlCommand(sql, cn).ExecuteScalar();
+            }
+        }
+
         internal static void Seed(StandInDatabase.RestClient manager, ObbenixDB clientDB)
         {
             Run(clientDB, "INSERT INTO PayTerm (ClientFID, Code, description, dueDays) VALUES (1, '30', '30 days net', 30);"
