@@ -251,10 +251,14 @@ namespace IxtaVik
 			get { return field == null ? null : (TzDataColumn)TzField.Get(field); }
 		}
 
-		/// <summary>The column of that name (ignoring case), or null.</summary>
+		/// <summary>The column of that name (ignoring case), or null; a computed value of the foreign filter (no reference) is no column.</summary>
 		public TzDataColumn this[string columnName]
 		{
-			get { return this[FieldByName(columnName)]; }
+			get
+			{
+				TzDataColumn column = this[FieldByName(columnName)];
+				return column != null && column.Enum.GetType() == FrnFilterType && !column.IsReference ? null : column;
+			}
 		}
 
 		/// <summary>The name of the key column.</summary>

@@ -197,7 +197,7 @@ namespace JalraRex
 				int[] idlist = toRefreshIDs.ToArray();
 				dbm.Table = TableEnum;
 				dbm.SelFlt = dbm.SelFlt.All;
-				dbm.FrnFlt = dbm.FrnFlt.Empty | TzFiscalYearFrnFilter.tz_AccountFID;
+				dbm.FrnFlt = dbm.FrnFlt.Empty | TzFiscalYearFrnFilter.tz_AccountFID | TzFiscalYearFrnFilter.ClientGUID;
 				dbm.Criteria.Add(TzFiscalYearFilter.tz_ID, TzSQLOperator.isIn, idlist);
 				error = dbm.dbSelect(out refreshTable);
 			}

@@ -9,6 +9,7 @@ namespace IxtaVik
 		ID = FiscalYearID,
 		PKey = FiscalYearID,
 		PkID = FiscalYearID,
+		tz_ID = FiscalYearID,
 		AccountFID,
 		[TzField("AccountingKindFID", TzFieldType.Integer1m)]
 		AccountingKindFID,
@@ -125,7 +126,6 @@ namespace IxtaVik
 		Text,
 		[TzField("tz_AccountFID", TzFieldType.Integer1m)]
 		tz_AccountFID,
-		tz_ID,
 		tz_Name,
 		[TzField("tz_NumberRanges", TzFieldType.Integer0)]
 		tz_NumberRanges,

@@ -35,7 +35,7 @@ namespace IxtaVik
 		SecurityLevel,
 		[TzField("uIDSName", TzFieldType.String)]
 		uIDSName,
-		[TzField("useParentClientGroupData", TzFieldType.False)]
+		[TzField("useParentClientGroupData", TzFieldType.True)]
 		useParentClientGroupData,
 		IsChecked = useParentClientGroupData,
 		[TzField("UserCode", TzFieldType.String)]

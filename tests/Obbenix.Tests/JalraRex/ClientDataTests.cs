@@ -256,6 +256,29 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// A copy of the chosen client (CloneClient): named after it with the copy's suffix, with its
+        /// fiscal year, and listed for the user (the session's switch to the copy stops at the
+        /// licence check, which the copy leaves in force).
+        /// </summary>
+        [Fact]
+        public void ClientIsCopied()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CloneClient, out answer, Row("Client", "clientGUID", manager.Client.GUID)));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
+                Assert.Equal(new[] { "Demo", "Demo_copy" }, answer.Tables["Client"].Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(n => n));
+                var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
+                using (var cn = new SqlConnection(builder.ToString()))
+                {
+                    cn.Open();
+                    Assert.Equal("2026", new SqlCommand("SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'", cn).ExecuteScalar());
+                }
+            });
+        }
+
+        /// <summary>
         /// The accounts' data view (GetDataView): a view of the user's saved under its name, answered
         /// with the view's list (the default and main views and the saved one), the accounts and the
         /// client's currency codes; asked for again, the saved view stays in the list.

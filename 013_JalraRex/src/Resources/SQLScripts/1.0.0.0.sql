@@ -348,7 +348,6 @@ CREATE TABLE [FiscalYear] (
 	[ResultAccountFID] INT NULL,
 	[Text] NVARCHAR(MAX) NULL,
 	[tz_AccountFID] INT NULL,
-	[tz_ID] INT NULL,
 	[tz_Name] NVARCHAR(255) NULL,
 	[tz_NumberRanges] INT NULL,
 	[tz_ProfitAccountFID] INT NULL,
