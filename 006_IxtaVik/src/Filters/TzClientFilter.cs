@@ -102,7 +102,7 @@ namespace IxtaVik
 		MachineKeyHash,
 		mandantID,
 		modifyDate,
-		[TzField("Name", TzFieldType.String)]
+		[TzField("Name", TzFieldType.String, 1, 255)]
 		Name,
 		NAME = Name,
 		name = Name,

@@ -15,7 +15,7 @@ namespace IxtaVik
 		DateUntil,
 		[TzField("ExcludeSysTable", TzFieldType.False)]
 		ExcludeSysTable,
-		[TzField("Name", TzFieldType.String)]
+		[TzField("Name", TzFieldType.String, 1, 255)]
 		Name,
 		[TzField("SetUp", TzFieldType.String)]
 		SetUp

@@ -256,6 +256,22 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// A new client without a name (the client class's SaveClient: NewClient) is refused before
+        /// its database is made (the making itself goes through SMO, which does not run under Mono).
+        /// </summary>
+        [Fact]
+        public void NewClientWithoutNameIsRefused()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Assert.Equal(TzCommandError.CheckInput_ColumnStringSymbols, manager.SaveClient(new FenvaVikAPI.Client { Name = " " }));
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
+                Assert.Equal("Demo", answer.Tables["Client"].Rows.Cast<DataRow>().Single()["Name"]);
+            });
+        }
+
+        /// <summary>
         /// A copy of the chosen client (CloneClient): named after it with the copy's suffix, with its
         /// fiscal year, and listed for the user (the session's switch to the copy stops at the
         /// licence check, which the copy leaves in force).
