@@ -3,46 +3,44 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.BankAccount)]
 	public enum TzBankAccountFilter
 	{
+		[TzField("BankAccountID", TzFieldType.Integer1m)]
 		BankAccountID,
 		ID = BankAccountID,
-		[TzField("accAccountFID", TzFieldType.Integer1m)]
-		accAccountFID,
-		[TzField("accBankFID", TzFieldType.Integer1m)]
-		accBankFID,
-		[TzField("accIBAN", TzFieldType.String)]
-		accIBAN,
+		IDFilter = BankAccountID,
+		FID = BankAccountID,
 		[TzField("accLocalNoteFID", TzFieldType.Integer1m)]
 		accLocalNoteFID,
+		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
+		accAccountFID = AccountFID,
 		[TzField("AccountID", TzFieldType.Integer1m)]
 		AccountID,
-		[TzField("accountNum", TzFieldType.String)]
-		accountNum,
 		[TzField("AccountNumber", TzFieldType.String)]
 		AccountNumber,
+		accountNum = AccountNumber,
 		All,
 		[TzField("BankFID", TzFieldType.Integer1m)]
 		BankFID,
+		accBankFID = BankFID,
 		BankID,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
-		ClientID,
+		ClientID = ClientFID,
 		COAAccountTemplateID,
 		Code,
 		[TzField("CreditorIdentification", TzFieldType.String)]
 		CreditorIdentification,
-		[TzField("ElectronicCno", TzFieldType.String)]
-		ElectronicCno,
 		[TzField("esrNum", TzFieldType.String)]
 		esrNum,
 		[TzField("expectedDirection", TzFieldType.Integer0)]
 		expectedDirection,
-		FID,
 		[TzField("GiroParticipantNumber", TzFieldType.String)]
 		GiroParticipantNumber,
 		[TzField("iban", TzFieldType.String)]
 		iban,
 		IBAN = iban,
-		IDFilter,
+		ElectronicCno = iban,
+		accIBAN = iban,
 		IsDeleted,
 		[TzField("IsInactive", TzFieldType.False)]
 		IsInactive,

@@ -49,7 +49,8 @@ namespace Obbenix.Tests.IxvaLia
         /// Master data of the client: a country, a currency, a partner and a number range made by
         /// their screens' commands are listed and found (by ID and code; an unknown code is 404);
         /// a bank and a cost centre created through their routes are listed, the bank found by its
-        /// code and deleted; the defaults answer the client's default number ranges.
+        /// code and deleted; a bank account created with a spaced IBAN is read with it normalised
+        /// and deleted; the defaults answer the client's default number ranges.
         /// </summary>
         [Fact]
         public void MasterDataRoutesAnswerTheClientsRows()
@@ -74,6 +75,10 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal("KBBECH22", (string)Call(client, HttpMethod.Get, Client + "banks/bycode/KB")["swift"]);
                 Call(client, HttpMethod.Delete, Client + "banks/" + bank["id"]);
                 Assert.Empty(Call(client, HttpMethod.Get, Client + "banks"));
+                JToken account = Call(client, HttpMethod.Post, Client + "bankaccounts", "{\"name\":\"Current account\",\"iban\":\"ch93 0076 2011 6238 5295 7\"}");
+                Assert.Equal("CH9300762011623852957", (string)Call(client, HttpMethod.Get, Client + "bankaccounts/" + account["id"])["iban"]);
+                Call(client, HttpMethod.Delete, Client + "bankaccounts/" + account["id"]);
+                Assert.Empty(Call(client, HttpMethod.Get, Client + "bankaccounts"));
                 Call(client, HttpMethod.Post, Client + "costcenters", "{\"code\":\"100\",\"name\":\"Sales\"}");
                 Assert.Equal("100", (string)Call(client, HttpMethod.Get, Client + "costcenters").Single()["code"]);
                 Assert.Equal(0, (int)Call(client, HttpMethod.Get, Year + "defaults")["defSimpleNumRangeFID"]);
