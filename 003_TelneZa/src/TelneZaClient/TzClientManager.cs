@@ -477,7 +477,23 @@ namespace TelneZaClient
 		}
 
 		public TzCommandError LoadInvoices() { return Load(TzCommand.LoadInvoices, Invoices); }
-		public TzCommandError LoadInvoice(Invoice invoice) { return Send(TzCommand.GetInvoice, invoice); }
+		/// <summary>
+		/// An invoice with its booking (the transaction of the invoice's key, as GetInvoice reads
+		/// it) and the postings that paid it.
+		/// </summary>
+		public TzCommandError LoadInvoice(Invoice invoice)
+		{
+			DataTable invoiceTable = RowTable(invoice);
+			invoiceTable.Columns.Add("withPaymentPostings", typeof(bool));
+			invoiceTable.Rows[0]["withPaymentPostings"] = true;
+			return Query(TzCommand.GetInvoice, ds =>
+			{
+				ReadBack(ds, invoice);
+				ReadBack(ds, invoice.Transaction);
+				ReadList(ds, invoice.Transaction.Postings);
+				ReadList(ds, invoice.PaymentPostings, "PaymentPosting");
+			}, invoiceTable, RowTable(new Transaction { ID = invoice.ID }));
+		}
 		public TzCommandError SaveInvoice(Invoice invoice)
 		{
 			return Booked(Query(TzCommand.SaveInvoice, ds => ReadBack(ds, invoice), RowTable(invoice), RowTable(invoice.Transaction), ListTable(invoice.Transaction.Postings)));
@@ -515,9 +531,18 @@ namespace TelneZaClient
 
 		public TzCommandError LoadManualPayment(Payment payment) { return Send(TzCommand.LoadPayments, payment); }
 
-		/// <summary>A manual payment is booked as its transaction (with the payment's row).</summary>
+		/// <summary>
+		/// A manual payment is booked as its transaction (with the payment's row); a new one is sent
+		/// with its new key, by which the server finds the payment it makes of the transaction, and as a
+		/// payment (a REST transaction comes as a booking on G/L accounts).
+		/// </summary>
 		public TzCommandError SaveManualPayment(Payment payment)
 		{
+			payment.Transaction.TransactionTypeFID = (int)TzTransactionType.Payment;
+			if (payment.Transaction.ID == Guid.Empty)
+				payment.Transaction.ID = Guid.NewGuid();
+			foreach (Posting posting in payment.Transaction.Postings)
+				posting.TransactionFID = payment.Transaction.ID;
 			return Booked(Query(TzCommand.SaveTransaction, ds => ReadBack(ds, payment.Transaction), RowTable(payment.Transaction), ListTable(payment.Transaction.Postings), RowTable(payment)));
 		}
 

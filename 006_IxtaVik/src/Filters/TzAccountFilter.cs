@@ -11,6 +11,8 @@ namespace IxtaVik
 		PKey = AccountID,
 		PkID = AccountID,
 		Guid = AccountID,
+		ceAccountFID = AccountID,
+		tz_ID = AccountID,
 		Aac,
 		accName,
 		[TzField("accountClassFID", TzFieldType.Integer1m)]
@@ -27,14 +29,12 @@ namespace IxtaVik
 		accountTypeFID = AccTypeFID,
 		AccTypeID = AccTypeFID,
 		AccountTypeID = AccTypeFID,
+		tz_Type = AccTypeFID,
 		accSubDescr,
 		actID,
 		All,
 		Balance,
 		BookValue,
-		ceAccountFID,
-		[TzField("ceCurrencyFID", TzFieldType.Integer1m)]
-		ceCurrencyFID,
 		COATreeViewFID,
 		CoaFID = COATreeViewFID,
 		// An account has a code (the code by which users and the add-in find it).
@@ -47,6 +47,7 @@ namespace IxtaVik
 		[TzField("CurrencyFID", TzFieldType.Integer1m)]
 		CurrencyFID,
 		currencyFID = CurrencyFID,
+		ceCurrencyFID = CurrencyFID,
 		DebitOB,
 		ExternAccountNumber,
 		FID,
@@ -88,9 +89,12 @@ namespace IxtaVik
 		StartingBalanceFC,
 		[TzField("Type", TzFieldType.Integer0)]
 		Type,
-		tz_ID,
-		[TzField("tz_Type", TzFieldType.Integer0)]
-		tz_Type,
-		vatFID
+		[TzField("vatFID", TzFieldType.Integer1m)]
+		vatFID,
+		// The rate and unit of the account's currency (1 without one), as a money account's row gives them.
+		[TzReference("currencyRate", "CAST(IsNull(<?>, 1) AS decimal(19,4))", TzAccountFilter.CurrencyFID, TzCurrencyFilter.Rate)]
+		currencyRate,
+		[TzReference("currencyUnit", "CAST(IsNull(<?>, 1) AS decimal(19,4))", TzAccountFilter.CurrencyFID, TzCurrencyFilter.CurrencyUnit)]
+		currencyUnit
 	}
 }

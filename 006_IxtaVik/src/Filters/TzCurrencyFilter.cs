@@ -8,6 +8,7 @@ namespace IxtaVik
 		currencyID = CurrencyID,
 		ID = CurrencyID,
 		PKey = CurrencyID,
+		ceFID = CurrencyID,
 		Aac1,
 		Aac2,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
@@ -23,9 +24,9 @@ namespace IxtaVik
 		CachedLossFID,
 		[TzField("CachedRate", TzFieldType.Decimal0)]
 		CachedRate,
-		ceFID,
 		[TzField("ceLocRoundingUnit", TzFieldType.Decimal0)]
 		ceLocRoundingUnit,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
 		Client = ClientFID,
@@ -63,6 +64,7 @@ namespace IxtaVik
 		Name,
 		PID,
 		PrimaryCurrency,
+		[TzField("Rate", TzFieldType.Decimal1)]
 		Rate,
 		rate = Rate,
 		rateUnit,
