@@ -75,8 +75,11 @@ namespace IxtaVik
 				IsReference = true;
 				if (refAttr.Target != null && !refAttr.Target.Equals(field))
 				{
+					// The target's column type (a target without a field attribute is a text column).
 					TzField target = Get(refAttr.Target);
-					SetFieldType(target.FieldType);
+					FieldType = target.FieldType;
+					Type = target.Type;
+					DefaultValue = target.DefaultValue;
 					minSymbols = target.minSymbols;
 					maxSymbols = target.maxSymbols;
 				}

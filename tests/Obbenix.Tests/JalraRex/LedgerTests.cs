@@ -115,7 +115,7 @@ namespace Obbenix.Tests.JalraRex
             }
         }
 
-        private static void Sql(ObbenixDB db, string sql)
+        internal static void Sql(ObbenixDB db, string sql)
         {
             var cs = new SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = db.Database, UserID = db.Login, Password = db.Password, Pooling = false };
             using (var cn = new SqlConnection(cs.ToString()))

@@ -213,6 +213,8 @@ namespace Obbenix.Tests.SeldaRio
 				Assert.Equal(TzCommandError.OK, rest.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = "CC1", Name = "Office" }));
 				Assert.Equal(TzCommandError.OK, rest.LoadCostCenters());
 				int cc1 = rest.CostCenters.Single().ID;
+				// The client's currency (no command of the chart sets an account's currency).
+				JalraRex.LedgerTests.Sql(clientDB, "INSERT INTO Currency (ClientFID, Isocode, Name, Rate, Unit) VALUES (1, 'CHF', 'Swiss Franc', 1, 1); UPDATE Account SET CurrencyFID = 1");
 				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 2, 10),
 					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 1000m, FcAmount = 1000m },
 					new FenvaVikAPI.Posting { AccountFID = accounts["2000"], Amount = 1000m, FcAmount = 1000m })));
@@ -315,7 +317,7 @@ namespace Obbenix.Tests.SeldaRio
 		[Fact]
 		public void AccountBalancesAndCells()
 		{
-			Assert.Equal(new object[] { 700m, 1000m, 300m, 0m, 1000m, 1000m, 700m, 0m, 1200m, "OK", "Cash", "1000", "Account", "Liabilities", true, "",
+			Assert.Equal(new object[] { 700m, 1000m, 300m, 0m, 1000m, 1000m, 700m, 0m, 1200m, "OK", "Cash", "1000", "Account", "Liabilities", true, "CHF",
 				"#error: Please enter valid Code", "#error: Please enter valid Code" }, RunWithBookings((r, server) => r.Balances()));
 		}
 
@@ -338,7 +340,7 @@ namespace Obbenix.Tests.SeldaRio
 			Assert.Equal("1000\t=TopalBaeName(A2)\t=TopalBaeBalance(A2)\t=TopalBaeCurrency(A2)\t=TopalBaeBalanceFC(A2)", ((string[])sheets[0])[1]);
 			Assert.Equal(new[] { new DateTime(2026, 2, 10) + "|1|Booking|1000.0000|", new DateTime(2026, 2, 10) + "|1|Booking||1000.0000", new DateTime(2026, 3, 15) + "|2|Booking|300.0000|",
 				new DateTime(2026, 3, 15) + "|2|Booking||300.0000" }, ((string[])sheets[1]).Skip(1).Select(row => string.Join("|", row.Split('\t').Where((cell, i) => new[] { 0, 2, 3, 5, 6 }.Contains(i)))));
-			Assert.Superset(new HashSet<string>(new[] { "1000\tCash\t700.0000\t\t700.0000", "2000\tLoan\t1000.0000\t\t1000.0000", "4000\tRent\t300.0000\t\t300.0000" }), new HashSet<string>((string[])sheets[2]));
+			Assert.Superset(new HashSet<string>(new[] { "1000\tCash\t700.0000\tCHF\t700.0000", "2000\tLoan\t1000.0000\tCHF\t1000.0000", "4000\tRent\t300.0000\tCHF\t300.0000" }), new HashSet<string>((string[])sheets[2]));
 		}
 
 		/// <summary>Logout ends the add-in's session on the server.</summary>
