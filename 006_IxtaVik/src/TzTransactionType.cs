@@ -2,23 +2,27 @@ namespace IxtaVik
 {
 	public enum TzTransactionType
 	{
-		// The numbers the clients send: 2 a booking on G/L accounts (a new REST transaction's type), 3 an invoice's.
+		// The numbers the clients send: 2 a booking on G/L accounts (a new REST transaction's type), 3 an invoice
+		// with its header (a REST invoice's, which the import books with its invoice), 4 a payment (the booking
+		// texts' types 3 and 4); cINVOICE and cPAYMENT are the first commit's constants for them (OnInvoice).
 		GlAccount = 2,
-		Invoice = 3,
+		InvoicePayment = 3,
+		cINVOICE = InvoicePayment,
+		Payment = 4,
+		PAYMENT = Payment,
+		cPAYMENT = Payment,
 		BalancedPosting = 10,
 		balNextYearBefore,
 		balThisYearAfter,
 		balThisYearBefore,
 		BankAccount,
-		cINVOICE,
 		closingTransaction,
-		cPAYMENT,
 		createInvoiceBalance,
 		Credit,
 		Delete,
 		General,
 		GeneralJournal,
-		InvoicePayment,
+		Invoice,
 		InvoiceWithAmountGross,
 		Journal,
 		No,
@@ -28,8 +32,6 @@ namespace IxtaVik
 		OPCreditCollection,
 		OPDebitCollection,
 		Opening,
-		Payment,
-		PAYMENT = Payment,
 		Salary,
 		SOLVED_INVOICE,
 		Standard,

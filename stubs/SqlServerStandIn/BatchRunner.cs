@@ -242,6 +242,7 @@ namespace SqlServerStandIn
             int columns = result.Names.Count;
             var types = new TdsType[columns];
             var bits = TSql.BitColumns(s);
+            var decimals = TSql.BitColumns(s, "DECIMAL");
             var texts = TSql.BitColumns(s, "NVARCHAR");
             var sums = TSql.SumColumns(s);
             w.Byte(0x81); // COLMETADATA
@@ -252,6 +253,7 @@ namespace SqlServerStandIn
                 if (string.IsNullOrEmpty(declared) && sums.ContainsKey(i) && sums[i][0] != null)
                     declared = engine.DeclaredType(sums[i][0], sums[i][1]);
                 types[i] = bits.Contains(result.Names[i]) || bits.Contains("#" + i) ? new TdsType(TdsType.BitN, 1)
+                    : decimals.Contains(result.Names[i]) || decimals.Contains("#" + i) ? new TdsType(TdsType.DecimalN, 17, 38, 4)
                     : declared != result.Declared[i] && declared != null && declared.ToUpperInvariant().StartsWith("DECIMAL") ? TdsType.ForColumn(declared, typeof(decimal), result.Rows.Select(r => r[i] == null || r[i] is DBNull ? r[i] : (object)Convert.ToDecimal(r[i])))
                     : TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
                 // A CAST(NULL AS nvarchar) is text, as SQL Server types it (SQLite gives NULL no type).

@@ -92,6 +92,8 @@ namespace IxtaVik
 		CurrencyCode,
 		currencyCode = CurrencyCode,
 		CurrencyDescr,
+		// The currency of the posting's account.
+		[TzReference("CurrencyFID", TzPostingFilter.AccountFID, TzAccountFilter.CurrencyFID)]
 		CurrencyFID,
 		currencyFID = CurrencyFID,
 		CurrencyID,
@@ -168,14 +170,14 @@ namespace IxtaVik
 		[TzField("FID_VendorShortName", TzFieldType.String)]
 		FID_VendorShortName,
 		FiscalPeriodIndex,
-		FiscalYear,
 		// The fiscal year, the date and the simulation flag of the posting's transaction.
 		[TzReference("FiscalYearFID", TzPostingFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]
 		FiscalYearFID,
 		FiscalYear_FID = FiscalYearFID,
 		fiscalYearFId = FiscalYearFID,
-		FiscalYearID,
-		Fkey_FiscalYear,
+		FiscalYear = FiscalYearFID,
+		FiscalYearID = FiscalYearFID,
+		Fkey_FiscalYear = FiscalYearFID,
 		fl_transactionDate,
 		FreeInvoiceNum,
 		FreePartyNum,

@@ -46,7 +46,8 @@ namespace Obbenix.Tests.JalraRex
         /// The master data classes' kinds (OnMDPartner, OnMDLanguage, OnMDInterest, OnMDDepreciation,
         /// OnMDPayTerm, OnMDNumRange, the number range in the current fiscal year; OnMDReminderFee): each saved (its Save command, the client's column set by the server), listed
         /// (its Get command through its data view, the answer's table named after the kind's table)
-        /// and deleted by its key, then no more listed. The partners are listed by the client class.
+        /// and deleted by its key, then no more listed. A partner is also changed (saved again with
+        /// its key) and listed changed by the client class.
         /// </summary>
         [Fact]
         public void MasterDataClassesSaveListAndDeleteTheirKinds()
@@ -75,8 +76,12 @@ namespace Obbenix.Tests.JalraRex
                     Assert.Equal(new object[] { "Holding AG" }, answer.Tables[table].Rows.Cast<DataRow>().Select(r => r[TzField.Get(kind.Field).Name]));
                     if (kind.Table == TzTable.Partner)
                     {
+                        // Saved again with a change, the row of its key is updated.
+                        var saved = new TzDataRow(kind.Table) { ID = id };
+                        saved[TzPartnerFilter.Name].Value = "Holding SA";
+                        Assert.Equal(TzCommandError.OK, Send(manager, kind.Save, out answer, saved.ExportToDataTable()));
                         Assert.Equal(TzCommandError.OK, manager.LoadPartners());
-                        Assert.Equal(new[] { "Holding AG" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
+                        Assert.Equal(new[] { "Holding SA" }, manager.Partners.Select(p => p[TzPartnerFilter.Name].StringValue));
                     }
 
                     Assert.Equal(TzCommandError.OK, Send(manager, kind.Delete, out answer, Row(table, new object[] { kind.Key[0], id }.Concat(kind.Key.Skip(1)).ToArray())));
@@ -92,6 +97,59 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeDelete, out fees, Row("ReminderFee", "reminderfeeID", 1)));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ReminderFeeGet, out fees));
                 Assert.Empty(fees.Tables["ReminderFee"].Rows);
+            });
+        }
+
+        /// <summary>
+        /// The rows of a master-data row (OnMDCurrencyRate, OnMDInterestRate, OnMDPayTermDet): a
+        /// currency's rate, an interest's rate and a pay term's detail, each saved and read back by
+        /// its parent (its Get command; the pay term's detail also with the client's pay terms).
+        /// </summary>
+        [Fact]
+        public void MasterDataRatesAndDetailsAreSavedAndReadBack()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var currency = new TzDataRow(TzTable.Currency);
+                currency[TzCurrencyFilter.Code].Value = "EUR";
+                var interest = new TzDataRow(TzTable.Interest);
+                interest[TzInterestFilter.Name].Value = "Loan";
+                var term = new TzDataRow(TzTable.PayTerm);
+                term[TzPayTermFilter.Code].Value = "30N";
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencySave, out answer, currency.ExportToDataTable()));
+                int currencyID = (int)answer.Tables["Currency"].Rows[0]["CurrencyID"];
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.InterestSave, out answer, interest.ExportToDataTable()));
+                int interestID = (int)answer.Tables["Interest"].Rows[0]["PKey"];
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PayTermSave, out answer, term.ExportToDataTable()));
+                int termID = (int)answer.Tables["PayTerm"].Rows[0]["payTermID"];
+
+                var rate = new TzDataRow(TzTable.CurrencyRate);
+                rate[TzCurrencyRateFilter.CurrencyFID].Value = currencyID;
+                rate[TzCurrencyRateFilter.DateFrom].Value = new DateTime(2026, 3, 1);
+                rate[TzCurrencyRateFilter.Rate].Value = 0.95m;
+                rate[TzCurrencyRateFilter.ModDate].Value = new DateTime(2026, 3, 1);
+                rate[TzCurrencyRateFilter.ModUserID].Value = 1;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencyRateSave, out answer, rate.ExportToDataTable()));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencyRateGet, out answer, Row("CurrencyRate", "currencyFID", currencyID)));
+                Assert.Equal(0.95m, answer.Tables["CurrencyRate"].Rows.Cast<DataRow>().Single()["Rate"]);
+
+                var interestRate = new TzDataRow(TzTable.InterestRate);
+                interestRate[TzInterestRateFilter.InterestFID].Value = interestID;
+                interestRate[TzInterestRateFilter.Name1].Value = "5%";
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.InterestRateSave, out answer, interestRate.ExportToDataTable()));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.InterestRateGet, out answer, Row("InterestRate", "interestFID", interestID)));
+                Assert.Equal("5%", answer.Tables["InterestRate"].Rows.Cast<DataRow>().Single()["Name1"]);
+
+                var detail = new TzDataRow(TzTable.PayTermDetail);
+                detail[TzPayTermDetailFilter.PayTerm].Value = termID;
+                detail[TzPayTermDetailFilter.CalcSeq].Value = "1";
+                detail[TzPayTermDetailFilter.Rate].Value = 2m;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PayTermDetSave, out answer, detail.ExportToDataTable()));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PayTermDetGet, out answer, Row("PayTermDetail", "payTermFID", termID)));
+                Assert.Equal(2m, answer.Tables["PayTermDetail"].Rows.Cast<DataRow>().Single()["Rate"]);
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PayTermGet, out answer));
+                Assert.Equal(termID, answer.Tables["PayTermDetail"].Rows.Cast<DataRow>().Single()["payTermFID"]);
             });
         }
 

@@ -206,8 +206,6 @@ CREATE TABLE [UserClient] (
 	[Config] NVARCHAR(MAX) NULL,
 	[ConvertOrigAmountTo1StRepCurr] BIT NOT NULL DEFAULT 0,
 	[creditorAccess] NVARCHAR(255) NULL,
-	[CurrentFiscalYearFID] INT NULL,
-	[CurrentVATPeriodFID] INT NULL,
 	[dateOfLastUse] DATETIME NULL,
 	[debitorAccess] NVARCHAR(255) NULL,
 	[defaultConfigID] INT NULL,
@@ -215,7 +213,6 @@ CREATE TABLE [UserClient] (
 	[defaultVATPeriodID] INT NULL,
 	[dmsProfileID] INT NULL,
 	[FiscalYearFID] INT NULL,
-	[FiscalYearID] INT NULL,
 	[IsBookkeepingLog] BIT NOT NULL DEFAULT 0,
 	[IsCheckLog] BIT NOT NULL DEFAULT 0,
 	[isDeclarationer] BIT NOT NULL DEFAULT 0,
@@ -253,8 +250,7 @@ CREATE TABLE [UserClient] (
 	[useTime] DATETIME NULL,
 	[useObbenixScan] BIT NOT NULL DEFAULT 0,
 	[useDocuWare] BIT NOT NULL DEFAULT 0,
-	[VatPeriodFID] INT NULL,
-	[VatPeriodID] INT NULL
+	[VatPeriodFID] INT NULL
 )
 GO
 
@@ -305,7 +301,6 @@ GO
 
 CREATE TABLE [FiscalYear] (
 	[FiscalYearID] INT IDENTITY(1,1) PRIMARY KEY,
-	[AccountFID] INT NULL,
 	[AccountingKindFID] INT NULL,
 	[BudgetSet] NVARCHAR(255) NULL,
 	[CFyName] NVARCHAR(255) NULL,
@@ -323,16 +318,10 @@ CREATE TABLE [FiscalYear] (
 	[DocDateFrom] DATETIME NULL,
 	[DocDateUntil] DATETIME NULL,
 	[DocumClientFID] INT NULL,
-	[FID] INT NULL,
 	[FirmFID] INT NULL,
 	[fiscalYear] NVARCHAR(255) NULL,
 	[FiskalValuation] DATETIME NULL,
-	[Fkey_Client] NVARCHAR(255) NULL,
 	[fyBudgetFID] INT NULL,
-	[fyID] INT NULL,
-	[FynAFID] INT NULL,
-	[IDFiscalYr] INT NULL,
-	[IDFY] NVARCHAR(255) NULL,
 	[Instance] NVARCHAR(255) NULL,
 	[IsClosed] BIT NOT NULL DEFAULT 0,
 	[IsDefault] INT NULL,
@@ -347,11 +336,7 @@ CREATE TABLE [FiscalYear] (
 	[PreviousFiscalYear] NVARCHAR(255) NULL,
 	[ResultAccountFID] INT NULL,
 	[Text] NVARCHAR(MAX) NULL,
-	[tz_AccountFID] INT NULL,
-	[tz_ID] INT NULL,
-	[tz_Name] NVARCHAR(255) NULL,
 	[tz_NumberRanges] INT NULL,
-	[tz_ProfitAccountFID] INT NULL,
 	[tz_UseForDocImport] BIT NOT NULL DEFAULT 0,
 	[UseDailyRates] BIT NOT NULL DEFAULT 0,
 	[ValuationFrom] DATETIME NULL,
@@ -430,8 +415,6 @@ CREATE TABLE [Account] (
 	[StartingBalance] DECIMAL(19,4) NULL,
 	[StartingBalanceFC] DECIMAL(19,4) NULL,
 	[Type] INT NULL,
-	[tz_ID] INT NULL,
-	[tz_Type] INT NULL,
 	[vatFID] INT NULL
 )
 GO
@@ -896,8 +879,6 @@ CREATE TABLE [Country] (
 	[ClientFID] INT NULL,
 	[cntID] INT NULL,
 	[cntKFZKZ] NVARCHAR(255) NULL,
-	[code] NVARCHAR(255) NULL,
-	[CountryCode] NVARCHAR(255) NULL,
 	[countryFID] INT NULL,
 	[CountryIsoCode] NVARCHAR(255) NULL,
 	[CountryName] NVARCHAR(255) NULL,
@@ -1003,21 +984,10 @@ GO
 CREATE TABLE [CurrencyRate] (
 	[CurrencyRateID] INT IDENTITY(1,1) PRIMARY KEY,
 	[CurrencyFID] INT NULL,
-	[CurrencyRate] DECIMAL(19,4) NULL,
 	[DateFrom] DATETIME NULL,
-	[DateTime] DATETIME NULL,
-	[DocDate] DATETIME NULL,
-	[DocumentDate] DATETIME NULL,
-	[ExchangeRate] DECIMAL(19,4) NULL,
 	[ModDate] DATETIME NULL,
 	[ModUserID] INT NULL,
-	[Rate] DECIMAL(19,4) NULL,
-	[TradeRate] DECIMAL(19,4) NULL,
-	[tz_CurrencyRateCurrencyFID] INT NULL,
-	[tz_CurrencyRateDate] DATETIME NULL,
-	[UserID] INT NULL,
-	[validFrom] DATETIME NULL,
-	[ValidFromDate] DATETIME NULL
+	[Rate] DECIMAL(19,4) NULL
 )
 GO
 
@@ -1185,8 +1155,7 @@ CREATE TABLE [InterestRate] (
 	[InterestFID] INT NULL,
 	[Name1] NVARCHAR(255) NULL,
 	[Name2] NVARCHAR(255) NULL,
-	[Name3] NVARCHAR(255) NULL,
-	[tz_FKInterest] INT NULL
+	[Name3] NVARCHAR(255) NULL
 )
 GO
 
@@ -1202,7 +1171,6 @@ CREATE TABLE [Invoice] (
 	[amountFC] DECIMAL(19,4) NULL,
 	[Authorized] NVARCHAR(255) NULL,
 	[authorizerFID] INT NULL,
-	[Balance] DECIMAL(19,4) NULL,
 	[barCode] NVARCHAR(255) NULL,
 	[BaseVal] DECIMAL(19,4) NULL,
 	[BelongsTo] NVARCHAR(255) NULL,
@@ -1997,7 +1965,6 @@ CREATE TABLE [Posting] (
 	[ExRate] DECIMAL(19,4) NULL,
 	[FCAmount] DECIMAL(19,4) NULL,
 	[fcValuatedAmount] DECIMAL(19,4) NULL,
-	[Fkey_Transaction] NVARCHAR(255) NULL,
 	[Fkey_VAT] INT NULL,
 	[ForeignCurrencyAmount] DECIMAL(19,4) NULL,
 	[Gid] UNIQUEIDENTIFIER NULL,
@@ -2406,12 +2373,8 @@ CREATE TABLE [Transaction] (
 	[Fd0] NVARCHAR(255) NULL,
 	[FID] INT NULL,
 	[FiscalPeriodFID] INT NULL,
-	[FiscalYear] NVARCHAR(255) NULL,
 	[FiscalYearFID] INT NULL,
-	[FiscalYearID] INT NULL,
 	[Fk1] NVARCHAR(255) NULL,
-	[Fkey_DebitAccount] INT NULL,
-	[Fkey_FiscalYear] NVARCHAR(255) NULL,
 	[Fkey_ReversedTransaction] INT NULL,
 	[Fkey_User] NVARCHAR(255) NULL,
 	[Guid] UNIQUEIDENTIFIER NULL,
@@ -2494,8 +2457,6 @@ CREATE TABLE [UserFiscalYear] (
 	[DocumentNumberOutPaymentFID] INT NULL,
 	[FID] INT NULL,
 	[financialReportConsistent] NVARCHAR(255) NULL,
-	[FiscalYear] NVARCHAR(255) NULL,
-	[FiscalYearFID] INT NULL,
 	[FiscalYearID] INT NULL,
 	[IsCreditorInvoiceCreator] BIT NOT NULL DEFAULT 0,
 	[IsDebitorInvoiceCreator] BIT NOT NULL DEFAULT 0,
