@@ -77,8 +77,11 @@ namespace IxtaVik
 				// A reference declared with a type of its own (TzField) keeps it.
 				if (refAttr.Target != null && !refAttr.Target.Equals(field) && fieldAttr == null)
 				{
+					// The target's column type (a target without a field attribute is a text column).
 					TzField target = Get(refAttr.Target);
-					SetFieldType(target.FieldType);
+					FieldType = target.FieldType;
+					Type = target.Type;
+					DefaultValue = target.DefaultValue;
 					minSymbols = target.minSymbols;
 					maxSymbols = target.maxSymbols;
 				}

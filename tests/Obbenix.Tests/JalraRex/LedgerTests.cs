@@ -115,7 +115,7 @@ namespace Obbenix.Tests.JalraRex
             }
         }
 
-        private static void Sql(ObbenixDB db, string sql)
+        internal static void Sql(ObbenixDB db, string sql)
         {
             Rows(db, sql);
         }
