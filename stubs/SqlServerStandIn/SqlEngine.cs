@@ -60,7 +60,9 @@ namespace SqlServerStandIn
                 throw new TdsException(4060, string.Format("Cannot open database \"{0}\" requested by the login. The login failed.", name), 11);
             string path = Path.Combine(server.DataFolder, found + Extension);
             bool created = !File.Exists(path) || new FileInfo(path).Length == 0;
-            var next = new SqliteConnection("Data Source=" + path + ";Version=3");
+            // Journal Mode=Default: the provider leaves the file's mode as it is (it would set Delete
+            // at each open, which waits while other sessions have the file open in WAL mode).
+            var next = new SqliteConnection("Data Source=" + path + ";Version=3;Journal Mode=Default");
             next.Open();
             using (var command = next.CreateCommand())
             {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using IxtaVik;
+using JalraRex;
 using JalraRex.MasterDB;
 using Obbenix.Tests.SqlServerStandIn;
 using Xunit;
@@ -10,6 +11,37 @@ namespace Obbenix.Tests.JalraRex
 {
     public class MasterDBTests
     {
+        /// <summary>
+        /// The server's first start (no master database yet, as from the README's steps) makes the
+        /// master database and its default user groups, the first administrator's among them.
+        /// </summary>
+        [Fact]
+        public void FirstStartMakesTheMasterDatabaseWithItsDefaultGroups()
+        {
+            ObbenixInstance instance = TzServer.Settings.Current;
+            string serverIP = instance.ServerIP;
+            ushort serverPort = instance.ServerPort;
+            StandInDatabase.WithMasterServer(() =>
+            {
+                instance.ServerIP = "127.0.0.1";
+                instance.ServerPort = TzServerSessionTests.FreePort();
+                // As in a new server process, which checks (here: makes) its master database once.
+                typeof(TzSQLHelper).GetField("_isInitMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+                try
+                {
+                    using (var server = new TzServer(true))
+                        server.Start();
+                    using (var db = MasterDBContext.Create())
+                        Assert.Equal(new[] { "Administrator", "Guest", "Power User" }, db.UserGroup.Select(g => g.name).OrderBy(n => n).ToArray());
+                }
+                finally
+                {
+                    instance.ServerIP = serverIP;
+                    instance.ServerPort = serverPort;
+                }
+            });
+        }
+
         [Fact]
         public void MasterDatabaseKeepsUsersWithTheirGroupThroughEntityFramework()
         {

@@ -174,7 +174,7 @@ namespace Obbenix.Tests.JalraRex
             }));
         }
 
-        private static ushort FreePort()
+        internal static ushort FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
