@@ -10,8 +10,9 @@ namespace IxtaVik
 		id = AccountID,
 		PKey = AccountID,
 		PkID = AccountID,
-		ceAccountFID = AccountID,
 		Guid = AccountID,
+		ceAccountFID = AccountID,
+		tz_ID = AccountID,
 		Aac,
 		accName,
 		[TzField("accountClassFID", TzFieldType.Integer1m)]
@@ -28,6 +29,7 @@ namespace IxtaVik
 		accountTypeFID = AccTypeFID,
 		AccTypeID = AccTypeFID,
 		AccountTypeID = AccTypeFID,
+		tz_Type = AccTypeFID,
 		accSubDescr,
 		actID,
 		All,
@@ -87,9 +89,6 @@ namespace IxtaVik
 		StartingBalanceFC,
 		[TzField("Type", TzFieldType.Integer0)]
 		Type,
-		tz_ID,
-		[TzField("tz_Type", TzFieldType.Integer0)]
-		tz_Type,
 		[TzField("vatFID", TzFieldType.Integer1m)]
 		vatFID,
 		// The rate and unit of the account's currency (1 without one), as a money account's row gives them.

@@ -13,6 +13,8 @@ namespace IxtaVik
 		AccountCode1,
 		AccTypeCode,
 		AccTypeDesc,
+		// The account's own type (GetMonthlyAccountBalances reads it as the account's).
+		[TzReference("AccTypeFID", TzAccountFilter.AccountID, TzAccountFilter.AccTypeFID)]
 		AccTypeFID,
 		accTypeFID = AccTypeFID,
 		AccTypeName,
@@ -31,6 +33,7 @@ namespace IxtaVik
 		ClientID = ClientFID,
 		ClientId = ClientFID,
 		FrnClientID = ClientFID,
+		tz_FKClient = ClientFID,
 		ClientFrnFiscalYear,
 		ClientFrnFiscalYearTransfrozenAccountHMO,
 		ClientFrnFSCTransfrozenAccount,
@@ -39,7 +42,8 @@ namespace IxtaVik
 		COACode,
 		COAExtCode,
 		COAName,
-		[TzField("Code", TzFieldType.String)]
+		// The account's code in the chart its tree item is in.
+		[TzReference("Code", TzAccountFilter.COATreeViewFID, TzCOATreeViewFilter.Code)]
 		Code,
 		code = Code,
 		CostCenter1Required,
@@ -51,7 +55,8 @@ namespace IxtaVik
 		Currency,
 		Currency1FID,
 		Currency2FID,
-		[TzField("CurrencyCode", TzFieldType.String)]
+		// The code of the account's currency.
+		[TzReference("CurrencyCode", TzAccountFilter.CurrencyFID, TzCurrencyFilter.Isocode)]
 		CurrencyCode,
 		currencyCode = CurrencyCode,
 		CurrencyFID,
@@ -110,7 +115,6 @@ namespace IxtaVik
 		startingBalanceFC,
 		[TzField("Total4COA", TzFieldType.Decimal0)]
 		Total4COA,
-		tz_FKClient,
 		UserFID,
 		VatCode,
 		VATFID

@@ -176,7 +176,6 @@ namespace IxtaVik
 		amountFC = FCAmount,
 		[TzField("fcValuatedAmount", TzFieldType.Decimal0)]
 		fcValuatedAmount,
-		Fkey_Transaction,
 		[TzField("Fkey_VAT", TzFieldType.Integer0)]
 		Fkey_VAT,
 		[TzField("ForeignCurrencyAmount", TzFieldType.Decimal0)]
@@ -371,6 +370,7 @@ namespace IxtaVik
 		ceTransactionFID = TransactionFID,
 		TransactionID = TransactionFID,
 		TransactionGuid = TransactionFID,
+		Fkey_Transaction = TransactionFID,
 		[TzField("TransactionRecord", TzFieldType.Integer0)]
 		TransactionRecord,
 		TransactionTextDefault,

@@ -170,14 +170,14 @@ namespace IxtaVik
 		[TzField("FID_VendorShortName", TzFieldType.String)]
 		FID_VendorShortName,
 		FiscalPeriodIndex,
-		FiscalYear,
 		// The fiscal year, the date and the simulation flag of the posting's transaction.
 		[TzReference("FiscalYearFID", TzPostingFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]
 		FiscalYearFID,
 		FiscalYear_FID = FiscalYearFID,
 		fiscalYearFId = FiscalYearFID,
-		FiscalYearID,
-		Fkey_FiscalYear,
+		FiscalYear = FiscalYearFID,
+		FiscalYearID = FiscalYearFID,
+		Fkey_FiscalYear = FiscalYearFID,
 		fl_transactionDate,
 		FreeInvoiceNum,
 		FreePartyNum,
@@ -247,7 +247,6 @@ namespace IxtaVik
 		isCarryForward,
 		IsDebit,
 		IsDebitTransaction,
-		// A posting is deleted with its transaction.
 		[TzReference("IsDeleted", TzPostingFilter.TransactionFID, TzTransactionFilter.IsDeleted)]
 		IsDeleted,
 		isExportCostCtr,

@@ -28,10 +28,10 @@ namespace IxtaVik
 		[TzField("DocDate", TzFieldType.Date)]
 		DocDate,
 		docDate = DocDate,
-		DocumentDate = DocDate,
-		ceTransactionDate = DocDate,
 		Date = DocDate,
 		TransactionDate = DocDate,
+		DocumentDate = DocDate,
+		ceTransactionDate = DocDate,
 		[TzField("DocNum", TzFieldType.Integer0)]
 		DocNum,
 		docNum = DocNum,
@@ -56,16 +56,17 @@ namespace IxtaVik
 		Fd0,
 		FID,
 		FiscalPeriodFID,
-		FiscalYear,
 		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
 		FiscalYearFID,
 		fiscalYearFID = FiscalYearFID,
-		[TzField("FiscalYearID", TzFieldType.Integer1m)]
-		FiscalYearID,
+		FiscalYear = FiscalYearFID,
+		FiscalYearID = FiscalYearFID,
+		Fkey_FiscalYear = FiscalYearFID,
 		Fk1,
+		// The type of the transaction's first debit account (a reversal takes balance sheet accounts only).
 		[TzField("Fkey_DebitAccount", TzFieldType.Integer0)]
+		[TzReference("Fkey_DebitAccount", "(SELECT TOP 1 A.[AccTypeFID] FROM [Posting] P, [Account] A WHERE P.[TransactionFID] = <?> AND P.[IsDebit] = 1 AND A.[AccountID] = P.[AccountFID] ORDER BY P.[PostingIndex])", TzTransactionFilter.TransactionID, TzTransactionFilter.TransactionID)]
 		Fkey_DebitAccount,
-		Fkey_FiscalYear,
 		[TzField("Fkey_ReversedTransaction", TzFieldType.Integer0)]
 		Fkey_ReversedTransaction,
 		Fkey_User,
@@ -119,11 +120,11 @@ namespace IxtaVik
 		[TzField("TransactionTypeFID", TzFieldType.Integer1m)]
 		TransactionTypeFID,
 		transactionTypeFID = TransactionTypeFID,
-		ReleaseStatus = TransactionTypeFID,
 		TransactionType = TransactionTypeFID,
 		transactionType = TransactionTypeFID,
 		TransactionTypeEnum = TransactionTypeFID,
 		Type = TransactionTypeFID,
+		ReleaseStatus = TransactionTypeFID,
 		[TzField("UserFID1", TzFieldType.Integer0)]
 		UserFID1,
 		Year
