@@ -103,7 +103,8 @@ namespace Obbenix.Tests.JalraRex
         /// <summary>
         /// The rows of a master-data row (OnMDCurrencyRate, OnMDInterestRate, OnMDPayTermDet): a
         /// currency's rate, an interest's rate and a pay term's detail, each saved and read back by
-        /// its parent (its Get command; the pay term's detail also with the client's pay terms).
+        /// its parent (its Get command; the pay term's detail also with the client's pay terms); a
+        /// pay type of the database listed (OnMDPayType).
         /// </summary>
         [Fact]
         public void MasterDataRatesAndDetailsAreSavedAndReadBack()
@@ -150,6 +151,16 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(2m, answer.Tables["PayTermDetail"].Rows.Cast<DataRow>().Single()["Rate"]);
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PayTermGet, out answer));
                 Assert.Equal(termID, answer.Tables["PayTermDetail"].Rows.Cast<DataRow>().Single()["payTermFID"]);
+
+                // Pay types have no save command: a type of the database is listed by the client class.
+                var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
+                using (var cn = new SqlConnection(builder.ToString()))
+                {
+                    cn.Open();
+                    new SqlCommand("INSERT INTO PayType (PersonRoleFID) VALUES (2)", cn).ExecuteNonQuery();
+                }
+                Assert.Equal(TzCommandError.OK, manager.LoadPayTypes());
+                Assert.Single(manager.PayTypes);
             });
         }
 
