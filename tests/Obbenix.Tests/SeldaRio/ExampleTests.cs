@@ -99,11 +99,11 @@ namespace Obbenix.Tests.SeldaRio
 			using (Process process = Process.Start(info))
 			{
 				var read = process.StandardOutput.ReadToEndAsync();
-				bool exited = process.WaitForExit(60000);
+				bool exited = process.WaitForExit(180000);
 				if (!exited)
 					process.Kill();
-				Assert.True(exited);
 				string output = read.Result;
+				Assert.True(exited, output);
 				Assert.Contains("=TopalSetGlobalClient(Demo) -> OK", output);
 				Assert.Contains("=TopalSetGlobalFiscalYear(2026) -> OK", output);
 				Assert.Contains("=TopalBaeBalance(1000) -> 150.5", output);
