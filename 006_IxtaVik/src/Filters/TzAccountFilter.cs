@@ -11,6 +11,7 @@ namespace IxtaVik
 		PKey = AccountID,
 		PkID = AccountID,
 		Guid = AccountID,
+		ceAccountFID = AccountID,
 		tz_ID = AccountID,
 		Aac,
 		accName,
@@ -34,9 +35,6 @@ namespace IxtaVik
 		All,
 		Balance,
 		BookValue,
-		ceAccountFID,
-		[TzField("ceCurrencyFID", TzFieldType.Integer1m)]
-		ceCurrencyFID,
 		COATreeViewFID,
 		CoaFID = COATreeViewFID,
 		// An account has a code (the code by which users and the add-in find it).
@@ -49,6 +47,7 @@ namespace IxtaVik
 		[TzField("CurrencyFID", TzFieldType.Integer1m)]
 		CurrencyFID,
 		currencyFID = CurrencyFID,
+		ceCurrencyFID = CurrencyFID,
 		DebitOB,
 		ExternAccountNumber,
 		FID,
@@ -90,6 +89,12 @@ namespace IxtaVik
 		StartingBalanceFC,
 		[TzField("Type", TzFieldType.Integer0)]
 		Type,
-		vatFID
+		[TzField("vatFID", TzFieldType.Integer1m)]
+		vatFID,
+		// The rate and unit of the account's currency (1 without one), as a money account's row gives them.
+		[TzReference("currencyRate", "CAST(IsNull(<?>, 1) AS decimal(19,4))", TzAccountFilter.CurrencyFID, TzCurrencyFilter.Rate)]
+		currencyRate,
+		[TzReference("currencyUnit", "CAST(IsNull(<?>, 1) AS decimal(19,4))", TzAccountFilter.CurrencyFID, TzCurrencyFilter.CurrencyUnit)]
+		currencyUnit
 	}
 }

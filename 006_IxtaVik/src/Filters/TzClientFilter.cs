@@ -9,6 +9,7 @@ namespace IxtaVik
 		ID = ClientID,
 		id = ClientID,
 		PKey = ClientID,
+		ClientFID = ClientID,
 		ID_ClientID = ClientID,
 		[TzField("Address1", TzFieldType.String)]
 		Address1,
@@ -33,7 +34,6 @@ namespace IxtaVik
 		[TzField("ClientConfig", TzFieldType.Integer0)]
 		ClientConfig,
 		CLIENTCREATIONDATE,
-		ClientFID,
 		[TzField("clientNumber", TzFieldType.String)]
 		clientNumber,
 		ClientVersion,

@@ -15,8 +15,6 @@ namespace IxtaVik
 		IDFY = FiscalYearID,
 		IDFiscalYr = FiscalYearID,
 		FynAFID = FiscalYearID,
-		[TzField("AccountingKindFID", TzFieldType.Integer1m)]
-		AccountingKindFID,
 		BudgetSet,
 		[TzField("CFyName", TzFieldType.String)]
 		CFyName,
@@ -83,10 +81,10 @@ namespace IxtaVik
 		tz_DatePlusUntil = DocDateUntil,
 		[TzField("DefaultDocumentNumberFID", TzFieldType.Integer1m)]
 		DefaultDocumentNumberFID,
+		AccountingKindFID = DefaultDocumentNumberFID,
+		defNumberRange_FID = DefaultDocumentNumberFID,
 		[TzField("DefBudgetFID", TzFieldType.Integer1m)]
 		DefBudgetFID,
-		[TzField("defNumberRange_FID", TzFieldType.Integer1m)]
-		defNumberRange_FID,
 		DefPreyearBudgetFID,
 		Description,
 		DocumClientFID,

@@ -6,10 +6,9 @@ namespace IxtaVik
 		/// <summary>The key (the first member).</summary>
 		[TzField("payTermID", TzFieldType.Integer1m)]
 		PayTerm,
+		cePayTermFID = PayTerm,
 		BankFID,
-		[TzField("cePayDays", TzFieldType.Integer0)]
-		cePayDays,
-		cePayTermFID,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		Client = ClientFID,
 		ClientID = ClientFID,
@@ -18,7 +17,9 @@ namespace IxtaVik
 		[TzField("Days", TzFieldType.Integer0)]
 		Days,
 		description,
+		[TzField("dueDays", TzFieldType.Integer0)]
 		dueDays,
+		cePayDays = dueDays,
 		FirmFID,
 		PayMethodID
 	}

@@ -92,6 +92,8 @@ namespace IxtaVik
 		CurrencyCode,
 		currencyCode = CurrencyCode,
 		CurrencyDescr,
+		// The currency of the posting's account.
+		[TzReference("CurrencyFID", TzPostingFilter.AccountFID, TzAccountFilter.CurrencyFID)]
 		CurrencyFID,
 		currencyFID = CurrencyFID,
 		CurrencyID,

@@ -7,7 +7,7 @@ namespace IxtaVik
 		[TzReference("ClientFID", TzTransactionFilter.FiscalYearFID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
 		clientFID = ClientFID,
-		ClientID,
+		ClientID = ClientFID,
 		CreditAccount,
 		[TzField("CurrencyRateFID", TzFieldType.Integer1m)]
 		CurrencyRateFID,

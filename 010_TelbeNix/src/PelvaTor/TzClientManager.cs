@@ -265,14 +265,15 @@ namespace PelvaTor
 
 		/// <summary>
 		/// The global client's invoices of the debtors (person role 2, as the server filters them)
-		/// or the creditors up to the value date, only the open ones when isOpen.
+		/// or the creditors up to the value date (DateTime.MinValue: any date), only the open ones
+		/// when isOpen.
 		/// </summary>
 		public TzCommandError LoadInvoicesByValueDate(DateTime valueDate, bool isDebtor, bool isOpen)
 		{
 			return Query(TzCommand.LoadInvoices, ds =>
 			{
 				ReadList(ds, Invoices);
-				Invoices.RemoveAll(i => (i.PersonRoleFID == 2) != isDebtor || i.InvoiceDate > valueDate || (isOpen && i.Balance == 0));
+				Invoices.RemoveAll(i => (i.PersonRoleFID == 2) != isDebtor || (valueDate != DateTime.MinValue && i.InvoiceDate > valueDate) || (isOpen && i.Balance == 0));
 			});
 		}
 
@@ -350,18 +351,21 @@ namespace PelvaTor
 				COAs = coas;
 				return TzCommandError.OK;
 			}
-			TzCommandError error = Query(TzCommand.GetCOATree, ds => coas = ReadCOAs(ds), InputTable("COA", "clientGUID", client.GUID, "dateFrom", dateFrom, "dateUntil", dateUntil,
-				"generateMonths", DefLoadCOAMonthsBalance, "plainBalance", DefLoadCOAPlainBalance, "withoutMirrors", !DefLoadCOAMirrorsBalance));
+			// GetCOATree answers the tree without its accounts: the account items take theirs from the accounts of those dates.
+			TzCommandError error = LoadAccountsByDates(dateFrom, dateUntil, clientID);
+			DataRowList<Account> accounts = Accounts;
+			if (error == TzCommandError.OK)
+				error = Query(TzCommand.GetCOATree, ds => coas = ReadCOAs(ds, accounts), InputTable("COA", "clientGUID", client.GUID, "dateFrom", dateFrom, "dateUntil", dateUntil,
+					"generateMonths", DefLoadCOAMonthsBalance, "plainBalance", DefLoadCOAPlainBalance, "withoutMirrors", !DefLoadCOAMirrorsBalance));
 			if (error == TzCommandError.OK)
 				COAs = coaCache[key] = coas;
 			return error;
 		}
 
-		/// <summary>The charts (active first, as the server orders them) with their tree items under their parents.</summary>
-		private static DataRowList<COA> ReadCOAs(DataSet ds)
+		/// <summary>The charts (active first, as the server orders them) with their tree items under their parents and their accounts.</summary>
+		private static DataRowList<COA> ReadCOAs(DataSet ds, DataRowList<Account> accounts)
 		{
 			DataRowList<COA> coas = ReadList<COA>(ds);
-			DataRowList<Account> accounts = ReadList<Account>(ds);
 			DataRowList<AccountArea> areas = ReadList<AccountArea>(ds);
 			DataRowList<COAView> views = ReadList<COAView>(ds);
 			foreach (COA coa in coas)

@@ -609,8 +609,6 @@ CREATE TABLE [BudgetPeriod] (
 	[BudgetScenarioFID] INT NULL,
 	[COAAccountTemplateID] INT NULL,
 	[CostCenterFID] INT NULL,
-	[DateFrom] DATETIME NULL,
-	[DocDate] DATETIME NULL,
 	[PeriodDate] DATETIME NULL,
 	[SetFID] INT NULL
 )
@@ -636,7 +634,6 @@ CREATE TABLE [COA] (
 	[IsFolder] BIT NOT NULL DEFAULT 0,
 	[IsMaster] BIT NOT NULL DEFAULT 0,
 	[IsReferenced] BIT NOT NULL DEFAULT 0,
-	[IsSubAccount] INT NULL,
 	[LedgerFID] INT NULL,
 	[masterAccounts] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL,
@@ -882,8 +879,6 @@ CREATE TABLE [Country] (
 	[ClientFID] INT NULL,
 	[cntID] INT NULL,
 	[cntKFZKZ] NVARCHAR(255) NULL,
-	[code] NVARCHAR(255) NULL,
-	[CountryCode] NVARCHAR(255) NULL,
 	[countryFID] INT NULL,
 	[CountryIsoCode] NVARCHAR(255) NULL,
 	[CountryName] NVARCHAR(255) NULL,
@@ -989,21 +984,10 @@ GO
 CREATE TABLE [CurrencyRate] (
 	[CurrencyRateID] INT IDENTITY(1,1) PRIMARY KEY,
 	[CurrencyFID] INT NULL,
-	[CurrencyRate] DECIMAL(19,4) NULL,
 	[DateFrom] DATETIME NULL,
-	[DateTime] DATETIME NULL,
-	[DocDate] DATETIME NULL,
-	[DocumentDate] DATETIME NULL,
-	[ExchangeRate] DECIMAL(19,4) NULL,
 	[ModDate] DATETIME NULL,
 	[ModUserID] INT NULL,
-	[Rate] DECIMAL(19,4) NULL,
-	[TradeRate] DECIMAL(19,4) NULL,
-	[tz_CurrencyRateCurrencyFID] INT NULL,
-	[tz_CurrencyRateDate] DATETIME NULL,
-	[UserID] INT NULL,
-	[validFrom] DATETIME NULL,
-	[ValidFromDate] DATETIME NULL
+	[Rate] DECIMAL(19,4) NULL
 )
 GO
 
@@ -1171,8 +1155,7 @@ CREATE TABLE [InterestRate] (
 	[InterestFID] INT NULL,
 	[Name1] NVARCHAR(255) NULL,
 	[Name2] NVARCHAR(255) NULL,
-	[Name3] NVARCHAR(255) NULL,
-	[tz_FKInterest] INT NULL
+	[Name3] NVARCHAR(255) NULL
 )
 GO
 
@@ -1188,7 +1171,6 @@ CREATE TABLE [Invoice] (
 	[amountFC] DECIMAL(19,4) NULL,
 	[Authorized] NVARCHAR(255) NULL,
 	[authorizerFID] INT NULL,
-	[Balance] DECIMAL(19,4) NULL,
 	[barCode] NVARCHAR(255) NULL,
 	[BaseVal] DECIMAL(19,4) NULL,
 	[BelongsTo] NVARCHAR(255) NULL,
