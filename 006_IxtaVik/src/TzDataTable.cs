@@ -15,7 +15,7 @@ namespace IxtaVik
 	public class TzDataTable
 	{
 		private readonly DataTable m_table;
-		private readonly List<TzDataRow> m_rows = new List<TzDataRow>();
+		private readonly TzDataRowList m_rows = new TzDataRowList();
 		private readonly Dictionary<TzDataRow, DataRow> m_imported = new Dictionary<TzDataRow, DataRow>();
 		private TzTableInfo m_tableInfo;
 
@@ -74,7 +74,7 @@ namespace IxtaVik
 			return new TzDataTable(table);
 		}
 
-		public List<TzDataRow> Rows { get { return m_rows; } }
+		public TzDataRowList Rows { get { return m_rows; } }
 
 		/// <summary>The DataTable that holds the rows.</summary>
 		public static implicit operator DataTable(TzDataTable table)
@@ -247,6 +247,19 @@ namespace IxtaVik
 				ExportToDataSet(ds);
 			else
 				ds.Tables[m_table.TableName].Merge(Synced, false, MissingSchemaAction.Add);
+		}
+	}
+
+	/// <summary>
+	/// The rows of a TzDataTable: NewRow already adds the row, so adding it again (as a DataTable's
+	/// NewRow then Rows.Add) keeps it once.
+	/// </summary>
+	public class TzDataRowList : List<TzDataRow>
+	{
+		public new void Add(TzDataRow row)
+		{
+			if (!Exists(r => ReferenceEquals(r, row)))
+				base.Add(row);
 		}
 	}
 }

@@ -4,6 +4,7 @@ namespace IxtaVik
 	{
 		Account = 1,
 		ACCOUNT = Account,
+		Group = 2,
 		Result = 6,
 		titResult = Result,
 		AccAccount = 7,
@@ -26,7 +27,6 @@ namespace IxtaVik
 		Footer,
 		FooterPage,
 		Function,
-		Group,
 		Header,
 		HeaderGroup,
 		HeaderPage,

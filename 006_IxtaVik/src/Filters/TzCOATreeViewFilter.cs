@@ -33,7 +33,7 @@ namespace IxtaVik
 		ChangedTimestamp,
 		ChangedUserFID,
 		COA,
-		[TzField("CoaFID", TzFieldType.Integer1m)]
+		[TzField("CoaFID", TzFieldType.Integer1m), TzCoincedenceField]
 		CoaFID,
 		COA_FID = CoaFID,
 		COAFID = CoaFID,
@@ -66,7 +66,7 @@ namespace IxtaVik
 		[TzField("COAType", TzFieldType.Integer0)]
 		COAType,
 		CoaType = COAType,
-		[TzField("Code", TzFieldType.String)]
+		[TzField("Code", TzFieldType.String), TzCoincedenceField]
 		Code,
 		code = Code,
 		FrnCode = Code,
@@ -133,6 +133,7 @@ namespace IxtaVik
 		ParentID,
 		parentID = ParentID,
 		ParentFID = ParentID,
+		tcfFRNGroupFID = ParentID,
 		Position,
 		[TzField("PreviousFID", TzFieldType.Integer1m)]
 		PreviousFID,
@@ -149,17 +150,14 @@ namespace IxtaVik
 		tcfAccArFID,
 		[TzField("tcfCoaFID", TzFieldType.Integer1m)]
 		tcfCoaFID,
-		[TzField("tcfFRNGroupFID", TzFieldType.Integer1m)]
-		tcfFRNGroupFID,
 		[TzField("tcfID", TzFieldType.Integer1m)]
 		tcfID,
-		[TzField("tcfTreeItemType", TzFieldType.Integer0)]
-		tcfTreeItemType,
 		TreeItemType,
 		TreeNum,
 		[TzField("Type", TzFieldType.Integer0)]
 		Type,
 		type = Type,
+		tcfTreeItemType = Type,
 		// The item shows no account amounts (to users without the right to see them).
 		[TzField("noAccBalance", TzFieldType.False)]
 		noAccBalance

@@ -21,7 +21,7 @@ namespace Obbenix.Tests.JalraRex
         /// by the chart commands (SaveCoa, SaveAccArea, NewAccount) as the chart's screens send
         /// them; the test gets the accounts' IDs by code.
         /// </summary>
-        internal static void WithChart(Action<StandInDatabase.RestClient, Dictionary<string, int>, ObbenixDB> test)
+        internal static void WithChart(Action<StandInDatabase.RestClient, Dictionary<string, int>, ObbenixDB> test, bool groups = false)
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
@@ -38,9 +38,21 @@ namespace Obbenix.Tests.JalraRex
                     area[TzAccountAreaFilter.BalanceOrNominal].Value = name == "Balance";
                     Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveAccArea, area).Result);
                 }
+                if (groups)
+                    foreach (string area in new[] { "Balance", "Result" })
+                        using (TzQuery query = new TzQuery(TzCommand.SaveCOATreeItem))
+                        {
+                            query.DS.Tables.Add(Input("COATreeView", "coaTreeViewID", -1, "coaTreeViewID_Src", -1, "coaTreeViewID_Dst", -1, "action", false,
+                                "coaFID", Rows(clientDB, "SELECT COAID FROM COA").Rows[0][0], "accAreaFID", Rows(clientDB, "SELECT AccountAreaID FROM AccountArea WHERE Name = '" + area + "'").Rows[0][0],
+                                "accountFID", -1, "name", area, "name2", "", "name2usage", false, "code", area, "remarks", "", "type", (byte)TzTreeItemType.Group,
+                                "linesBefore", 0, "isInvisible", false, "pageBefore", false, "isCredit", false, "compareFID", -1, "noAccBalance", false));
+                            query.DS.Tables.Add(Input("Assignment", "capitalPartnerFID", -1, "interestFID", -1, "liquidityGroupFID", -1, "privatePartnerFID", -1, "depreciationFID", -1));
+                            using (TzQuery reply = manager.ProcessQuery(query, false))
+                                Assert.Equal(TzCommandError.OK, reply.Result);
+                        }
                 Dictionary<string, int> accounts = new Dictionary<string, int>();
                 foreach (var account in new[] { Tuple.Create("1000", "Cash", 1), Tuple.Create("2000", "Loan", 2), Tuple.Create("2200", "VAT", 2), Tuple.Create("3000", "Sales", 3), Tuple.Create("4000", "Rent", 4) })
-                    using (TzQuery reply = NewAccount(manager, account.Item1, account.Item2, account.Item3))
+                    using (TzQuery reply = NewAccount(manager, account.Item1, account.Item2, account.Item3, groups ? (account.Item3 < 3 ? "Balance" : "Result") : null))
                     {
                         Assert.Equal(TzCommandError.OK, reply.Result);
                         accounts[account.Item1] = Convert.ToInt32(reply.DS.Tables["Account"].Rows[0]["accountID"]);
@@ -55,7 +67,7 @@ namespace Obbenix.Tests.JalraRex
         /// Cash 107.70 to Sales in two postings of 53.85 with VAT 7.7 % included (50.00 each and
         /// VAT 3.85 on the VAT account), as the REST session's VAT posting fills them.
         /// </summary>
-        private static void WithPostings(Action<StandInDatabase.RestClient, Dictionary<string, int>, FenvaVikAPI.Transaction[], ObbenixDB> test)
+        private static void WithPostings(Action<StandInDatabase.RestClient, Dictionary<string, int>, FenvaVikAPI.Transaction[], ObbenixDB> test, bool groups = false)
         {
             WithChart((manager, accounts, clientDB) =>
             {
@@ -76,7 +88,7 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, manager.SaveTransaction(single));
                 Assert.Equal(TzCommandError.OK, manager.SaveTransaction(split));
                 test(manager, accounts, new[] { single, split }, clientDB);
-            });
+            }, groups);
         }
 
         internal static FenvaVikAPI.Transaction Booking(DateTime date, params FenvaVikAPI.Posting[] postings)
@@ -92,7 +104,7 @@ namespace Obbenix.Tests.JalraRex
             return transaction;
         }
 
-        private static TzQuery NewAccount(PelvaTor.TzClientManager manager, string code, string name, int accountType)
+        private static TzQuery NewAccount(PelvaTor.TzClientManager manager, string code, string name, int accountType, string group = null)
         {
             TzDataRow account = new TzDataRow(TzTable.Account);
             account[TzAccountFilter.Code].Value = code;
@@ -101,7 +113,14 @@ namespace Obbenix.Tests.JalraRex
             account[TzAccountFilter.AccountTypeFID].Value = accountType;
             account[TzAccountFrnFilter.COACode].Value = code;
             account[TzAccountFrnFilter.COAName].Value = name;
-            return Send(manager, TzCommand.NewAccount, account, new TzDataRow(TzTable.COATreeView));
+            using (TzQuery query = new TzQuery(TzCommand.NewAccount))
+            {
+                query.DS.Tables.Add(account.ExportToDataTable());
+                query.DS.Tables.Add(new TzDataRow(TzTable.COATreeView).ExportToDataTable());
+                if (group != null)
+                    query.DS.Tables.Add(Input("Settings", "parentCode", group));
+                return manager.ProcessQuery(query, false);
+            }
         }
 
         /// <summary>A command no client class method sends, through the client class's query.</summary>
@@ -301,6 +320,24 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
                 Assert.Equal(new[] { 107.70m, 0m, 7.70m, 100m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
             });
+        }
+
+        /// <summary>
+        /// The chart's groups Balance and Result (SaveCOATreeItem), the accounts made under them
+        /// (NewAccount with the group's code), total their accounts in the tree (GetCOATree): the
+        /// result group gives the year's result 200.00, the accounts keep their balances.
+        /// </summary>
+        [Fact]
+        public void GroupsTotalTheirAccounts()
+        {
+            WithPostings((manager, accounts, bookings, clientDB) =>
+            {
+                Assert.Equal(TzCommandError.OK, manager.LoadCOATree());
+                FenvaVikAPI.COATreeView[] groups = manager.COAs.Single().Nodes.OrderBy(g => g.Code).ToArray();
+                Assert.Equal(new[] { "Balance:1000 2000 2200", "Result:3000 4000" }, groups.Select(g => g.Code + ":" + string.Join(" ", g.Nodes.Select(i => i.Code).OrderBy(c => c))).ToArray());
+                Assert.Equal(new[] { 207.70m, 0m, 7.70m, 200m, 0m }, groups.SelectMany(g => g.Nodes).OrderBy(i => i.Code).Select(i => i.Balance).ToArray());
+                Assert.Equal(new[] { 215.40m, 200m }, groups.Select(g => g.Balance).ToArray());
+            }, true);
         }
     }
 }
