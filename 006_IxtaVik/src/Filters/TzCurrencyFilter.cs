@@ -67,6 +67,7 @@ namespace IxtaVik
 		[TzField("Rate", TzFieldType.Decimal1)]
 		Rate,
 		rate = Rate,
+		tz_CurrencyCurrentRate = Rate,
 		rateUnit,
 		Rounding,
 		ShortName,
@@ -78,8 +79,6 @@ namespace IxtaVik
 		[TzField("tz_CurrencyBaseRate", TzFieldType.Decimal0)]
 		tz_CurrencyBaseRate,
 		tz_CurrencyClientFID,
-		[TzField("tz_CurrencyCurrentRate", TzFieldType.Decimal0)]
-		tz_CurrencyCurrentRate,
 		tz_CurrencyFullName,
 		[TzField("tz_CurrencyISOLabel", TzFieldType.String)]
 		tz_CurrencyISOLabel,

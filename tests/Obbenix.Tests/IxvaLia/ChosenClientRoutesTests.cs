@@ -47,7 +47,8 @@ namespace Obbenix.Tests.IxvaLia
 
         /// <summary>
         /// Master data of the client: a country, a currency, a partner and a number range made by
-        /// their screens' commands are listed and found (by ID and code; an unknown code is 404);
+        /// their screens' commands are listed and found (by ID and code; an unknown code is 404), a
+        /// currency with the current rate its save keeps;
         /// a bank and a cost centre created through their routes are listed, the bank found by its
         /// code and deleted; a bank account created with a spaced IBAN is read with it normalised
         /// and deleted; the defaults answer the client's default number ranges.
@@ -59,6 +60,7 @@ namespace Obbenix.Tests.IxvaLia
             {
                 Command(manager, TzCommand.SaveCountries, Row(TzTable.Country, TzCountryFilter.CountryIsoCode, "CH", TzCountryFilter.CountryName, "Switzerland")).Dispose();
                 Command(manager, TzCommand.CurrencySave, Row(TzTable.Currency, TzCurrencyFilter.Isocode, "CHF", TzCurrencyFilter.Name, "Swiss franc")).Dispose();
+                Command(manager, TzCommand.CurrencySave, Row(TzTable.Currency, TzCurrencyFilter.Isocode, "EUR", TzCurrencyFilter.Name, "Euro", TzCurrencyFilter.tz_CurrencyCurrentRate, 0.95m)).Dispose();
                 Command(manager, TzCommand.PartnerSave, Row(TzTable.Partner, TzPartnerFilter.Name, "Holding AG", TzPartnerFilter.Participation, 40m)).Dispose();
                 Command(manager, TzCommand.NumRangeSave, Row(TzTable.NumRange, TzNumRangeFilter.StartNum, 1, TzNumRangeFilter.CurrNum, 1, TzNumRangeFilter.StopNum, 99999)).Dispose();
 
@@ -67,6 +69,7 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(1, (int)Call(client, HttpMethod.Get, Client + "countries/bycode/CH")["id"]);
                 Call(client, HttpMethod.Get, Client + "countries/bycode/DE", status: HttpStatusCode.NotFound);
                 Assert.Equal("Swiss franc", (string)Call(client, HttpMethod.Get, Year + "currencies/bycode/CHF")["name"]);
+                Assert.Equal(0.95m, (decimal)Call(client, HttpMethod.Get, Year + "currencies/bycode/EUR")["rate"]);
                 Assert.Equal(40m, (decimal)Call(client, HttpMethod.Get, Client + "partners").Single()["participation"]);
                 JToken range = Call(client, HttpMethod.Get, Year + "numranges").Single();
                 Assert.Equal((1, 1), ((int)range["fiscalYearFID"], (int)range["startNum"]));
