@@ -644,6 +644,9 @@ namespace JalraRex
                     return success;
                 }
                 viewManager.FillDBManager(dbManager, true);
+                // The VAT view has no columns of its own: the codes with their rate in the period.
+                dbManager.SelFlt = dbManager.SelFlt.All ^ TzVATFilter.Rate;
+                dbManager.FrnFlt = dbManager.FrnFlt.Empty | TzVATFrnFilter.Rate;
 
                 DataTable outTable = null;
                 success = viewManager.FillDBTable(dbManager, ref outTable);

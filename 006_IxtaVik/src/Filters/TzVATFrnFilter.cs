@@ -20,7 +20,9 @@ namespace IxtaVik
 		IsInputTax,
 		Percent,
 		Quote,
+		// The VAT code's rate in the VAT period the parameter Language gives (as its callers set it).
 		[TzField("Rate", TzFieldType.Decimal0)]
+		[TzReference("Rate", "(SELECT TOP 1 R.[Rate] FROM [VATRate] R WHERE R.[VatFID] = <?> AND R.[VATPeriodFID] = @Language)", TzVATFilter.VatID, TzVATFilter.VatID)]
 		Rate,
 		[TzField("Recoverable", TzFieldType.False)]
 		Recoverable,
@@ -39,6 +41,7 @@ namespace IxtaVik
 		VatPercent,
 		VatPerID,
 		VATPeriod,
+		[TzReference("VATPeriodFID", "(SELECT TOP 1 R.[VATPeriodFID] FROM [VATRate] R WHERE R.[VatFID] = <?> AND R.[VATPeriodFID] = @Language)", TzVATFilter.VatID, TzVATFilter.VatID)]
 		VATPeriodFID,
 		VatPeriodFID = VATPeriodFID,
 		VATPeriodID,

@@ -29,7 +29,8 @@ namespace Obbenix.Tests.SeldaRio
 			+ " INSERT INTO Country (ClientFID, CountryIsoCode, CountryName) VALUES (1, 'CH', 'Switzerland');"
 			+ " INSERT INTO Currency (ClientFID, Isocode, Name, Rate, Unit) VALUES (1, 'CHF', 'Swiss Franc', 1, 1);"
 			+ " INSERT INTO Bank (ClientFID, code, Name, SWIFTCode) VALUES (1, '700', 'Cantonal Bank', 'KBZHCHZZ');"
-			+ " INSERT INTO Party (ClientFID, PartyNum, shortName, Name, City, address1) VALUES (1, 1, 'ACME', 'Acme Ltd', 'Zurich', 'Station Road 2');";
+			+ " INSERT INTO Party (ClientFID, PartyNum, shortName, Name, City, address1) VALUES (1, 1, 'ACME', 'Acme Ltd', 'Zurich', 'Station Road 2');"
+			+ " INSERT INTO Vat (ClientFID, Code, Description) VALUES (1, 'V77', 'VAT 7.7 %'); INSERT INTO VATRate (VatFID, Rate, VATPeriodFID) VALUES (1, 7.7, 1);";
 
 		public class Runner : MarshalByRefObject
 		{
@@ -134,7 +135,8 @@ namespace Obbenix.Tests.SeldaRio
 				MelriNex.TopalGetLanguages();
 				MelriNex.TopalGetBanks();
 				MelriNex.TopalGetParties();
-				return new[] { "Settings", "Countries", "Currencies", "Languages", "Banks", "Parties" }.Select(Sheet).ToArray<object>();
+				MelriNex.TopalGetVATs();
+				return new[] { "Settings", "Countries", "Currencies", "Languages", "Banks", "Parties", "VAT" }.Select(Sheet).ToArray<object>();
 			}
 
 			public object[] PropertiesForm()
@@ -300,6 +302,7 @@ namespace Obbenix.Tests.SeldaRio
 			Assert.Equal(new[] { "Code\tName", "en\tEnglish" }, sheets[3]);
 			Assert.Equal("700\tCantonal Bank\t\t\t\tKBZHCHZZ", ((string[])sheets[4])[1]);
 			Assert.Equal("1\tACME\tAcme Ltd\t\t\tZurich\tStation Road 2\t", ((string[])sheets[5])[1]);
+			Assert.Equal(new[] { "Code\tDescription\tAccount Code\tRate\tQuote", "V77\tVAT 7.7 %\t\t7.7000\t0" }, sheets[6]);
 		}
 
 		/// <summary>The properties form lists the user's client, its fiscal years and VAT periods with the current ones chosen.</summary>
