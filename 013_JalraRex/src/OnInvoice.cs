@@ -1339,6 +1339,7 @@ namespace JalraRex
                             manager.SelFlt = manager.SelFlt.All;
                             manager.FrnFlt = manager.FrnFlt | TzVATFrnFilter.Rate | TzVATFrnFilter.Quote | TzVATFrnFilter.AccountFID;
                             manager.Criteria.Add(TzVATFrnFilter.VATPeriodFID, TzSQLOperator.Equal, TZ_CI.VatPeriodID);
+                            manager.SetParam(TzFieldParam.Language, TZ_CI.VatPeriodID);
                             manager.Criteria.Add(TzVATFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
                             error = manager.dbSelect(out vats);
                             if (error != TzCommandError.NONE)

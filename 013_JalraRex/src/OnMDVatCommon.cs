@@ -360,6 +360,7 @@ namespace JalraRex
                 manager.Table = TzTable.VAT;
                 manager.SelFlt = manager.SelFlt.Empty | TzVATFilter.ID | TzVATFilter.Code;
                 manager.Criteria.Add(TzVATFrnFilter.VatPeriodFID, TzSQLOperator.Equal, row.ID, true);
+                manager.SetParam(TzFieldParam.Language, row.ID);
                 error = manager.dbSelect(out vatTable);
                 // table contains all vat of this period
                 if (error != TzCommandError.Success) {
