@@ -360,6 +360,7 @@ namespace JalraRex
                 manager.Table = TzTable.VAT;
                 manager.SelFlt = manager.SelFlt.Empty | TzVATFilter.ID | TzVATFilter.Code;
                 manager.Criteria.Add(TzVATFrnFilter.VatPeriodFID, TzSQLOperator.Equal, row.ID, true);
+                manager.SetParam(TzFieldParam.Language, row.ID);
                 error = manager.dbSelect(out vatTable);
                 // table contains all vat of this period
                 if (error != TzCommandError.Success) {
@@ -644,6 +645,9 @@ namespace JalraRex
                     return success;
                 }
                 viewManager.FillDBManager(dbManager, true);
+                // The VAT view has no columns of its own: the codes with their rate in the period.
+                dbManager.SelFlt = dbManager.SelFlt.All ^ TzVATFilter.Rate;
+                dbManager.FrnFlt = dbManager.FrnFlt.Empty | TzVATFrnFilter.Rate;
 
                 DataTable outTable = null;
                 success = viewManager.FillDBTable(dbManager, ref outTable);
