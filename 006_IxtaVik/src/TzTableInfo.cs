@@ -77,8 +77,11 @@ namespace IxtaVik
 				// A reference declared with a type of its own (TzField) keeps it.
 				if (refAttr.Target != null && !refAttr.Target.Equals(field) && fieldAttr == null)
 				{
+					// The target's column type (a target without a field attribute is a text column).
 					TzField target = Get(refAttr.Target);
-					SetFieldType(target.FieldType);
+					FieldType = target.FieldType;
+					Type = target.Type;
+					DefaultValue = target.DefaultValue;
 					minSymbols = target.minSymbols;
 					maxSymbols = target.maxSymbols;
 				}
@@ -253,10 +256,14 @@ namespace IxtaVik
 			get { return field == null ? null : (TzDataColumn)TzField.Get(field); }
 		}
 
-		/// <summary>The column of that name (ignoring case), or null.</summary>
+		/// <summary>The column of that name (ignoring case), or null; a computed value of the foreign filter (no reference) is no column.</summary>
 		public TzDataColumn this[string columnName]
 		{
-			get { return this[FieldByName(columnName)]; }
+			get
+			{
+				TzDataColumn column = this[FieldByName(columnName)];
+				return column != null && column.Enum.GetType() == FrnFilterType && !column.IsReference ? null : column;
+			}
 		}
 
 		/// <summary>The name of the key column.</summary>

@@ -115,7 +115,7 @@ namespace Obbenix.Tests.JalraRex
             }
         }
 
-        private static void Sql(ObbenixDB db, string sql)
+        internal static void Sql(ObbenixDB db, string sql)
         {
             Rows(db, sql);
         }
@@ -302,6 +302,5 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new[] { 107.70m, 0m, 7.70m, 100m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
             });
         }
-
     }
 }
