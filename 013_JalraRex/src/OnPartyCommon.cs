@@ -1381,6 +1381,8 @@ namespace JalraRex
                 }
                 else
                 {
+                    // the contact person belongs to the saved party (a client sends the person without its party)
+                    dr_Person[TzPersonFilter.PartyFID].Value = dr_Party.ID;
                     if (dr_Person.ID == -1)
                     {
                         dbm.Table = TzTable.Person;

@@ -129,7 +129,7 @@ namespace Obbenix.Tests.IxvaLia
 
         /// <summary>
         /// Parties (the client with a payment term, as a new client has it): a party created with
-        /// its contact person is listed and read; its debtor and its creditor, each with a person
+        /// its contact person is listed and read, changed (name and person) and read back; its debtor and its creditor, each with a person
         /// and a bank account, are read back with the party, its receivables and the payables
         /// (without the onlyOpen query) listed empty; the party is deleted and no more listed; a
         /// party without a name is refused.
@@ -144,6 +144,10 @@ namespace Obbenix.Tests.IxvaLia
                 string route = Client + "parties/" + party["id"];
                 Assert.Equal("MUSTER", (string)Call(client, HttpMethod.Get, Client + "parties").Single()["shortName"]);
                 Assert.Equal("Muster", (string)Call(client, HttpMethod.Get, route)["person"]["lastName"]);
+                Call(client, HttpMethod.Post, Client + "parties", "{\"id\":" + party["id"] + ",\"name\":\"Muster Holding AG\",\"shortName\":\"MUSTER\",\"person\":{\"lastName\":\"Meier\"}}");
+                JToken changed = Call(client, HttpMethod.Get, route);
+                Assert.Equal(("Muster Holding AG", "Meier"), ((string)changed["name"], (string)changed["person"]["lastName"]));
+                Assert.Equal("Muster Holding AG", (string)Call(client, HttpMethod.Get, Client + "parties").Single()["name"]);
                 Call(client, HttpMethod.Post, route + "/debtor", "{\"person\":{\"lastName\":\"Keller\"},\"payMethods\":[{\"iban\":\"CH9300762011623852957\"}]}");
                 Call(client, HttpMethod.Post, route + "/creditor", "{\"person\":{\"lastName\":\"Huber\"},\"payMethods\":[{\"iban\":\"CH5604835012345678009\"}]}");
                 JToken read = Call(client, HttpMethod.Get, route);
