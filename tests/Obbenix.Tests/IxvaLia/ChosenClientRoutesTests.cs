@@ -167,6 +167,25 @@ namespace Obbenix.Tests.IxvaLia
         }
 
         /// <summary>
+        /// A debtor invoice (the seeded books, a party with its debtor's pay method) posted through
+        /// the route, its transaction without a document number, is listed open with its balance.
+        /// </summary>
+        [Fact]
+        public void AnInvoicePostedIsListedOpen()
+        {
+            HostedRestServer.WithChosenClient((client, manager, clientDB) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                var party = Receivables.Books.Party(manager, "Muster AG");
+                string posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":107.7,\"fcAmount\":107.7,\"exchangeRate\":1,\"text\":\"Consulting\",\"postingIndex\":{2}}}";
+                Call(client, HttpMethod.Post, Year + "receivables/invoices", "{\"partyFID\":" + party.ID + ",\"payMethodFID\":" + party.Debtor.PayMethods.Single().ID + ",\"payTermFID\":1,\"invoiceDate\":\"2026-03-02\",\"dueDate\":\"2026-04-01\",\"totalAmount\":107.7,\"text\":\"Consulting\",\"transaction\":{\"docDate\":\"2026-03-02\",\"transactionTypeFID\":" + (int)TzTransactionType.InvoicePayment + ",\"postings\":["
+                    + string.Format(posting, Receivables.Books.Debtors, "true", 0) + "," + string.Format(posting, Receivables.Books.Revenue, "false", 1) + "]}}");
+                JToken open = Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").Single();
+                Assert.Equal(("Consulting", 107.7m), ((string)open["text"], (decimal)open["balance"]));
+            });
+        }
+
+        /// <summary>
         /// Reports (the client's liquidity planning over its ledger, in a report collection of the
         /// session's report language): listed and found, previewed as HTML with the accounts'
         /// figures, its collection listed as a report job; the PDF download is refused as List &amp;

@@ -41,7 +41,7 @@ namespace Obbenix.Tests.Receivables
             }
         }
 
-        internal static void Seed(StandInDatabase.RestClient manager, ObbenixDB clientDB)
+        internal static void Seed(TelneZaClient.TzClientManager manager, ObbenixDB clientDB)
         {
             Run(clientDB, "INSERT INTO PayTerm (ClientFID, Code, description, dueDays) VALUES (1, '30', '30 days net', 30);"
                 + " INSERT INTO Currency (ClientFID, Code, Name, Rate) VALUES (1, 'CHF', 'Swiss franc', 1);"
@@ -106,7 +106,7 @@ namespace Obbenix.Tests.Receivables
         }
 
         /// <summary>A party with a debtor and a creditor role, each with a pay method on its collective account (1100, 2000).</summary>
-        internal static Party Party(StandInDatabase.RestClient manager, string name)
+        internal static Party Party(TelneZaClient.TzClientManager manager, string name)
         {
             var party = new Party { Name = name };
             Assert.Equal(TzCommandError.OK, manager.SaveParty(party));
