@@ -5,8 +5,13 @@ namespace IxtaVik
 		// The XML orders, pain.001 and pain.008, whose status the bank reports in pain.002 (SyncPaymentOrder: 5 and 6).
 		[TzPersonRole(TzPersonRole.Creditor)]
 		pmoXML_PAY = 5,
+		// The generator's and the order record's spellings of the pain.001 order.
+		PayblesESR = pmoXML_PAY,
+		Pain001 = pmoXML_PAY,
 		[TzPersonRole(TzPersonRole.Debtor)]
 		pmoXML_DD = 6,
+		ReceivablesDebitBlancoDirect = pmoXML_DD,
+		Pain008 = pmoXML_DD,
 		[TzPersonRole(TzPersonRole.Creditor)]
 		BankWire,
 		[TzPersonRole(TzPersonRole.Creditor)]
@@ -28,13 +33,7 @@ namespace IxtaVik
 		[TzPersonRole(TzPersonRole.Creditor)]
 		MemberBankWire,
 		[TzPersonRole(TzPersonRole.Creditor)]
-		Pain001,
-		[TzPersonRole(TzPersonRole.Debtor)]
-		Pain008,
-		[TzPersonRole(TzPersonRole.Creditor)]
 		PayblesDTA,
-		[TzPersonRole(TzPersonRole.Creditor)]
-		PayblesESR,
 		[TzPersonRole(TzPersonRole.Creditor)]
 		PayblesESRPostal,
 		[TzPersonRole(TzPersonRole.Creditor)]
@@ -47,8 +46,6 @@ namespace IxtaVik
 		pmoLSVPlus,
 		[TzPersonRole(TzPersonRole.Debtor)]
 		ReceivablesDebitBlanco,
-		[TzPersonRole(TzPersonRole.Debtor)]
-		ReceivablesDebitBlancoDirect,
 		[TzPersonRole(TzPersonRole.Debtor)]
 		ReceivablesLSV
 	}

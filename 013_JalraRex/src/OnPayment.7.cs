@@ -516,6 +516,7 @@ namespace JalraRex
                                             | TzPostingFilter.PostingMoneyAmount
                                             | TzPostingFilter.PostingForeignAmount
                                             | TzPostingFilter.PaymentID
+                                            | TzPostingFilter.TransactionFID | TzPostingFilter.InvoiceFID | TzPostingFilter.PostingTypeFID | TzPostingFilter.VATAmount | TzPostingFilter.IsDebit
                 ;
                 dbm.FrnFlt = dbm.FrnFlt.Empty
                                             | TzPostingFrnFilter.PostingPartner
@@ -525,6 +526,7 @@ namespace JalraRex
                                             | TzPostingFrnFilter.PostingDiscountForeignAmount
                                             | TzPostingFrnFilter.PostingDiscountExpired
                                             | TzPostingFrnFilter.PaymentGLAccountID
+                                            | TzPostingFrnFilter.PartyFID
                 ;
                 dbm.Criteria.Add(TzPostingFilter.PaymentID, TzSQLOperator.Equal, payment.Guid, true);
                 error = dbm.dbSelect(out dtPostingData);

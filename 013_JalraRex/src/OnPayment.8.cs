@@ -342,6 +342,7 @@ namespace JalraRex
                         | TzPostingFilter.PaymentDiscountMaxValueDate
                         | TzPostingFilter.PaymentDiscountMaxPaymentDeliveryDays
                         | TzPostingFilter.PaymentID
+                        | TzPostingFilter.TransactionFID | TzPostingFilter.PostingTypeFID | TzPostingFilter.Amount | TzPostingFilter.FCAmount | TzPostingFilter.ExchangeRate | TzPostingFilter.VATAmount | TzPostingFilter.IsDebit
                         ;
                     DBMan.FrnFlt = DBMan.FrnFlt.Empty
                         | TzPostingFrnFilter.InvoiceReference
@@ -351,6 +352,7 @@ namespace JalraRex
                         | TzPostingFrnFilter.ESRTechnicalMethod
                         | TzPostingFrnFilter.CurrencyName
                         | TzPostingFrnFilter.IsAddressAlias
+                        | TzPostingFrnFilter.PartyFID
                         ;
                     // Postings are limited to this payment and to the invoices linked to the
                     // transaction. If invoiceFIDs is empty, this depends on how Contains treats an

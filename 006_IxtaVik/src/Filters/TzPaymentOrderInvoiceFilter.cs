@@ -10,9 +10,10 @@ namespace IxtaVik
 		InvoiceFID,
 		[TzField("InvoiceID", TzFieldType.Guid)]
 		InvoiceID,
+		// The order saves its invoices (the keys of PreparePostings' groups) under PostingID.
+		PostingID = InvoiceID,
 		PaymentOrderTransactionFID,
 		[TzField("PaymentOrderTransactionID", TzFieldType.Guid)]
-		PaymentOrderTransactionID,
-		PostingID
+		PaymentOrderTransactionID
 	}
 }

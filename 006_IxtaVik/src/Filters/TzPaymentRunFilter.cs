@@ -6,6 +6,8 @@ namespace IxtaVik
 		PaymentRunID,
 		ID = PaymentRunID,
 		BankAccountFID,
+		// The payment saves the run's bank account (PreparePayment's retBankAccountFID) under its number.
+		PaymentRunNumber = BankAccountFID,
 		Date,
 		FID,
 		Fk1,
@@ -23,7 +25,6 @@ namespace IxtaVik
 		PaymentMethod,
 		PaymentOrderDetailID,
 		PaymentRunDate,
-		PaymentRunNumber,
 		Pk0,
 		SentDate,
 		Transaction,

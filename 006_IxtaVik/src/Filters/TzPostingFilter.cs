@@ -36,6 +36,7 @@ namespace IxtaVik
 		Amount,
 		AMOUNT = Amount,
 		amount = Amount,
+		PostingMoneyAmount = Amount,
 		[TzField("AmountFlag", TzFieldType.False)]
 		AmountFlag,
 		[TzField("amountNBC", TzFieldType.Decimal0)]
@@ -166,6 +167,7 @@ namespace IxtaVik
 		exchangeAmount,
 		[TzField("ExchangeRate", TzFieldType.Decimal0)]
 		ExchangeRate,
+		PostingRate = ExchangeRate,
 		[TzField("ExRate", TzFieldType.Decimal0)]
 		ExRate,
 		[TzField("FCAmount", TzFieldType.Decimal0)]
@@ -174,6 +176,7 @@ namespace IxtaVik
 		fcAmount = FCAmount,
 		AmountFC = FCAmount,
 		amountFC = FCAmount,
+		PostingForeignAmount = FCAmount,
 		[TzField("fcValuatedAmount", TzFieldType.Decimal0)]
 		fcValuatedAmount,
 		[TzField("Fkey_VAT", TzFieldType.Integer0)]
@@ -295,21 +298,15 @@ namespace IxtaVik
 		PmtRate,
 		[TzField("PostingDate", TzFieldType.SqlDateMin)]
 		PostingDate,
-		[TzField("PostingForeignAmount", TzFieldType.Decimal0)]
-		PostingForeignAmount,
 		[TzField("PostingGuid", TzFieldType.Guid)]
 		PostingGuid,
 		[TzField("PostingIndex", TzFieldType.Integer0)]
 		PostingIndex,
 		POSTINGINDEX = PostingIndex,
 		postingIndex = PostingIndex,
-		[TzField("PostingMoneyAmount", TzFieldType.Decimal0)]
-		PostingMoneyAmount,
 		PostingNarration,
 		PostingNumber,
 		PostingOrder,
-		[TzField("PostingRate", TzFieldType.Decimal0)]
-		PostingRate,
 		PostingRef,
 		PostingSide,
 		PostingSortIndex,

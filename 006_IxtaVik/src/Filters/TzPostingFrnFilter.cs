@@ -300,6 +300,8 @@ namespace IxtaVik
 		orderInvoiceDate,
 		outflowApportionment,
 		PaidFlag,
+		// The party of the posting's invoice.
+		[TzReference("PartyFID", TzPostingFilter.InvoiceFID, TzInvoiceFilter.PartyFID)]
 		PartyFID,
 		PARTYFID = PartyFID,
 		PartyID,
