@@ -19,7 +19,8 @@ namespace Obbenix.Tests.JalraRex
         /// A chart "Main" with the account areas Balance (balance sheet) and Result (profit and
         /// loss) and the accounts Cash 1000, Loan 2000, VAT 2200, Sales 3000 and Rent 4000, made
         /// by the chart commands (SaveCoa, SaveAccArea, NewAccount) as the chart's screens send
-        /// them; the test gets the accounts' IDs by code.
+        /// them, the tree items of liabilities, revenue and the Result group shown credit-positive
+        /// (isCredit); the test gets the accounts' IDs by code.
         /// </summary>
         internal static void WithChart(Action<StandInDatabase.RestClient, Dictionary<string, int>, ObbenixDB> test, bool groups = false)
         {
@@ -45,7 +46,7 @@ namespace Obbenix.Tests.JalraRex
                             query.DS.Tables.Add(Input("COATreeView", "coaTreeViewID", -1, "coaTreeViewID_Src", -1, "coaTreeViewID_Dst", -1, "action", false,
                                 "coaFID", Rows(clientDB, "SELECT COAID FROM COA").Rows[0][0], "accAreaFID", Rows(clientDB, "SELECT AccountAreaID FROM AccountArea WHERE Name = '" + area + "'").Rows[0][0],
                                 "accountFID", -1, "name", area, "name2", "", "name2usage", false, "code", area, "remarks", "", "type", (byte)TzTreeItemType.Group,
-                                "linesBefore", 0, "isInvisible", false, "pageBefore", false, "isCredit", false, "compareFID", -1, "noAccBalance", false));
+                                "linesBefore", 0, "isInvisible", false, "pageBefore", false, "isCredit", area == "Result", "compareFID", -1, "noAccBalance", false));
                             query.DS.Tables.Add(Input("Assignment", "capitalPartnerFID", -1, "interestFID", -1, "liquidityGroupFID", -1, "privatePartnerFID", -1, "depreciationFID", -1));
                             using (TzQuery reply = manager.ProcessQuery(query, false))
                                 Assert.Equal(TzCommandError.OK, reply.Result);
@@ -116,7 +117,9 @@ namespace Obbenix.Tests.JalraRex
             using (TzQuery query = new TzQuery(TzCommand.NewAccount))
             {
                 query.DS.Tables.Add(account.ExportToDataTable());
-                query.DS.Tables.Add(new TzDataRow(TzTable.COATreeView).ExportToDataTable());
+                TzDataRow item = new TzDataRow(TzTable.COATreeView);
+                item[TzCOATreeViewFilter.isCredit].Value = accountType == 2 || accountType == 3;
+                query.DS.Tables.Add(item.ExportToDataTable());
                 if (group != null)
                     query.DS.Tables.Add(Input("Settings", "parentCode", group));
                 return manager.ProcessQuery(query, false);
@@ -324,19 +327,24 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// The chart's groups Balance and Result (SaveCOATreeItem), the accounts made under them
-        /// (NewAccount with the group's code), total their accounts in the tree (GetCOATree): the
-        /// result group gives the year's result 200.00, the accounts keep their balances.
+        /// (NewAccount with the group's code), total their accounts in the tree (GetCOATree) as
+        /// the balance sheet and the profit and loss: with Rent 50.00 paid from Cash, Balance gives
+        /// assets 157.70 less liabilities 7.70 and Result revenue 200.00 less expense 50.00, the
+        /// year's result 150.00 both; the accounts keep their balances.
         /// </summary>
         [Fact]
         public void GroupsTotalTheirAccounts()
         {
             WithPostings((manager, accounts, bookings, clientDB) =>
             {
+                Assert.Equal(TzCommandError.OK, manager.SaveTransaction(Booking(new DateTime(2026, 4, 1),
+                    new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 50m, FcAmount = 50m },
+                    new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 50m, FcAmount = 50m })));
                 Assert.Equal(TzCommandError.OK, manager.LoadCOATree());
                 FenvaVikAPI.COATreeView[] groups = manager.COAs.Single().Nodes.OrderBy(g => g.Code).ToArray();
                 Assert.Equal(new[] { "Balance:1000 2000 2200", "Result:3000 4000" }, groups.Select(g => g.Code + ":" + string.Join(" ", g.Nodes.Select(i => i.Code).OrderBy(c => c))).ToArray());
-                Assert.Equal(new[] { 207.70m, 0m, 7.70m, 200m, 0m }, groups.SelectMany(g => g.Nodes).OrderBy(i => i.Code).Select(i => i.Balance).ToArray());
-                Assert.Equal(200m, groups[1].Balance);
+                Assert.Equal(new[] { 157.70m, 0m, 7.70m, 200m, 50m }, groups.SelectMany(g => g.Nodes).OrderBy(i => i.Code).Select(i => i.Balance).ToArray());
+                Assert.Equal(new[] { 150m, 150m }, groups.Select(g => g.Balance).ToArray());
             }, true);
         }
     }
