@@ -634,20 +634,30 @@ namespace TelneZaClient
 		#endregion
 
 		#region Data views
-		/// <summary>A page (startIndex, itemsCount) of a server list and the list's total count.</summary>
+		/// <summary>
+		/// A page (startIndex, itemsCount) of the debtors' or creditors' invoices data view
+		/// (TzDataViewReceivablesInvoice, TzDataViewPayablesInvoice), whose rows GetInvoices answers
+		/// in the view's table, and the list's total count.
+		/// </summary>
 		public TzCommandError GetDataView<TView, TItem>(object manager, int topValue, int startIndex, int itemsCount, out IList<TItem> list, out int totalItemsCount) where TView : TzDataView, new() where TItem : new()
 		{
-			return GetVirtualDataView<TView, TItem>(manager, topValue, startIndex, itemsCount, out list, out totalItemsCount);
+			return ReadDataView<TView, TItem>(TzCommand.GetInvoices, topValue, startIndex, itemsCount, out list, out totalItemsCount);
 		}
 
+		/// <summary>A page (startIndex, itemsCount) of a server list and the list's total count.</summary>
 		public TzCommandError GetVirtualDataView<TView, TItem>(object manager, int topValue, int startIndex, int itemsCount, out IList<TItem> list, out int totalItemsCount) where TView : TzDataView, new() where TItem : new()
+		{
+			return ReadDataView<TView, TItem>(TzCommand.GetDataView, topValue, startIndex, itemsCount, out list, out totalItemsCount);
+		}
+
+		private TzCommandError ReadDataView<TView, TItem>(TzCommand command, int topValue, int startIndex, int itemsCount, out IList<TItem> list, out int totalItemsCount) where TView : TzDataView, new() where TItem : new()
 		{
 			TView view = new TView();
 			List<TItem> items = new List<TItem>();
 			int total = 0;
-			TzCommandError error = Query(TzCommand.GetDataView, ds =>
+			TzCommandError error = Query(command, ds =>
 			{
-				DataTable data = ds.Tables.Count > 0 ? ds.Tables[0] : null;
+				DataTable data = ds.Tables.Contains(view.Table.ToString()) ? ds.Tables[view.Table.ToString()] : ds.Tables.Count > 0 ? ds.Tables[0] : null;
 				if (data == null)
 					return;
 				total = data.ExtendedProperties.Contains("totalCount") ? Convert.ToInt32(data.ExtendedProperties["totalCount"]) : data.Rows.Count;

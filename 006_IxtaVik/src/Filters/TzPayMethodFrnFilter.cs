@@ -5,7 +5,8 @@ namespace IxtaVik
 	{
 		[TzField("AccNr", TzFieldType.String)]
 		AccNr,
-		[TzField("AccountCode", TzFieldType.String)]
+		// The code of the pay method's account, and that account's currency.
+		[TzReference("AccountCode", TzPayMethodFilter.AccountFID, TzAccountFilter.Code)]
 		AccountCode,
 		accountCode = AccountCode,
 		AccountCurrencyFID,
@@ -26,6 +27,7 @@ namespace IxtaVik
 		CltID = ClientFID,
 		CodeCaption,
 		CompPartyName,
+		[TzReference("CurrencyCode", TzPayMethodFilter.AccountFID, TzAccountFrnFilter.CurrencyCode)]
 		CurrencyCode,
 		currencyCode = CurrencyCode,
 		CurrencyFID,

@@ -124,7 +124,7 @@ namespace Obbenix.Tests.Receivables
         /// An invoice of the party's debtor (on revenue) or creditor (on expense) with VAT 7.7 %
         /// included in its gross amount, saved through the client class.
         /// </summary>
-        internal static Invoice Invoice(StandInDatabase.RestClient manager, Party party, bool debtor, decimal gross, DateTime date, string reference = null)
+        internal static Invoice Invoice(TelneZaClient.TzClientManager manager, Party party, bool debtor, decimal gross, DateTime date, string reference = null)
         {
             // The seed's VAT code (the master data list VatGet answers Error yet).
             var vat = new VAT { Code = "V77", Rate = 7.7m, AccountFID = OutputVat };

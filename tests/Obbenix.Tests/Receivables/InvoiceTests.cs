@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using FenvaVikAPI;
 using IxtaVik;
+using Newtonsoft.Json.Linq;
 using Obbenix.Tests.IxvaLia;
 using Obbenix.Tests.SqlServerStandIn;
 using Xunit;
@@ -54,6 +55,35 @@ namespace Obbenix.Tests.Receivables
                 foreach (string side in new[] { "payables", "receivables" })
                     using (var response = client.GetAsync(new Uri(rest.BaseUri, "api/v1/clients/1/fiscalYears/1/" + side + "/invoices")).Result)
                         Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+        }
+
+        /// <summary>
+        /// The invoice data views of receivables and payables through the REST server's data view
+        /// routes: a debtor invoice of 1,077.00 and a creditor invoice of 538.50 with VAT 7.7 %,
+        /// each listed on its own side alone with its party, amounts and open balance.
+        /// </summary>
+        [Fact]
+        public void InvoiceDataViewsListEachSidesInvoices()
+        {
+            HostedRestServer.WithChosenClient((client, manager, clientDB) =>
+            {
+                Books.Seed(manager, clientDB);
+                Books.Run(clientDB, "UPDATE Currency SET Isocode = Code"); // the code an account's currency shows
+                Party party = Books.Party(manager, "Muster AG");
+                Invoice sales = Books.Invoice(manager, party, true, 1077m, new DateTime(2026, 3, 2));
+                Invoice purchase = Books.Invoice(manager, party, false, 538.5m, new DateTime(2026, 3, 3));
+                foreach (var side in new[] { Tuple.Create("receivables", sales, "Consulting"), Tuple.Create("payables", purchase, "Office supplies") })
+                {
+                    var answer = client.Send(HttpMethod.Post, "clients/1/fiscalYears/1/" + side.Item1 + "/invoices/dataview", "{}");
+                    Assert.True(answer.Key == HttpStatusCode.OK, side.Item1 + ": " + answer.Value);
+                    JObject view = JObject.Parse(answer.Value);
+                    Assert.Equal(1, (int)view["totalItemsCount"]);
+                    JToken row = view["data"].Single();
+                    Assert.Equal((side.Item2.ID, side.Item3, "Muster AG", true), ((Guid)row["invoiceID"], (string)row["text"], (string)row["partyName"], (bool)row["isOpen"]));
+                    Assert.Equal((side.Item2.TotalAmount, side.Item2.TotalAmount, side.Item2.DueDate), ((decimal)row["totalAmount"], (decimal)row["balance"], (DateTime)row["dueDate"]));
+                    Assert.Equal((side.Item1 == "receivables" ? "1100" : "2000", "CHF"), ((string)row["accountCode"], (string)row["currencyCode"]));
+                }
+            });
         }
     }
 }
