@@ -301,6 +301,9 @@ namespace IxtaVik
 		{
 			{ TzCriteriaFilter.invoice_ConfirmedBalance, InvoiceBalance("TotalAmount", "Amount") },
 			{ TzCriteriaFilter.invoice_ConfirmedBalanceFC, InvoiceBalance("TotalAmountFC", "FCAmount") },
+			// The balance with the payments not yet confirmed: no posting here awaits a confirmation, so it is the balance.
+			{ TzCriteriaFilter.invoice_CustomNotConfirmedBalance, "CAST(" + InvoiceBalance("TotalAmount", "Amount") + " AS decimal(19,4))" },
+			{ TzCriteriaFilter.invoice_CustomNotConfirmedBalanceFC, "CAST(" + InvoiceBalance("TotalAmountFC", "FCAmount") + " AS decimal(19,4))" },
 			{ TzCriteriaFilter.invoice_isOpen, "CAST(CASE WHEN " + InvoiceBalance("TotalAmount", "Amount") + " <> 0 THEN 1 ELSE 0 END AS bit)" },
 		};
 

@@ -24,8 +24,9 @@ namespace IxtaVik
 		Payment,
 		PaymentOrder,
 		PaymentRun,
+		// The outgoing payment of a payment run, as PreparePayment takes it (with the run's bank account and value date).
+		PostingOut = PaymentRun,
 		PostingIn,
-		PostingOut,
 		Purchase,
 		// A payment of one party's invoices (a manual payment, as the payments' list takes it) and
 		// one of several parties' (a collective one), as the payments' import takes them.

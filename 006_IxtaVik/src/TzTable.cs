@@ -192,7 +192,6 @@ namespace IxtaVik
 		DepreciationTypes,
 		Detector,
 		DMSDocuments,
-		DocmInvoice,
 		DocmItemPayment,
 		DocmItemPaymentRun,
 		DocmItemsPayment,
@@ -254,6 +253,8 @@ namespace IxtaVik
 		tzInvoice = Invoice,
 		tb_K0051 = Invoice,
 		Invoice2 = Invoice,
+		// The payment's invoice list (SelectInvoicesForJoker) reads the invoices as DocmInvoice.
+		DocmInvoice = Invoice,
 		Invoice = ceInvoice,
 		ceInvoiceBalance,
 		TzInvoiceBalance = InvoiceBalance,

@@ -155,8 +155,8 @@ namespace JalraRex
 			int n_DefFeeAccountFID = -1;
 			DataTable dt_Defaults;
 
-			TZ_DB.Table = TzTable.LegalEntity;
-			TZ_DB.SelFlt = TZ_DB.SelFlt.Empty | TzIsDefaultFilter.DefDebitorDiscountAccountFID | TzIsDefaultFilter.DefCreditorDiscountAccountFID | TzIsDefaultFilter.DefDebitorWriteOffAccountFID | TzIsDefaultFilter.DefCreditorWriteOffAccountFID | TzIsDefaultFilter.DefFeeAccountFID | TzIsDefaultFilter.VATBaseAccount;
+			TZ_DB.Table = TzTable.IsDefault;
+			TZ_DB.SelFlt = TZ_DB.SelFlt.Empty | TzIsDefaultFilter.DefDebitorDiscountAccountFID | TzIsDefaultFilter.DefCreditorDiscountAccountFID | TzIsDefaultFilter.DefDebitorWriteOffAccountFID | TzIsDefaultFilter.DefCreditorWriteOffAccountFID | TzIsDefaultFilter.DefFeeAccountFID | TzIsDefaultFilter.VATBaseAccount | TzIsDefaultFilter.DefCurrencyFID;
 			TZ_DB.Criteria.Add(TzIsDefaultFilter.CompanyID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
 			k = TZ_DB.dbSelect(out dt_Defaults);
 			if (k != TzCommandError.None)

@@ -572,7 +572,8 @@ namespace JalraRex
                 | TzInvoiceFrnFilter.TotalAmt | TzInvoiceFrnFilter.ExchangeRate
                 | TzInvoiceFrnFilter.PaidAmt | TzInvoiceFrnFilter.PayCurFN | TzInvoiceFrnFilter.headerText
                 | TzInvoiceFrnFilter.MarginDN | TzInvoiceFrnFilter.DurationDN | TzInvoiceFrnFilter.DurationFN | TzInvoiceFrnFilter.PctToDurDN | TzInvoiceFrnFilter.PctFromDurFN
-                | TzInvoiceFrnFilter.OpenVAmtKC | TzInvoiceFrnFilter.ValueDate | TzInvoiceFrnFilter.PaymentMethod;
+                | TzInvoiceFrnFilter.OpenVAmtKC | TzInvoiceFrnFilter.ValueDate | TzInvoiceFrnFilter.PaymentMethod | TzInvoiceFrnFilter.BankAccountFID
+                | TzInvoiceFrnFilter.customNotConfirmedBalance | TzInvoiceFrnFilter.customNotConfirmedBalanceFC | TzInvoiceFrnFilter.fiscalYearFID | TzInvoiceFrnFilter.payMethodCurrencyUnit;
 
             dbm.Criteria.Add(TzInvoiceFilter.Pk1, TzSQLOperator.IN, alInvoices
                 , true);

@@ -136,8 +136,10 @@ namespace IxtaVik
 		vatNumber,
 		VatPaymentBased,
 		vatPaymentBased = VatPaymentBased,
+		[TzField("VatRequired", TzFieldType.False)]
 		VatRequired,
 		vatRequired = VatRequired,
+		[TzField("VatSimplefied", TzFieldType.False)]
 		VatSimplefied,
 		vatSimplefied = VatSimplefied,
 		[TzField("VATSwissRounded", TzFieldType.False)]

@@ -12,6 +12,8 @@ namespace IxtaVik
 		InvoiceFID = InvoiceID,
 		ceFID = InvoiceID,
 		FID = InvoiceID,
+		// The payment's invoice list (SelectInvoicesForJoker) finds the invoices by their key as Pk1.
+		Pk1 = InvoiceID,
 		[TzField("AccessArea", TzFieldType.Integer0)]
 		AccessArea,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
@@ -106,6 +108,8 @@ namespace IxtaVik
 		DueDate,
 		dueDate = DueDate,
 		ceDueDate = DueDate,
+		// The date the invoice is to be paid (the revaluation orders by it; the payment's invoice list adds its own paymentDate).
+		paymentDate = DueDate,
 		Empty,
 		EnumPersonRole,
 		[TzField("ESRPostalAccount", TzFieldType.Integer0)]
@@ -193,8 +197,6 @@ namespace IxtaVik
 		partyFID = PartyFID,
 		cePartyNum = PartyFID,
 		PartyName1,
-		[TzField("paymentDate", TzFieldType.SqlDateMin)]
-		paymentDate,
 		[TzField("PayMethodFID", TzFieldType.Integer1m)]
 		PayMethodFID,
 		payMethodFID = PayMethodFID,
@@ -224,7 +226,6 @@ namespace IxtaVik
 		CreditDebitCode = PersonRoleFID,
 		[TzField("PID", TzFieldType.Integer1m)]
 		PID,
-		Pk1,
 		[TzField("PrId", TzFieldType.Integer1m)]
 		PrId,
 		Reference,

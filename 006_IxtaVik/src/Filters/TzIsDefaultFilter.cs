@@ -31,11 +31,12 @@ namespace IxtaVik
 		ClientID = ClientFID,
 		CLIENTID = ClientFID,
 		clientID = ClientFID,
+		// The payment reads the client's defaults by CompanyID, the session's client.
+		CompanyID = ClientFID,
 		ClientGUID,
 		ClientNo,
 		CltID,
 		COAFID,
-		CompanyID,
 		CounterPostingAccFID,
 		CountfolioDeferredAccFID,
 		CountfolioIncomingSlipAccFID,

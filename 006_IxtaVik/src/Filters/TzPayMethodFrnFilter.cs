@@ -32,6 +32,7 @@ namespace IxtaVik
 		currencyCode = CurrencyCode,
 		CurrencyFID,
 		currencyFID = CurrencyFID,
+		[TzReference("currencyUnit", TzPayMethodFilter.AccountFID, TzAccountFilter.currencyUnit)]
 		currencyUnit,
 		[TzField("ExtBnkID", TzFieldType.String)]
 		ExtBnkID,
