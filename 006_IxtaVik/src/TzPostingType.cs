@@ -9,10 +9,9 @@ namespace IxtaVik
 		ClosingPosting,
 		ContraCurrency,
 		Credit,
-		// The payment's posting on the invoice (SavePayment) and its cash discount, as the payment's readers (GetPaymentDetail, PreparePostings) take them.
-		PaymentAccount = Credit,
 		Debit,
 		Discount,
+		// The payment's cash discount posting (SavePayment), as the payment's reader (GetPaymentDetail) takes it.
 		CashDiscount = Discount,
 		Excise,
 		ImportedPosting,
@@ -28,7 +27,8 @@ namespace IxtaVik
 		OrdinaryPosting,
 		Original,
 		Payment,
-		PaymentDifference = 25,
+		PaymentAccount,
+		PaymentDifference,
 		PAYMENTITEM,
 		PAYMEXDIFF,
 		SplitOff,

@@ -290,6 +290,8 @@ namespace IxtaVik
 		PaymentDiscountMaxValueDate,
 		[TzField("PaymentFID", TzFieldType.Guid)]
 		PaymentFID,
+		[TzField("PaymentID", TzFieldType.Guid)]
+		PaymentID,
 		[TzField("PmtAmount", TzFieldType.Decimal0)]
 		PmtAmount,
 		[TzField("PmtRate", TzFieldType.Decimal0)]
@@ -363,8 +365,6 @@ namespace IxtaVik
 		TRANSACTIONFID = TransactionFID,
 		transactionFID = TransactionFID,
 		ceTransactionFID = TransactionFID,
-		// A payment's postings: a payment and its transaction have one ID (SavePayment), so the order reads them by it.
-		PaymentID = TransactionFID,
 		TransactionID = TransactionFID,
 		TransactionGuid = TransactionFID,
 		Fkey_Transaction = TransactionFID,
