@@ -15,7 +15,7 @@ namespace IxtaVik
 	public class TzDataTable
 	{
 		private readonly DataTable m_table;
-		private readonly TzDataRowList m_rows = new TzDataRowList();
+		private readonly List<TzDataRow> m_rows = new List<TzDataRow>();
 		private readonly Dictionary<TzDataRow, DataRow> m_imported = new Dictionary<TzDataRow, DataRow>();
 		private TzTableInfo m_tableInfo;
 
@@ -74,7 +74,7 @@ namespace IxtaVik
 			return new TzDataTable(table);
 		}
 
-		public TzDataRowList Rows { get { return m_rows; } }
+		public List<TzDataRow> Rows { get { return m_rows; } }
 
 		/// <summary>The DataTable that holds the rows.</summary>
 		public static implicit operator DataTable(TzDataTable table)
@@ -83,8 +83,9 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// The DataTable with the rows added to Rows from other tables too: such a row is imported
-		/// once (its missing columns added) and its values are taken again at each use.
+		/// The DataTable with the rows added to Rows: a new row of this table (NewRow) joins it, a row
+		/// of another table is imported once (its missing columns added) and its values are taken
+		/// again at each use.
 		/// </summary>
 		private DataTable Synced
 		{
@@ -92,6 +93,8 @@ namespace IxtaVik
 			{
 				foreach (TzDataRow row in m_rows)
 				{
+					if (row.Row.Table == m_table && row.Row.RowState == DataRowState.Detached)
+						m_table.Rows.Add(row.Row);
 					if (row.Row.Table == m_table || row.Row.RowState == DataRowState.Deleted)
 						continue;
 					foreach (DataColumn column in row.Row.Table.Columns)
@@ -120,7 +123,7 @@ namespace IxtaVik
 		public TzTable Table { get { return m_tableInfo == null ? default(TzTable) : m_tableInfo.Table; } }
 		public string TableName { get { return m_table.TableName; } }
 
-		/// <summary>A new row added to the table, its columns at their defaults.</summary>
+		/// <summary>A new row with the table's columns at their defaults, not yet added (Rows.Add adds it).</summary>
 		public TzDataRow NewRow()
 		{
 			DataRow row = m_table.NewRow();
@@ -129,8 +132,6 @@ namespace IxtaVik
 				foreach (TzField field in m_tableInfo.Fields)
 					if (m_table.Columns.Contains(field.Name) && m_table.Columns[field.Name].DataType == field.Type)
 						row[field.Name] = field.DefaultValue;
-			m_table.Rows.Add(row);
-			m_rows.Add(result);
 			return result;
 		}
 
@@ -247,19 +248,6 @@ namespace IxtaVik
 				ExportToDataSet(ds);
 			else
 				ds.Tables[m_table.TableName].Merge(Synced, false, MissingSchemaAction.Add);
-		}
-	}
-
-	/// <summary>
-	/// The rows of a TzDataTable: NewRow already adds the row, so adding it again (as a DataTable's
-	/// NewRow then Rows.Add) keeps it once.
-	/// </summary>
-	public class TzDataRowList : List<TzDataRow>
-	{
-		public new void Add(TzDataRow row)
-		{
-			if (!Exists(r => ReferenceEquals(r, row)))
-				base.Add(row);
 		}
 	}
 }

@@ -13,6 +13,7 @@ namespace Obbenix.Tests.IxtaVik
 			TzDataRow row = table.NewRow();
 			row[TzLocalizationFilter.StringID].Value = 990001;
 			row[TzLocalizationFilter.StringContent].Value = "Hallo {0}";
+			table.Rows.Add(row);
 			TzLocalization.ImportLocalizations(table);
 
 			Assert.Equal("Hallo Welt", TzLocalization.CreateText(990001, "Hello {0}", "Welt"));
