@@ -49,26 +49,32 @@ namespace JalraRex
             return TzCommandError.OK;
         }
 
+        /// <summary>The stored report (table Report) of the reportID, the client's or a common one (client -1); NO_DATA when none.</summary>
+        private static TzCommandError SelectStoredReport(TzNetClient TZ_CI, object reportID, out DataTable stored)
+        {
+            TzDBManager dbm = new TzDBManager(TZ_CI);
+            dbm.Table = TzTable.Report;
+            dbm.Criteria.Add(TzReportFilter.ReportID, TzSQLOperator.Equal, reportID);
+            dbm.Criteria.Add(TzReportFilter.ClientFID, TzSQLOperator.In, new[] { TZ_CI.ClientID, -1 });
+            TzCommandError err = dbm.dbSelect(out stored);
+            if (err == TzCommandError.OK && stored.Rows.Count == 0)
+                err = TzCommandError.NO_DATA;
+            return err;
+        }
+
         /// <summary>
         /// The filter of the report of the query's "Report" table (a stored report without its
-        /// filterBody is read from the table Report by its reportID) as the answer's "ReportFilter".
+        /// filterBody is read as ReportCreate reads it: the client's or a common one, by its reportID)
+        /// as the answer's "ReportFilter".
         /// </summary>
         internal static TzCommandError GetReportFilter(TzNetClient TZ_CI)
         {
             DataTable dt = TZ_CI.ds_in == null ? null : TZ_CI.ds_in.Tables["Report"];
             if (dt != null && dt.Rows.Count > 0 && !dt.Columns.Contains(TzReportBase.FilterBodyColumn) && dt.Columns.Contains("reportID"))
             {
-                TzDBManager dbm = new TzDBManager(TZ_CI);
-                dbm.Table = TzTable.Report;
-                dbm.SelFlt = dbm.SelFlt.All;
-                dbm.Criteria.Add(TzReportFilter.ReportID, TzSQLOperator.Equal, dt.Rows[0]["reportID"]);
-                DataTable stored;
-                TzCommandError selErr = dbm.dbSelect(out stored);
+                TzCommandError selErr = SelectStoredReport(TZ_CI, dt.Rows[0]["reportID"], out dt);
                 if (selErr != TzCommandError.OK)
                     return selErr;
-                if (stored.Rows.Count == 0)
-                    return TzCommandError.NO_DATA;
-                dt = stored;
             }
             TzReportBase report = null;
             TzCommandError err = CreateReportInstance(dt, ref report);
@@ -163,16 +169,10 @@ namespace JalraRex
             DataTable dt = TZ_CI.ds_in == null ? null : TZ_CI.ds_in.Tables["Report"];
             if (dt == null || dt.Rows.Count == 0 || !dt.Columns.Contains("reportID"))
                 return TzCommandError.CheckInput_TableNotFound;
-            TzDBManager dbm = new TzDBManager(TZ_CI);
-            dbm.Table = TzTable.Report;
-            dbm.Criteria.Add(TzReportFilter.ReportID, TzSQLOperator.Equal, dt.Rows[0]["reportID"]);
-            dbm.Criteria.Add(TzReportFilter.ClientFID, TzSQLOperator.In, new[] { TZ_CI.ClientID, -1 });
             DataTable stored;
-            TzCommandError err = dbm.dbSelect(out stored);
+            TzCommandError err = SelectStoredReport(TZ_CI, dt.Rows[0]["reportID"], out stored);
             if (err != TzCommandError.OK)
                 return err;
-            if (stored.Rows.Count == 0)
-                return TzCommandError.NO_DATA;
             TzReportBase report = null;
             DataTable filter = TZ_CI.ds_in.Tables[SQLTransaction.fltRep];
             if ((err = CreateReportInstance(stored, ref report)) == TzCommandError.OK)
