@@ -241,9 +241,9 @@ namespace SqlServerStandIn
             }
             int columns = result.Names.Count;
             var types = new TdsType[columns];
-            var bits = TSql.BitColumns(s);
-            var decimals = TSql.BitColumns(s, "DECIMAL");
-            var texts = TSql.BitColumns(s, "NVARCHAR");
+            var bits = TSql.CastColumns(s, "BIT");
+            var decimals = TSql.CastColumns(s, "DECIMAL");
+            var texts = TSql.CastColumns(s, "NVARCHAR");
             var sums = TSql.SumColumns(s);
             w.Byte(0x81); // COLMETADATA
             w.UInt16((ushort)columns);

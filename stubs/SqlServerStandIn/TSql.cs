@@ -42,22 +42,22 @@ namespace SqlServerStandIn
             return Math.Min(i, tokens.Count - 1);
         }
 
-        /// <summary>The items of a SELECT's column list that are a CAST(... AS type) (type: bit, nvarchar ...; SQLite types none of them).</summary>
-        public static HashSet<string> BitColumns(List<Token> s, string type = "BIT")
+        /// <summary>The items of a SELECT's column list that are a CAST(... AS type) (type: BIT, DECIMAL, NVARCHAR ...; SQLite types none of them).</summary>
+        public static HashSet<string> CastColumns(List<Token> s, string type)
         {
             // By the column's name (its alias, or its place when it has none and no * comes before
             // it): a * stands for many columns.
-            var bits = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            var casts = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             int depth = 0, item = 0;
-            bool bit = false, star = false;
+            bool cast = false, star = false;
             for (int i = 1; i < s.Count && s[0].Upper == "SELECT"; i++)
             {
                 bool end = depth == 0 && (s[i].Is(",") || s[i].Upper == "FROM");
-                if (end && bit)
-                    bits.Add(s[i - 1].IsName && !s[i - 2].Is(".") ? s[i - 1].Name : star ? "" : "#" + item);
+                if (end && cast)
+                    casts.Add(s[i - 1].IsName && !s[i - 2].Is(".") ? s[i - 1].Name : star ? "" : "#" + item);
                 if (end)
                 {
-                    bit = false;
+                    cast = false;
                     item++;
                 }
                 if (depth == 0 && s[i].Upper == "FROM")
@@ -65,9 +65,9 @@ namespace SqlServerStandIn
                 star |= s[i].Is("*");
                 depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
                 if (s[i].Upper == type && s[i - 1].Upper == "AS" && i + 1 < s.Count && (s[i + 1].Is(")") || s[i + 1].Is("(")))
-                    bit = true;
+                    cast = true;
             }
-            return bits;
+            return casts;
         }
 
         /// <summary>
