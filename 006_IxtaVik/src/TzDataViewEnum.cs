@@ -3,6 +3,7 @@ namespace IxtaVik
 	public enum TzDataViewEnum
 	{
 		Account,
+		[TzDataViewType(typeof(TzAccountDataView))]
 		AccountDataView,
 		atTransaction,
 		avCreditor,

@@ -11,7 +11,7 @@ namespace JalraRex
         /// <summary>
         /// The accounts of the client (clientFID; -1: the session's client) ordered by code, with
         /// their balance columns (balance, balanceFC) for the callers to fill, through
-        /// DBManager (its table set to Account): of the account types accTypes (every type without
+        /// DBManager (its table set to Account, its criteria kept): of the account types accTypes (every type without
         /// them or with Full), only money accounts when onlyMoney, closed accounts only when
         /// withInactive. The accounts the postings of dt_Posting use (accountFID, vatAccountFID) are
         /// in the list whatever they are, so a stored transaction always finds its accounts. The
@@ -72,7 +72,11 @@ namespace JalraRex
 
         private static void SetAccountSelect(TzDBManager DBManager, int clientID)
         {
+            // Setting the table starts the select over: the caller's conditions (a data view's
+            // filter) stay.
+            TzCriteria given = DBManager.Criteria;
             DBManager.Table = TzTable.Account;
+            DBManager.Criteria = given;
             DBManager.SelFlt = DBManager.SelFlt.All;
             DBManager.FrnFlt = DBManager.FrnFlt.Empty | TzAccountFrnFilter.CurrencyCode;
             DBManager.Criteria.Add(TzAccountFrnFilter.ClientFID, TzSQLOperator.Equal, clientID);

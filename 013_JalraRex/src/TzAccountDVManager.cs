@@ -3,7 +3,7 @@ using IxtaVik;
 
 namespace JalraRex {
   /// <summary>
-  /// Account view. Sends the accounts and the client's currency codes.
+  /// Account view. Sends the accounts of the view's filter and the client's currency codes.
   /// </summary>
   class TzAccountDVManager : TzDBDataViewManager {
     internal TzAccountDVManager(TzNetClient TZ_CI) : base(TZ_CI) {}
@@ -17,8 +17,13 @@ namespace JalraRex {
       TzDBManager dbm = new TzDBManager(TZ_CI, false);
       TzCommandError cError = base.FillSchema();
 
+      // The accounts that the view's filter lets through.
+      TzDBManager accountDbm = new TzDBManager(TZ_CI);
+      cError = FillDBManagerCriteria(accountDbm);
+      if(cError != TzCommandError.None)
+        return cError;
       DataTable cAccountTable = null;
-      cError = OnAT.GetAccountTable(TZ_CI, ref cAccountTable, -1);
+      cError = OnAT.GetAccountTable(TZ_CI, accountDbm, TzTransactionType.None, null, false, true, null, ref cAccountTable);
       if(cError != TzCommandError.None)
         return cError;
 

@@ -333,6 +333,29 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// The accounts' data view with a filter on the code (1000 to 1999): its answer lists only
+        /// the matching accounts of the client, with their columns, and the view with its filter.
+        /// </summary>
+        [Fact]
+        public void AccountDataViewWithAFilterAnswersTheMatchingAccounts()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                ReportTests.SeedLedgerAndReport(clientDB);
+                int code = (int)TzAccountDataView.code;
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetDataView, out answer,
+                    Row("DataView", "dataViewID", Guid.Empty, "dataViewEnumFID", (int)TzDataViewEnum.Account, "name", "", "topValue", 0, "comment", "", "isDefault", false, "state", (int)TzDataViewState.Main, "useImmediate", false),
+                    Row("DataViewInfo", "action", (int)TzDVActionEnum.NONE, "mode", (int)TzDataViewMode.GRID, "withSchema", true),
+                    Row("CriteriaField", "itemFID", code, "singleValue", "", "firstValue", "1000", "lastValue", "1999", "isEqual", false, "isEmpty", false, "isInverted", false)));
+                DataRow[] accounts = answer.Tables["Account"].Rows.Cast<DataRow>().ToArray();
+                Assert.Equal(new object[] { "1000", "1020" }, accounts.Select(r => r["code"]));
+                Assert.Equal(new object[] { "Cash", "Bank" }, accounts.Select(r => r["name"]));
+                Assert.Equal("1999", answer.Tables["CriteriaField"].Select("itemFID = " + code).Single()["lastValue"]);
+            });
+        }
+
+        /// <summary>
         /// A text of the session's language is written (a new string for every language of the
         /// database), changed, and read back changed.
         /// </summary>
