@@ -3,6 +3,7 @@ namespace IxtaVik
 	public enum TzPostingTypeEnum
 	{
 		BalanceCarryForward,
-		PostCostCenterAccounting
+		// A cost centre's posting: the posting type CCPosting.
+		PostCostCenterAccounting = TzPostingType.CCPosting
 	}
 }

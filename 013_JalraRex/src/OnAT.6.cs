@@ -148,6 +148,10 @@ namespace JalraRex
 
 
 			PrepareDBM(ref dbm, topValue);
+			// The posting columns the statement reads below.
+			dbm.SelFlt = dbm.SelFlt | TzPostingFilter.MainAccountFID | TzPostingFilter.CounterAccountFID | TzPostingFilter.TransactionFID | TzPostingFilter.Text | TzPostingFilter.IsDebit
+				| TzPostingFilter.Amount | TzPostingFilter.FCAmount | TzPostingFilter.VATAmount | TzPostingFilter.VATFCAmount | TzPostingFilter.PostingTypeFID;
+			dbm.FrnFlt = dbm.FrnFlt | TzPostingFrnFilter.DocumentDate;
 
 			// Captured right after PrepareDBM, so the output schema starts from the fields
 			// prepared for the posting select.
@@ -241,6 +245,11 @@ namespace JalraRex
 			if (dtRetPostings == null)
 			{
 				fieldsFlt |= TzFilter.EmptyFilter | TzPostingFrnFilter.VatCode;
+				// The columns the statement writes into its rows.
+				fieldsFlt |= TzFilter.EmptyFilter | TzPostingFrnFilter.DebitAmount | TzPostingFrnFilter.CreditAmount | TzPostingFrnFilter.DebitFcAmount | TzPostingFrnFilter.CreditFcAmount
+					| TzPostingFrnFilter.GrossAmount | TzPostingFrnFilter.GrossFcAmount | TzPostingFrnFilter.Balance | TzPostingFrnFilter.BalanceFC | TzPostingFrnFilter.IsKCAccount
+					| TzPostingFrnFilter.AccountCode | TzPostingFrnFilter.AccountName | TzPostingFrnFilter.AccountName2 | TzPostingFrnFilter.CurrencyCode | TzPostingFrnFilter.CurrencyFID
+					| TzPostingFilter.IsInvisible | TzPostingFilter.IsCFPosting | TzPostingFilter.ExchangeRate | TzPostingFilter.MODIFYDATE;
 				TzDataRow row = new TzDataRow(TzTable.Postings);
 				dtRetPostings = row.CreateTableSchema(fieldsFlt);
 			}

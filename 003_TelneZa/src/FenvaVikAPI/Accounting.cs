@@ -46,14 +46,14 @@ namespace FenvaVikAPI
 		public string FreeCode { get { return this["freeCode"].StringValue; } set { this["freeCode"].Value = value; } }
 	}
 
-	/// <summary>A posting as an account statement lists it.</summary>
+	/// <summary>A posting as an account statement lists it (OnAT.GetStatement's columns).</summary>
 	[TzTableName(TzTable.Balance)]
 	public class BalancePosting : TzDataRow
 	{
-		public decimal DebitAmount { get { return this[TzBalanceFilter.DebitAmount].DecimalValue; } set { this[TzBalanceFilter.DebitAmount].Value = value; } }
-		public decimal CreditAmount { get { return this[TzBalanceFilter.CreditAmount].DecimalValue; } set { this[TzBalanceFilter.CreditAmount].Value = value; } }
-		public decimal Balance { get { return this[TzBalanceFilter.Balance].DecimalValue; } set { this[TzBalanceFilter.Balance].Value = value; } }
-		public decimal BalanceFC { get { return this[TzBalanceFilter.BalanceFC].DecimalValue; } set { this[TzBalanceFilter.BalanceFC].Value = value; } }
+		public decimal DebitAmount { get { return this[TzPostingFrnFilter.DebitAmount].DecimalValue; } set { this[TzPostingFrnFilter.DebitAmount].Value = value; } }
+		public decimal CreditAmount { get { return this[TzPostingFrnFilter.CreditAmount].DecimalValue; } set { this[TzPostingFrnFilter.CreditAmount].Value = value; } }
+		public decimal Balance { get { return this[TzPostingFrnFilter.Balance].DecimalValue; } set { this[TzPostingFrnFilter.Balance].Value = value; } }
+		public decimal BalanceFC { get { return this[TzPostingFrnFilter.BalanceFC].DecimalValue; } set { this[TzPostingFrnFilter.BalanceFC].Value = value; } }
 	}
 
 	/// <summary>A chart of accounts: its tree (Nodes) and all its items (TreeItems).</summary>

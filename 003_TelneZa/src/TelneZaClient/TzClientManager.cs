@@ -376,12 +376,12 @@ namespace TelneZaClient
 			return error;
 		}
 
-		/// <summary>The postings of an account between two dates (BalancePosting rows), from the posting data view.</summary>
+		/// <summary>The postings of an account between two dates (BalancePosting rows), from the account's statement.</summary>
 		public TzCommandError GetAccountPostings(int accountID, DateTime dateFrom, DateTime dateUntil, out IData data)
 		{
 			DataRowList<BalancePosting> postings = new DataRowList<BalancePosting>();
-			TzCommandError error = Query(TzCommand.GetDataView, ds => ReadList(ds, postings, ds.Tables.Count > 0 ? ds.Tables[0].TableName : null),
-				InputTable("DataView", "dataViewEnumFID", (int)new TzDataViewPosting().DataViewEnum, "accountID", accountID, "dateFrom", dateFrom, "dateUntil", dateUntil));
+			TzCommandError error = Query(TzCommand.GetAccountStatement, ds => ReadList(ds, postings, ds.Tables.Count > 0 ? ds.Tables[0].TableName : null),
+				InputTable("Search", "accountID", accountID, "dateFrom", dateFrom, "dateUntil", dateUntil));
 			data = postings;
 			return error;
 		}

@@ -13,6 +13,9 @@ namespace IxtaVik
 		Account_FID = AccountFID,
 		accountFID = AccountFID,
 		ceAccountFID = AccountFID,
+		// The account statement (OnAT.GetStatement) lists a posting under its account (MainAccountFID) and
+		// its VAT part under its VAT account (CounterAccountFID).
+		MainAccountFID = AccountFID,
 		[TzField("Account_IsDebitAccount", TzFieldType.False)]
 		Account_IsDebitAccount,
 		[TzField("Account_NetAmountInConvertedCurrency", TzFieldType.Decimal0)]
@@ -96,8 +99,6 @@ namespace IxtaVik
 		CostFID,
 		[TzField("CostID", TzFieldType.Integer1m)]
 		CostID,
-		[TzField("CounterAccountFID", TzFieldType.Integer1m)]
-		CounterAccountFID,
 		[TzField("Credit", TzFieldType.Decimal0)]
 		Credit,
 		[TzField("CreditDebitInd", TzFieldType.False)]
@@ -249,8 +250,6 @@ namespace IxtaVik
 		LockFlag,
 		[TzField("LodgementFID", TzFieldType.Integer1m)]
 		LodgementFID,
-		[TzField("MainAccountFID", TzFieldType.Integer1m)]
-		MainAccountFID,
 		MainGroupUnit,
 		[TzField("MeasurementUnitFID", TzFieldType.Integer1m)]
 		MeasurementUnitFID,
@@ -389,6 +388,7 @@ namespace IxtaVik
 		VATAccountFID,
 		VATAccount_FID = VATAccountFID,
 		VatAccountFID = VATAccountFID,
+		CounterAccountFID = VATAccountFID,
 		[TzField("VATAmount", TzFieldType.Decimal0)]
 		VATAmount,
 		VATAMOUNT = VATAmount,

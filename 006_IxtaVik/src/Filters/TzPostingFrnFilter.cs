@@ -36,7 +36,11 @@ namespace IxtaVik
 		AcctBgColor,
 		AcctName,
 		AcctNo,
+		// The schema's account types hold no balance or active flag: no type is a balance type, every
+		// type is active.
+		[TzField("AccTypeBalance", TzFieldType.False)]
 		AccTypeBalance,
+		[TzField("AccTypeIsActive", TzFieldType.True)]
 		AccTypeIsActive,
 		AdvisorFID,
 		AltAccList,
@@ -126,6 +130,7 @@ namespace IxtaVik
 		DocDate,
 		DOCDATE = DocDate,
 		DocRegDate = DocDate,
+		DocumentDate = DocDate,
 		DocEntryID,
 		DocID,
 		DocNum,
@@ -135,8 +140,6 @@ namespace IxtaVik
 		DocRelType,
 		DocText,
 		DocTypeName,
-		[TzField("DocumentDate", TzFieldType.Date)]
-		DocumentDate,
 		[TzField("DTP_TransactionType", TzFieldType.Integer0)]
 		DTP_TransactionType,
 		EffectCount,
@@ -516,6 +519,27 @@ namespace IxtaVik
 		woBValueForControl,
 		woBWithholdingtax,
 		woBWithholdingtaxBase,
-		woBWriteOffSum
+		woBWriteOffSum,
+		// The account statement's columns (OnAT.GetStatement): each posting's amount by side, its
+		// gross amount and the account's running balance, in home and foreign currency.
+		[TzField("debitAmount", TzFieldType.Decimal0)]
+		DebitAmount,
+		[TzField("creditAmount", TzFieldType.Decimal0)]
+		CreditAmount,
+		[TzField("debitFcAmount", TzFieldType.Decimal0)]
+		DebitFcAmount,
+		[TzField("creditFcAmount", TzFieldType.Decimal0)]
+		CreditFcAmount,
+		[TzField("grossAmount", TzFieldType.Decimal0)]
+		GrossAmount,
+		[TzField("grossFcAmount", TzFieldType.Decimal0)]
+		GrossFcAmount,
+		[TzField("balance", TzFieldType.Decimal0)]
+		Balance,
+		[TzField("balanceFC", TzFieldType.Decimal0)]
+		BalanceFC,
+		[TzField("isKCAccount", TzFieldType.False)]
+		IsKCAccount,
+		AccountName2
 	}
 }

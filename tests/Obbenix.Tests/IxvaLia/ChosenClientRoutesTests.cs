@@ -92,7 +92,8 @@ namespace Obbenix.Tests.IxvaLia
         /// The ledger: a chart with Cash 1000 and Sales 3000 made by the chart's commands and a
         /// number range; its accounts, chart, tree and account area are listed; a booking posted
         /// through the route gets document number 1, is listed, books its amount on the
-        /// accounts' balances and the chart's monthly statement; a booking dated before the fiscal
+        /// accounts' balances, the chart's monthly statement and the account's statement (the opening
+        /// balance, then the posting with its balance); a booking dated before the fiscal
         /// year is refused with the server's message.
         /// </summary>
         [Fact]
@@ -124,6 +125,9 @@ namespace Obbenix.Tests.IxvaLia
                 JToken statement = Call(client, HttpMethod.Get, Client + "charts/statement?code=1000&date=2026-03-01&periodName=month&periodsCount=2");
                 Assert.Equal(new[] { 2, 3 }, statement["periodBalances"].Select(b => (int)b["period"]["number"]));
                 Assert.All(statement["periodBalances"], b => Assert.Equal(100m, (decimal)b["amount"]));
+                JToken lines = Call(client, HttpMethod.Get, Year + "accounts/1/statement?dateFrom=2026-01-01&dateUntil=2026-12-31");
+                Assert.Equal(new[] { 0m, 100m }, lines.Select(l => (decimal)l["debitAmount"]));
+                Assert.Equal(new[] { 0m, 100m }, lines.Select(l => (decimal)l["balance"]));
 
                 JToken refused = Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2025-02-10T00:00:00\",\"postings\":[" + string.Format(posting, 1, "true", 100, 0) + "," + string.Format(posting, 2, "false", 100, 1) + "]}", HttpStatusCode.BadRequest);
                 Assert.Equal("Fiscal Year Not Found", (string)refused["message"]);
