@@ -83,24 +83,32 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// The DataTable with the rows added to Rows: a new row of this table (NewRow) joins it, a row
-		/// of another table is imported once (its missing columns added) and its values are taken
-		/// again at each use.
+		/// The DataTable with the rows of Rows, in their order: a new row of this table (NewRow) joins
+		/// it, a row of another table is imported once (its missing columns added) and its values are
+		/// taken again at each use; a row taken out of Rows leaves it (one marked deleted stays). The
+		/// rows keep their state (Unchanged, Modified, Added, Deleted).
 		/// </summary>
 		private DataTable Synced
 		{
 			get
 			{
+				List<DataRow> rows = new List<DataRow>();
 				foreach (TzDataRow row in m_rows)
 				{
 					if (row.Row.Table == m_table && row.Row.RowState == DataRowState.Detached)
 						m_table.Rows.Add(row.Row);
+					DataRow imported;
 					if (row.Row.Table == m_table || row.Row.RowState == DataRowState.Deleted)
+					{
+						if (row.Row.Table == m_table)
+							rows.Add(row.Row);
+						else if (m_imported.TryGetValue(row, out imported))
+							rows.Add(imported);
 						continue;
+					}
 					foreach (DataColumn column in row.Row.Table.Columns)
 						if (!m_table.Columns.Contains(column.ColumnName))
 							m_table.Columns.Add(column.ColumnName, column.DataType);
-					DataRow imported;
 					if (!m_imported.TryGetValue(row, out imported))
 					{
 						imported = m_table.NewRow();
@@ -109,9 +117,49 @@ namespace IxtaVik
 					}
 					foreach (DataColumn column in row.Row.Table.Columns)
 						imported[column.ColumnName] = row.Row[column];
+					rows.Add(imported);
 				}
+				HashSet<TzDataRow> listed = new HashSet<TzDataRow>(m_rows);
+				foreach (TzDataRow row in m_imported.Keys.Where(r => !listed.Contains(r)).ToList())
+					m_imported.Remove(row);
+				rows = rows.Distinct().ToList();
+				HashSet<DataRow> kept = new HashSet<DataRow>(rows);
+				List<DataRow> current = m_table.Rows.Cast<DataRow>().ToList();
+				foreach (DataRow row in current.Where(r => !kept.Contains(r) && r.RowState != DataRowState.Deleted))
+					Detach(row, row.ItemArray);
+				current = current.Where(kept.Contains).ToList();
+				int same = 0;
+				while (same < rows.Count && current[same] == rows[same])
+					same++;
+				foreach (DataRow row in rows.Skip(same))
+					MoveToEnd(row);
 				return m_table;
 			}
+		}
+
+		/// <summary>Puts a row of the table at its end, with its state and its original and current values.</summary>
+		private void MoveToEnd(DataRow row)
+		{
+			DataRowState state = row.RowState;
+			object[] original = row.HasVersion(DataRowVersion.Original) ? m_table.Columns.Cast<DataColumn>().Select(c => row[c, DataRowVersion.Original]).ToArray() : null;
+			object[] current = row.HasVersion(DataRowVersion.Current) ? row.ItemArray : null;
+			Detach(row, original ?? current);
+			m_table.Rows.Add(row);
+			if (original == null)
+				return;
+			row.AcceptChanges();
+			if (state == DataRowState.Deleted)
+				row.Delete();
+			else if (state == DataRowState.Modified)
+				row.ItemArray = current;
+		}
+
+		/// <summary>Takes a row out of the table, holding values as a new row does (Rows.Add adds it again).</summary>
+		private void Detach(DataRow row, object[] values)
+		{
+			m_table.Rows.Remove(row);
+			row.BeginEdit();
+			row.ItemArray = values;
 		}
 
 		public IEnumerator<TzDataRow> GetEnumerator()

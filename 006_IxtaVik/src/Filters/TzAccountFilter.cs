@@ -13,12 +13,12 @@ namespace IxtaVik
 		Guid = AccountID,
 		ceAccountFID = AccountID,
 		tz_ID = AccountID,
+		AccountFID = AccountID,
+		accountFID = AccountID,
 		Aac,
 		accName,
 		[TzField("accountClassFID", TzFieldType.Integer1m)]
 		accountClassFID,
-		AccountFID,
-		accountFID = AccountFID,
 		AccountGroupFID,
 		AccountNo,
 		// The account type: AccTypeFID, as the code reads it by name (row["accTypeFID"]).

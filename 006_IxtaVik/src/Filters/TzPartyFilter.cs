@@ -8,6 +8,8 @@ namespace IxtaVik
 		partyID = PartyID,
 		ID = PartyID,
 		ceLocalFID = PartyID,
+		PartyFID = PartyID,
+		partyFID = PartyID,
 		address1,
 		address2,
 		[TzField("ADDResSNUMBER", TzFieldType.Integer0)]
@@ -50,9 +52,6 @@ namespace IxtaVik
 		name = Name,
 		ceTechNotation = Name,
 		Party,
-		[TzField("PartyFID", TzFieldType.Integer1m)]
-		PartyFID,
-		partyFID = PartyFID,
 		[TzField("PartyFreeNumber", TzFieldType.String)]
 		PartyFreeNumber,
 		[TzField("PartyName", TzFieldType.String)]

@@ -7,6 +7,8 @@ namespace IxtaVik
 		PayMethodID,
 		ID = PayMethodID,
 		ceFID = PayMethodID,
+		PayMethodFID = PayMethodID,
+		payMethodFID = PayMethodID,
 		[TzField("AccID", TzFieldType.Integer1m)]
 		AccID,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
@@ -46,9 +48,6 @@ namespace IxtaVik
 		PayKey,
 		[TzField("PaymentMethodID", TzFieldType.Integer1m)]
 		PaymentMethodID,
-		[TzField("PayMethodFID", TzFieldType.Integer1m)]
-		PayMethodFID,
-		payMethodFID = PayMethodFID,
 		PayRole,
 		Payslip,
 		payslipCode,

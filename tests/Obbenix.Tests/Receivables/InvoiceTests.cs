@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -82,6 +84,53 @@ namespace Obbenix.Tests.Receivables
                     Assert.Equal((side.Item2.ID, side.Item3, "Muster AG", true), ((Guid)row["invoiceID"], (string)row["text"], (string)row["partyName"], (bool)row["isOpen"]));
                     Assert.Equal((side.Item2.TotalAmount, side.Item2.TotalAmount, side.Item2.DueDate), ((decimal)row["totalAmount"], (decimal)row["balance"], (DateTime)row["dueDate"]));
                     Assert.Equal((side.Item1 == "receivables" ? "1100" : "2000", "CHF"), ((string)row["accountCode"], (string)row["currencyCode"]));
+                }
+            });
+        }
+
+        /// <summary>
+        /// A received e-invoice of 538.50 read with its postings (GetInvoice of an invoice related to
+        /// the e-invoice, through the client class's query): the postings of a financial discount
+        /// article and of no amount are left out, and the pay method's posting made for the invoice
+        /// (the one the invoice text is set on) comes first.
+        /// </summary>
+        [Fact]
+        public void EInvoicePostingsLeaveOutDiscountArticlesAndNoAmounts()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                Party party = Books.Party(manager, "Muster AG");
+                Books.Run(clientDB, "UPDATE Creditor SET PayMethodFID = @payMethod", new SqlParameter("@payMethod", party.Creditor.PayMethods.Single().ID));
+                var invoice = new TzDataRow(TzTable.Invoice);
+                invoice[TzInvoiceFilter.PersonRoleFID].Value = (int)TzPersonRole.Creditor;
+                invoice[TzInvoiceFilter.PartyFID].Value = party.ID;
+                invoice[TzInvoiceFilter.TotalAmount].Value = 538.5m;
+                invoice[TzInvoiceFrnFilter.RelatedInvoiceFID].Value = "E-2026-17";
+                using (var query = new TzQuery(TzCommand.GetInvoice))
+                {
+                    query.DS.Tables.Add(new TzDataRow(TzTable.Transaction).ExportToDataTable());
+                    query.DS.Tables.Add(invoice.ExportToDataTable());
+                    DataTable postings = null;
+                    foreach (var kind in new[] { Tuple.Create(0, 538.5m, "Paper"), Tuple.Create(1, 10.77m, "Discount article"), Tuple.Create(0, 0m, "Note") })
+                    {
+                        var posting = new TzDataRow(TzTable.Posting);
+                        posting[TzPostingFrnFilter.InvoicePostingTypeFID].Value = kind.Item1;
+                        posting[TzPostingFilter.Amount].Value = kind.Item2;
+                        posting[TzPostingFilter.TransactionTextDefault].Value = kind.Item3;
+                        if (postings == null)
+                            query.DS.Tables.Add(postings = posting.ExportToDataTable());
+                        else
+                            postings.ImportRow(posting.Row);
+                    }
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                    {
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                        DataRow[] answered = reply.DS.Tables["Posting"].Rows.Cast<DataRow>().ToArray();
+                        Assert.Equal(new[] { 538.5m, 538.5m }, answered.Select(r => (decimal)r["amount"]));
+                        Assert.Equal(Books.Creditors, (int)answered[0]["accountFID"]);
+                        Assert.Equal("Paper", answered[1]["transactionTextDefault"]);
+                    }
                 }
             });
         }
