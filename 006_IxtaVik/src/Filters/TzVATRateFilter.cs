@@ -13,22 +13,21 @@ namespace IxtaVik
 		Rate1,
 		Rate2,
 		Rate3,
-		[TzField("TzVATFID", TzFieldType.Integer1m)]
-		TzVATFID,
-		[TzField("TzVATPeriod", TzFieldType.Integer0)]
-		TzVATPeriod,
 		[TzField("TzVATQuote", TzFieldType.Decimal0)]
 		TzVATQuote,
 		[TzField("TzVATRate", TzFieldType.Decimal0)]
 		TzVATRate,
 		VATCatID,
+		// The rate's VAT code (its rates go with it) and VAT period, as the import, the saves and the reports spell them.
+		[TzField("VatFID", TzFieldType.Integer1m), TzJoin(TzVATFilter.VatID, TzRemoveConstraint.Auto)]
 		VatFID,
 		VATFID = VatFID,
-		[TzField("VATID", TzFieldType.Integer1m)]
-		VATID,
+		VATID = VatFID,
+		TzVATFID = VatFID,
+		[TzField("VATPeriodFID", TzFieldType.Integer1m)]
 		VATPeriodFID,
 		VatPeriodFID = VATPeriodFID,
-		[TzField("VATPeriodID", TzFieldType.Integer1m)]
-		VATPeriodID
+		VATPeriodID = VATPeriodFID,
+		TzVATPeriod = VATPeriodFID
 	}
 }

@@ -165,6 +165,36 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// A VAT code with its rate in the current VAT period (OnMDVat): saved (the code and its
+        /// VATRate row), listed with its rate by the client class (VatGet), saved again with another
+        /// rate, deleted with its rates (VatDelete) and no more listed.
+        /// </summary>
+        [Fact]
+        public void VatCodeWithItsRateIsSavedListedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataTable code = Row("Vat", "vatID", -1, "vatPeriodFID", manager.VatPeriod.ID, "code", "V81", "description", "VAT 8.1 %",
+                    "accountFID", -1, "isInclusive", true, "isInputTax", false, "rate", 8.1m, "quote", 0m);
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatSave, out answer, code.Copy()));
+                Assert.Equal(TzCommandError.OK, manager.LoadVATCodes());
+                Assert.Equal(8.1m, manager.VATCodes.Single().Rate);
+
+                code.Rows[0]["vatID"] = manager.VATCodes[0].ID;
+                code.Rows[0]["rate"] = 8m;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatSave, out answer, code.Copy()));
+                Assert.Equal(TzCommandError.OK, manager.LoadVATCodes());
+                Assert.Equal(8m, manager.VATCodes.Single().Rate);
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatDelete, out answer, Row("Vat", "vatID", manager.VATCodes[0].ID)));
+                Assert.Equal(TzCommandError.OK, manager.LoadVATCodes());
+                Assert.Empty(manager.VATCodes);
+                Assert.Equal(0, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM VATRate"));
+            });
+        }
+
+        /// <summary>
         /// The plugins' kinds (TzCountryCmdPlugin, TzCurrencyCmdPlugin): a country and a currency
         /// saved, listed by the client class, deleted by their key and no more listed.
         /// </summary>
@@ -237,7 +267,7 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// The chosen client's export (ExportClient as an export of the client): its tables with the
-        /// client, its fiscal year and VAT period; then its deletion (DeleteClient): its rows are gone
+        /// client, its fiscal year and VAT period; then its deletion (DeleteClient): its rows (its VAT codes' rates too) are gone
         /// and the server lists it no more. A second client keeps the database (the deletion of a
         /// database's last client drops the database through SMO, which does not run under Mono).
         /// </summary>
@@ -256,10 +286,11 @@ namespace Obbenix.Tests.JalraRex
                 using (var cn = new SqlConnection(builder.ToString()))
                 {
                     cn.Open();
-                    new SqlCommand("INSERT INTO Client (Guid, Name) VALUES (NEWID(), 'Archive')", cn).ExecuteNonQuery();
+                    new SqlCommand("INSERT INTO Client (Guid, Name) VALUES (NEWID(), 'Archive'); INSERT INTO Vat (ClientFID, Code) VALUES (1, 'V81'); INSERT INTO VATRate (VatFID, VATPeriodFID, Rate) VALUES (1, 1, 8.1)", cn).ExecuteNonQuery();
                     Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteClient, out answer, Row("Client", "GUID", manager.Client.GUID, "removeDMS", false)));
                     Assert.Equal("Archive", new SqlCommand("SELECT Name FROM Client", cn).ExecuteScalar());
                     Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM FiscalYear", cn).ExecuteScalar());
+                    Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM VATRate", cn).ExecuteScalar());
                 }
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
                 Assert.DoesNotContain(answer.Tables["Client"].Rows.Cast<DataRow>(), r => (string)r["Name"] == "Demo");
