@@ -15,10 +15,12 @@ namespace IxtaVik
 		Fkey_VATPeriod,
 		[TzField("IgnoreDiv", TzFieldType.Decimal0)]
 		IgnoreDiv,
+		[TzField("IsInclusive", TzFieldType.False)]
 		IsInclusive,
 		[TzField("IsInputTax", TzFieldType.False)]
 		IsInputTax,
 		Percent,
+		[TzField("Quote", TzFieldType.Decimal0)]
 		Quote,
 		// The VAT code's rate in the VAT period the parameter Language gives (as its callers set it).
 		[TzField("Rate", TzFieldType.Decimal0)]

@@ -3,9 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.VATPeriod)]
 	public enum TzVATPeriodFilter
 	{
+		[TzField("ID", TzFieldType.Integer1m)]
 		ID,
-		[TzField("Accountancy", TzFieldType.Date)]
-		Accountancy,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
@@ -15,8 +14,10 @@ namespace IxtaVik
 		DateFrom,
 		dateFrom = DateFrom,
 		DateBegin = DateFrom,
-		[TzField("DateTo", TzFieldType.Date)]
-		DateTo,
+		// The period's start as the VAT period's handlers (OnMDVatPeriod) and the client cache's
+		// period ends (the day before the next period's DateTo) spell it.
+		Accountancy = DateFrom,
+		DateTo = DateFrom,
 		[TzField("DateVATPeriodFrom", TzFieldType.Date)]
 		DateVATPeriodFrom,
 		[TzField("FilterBody", TzFieldType.Guid)]

@@ -18,13 +18,13 @@ namespace IxtaVik
 		[TzField("TzVATRate", TzFieldType.Decimal0)]
 		TzVATRate,
 		VATCatID,
-		// The rate's VAT code (its rates go with it) and VAT period, as the import, the saves and the reports spell them.
+		// The rate's VAT code and VAT period (their rates go with them), as the import, the saves and the reports spell them.
 		[TzField("VatFID", TzFieldType.Integer1m), TzJoin(TzVATFilter.VatID, TzRemoveConstraint.Auto)]
 		VatFID,
 		VATFID = VatFID,
 		VATID = VatFID,
 		TzVATFID = VatFID,
-		[TzField("VATPeriodFID", TzFieldType.Integer1m)]
+		[TzField("VATPeriodFID", TzFieldType.Integer1m), TzJoin(TzVATPeriodFilter.ID, TzRemoveConstraint.Auto)]
 		VATPeriodFID,
 		VatPeriodFID = VATPeriodFID,
 		VATPeriodID = VATPeriodFID,

@@ -195,6 +195,35 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// A VAT period with its VAT codes' rates (OnMDVatPeriod): a period from 1 July saved with
+        /// code V81 at 8.1 % (VatPeriodSave: the period, the code and its rate in it), read by the
+        /// period's wizard (VatPeriodWizard: the latest period and its codes), deleted with its
+        /// rates (VatPeriodDelete).
+        /// </summary>
+        [Fact]
+        public void VatPeriodWithItsCodesRatesIsSavedReadAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatPeriodSave, out answer, Row("VATPeriod", "ID", -1, "DateFrom", new DateTime(2026, 7, 1), "LinkVATReport", Guid.Empty),
+                    Row("Vat", "VatID", -1, "Code", "V81", "Description", "VAT 8.1 %", "AccountFID", -1, "IsInclusive", true, "IsInputTax", false, "Rate", 8.1m, "Quote", 0m),
+                    new TzDataTable(TzTable.VatPeriodGroup).Export(), new TzDataTable(TzTable.VatGroupDetail).Export()));
+                int period = (int)answer.Tables["VATPeriod"].Rows[0]["ID"];
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatPeriodWizard, out answer, Row("VATPeriod", "ID", -1)));
+                Assert.Equal(period, answer.Tables["VATPeriod"].Rows[0]["ID"]);
+                DataRow code = answer.Tables["Vat"].Rows.Cast<DataRow>().Single();
+                Assert.Equal(("V81", period), ((string)code["Code"], (int)code["VATPeriodFID"]));
+                Assert.Equal(8.1m, Receivables.Books.Scalar(clientDB, "SELECT Rate FROM VATRate"));
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatPeriodDelete, out answer, Row("VATPeriod", "ID", period)));
+                Assert.Equal(1, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM VATPeriod"));
+                Assert.Equal(0, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM VATRate"));
+            });
+        }
+
+        /// <summary>
         /// The plugins' kinds (TzCountryCmdPlugin, TzCurrencyCmdPlugin): a country and a currency
         /// saved, listed by the client class, deleted by their key and no more listed.
         /// </summary>
