@@ -25,7 +25,8 @@ namespace JalraRex
         private ConcurrentDictionary<string, ObbenixSQLServer> serverCache = new ConcurrentDictionary<string, ObbenixSQLServer>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
-        /// Returns null for an unknown name; a null name makes TryGetValue throw.
+        /// A server not checked here is one of the known servers (those of the instance's settings),
+        /// null for an unknown name; a null name makes TryGetValue throw.
         /// </summary>
         internal ObbenixSQLServer this[string name]
         {
@@ -33,7 +34,7 @@ namespace JalraRex
             {
                 ObbenixSQLServer tmp = null;
                 this.serverCache.TryGetValue(name, out tmp);
-                return tmp;
+                return tmp ?? ObbenixSQLServer.Find(name);
             }
         }
 

@@ -15,6 +15,7 @@ namespace SqlServerStandIn
         private readonly TdsWriter w;
         private Dictionary<string, object> variables;
         private byte doneToken;
+        private Exception caught;
 
         public BatchRunner(SqlEngine engine, TdsWriter writer)
         {
@@ -31,21 +32,67 @@ namespace SqlServerStandIn
             var statements = TSql.Split(sql);
             if (statements.Count == 0 && !inProc)
                 w.Done(done, 0, 0);
-            for (int i = 0; i < statements.Count; i++)
+            try
             {
-                ushort more = inProc || i < statements.Count - 1 ? TdsSession.DoneMore : (ushort)0;
-                try
-                {
-                    Run(statements[i], more);
-                }
-                catch (Exception e)
-                {
-                    var error = Translate(e);
-                    w.Error(error.Number, error.Severity, error.Message);
-                    w.Done(done, (ushort)(TdsSession.DoneError | (inProc ? TdsSession.DoneMore : 0)), 0);
-                    return;
-                }
+                for (int i = 0; i < statements.Count;)
+                    i = RunUnit(statements, i, false, inProc);
             }
+            catch (Exception e)
+            {
+                var error = Translate(e);
+                w.Error(error.Number, error.Severity, error.Message);
+                w.Done(done, (ushort)(TdsSession.DoneError | (inProc ? TdsSession.DoneMore : 0)), 0);
+            }
+        }
+
+        private static bool Is(List<Token> s, string first, string second = null) => s[0].Upper == first && (s.Count > 1 ? s[1].Upper : null) == second;
+
+        /// <summary>
+        /// Runs (or, skipped, passes over) the statement at i with what belongs to it: IF's statement and
+        /// its ELSE, the statements of BEGIN ... END, BEGIN TRY ... END TRY and its BEGIN CATCH ... END CATCH.
+        /// Returns the index after it.
+        /// </summary>
+        private int RunUnit(List<List<Token>> statements, int i, bool skip, bool inProc)
+        {
+            var s = statements[i];
+            if (s[0].Upper == "IF" && i + 1 < statements.Count)
+            {
+                bool condition = !skip && Condition(s);
+                int next = RunUnit(statements, i + 1, skip || !condition, inProc);
+                if (next < statements.Count && Is(statements[next], "ELSE"))
+                    next = RunUnit(statements, next + 1, skip || condition, inProc);
+                return next;
+            }
+            if (Is(s, "BEGIN") || Is(s, "BEGIN", "TRY") || Is(s, "BEGIN", "CATCH"))
+            {
+                string end = s.Count > 1 ? s[1].Upper : null;
+                Exception failed = null;
+                for (i++; i < statements.Count && !Is(statements[i], "END", end);)
+                {
+                    try
+                    {
+                        i = RunUnit(statements, i, skip || failed != null, inProc);
+                    }
+                    catch (Exception e) when (end == "TRY")
+                    {
+                        failed = e;
+                        i++;
+                    }
+                }
+                i++;
+                // BEGIN CATCH ... END CATCH runs when its TRY failed; its THROW raises that error again.
+                if (end == "TRY" && i < statements.Count && Is(statements[i], "BEGIN", "CATCH"))
+                {
+                    caught = failed;
+                    return RunUnit(statements, i, skip || failed == null, inProc);
+                }
+                return i;
+            }
+            if (!skip && s[0].Upper == "THROW" && caught != null)
+                throw caught;
+            if (!skip)
+                Run(s, inProc || i < statements.Count - 1 ? TdsSession.DoneMore : (ushort)0);
+            return i + 1;
         }
 
         private static TdsException Translate(Exception e)
@@ -93,6 +140,11 @@ namespace SqlServerStandIn
                 case "CREATE" when second == "DATABASE":
                     engine.CreateDatabase(s[2].Name);
                     break;
+                case "ALTER" when second == "DATABASE":
+                    break;
+                case "DROP" when second == "DATABASE":
+                    engine.DropDatabase(s[2].Name);
+                    break;
                 case "DECLARE":
                     Declare(s);
                     break;
@@ -107,14 +159,6 @@ namespace SqlServerStandIn
                 case "EXECUTE":
                     ExecuteProcedure(s);
                     break;
-                case "IF":
-                    var body = Branch(s);
-                    if (body != null && body.Count > 0)
-                    {
-                        Run(body, more);
-                        return;
-                    }
-                    break;
                 case "SELECT" when s.Count > 2 && s[1].Kind == TokenKind.Variable && s[2].Is("="):
                     Assign(s);
                     break;
@@ -125,23 +169,16 @@ namespace SqlServerStandIn
             w.Done(doneToken, more, 0);
         }
 
-        /// <summary>IF [NOT] EXISTS (query) statement [ELSE statement]: the statement to run, or null.</summary>
-        private List<Token> Branch(List<Token> s)
+        /// <summary>IF [NOT] EXISTS (query), or IF condition: whether it holds.</summary>
+        private bool Condition(List<Token> s)
         {
-            int k = s[1].Upper == "NOT" ? 2 : 1;
-            if (s.Count <= k + 1 || s[k].Upper != "EXISTS" || !s[k + 1].Is("("))
-                throw new TdsException(102, "The SQL Server stand-in takes IF [NOT] EXISTS (query) only.");
-            int close = TSql.Matching(s, k + 1), other = -1;
-            for (int i = close + 1, depth = 0; i < s.Count && other < 0; i++)
-            {
-                depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
-                if (depth == 0 && s[i].Upper == "ELSE")
-                    other = i;
-            }
-            bool exists = Convert.ToInt64(Evaluate(s.GetRange(k, close - k + 1))) != 0;
-            if (exists == (k == 1))
-                return s.GetRange(close + 1, (other < 0 ? s.Count : other) - close - 1);
-            return other < 0 ? null : s.GetRange(other + 1, s.Count - other - 1);
+            int k = s.Count > 1 && s[1].Upper == "NOT" ? 2 : 1;
+            if (s.Count > k + 1 && s[k].Upper == "EXISTS" && s[k + 1].Is("("))
+                return Convert.ToInt64(Evaluate(s.GetRange(k, TSql.Matching(s, k + 1) - k + 1))) != 0 == (k == 1);
+            var condition = new List<Token> { new Token { Kind = TokenKind.Word, Text = "CASE WHEN", Lead = " " } };
+            condition.AddRange(s.Skip(1));
+            condition.Add(new Token { Kind = TokenKind.Word, Text = "THEN 1 ELSE 0 END", Lead = " " });
+            return Convert.ToInt64(Evaluate(condition)) != 0;
         }
 
         private object Value(Token variable)
@@ -196,6 +233,8 @@ namespace SqlServerStandIn
                 {
                     targets.Add(s[i].Text);
                     i++;
+                    if (i + 1 < s.Count && s[i + 1].Lead == "")
+                        s[i + 1].Lead = " ";
                     continue;
                 }
                 select.Add(s[i]);
@@ -206,15 +245,24 @@ namespace SqlServerStandIn
                     variables[targets[i]] = result.Rows[result.Rows.Count - 1][i];
         }
 
-        /// <summary>EXEC: the extended procedure that reads the server's registry, for its backup directory.</summary>
+        /// <summary>
+        /// EXEC ('batch'), or EXEC of the extended procedure that reads the server's registry: its backup
+        /// directory and data root, no other value.
+        /// </summary>
         private void ExecuteProcedure(List<Token> s)
         {
+            if (s.Count > 3 && s[1].Is("(") && s[2].Kind == TokenKind.Text)
+            {
+                new BatchRunner(engine, w).Run(TSql.Unquote(s[2].Text), null, TdsSession.TokenDoneInProc);
+                return;
+            }
             var name = s.Skip(1).TakeWhile(t => t.IsName || t.Is(".")).LastOrDefault();
             if (name == null || !name.Name.Equals("xp_instance_regread", StringComparison.OrdinalIgnoreCase))
                 throw new TdsException(2812, string.Format("Could not find stored procedure '{0}'.", name?.Name));
             var args = SplitAtCommas(s.SkipWhile(t => t != name).Skip(1).ToList());
-            object value = args.Count > 2 && args[2].Count == 1 && args[2][0].Name.Equals("BackupDirectory", StringComparison.OrdinalIgnoreCase)
-                ? (object)engine.BackupFolder : DBNull.Value;
+            string key = args.Count > 2 && args[2].Count == 1 ? args[2][0].Name : null;
+            object value = "BackupDirectory".Equals(key, StringComparison.OrdinalIgnoreCase) ? engine.BackupFolder
+                : "SQLDataRoot".Equals(key, StringComparison.OrdinalIgnoreCase) ? engine.DataFolder : (object)DBNull.Value;
             if (args.Count > 3 && args[3].Count > 0 && args[3][0].Kind == TokenKind.Variable)
                 variables[args[3][0].Text.ToLowerInvariant()] = value;
         }

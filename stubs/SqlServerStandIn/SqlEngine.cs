@@ -1,5 +1,6 @@
 // Stand-in for Microsoft SQL Server: its databases, one SQLite file each in the data folder, and the
-// T-SQL functions the application server's SQL calls (NewID, GETDATE, DATEADD, DATEDIFF, SERVERPROPERTY).
+// T-SQL functions the application server's SQL calls (NewID, GETDATE, DATEADD, DATEDIFF, SERVERPROPERTY), and the
+// catalog and functions SMO reads (sys.databases, sys.master_files, sys.configurations ...).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -31,7 +32,7 @@ namespace SqlServerStandIn
 
         static SqlEngine()
         {
-            foreach (var type in new[] { typeof(NewIdFunction), typeof(GetDateFunction), typeof(DateAddFunction), typeof(DateDiffFunction), typeof(ServerPropertyFunction) })
+            foreach (var type in new[] { typeof(NewIdFunction), typeof(GetDateFunction), typeof(DateAddFunction), typeof(DateDiffFunction), typeof(ServerPropertyFunction), typeof(ConnectionPropertyFunction), typeof(LenFunction), typeof(CharIndexFunction), typeof(ReverseFunction), typeof(FullTextFunction), typeof(QuoteNameFunction), typeof(HasDbAccessFunction), typeof(DatabasePropertyFunction), typeof(DbNameFunction), typeof(SUserSNameFunction), typeof(PolicyAutomationFunction), typeof(SidBinaryFunction), typeof(SUserSidFunction) })
                 SqliteFunction.RegisterFunction(type);
         }
 
@@ -45,6 +46,7 @@ namespace SqlServerStandIn
         public long TransactionId { get; private set; }
         public bool NoCount { get; set; }
         public string BackupFolder => server.BackupFolder;
+        public string DataFolder => Path.GetFullPath(server.DataFolder);
 
         /// <summary>Names of the databases: the files of the data folder, and master.</summary>
         public IEnumerable<string> Databases() =>
@@ -91,6 +93,16 @@ namespace SqlServerStandIn
             if (name.Length == 0 || name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || name.StartsWith("."))
                 throw new TdsException(102, string.Format("Incorrect syntax near '{0}'.", name));
             File.Create(Path.Combine(server.DataFolder, name + Extension)).Dispose();
+        }
+
+        /// <summary>DROP DATABASE: deletes the database's file.</summary>
+        public void DropDatabase(string name)
+        {
+            string found = Find(name);
+            if (found == null || found == Master)
+                throw new TdsException(3701, string.Format("Cannot drop the database '{0}', because it does not exist or you do not have permission.", name));
+            SqliteConnection.ClearAllPools();
+            File.Delete(Path.Combine(server.DataFolder, found + Extension));
         }
 
         /// <summary>Starts a transaction or nests one more level; true when a new transaction began.</summary>
@@ -151,14 +163,56 @@ namespace SqlServerStandIn
 
         private void Execute(string sql) => Run(sql, null);
 
-        /// <summary>Refreshes the temporary table sysdatabases(name) from the data folder.</summary>
+        private static readonly string[] Flags = { "is_ansi_null_default_on", "is_ansi_nulls_on", "is_ansi_padding_on", "is_ansi_warnings_on", "is_arithabort_on", "is_auto_close_on", "is_auto_create_stats_on", "is_auto_shrink_on", "is_auto_update_stats_async_on", "is_auto_update_stats_on", "is_broker_enabled", "is_concat_null_yields_null_on", "is_cursor_close_on_commit_on", "is_date_correlation_on", "is_db_chaining_on", "is_distributor", "is_encrypted", "is_fulltext_enabled", "is_honor_broker_priority_on", "is_in_standby", "is_local_cursor_default", "is_merge_published", "is_nested_triggers_on", "is_numeric_roundabort_on", "is_parameterization_forced", "is_published", "is_quoted_identifier_on", "is_read_committed_snapshot_on", "is_read_only", "is_recursive_triggers_on", "is_subscribed", "is_transform_noise_words_on", "is_trustworthy_on" };
+
+        /// <summary>
+        /// Refreshes the temporary catalog from the data folder: sysdatabases (with the columns of sys.databases),
+        /// master_files (each database's file), objects (the tables of every database as [db].[dbo].[table]) and
+        /// the server's fixed catalog SMO reads.
+        /// </summary>
         public void RefreshDatabaseList()
         {
-            Execute("CREATE TEMP TABLE IF NOT EXISTS sysdatabases (name nvarchar(128), dbid int)");
+            Execute("CREATE TEMP TABLE IF NOT EXISTS sysdatabases (name nvarchar(128), dbid int, database_id int, collation_name nvarchar(128) DEFAULT 'SQL_Latin1_General_CP1_CI_AS', state int DEFAULT 0, state_desc nvarchar(60) DEFAULT 'ONLINE', "
+                + string.Join(", ", Flags.Select(f => f + " bit DEFAULT 0")) + ", user_access int DEFAULT 0, create_date datetime DEFAULT (datetime('now')), source_database_id int, owner_sid varbinary(85), log_reuse_wait int DEFAULT 0, "
+                + "recovery_model int DEFAULT 3, page_verify_option int DEFAULT 2, snapshot_isolation_state int DEFAULT 0, service_broker_guid uniqueidentifier, containment int DEFAULT 0, target_recovery_time_in_seconds int DEFAULT 60, "
+                + "two_digit_year_cutoff int, default_language_lcid int, default_language_name nvarchar(128), default_fulltext_language_lcid int, default_fulltext_language_name nvarchar(128))");
+            Execute("CREATE TEMP TABLE IF NOT EXISTS database_recovery_status (database_id int, database_guid uniqueidentifier, recovery_fork_guid uniqueidentifier, last_log_backup_lsn decimal(25, 0))");
+            Execute("CREATE TEMP TABLE IF NOT EXISTS change_tracking_databases (database_id int, is_auto_cleanup_on bit, retention_period int, retention_period_units int)");
+            Execute("CREATE TEMP TABLE IF NOT EXISTS configurations (configuration_id int PRIMARY KEY, value_in_use int)");
+            Execute("INSERT OR IGNORE INTO temp.configurations VALUES (115, 1), (124, 0), (1126, 1033), (1127, 2049), (1555, 0)");
+            Execute("CREATE TEMP TABLE IF NOT EXISTS syslanguages (langid int PRIMARY KEY, lcid int, name nvarchar(128))");
+            Execute("INSERT OR IGNORE INTO temp.syslanguages VALUES (0, 1033, 'us_english')");
+            Execute("CREATE TEMP TABLE IF NOT EXISTS fulltext_languages (lcid int PRIMARY KEY, name nvarchar(128))");
+            Execute("INSERT OR IGNORE INTO temp.fulltext_languages VALUES (1033, 'English')");
+            Execute("CREATE TEMP TABLE IF NOT EXISTS syspolicy_system_health_state (target_query_expression_with_id nvarchar(400))");
+            Execute("CREATE TEMP TABLE IF NOT EXISTS dm_hadr_cluster (cluster_name nvarchar(128), quorum_type int, quorum_state int)");
+            Execute("CREATE TEMP TABLE IF NOT EXISTS database_filestream_options (database_id int, directory_name nvarchar(255), non_transacted_access int)");
             Execute("DELETE FROM temp.sysdatabases");
+            Execute("CREATE TEMP TABLE IF NOT EXISTS master_files (database_id int, file_id int, data_space_id int, name nvarchar(128), physical_name nvarchar(260), type int)");
+            Execute("DELETE FROM temp.master_files");
+            int n = 1;
+            foreach (var name in Databases())
+                Run("INSERT INTO temp.master_files VALUES (@id, 1, 1, @name, @path, 0)", new Dictionary<string, object> { { "@name", name }, { "@id", n++ }, { "@path", Path.Combine(Path.GetFullPath(server.DataFolder), name + Extension) } });
+            Execute("CREATE TEMP TABLE IF NOT EXISTS objects (object_name nvarchar(400) COLLATE NOCASE)");
+            Execute("DELETE FROM temp.objects");
+            foreach (var name in Databases())
+            {
+                string path = Path.Combine(server.DataFolder, name + Extension);
+                if (!File.Exists(path))
+                    continue;
+                using (var other = new SqliteConnection("Data Source=" + path + ";Version=3;Read Only=True;Journal Mode=Default"))
+                using (var command = other.CreateCommand())
+                {
+                    other.Open();
+                    command.CommandText = "SELECT name FROM sqlite_master WHERE type = 'table'";
+                    using (var reader = command.ExecuteReader())
+                        while (reader.Read())
+                            Run("INSERT INTO temp.objects VALUES (@name)", new Dictionary<string, object> { { "@name", "[" + name + "].[dbo].[" + reader.GetString(0) + "]" } });
+                }
+            }
             int id = 1;
             foreach (var name in Databases())
-                Run("INSERT INTO temp.sysdatabases (name, dbid) VALUES (@name, @id)", new Dictionary<string, object> { { "@name", name }, { "@id", id++ } });
+                Run("INSERT INTO temp.sysdatabases (name, dbid, database_id) VALUES (@name, @id, @id)", new Dictionary<string, object> { { "@name", name }, { "@id", id++ } });
         }
 
         /// <summary>The declared type of a table's column (as its CREATE TABLE gives it), null when there is none.</summary>
@@ -329,9 +383,98 @@ namespace SqlServerStandIn
                     return Environment.MachineName;
                 case "version":
                     return "SQL Server stand-in on SQLite " + SqliteConnection.SQLiteVersion;
+                case "productversion":
+                    return "15.0.2000.5";
+                case "edition":
+                    return "Standard Edition (64-bit)";
+                case "editionid":
+                    return -1534726760L;
+                case "engineedition":
+                    return 2;
+                case "collation":
+                    return "SQL_Latin1_General_CP1_CI_AS";
                 default:
                     return DBNull.Value;
             }
         }
+    }
+
+    /// <summary>CONNECTIONPROPERTY: the stand-in is reached over TCP.</summary>
+    [SqliteFunction(Name = "CONNECTIONPROPERTY", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class ConnectionPropertyFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => args[0].ToString().Equals("net_transport", StringComparison.OrdinalIgnoreCase) ? "TCP" : (object)DBNull.Value;
+    }
+
+    /// <summary>LEN, CHARINDEX, REVERSE, QUOTENAME: T-SQL's text functions SMO's queries use.</summary>
+    [SqliteFunction(Name = "LEN", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class LenFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => args[0] is DBNull ? (object)DBNull.Value : args[0].ToString().TrimEnd(' ').Length;
+    }
+    [SqliteFunction(Name = "CHARINDEX", Arguments = 2, FuncType = FunctionType.Scalar)]
+    internal class CharIndexFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => args[1] is DBNull ? (object)DBNull.Value : args[1].ToString().IndexOf(args[0].ToString(), StringComparison.OrdinalIgnoreCase) + 1;
+    }
+    [SqliteFunction(Name = "REVERSE", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class ReverseFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => args[0] is DBNull ? (object)DBNull.Value : new string(args[0].ToString().Reverse().ToArray());
+    }
+    /// <summary>The stand-in has no full-text search.</summary>
+    [SqliteFunction(Name = "FULLTEXTSERVICEPROPERTY", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class FullTextFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => 0;
+    }
+    [SqliteFunction(Name = "QUOTENAME", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class QuoteNameFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => args[0] is DBNull ? (object)DBNull.Value : "[" + args[0].ToString().Replace("]", "]]") + "]";
+    }
+
+    /// <summary>The login reaches every database.</summary>
+    [SqliteFunction(Name = "HAS_DBACCESS", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class HasDbAccessFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => 1;
+    }
+
+    /// <summary>DATABASEPROPERTYEX: every database is read-write and never checked (DBCC CHECKDB).</summary>
+    [SqliteFunction(Name = "DATABASEPROPERTYEX", Arguments = 2, FuncType = FunctionType.Scalar)]
+    internal class DatabasePropertyFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => args[1].ToString().Equals("Updateability", StringComparison.OrdinalIgnoreCase) ? "READ_WRITE"
+            : args[1].ToString().Equals("LastGoodCheckDbTime", StringComparison.OrdinalIgnoreCase) ? "1900-01-01 00:00:00" : (object)DBNull.Value;
+    }
+    /// <summary>DB_NAME of a snapshot's source database: the stand-in has no snapshots.</summary>
+    [SqliteFunction(Name = "DB_NAME", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class DbNameFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => DBNull.Value;
+    }
+    /// <summary>SUSER_SNAME, SID_BINARY, SUSER_SID: the stand-in's one login, sa, owns everything; it has no Windows accounts.</summary>
+    [SqliteFunction(Name = "SUSER_SNAME", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class SUserSNameFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => "sa";
+    }
+
+    /// <summary>msdb's policy-based management: off.</summary>
+    [SqliteFunction(Name = "FN_SYSPOLICY_IS_AUTOMATION_ENABLED", Arguments = 0, FuncType = FunctionType.Scalar)]
+    internal class PolicyAutomationFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => 0;
+    }
+    [SqliteFunction(Name = "SID_BINARY", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class SidBinaryFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => DBNull.Value;
+    }
+    [SqliteFunction(Name = "SUSER_SID", Arguments = 2, FuncType = FunctionType.Scalar)]
+    internal class SUserSidFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args) => DBNull.Value;
     }
 }

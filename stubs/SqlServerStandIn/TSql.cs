@@ -2,7 +2,8 @@
 // application server sends into SQLite's dialect ([names], IsNull, TOP n, N'..', dbo., DATEADD parts,
 // @@version, master.dbo.sysdatabases, case-insensitive text columns, IDENTITY, SCOPE_IDENTITY, OBJECT_ID,
 // DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) and CAST(... AS decimal) columns typed so, CAST(NULL AS nvarchar) typed text,
-// CAST(... AS uniqueidentifier) as text).
+// CAST(... AS uniqueidentifier) as text; for SMO: CONVERT, @@microsoftversion, sysname, sys.* of database.sys.*,
+// OBJECT_ID of a name in another database, IF/ELSE and BEGIN ... END as statements of their own).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +29,7 @@ namespace SqlServerStandIn
     {
         // Words that begin a statement of their own; a SELECT, INSERT, UPDATE or DELETE begins a new
         // statement after a statement that began with one of these.
-        private static readonly HashSet<string> StatementWords = new HashSet<string> { "DECLARE", "EXEC", "EXECUTE", "USE", "BEGIN", "COMMIT", "ROLLBACK", "SAVE", "SET", "CREATE", "IF" };
+        private static readonly HashSet<string> StatementWords = new HashSet<string> { "DECLARE", "EXEC", "EXECUTE", "USE", "BEGIN", "COMMIT", "ROLLBACK", "SAVE", "SET", "CREATE", "IF", "ALTER", "DROP", "ELSE", "END", "THROW" };
         private static readonly HashSet<string> DataWords = new HashSet<string> { "SELECT", "INSERT", "UPDATE", "DELETE", "WITH" };
         private static readonly HashSet<string> TextTypes = new HashSet<string> { "CHAR", "VARCHAR", "NCHAR", "NVARCHAR", "TEXT", "NTEXT", "UNIQUEIDENTIFIER" };
 
@@ -184,21 +185,28 @@ namespace SqlServerStandIn
         {
             var statements = new List<List<Token>>();
             var current = new List<Token>();
-            int depth = 0;
+            int depth = 0, cases = 0;
             foreach (var token in Tokenize(sql))
             {
                 if (token.Is("("))
                     depth++;
                 else if (token.Is(")"))
                     depth--;
-                if (depth == 0 && current.Count > 0 && token.Kind == TokenKind.Word)
+                // CASE ... ELSE ... END is an expression; IF's ELSE and BEGIN's END stand alone.
+                bool inCase = cases > 0 && (token.Upper == "ELSE" || token.Upper == "END");
+                if (token.Upper == "CASE")
+                    cases++;
+                else if (token.Upper == "END" && cases > 0)
+                    cases--;
+                if (depth == 0 && current.Count > 0 && token.Kind == TokenKind.Word && !inCase)
                 {
                     string first = current[0].Upper, word = token.Upper;
                     // CREATE and IF statements hold further statement words; they end at ';' only.
                     // DROP TABLE IF EXISTS keeps its IF.
-                    bool begins = first != "CREATE" && first != "IF" && !(word == "IF" && current[current.Count - 1].Upper == "TABLE")
+                    bool begins = first != "CREATE" && first != "ALTER" && !(word == "IF" && current[current.Count - 1].Upper == "TABLE")
                         && (StatementWords.Contains(word) && !(word == "SET" && (first == "UPDATE" || first == "MERGE"))
-                            || DataWords.Contains(word) && StatementWords.Contains(first));
+                            || DataWords.Contains(word) && StatementWords.Contains(first)
+                            || word == "SELECT" && first == "SELECT" && !new[] { "UNION", "ALL", "EXCEPT", "INTERSECT" }.Contains(current[current.Count - 1].Upper));
                     if (begins)
                     {
                         statements.Add(current);
@@ -273,6 +281,21 @@ namespace SqlServerStandIn
                         t.Kind = TokenKind.Word;
                         t.Text = "SERVERPROPERTY('Version')";
                     }
+                    else if (t.Text.Equals("@@MAX_PRECISION", StringComparison.OrdinalIgnoreCase))
+                    {
+                        t.Kind = TokenKind.Number;
+                        t.Text = "38";
+                    }
+                    else if (t.Text.Equals("@@SERVICENAME", StringComparison.OrdinalIgnoreCase))
+                    {
+                        t.Kind = TokenKind.Text;
+                        t.Text = "'MSSQLSERVER'";
+                    }
+                    else if (t.Text.Equals("@@MICROSOFTVERSION", StringComparison.OrdinalIgnoreCase))
+                    {
+                        t.Kind = TokenKind.Number;
+                        t.Text = ((15 << 24) | 2000).ToString();
+                    }
                     else
                     {
                         t.Text = t.Text.ToLowerInvariant();
@@ -281,16 +304,21 @@ namespace SqlServerStandIn
                 }
                 else if (t.IsName && next != null && next.Is(".") && i + 2 < tokens.Count
                     && (t.Name.Equals("dbo", StringComparison.OrdinalIgnoreCase) || t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase)
-                        || (i + 3 < tokens.Count && tokens[i + 2].IsName && tokens[i + 2].Name.Equals("dbo", StringComparison.OrdinalIgnoreCase) && tokens[i + 3].Is("."))))
+                        || (i + 3 < tokens.Count && tokens[i + 2].IsName && (tokens[i + 2].Name.Equals("dbo", StringComparison.OrdinalIgnoreCase) || tokens[i + 2].Name.Equals("sys", StringComparison.OrdinalIgnoreCase)) && tokens[i + 3].Is("."))))
                 {
                     // database.dbo.name, dbo.name and sys.name: the schema and database go; sys.databases and
                     // sysdatabases are the temporary list of databases.
                     int drop = t.Name.Equals("dbo", StringComparison.OrdinalIgnoreCase) || t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase) ? 2 : 4;
-                    bool sys = t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase);
+                    bool sys = t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase) || (drop == 4 && tokens[i + 2].Name.Equals("sys", StringComparison.OrdinalIgnoreCase));
                     tokens[i + drop].Lead = t.Lead;
                     tokens.RemoveRange(i, drop);
                     if (sys && tokens[i].Name.Equals("databases", StringComparison.OrdinalIgnoreCase))
                         tokens[i].Text = "sysdatabases";
+                    else if (sys)
+                    {
+                        tokens[i].Text = tokens[i].Name.Equals("database_files", StringComparison.OrdinalIgnoreCase) ? "temp.master_files" : "temp." + tokens[i].Text;
+                        readsDatabases = true;
+                    }
                     i--;
                 }
                 else if (t.IsName && t.Name.Equals("sysdatabases", StringComparison.OrdinalIgnoreCase) && !(i > 0 && tokens[i - 1].Is(".")))
@@ -321,8 +349,43 @@ namespace SqlServerStandIn
                 }
                 else if (t.Kind == TokenKind.Word && t.Upper != "TOP" && next != null && next.Is("("))
                 {
+                    if (t.Upper == "CONVERT")
+                    {
+                        // CONVERT(type, value[, style]): CAST(value AS type).
+                        int close = Matching(tokens, i + 1), comma = i + 2;
+                        for (int d = 0; comma < close && !(d == 0 && tokens[comma].Is(",")); comma++)
+                            d += tokens[comma].Is("(") ? 1 : tokens[comma].Is(")") ? -1 : 0;
+                        int end = close;
+                        for (int k = comma + 1, d = 0; k < close; k++)
+                        {
+                            d += tokens[k].Is("(") ? 1 : tokens[k].Is(")") ? -1 : 0;
+                            if (d == 0 && tokens[k].Is(",")) { end = k; break; }
+                        }
+                        var type = tokens.GetRange(i + 2, comma - i - 2);
+                        var value = tokens.GetRange(comma + 1, end - comma - 1);
+                        var cast = new List<Token>(value) { new Token { Kind = TokenKind.Word, Text = "AS", Lead = " " } };
+                        type[0].Lead = " ";
+                        cast.AddRange(type);
+                        tokens.RemoveRange(i + 2, close - i - 2);
+                        tokens.InsertRange(i + 2, cast);
+                        t.Text = "CAST";
+                        i--;
+                        continue;
+                    }
                     if (t.Upper == "SCOPE_IDENTITY")
                         t.Text = "last_insert_rowid";
+                    else if (t.Upper == "OBJECT_ID" && tokens[i + 2].Kind != TokenKind.Text)
+                    {
+                        // OBJECT_ID(database.schema.table computed[, type]): the table among those of every database.
+                        int close = Matching(tokens, i + 1), comma = tokens.FindIndex(i + 2, x => x.Is(","));
+                        if (comma > 0 && comma < close)
+                            tokens.RemoveRange(comma, close - comma);
+                        foreach (var plus in tokens.GetRange(i + 2, Math.Min(comma > 0 ? comma : close, Matching(tokens, i + 1)) - i - 2).Where(x => x.Is("+")))
+                            plus.Text = "||"; // a name is text
+                        t.Text = "(SELECT 1 FROM temp.objects WHERE object_name =";
+                        tokens.Insert(Matching(tokens, i + 1) + 1, new Token { Kind = TokenKind.Symbol, Text = ")", Lead = "" });
+                        readsDatabases = true;
+                    }
                     else if (t.Upper == "OBJECT_ID")
                     {
                         // OBJECT_ID(name): the number of the table in SQLite's schema, or NULL.
@@ -355,6 +418,15 @@ namespace SqlServerStandIn
                     tokens.RemoveRange(i, count);
                     i--;
                 }
+                else if (!createTable && t.Upper == "DATETIME" && i > 0 && tokens[i - 1].Upper == "AS")
+                    t.Text = "TEXT"; // CAST(.. AS datetime): dates stay the text they are kept as
+                else if (t.Upper == "COLLATE" && next != null && (next.Upper == "CATALOG_DEFAULT" || next.Upper == "DATABASE_DEFAULT"))
+                {
+                    tokens.RemoveRange(i, 2);
+                    i--;
+                }
+                else if (t.Upper == "SYSNAME")
+                    t.Text = "nvarchar(128)";
                 else if (!createTable && t.Upper == "UNIQUEIDENTIFIER" && i > 0 && tokens[i - 1].Upper == "AS")
                     t.Text = "TEXT"; // CAST(.. AS uniqueidentifier): the stand-in keeps GUIDs as text (SQLite's numeric affinity would make 0 of them)
                 else if (t.Upper == "MAX" && next != null && next.Is(")") && i > 1 && tokens[i - 1].Is("(")

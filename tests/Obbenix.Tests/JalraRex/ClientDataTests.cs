@@ -268,7 +268,7 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// A new client without a name (the client class's SaveClient: NewClient) is refused before
-        /// its database is made (the making itself goes through SMO, which does not run under Mono).
+        /// the databases are listed through SMO.
         /// </summary>
         [Fact]
         public void NewClientWithoutNameIsRefused()
@@ -279,6 +279,40 @@ namespace Obbenix.Tests.JalraRex
                 DataSet answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
                 Assert.Equal("Demo", answer.Tables["Client"].Rows.Cast<DataRow>().Single()["Name"]);
+            });
+        }
+
+        /// <summary>
+        /// A new client from the chosen one as its template (NewClient with a TemplateClient row; the
+        /// target is the SQL Server of the instance's settings, whose databases SMO lists): named and
+        /// coded as given, with its first fiscal year over the given dates.
+        /// </summary>
+        [Fact]
+        public void NewClientIsMadeFromTheTemplateWithItsFirstFiscalYear()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
+                TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
+                try
+                {
+                    DataSet answer;
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewClient, out answer, Row("TemplateClient", "TemplateClientID", manager.Client.GUID, "ID", "N1", "Name", "Neu",
+                        "Code", clientDB.Instance, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
+                }
+                finally
+                {
+                    TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
+                }
+                var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
+                using (var cn = new SqlConnection(builder.ToString()))
+                {
+                    cn.Open();
+                    var year = new SqlCommand("SELECT f.Name, f.DateFrom, f.DateUntil FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND c.Code = 'N1'", cn).ExecuteReader();
+                    Assert.True(year.Read());
+                    Assert.Equal(new object[] { "2027", new DateTime(2027, 1, 1), new DateTime(2027, 12, 31) }, new[] { year[0], year[1], year[2] });
+                    Assert.False(year.Read());
+                }
             });
         }
 

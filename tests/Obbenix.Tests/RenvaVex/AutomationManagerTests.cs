@@ -83,9 +83,8 @@ namespace Obbenix.Tests.RenvaVex
 		/// <summary>
 		/// A database backup task runs in the server's internal session without a client and hands its
 		/// databases to the server's database job (Script_ExecInObbenixService), which backs up each
-		/// one through SMO. SMO's SQL client does not start under Mono, and its failed start also breaks
-		/// the unloading of the test run, so the task here names no database of the instance: it runs
-		/// through everything before SMO.
+		/// one through SMO. SMO's backup sends BACKUP DATABASE, which the SQL Server stand-in does not
+		/// know, so the task here names no database of the instance: it runs through everything before SMO.
 		/// </summary>
 		[Fact]
 		public void BackupTaskRunsUpToTheDatabasesBackup()

@@ -99,7 +99,7 @@ namespace Obbenix.Tests.SqlServerStandIn
         /// The running application server (TzServer of the current instance on 127.0.0.1 and a free
         /// port) with its master database on a stand-in holding the administrators' group and the
         /// user (login, password; an API user or a desktop user), and a client database built from
-        /// the schema script (SMO's DBCreate does not run under Mono) with the client, its fiscal year
+        /// the schema script with the client, its fiscal year
         /// 2026, a VAT period and the user's row for it, checked by the server's start. The instance's
         /// address and databases are put back after the test.
         /// </summary>
