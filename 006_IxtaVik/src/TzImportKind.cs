@@ -18,7 +18,6 @@ namespace IxtaVik
 		ImportAdd,
 		ImportBackup,
 		ImportIntegrity,
-		ImportNewClient,
 		Insert,
 		Integrity,
 		MergeClient,
@@ -27,6 +26,7 @@ namespace IxtaVik
 		// A client's import into a database (NewClient, CloneClient, ImportClient from a storage) makes a new client.
 		Client = New,
 		DATABASE = New,
+		ImportNewClient = New,
 		NewAccount,
 		NewTransaction,
 		Normal,

@@ -142,6 +142,11 @@ namespace JalraRex
 				}
 			}
 			db.IsInactive = false;
+			// A database a session takes into use (one it made, or registered for an import) is
+			// checked so: sessions may open it.
+			ObbenixDB entry = InstanceSettings == null ? null : InstanceSettings.DBSettings.GetDB(db.ID);
+			if (entry != null)
+				entry.IsCheckNeeded = false;
 			if (sqlHelper != null)
 			{
 				List<string> logins;

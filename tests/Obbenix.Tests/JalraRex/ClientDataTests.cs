@@ -283,9 +283,10 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// A new client from the chosen one as its template (NewClient with a TemplateClient row; the
-        /// target is the SQL Server of the instance's settings, whose databases SMO lists): named and
-        /// coded as given, with its first fiscal year over the given dates.
+        /// A new client from the chosen one as its template (NewClient with a TemplateClient row; its
+        /// code names the target database, found among its SQL Server's databases through SMO; the
+        /// server is one of the instance's settings): named and coded as given, with its first fiscal
+        /// year over the given dates.
         /// </summary>
         [Fact]
         public void NewClientIsMadeFromTheTemplateWithItsFirstFiscalYear()
@@ -298,7 +299,7 @@ namespace Obbenix.Tests.JalraRex
                 {
                     DataSet answer;
                     Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewClient, out answer, Row("TemplateClient", "TemplateClientID", manager.Client.GUID, "ID", "N1", "Name", "Neu",
-                        "Code", clientDB.Instance, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
+                        "Code", clientDB.ID, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
                 }
                 finally
                 {
@@ -311,6 +312,53 @@ namespace Obbenix.Tests.JalraRex
                     var year = new SqlCommand("SELECT f.Name, f.DateFrom, f.DateUntil FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND c.Code = 'N1'", cn).ExecuteReader();
                     Assert.True(year.Read());
                     Assert.Equal(new object[] { "2027", new DateTime(2027, 1, 1), new DateTime(2027, 12, 31) }, new[] { year[0], year[1], year[2] });
+                    Assert.False(year.Read());
+                }
+            });
+        }
+
+        /// <summary>
+        /// The chosen client's export (ExportClient) imported into another database of its SQL Server
+        /// (ImportClient as an import into a database, DBStorage its ID: the server's databases are
+        /// listed through SMO, the database is registered and taken into use): the client, its name
+        /// made unique among the server's clients, with its fiscal year.
+        /// </summary>
+        [Fact]
+        public void ClientIsExportedAndImportedIntoAnotherDatabase()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = "master", UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
+                using (var cn = new SqlConnection(builder.ToString()))
+                {
+                    cn.Open();
+                    new SqlCommand("CREATE DATABASE Other", cn).ExecuteNonQuery();
+                    cn.ChangeDatabase("Other");
+                    StandInDatabase.CreateSchema(cn);
+                }
+                var other = new ObbenixDB(clientDB, false, false) { Database = "Other" };
+                DataSet exported, answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out exported, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
+                var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
+                TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
+                try
+                {
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ImportClient, out answer, exported.Tables.Cast<DataTable>().Select(t => t.Copy())
+                        .Concat(new[] { Row("ImportSettings", "ImportKind", (int)TzImportKind.DATABASE, "DBStorage", other.ID, "withConfirmation", false) }).ToArray()));
+                }
+                finally
+                {
+                    TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
+                    TzServer.Settings.Current.DBSettings.RemoveDB(other);
+                }
+                builder.InitialCatalog = "Other";
+                using (var cn = new SqlConnection(builder.ToString()))
+                {
+                    cn.Open();
+                    var year = new SqlCommand("SELECT c.Name, f.Name FROM Client c JOIN FiscalYear f ON f.ClientFID = c.ClientID", cn).ExecuteReader();
+                    Assert.True(year.Read());
+                    Assert.StartsWith("Demo#", (string)year[0]);
+                    Assert.Equal("2026", year[1]);
                     Assert.False(year.Read());
                 }
             });
