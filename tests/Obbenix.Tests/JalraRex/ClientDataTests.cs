@@ -286,7 +286,7 @@ namespace Obbenix.Tests.JalraRex
         /// A new client from the chosen one as its template (NewClient with a TemplateClient row; its
         /// code names the target database, found among its SQL Server's databases through SMO; the
         /// server is one of the instance's settings): named and coded as given, with its first fiscal
-        /// year over the given dates.
+        /// year over the given dates, its document dates the same.
         /// </summary>
         [Fact]
         public void NewClientIsMadeFromTheTemplateWithItsFirstFiscalYear()
@@ -309,9 +309,9 @@ namespace Obbenix.Tests.JalraRex
                 using (var cn = new SqlConnection(builder.ToString()))
                 {
                     cn.Open();
-                    var year = new SqlCommand("SELECT f.Name, f.DateFrom, f.DateUntil FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND c.Code = 'N1'", cn).ExecuteReader();
+                    var year = new SqlCommand("SELECT f.Name, f.DateFrom, f.DateUntil, f.DocDateFrom, f.DocDateUntil FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND c.Code = 'N1'", cn).ExecuteReader();
                     Assert.True(year.Read());
-                    Assert.Equal(new object[] { "2027", new DateTime(2027, 1, 1), new DateTime(2027, 12, 31) }, new[] { year[0], year[1], year[2] });
+                    Assert.Equal(new object[] { "2027", new DateTime(2027, 1, 1), new DateTime(2027, 12, 31), new DateTime(2027, 1, 1), new DateTime(2027, 12, 31) }, new[] { year[0], year[1], year[2], year[3], year[4] });
                     Assert.False(year.Read());
                 }
             });
