@@ -49,7 +49,15 @@ namespace JalraRex
 				if(err != TzCommandError.CmdErrorNone)
 					return err;
 				}
-			else if(parent.isClientVerify)
+			// An existing client's row is written as the other tables' rows are (OnUpdateRow).
+			else if(!parent.isClientVerify)
+				{
+				err = base.Import();
+
+				if(err != TzCommandError.CmdErrorNone)
+					return err;
+				}
+			else
 				{
 				String fileVersion = TzUtils.GetFileVersion();
 				// Update client version

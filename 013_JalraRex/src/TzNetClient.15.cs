@@ -31,7 +31,8 @@ namespace JalraRex
 		{
 			userID = -1;
             userName = string.Empty;
-            loginTime = DateTime.Now;
+            // The session's time stamp (written on its client by an update import) starts at its login.
+            LastTimeStamp = loginTime = DateTime.Now;
             // Since 2.3-7.3
             if (isLogined) return TzCommandError.ERR_LOGIN_ALREADYLOGINED;
 

@@ -67,6 +67,7 @@ namespace IxtaVik
 		[TzField("FolderName", TzFieldType.String)]
 		FolderName,
 		[TzField("Guid", TzFieldType.Guid)]
+		[TzCoincedenceField]
 		Guid,
 		GUID = Guid,
 		GlobalUID = Guid,

@@ -378,6 +378,26 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// A change to the chosen client (the client class's SaveClient of an existing client: an
+        /// update import of its row, found by its GUID) is stored, and the client's export (which
+        /// reads the session's time stamp written on the row) answers it changed.
+        /// </summary>
+        [Fact]
+        public void ClientIsChangedAndReadBack()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                manager.Client.Name = "Demo AG";
+                manager.Client.City = "Bern";
+                Assert.Equal(TzCommandError.OK, manager.SaveClient(manager.Client));
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out answer, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
+                DataRow client = answer.Tables["Client"].Rows.Cast<DataRow>().Single();
+                Assert.Equal(new object[] { "Demo AG", "Bern" }, new[] { client["Name"], client["City"] });
+            });
+        }
+
+        /// <summary>
         /// The chosen client's export (ExportClient) imported into another database of its SQL Server
         /// (ImportClient as an import into a database, DBStorage its ID: the server's databases are
         /// listed through SMO, the database is registered and taken into use): the client, its name
