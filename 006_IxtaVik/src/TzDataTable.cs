@@ -15,7 +15,7 @@ namespace IxtaVik
 	public class TzDataTable
 	{
 		private readonly DataTable m_table;
-		private readonly TzDataRowList m_rows = new TzDataRowList();
+		private readonly List<TzDataRow> m_rows = new List<TzDataRow>();
 		private readonly Dictionary<TzDataRow, DataRow> m_imported = new Dictionary<TzDataRow, DataRow>();
 		private TzTableInfo m_tableInfo;
 
@@ -74,7 +74,7 @@ namespace IxtaVik
 			return new TzDataTable(table);
 		}
 
-		public TzDataRowList Rows { get { return m_rows; } }
+		public List<TzDataRow> Rows { get { return m_rows; } }
 
 		/// <summary>The DataTable that holds the rows.</summary>
 		public static implicit operator DataTable(TzDataTable table)
@@ -83,21 +83,32 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// The DataTable with the rows added to Rows from other tables too: such a row is imported
-		/// once (its missing columns added) and its values are taken again at each use.
+		/// The DataTable with the rows of Rows, in their order: a new row of this table (NewRow) joins
+		/// it, a row of another table is imported once (its missing columns added) and its values are
+		/// taken again at each use; a row taken out of Rows leaves it (one marked deleted stays). The
+		/// rows keep their state (Unchanged, Modified, Added, Deleted).
 		/// </summary>
 		private DataTable Synced
 		{
 			get
 			{
+				List<DataRow> rows = new List<DataRow>();
 				foreach (TzDataRow row in m_rows)
 				{
+					if (row.Row.Table == m_table && row.Row.RowState == DataRowState.Detached)
+						m_table.Rows.Add(row.Row);
+					DataRow imported;
 					if (row.Row.Table == m_table || row.Row.RowState == DataRowState.Deleted)
+					{
+						if (row.Row.Table == m_table)
+							rows.Add(row.Row);
+						else if (m_imported.TryGetValue(row, out imported))
+							rows.Add(imported);
 						continue;
+					}
 					foreach (DataColumn column in row.Row.Table.Columns)
 						if (!m_table.Columns.Contains(column.ColumnName))
 							m_table.Columns.Add(column.ColumnName, column.DataType);
-					DataRow imported;
 					if (!m_imported.TryGetValue(row, out imported))
 					{
 						imported = m_table.NewRow();
@@ -106,9 +117,49 @@ namespace IxtaVik
 					}
 					foreach (DataColumn column in row.Row.Table.Columns)
 						imported[column.ColumnName] = row.Row[column];
+					rows.Add(imported);
 				}
+				HashSet<TzDataRow> listed = new HashSet<TzDataRow>(m_rows);
+				foreach (TzDataRow row in m_imported.Keys.Where(r => !listed.Contains(r)).ToList())
+					m_imported.Remove(row);
+				rows = rows.Distinct().ToList();
+				HashSet<DataRow> kept = new HashSet<DataRow>(rows);
+				List<DataRow> current = m_table.Rows.Cast<DataRow>().ToList();
+				foreach (DataRow row in current.Where(r => !kept.Contains(r) && r.RowState != DataRowState.Deleted))
+					Detach(row, row.ItemArray);
+				current = current.Where(kept.Contains).ToList();
+				int same = 0;
+				while (same < rows.Count && current[same] == rows[same])
+					same++;
+				foreach (DataRow row in rows.Skip(same))
+					MoveToEnd(row);
 				return m_table;
 			}
+		}
+
+		/// <summary>Puts a row of the table at its end, with its state and its original and current values.</summary>
+		private void MoveToEnd(DataRow row)
+		{
+			DataRowState state = row.RowState;
+			object[] original = row.HasVersion(DataRowVersion.Original) ? m_table.Columns.Cast<DataColumn>().Select(c => row[c, DataRowVersion.Original]).ToArray() : null;
+			object[] current = row.HasVersion(DataRowVersion.Current) ? row.ItemArray : null;
+			Detach(row, original ?? current);
+			m_table.Rows.Add(row);
+			if (original == null)
+				return;
+			row.AcceptChanges();
+			if (state == DataRowState.Deleted)
+				row.Delete();
+			else if (state == DataRowState.Modified)
+				row.ItemArray = current;
+		}
+
+		/// <summary>Takes a row out of the table, holding values as a new row does (Rows.Add adds it again).</summary>
+		private void Detach(DataRow row, object[] values)
+		{
+			m_table.Rows.Remove(row);
+			row.BeginEdit();
+			row.ItemArray = values;
 		}
 
 		public IEnumerator<TzDataRow> GetEnumerator()
@@ -120,7 +171,7 @@ namespace IxtaVik
 		public TzTable Table { get { return m_tableInfo == null ? default(TzTable) : m_tableInfo.Table; } }
 		public string TableName { get { return m_table.TableName; } }
 
-		/// <summary>A new row added to the table, its columns at their defaults.</summary>
+		/// <summary>A new row with the table's columns at their defaults, not yet added (Rows.Add adds it).</summary>
 		public TzDataRow NewRow()
 		{
 			DataRow row = m_table.NewRow();
@@ -129,8 +180,6 @@ namespace IxtaVik
 				foreach (TzField field in m_tableInfo.Fields)
 					if (m_table.Columns.Contains(field.Name) && m_table.Columns[field.Name].DataType == field.Type)
 						row[field.Name] = field.DefaultValue;
-			m_table.Rows.Add(row);
-			m_rows.Add(result);
 			return result;
 		}
 
@@ -247,19 +296,6 @@ namespace IxtaVik
 				ExportToDataSet(ds);
 			else
 				ds.Tables[m_table.TableName].Merge(Synced, false, MissingSchemaAction.Add);
-		}
-	}
-
-	/// <summary>
-	/// The rows of a TzDataTable: NewRow already adds the row, so adding it again (as a DataTable's
-	/// NewRow then Rows.Add) keeps it once.
-	/// </summary>
-	public class TzDataRowList : List<TzDataRow>
-	{
-		public new void Add(TzDataRow row)
-		{
-			if (!Exists(r => ReferenceEquals(r, row)))
-				base.Add(row);
 		}
 	}
 }

@@ -31,10 +31,10 @@ namespace IxtaVik
 		ClientID = ClientFID,
 		CLIENTID = ClientFID,
 		clientID = ClientFID,
+		ClientNo = ClientFID,
 		// The payment reads the client's defaults by CompanyID, the session's client.
 		CompanyID = ClientFID,
 		ClientGUID,
-		ClientNo,
 		CltID,
 		COAFID,
 		CounterPostingAccFID,

@@ -165,6 +165,65 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// A VAT code with its rate in the current VAT period (OnMDVat): saved (the code and its
+        /// VATRate row), listed with its rate by the client class (VatGet), saved again with another
+        /// rate, deleted with its rates (VatDelete) and no more listed.
+        /// </summary>
+        [Fact]
+        public void VatCodeWithItsRateIsSavedListedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataTable code = Row("Vat", "vatID", -1, "vatPeriodFID", manager.VatPeriod.ID, "code", "V81", "description", "VAT 8.1 %",
+                    "accountFID", -1, "isInclusive", true, "isInputTax", false, "rate", 8.1m, "quote", 0m);
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatSave, out answer, code.Copy()));
+                Assert.Equal(TzCommandError.OK, manager.LoadVATCodes());
+                Assert.Equal(8.1m, manager.VATCodes.Single().Rate);
+
+                code.Rows[0]["vatID"] = manager.VATCodes[0].ID;
+                code.Rows[0]["rate"] = 8m;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatSave, out answer, code.Copy()));
+                Assert.Equal(TzCommandError.OK, manager.LoadVATCodes());
+                Assert.Equal(8m, manager.VATCodes.Single().Rate);
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatDelete, out answer, Row("Vat", "vatID", manager.VATCodes[0].ID)));
+                Assert.Equal(TzCommandError.OK, manager.LoadVATCodes());
+                Assert.Empty(manager.VATCodes);
+                Assert.Equal(0, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM VATRate"));
+            });
+        }
+
+        /// <summary>
+        /// A VAT period with its VAT codes' rates (OnMDVatPeriod): a period from 1 July saved with
+        /// code V81 at 8.1 % (VatPeriodSave: the period, the code and its rate in it), read by the
+        /// period's wizard (VatPeriodWizard: the latest period and its codes), deleted with its
+        /// rates (VatPeriodDelete).
+        /// </summary>
+        [Fact]
+        public void VatPeriodWithItsCodesRatesIsSavedReadAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatPeriodSave, out answer, Row("VATPeriod", "ID", -1, "DateFrom", new DateTime(2026, 7, 1), "LinkVATReport", Guid.Empty),
+                    Row("Vat", "VatID", -1, "Code", "V81", "Description", "VAT 8.1 %", "AccountFID", -1, "IsInclusive", true, "IsInputTax", false, "Rate", 8.1m, "Quote", 0m),
+                    new TzDataTable(TzTable.VatPeriodGroup).Export(), new TzDataTable(TzTable.VatGroupDetail).Export()));
+                int period = (int)answer.Tables["VATPeriod"].Rows[0]["ID"];
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatPeriodWizard, out answer, Row("VATPeriod", "ID", -1)));
+                Assert.Equal(period, answer.Tables["VATPeriod"].Rows[0]["ID"]);
+                DataRow code = answer.Tables["Vat"].Rows.Cast<DataRow>().Single();
+                Assert.Equal(("V81", period), ((string)code["Code"], (int)code["VATPeriodFID"]));
+                Assert.Equal(8.1m, Receivables.Books.Scalar(clientDB, "SELECT Rate FROM VATRate"));
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatPeriodDelete, out answer, Row("VATPeriod", "ID", period)));
+                Assert.Equal(1, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM VATPeriod"));
+                Assert.Equal(0, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM VATRate"));
+            });
+        }
+
+        /// <summary>
         /// The plugins' kinds (TzCountryCmdPlugin, TzCurrencyCmdPlugin): a country and a currency
         /// saved, listed by the client class, deleted by their key and no more listed.
         /// </summary>
@@ -237,7 +296,7 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// The chosen client's export (ExportClient as an export of the client): its tables with the
-        /// client, its fiscal year and VAT period; then its deletion (DeleteClient): its rows are gone
+        /// client, its fiscal year and VAT period; then its deletion (DeleteClient): its rows (its VAT codes' rates too) are gone
         /// and the server lists it no more. A second client keeps the database (the deletion of a
         /// database's last client drops the database through SMO, which does not run under Mono).
         /// </summary>
@@ -256,10 +315,11 @@ namespace Obbenix.Tests.JalraRex
                 using (var cn = new SqlConnection(builder.ToString()))
                 {
                     cn.Open();
-                    new SqlCommand("INSERT INTO Client (Guid, Name) VALUES (NEWID(), 'Archive')", cn).ExecuteNonQuery();
+                    new SqlCommand("INSERT INTO Client (Guid, Name) VALUES (NEWID(), 'Archive'); INSERT INTO Vat (ClientFID, Code) VALUES (1, 'V81'); INSERT INTO VATRate (VatFID, VATPeriodFID, Rate) VALUES (1, 1, 8.1)", cn).ExecuteNonQuery();
                     Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteClient, out answer, Row("Client", "GUID", manager.Client.GUID, "removeDMS", false)));
                     Assert.Equal("Archive", new SqlCommand("SELECT Name FROM Client", cn).ExecuteScalar());
                     Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM FiscalYear", cn).ExecuteScalar());
+                    Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM VATRate", cn).ExecuteScalar());
                 }
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
                 Assert.DoesNotContain(answer.Tables["Client"].Rows.Cast<DataRow>(), r => (string)r["Name"] == "Demo");
@@ -268,7 +328,7 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// A new client without a name (the client class's SaveClient: NewClient) is refused before
-        /// its database is made (the making itself goes through SMO, which does not run under Mono).
+        /// the databases are listed through SMO.
         /// </summary>
         [Fact]
         public void NewClientWithoutNameIsRefused()
@@ -279,6 +339,108 @@ namespace Obbenix.Tests.JalraRex
                 DataSet answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
                 Assert.Equal("Demo", answer.Tables["Client"].Rows.Cast<DataRow>().Single()["Name"]);
+            });
+        }
+
+        /// <summary>
+        /// A new client from the chosen one as its template (NewClient with a TemplateClient row; its
+        /// code names the target database, found among its SQL Server's databases through SMO; the
+        /// server is one of the instance's settings): named and coded as given, with its first fiscal
+        /// year over the given dates, its document dates the same.
+        /// </summary>
+        [Fact]
+        public void NewClientIsMadeFromTheTemplateWithItsFirstFiscalYear()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
+                TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
+                try
+                {
+                    DataSet answer;
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewClient, out answer, Row("TemplateClient", "TemplateClientID", manager.Client.GUID, "ID", "N1", "Name", "Neu",
+                        "Code", clientDB.ID, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
+                }
+                finally
+                {
+                    TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
+                }
+                var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
+                using (var cn = new SqlConnection(builder.ToString()))
+                {
+                    cn.Open();
+                    var year = new SqlCommand("SELECT f.Name, f.DateFrom, f.DateUntil, f.DocDateFrom, f.DocDateUntil FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND c.Code = 'N1'", cn).ExecuteReader();
+                    Assert.True(year.Read());
+                    Assert.Equal(new object[] { "2027", new DateTime(2027, 1, 1), new DateTime(2027, 12, 31), new DateTime(2027, 1, 1), new DateTime(2027, 12, 31) }, new[] { year[0], year[1], year[2], year[3], year[4] });
+                    Assert.False(year.Read());
+                }
+            });
+        }
+
+        /// <summary>
+        /// A change to the chosen client (the client class's SaveClient of an existing client: an
+        /// update import of its row, found by its GUID) is stored, and the client's export (which
+        /// reads the session's time stamp written on the row) answers it changed.
+        /// </summary>
+        [Fact]
+        public void ClientIsChangedAndReadBack()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                manager.Client.Name = "Demo AG";
+                manager.Client.City = "Bern";
+                Assert.Equal(TzCommandError.OK, manager.SaveClient(manager.Client));
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out answer, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
+                DataRow client = answer.Tables["Client"].Rows.Cast<DataRow>().Single();
+                Assert.Equal(new object[] { "Demo AG", "Bern" }, new[] { client["Name"], client["City"] });
+            });
+        }
+
+        /// <summary>
+        /// The chosen client's export (ExportClient) imported into another database of its SQL Server
+        /// (ImportClient as an import into a database, DBStorage its ID: the server's databases are
+        /// listed through SMO, the database is registered and taken into use): the client, its name
+        /// made unique among the server's clients, with its fiscal year.
+        /// </summary>
+        [Fact]
+        public void ClientIsExportedAndImportedIntoAnotherDatabase()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = "master", UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
+                using (var cn = new SqlConnection(builder.ToString()))
+                {
+                    cn.Open();
+                    new SqlCommand("CREATE DATABASE Other", cn).ExecuteNonQuery();
+                    cn.ChangeDatabase("Other");
+                    StandInDatabase.CreateSchema(cn);
+                }
+                var other = new ObbenixDB(clientDB, false, false) { Database = "Other" };
+                DataSet exported, answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out exported, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
+                var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
+                TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
+                try
+                {
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ImportClient, out answer, exported.Tables.Cast<DataTable>().Select(t => t.Copy())
+                        .Concat(new[] { Row("ImportSettings", "ImportKind", (int)TzImportKind.DATABASE, "DBStorage", other.ID, "withConfirmation", false) }).ToArray()));
+                }
+                finally
+                {
+                    TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
+                    TzServer.Settings.Current.DBSettings.RemoveDB(other);
+                }
+                builder.InitialCatalog = "Other";
+                using (var cn = new SqlConnection(builder.ToString()))
+                {
+                    cn.Open();
+                    var year = new SqlCommand("SELECT c.Name, f.Name FROM Client c JOIN FiscalYear f ON f.ClientFID = c.ClientID", cn).ExecuteReader();
+                    Assert.True(year.Read());
+                    Assert.StartsWith("Demo#", (string)year[0]);
+                    Assert.Equal("2026", year[1]);
+                    Assert.False(year.Read());
+                }
             });
         }
 
@@ -329,6 +491,29 @@ namespace Obbenix.Tests.JalraRex
 
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetDataView, out answer, view("", TzDVActionEnum.NONE, TzDataViewState.Default)));
                 Assert.Equal("Cash accounts", answer.Tables["DataViewList"].Rows.Cast<DataRow>().Single(r => (Guid)r["dataViewID"] == saved)["name"]);
+            });
+        }
+
+        /// <summary>
+        /// The accounts' data view with a filter on the code (1000 to 1999): its answer lists only
+        /// the matching accounts of the client, with their columns, and the view with its filter.
+        /// </summary>
+        [Fact]
+        public void AccountDataViewWithAFilterAnswersTheMatchingAccounts()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                ReportTests.SeedLedgerAndReport(clientDB);
+                int code = (int)TzAccountDataView.code;
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetDataView, out answer,
+                    Row("DataView", "dataViewID", Guid.Empty, "dataViewEnumFID", (int)TzDataViewEnum.Account, "name", "", "topValue", 0, "comment", "", "isDefault", false, "state", (int)TzDataViewState.Main, "useImmediate", false),
+                    Row("DataViewInfo", "action", (int)TzDVActionEnum.NONE, "mode", (int)TzDataViewMode.GRID, "withSchema", true),
+                    Row("CriteriaField", "itemFID", code, "singleValue", "", "firstValue", "1000", "lastValue", "1999", "isEqual", false, "isEmpty", false, "isInverted", false)));
+                DataRow[] accounts = answer.Tables["Account"].Rows.Cast<DataRow>().ToArray();
+                Assert.Equal(new object[] { "1000", "1020" }, accounts.Select(r => r["code"]));
+                Assert.Equal(new object[] { "Cash", "Bank" }, accounts.Select(r => r["name"]));
+                Assert.Equal("1999", answer.Tables["CriteriaField"].Select("itemFID = " + code).Single()["lastValue"]);
             });
         }
 
