@@ -568,7 +568,8 @@ namespace JalraRex
                 }
 
                 TzDataRow detail = new TzDataRow(TzTable.PaymentOrderDetail);
-                detail.Guid = Guid.NewGuid();
+                // The detail has its payment's ID: the order (GeneratePaymentOrderString) reads the payment and its run row by it.
+                detail.Guid = (Guid)drPayment["paymentID"];
                 detail[TzPaymentOrderDetailFilter.PaymentOrderID].Value = drAccountingNumber.Guid;
                 detail[TzPaymentOrderDetailFilter.PaymentID].Value = (Guid)drPayment["paymentID"];
 

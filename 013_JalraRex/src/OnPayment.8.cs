@@ -209,7 +209,7 @@ namespace JalraRex
                 | TzIsDefaultFilter.BankAccountFID
                 | TzIsDefaultFilter.IsDefaultDebitorAccount
                 | TzIsDefaultFilter.BaseCurrency;
-            DBMan.FrnFlt = DBMan.FrnFlt.Empty | TzIsDefaultFrnFilter.CurrencyName;
+            DBMan.FrnFlt = DBMan.FrnFlt.Empty | TzIsDefaultFrnFilter.CurrencyName | TzIsDefaultFrnFilter.defCountryFID | TzIsDefaultFrnFilter.useDebtorFreeInvoiceNum;
             DBMan.Criteria.Add(TzIsDefaultFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
             tzCommandError = DBMan.dbSelect(out bankAccounts);
             if (tzCommandError != TzCommandError.None)
@@ -330,7 +330,8 @@ namespace JalraRex
                         }
                     }
 
-                    TzDataTable dataTablePosting = null;
+                    // A DataTable: PreparePostings replaces its rows, which a TzDataTable's row list would not follow.
+                    DataTable dataTablePosting = null;
                     DBMan.Table = TzTable.Posting;
                     DBMan.SelFlt = DBMan.SelFlt.Empty
                         | TzPostingFilter.OpenGrossAmount
@@ -352,7 +353,7 @@ namespace JalraRex
                         | TzPostingFrnFilter.ESRTechnicalMethod
                         | TzPostingFrnFilter.CurrencyName
                         | TzPostingFrnFilter.IsAddressAlias
-                        | TzPostingFrnFilter.PartyFID
+                        | TzPostingFrnFilter.PartyFID | TzPostingFrnFilter.CurrencyCode
                         ;
                     // Postings are limited to this payment and to the invoices linked to the
                     // transaction. If invoiceFIDs is empty, this depends on how Contains treats an
@@ -425,6 +426,7 @@ namespace JalraRex
                         | TzInvoiceFilter.Text
                         | TzInvoiceFilter.ESRReference
                         | TzInvoiceFilter.OutputMethodID
+                        | TzInvoiceFilter.PayMethodFID | TzInvoiceFilter.PartyFID | TzInvoiceFilter.TotalAmount | TzInvoiceFilter.PayslipCode
                         ;
                     DBMan.FrnFlt = DBMan.FrnFlt.Empty
                         | TzInvoiceFrnFilter.DebitorName
@@ -434,6 +436,7 @@ namespace JalraRex
                         | TzInvoiceFrnFilter.CurrencyName
                         | TzInvoiceFrnFilter.ESRReferenceIntermediate
                         | TzInvoiceFrnFilter.ESRReferenceFormatted
+                        | TzInvoiceFrnFilter.CurrencyCode
                         ;
                     DBMan.Criteria.Add(TzInvoiceFilter.InvoiceFID, TzSQLOperator.Equal, dataTablePosting.Rows[0]["invoiceFID"], true);
 

@@ -184,7 +184,7 @@ namespace JalraRex
                                TzPartyFilter.address1 | TzPartyFilter.city | TzPartyFilter.payslipCode |
                                TzPartyFilter.address2;
             dbManager.FrnFlt = dbManager.FrnFlt.Empty |
-                               TzPartyFrnFilter.accountNum | TzPartyFrnFilter.iban;
+                               TzPartyFrnFilter.accountNum | TzPartyFrnFilter.iban | TzPartyFrnFilter.CountryCode;
 
             dbManager.Criteria.Add(TzPartyFilter.partyFID, TzSQLOperator.EqualTo, (int)drInvoice["partyFID"], true);
 

@@ -6,9 +6,10 @@ namespace IxtaVik
 		[TzField("ID", TzFieldType.Integer1m)]
 		ID,
 		IDFilter = ID,
+		// A bank account's and a pay method's bank (BankFID) is the bank's key.
+		BankFID = ID,
+		bankFID = ID,
 		BankCode,
-		BankFID,
-		bankFID = BankFID,
 		[TzField("BCNumber", TzFieldType.String)]
 		BCNumber,
 		BIC,

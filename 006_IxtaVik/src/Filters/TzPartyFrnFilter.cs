@@ -7,6 +7,8 @@ namespace IxtaVik
 		Active,
 		BLOCKPOSTING,
 		CopyPartyFreeNumStatus,
+		// The ISO code of the party's country (none: empty).
+		[TzReference("CountryCode", "IsNull(<?>, '')", TzPartyFilter.CountryFID, TzCountryFilter.CountryIsoCode)]
 		CountryCode,
 		Creditor,
 		CreditorAccountCode,

@@ -22,8 +22,10 @@ namespace IxtaVik
 		bankAccountFID,
 		[TzField("BankAcID", TzFieldType.Integer1m)]
 		BankAcID,
-		[TzField("BankID", TzFieldType.Integer1m)]
-		BankID,
+		// The pay method's bank, as the payment order's record (CreateOrderRecord) reads it.
+		[TzField("bankFID", TzFieldType.Integer1m)]
+		bankFID,
+		BankID = bankFID,
 		BelongsTo,
 		[TzField("CashbookType", TzFieldType.Integer0)]
 		CashbookType,

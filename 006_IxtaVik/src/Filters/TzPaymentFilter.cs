@@ -8,6 +8,8 @@ namespace IxtaVik
 		paymentID = PaymentID,
 		MasterID = PaymentID,
 		TransactionFID = PaymentID,
+		// A payment's order detail has the payment's ID (SavePaymentOrder), so the order reads its payment by it.
+		PaymentOrderDetailID = PaymentID,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		All,
@@ -42,8 +44,6 @@ namespace IxtaVik
 		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
 		Payment,
-		[TzField("PaymentOrderDetailID", TzFieldType.Integer1m)]
-		PaymentOrderDetailID,
 		PaymentRun,
 		PaymentText,
 		[TzField("PaymentTransactionTypeFID", TzFieldType.Integer1m)]

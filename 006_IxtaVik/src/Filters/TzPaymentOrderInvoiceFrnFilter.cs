@@ -13,6 +13,8 @@ namespace IxtaVik
 		PaymentNum,
 		PaymentOrderDate,
 		PaymentOrderFID,
+		// The order of the invoice's transaction.
+		[TzReference("PaymentOrderID", TzPaymentOrderInvoiceFilter.PaymentOrderTransactionID, TzPaymentOrderTransactionFrnFilter.PaymentOrderID)]
 		PaymentOrderID,
 		PaymentOrderTransactionFID,
 		PaymentRunFID,

@@ -3,7 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PaymentOrderTransaction)]
 	public enum TzPaymentOrderTransactionFilter
 	{
-		[TzField("PaymentOrderTransactionID", TzFieldType.Integer1m)]
+		[TzField("PaymentOrderTransactionID", TzFieldType.Guid)]
 		ID,
 		Nr,
 		Number,

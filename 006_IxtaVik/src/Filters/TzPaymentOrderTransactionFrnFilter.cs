@@ -11,6 +11,8 @@ namespace IxtaVik
 		ParentID,
 		PaymentOrderDetailFID,
 		PaymentOrderFID,
+		// The order of the transaction's detail.
+		[TzReference("PaymentOrderID", TzPaymentOrderTransactionFilter.PaymentOrderDetailID, TzPaymentOrderDetailFilter.PaymentOrderID)]
 		PaymentOrderID,
 		PaymentRunFID,
 		SPaymentFID

@@ -21,9 +21,10 @@ namespace IxtaVik
 		NumberRangeFID,
 		PaymentFID,
 		PaymentID,
+		// The run row of an order detail's payment (its detail has the payment's ID).
+		PaymentOrderDetailID = PaymentID,
 		[TzField("PaymentMethod", TzFieldType.Integer0)]
 		PaymentMethod,
-		PaymentOrderDetailID,
 		PaymentRunDate,
 		Pk0,
 		SentDate,

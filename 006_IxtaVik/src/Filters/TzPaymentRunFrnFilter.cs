@@ -4,6 +4,9 @@ namespace IxtaVik
 	public enum TzPaymentRunFrnFilter
 	{
 		ClientFID,
+		// The run's date (its payment's document date, as SavePayment writes it), as the payment order reads it.
+		[TzReference("docDate", TzPaymentRunFilter.PaymentRunID, TzPaymentRunFilter.PaymentRunDate)]
+		docDate,
 		EffectiveDate,
 		ExportKind,
 		FiscalYear,

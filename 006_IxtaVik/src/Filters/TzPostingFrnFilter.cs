@@ -93,6 +93,8 @@ namespace IxtaVik
 		CreditPaymentCaption,
 		CurrCode,
 		Currency,
+		// The currency code of the posting's account.
+		[TzReference("CurrencyCode", TzPostingFilter.AccountFID, TzAccountFrnFilter.CurrencyCode)]
 		CurrencyCode,
 		currencyCode = CurrencyCode,
 		CurrencyDescr,

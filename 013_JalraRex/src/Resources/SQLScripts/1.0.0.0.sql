@@ -513,7 +513,6 @@ GO
 CREATE TABLE [Bank] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BankCode] NVARCHAR(255) NULL,
-	[BankFID] INT NULL,
 	[BCNumber] NVARCHAR(255) NULL,
 	[BIC] NVARCHAR(255) NULL,
 	[BnkCode] NVARCHAR(255) NULL,
@@ -1728,7 +1727,7 @@ CREATE TABLE [PaymentOrderInvoice] (
 GO
 
 CREATE TABLE [PaymentOrderTransaction] (
-	[PaymentOrderTransactionID] INT IDENTITY(1,1) PRIMARY KEY,
+	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[Nr] NVARCHAR(255) NULL,
 	[Number] NVARCHAR(255) NULL,
 	[ParentID] UNIQUEIDENTIFIER NULL,
@@ -1777,7 +1776,7 @@ CREATE TABLE [PayMethod] (
 	[BankAc] NVARCHAR(255) NULL,
 	[bankAccountFID] INT NULL,
 	[BankAcID] INT NULL,
-	[BankID] INT NULL,
+	[bankFID] INT NULL,
 	[BelongsTo] NVARCHAR(255) NULL,
 	[CashbookType] INT NULL,
 	[ceAccountFID] INT NULL,
