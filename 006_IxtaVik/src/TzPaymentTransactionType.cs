@@ -10,6 +10,10 @@ namespace IxtaVik
 		cash,
 		CashIn,
 		CashOut,
+		// A payment run's payment of several parties' invoices (SavePayment; PreparePayment's outgoing one, with the
+		// run's bank account and value date): the collective payment with its run that the payments' import takes.
+		PaymentRun = CashOut,
+		PostingOut = CashOut,
 		Clearing,
 		ClearingPosting,
 		DebtorPaymentRun,
@@ -23,9 +27,6 @@ namespace IxtaVik
 		None,
 		Payment,
 		PaymentOrder,
-		PaymentRun,
-		// The outgoing payment of a payment run, as PreparePayment takes it (with the run's bank account and value date).
-		PostingOut = PaymentRun,
 		PostingIn,
 		Purchase,
 		// A payment of one party's invoices (a manual payment, as the payments' list takes it) and

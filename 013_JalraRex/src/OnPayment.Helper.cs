@@ -331,7 +331,7 @@ namespace JalraRex
             {
                 Columns =
                 {
-                    { "postingID", typeof (Guid) },
+                    { "postingID", typeof (int) },
                     { "transactionFID", typeof (Guid) },
                     { "invoiceFID", typeof (Guid) },
                     { "costCenterFID", typeof (int) },
@@ -353,7 +353,7 @@ namespace JalraRex
                     { "isInclusive", typeof (bool) },
                 }
             };
-            dt.Columns["postingID"].DefaultValue = Guid.Empty;
+            dt.Columns["postingID"].DefaultValue = -1;
             dt.Columns["transactionFID"].DefaultValue = guidTransactionID;
             dt.Columns["invoiceFID"].DefaultValue = Guid.Empty;
             dt.Columns["vatFID"].DefaultValue = -1;

@@ -16,7 +16,9 @@ namespace IxtaVik
 		Pk1 = InvoiceID,
 		[TzField("AccessArea", TzFieldType.Integer0)]
 		AccessArea,
-		[TzField("AccountFID", TzFieldType.Integer1m)]
+		// The invoice's account is its pay method's (the invoice import checks the postings against it); the payment
+		// books the invoice's open amount on it.
+		[TzReference("AccountFID", TzInvoiceFilter.PayMethodFID, TzPayMethodFilter.AccountFID)]
 		AccountFID,
 		accountFID = AccountFID,
 		accruals,

@@ -5,6 +5,11 @@ namespace IxtaVik
 	{
 		PaymentRunID,
 		ID = PaymentRunID,
+		// A run and its payment have one ID (ImportPaymentRun keys the run by the payment's): SavePayment writes it,
+		// SetIsSent, SetFlag and the payment's deletion find the run by it as PaymentID, PaymentFID and Pk0.
+		PaymentID = PaymentRunID,
+		PaymentFID = PaymentRunID,
+		Pk0 = PaymentRunID,
 		BankAccountFID,
 		// The payment saves the run's bank account (PreparePayment's retBankAccountFID) under its number.
 		PaymentRunNumber = BankAccountFID,
@@ -19,13 +24,10 @@ namespace IxtaVik
 		IsPrinted,
 		IsSent,
 		NumberRangeFID,
-		PaymentFID,
-		PaymentID,
-		[TzField("PaymentMethod", TzFieldType.Integer0)]
+		[TzField("PaymentMethod", TzFieldType.Integer1m)]
 		PaymentMethod,
 		PaymentOrderDetailID,
 		PaymentRunDate,
-		Pk0,
 		SentDate,
 		Transaction,
 		TransactionFID,
