@@ -9,6 +9,8 @@ namespace IxtaVik
 		ClosingPosting,
 		ContraCurrency,
 		Credit,
+		// The payment's posting on an invoice (SavePayment), as its readers (PreparePostings, GetPaymentDetail) take it.
+		PaymentAccount = Credit,
 		Debit,
 		Discount,
 		// The payment's cash discount posting (SavePayment), as the payment's reader (GetPaymentDetail) takes it.
@@ -27,7 +29,6 @@ namespace IxtaVik
 		OrdinaryPosting,
 		Original,
 		Payment,
-		PaymentAccount,
 		PaymentDifference,
 		PAYMENTITEM,
 		PAYMEXDIFF,

@@ -372,10 +372,11 @@ namespace JalraRex
                 // invoiceFID appears twice across the tables handled in one PreparePostings call.
                 htInvoiceGroup.Add((Guid)dtPostingIn.Rows[iPosting]["invoiceFID"], Guid.NewGuid());
 
-                // Which rows count as credit notes depends on the role: debit rows for a creditor,
-                // non-debit rows for a debtor. These are moved out of the posting table.
-                if ((((bool)dtPostingIn.Rows[iPosting]["isDebit"]) && (personRole == TzPersonRole.Creditor)) ||
-                    (!((bool)dtPostingIn.Rows[iPosting]["isDebit"]) && (personRole == TzPersonRole.Debtor)))
+                // Which rows count as credit notes depends on the role: a payment debits a creditor's
+                // invoice and credits a debtor's, so credit rows for a creditor and debit rows for a
+                // debtor. These are moved out of the posting table.
+                if ((!((bool)dtPostingIn.Rows[iPosting]["isDebit"]) && (personRole == TzPersonRole.Creditor)) ||
+                    (((bool)dtPostingIn.Rows[iPosting]["isDebit"]) && (personRole == TzPersonRole.Debtor)))
                 {
                     DataRow dr = dtPostingIn.Rows[iPosting];
                     dtCreditNote.ImportRow(dr);

@@ -59,9 +59,9 @@ namespace IxtaVik
 		[TzField("PersonRoleFID", TzFieldType.Integer1m)]
 		PersonRoleFID,
 		ToFromType = PersonRoleFID,
+		// The role the order's payments are listed and prepared by (GetPaymentOrderPayments, SavePaymentOrder).
+		PostingPersonRole = PersonRoleFID,
 		Pk0,
-		[TzField("PostingPersonRole", TzFieldType.Integer0)]
-		PostingPersonRole,
 		PostingStock,
 		Text,
 		[TzField("transactionID", TzFieldType.Integer1m)]

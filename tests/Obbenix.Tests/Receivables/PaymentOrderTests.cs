@@ -69,7 +69,7 @@ namespace Obbenix.Tests.Receivables
 
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, false, true));
                 Assert.Empty(manager.Invoices);
-                Assert.Equal(753.9m, (decimal)Books.Scalar(clientDB, "SELECT SUM(Amount) FROM Posting WHERE TransactionFID = '" + paymentID + "' AND AccountFID = " + Books.Creditors + " AND IsDebit = 1"));
+                Assert.Equal(753.9m, (decimal)Books.Scalar(clientDB, "SELECT SUM(Amount) FROM Posting WHERE TransactionFID = '" + paymentID + "' AND AccountFID = " + Books.Creditors + " AND IsDebit = 1 AND PostingTypeFID = " + (int)TzPostingType.Credit));
                 Assert.Equal(753.9m, (decimal)Books.Scalar(clientDB, "SELECT Amount FROM Posting WHERE TransactionFID = '" + paymentID + "' AND AccountFID = " + Books.Bank + " AND IsDebit = 0"));
             });
         }

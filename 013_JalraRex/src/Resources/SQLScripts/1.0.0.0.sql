@@ -1667,7 +1667,6 @@ CREATE TABLE [Payment] (
 	[PersonRole] NVARCHAR(255) NULL,
 	[PersonRoleFID] INT NULL,
 	[Pk0] NVARCHAR(255) NULL,
-	[PostingPersonRole] INT NULL,
 	[PostingStock] NVARCHAR(255) NULL,
 	[Text] NVARCHAR(MAX) NULL,
 	[ToFromType] INT NULL,
