@@ -7,6 +7,8 @@ namespace IxtaVik
 		PaymentOrderDetailID,
 		[TzField("DispatchNumber", TzFieldType.Integer0)]
 		DispatchNumber,
+		// A payment's block is numbered by its dispatch number (SavePaymentOrder), as the file's ids (TzPaymentOrderHelper) name it.
+		PositionNumber = DispatchNumber,
 		[TzField("GiroParticipationNumber", TzFieldType.Integer0)]
 		GiroParticipationNumber,
 		OrderID,
@@ -16,8 +18,6 @@ namespace IxtaVik
 		PaymentOrderID,
 		[TzField("PaymentRunDetailFID", TzFieldType.Guid)]
 		PaymentRunDetailFID,
-		[TzField("PositionNumber", TzFieldType.Integer0)]
-		PositionNumber,
 		State,
 		StateMessage
 	}

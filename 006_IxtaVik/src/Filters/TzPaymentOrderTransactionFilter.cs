@@ -6,17 +6,17 @@ namespace IxtaVik
 		[TzField("PaymentOrderTransactionID", TzFieldType.Guid)]
 		ID,
 		Nr,
+		[TzField("Number", TzFieldType.Integer0)]
 		Number,
+		// A transaction's number in its order (SavePaymentOrder), by which the order's file sorts and names it.
+		PositionNumber = Number,
+		TransactionID = Number,
 		[TzField("ParentID", TzFieldType.Guid)]
 		ParentID,
 		PaymentOrderDetailFID,
 		[TzField("PaymentOrderDetailID", TzFieldType.Guid)]
 		PaymentOrderDetailID,
-		[TzField("PositionNumber", TzFieldType.Integer0)]
-		PositionNumber,
 		State,
-		StateMessage,
-		[TzField("TransactionID", TzFieldType.Integer1m)]
-		TransactionID
+		StateMessage
 	}
 }

@@ -41,7 +41,7 @@ namespace Obbenix.Tests.Receivables
                     + " INSERT INTO Posting (TransactionFID, PaymentID, InvoiceFID, AccountFID, PostingTypeFID, IsDebit, Amount, FCAmount, ExchangeRate, VATAmount) VALUES (@payment, @payment, @invoice, @creditors, @credit, 0, 538.5, 538.5, 1, 0);"
                     + " INSERT INTO PaymentOrder (PaymentOrderID, Date, OrderType, Number, Text, OrderSettings, FiscalYearFID) VALUES (@order, '2026-04-01 10:00:00', @type, 1, 'Creditors April', @settings, 1);"
                     + " INSERT INTO PaymentOrderDetail (PaymentOrderDetailID, PaymentOrderID, PaymentID, DispatchNumber) VALUES (@payment, @order, @payment, 1);"
-                    + " INSERT INTO PaymentOrderTransaction (PaymentOrderTransactionID, PaymentOrderDetailID, Number) VALUES (@transaction, @payment, '1');"
+                    + " INSERT INTO PaymentOrderTransaction (PaymentOrderTransactionID, PaymentOrderDetailID, Number) VALUES (@transaction, @payment, 1);"
                     + " INSERT INTO PaymentOrderInvoice (InvoiceID, PaymentOrderTransactionID) VALUES (@invoice, @transaction)",
                     new SqlParameter("@payment", payment), new SqlParameter("@order", order), new SqlParameter("@transaction", transaction), new SqlParameter("@invoice", purchase.ID),
                     new SqlParameter("@creditors", Books.Creditors), new SqlParameter("@bank", Books.Bank), new SqlParameter("@credit", (int)TzPostingType.Credit),
@@ -63,15 +63,17 @@ namespace Obbenix.Tests.Receivables
                 }
 
                 var read = Assert.IsType<global::ZALVILIX.pain_001_001_03_ch_02Manager>(global::ZALVILIX.XmlDocumentManager.CreateXmlDocumentManger(file));
-                Assert.Equal(TzPaymentOrderHelper.GetOrderID(1, new DateTime(2026, 4, 1, 10, 0, 0)), read.MessageID);
+                var date = new DateTime(2026, 4, 1, 10, 0, 0);
+                Assert.Equal(TzPaymentOrderHelper.GetOrderID(1, date), read.MessageID);
                 XDocument xml = XDocument.Parse(file);
                 XElement block = xml.Descendants().Single(e => e.Name.LocalName == "PmtInf");
                 Assert.Equal(new[] { "1", "538.50", "2026-04-01", "CH9300762011623852957", "POFICHBEXXX" },
                     new[] { Path(xml.Root, "CstmrCdtTrfInitn", "GrpHdr", "NbOfTxs"), Path(xml.Root, "CstmrCdtTrfInitn", "GrpHdr", "CtrlSum"), Path(block, "ReqdExctnDt"), Path(block, "DbtrAcct", "Id", "IBAN"), Path(block, "DbtrAgt", "FinInstnId", "BIC") });
                 XElement transfer = block.Elements().Single(e => e.Name.LocalName == "CdtTrfTxInf");
                 XElement amount = transfer.Descendants().Single(e => e.Name.LocalName == "InstdAmt");
-                Assert.Equal(new[] { "538.50", "CHF", "Muster AG", "CH5604835012345678009" },
-                    new[] { amount.Value, (string)amount.Attribute("Ccy"), Path(transfer, "Cdtr", "Nm"), Path(transfer, "CdtrAcct", "Id", "Othr", "Id") });
+                // The block and the transfer are named by the detail's dispatch number and the transaction's number.
+                Assert.Equal(new[] { TzPaymentOrderHelper.GetOrderDetailID(1, date, 1), TzPaymentOrderHelper.GetOrderTransactionID(1, date, 1, 1), "538.50", "CHF", "Muster AG", "CH5604835012345678009" },
+                    new[] { Path(block, "PmtInfId"), Path(transfer, "PmtId", "EndToEndId"), amount.Value, (string)amount.Attribute("Ccy"), Path(transfer, "Cdtr", "Nm"), Path(transfer, "CdtrAcct", "Id", "Othr", "Id") });
             });
         }
     }

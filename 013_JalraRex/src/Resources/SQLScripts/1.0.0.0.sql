@@ -1709,7 +1709,6 @@ CREATE TABLE [PaymentOrderDetail] (
 	[PaymentOrderFID] INT NULL,
 	[PaymentOrderID] UNIQUEIDENTIFIER NULL,
 	[PaymentRunDetailFID] UNIQUEIDENTIFIER NULL,
-	[PositionNumber] INT NULL,
 	[State] NVARCHAR(255) NULL,
 	[StateMessage] NVARCHAR(255) NULL
 )
@@ -1729,14 +1728,12 @@ GO
 CREATE TABLE [PaymentOrderTransaction] (
 	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[Nr] NVARCHAR(255) NULL,
-	[Number] NVARCHAR(255) NULL,
+	[Number] INT NULL,
 	[ParentID] UNIQUEIDENTIFIER NULL,
 	[PaymentOrderDetailFID] INT NULL,
 	[PaymentOrderDetailID] UNIQUEIDENTIFIER NULL,
-	[PositionNumber] INT NULL,
 	[State] NVARCHAR(255) NULL,
-	[StateMessage] NVARCHAR(255) NULL,
-	[TransactionID] INT NULL
+	[StateMessage] NVARCHAR(255) NULL
 )
 GO
 
