@@ -10,6 +10,8 @@ namespace IxtaVik
 		PaymentID = PaymentRunID,
 		PaymentFID = PaymentRunID,
 		Pk0 = PaymentRunID,
+		// The run of an order detail's payment (the detail has the payment's ID).
+		PaymentOrderDetailID = PaymentRunID,
 		BankAccountFID,
 		// The payment saves the run's bank account (PreparePayment's retBankAccountFID) under its number.
 		PaymentRunNumber = BankAccountFID,
@@ -26,7 +28,6 @@ namespace IxtaVik
 		NumberRangeFID,
 		[TzField("PaymentMethod", TzFieldType.Integer1m)]
 		PaymentMethod,
-		PaymentOrderDetailID,
 		PaymentRunDate,
 		SentDate,
 		Transaction,

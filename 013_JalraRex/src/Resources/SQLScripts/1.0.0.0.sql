@@ -513,7 +513,6 @@ GO
 CREATE TABLE [Bank] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BankCode] NVARCHAR(255) NULL,
-	[BankFID] INT NULL,
 	[BCNumber] NVARCHAR(255) NULL,
 	[BIC] NVARCHAR(255) NULL,
 	[BnkCode] NVARCHAR(255) NULL,
@@ -1707,7 +1706,6 @@ CREATE TABLE [PaymentOrderDetail] (
 	[PaymentOrderFID] INT NULL,
 	[PaymentOrderID] UNIQUEIDENTIFIER NULL,
 	[PaymentRunDetailFID] UNIQUEIDENTIFIER NULL,
-	[PositionNumber] INT NULL,
 	[State] NVARCHAR(255) NULL,
 	[StateMessage] NVARCHAR(255) NULL
 )
@@ -1725,16 +1723,14 @@ CREATE TABLE [PaymentOrderInvoice] (
 GO
 
 CREATE TABLE [PaymentOrderTransaction] (
-	[PaymentOrderTransactionID] INT IDENTITY(1,1) PRIMARY KEY,
+	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[Nr] NVARCHAR(255) NULL,
-	[Number] NVARCHAR(255) NULL,
+	[Number] INT NULL,
 	[ParentID] UNIQUEIDENTIFIER NULL,
 	[PaymentOrderDetailFID] INT NULL,
 	[PaymentOrderDetailID] UNIQUEIDENTIFIER NULL,
-	[PositionNumber] INT NULL,
 	[State] NVARCHAR(255) NULL,
-	[StateMessage] NVARCHAR(255) NULL,
-	[TransactionID] INT NULL
+	[StateMessage] NVARCHAR(255) NULL
 )
 GO
 
@@ -1771,7 +1767,7 @@ CREATE TABLE [PayMethod] (
 	[BankAc] NVARCHAR(255) NULL,
 	[bankAccountFID] INT NULL,
 	[BankAcID] INT NULL,
-	[BankID] INT NULL,
+	[bankFID] INT NULL,
 	[BelongsTo] NVARCHAR(255) NULL,
 	[CashbookType] INT NULL,
 	[ceAccountFID] INT NULL,
