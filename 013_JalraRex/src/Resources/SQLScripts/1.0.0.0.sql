@@ -1666,7 +1666,6 @@ CREATE TABLE [Payment] (
 	[PersonRole] NVARCHAR(255) NULL,
 	[PersonRoleFID] INT NULL,
 	[Pk0] NVARCHAR(255) NULL,
-	[PostingPersonRole] INT NULL,
 	[PostingStock] NVARCHAR(255) NULL,
 	[Text] NVARCHAR(MAX) NULL,
 	[ToFromType] INT NULL,
@@ -1707,7 +1706,6 @@ CREATE TABLE [PaymentOrderDetail] (
 	[PaymentOrderFID] INT NULL,
 	[PaymentOrderID] UNIQUEIDENTIFIER NULL,
 	[PaymentRunDetailFID] UNIQUEIDENTIFIER NULL,
-	[PositionNumber] INT NULL,
 	[State] NVARCHAR(255) NULL,
 	[StateMessage] NVARCHAR(255) NULL
 )
@@ -1727,14 +1725,12 @@ GO
 CREATE TABLE [PaymentOrderTransaction] (
 	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[Nr] NVARCHAR(255) NULL,
-	[Number] NVARCHAR(255) NULL,
+	[Number] INT NULL,
 	[ParentID] UNIQUEIDENTIFIER NULL,
 	[PaymentOrderDetailFID] INT NULL,
 	[PaymentOrderDetailID] UNIQUEIDENTIFIER NULL,
-	[PositionNumber] INT NULL,
 	[State] NVARCHAR(255) NULL,
-	[StateMessage] NVARCHAR(255) NULL,
-	[TransactionID] INT NULL
+	[StateMessage] NVARCHAR(255) NULL
 )
 GO
 
