@@ -5,6 +5,13 @@ namespace IxtaVik
 	{
 		PaymentRunID,
 		ID = PaymentRunID,
+		// A run and its payment have one ID (ImportPaymentRun keys the run by the payment's): SavePayment writes it,
+		// SetIsSent, SetFlag and the payment's deletion find the run by it as PaymentID, PaymentFID and Pk0.
+		PaymentID = PaymentRunID,
+		PaymentFID = PaymentRunID,
+		Pk0 = PaymentRunID,
+		// The run row of an order detail's payment (its detail has the payment's ID).
+		PaymentOrderDetailID = PaymentRunID,
 		BankAccountFID,
 		// The payment saves the run's bank account (PreparePayment's retBankAccountFID) under its number.
 		PaymentRunNumber = BankAccountFID,
@@ -19,14 +26,9 @@ namespace IxtaVik
 		IsPrinted,
 		IsSent,
 		NumberRangeFID,
-		PaymentFID,
-		PaymentID,
-		// The run row of an order detail's payment (its detail has the payment's ID).
-		PaymentOrderDetailID = PaymentID,
-		[TzField("PaymentMethod", TzFieldType.Integer0)]
+		[TzField("PaymentMethod", TzFieldType.Integer1m)]
 		PaymentMethod,
 		PaymentRunDate,
-		Pk0,
 		SentDate,
 		Transaction,
 		TransactionFID,
