@@ -10,7 +10,7 @@ namespace IxtaVik
 		PaymentID = PaymentRunID,
 		PaymentFID = PaymentRunID,
 		Pk0 = PaymentRunID,
-		// The run row of an order detail's payment (its detail has the payment's ID).
+		// The run of an order detail's payment (the detail has the payment's ID).
 		PaymentOrderDetailID = PaymentRunID,
 		BankAccountFID,
 		// The payment saves the run's bank account (PreparePayment's retBankAccountFID) under its number.
