@@ -265,7 +265,8 @@ namespace JalraRex
                 DBMan.Table = TzTable.BankAccount;
                 DBMan.SelFlt = DBMan.SelFlt.All;
                 DBMan.FrnFlt = DBMan.FrnFlt.Empty
-                    | TzBankAccountFrnFilter.GiroParticipantNumber;
+                    | TzBankAccountFrnFilter.GiroParticipantNumber
+                    | TzBankAccountFrnFilter.accountCurrency;
                 // The payment run of this detail must exist. Its bankAccountFID picks the client
                 // account that pays or collects for the block.
                 DBMan.Criteria.Add(TzBankAccountFilter.BankAccountID, TzSQLOperator.Equal, (int)paymentRunTable.Rows[0]["bankAccountFID"], true);
@@ -354,6 +355,7 @@ namespace JalraRex
                         | TzPostingFrnFilter.CurrencyName
                         | TzPostingFrnFilter.IsAddressAlias
                         | TzPostingFrnFilter.PartyFID | TzPostingFrnFilter.CurrencyCode
+                        | TzPostingFrnFilter.PayMethodFID | TzPostingFrnFilter.PayTypeFID
                         ;
                     // Postings are limited to this payment and to the invoices linked to the
                     // transaction. If invoiceFIDs is empty, this depends on how Contains treats an

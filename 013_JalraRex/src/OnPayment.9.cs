@@ -130,7 +130,7 @@ namespace JalraRex
             // The "payment type" table is really the bank row of the payment method. Later code
             // reads code, swift, bankPC, name, address, zipCode, city, countryFID and countryCode
             // from it.
-            dbManager.FrnFlt = dbManager.FrnFlt.Empty | TzBankFrnFilter.name;
+            dbManager.FrnFlt = dbManager.FrnFlt.Empty | TzBankFrnFilter.name | TzBankFrnFilter.countryFID | TzBankFrnFilter.CountryCode | TzBankFrnFilter.swift;
 
             dbManager.Criteria.Add(TzBankFilter.bankFID, TzSQLOperator.EqualTo, (int)payMethodTable.Rows[0]["bankFID"], true);
 

@@ -3,7 +3,9 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.BankAccount, true)]
 	public enum TzBankAccountFrnFilter
 	{
+		// The currency of the bank account's ledger account, which a direct debit's invoices are to be in (CreateOrderRecord, pain.008).
 		[TzField("accountCurrency", TzFieldType.String)]
+		[TzReference("accountCurrency", TzBankAccountFilter.AccountFID, TzAccountFrnFilter.CurrencyCode)]
 		accountCurrency,
 		AccountGroupNo,
 		AccountTypeIsCashAccount,

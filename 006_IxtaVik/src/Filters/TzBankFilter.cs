@@ -25,6 +25,11 @@ namespace IxtaVik
 		CltID,
 		[TzField("code", TzFieldType.String)]
 		code,
+		// The bank's address (a payment order's record writes it).
+		[TzField("zipCode", TzFieldType.String)]
+		zipCode,
+		[TzField("city", TzFieldType.String)]
+		city,
 		CustomerNo,
 		Description,
 		[TzField("DirectoryEntry", TzFieldType.String)]

@@ -312,6 +312,11 @@ namespace IxtaVik
 		PartyID,
 		PartyKey,
 		PartyName,
+		// The pay method of the posting's invoice and its payment type, by which a direct debit's postings are combined (CombinePayments).
+		[TzReference("payMethodFID", TzPostingFilter.InvoiceFID, TzInvoiceFilter.PayMethodFID)]
+		PayMethodFID,
+		[TzReference("payTypeFID", TzPostingFilter.InvoiceFID, TzInvoiceFrnFilter.payTypeFID)]
+		PayTypeFID,
 		PartyNum,
 		PartyShortName,
 		PaymentCurrencyID,

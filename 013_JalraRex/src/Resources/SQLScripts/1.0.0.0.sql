@@ -524,6 +524,8 @@ CREATE TABLE [Bank] (
 	[ClientID] INT NULL,
 	[CltID] INT NULL,
 	[code] NVARCHAR(255) NULL,
+	[city] NVARCHAR(255) NULL,
+	[zipCode] NVARCHAR(255) NULL,
 	[CustomerNo] NVARCHAR(255) NULL,
 	[Description] NVARCHAR(255) NULL,
 	[DirectoryEntry] NVARCHAR(255) NULL,
