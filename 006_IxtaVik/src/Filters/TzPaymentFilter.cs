@@ -8,10 +8,12 @@ namespace IxtaVik
 		paymentID = PaymentID,
 		MasterID = PaymentID,
 		TransactionFID = PaymentID,
-		// A payment's order detail has the payment's ID (SavePaymentOrder), so the order reads its payment by it.
-		PaymentOrderDetailID = PaymentID,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
+		// The order detail of the payment (the detail holds its payment, SavePaymentOrder; the order's import keys
+		// the detail anew), by which the order's file reads the payment.
+		[TzReference("PaymentOrderDetailID", "(SELECT TOP 1 d.[PaymentOrderDetailID] FROM [PaymentOrderDetail] d WHERE d.[PaymentID] = <?>)", TzPaymentFilter.PaymentID, TzPaymentFilter.PaymentID)]
+		PaymentOrderDetailID,
 		All,
 		[TzField("Amount", TzFieldType.Decimal0)]
 		Amount,

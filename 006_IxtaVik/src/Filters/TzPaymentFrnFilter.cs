@@ -15,6 +15,8 @@ namespace IxtaVik
 		CreditorComment,
 		[TzReference("Date", TzPaymentFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		Date,
+		// The payment's booking date (SavePaymentOrder numbers an order's payments per booking date).
+		PaymentBookingDate = Date,
 		debFID,
 		DebitorComment,
 		DebitorCustomDate,
@@ -46,8 +48,6 @@ namespace IxtaVik
 		NonESRDebitBlanco,
 		NonESRIsPredefine,
 		PaymentApportionmentDrawdate,
-		[TzField("PaymentBookingDate", TzFieldType.Date)]
-		PaymentBookingDate,
 		PaymentForeignCurrency,
 		PaymentIsBusy,
 		PaymentIsHidden,

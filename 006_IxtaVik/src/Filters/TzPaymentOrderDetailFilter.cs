@@ -11,13 +11,16 @@ namespace IxtaVik
 		PositionNumber = DispatchNumber,
 		[TzField("GiroParticipationNumber", TzFieldType.Integer0)]
 		GiroParticipationNumber,
-		OrderID,
 		ParentID,
+		[TzField("PaymentID", TzFieldType.Guid)]
 		PaymentID,
-		PaymentOrderFID,
+		// The detail's payment, as the payments' import (OrderID) and the order's import (its run, PaymentRunDetailFID) read it.
+		OrderID = PaymentID,
+		PaymentRunDetailFID = PaymentID,
+		[TzField("PaymentOrderID", TzFieldType.Guid)]
 		PaymentOrderID,
-		[TzField("PaymentRunDetailFID", TzFieldType.Guid)]
-		PaymentRunDetailFID,
+		// The detail's order, as the order's import finds its details by it.
+		PaymentOrderFID = PaymentOrderID,
 		State,
 		StateMessage
 	}

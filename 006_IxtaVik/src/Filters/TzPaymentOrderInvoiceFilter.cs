@@ -6,14 +6,14 @@ namespace IxtaVik
 		[TzField("PaymentOrderInvoiceID", TzFieldType.Integer1m)]
 		ID,
 		ceInvoiceFID,
-		[TzField("InvoiceFID", TzFieldType.Guid)]
-		InvoiceFID,
 		[TzField("InvoiceID", TzFieldType.Guid)]
 		InvoiceID,
-		// The order saves its invoices (the keys of PreparePostings' groups) under PostingID.
+		// The order saves its invoices (the keys of PreparePostings' groups) under PostingID, its import reads them as InvoiceFID.
 		PostingID = InvoiceID,
-		PaymentOrderTransactionFID,
+		InvoiceFID = InvoiceID,
 		[TzField("PaymentOrderTransactionID", TzFieldType.Guid)]
-		PaymentOrderTransactionID
+		PaymentOrderTransactionID,
+		// The invoice's transaction, as the order's import finds a transaction's invoices by it.
+		PaymentOrderTransactionFID = PaymentOrderTransactionID
 	}
 }

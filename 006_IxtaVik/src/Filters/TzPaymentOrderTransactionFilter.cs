@@ -13,9 +13,10 @@ namespace IxtaVik
 		TransactionID = Number,
 		[TzField("ParentID", TzFieldType.Guid)]
 		ParentID,
-		PaymentOrderDetailFID,
 		[TzField("PaymentOrderDetailID", TzFieldType.Guid)]
 		PaymentOrderDetailID,
+		// The transaction's detail, as the order's import finds a detail's transactions by it.
+		PaymentOrderDetailFID = PaymentOrderDetailID,
 		State,
 		StateMessage
 	}

@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PaymentRun)]
 	public enum TzPaymentRunFilter
 	{
+		[TzField("PaymentRunID", TzFieldType.Guid)]
 		PaymentRunID,
 		ID = PaymentRunID,
 		// A run and its payment have one ID (ImportPaymentRun keys the run by the payment's): SavePayment writes it,
@@ -10,11 +11,12 @@ namespace IxtaVik
 		PaymentID = PaymentRunID,
 		PaymentFID = PaymentRunID,
 		Pk0 = PaymentRunID,
-		// The run of an order detail's payment (the detail has the payment's ID).
-		PaymentOrderDetailID = PaymentRunID,
 		BankAccountFID,
 		// The payment saves the run's bank account (PreparePayment's retBankAccountFID) under its number.
 		PaymentRunNumber = BankAccountFID,
+		// The order detail of the run's payment (a run and its payment have one ID), by which the order's file reads the run.
+		[TzReference("PaymentOrderDetailID", "(SELECT TOP 1 d.[PaymentOrderDetailID] FROM [PaymentOrderDetail] d WHERE d.[PaymentID] = <?>)", TzPaymentRunFilter.PaymentRunID, TzPaymentRunFilter.PaymentRunID)]
+		PaymentOrderDetailID,
 		Date,
 		FID,
 		Fk1,

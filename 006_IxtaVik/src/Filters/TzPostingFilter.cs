@@ -289,8 +289,6 @@ namespace IxtaVik
 		PaymentDiscountMaxValueDate,
 		[TzField("PaymentFID", TzFieldType.Guid)]
 		PaymentFID,
-		[TzField("PaymentID", TzFieldType.Guid)]
-		PaymentID,
 		[TzField("PmtAmount", TzFieldType.Decimal0)]
 		PmtAmount,
 		[TzField("PmtRate", TzFieldType.Decimal0)]
@@ -364,6 +362,8 @@ namespace IxtaVik
 		TRANSACTIONFID = TransactionFID,
 		transactionFID = TransactionFID,
 		ceTransactionFID = TransactionFID,
+		// A payment's postings, by which an order pays it: a payment and its transaction have one ID (SavePayment).
+		PaymentID = TransactionFID,
 		TransactionID = TransactionFID,
 		TransactionGuid = TransactionFID,
 		Fkey_Transaction = TransactionFID,

@@ -38,7 +38,7 @@ namespace Obbenix.Tests.Receivables
                     + " INSERT INTO BankAccount (ClientFID, name, iban, BankFID, AccountFID) VALUES (1, 'Bank', 'CH93 0076 2011 6238 5295 7', 1, @bank);"
                     + " INSERT INTO Payment (PaymentID, PersonRoleFID) VALUES (@payment, 3);"
                     + " INSERT INTO PaymentRun (PaymentRunID, BankAccountFID, PaymentRunDate) VALUES (@payment, 1, '2026-04-01');"
-                    + " INSERT INTO Posting (TransactionFID, PaymentID, InvoiceFID, AccountFID, PostingTypeFID, IsDebit, Amount, FCAmount, ExchangeRate, VATAmount) VALUES (@payment, @payment, @invoice, @creditors, @credit, 0, 538.5, 538.5, 1, 0);"
+                    + " INSERT INTO Posting (TransactionFID, InvoiceFID, AccountFID, PostingTypeFID, IsDebit, Amount, FCAmount, ExchangeRate, VATAmount) VALUES (@payment, @invoice, @creditors, @credit, 1, 538.5, 538.5, 1, 0);"
                     + " INSERT INTO PaymentOrder (PaymentOrderID, Date, OrderType, Number, Text, OrderSettings, FiscalYearFID) VALUES (@order, '2026-04-01 10:00:00', @type, 1, 'Creditors April', @settings, 1);"
                     + " INSERT INTO PaymentOrderDetail (PaymentOrderDetailID, PaymentOrderID, PaymentID, DispatchNumber) VALUES (@payment, @order, @payment, 1);"
                     + " INSERT INTO PaymentOrderTransaction (PaymentOrderTransactionID, PaymentOrderDetailID, Number) VALUES (@transaction, @payment, 1);"

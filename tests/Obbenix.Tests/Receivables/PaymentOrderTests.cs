@@ -1,8 +1,11 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
+using System.Xml.Linq;
 using FenvaVikAPI;
 using IxtaVik;
+using IxtaVik.PaymentOrder;
 using Obbenix.Tests.SqlServerStandIn;
 using Xunit;
 
@@ -26,6 +29,9 @@ namespace Obbenix.Tests.Receivables
             }
         }
 
+        private static string Path(XElement element, params string[] path) =>
+            path.Aggregate(element, (e, n) => e?.Elements().FirstOrDefault(c => c.Name.LocalName == n))?.Value;
+
         /// <summary>A table of the given columns (name, type, ...) and one row of each values array.</summary>
         private static DataTable Table(string name, object[] columns, params object[][] rows)
         {
@@ -41,21 +47,27 @@ namespace Obbenix.Tests.Receivables
         /// A payment run pays two open creditor invoices of two creditors from the client's bank
         /// account (1020, a money account): SavePayment books the run's payment, each invoice's
         /// creditor account (2000) debited by its open amount and the bank credited by their
-        /// total, and the invoices are no longer open.
+        /// total, and the invoices are no longer open. CreatePaymentOrder saves the payment's
+        /// order and answers its pain.001 file, which 009's reader takes: one transfer per
+        /// invoice of its open amount to its creditor's account, from the client's account.
         /// </summary>
         [Fact]
-        public void PaymentRunOfOpenCreditorInvoices()
+        public void PaymentOrderOfOpenCreditorInvoicesIsAPain001File()
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 Books.Seed(manager, clientDB);
                 // The client's bank account and the defaults a payment reads (discount, write-off and fee accounts, currency).
-                Books.Run(clientDB, "INSERT INTO BankAccount (ClientFID, AccountFID, iban, name) VALUES (1, @bank, 'CH4431999123000889012', 'Main bank');"
+                Books.Run(clientDB, "INSERT INTO Bank (Name, BCNumber, DirectoryEntry) VALUES ('PostFinance', '9000', 'POFICHBEXXX');"
+                    + " INSERT INTO BankAccount (ClientFID, AccountFID, iban, name, BankFID) VALUES (1, @bank, 'CH4431999123000889012', 'Main bank', 1);"
                     + " UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank;"
                     + " UPDATE IsDefault SET DefCreditorDiscountAccountFID = @expense, DefCreditorWriteOffAccountFID = @expense, DefFeeAccountFID = @expense, DefCurrencyFID = 1",
                     new SqlParameter("@bank", Books.Bank), new SqlParameter("@expense", Books.Expense));
                 Invoice first = Books.Invoice(manager, Books.Party(manager, "Muster AG"), false, 538.5m, new DateTime(2026, 3, 3));
                 Invoice second = Books.Invoice(manager, Books.Party(manager, "Beispiel GmbH"), false, 215.4m, new DateTime(2026, 3, 5));
+                // The creditors' addresses and pay methods (a postal cheque to their account) and the currency's ISO code the order's file names.
+                Books.Run(clientDB, "UPDATE Party SET Address1 = 'Seestrasse 1', Zip = '8000', City = 'Zurich'; UPDATE PayMethod SET payTypeFID = @postCheque, accountNum = IBAN WHERE AccountFID = @creditors;"
+                    + " UPDATE Currency SET Isocode = 'CHF'", new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Books.Creditors));
 
                 DataSet saved = Send(manager, TzCommand.SavePayment,
                     Table("Payment", new object[] { "paymentID", typeof(Guid), "accountFID", typeof(int), "personRoleFID", typeof(int), "partyFID", typeof(int), "paymentTransactionTypeFID", typeof(int) },
@@ -71,6 +83,22 @@ namespace Obbenix.Tests.Receivables
                 Assert.Empty(manager.Invoices);
                 Assert.Equal(753.9m, (decimal)Books.Scalar(clientDB, "SELECT SUM(Amount) FROM Posting WHERE TransactionFID = '" + paymentID + "' AND AccountFID = " + Books.Creditors + " AND IsDebit = 1 AND PostingTypeFID = " + (int)TzPostingType.Credit));
                 Assert.Equal(753.9m, (decimal)Books.Scalar(clientDB, "SELECT Amount FROM Posting WHERE TransactionFID = '" + paymentID + "' AND AccountFID = " + Books.Bank + " AND IsDebit = 0"));
+
+                // The order of the run's payment (CreatePaymentOrder: SavePaymentOrder, then its pain.001 file).
+                DataSet created = Send(manager, TzCommand.CreatePaymentOrder,
+                    Table("PaymentOrder", new object[] { "paymentOrderID", typeof(Guid), "text", typeof(string), "orderSettings", typeof(string) },
+                        new object[] { Guid.Empty, "Creditors April", PaymentOrderSettingsManager.SettingsToString(new PayblesOrderSettings_Pain001()) }),
+                    Table("Payment", new object[] { "paymentID", typeof(Guid) }, new object[] { paymentID }));
+                string file = (string)created.Tables["PaymentOrder"].Rows[0]["orderString"];
+
+                var read = Assert.IsType<global::ZALVILIX.pain_001_001_03_ch_02Manager>(global::ZALVILIX.XmlDocumentManager.CreateXmlDocumentManger(file));
+                Assert.Equal(TzPaymentOrderHelper.GetOrderID(1, (DateTime)Books.Scalar(clientDB, "SELECT Date FROM PaymentOrder")), read.MessageID);
+                XDocument xml = XDocument.Parse(file);
+                Assert.Equal(new[] { "2", "753.90", "CH4431999123000889012" }, new[] { Path(xml.Root, "CstmrCdtTrfInitn", "GrpHdr", "NbOfTxs"), Path(xml.Root, "CstmrCdtTrfInitn", "GrpHdr", "CtrlSum"),
+                    Path(xml.Descendants().Single(e => e.Name.LocalName == "PmtInf"), "DbtrAcct", "Id", "IBAN") });
+                Assert.Equal(new[] { "215.40 CHF Beispiel GmbH CH5604835012345678009", "538.50 CHF Muster AG CH5604835012345678009" },
+                    xml.Descendants().Where(e => e.Name.LocalName == "CdtTrfTxInf").Select(t => string.Join(" ", Path(t, "Amt", "InstdAmt"), (string)t.Descendants().Single(e => e.Name.LocalName == "InstdAmt").Attribute("Ccy"),
+                        Path(t, "Cdtr", "Nm"), Path(t, "CdtrAcct", "Id", "Othr", "Id"))).OrderBy(x => x).ToArray());
             });
         }
     }

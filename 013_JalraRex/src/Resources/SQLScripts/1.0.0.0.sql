@@ -1655,7 +1655,6 @@ CREATE TABLE [Payment] (
 	[PartyComponentFID] INT NULL,
 	[PartyFID] INT NULL,
 	[Payment] NVARCHAR(255) NULL,
-	[PaymentOrderDetailID] INT NULL,
 	[PaymentRun] NVARCHAR(255) NULL,
 	[PaymentText] NVARCHAR(255) NULL,
 	[PaymentTransactionType] INT NULL,
@@ -1700,12 +1699,9 @@ CREATE TABLE [PaymentOrderDetail] (
 	[PaymentOrderDetailID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[DispatchNumber] INT NULL,
 	[GiroParticipationNumber] INT NULL,
-	[OrderID] INT NULL,
 	[ParentID] INT NULL,
 	[PaymentID] UNIQUEIDENTIFIER NULL,
-	[PaymentOrderFID] INT NULL,
 	[PaymentOrderID] UNIQUEIDENTIFIER NULL,
-	[PaymentRunDetailFID] UNIQUEIDENTIFIER NULL,
 	[State] NVARCHAR(255) NULL,
 	[StateMessage] NVARCHAR(255) NULL
 )
@@ -1714,11 +1710,8 @@ GO
 CREATE TABLE [PaymentOrderInvoice] (
 	[PaymentOrderInvoiceID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ceInvoiceFID] INT NULL,
-	[InvoiceFID] UNIQUEIDENTIFIER NULL,
 	[InvoiceID] UNIQUEIDENTIFIER NULL,
-	[PaymentOrderTransactionFID] INT NULL,
-	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NULL,
-	[PostingID] INT NULL
+	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NULL
 )
 GO
 
@@ -1727,7 +1720,6 @@ CREATE TABLE [PaymentOrderTransaction] (
 	[Nr] NVARCHAR(255) NULL,
 	[Number] INT NULL,
 	[ParentID] UNIQUEIDENTIFIER NULL,
-	[PaymentOrderDetailFID] INT NULL,
 	[PaymentOrderDetailID] UNIQUEIDENTIFIER NULL,
 	[State] NVARCHAR(255) NULL,
 	[StateMessage] NVARCHAR(255) NULL
@@ -1749,7 +1741,6 @@ CREATE TABLE [PaymentRun] (
 	[IsSent] BIT NOT NULL DEFAULT 0,
 	[NumberRangeFID] INT NULL,
 	[PaymentMethod] INT NULL,
-	[PaymentOrderDetailID] INT NULL,
 	[PaymentRunDate] DATETIME NULL,
 	[PaymentRunNumber] NVARCHAR(255) NULL,
 	[SentDate] DATETIME NULL,
@@ -2002,7 +1993,6 @@ CREATE TABLE [Posting] (
 	[PaymentDiscountMaxPaymentDeliveryDays] NVARCHAR(255) NULL,
 	[PaymentDiscountMaxValueDate] DATETIME NULL,
 	[PaymentFID] UNIQUEIDENTIFIER NULL,
-	[PaymentID] UNIQUEIDENTIFIER NULL,
 	[PmtAmount] DECIMAL(19,4) NULL,
 	[PmtRate] DECIMAL(19,4) NULL,
 	[PostingDate] DATETIME NULL,
