@@ -8,12 +8,13 @@ namespace IxtaVik.ESR
 	/// The coding line of an orange payment slip:
 	/// "&lt;slip type 2&gt;&lt;amount 10&gt;&lt;check&gt;&gt;&lt;reference 27&gt;+ &lt;participant 9&gt;&gt;"; slips
 	/// without an amount (ESR+) leave the amount out. The reference and the amount block carry
-	/// a modulo 10 recursive check digit.
+	/// a modulo 10 recursive check digit. An invoice keeps the reference alone (its payslipCode):
+	/// that number has no participant (empty UniquePartyNum and PartyNum).
 	/// </summary>
 	public class ESRNumber
 	{
 		private static readonly int[] CheckTable = { 0, 9, 4, 6, 8, 2, 7, 1, 3, 5 };
-		private static readonly Regex CodingLine = new Regex(@"^(?:(?<type>\d{2})(?<amount>\d{10})?(?<check>\d)>)?(?<reference>\d{27})\+\s*(?<party>\d{9})>$");
+		private static readonly Regex CodingLine = new Regex(@"^(?:(?<type>\d{2})(?<amount>\d{10})?(?<check>\d)>)?(?<reference>\d{27})(?:\+\s*(?<party>\d{9})>)?$");
 
 		public ESRNumber(string codingLine)
 		{
@@ -31,9 +32,9 @@ namespace IxtaVik.ESR
 			if (!IsValid(ReferenceNum))
 				throw new ESRException(TzCommandError.InvalidESRLength, "The check digit of the reference number is wrong: " + codingLine);
 			UniquePartyNum = match.Groups["party"].Value;
-			if (!IsValid(UniquePartyNum))
+			if (UniquePartyNum.Length > 0 && !IsValid(UniquePartyNum))
 				throw new ESRException(TzCommandError.ESRPartyNumMissing, "The participant number is wrong: " + codingLine);
-			PartyNum = UniquePartyNum.Substring(0, 2) + "-" + UniquePartyNum.Substring(2, 6).TrimStart('0') + "-" + UniquePartyNum.Substring(8);
+			PartyNum = UniquePartyNum.Length == 0 ? string.Empty : UniquePartyNum.Substring(0, 2) + "-" + UniquePartyNum.Substring(2, 6).TrimStart('0') + "-" + UniquePartyNum.Substring(8);
 			DecimalAmount = Amount.Length == 0 ? decimal.Zero : decimal.Parse(Amount, CultureInfo.InvariantCulture) / 100m;
 			// slip types 21 to 33 are in euro, the others in francs
 			int slipType = type.Length == 0 ? 1 : int.Parse(type, CultureInfo.InvariantCulture);
