@@ -75,7 +75,10 @@ namespace IxtaVik
 		[TzField("DefCurrencyFID", TzFieldType.Integer1m)]
 		DefCurrencyFID,
 		defCurrencyFID = DefCurrencyFID,
+		// The debtors' discount and write-off accounts, as the payment reads them (SavePayment).
+		[TzField("DefDebtorDiscountAccountFID", TzFieldType.Integer1m)]
 		DefDebitorDiscountAccountFID,
+		[TzField("DefDebtorWriteOffAccountFID", TzFieldType.Integer1m)]
 		DefDebitorWriteOffAccountFID,
 		DefFeeAccountFID,
 		DfltCred,
