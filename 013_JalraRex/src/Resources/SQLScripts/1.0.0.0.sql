@@ -1657,7 +1657,6 @@ CREATE TABLE [Payment] (
 	[PartyComponentFID] INT NULL,
 	[PartyFID] INT NULL,
 	[Payment] NVARCHAR(255) NULL,
-	[PaymentOrderDetailID] INT NULL,
 	[PaymentRun] NVARCHAR(255) NULL,
 	[PaymentText] NVARCHAR(255) NULL,
 	[PaymentTransactionType] INT NULL,
@@ -1702,12 +1701,9 @@ CREATE TABLE [PaymentOrderDetail] (
 	[PaymentOrderDetailID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[DispatchNumber] INT NULL,
 	[GiroParticipationNumber] INT NULL,
-	[OrderID] INT NULL,
 	[ParentID] INT NULL,
 	[PaymentID] UNIQUEIDENTIFIER NULL,
-	[PaymentOrderFID] INT NULL,
 	[PaymentOrderID] UNIQUEIDENTIFIER NULL,
-	[PaymentRunDetailFID] UNIQUEIDENTIFIER NULL,
 	[State] NVARCHAR(255) NULL,
 	[StateMessage] NVARCHAR(255) NULL
 )
@@ -1716,11 +1712,8 @@ GO
 CREATE TABLE [PaymentOrderInvoice] (
 	[PaymentOrderInvoiceID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ceInvoiceFID] INT NULL,
-	[InvoiceFID] UNIQUEIDENTIFIER NULL,
 	[InvoiceID] UNIQUEIDENTIFIER NULL,
-	[PaymentOrderTransactionFID] INT NULL,
-	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NULL,
-	[PostingID] INT NULL
+	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NULL
 )
 GO
 
@@ -1729,7 +1722,6 @@ CREATE TABLE [PaymentOrderTransaction] (
 	[Nr] NVARCHAR(255) NULL,
 	[Number] INT NULL,
 	[ParentID] UNIQUEIDENTIFIER NULL,
-	[PaymentOrderDetailFID] INT NULL,
 	[PaymentOrderDetailID] UNIQUEIDENTIFIER NULL,
 	[State] NVARCHAR(255) NULL,
 	[StateMessage] NVARCHAR(255) NULL
@@ -1751,7 +1743,6 @@ CREATE TABLE [PaymentRun] (
 	[IsSent] BIT NOT NULL DEFAULT 0,
 	[NumberRangeFID] INT NULL,
 	[PaymentMethod] INT NULL,
-	[PaymentOrderDetailID] INT NULL,
 	[PaymentRunDate] DATETIME NULL,
 	[PaymentRunNumber] NVARCHAR(255) NULL,
 	[SentDate] DATETIME NULL,
@@ -2004,7 +1995,6 @@ CREATE TABLE [Posting] (
 	[PaymentDiscountMaxPaymentDeliveryDays] NVARCHAR(255) NULL,
 	[PaymentDiscountMaxValueDate] DATETIME NULL,
 	[PaymentFID] UNIQUEIDENTIFIER NULL,
-	[PaymentID] UNIQUEIDENTIFIER NULL,
 	[PmtAmount] DECIMAL(19,4) NULL,
 	[PmtRate] DECIMAL(19,4) NULL,
 	[PostingDate] DATETIME NULL,
