@@ -41,10 +41,10 @@ namespace Obbenix.Tests.Receivables
                     + " UPDATE PayMethod SET payTypeFID = @type5, accountNum = IBAN, mandanteID = 9, dateOfSigning = '2020-01-02', bankFID = 2 WHERE AccountFID = @debtors;"
                     + " INSERT INTO Payment (PaymentID, PersonRoleFID) VALUES (@payment, 2);"
                     + " INSERT INTO PaymentRun (PaymentRunID, BankAccountFID, PaymentRunDate) VALUES (@payment, 1, '2026-04-01');"
-                    + " INSERT INTO Posting (TransactionFID, PaymentID, InvoiceFID, AccountFID, PostingTypeFID, IsDebit, Amount, FCAmount, ExchangeRate, VATAmount) VALUES (@payment, @payment, @invoice, @debtors, @credit, 0, 1077, 1077, 1, 0);"
+                    + " INSERT INTO Posting (TransactionFID, InvoiceFID, AccountFID, PostingTypeFID, IsDebit, Amount, FCAmount, ExchangeRate, VATAmount) VALUES (@payment, @invoice, @debtors, @credit, 0, 1077, 1077, 1, 0);"
                     + " INSERT INTO PaymentOrder (PaymentOrderID, Date, OrderType, Number, Text, OrderSettings, FiscalYearFID) VALUES (@order, '2026-04-01 10:00:00', @type, 1, 'Debtors April', @settings, 1);"
                     + " INSERT INTO PaymentOrderDetail (PaymentOrderDetailID, PaymentOrderID, PaymentID, DispatchNumber) VALUES (@payment, @order, @payment, 1);"
-                    + " INSERT INTO PaymentOrderTransaction (PaymentOrderTransactionID, PaymentOrderDetailID, Number) VALUES (@transaction, @payment, '1');"
+                    + " INSERT INTO PaymentOrderTransaction (PaymentOrderTransactionID, PaymentOrderDetailID, Number) VALUES (@transaction, @payment, 1);"
                     + " INSERT INTO PaymentOrderInvoice (InvoiceID, PaymentOrderTransactionID) VALUES (@invoice, @transaction)",
                     new SqlParameter("@payment", payment), new SqlParameter("@order", order), new SqlParameter("@transaction", transaction), new SqlParameter("@invoice", sales.ID),
                     new SqlParameter("@debtors", Books.Debtors), new SqlParameter("@bank", Books.Bank), new SqlParameter("@credit", (int)TzPostingType.Credit),
