@@ -568,8 +568,7 @@ namespace JalraRex
                 }
 
                 TzDataRow detail = new TzDataRow(TzTable.PaymentOrderDetail);
-                // The detail has its payment's ID: the order (GeneratePaymentOrderString) reads the payment and its run row by it.
-                detail.Guid = (Guid)drPayment["paymentID"];
+                detail.Guid = Guid.NewGuid();
                 detail[TzPaymentOrderDetailFilter.PaymentOrderID].Value = drAccountingNumber.Guid;
                 detail[TzPaymentOrderDetailFilter.PaymentID].Value = (Guid)drPayment["paymentID"];
 

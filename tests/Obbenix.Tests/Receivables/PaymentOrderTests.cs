@@ -92,13 +92,17 @@ namespace Obbenix.Tests.Receivables
                 string file = (string)created.Tables["PaymentOrder"].Rows[0]["orderString"];
 
                 var read = Assert.IsType<global::ZALVILIX.pain_001_001_03_ch_02Manager>(global::ZALVILIX.XmlDocumentManager.CreateXmlDocumentManger(file));
-                Assert.Equal(TzPaymentOrderHelper.GetOrderID(1, (DateTime)Books.Scalar(clientDB, "SELECT Date FROM PaymentOrder")), read.MessageID);
+                var date = (DateTime)Books.Scalar(clientDB, "SELECT Date FROM PaymentOrder");
+                Assert.Equal(TzPaymentOrderHelper.GetOrderID(1, date), read.MessageID);
                 XDocument xml = XDocument.Parse(file);
                 Assert.Equal(new[] { "2", "753.90", "CH4431999123000889012" }, new[] { Path(xml.Root, "CstmrCdtTrfInitn", "GrpHdr", "NbOfTxs"), Path(xml.Root, "CstmrCdtTrfInitn", "GrpHdr", "CtrlSum"),
                     Path(xml.Descendants().Single(e => e.Name.LocalName == "PmtInf"), "DbtrAcct", "Id", "IBAN") });
                 Assert.Equal(new[] { "215.40 CHF Beispiel GmbH CH5604835012345678009", "538.50 CHF Muster AG CH5604835012345678009" },
                     xml.Descendants().Where(e => e.Name.LocalName == "CdtTrfTxInf").Select(t => string.Join(" ", Path(t, "Amt", "InstdAmt"), (string)t.Descendants().Single(e => e.Name.LocalName == "InstdAmt").Attribute("Ccy"),
                         Path(t, "Cdtr", "Nm"), Path(t, "CdtrAcct", "Id", "Othr", "Id"))).OrderBy(x => x).ToArray());
+                // Each transfer is named by its payment's dispatch number and its own number in the order.
+                Assert.Equal(new[] { TzPaymentOrderHelper.GetOrderTransactionID(1, date, 1, 1), TzPaymentOrderHelper.GetOrderTransactionID(1, date, 1, 2) },
+                    xml.Descendants().Where(e => e.Name.LocalName == "CdtTrfTxInf").Select(t => Path(t, "PmtId", "EndToEndId")).OrderBy(x => x).ToArray());
             });
         }
     }
