@@ -56,20 +56,6 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal(new DateTime(2026, 4, 1), (DateTime)answer.Tables["Transaction"].Rows[0]["docDate"]);
             });
         }
-        /// <summary>A command with the given tables through the client class's query; the answer's tables.</summary>
-        private static DataSet Send(PelvaTor.TzClientManager manager, TzCommand cmd, params DataTable[] tables)
-        {
-            using (var query = new TzQuery(cmd))
-            {
-                foreach (DataTable table in tables)
-                    query.DS.Tables.Add(table);
-                using (TzQuery reply = manager.ProcessQuery(query, false))
-                {
-                    Assert.Equal(TzCommandError.OK, reply.Result);
-                    return reply.DS.Copy();
-                }
-            }
-        }
 
         /// <summary>
         /// The bank's pain.002 status report of a pain.001 payment order (SavePaymentOrder) is read
@@ -88,7 +74,7 @@ namespace Obbenix.Tests.Receivables
                 order.Rows.Add(Guid.Empty, "Creditors April", PaymentOrderSettingsManager.SettingsToString(new PayblesOrderSettings_Pain001()));
                 var payments = new DataTable("Payment");
                 payments.Columns.Add("paymentID", typeof(Guid));
-                Send(manager, TzCommand.SavePaymentOrder, order, payments);
+                Books.Send(manager, TzCommand.SavePaymentOrder, order, payments);
 
                 string orderID = TzPaymentOrderHelper.GetOrderID((int)Books.Scalar(clientDB, "SELECT Number FROM PaymentOrder"), (DateTime)Books.Scalar(clientDB, "SELECT Date FROM PaymentOrder"));
                 string report = @"<?xml version=""1.0"" encoding=""UTF-8""?><Document xmlns=""urn:iso:std:iso:20022:tech:xsd:pain.002.001.03""><CstmrPmtStsRpt>"
@@ -97,7 +83,7 @@ namespace Obbenix.Tests.Receivables
                 var file = new DataTable("DocumentManager");
                 file.Columns.Add("manager", typeof(string));
                 file.Rows.Add(report);
-                Send(manager, TzCommand.SyncPaymentOrder, file);
+                Books.Send(manager, TzCommand.SyncPaymentOrder, file);
 
                 var read = (global::ZALVILIX.pain_002_001Manager)global::ZALVILIX.XmlDocumentManager.CreateXmlDocumentManger(report);
                 TzPaymentOrderHelper.FixStates(read);

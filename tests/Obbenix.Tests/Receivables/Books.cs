@@ -19,6 +19,25 @@ namespace Obbenix.Tests.Receivables
         /// <summary>The accounts' IDs: 1020 Bank, 1100 Debtors, 1170 Input VAT, 2000 Creditors, 2200 Output VAT, 3200 Revenue, 4000 Expense.</summary>
         internal static int Bank, Debtors, InputVat, Creditors, OutputVat, Revenue, Expense;
 
+        /// <summary>A command with the given tables through the client class's query; the answer's tables.</summary>
+        internal static DataSet Send(PelvaTor.TzClientManager manager, TzCommand cmd, params DataTable[] tables)
+        {
+            using (var query = new TzQuery(cmd))
+            {
+                foreach (DataTable table in tables)
+                    query.DS.Tables.Add(table);
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                {
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                    return reply.DS.Copy();
+                }
+            }
+        }
+
+        /// <summary>The text of the element at the path of local names below the element, null where there is none.</summary>
+        internal static string Path(System.Xml.Linq.XElement element, params string[] path) =>
+            path.Aggregate(element, (e, n) => e?.Elements().FirstOrDefault(c => c.Name.LocalName == n))?.Value;
+
         internal static void Run(ObbenixDB clientDB, string sql, params SqlParameter[] parameters)
         {
             var cs = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };

@@ -14,8 +14,6 @@ namespace Obbenix.Tests.Receivables
     /// <summary>A saved direct-debit order generated into its pain.008 file, through the dispatcher behind a chosen client (no client class sends it).</summary>
     public class DirectDebitOrderTests
     {
-        static string Path(XElement element, params string[] path) =>
-            path.Aggregate(element, (e, n) => e?.Elements().FirstOrDefault(c => c.Name.LocalName == n))?.Value;
 
         /// <summary>
         /// A pain.008 order (as SavePaymentOrder writes it) of a debtor payment that collects the
@@ -70,12 +68,12 @@ namespace Obbenix.Tests.Receivables
                 XDocument xml = XDocument.Parse(file);
                 XElement block = xml.Descendants().Single(e => e.Name.LocalName == "PmtInf");
                 Assert.Equal(new[] { "1", "1077.00", "2026-04-01", "Demo", "CH1000230000123456789", "UBSWCHZH80A", "CH12ZZZ00000000001" },
-                    new[] { Path(xml.Root, "CstmrDrctDbtInitn", "GrpHdr", "NbOfTxs"), Path(xml.Root, "CstmrDrctDbtInitn", "GrpHdr", "CtrlSum"), Path(block, "ReqdColltnDt"), Path(block, "Cdtr", "Nm"),
-                        Path(block, "CdtrAcct", "Id", "IBAN"), Path(block, "CdtrAgt", "FinInstnId", "BIC"), Path(block, "CdtrAgt", "FinInstnId", "Othr", "Id") });
+                    new[] { Books.Path(xml.Root, "CstmrDrctDbtInitn", "GrpHdr", "NbOfTxs"), Books.Path(xml.Root, "CstmrDrctDbtInitn", "GrpHdr", "CtrlSum"), Books.Path(block, "ReqdColltnDt"), Books.Path(block, "Cdtr", "Nm"),
+                        Books.Path(block, "CdtrAcct", "Id", "IBAN"), Books.Path(block, "CdtrAgt", "FinInstnId", "BIC"), Books.Path(block, "CdtrAgt", "FinInstnId", "Othr", "Id") });
                 XElement debit = block.Elements().Single(e => e.Name.LocalName == "DrctDbtTxInf");
                 Assert.Equal(new[] { "1077.00", "9", "2020-01-02", "Muster AG", "CH9300762011623852957", "700", "ZKBKCHZZ80A", "210000000003139471430009017" },
-                    new[] { Path(debit, "InstdAmt"), Path(debit, "DrctDbtTx", "MndtRltdInf", "MndtId"), Path(debit, "DrctDbtTx", "MndtRltdInf", "DtOfSgntr"), Path(debit, "Dbtr", "Nm"),
-                        Path(debit, "DbtrAcct", "Id", "IBAN"), Path(debit, "DbtrAgt", "FinInstnId", "ClrSysMmbId", "MmbId"), Path(debit, "DbtrAgt", "FinInstnId", "BIC"), Path(debit, "RmtInf", "Strd", "CdtrRefInf", "Ref") });
+                    new[] { Books.Path(debit, "InstdAmt"), Books.Path(debit, "DrctDbtTx", "MndtRltdInf", "MndtId"), Books.Path(debit, "DrctDbtTx", "MndtRltdInf", "DtOfSgntr"), Books.Path(debit, "Dbtr", "Nm"),
+                        Books.Path(debit, "DbtrAcct", "Id", "IBAN"), Books.Path(debit, "DbtrAgt", "FinInstnId", "ClrSysMmbId", "MmbId"), Books.Path(debit, "DbtrAgt", "FinInstnId", "BIC"), Books.Path(debit, "RmtInf", "Strd", "CdtrRefInf", "Ref") });
             });
         }
     }

@@ -14,23 +14,7 @@ namespace Obbenix.Tests.Receivables
     /// <summary>A creditor payment run and its payment order, through the dispatcher behind a chosen client (no client class sends them).</summary>
     public class PaymentOrderTests
     {
-        /// <summary>A command with the given tables through the client class's query; the answer's tables.</summary>
-        private static DataSet Send(PelvaTor.TzClientManager manager, TzCommand cmd, params DataTable[] tables)
-        {
-            using (var query = new TzQuery(cmd))
-            {
-                foreach (DataTable table in tables)
-                    query.DS.Tables.Add(table);
-                using (TzQuery reply = manager.ProcessQuery(query, false))
-                {
-                    Assert.Equal(TzCommandError.OK, reply.Result);
-                    return reply.DS.Copy();
-                }
-            }
-        }
 
-        private static string Path(XElement element, params string[] path) =>
-            path.Aggregate(element, (e, n) => e?.Elements().FirstOrDefault(c => c.Name.LocalName == n))?.Value;
 
         /// <summary>A table of the given columns (name, type, ...) and one row of each values array.</summary>
         private static DataTable Table(string name, object[] columns, params object[][] rows)
@@ -69,7 +53,7 @@ namespace Obbenix.Tests.Receivables
                 Books.Run(clientDB, "UPDATE Party SET Address1 = 'Seestrasse 1', Zip = '8000', City = 'Zurich'; UPDATE PayMethod SET payTypeFID = @postCheque, accountNum = IBAN WHERE AccountFID = @creditors;"
                     + " UPDATE Currency SET Isocode = 'CHF'", new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Books.Creditors));
 
-                DataSet saved = Send(manager, TzCommand.SavePayment,
+                DataSet saved = Books.Send(manager, TzCommand.SavePayment,
                     Table("Payment", new object[] { "paymentID", typeof(Guid), "accountFID", typeof(int), "personRoleFID", typeof(int), "partyFID", typeof(int), "paymentTransactionTypeFID", typeof(int) },
                         new object[] { Guid.Empty, Books.Bank, (int)TzPersonRole.Creditor, -1, (int)TzPaymentTransactionType.PaymentRun }),
                     Table("PaymentDetail", new object[] { "invoiceFID", typeof(Guid), "text", typeof(string), "paymentRate", typeof(decimal), "toPayKC", typeof(decimal), "toPay", typeof(decimal), "writeOff", typeof(decimal), "discount", typeof(decimal) },
@@ -85,7 +69,7 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal(753.9m, (decimal)Books.Scalar(clientDB, "SELECT Amount FROM Posting WHERE TransactionFID = '" + paymentID + "' AND AccountFID = " + Books.Bank + " AND IsDebit = 0"));
 
                 // The order of the run's payment (CreatePaymentOrder: SavePaymentOrder, then its pain.001 file).
-                DataSet created = Send(manager, TzCommand.CreatePaymentOrder,
+                DataSet created = Books.Send(manager, TzCommand.CreatePaymentOrder,
                     Table("PaymentOrder", new object[] { "paymentOrderID", typeof(Guid), "text", typeof(string), "orderSettings", typeof(string) },
                         new object[] { Guid.Empty, "Creditors April", PaymentOrderSettingsManager.SettingsToString(new PayblesOrderSettings_Pain001()) }),
                     Table("Payment", new object[] { "paymentID", typeof(Guid) }, new object[] { paymentID }));
@@ -95,14 +79,14 @@ namespace Obbenix.Tests.Receivables
                 var date = (DateTime)Books.Scalar(clientDB, "SELECT Date FROM PaymentOrder");
                 Assert.Equal(TzPaymentOrderHelper.GetOrderID(1, date), read.MessageID);
                 XDocument xml = XDocument.Parse(file);
-                Assert.Equal(new[] { "2", "753.90", "CH4431999123000889012" }, new[] { Path(xml.Root, "CstmrCdtTrfInitn", "GrpHdr", "NbOfTxs"), Path(xml.Root, "CstmrCdtTrfInitn", "GrpHdr", "CtrlSum"),
-                    Path(xml.Descendants().Single(e => e.Name.LocalName == "PmtInf"), "DbtrAcct", "Id", "IBAN") });
+                Assert.Equal(new[] { "2", "753.90", "CH4431999123000889012" }, new[] { Books.Path(xml.Root, "CstmrCdtTrfInitn", "GrpHdr", "NbOfTxs"), Books.Path(xml.Root, "CstmrCdtTrfInitn", "GrpHdr", "CtrlSum"),
+                    Books.Path(xml.Descendants().Single(e => e.Name.LocalName == "PmtInf"), "DbtrAcct", "Id", "IBAN") });
                 Assert.Equal(new[] { "215.40 CHF Beispiel GmbH CH5604835012345678009", "538.50 CHF Muster AG CH5604835012345678009" },
-                    xml.Descendants().Where(e => e.Name.LocalName == "CdtTrfTxInf").Select(t => string.Join(" ", Path(t, "Amt", "InstdAmt"), (string)t.Descendants().Single(e => e.Name.LocalName == "InstdAmt").Attribute("Ccy"),
-                        Path(t, "Cdtr", "Nm"), Path(t, "CdtrAcct", "Id", "Othr", "Id"))).OrderBy(x => x).ToArray());
+                    xml.Descendants().Where(e => e.Name.LocalName == "CdtTrfTxInf").Select(t => string.Join(" ", Books.Path(t, "Amt", "InstdAmt"), (string)t.Descendants().Single(e => e.Name.LocalName == "InstdAmt").Attribute("Ccy"),
+                        Books.Path(t, "Cdtr", "Nm"), Books.Path(t, "CdtrAcct", "Id", "Othr", "Id"))).OrderBy(x => x).ToArray());
                 // Each transfer is named by its payment's dispatch number and its own number in the order.
                 Assert.Equal(new[] { TzPaymentOrderHelper.GetOrderTransactionID(1, date, 1, 1), TzPaymentOrderHelper.GetOrderTransactionID(1, date, 1, 2) },
-                    xml.Descendants().Where(e => e.Name.LocalName == "CdtTrfTxInf").Select(t => Path(t, "PmtId", "EndToEndId")).OrderBy(x => x).ToArray());
+                    xml.Descendants().Where(e => e.Name.LocalName == "CdtTrfTxInf").Select(t => Books.Path(t, "PmtId", "EndToEndId")).OrderBy(x => x).ToArray());
             });
         }
     }
