@@ -66,7 +66,8 @@ namespace JalraRex
                 | TzPostingFrnFilter.ITMsPst
                 | TzPostingFrnFilter.IsExportPst
                 | TzPostingFrnFilter.CostCentreFID
-                | TzPostingFrnFilter.ProjectFID;
+                | TzPostingFrnFilter.ProjectFID
+                | TzPostingFrnFilter.AccountCode | TzPostingFrnFilter.CurrencyCode | TzPostingFrnFilter.VATCode;
 
             // Postings are sorted by document date, then by the prefix and numeric part of the
             // document number, so the client receives them in document order.

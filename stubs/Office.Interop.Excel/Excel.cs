@@ -1,10 +1,15 @@
 // Stand-in for Microsoft.Office.Interop.Excel, Excel's object model: only the members the add-in uses.
 // A plain in-memory workbook model: workbooks of worksheets whose cells hold values, formulas and
-// formats. Formulas are kept as text and not calculated (that is Excel's part).
+// formats. Formulas are kept as text; as Excel's recalculation would, a formula that calls one of the
+// add-in's registered worksheet functions on cells has that function's value (Worksheet.ValueOf),
+// other formulas are not calculated.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using ExcelDna.Integration;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -174,6 +179,40 @@ namespace Microsoft.Office.Interop.Excel
 			owner.Items.Remove(this);
 		}
 
+		/// <summary>
+		/// A cell's value: its formula's as Excel calculates it when the formula calls a registered
+		/// worksheet function with cells (A1, Sheet!A1) as its arguments, their values converted to
+		/// the function's parameters (#VALUE! when that or the function fails); null for any other formula.
+		/// </summary>
+		internal object ValueOf(Cell cell)
+		{
+			Match call = cell.Formula == null ? null : Regex.Match(cell.Formula, @"^=(\w+)\((.*)\)$");
+			MethodInfo function = call != null && call.Success ? ExcelDnaUtil.FindFunction(call.Groups[1].Value) : null;
+			if (function == null)
+				return cell.Formula == null ? cell.Value : null;
+			string[] arguments = call.Groups[2].Value.Length == 0 ? new string[0] : call.Groups[2].Value.Split(',');
+			ParameterInfo[] parameters = function.GetParameters();
+			object[] values = new object[parameters.Length];
+			try
+			{
+				for (int i = 0; i < arguments.Length && i < values.Length; i++)
+				{
+					Match reference = Regex.Match(arguments[i].Trim(), @"^(?:(\w+)!)?([A-Z]+)(\d+)$");
+					if (!reference.Success)
+						return null;
+					Worksheet sheet = reference.Groups[1].Success ? (Worksheet)owner[reference.Groups[1].Value] : this;
+					int column = reference.Groups[2].Value.Aggregate(0, (n, letter) => n * 26 + letter - 'A' + 1);
+					object value = sheet.Cells[int.Parse(reference.Groups[3].Value), column].Value2;
+					values[i] = value == null ? null : Convert.ChangeType(value, parameters[i].ParameterType);
+				}
+				return function.Invoke(null, values);
+			}
+			catch (Exception e) when (e is TargetInvocationException || e is FormatException || e is InvalidCastException)
+			{
+				return "#VALUE!";
+			}
+		}
+
 		internal Cell GetCell(int row, int col, bool create)
 		{
 			Tuple<int, int> key = Tuple.Create(row, col);
@@ -312,7 +351,7 @@ namespace Microsoft.Office.Interop.Excel
 
 		public object Value2
 		{
-			get { return Get(c => c.Value); }
+			get { return Get(Worksheet.ValueOf); }
 			set { Set(value, SetContent); }
 		}
 

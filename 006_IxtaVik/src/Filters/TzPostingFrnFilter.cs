@@ -4,13 +4,14 @@ namespace IxtaVik
 	public enum TzPostingFrnFilter
 	{
 		accCode,
-		[TzField("AccFrnFilter", TzFieldType.String)]
-		AccFrnFilter,
 		accName,
 		AccountAccountPlanID,
 		AccountBookEntry,
 		AccountCaption,
+		// The code of the posting's account.
+		[TzReference("AccountCode", TzPostingFilter.AccountFID, TzAccountFilter.Code)]
 		AccountCode,
+		AccFrnFilter = AccountCode,
 		AccountCurrency,
 		AccountCurrencyPrecision,
 		AccountDesc,
@@ -106,8 +107,7 @@ namespace IxtaVik
 		CurrencyName,
 		currencyRate,
 		CurrencyUnit,
-		[TzField("CurrFrnFilter", TzFieldType.String)]
-		CurrFrnFilter,
+		CurrFrnFilter = CurrencyCode,
 		CurrSign,
 		CustomerName,
 		CustomerType,
@@ -491,6 +491,8 @@ namespace IxtaVik
 		vatAccountFID = VatAccountFID,
 		VatAmount,
 		VATCalculationModeDisplay,
+		// The code of the posting's VAT (its column named apart from the Posting table's own VATCode, which nothing writes).
+		[TzReference("VatFrnFilter", TzPostingFilter.vatFID, TzVATFilter.Code)]
 		VATCode,
 		VatCode = VATCode,
 		vatCode = VATCode,
@@ -500,8 +502,7 @@ namespace IxtaVik
 		VatFCAmount,
 		VatFID,
 		vatFID = VatFID,
-		[TzField("VatFrnFilter", TzFieldType.String)]
-		VatFrnFilter,
+		VatFrnFilter = VATCode,
 		VatFrnName,
 		VATName,
 		VATPercent,

@@ -426,15 +426,16 @@ namespace PelvaTor
 			{
 				DataTable table = ds.Tables.Count > 0 ? ds.Tables[0] : null;
 				DataRow row = table == null ? null : table.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToString(Cell(r, "code")) == code);
-				amounts = new CCDataAmount();
 				if (row != null)
 				{
+					amounts = new CCDataAmount();
 					amounts.balAmount = Convert.ToDecimal(Cell(row, "balAmount") ?? 0m);
 					amounts.balFcAmount = Convert.ToDecimal(Cell(row, "balFcAmount") ?? 0m);
 					amounts.budgetAmount = Convert.ToDecimal(Cell(row, "budgetAmount") ?? 0m);
 				}
 			}, InputTable("CC", "clientGUID", client.GUID, "ccCode", ccCode ?? string.Empty, "dateFrom", dateFrom, "dateUntil", dateUntil));
-			res = error == TzCommandError.OK ? "OK" : "#error: " + GetErrorMessage(error);
+			// The server answers a row for every account of the client on a known cost centre: no row, an unknown account or cost centre.
+			res = error != TzCommandError.OK ? "#error: " + GetErrorMessage(error) : amounts == null ? "#error: Please enter valid Code" : "OK";
 			return error == TzCommandError.OK ? amounts : null;
 		}
 

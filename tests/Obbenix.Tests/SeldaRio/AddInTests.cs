@@ -170,7 +170,18 @@ namespace Obbenix.Tests.SeldaRio
 				{
 					MelriNex.TopalBaeBalCcByDates("4000", "CC1", from, until), MelriNex.TopalBaeBalCcByDates("4000", "CC1", from, new DateTime(2026, 2, 28)),
 					MelriNex.TopalBaeBudgetCcByDates("4000", "CC1", from, until), MelriNex.TopalBaeKpiValueByDates("Cash", from, until),
-					MelriNex.TopalBaeKpiValueByDates("Loan", from, until), MelriNex.TopalBaeKpiValueByDates("Rent", from, new DateTime(2026, 2, 28))
+					MelriNex.TopalBaeKpiValueByDates("Loan", from, until), MelriNex.TopalBaeKpiValueByDates("Rent", from, new DateTime(2026, 2, 28)),
+					MelriNex.TopalBaeBalCcByDates("4000", "CC9", from, until), MelriNex.TopalBaeBalCcByDates("9999", "CC1", from, until)
+				};
+			}
+
+			public object[] FinancialReports()
+			{
+				return new object[]
+				{
+					MelriNex.TopalGetCustomCOAReport(), MelriNex.TopalGetCustomCOABudgetReport(),
+					MelriNex.TopalGetCustomCOAReportByDates("COA Dates", new DateTime(2026, 1, 1), new DateTime(2026, 2, 28), new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), false, false),
+					Sheet("COA Data"), Sheet("COA Budget Data"), Sheet("COA Dates")
 				};
 			}
 
@@ -199,7 +210,7 @@ namespace Obbenix.Tests.SeldaRio
 		/// <summary>
 		/// The client's chart (LedgerTests.WithChart: Cash 1000, Loan 2000, VAT 2200, Sales 3000, Rent
 		/// 4000) with a cost centre CC1 and two bookings saved through the REST sessions' client
-		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1 to Cash on 2026-03-15), whose
+		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1, VAT exempt (V0, 0 %), to Cash on 2026-03-15), whose
 		/// session then ends, and a budget of 1200.00 for Rent on CC1 over 2026; then the add-in (InAddIn).
 		/// </summary>
 		private static T RunWithBookings<T>(Func<Runner, TzServer, T> job)
@@ -220,8 +231,15 @@ namespace Obbenix.Tests.SeldaRio
 				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 2, 10),
 					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 1000m, FcAmount = 1000m },
 					new FenvaVikAPI.Posting { AccountFID = accounts["2000"], Amount = 1000m, FcAmount = 1000m })));
+				using (TzQuery query = new TzQuery(TzCommand.VatSave))
+				{
+					query.DS.Tables.Add(JalraRex.LedgerTests.Input("Vat", "vatID", -1, "vatPeriodFID", rest.VatPeriod.ID, "code", "V0", "description", "Exempt", "accountFID", -1,
+						"isInclusive", true, "isInputTax", true, "rate", 0m, "quote", 0m));
+					Assert.Equal(TzCommandError.OK, rest.ProcessQuery(query, false).Result);
+				}
+				Assert.Equal(TzCommandError.OK, rest.LoadVATCodes());
 				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 3, 15),
-					new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 300m, FcAmount = 300m, CostCenterFID = cc1 },
+					new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 300m, FcAmount = 300m, CostCenterFID = cc1, VatFID = rest.VATCodes.Single().ID },
 					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 300m, FcAmount = 300m })));
 				using (TzQuery query = new TzQuery(TzCommand.BudgetSaveBudget))
 				{
@@ -324,16 +342,35 @@ namespace Obbenix.Tests.SeldaRio
 				"#error: Please enter valid Code", "#error: Please enter valid Code" }, RunWithBookings((r, server) => r.Balances()));
 		}
 
-		/// <summary>Rent on the cost centre CC1: its balance over the year and up to February (before its booking), its budget; financial-report values of the accounts computed from the postings.</summary>
+		/// <summary>
+		/// Rent on the cost centre CC1: its balance over the year and up to February (before its booking), its budget; financial-report
+		/// values of the accounts computed from the postings; an unknown cost centre is answered as an unknown account is.
+		/// </summary>
 		[Fact]
 		public void CostCentreBalanceAndKpiValues()
 		{
-			Assert.Equal(new object[] { 300m, 0m, 1200m, 700m, 1000m, 0m }, RunWithBookings((r, server) => r.CostCentreAndKpiValues()));
+			Assert.Equal(new object[] { 300m, 0m, 1200m, 700m, 1000m, 0m, "#error: Please enter valid Code", "#error: Please enter valid Code" }, RunWithBookings((r, server) => r.CostCentreAndKpiValues()));
+		}
+
+		/// <summary>
+		/// The financial-report sheets (values): each line of the chart (code, name) with the year's
+		/// balance or budget and the previous year's (Settings!B5, the formula the add-in puts there:
+		/// the first year's previous year is itself); by dates, January and February against the year.
+		/// </summary>
+		[Fact]
+		public void FinancialReportSheetsHoldTheChartsLinesWithTheYearsAndThePreviousYearsFigures()
+		{
+			object[] reports = RunWithBookings((r, server) => r.FinancialReports());
+			Assert.Equal(new object[] { "OK", "OK", "OK" }, reports.Take(3));
+			string[][] lines = reports.Skip(3).Select(sheet => ((string[])sheet).Skip(1).Select(row => string.Join("|", row.Split('\t').Where((cell, i) => new[] { 5, 7, 9, 24, 25 }.Contains(i)))).ToArray()).ToArray();
+			Assert.Equal(new[] { "3000|Sales|0.0000|2026|0.0000", "2200|VAT|0.0000|2026|0.0000", "2000|Loan|1000.0000|2026|1000.0000", "1000|Cash|700.0000|2026|700.0000", "4000|Rent|300.0000|2026|300.0000" }, lines[0]);
+			Assert.Equal(new[] { "3000|Sales|0|2026|0", "2200|VAT|0|2026|0", "2000|Loan|0|2026|0", "1000|Cash|0|2026|0", "4000|Rent|1200.0000|2026|1200.0000" }, lines[1]);
+			Assert.Equal(new[] { "3000|Sales|0|2026|0.0000", "2200|VAT|0.0000|2026|0.0000", "2000|Loan|1000.0000|2026|1000.0000", "1000|Cash|1000.0000|2026|700.0000", "4000|Rent|0|2026|300.0000" }, lines[2]);
 		}
 
 		/// <summary>
 		/// The ledger's sheet dumps: the accounts with the cells' formulas, the bookings' postings
-		/// (date, number, text, debit or credit) and the chart with its balances.
+		/// (date, number, text, account code, debit or credit, currency, VAT code) and the chart with its balances.
 		/// </summary>
 		[Fact]
 		public void LedgerSheetDumpsFillTheirSheets()
@@ -341,8 +378,8 @@ namespace Obbenix.Tests.SeldaRio
 			object[] sheets = RunWithBookings((r, server) => r.LedgerSheetDumps());
 			Assert.Equal(6, ((string[])sheets[0]).Length);
 			Assert.Equal("1000\t=TopalBaeName(A2)\t=TopalBaeBalance(A2)\t=TopalBaeCurrency(A2)\t=TopalBaeBalanceFC(A2)", ((string[])sheets[0])[1]);
-			Assert.Equal(new[] { new DateTime(2026, 2, 10) + "|1|Booking|1000.0000|", new DateTime(2026, 2, 10) + "|1|Booking||1000.0000", new DateTime(2026, 3, 15) + "|2|Booking|300.0000|",
-				new DateTime(2026, 3, 15) + "|2|Booking||300.0000" }, ((string[])sheets[1]).Skip(1).Select(row => string.Join("|", row.Split('\t').Where((cell, i) => new[] { 0, 2, 3, 5, 6 }.Contains(i)))));
+			Assert.Equal(new[] { new DateTime(2026, 2, 10) + "|1|Booking|1000|1000.0000||CHF|", new DateTime(2026, 2, 10) + "|1|Booking|2000||1000.0000|CHF|", new DateTime(2026, 3, 15) + "|2|Booking|4000|300.0000||CHF|V0",
+				new DateTime(2026, 3, 15) + "|2|Booking|1000||300.0000|CHF|" }, ((string[])sheets[1]).Skip(1).Select(row => string.Join("|", row.Split('\t').Where((cell, i) => new[] { 0, 2, 3, 4, 5, 6, 7, 12 }.Contains(i)))));
 			Assert.Superset(new HashSet<string>(new[] { "1000\tCash\t700.0000\tCHF\t700.0000", "2000\tLoan\t1000.0000\tCHF\t1000.0000", "4000\tRent\t300.0000\tCHF\t300.0000" }), new HashSet<string>((string[])sheets[2]));
 		}
 
