@@ -98,6 +98,7 @@ namespace IxtaVik
 		[TzReference("CurrencyCode", TzPostingFilter.AccountFID, TzAccountFrnFilter.CurrencyCode)]
 		CurrencyCode,
 		currencyCode = CurrencyCode,
+		CurrFrnFilter = CurrencyCode,
 		CurrencyDescr,
 		// The currency of the posting's account.
 		[TzReference("CurrencyFID", TzPostingFilter.AccountFID, TzAccountFilter.CurrencyFID)]
@@ -107,7 +108,6 @@ namespace IxtaVik
 		CurrencyName,
 		currencyRate,
 		CurrencyUnit,
-		CurrFrnFilter = CurrencyCode,
 		CurrSign,
 		CustomerName,
 		CustomerType,
@@ -496,13 +496,13 @@ namespace IxtaVik
 		VATCode,
 		VatCode = VATCode,
 		vatCode = VATCode,
+		VatFrnFilter = VATCode,
 		VatCodeID,
 		VatCodeName,
 		vatCorrectionRelID,
 		VatFCAmount,
 		VatFID,
 		vatFID = VatFID,
-		VatFrnFilter = VATCode,
 		VatFrnName,
 		VATName,
 		VATPercent,
