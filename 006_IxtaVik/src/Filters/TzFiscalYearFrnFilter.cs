@@ -3,13 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.FiscalYear, true)]
 	public enum TzFiscalYearFrnFilter
 	{
-		[TzReference("Client", TzFiscalYearFilter.ClientFID, TzClientFilter.Guid)]
-		Client,
 		[TzField("ClientFrn", TzFieldType.Guid)]
 		ClientFrn,
 		[TzReference("ClientGUID", TzFiscalYearFilter.ClientFID, TzClientFilter.Guid)]
 		ClientGUID,
 		clientGUID = ClientGUID,
+		// The year's client as SetGlobalFiscalYear and the client's years (TZNetClient.14) spell it.
+		Client = ClientGUID,
 		ClientID,
 		tz_AccountFID
 	}

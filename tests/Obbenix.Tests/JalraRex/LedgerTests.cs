@@ -273,6 +273,7 @@ namespace Obbenix.Tests.JalraRex
         /// The next fiscal year 2027 (SaveFY of a new year, as the fiscal years' route sends it) follows
         /// 2026 with the asset and liability balances carried forward (Cash 207.70 debit, VAT 7.70
         /// credit; Sales not); deleted while empty (DeleteFY), it leaves 2026 alone with its balances.
+        /// The year 2028 made after it is deleted first, the session going back to 2027.
         /// </summary>
         [Fact]
         public void NextFiscalYearMadeAndEmptyOneDeleted()
@@ -281,6 +282,9 @@ namespace Obbenix.Tests.JalraRex
             {
                 var next = new FenvaVikAPI.FiscalYear { ID = -1, Name = "2027", DateFrom = new DateTime(2027, 1, 1), DateUntil = new DateTime(2027, 12, 31), DocDateFrom = new DateTime(2027, 1, 1), DocDateUntil = new DateTime(2027, 12, 31) };
                 Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(next));
+                var last = new FenvaVikAPI.FiscalYear { ID = -1, Name = "2028", DateFrom = new DateTime(2028, 1, 1), DateUntil = new DateTime(2028, 12, 31), DocDateFrom = new DateTime(2028, 1, 1), DocDateUntil = new DateTime(2028, 12, 31) };
+                Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(last));
+                Assert.Equal(TzCommandError.OK, manager.DeleteFiscalYear(last));
                 string balances = "SELECT AccountFID, AmountDebit - AmountCredit FROM Balance WHERE FiscalYearFID = " + next.ID + " AND AmountDebit + AmountCredit <> 0 ORDER BY AccountFID";
                 Assert.Equal(new object[] { accounts["1000"], 207.70m, accounts["2200"], -7.70m }, Rows(clientDB, balances).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray).ToArray());
                 Assert.Equal(TzCommandError.OK, manager.DeleteFiscalYear(next));
