@@ -1259,10 +1259,11 @@ namespace JalraRex
                     }
 
                     // Switching the session to the new client is best effort: errors are logged
-                    // and reset to OK.
+                    // and reset to OK; a refused switch (the licence check) leaves the session on
+                    // its own client.
                     if (this.userID != -1)
                     {
-                        Guid guid = this.clientGUID;
+                        Guid guid = this.clientGUID, ownClientGUID = cInfo.ClientGUID;
                         err = cInfo.SetDefaultClient(ref guid, TZ_CI.Login);
                         if (err == TzCommandError.OK)
                         {
@@ -1275,6 +1276,8 @@ namespace JalraRex
                         if (err != TzCommandError.OK)
                         {
                             TzServer.LogMessage(null, "Import - err: " + err);
+                            if (cInfo.ClientGUID != ownClientGUID && cInfo.SetClient(ownClientGUID, null, false, true) == TzCommandError.OK)
+                                cInfo.ApplyUserClient(null);
                             err = TzCommandError.OK;
                         }
 

@@ -231,6 +231,9 @@ namespace JalraRex
 					dr_prev[TzVATPeriodFrnFilter.DateFrom].Value = vatPeriod[TzVATPeriodFilter.DateTo].DateValue.AddDays(-1);
 				dr_prev = vatPeriod;
 			}
+			// The last period has no next one: it stays open.
+			if (dr_prev != null)
+				dr_prev[TzVATPeriodFrnFilter.DateFrom].Value = DateTime.MaxValue;
 		}
 		List<TzDataRow> _listFiscalYears = new List<TzDataRow>();
 		List<TzDataRow> _listVATPeriods  = new List<TzDataRow>();

@@ -279,6 +279,7 @@ namespace SqlServerStandIn
 
         private void Query(List<Token> s, ushort more)
         {
+            var dates = TSql.CastColumns(s, "DATETIME");
             var result = Execute(s);
             ushort count = engine.NoCount ? (ushort)0 : TdsSession.DoneCount;
             if (result.Names == null)
@@ -304,9 +305,11 @@ namespace SqlServerStandIn
                     : decimals.Contains(result.Names[i]) || decimals.Contains("#" + i) ? new TdsType(TdsType.DecimalN, 17, 38, 4)
                     : declared != result.Declared[i] && declared != null && declared.ToUpperInvariant().StartsWith("DECIMAL") ? TdsType.ForColumn(declared, typeof(decimal), result.Rows.Select(r => r[i] == null || r[i] is DBNull ? r[i] : (object)Convert.ToDecimal(r[i])))
                     : TdsType.ForColumn(result.Declared[i], result.Types[i], result.Rows.Select(r => r[i]));
-                // A CAST(NULL AS nvarchar) is text, as SQL Server types it (SQLite gives NULL no type).
+                // A CAST(NULL AS nvarchar) is text, a CAST(NULL AS datetime) a date, as SQL Server types them (SQLite gives NULL no type).
                 if ((texts.Contains(result.Names[i]) || texts.Contains("#" + i)) && result.Rows.All(r => r[i] == null || r[i] is DBNull))
                     types[i] = new TdsType(TdsType.NVarChar, 8000);
+                else if ((dates.Contains(result.Names[i]) || dates.Contains("#" + i)) && result.Rows.All(r => r[i] == null || r[i] is DBNull))
+                    types[i] = new TdsType(TdsType.DateTimeN, 8);
                 w.Int32(0);
                 w.UInt16(0x0001); // nullable
                 types[i].WriteInfo(w);

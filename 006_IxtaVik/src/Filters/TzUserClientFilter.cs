@@ -13,12 +13,14 @@ namespace IxtaVik
 		AccessLWaterfall,
 		adminLevel,
 		All,
+		// The row's client and user as ApplyUserClient and SetGlobalFiscalYear (ClientFID, UserFID)
+		// and the client's import and the references (ClientID, UserID) spell them.
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		FirmFID = ClientFID,
-		[TzField("ClientID", TzFieldType.Integer1m)]
-		ClientID,
-		CLIENTID = ClientID,
-		clientID = ClientID,
+		ClientID = ClientFID,
+		CLIENTID = ClientFID,
+		clientID = ClientFID,
 		[TzField("Compenserate", TzFieldType.False)]
 		Compenserate,
 		Config,
@@ -74,12 +76,11 @@ namespace IxtaVik
 		UserCreationTimeCheck,
 		[TzField("UserFID", TzFieldType.Integer1m)]
 		UserFID,
+		UserID = UserFID,
+		USERID = UserFID,
+		userID = UserFID,
 		UserGroupFID,
 		UserGroupFIDCheck,
-		[TzField("UserID", TzFieldType.Integer1m)]
-		UserID,
-		USERID = UserID,
-		userID = UserID,
 		[TzField("useTime", TzFieldType.DateTime)]
 		useTime,
 		// The time of the user's last action on the client (its fiscal year or VAT period switched).

@@ -14,10 +14,13 @@ namespace IxtaVik
 		DateFrom,
 		dateFrom = DateFrom,
 		DateBegin = DateFrom,
-		// The period's start as the VAT period's handlers (OnMDVatPeriod) and the client cache's
-		// period ends (the day before the next period's DateTo) spell it.
+		// The period's start as the VAT period's handlers (OnMDVatPeriod), the client cache's
+		// period ends (the day before the next period's DateTo) and the chosen client's period
+		// (ApplyUserClient, its StartDate) spell it.
 		Accountancy = DateFrom,
 		DateTo = DateFrom,
+		StartDate = DateFrom,
+		startDate = DateFrom,
 		[TzField("DateVATPeriodFrom", TzFieldType.Date)]
 		DateVATPeriodFrom,
 		[TzField("FilterBody", TzFieldType.Guid)]
@@ -28,9 +31,6 @@ namespace IxtaVik
 		LinkVATReport,
 		[TzField("ReportID", TzFieldType.Guid)]
 		ReportID,
-		[TzField("StartDate", TzFieldType.Date)]
-		StartDate,
-		startDate = StartDate,
 		TzClientFID,
 		[TzField("TzDateFrom", TzFieldType.Date)]
 		TzDateFrom,

@@ -378,6 +378,39 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// A client made by NewClient (from the chosen one as its template, its fiscal year 2027) is
+        /// chosen (ChooseClient: ApplyUserClient finds the user's row the import wrote) with that
+        /// year and the VAT period holding today's date clamped into it; the session that made it
+        /// kept its own client (its SaveClient and ExportClient).
+        /// </summary>
+        [Fact]
+        public void NewClientIsChosenWithItsFiscalYearAndVatPeriod()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
+                TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
+                DataSet answer;
+                try
+                {
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewClient, out answer, Row("TemplateClient", "TemplateClientID", manager.Client.GUID, "ID", "N1", "Name", "Neu",
+                        "Code", clientDB.ID, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
+                }
+                finally
+                {
+                    TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
+                }
+                Assert.Equal(TzCommandError.OK, manager.SaveClient(manager.Client));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out answer, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
+                Assert.Equal(manager.Client.GUID, new TzDataRow(answer.Tables["Client"].Rows.Cast<DataRow>().Single())[TzClientFilter.GUID].GuidValue);
+
+                DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Neu").Tables["Current"].Rows[0];
+                Assert.Equal("2027", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
+                Assert.Equal("Neu", Receivables.Books.Scalar(clientDB, "SELECT c.Name FROM VATPeriod p JOIN Client c ON c.ClientID = p.ClientFID WHERE p.ID = " + current["currVatPeriodFID"]));
+            });
+        }
+
+        /// <summary>
         /// A change to the chosen client (the client class's SaveClient of an existing client: an
         /// update import of its row, found by its GUID) is stored, and the client's export (which
         /// reads the session's time stamp written on the row) answers it changed.

@@ -124,7 +124,9 @@ namespace Obbenix.Tests.SeldaRio
 					MelriNex.PelvaTorStreet("Demo"), MelriNex.PelvaTorZip("Demo"), MelriNex.PelvaTorZip("Other"),
 					MelriNex.TopalCurrentFiscalYear(), MelriNex.TopalCurrentFiscalYearDateFrom(), MelriNex.TopalCurrentFiscalYearDateUntil(),
 					MelriNex.TopalGetFiscalYearDateFrom("2026"), MelriNex.TopalGetFiscalYearDateUntil("2026"), MelriNex.TopalGetPreviousYear("2026"),
-					MelriNex.TopalSetGlobalFiscalYear("2026"), MelriNex.TopalSetGlobalFiscalYear("1999")
+					MelriNex.TopalSetGlobalFiscalYear("2026"), MelriNex.TopalSetGlobalFiscalYear("1999"),
+					MelriNex.TopalSetGlobalVATPeriod(new DateTime(2026, 1, 1)), MelriNex.TopalSetGlobalVATPeriod(new DateTime(2026, 7, 1)),
+					MelriNex.TopalSetGlobalVATPeriodByClient("Demo", new DateTime(2026, 1, 1))
 				};
 			}
 
@@ -276,14 +278,17 @@ namespace Obbenix.Tests.SeldaRio
 		/// <summary>
 		/// The client's cells (name, code, city, street, zip; an unknown client is refused) and the
 		/// fiscal year's (name, dates as the server's rows give them, the previous year of the first
-		/// year is itself); a fiscal year the client doesn't have is refused.
+		/// year is itself); a fiscal year the client doesn't have is refused. The VAT period the
+		/// server picked is the current one; a date that starts none is refused, and choosing the
+		/// client by name stops at the licence check.
 		/// </summary>
 		[Fact]
 		public void ClientAndFiscalYearCells()
 		{
 			DateTime from = new DateTime(2026, 1, 1), until = new DateTime(2026, 12, 31);
 			Assert.Equal(new object[] { "Demo", "D1", "D1", "Bern", "Main Street 1", "3000", "#error: Please enter valid Client", "2026", from, until,
-				from.ToShortDateString(), until.ToShortDateString(), "2026", "OK", "#error: Please enter valid FiscalYear" }, Run((r, server) => r.ClientAndFiscalYearCells()));
+				from.ToShortDateString(), until.ToShortDateString(), "2026", "OK", "#error: Please enter valid FiscalYear", "OK", "#error: Please enter valid VATPeriod",
+				"LICENSE NO LICENSE" }, Run((r, server) => r.ClientAndFiscalYearCells()));
 		}
 
 		/// <summary>

@@ -125,7 +125,7 @@ namespace Obbenix.Tests.SqlServerStandIn
                     CreateSchema(cn);
                     new SqlCommand("INSERT INTO UserGroup (Name, isSystem, syncTime) VALUES ('Administrator', 1, @t); INSERT INTO UserAccount (Login, userGroupName, SyncTime) VALUES (@login, 'Administrator', @t);"
                         + " INSERT INTO Client (Guid, Code, Name, FN_Name) VALUES (@guid, @client, @client, @client); INSERT INTO FiscalYear (ClientFID, Name, DateFrom, DateUntil, DocDateFrom, DocDateUntil) VALUES (1, '2026', @from, @until, @from, @until);"
-                        + " INSERT INTO VATPeriod (ClientFID, DateFrom) VALUES (1, @from); INSERT INTO IsDefault (ClientFID, DefBudgetPeriodFID) VALUES (1, 2); INSERT INTO UserClient (ClientID, ClientFID, UserID, UserFID) VALUES (1, 1, 1, 1)", cn)
+                        + " INSERT INTO VATPeriod (ClientFID, DateFrom) VALUES (1, @from); INSERT INTO IsDefault (ClientFID, DefBudgetPeriodFID) VALUES (1, 2); INSERT INTO UserClient (ClientFID, UserFID) VALUES (1, 1)", cn)
                     { Parameters = { new SqlParameter("@t", syncTime), new SqlParameter("@login", login), new SqlParameter("@client", client), new SqlParameter("@guid", Guid.NewGuid()),
                         new SqlParameter("@from", new DateTime(2026, 1, 1)), new SqlParameter("@until", new DateTime(2026, 12, 31)) } }.ExecuteNonQuery();
                     if (seed != null)
@@ -161,11 +161,9 @@ namespace Obbenix.Tests.SqlServerStandIn
         /// <summary>
         /// WithClientServer's server (user "chosen", password "pw", client "Demo") with a session of
         /// the user logged in through the client class T (RestClient: the REST sessions' client;
-        /// SeldaRio.MelriNexClientManager: the add-in's). The licence check refuses the client's
-        /// selection, so the test itself sets that session's current client, its fiscal year 2026 and
-        /// VAT period on the server, as ApplyUserClient does once the check passes, and the client
-        /// class reads them as the "Current" table of that answer (with the clients, fiscal years and
-        /// VAT periods its login read). The test gets the server, the client database and the
+        /// SeldaRio.MelriNexClientManager: the add-in's), its client chosen (ChooseClient) and read
+        /// by the client class as the "Current" table of that answer (with the clients, fiscal years
+        /// and VAT periods its login read). The test gets the server, the client database and the
         /// logged-in client class, whose commands then run with the chosen client.
         /// </summary>
         internal static void WithChosenClient<T>(Action<TzServer, ObbenixDB, T> test) where T : PelvaTor.TzClientManager, new()
@@ -185,22 +183,29 @@ namespace Obbenix.Tests.SqlServerStandIn
         }
 
         /// <summary>
-        /// Sets the logged-in session's current client "Demo", its fiscal year and VAT period on the
-        /// server as ApplyUserClient does once the licence check passes; answers them as the
-        /// "Current" table the client classes read.
+        /// Chooses the client of that name for the logged-in session of the login as its client
+        /// classes do: SetGlobalClient through the session's dispatcher, where the server's code
+        /// (ApplyUserClient) picks the client's fiscal year, VAT period and the user's row, and the
+        /// licence check refuses (LICENSE_NO_LICENSE). The dispatcher takes back the session's
+        /// client only, so the test sets what the check guards (the session's client and the user's
+        /// cached current client) and answers the session's client, fiscal year and VAT period as
+        /// the "Current" table the client classes read.
         /// </summary>
-        internal static DataSet ChooseClient(TzServer server, string login)
+        internal static DataSet ChooseClient(TzServer server, string login, string name = "Demo")
         {
             var session = (TzNetClient)server.GetLoginedClients().Single(s => s.Login == login);
             var cache = new TzSQLHelper(null);
-            TzDataRow client = cache.ClientCache.Clients.Single(c => c[TzClientFilter.Name].StringTrimValue == "Demo");
+            TzDataRow client = cache.ClientCache.Clients.Single(c => c[TzClientFilter.Name].StringTrimValue == name);
             Guid guid = client[TzClientFilter.GUID].GuidValue;
+            var selection = new TzQuery(TzCommand.SetGlobalClient);
+            DataTable chosen = selection.DS.Tables.Add("Current");
+            chosen.Columns.Add("currClientGUID", typeof(Guid));
+            chosen.Rows.Add(guid);
+            Assert.Equal(TzCommandError.LICENSE_NO_LICENSE, ((IQueryManager)session).ProcessQuery(selection).Result);
+            Assert.NotEqual(-1, session.FiscalYearID);
+            Assert.NotEqual(-1, session.VatPeriodID);
             Set(session, "clientID", client.ID);
             Set(session, "clientGUID", guid);
-            Set(session, "fiscalYearID", cache.ClientCache.GetData(guid).FiscalYears.Single().ID);
-            Set(session, "vatPeriodID", cache.ClientCache.VATPeriods.First(v => v[TzVATPeriodFrnFilter.ClientGUID].GuidValue == guid).ID);
-            session.InitClientData();
-            Assert.Equal(TzCommandError.OK, (TzCommandError)typeof(TzNetClient).GetMethod("SetPreviousFiscalYear", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(session, null));
             UserAccount user = cache.UserService.GetUser(login, false, true);
             user.currClientGUID = guid;
             cache.UserService.ProcessCacheData(user);
