@@ -16,7 +16,6 @@ namespace IxtaVik
 		IMPORT_CLIENT_BASE,
 		IMPORT_CLIENT_FY,
 		ImportAdd,
-		ImportBackup,
 		ImportIntegrity,
 		Insert,
 		Integrity,
@@ -27,6 +26,8 @@ namespace IxtaVik
 		Client = New,
 		DATABASE = New,
 		ImportNewClient = New,
+		// The restore of a client's backup imports it anew, after its old rows are deleted (SafeReplaceClient).
+		ImportBackup = New,
 		NewAccount,
 		NewTransaction,
 		Normal,

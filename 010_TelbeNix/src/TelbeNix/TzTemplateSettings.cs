@@ -37,6 +37,12 @@ namespace TelbeNix
 
 	public partial class TzImportSettings : TzTemplateSettings
 	{
+		/// <summary>An import covers every table of the data model unless it names its tables.</summary>
+		public TzImportSettings()
+		{
+			TableFilter = TzTypesSettings.DefaultTableFilter;
+		}
+
 		/// <summary>Name of the parser's result files (.xml and .log).</summary>
 		public string parserName = "Parser";
 		/// <summary>The file the data is imported from.</summary>

@@ -369,26 +369,27 @@ namespace Obbenix.Tests.AlmeDex
 
 		/// <summary>
 		/// The XML backup page backs the client up into a file of its backup folder (XMLBackup: the
-		/// file the server writes and sends); the restore page lists that file and restores the
-		/// client from it (XMLRestore).
+		/// file the server writes and sends; by default the folder Backup of the data folder, in a
+		/// dated folder); the restore page lists that file and restores the client from it
+		/// (XMLRestore) with its fiscal year, VAT period and defaults.
 		/// </summary>
 		[Fact]
 		public void XmlBackupOfAClientToAFileAndItsRestore()
 		{
 			WithAgentWindow((agent, form, server, db) =>
 			{
-				string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "xmlbackup-" + Guid.NewGuid().ToString("N"));
+				string folder = System.IO.Path.Combine(TzTypesSettings.GetAppDataDirectory(), "Backup");
 				try
 				{
 					TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
 					Assert.Empty(Answer(() => panel.Select("xml_Backup")));
 					TzXMLWizardControl backup = Find<TzXMLWizardControl>(form, "xml_Backup");
-					backup.Settings.BackupPath = folder;
-					backup.Settings.UseDateFolder = false;
+					Assert.Equal(folder, Find<TextBox>(backup, "").Text);
 					CheckedListBox clients = Find<CheckedListBox>(backup, "");
 					clients.SetItemChecked(clients.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Demo"), true);
 					Assert.Empty(Answer(() => Find<Button>(backup, "").PerformClick()));
-					string file = Assert.Single(System.IO.Directory.GetFiles(folder));
+					string file = Assert.Single(System.IO.Directory.GetFiles(folder, "*", System.IO.SearchOption.AllDirectories));
+					Assert.Equal(DateTime.Now.ToString("yyyyMMdd"), System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(file)));
 					Assert.Contains("<Client", System.IO.File.ReadAllText(file));
 					Assert.Empty(Answer(() => panel.Select("xml_Restore")));
 					TzXMLWizardControl restore = Find<TzXMLWizardControl>(form, "xml_Restore");
@@ -397,6 +398,8 @@ namespace Obbenix.Tests.AlmeDex
 					files.SetItemChecked(0, true);
 					Assert.Empty(Answer(() => Find<Button>(restore, "").PerformClick()));
 					Assert.Equal(TzXMLWizardAction.Process.GetEnumText() + " 1", Find<Label>(restore, "").Text);
+					Assert.Equal("2026", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT f.Name FROM Client c JOIN FiscalYear f ON f.ClientFID = c.ClientID WHERE c.Name = 'Demo'"));
+					Assert.Equal(1, Convert.ToInt32(global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM Client c JOIN VATPeriod v ON v.ClientFID = c.ClientID JOIN IsDefault d ON d.ClientFID = c.ClientID")));
 				}
 				finally
 				{
