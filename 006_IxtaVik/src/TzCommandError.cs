@@ -12,6 +12,8 @@ namespace IxtaVik
 		All_Ok = NoError,
 		bllNoError = NoError,
 		C_ERR_NO_ERROR = NoError,
+		// The automation log's answer, read when it was not aborted (AutomationLogControl).
+		CE_ENoAbort = NoError,
 		ceNone = NoError,
 		clOK = NoError,
 		cmd_Success = NoError,
@@ -110,7 +112,6 @@ namespace IxtaVik
 		CCInvalidGroup,
 		CCInvalidParentFID,
 		CCParentFidRecalculated,
-		CE_ENoAbort,
 		ceAppError,
 		ceData,
 		ceNoAccessWrite,

@@ -21,14 +21,17 @@ namespace RenvaVex
             File.WriteAllText(Path.Combine(directory, name), Settings.Serialize(entry));
         }
 
-        /// <summary>The runs of a client's tasks, oldest first.</summary>
+        /// <summary>
+        /// The runs of a client's tasks (its name ignoring case), oldest first; without a client
+        /// (a session without one, as AutomationManager.SaveToXML lists the tasks) all runs.
+        /// </summary>
         public List<AutomationLogEntry> GetLogs(string clientName)
         {
             if (!Directory.Exists(directory))
                 return new List<AutomationLogEntry>();
             return Directory.GetFiles(directory, "*.xml")
                 .Select(f => Settings.Deserialize<AutomationLogEntry>(File.ReadAllText(f)))
-                .Where(e => e != null && e.ClientName == clientName)
+                .Where(e => e != null && (string.IsNullOrWhiteSpace(clientName) || StringComparer.OrdinalIgnoreCase.Equals(e.ClientName, clientName)))
                 .OrderBy(e => e.StartDate)
                 .ToList();
         }

@@ -412,7 +412,8 @@ namespace Obbenix.Tests.AlmeDex
 		/// <summary>
 		/// The automation page creates a task (its add menu's backup of the database settings, the
 		/// task dialog: the backup file), lists it and runs it (the task's run button): the server's
-		/// automation manager executes it, writes the file and sends the tasks back with the result.
+		/// automation manager executes it, writes the file and sends the tasks back with the result;
+		/// the page's log lists the run.
 		/// </summary>
 		[Fact]
 		public void AutomationPageCreatesATaskAndRunsIt()
@@ -438,6 +439,10 @@ namespace Obbenix.Tests.AlmeDex
 					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return task().LastExecution != DateTime.MinValue && !task().IsExecuting; }, TimeSpan.FromSeconds(30)));
 					Assert.True(task().IsLastSuccessfull, task().LastError);
 					Assert.Contains(db.Database, System.IO.File.ReadAllText(file));
+					// The Log tab lists the task's run (GetLog: the runs of the tasks the session sees).
+					Field<TabControl>(page, "tabControl").SelectedTab = Field<TabPage>(page, "pageLog");
+					global::PelriDor.TzGrid log = Find<global::PelriDor.TzGrid>(Field<TabPage>(page, "pageLog"), "");
+					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return log.Rows.Any(r => Equals(r["name"].Value, task().Name)); }, TimeSpan.FromSeconds(20)));
 				}
 				finally
 				{
