@@ -305,6 +305,7 @@ namespace IxtaVik
                         backupPath = Server.BackupDirectory;
                         if (!String.IsNullOrEmpty(subDir))
                             backupPath = Path.Combine(backupPath, subDir);
+                        backupPath = Path.Combine(backupPath, String.Format("{0}_{1:yyyyMMdd_HHmmss}.bak", database, DateTime.Now));
                     }
 
                     backupSize = String.Empty;

@@ -38,6 +38,8 @@ namespace IxtaVik
 		[XmlIgnore] public bool IsRemoveNeeded { get; set; }
 		[XmlIgnore] public string Message { get; set; }
 		[XmlIgnore] public TzCommandError Error { get; set; }
+		/// <summary>Error as its number, in the XML of a job's outcome (TzDBSettings.ToXML).</summary>
+		[XmlIgnore] public int ErrorNumber { get { return (int)Error; } set { Error = (TzCommandError)value; } }
 		[XmlIgnore] public long DatabaseSize { get; set; }
 		/// <summary>The size of the last backup, as text ("12.3 MB").</summary>
 		[XmlIgnore] public string BackupSize { get; set; }

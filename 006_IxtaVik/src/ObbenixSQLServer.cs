@@ -81,11 +81,14 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// Where the automatic backup of db goes: the chosen backup folder, else the server's.
+		/// Where the automatic backup of db goes: the chosen backup folder, else the server's; null
+		/// where neither is known (the SQL Server then takes its own backup folder).
 		/// </summary>
 		public string GetAutoBackupPath(ObbenixDB db)
 		{
-			string folder = !string.IsNullOrEmpty(BackupPath) ? BackupPath : !string.IsNullOrEmpty(BackupDirectory) ? BackupDirectory : TzTypesSettings.ObbenixBackupPath;
+			string folder = !string.IsNullOrEmpty(BackupPath) ? BackupPath : BackupDirectory;
+			if (string.IsNullOrEmpty(folder))
+				return null;
 			return Path.Combine(folder, string.Format("{0}_{1:yyyyMMdd_HHmmss}.bak", db.Database, DateTime.Now));
 		}
 

@@ -135,13 +135,16 @@ namespace IxtaVik
 			databases = new List<ObbenixDB>();
 		}
 
-		/// <summary>The backup file of db: its own backup folder, else its server's.</summary>
+		/// <summary>
+		/// The backup file of db: its own, else one in its server's backup folder; null where none
+		/// is known (the SQL Server's own backup folder).
+		/// </summary>
 		public string GetBackupPath(ObbenixDB db)
 		{
 			if (!string.IsNullOrEmpty(db.BackupPath))
 				return db.BackupPath;
 			ObbenixSQLServer server = db.Server ?? Servers.Find(s => string.Equals(s.Name, db.Instance, StringComparison.OrdinalIgnoreCase));
-			return server == null ? TzTypesSettings.ObbenixBackupPath : Path.GetDirectoryName(server.GetAutoBackupPath(db));
+			return server == null ? null : server.GetAutoBackupPath(db);
 		}
 
 		public void FromXML(string xml)
@@ -150,15 +153,26 @@ namespace IxtaVik
 			TzIxtaVikHelper.CopyProperties(settings, this);
 		}
 
+		/// <summary>The XML of the settings with each database's outcome of a job (error, message, backup size).</summary>
+		private static readonly XmlSerializer withState = StateSerializer();
+
+		private static XmlSerializer StateSerializer()
+		{
+			XmlAttributeOverrides overrides = new XmlAttributeOverrides();
+			foreach (string state in new[] { "Message", "ErrorNumber", "BackupSize" })
+				overrides.Add(typeof(ObbenixDB), state, new XmlAttributes());
+			return new XmlSerializer(typeof(TzDBSettings), overrides);
+		}
+
 		/// <summary>
-		/// The settings as XML (without the state the server found). keys name the settings'
-		/// readers; the XML is the same for each of them.
+		/// The settings as XML. keys name the settings' readers; with default(TzSettingsKey)
+		/// among them the settings alone, else with the state the server found (a job's outcome).
 		/// </summary>
 		public string ToXML(params TzSettingsKey[] keys)
 		{
 			using (StringWriter writer = new StringWriter())
 			{
-				new XmlSerializer(typeof(TzDBSettings)).Serialize(writer, this);
+				(keys.Contains(default(TzSettingsKey)) ? new XmlSerializer(typeof(TzDBSettings)) : withState).Serialize(writer, this);
 				return writer.ToString();
 			}
 		}
@@ -168,7 +182,7 @@ namespace IxtaVik
 			if (string.IsNullOrEmpty(xml))
 				return new TzDBSettings();
 			using (StringReader reader = new StringReader(xml))
-				return (TzDBSettings)new XmlSerializer(typeof(TzDBSettings)).Deserialize(reader);
+				return (TzDBSettings)withState.Deserialize(reader);
 		}
 	}
 

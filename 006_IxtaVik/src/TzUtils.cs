@@ -87,9 +87,14 @@ namespace IxtaVik
 			return (NTAccount)new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount));
 		}
 
-		/// <summary>Adds an access rule to a file or folder.</summary>
+		/// <summary>
+		/// Adds an access rule to a file or folder. Windows only: Mono has no file ACLs, so away from
+		/// Windows the file keeps its own permissions.
+		/// </summary>
 		public static void AddFileSecurity(string path, FileSystemAccessRule rule)
 		{
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				return;
 			if (Directory.Exists(path))
 			{
 				DirectorySecurity security = Directory.GetAccessControl(path);

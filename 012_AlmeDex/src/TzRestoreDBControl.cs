@@ -53,7 +53,8 @@ namespace AlmeDex
                 table.Rows.Add(db.Instance, db.Database, Path.GetExtension(file).Equals(".zip", StringComparison.OrdinalIgnoreCase));
                 query.Attachments.Add(new TzQueryAttachment("backup", file, true));
                 using (TzQuery answer = ((IQueryManager)_dbManager).ProcessQuery(query))
-                    answer.ShowMessage(this);
+                    if (answer.Result != TzCommandError.None)
+                        answer.ShowMessage(this);
             }
         }
     }

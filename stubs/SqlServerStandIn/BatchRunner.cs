@@ -145,6 +145,18 @@ namespace SqlServerStandIn
                 case "DROP" when second == "DATABASE":
                     engine.DropDatabase(s[2].Name);
                     break;
+                case "BACKUP" when second == "DATABASE":
+                    engine.BackupDatabase(s[2].Name, Disk(s));
+                    break;
+                case "RESTORE" when second == "DATABASE":
+                    engine.RestoreDatabase(s[2].Name, Disk(s));
+                    break;
+                case "RESTORE" when second == "FILELISTONLY":
+                    // The backup's files as SQL Server lists them (data and log; the stand-in's backup is one file).
+                    string logical = "N'" + System.IO.Path.GetFileNameWithoutExtension(Disk(s)).Replace("'", "''");
+                    Query(TSql.Split("SELECT " + logical + "' AS LogicalName, N'' AS PhysicalName, 'D' AS Type, 'PRIMARY' AS FileGroupName, 1 AS FileId"
+                        + " UNION ALL SELECT " + logical + "_log', N'', 'L', NULL, 2")[0], more);
+                    return;
                 case "DECLARE":
                     Declare(s);
                     break;
@@ -168,6 +180,9 @@ namespace SqlServerStandIn
             }
             w.Done(doneToken, more, 0);
         }
+
+        /// <summary>The file of a BACKUP or RESTORE: TO/FROM DISK = 'path'.</summary>
+        private static string Disk(List<Token> s) => s[s.FindIndex(t => t.Upper == "DISK") + 2].Name;
 
         /// <summary>IF [NOT] EXISTS (query), or IF condition: whether it holds.</summary>
         private bool Condition(List<Token> s)

@@ -1,4 +1,4 @@
-// Stand-in for Microsoft SQL Server: its databases, one SQLite file each in the data folder, and the
+// Stand-in for Microsoft SQL Server: its databases, one SQLite file each in the data folder (a backup is a copy of one), and the
 // T-SQL functions the application server's SQL calls (NewID, GETDATE, DATEADD, DATEDIFF, SERVERPROPERTY), and the
 // catalog and functions SMO reads (sys.databases, sys.master_files, sys.configurations ...).
 using System;
@@ -103,6 +103,63 @@ namespace SqlServerStandIn
                 throw new TdsException(3701, string.Format("Cannot drop the database '{0}', because it does not exist or you do not have permission.", name));
             SqliteConnection.ClearAllPools();
             File.Delete(Path.Combine(server.DataFolder, found + Extension));
+        }
+
+        /// <summary>BACKUP DATABASE ... TO DISK: a copy of the database's file (a SQLite file itself), replacing a file there.</summary>
+        public void BackupDatabase(string name, string path)
+        {
+            string found = Find(name) ?? throw new TdsException(911, string.Format("Database '{0}' does not exist. Make sure that the name is entered correctly.", name));
+            File.Delete(path);
+            using (var source = new SqliteConnection("Data Source=" + Path.Combine(server.DataFolder, found + Extension) + ";Version=3;Journal Mode=Default"))
+            {
+                source.Open();
+                Run(source, "VACUUM INTO @path", path);
+            }
+        }
+
+        /// <summary>
+        /// RESTORE DATABASE ... FROM DISK: the database (made when missing) takes the tables, indexes and rows of the
+        /// backup in one transaction of its file, so that other sessions find it as it was or as restored.
+        /// </summary>
+        public void RestoreDatabase(string name, string path)
+        {
+            if (!File.Exists(path))
+                throw new TdsException(3201, string.Format("Cannot open backup device '{0}'. Operating system error 2(The system cannot find the file specified.).", path), 16);
+            if (Find(name) == null)
+                CreateDatabase(name);
+            using (var target = new SqliteConnection("Data Source=" + Path.Combine(server.DataFolder, Find(name) + Extension) + ";Version=3;Journal Mode=Default"))
+            {
+                target.Open();
+                Run(target, "PRAGMA busy_timeout = 30000");
+                Run(target, "ATTACH DATABASE @path AS backup", path);
+                Run(target, "BEGIN IMMEDIATE");
+                foreach (var drop in Run(target, "SELECT 'DROP ' || type || ' main.\"' || name || '\"' FROM main.sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite_%'"))
+                    Run(target, drop);
+                foreach (var create in Run(target, "SELECT sql FROM backup.sqlite_master WHERE sql IS NOT NULL AND name NOT LIKE 'sqlite_%' ORDER BY type <> 'table'"))
+                    Run(target, create);
+                foreach (var table in Run(target, "SELECT '\"' || name || '\"' FROM backup.sqlite_master WHERE type = 'table' AND (name NOT LIKE 'sqlite_%' OR name = 'sqlite_sequence')"))
+                {
+                    Run(target, "DELETE FROM main." + table);
+                    Run(target, "INSERT INTO main." + table + " SELECT * FROM backup." + table);
+                }
+                Run(target, "COMMIT");
+                Run(target, "DETACH DATABASE backup");
+            }
+        }
+
+        /// <summary>Runs a statement on another database's connection; the first column of its rows.</summary>
+        private static List<string> Run(SqliteConnection connection, string sql, string path = null)
+        {
+            using (var command = connection.CreateCommand())
+            {
+                command.CommandText = sql;
+                command.Parameters.Add(new SqliteParameter("@path", path));
+                var values = new List<string>();
+                using (var reader = command.ExecuteReader())
+                    while (reader.FieldCount > 0 && reader.Read())
+                        values.Add(Convert.ToString(reader.GetValue(0), CultureInfo.InvariantCulture));
+                return values;
+            }
         }
 
         /// <summary>Starts a transaction or nests one more level; true when a new transaction began.</summary>
@@ -380,6 +437,7 @@ namespace SqlServerStandIn
             {
                 case "machinename":
                 case "servername":
+                case "computernamephysicalnetbios":
                     return Environment.MachineName;
                 case "version":
                     return "SQL Server stand-in on SQLite " + SqliteConnection.SQLiteVersion;

@@ -410,6 +410,43 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
+		/// The database backup page backs the client database up through SMO into a file of the SQL
+		/// Server's backup folder (DBBackupBatch) and shows it; the restore page restores the
+		/// database from that file (DBRestore, the file chosen in its dialog): a change made since is gone.
+		/// </summary>
+		[Fact]
+		public void DatabaseBackupIntoAFileAndItsRestore()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
+				Assert.Empty(Answer(() => panel.Select("db_Backup")));
+				TzBackupDBControl backup = Find<TzBackupDBControl>(form, "db_Backup");
+				// The server's and the database's check boxes, as the grids take them.
+				Field<global::PelriDor.TzGrid>(backup, "gridServers").Rows.Single()["check"].Value = true;
+				typeof(TzSqlServerDBControl).GetMethod("FillDatabases", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(backup, new object[] { true });
+				global::PelriDor.TzGrid databases = Field<global::PelriDor.TzGrid>(backup, "gridDatabases");
+				databases.Rows.Single()["check"].Value = true;
+				Assert.Empty(Answer(() => backup.btn_Backup.PerformClick()));
+				Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return backup.btn_Backup.Enabled; }, TimeSpan.FromSeconds(30)));
+				Assert.Equal("OK", databases.Rows.Single()["state"].Value);
+				string file = (string)databases.Rows.Single()["backup"].Value;
+				Assert.True(System.IO.File.Exists(file), file);
+				global::Obbenix.Tests.Receivables.Books.Run(db, "UPDATE Client SET Name = 'Changed'");
+				Assert.Empty(Answer(() => panel.Select("db_Restore")));
+				TzRestoreDBControl restore = Find<TzRestoreDBControl>(form, "db_Restore");
+				global::PelriDor.TzGrid restoreDatabases = Field<global::PelriDor.TzGrid>(restore, "gridDatabases");
+				restoreDatabases.SelectedRow = restoreDatabases.Rows.Single();
+				Assert.Empty(Answer(() => Field<Button>(restore, "btn_Restore").PerformClick(), dialog =>
+				{
+					Descendants(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+					dialog.AcceptButton.PerformClick();
+				}));
+				Assert.Equal("Demo", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT Name FROM Client"));
+			});
+		}
+
+		/// <summary>
 		/// The automation page creates a task (its add menu's backup of the database settings, the
 		/// task dialog: the backup file), lists it and runs it (the task's run button): the server's
 		/// automation manager executes it, writes the file and sends the tasks back with the result;

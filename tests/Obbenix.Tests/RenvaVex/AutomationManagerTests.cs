@@ -83,17 +83,19 @@ namespace Obbenix.Tests.RenvaVex
 		/// <summary>
 		/// A database backup task runs in the server's internal session without a client and hands its
 		/// databases to the server's database job (Script_ExecInObbenixService), which backs up each
-		/// one through SMO. SMO's backup sends BACKUP DATABASE, which the SQL Server stand-in does not
-		/// know, so the task here names no database of the instance: it runs through everything before SMO.
+		/// one through SMO into the SQL Server's backup folder (none is chosen): the stand-in's copy
+		/// of the database.
 		/// </summary>
 		[Fact]
-		public void BackupTaskRunsUpToTheDatabasesBackup()
+		public void BackupTaskBacksTheDatabaseUp()
 		{
 			StandInDatabase.WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) =>
 			{
-				var task = new AutomationTask(new DBBackupSettings { AllDatabases = false, DataBases = { "Archive" } }) { Name = "Backup" };
+				var task = new AutomationTask(new DBBackupSettings { AllDatabases = false, DataBases = { clientDB.ID } }) { Name = "Backup" };
 				Run(server, task);
 				Assert.True(task.IsLastSuccessfull, task.LastError);
+				object folder = global::Obbenix.Tests.Receivables.Books.Scalar(clientDB, "DECLARE @path NVARCHAR(4000) EXEC master.dbo.xp_instance_regread N'HKEY_LOCAL_MACHINE', N'Software\\Microsoft\\MSSQLServer\\MSSQLServer', N'BackupDirectory', @path OUTPUT SELECT @path");
+				Assert.Single(Directory.GetFiles((string)folder, clientDB.Database + "_*.bak"));
 			});
 		}
 	}
