@@ -423,7 +423,7 @@ namespace Obbenix.Tests.AlmeDex
 				Assert.Empty(Answer(() => panel.Select("db_Backup")));
 				TzBackupDBControl backup = Find<TzBackupDBControl>(form, "db_Backup");
 				// The server's and the database's check boxes, as the grids take them.
-				Field<global::PelriDor.TzGrid>(backup, "gridServers").Rows.Single()["check"].Value = true;
+				Field<global::PelriDor.TzGrid>(backup, "gridServers").Rows.Single(r => Equals(r["server"].Value, db.Instance))["check"].Value = true;
 				typeof(TzSqlServerDBControl).GetMethod("FillDatabases", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(backup, new object[] { true });
 				global::PelriDor.TzGrid databases = Field<global::PelriDor.TzGrid>(backup, "gridDatabases");
 				databases.Rows.Single()["check"].Value = true;
