@@ -19,8 +19,6 @@ namespace TelbeNix
 		private readonly CheckedListBox list = new CheckedListBox();
 		private readonly TzLabel lbl_State = new TzLabel();
 		private readonly TzButton btn_Process = new TzButton();
-		/// <summary>The backup folder (Settings.BackupPath).</summary>
-		private readonly TzTextBox tb_Folder = new TzTextBox();
 		protected TzBaseClientManager manager;
 		protected IWin32Window owner;
 		protected TzXMLWizard wizard;
@@ -38,11 +36,8 @@ namespace TelbeNix
 			btn_Process.Text = TzXMLWizardAction.Process.GetEnumText();
 			btn_Process.Visible = false;
 			btn_Process.Click += (s, e) => Start(new TzXMLWizardAction[] { TzXMLWizardAction.Process });
-			tb_Folder.Dock = DockStyle.Top;
-			tb_Folder.TextChanged += (s, e) => Settings.BackupPath = tb_Folder.Text;
 			Controls.Add(list);
 			Controls.Add(lbl_State);
-			Controls.Add(tb_Folder);
 			Controls.Add(btn_Process);
 		}
 
@@ -63,7 +58,6 @@ namespace TelbeNix
 			// Without a folder of its own the wizard uses the backup folder of the data folder.
 			if (string.IsNullOrEmpty(settings.BackupPath))
 				settings.BackupPath = Path.Combine(TzTypesSettings.GetAppDataDirectory(), "Backup");
-			tb_Folder.Text = settings.BackupPath;
 		}
 
 		/// <summary>Runs the actions in turn; stops at the first that fails.</summary>

@@ -384,7 +384,6 @@ namespace Obbenix.Tests.AlmeDex
 					TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
 					Assert.Empty(Answer(() => panel.Select("xml_Backup")));
 					TzXMLWizardControl backup = Find<TzXMLWizardControl>(form, "xml_Backup");
-					Assert.Equal(folder, Find<TextBox>(backup, "").Text);
 					CheckedListBox clients = Find<CheckedListBox>(backup, "");
 					clients.SetItemChecked(clients.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Demo"), true);
 					Assert.Empty(Answer(() => Find<Button>(backup, "").PerformClick()));
