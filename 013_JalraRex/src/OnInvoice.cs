@@ -22,7 +22,7 @@ namespace JalraRex
             }
             TzDBManager manager = new TzDBManager(TZ_CI, TzTable.Invoice);
             manager.SelFlt = manager.SelFlt.All;
-            manager.FrnFlt = manager.FrnFlt.Empty | TzInvoiceFrnFilter.InvoiceCurrencyFID | TzInvoiceFrnFilter.FiscalYearFID | TzInvoiceFrnFilter.InvoiceStatus | TzInvoiceFrnFilter.InvoiceDocNum | TzInvoiceFrnFilter.InvoiceBalance | TzInvoiceFrnFilter.InvoiceBalanceFC | TzInvoiceFrnFilter.InvoiceTotalAmountFC | TzInvoiceFrnFilter.CloseInvoiceDate | TzInvoiceFrnFilter.PayslipCode | TzInvoiceFrnFilter.FiscalYearShortName;
+            manager.FrnFlt = manager.FrnFlt.Empty | TzInvoiceFrnFilter.InvoiceCurrencyFID | TzInvoiceFrnFilter.FiscalYearFID | TzInvoiceFrnFilter.InvoiceStatus | TzInvoiceFrnFilter.InvoiceDocNum | TzInvoiceFrnFilter.InvoiceBalance | TzInvoiceFrnFilter.InvoiceBalanceFC | TzInvoiceFrnFilter.InvoiceTotalAmountFC | TzInvoiceFrnFilter.CloseInvoiceDate | TzInvoiceFrnFilter.PayslipCode | TzInvoiceFrnFilter.FiscalYearShortName | TzInvoiceFrnFilter.PartyNum | TzInvoiceFrnFilter.PartyName;
             manager.Criteria.Add(TzInvoiceFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
             manager.Criteria.Add(TzInvoiceFilter.IsDeleted, TzSQLOperator.Equal, false);
             if (!canViewDebitor)

@@ -97,7 +97,7 @@ namespace JalraRex
 			if (tmpCurrFID != -1)
 			{
 				int currencyID = -1;
-				if (parent.FindID(TzTable.tz_GLAccount, tmpCurrFID, ref currencyID))
+				if (parent.FindID(TzTable.tz_Currency, tmpCurrFID, ref currencyID))
 				{
 					row[TzDebtorFilter.tz_DebtorDbCurrencyID].Value = currencyID;
 				}

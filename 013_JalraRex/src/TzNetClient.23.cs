@@ -306,6 +306,9 @@ namespace JalraRex
             var user = sqlHelper.UserService.GetUser(login, false, true);
             if (user == null)
                 return TzCommandError.InvUserAccount;
+            // the session's own user has its ID in the client database the session uses
+            if (user.IsLogin(this.login))
+                user.userID = userID;
 
 
             var filter = user.Row.TableInfo.FilterPrimary.All

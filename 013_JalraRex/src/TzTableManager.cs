@@ -1154,13 +1154,13 @@ namespace JalraRex
             TzFilter undefined = TzFilter.EmptyFilter;
 
             // Fields the incoming row never assigned are taken out of the update, so they keep
-            // their stored values.
+            // their stored values (each field itself: | would take a member named All for all of them).
             foreach (Enum f in this.updFilter)
             {
                 TzDataCell cell = row[f];
 
                 if (!cell.Assigned)
-                    undefined = undefined | f;
+                    undefined.Add(f);
             }
 
             if (undefined.Count > 0)

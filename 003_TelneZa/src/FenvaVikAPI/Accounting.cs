@@ -50,6 +50,11 @@ namespace FenvaVikAPI
 	[TzTableName(TzTable.Balance)]
 	public class BalancePosting : TzDataRow
 	{
+		public Guid TransactionFID { get { return this[TzPostingFilter.TransactionFID].GuidValue; } set { this[TzPostingFilter.TransactionFID].Value = value; } }
+		public int DocNum { get { return this[TzPostingFrnFilter.DocNum].IntValue; } set { this[TzPostingFrnFilter.DocNum].Value = value; } }
+		public DateTime DocDate { get { return this[TzPostingFrnFilter.DocDate].DateTimeValue; } set { this[TzPostingFrnFilter.DocDate].Value = value; } }
+		public string Text { get { return this[TzPostingFilter.Text].StringValue; } set { this[TzPostingFilter.Text].Value = value; } }
+		public string ContraAccountCode { get { return this[TzPostingFrnFilter.ContraAccountNum].StringValue; } set { this[TzPostingFrnFilter.ContraAccountNum].Value = value; } }
 		public decimal DebitAmount { get { return this[TzPostingFrnFilter.DebitAmount].DecimalValue; } set { this[TzPostingFrnFilter.DebitAmount].Value = value; } }
 		public decimal CreditAmount { get { return this[TzPostingFrnFilter.CreditAmount].DecimalValue; } set { this[TzPostingFrnFilter.CreditAmount].Value = value; } }
 		public decimal Balance { get { return this[TzPostingFrnFilter.Balance].DecimalValue; } set { this[TzPostingFrnFilter.Balance].Value = value; } }

@@ -101,6 +101,9 @@ namespace FenvaVikAPI
 		public string Login { get { return this[TzUserAccountFilter.Login].StringValue; } set { this[TzUserAccountFilter.Login].Value = value; } }
 		public string Name { get { return this[TzUserAccountFilter.Name].StringValue; } set { this[TzUserAccountFilter.Name].Value = value; } }
 		public string Email { get { return this[TzUserAccountFilter.businessEMail].StringValue; } set { this[TzUserAccountFilter.businessEMail].Value = value; } }
+		public string Phone { get { return this[TzUserAccountFilter.businessPhone].StringValue; } set { this[TzUserAccountFilter.businessPhone].Value = value; } }
+		/// <summary>A user of the administrators' group (as the server's user account tells it).</summary>
+		public bool IsAdmin { get { return TzIxtaVikHelper.EqualNoCase(this[TzUserAccountFilter.userGroupName].StringValue, "Administrator"); } }
 		public int LanguageFID { get { return this[TzUserAccountFilter.LanguageFID].IntValue; } set { this[TzUserAccountFilter.LanguageFID].Value = value; } }
 		public int UserGroupFID { get { return this[TzUserAccountFilter.UserGroupFID].IntValue; } set { this[TzUserAccountFilter.UserGroupFID].Value = value; } }
 

@@ -7,11 +7,16 @@ namespace FenvaVikAPI
 	[TzTableName(TzTable.Party)]
 	public class Party : TzDataRow
 	{
+		public Party()
+		{
+			Person = new Person(this);
+		}
+
 		public int PartyNum { get { return this[TzPartyFilter.PartyNum].IntValue; } set { this[TzPartyFilter.PartyNum].Value = value; } }
 		public string FreePartyNum { get { return this[TzPartyFilter.freePartyNum].StringValue; } set { this[TzPartyFilter.freePartyNum].Value = value; } }
 		public string Name { get { return this[TzPartyFilter.Name].StringValue; } set { this[TzPartyFilter.Name].Value = value; } }
 		public string ShortName { get { return this[TzPartyFilter.shortName].StringValue; } set { this[TzPartyFilter.shortName].Value = value; } }
-		public Person Person { get; } = new Person();
+		public Person Person { get; }
 		public Debtor Debtor { get; } = new Debtor();
 		public Creditor Creditor { get; } = new Creditor();
 		public bool IsHaveDebtor { get { return !Debtor.IsNew; } }
@@ -23,14 +28,33 @@ namespace FenvaVikAPI
 		public string Address2 { get { return this[TzPartyFilter.address2].StringValue; } set { this[TzPartyFilter.address2].Value = value; } }
 	}
 
+	/// <summary>A person; the address of a party's contact person is the party's (its row holds it).</summary>
 	[TzTableName(TzTable.Person)]
 	public class Person : TzDataRow
 	{
+		private readonly TzDataRow address;
+
+		public Person()
+		{
+			address = this;
+		}
+
+		internal Person(Party party)
+		{
+			address = party;
+		}
+
 		public string Title { get { return this[TzPersonFilter.title].StringValue; } set { this[TzPersonFilter.title].Value = value; } }
 		public string FirstName { get { return this[TzPersonFilter.firstName].StringValue; } set { this[TzPersonFilter.firstName].Value = value; } }
 		public string LastName { get { return this[TzPersonFilter.lastName].StringValue; } set { this[TzPersonFilter.lastName].Value = value; } }
 		public string Phone { get { return this[TzPersonFilter.telephone].StringValue; } set { this[TzPersonFilter.telephone].Value = value; } }
 		public string Email { get { return this[TzPersonFilter.email].StringValue; } set { this[TzPersonFilter.email].Value = value; } }
+		public string Company { get { return address[TzPartyFilter.CompanyName1].StringValue; } set { address[TzPartyFilter.CompanyName1].Value = value; } }
+		public string Address { get { return address[TzPartyFilter.address1].StringValue; } set { address[TzPartyFilter.address1].Value = value; } }
+		public string ZipCode { get { return address[TzPartyFilter.Zip].StringValue; } set { address[TzPartyFilter.Zip].Value = value; } }
+		public string City { get { return address[TzPartyFilter.City].StringValue; } set { address[TzPartyFilter.City].Value = value; } }
+		public int CountryFID { get { return address[TzPartyFilter.CountryFID].IntValue; } set { address[TzPartyFilter.CountryFID].Value = value; } }
+		public int LanguageFID { get { return address[TzPartyFilter.LanguageFID].IntValue; } set { address[TzPartyFilter.LanguageFID].Value = value; } }
 	}
 
 	[TzTableName(TzTable.PayMethod)]
@@ -46,6 +70,8 @@ namespace FenvaVikAPI
 	public class Debtor : TzDataRow
 	{
 		public int PartyFID { get { return this[TzDebtorFilter.PartyFID].IntValue; } set { this[TzDebtorFilter.PartyFID].Value = value; } }
+		public int PayTermFID { get { return this[TzDebtorFilter.PayTermID].IntValue; } set { this[TzDebtorFilter.PayTermID].Value = value; } }
+		public int CurrencyFID { get { return this[TzDebtorFilter.tz_DebtorDbCurrencyID].IntValue; } set { this[TzDebtorFilter.tz_DebtorDbCurrencyID].Value = value; } }
 		public Person Person { get; } = new Person();
 		public DataRowList<PayMethod> PayMethods { get; } = new DataRowList<PayMethod>();
 	}
@@ -55,6 +81,7 @@ namespace FenvaVikAPI
 	{
 		public int PartyFID { get { return this[TzCreditorFilter.PartyFID].IntValue; } set { this[TzCreditorFilter.PartyFID].Value = value; } }
 		public int PayTermFID { get { return this[TzCreditorFilter.PayTermFID].IntValue; } set { this[TzCreditorFilter.PayTermFID].Value = value; } }
+		public int CurrencyFID { get { return this[TzCreditorFilter.tz_CreditorCurrencyFID].IntValue; } set { this[TzCreditorFilter.tz_CreditorCurrencyFID].Value = value; } }
 		public Person Person { get; } = new Person();
 		public DataRowList<PayMethod> PayMethods { get; } = new DataRowList<PayMethod>();
 	}
@@ -106,16 +133,17 @@ namespace FenvaVikAPI
 		/// <summary>Settles the open balance of the invoice: one more detail, and the amount grows by it.</summary>
 		public void PayInvoice(Invoice invoice)
 		{
-			var detail = new PaymentDetail { InvoiceFID = invoice.ID };
-			detail[TzPaymentDetailFilter.ToPay].Value = invoice.Balance;
-			PaymentDetails.Add(detail);
+			PaymentDetails.Add(new PaymentDetail { InvoiceFID = invoice.ID, Amount = invoice.Balance });
 			Amount += invoice.Balance;
 		}
 	}
 
+	/// <summary>The part of a payment that pays one invoice.</summary>
 	public class PaymentDetail : TzDataRow
 	{
+		public new Guid ID { get; set; }
 		public Guid InvoiceFID { get { return this[TzPaymentDetailFilter.InvoiceFID].GuidValue; } set { this[TzPaymentDetailFilter.InvoiceFID].Value = value; } }
+		public decimal Amount { get { return this[TzPaymentDetailFilter.ToPay].DecimalValue; } set { this[TzPaymentDetailFilter.ToPay].Value = value; } }
 	}
 
 	[TzTableName(TzTable.PayTerm)]

@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using FenvaVikAPI;
+using FenvaVikAPI.DataView;
 using IxtaVik;
 
 namespace TelneZaClient
@@ -104,13 +105,21 @@ namespace TelneZaClient
 			return Query(cmd, ds => ReadBack(ds, row), RowTable(row));
 		}
 
-		/// <summary>Sends a find query (the row's key cells set by key) and gives the first row the answer has (null when none).</summary>
-		private TzCommandError Find<T>(TzCommand cmd, out T found, Action<T> key) where T : TzDataRow, new()
+		/// <summary>
+		/// Sends a find query (the row's key cells set by key) and gives the first row the answer has
+		/// (null when none), the rest of the answer read into it by read.
+		/// </summary>
+		private TzCommandError Find<T>(TzCommand cmd, out T found, Action<T> key, Action<DataSet, T> read = null) where T : TzDataRow, new()
 		{
 			T input = new T();
 			key(input);
 			T row = null;
-			TzCommandError error = Query(cmd, ds => row = ReadList<T>(ds).FirstOrDefault(), RowTable(input));
+			TzCommandError error = Query(cmd, ds =>
+			{
+				row = ReadList<T>(ds).FirstOrDefault();
+				if (row != null && read != null)
+					read(ds, row);
+			}, RowTable(input));
 			found = row;
 			return error == TzCommandError.OK && row == null ? TzCommandError.InvDataRecord : error;
 		}
@@ -144,7 +153,7 @@ namespace TelneZaClient
 			return error;
 		}
 
-		/// <summary>The profile's name and e-mail (the other fields as the server has them) through the profile change.</summary>
+		/// <summary>The profile's name, e-mail and phone (the other fields as the server has them) through the profile change.</summary>
 		public TzCommandError SaveUserProfile(IUserAccount user)
 		{
 			UserAccount row = user as UserAccount;
@@ -155,6 +164,7 @@ namespace TelneZaClient
 				return error;
 			UserAccount.Name = row.Name;
 			UserAccount.Email = row.Email;
+			UserAccount.Phone = row.Phone;
 			UserAccount profile = UserAccount;
 			error = Query(TzCommand.ChangeProfile, ds => ReadBack(ds, profile), ProfileTable(false, string.Empty, string.Empty));
 			if (error == TzCommandError.OK)
@@ -388,7 +398,15 @@ namespace TelneZaClient
 		#endregion
 
 		#region Transactions, parties, invoices, payments
-		public TzCommandError LoadTransaction(Transaction transaction) { return Send(TzCommand.GetTransaction, transaction); }
+		public TzCommandError LoadTransaction(Transaction transaction) { return Query(TzCommand.GetTransaction, ds => ReadTransaction(ds, transaction), RowTable(transaction)); }
+
+		/// <summary>A transaction with its postings from the answer that has both.</summary>
+		private static void ReadTransaction(DataSet ds, Transaction transaction)
+		{
+			ReadBack(ds, transaction);
+			ReadList(ds, transaction.Postings);
+		}
+
 		public TzCommandError SaveTransaction(Transaction transaction)
 		{
 			return Booked(Query(TzCommand.SaveTransaction, ds => ReadBack(ds, transaction), RowTable(transaction), ListTable(transaction.Postings)));
@@ -422,26 +440,29 @@ namespace TelneZaClient
 
 		public TzCommandError FindTransaction(int docNum, out Transaction transaction)
 		{
-			return Find(TzCommand.FindTransaction, out transaction, t => t[TzTransactionFilter.DocumentFID].Value = docNum);
+			return Find(TzCommand.FindTransaction, out transaction, t => t[TzTransactionFilter.DocumentFID].Value = docNum, ReadTransaction);
 		}
 
 		public TzCommandError LoadParty(Party party)
 		{
-			return Query(TzCommand.GetParty, ds =>
-			{
-				ReadBack(ds, party);
-				ReadBack(ds, party.Person, "PartyPerson");
-				ReadBack(ds, party.Debtor);
-				ReadBack(ds, party.Debtor.Person, "DebtorPerson");
-				ReadBack(ds, party.Creditor);
-				ReadBack(ds, party.Creditor.Person, "CreditorPerson");
-				party.Debtor.PayMethods.Clear();
-				party.Creditor.PayMethods.Clear();
-				DataTable payMethods = FindTable(ds, new PayMethod().TableName);
-				if (payMethods != null)
-					foreach (PayMethod method in payMethods.Rows.Cast<DataRow>().Select(ReadRow<PayMethod>))
-						(method[TzPayMethodFilter.PersonRoleFID].IntValue == (int)TzPersonRole.Creditor ? party.Creditor.PayMethods : party.Debtor.PayMethods).Add(method);
-			}, RowTable(party), InputTable("Settings", "withAdditionalData", true));
+			return Query(TzCommand.GetParty, ds => ReadParty(ds, party), RowTable(party), InputTable("Settings", "withAdditionalData", true));
+		}
+
+		/// <summary>A party with its contact person, debtor and creditor (their persons and pay methods) from an answer of GetParty's tables.</summary>
+		private static void ReadParty(DataSet ds, Party party)
+		{
+			ReadBack(ds, party);
+			ReadBack(ds, party.Person, "PartyPerson");
+			ReadBack(ds, party.Debtor);
+			ReadBack(ds, party.Debtor.Person, "DebtorPerson");
+			ReadBack(ds, party.Creditor);
+			ReadBack(ds, party.Creditor.Person, "CreditorPerson");
+			party.Debtor.PayMethods.Clear();
+			party.Creditor.PayMethods.Clear();
+			DataTable payMethods = FindTable(ds, new PayMethod().TableName);
+			if (payMethods != null)
+				foreach (PayMethod method in payMethods.Rows.Cast<DataRow>().Select(ReadRow<PayMethod>))
+					(method[TzPayMethodFilter.PersonRoleFID].IntValue == (int)TzPersonRole.Creditor ? party.Creditor.PayMethods : party.Debtor.PayMethods).Add(method);
 		}
 		public TzCommandError SaveParty(Party party)
 		{
@@ -468,12 +489,12 @@ namespace TelneZaClient
 
 		public TzCommandError FindParty(int partyNum, out Party party)
 		{
-			return Find(TzCommand.FindParty, out party, p => p[TzPartyFilter.PartyNumber].Value = partyNum);
+			return Find(TzCommand.FindParty, out party, p => p[TzPartyFilter.PartyNumber].Value = partyNum, ReadParty);
 		}
 
 		public TzCommandError FindFreeParty(string freePartyNum, out Party party)
 		{
-			return Find(TzCommand.FindFreeParty, out party, p => p[TzPartyFilter.PartyFreeNumber].Value = freePartyNum);
+			return Find(TzCommand.FindFreeParty, out party, p => p[TzPartyFilter.PartyFreeNumber].Value = freePartyNum, ReadParty);
 		}
 
 		public TzCommandError LoadInvoices() { return Load(TzCommand.LoadInvoices, Invoices); }
@@ -534,13 +555,31 @@ namespace TelneZaClient
 		/// <summary>
 		/// A manual payment is booked as its transaction (with the payment's row); a new one is sent
 		/// with its new key, by which the server finds the payment it makes of the transaction, and as a
-		/// payment (a REST transaction comes as a booking on G/L accounts).
+		/// payment (a REST transaction comes as a booking on G/L accounts). A payment given by its
+		/// details alone is booked as the server reads a payment: its amount on its money account,
+		/// each detail's amount on the open item of its invoice (the invoice's first posting).
 		/// </summary>
 		public TzCommandError SaveManualPayment(Payment payment)
 		{
 			payment.Transaction.TransactionTypeFID = (int)TzTransactionType.Payment;
 			if (payment.Transaction.ID == Guid.Empty)
 				payment.Transaction.ID = Guid.NewGuid();
+			payment.ID = payment.Transaction.ID;
+			if (payment.Transaction.Postings.Count == 0)
+			{
+				Posting money = new Posting { AccountFID = payment.AccountFID, Amount = payment.Amount, FcAmount = payment.Amount, ExchangeRate = 1, IsDebit = payment.PersonRoleFID == (int)TzPersonRole.Debtor, Text = payment.Text };
+				payment.Transaction.Postings.Add(money);
+				foreach (PaymentDetail detail in payment.PaymentDetails)
+				{
+					Invoice invoice = new Invoice { ID = detail.InvoiceFID };
+					TzCommandError error = LoadInvoice(invoice);
+					if (error != TzCommandError.OK)
+						return error;
+					Posting open = invoice.Transaction.Postings.OrderBy(p => p.PostingIndex).First();
+					money.ContraAccountFID = open.AccountFID;
+					payment.Transaction.Postings.Add(new Posting { AccountFID = open.AccountFID, ContraAccountFID = payment.AccountFID, InvoiceFID = invoice.ID, Amount = detail.Amount, FcAmount = detail.Amount, ExchangeRate = 1, IsDebit = !open.IsDebit, Text = payment.Text, PostingIndex = payment.Transaction.Postings.Count });
+				}
+			}
 			foreach (Posting posting in payment.Transaction.Postings)
 				posting.TransactionFID = payment.Transaction.ID;
 			return Booked(Query(TzCommand.SaveTransaction, ds => ReadBack(ds, payment.Transaction), RowTable(payment.Transaction), ListTable(payment.Transaction.Postings), RowTable(payment)));
@@ -641,16 +680,16 @@ namespace TelneZaClient
 		/// </summary>
 		public TzCommandError GetDataView<TView, TItem>(object manager, int topValue, int startIndex, int itemsCount, out IList<TItem> list, out int totalItemsCount) where TView : TzDataView, new() where TItem : new()
 		{
-			return ReadDataView<TView, TItem>(TzCommand.GetInvoices, topValue, startIndex, itemsCount, out list, out totalItemsCount);
+			return ReadDataView<TView, TItem>(TzCommand.GetInvoices, manager, topValue, startIndex, itemsCount, out list, out totalItemsCount);
 		}
 
 		/// <summary>A page (startIndex, itemsCount) of a server list and the list's total count.</summary>
 		public TzCommandError GetVirtualDataView<TView, TItem>(object manager, int topValue, int startIndex, int itemsCount, out IList<TItem> list, out int totalItemsCount) where TView : TzDataView, new() where TItem : new()
 		{
-			return ReadDataView<TView, TItem>(TzCommand.GetDataView, topValue, startIndex, itemsCount, out list, out totalItemsCount);
+			return ReadDataView<TView, TItem>(TzCommand.GetDataView, manager, topValue, startIndex, itemsCount, out list, out totalItemsCount);
 		}
 
-		private TzCommandError ReadDataView<TView, TItem>(TzCommand command, int topValue, int startIndex, int itemsCount, out IList<TItem> list, out int totalItemsCount) where TView : TzDataView, new() where TItem : new()
+		private TzCommandError ReadDataView<TView, TItem>(TzCommand command, object manager, int topValue, int startIndex, int itemsCount, out IList<TItem> list, out int totalItemsCount) where TView : TzDataView, new() where TItem : new()
 		{
 			TView view = new TView();
 			List<TItem> items = new List<TItem>();
@@ -669,10 +708,51 @@ namespace TelneZaClient
 							property.SetValue(item, Convert.ChangeType(row[property.Name], Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType));
 					items.Add(item);
 				}
-			}, InputTable("DataView", "dataViewEnumFID", (int)view.DataViewEnum, "topValue", topValue, "startIndex", startIndex, "itemsCount", itemsCount));
+			}, DataViewTables(view, manager as DataViewManager<TItem>, topValue, startIndex, itemsCount));
 			list = items;
 			totalItemsCount = total;
 			return error;
+		}
+
+		/// <summary>
+		/// A data view's request: the view (a temporary one: the server applies its filter without
+		/// storing it) and the manager's shown columns, order and filter, each field named as the
+		/// view's column; a filter's =, >= and <= are the server's single, first and last values.
+		/// </summary>
+		private static DataTable[] DataViewTables<TItem>(TzDataView view, DataViewManager<TItem> fields, int topValue, int startIndex, int itemsCount)
+		{
+			List<DataTable> tables = new List<DataTable> { InputTable("DataView", "dataViewEnumFID", (int)view.DataViewEnum, "topValue", topValue, "startIndex", startIndex, "itemsCount", itemsCount,
+				"dataViewID", Guid.Empty, "name", string.Empty, "comment", string.Empty, "isDefault", false, "state", (int)TzDataViewState.TEMP, "useImmediate", false) };
+			if (fields == null)
+				return tables.ToArray();
+			Func<string, TzDataViewItem> column = name => view.FirstOrDefault(i => string.Equals(i.Field.ToString(), name, StringComparison.OrdinalIgnoreCase));
+			List<string> shown = fields.SelectFields.Select(f => f.Name).ToList();
+			if (shown.Count > 0)
+				tables.Add(Rows("SelectField", new[] { "itemFID", "isVisible", "fieldOrder" }, new[] { typeof(int), typeof(bool), typeof(int) }, view.Where(i => i.SelectField != null)
+					.Select(i => new object[] { i.ItemFID, shown.FindIndex(n => column(n) == i) >= 0, shown.FindIndex(n => column(n) == i) })));
+			if (fields.OrderFields.Count > 0)
+				tables.Add(Rows("OrderField", new[] { "itemFID", "isASC", "isOrdered" }, new[] { typeof(int), typeof(bool), typeof(bool) }, fields.OrderFields.Where(f => column(f.Name) != null)
+					.Select(f => new object[] { column(f.Name).ItemFID, f.IsAscending, true })));
+			if (fields.FilterFields.Count > 0)
+				tables.Add(Rows("CriteriaField", new[] { "itemFID", "firstValue", "lastValue", "singleValue", "isEqual", "isEmpty", "isInverted" }, new[] { typeof(int), typeof(string), typeof(string), typeof(string), typeof(bool), typeof(bool), typeof(bool) },
+					fields.FilterFields.Where(f => column(f.Name) != null).GroupBy(f => column(f.Name)).Select(g => new object[] { g.Key.ItemFID,
+						Value(g, FilterOperation.GreaterThanOrEquals), Value(g, FilterOperation.LessThanOrEquals), Value(g, FilterOperation.Equals), false, false, false })));
+			return tables.ToArray();
+		}
+
+		private static object Value(IEnumerable<FilterField> filter, FilterOperation operation)
+		{
+			return filter.Where(f => f.Operation == operation).Select(f => TzDataViewItem.ToText(f.Value)).DefaultIfEmpty(DBNull.Value).First();
+		}
+
+		private static DataTable Rows(string name, string[] columns, Type[] types, IEnumerable<object[]> rows)
+		{
+			DataTable table = new DataTable(name);
+			for (int i = 0; i < columns.Length; i++)
+				table.Columns.Add(columns[i], types[i]);
+			foreach (object[] row in rows)
+				table.Rows.Add(row);
+			return table;
 		}
 		#endregion
 	}

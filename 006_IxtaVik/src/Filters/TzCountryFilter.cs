@@ -17,7 +17,8 @@ namespace IxtaVik
 		[TzField("cntKFZKZ", TzFieldType.String)]
 		cntKFZKZ,
 		countryFID,
-		[TzField("CountryIsoCode", TzFieldType.String)]
+		// The country's ISO code, named as the party's save and the payment files read it.
+		[TzField("code", TzFieldType.String)]
 		CountryIsoCode,
 		code = CountryIsoCode,
 		CountryCode = CountryIsoCode,

@@ -34,9 +34,13 @@ namespace IxtaVik
 		Instance = ClientFID,
 		COAAccountIDNegative,
 		COAAccountIDPositive,
-		Code,
-		Currency,
-		CurrencyCode,
+		// The currency's ISO code, under the names its readers, its import (tz_CurrencyISOLabel) and the clients give it.
+		[TzField("Isocode", TzFieldType.String)]
+		Isocode,
+		Code = Isocode,
+		Currency = Isocode,
+		CurrencyCode = Isocode,
+		tz_CurrencyISOLabel = Isocode,
 		CurrencyFID,
 		CurrencyName,
 		[TzField("CurrencyUnit", TzFieldType.Decimal0)]
@@ -59,7 +63,6 @@ namespace IxtaVik
 		Ign,
 		IsMoneyAccFX,
 		Iso4217Code,
-		Isocode,
 		LongName,
 		Name,
 		PID,
@@ -80,8 +83,6 @@ namespace IxtaVik
 		tz_CurrencyBaseRate,
 		tz_CurrencyClientFID,
 		tz_CurrencyFullName,
-		[TzField("tz_CurrencyISOLabel", TzFieldType.String)]
-		tz_CurrencyISOLabel,
 		[TzField("tz_CurrencyLossGLAccountFID", TzFieldType.Integer1m)]
 		tz_CurrencyLossGLAccountFID,
 		[TzField("tz_CurrencyProfitGLAccountFID", TzFieldType.Integer1m)]

@@ -160,8 +160,6 @@ namespace IxtaVik
 		InvoiceTotal,
 		[TzField("InvoiceType", TzFieldType.Integer0)]
 		InvoiceType,
-		[TzField("InvoiceTypeFID", TzFieldType.Integer1m)]
-		InvoiceTypeFID,
 		[TzField("IsAccounting", TzFieldType.False)]
 		IsAccounting,
 		[TzField("IsCancellation", TzFieldType.False)]
@@ -226,6 +224,8 @@ namespace IxtaVik
 		PersonRoleID = PersonRoleFID,
 		// A bank file's credit or debit is matched against the invoices of its person role.
 		CreditDebitCode = PersonRoleFID,
+		// The invoice's type, sales (a debtor's) or purchase (a creditor's), by which an import numbers the invoices.
+		InvoiceTypeFID = PersonRoleFID,
 		[TzField("PID", TzFieldType.Integer1m)]
 		PID,
 		[TzField("PrId", TzFieldType.Integer1m)]

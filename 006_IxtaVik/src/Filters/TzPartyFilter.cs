@@ -12,8 +12,6 @@ namespace IxtaVik
 		partyFID = PartyID,
 		address1,
 		address2,
-		[TzField("ADDResSNUMBER", TzFieldType.Integer0)]
-		ADDResSNUMBER,
 		Childs,
 		[TzField("City", TzFieldType.String)]
 		City,
@@ -35,6 +33,8 @@ namespace IxtaVik
 		FirstCommuncationFIDEmail,
 		FirstName,
 		freePartyNum,
+		// The party's free number, as FindFreeParty finds it.
+		PartyFreeNumber = freePartyNum,
 		HOMEPAGE,
 		IDFactorer,
 		[TzField("ISACTIVATED", TzFieldType.False)]
@@ -52,8 +52,6 @@ namespace IxtaVik
 		name = Name,
 		ceTechNotation = Name,
 		Party,
-		[TzField("PartyFreeNumber", TzFieldType.String)]
-		PartyFreeNumber,
 		[TzField("PartyName", TzFieldType.String)]
 		PartyName,
 		PartyNameLine1,
@@ -62,9 +60,10 @@ namespace IxtaVik
 		PartyNum,
 		partyNum = PartyNum,
 		ceLocalNum = PartyNum,
-		[TzField("PartyNumber", TzFieldType.Integer0)]
-		PartyNumber,
-		PARTYNUMBER = PartyNumber,
+		// The party's number, as the import numbers it (address number) and FindParty finds it.
+		ADDResSNUMBER = PartyNum,
+		PartyNumber = PartyNum,
+		PARTYNUMBER = PartyNum,
 		[TzField("PartyShortName", TzFieldType.String)]
 		PartyShortName,
 		payslipCode,

@@ -70,6 +70,8 @@ namespace IxtaVik
 		CompanyID,
 		connNumber2,
 		ContraAccountID,
+		// The code of the posting's contra account, as the account statement lists it.
+		[TzReference("contraAccountCode", TzPostingFilter.ContraAccountFID, TzAccountFilter.Code)]
 		ContraAccountNum,
 		ContraAccountShortName,
 		CONTRADESCRIPTION,
@@ -135,6 +137,7 @@ namespace IxtaVik
 		DocumentDate = DocDate,
 		DocEntryID,
 		DocID,
+		[TzReference("docNum", TzPostingFilter.TransactionFID, TzTransactionFilter.DocNum)]
 		DocNum,
 		DocNumber,
 		DocnumPrefixSort,

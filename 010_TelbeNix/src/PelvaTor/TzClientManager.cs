@@ -238,9 +238,17 @@ namespace PelvaTor
 			return Query(TzCommand.GetCountries, ds => ReadList(ds, Countries));
 		}
 
+		/// <summary>The currencies with their daily rates.</summary>
 		public TzCommandError LoadCurrencies()
 		{
-			return Query(TzCommand.CurrencyGet, ds => ReadList(ds, Currencies));
+			return Query(TzCommand.CurrencyGet, ds =>
+			{
+				ReadList(ds, Currencies);
+				DataTable rates = FindTable(ds, new CurrencyRate().TableName);
+				if (rates != null)
+					foreach (Currency currency in Currencies)
+						currency.DailyRates.AddRange(rates.Rows.Cast<DataRow>().Select(ReadRow<CurrencyRate>).Where(r => r.CurrencyFID == currency.ID));
+			}, InputTable("Settings", "withDailyRates", true));
 		}
 
 		public TzCommandError LoadLanguages()

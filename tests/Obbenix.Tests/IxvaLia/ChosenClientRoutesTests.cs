@@ -48,7 +48,8 @@ namespace Obbenix.Tests.IxvaLia
         /// <summary>
         /// Master data of the client: a country, a currency, a partner and a number range made by
         /// their screens' commands are listed and found (by ID and code; an unknown code is 404), a
-        /// currency with the current rate its save keeps;
+        /// currency with the current rate its save keeps, listed with its ISO code and its daily rate,
+        /// another's changed code kept;
         /// a bank and a cost centre created through their routes are listed, the bank found by its
         /// code and deleted; a bank account created with a spaced IBAN is read with it normalised
         /// and deleted; the defaults answer the client's default number ranges.
@@ -70,6 +71,11 @@ namespace Obbenix.Tests.IxvaLia
                 Call(client, HttpMethod.Get, Client + "countries/bycode/DE", status: HttpStatusCode.NotFound);
                 Assert.Equal("Swiss franc", (string)Call(client, HttpMethod.Get, Year + "currencies/bycode/CHF")["name"]);
                 Assert.Equal(0.95m, (decimal)Call(client, HttpMethod.Get, Year + "currencies/bycode/EUR")["rate"]);
+                Command(manager, TzCommand.CurrencyRateSave, Row(TzTable.CurrencyRate, TzCurrencyRateFilter.CurrencyFID, 2, TzCurrencyRateFilter.DateFrom, new DateTime(2026, 2, 1), TzCurrencyRateFilter.Rate, 0.93m, TzCurrencyRateFilter.ModDate, DateTime.Now)).Dispose();
+                Command(manager, TzCommand.CurrencySave, Row(TzTable.Currency, TzCurrencyFilter.ID, 1, TzCurrencyFilter.Isocode, "CHW", TzCurrencyFilter.Name, "Swiss franc")).Dispose();
+                JToken[] currencies = Call(client, HttpMethod.Get, Year + "currencies").ToArray();
+                Assert.Equal(new[] { "CHW", "EUR" }, currencies.Select(c => (string)c["isoCode"]));
+                Assert.Equal((new DateTime(2026, 2, 1), 0.93m), ((DateTime)currencies[1]["dailyRates"].Single()["dateFrom"], (decimal)currencies[1]["dailyRates"].Single()["rate"]));
                 Assert.Equal(40m, (decimal)Call(client, HttpMethod.Get, Client + "partners").Single()["participation"]);
                 JToken range = Call(client, HttpMethod.Get, Year + "numranges").Single();
                 Assert.Equal((1, 1), ((int)range["fiscalYearFID"], (int)range["startNum"]));
@@ -91,9 +97,9 @@ namespace Obbenix.Tests.IxvaLia
         /// <summary>
         /// The ledger: a chart with Cash 1000 and Sales 3000 made by the chart's commands and a
         /// number range; its accounts, chart, tree and account area are listed; a booking posted
-        /// through the route gets document number 1, is listed, books its amount on the
+        /// through the route gets document number 1, is read with its postings and listed, books its amount on the
         /// accounts' balances, the chart's monthly statement and the account's statement (the opening
-        /// balance, then the posting with its balance); a booking dated before the fiscal
+        /// balance, then the posting with its balance, number, date, text and contra account); a booking dated before the fiscal
         /// year is refused with the server's message.
         /// </summary>
         [Fact]
@@ -115,9 +121,10 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(new[] { "1000", "3000" }, Call(client, HttpMethod.Get, Year + "coatreeviews").Select(i => (string)i["code"]).OrderBy(c => c));
                 Assert.Equal("Balance", (string)Call(client, HttpMethod.Get, Client + "accountareas").Single()["name"]);
 
-                string posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":{2},\"fcAmount\":{2},\"exchangeRate\":1,\"text\":\"Sale\",\"postingIndex\":{3}}}";
-                JToken booking = Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2026-02-10T00:00:00\",\"postings\":[" + string.Format(posting, 1, "true", 100, 0) + "," + string.Format(posting, 2, "false", 100, 1) + "]}");
+                string posting = "{{\"accountFID\":{0},\"contraAccountFID\":{4},\"isDebit\":{1},\"amount\":{2},\"fcAmount\":{2},\"exchangeRate\":1,\"text\":\"Sale\",\"postingIndex\":{3}}}";
+                JToken booking = Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2026-02-10T00:00:00\",\"postings\":[" + string.Format(posting, 1, "true", 100, 0, 2) + "," + string.Format(posting, 2, "false", 100, 1, 1) + "]}");
                 Assert.Equal(1, (int)booking["docNum"]);
+                Assert.Equal(new[] { 1, 2 }, Call(client, HttpMethod.Get, Year + "transactions/" + booking["id"])["postings"].Select(p => (int)p["accountFID"]));
                 JToken listed = Call(client, HttpMethod.Get, Year + "transactions").Single();
                 Assert.Equal((string)booking["id"], (string)listed["id"]);
                 Assert.Equal(new[] { 100m, 100m }, listed["postings"].Select(p => (decimal)p["amount"]));
@@ -128,16 +135,19 @@ namespace Obbenix.Tests.IxvaLia
                 JToken lines = Call(client, HttpMethod.Get, Year + "accounts/1/statement?dateFrom=2026-01-01&dateUntil=2026-12-31");
                 Assert.Equal(new[] { 0m, 100m }, lines.Select(l => (decimal)l["debitAmount"]));
                 Assert.Equal(new[] { 0m, 100m }, lines.Select(l => (decimal)l["balance"]));
+                Assert.Equal("1 2026-02-10 Sale 3000", string.Format("{0} {1:yyyy-MM-dd} {2} {3}", (int)lines[1]["docNum"], (DateTime)lines[1]["docDate"], lines[1]["text"], lines[1]["contraAccountCode"]));
 
-                JToken refused = Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2025-02-10T00:00:00\",\"postings\":[" + string.Format(posting, 1, "true", 100, 0) + "," + string.Format(posting, 2, "false", 100, 1) + "]}", HttpStatusCode.BadRequest);
+                JToken refused = Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2025-02-10T00:00:00\",\"postings\":[" + string.Format(posting, 1, "true", 100, 0, 2) + "," + string.Format(posting, 2, "false", 100, 1, 1) + "]}", HttpStatusCode.BadRequest);
                 Assert.Equal("Fiscal Year Not Found", (string)refused["message"]);
             });
         }
 
         /// <summary>
         /// Parties (the client with a payment term, as a new client has it): a party created with
-        /// its contact person is listed and read, changed (name and person) and read back; its debtor and its creditor, each with a person
-        /// and a bank account, are read back with the party, its receivables and the payables
+        /// its contact person is listed and read, changed (name and person: company, address, zip
+        /// code, city in a country, phone, e-mail) and found by its number and its free number; its debtor (with its payment
+        /// term and currency) and its creditor, each with a person and a bank account, are read back
+        /// with the party, the debtor's bank account changed (a new IBAN) and read back, its receivables and the payables
         /// (without the onlyOpen query) listed empty; the party is deleted and no more listed; a
         /// party without a name is refused.
         /// </summary>
@@ -147,20 +157,27 @@ namespace Obbenix.Tests.IxvaLia
             HostedRestServer.WithChosenClient((client, manager, clientDB) =>
             {
                 Receivables.Books.Run(clientDB, "INSERT INTO PayTerm (ClientFID, Code, description, dueDays) VALUES (1, '30', '30 days net', 30)");
+                Command(manager, TzCommand.SaveCountries, Row(TzTable.Country, TzCountryFilter.CountryIsoCode, "CH", TzCountryFilter.CountryName, "Switzerland")).Dispose();
+                Command(manager, TzCommand.CurrencySave, Row(TzTable.Currency, TzCurrencyFilter.Isocode, "CHF", TzCurrencyFilter.Name, "Swiss franc")).Dispose();
                 JToken party = Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Muster AG\",\"shortName\":\"MUSTER\",\"person\":{\"lastName\":\"Muster\"}}");
                 string route = Client + "parties/" + party["id"];
                 Assert.Equal("MUSTER", (string)Call(client, HttpMethod.Get, Client + "parties").Single()["shortName"]);
                 Assert.Equal("Muster", (string)Call(client, HttpMethod.Get, route)["person"]["lastName"]);
-                Call(client, HttpMethod.Post, Client + "parties", "{\"id\":" + party["id"] + ",\"name\":\"Muster Holding AG\",\"shortName\":\"MUSTER\",\"person\":{\"lastName\":\"Meier\"}}");
-                JToken changed = Call(client, HttpMethod.Get, route);
-                Assert.Equal(("Muster Holding AG", "Meier"), ((string)changed["name"], (string)changed["person"]["lastName"]));
+                Call(client, HttpMethod.Post, Client + "parties", "{\"id\":" + party["id"] + ",\"partyNum\":" + party["partyNum"] + ",\"name\":\"Muster Holding AG\",\"shortName\":\"MUSTER\",\"freePartyNum\":\"M-1\",\"person\":{\"lastName\":\"Meier\",\"company\":\"Muster Holding AG\","
+                    + "\"address\":\"Bahnhofstrasse 1\",\"zipCode\":\"3000\",\"city\":\"Bern\",\"countryFID\":1,\"phone\":\"031 123 45 67\",\"email\":\"info@muster.ch\"}}");
+                JToken changed = Call(client, HttpMethod.Get, Client + "parties/bynumber/" + party["partyNum"]);
+                Assert.Equal((1, "Muster Holding AG", "Meier"), ((int)changed["partyNum"], (string)changed["name"], (string)changed["person"]["lastName"]));
+                Assert.Equal("Muster Holding AG|Bahnhofstrasse 1|3000|Bern|1|031 123 45 67|info@muster.ch", string.Join("|", new[] { "company", "address", "zipCode", "city", "countryFID", "phone", "email" }.Select(f => (string)changed["person"][f])));
+                Assert.Equal((int)party["id"], (int)Call(client, HttpMethod.Get, Client + "parties/byfreenumber/M-1")["id"]);
                 Assert.Equal("Muster Holding AG", (string)Call(client, HttpMethod.Get, Client + "parties").Single()["name"]);
-                Call(client, HttpMethod.Post, route + "/debtor", "{\"person\":{\"lastName\":\"Keller\"},\"payMethods\":[{\"iban\":\"CH9300762011623852957\"}]}");
+                Call(client, HttpMethod.Post, route + "/debtor", "{\"payTermFID\":1,\"currencyFID\":1,\"person\":{\"lastName\":\"Keller\"},\"payMethods\":[{\"iban\":\"CH9300762011623852957\"}]}");
                 Call(client, HttpMethod.Post, route + "/creditor", "{\"person\":{\"lastName\":\"Huber\"},\"payMethods\":[{\"iban\":\"CH5604835012345678009\"}]}");
                 JToken read = Call(client, HttpMethod.Get, route);
                 Assert.True((bool)read["isHaveDebtor"] && (bool)read["isHaveCreditor"]);
-                Assert.Equal(("Keller", "CH9300762011623852957"), ((string)read["debtor"]["person"]["lastName"], (string)read["debtor"]["payMethods"].Single()["iban"]));
+                Assert.Equal(("Keller", "CH9300762011623852957", 1, 1), ((string)read["debtor"]["person"]["lastName"], (string)read["debtor"]["payMethods"].Single()["iban"], (int)read["debtor"]["payTermFID"], (int)read["debtor"]["currencyFID"]));
                 Assert.Equal(("Huber", "CH5604835012345678009"), ((string)read["creditor"]["person"]["lastName"], (string)read["creditor"]["payMethods"].Single()["iban"]));
+                Call(client, HttpMethod.Post, route + "/debtor", "{\"person\":{\"lastName\":\"Keller\"},\"payMethods\":[{\"id\":" + read["debtor"]["payMethods"].Single()["id"] + ",\"iban\":\"CH4431999123000889012\"}]}");
+                Assert.Equal("CH4431999123000889012", (string)Call(client, HttpMethod.Get, route)["debtor"]["payMethods"].Single()["iban"]);
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "receivables/parties/" + party["id"] + "/invoices"));
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "payables/invoices"));
 
@@ -171,21 +188,29 @@ namespace Obbenix.Tests.IxvaLia
         }
 
         /// <summary>
-        /// A debtor invoice (the seeded books, a party with its debtor's pay method) posted through
-        /// the route, its transaction without a document number, is listed open with its balance.
+        /// Debtor invoices (the seeded books, a party whose debtor pays to the bank 1020) posted
+        /// through the route, their transactions without a document number, are listed open with
+        /// their own numbers, balances and the party's name; one paid through its pay route is
+        /// closed, booked on the bank against the debtors' account 1100, the other stays open.
         /// </summary>
         [Fact]
-        public void AnInvoicePostedIsListedOpen()
+        public void InvoicesPostedAreListedOpenAndOnePaidIsClosed()
         {
             HostedRestServer.WithChosenClient((client, manager, clientDB) =>
             {
                 Receivables.Books.Seed(manager, clientDB);
-                var party = Receivables.Books.Party(manager, "Muster AG");
-                string posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":107.7,\"fcAmount\":107.7,\"exchangeRate\":1,\"text\":\"Consulting\",\"postingIndex\":{2}}}";
-                Call(client, HttpMethod.Post, Year + "receivables/invoices", "{\"partyFID\":" + party.ID + ",\"payMethodFID\":" + party.Debtor.PayMethods.Single().ID + ",\"payTermFID\":1,\"invoiceDate\":\"2026-03-02\",\"dueDate\":\"2026-04-01\",\"totalAmount\":107.7,\"text\":\"Consulting\",\"transaction\":{\"docDate\":\"2026-03-02\",\"transactionTypeFID\":" + (int)TzTransactionType.InvoicePayment + ",\"postings\":["
-                    + string.Format(posting, Receivables.Books.Debtors, "true", 0) + "," + string.Format(posting, Receivables.Books.Revenue, "false", 1) + "]}}");
-                JToken open = Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").Single();
-                Assert.Equal(("Consulting", 107.7m), ((string)open["text"], (decimal)open["balance"]));
+                JToken party = Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Muster AG\"}");
+                JToken payMethod = Call(client, HttpMethod.Post, Client + "parties/" + party["id"] + "/debtor", "{\"payMethods\":[{\"accountFID\":" + Receivables.Books.Bank + "}]}")["payMethods"].Single();
+                string posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":{3},\"fcAmount\":{3},\"exchangeRate\":1,\"text\":\"Consulting\",\"postingIndex\":{2}}}";
+                foreach (string amount in new[] { "107.7", "53.85" })
+                    Call(client, HttpMethod.Post, Year + "receivables/invoices", "{\"partyFID\":" + party["id"] + ",\"payMethodFID\":" + payMethod["id"] + ",\"payTermFID\":1,\"invoiceDate\":\"2026-03-02\",\"dueDate\":\"2026-04-01\",\"totalAmount\":" + amount + ",\"text\":\"Consulting\",\"transaction\":{\"docDate\":\"2026-03-02\",\"transactionTypeFID\":" + (int)TzTransactionType.InvoicePayment + ",\"postings\":["
+                        + string.Format(posting, Receivables.Books.Debtors, "true", 0, amount) + "," + string.Format(posting, Receivables.Books.Revenue, "false", 1, amount) + "]}}");
+                JToken[] open = Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").ToArray();
+                Assert.Equal(new[] { "1 Muster AG 107.7", "2 Muster AG 53.85" }, open.Select(i => i["invoiceNum"] + " " + i["partyName"] + " " + (decimal)i["balance"]));
+                Call(client, HttpMethod.Post, Year + "receivables/invoices/" + open[0]["id"] + "/pay?date=2026-04-01");
+                Assert.Equal(2, (int)Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").Single()["invoiceNum"]);
+                JToken paid = Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Bank + "/statement?dateFrom=2026-01-01&dateUntil=2026-12-31").Last;
+                Assert.Equal((107.7m, "1100", new DateTime(2026, 4, 1)), ((decimal)paid["debitAmount"], (string)paid["contraAccountCode"], (DateTime)paid["docDate"]));
             });
         }
 
@@ -215,7 +240,8 @@ namespace Obbenix.Tests.IxvaLia
         /// <summary>
         /// The client and the user: the user's clients list the chosen one as current with its
         /// fiscal year; the fiscal year is renamed (a year without a name is refused, the only year
-        /// is not deleted); the user's profile is changed and read back, and the session's language.
+        /// is not deleted); the user's profile is changed (name, e-mail, phone) and read back with the
+        /// user's own ID in the client's database and its administrators' group, and the session's language.
         /// </summary>
         [Fact]
         public void ClientAndUserRoutesAnswerTheChosenClientAndTheProfile()
@@ -230,9 +256,10 @@ namespace Obbenix.Tests.IxvaLia
                 Call(client, HttpMethod.Post, Client + "fiscalyears", string.Format(year, ""), HttpStatusCode.BadRequest);
                 Call(client, HttpMethod.Delete, Client + "fiscalyears/1", status: HttpStatusCode.BadRequest);
 
-                Call(client, HttpMethod.Post, "useraccount/profile", "{\"login\":\"chosen\",\"name\":\"Chosen User\",\"email\":\"chosen@example.com\"}");
+                Call(client, HttpMethod.Post, "useraccount/profile", "{\"login\":\"chosen\",\"name\":\"Chosen User\",\"email\":\"chosen@example.com\",\"phone\":\"079 123 45 67\"}");
                 JToken profile = Call(client, HttpMethod.Get, "useraccount/profile");
-                Assert.Equal(("Chosen User", "chosen@example.com"), ((string)profile["name"], (string)profile["email"]));
+                Assert.Equal(("Chosen User", "chosen@example.com", "079 123 45 67"), ((string)profile["name"], (string)profile["email"], (string)profile["phone"]));
+                Assert.Equal((1, true), ((int)profile["id"], (bool)profile["isAdmin"]));
                 Assert.Equal("chosen", (string)Call(client, HttpMethod.Get, "useraccounts").Single()["login"]);
                 Call(client, HttpMethod.Post, "useraccount/localization/de");
                 Assert.Equal("de", (string)Call(client, HttpMethod.Get, "useraccount/localization"));

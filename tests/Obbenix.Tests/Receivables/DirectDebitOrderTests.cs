@@ -32,7 +32,7 @@ namespace Obbenix.Tests.Receivables
                 Invoice sales = Books.Invoice(manager, party, true, 1077m, new DateTime(2026, 3, 2), "210000000003139471430009017");
                 Guid payment = Guid.NewGuid(), order = Guid.NewGuid(), transaction = Guid.NewGuid();
                 Books.Run(clientDB, "UPDATE Currency SET Isocode = 'CHF'; UPDATE Party SET address1 = 'Bahnhofstrasse 1', Zip = '8001', City = 'Zurich';"
-                    + " INSERT INTO Country (CountryIsoCode) VALUES ('CH');"
+                    + " INSERT INTO Country (code) VALUES ('CH');"
                     + " INSERT INTO Bank (Name, BCNumber, DirectoryEntry) VALUES ('UBS', '230', 'UBSWCHZH80A');"
                     + " INSERT INTO Bank (Name, code, DirectoryEntry, zipCode, city, bnkInvCountryFID) VALUES ('ZKB', '700', 'ZKBKCHZZ80A', '8001', 'Zurich', 1);"
                     + " INSERT INTO BankAccount (ClientFID, name, iban, BankFID, AccountFID, CreditorIdentification, GiroParticipantNumber) VALUES (1, 'Bank', 'CH1000230000123456789', 1, @bank, 'CH12ZZZ00000000001', 'ABC1W');"

@@ -70,7 +70,6 @@ namespace Obbenix.Tests.Receivables
             HostedRestServer.WithChosenClient((client, manager, clientDB) =>
             {
                 Books.Seed(manager, clientDB);
-                Books.Run(clientDB, "UPDATE Currency SET Isocode = Code"); // the code an account's currency shows
                 Party party = Books.Party(manager, "Muster AG");
                 Invoice sales = Books.Invoice(manager, party, true, 1077m, new DateTime(2026, 3, 2));
                 Invoice purchase = Books.Invoice(manager, party, false, 538.5m, new DateTime(2026, 3, 3));
@@ -85,6 +84,27 @@ namespace Obbenix.Tests.Receivables
                     Assert.Equal((side.Item2.TotalAmount, side.Item2.TotalAmount, side.Item2.DueDate), ((decimal)row["totalAmount"], (decimal)row["balance"], (DateTime)row["dueDate"]));
                     Assert.Equal((side.Item1 == "receivables" ? "1100" : "2000", "CHF"), ((string)row["accountCode"], (string)row["currencyCode"]));
                 }
+            });
+        }
+
+        /// <summary>
+        /// The debtors' invoice data view as its route is asked: of three invoices (100, 200, 300)
+        /// those of at least 150, by number descending, with the number and amount columns alone.
+        /// </summary>
+        [Fact]
+        public void InvoiceDataViewIsFilteredOrderedAndSelectedAsAsked()
+        {
+            HostedRestServer.WithChosenClient((client, manager, clientDB) =>
+            {
+                Books.Seed(manager, clientDB);
+                Party party = Books.Party(manager, "Muster AG");
+                foreach (decimal amount in new[] { 100m, 200m, 300m })
+                    Books.Invoice(manager, party, true, amount, new DateTime(2026, 3, 2));
+                var answer = client.Send(HttpMethod.Post, "clients/1/fiscalYears/1/receivables/invoices/dataview", "{\"FilterFields\":[{\"name\":\"totalAmount\",\"value\":150,\"operation\":\">=\"}],"
+                    + "\"OrderFields\":[{\"name\":\"invoiceNum\",\"isAsc\":false}],\"SelectFields\":[{\"name\":\"invoiceNum\"},{\"name\":\"totalAmount\"}]}");
+                Assert.True(answer.Key == HttpStatusCode.OK, answer.Value);
+                JToken[] rows = JObject.Parse(answer.Value)["data"].ToArray();
+                Assert.Equal(new[] { "3 300 ", "2 200 " }, rows.Select(r => (int)r["invoiceNum"] + " " + (decimal)r["totalAmount"] + " " + r["text"]));
             });
         }
 

@@ -26,7 +26,7 @@ namespace Obbenix.Tests.SeldaRio
 	public class AddInTests
 	{
 		const string Seed = "UPDATE Client SET Code = 'D1', City = 'Bern', Street = 'Main Street 1', Zip = '3000' WHERE ClientID = 1;"
-			+ " INSERT INTO Country (ClientFID, CountryIsoCode, CountryName) VALUES (1, 'CH', 'Switzerland');"
+			+ " INSERT INTO Country (ClientFID, code, CountryName) VALUES (1, 'CH', 'Switzerland');"
 			+ " INSERT INTO Currency (ClientFID, Isocode, Name, Rate, Unit) VALUES (1, 'CHF', 'Swiss Franc', 1, 1);"
 			+ " INSERT INTO Bank (ClientFID, code, Name, SWIFTCode) VALUES (1, '700', 'Cantonal Bank', 'KBZHCHZZ');"
 			+ " INSERT INTO Party (ClientFID, PartyNum, shortName, Name, City, address1) VALUES (1, 1, 'ACME', 'Acme Ltd', 'Zurich', 'Station Road 2');"
