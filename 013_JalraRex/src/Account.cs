@@ -69,7 +69,7 @@ namespace JalraRex
             // Otherwise it repeats the balance logic with fcAmount and vatFcAmount.
             tzDB.CommandText = tzDB.CommandText + " ),0) AS balance, \r\n" +
             "\t\t\t(CASE \r\n" +
-            "\t\t     WHEN Account.currencyFID = ( SELECT isDefault.defCurrencyFID\r\n" +
+            "\t\t     WHEN Account.currencyFID = ( SELECT isDefault.isDefaultCurrencyFID\r\n" +
             "\t\t\t\t\t\t  FROM isDefault\r\n" +
             "\t\t\t\t\t\t  WHERE isDefault.clientFID = (SELECT clientFID \r\n" +
             "\t\t\t\t\t\t\t\t\t\tFROM COA\r\n" +

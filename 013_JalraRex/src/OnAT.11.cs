@@ -25,14 +25,14 @@ namespace JalraRex
 
             // get the default currency for the client
             dbManager.Table = TzTable.Kci_Client;
-            dbManager.SelFlt = dbManager.SelFlt.Empty | TzIsDefaultFilter.defCurrencyFID;
+            dbManager.SelFlt = dbManager.SelFlt.Empty | TzIsDefaultFilter.IsDefaultCurrencyFID;
             dbManager.Criteria.Add(TzIsDefaultFilter.clientID, TzSQLOperator.equal, TZ_CI.ClientID);
 
             retVal = dbManager.dbSelect(out dtClient);
 
             if (retVal != TzCommandError.NoError) return retVal;
 
-            int defaultCurrencyFID = (int)dtClient.Rows[0]["defCurrencyFID"];
+            int defaultCurrencyFID = (int)dtClient.Rows[0]["isDefaultCurrencyFID"];
 
             // get the accounts
             dbManager.Table = TzTable.Kci_Account;
@@ -420,7 +420,7 @@ namespace JalraRex
             TzDataTable dtClient = null;
             dbManager.Table = TzTable.Kci_Client;
             dbManager.SelFlt = dbManager.SelFlt.Empty |
-                TzIsDefaultFilter.defCurrencyFID;
+                TzIsDefaultFilter.IsDefaultCurrencyFID;
             dbManager.Criteria.Add(TzIsDefaultFilter.clientID, TzSQLOperator.equal, TZ_CI.ClientID);
 
             retVal = dbManager.dbSelect(out dtClient);
@@ -443,7 +443,7 @@ namespace JalraRex
             dbManager.Criteria.Add(TzPostingFilter.fcAmount, TzSQLOperator.notEqual, 0);
             // This works through the typed row accessor, so the default currency is read as an int
             // from the client table.
-            dbManager.Criteria.Add(TzPostingFrnFilter.currencyFID, TzSQLOperator.notEqual, dtClient.Rows[0][TzIsDefaultFilter.defCurrencyFID].IntValue);
+            dbManager.Criteria.Add(TzPostingFrnFilter.currencyFID, TzSQLOperator.notEqual, dtClient.Rows[0][TzIsDefaultFilter.IsDefaultCurrencyFID].IntValue);
             dbManager.Criteria.Add(TzPostingFrnFilter.clientFID, TzSQLOperator.equal, TZ_CI.ClientID);
 
             retVal = dbManager.dbSelectDistinct(out dtWithForiegnCurrencyTransaction);
@@ -515,7 +515,7 @@ namespace JalraRex
             DataTable dtClient = null;
             dbManager.Table = TzTable.Kci_Client;
             dbManager.SelFlt = dbManager.SelFlt.Empty |
-                TzIsDefaultFilter.defCurrencyFID;
+                TzIsDefaultFilter.IsDefaultCurrencyFID;
             dbManager.Criteria.Add(TzIsDefaultFilter.clientID, TzSQLOperator.equal, TZ_CI.ClientID);
 
             retVal = dbManager.dbSelect(out dtClient);
@@ -523,7 +523,7 @@ namespace JalraRex
             if (retVal != TzCommandError.NoError) return retVal;
 
             // after that all accounts that are not in the client currency
-            int clientCurrencyFID = (int)dtClient.Rows[0]["defCurrencyFID"];
+            int clientCurrencyFID = (int)dtClient.Rows[0]["isDefaultCurrencyFID"];
 
             DataTable dtAccounts = null;
             dbManager.Table = TzTable.Kci_Account;

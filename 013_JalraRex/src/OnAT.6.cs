@@ -112,12 +112,12 @@ namespace JalraRex
 			// master data
 			TzDataTable dtMasterData = null;
 			dbm.Table = TzTable.MasterData;
-			dbm.SelFlt = dbm.SelFlt.Empty | TzIsDefaultFilter.DefCurrencyFID;
+			dbm.SelFlt = dbm.SelFlt.Empty | TzIsDefaultFilter.IsDefaultCurrencyFID;
 			dbm.Criteria.Add(TzIsDefaultFilter.ClientNo, TzSQLOperator.Equal, TZ_CI.ClientID, true);
 			err = dbm.dbSelect(out dtMasterData);
 			if (err != TzCommandError.dbNoError)
 				return err;
-			int kcCurrencyFID = (int)dtMasterData.Rows[0]["defCurrencyFID"];
+			int kcCurrencyFID = (int)dtMasterData.Rows[0]["isDefaultCurrencyFID"];
 
 			//get dates
 			DateTime fyDateFrom = lastFY[TzFiscalYearFilter.DateFrom].DateValue;

@@ -298,7 +298,7 @@ namespace JalraRex
             // KC
             DataTable dt_Clients;
             DBM.Table = TzTable.IsDefault;
-            DBM.SelFlt = DBM.SelFlt.Empty | TzIsDefaultFilter.DefCurrencyFID;
+            DBM.SelFlt = DBM.SelFlt.Empty | TzIsDefaultFilter.IsDefaultCurrencyFID;
             DBM.Criteria.Add(TzIsDefaultFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
             result = DBM.dbSelect(out dt_Clients);
             if (result != TzCommandError.OK)
@@ -308,7 +308,7 @@ namespace JalraRex
 
             // KC is the client's home currency. It is used to flag rows whose account is kept in
             // home currency.
-            var KC = (int)dt_Clients.Rows[0]["defCurrencyFID"];
+            var KC = (int)dt_Clients.Rows[0]["isDefaultCurrencyFID"];
             // Filter
             var dt_fromDB = DateTime.Now;
             var dt_toDB = DateTime.Now;

@@ -1746,14 +1746,14 @@ namespace JalraRex
                     {
                         DataTable clientDefaults = null;
                         manager.Table = TzTable.IsDefault;
-                        manager.SelFlt = manager.SelFlt.Empty | TzIsDefaultFilter.DefCurrencyFID;
+                        manager.SelFlt = manager.SelFlt.Empty | TzIsDefaultFilter.IsDefaultCurrencyFID;
                         manager.Criteria.Add(TzIsDefaultFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
                         error = manager.dbSelect(out clientDefaults);
                         if (error != TzCommandError.NONE)
                         {
                             return error;
                         }
-                        if (esrCurrencyID != (int) clientDefaults.Rows[0]["defCurrencyFID"])
+                        if (esrCurrencyID != (int) clientDefaults.Rows[0]["isDefaultCurrencyFID"])
                         {
                             invoiceTable.Rows[0]["totalAmount"] = esrNumber.DecimalAmount * (decimal) currencies.Rows[0]["rate"];
                             invoiceTable.Rows[0]["balance"] = esrNumber.DecimalAmount * (decimal) currencies.Rows[0]["rate"];

@@ -156,7 +156,8 @@ namespace JalraRex
 			DataTable dt_Defaults;
 
 			TZ_DB.Table = TzTable.IsDefault;
-			TZ_DB.SelFlt = TZ_DB.SelFlt.Empty | TzIsDefaultFilter.DefDebitorDiscountAccountFID | TzIsDefaultFilter.DefCreditorDiscountAccountFID | TzIsDefaultFilter.DefDebitorWriteOffAccountFID | TzIsDefaultFilter.DefCreditorWriteOffAccountFID | TzIsDefaultFilter.DefFeeAccountFID | TzIsDefaultFilter.VATBaseAccount | TzIsDefaultFilter.DefCurrencyFID;
+			// The client's defaults as TzIsDefaultManager writes them (its fee account, defFeeAccountFID, in the purchase account's column).
+			TZ_DB.SelFlt = TZ_DB.SelFlt.Empty | TzIsDefaultFilter.IsDefaultDebtorDiscountAccountFID | TzIsDefaultFilter.IsDefaultCreditorDiscountAccountFID | TzIsDefaultFilter.IsDefaultDebtorWriteOffAccountFID | TzIsDefaultFilter.IsDefaultCreditorWriteOffAccountFID | TzIsDefaultFilter.IsDefaultPurchaseAccountFID | TzIsDefaultFilter.VATBaseAccount | TzIsDefaultFilter.IsDefaultCurrencyFID;
 			TZ_DB.Criteria.Add(TzIsDefaultFilter.CompanyID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
 			k = TZ_DB.dbSelect(out dt_Defaults);
 			if (k != TzCommandError.None)
@@ -171,10 +172,10 @@ namespace JalraRex
 			}
 			else if ((TzPersonRole)n_PaymentRole == TzPersonRole.Debitor)
 			{
-				n_DefDebtorDiscountAccountFID = (int)dt_Defaults.Rows[0]["defDebtorDiscountAccountFID"];
+				n_DefDebtorDiscountAccountFID = (int)dt_Defaults.Rows[0]["isDefaultDebtorDiscountAccountFID"];
 			}
 			else
-				n_DefDebtorDiscountAccountFID = (int)dt_Defaults.Rows[0]["defCreditorDiscountAccountFID"];
+				n_DefDebtorDiscountAccountFID = (int)dt_Defaults.Rows[0]["isDefaultCreditorDiscountAccountFID"];
 
 			if (dt_Payment.Columns.Contains("writeOffAccountFID"))
 			{
@@ -182,17 +183,17 @@ namespace JalraRex
 			}
 			else if ((TzPersonRole)n_PaymentRole == TzPersonRole.Debitor)
 			{
-				n_DefDebtorWriteOffAccountFID = (int)dt_Defaults.Rows[0]["defDebtorWriteOffAccountFID"];
+				n_DefDebtorWriteOffAccountFID = (int)dt_Defaults.Rows[0]["isDefaultDebtorWriteOffAccountFID"];
 			}
 			else
-				n_DefDebtorWriteOffAccountFID = (int)dt_Defaults.Rows[0]["defCreditorWriteOffAccountFID"];
+				n_DefDebtorWriteOffAccountFID = (int)dt_Defaults.Rows[0]["isDefaultCreditorWriteOffAccountFID"];
 
 			if (dt_Payment.Columns.Contains("feeAccountFID"))
 			{
 				n_DefFeeAccountFID = (int)dt_Payment.Rows[0]["feeAccountFID"];
 			}
 			else
-				n_DefFeeAccountFID = (int)dt_Defaults.Rows[0]["defFeeAccountFID"];
+				n_DefFeeAccountFID = (int)dt_Defaults.Rows[0]["isDefaultPurchaseAccountFID"];
 
 			// The criteria set on TZ_DB is reset before each select, because the same manager
 			// instance is reused for every query in this method.

@@ -527,6 +527,7 @@ namespace JalraRex
                                             | TzPostingFrnFilter.PostingDiscountExpired
                                             | TzPostingFrnFilter.PaymentGLAccountID
                                             | TzPostingFrnFilter.PartyFID
+                                            | TzPostingFrnFilter.PayMethodFID | TzPostingFrnFilter.PayTypeFID
                 ;
                 dbm.Criteria.Add(TzPostingFilter.PaymentID, TzSQLOperator.Equal, payment.Guid, true);
                 error = dbm.dbSelect(out dtPostingData);

@@ -208,7 +208,8 @@ namespace JalraRex
             DBMan.SelFlt = DBMan.SelFlt.Empty
                 | TzIsDefaultFilter.BankAccountFID
                 | TzIsDefaultFilter.IsDefaultDebitorAccount
-                | TzIsDefaultFilter.BaseCurrency;
+                | TzIsDefaultFilter.BaseCurrency
+                | TzIsDefaultFilter.IsDefaultCurrencyFID;
             DBMan.FrnFlt = DBMan.FrnFlt.Empty | TzIsDefaultFrnFilter.CurrencyName | TzIsDefaultFrnFilter.defCountryFID | TzIsDefaultFrnFilter.useDebtorFreeInvoiceNum;
             DBMan.Criteria.Add(TzIsDefaultFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
             tzCommandError = DBMan.dbSelect(out bankAccounts);

@@ -161,7 +161,7 @@ namespace JalraRex
 
             // Pain orders skip this check. Other order types may pay in a currency other than the
             // client's default only with the ISO20022, ISO20022CH, Type4 or Type5 payment types.
-            if (orderType != TzPaymentOrderType.Pain001 && orderType != TzPaymentOrderType.Pain008 && (int)dtPayment.Rows[0]["currencyFID"] != (int)dtDefault.Rows[0]["defCurrencyFID"])
+            if (orderType != TzPaymentOrderType.Pain001 && orderType != TzPaymentOrderType.Pain008 && (int)dtPayment.Rows[0]["currencyFID"] != (int)dtDefault.Rows[0]["isDefaultCurrencyFID"])
             {
                 if (paymentType != TzPaymentType.ISO20022 && paymentType != TzPaymentType.ISO20022CH && paymentType != TzPaymentType.Type4 && paymentType != TzPaymentType.Type5)
                 {
@@ -569,7 +569,7 @@ namespace JalraRex
                             paymentRecord_TA836.Currency = drPosting["currencyCode"].ToString().Trim();
                             // Both branches set the same foreign-currency amount and total,
                             // whether or not the currency is the default.
-                            if ((int)(drPosting["currencyFID"]) == (int)dtDefault.Rows[0]["defCurrencyFID"])
+                            if ((int)(drPosting["currencyFID"]) == (int)dtDefault.Rows[0]["isDefaultCurrencyFID"])
                             {
                                 paymentRecord_TA836.Amount = (double)(decimal)drPosting["fcAmount"];
                                 decTotalAmount += (decimal)drPosting["fcAmount"];

@@ -93,8 +93,8 @@ namespace JalraRex
             #endregion
 
             List<int> lstCurrency = new List<int>();
-            if (!lstCurrency.Contains((int)dtDefault.Rows[0]["defCurrencyFID"]))
-                lstCurrency.Add((int)dtDefault.Rows[0]["defCurrencyFID"]);
+            if (!lstCurrency.Contains((int)dtDefault.Rows[0]["isDefaultCurrencyFID"]))
+                lstCurrency.Add((int)dtDefault.Rows[0]["isDefaultCurrencyFID"]);
 
             List<decimal> listInvoiceRates = new List<decimal>();
 
@@ -109,7 +109,7 @@ namespace JalraRex
                 decimal decFcAmount;
 
 
-                if ((ret = CreatePostingsByInvoice(TZ_CI, ref dtPosting, out decAmount, out decFcAmount, (int)dtDefault.Rows[0]["defCurrencyFID"], drInvoice, dtDiscAccount, dtWriteOffAccount, dtContraAccount, personRole, jokerEnumType, strDefaultHeaderText, (bool)dtClient.Rows[0]["vatRequired"] && vatAutoDefault, (bool)dtClient.Rows[0]["vatSimplefied"])) != TzCommandError.None)
+                if ((ret = CreatePostingsByInvoice(TZ_CI, ref dtPosting, out decAmount, out decFcAmount, (int)dtDefault.Rows[0]["isDefaultCurrencyFID"], drInvoice, dtDiscAccount, dtWriteOffAccount, dtContraAccount, personRole, jokerEnumType, strDefaultHeaderText, (bool)dtClient.Rows[0]["vatRequired"] && vatAutoDefault, (bool)dtClient.Rows[0]["vatSimplefied"])) != TzCommandError.None)
                     return ret;
 
                 listInvoiceRates.Add((decimal)drInvoice["paymentRate"]);
@@ -217,7 +217,7 @@ namespace JalraRex
                     drContraPosting["fcAmount"] = -decAmountFC;
                 }
 
-                if (dtContraAccount.Rows.Count > 0 && (int)dtDefault.Rows[0]["defCurrencyFID"] != (int)dtContraAccount.Rows[0]["currencyFID"] || lstCurrency.Count > 1)
+                if (dtContraAccount.Rows.Count > 0 && (int)dtDefault.Rows[0]["isDefaultCurrencyFID"] != (int)dtContraAccount.Rows[0]["currencyFID"] || lstCurrency.Count > 1)
                 {
                     decimal dCrossRate = 0;
                     foreach (decimal dRate in listInvoiceRates)

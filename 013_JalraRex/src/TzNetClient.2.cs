@@ -117,13 +117,13 @@ namespace JalraRex
                         // keyCurrency
                         DataTable dtClientSetting = null;
                         dbManager.Table = TzTable.ClientSetting;
-                        dbManager.SelFlt = dbManager.SelFlt.Empty | TzIsDefaultFilter.defCurrencyFID;
+                        dbManager.SelFlt = dbManager.SelFlt.Empty | TzIsDefaultFilter.IsDefaultCurrencyFID;
                         dbManager.Criteria.Add(TzIsDefaultFilter.clientFID, TzSQLOperator.Equal, this.ClientID);
                         tErr = dbManager.dbSelect(out dtClientSetting); // get data from db
                         if (tErr != TzCommandError.OK) return tErr;
                         // Assumes the client has exactly one settings row; with none, Rows[0]
                         // throws instead of returning a command error.
-                        tCOATreeViewSettings.keyCurrency = (int)dtClientSetting.Rows[0]["defCurrencyFID"];
+                        tCOATreeViewSettings.keyCurrency = (int)dtClientSetting.Rows[0]["isDefaultCurrencyFID"];
 
                         // If the forerunning element is an account take additional config from that
                         if (drIn[TzCOATreeViewFilter.coaTreeViewFID].IntValue != -1)

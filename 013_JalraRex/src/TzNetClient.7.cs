@@ -67,7 +67,7 @@ namespace JalraRex
 
 			DataTable defCurrencyDataTable = null;
 			dbManagerA.Table = TzTable.Settings;
-			dbManagerA.SelFlt = dbManagerA.SelFlt.Empty | TzIsDefaultFilter.DefCurrencyFID;
+			dbManagerA.SelFlt = dbManagerA.SelFlt.Empty | TzIsDefaultFilter.IsDefaultCurrencyFID;
 			dbManagerA.Criteria.Add(TzIsDefaultFilter.ClientFID, TzSQLOperator.Equal, ClientID);
 			err = dbManagerA.dbSelect(out defCurrencyDataTable);
 			if (err != 0)
@@ -145,7 +145,7 @@ namespace JalraRex
 						}
 						TzDataRow newAccountRow = new TzDataRow(TzTable.Account);
 						newAccountRow[TzAccountFilter.AccountTypeFID].Value = accountType;
-						newAccountRow[TzAccountFilter.CurrencyFID].Value = (int)defCurrencyDataTable.Rows[0]["defCurrencyFID"];
+						newAccountRow[TzAccountFilter.CurrencyFID].Value = (int)defCurrencyDataTable.Rows[0]["isDefaultCurrencyFID"];
 						dbManagerA.DataRow = newAccountRow;
 						dbManagerA.SelFlt = dbManagerA.SelFlt.Empty;
 						err = dbManagerA.dbInsert();

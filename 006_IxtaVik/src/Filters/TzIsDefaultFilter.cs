@@ -75,7 +75,7 @@ namespace IxtaVik
 		[TzField("DefCurrencyFID", TzFieldType.Integer1m)]
 		DefCurrencyFID,
 		defCurrencyFID = DefCurrencyFID,
-		// The debtors' discount and write-off accounts, as the payment reads them (SavePayment).
+		// The debtors' discount and write-off accounts (the payment reads IsDefaultDebtorDiscountAccountFID and IsDefaultDebtorWriteOffAccountFID).
 		[TzField("DefDebtorDiscountAccountFID", TzFieldType.Integer1m)]
 		DefDebitorDiscountAccountFID,
 		[TzField("DefDebtorWriteOffAccountFID", TzFieldType.Integer1m)]

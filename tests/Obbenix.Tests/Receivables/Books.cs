@@ -11,13 +11,18 @@ namespace Obbenix.Tests.Receivables
 {
     /// <summary>
     /// The chosen client's master data that a new client has from its template (a payment term,
-    /// the currency CHF, the accounts below, VAT 7.7 % on sales and purchases), written to its
-    /// database, and the parties, invoices and payments the tests book through the client class.
+    /// the currency CHF, the accounts below, VAT 7.7 % on sales and purchases, the default
+    /// discount, write-off and fee accounts), written to its database, and the parties, invoices
+    /// and payments the tests book through the client class.
     /// </summary>
     internal static class Books
     {
         /// <summary>The accounts' IDs: 1020 Bank, 1100 Debtors, 1170 Input VAT, 2000 Creditors, 2200 Output VAT, 3200 Revenue, 4000 Expense.</summary>
         internal static int Bank, Debtors, InputVat, Creditors, OutputVat, Revenue, Expense;
+
+        /// <summary>The client's currency CHF and its VAT code V77.</summary>
+        internal static int Currency;
+        internal static VAT Vat;
 
         /// <summary>A command with the given tables through the client class's query; the answer's tables.</summary>
         internal static DataSet Send(PelvaTor.TzClientManager manager, TzCommand cmd, params DataTable[] tables)
@@ -32,6 +37,17 @@ namespace Obbenix.Tests.Receivables
                     return reply.DS.Copy();
                 }
             }
+        }
+
+        /// <summary>A table of the given columns (name, type, ...) and one row of each values array.</summary>
+        internal static DataTable Table(string name, object[] columns, params object[][] rows)
+        {
+            var table = new DataTable(name);
+            for (int i = 0; i < columns.Length; i += 2)
+                table.Columns.Add((string)columns[i], (Type)columns[i + 1]);
+            foreach (object[] row in rows)
+                table.Rows.Add(row);
+            return table;
         }
 
         /// <summary>The text of the element at the path of local names below the element, null where there is none.</summary>
@@ -84,9 +100,23 @@ namespace Obbenix.Tests.Receivables
             OutputVat = Account(manager, "2200", "Output VAT", 2);
             Revenue = Account(manager, "3200", "Revenue", 3);
             Expense = Account(manager, "4000", "Expense", 4);
-            Run(clientDB, "UPDATE Account SET CurrencyFID = 1; INSERT INTO Vat (ClientFID, Code, Description, AccountFID) VALUES (1, 'V77', 'VAT 7.7 %', @output);"
-                + " INSERT INTO VATRate (VatFID, Rate, VATPeriodFID, AccountID) VALUES (1, 7.7, 1, @output)",
-                new SqlParameter("@output", OutputVat));
+            Currency = 1;
+            Run(clientDB, "UPDATE Account SET CurrencyFID = 1; UPDATE IsDefault SET IsDefaultCurrencyFID = 1, IsDefaultDebtorDiscountAccountFID = @revenue, IsDefaultDebtorWriteOffAccountFID = @revenue,"
+                + " IsDefaultCreditorDiscountAccountFID = @expense, IsDefaultCreditorWriteOffAccountFID = @expense, IsDefaultPurchaseAccountFID = @expense",
+                new SqlParameter("@revenue", Revenue), new SqlParameter("@expense", Expense));
+            var vat = new DataTable("Vat");
+            foreach (string column in new[] { "vatID", "vatPeriodFID", "accountFID" })
+                vat.Columns.Add(column, typeof(int));
+            foreach (string column in new[] { "code", "description" })
+                vat.Columns.Add(column, typeof(string));
+            foreach (string column in new[] { "isInclusive", "isInputTax" })
+                vat.Columns.Add(column, typeof(bool));
+            foreach (string column in new[] { "rate", "quote" })
+                vat.Columns.Add(column, typeof(decimal));
+            vat.Rows.Add(-1, manager.VatPeriod.ID, OutputVat, "V77", "VAT 7.7 %", true, false, 7.7m, 0m);
+            Send(manager, TzCommand.VatSave, vat);
+            Assert.Equal(TzCommandError.OK, manager.LoadVATCodes());
+            Vat = manager.VATCodes.Single();
         }
 
         /// <summary>An account of the chart, made as the chart's screen makes it (NewAccount); its ID.</summary>
@@ -140,14 +170,38 @@ namespace Obbenix.Tests.Receivables
         }
 
         /// <summary>
+        /// A payment run's payment (SavePayment) of the invoices' open amounts (their gross amounts)
+        /// through the client's bank account (BankAccount 1, on account 1020) on the date; its ID.
+        /// </summary>
+        internal static Guid PaymentRun(PelvaTor.TzClientManager manager, TzPersonRole role, DateTime date, params Invoice[] invoices)
+        {
+            DataSet saved = Send(manager, TzCommand.SavePayment,
+                Table("Payment", new object[] { "paymentID", typeof(Guid), "accountFID", typeof(int), "personRoleFID", typeof(int), "partyFID", typeof(int), "paymentTransactionTypeFID", typeof(int) },
+                    new object[] { Guid.Empty, Bank, (int)role, -1, (int)TzPaymentTransactionType.PaymentRun }),
+                Table("PaymentDetail", new object[] { "invoiceFID", typeof(Guid), "text", typeof(string), "paymentRate", typeof(decimal), "toPayKC", typeof(decimal), "toPay", typeof(decimal), "writeOff", typeof(decimal), "discount", typeof(decimal) },
+                    invoices.Select(i => new object[] { i.ID, i.Text, 1m, i.TotalAmount, i.TotalAmount, 0m, 0m }).ToArray()),
+                Table("Transaction", new object[] { "transactionID", typeof(Guid), "docDate", typeof(DateTime), "docNum", typeof(int), "vatAutoDefault", typeof(bool), "transactionTypeFID", typeof(int) },
+                    new object[] { Guid.Empty, date, 1, false, (int)TzTransactionType.Payment }),
+                Table("PaymentRun", new object[] { "bankAccountFID", typeof(int), "valueDate", typeof(DateTime) }, new object[] { 1, date }));
+            return (Guid)saved.Tables["Payment"].Rows[0]["paymentID"];
+        }
+
+        /// <summary>The payment's order (CreatePaymentOrder: SavePaymentOrder, then its file) with the settings; the order's file.</summary>
+        internal static string PaymentOrder(PelvaTor.TzClientManager manager, Guid paymentID, string text, global::IxtaVik.PaymentOrder.IPaymentOrderSettings settings)
+        {
+            DataSet created = Send(manager, TzCommand.CreatePaymentOrder,
+                Table("PaymentOrder", new object[] { "paymentOrderID", typeof(Guid), "text", typeof(string), "orderSettings", typeof(string) },
+                    new object[] { Guid.Empty, text, global::IxtaVik.PaymentOrder.PaymentOrderSettingsManager.SettingsToString(settings) }),
+                Table("Payment", new object[] { "paymentID", typeof(Guid) }, new object[] { paymentID }));
+            return (string)created.Tables["PaymentOrder"].Rows[0]["orderString"];
+        }
+
+        /// <summary>
         /// An invoice of the party's debtor (on revenue) or creditor (on expense) with VAT 7.7 %
         /// included in its gross amount, saved through the client class.
         /// </summary>
         internal static Invoice Invoice(TelneZaClient.TzClientManager manager, Party party, bool debtor, decimal gross, DateTime date, string reference = null)
         {
-            // The seed's VAT code (the master data list VatGet answers Error yet).
-            var vat = new VAT { Code = "V77", Rate = 7.7m, AccountFID = OutputVat };
-            vat.ID = 1;
             var invoice = new Invoice
             {
                 PartyFID = party.ID,
@@ -158,14 +212,14 @@ namespace Obbenix.Tests.Receivables
                 TotalAmount = gross,
                 Text = debtor ? "Consulting" : "Office supplies",
             };
-            invoice[TzInvoiceFilter.CurrencyFID].Value = 1;
+            invoice[TzInvoiceFilter.CurrencyFID].Value = Currency;
             if (reference != null)
                 invoice[TzInvoiceFilter.PayslipCode].Value = reference;
             invoice.Transaction.DocDate = date;
             invoice.Transaction.TransactionTypeFID = (int)TzTransactionType.InvoicePayment;
             var partyPosting = new Posting { AccountFID = debtor ? Debtors : Creditors, Amount = gross, FcAmount = gross, ExchangeRate = 1, IsDebit = debtor, Text = invoice.Text };
             var posting = new Posting { AccountFID = debtor ? Revenue : Expense, ExchangeRate = 1, IsDebit = !debtor, Text = invoice.Text };
-            manager.FillVATPostingAmount(posting, vat, gross, gross, true);
+            manager.FillVATPostingAmount(posting, Vat, gross, gross, true);
             invoice.Transaction.Postings.Add(partyPosting);
             invoice.Transaction.Postings.Add(posting);
             Assert.Equal(TzCommandError.OK, manager.SaveInvoice(invoice));

@@ -15,18 +15,6 @@ namespace Obbenix.Tests.Receivables
     public class PaymentOrderTests
     {
 
-
-        /// <summary>A table of the given columns (name, type, ...) and one row of each values array.</summary>
-        private static DataTable Table(string name, object[] columns, params object[][] rows)
-        {
-            var table = new DataTable(name);
-            for (int i = 0; i < columns.Length; i += 2)
-                table.Columns.Add((string)columns[i], (Type)columns[i + 1]);
-            foreach (object[] row in rows)
-                table.Rows.Add(row);
-            return table;
-        }
-
         /// <summary>
         /// A payment run pays two open creditor invoices of two creditors from the client's bank
         /// account (1020, a money account): SavePayment books the run's payment, each invoice's
@@ -41,27 +29,18 @@ namespace Obbenix.Tests.Receivables
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 Books.Seed(manager, clientDB);
-                // The client's bank account and the defaults a payment reads (discount, write-off and fee accounts, currency).
+                // The client's bank account.
                 Books.Run(clientDB, "INSERT INTO Bank (Name, BCNumber, DirectoryEntry) VALUES ('PostFinance', '9000', 'POFICHBEXXX');"
                     + " INSERT INTO BankAccount (ClientFID, AccountFID, iban, name, BankFID) VALUES (1, @bank, 'CH4431999123000889012', 'Main bank', 1);"
-                    + " UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank;"
-                    + " UPDATE IsDefault SET DefCreditorDiscountAccountFID = @expense, DefCreditorWriteOffAccountFID = @expense, DefFeeAccountFID = @expense, DefCurrencyFID = 1",
-                    new SqlParameter("@bank", Books.Bank), new SqlParameter("@expense", Books.Expense));
+                    + " UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank;",
+                    new SqlParameter("@bank", Books.Bank));
                 Invoice first = Books.Invoice(manager, Books.Party(manager, "Muster AG"), false, 538.5m, new DateTime(2026, 3, 3));
                 Invoice second = Books.Invoice(manager, Books.Party(manager, "Beispiel GmbH"), false, 215.4m, new DateTime(2026, 3, 5));
                 // The creditors' addresses and pay methods (a postal cheque to their account) and the currency's ISO code the order's file names.
                 Books.Run(clientDB, "UPDATE Party SET Address1 = 'Seestrasse 1', Zip = '8000', City = 'Zurich'; UPDATE PayMethod SET payTypeFID = @postCheque, accountNum = IBAN WHERE AccountFID = @creditors;"
                     + " UPDATE Currency SET Isocode = 'CHF'", new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Books.Creditors));
 
-                DataSet saved = Books.Send(manager, TzCommand.SavePayment,
-                    Table("Payment", new object[] { "paymentID", typeof(Guid), "accountFID", typeof(int), "personRoleFID", typeof(int), "partyFID", typeof(int), "paymentTransactionTypeFID", typeof(int) },
-                        new object[] { Guid.Empty, Books.Bank, (int)TzPersonRole.Creditor, -1, (int)TzPaymentTransactionType.PaymentRun }),
-                    Table("PaymentDetail", new object[] { "invoiceFID", typeof(Guid), "text", typeof(string), "paymentRate", typeof(decimal), "toPayKC", typeof(decimal), "toPay", typeof(decimal), "writeOff", typeof(decimal), "discount", typeof(decimal) },
-                        new object[] { first.ID, "Office supplies", 1m, 538.5m, 538.5m, 0m, 0m }, new object[] { second.ID, "Office supplies", 1m, 215.4m, 215.4m, 0m, 0m }),
-                    Table("Transaction", new object[] { "transactionID", typeof(Guid), "docDate", typeof(DateTime), "docNum", typeof(int), "vatAutoDefault", typeof(bool), "transactionTypeFID", typeof(int) },
-                        new object[] { Guid.Empty, new DateTime(2026, 4, 1), 1, false, (int)TzTransactionType.Payment }),
-                    Table("PaymentRun", new object[] { "bankAccountFID", typeof(int), "valueDate", typeof(DateTime) }, new object[] { 1, new DateTime(2026, 4, 1) }));
-                Guid paymentID = (Guid)saved.Tables["Payment"].Rows[0]["paymentID"];
+                Guid paymentID = Books.PaymentRun(manager, TzPersonRole.Creditor, new DateTime(2026, 4, 1), first, second);
 
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, false, true));
                 Assert.Empty(manager.Invoices);
@@ -69,11 +48,7 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal(753.9m, (decimal)Books.Scalar(clientDB, "SELECT Amount FROM Posting WHERE TransactionFID = '" + paymentID + "' AND AccountFID = " + Books.Bank + " AND IsDebit = 0"));
 
                 // The order of the run's payment (CreatePaymentOrder: SavePaymentOrder, then its pain.001 file).
-                DataSet created = Books.Send(manager, TzCommand.CreatePaymentOrder,
-                    Table("PaymentOrder", new object[] { "paymentOrderID", typeof(Guid), "text", typeof(string), "orderSettings", typeof(string) },
-                        new object[] { Guid.Empty, "Creditors April", PaymentOrderSettingsManager.SettingsToString(new PayblesOrderSettings_Pain001()) }),
-                    Table("Payment", new object[] { "paymentID", typeof(Guid) }, new object[] { paymentID }));
-                string file = (string)created.Tables["PaymentOrder"].Rows[0]["orderString"];
+                string file = Books.PaymentOrder(manager, paymentID, "Creditors April", new PayblesOrderSettings_Pain001());
 
                 var read = Assert.IsType<global::ZALVILIX.pain_001_001_03_ch_02Manager>(global::ZALVILIX.XmlDocumentManager.CreateXmlDocumentManger(file));
                 var date = (DateTime)Books.Scalar(clientDB, "SELECT Date FROM PaymentOrder");
