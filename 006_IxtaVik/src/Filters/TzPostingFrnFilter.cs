@@ -4,13 +4,14 @@ namespace IxtaVik
 	public enum TzPostingFrnFilter
 	{
 		accCode,
-		[TzField("AccFrnFilter", TzFieldType.String)]
-		AccFrnFilter,
 		accName,
 		AccountAccountPlanID,
 		AccountBookEntry,
 		AccountCaption,
+		// The code of the posting's account.
+		[TzReference("AccountCode", TzPostingFilter.AccountFID, TzAccountFilter.Code)]
 		AccountCode,
+		AccFrnFilter = AccountCode,
 		AccountCurrency,
 		AccountCurrencyPrecision,
 		AccountDesc,
@@ -97,6 +98,7 @@ namespace IxtaVik
 		[TzReference("CurrencyCode", TzPostingFilter.AccountFID, TzAccountFrnFilter.CurrencyCode)]
 		CurrencyCode,
 		currencyCode = CurrencyCode,
+		CurrFrnFilter = CurrencyCode,
 		CurrencyDescr,
 		// The currency of the posting's account.
 		[TzReference("CurrencyFID", TzPostingFilter.AccountFID, TzAccountFilter.CurrencyFID)]
@@ -106,8 +108,6 @@ namespace IxtaVik
 		CurrencyName,
 		currencyRate,
 		CurrencyUnit,
-		[TzField("CurrFrnFilter", TzFieldType.String)]
-		CurrFrnFilter,
 		CurrSign,
 		CustomerName,
 		CustomerType,
@@ -491,17 +491,18 @@ namespace IxtaVik
 		vatAccountFID = VatAccountFID,
 		VatAmount,
 		VATCalculationModeDisplay,
+		// The code of the posting's VAT (its column named apart from the Posting table's own VATCode, which nothing writes).
+		[TzReference("VatFrnFilter", TzPostingFilter.vatFID, TzVATFilter.Code)]
 		VATCode,
 		VatCode = VATCode,
 		vatCode = VATCode,
+		VatFrnFilter = VATCode,
 		VatCodeID,
 		VatCodeName,
 		vatCorrectionRelID,
 		VatFCAmount,
 		VatFID,
 		vatFID = VatFID,
-		[TzField("VatFrnFilter", TzFieldType.String)]
-		VatFrnFilter,
 		VatFrnName,
 		VATName,
 		VATPercent,
