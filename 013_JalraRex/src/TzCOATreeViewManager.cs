@@ -36,6 +36,9 @@ namespace JalraRex
             get { return hash_Account; }
         }
 
+        /// <summary>The new items by the source ID of their account (AccountFID), which the account import sets to its new ID.</summary>
+        internal TzImportHashtable ItemAccounts { get; } = new TzImportHashtable();
+
         internal Hashtable COATreeViews
         {
             get { return hashCOATreeViews_Rows; }
@@ -48,6 +51,7 @@ namespace JalraRex
             base.Init();
             hashCOATreeViews_Rows = new Hashtable();
             hash_Account = new TzImportHashtable();
+            ItemAccounts.Clear();
             AccCoaTreeViewIDs = new ArrayList();
             checkCounter = 0;
         }
@@ -698,6 +702,8 @@ namespace JalraRex
             error = this.AddElement(dirtyFID, newFID);
             if (error != TzCommandError.cmd_Success)
                 return error;
+            if (row[TzCOATreeViewFilter.AccountFID].IntValue > 0)
+                ItemAccounts.Add(row[TzCOATreeViewFilter.AccountFID].IntValue, newFID);
 
             switch (itemType)
             {

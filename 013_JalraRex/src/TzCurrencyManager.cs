@@ -260,11 +260,11 @@ namespace JalraRex
 					parent.FindID(TzTable.tz_Currency, parent.defCurrencyFID, ref id, true);
 					parent.defCurrencyFID = id;
 				}
-				// Writes the chosen default currency into the client's tz_CtrlM row.
-				dbm.Table = TzTable.tz_CtrlM;
-				dbm.DataRow[TzIsDefaultFilter.tz_CtrlMDefaultCurrencyFID].Value = parent.defCurrencyFID;
-				dbm.UpdFlt = dbm.UpdFlt.Empty | TzIsDefaultFilter.tz_CtrlMDefaultCurrencyFID;
-				dbm.Criteria.Add(TzIsDefaultFilter.tz_ClientFID, TzSQLOperator.tzEqual, parent.clientID, true);
+				// Writes the chosen default currency into the client's defaults row.
+				dbm.Table = TzTable.IsDefault;
+				dbm.DataRow[TzIsDefaultFilter.IsDefaultCurrencyFID].Value = parent.defCurrencyFID;
+				dbm.UpdFlt = dbm.UpdFlt.Empty | TzIsDefaultFilter.IsDefaultCurrencyFID;
+				dbm.Criteria.Add(TzIsDefaultFilter.ClientFID, TzSQLOperator.tzEqual, parent.clientID, true);
 				error = dbm.dbUpdate();
 				if (error != TzCommandError.tzcmd_NoError)
 				{

@@ -14,7 +14,7 @@ namespace JalraRex
             if (!TryGetValue(sourceID, out rowIDs))
             {
                 rowIDs = new List<object>();
-                Add(sourceID, rowIDs);
+                base.Add(sourceID, rowIDs);
             }
             rowIDs.Add(rowID);
         }

@@ -301,6 +301,36 @@ namespace JalraRex
         }
 
         /// <summary>
+        /// A new client's default accounts, imported before the accounts with their source IDs,
+        /// by the accounts' new IDs (called by the account import); an account not imported stays.
+        /// </summary>
+        internal TzCommandError FixAccounts()
+        {
+            TzDataTable dt2 = null;
+            TzCommandError error = parent.FindData(ref dt2, TableEnum, enumClientFID, null);
+            if (error != 0 || dt2.Rows.Count != 1) return error;
+            dbm.Table = TableEnum;
+            dbm.UpdFlt = dbm.UpdFlt.Empty;
+            bool mapped = false;
+            foreach (TzIsDefaultFilter column in new[] { TzIsDefaultFilter.IsDefaultPurchaseAccountFID, TzIsDefaultFilter.IsDefaultDebtorAccountFID, TzIsDefaultFilter.IsDefaultCreditorAccountFID,
+                TzIsDefaultFilter.IsDefaultDebtorDiscountAccountFID, TzIsDefaultFilter.IsDefaultCreditorDiscountAccountFID, TzIsDefaultFilter.IsDefaultDebtorWriteOffAccountFID,
+                TzIsDefaultFilter.IsDefaultCreditorWriteOffAccountFID, TzIsDefaultFilter.IsDefaultRoundDifferenceAccountFID, TzIsDefaultFilter.IsDefaultShippingAccountFID,
+                TzIsDefaultFilter.IsDefaultChargeAccountFID, TzIsDefaultFilter.IsDefaultDiscountAccountFID, TzIsDefaultFilter.IsDefaultAccrualAccountFID, TzIsDefaultFilter.IsDefaultDeferralAccountFID })
+            {
+                int newID = -1;
+                if (parent.FindID(TzTable.Account, dt2.Rows[0][column].IntValue, ref newID))
+                {
+                    dbm.DataRow[column].Value = newID;
+                    dbm.UpdFlt |= column;
+                    mapped = true;
+                }
+            }
+            if (!mapped) return error;
+            dbm.Criteria.Add(pKeyEnum, TzSQLOperator.Equal, dt2.Rows[0].ID, true);
+            return dbm.dbUpdate();
+        }
+
+        /// <summary>
         /// Loads the stored defaults for the current client into the parent. Nothing is loaded
         /// without a client, and any row count other than one is a ProcessingError.
         /// </summary>

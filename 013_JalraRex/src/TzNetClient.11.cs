@@ -270,7 +270,7 @@ namespace JalraRex
                     TzTable.Factor | TzTable.LanguagePhrase | TzTable.CurrencyRate | TzTable.KostStelle | TzTable.KostTraeger |
                     TzTable.AccountCostSummary | TzTable.PostingTextState | TzTable.VersionInfo | TzTable.VATDetail | TzTable.VATPeriodMode |
                     TzTable.VATGroupDetail | TzTable.VATPeriodGroup | TzTable.ClientMemo | TzTable.PaymentMethod | TzTable.ActLangPhrase |
-                    TzTable.BankAccount | TzTable.Account | TzTable.PaymentTerm | TzTable.PaymentTermDetail | TzTable.DocumentType | TzTable.UserClient;
+                    TzTable.BankAccount | TzTable.COA | TzTable.COATreeView | TzTable.AccountArea | TzTable.Account | TzTable.PaymentTerm | TzTable.PaymentTermDetail | TzTable.DocumentType | TzTable.UserClient;
                 bool dbInProgress = false;
                 TzImportSettings importSettings;
                 ObbenixDB db;

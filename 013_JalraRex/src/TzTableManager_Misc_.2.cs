@@ -37,13 +37,42 @@ namespace JalraRex
             List<object> treeViewIDs;
             if (coaManager != null && coaManager.Accounts.TryGetValue(row[TzAccountFilter.ExternAccountNumber].IntValue, out treeViewIDs))
                 row[TzAccountFilter.COATreeViewFID].Value = treeViewIDs[0];
+            // Its currency and VAT code, imported before it, by their new IDs.
+            int newID = -1;
+            if (parent.FindID(TzTable.Currency, row[TzAccountFilter.CurrencyFID].IntValue, ref newID))
+                row[TzAccountFilter.CurrencyFID].Value = newID;
+            if (parent.FindID(TzTable.VAT, row[TzAccountFilter.vatFID].IntValue, ref newID))
+                row[TzAccountFilter.vatFID].Value = newID;
             return base.OnCheckRow(row);
         }
 
         /// <summary>
+        /// A new client's account gets its balance row in each fiscal year of the client, as
+        /// NewAccount gives an account one (the fiscal years' import makes them only for the
+        /// accounts a client already has).
+        /// </summary>
+        internal override TzCommandError OnImportRow(TzDataRow row)
+        {
+            TzCommandError err = base.OnImportRow(row);
+            if (err != TzCommandError.OK || !parent.IsNewClient)
+                return err;
+            TzDataTable years = null;
+            err = parent.FindData(ref years, TzTable.FiscalYear, TzFiscalYearFilter.ClientFID, null);
+            for (int i = 0; err == TzCommandError.OK && i < years.Rows.Count; i++)
+            {
+                dbm.Table = TzTable.Balance;
+                dbm.DataRow[TzBalanceFilter.AccountFID].Value = insertedRow.ID;
+                dbm.DataRow[TzBalanceFilter.FiscalYearFID].Value = years.Rows[i].ID;
+                err = dbm.dbInsert();
+            }
+            return err;
+        }
+
+        /// <summary>
         /// Accounts come after the tables that refer to them. Those managers kept the source
-        /// account IDs (fiscal years, VAT rates, currencies' profit and loss accounts); now that the
-        /// accounts have their new IDs, the references are written, then the queued accounts.
+        /// account IDs (fiscal years, VAT codes and rates, currencies' profit and loss accounts,
+        /// the chart's items, a new client's defaults); now that the accounts have their new IDs,
+        /// the references are written, then the queued accounts.
         /// </summary>
         internal override TzCommandError PostImport()
         {
@@ -54,6 +83,12 @@ namespace JalraRex
                 err = FixAccounts(TzTable.Currency, TzCurrencyFilter.tz_CurrencyProfitGLAccountFID, m => ((TzCurrencyManager)m).ProfitAccounts);
             if (err == TzCommandError.OK)
                 err = FixAccounts(TzTable.Currency, TzCurrencyFilter.tz_CurrencyLossGLAccountFID, m => ((TzCurrencyManager)m).LossAccounts);
+            if (err == TzCommandError.OK)
+                err = FixAccounts(TzTable.VAT, TzVATFilter.AccountFID, m => ((TzVATManager)m).Accounts);
+            if (err == TzCommandError.OK)
+                err = FixAccounts(TzTable.COATreeView, TzCOATreeViewFilter.AccountFID, m => ((TzCOATreeViewManager)m).ItemAccounts);
+            if (err == TzCommandError.OK && parent.IsNewClient)
+                err = ((TzIsDefaultManager)parent.GetManager(TzTable.IsDefault)).FixAccounts();
             if (err != TzCommandError.OK)
                 return err;
 

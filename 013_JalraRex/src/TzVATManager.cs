@@ -14,11 +14,16 @@ namespace JalraRex
         public Dictionary<int, int> vatAccounts = new Dictionary<int, int>();
         public Dictionary<int, bool> vatIsInputTax = new Dictionary<int, bool>();
 
+        /// <summary>The new codes by the source ID of their account, which the account import sets to its new ID.</summary>
+        internal TzImportHashtable Accounts { get; } = new TzImportHashtable();
+
         internal override TzCommandError OnImportRow(TzDataRow row)
         {
             TzCommandError err = base.OnImportRow(row);
             if (err != TzCommandError.NoError)
                 return err;
+            if (row[TzVATFilter.AccountFID].IntValue > 0 && insertedRow != null)
+                Accounts.Add(row[TzVATFilter.AccountFID].IntValue, insertedRow.ID);
 
             if (row[TzVATFrnFilter.AccountFID].Assigned)
             {

@@ -343,37 +343,30 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// A new client from the chosen one as its template (NewClient with a TemplateClient row; its
-        /// code names the target database, found among its SQL Server's databases through SMO; the
-        /// server is one of the instance's settings): named and coded as given, with its first fiscal
-        /// year over the given dates, its document dates the same.
+        /// A new client from the chosen one as its template (Books.NewClient: NewClient, its code
+        /// naming the target database, then chosen): named and coded as given, with its first fiscal
+        /// year over the given dates, its document dates the same; it holds its own copy of the
+        /// template's master chart (NewAccount adds an account to it), accounts, VAT code and
+        /// defaults (its currency, its discount and fee accounts), the template's chart keeping its
+        /// seven accounts.
         /// </summary>
         [Fact]
-        public void NewClientIsMadeFromTheTemplateWithItsFirstFiscalYear()
+        public void NewClientHoldsItsOwnCopyOfTheTemplatesChartAccountsAndDefaults()
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
-                var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
-                TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
-                try
-                {
-                    DataSet answer;
-                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewClient, out answer, Row("TemplateClient", "TemplateClientID", manager.Client.GUID, "ID", "N1", "Name", "Neu",
-                        "Code", clientDB.ID, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
-                }
-                finally
-                {
-                    TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
-                }
-                var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
-                using (var cn = new SqlConnection(builder.ToString()))
-                {
-                    cn.Open();
-                    var year = new SqlCommand("SELECT f.Name, f.DateFrom, f.DateUntil, f.DocDateFrom, f.DocDateUntil FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND c.Code = 'N1'", cn).ExecuteReader();
-                    Assert.True(year.Read());
-                    Assert.Equal(new object[] { "2027", new DateTime(2027, 1, 1), new DateTime(2027, 12, 31), new DateTime(2027, 1, 1), new DateTime(2027, 12, 31) }, new[] { year[0], year[1], year[2], year[3], year[4] });
-                    Assert.False(year.Read());
-                }
+                Receivables.Books.Seed(manager, clientDB);
+                int[] template = { Receivables.Books.Bank, Receivables.Books.Debtors, Receivables.Books.InputVat, Receivables.Books.Creditors, Receivables.Books.OutputVat, Receivables.Books.Revenue, Receivables.Books.Expense };
+                Receivables.Books.NewClient(server, manager, clientDB);
+                Assert.Equal(("Neu AG", "N1", new DateTime(2027, 1, 1), new DateTime(2027, 12, 31)), (manager.Client.Name, manager.Client.Code, manager.Client.FiscalYear.DateFrom, manager.Client.FiscalYear.DateUntil));
+                Assert.Equal(new object[] { new DateTime(2027, 1, 1), new DateTime(2027, 12, 31) }, new[] { "DocDateFrom", "DocDateUntil" }.Select(c => Receivables.Books.Scalar(clientDB, "SELECT " + c + " FROM FiscalYear WHERE FiscalYearID = " + manager.Client.FiscalYear.ID)));
+
+                int cash = Receivables.Books.Account(manager, "1030", "Cash", 1);
+                Assert.Empty(template.Intersect(new[] { cash, Receivables.Books.Bank, Receivables.Books.Debtors, Receivables.Books.InputVat, Receivables.Books.Creditors, Receivables.Books.OutputVat, Receivables.Books.Revenue, Receivables.Books.Expense }));
+                Assert.Equal(new object[] { 7, 8 }, new[] { 1, manager.Client.ID }.Select(c => Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID JOIN COA c ON c.COAID = t.CoaFID AND c.IsMaster = 1 WHERE c.ClientFID = " + c)));
+                Assert.Equal(Receivables.Books.OutputVat, Receivables.Books.Vat.AccountFID);
+                Assert.Equal(new object[] { Receivables.Books.Currency, Receivables.Books.Expense, Receivables.Books.Revenue, Receivables.Books.Expense },
+                    new[] { "IsDefaultCurrencyFID", "IsDefaultCreditorDiscountAccountFID", "IsDefaultDebtorDiscountAccountFID", "IsDefaultPurchaseAccountFID" }.Select(c => Receivables.Books.Scalar(clientDB, "SELECT " + c + " FROM IsDefault WHERE ClientFID = " + manager.Client.ID)));
             });
         }
 

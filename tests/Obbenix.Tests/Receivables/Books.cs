@@ -2,8 +2,10 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Reflection;
 using FenvaVikAPI;
 using IxtaVik;
+using JalraRex;
 using Obbenix.Tests.SqlServerStandIn;
 using Xunit;
 
@@ -119,8 +121,48 @@ namespace Obbenix.Tests.Receivables
             Vat = manager.VATCodes.Single();
         }
 
+        /// <summary>
+        /// A new client "Neu AG" (code N1, fiscal year 2027) from the chosen client as its template
+        /// (NewClient with a TemplateClient row; its code names the client's database, which the
+        /// server finds among the databases of its SQL Server, one of the instance's settings),
+        /// chosen (the client class, logged in again, reads it among the user's clients): the
+        /// accounts, currency and VAT code above are then the new client's, as the client class
+        /// reads them.
+        /// </summary>
+        internal static void NewClient(TzServer server, TelneZaClient.TzClientManager manager, ObbenixDB clientDB)
+        {
+            var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
+            TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
+            try
+            {
+                Send(manager, TzCommand.NewClient, Table("TemplateClient", new object[] { "TemplateClientID", typeof(Guid), "ID", typeof(string), "Name", typeof(string), "Code", typeof(string),
+                    "DateFrom", typeof(DateTime), "DateUntil", typeof(DateTime), "ExcludeSysTable", typeof(bool), "SetUp", typeof(string) },
+                    new object[] { manager.Client.GUID, "N1", "Neu AG", clientDB.ID, new DateTime(2027, 1, 1), new DateTime(2027, 12, 31), true, "" }));
+            }
+            finally
+            {
+                TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
+            }
+            Assert.Equal(TzCommandError.OK, manager.Logout());
+            Assert.True(manager.Login(null, true), manager.LoginMsg);
+            typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { StandInDatabase.ChooseClient(server, manager.LoginName, "Neu AG") });
+            Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
+            Func<string, int> account = code => manager.Accounts.Single(a => a.Code == code).ID;
+            Bank = account("1020");
+            Debtors = account("1100");
+            InputVat = account("1170");
+            Creditors = account("2000");
+            OutputVat = account("2200");
+            Revenue = account("3200");
+            Expense = account("4000");
+            Assert.Equal(TzCommandError.OK, manager.LoadCurrencies());
+            Currency = manager.Currencies.Single().ID;
+            Assert.Equal(TzCommandError.OK, manager.LoadVATCodes());
+            Vat = manager.VATCodes.Single();
+        }
+
         /// <summary>An account of the chart, made as the chart's screen makes it (NewAccount); its ID.</summary>
-        private static int Account(PelvaTor.TzClientManager manager, string code, string name, int accountType)
+        internal static int Account(PelvaTor.TzClientManager manager, string code, string name, int accountType)
         {
             var account = new TzDataRow(TzTable.Account);
             account[TzAccountFilter.Code].Value = code;

@@ -17,8 +17,10 @@ namespace Obbenix.Tests.Receivables
     public class InvoiceTests
     {
         /// <summary>
-        /// A debtor invoice of 1,077.00 and a creditor invoice of 538.50, both with VAT 7.7 %
-        /// included, are booked and listed as open items of their side with their full balance.
+        /// On a client made from the template (NewClient, its own copy of the template's payment
+        /// term, accounts and VAT code), a debtor invoice of 1,077.00 and a creditor invoice of
+        /// 538.50, both with VAT 7.7 % included, are booked and listed as open items of their
+        /// side with their full balance.
         /// </summary>
         [Fact]
         public void DebtorAndCreditorInvoiceWithVatAreOpenItems()
@@ -26,15 +28,16 @@ namespace Obbenix.Tests.Receivables
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 Books.Seed(manager, clientDB);
+                Books.NewClient(server, manager, clientDB);
                 Party party = Books.Party(manager, "Muster AG");
-                Invoice sales = Books.Invoice(manager, party, true, 1077m, new DateTime(2026, 3, 2));
-                Invoice purchase = Books.Invoice(manager, party, false, 538.5m, new DateTime(2026, 3, 3));
+                Invoice sales = Books.Invoice(manager, party, true, 1077m, new DateTime(2027, 3, 2));
+                Invoice purchase = Books.Invoice(manager, party, false, 538.5m, new DateTime(2027, 3, 3));
 
-                Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(new DateTime(2026, 12, 31), true, true));
+                Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(new DateTime(2027, 12, 31), true, true));
                 Invoice open = manager.Invoices.Single();
                 Assert.Equal(sales.ID, open.ID);
                 Assert.Equal(1077m, open.Balance);
-                Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(new DateTime(2026, 12, 31), false, true));
+                Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(new DateTime(2027, 12, 31), false, true));
                 Assert.Equal(538.5m, manager.Invoices.Single().Balance);
 
                 var read = new Invoice { ID = sales.ID };

@@ -16,7 +16,9 @@ namespace Obbenix.Tests.Receivables
     {
 
         /// <summary>
-        /// A payment run pays two open creditor invoices of two creditors from the client's bank
+        /// On a client made from the template (NewClient: its defaults, the discount, write-off and
+        /// fee accounts and currency the run reads, are its own copy of the template's), a payment
+        /// run pays two open creditor invoices of two creditors from the client's bank
         /// account (1020, a money account): SavePayment books the run's payment, each invoice's
         /// creditor account (2000) debited by its open amount and the bank credited by their
         /// total, and the invoices are no longer open. CreatePaymentOrder saves the payment's
@@ -29,18 +31,19 @@ namespace Obbenix.Tests.Receivables
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 Books.Seed(manager, clientDB);
+                Books.NewClient(server, manager, clientDB);
                 // The client's bank account.
                 Books.Run(clientDB, "INSERT INTO Bank (Name, BCNumber, DirectoryEntry) VALUES ('PostFinance', '9000', 'POFICHBEXXX');"
-                    + " INSERT INTO BankAccount (ClientFID, AccountFID, iban, name, BankFID) VALUES (1, @bank, 'CH4431999123000889012', 'Main bank', 1);"
+                    + " INSERT INTO BankAccount (ClientFID, AccountFID, iban, name, BankFID) VALUES (@client, @bank, 'CH4431999123000889012', 'Main bank', 1);"
                     + " UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank;",
-                    new SqlParameter("@bank", Books.Bank));
-                Invoice first = Books.Invoice(manager, Books.Party(manager, "Muster AG"), false, 538.5m, new DateTime(2026, 3, 3));
-                Invoice second = Books.Invoice(manager, Books.Party(manager, "Beispiel GmbH"), false, 215.4m, new DateTime(2026, 3, 5));
+                    new SqlParameter("@bank", Books.Bank), new SqlParameter("@client", manager.Client.ID));
+                Invoice first = Books.Invoice(manager, Books.Party(manager, "Muster AG"), false, 538.5m, new DateTime(2027, 3, 3));
+                Invoice second = Books.Invoice(manager, Books.Party(manager, "Beispiel GmbH"), false, 215.4m, new DateTime(2027, 3, 5));
                 // The creditors' addresses and pay methods (a postal cheque to their account) and the currency's ISO code the order's file names.
                 Books.Run(clientDB, "UPDATE Party SET Address1 = 'Seestrasse 1', Zip = '8000', City = 'Zurich'; UPDATE PayMethod SET payTypeFID = @postCheque, accountNum = IBAN WHERE AccountFID = @creditors;"
                     + " UPDATE Currency SET Isocode = 'CHF'", new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Books.Creditors));
 
-                Guid paymentID = Books.PaymentRun(manager, TzPersonRole.Creditor, new DateTime(2026, 4, 1), first, second);
+                Guid paymentID = Books.PaymentRun(manager, TzPersonRole.Creditor, new DateTime(2027, 4, 1), first, second);
 
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, false, true));
                 Assert.Empty(manager.Invoices);
