@@ -517,6 +517,8 @@ namespace IxtaVik
 			login[TzGlobalLoginFilter.UserName].Value = LoginName;
 			login[TzGlobalLoginFilter.Password].Value = clientSettings.Password;
 			login[TzGlobalLoginFilter.PassKey].Value = PassKey;
+			// The pass key is made for this computer's installation code (the system password's change sends it so).
+			login[TzGlobalLoginFilter.InstallationCode].Value = TzLicenseManager.LicenseInstance.NativeInstallCode;
 			login[TzGlobalLoginFilter.InstanceName].Value = ServerInstance;
 			login[TzGlobalLoginFilter.IsSysLogin].Value = IsSysLogin;
 			login[TzGlobalLoginFilter.IsAPILogin].Value = isAPILogin;

@@ -144,10 +144,11 @@ namespace Obbenix.Tests.AlmeDex
 		/// <summary>
 		/// The tray's password item opens the system login page: a new password that its
 		/// verification doesn't repeat is refused (a message box), then the right one is saved by
-		/// the server and the agent keeps its new pass key.
+		/// the server and the agent keeps its new pass key, with which it logs in again (the tray's
+		/// logout and login, the login dialog taking the new password).
 		/// </summary>
 		[Fact]
-		public void SystemPasswordChangeRefusesAMismatch()
+		public void SystemPasswordChangeRefusesAMismatchAndLogsInWithTheNewOne()
 		{
 			WithAgentWindow((agent, form, server, db) =>
 			{
@@ -162,6 +163,12 @@ namespace Obbenix.Tests.AlmeDex
 				Assert.False(Find<Panel>(form, "panelSysPassword").Visible);
 				Assert.Equal("new", TzServer.Settings.Current.SysPassword);
 				Assert.NotEqual(passKey, agent.PassKey);
+				Click(agent, "mi_Logout", () => !agent.IsLogined);
+				Assert.Empty(Answer(() => Click(agent, "mi_Login", () => agent.IsLogined), dialog =>
+				{
+					Descendants(dialog).OfType<TextBox>().Single(t => t.UseSystemPasswordChar).Text = "new";
+					dialog.AcceptButton.PerformClick();
+				}));
 			});
 		}
 
