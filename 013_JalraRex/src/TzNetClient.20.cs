@@ -399,8 +399,9 @@ namespace JalraRex
 			bool withData = (bool)row["withData"];
 			bool useScript = (bool)row["useScript"];
 			bool isDefaultPath = (bool)row["isDefaultPath"];
-			string dataPath = (string)row["dbDataPath"];
-			string logPath = (string)row["dbLogPath"];
+			// The agent sends no paths (null) for the server's default path.
+			string dataPath = row["dbDataPath"] as string;
+			string logPath = row["dbLogPath"] as string;
 			bool includeTemplateClients = (bool)row["includeTemplateClients"];
 
 			ObbenixDB newDb = new ObbenixDB();

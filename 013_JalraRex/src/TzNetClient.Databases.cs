@@ -39,7 +39,7 @@ namespace JalraRex
 			}
 		}
 
-		/// <summary>Creates the database with the suite's schema and registers it in the instance.</summary>
+		/// <summary>Creates the database with the suite's schema, registers it in the instance and takes it into use.</summary>
 		private TzCommandError DBCreate(ObbenixDB db, out string msg)
 		{
 			using (TzSQLManager sqlManager = new TzSQLManager())
@@ -53,7 +53,8 @@ namespace JalraRex
 			db.isNew = false;
 			InstanceSettings.DBSettings.AddDB(db, true);
 			TzServer.Settings.SaveInstance(InstanceSettings, OnServerSettingsChanged);
-			return TzCommandError.OK;
+			// Made at the scripts' version, it is taken into use as NewDatabase does.
+			return ActivateDB(db, false, true, false, null);
 		}
 
 		/// <summary>Drops the database; unregisterDB also takes it out of the instance.</summary>

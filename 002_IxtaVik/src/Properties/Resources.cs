@@ -7,53 +7,26 @@ using IxtaVik;
 namespace ZenveRa.Properties
 {
 	/// <summary>
-	/// The scripts TzSQLManager runs. The schema script is made from the data model: one table per
-	/// table filter enum, its columns from the fields (the first one the key).
+	/// The scripts TzSQLManager runs. The schema script is the server's schema scripts
+	/// (JalraRex.Resources.SQLScripts.VERSION.sql), as its database check runs them.
 	/// </summary>
 	internal static class Resources
 	{
-		/// <summary>The T-SQL that creates the tables of an empty database.</summary>
+		/// <summary>
+		/// The T-SQL that creates the tables of an empty database: the schema scripts, oldest first,
+		/// the database then at the newest one's version (its check finds it up to date).
+		/// </summary>
 		internal static string Obbenix
 		{
 			get
 			{
+				List<JalraRex.TzScriptFile> scripts = JalraRex.TzServer.GetScriptFiles(null);
 				StringBuilder sql = new StringBuilder();
-				foreach (TzTableInfo table in TzTableProvider.Instance.dictTablesByEnum.Values.Where(t => t.FilterType != null).GroupBy(t => t.TableName).Select(g => g.First()))
-				{
-					List<string> columns = new List<string>();
-					foreach (Enum value in table.FilterPrimary)
-					{
-						TzField column = (TzField)value;
-						string definition = string.Format("[{0}] {1}", column.Name, SqlType(column));
-						if (value.Equals(table.PKey))
-							definition += column.Type == typeof(int) ? " IDENTITY(1,1) NOT NULL PRIMARY KEY" : " NOT NULL PRIMARY KEY";
-						else
-							definition += " NULL";
-						if (!columns.Any(c => c.StartsWith("[" + column.Name + "]", StringComparison.OrdinalIgnoreCase)))
-							columns.Add(definition);
-					}
-					sql.AppendLine(string.Format("CREATE TABLE [dbo].[{0}] ({1})", table.TableName, string.Join(", ", columns)));
-					sql.AppendLine("GO");
-				}
+				foreach (JalraRex.TzScriptFile script in scripts)
+					sql.AppendLine(script.SqlScript).AppendLine("GO");
+				sql.AppendLine(string.Format("UPDATE [DBInfo] SET [dbVersion] = '{0}'", scripts.Last().Version));
 				return sql.ToString();
 			}
-		}
-
-		private static string SqlType(TzField field)
-		{
-			if (field.Type == typeof(int))
-				return "int";
-			if (field.Type == typeof(decimal))
-				return "decimal(19, 6)";
-			if (field.Type == typeof(bool))
-				return "bit";
-			if (field.Type == typeof(Guid))
-				return "uniqueidentifier";
-			if (field.Type == typeof(DateTime))
-				return "datetime";
-			if (field.Type == typeof(byte[]))
-				return "varbinary(max)";
-			return field.maxSymbols > 0 ? string.Format("nvarchar({0})", field.maxSymbols) : "nvarchar(max)";
 		}
 	}
 }

@@ -265,6 +265,48 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
+		/// The database page's register item makes a new database (CreateDataBase, the server's
+		/// default path): SMO creates it on the SQL Server with the schema scripts at their
+		/// version, the server registers it and the page lists it.
+		/// </summary>
+		[Fact]
+		public void DatabasePageCreatesANewDatabase()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
+				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
+				var texts = Answer(() => Field<ToolStripItem>(form, "mi_RegisterNewDatabase").PerformClick(), dialog =>
+				{
+					Field<ComboBox>(dialog, "cb_Instance").Text = db.Instance;
+					Field<ComboBox>(dialog, "cb_Database").Text = "Annual";
+					Field<TextBox>(dialog, "tb_Login").Text = db.Login;
+					Field<TextBox>(dialog, "tb_Password").Text = db.Password;
+					dialog.AcceptButton.PerformClick();
+				});
+				ObbenixDB annual = TzServer.Settings.Current.DBSettings.Databases.SingleOrDefault(d => d.Database == "Annual");
+				try
+				{
+					Assert.True(annual != null, string.Join("; ", texts));
+					Assert.Equal(new object[] { db.Database, "Annual" }, grid.Rows.Select(r => r["database"].Value));
+					// Both databases are in use.
+					Assert.All(new[] { annual, TzServer.Settings.Current.DBSettings.GetDB(db.ID) }, d => Assert.False(d.IsCheckNeeded || d.IsInactive, d.ID));
+					var builder = new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = "Annual", UserID = db.Login, Password = db.Password, Pooling = false };
+					using (var cn = new System.Data.SqlClient.SqlConnection(builder.ToString()))
+					{
+						cn.Open();
+						Assert.Equal(TzServer.GetScriptFiles(null).Last().Version.ToString(), new System.Data.SqlClient.SqlCommand("SELECT dbVersion FROM DBInfo", cn).ExecuteScalar());
+					}
+				}
+				finally
+				{
+					if (annual != null)
+						TzServer.Settings.Current.DBSettings.RemoveDB(annual);
+				}
+			});
+		}
+
+		/// <summary>
 		/// The licence pages show the unlicensed state (the licence stand-in refuses every licence):
 		/// the server licence page its installation code, the company licences page no licence and
 		/// no licence key; a new company licence is refused by the licence service (a message box)
