@@ -196,6 +196,9 @@ namespace JalraRex
 					progress(TzLocalization.Format("Database '{0}': version {1}", db.ID, version));
 				if (db.IsUpdateNeeded && update)
 				{
+					// The update backs it up first, into its server's folder (the instance's entry of the server).
+					if (db.Server == null)
+						db.Server = InstanceSettings.DBSettings.GetServer(db.Instance);
 					err = UpdateDatabase(db);
 					if (err == TzCommandError.OK)
 						db.isUpdateNeeded = false;

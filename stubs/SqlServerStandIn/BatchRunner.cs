@@ -32,10 +32,14 @@ namespace SqlServerStandIn
             var statements = TSql.Split(sql);
             if (statements.Count == 0 && !inProc)
                 w.Done(done, 0, 0);
+            int start = w.Length;
             try
             {
                 for (int i = 0; i < statements.Count;)
                     i = RunUnit(statements, i, false, inProc);
+                // A batch whose statements all were skipped (IF ... without ELSE) is done too.
+                if (w.Length == start && statements.Count > 0 && !inProc)
+                    w.Done(done, 0, 0);
             }
             catch (Exception e)
             {

@@ -1,11 +1,14 @@
 -- The schema of a client database in its plainest form: the tables and columns the server's code
--- uses (the filter enums name them), written for the first database version.
+-- uses (the filter enums name them), written for the first database version. It leaves what a database
+-- holds already: the server's check runs it on one made from it by hand, whose version is still 0.0.0.0.
 
+IF OBJECT_ID(N'DBInfo') IS NULL
 CREATE TABLE [DBInfo] (
 	[dbVersion] NVARCHAR(255) NULL
 )
 GO
 
+IF OBJECT_ID(N'UserGroup') IS NULL
 CREATE TABLE [UserGroup] (
 	[UserGroupID] INT IDENTITY(1,1) PRIMARY KEY,
 	[accessRights] NVARCHAR(MAX) NULL,
@@ -22,6 +25,7 @@ CREATE TABLE [UserGroup] (
 )
 GO
 
+IF OBJECT_ID(N'UserAccount') IS NULL
 CREATE TABLE [UserAccount] (
 	[UserID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountName] NVARCHAR(255) NULL,
@@ -102,6 +106,7 @@ CREATE TABLE [UserAccount] (
 )
 GO
 
+IF OBJECT_ID(N'Client') IS NULL
 CREATE TABLE [Client] (
 	[ClientID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Address1] NVARCHAR(255) NULL,
@@ -191,6 +196,7 @@ CREATE TABLE [Client] (
 )
 GO
 
+IF OBJECT_ID(N'UserClient') IS NULL
 CREATE TABLE [UserClient] (
 	[userClientID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccessLAccount] INT NULL,
@@ -254,6 +260,7 @@ CREATE TABLE [UserClient] (
 )
 GO
 
+IF OBJECT_ID(N'LocLanguage') IS NULL
 CREATE TABLE [LocLanguage] (
 	[locLanguageID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Language] NVARCHAR(255) NULL,
@@ -264,6 +271,7 @@ CREATE TABLE [LocLanguage] (
 )
 GO
 
+IF OBJECT_ID(N'Localization') IS NULL
 CREATE TABLE [Localization] (
 	[localizationID] UNIQUEIDENTIFIER PRIMARY KEY,
 	[LangID] INT NULL,
@@ -276,6 +284,7 @@ CREATE TABLE [Localization] (
 )
 GO
 
+IF OBJECT_ID(N'LocTreeItem') IS NULL
 CREATE TABLE [LocTreeItem] (
 	[locTreeItemID] INT IDENTITY(1,1) PRIMARY KEY,
 	[date] DATETIME NULL,
@@ -299,6 +308,7 @@ CREATE TABLE [LocTreeItem] (
 )
 GO
 
+IF OBJECT_ID(N'FiscalYear') IS NULL
 CREATE TABLE [FiscalYear] (
 	[FiscalYearID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountingKindFID] INT NULL,
@@ -345,6 +355,7 @@ CREATE TABLE [FiscalYear] (
 )
 GO
 
+IF OBJECT_ID(N'TemplateSettings') IS NULL
 CREATE TABLE [TemplateSettings] (
 	[ID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[body] NVARCHAR(MAX) NULL,
@@ -363,6 +374,7 @@ CREATE TABLE [TemplateSettings] (
 )
 GO
 
+IF OBJECT_ID(N'Account') IS NULL
 CREATE TABLE [Account] (
 	[AccountID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
@@ -419,6 +431,7 @@ CREATE TABLE [Account] (
 )
 GO
 
+IF OBJECT_ID(N'AccountArea') IS NULL
 CREATE TABLE [AccountArea] (
 	[AccountAreaID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
@@ -443,12 +456,14 @@ CREATE TABLE [AccountArea] (
 )
 GO
 
+IF OBJECT_ID(N'AccountType') IS NULL
 CREATE TABLE [AccountType] (
 	[AccountTypeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[creditDebit] NVARCHAR(255) NULL
 )
 GO
 
+IF OBJECT_ID(N'Assignment') IS NULL
 CREATE TABLE [Assignment] (
 	[AssignmentID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountID] INT NULL,
@@ -471,6 +486,7 @@ CREATE TABLE [Assignment] (
 )
 GO
 
+IF OBJECT_ID(N'AutoText') IS NULL
 CREATE TABLE [AutoText] (
 	[AutoTextID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -479,6 +495,7 @@ CREATE TABLE [AutoText] (
 )
 GO
 
+IF OBJECT_ID(N'Balance') IS NULL
 CREATE TABLE [Balance] (
 	[BalanceID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
@@ -510,6 +527,7 @@ CREATE TABLE [Balance] (
 )
 GO
 
+IF OBJECT_ID(N'Bank') IS NULL
 CREATE TABLE [Bank] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BankCode] NVARCHAR(255) NULL,
@@ -539,6 +557,7 @@ CREATE TABLE [Bank] (
 )
 GO
 
+IF OBJECT_ID(N'BankAccount') IS NULL
 CREATE TABLE [BankAccount] (
 	[BankAccountID] INT IDENTITY(1,1) PRIMARY KEY,
 	[accLocalNoteFID] INT NULL,
@@ -562,6 +581,7 @@ CREATE TABLE [BankAccount] (
 )
 GO
 
+IF OBJECT_ID(N'BankConnectionSettings') IS NULL
 CREATE TABLE [BankConnectionSettings] (
 	[Id] INT IDENTITY(1,1) PRIMARY KEY,
 	[Client] NVARCHAR(255) NULL,
@@ -572,6 +592,7 @@ CREATE TABLE [BankConnectionSettings] (
 )
 GO
 
+IF OBJECT_ID(N'BankLink') IS NULL
 CREATE TABLE [BankLink] (
 	[Id] INT IDENTITY(1,1) PRIMARY KEY,
 	[PostingFID] INT NULL,
@@ -581,6 +602,7 @@ CREATE TABLE [BankLink] (
 )
 GO
 
+IF OBJECT_ID(N'Budget') IS NULL
 CREATE TABLE [Budget] (
 	[BudgetID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BudgetFlag] BIT NOT NULL DEFAULT 0,
@@ -591,6 +613,7 @@ CREATE TABLE [Budget] (
 )
 GO
 
+IF OBJECT_ID(N'BudgetPeriod') IS NULL
 CREATE TABLE [BudgetPeriod] (
 	[BudgetPeriodID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -607,6 +630,7 @@ CREATE TABLE [BudgetPeriod] (
 )
 GO
 
+IF OBJECT_ID(N'COA') IS NULL
 CREATE TABLE [COA] (
 	[COAID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountingFlag] BIT NOT NULL DEFAULT 0,
@@ -635,6 +659,7 @@ CREATE TABLE [COA] (
 )
 GO
 
+IF OBJECT_ID(N'COAGridColumn') IS NULL
 CREATE TABLE [COAGridColumn] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[balanceTitle] NVARCHAR(255) NULL,
@@ -677,6 +702,7 @@ CREATE TABLE [COAGridColumn] (
 )
 GO
 
+IF OBJECT_ID(N'COATreeView') IS NULL
 CREATE TABLE [COATreeView] (
 	[COATreeViewID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
@@ -754,6 +780,7 @@ CREATE TABLE [COATreeView] (
 )
 GO
 
+IF OBJECT_ID(N'COATreeViewState') IS NULL
 CREATE TABLE [COATreeViewState] (
 	[COATreeViewStateID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ChartOfAccountsViewFID] INT NULL,
@@ -774,6 +801,7 @@ CREATE TABLE [COATreeViewState] (
 )
 GO
 
+IF OBJECT_ID(N'COAView') IS NULL
 CREATE TABLE [COAView] (
 	[COAViewID] INT IDENTITY(1,1) PRIMARY KEY,
 	[COAFID] INT NULL,
@@ -785,6 +813,7 @@ CREATE TABLE [COAView] (
 )
 GO
 
+IF OBJECT_ID(N'CostCenter') IS NULL
 CREATE TABLE [CostCenter] (
 	[CostCenterID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccMethodFlag] BIT NOT NULL DEFAULT 0,
@@ -828,6 +857,7 @@ CREATE TABLE [CostCenter] (
 )
 GO
 
+IF OBJECT_ID(N'CostCenterMethod') IS NULL
 CREATE TABLE [CostCenterMethod] (
 	[CostCenterMethodID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ChildID] INT NULL,
@@ -845,6 +875,7 @@ CREATE TABLE [CostCenterMethod] (
 )
 GO
 
+IF OBJECT_ID(N'CounterDetail') IS NULL
 CREATE TABLE [CounterDetail] (
 	[CounterDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
@@ -864,6 +895,7 @@ CREATE TABLE [CounterDetail] (
 )
 GO
 
+IF OBJECT_ID(N'Country') IS NULL
 CREATE TABLE [Country] (
 	[CountryID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Caption] NVARCHAR(255) NULL,
@@ -878,6 +910,7 @@ CREATE TABLE [Country] (
 )
 GO
 
+IF OBJECT_ID(N'Creditor') IS NULL
 CREATE TABLE [Creditor] (
 	[CreditorID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -902,6 +935,7 @@ CREATE TABLE [Creditor] (
 )
 GO
 
+IF OBJECT_ID(N'CriteriaField') IS NULL
 CREATE TABLE [CriteriaField] (
 	[CriteriaFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -916,6 +950,7 @@ CREATE TABLE [CriteriaField] (
 )
 GO
 
+IF OBJECT_ID(N'Currency') IS NULL
 CREATE TABLE [Currency] (
 	[CurrencyID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac1] NVARCHAR(255) NULL,
@@ -972,6 +1007,7 @@ CREATE TABLE [Currency] (
 )
 GO
 
+IF OBJECT_ID(N'CurrencyRate') IS NULL
 CREATE TABLE [CurrencyRate] (
 	[CurrencyRateID] INT IDENTITY(1,1) PRIMARY KEY,
 	[CurrencyFID] INT NULL,
@@ -982,6 +1018,7 @@ CREATE TABLE [CurrencyRate] (
 )
 GO
 
+IF OBJECT_ID(N'DataView') IS NULL
 CREATE TABLE [DataView] (
 	[dataViewID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -999,6 +1036,7 @@ CREATE TABLE [DataView] (
 )
 GO
 
+IF OBJECT_ID(N'DataViewReport') IS NULL
 CREATE TABLE [DataViewReport] (
 	[DataViewReportID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1008,6 +1046,7 @@ CREATE TABLE [DataViewReport] (
 )
 GO
 
+IF OBJECT_ID(N'Debtor') IS NULL
 CREATE TABLE [Debtor] (
 	[DebtorID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -1030,6 +1069,7 @@ CREATE TABLE [Debtor] (
 )
 GO
 
+IF OBJECT_ID(N'DefaultText') IS NULL
 CREATE TABLE [DefaultText] (
 	[DefaultTextID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1039,6 +1079,7 @@ CREATE TABLE [DefaultText] (
 )
 GO
 
+IF OBJECT_ID(N'Depreciation') IS NULL
 CREATE TABLE [Depreciation] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1052,6 +1093,7 @@ CREATE TABLE [Depreciation] (
 )
 GO
 
+IF OBJECT_ID(N'ESRDetail') IS NULL
 CREATE TABLE [ESRDetail] (
 	[ESRDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1068,6 +1110,7 @@ CREATE TABLE [ESRDetail] (
 )
 GO
 
+IF OBJECT_ID(N'FRFormulaItem') IS NULL
 CREATE TABLE [FRFormulaItem] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[FormulaTreeFID] INT NULL,
@@ -1076,6 +1119,7 @@ CREATE TABLE [FRFormulaItem] (
 )
 GO
 
+IF OBJECT_ID(N'FRGroupItem') IS NULL
 CREATE TABLE [FRGroupItem] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[Separator] NVARCHAR(255) NULL,
@@ -1084,6 +1128,7 @@ CREATE TABLE [FRGroupItem] (
 )
 GO
 
+IF OBJECT_ID(N'FRTree') IS NULL
 CREATE TABLE [FRTree] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1098,6 +1143,7 @@ CREATE TABLE [FRTree] (
 )
 GO
 
+IF OBJECT_ID(N'FRTreeView') IS NULL
 CREATE TABLE [FRTreeView] (
 	[FRTreeViewID] INT IDENTITY(1,1) PRIMARY KEY,
 	[FRTreeFID] INT NULL,
@@ -1107,6 +1153,7 @@ CREATE TABLE [FRTreeView] (
 )
 GO
 
+IF OBJECT_ID(N'GlobalLogin') IS NULL
 CREATE TABLE [GlobalLogin] (
 	[AppID] NVARCHAR(255) NOT NULL PRIMARY KEY,
 	[AppName] NVARCHAR(255) NULL,
@@ -1131,6 +1178,7 @@ CREATE TABLE [GlobalLogin] (
 )
 GO
 
+IF OBJECT_ID(N'Interest') IS NULL
 CREATE TABLE [Interest] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1141,6 +1189,7 @@ CREATE TABLE [Interest] (
 )
 GO
 
+IF OBJECT_ID(N'InterestRate') IS NULL
 CREATE TABLE [InterestRate] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[InterestFID] INT NULL,
@@ -1150,6 +1199,7 @@ CREATE TABLE [InterestRate] (
 )
 GO
 
+IF OBJECT_ID(N'Invoice') IS NULL
 CREATE TABLE [Invoice] (
 	[InvoiceID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[AccessArea] INT NULL,
@@ -1305,6 +1355,7 @@ CREATE TABLE [Invoice] (
 )
 GO
 
+IF OBJECT_ID(N'InvoiceBalance') IS NULL
 CREATE TABLE [InvoiceBalance] (
 	[invoiceBalanceID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[amountCredit] DECIMAL(19,4) NULL,
@@ -1334,6 +1385,7 @@ CREATE TABLE [InvoiceBalance] (
 )
 GO
 
+IF OBJECT_ID(N'IsDefault') IS NULL
 CREATE TABLE [IsDefault] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Acc2AdditionalExpenseVAT1InputFID] INT NULL,
@@ -1478,6 +1530,7 @@ CREATE TABLE [IsDefault] (
 )
 GO
 
+IF OBJECT_ID(N'Language') IS NULL
 CREATE TABLE [Language] (
 	[LanguageID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1488,12 +1541,14 @@ CREATE TABLE [Language] (
 )
 GO
 
+IF OBJECT_ID(N'LiquidityGroupType') IS NULL
 CREATE TABLE [LiquidityGroupType] (
 	[LiquidityGroupTypeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[groupTypeFID] INT NULL
 )
 GO
 
+IF OBJECT_ID(N'MandaLink') IS NULL
 CREATE TABLE [MandaLink] (
 	[MandaLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1508,6 +1563,7 @@ CREATE TABLE [MandaLink] (
 )
 GO
 
+IF OBJECT_ID(N'NumRange') IS NULL
 CREATE TABLE [NumRange] (
 	[NumRangeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BAFiscalYrID] INT NULL,
@@ -1530,6 +1586,7 @@ CREATE TABLE [NumRange] (
 )
 GO
 
+IF OBJECT_ID(N'OrderField') IS NULL
 CREATE TABLE [OrderField] (
 	[OrderFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1544,6 +1601,7 @@ CREATE TABLE [OrderField] (
 )
 GO
 
+IF OBJECT_ID(N'Partner') IS NULL
 CREATE TABLE [Partner] (
 	[PartnerID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1560,6 +1618,7 @@ CREATE TABLE [Partner] (
 )
 GO
 
+IF OBJECT_ID(N'Party') IS NULL
 CREATE TABLE [Party] (
 	[PartyID] INT IDENTITY(1,1) PRIMARY KEY,
 	[address1] NVARCHAR(255) NULL,
@@ -1628,6 +1687,7 @@ CREATE TABLE [Party] (
 )
 GO
 
+IF OBJECT_ID(N'PartyProduct') IS NULL
 CREATE TABLE [PartyProduct] (
 	[PartyProductID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -1637,6 +1697,7 @@ CREATE TABLE [PartyProduct] (
 )
 GO
 
+IF OBJECT_ID(N'Payment') IS NULL
 CREATE TABLE [Payment] (
 	[PaymentID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -1676,6 +1737,7 @@ CREATE TABLE [Payment] (
 )
 GO
 
+IF OBJECT_ID(N'PaymentOrder') IS NULL
 CREATE TABLE [PaymentOrder] (
 	[PaymentOrderID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1697,6 +1759,7 @@ CREATE TABLE [PaymentOrder] (
 )
 GO
 
+IF OBJECT_ID(N'PaymentOrderDetail') IS NULL
 CREATE TABLE [PaymentOrderDetail] (
 	[PaymentOrderDetailID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[DispatchNumber] INT NULL,
@@ -1709,6 +1772,7 @@ CREATE TABLE [PaymentOrderDetail] (
 )
 GO
 
+IF OBJECT_ID(N'PaymentOrderInvoice') IS NULL
 CREATE TABLE [PaymentOrderInvoice] (
 	[PaymentOrderInvoiceID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ceInvoiceFID] INT NULL,
@@ -1717,6 +1781,7 @@ CREATE TABLE [PaymentOrderInvoice] (
 )
 GO
 
+IF OBJECT_ID(N'PaymentOrderTransaction') IS NULL
 CREATE TABLE [PaymentOrderTransaction] (
 	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[Nr] NVARCHAR(255) NULL,
@@ -1728,6 +1793,7 @@ CREATE TABLE [PaymentOrderTransaction] (
 )
 GO
 
+IF OBJECT_ID(N'PaymentRun') IS NULL
 CREATE TABLE [PaymentRun] (
 	[PaymentRunID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[BankAccountFID] INT NULL,
@@ -1752,6 +1818,7 @@ CREATE TABLE [PaymentRun] (
 )
 GO
 
+IF OBJECT_ID(N'PayMethod') IS NULL
 CREATE TABLE [PayMethod] (
 	[PayMethodID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccID] INT NULL,
@@ -1798,6 +1865,7 @@ CREATE TABLE [PayMethod] (
 )
 GO
 
+IF OBJECT_ID(N'PayTerm') IS NULL
 CREATE TABLE [PayTerm] (
 	[payTermID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BankFID] INT NULL,
@@ -1813,6 +1881,7 @@ CREATE TABLE [PayTerm] (
 )
 GO
 
+IF OBJECT_ID(N'PayTermDetail') IS NULL
 CREATE TABLE [PayTermDetail] (
 	[payTermDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[CalcSeq] NVARCHAR(255) NULL,
@@ -1821,12 +1890,14 @@ CREATE TABLE [PayTermDetail] (
 )
 GO
 
+IF OBJECT_ID(N'PayType') IS NULL
 CREATE TABLE [PayType] (
 	[PayTypeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[PersonRoleFID] INT NULL
 )
 GO
 
+IF OBJECT_ID(N'Person') IS NULL
 CREATE TABLE [Person] (
 	[PersonID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Declaration] NVARCHAR(255) NULL,
@@ -1847,6 +1918,7 @@ CREATE TABLE [Person] (
 )
 GO
 
+IF OBJECT_ID(N'Posting') IS NULL
 CREATE TABLE [Posting] (
 	[PostingID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Account] INT NULL,
@@ -2071,6 +2143,7 @@ CREATE TABLE [Posting] (
 )
 GO
 
+IF OBJECT_ID(N'RecurrentPosting') IS NULL
 CREATE TABLE [RecurrentPosting] (
 	[recurrentPostingID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[recurrentTransactionFID] UNIQUEIDENTIFIER NULL,
@@ -2102,6 +2175,7 @@ CREATE TABLE [RecurrentPosting] (
 )
 GO
 
+IF OBJECT_ID(N'RecurrentTransaction') IS NULL
 CREATE TABLE [RecurrentTransaction] (
 	[recurrentTransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[clientFID] INT NULL,
@@ -2125,6 +2199,7 @@ CREATE TABLE [RecurrentTransaction] (
 )
 GO
 
+IF OBJECT_ID(N'RecurrentTransactionLink') IS NULL
 CREATE TABLE [RecurrentTransactionLink] (
 	[recurrentTransactionLinkID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[transactionFID] UNIQUEIDENTIFIER NULL,
@@ -2134,6 +2209,7 @@ CREATE TABLE [RecurrentTransactionLink] (
 )
 GO
 
+IF OBJECT_ID(N'Reminder') IS NULL
 CREATE TABLE [Reminder] (
 	[reminderID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[dayOrderCron] INT NULL,
@@ -2145,6 +2221,7 @@ CREATE TABLE [Reminder] (
 )
 GO
 
+IF OBJECT_ID(N'ReminderDetail') IS NULL
 CREATE TABLE [ReminderDetail] (
 	[reminderDetailID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[reminderFID] UNIQUEIDENTIFIER NULL,
@@ -2154,6 +2231,7 @@ CREATE TABLE [ReminderDetail] (
 )
 GO
 
+IF OBJECT_ID(N'ReminderFee') IS NULL
 CREATE TABLE [ReminderFee] (
 	[reminderFeeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[clientFID] INT NULL,
@@ -2164,21 +2242,25 @@ CREATE TABLE [ReminderFee] (
 )
 GO
 
+IF OBJECT_ID(N'ReminderMessage') IS NULL
 CREATE TABLE [ReminderMessage] (
 	[reminderMessageID] INT IDENTITY(1,1) PRIMARY KEY
 )
 GO
 
+IF OBJECT_ID(N'ReminderMessageTitle') IS NULL
 CREATE TABLE [ReminderMessageTitle] (
 	[reminderMessageTitleID] INT IDENTITY(1,1) PRIMARY KEY
 )
 GO
 
+IF OBJECT_ID(N'RepLanguage') IS NULL
 CREATE TABLE [RepLanguage] (
 	[repLanguageID] INT IDENTITY(1,1) PRIMARY KEY
 )
 GO
 
+IF OBJECT_ID(N'Report') IS NULL
 CREATE TABLE [Report] (
 	[ReportID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2193,6 +2275,7 @@ CREATE TABLE [Report] (
 )
 GO
 
+IF OBJECT_ID(N'ReportCollection') IS NULL
 CREATE TABLE [ReportCollection] (
 	[ReportCollectionID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2202,6 +2285,7 @@ CREATE TABLE [ReportCollection] (
 )
 GO
 
+IF OBJECT_ID(N'ReportCollectionItem') IS NULL
 CREATE TABLE [ReportCollectionItem] (
 	[ReportCollectionItemID] INT IDENTITY(1,1) PRIMARY KEY,
 	[filePath] NVARCHAR(255) NULL,
@@ -2211,11 +2295,13 @@ CREATE TABLE [ReportCollectionItem] (
 )
 GO
 
+IF OBJECT_ID(N'ReportBody') IS NULL
 CREATE TABLE [ReportBody] (
 	[reportBodyID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY
 )
 GO
 
+IF OBJECT_ID(N'ReportFilter') IS NULL
 CREATE TABLE [ReportFilter] (
 	[ReportFilterID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2227,6 +2313,7 @@ CREATE TABLE [ReportFilter] (
 )
 GO
 
+IF OBJECT_ID(N'ReportFilterBody') IS NULL
 CREATE TABLE [ReportFilterBody] (
 	[ReportFilterBodyID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccPeriodFID] INT NULL,
@@ -2235,6 +2322,7 @@ CREATE TABLE [ReportFilterBody] (
 )
 GO
 
+IF OBJECT_ID(N'ReportString') IS NULL
 CREATE TABLE [ReportString] (
 	[ReportStringID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2243,6 +2331,7 @@ CREATE TABLE [ReportString] (
 )
 GO
 
+IF OBJECT_ID(N'ReportTitle') IS NULL
 CREATE TABLE [ReportTitle] (
 	[ReportTitleID] INT IDENTITY(1,1) PRIMARY KEY,
 	[languageFID] INT NULL,
@@ -2250,6 +2339,7 @@ CREATE TABLE [ReportTitle] (
 )
 GO
 
+IF OBJECT_ID(N'ReportTransaction') IS NULL
 CREATE TABLE [ReportTransaction] (
 	[ReportTransactionID] INT IDENTITY(1,1) PRIMARY KEY,
 	[NewTransactionFID] INT NULL,
@@ -2260,6 +2350,7 @@ CREATE TABLE [ReportTransaction] (
 )
 GO
 
+IF OBJECT_ID(N'SelectField') IS NULL
 CREATE TABLE [SelectField] (
 	[SelectFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2274,6 +2365,7 @@ CREATE TABLE [SelectField] (
 )
 GO
 
+IF OBJECT_ID(N'StandingOrder') IS NULL
 CREATE TABLE [StandingOrder] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientID] INT NULL,
@@ -2282,6 +2374,7 @@ CREATE TABLE [StandingOrder] (
 )
 GO
 
+IF OBJECT_ID(N'Template') IS NULL
 CREATE TABLE [Template] (
 	[TemplateID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2295,6 +2388,7 @@ CREATE TABLE [Template] (
 )
 GO
 
+IF OBJECT_ID(N'TemplateClient') IS NULL
 CREATE TABLE [TemplateClient] (
 	[TemplateClientID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[ID] NVARCHAR(255) NULL,
@@ -2307,6 +2401,7 @@ CREATE TABLE [TemplateClient] (
 )
 GO
 
+IF OBJECT_ID(N'TemplateRecord') IS NULL
 CREATE TABLE [TemplateRecord] (
 	[TemplateRecordID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Fkey_Template] NVARCHAR(255) NULL,
@@ -2316,6 +2411,7 @@ CREATE TABLE [TemplateRecord] (
 )
 GO
 
+IF OBJECT_ID(N'Transaction') IS NULL
 CREATE TABLE [Transaction] (
 	[TransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[AfterVATPeriod] BIT NOT NULL DEFAULT 0,
@@ -2385,6 +2481,7 @@ CREATE TABLE [Transaction] (
 )
 GO
 
+IF OBJECT_ID(N'TransactionLink') IS NULL
 CREATE TABLE [TransactionLink] (
 	[TransactionLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Fkey_Transaction] NVARCHAR(255) NULL,
@@ -2405,6 +2502,7 @@ CREATE TABLE [TransactionLink] (
 )
 GO
 
+IF OBJECT_ID(N'UserFiscalYear') IS NULL
 CREATE TABLE [UserFiscalYear] (
 	[userFiscalYearID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccCyclePeriodFromDate] DATETIME NULL,
@@ -2467,6 +2565,7 @@ CREATE TABLE [UserFiscalYear] (
 )
 GO
 
+IF OBJECT_ID(N'Vat') IS NULL
 CREATE TABLE [Vat] (
 	[VatID] INT IDENTITY(1,1) PRIMARY KEY,
 	[accountCostCtr] NVARCHAR(255) NULL,
@@ -2497,6 +2596,7 @@ CREATE TABLE [Vat] (
 )
 GO
 
+IF OBJECT_ID(N'VATGroup') IS NULL
 CREATE TABLE [VATGroup] (
 	[ID] NVARCHAR(255) NOT NULL PRIMARY KEY,
 	[Code] NVARCHAR(255) NULL,
@@ -2509,6 +2609,7 @@ CREATE TABLE [VATGroup] (
 )
 GO
 
+IF OBJECT_ID(N'VATGroupDetail') IS NULL
 CREATE TABLE [VATGroupDetail] (
 	[VATGroupDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[TzVATFID] INT NULL,
@@ -2519,6 +2620,7 @@ CREATE TABLE [VATGroupDetail] (
 )
 GO
 
+IF OBJECT_ID(N'VATPeriod') IS NULL
 CREATE TABLE [VATPeriod] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2539,6 +2641,7 @@ CREATE TABLE [VATPeriod] (
 )
 GO
 
+IF OBJECT_ID(N'VATPeriodGroup') IS NULL
 CREATE TABLE [VATPeriodGroup] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[GroupGUID] UNIQUEIDENTIFIER NULL,
@@ -2552,6 +2655,7 @@ CREATE TABLE [VATPeriodGroup] (
 )
 GO
 
+IF OBJECT_ID(N'VATRate') IS NULL
 CREATE TABLE [VATRate] (
 	[VATRateID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountID] INT NULL,
@@ -2569,6 +2673,7 @@ CREATE TABLE [VATRate] (
 )
 GO
 
+IF OBJECT_ID(N'ZipCode') IS NULL
 CREATE TABLE [ZipCode] (
 	[ZipCodeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[CityName] NVARCHAR(255) NULL,
@@ -2578,9 +2683,11 @@ CREATE TABLE [ZipCode] (
 )
 GO
 
+IF NOT EXISTS (SELECT 1 FROM [DBInfo])
 INSERT INTO [DBInfo] ([dbVersion]) VALUES ('0.0.0.0')
 GO
 
 -- The product language (TzTypesSettings.ProductLanguageFID), as the server's Localization/English.xml gives it.
+IF NOT EXISTS (SELECT 1 FROM [LocLanguage] WHERE [Language] = 'en')
 INSERT INTO [LocLanguage] ([Name], [Language], [Version]) VALUES ('English', 'en', '1.0')
 GO
