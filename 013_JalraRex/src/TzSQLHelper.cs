@@ -1626,7 +1626,12 @@ namespace JalraRex
                             {
                                 // atnaujinti master DB jeigu nesutampa syncTime
                                 // OK
+                                // The master's values; the row keeps its IDs in this database (the master's are -1 and none).
+                                int userID = masterUser.userID;
+                                string dbID = masterUser.dbID;
                                 masterUser.Import(dbUser);
+                                masterUser.userID = userID;
+                                masterUser.dbID = dbID;
                                 masterUser.syncNeeded = true;
                             }
                         }
@@ -2013,7 +2018,8 @@ namespace JalraRex
                             // OK
                             if (serverUser.syncTime != userGroupMaster.syncTime)
                             {
-                                serverUser.Import(userGroupMaster);
+                                // The master's values; the row keeps its ID in this database (the master's are -1 and none).
+                                serverUser.Import(userGroupMaster, UpdUserGroupFilter ^ TzUserGroupFilter.userGroupID);
                                 serverUser.syncNeeded = true;
                             }
                         }

@@ -348,45 +348,7 @@ namespace Obbenix.Tests.AlmeDex
 				TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
 				Assert.Empty(Answer(() => panel.Select("users")));
 				DataGridView users = Find<DataGridView>(Find<Control>(form, "users"), "");
-				Assert.Empty(Answer(() => DoubleClick(users), dialog =>
-				{
-					if (dialog is TzFormUsers)
-					{
-						Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 1;
-						Find<Button>(dialog, "btn_NewGroup").PerformClick();
-						Assert.Equal("Clerks", Find<ComboBox>(dialog, "cb_Groups").Text);
-						Find<Button>(dialog, "btn_GroupRights").PerformClick();
-						Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 0;
-						Find<Button>(dialog, "btn_NewUser").PerformClick();
-						Assert.Equal("clerk", Find<ComboBox>(dialog, "cb_Users").Text);
-						Find<CheckBox>(dialog, "chb_ClientsAll").Checked = true;
-						dialog.Close();
-					}
-					else if (dialog is TzUserGroupForm)
-					{
-						Find<TextBox>(dialog, "tb_Name").Text = "Clerks";
-						Accept(dialog, dialog.AcceptButton);
-					}
-					else if (dialog is TzFormRights)
-					{
-						TreeView rights = Find<TreeView>(dialog, "tv_Rights");
-						rights.SelectedNode = Nodes(rights.Nodes[0].Nodes).First(n => n.Tag is TzSarInfo && ((TzSarInfo)n.Tag).area == TzAccessArea.Admin);
-						Find<CheckBox>(dialog, "chb_Select").Checked = false;
-						Find<Button>(dialog, "btn_Finish").PerformClick();
-					}
-					else if (dialog is TzUserAccountForm)
-					{
-						Find<TextBox>(dialog, "tb_Login").Text = "clerk";
-						Find<TextBox>(dialog, "tb_Name").Text = "Clerk";
-						Find<TextBox>(dialog, "tb_Password").Text = "pw";
-						Find<TextBox>(dialog, "tb_Verify").Text = "pw";
-						Find<ComboBox>(dialog, "cb_Groups").SelectedIndex = Find<ComboBox>(dialog, "cb_Groups").FindStringExact("Clerks");
-						Find<ComboBox>(dialog, "cb_Languages").SelectedIndex = 0;
-						Accept(dialog, Find<Button>(dialog, "btn_OK"));
-					}
-					else
-						dialog.Close();
-				}));
+				Assert.Empty(Answer(() => DoubleClick(users), NewGroupAndUser));
 				Assert.Contains("clerk", Find<global::PelriDor.TzGrid>(Find<Control>(form, "users"), "").Rows.Select(r => r["Login"].Value));
 				global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager.Address = agent.ServerAddress;
 				using (var clerk = new global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager { LoginName = "clerk" })
@@ -413,6 +375,53 @@ namespace Obbenix.Tests.AlmeDex
 				var master = new TzSQLHelper(null);
 				Assert.DoesNotContain(master.UserAccounts, u => u.login == "clerk");
 				Assert.DoesNotContain(master.UserGroups, g => g.name == "Clerks");
+			});
+		}
+
+		/// <summary>
+		/// A group changed on the users page (the rights of Clerks, whose user clerk has the client)
+		/// and a user changed by a login are synced into the client database by its check
+		/// (CheckForDatabase), which stays in use: clerk lists the client.
+		/// </summary>
+		[Fact]
+		public void AChangedGroupIsSyncedIntoTheClientDatabase()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				Assert.Empty(Answer(() => ((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("users")));
+				DataGridView users = Find<DataGridView>(Find<Control>(form, "users"), "");
+				Assert.Empty(Answer(() => DoubleClick(users), NewGroupAndUser));
+				Assert.Empty(Answer(() => DoubleClick(users), dialog =>
+				{
+					if (dialog is TzFormUsers)
+					{
+						Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 1;
+						ComboBox groups = Find<ComboBox>(dialog, "cb_Groups");
+						groups.SelectedIndex = groups.FindStringExact("Clerks");
+						Find<Button>(dialog, "btn_GroupRights").PerformClick();
+					}
+					else if (dialog is TzFormRights)
+						Find<Button>(dialog, "btn_Finish").PerformClick();
+					dialog.Close();
+				}));
+				// A login changes the user in the master database too.
+				global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager.Address = agent.ServerAddress;
+				using (var admin = new global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager { LoginName = "admin" })
+				{
+					admin.Settings.Password = "pass";
+					Assert.True(admin.Login(null, true), admin.LoginMsg);
+				}
+				string message = null;
+				TzCommandError result = TzCommandError.Unknown;
+				Answer(() => result = agent.CheckDB(form, new ObbenixDB(db, false, false), out message, true));
+				Assert.True(result == TzCommandError.OK, result + ": " + message);
+				using (var clerk = new global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager { LoginName = "clerk" })
+				{
+					clerk.Settings.Password = "pw";
+					Assert.True(clerk.Login(null, true), clerk.LoginMsg);
+					using (TzQuery answer = clerk.ProcessQuery(new TzQuery(TzCommand.GetClientList) { Empty = true }, false))
+						Assert.Equal(new object[] { "Demo" }, answer.DS.Tables["Client"].Rows.Cast<System.Data.DataRow>().Select(r => r["Name"]));
+				}
 			});
 		}
 
@@ -490,6 +499,51 @@ namespace Obbenix.Tests.AlmeDex
 					System.IO.File.Delete(file);
 				}
 			});
+		}
+
+		/// <summary>
+		/// The users dialog's part of the users page tests: a new group Clerks with the
+		/// administrators' rights less the administration's, a user clerk (password pw) of it with
+		/// every client.
+		/// </summary>
+		private static void NewGroupAndUser(Form dialog)
+		{
+			if (dialog is TzFormUsers)
+			{
+				Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 1;
+				Find<Button>(dialog, "btn_NewGroup").PerformClick();
+				Assert.Equal("Clerks", Find<ComboBox>(dialog, "cb_Groups").Text);
+				Find<Button>(dialog, "btn_GroupRights").PerformClick();
+				Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 0;
+				Find<Button>(dialog, "btn_NewUser").PerformClick();
+				Assert.Equal("clerk", Find<ComboBox>(dialog, "cb_Users").Text);
+				Find<CheckBox>(dialog, "chb_ClientsAll").Checked = true;
+				dialog.Close();
+			}
+			else if (dialog is TzUserGroupForm)
+			{
+				Find<TextBox>(dialog, "tb_Name").Text = "Clerks";
+				Accept(dialog, dialog.AcceptButton);
+			}
+			else if (dialog is TzFormRights)
+			{
+				TreeView rights = Find<TreeView>(dialog, "tv_Rights");
+				rights.SelectedNode = Nodes(rights.Nodes[0].Nodes).First(n => n.Tag is TzSarInfo && ((TzSarInfo)n.Tag).area == TzAccessArea.Admin);
+				Find<CheckBox>(dialog, "chb_Select").Checked = false;
+				Find<Button>(dialog, "btn_Finish").PerformClick();
+			}
+			else if (dialog is TzUserAccountForm)
+			{
+				Find<TextBox>(dialog, "tb_Login").Text = "clerk";
+				Find<TextBox>(dialog, "tb_Name").Text = "Clerk";
+				Find<TextBox>(dialog, "tb_Password").Text = "pw";
+				Find<TextBox>(dialog, "tb_Verify").Text = "pw";
+				Find<ComboBox>(dialog, "cb_Groups").SelectedIndex = Find<ComboBox>(dialog, "cb_Groups").FindStringExact("Clerks");
+				Find<ComboBox>(dialog, "cb_Languages").SelectedIndex = 0;
+				Accept(dialog, Find<Button>(dialog, "btn_OK"));
+			}
+			else
+				dialog.Close();
 		}
 
 		private static System.Collections.Generic.IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
