@@ -30,6 +30,8 @@ namespace IxtaVik
 			public ISynchronizeInvoke Context;
 			public Action<TzQuery> Callback;
 			public bool WithInvoke;
+			/// <summary>The sent query's Sender, which its answer carries (the callbacks read their query data there).</summary>
+			public object Sender;
 		}
 
 		private readonly ConcurrentDictionary<Guid, PendingQuery> pending = new ConcurrentDictionary<Guid, PendingQuery>();
@@ -318,6 +320,7 @@ namespace IxtaVik
 			if (query.QueryType != TzQueryType.Snd && pending.TryRemove(query.ID, out item))
 			{
 				item.Reply = query;
+				query.Sender = item.Sender;
 				if (item.Callback != null)
 				{
 					SynchronizationContext context = synchronizationContext;
@@ -345,6 +348,7 @@ namespace IxtaVik
 		{
 			if (!IsConnected)
 				throw new IOException(GetErrorMessage(TzCommandError.DISCONNECT_REQUIRED));
+			item.Sender = query.Sender;
 			pending[query.ID] = item;
 			SendData(query);
 			lock (sendSync)

@@ -84,6 +84,7 @@ namespace IxtaVik
 		DBBackupBatch,
 		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)]
 		DBClients,
+		[TzCommand(TzAccessArea.App, TzAccessMethod.Update, false, true)]
 		DBShrink,
 		[TzCommand(TzAccessArea.App, TzAccessMethod.Read, false)]
 		DBUsers,

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using IxtaVik;
 
@@ -21,16 +22,21 @@ namespace JalraRex
 		/// <summary>Rebuilds every index of the database's tables, then shrinks the database; a failure is logged and its message reported.</summary>
 		public static TzCommandError ReindexShrinkDB(TzNetClient TZ_CI, ObbenixDB db)
 		{
-			const string sql = "DECLARE @sql nvarchar(max) = N''; "
-				+ "SELECT @sql = @sql + N'ALTER INDEX ALL ON ' + QUOTENAME(s.name) + N'.' + QUOTENAME(t.name) + N' REBUILD; ' FROM sys.tables t JOIN sys.schemas s ON s.schema_id = t.schema_id; "
-				+ "EXEC (@sql); DBCC SHRINKDATABASE (0);";
 			try
 			{
 				using (SqlConnection connection = new SqlConnection(GetConnectionString(db)))
-				using (SqlCommand command = new SqlCommand(sql, connection) { CommandTimeout = 0 })
 				{
 					connection.Open();
-					command.ExecuteNonQuery();
+					List<string> tables = new List<string>();
+					using (SqlCommand command = new SqlCommand("SELECT name FROM sys.tables", connection))
+					using (SqlDataReader reader = command.ExecuteReader())
+						while (reader.Read())
+							tables.Add(reader.GetString(0));
+					foreach (string table in tables)
+						using (SqlCommand command = new SqlCommand("ALTER INDEX ALL ON [" + table.Replace("]", "]]") + "] REBUILD", connection) { CommandTimeout = 0 })
+							command.ExecuteNonQuery();
+					using (SqlCommand command = new SqlCommand("DBCC SHRINKDATABASE (0)", connection) { CommandTimeout = 0 })
+						command.ExecuteNonQuery();
 				}
 				return TzCommandError.OK;
 			}

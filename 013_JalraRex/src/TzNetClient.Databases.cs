@@ -79,6 +79,30 @@ namespace JalraRex
 		}
 
 		/// <summary>
+		/// The database page's Reindex/Shrink of a database of the instance (ShrinkDBQueryData: its
+		/// ID), as the automation's action does it; the answer is the database's state afterwards
+		/// (as the page's figures: its clients and users, active, size).
+		/// </summary>
+		internal TzCommandError bllDBShrink()
+		{
+			ShrinkDBQueryData d = new ShrinkDBQueryData();
+			if ((d.err = d.ServerRead(readQuery)) == TzCommandError.None)
+			{
+				ObbenixDB db = InstanceSettings.DBSettings.GetDB(d.dbID);
+				d.err = db == null ? TzCommandError.CannotFindDB : SQLServerQueries.ReindexShrinkDB(this, db);
+				if (d.err == TzCommandError.OK)
+				{
+					d.countClients = sqlHelper.ClientCache.Count(c => string.Equals(c[TzClientFrnFilter.dbID].StringTrimValue, db.ID, StringComparison.OrdinalIgnoreCase));
+					d.countUsers = sqlHelper.GetDBUsersByDBID(db.ID).Count;
+					d.isInactive = db.IsInactive;
+					d.dbSize = db.DatabaseSize;
+				}
+			}
+			d.ServerSend(sendQuery);
+			return d.err;
+		}
+
+		/// <summary>
 		/// Backs the database up into backupPath (empty: the server's backup folder, in subDir),
 		/// giving the path and size of the backup written; writeLog logs it in the server's log.
 		/// </summary>

@@ -3,7 +3,8 @@
 // @@version, master.dbo.sysdatabases, case-insensitive text columns, IDENTITY, SCOPE_IDENTITY, OBJECT_ID,
 // DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) and CAST(... AS decimal) columns typed so, CAST(NULL AS nvarchar) typed text,
 // CAST(... AS uniqueidentifier) as text; for SMO: CONVERT, @@microsoftversion, sysname, sys.* of database.sys.*,
-// OBJECT_ID of a name in another database, IF/ELSE and BEGIN ... END as statements of their own).
+// OBJECT_ID of a name in another database, IF/ELSE and BEGIN ... END as statements of their own; sys.tables,
+// ALTER INDEX ... REBUILD and DBCC SHRINKDATABASE as REINDEX and VACUUM).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -236,6 +237,11 @@ namespace SqlServerStandIn
             readsDatabases = false;
             var tokens = new List<Token>(input.Select(t => new Token { Kind = t.Kind, Text = t.Text, Lead = t.Lead }));
             bool createTable = tokens.Count > 1 && tokens[0].Upper == "CREATE" && tokens[1].Upper == "TABLE";
+            // ALTER INDEX ALL ON t REBUILD and DBCC SHRINKDATABASE: SQLite's REINDEX t and VACUUM.
+            if (tokens[0].Upper == "ALTER" && tokens.Count > 4 && tokens[1].Upper == "INDEX" && tokens[tokens.Count - 1].Upper == "REBUILD")
+                return "REINDEX " + tokens[tokens.Count - 2].Text;
+            if (tokens[0].Upper == "DBCC" && tokens.Count > 1 && tokens[1].Upper == "SHRINKDATABASE")
+                return "VACUUM";
             // DBCC CHECKIDENT ('t', RESEED, n): the next key of t follows n.
             if (tokens[0].Upper == "DBCC" && tokens.Count > 7)
                 return "UPDATE sqlite_sequence SET seq = " + tokens[7].Text + " WHERE name = " + tokens[3].Text;
@@ -314,6 +320,8 @@ namespace SqlServerStandIn
                     tokens.RemoveRange(i, drop);
                     if (sys && tokens[i].Name.Equals("databases", StringComparison.OrdinalIgnoreCase))
                         tokens[i].Text = "sysdatabases";
+                    else if (sys && tokens[i].Name.Equals("tables", StringComparison.OrdinalIgnoreCase))
+                        tokens[i].Text = "(SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%')"; // the database's tables
                     else if (sys)
                     {
                         tokens[i].Text = tokens[i].Name.Equals("database_files", StringComparison.OrdinalIgnoreCase) ? "temp.master_files" : "temp." + tokens[i].Text;

@@ -307,6 +307,26 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
+		/// The database page's Reindex/Shrink button (DBShrink) reindexes and shrinks the database;
+		/// its row then shows the state the server answers (OK, its client and user) and the agent
+		/// stays logged in.
+		/// </summary>
+		[Fact]
+		public void DatabasePageReindexesAndShrinksADatabase()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
+				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
+				grid.SelectedRow = grid.Rows[0];
+				Assert.Empty(Answer(() => form.GetType().GetMethod("gbtnShrinkDB_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty })));
+				Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return grid.Rows[0]["state"].Value != null; }, TimeSpan.FromSeconds(20)));
+				Assert.Equal(new object[] { "OK", 1, 1 }, new[] { grid.Rows[0]["state"].Value, grid.Rows[0]["countClients"].Value, grid.Rows[0]["countUsers"].Value });
+				Assert.True(agent.IsLogined);
+			});
+		}
+
+		/// <summary>
 		/// The licence pages show the unlicensed state (the licence stand-in refuses every licence):
 		/// the server licence page its installation code, the company licences page no licence and
 		/// no licence key; a new company licence is refused by the licence service (a message box)

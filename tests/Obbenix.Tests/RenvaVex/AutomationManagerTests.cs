@@ -81,6 +81,22 @@ namespace Obbenix.Tests.RenvaVex
 		}
 
 		/// <summary>
+		/// A Reindex/Shrink task of all databases (the automation page's DBRebuildIndexesSettings)
+		/// rebuilds the indexes of the client database and shrinks it through the server's database
+		/// job (SQLServerQueries.ReindexShrinkDB).
+		/// </summary>
+		[Fact]
+		public void ReindexShrinkTaskRebuildsAndShrinksTheDatabases()
+		{
+			StandInDatabase.WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) =>
+			{
+				var task = new AutomationTask(new DBRebuildIndexesSettings { AllDatabases = true }) { Name = "Reindex" };
+				Run(server, task);
+				Assert.True(task.IsLastSuccessfull, task.LastError);
+			});
+		}
+
+		/// <summary>
 		/// A database backup task runs in the server's internal session without a client and hands its
 		/// databases to the server's database job (Script_ExecInObbenixService), which backs up each
 		/// one through SMO. SMO's backup sends BACKUP DATABASE, which the SQL Server stand-in does not
