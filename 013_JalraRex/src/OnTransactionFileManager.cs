@@ -1616,6 +1616,11 @@ namespace JalraRex
 					if (err != TzCommandError.NoError)
 						return err;
 
+					// The client's document storages (its DMS profile, kept in its config).
+					DMSManager dmsManager;
+					if ((err = GetDMSManager(TZ_CI, clientID, out dmsManager)) != TzCommandError.NoError)
+						return err;
+					dmsManager.SetDMSFlags(table.Rows[0]);
 					if (!DMSManager.IsDMSActivated(table.Rows[0]))
 					{
 						return err = TzCommandError.DMSNotActivated;

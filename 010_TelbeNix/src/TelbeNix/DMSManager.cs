@@ -422,6 +422,19 @@ namespace TelbeNix
         }
 
         /// <summary>
+        /// Sets on the client row the document-storage flags of this manager's storages (the
+        /// client's DMS profile): incoming (payables) and outgoing (receivables) invoices, the
+        /// postings' documents (transactions) and the reports.
+        /// </summary>
+        public void SetDMSFlags(TzDataRow clientRow)
+        {
+            clientRow[TzClientFrnFilter.TrustedDownloadInputDMS].Value = PayablesSettings != null;
+            clientRow[TzClientFrnFilter.TrustedDownloadOutputDMS].Value = ReceivablesSettings != null;
+            clientRow[TzClientFrnFilter.TrustedDownloadTrustedDMS].Value = TransactionSettings != null;
+            clientRow[TzClientFrnFilter.TrustedDownloadReportDMS].Value = IsReportSettingsExists();
+        }
+
+        /// <summary>
         /// True if any one of the five document-storage flags is set on the client row.
         /// </summary>
         public static bool IsDMSActivated(TzDataRow clientRow)
