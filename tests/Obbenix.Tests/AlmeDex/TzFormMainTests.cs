@@ -201,8 +201,9 @@ namespace Obbenix.Tests.AlmeDex
 		/// <summary>
 		/// The database page lists the instance's database (its state, its client and user, as the
 		/// server's settings tell them; its count cells list them); a database built from the schema script
-		/// is added as an existing one (the page's register item) and passes the agent's check
-		/// (CheckForDatabase), which the server's entry of it then tells.
+		/// by hand (its version 0.0.0.0, older than the scripts) is added as an existing one (the page's
+		/// register item) and the agent's check (CheckForDatabase) brings it up to the scripts' version,
+		/// which the server's entry of it then tells.
 		/// </summary>
 		[Fact]
 		public void DatabasePageListsChecksAndAddsAnExistingDatabase()
@@ -216,6 +217,7 @@ namespace Obbenix.Tests.AlmeDex
 					new System.Data.SqlClient.SqlCommand("CREATE DATABASE Ledger", cn).ExecuteNonQuery();
 					cn.ChangeDatabase("Ledger");
 					StandInDatabase.CreateSchema(cn);
+					new System.Data.SqlClient.SqlCommand("UPDATE DBInfo SET dbVersion = '0.0.0.0'", cn).ExecuteNonQuery();
 				}
 				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
 				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
@@ -256,6 +258,7 @@ namespace Obbenix.Tests.AlmeDex
 					Assert.Empty(Answer(() => result = agent.CheckDB(form, new ObbenixDB(ledger, false, false), out message, true)).Where(t => result == TzCommandError.OK));
 					Assert.True(result == TzCommandError.OK, result + ": " + message);
 					Assert.False(TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).IsCheckNeeded, message);
+					Assert.Equal(TzServer.GetScriptFiles(null).Last().Version, TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).dbVersion);
 				}
 				finally
 				{
