@@ -39,7 +39,7 @@ namespace JalraRex
 			}
 		}
 
-		/// <summary>Creates the database with the suite's schema and registers it in the instance.</summary>
+		/// <summary>Creates the database with the suite's schema, registers it in the instance and takes it into use.</summary>
 		private TzCommandError DBCreate(ObbenixDB db, out string msg)
 		{
 			using (TzSQLManager sqlManager = new TzSQLManager())
@@ -53,7 +53,8 @@ namespace JalraRex
 			db.isNew = false;
 			InstanceSettings.DBSettings.AddDB(db, true);
 			TzServer.Settings.SaveInstance(InstanceSettings, OnServerSettingsChanged);
-			return TzCommandError.OK;
+			// Made at the scripts' version, it is taken into use as NewDatabase does.
+			return ActivateDB(db, false, true, false, null);
 		}
 
 		/// <summary>Drops the database; unregisterDB also takes it out of the instance.</summary>
@@ -75,6 +76,30 @@ namespace JalraRex
 				TzServer.Settings.SaveInstance(InstanceSettings, OnServerSettingsChanged);
 			}
 			return TzCommandError.OK;
+		}
+
+		/// <summary>
+		/// The database page's Reindex/Shrink of a database of the instance (ShrinkDBQueryData: its
+		/// ID), as the automation's action does it; the answer is the database's state afterwards
+		/// (as the page's figures: its clients and users, active, size).
+		/// </summary>
+		internal TzCommandError bllDBShrink()
+		{
+			ShrinkDBQueryData d = new ShrinkDBQueryData();
+			if ((d.err = d.ServerRead(readQuery)) == TzCommandError.None)
+			{
+				ObbenixDB db = InstanceSettings.DBSettings.GetDB(d.dbID);
+				d.err = db == null ? TzCommandError.CannotFindDB : SQLServerQueries.ReindexShrinkDB(this, db);
+				if (d.err == TzCommandError.OK)
+				{
+					d.countClients = sqlHelper.ClientCache.Count(c => string.Equals(c[TzClientFrnFilter.dbID].StringTrimValue, db.ID, StringComparison.OrdinalIgnoreCase));
+					d.countUsers = sqlHelper.GetDBUsersByDBID(db.ID).Count;
+					d.isInactive = db.IsInactive;
+					d.dbSize = db.DatabaseSize;
+				}
+			}
+			d.ServerSend(sendQuery);
+			return d.err;
 		}
 
 		/// <summary>

@@ -144,10 +144,11 @@ namespace Obbenix.Tests.AlmeDex
 		/// <summary>
 		/// The tray's password item opens the system login page: a new password that its
 		/// verification doesn't repeat is refused (a message box), then the right one is saved by
-		/// the server and the agent keeps its new pass key.
+		/// the server and the agent keeps its new pass key, with which it logs in again (the tray's
+		/// logout and login, the login dialog taking the new password).
 		/// </summary>
 		[Fact]
-		public void SystemPasswordChangeRefusesAMismatch()
+		public void SystemPasswordChangeRefusesAMismatchAndLogsInWithTheNewOne()
 		{
 			WithAgentWindow((agent, form, server, db) =>
 			{
@@ -162,6 +163,12 @@ namespace Obbenix.Tests.AlmeDex
 				Assert.False(Find<Panel>(form, "panelSysPassword").Visible);
 				Assert.Equal("new", TzServer.Settings.Current.SysPassword);
 				Assert.NotEqual(passKey, agent.PassKey);
+				Click(agent, "mi_Logout", () => !agent.IsLogined);
+				Assert.Empty(Answer(() => Click(agent, "mi_Login", () => agent.IsLogined), dialog =>
+				{
+					Descendants(dialog).OfType<TextBox>().Single(t => t.UseSystemPasswordChar).Text = "new";
+					dialog.AcceptButton.PerformClick();
+				}));
 			});
 		}
 
@@ -194,8 +201,9 @@ namespace Obbenix.Tests.AlmeDex
 		/// <summary>
 		/// The database page lists the instance's database (its state, its client and user, as the
 		/// server's settings tell them; its count cells list them); a database built from the schema script
-		/// is added as an existing one (the page's register item) and passes the agent's check
-		/// (CheckForDatabase), which the server's entry of it then tells.
+		/// by hand (its version 0.0.0.0, older than the scripts) is added as an existing one (the page's
+		/// register item) and the agent's check (CheckForDatabase) brings it up to the scripts' version,
+		/// which the server's entry of it then tells.
 		/// </summary>
 		[Fact]
 		public void DatabasePageListsChecksAndAddsAnExistingDatabase()
@@ -209,6 +217,7 @@ namespace Obbenix.Tests.AlmeDex
 					new System.Data.SqlClient.SqlCommand("CREATE DATABASE Ledger", cn).ExecuteNonQuery();
 					cn.ChangeDatabase("Ledger");
 					StandInDatabase.CreateSchema(cn);
+					new System.Data.SqlClient.SqlCommand("UPDATE DBInfo SET dbVersion = '0.0.0.0'", cn).ExecuteNonQuery();
 				}
 				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
 				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
@@ -249,11 +258,74 @@ namespace Obbenix.Tests.AlmeDex
 					Assert.Empty(Answer(() => result = agent.CheckDB(form, new ObbenixDB(ledger, false, false), out message, true)).Where(t => result == TzCommandError.OK));
 					Assert.True(result == TzCommandError.OK, result + ": " + message);
 					Assert.False(TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).IsCheckNeeded, message);
+					Assert.Equal(TzServer.GetScriptFiles(null).Last().Version, TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).dbVersion);
 				}
 				finally
 				{
 					TzServer.Settings.Current.DBSettings.RemoveDB(ledger);
 				}
+			});
+		}
+
+		/// <summary>
+		/// The database page's register item makes a new database (CreateDataBase, the server's
+		/// default path): SMO creates it on the SQL Server with the schema scripts at their
+		/// version, the server registers it and the page lists it.
+		/// </summary>
+		[Fact]
+		public void DatabasePageCreatesANewDatabase()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
+				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
+				var texts = Answer(() => Field<ToolStripItem>(form, "mi_RegisterNewDatabase").PerformClick(), dialog =>
+				{
+					Field<ComboBox>(dialog, "cb_Instance").Text = db.Instance;
+					Field<ComboBox>(dialog, "cb_Database").Text = "Annual";
+					Field<TextBox>(dialog, "tb_Login").Text = db.Login;
+					Field<TextBox>(dialog, "tb_Password").Text = db.Password;
+					dialog.AcceptButton.PerformClick();
+				});
+				ObbenixDB annual = TzServer.Settings.Current.DBSettings.Databases.SingleOrDefault(d => d.Database == "Annual");
+				try
+				{
+					Assert.True(annual != null, string.Join("; ", texts));
+					Assert.Equal(new object[] { db.Database, "Annual" }, grid.Rows.Select(r => r["database"].Value));
+					// Both databases are in use.
+					Assert.All(new[] { annual, TzServer.Settings.Current.DBSettings.GetDB(db.ID) }, d => Assert.False(d.IsCheckNeeded || d.IsInactive, d.ID));
+					var builder = new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = "Annual", UserID = db.Login, Password = db.Password, Pooling = false };
+					using (var cn = new System.Data.SqlClient.SqlConnection(builder.ToString()))
+					{
+						cn.Open();
+						Assert.Equal(TzServer.GetScriptFiles(null).Last().Version.ToString(), new System.Data.SqlClient.SqlCommand("SELECT dbVersion FROM DBInfo", cn).ExecuteScalar());
+					}
+				}
+				finally
+				{
+					if (annual != null)
+						TzServer.Settings.Current.DBSettings.RemoveDB(annual);
+				}
+			});
+		}
+
+		/// <summary>
+		/// The database page's Reindex/Shrink button (DBShrink) reindexes and shrinks the database;
+		/// its row then shows the state the server answers (OK, its client and user) and the agent
+		/// stays logged in.
+		/// </summary>
+		[Fact]
+		public void DatabasePageReindexesAndShrinksADatabase()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
+				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
+				grid.SelectedRow = grid.Rows[0];
+				Assert.Empty(Answer(() => form.GetType().GetMethod("gbtnShrinkDB_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty })));
+				Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return grid.Rows[0]["state"].Value != null; }, TimeSpan.FromSeconds(20)));
+				Assert.Equal(new object[] { "OK", 1, 1 }, new[] { grid.Rows[0]["state"].Value, grid.Rows[0]["countClients"].Value, grid.Rows[0]["countUsers"].Value });
+				Assert.True(agent.IsLogined);
 			});
 		}
 
@@ -299,45 +371,7 @@ namespace Obbenix.Tests.AlmeDex
 				TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
 				Assert.Empty(Answer(() => panel.Select("users")));
 				DataGridView users = Find<DataGridView>(Find<Control>(form, "users"), "");
-				Assert.Empty(Answer(() => DoubleClick(users), dialog =>
-				{
-					if (dialog is TzFormUsers)
-					{
-						Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 1;
-						Find<Button>(dialog, "btn_NewGroup").PerformClick();
-						Assert.Equal("Clerks", Find<ComboBox>(dialog, "cb_Groups").Text);
-						Find<Button>(dialog, "btn_GroupRights").PerformClick();
-						Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 0;
-						Find<Button>(dialog, "btn_NewUser").PerformClick();
-						Assert.Equal("clerk", Find<ComboBox>(dialog, "cb_Users").Text);
-						Find<CheckBox>(dialog, "chb_ClientsAll").Checked = true;
-						dialog.Close();
-					}
-					else if (dialog is TzUserGroupForm)
-					{
-						Find<TextBox>(dialog, "tb_Name").Text = "Clerks";
-						Accept(dialog, dialog.AcceptButton);
-					}
-					else if (dialog is TzFormRights)
-					{
-						TreeView rights = Find<TreeView>(dialog, "tv_Rights");
-						rights.SelectedNode = Nodes(rights.Nodes[0].Nodes).First(n => n.Tag is TzSarInfo && ((TzSarInfo)n.Tag).area == TzAccessArea.Admin);
-						Find<CheckBox>(dialog, "chb_Select").Checked = false;
-						Find<Button>(dialog, "btn_Finish").PerformClick();
-					}
-					else if (dialog is TzUserAccountForm)
-					{
-						Find<TextBox>(dialog, "tb_Login").Text = "clerk";
-						Find<TextBox>(dialog, "tb_Name").Text = "Clerk";
-						Find<TextBox>(dialog, "tb_Password").Text = "pw";
-						Find<TextBox>(dialog, "tb_Verify").Text = "pw";
-						Find<ComboBox>(dialog, "cb_Groups").SelectedIndex = Find<ComboBox>(dialog, "cb_Groups").FindStringExact("Clerks");
-						Find<ComboBox>(dialog, "cb_Languages").SelectedIndex = 0;
-						Accept(dialog, Find<Button>(dialog, "btn_OK"));
-					}
-					else
-						dialog.Close();
-				}));
+				Assert.Empty(Answer(() => DoubleClick(users), NewGroupAndUser));
 				Assert.Contains("clerk", Find<global::PelriDor.TzGrid>(Find<Control>(form, "users"), "").Rows.Select(r => r["Login"].Value));
 				global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager.Address = agent.ServerAddress;
 				using (var clerk = new global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager { LoginName = "clerk" })
@@ -364,6 +398,53 @@ namespace Obbenix.Tests.AlmeDex
 				var master = new TzSQLHelper(null);
 				Assert.DoesNotContain(master.UserAccounts, u => u.login == "clerk");
 				Assert.DoesNotContain(master.UserGroups, g => g.name == "Clerks");
+			});
+		}
+
+		/// <summary>
+		/// A group changed on the users page (the rights of Clerks, whose user clerk has the client)
+		/// and a user changed by a login are synced into the client database by its check
+		/// (CheckForDatabase), which stays in use: clerk lists the client.
+		/// </summary>
+		[Fact]
+		public void AChangedGroupIsSyncedIntoTheClientDatabase()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				Assert.Empty(Answer(() => ((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("users")));
+				DataGridView users = Find<DataGridView>(Find<Control>(form, "users"), "");
+				Assert.Empty(Answer(() => DoubleClick(users), NewGroupAndUser));
+				Assert.Empty(Answer(() => DoubleClick(users), dialog =>
+				{
+					if (dialog is TzFormUsers)
+					{
+						Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 1;
+						ComboBox groups = Find<ComboBox>(dialog, "cb_Groups");
+						groups.SelectedIndex = groups.FindStringExact("Clerks");
+						Find<Button>(dialog, "btn_GroupRights").PerformClick();
+					}
+					else if (dialog is TzFormRights)
+						Find<Button>(dialog, "btn_Finish").PerformClick();
+					dialog.Close();
+				}));
+				// A login changes the user in the master database too.
+				global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager.Address = agent.ServerAddress;
+				using (var admin = new global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager { LoginName = "admin" })
+				{
+					admin.Settings.Password = "pass";
+					Assert.True(admin.Login(null, true), admin.LoginMsg);
+				}
+				string message = null;
+				TzCommandError result = TzCommandError.Unknown;
+				Answer(() => result = agent.CheckDB(form, new ObbenixDB(db, false, false), out message, true));
+				Assert.True(result == TzCommandError.OK, result + ": " + message);
+				using (var clerk = new global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager { LoginName = "clerk" })
+				{
+					clerk.Settings.Password = "pw";
+					Assert.True(clerk.Login(null, true), clerk.LoginMsg);
+					using (TzQuery answer = clerk.ProcessQuery(new TzQuery(TzCommand.GetClientList) { Empty = true }, false))
+						Assert.Equal(new object[] { "Demo" }, answer.DS.Tables["Client"].Rows.Cast<System.Data.DataRow>().Select(r => r["Name"]));
+				}
 			});
 		}
 
@@ -485,6 +566,51 @@ namespace Obbenix.Tests.AlmeDex
 					System.IO.File.Delete(file);
 				}
 			});
+		}
+
+		/// <summary>
+		/// The users dialog's part of the users page tests: a new group Clerks with the
+		/// administrators' rights less the administration's, a user clerk (password pw) of it with
+		/// every client.
+		/// </summary>
+		private static void NewGroupAndUser(Form dialog)
+		{
+			if (dialog is TzFormUsers)
+			{
+				Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 1;
+				Find<Button>(dialog, "btn_NewGroup").PerformClick();
+				Assert.Equal("Clerks", Find<ComboBox>(dialog, "cb_Groups").Text);
+				Find<Button>(dialog, "btn_GroupRights").PerformClick();
+				Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 0;
+				Find<Button>(dialog, "btn_NewUser").PerformClick();
+				Assert.Equal("clerk", Find<ComboBox>(dialog, "cb_Users").Text);
+				Find<CheckBox>(dialog, "chb_ClientsAll").Checked = true;
+				dialog.Close();
+			}
+			else if (dialog is TzUserGroupForm)
+			{
+				Find<TextBox>(dialog, "tb_Name").Text = "Clerks";
+				Accept(dialog, dialog.AcceptButton);
+			}
+			else if (dialog is TzFormRights)
+			{
+				TreeView rights = Find<TreeView>(dialog, "tv_Rights");
+				rights.SelectedNode = Nodes(rights.Nodes[0].Nodes).First(n => n.Tag is TzSarInfo && ((TzSarInfo)n.Tag).area == TzAccessArea.Admin);
+				Find<CheckBox>(dialog, "chb_Select").Checked = false;
+				Find<Button>(dialog, "btn_Finish").PerformClick();
+			}
+			else if (dialog is TzUserAccountForm)
+			{
+				Find<TextBox>(dialog, "tb_Login").Text = "clerk";
+				Find<TextBox>(dialog, "tb_Name").Text = "Clerk";
+				Find<TextBox>(dialog, "tb_Password").Text = "pw";
+				Find<TextBox>(dialog, "tb_Verify").Text = "pw";
+				Find<ComboBox>(dialog, "cb_Groups").SelectedIndex = Find<ComboBox>(dialog, "cb_Groups").FindStringExact("Clerks");
+				Find<ComboBox>(dialog, "cb_Languages").SelectedIndex = 0;
+				Accept(dialog, Find<Button>(dialog, "btn_OK"));
+			}
+			else
+				dialog.Close();
 		}
 
 		private static System.Collections.Generic.IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)

@@ -1,11 +1,14 @@
 -- The schema of a client database in its plainest form: the tables and columns the server's code
--- uses (the filter enums name them), written for the first database version.
+-- uses (the filter enums name them), written for the first database version. It leaves what a database
+-- holds already: the server's check runs it on one made from it by hand, whose version is still 0.0.0.0.
 
+IF OBJECT_ID(N'DBInfo') IS NULL
 CREATE TABLE [DBInfo] (
 	[dbVersion] NVARCHAR(255) NULL
 )
 GO
 
+IF OBJECT_ID(N'UserGroup') IS NULL
 CREATE TABLE [UserGroup] (
 	[UserGroupID] INT IDENTITY(1,1) PRIMARY KEY,
 	[accessRights] NVARCHAR(MAX) NULL,
@@ -22,6 +25,7 @@ CREATE TABLE [UserGroup] (
 )
 GO
 
+IF OBJECT_ID(N'UserAccount') IS NULL
 CREATE TABLE [UserAccount] (
 	[UserID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountName] NVARCHAR(255) NULL,
@@ -102,6 +106,7 @@ CREATE TABLE [UserAccount] (
 )
 GO
 
+IF OBJECT_ID(N'Client') IS NULL
 CREATE TABLE [Client] (
 	[ClientID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Address1] NVARCHAR(255) NULL,
@@ -191,6 +196,7 @@ CREATE TABLE [Client] (
 )
 GO
 
+IF OBJECT_ID(N'UserClient') IS NULL
 CREATE TABLE [UserClient] (
 	[userClientID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccessLAccount] INT NULL,
@@ -252,6 +258,7 @@ CREATE TABLE [UserClient] (
 )
 GO
 
+IF OBJECT_ID(N'LocLanguage') IS NULL
 CREATE TABLE [LocLanguage] (
 	[locLanguageID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Language] NVARCHAR(255) NULL,
@@ -262,6 +269,7 @@ CREATE TABLE [LocLanguage] (
 )
 GO
 
+IF OBJECT_ID(N'Localization') IS NULL
 CREATE TABLE [Localization] (
 	[localizationID] UNIQUEIDENTIFIER PRIMARY KEY,
 	[LangID] INT NULL,
@@ -274,6 +282,7 @@ CREATE TABLE [Localization] (
 )
 GO
 
+IF OBJECT_ID(N'LocTreeItem') IS NULL
 CREATE TABLE [LocTreeItem] (
 	[locTreeItemID] INT IDENTITY(1,1) PRIMARY KEY,
 	[date] DATETIME NULL,
@@ -297,6 +306,7 @@ CREATE TABLE [LocTreeItem] (
 )
 GO
 
+IF OBJECT_ID(N'FiscalYear') IS NULL
 CREATE TABLE [FiscalYear] (
 	[FiscalYearID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountingKindFID] INT NULL,
@@ -343,6 +353,7 @@ CREATE TABLE [FiscalYear] (
 )
 GO
 
+IF OBJECT_ID(N'TemplateSettings') IS NULL
 CREATE TABLE [TemplateSettings] (
 	[ID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[body] NVARCHAR(MAX) NULL,
@@ -361,6 +372,7 @@ CREATE TABLE [TemplateSettings] (
 )
 GO
 
+IF OBJECT_ID(N'Account') IS NULL
 CREATE TABLE [Account] (
 	[AccountID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
@@ -417,6 +429,7 @@ CREATE TABLE [Account] (
 )
 GO
 
+IF OBJECT_ID(N'AccountArea') IS NULL
 CREATE TABLE [AccountArea] (
 	[AccountAreaID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
@@ -441,12 +454,14 @@ CREATE TABLE [AccountArea] (
 )
 GO
 
+IF OBJECT_ID(N'AccountType') IS NULL
 CREATE TABLE [AccountType] (
 	[AccountTypeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[creditDebit] NVARCHAR(255) NULL
 )
 GO
 
+IF OBJECT_ID(N'Assignment') IS NULL
 CREATE TABLE [Assignment] (
 	[AssignmentID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountID] INT NULL,
@@ -469,6 +484,7 @@ CREATE TABLE [Assignment] (
 )
 GO
 
+IF OBJECT_ID(N'AutoText') IS NULL
 CREATE TABLE [AutoText] (
 	[AutoTextID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -477,6 +493,7 @@ CREATE TABLE [AutoText] (
 )
 GO
 
+IF OBJECT_ID(N'Balance') IS NULL
 CREATE TABLE [Balance] (
 	[BalanceID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
@@ -508,6 +525,7 @@ CREATE TABLE [Balance] (
 )
 GO
 
+IF OBJECT_ID(N'Bank') IS NULL
 CREATE TABLE [Bank] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BankCode] NVARCHAR(255) NULL,
@@ -537,6 +555,7 @@ CREATE TABLE [Bank] (
 )
 GO
 
+IF OBJECT_ID(N'BankAccount') IS NULL
 CREATE TABLE [BankAccount] (
 	[BankAccountID] INT IDENTITY(1,1) PRIMARY KEY,
 	[accLocalNoteFID] INT NULL,
@@ -560,6 +579,7 @@ CREATE TABLE [BankAccount] (
 )
 GO
 
+IF OBJECT_ID(N'BankConnectionSettings') IS NULL
 CREATE TABLE [BankConnectionSettings] (
 	[Id] INT IDENTITY(1,1) PRIMARY KEY,
 	[Client] NVARCHAR(255) NULL,
@@ -570,6 +590,7 @@ CREATE TABLE [BankConnectionSettings] (
 )
 GO
 
+IF OBJECT_ID(N'BankLink') IS NULL
 CREATE TABLE [BankLink] (
 	[Id] INT IDENTITY(1,1) PRIMARY KEY,
 	[PostingFID] INT NULL,
@@ -579,6 +600,7 @@ CREATE TABLE [BankLink] (
 )
 GO
 
+IF OBJECT_ID(N'Budget') IS NULL
 CREATE TABLE [Budget] (
 	[BudgetID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BudgetFlag] BIT NOT NULL DEFAULT 0,
@@ -589,6 +611,7 @@ CREATE TABLE [Budget] (
 )
 GO
 
+IF OBJECT_ID(N'BudgetPeriod') IS NULL
 CREATE TABLE [BudgetPeriod] (
 	[BudgetPeriodID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -605,6 +628,7 @@ CREATE TABLE [BudgetPeriod] (
 )
 GO
 
+IF OBJECT_ID(N'COA') IS NULL
 CREATE TABLE [COA] (
 	[COAID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountingFlag] BIT NOT NULL DEFAULT 0,
@@ -633,6 +657,7 @@ CREATE TABLE [COA] (
 )
 GO
 
+IF OBJECT_ID(N'COAGridColumn') IS NULL
 CREATE TABLE [COAGridColumn] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[balanceTitle] NVARCHAR(255) NULL,
@@ -675,6 +700,7 @@ CREATE TABLE [COAGridColumn] (
 )
 GO
 
+IF OBJECT_ID(N'COATreeView') IS NULL
 CREATE TABLE [COATreeView] (
 	[COATreeViewID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
@@ -752,6 +778,7 @@ CREATE TABLE [COATreeView] (
 )
 GO
 
+IF OBJECT_ID(N'COATreeViewState') IS NULL
 CREATE TABLE [COATreeViewState] (
 	[COATreeViewStateID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ChartOfAccountsViewFID] INT NULL,
@@ -772,6 +799,7 @@ CREATE TABLE [COATreeViewState] (
 )
 GO
 
+IF OBJECT_ID(N'COAView') IS NULL
 CREATE TABLE [COAView] (
 	[COAViewID] INT IDENTITY(1,1) PRIMARY KEY,
 	[COAFID] INT NULL,
@@ -783,6 +811,7 @@ CREATE TABLE [COAView] (
 )
 GO
 
+IF OBJECT_ID(N'CostCenter') IS NULL
 CREATE TABLE [CostCenter] (
 	[CostCenterID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccMethodFlag] BIT NOT NULL DEFAULT 0,
@@ -826,6 +855,7 @@ CREATE TABLE [CostCenter] (
 )
 GO
 
+IF OBJECT_ID(N'CostCenterMethod') IS NULL
 CREATE TABLE [CostCenterMethod] (
 	[CostCenterMethodID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ChildID] INT NULL,
@@ -843,6 +873,7 @@ CREATE TABLE [CostCenterMethod] (
 )
 GO
 
+IF OBJECT_ID(N'CounterDetail') IS NULL
 CREATE TABLE [CounterDetail] (
 	[CounterDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
@@ -862,6 +893,7 @@ CREATE TABLE [CounterDetail] (
 )
 GO
 
+IF OBJECT_ID(N'Country') IS NULL
 CREATE TABLE [Country] (
 	[CountryID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Caption] NVARCHAR(255) NULL,
@@ -876,6 +908,7 @@ CREATE TABLE [Country] (
 )
 GO
 
+IF OBJECT_ID(N'Creditor') IS NULL
 CREATE TABLE [Creditor] (
 	[CreditorID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -900,6 +933,7 @@ CREATE TABLE [Creditor] (
 )
 GO
 
+IF OBJECT_ID(N'CriteriaField') IS NULL
 CREATE TABLE [CriteriaField] (
 	[CriteriaFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -914,6 +948,7 @@ CREATE TABLE [CriteriaField] (
 )
 GO
 
+IF OBJECT_ID(N'Currency') IS NULL
 CREATE TABLE [Currency] (
 	[CurrencyID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac1] NVARCHAR(255) NULL,
@@ -966,6 +1001,7 @@ CREATE TABLE [Currency] (
 )
 GO
 
+IF OBJECT_ID(N'CurrencyRate') IS NULL
 CREATE TABLE [CurrencyRate] (
 	[CurrencyRateID] INT IDENTITY(1,1) PRIMARY KEY,
 	[CurrencyFID] INT NULL,
@@ -976,6 +1012,7 @@ CREATE TABLE [CurrencyRate] (
 )
 GO
 
+IF OBJECT_ID(N'DataView') IS NULL
 CREATE TABLE [DataView] (
 	[dataViewID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -993,6 +1030,7 @@ CREATE TABLE [DataView] (
 )
 GO
 
+IF OBJECT_ID(N'DataViewReport') IS NULL
 CREATE TABLE [DataViewReport] (
 	[DataViewReportID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1002,6 +1040,7 @@ CREATE TABLE [DataViewReport] (
 )
 GO
 
+IF OBJECT_ID(N'Debtor') IS NULL
 CREATE TABLE [Debtor] (
 	[DebtorID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -1024,6 +1063,7 @@ CREATE TABLE [Debtor] (
 )
 GO
 
+IF OBJECT_ID(N'DefaultText') IS NULL
 CREATE TABLE [DefaultText] (
 	[DefaultTextID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1033,6 +1073,7 @@ CREATE TABLE [DefaultText] (
 )
 GO
 
+IF OBJECT_ID(N'Depreciation') IS NULL
 CREATE TABLE [Depreciation] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1046,6 +1087,7 @@ CREATE TABLE [Depreciation] (
 )
 GO
 
+IF OBJECT_ID(N'ESRDetail') IS NULL
 CREATE TABLE [ESRDetail] (
 	[ESRDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1062,6 +1104,7 @@ CREATE TABLE [ESRDetail] (
 )
 GO
 
+IF OBJECT_ID(N'FRFormulaItem') IS NULL
 CREATE TABLE [FRFormulaItem] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[FormulaTreeFID] INT NULL,
@@ -1070,6 +1113,7 @@ CREATE TABLE [FRFormulaItem] (
 )
 GO
 
+IF OBJECT_ID(N'FRGroupItem') IS NULL
 CREATE TABLE [FRGroupItem] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[Separator] NVARCHAR(255) NULL,
@@ -1078,6 +1122,7 @@ CREATE TABLE [FRGroupItem] (
 )
 GO
 
+IF OBJECT_ID(N'FRTree') IS NULL
 CREATE TABLE [FRTree] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1092,6 +1137,7 @@ CREATE TABLE [FRTree] (
 )
 GO
 
+IF OBJECT_ID(N'FRTreeView') IS NULL
 CREATE TABLE [FRTreeView] (
 	[FRTreeViewID] INT IDENTITY(1,1) PRIMARY KEY,
 	[FRTreeFID] INT NULL,
@@ -1101,6 +1147,7 @@ CREATE TABLE [FRTreeView] (
 )
 GO
 
+IF OBJECT_ID(N'GlobalLogin') IS NULL
 CREATE TABLE [GlobalLogin] (
 	[AppID] NVARCHAR(255) NOT NULL PRIMARY KEY,
 	[AppName] NVARCHAR(255) NULL,
@@ -1125,6 +1172,7 @@ CREATE TABLE [GlobalLogin] (
 )
 GO
 
+IF OBJECT_ID(N'Interest') IS NULL
 CREATE TABLE [Interest] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1135,6 +1183,7 @@ CREATE TABLE [Interest] (
 )
 GO
 
+IF OBJECT_ID(N'InterestRate') IS NULL
 CREATE TABLE [InterestRate] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[InterestFID] INT NULL,
@@ -1144,6 +1193,7 @@ CREATE TABLE [InterestRate] (
 )
 GO
 
+IF OBJECT_ID(N'Invoice') IS NULL
 CREATE TABLE [Invoice] (
 	[InvoiceID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[AccessArea] INT NULL,
@@ -1298,6 +1348,7 @@ CREATE TABLE [Invoice] (
 )
 GO
 
+IF OBJECT_ID(N'InvoiceBalance') IS NULL
 CREATE TABLE [InvoiceBalance] (
 	[invoiceBalanceID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[amountCredit] DECIMAL(19,4) NULL,
@@ -1327,6 +1378,7 @@ CREATE TABLE [InvoiceBalance] (
 )
 GO
 
+IF OBJECT_ID(N'IsDefault') IS NULL
 CREATE TABLE [IsDefault] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Acc2AdditionalExpenseVAT1InputFID] INT NULL,
@@ -1471,6 +1523,7 @@ CREATE TABLE [IsDefault] (
 )
 GO
 
+IF OBJECT_ID(N'Language') IS NULL
 CREATE TABLE [Language] (
 	[LanguageID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1481,12 +1534,14 @@ CREATE TABLE [Language] (
 )
 GO
 
+IF OBJECT_ID(N'LiquidityGroupType') IS NULL
 CREATE TABLE [LiquidityGroupType] (
 	[LiquidityGroupTypeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[groupTypeFID] INT NULL
 )
 GO
 
+IF OBJECT_ID(N'MandaLink') IS NULL
 CREATE TABLE [MandaLink] (
 	[MandaLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1501,6 +1556,7 @@ CREATE TABLE [MandaLink] (
 )
 GO
 
+IF OBJECT_ID(N'NumRange') IS NULL
 CREATE TABLE [NumRange] (
 	[NumRangeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BAFiscalYrID] INT NULL,
@@ -1523,6 +1579,7 @@ CREATE TABLE [NumRange] (
 )
 GO
 
+IF OBJECT_ID(N'OrderField') IS NULL
 CREATE TABLE [OrderField] (
 	[OrderFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1537,6 +1594,7 @@ CREATE TABLE [OrderField] (
 )
 GO
 
+IF OBJECT_ID(N'Partner') IS NULL
 CREATE TABLE [Partner] (
 	[PartnerID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1553,6 +1611,7 @@ CREATE TABLE [Partner] (
 )
 GO
 
+IF OBJECT_ID(N'Party') IS NULL
 CREATE TABLE [Party] (
 	[PartyID] INT IDENTITY(1,1) PRIMARY KEY,
 	[address1] NVARCHAR(255) NULL,
@@ -1618,6 +1677,7 @@ CREATE TABLE [Party] (
 )
 GO
 
+IF OBJECT_ID(N'PartyProduct') IS NULL
 CREATE TABLE [PartyProduct] (
 	[PartyProductID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -1627,6 +1687,7 @@ CREATE TABLE [PartyProduct] (
 )
 GO
 
+IF OBJECT_ID(N'Payment') IS NULL
 CREATE TABLE [Payment] (
 	[PaymentID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[AccountFID] INT NULL,
@@ -1666,6 +1727,7 @@ CREATE TABLE [Payment] (
 )
 GO
 
+IF OBJECT_ID(N'PaymentOrder') IS NULL
 CREATE TABLE [PaymentOrder] (
 	[PaymentOrderID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -1687,6 +1749,7 @@ CREATE TABLE [PaymentOrder] (
 )
 GO
 
+IF OBJECT_ID(N'PaymentOrderDetail') IS NULL
 CREATE TABLE [PaymentOrderDetail] (
 	[PaymentOrderDetailID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[DispatchNumber] INT NULL,
@@ -1699,6 +1762,7 @@ CREATE TABLE [PaymentOrderDetail] (
 )
 GO
 
+IF OBJECT_ID(N'PaymentOrderInvoice') IS NULL
 CREATE TABLE [PaymentOrderInvoice] (
 	[PaymentOrderInvoiceID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ceInvoiceFID] INT NULL,
@@ -1707,6 +1771,7 @@ CREATE TABLE [PaymentOrderInvoice] (
 )
 GO
 
+IF OBJECT_ID(N'PaymentOrderTransaction') IS NULL
 CREATE TABLE [PaymentOrderTransaction] (
 	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[Nr] NVARCHAR(255) NULL,
@@ -1718,6 +1783,7 @@ CREATE TABLE [PaymentOrderTransaction] (
 )
 GO
 
+IF OBJECT_ID(N'PaymentRun') IS NULL
 CREATE TABLE [PaymentRun] (
 	[PaymentRunID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[BankAccountFID] INT NULL,
@@ -1742,6 +1808,7 @@ CREATE TABLE [PaymentRun] (
 )
 GO
 
+IF OBJECT_ID(N'PayMethod') IS NULL
 CREATE TABLE [PayMethod] (
 	[PayMethodID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccID] INT NULL,
@@ -1788,6 +1855,7 @@ CREATE TABLE [PayMethod] (
 )
 GO
 
+IF OBJECT_ID(N'PayTerm') IS NULL
 CREATE TABLE [PayTerm] (
 	[payTermID] INT IDENTITY(1,1) PRIMARY KEY,
 	[BankFID] INT NULL,
@@ -1803,6 +1871,7 @@ CREATE TABLE [PayTerm] (
 )
 GO
 
+IF OBJECT_ID(N'PayTermDetail') IS NULL
 CREATE TABLE [PayTermDetail] (
 	[payTermDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[CalcSeq] NVARCHAR(255) NULL,
@@ -1811,12 +1880,14 @@ CREATE TABLE [PayTermDetail] (
 )
 GO
 
+IF OBJECT_ID(N'PayType') IS NULL
 CREATE TABLE [PayType] (
 	[PayTypeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[PersonRoleFID] INT NULL
 )
 GO
 
+IF OBJECT_ID(N'Person') IS NULL
 CREATE TABLE [Person] (
 	[PersonID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Declaration] NVARCHAR(255) NULL,
@@ -1837,6 +1908,7 @@ CREATE TABLE [Person] (
 )
 GO
 
+IF OBJECT_ID(N'Posting') IS NULL
 CREATE TABLE [Posting] (
 	[PostingID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Account] INT NULL,
@@ -2061,6 +2133,7 @@ CREATE TABLE [Posting] (
 )
 GO
 
+IF OBJECT_ID(N'RecurrentPosting') IS NULL
 CREATE TABLE [RecurrentPosting] (
 	[recurrentPostingID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[recurrentTransactionFID] UNIQUEIDENTIFIER NULL,
@@ -2092,6 +2165,7 @@ CREATE TABLE [RecurrentPosting] (
 )
 GO
 
+IF OBJECT_ID(N'RecurrentTransaction') IS NULL
 CREATE TABLE [RecurrentTransaction] (
 	[recurrentTransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[clientFID] INT NULL,
@@ -2115,6 +2189,7 @@ CREATE TABLE [RecurrentTransaction] (
 )
 GO
 
+IF OBJECT_ID(N'RecurrentTransactionLink') IS NULL
 CREATE TABLE [RecurrentTransactionLink] (
 	[recurrentTransactionLinkID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[transactionFID] UNIQUEIDENTIFIER NULL,
@@ -2124,6 +2199,7 @@ CREATE TABLE [RecurrentTransactionLink] (
 )
 GO
 
+IF OBJECT_ID(N'Reminder') IS NULL
 CREATE TABLE [Reminder] (
 	[reminderID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[dayOrderCron] INT NULL,
@@ -2135,6 +2211,7 @@ CREATE TABLE [Reminder] (
 )
 GO
 
+IF OBJECT_ID(N'ReminderDetail') IS NULL
 CREATE TABLE [ReminderDetail] (
 	[reminderDetailID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[reminderFID] UNIQUEIDENTIFIER NULL,
@@ -2144,6 +2221,7 @@ CREATE TABLE [ReminderDetail] (
 )
 GO
 
+IF OBJECT_ID(N'ReminderFee') IS NULL
 CREATE TABLE [ReminderFee] (
 	[reminderFeeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[clientFID] INT NULL,
@@ -2154,21 +2232,25 @@ CREATE TABLE [ReminderFee] (
 )
 GO
 
+IF OBJECT_ID(N'ReminderMessage') IS NULL
 CREATE TABLE [ReminderMessage] (
 	[reminderMessageID] INT IDENTITY(1,1) PRIMARY KEY
 )
 GO
 
+IF OBJECT_ID(N'ReminderMessageTitle') IS NULL
 CREATE TABLE [ReminderMessageTitle] (
 	[reminderMessageTitleID] INT IDENTITY(1,1) PRIMARY KEY
 )
 GO
 
+IF OBJECT_ID(N'RepLanguage') IS NULL
 CREATE TABLE [RepLanguage] (
 	[repLanguageID] INT IDENTITY(1,1) PRIMARY KEY
 )
 GO
 
+IF OBJECT_ID(N'Report') IS NULL
 CREATE TABLE [Report] (
 	[ReportID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2183,6 +2265,7 @@ CREATE TABLE [Report] (
 )
 GO
 
+IF OBJECT_ID(N'ReportCollection') IS NULL
 CREATE TABLE [ReportCollection] (
 	[ReportCollectionID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2192,6 +2275,7 @@ CREATE TABLE [ReportCollection] (
 )
 GO
 
+IF OBJECT_ID(N'ReportCollectionItem') IS NULL
 CREATE TABLE [ReportCollectionItem] (
 	[ReportCollectionItemID] INT IDENTITY(1,1) PRIMARY KEY,
 	[filePath] NVARCHAR(255) NULL,
@@ -2201,11 +2285,13 @@ CREATE TABLE [ReportCollectionItem] (
 )
 GO
 
+IF OBJECT_ID(N'ReportBody') IS NULL
 CREATE TABLE [ReportBody] (
 	[reportBodyID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY
 )
 GO
 
+IF OBJECT_ID(N'ReportFilter') IS NULL
 CREATE TABLE [ReportFilter] (
 	[ReportFilterID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2217,6 +2303,7 @@ CREATE TABLE [ReportFilter] (
 )
 GO
 
+IF OBJECT_ID(N'ReportFilterBody') IS NULL
 CREATE TABLE [ReportFilterBody] (
 	[ReportFilterBodyID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccPeriodFID] INT NULL,
@@ -2225,6 +2312,7 @@ CREATE TABLE [ReportFilterBody] (
 )
 GO
 
+IF OBJECT_ID(N'ReportString') IS NULL
 CREATE TABLE [ReportString] (
 	[ReportStringID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2233,6 +2321,7 @@ CREATE TABLE [ReportString] (
 )
 GO
 
+IF OBJECT_ID(N'ReportTitle') IS NULL
 CREATE TABLE [ReportTitle] (
 	[ReportTitleID] INT IDENTITY(1,1) PRIMARY KEY,
 	[languageFID] INT NULL,
@@ -2240,6 +2329,7 @@ CREATE TABLE [ReportTitle] (
 )
 GO
 
+IF OBJECT_ID(N'ReportTransaction') IS NULL
 CREATE TABLE [ReportTransaction] (
 	[ReportTransactionID] INT IDENTITY(1,1) PRIMARY KEY,
 	[NewTransactionFID] INT NULL,
@@ -2250,6 +2340,7 @@ CREATE TABLE [ReportTransaction] (
 )
 GO
 
+IF OBJECT_ID(N'SelectField') IS NULL
 CREATE TABLE [SelectField] (
 	[SelectFieldID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2264,6 +2355,7 @@ CREATE TABLE [SelectField] (
 )
 GO
 
+IF OBJECT_ID(N'StandingOrder') IS NULL
 CREATE TABLE [StandingOrder] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientID] INT NULL,
@@ -2272,6 +2364,7 @@ CREATE TABLE [StandingOrder] (
 )
 GO
 
+IF OBJECT_ID(N'Template') IS NULL
 CREATE TABLE [Template] (
 	[TemplateID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2285,6 +2378,7 @@ CREATE TABLE [Template] (
 )
 GO
 
+IF OBJECT_ID(N'TemplateClient') IS NULL
 CREATE TABLE [TemplateClient] (
 	[TemplateClientID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[ID] NVARCHAR(255) NULL,
@@ -2297,6 +2391,7 @@ CREATE TABLE [TemplateClient] (
 )
 GO
 
+IF OBJECT_ID(N'TemplateRecord') IS NULL
 CREATE TABLE [TemplateRecord] (
 	[TemplateRecordID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Fkey_Template] NVARCHAR(255) NULL,
@@ -2306,6 +2401,7 @@ CREATE TABLE [TemplateRecord] (
 )
 GO
 
+IF OBJECT_ID(N'Transaction') IS NULL
 CREATE TABLE [Transaction] (
 	[TransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[AfterVATPeriod] BIT NOT NULL DEFAULT 0,
@@ -2375,6 +2471,7 @@ CREATE TABLE [Transaction] (
 )
 GO
 
+IF OBJECT_ID(N'TransactionLink') IS NULL
 CREATE TABLE [TransactionLink] (
 	[TransactionLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Fkey_Transaction] NVARCHAR(255) NULL,
@@ -2395,6 +2492,7 @@ CREATE TABLE [TransactionLink] (
 )
 GO
 
+IF OBJECT_ID(N'UserFiscalYear') IS NULL
 CREATE TABLE [UserFiscalYear] (
 	[userFiscalYearID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccCyclePeriodFromDate] DATETIME NULL,
@@ -2457,6 +2555,7 @@ CREATE TABLE [UserFiscalYear] (
 )
 GO
 
+IF OBJECT_ID(N'Vat') IS NULL
 CREATE TABLE [Vat] (
 	[VatID] INT IDENTITY(1,1) PRIMARY KEY,
 	[accountCostCtr] NVARCHAR(255) NULL,
@@ -2487,6 +2586,7 @@ CREATE TABLE [Vat] (
 )
 GO
 
+IF OBJECT_ID(N'VATGroup') IS NULL
 CREATE TABLE [VATGroup] (
 	[ID] NVARCHAR(255) NOT NULL PRIMARY KEY,
 	[Code] NVARCHAR(255) NULL,
@@ -2499,6 +2599,7 @@ CREATE TABLE [VATGroup] (
 )
 GO
 
+IF OBJECT_ID(N'VATGroupDetail') IS NULL
 CREATE TABLE [VATGroupDetail] (
 	[VATGroupDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[TzVATFID] INT NULL,
@@ -2509,6 +2610,7 @@ CREATE TABLE [VATGroupDetail] (
 )
 GO
 
+IF OBJECT_ID(N'VATPeriod') IS NULL
 CREATE TABLE [VATPeriod] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
@@ -2528,6 +2630,7 @@ CREATE TABLE [VATPeriod] (
 )
 GO
 
+IF OBJECT_ID(N'VATPeriodGroup') IS NULL
 CREATE TABLE [VATPeriodGroup] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[GroupGUID] UNIQUEIDENTIFIER NULL,
@@ -2541,6 +2644,7 @@ CREATE TABLE [VATPeriodGroup] (
 )
 GO
 
+IF OBJECT_ID(N'VATRate') IS NULL
 CREATE TABLE [VATRate] (
 	[VATRateID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountID] INT NULL,
@@ -2558,6 +2662,7 @@ CREATE TABLE [VATRate] (
 )
 GO
 
+IF OBJECT_ID(N'ZipCode') IS NULL
 CREATE TABLE [ZipCode] (
 	[ZipCodeID] INT IDENTITY(1,1) PRIMARY KEY,
 	[CityName] NVARCHAR(255) NULL,
@@ -2567,9 +2672,11 @@ CREATE TABLE [ZipCode] (
 )
 GO
 
+IF NOT EXISTS (SELECT 1 FROM [DBInfo])
 INSERT INTO [DBInfo] ([dbVersion]) VALUES ('0.0.0.0')
 GO
 
 -- The product language (TzTypesSettings.ProductLanguageFID), as the server's Localization/English.xml gives it.
+IF NOT EXISTS (SELECT 1 FROM [LocLanguage] WHERE [Language] = 'en')
 INSERT INTO [LocLanguage] ([Name], [Language], [Version]) VALUES ('English', 'en', '1.0')
 GO
