@@ -727,8 +727,8 @@ namespace IxtaVik
 		/// Inserts the set columns of DataRow (the others take the table's defaults). A Guid key is
 		/// given (a new Guid when empty); any other key is numbered by the database unless withID
 		/// (dbInsertWithID writes the key the row holds, dbInsert leaves the numbering to the
-		/// database, as the import's managers tell them apart). The key is kept in DataRow and in
-		/// LastID/LastGuid.
+		/// database, as the import's managers tell them apart). The key is kept in LastID/LastGuid and,
+		/// but for a row of a table keyed by it, in DataRow.
 		/// </summary>
 		private TzCommandError Insert(bool withID)
 		{
@@ -756,10 +756,18 @@ namespace IxtaVik
 			TzCommandError err = Run(CreateCommand(sql.Text.ToString(), sql.Parameters), c => newID = c.ExecuteScalar());
 			if (err != TzCommandError.OK || pkey == null)
 				return err;
-			if (numbered && newID != null && !(newID is DBNull))
-				DataRow[pkey].Value = Convert.ToInt32(newID);
+			insertedKey = DataRow[pkey].Value;
 			if (guidKey)
 				LastGuid = DataRow[pkey].GuidValue;
+			else if (numbered && newID != null && !(newID is DBNull))
+			{
+				insertedKey = LastID = Convert.ToInt32(newID);
+				// A row of a table keyed by this column (an import's rows, found there by their
+				// source keys) keeps its key there; the new one is LastID.
+				DataColumn[] keys = DataRow.Row.Table.PrimaryKey;
+				if (keys.Length != 1 || !string.Equals(keys[0].ColumnName, keyName, StringComparison.OrdinalIgnoreCase))
+					DataRow[pkey].Value = LastID;
+			}
 			else if (int.TryParse(DataRow[pkey].StringValue, out id))
 				LastID = id;
 			return err;
@@ -810,12 +818,14 @@ namespace IxtaVik
 			if (byKey)
 			{
 				criteria = new TzCriteria();
-				criteria.Add(tableInfo.PKey, TzSQLOperator.Equal, DataRow[tableInfo.PKey].Value);
+				criteria.Add(tableInfo.PKey, TzSQLOperator.Equal, insertedKey);
 			}
 			TzCommandError err = dbSelect(out dt);
 			criteria = saved;
 			return err;
 		}
+
+		private object insertedKey;
 
 		/// <summary>An insert (see Insert) and the row read back with SelFlt/FrnFlt, in one write.</summary>
 		private TzCommandError InsertAndRead(bool withID, out DataTable dt)
@@ -897,7 +907,7 @@ namespace IxtaVik
 			if (criteria.Count == 0 && tableInfo.PKey != null)
 			{
 				criteria = new TzCriteria();
-				criteria.Add(tableInfo.PKey, TzSQLOperator.Equal, DataRow[tableInfo.PKey].Value);
+				criteria.Add(tableInfo.PKey, TzSQLOperator.Equal, insertedKey);
 			}
 			Where(sql, TableName);
 			criteria = saved;

@@ -368,7 +368,6 @@ namespace IxtaVik
 		PayTermDetail = TzPayTermDetail,
 		PayType,
 		PDTABLE,
-		Period,
 		TzPerson,
 		Person = TzPerson,
 		PostalCode,
@@ -465,6 +464,8 @@ namespace IxtaVik
 		TRANSACTIONFRN,
 		TransactionLinks,
 		TzTransactionLink = TransactionLink,
+		// The transaction links a client's export takes (TzTransactionManager.Export).
+		Period = TransactionLinks,
 		TransactionLink = TransactionLinks,
 		TransactionNumRange,
 		TransfrozenAccount,

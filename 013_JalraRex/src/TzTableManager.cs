@@ -1026,7 +1026,10 @@ namespace JalraRex
 
             object sourceID = row.PKey.Value;
 
-
+            // A Guid key is new in the database as the bulk import gives it (an int key is
+            // numbered by dbInsert), unless the manager keeps the original ID.
+            if (row.IsGuid && !this.InsertOriginalID)
+                row.Guid = Guid.NewGuid();
 
             dbm.DataRow = row;
             dbm.SelFlt = dbm.SelFlt | row.PKeyEnum;

@@ -24,14 +24,17 @@ namespace JalraRex
         }
 
         /// <summary>
-        /// The account's chart-of-accounts node gets its new ID; a node imported before that names
-        /// its account by number gives the account that node.
+        /// The account's chart-of-accounts node and currency get their new IDs; a node imported
+        /// before that names its account by number gives the account that node.
         /// </summary>
         internal override TzCommandError OnCheckRow(TzDataRow row)
         {
             int newTreeViewID = -1;
             if (parent.FindID(TzTable.COATreeView, row[TzAccountFilter.COATreeViewFID].IntValue, ref newTreeViewID))
                 row[TzAccountFilter.COATreeViewFID].Value = newTreeViewID;
+            int newCurrencyID = -1;
+            if (parent.FindID(TzTable.Currency, row[TzAccountFilter.CurrencyFID].IntValue, ref newCurrencyID))
+                row[TzAccountFilter.CurrencyFID].Value = newCurrencyID;
 
             TzCOATreeViewManager coaManager = parent.GetManager(TzTable.COATreeView) as TzCOATreeViewManager;
             List<object> treeViewIDs;
@@ -105,6 +108,25 @@ namespace JalraRex
     internal class TzPayMethodManager : TzTableManager
     {
         internal override TzTable TableEnum { get { return TzTable.PayMethod; } }
+
+        /// <summary>The pay method belongs to a party of this import; its account (-1: none) is mapped as well.</summary>
+        internal override TzCommandError OnCheckRow(TzDataRow row)
+        {
+            int newPartyID = -1;
+            if (!parent.FindID(TzTable.Party, row[TzPayMethodFilter.PartyFID].IntValue, ref newPartyID))
+                return TzCommandError.InvalidImportDataSource;
+            row[TzPayMethodFilter.PartyFID].Value = newPartyID;
+
+            int accountID = row[TzPayMethodFilter.AccountFID].IntValue;
+            if (accountID != -1)
+            {
+                int newAccountID = -1;
+                if (!parent.FindID(TzTable.Account, accountID, ref newAccountID))
+                    return TzCommandError.UnknownAccount;
+                row[TzPayMethodFilter.AccountFID].Value = newAccountID;
+            }
+            return base.OnCheckRow(row);
+        }
 
         /// <summary>
         /// The name of a payment method the import creates: the account's code and the payment

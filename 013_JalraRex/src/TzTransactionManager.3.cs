@@ -132,7 +132,7 @@ namespace JalraRex
                         crit.EndGroup();
                         crit.EndGroup();
                         altColumns.Add(TzFieldParam.DefaultValue, parent.FYEnd);
-                        res = parent.FindData(ref dt, TzTable.Invoice, TzInvoiceFilter.ID, crit, null, altColumns);
+                        res = parent.FindData(ref dt, TzTable.Invoice, TzInvoiceFilter.ClientFID, crit, null, altColumns);
                         if (res != TzCommandError.Ok)
                         {
                             return res;
@@ -164,7 +164,7 @@ namespace JalraRex
                             DataTable dtpre = null;
                             // TotalAmount and TotalAmountFC are passed as extra filters alongside
                             // the empty filter, separate from the nonzero criteria above.
-                            res = parent.FindData(ref dtpre, TzTable.Invoice, TzInvoiceFilter.ID, crit, null, altColumns, TzFilter.EmptyFilter | TzInvoiceFrnFilter.TotalAmount | TzInvoiceFrnFilter.TotalAmountFC);
+                            res = parent.FindData(ref dtpre, TzTable.Invoice, TzInvoiceFilter.ClientFID, crit, null, altColumns, TzFilter.EmptyFilter | TzInvoiceFrnFilter.TotalAmount | TzInvoiceFrnFilter.TotalAmountFC);
                             if (res != TzCommandError.Ok)
                             {
                                 return res;
@@ -208,7 +208,7 @@ namespace JalraRex
                         crit.Add(TzInvoiceFrnFilter.DocDate, TzSQLOperator.OE, parent.mandalinkDocDate);
                         crit.EndGroup();
                         altColumns.Add(TzFieldParam.DefaultValue, parent.mandalinkDocDate);
-                        res = parent.FindData(ref dt, TzTable.Invoice, TzInvoiceFilter.ID, crit, null, altColumns);
+                        res = parent.FindData(ref dt, TzTable.Invoice, TzInvoiceFilter.ClientFID, crit, null, altColumns);
                         if (res != TzCommandError.Ok)
                         {
                             return res;
@@ -217,7 +217,7 @@ namespace JalraRex
                     else
                     {
                         // Full export, with empty criteria.
-                        res = parent.FindData(ref dt, TzTable.Invoice, TzInvoiceFilter.ID, crit, null, altColumns);
+                        res = parent.FindData(ref dt, TzTable.Invoice, TzInvoiceFilter.ClientFID, crit, null, altColumns);
                         if (res != TzCommandError.Ok)
                         {
                             return res;

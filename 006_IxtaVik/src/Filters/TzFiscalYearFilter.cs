@@ -83,6 +83,8 @@ namespace IxtaVik
 		DefaultDocumentNumberFID,
 		AccountingKindFID = DefaultDocumentNumberFID,
 		defNumberRange_FID = DefaultDocumentNumberFID,
+		// The default range the import keeps aside while it numbers the imported ranges anew.
+		tz_NumberRanges = DefaultDocumentNumberFID,
 		[TzField("DefBudgetFID", TzFieldType.Integer1m)]
 		DefBudgetFID,
 		DefPreyearBudgetFID,
@@ -123,8 +125,6 @@ namespace IxtaVik
 		tz_ProfitAccountFID = ResultAccountFID,
 		[TzField("Text", TzFieldType.String)]
 		Text,
-		[TzField("tz_NumberRanges", TzFieldType.Integer0)]
-		tz_NumberRanges,
 		tz_UseForDocImport,
 		[TzField("UseDailyRates", TzFieldType.False)]
 		UseDailyRates,

@@ -63,6 +63,8 @@ namespace IxtaVik
 		[TzReference("ClientFID", TzPostingFilter.TransactionFID, TzTransactionFrnFilter.ClientFID)]
 		ClientFID,
 		clientFID = ClientFID,
+		// The client of the postings a client's export takes.
+		SourceID = ClientFID,
 		ClientID,
 		ClientNum,
 		ClientOTRNumberingFID,
@@ -396,7 +398,6 @@ namespace IxtaVik
 		SCCDIVISIONFID,
 		SearchPosting,
 		SortedIndex,
-		SourceID,
 		StandardUnitFID,
 		Subaccount,
 		SubaccountName,

@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Report)]
 	public enum TzReportFilter
 	{
+		[TzField("ReportID", TzFieldType.Guid)]
 		ReportID,
 		ID = ReportID,
 		All,

@@ -8,6 +8,8 @@ namespace IxtaVik
 		ClientFID,
 		clientFID = ClientFID,
 		ClientID = ClientFID,
+		// The client of the transactions a client's export takes.
+		ID = ClientFID,
 		CreditAccount,
 		[TzField("CurrencyRateFID", TzFieldType.Integer1m)]
 		CurrencyRateFID,
@@ -28,7 +30,6 @@ namespace IxtaVik
 		FrnFromTransactionFID,
 		[TzField("FrnWithWarnings", TzFieldType.False)]
 		FrnWithWarnings,
-		ID,
 		[TzField("InvoiceFromPerson", TzFieldType.String)]
 		InvoiceFromPerson,
 		[TzField("InvoiceNumber", TzFieldType.Integer0)]

@@ -417,6 +417,7 @@ namespace Obbenix.Tests.JalraRex
                     StandInDatabase.CreateSchema(cn);
                 }
                 var other = new ObbenixDB(clientDB, false, false) { Database = "Other" };
+                Receivables.Books.Seed(manager, clientDB);
                 DataSet exported, answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out exported, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
                 var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
@@ -440,30 +441,43 @@ namespace Obbenix.Tests.JalraRex
                     Assert.StartsWith("Demo#", (string)year[0]);
                     Assert.Equal("2026", year[1]);
                     Assert.False(year.Read());
+                    year.Close();
+                    Assert.Equal(7, new SqlCommand("SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID AND t.AccountFID = a.AccountID"
+                        + " JOIN COA c ON c.COAID = t.CoaFID JOIN Client k ON k.ClientID = c.ClientFID", cn).ExecuteScalar());
                 }
             });
         }
 
         /// <summary>
-        /// A copy of the chosen client (CloneClient): named after it with the copy's suffix, with its
-        /// fiscal year, and listed for the user (the session's switch to the copy stops at the
-        /// licence check, which the copy leaves in force).
+        /// A copy of the chosen client (CloneClient) with its stored report, a booking and a debtor
+        /// and a creditor invoice of its party: named after it with the copy's suffix, listed for the
+        /// user, with its fiscal year, the report, the three transactions and the two invoices, and
+        /// the party's pay methods on the copy's own party (the session's switch to the copy stops
+        /// at the licence check, which the copy leaves in force).
         /// </summary>
         [Fact]
         public void ClientIsCopied()
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
+                Receivables.Books.Seed(manager, clientDB);
+                FenvaVikAPI.Party party = Receivables.Books.Party(manager, "Muster AG");
+                Receivables.Books.Invoice(manager, party, true, 1077m, new DateTime(2026, 3, 2));
+                Receivables.Books.Invoice(manager, party, false, 538.5m, new DateTime(2026, 3, 3));
+                Assert.Equal(TzCommandError.OK, manager.SaveTransaction(LedgerTests.Booking(new DateTime(2026, 3, 4),
+                    new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = 100m, FcAmount = 100m },
+                    new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Revenue, Amount = 100m, FcAmount = 100m })));
+                ReportTests.Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Liquidity', @p1)", Guid.NewGuid(), (int)TzReportType.LiquidityPlaning);
+
                 DataSet answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CloneClient, out answer, Row("Client", "clientGUID", manager.Client.GUID)));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
                 Assert.Equal(new[] { "Demo", "Demo_copy" }, answer.Tables["Client"].Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(n => n));
-                var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
-                using (var cn = new SqlConnection(builder.ToString()))
-                {
-                    cn.Open();
-                    Assert.Equal("2026", new SqlCommand("SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'", cn).ExecuteScalar());
-                }
+                Assert.Equal("2026", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Assert.Equal("Liquidity", Receivables.Books.Scalar(clientDB, "SELECT r.ReportName FROM Report r JOIN Client c ON c.ClientID = r.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Assert.Equal(3, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM [Transaction] t JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Assert.Equal(1615.5m, Receivables.Books.Scalar(clientDB, "SELECT SUM(i.TotalAmount) FROM Invoice i JOIN Party p ON p.PartyID = i.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Assert.Equal(2, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM PayMethod m JOIN Party p ON p.PartyID = m.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
             });
         }
 
