@@ -271,6 +271,7 @@ namespace SqlServerStandIn
         {
             var used = new HashSet<string>();
             string sql = TSql.ToSqlite(s, used, out bool readsDatabases);
+            variables[TSql.CurrentDatabase] = engine.Database;
             var parameters = used.ToDictionary(v => v, v => Value(new Token { Kind = TokenKind.Variable, Text = v }));
             if (readsDatabases)
                 engine.RefreshDatabaseList();

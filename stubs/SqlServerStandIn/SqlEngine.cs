@@ -1,6 +1,6 @@
 // Stand-in for Microsoft SQL Server: its databases, one SQLite file each in the data folder, and the
 // T-SQL functions the application server's SQL calls (NewID, GETDATE, DATEADD, DATEDIFF, SERVERPROPERTY), and the
-// catalog and functions SMO reads (sys.databases, sys.master_files, sys.configurations ...).
+// catalog and functions SMO reads (sys.databases, sys.master_files, sys.configurations, COLLATIONPROPERTY ...).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +34,7 @@ namespace SqlServerStandIn
         {
             foreach (var type in new[] { typeof(NewIdFunction), typeof(GetDateFunction), typeof(DateAddFunction), typeof(DateDiffFunction), typeof(ServerPropertyFunction), typeof(ConnectionPropertyFunction), typeof(LenFunction), typeof(CharIndexFunction), typeof(ReverseFunction), typeof(FullTextFunction), typeof(QuoteNameFunction), typeof(HasDbAccessFunction), typeof(DatabasePropertyFunction), typeof(DbNameFunction), typeof(SUserSNameFunction), typeof(PolicyAutomationFunction), typeof(SidBinaryFunction), typeof(SUserSidFunction) })
                 SqliteFunction.RegisterFunction(type);
+            SqliteFunction.RegisterFunction(typeof(CollationPropertyFunction));
         }
 
         public SqlEngine(TdsServer server, string database)
@@ -393,6 +394,29 @@ namespace SqlServerStandIn
                     return 2;
                 case "collation":
                     return "SQL_Latin1_General_CP1_CI_AS";
+                default:
+                    return DBNull.Value;
+            }
+        }
+    }
+
+    /// <summary>
+    /// COLLATIONPROPERTY of the stand-in's one collation (SQL_Latin1_General_CP1_CI_AS: text compares
+    /// without case): its locale, code page and comparison style (case, kana type and width ignored).
+    /// </summary>
+    [SqliteFunction(Name = "COLLATIONPROPERTY", Arguments = 2, FuncType = FunctionType.Scalar)]
+    internal class CollationPropertyFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args)
+        {
+            switch (args[1].ToString().ToLowerInvariant())
+            {
+                case "lcid":
+                    return 1033;
+                case "codepage":
+                    return 1252;
+                case "comparisonstyle":
+                    return 196609;
                 default:
                     return DBNull.Value;
             }

@@ -3,7 +3,7 @@
 // @@version, master.dbo.sysdatabases, case-insensitive text columns, IDENTITY, SCOPE_IDENTITY, OBJECT_ID,
 // DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) and CAST(... AS decimal) columns typed so, CAST(NULL AS nvarchar) typed text,
 // CAST(... AS uniqueidentifier) as text; for SMO: CONVERT, @@microsoftversion, sysname, sys.* of database.sys.*,
-// OBJECT_ID of a name in another database, IF/ELSE and BEGIN ... END as statements of their own).
+// OBJECT_ID of a name in another database, DB_NAME(), IF/ELSE and BEGIN ... END as statements of their own).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -227,6 +227,9 @@ namespace SqlServerStandIn
             return statements;
         }
 
+        /// <summary>The parameter DB_NAME() becomes.</summary>
+        public const string CurrentDatabase = "@current_database";
+
         /// <summary>
         /// The statement in SQLite's dialect. Collects the variables it uses and tells whether it reads the
         /// list of databases.
@@ -346,6 +349,14 @@ namespace SqlServerStandIn
                     if (end + 2 < tokens.Count && tokens[end + 1].Upper == "PRIMARY")
                         end += 2;
                     tokens.RemoveRange(i + 1, end - i);
+                }
+                else if (t.Upper == "DB_NAME" && next != null && next.Is("(") && i + 2 < tokens.Count && tokens[i + 2].Is(")"))
+                {
+                    // DB_NAME(): the session's database, which the batch gives as a parameter.
+                    t.Kind = TokenKind.Variable;
+                    t.Text = CurrentDatabase;
+                    variables.Add(t.Text);
+                    tokens.RemoveRange(i + 1, 2);
                 }
                 else if (t.Kind == TokenKind.Word && t.Upper != "TOP" && next != null && next.Is("("))
                 {

@@ -378,6 +378,34 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// A new client whose code names a database its SQL Server does not have yet (NewClient):
+        /// the database is made through SMO from 002's schema script and the client made in it,
+        /// with its first fiscal year.
+        /// </summary>
+        [Fact]
+        public void NewClientIsMadeInANewDatabase()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
+                var fresh = new ObbenixDB(clientDB, false, false) { Database = "Fresh" };
+                TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
+                try
+                {
+                    DataSet answer;
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewClient, out answer, Row("TemplateClient", "TemplateClientID", manager.Client.GUID, "ID", "N1", "Name", "Neu",
+                        "Code", fresh.ID, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
+                }
+                finally
+                {
+                    TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
+                    TzServer.Settings.Current.DBSettings.RemoveDB(fresh);
+                }
+                Assert.Equal("2027", Receivables.Books.Scalar(fresh, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu'"));
+            });
+        }
+
+        /// <summary>
         /// A change to the chosen client (the client class's SaveClient of an existing client: an
         /// update import of its row, found by its GUID) is stored, and the client's export (which
         /// reads the session's time stamp written on the row) answers it changed.
