@@ -378,9 +378,42 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// A client made by NewClient (from the chosen one as its template, its fiscal year 2027) is
+        /// chosen (ChooseClient: ApplyUserClient finds the user's row the import wrote) with that
+        /// year and the VAT period holding today's date clamped into it; the session that made it
+        /// kept its own client (its SaveClient and ExportClient).
+        /// </summary>
+        [Fact]
+        public void NewClientIsChosenWithItsFiscalYearAndVatPeriod()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
+                TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
+                DataSet answer;
+                try
+                {
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewClient, out answer, Row("TemplateClient", "TemplateClientID", manager.Client.GUID, "ID", "N1", "Name", "Neu",
+                        "Code", clientDB.ID, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
+                }
+                finally
+                {
+                    TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
+                }
+                Assert.Equal(TzCommandError.OK, manager.SaveClient(manager.Client));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out answer, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
+                Assert.Equal(manager.Client.GUID, new TzDataRow(answer.Tables["Client"].Rows.Cast<DataRow>().Single())[TzClientFilter.GUID].GuidValue);
+
+                DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Neu").Tables["Current"].Rows[0];
+                Assert.Equal("2027", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
+                Assert.Equal("Neu", Receivables.Books.Scalar(clientDB, "SELECT c.Name FROM VATPeriod p JOIN Client c ON c.ClientID = p.ClientFID WHERE p.ID = " + current["currVatPeriodFID"]));
+            });
+        }
+
+        /// <summary>
         /// A new client whose code names a database its SQL Server does not have yet (NewClient):
-        /// the database is made through SMO from 002's schema script and the client made in it,
-        /// with its first fiscal year.
+        /// the database is made through SMO from 002's schema script and the client made in it, and
+        /// chosen there with its first fiscal year and its VAT period.
         /// </summary>
         [Fact]
         public void NewClientIsMadeInANewDatabase()
@@ -395,13 +428,15 @@ namespace Obbenix.Tests.JalraRex
                     DataSet answer;
                     Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewClient, out answer, Row("TemplateClient", "TemplateClientID", manager.Client.GUID, "ID", "N1", "Name", "Neu",
                         "Code", fresh.ID, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
+                    DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Neu").Tables["Current"].Rows[0];
+                    Assert.Equal("2027", Receivables.Books.Scalar(fresh, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
+                    Assert.Equal("Neu", Receivables.Books.Scalar(fresh, "SELECT c.Name FROM VATPeriod p JOIN Client c ON c.ClientID = p.ClientFID WHERE p.ID = " + current["currVatPeriodFID"]));
                 }
                 finally
                 {
                     TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
                     TzServer.Settings.Current.DBSettings.RemoveDB(fresh);
                 }
-                Assert.Equal("2027", Receivables.Books.Scalar(fresh, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu'"));
             });
         }
 
@@ -426,10 +461,11 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// The chosen client's export (ExportClient) imported into another database of its SQL Server
-        /// (ImportClient as an import into a database, DBStorage its ID: the server's databases are
-        /// listed through SMO, the database is registered and taken into use): the client, its name
-        /// made unique among the server's clients, with its fiscal year.
+        /// The chosen client's export (ExportClient) with its chart imported into another database of
+        /// its SQL Server (ImportClient as an import into a database, DBStorage its ID: the server's
+        /// databases are listed through SMO, the database is registered and taken into use): the
+        /// client, its name made unique among the server's clients, with its accounts on its own
+        /// chart's tree, chosen there with its fiscal year.
         /// </summary>
         [Fact]
         public void ClientIsExportedAndImportedIntoAnotherDatabase()
@@ -454,24 +490,17 @@ namespace Obbenix.Tests.JalraRex
                 {
                     Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ImportClient, out answer, exported.Tables.Cast<DataTable>().Select(t => t.Copy())
                         .Concat(new[] { Row("ImportSettings", "ImportKind", (int)TzImportKind.DATABASE, "DBStorage", other.ID, "withConfirmation", false) }).ToArray()));
+                    string name = (string)Receivables.Books.Scalar(other, "SELECT Name FROM Client");
+                    Assert.StartsWith("Demo#", name);
+                    Assert.Equal(7, Receivables.Books.Scalar(other, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID AND t.AccountFID = a.AccountID"
+                        + " JOIN COA c ON c.COAID = t.CoaFID JOIN Client k ON k.ClientID = c.ClientFID"));
+                    DataRow current = StandInDatabase.ChooseClient(server, "chosen", name).Tables["Current"].Rows[0];
+                    Assert.Equal("2026", Receivables.Books.Scalar(other, "SELECT Name FROM FiscalYear WHERE FiscalYearID = " + current["currFiscalYearFID"]));
                 }
                 finally
                 {
                     TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
                     TzServer.Settings.Current.DBSettings.RemoveDB(other);
-                }
-                builder.InitialCatalog = "Other";
-                using (var cn = new SqlConnection(builder.ToString()))
-                {
-                    cn.Open();
-                    var year = new SqlCommand("SELECT c.Name, f.Name FROM Client c JOIN FiscalYear f ON f.ClientFID = c.ClientID", cn).ExecuteReader();
-                    Assert.True(year.Read());
-                    Assert.StartsWith("Demo#", (string)year[0]);
-                    Assert.Equal("2026", year[1]);
-                    Assert.False(year.Read());
-                    year.Close();
-                    Assert.Equal(7, new SqlCommand("SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID AND t.AccountFID = a.AccountID"
-                        + " JOIN COA c ON c.COAID = t.CoaFID JOIN Client k ON k.ClientID = c.ClientFID", cn).ExecuteScalar());
                 }
             });
         }
