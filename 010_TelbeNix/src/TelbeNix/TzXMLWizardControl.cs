@@ -55,6 +55,9 @@ namespace TelbeNix
 			this.manager = manager;
 			this.owner = owner;
 			this.wizard = new TzXMLWizard(settings);
+			// Without a folder of its own the wizard uses the backup folder of the data folder.
+			if (string.IsNullOrEmpty(settings.BackupPath))
+				settings.BackupPath = Path.Combine(TzTypesSettings.GetAppDataDirectory(), "Backup");
 		}
 
 		/// <summary>Runs the actions in turn; stops at the first that fails.</summary>

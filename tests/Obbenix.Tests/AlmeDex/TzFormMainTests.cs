@@ -369,26 +369,26 @@ namespace Obbenix.Tests.AlmeDex
 
 		/// <summary>
 		/// The XML backup page backs the client up into a file of its backup folder (XMLBackup: the
-		/// file the server writes and sends); the restore page lists that file and restores the
-		/// client from it (XMLRestore).
+		/// file the server writes and sends; by default the folder Backup of the data folder, in a
+		/// dated folder); the restore page lists that file and restores the client from it
+		/// (XMLRestore) with its fiscal year, VAT period and defaults.
 		/// </summary>
 		[Fact]
 		public void XmlBackupOfAClientToAFileAndItsRestore()
 		{
 			WithAgentWindow((agent, form, server, db) =>
 			{
-				string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "xmlbackup-" + Guid.NewGuid().ToString("N"));
+				string folder = System.IO.Path.Combine(TzTypesSettings.GetAppDataDirectory(), "Backup");
 				try
 				{
 					TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
 					Assert.Empty(Answer(() => panel.Select("xml_Backup")));
 					TzXMLWizardControl backup = Find<TzXMLWizardControl>(form, "xml_Backup");
-					backup.Settings.BackupPath = folder;
-					backup.Settings.UseDateFolder = false;
 					CheckedListBox clients = Find<CheckedListBox>(backup, "");
 					clients.SetItemChecked(clients.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Demo"), true);
 					Assert.Empty(Answer(() => Find<Button>(backup, "").PerformClick()));
-					string file = Assert.Single(System.IO.Directory.GetFiles(folder));
+					string file = Assert.Single(System.IO.Directory.GetFiles(folder, "*", System.IO.SearchOption.AllDirectories));
+					Assert.Equal(DateTime.Now.ToString("yyyyMMdd"), System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(file)));
 					Assert.Contains("<Client", System.IO.File.ReadAllText(file));
 					Assert.Empty(Answer(() => panel.Select("xml_Restore")));
 					TzXMLWizardControl restore = Find<TzXMLWizardControl>(form, "xml_Restore");
@@ -397,6 +397,8 @@ namespace Obbenix.Tests.AlmeDex
 					files.SetItemChecked(0, true);
 					Assert.Empty(Answer(() => Find<Button>(restore, "").PerformClick()));
 					Assert.Equal(TzXMLWizardAction.Process.GetEnumText() + " 1", Find<Label>(restore, "").Text);
+					Assert.Equal("2026", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT f.Name FROM Client c JOIN FiscalYear f ON f.ClientFID = c.ClientID WHERE c.Name = 'Demo'"));
+					Assert.Equal(1, Convert.ToInt32(global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM Client c JOIN VATPeriod v ON v.ClientFID = c.ClientID JOIN IsDefault d ON d.ClientFID = c.ClientID")));
 				}
 				finally
 				{
@@ -407,9 +409,47 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
+		/// The database backup page backs the client database up through SMO into a file of the SQL
+		/// Server's backup folder (DBBackupBatch) and shows it; the restore page restores the
+		/// database from that file (DBRestore, the file chosen in its dialog): a change made since is gone.
+		/// </summary>
+		[Fact]
+		public void DatabaseBackupIntoAFileAndItsRestore()
+		{
+			WithAgentWindow((agent, form, server, db) =>
+			{
+				TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
+				Assert.Empty(Answer(() => panel.Select("db_Backup")));
+				TzBackupDBControl backup = Find<TzBackupDBControl>(form, "db_Backup");
+				// The server's and the database's check boxes, as the grids take them.
+				Field<global::PelriDor.TzGrid>(backup, "gridServers").Rows.Single(r => Equals(r["server"].Value, db.Instance))["check"].Value = true;
+				typeof(TzSqlServerDBControl).GetMethod("FillDatabases", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(backup, new object[] { true });
+				global::PelriDor.TzGrid databases = Field<global::PelriDor.TzGrid>(backup, "gridDatabases");
+				databases.Rows.Single()["check"].Value = true;
+				Assert.Empty(Answer(() => backup.btn_Backup.PerformClick()));
+				Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return backup.btn_Backup.Enabled; }, TimeSpan.FromSeconds(30)));
+				Assert.Equal("OK", databases.Rows.Single()["state"].Value);
+				string file = (string)databases.Rows.Single()["backup"].Value;
+				Assert.True(System.IO.File.Exists(file), file);
+				global::Obbenix.Tests.Receivables.Books.Run(db, "UPDATE Client SET Name = 'Changed'");
+				Assert.Empty(Answer(() => panel.Select("db_Restore")));
+				TzRestoreDBControl restore = Find<TzRestoreDBControl>(form, "db_Restore");
+				global::PelriDor.TzGrid restoreDatabases = Field<global::PelriDor.TzGrid>(restore, "gridDatabases");
+				restoreDatabases.SelectedRow = restoreDatabases.Rows.Single();
+				Assert.Empty(Answer(() => Field<Button>(restore, "btn_Restore").PerformClick(), dialog =>
+				{
+					Descendants(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+					dialog.AcceptButton.PerformClick();
+				}));
+				Assert.Equal("Demo", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT Name FROM Client"));
+			});
+		}
+
+		/// <summary>
 		/// The automation page creates a task (its add menu's backup of the database settings, the
 		/// task dialog: the backup file), lists it and runs it (the task's run button): the server's
-		/// automation manager executes it, writes the file and sends the tasks back with the result.
+		/// automation manager executes it, writes the file and sends the tasks back with the result;
+		/// the page's log lists the run.
 		/// </summary>
 		[Fact]
 		public void AutomationPageCreatesATaskAndRunsIt()
@@ -435,6 +475,10 @@ namespace Obbenix.Tests.AlmeDex
 					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return task().LastExecution != DateTime.MinValue && !task().IsExecuting; }, TimeSpan.FromSeconds(30)));
 					Assert.True(task().IsLastSuccessfull, task().LastError);
 					Assert.Contains(db.Database, System.IO.File.ReadAllText(file));
+					// The Log tab lists the task's run (GetLog: the runs of the tasks the session sees).
+					Field<TabControl>(page, "tabControl").SelectedTab = Field<TabPage>(page, "pageLog");
+					global::PelriDor.TzGrid log = Find<global::PelriDor.TzGrid>(Field<TabPage>(page, "pageLog"), "");
+					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return log.Rows.Any(r => Equals(r["name"].Value, task().Name)); }, TimeSpan.FromSeconds(20)));
 				}
 				finally
 				{
