@@ -369,7 +369,6 @@ namespace IxtaVik
 		PayTermDetail = TzPayTermDetail,
 		PayType,
 		PDTABLE,
-		Period,
 		TzPerson,
 		Person = TzPerson,
 		PostalCode,
@@ -466,6 +465,8 @@ namespace IxtaVik
 		TRANSACTIONFRN,
 		TransactionLinks,
 		TzTransactionLink = TransactionLink,
+		// The transaction links a client's export takes (TzTransactionManager.Export).
+		Period = TransactionLinks,
 		TransactionLink = TransactionLinks,
 		TransactionNumRange,
 		TransfrozenAccount,

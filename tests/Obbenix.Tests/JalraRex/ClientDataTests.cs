@@ -404,6 +404,36 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// A new client whose code names a database its SQL Server does not have yet (NewClient):
+        /// the database is made through SMO from 002's schema script and the client made in it, and
+        /// chosen there with its first fiscal year and its VAT period.
+        /// </summary>
+        [Fact]
+        public void NewClientIsMadeInANewDatabase()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
+                var fresh = new ObbenixDB(clientDB, false, false) { Database = "Fresh" };
+                TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
+                try
+                {
+                    DataSet answer;
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewClient, out answer, Row("TemplateClient", "TemplateClientID", manager.Client.GUID, "ID", "N1", "Name", "Neu",
+                        "Code", fresh.ID, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
+                    DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Neu").Tables["Current"].Rows[0];
+                    Assert.Equal("2027", Receivables.Books.Scalar(fresh, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
+                    Assert.Equal("Neu", Receivables.Books.Scalar(fresh, "SELECT c.Name FROM VATPeriod p JOIN Client c ON c.ClientID = p.ClientFID WHERE p.ID = " + current["currVatPeriodFID"]));
+                }
+                finally
+                {
+                    TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
+                    TzServer.Settings.Current.DBSettings.RemoveDB(fresh);
+                }
+            });
+        }
+
+        /// <summary>
         /// A change to the chosen client (the client class's SaveClient of an existing client: an
         /// update import of its row, found by its GUID) is stored, and the client's export (which
         /// reads the session's time stamp written on the row) answers it changed.
@@ -424,10 +454,11 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// The chosen client's export (ExportClient) imported into another database of its SQL Server
-        /// (ImportClient as an import into a database, DBStorage its ID: the server's databases are
-        /// listed through SMO, the database is registered and taken into use): the client, its name
-        /// made unique among the server's clients, with its fiscal year.
+        /// The chosen client's export (ExportClient) with its chart imported into another database of
+        /// its SQL Server (ImportClient as an import into a database, DBStorage its ID: the server's
+        /// databases are listed through SMO, the database is registered and taken into use): the
+        /// client, its name made unique among the server's clients, with its accounts on its own
+        /// chart's tree, chosen there with its fiscal year.
         /// </summary>
         [Fact]
         public void ClientIsExportedAndImportedIntoAnotherDatabase()
@@ -443,6 +474,7 @@ namespace Obbenix.Tests.JalraRex
                     StandInDatabase.CreateSchema(cn);
                 }
                 var other = new ObbenixDB(clientDB, false, false) { Database = "Other" };
+                Receivables.Books.Seed(manager, clientDB);
                 DataSet exported, answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out exported, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
                 var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
@@ -451,45 +483,51 @@ namespace Obbenix.Tests.JalraRex
                 {
                     Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ImportClient, out answer, exported.Tables.Cast<DataTable>().Select(t => t.Copy())
                         .Concat(new[] { Row("ImportSettings", "ImportKind", (int)TzImportKind.DATABASE, "DBStorage", other.ID, "withConfirmation", false) }).ToArray()));
+                    string name = (string)Receivables.Books.Scalar(other, "SELECT Name FROM Client");
+                    Assert.StartsWith("Demo#", name);
+                    Assert.Equal(7, Receivables.Books.Scalar(other, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID AND t.AccountFID = a.AccountID"
+                        + " JOIN COA c ON c.COAID = t.CoaFID JOIN Client k ON k.ClientID = c.ClientFID"));
+                    DataRow current = StandInDatabase.ChooseClient(server, "chosen", name).Tables["Current"].Rows[0];
+                    Assert.Equal("2026", Receivables.Books.Scalar(other, "SELECT Name FROM FiscalYear WHERE FiscalYearID = " + current["currFiscalYearFID"]));
                 }
                 finally
                 {
                     TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
                     TzServer.Settings.Current.DBSettings.RemoveDB(other);
                 }
-                builder.InitialCatalog = "Other";
-                using (var cn = new SqlConnection(builder.ToString()))
-                {
-                    cn.Open();
-                    var year = new SqlCommand("SELECT c.Name, f.Name FROM Client c JOIN FiscalYear f ON f.ClientFID = c.ClientID", cn).ExecuteReader();
-                    Assert.True(year.Read());
-                    Assert.StartsWith("Demo#", (string)year[0]);
-                    Assert.Equal("2026", year[1]);
-                    Assert.False(year.Read());
-                }
             });
         }
 
         /// <summary>
-        /// A copy of the chosen client (CloneClient): named after it with the copy's suffix, with its
-        /// fiscal year, and listed for the user (the session's switch to the copy stops at the
-        /// licence check, which the copy leaves in force).
+        /// A copy of the chosen client (CloneClient) with its stored report, a booking and a debtor
+        /// and a creditor invoice of its party: named after it with the copy's suffix, listed for the
+        /// user, with its fiscal year, the report, the three transactions and the two invoices, and
+        /// the party's pay methods on the copy's own party (the session's switch to the copy stops
+        /// at the licence check, which the copy leaves in force).
         /// </summary>
         [Fact]
         public void ClientIsCopied()
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
+                Receivables.Books.Seed(manager, clientDB);
+                FenvaVikAPI.Party party = Receivables.Books.Party(manager, "Muster AG");
+                Receivables.Books.Invoice(manager, party, true, 1077m, new DateTime(2026, 3, 2));
+                Receivables.Books.Invoice(manager, party, false, 538.5m, new DateTime(2026, 3, 3));
+                Assert.Equal(TzCommandError.OK, manager.SaveTransaction(LedgerTests.Booking(new DateTime(2026, 3, 4),
+                    new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = 100m, FcAmount = 100m },
+                    new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Revenue, Amount = 100m, FcAmount = 100m })));
+                ReportTests.Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Liquidity', @p1)", Guid.NewGuid(), (int)TzReportType.LiquidityPlaning);
+
                 DataSet answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CloneClient, out answer, Row("Client", "clientGUID", manager.Client.GUID)));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
                 Assert.Equal(new[] { "Demo", "Demo_copy" }, answer.Tables["Client"].Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(n => n));
-                var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
-                using (var cn = new SqlConnection(builder.ToString()))
-                {
-                    cn.Open();
-                    Assert.Equal("2026", new SqlCommand("SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'", cn).ExecuteScalar());
-                }
+                Assert.Equal("2026", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Assert.Equal("Liquidity", Receivables.Books.Scalar(clientDB, "SELECT r.ReportName FROM Report r JOIN Client c ON c.ClientID = r.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Assert.Equal(3, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM [Transaction] t JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Assert.Equal(1615.5m, Receivables.Books.Scalar(clientDB, "SELECT SUM(i.TotalAmount) FROM Invoice i JOIN Party p ON p.PartyID = i.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Assert.Equal(2, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM PayMethod m JOIN Party p ON p.PartyID = m.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
             });
         }
 
