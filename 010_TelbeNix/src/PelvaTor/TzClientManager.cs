@@ -355,7 +355,7 @@ namespace PelvaTor
 			TzCommandError error = LoadAccountsByDates(dateFrom, dateUntil, clientID);
 			DataRowList<Account> accounts = Accounts;
 			if (error == TzCommandError.OK)
-				error = Query(TzCommand.GetCOATree, ds => coas = ReadCOAs(ds, accounts), InputTable("COA", "clientGUID", client.GUID, "dateFrom", dateFrom, "dateUntil", dateUntil,
+				error = Query(TzCommand.GetCOATree, ds => coas = ReadCOAs(ds, accounts, DefLoadCOAPlainBalance), InputTable("COA", "clientGUID", client.GUID, "dateFrom", dateFrom, "dateUntil", dateUntil,
 					"generateMonths", DefLoadCOAMonthsBalance, "plainBalance", DefLoadCOAPlainBalance, "withoutMirrors", !DefLoadCOAMirrorsBalance));
 			if (error == TzCommandError.OK)
 				COAs = coaCache[key] = coas;
@@ -363,7 +363,7 @@ namespace PelvaTor
 		}
 
 		/// <summary>The charts (active first, as the server orders them) with their tree items under their parents and their accounts.</summary>
-		private static DataRowList<COA> ReadCOAs(DataSet ds, DataRowList<Account> accounts)
+		private static DataRowList<COA> ReadCOAs(DataSet ds, DataRowList<Account> accounts, bool plain)
 		{
 			DataRowList<COA> coas = ReadList<COA>(ds);
 			DataRowList<AccountArea> areas = ReadList<AccountArea>(ds);
@@ -379,7 +379,8 @@ namespace PelvaTor
 			{
 				COATreeView item = ReadRow<COATreeView>(row);
 				item.Balance = Convert.ToDecimal(Cell(row, "balance") ?? 0m);
-				item.BalanceCF = Convert.ToDecimal(Cell(row, "balanceCF") ?? 0m);
+				// The server signs an item's balance by its side (isCredit) and answers the other amounts of a plain tree unsigned: the balance carried forward takes the balance's sign.
+				item.BalanceCF = Convert.ToDecimal(Cell(row, "balanceCF") ?? 0m) * (plain && item.IsCredit ? -1 : 1);
 				item.Budget = Convert.ToDecimal(Cell(row, "budget") ?? 0m);
 				item.Account = accounts.FirstOrDefault(a => a.ID == item.AccountFID && item.AccountFID > 0);
 				item.AccountArea = areas.FirstOrDefault(a => a.ID == item.AccAreaFID);

@@ -181,8 +181,8 @@ namespace Obbenix.Tests.SeldaRio
 			{
 				return new object[]
 				{
-					MelriNex.TopalGetCustomCOAReport(), MelriNex.TopalGetCustomCOABudgetReport(),
-					MelriNex.TopalGetCustomCOAReportByDates("COA Dates", new DateTime(2026, 1, 1), new DateTime(2026, 2, 28), new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), false, false),
+					MelriNex.TopalSetGlobalFiscalYear("2027"), MelriNex.TopalGetCustomCOAReport(), MelriNex.TopalGetCustomCOABudgetReport(),
+					MelriNex.TopalGetCustomCOAReportByDates("COA Dates", new DateTime(2027, 1, 1), new DateTime(2027, 2, 28), new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), false, false),
 					Sheet("COA Data"), Sheet("COA Budget Data"), Sheet("COA Dates")
 				};
 			}
@@ -213,9 +213,10 @@ namespace Obbenix.Tests.SeldaRio
 		/// The client's chart (LedgerTests.WithChart: Cash 1000, Loan 2000, VAT 2200, Sales 3000, Rent
 		/// 4000) with a cost centre CC1 and two bookings saved through the REST sessions' client
 		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1, VAT exempt (V0, 0 %), to Cash on 2026-03-15), whose
-		/// session then ends, and a budget of 1200.00 for Rent on CC1 over 2026; then the add-in (InAddIn).
+		/// session then ends, and a budget of 1200.00 for Rent on CC1 over 2026 (with nextYear, the fiscal year 2027
+		/// made after it, SaveFY, its balances carried forward); then the add-in (InAddIn).
 		/// </summary>
-		private static T RunWithBookings<T>(Func<Runner, TzServer, T> job)
+		private static T RunWithBookings<T>(Func<Runner, TzServer, T> job, bool nextYear = false)
 		{
 			T result = default(T);
 			JalraRex.LedgerTests.WithChart((rest, accounts, clientDB) =>
@@ -256,6 +257,9 @@ namespace Obbenix.Tests.SeldaRio
 						"periodDate", new DateTime(2026, 1, 1), "amount", 1200m, "editedPeriod", (int)TzBudgetPeriods.Year));
 					Assert.Equal(TzCommandError.OK, rest.ProcessQuery(query, false).Result);
 				}
+				if (nextYear)
+					Assert.Equal(TzCommandError.OK, rest.SaveFiscalYear(new FenvaVikAPI.FiscalYear { ID = -1, Name = "2027", DateFrom = new DateTime(2027, 1, 1), DateUntil = new DateTime(2027, 12, 31),
+						DocDateFrom = new DateTime(2027, 1, 1), DocDateUntil = new DateTime(2027, 12, 31) }));
 				Assert.Equal(TzCommandError.OK, rest.Logout());
 				// Its chosen client stays the user's current one, which the add-in's login would take (and the licence check refuse).
 				var users = new TzSQLHelper(null).UserService;
@@ -358,19 +362,22 @@ namespace Obbenix.Tests.SeldaRio
 		}
 
 		/// <summary>
-		/// The financial-report sheets (values): each line of the chart (code, name) with the year's
-		/// balance or budget and the previous year's (Settings!B5, the formula the add-in puts there:
-		/// the first year's previous year is itself); by dates, January and February against the year.
+		/// The financial-report sheets (values) of the year 2027, set by its cell (TopalSetGlobalFiscalYear): each line
+		/// of the chart (year, code, name) with the year's balance or budget, the balance carried forward into it and
+		/// January's movement (none: the balance is all carried forward), and the previous year's (Settings!B5, the formula the
+		/// add-in puts there: 2026) with its own; by dates, January and February 2027 against 2026.
 		/// </summary>
 		[Fact]
 		public void FinancialReportSheetsHoldTheChartsLinesWithTheYearsAndThePreviousYearsFigures()
 		{
-			object[] reports = RunWithBookings((r, server) => r.FinancialReports());
-			Assert.Equal(new object[] { "OK", "OK", "OK" }, reports.Take(3));
-			string[][] lines = reports.Skip(3).Select(sheet => ((string[])sheet).Skip(1).Select(row => string.Join("|", row.Split('\t').Where((cell, i) => new[] { 5, 7, 9, 24, 25 }.Contains(i)))).ToArray()).ToArray();
-			Assert.Equal(new[] { "3000|Sales|0.0000|2026|0.0000", "2200|VAT|0.0000|2026|0.0000", "2000|Loan|1000.0000|2026|1000.0000", "1000|Cash|700.0000|2026|700.0000", "4000|Rent|300.0000|2026|300.0000" }, lines[0]);
-			Assert.Equal(new[] { "3000|Sales|0|2026|0", "2200|VAT|0|2026|0", "2000|Loan|0|2026|0", "1000|Cash|0|2026|0", "4000|Rent|1200.0000|2026|1200.0000" }, lines[1]);
-			Assert.Equal(new[] { "3000|Sales|0|2026|0.0000", "2200|VAT|0.0000|2026|0.0000", "2000|Loan|1000.0000|2026|1000.0000", "1000|Cash|1000.0000|2026|700.0000", "4000|Rent|0|2026|300.0000" }, lines[2]);
+			object[] reports = RunWithBookings((r, server) => r.FinancialReports(), true);
+			Assert.Equal(new object[] { "OK", "OK", "OK", "OK" }, reports.Take(4));
+			string[][] lines = reports.Skip(4).Select(sheet => ((string[])sheet).Skip(1).Select(row => string.Join("|", row.Split('\t').Where((cell, i) => new[] { 0, 5, 7, 9, 10, 11, 24, 25 }.Contains(i)))).ToArray()).ToArray();
+			Assert.Equal(new[] { "2027|3000|Sales|0.0000|0|0|2026|0.0000", "2027|2200|VAT|0.0000|0.0000|0.0000|2026|0.0000", "2027|2000|Loan|1000.0000|1000.0000|0.0000|2026|1000.0000",
+				"2027|1000|Cash|700.0000|700.0000|0.0000|2026|700.0000", "2027|4000|Rent|0.0000|0|0|2026|300.0000" }, lines[0]);
+			Assert.Equal(new[] { "2027|3000|Sales|0|0|0|2026|0", "2027|2200|VAT|0|0|0|2026|0", "2027|2000|Loan|0|0|0|2026|0", "2027|1000|Cash|0|0|0|2026|0", "2027|4000|Rent|0|0|0|2026|1200.0000" }, lines[1]);
+			Assert.Equal(new[] { "2027|3000|Sales|0|0|0|2026|0.0000", "2027|2200|VAT|0.0000|0.0000|0.0000|2026|0.0000", "2027|2000|Loan|1000.0000|1000.0000|0.0000|2026|1000.0000",
+				"2027|1000|Cash|700.0000|700.0000|0.0000|2026|700.0000", "2027|4000|Rent|0|0|0|2026|300.0000" }, lines[2]);
 		}
 
 		/// <summary>
