@@ -235,7 +235,7 @@ namespace JalraRex
 		internal override TzCommandError OnCheckRow(TzDataRow row)
 		{
 			// save numberRanges in a special list
-			dict_DefNumRanges.Add(row.ID, row[TzFiscalYearFilter.DefaultDocumentNumberFID].IntValue);
+			dict_DefNumRanges.Add(row.ID, row[TzFiscalYearFilter.tz_NumberRanges].IntValue);
 			// don't use dt_FiscalYears_Sorted here
 			return base.OnCheckRow(row);
 		}
@@ -268,7 +268,7 @@ namespace JalraRex
 			// overwrite clientID
 			row[TzFiscalYearFilter.tz_ClientFID].Value = parent.clientID;
 			// Reset to -1 on insert; the imported value is kept in dict_DefNumRanges.
-			row[TzFiscalYearFilter.DefaultDocumentNumberFID].Value = -1;
+			row[TzFiscalYearFilter.tz_NumberRanges].Value = -1;
 			// send to database
 			dbm.DataRow = row;
 			dbm.SelFlt = dbm.SelFlt.Empty | TzFiscalYearFilter.tz_ID;

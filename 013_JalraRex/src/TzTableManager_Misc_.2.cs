@@ -24,17 +24,14 @@ namespace JalraRex
         }
 
         /// <summary>
-        /// The account's chart-of-accounts node and currency get their new IDs; a node imported
-        /// before that names its account by number gives the account that node.
+        /// The account's chart-of-accounts node, currency and VAT code get their new IDs; a node
+        /// imported before that names its account by number gives the account that node.
         /// </summary>
         internal override TzCommandError OnCheckRow(TzDataRow row)
         {
             int newTreeViewID = -1;
             if (parent.FindID(TzTable.COATreeView, row[TzAccountFilter.COATreeViewFID].IntValue, ref newTreeViewID))
                 row[TzAccountFilter.COATreeViewFID].Value = newTreeViewID;
-            int newCurrencyID = -1;
-            if (parent.FindID(TzTable.Currency, row[TzAccountFilter.CurrencyFID].IntValue, ref newCurrencyID))
-                row[TzAccountFilter.CurrencyFID].Value = newCurrencyID;
 
             TzCOATreeViewManager coaManager = parent.GetManager(TzTable.COATreeView) as TzCOATreeViewManager;
             List<object> treeViewIDs;

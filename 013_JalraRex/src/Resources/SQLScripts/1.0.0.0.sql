@@ -344,7 +344,6 @@ CREATE TABLE [FiscalYear] (
 	[PreviousFiscalYear] NVARCHAR(255) NULL,
 	[ResultAccountFID] INT NULL,
 	[Text] NVARCHAR(MAX) NULL,
-	[tz_NumberRanges] INT NULL,
 	[tz_UseForDocImport] BIT NOT NULL DEFAULT 0,
 	[UseDailyRates] BIT NOT NULL DEFAULT 0,
 	[ValuationFrom] DATETIME NULL,
