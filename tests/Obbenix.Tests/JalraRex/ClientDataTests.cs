@@ -381,25 +381,15 @@ namespace Obbenix.Tests.JalraRex
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
-                var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
-                TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
+                Receivables.Books.MakeClient(manager, clientDB, clientDB);
                 DataSet answer;
-                try
-                {
-                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewClient, out answer, Row("TemplateClient", "TemplateClientID", manager.Client.GUID, "ID", "N1", "Name", "Neu",
-                        "Code", clientDB.ID, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
-                }
-                finally
-                {
-                    TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
-                }
                 Assert.Equal(TzCommandError.OK, manager.SaveClient(manager.Client));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out answer, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
                 Assert.Equal(manager.Client.GUID, new TzDataRow(answer.Tables["Client"].Rows.Cast<DataRow>().Single())[TzClientFilter.GUID].GuidValue);
 
-                DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Neu").Tables["Current"].Rows[0];
-                Assert.Equal("2027", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
-                Assert.Equal("Neu", Receivables.Books.Scalar(clientDB, "SELECT c.Name FROM VATPeriod p JOIN Client c ON c.ClientID = p.ClientFID WHERE p.ID = " + current["currVatPeriodFID"]));
+                DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Neu AG").Tables["Current"].Rows[0];
+                Assert.Equal("2027", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu AG' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
+                Assert.Equal("Neu AG", Receivables.Books.Scalar(clientDB, "SELECT c.Name FROM VATPeriod p JOIN Client c ON c.ClientID = p.ClientFID WHERE p.ID = " + current["currVatPeriodFID"]));
             });
         }
 
@@ -413,21 +403,16 @@ namespace Obbenix.Tests.JalraRex
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
-                var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
                 var fresh = new ObbenixDB(clientDB, false, false) { Database = "Fresh" };
-                TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
                 try
                 {
-                    DataSet answer;
-                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewClient, out answer, Row("TemplateClient", "TemplateClientID", manager.Client.GUID, "ID", "N1", "Name", "Neu",
-                        "Code", fresh.ID, "DateFrom", new DateTime(2027, 1, 1), "DateUntil", new DateTime(2027, 12, 31), "ExcludeSysTable", true, "SetUp", "")));
-                    DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Neu").Tables["Current"].Rows[0];
-                    Assert.Equal("2027", Receivables.Books.Scalar(fresh, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
-                    Assert.Equal("Neu", Receivables.Books.Scalar(fresh, "SELECT c.Name FROM VATPeriod p JOIN Client c ON c.ClientID = p.ClientFID WHERE p.ID = " + current["currVatPeriodFID"]));
+                    Receivables.Books.MakeClient(manager, clientDB, fresh);
+                    DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Neu AG").Tables["Current"].Rows[0];
+                    Assert.Equal("2027", Receivables.Books.Scalar(fresh, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu AG' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
+                    Assert.Equal("Neu AG", Receivables.Books.Scalar(fresh, "SELECT c.Name FROM VATPeriod p JOIN Client c ON c.ClientID = p.ClientFID WHERE p.ID = " + current["currVatPeriodFID"]));
                 }
                 finally
                 {
-                    TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
                     TzServer.Settings.Current.DBSettings.RemoveDB(fresh);
                 }
             });

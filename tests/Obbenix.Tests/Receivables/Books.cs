@@ -131,18 +131,7 @@ namespace Obbenix.Tests.Receivables
         /// </summary>
         internal static void NewClient(TzServer server, TelneZaClient.TzClientManager manager, ObbenixDB clientDB)
         {
-            var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
-            TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
-            try
-            {
-                Send(manager, TzCommand.NewClient, Table("TemplateClient", new object[] { "TemplateClientID", typeof(Guid), "ID", typeof(string), "Name", typeof(string), "Code", typeof(string),
-                    "DateFrom", typeof(DateTime), "DateUntil", typeof(DateTime), "ExcludeSysTable", typeof(bool), "SetUp", typeof(string) },
-                    new object[] { manager.Client.GUID, "N1", "Neu AG", clientDB.ID, new DateTime(2027, 1, 1), new DateTime(2027, 12, 31), true, "" }));
-            }
-            finally
-            {
-                TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
-            }
+            MakeClient(manager, clientDB, clientDB);
             Assert.Equal(TzCommandError.OK, manager.Logout());
             Assert.True(manager.Login(null, true), manager.LoginMsg);
             typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { StandInDatabase.ChooseClient(server, manager.LoginName, "Neu AG") });
@@ -159,6 +148,27 @@ namespace Obbenix.Tests.Receivables
             Currency = manager.Currencies.Single().ID;
             Assert.Equal(TzCommandError.OK, manager.LoadVATCodes());
             Vat = manager.VATCodes.Single();
+        }
+
+        /// <summary>
+        /// NewClient "Neu AG" (code N1, fiscal year 2027) from the chosen client as its template, made
+        /// in the database its code names (the client's, or one SMO makes on the client's SQL Server,
+        /// which the server finds among the instance's settings).
+        /// </summary>
+        internal static void MakeClient(PelvaTor.TzClientManager manager, ObbenixDB clientDB, ObbenixDB database)
+        {
+            var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
+            TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
+            try
+            {
+                Send(manager, TzCommand.NewClient, Table("TemplateClient", new object[] { "TemplateClientID", typeof(Guid), "ID", typeof(string), "Name", typeof(string), "Code", typeof(string),
+                    "DateFrom", typeof(DateTime), "DateUntil", typeof(DateTime), "ExcludeSysTable", typeof(bool), "SetUp", typeof(string) },
+                    new object[] { manager.Client.GUID, "N1", "Neu AG", database.ID, new DateTime(2027, 1, 1), new DateTime(2027, 12, 31), true, "" }));
+            }
+            finally
+            {
+                TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
+            }
         }
 
         /// <summary>An account of the chart, made as the chart's screen makes it (NewAccount); its ID.</summary>
