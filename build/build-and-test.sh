@@ -5,12 +5,67 @@ cd "$(dirname "$0")/.."
 dotnet build Obbenix.sln -c Debug -nologo -clp:"NoSummary;ErrorsOnly"
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 out=tests/Obbenix.Tests/bin/Debug
-result=$(mktemp --suffix=.xml)
+work=$(mktemp -d)
+quiet=${TEST_QUIET_SECONDS:-300}
+
+# Runs the tests (the arguments: xunit's filters), each test's start and end printed, its results into
+# $work/$1.xml. A run that prints nothing for $quiet seconds hangs: its threads are printed (mono's
+# SIGQUIT), it is stopped and run answers 124.
+run() {
+	local name=$1
+	shift
+	: > "$work/$name.log"
+	xvfb-run -a -s "-screen 0 1280x1024x24" bash -c 'MONO_IOMAP=all mono "$@" & echo $! > "'"$work/pid"'"; wait $!' mono "$runner" "$out/Obbenix.Tests.dll" \
+		-noshadow -parallel none -noautoreporters -verbose -xml "$work/$name.xml" "$@" > "$work/$name.log" 2>&1 &
+	local job=$!
+	tail -n +1 -f --pid=$job "$work/$name.log" &
+	while kill -0 $job 2>/dev/null; do
+		sleep 5
+		if [ $(( $(date +%s) - $(stat -c %Y "$work/$name.log") )) -gt "$quiet" ]; then
+			echo "No test has started or ended for $quiet s: the threads of the run, then the run is stopped."
+			kill -QUIT "$(cat "$work/pid")" 2>/dev/null || true
+			sleep 10
+			kill -KILL "$(cat "$work/pid")" 2>/dev/null || true
+			wait $job || true
+			sleep 1
+			return 124
+		fi
+	done
+	local status=0
+	wait $job || status=$?
+	sleep 1
+	return $status
+}
+
 status=0
-MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" "$out/Obbenix.Tests.dll" -noshadow -parallel none -xml "$result" || status=$?
-python3 - "$result" <<'PY'
-import sys, xml.etree.ElementTree as ET
-a = ET.parse(sys.argv[1]).getroot().find('assembly')
-print(f"{int(a.get('passed'))} passed, {int(a.get('failed')) + int(a.get('errors', 0))} failed, {int(a.get('skipped'))} skipped")
+run all || status=$?
+if [ $status -eq 124 ]; then
+	# The tests that had not ended run once more in a new process.
+	skip=()
+	while read -r test; do skip+=(-nomethod "$test"); done < <(sed -n 's/^ *\([^ (]*\).* \[FINISHED\].*/\1/p' "$work/all.log" | sort -u)
+	status=0
+	run rest "${skip[@]}" || status=$?
+fi
+(python3 - "$work" <<'PY'
+import os, re, sys, xml.etree.ElementTree as ET
+work = sys.argv[1]
+passed = failed = skipped = 0
+if os.path.exists(os.path.join(work, "all.xml")):
+    runs = ["all"]
+else:
+    # The stopped run wrote no results: its ended tests are counted from its log.
+    log = open(os.path.join(work, "all.log"), encoding="utf-8", errors="replace").read()
+    ended = set(re.findall(r"^\s*(\S.*?) \[FINISHED\]", log, re.M))
+    failing = set(re.findall(r"^\s*(\S.*?) \[FAIL\]", log, re.M))
+    passed, failed = len(ended - failing), len(failing)
+    runs = ["rest"] if os.path.exists(os.path.join(work, "rest.xml")) else []
+for name in runs:
+    a = ET.parse(os.path.join(work, name + ".xml")).getroot().find('assembly')
+    passed += int(a.get('passed'))
+    failed += int(a.get('failed')) + int(a.get('errors', 0))
+    skipped += int(a.get('skipped'))
+print(f"{passed} passed, {failed} failed, {skipped} skipped")
+sys.exit(1 if failed else 0)
 PY
+) || status=$?
 exit $status
