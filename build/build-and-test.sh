@@ -19,21 +19,24 @@ run() {
 		-noshadow -parallel none -noautoreporters -verbose -xml "$work/$name.xml" "$@" > "$work/$name.log" 2>&1 &
 	local job=$!
 	tail -n +1 -f --pid=$job "$work/$name.log" &
+	local shown=$!
 	while kill -0 $job 2>/dev/null; do
 		sleep 5
 		if [ $(( $(date +%s) - $(stat -c %Y "$work/$name.log") )) -gt "$quiet" ]; then
 			echo "No test has started or ended for $quiet s: the threads of the run, then the run is stopped."
 			kill -QUIT "$(cat "$work/pid")" 2>/dev/null || true
 			sleep 10
-			kill -KILL "$(cat "$work/pid")" 2>/dev/null || true
-			wait $job || true
-			sleep 1
-			return 124
+			if kill -0 $job 2>/dev/null; then
+				kill -KILL "$(cat "$work/pid")" 2>/dev/null || true
+				wait $job || true
+				wait $shown
+				return 124
+			fi
 		fi
 	done
 	local status=0
 	wait $job || status=$?
-	sleep 1
+	wait $shown
 	return $status
 }
 
@@ -42,7 +45,7 @@ run all || status=$?
 if [ $status -eq 124 ]; then
 	# The tests that had not ended run once more in a new process.
 	skip=()
-	while read -r test; do skip+=(-nomethod "$test"); done < <(sed -n 's/^ *\([^ (]*\).* \[FINISHED\].*/\1/p' "$work/all.log" | sort -u)
+	while read -r test; do skip+=(-nomethod "$test"); done < <(sed -n 's/.*\(Obbenix\.Tests\.[^ (]*\).* \[FINISHED\].*/\1/p' "$work/all.log" | sort -u)
 	status=0
 	run rest "${skip[@]}" || status=$?
 fi
@@ -55,8 +58,8 @@ if os.path.exists(os.path.join(work, "all.xml")):
 else:
     # The stopped run wrote no results: its ended tests are counted from its log.
     log = open(os.path.join(work, "all.log"), encoding="utf-8", errors="replace").read()
-    ended = set(re.findall(r"^\s*(\S.*?) \[FINISHED\]", log, re.M))
-    failing = set(re.findall(r"^\s*(\S.*?) \[FAIL\]", log, re.M))
+    ended = set(re.findall(r"(Obbenix\.Tests\.[^\[]*?) \[FINISHED\]", log))
+    failing = set(re.findall(r"(Obbenix\.Tests\.[^\[]*?) \[FAIL\]", log))
     passed, failed = len(ended - failing), len(failing)
     runs = ["rest"] if os.path.exists(os.path.join(work, "rest.xml")) else []
 for name in runs:
