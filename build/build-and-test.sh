@@ -6,7 +6,7 @@ dotnet build Obbenix.sln -c Debug -nologo -clp:"NoSummary;ErrorsOnly"
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 out=tests/Obbenix.Tests/bin/Debug
 work=$(mktemp -d)
-quiet=${TEST_QUIET_SECONDS:-300}
+quiet=${TEST_QUIET_SECONDS:-240}
 
 # Runs the tests (the arguments: xunit's filters), each test's start and end printed, its results into
 # $work/$1.xml. A run that prints nothing for $quiet seconds hangs: its threads are printed (mono's
