@@ -19,25 +19,19 @@ run() {
 		-noshadow -parallel none -noautoreporters -verbose -xml "$work/$name.xml" "$@" > "$work/$name.log" 2>&1 &
 	local job=$!
 	tail -n +1 -f --pid=$job "$work/$name.log" &
-	local shown=$!
+	local shown=$! hung=0 status=0
 	while kill -0 $job 2>/dev/null; do
 		sleep 5
 		if [ $(( $(date +%s) - $(stat -c %Y "$work/$name.log") )) -gt "$quiet" ]; then
 			echo "No test has started or ended for $quiet s: the threads of the run, then the run is stopped."
 			kill -QUIT "$(cat "$work/pid")" 2>/dev/null || true
 			sleep 10
-			if kill -0 $job 2>/dev/null; then
-				kill -KILL "$(cat "$work/pid")" 2>/dev/null || true
-				wait $job || true
-				wait $shown
-				return 124
-			fi
+			! kill -0 $job 2>/dev/null || { hung=124; kill -KILL "$(cat "$work/pid")" 2>/dev/null || true; break; }
 		fi
 	done
-	local status=0
 	wait $job || status=$?
 	wait $shown
-	return $status
+	return $(( hung ? hung : status ))
 }
 
 status=0
