@@ -6,7 +6,7 @@ dotnet build Obbenix.sln -c Debug -nologo -clp:"NoSummary;ErrorsOnly"
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 out=tests/Obbenix.Tests/bin/Debug
 work=$(mktemp -d)
-quiet=${TEST_QUIET_SECONDS:-240}
+quiet=${TEST_QUIET_SECONDS:-420}
 
 # Runs the tests (the arguments: xunit's filters), each test's start and end printed, its results into
 # $work/$1.xml. A run that prints nothing for $quiet seconds hangs: its threads are printed (mono's
@@ -37,9 +37,9 @@ run() {
 status=0
 run all || status=$?
 if [ $status -eq 124 ]; then
-	# The tests that had not ended run once more in a new process.
+	# The tests that had not started run in a new process; the hung one fails.
 	skip=()
-	while read -r test; do skip+=(-nomethod "$test"); done < <(sed -n 's/.*\(Obbenix\.Tests\.[^ (]*\).* \[FINISHED\].*/\1/p' "$work/all.log" | sort -u)
+	while read -r test; do skip+=(-nomethod "$test"); done < <(sed -n 's/.*\(Obbenix\.Tests\.[^ (]*\).* \[STARTING\].*/\1/p' "$work/all.log" | sort -u)
 	status=0
 	run rest "${skip[@]}" || status=$?
 fi
@@ -52,15 +52,39 @@ if os.path.exists(os.path.join(work, "all.xml")):
 else:
     # The stopped run wrote no results: its ended tests are counted from its log.
     log = open(os.path.join(work, "all.log"), encoding="utf-8", errors="replace").read()
+    started = set(re.findall(r"(Obbenix\.Tests\.[^\[]*?) \[STARTING\]", log))
     ended = set(re.findall(r"(Obbenix\.Tests\.[^\[]*?) \[FINISHED\]", log))
     failing = set(re.findall(r"(Obbenix\.Tests\.[^\[]*?) \[FAIL\]", log))
-    passed, failed = len(ended - failing), len(failing)
+    passed, failed = len(ended - failing), len(failing | (started - ended))
     runs = ["rest"] if os.path.exists(os.path.join(work, "rest.xml")) else []
 for name in runs:
     a = ET.parse(os.path.join(work, name + ".xml")).getroot().find('assembly')
     passed += int(a.get('passed'))
     failed += int(a.get('failed')) + int(a.get('errors', 0))
     skipped += int(a.get('skipped'))
+# A hung run: its unended tests, and its threads as mono printed them, shortened (System's, Mono's and xunit's
+# frames below a thread's top two are left out), last, where CI's shortened output still shows them.
+for name in ("all", "rest"):
+    path = os.path.join(work, name + ".log")
+    log = open(path, encoding="utf-8", errors="replace").read() if os.path.exists(path) else ""
+    if "Full thread dump:" not in log:
+        continue
+    started = re.findall(r"(Obbenix\.Tests\.\S*) \[STARTING\]", log)
+    ended = set(re.findall(r"(Obbenix\.Tests\.\S*) \[FINISHED\]", log))
+    print(f"The run '{name}' hung in: " + ", ".join(t for t in started if t not in ended))
+    threads = []
+    for line in log.split("Full thread dump:", 1)[1].splitlines():
+        line = line.strip()
+        if line.startswith('"'):
+            threads.append((line.split('"')[1], []))
+        elif line.startswith("at ") and threads:
+            threads[-1][1].append(re.sub(r" (\[0x|<0x).*", "", line[3:]))
+    for thread, frames in threads:
+        own = [f for f in frames[2:] if not re.match(r"(System|Mono|Microsoft|Xunit|\(wrapper)", f)]
+        if any(f.startswith("Obbenix.Tests") for f in frames):
+            own = [f for f in frames[2:] if not f.startswith("(wrapper")]
+        if own:
+            print(thread + ": " + " < ".join(frames[:2] + own[:40]))
 print(f"{passed} passed, {failed} failed, {skipped} skipped")
 sys.exit(1 if failed else 0)
 PY

@@ -90,25 +90,7 @@ namespace Obbenix.Tests.AlmeDex
 						{
 							// As the program does: the agent's message loop runs while it logs in and its window asks the server.
 							agent.ServerAddress = "127.0.0.1:" + instance.ServerPort;
-							Exception failure = null;
-							EventHandler drive = null;
-							drive = (sender, e) =>
-							{
-								Application.Idle -= drive;
-								try
-								{
-									Drive(agent, server);
-								}
-								catch (Exception ex)
-								{
-									failure = ex;
-								}
-								Application.ExitThread();
-							};
-							Application.Idle += drive;
-							Application.Run(agent);
-							if (failure != null)
-								System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+							RunLoop(agent, () => Drive(agent, server));
 						}
 					}
 				});
@@ -519,7 +501,11 @@ namespace Obbenix.Tests.AlmeDex
 				restoreDatabases.SelectedRow = restoreDatabases.Rows.Single();
 				Assert.Empty(Answer(() => Field<Button>(restore, "btn_Restore").PerformClick(), dialog =>
 				{
-					Descendants(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+					// The file's folder first, as Mono's dialog starts in the folder it last showed, which may be gone.
+					ComboBox name = Descendants(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+					name.Text = System.IO.Path.GetDirectoryName(file);
+					dialog.AcceptButton.PerformClick();
+					name.Text = file;
 					dialog.AcceptButton.PerformClick();
 				}));
 				Assert.Equal("Demo", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT Name FROM Client"));
@@ -696,6 +682,12 @@ namespace Obbenix.Tests.AlmeDex
 				{
 					failure = ex;
 				}
+				// Mono posts the loop's end to its context's main form, else to the thread that first
+				// had windows, which may be another test's (the add-in's manager thread): a main form
+				// of this thread ends this loop.
+				Form end = new Form();
+				end.Handle.ToString();
+				agent.MainForm = end;
 				Application.ExitThread();
 			};
 			Application.Idle += idle;
@@ -720,7 +712,7 @@ namespace Obbenix.Tests.AlmeDex
 		/// </summary>
 		private static System.Collections.Generic.List<string> Answer(Action action, Action<Form> dialog = null)
 		{
-			var handled = new System.Collections.Generic.HashSet<Form>();
+			var handled = new System.Collections.Generic.Dictionary<Form, DateTime>();
 			var texts = new System.Collections.Generic.List<string>();
 			Exception failure = null;
 			using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
@@ -732,8 +724,17 @@ namespace Obbenix.Tests.AlmeDex
 						texts.Add(string.Join(" ", box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box))));
 						box.Close();
 					}
+					// A dialog its handling left open fails the test (closed, so that the test ends).
+					foreach (Form form in handled.Where(h => h.Value < DateTime.Now.AddMinutes(-2) && h.Key.Visible).Select(h => h.Key).ToList())
+					{
+						failure = failure ?? new TimeoutException(form.Text + " is still open; messages: " + string.Join("; ", texts));
+						handled[form] = DateTime.MaxValue;
+						form.Close();
+					}
 					// Posted, so that the dialogs the handling opens are handled in their own loops.
-					foreach (Form form in Application.OpenForms.OfType<Form>().Where(f => f.Modal && f.GetType().Name != "MessageBoxForm" && handled.Add(f)).ToList())
+					foreach (Form form in Application.OpenForms.OfType<Form>().Where(f => f.Modal && f.GetType().Name != "MessageBoxForm" && !handled.ContainsKey(f)).ToList())
+					{
+						handled[form] = DateTime.Now;
 						form.BeginInvoke((Action)(() =>
 						{
 							try
@@ -746,6 +747,7 @@ namespace Obbenix.Tests.AlmeDex
 								form.Close();
 							}
 						}));
+					}
 				};
 				timer.Start();
 				action();
