@@ -47,14 +47,15 @@ fi
 import os, re, sys, xml.etree.ElementTree as ET
 work = sys.argv[1]
 passed = failed = skipped = 0
+def marked(log, mark):
+    # The tests of a log with the mark (STARTING, FINISHED, FAIL), in their order; a theory's name holds its arguments.
+    return re.findall(r"(Obbenix\.Tests\.[^\[]*?) \[" + mark + r"\]", log)
 if os.path.exists(os.path.join(work, "all.xml")):
     runs = ["all"]
 else:
     # The stopped run wrote no results: its ended tests are counted from its log.
     log = open(os.path.join(work, "all.log"), encoding="utf-8", errors="replace").read()
-    started = set(re.findall(r"(Obbenix\.Tests\.[^\[]*?) \[STARTING\]", log))
-    ended = set(re.findall(r"(Obbenix\.Tests\.[^\[]*?) \[FINISHED\]", log))
-    failing = set(re.findall(r"(Obbenix\.Tests\.[^\[]*?) \[FAIL\]", log))
+    started, ended, failing = (set(marked(log, mark)) for mark in ("STARTING", "FINISHED", "FAIL"))
     passed, failed = len(ended - failing), len(failing | (started - ended))
     runs = ["rest"] if os.path.exists(os.path.join(work, "rest.xml")) else []
 for name in runs:
@@ -69,8 +70,7 @@ for name in ("all", "rest"):
     log = open(path, encoding="utf-8", errors="replace").read() if os.path.exists(path) else ""
     if "Full thread dump:" not in log:
         continue
-    started = re.findall(r"(Obbenix\.Tests\.\S*) \[STARTING\]", log)
-    ended = set(re.findall(r"(Obbenix\.Tests\.\S*) \[FINISHED\]", log))
+    started, ended = marked(log, "STARTING"), set(marked(log, "FINISHED"))
     print(f"The run '{name}' hung in: " + ", ".join(t for t in started if t not in ended))
     threads = []
     for line in log.split("Full thread dump:", 1)[1].splitlines():
