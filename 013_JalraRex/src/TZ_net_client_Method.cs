@@ -225,6 +225,7 @@ namespace JalraRex
             dr[TzCOAFilter.ID].Value = id;
             dr[TzCOAFilter.Name].Value = name;
             dr[TzCOAFilter.IsFolder].Value = false;
+            dr[TzCOAFilter.IsMaster].Value = drIn[TzCOAFilter.IsMaster].BooleanValue;
 
             var dbManager = new TzDBManager(this, false);
             {

@@ -239,6 +239,8 @@ namespace JalraRex
 
                 if ((err = TzDataManager.CheckInputValues(this, TzTable.Client, 1, TzFilter.EmptyFilter | TzClientFilter.ClientCode | TzClientFilter.ClientName)) != TzCommandError.Ok) return err;
                 dt = ds.Tables["Client"].Copy();
+                // A plain client is made in the session's database (its client's, else its user's, else the instance's first).
+                strCode = sqlHelper.GetDB()?.ID;
             }
 
             // The currently open ledger's config is saved and its temp table dropped before the
@@ -330,6 +332,14 @@ namespace JalraRex
                     // template rows are rewritten in this case.
                     DsTypes.Tables.Remove("Client");
                     DsTypes.Tables.Add(dt);
+                    // Its first fiscal year is the default one above, where its VAT period starts.
+                    TzDataRow fiscalYearDataRow = new TzDataRow(TzTable.FiscalYear);
+                    fiscalYearDataRow[TzFiscalYearFilter.Name].Value = fyName;
+                    fiscalYearDataRow[TzFiscalYearFilter.DateFrom].Value = dateFrom;
+                    fiscalYearDataRow[TzFiscalYearFilter.DateUntil].Value = dateUntil;
+                    fiscalYearDataRow[TzFiscalYearFilter.WorkDateFrom].Value = dateFrom;
+                    fiscalYearDataRow[TzFiscalYearFilter.WorkDateUntil].Value = dateUntil;
+                    fiscalYearDataRow.ExportToDataRow(DsTypes.Tables[TzTableProvider.Instance.GetTableName(TzTable.FiscalYear)]);
                 }
 
                 // Template and setup data come with an existing ledger's values. Those values are

@@ -214,13 +214,17 @@ namespace TelneZaClient
 
 		#region Clients and fiscal years
 		/// <summary>
-		/// A new client is made (NewClient); a changed one, the session's current client, is imported
+		/// A new client is made (NewClient), then the user's clients are read again, the new one among
+		/// them, with the session's own client (none: none) chosen again; a changed one, the session's current client, is imported
 		/// over its row (ImportClient as an update: the server's client manager takes the changes).
 		/// </summary>
 		public TzCommandError SaveClient(Client client)
 		{
 			if (client.IsNew)
-				return Send(TzCommand.NewClient, client);
+			{
+				TzCommandError error = Send(TzCommand.NewClient, client);
+				return error == TzCommandError.OK ? SetGlobalClient(Client) : error;
+			}
 			return Query(TzCommand.ImportClient, ds => ReadBack(ds, client), RowTable(client), InputTable("ImportSettings", "ImportKind", (int)TzImportKind.Update, "withConfirmation", false));
 		}
 

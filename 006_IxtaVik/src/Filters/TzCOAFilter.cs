@@ -15,8 +15,6 @@ namespace IxtaVik
 		// One client column: the import fills ClientFID (the table's clientFID), the chart's list reads ClientID.
 		ClientID = ClientFID,
 		CLIENTID = ClientFID,
-		[TzField("coaIsMaster", TzFieldType.False)]
-		coaIsMaster,
 		[TzField("coaName", TzFieldType.String)]
 		coaName,
 		Company_FID,
@@ -31,7 +29,10 @@ namespace IxtaVik
 		isActive = IsActive,
 		IsDefault,
 		IsFolder,
+		[TzField("IsMaster", TzFieldType.False)]
 		IsMaster,
+		// One flag, the client's master chart: NewAccount and the client class name it IsMaster, COABuilder coaIsMaster.
+		coaIsMaster = IsMaster,
 		// The client's master chart, whose tree holds every account: the financial report's monthly balances read it.
 		IsSubAccount = IsMaster,
 		[TzField("IsReferenced", TzFieldType.False)]

@@ -265,5 +265,40 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal("de", (string)Call(client, HttpMethod.Get, "useraccount/localization"));
             });
         }
+
+        /// <summary>
+        /// A first client from nothing (a database with no client, a session with none): POST clients
+        /// makes it in the session's database with its fiscal year (the calendar year) and VAT period;
+        /// the same session lists it and its choice stops at the licence check. Behind it, a chart saved
+        /// as the client class's COA carries it (master) takes the accounts NewAccount makes, and the
+        /// chart routes answer it.
+        /// </summary>
+        [Fact]
+        public void FirstClientIsMadeListedAndGetsItsMasterChart()
+        {
+            HostedRestServer.WithSession(null, (client, manager, server, clientDB) =>
+            {
+                Assert.Empty(Call(client, HttpMethod.Get, "clients"));
+                Call(client, HttpMethod.Post, "clients", "{\"name\":\"Muster AG\",\"code\":\"MUSTER\"}");
+                JToken made = Call(client, HttpMethod.Get, "clients").Single();
+                Assert.Equal(("Muster AG", "MUSTER", DateTime.Today.Year.ToString()), ((string)made["name"], (string)made["code"], (string)made["fiscalYears"].Single()["name"]));
+                Assert.Equal(new DateTime(DateTime.Today.Year, 1, 1), (DateTime)made["vatPeriods"].Single()["dateFrom"]);
+                Assert.Equal("Muster AG", Receivables.Books.Scalar(clientDB, "SELECT Name FROM Client"));
+                Assert.Equal("LICENSE NO LICENSE", (string)Call(client, HttpMethod.Get, "clients/" + made["id"], status: HttpStatusCode.BadRequest)["message"]);
+
+                HostedRestServer.Choose(server, manager, "Muster AG");
+                var coa = new FenvaVikAPI.COA { Name = "Main", IsMaster = true };
+                coa[TzCOAFrnFilter.ParentID].Value = -1;
+                Command(manager, TzCommand.SaveCoa, coa).Dispose();
+                Command(manager, TzCommand.SaveAccArea, Row(TzTable.AccountArea, TzAccountAreaFilter.Name, "Balance", TzAccountAreaFilter.BalanceOrNominal, true)).Dispose();
+                Command(manager, TzCommand.NewAccount, Row(TzTable.Account, TzAccountFilter.Code, "1000", TzAccountFilter.Name, "Cash", TzAccountFilter.AccTypeFID, 1,
+                    TzAccountFrnFilter.COACode, "1000", TzAccountFrnFilter.COAName, "Cash"), new TzDataRow(TzTable.COATreeView)).Dispose();
+                string chart = "clients/" + made["id"] + "/", year = chart + "fiscalYears/" + made["fiscalYears"].Single()["id"] + "/";
+                Assert.Equal("Main", (string)Call(client, HttpMethod.Get, chart + "coas").Single()["name"]);
+                Call(client, HttpMethod.Get, chart + "coaviews");
+                Assert.Equal("1000", (string)Call(client, HttpMethod.Get, year + "coatreeviews").Single()["code"]);
+                Assert.Equal("Balance", (string)Call(client, HttpMethod.Get, chart + "accountareas").Single()["name"]);
+            });
+        }
     }
 }

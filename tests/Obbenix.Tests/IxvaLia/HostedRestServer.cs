@@ -30,7 +30,23 @@ namespace Obbenix.Tests.IxvaLia
 
         internal static void WithChosenClient(Action<HttpClient, RestClientManager, ObbenixDB> test)
         {
-            StandInDatabase.WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) =>
+            WithSession("Demo", (client, manager, server, clientDB) =>
+            {
+                Choose(server, manager, "Demo");
+                test(client, manager, clientDB);
+            });
+        }
+
+        /// <summary>The session's client class gets the client of that name as StandInDatabase.ChooseClient chooses it.</summary>
+        internal static void Choose(TzServer server, RestClientManager manager, string name)
+        {
+            typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { StandInDatabase.ChooseClient(server, "chosen", name) });
+        }
+
+        /// <summary>The test's session with no client chosen, on WithClientServer's server with that client (none for null).</summary>
+        internal static void WithSession(string clientName, Action<HttpClient, RestClientManager, TzServer, ObbenixDB> test)
+        {
+            StandInDatabase.WithClientServer("chosen", "pw", true, clientName, (server, clientDB) =>
             {
                 var free = new TcpListener(IPAddress.Loopback, 0);
                 free.Start();
@@ -51,10 +67,9 @@ namespace Obbenix.Tests.IxvaLia
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Regex.Match(answer, "\"access_token\":\"([^\"]+)\"").Groups[1].Value);
                     }
                     var manager = (RestClientManager)typeof(FenvaVikManager).GetField("_manager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(FenvaVikManager.GetFenvaVikManager(session));
-                    typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { StandInDatabase.ChooseClient(server, "chosen") });
                     try
                     {
-                        test(client, manager, clientDB);
+                        test(client, manager, server, clientDB);
                     }
                     finally
                     {

@@ -100,7 +100,7 @@ namespace Obbenix.Tests.SqlServerStandIn
         /// port) with its master database on a stand-in holding the administrators' group and the
         /// user (login, password; an API user or a desktop user), and a client database built from
         /// the schema script with the client, its fiscal year
-        /// 2026, a VAT period and the user's row for it, checked by the server's start. The instance's
+        /// 2026, a VAT period and the user's row for it (a null client: the database as the script leaves it), checked by the server's start. The instance's
         /// address and databases are put back after the test.
         /// </summary>
         internal static void WithClientServer(string login, string password, bool isAPIUser, string client, Action<TzServer, ObbenixDB> test, string seed = null)
@@ -123,6 +123,7 @@ namespace Obbenix.Tests.SqlServerStandIn
                 {
                     cn.Open();
                     CreateSchema(cn);
+                    if (client != null)
                     new SqlCommand("INSERT INTO UserGroup (Name, isSystem, syncTime) VALUES ('Administrator', 1, @t); INSERT INTO UserAccount (Login, userGroupName, SyncTime) VALUES (@login, 'Administrator', @t);"
                         + " INSERT INTO Client (Guid, Code, Name, FN_Name) VALUES (@guid, @client, @client, @client); INSERT INTO FiscalYear (ClientFID, Name, DateFrom, DateUntil, DocDateFrom, DocDateUntil) VALUES (1, '2026', @from, @until, @from, @until);"
                         + " INSERT INTO VATPeriod (ClientFID, DateFrom) VALUES (1, @from); INSERT INTO IsDefault (ClientFID, DefBudgetPeriodFID) VALUES (1, 2); INSERT INTO UserClient (ClientFID, UserFID) VALUES (1, 1)", cn)
