@@ -294,7 +294,8 @@ namespace Obbenix.Tests.IxvaLia
                 Command(manager, TzCommand.NewAccount, Row(TzTable.Account, TzAccountFilter.Code, "1000", TzAccountFilter.Name, "Cash", TzAccountFilter.AccTypeFID, 1,
                     TzAccountFrnFilter.COACode, "1000", TzAccountFrnFilter.COAName, "Cash"), new TzDataRow(TzTable.COATreeView)).Dispose();
                 string chart = "clients/" + made["id"] + "/", year = chart + "fiscalYears/" + made["fiscalYears"].Single()["id"] + "/";
-                Assert.Equal("Main", (string)Call(client, HttpMethod.Get, chart + "coas").Single()["name"]);
+                JToken master = Call(client, HttpMethod.Get, chart + "coas").Single();
+                Assert.Equal(("Main", true), ((string)master["name"], (bool)master["isMaster"]));
                 Call(client, HttpMethod.Get, chart + "coaviews");
                 Assert.Equal("1000", (string)Call(client, HttpMethod.Get, year + "coatreeviews").Single()["code"]);
                 Assert.Equal("Balance", (string)Call(client, HttpMethod.Get, chart + "accountareas").Single()["name"]);
