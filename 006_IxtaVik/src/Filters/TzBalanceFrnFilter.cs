@@ -14,6 +14,8 @@ namespace IxtaVik
 		AccountTypeFID,
 		[TzField("accTypeFID", TzFieldType.Integer1m)]
 		accTypeFID,
+		// The client of the balance's fiscal year.
+		[TzReference("ClientFID", TzBalanceFilter.FiscalYearFID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
 		DTAccTypeFID,
 		FiscalYearID,

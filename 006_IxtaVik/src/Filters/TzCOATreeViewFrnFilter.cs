@@ -33,7 +33,7 @@ namespace IxtaVik
 		cfFRNLiquidityGroupFID,
 		cfFRNPrivateParnertFID,
 		// The client of the item's chart.
-		[TzReference("ClientID", TzCOATreeViewFilter.CoaFID, TzCOAFilter.ClientFID)]
+		[TzReference("ClientFID", TzCOATreeViewFilter.CoaFID, TzCOAFilter.ClientFID)]
 		ClientID,
 		ClientId = ClientID,
 		clientID = ClientID,

@@ -4,6 +4,8 @@ namespace IxtaVik
 	public enum TzPersonFrnFilter
 	{
 		AdrNr,
+		// The client of the person's party.
+		[TzReference("ClientFID", TzPersonFilter.PartyFID, TzPartyFilter.ClientFID)]
 		ClientFID,
 		IntNr
 	}

@@ -434,7 +434,10 @@ namespace Obbenix.Tests.AlmeDex
 		/// The XML backup page backs the client up into a file of its backup folder (XMLBackup: the
 		/// file the server writes and sends; by default the folder Backup of the data folder, in a
 		/// dated folder); the restore page lists that file and restores the client from it
-		/// (XMLRestore) with its fiscal year, VAT period and defaults.
+		/// (XMLRestore) with its fiscal year, VAT period and defaults, its chart and its party's
+		/// contact person. The database holds a second client with its own chart (NewClient); the
+		/// restore leaves no rows of the old client (each table holds as many rows as before, but
+		/// UserFiscalYear, whose rows a client's deletion keeps).
 		/// </summary>
 		[Fact]
 		public void XmlBackupOfAClientToAFileAndItsRestore()
@@ -444,11 +447,23 @@ namespace Obbenix.Tests.AlmeDex
 				string folder = System.IO.Path.Combine(TzTypesSettings.GetAppDataDirectory(), "Backup");
 				try
 				{
+					using (var manager = StandInDatabase.LogInWithChosenClient<StandInDatabase.RestClient>(server, "admin", "pass"))
+					{
+						global::Obbenix.Tests.Receivables.Books.Seed(manager, db);
+						global::Obbenix.Tests.Receivables.Books.NewClient(server, manager, db);
+						var party = new FenvaVikAPI.Party { Name = "Muster AG" };
+						party.Person.LastName = "Muster";
+						Assert.Equal(TzCommandError.OK, manager.SaveParty(party));
+					}
+					var tables = new System.Data.DataTable();
+					new System.Data.SqlClient.SqlDataAdapter("SELECT name FROM sys.tables WHERE name <> 'UserFiscalYear'", new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = db.Database, UserID = db.Login, Password = db.Password, Pooling = false }.ToString()).Fill(tables);
+					Func<string[]> counts = () => tables.Rows.Cast<System.Data.DataRow>().Select(t => t[0] + " " + global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM [" + t[0] + "]")).ToArray();
+					string[] before = counts();
 					TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
 					Assert.Empty(Answer(() => panel.Select("xml_Backup")));
 					TzXMLWizardControl backup = Find<TzXMLWizardControl>(form, "xml_Backup");
 					CheckedListBox clients = Find<CheckedListBox>(backup, "");
-					clients.SetItemChecked(clients.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Demo"), true);
+					clients.SetItemChecked(clients.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Neu AG"), true);
 					Assert.Empty(Answer(() => Find<Button>(backup, "").PerformClick()));
 					string file = Assert.Single(System.IO.Directory.GetFiles(folder, "*", System.IO.SearchOption.AllDirectories));
 					Assert.Equal(DateTime.Now.ToString("yyyyMMdd"), System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(file)));
@@ -460,8 +475,11 @@ namespace Obbenix.Tests.AlmeDex
 					files.SetItemChecked(0, true);
 					Assert.Empty(Answer(() => Find<Button>(restore, "").PerformClick()));
 					Assert.Equal(TzXMLWizardAction.Process.GetEnumText() + " 1", Find<Label>(restore, "").Text);
-					Assert.Equal("2026", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT f.Name FROM Client c JOIN FiscalYear f ON f.ClientFID = c.ClientID WHERE c.Name = 'Demo'"));
-					Assert.Equal(1, Convert.ToInt32(global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM Client c JOIN VATPeriod v ON v.ClientFID = c.ClientID JOIN IsDefault d ON d.ClientFID = c.ClientID")));
+					Assert.Equal("2027", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT f.Name FROM Client c JOIN FiscalYear f ON f.ClientFID = c.ClientID WHERE c.Name = 'Neu AG'"));
+					Assert.Equal(2, Convert.ToInt32(global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM Client c JOIN VATPeriod v ON v.ClientFID = c.ClientID JOIN IsDefault d ON d.ClientFID = c.ClientID")));
+					Assert.Equal(7, Convert.ToInt32(global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID JOIN COA k ON k.COAID = t.CoaFID JOIN Client c ON c.ClientID = k.ClientFID WHERE c.Name = 'Neu AG'")));
+					Assert.Equal("Muster", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT p.lastName FROM Person p JOIN Party y ON y.PartyID = p.PartyFID JOIN Client c ON c.ClientID = y.ClientFID WHERE c.Name = 'Neu AG'"));
+					Assert.Empty(counts().Except(before));
 				}
 				finally
 				{

@@ -395,8 +395,9 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// A new client whose code names a database its SQL Server does not have yet (NewClient):
-        /// the database is made through SMO from 002's schema script and the client made in it, and
-        /// chosen there with its first fiscal year and its VAT period.
+        /// the database is made through SMO from 002's schema script and the client made in it with
+        /// the accounts of its template's chart, and chosen there with its first fiscal year and its
+        /// VAT period. The template's database holds a second client with its own chart.
         /// </summary>
         [Fact]
         public void NewClientIsMadeInANewDatabase()
@@ -406,10 +407,13 @@ namespace Obbenix.Tests.JalraRex
                 var fresh = new ObbenixDB(clientDB, false, false) { Database = "Fresh" };
                 try
                 {
-                    Receivables.Books.MakeClient(manager, clientDB, fresh);
-                    DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Neu AG").Tables["Current"].Rows[0];
-                    Assert.Equal("2027", Receivables.Books.Scalar(fresh, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu AG' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
-                    Assert.Equal("Neu AG", Receivables.Books.Scalar(fresh, "SELECT c.Name FROM VATPeriod p JOIN Client c ON c.ClientID = p.ClientFID WHERE p.ID = " + current["currVatPeriodFID"]));
+                    Receivables.Books.Seed(manager, clientDB);
+                    Receivables.Books.MakeClient(manager, clientDB, clientDB);
+                    Receivables.Books.MakeClient(manager, clientDB, fresh, "Frisch AG");
+                    DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Frisch AG").Tables["Current"].Rows[0];
+                    Assert.Equal("2027", Receivables.Books.Scalar(fresh, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Frisch AG' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
+                    Assert.Equal("Frisch AG", Receivables.Books.Scalar(fresh, "SELECT c.Name FROM VATPeriod p JOIN Client c ON c.ClientID = p.ClientFID WHERE p.ID = " + current["currVatPeriodFID"]));
+                    Assert.Equal(7, Receivables.Books.Scalar(fresh, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID JOIN COA c ON c.COAID = t.CoaFID JOIN Client k ON k.ClientID = c.ClientFID"));
                 }
                 finally
                 {
@@ -443,7 +447,8 @@ namespace Obbenix.Tests.JalraRex
         /// its SQL Server (ImportClient as an import into a database, DBStorage its ID: the server's
         /// databases are listed through SMO, the database is registered and taken into use): the
         /// client, its name made unique among the server's clients, with its accounts on its own
-        /// chart's tree, chosen there with its fiscal year.
+        /// chart's tree, chosen there with its fiscal year. Its database holds a second client with
+        /// its own chart (NewClient), which the export leaves out.
         /// </summary>
         [Fact]
         public void ClientIsExportedAndImportedIntoAnotherDatabase()
@@ -460,6 +465,7 @@ namespace Obbenix.Tests.JalraRex
                 }
                 var other = new ObbenixDB(clientDB, false, false) { Database = "Other" };
                 Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.MakeClient(manager, clientDB, clientDB);
                 DataSet exported, answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out exported, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
                 var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
@@ -485,10 +491,12 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// A copy of the chosen client (CloneClient) with its stored report, a booking and a debtor
-        /// and a creditor invoice of its party: named after it with the copy's suffix, listed for the
-        /// user, with its fiscal year, the report, the three transactions and the two invoices, and
-        /// the party's pay methods on the copy's own party (the session's switch to the copy stops
-        /// at the licence check, which the copy leaves in force).
+        /// and a creditor invoice of its party, in a database that holds a second client with its
+        /// own chart (NewClient): named after it with the copy's suffix, listed for the user, with
+        /// its fiscal year, its chart's accounts, the report, the three transactions and the two
+        /// invoices, and the party's pay methods on the copy's own party; chosen with its fiscal
+        /// year (the session's switch to the copy stops at the licence check, which the copy
+        /// leaves in force).
         /// </summary>
         [Fact]
         public void ClientIsCopied()
@@ -503,12 +511,15 @@ namespace Obbenix.Tests.JalraRex
                     new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = 100m, FcAmount = 100m },
                     new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Revenue, Amount = 100m, FcAmount = 100m })));
                 ReportTests.Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Liquidity', @p1)", Guid.NewGuid(), (int)TzReportType.LiquidityPlaning);
+                Receivables.Books.MakeClient(manager, clientDB, clientDB);
 
                 DataSet answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CloneClient, out answer, Row("Client", "clientGUID", manager.Client.GUID)));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
-                Assert.Equal(new[] { "Demo", "Demo_copy" }, answer.Tables["Client"].Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(n => n));
-                Assert.Equal("2026", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Assert.Equal(new[] { "Demo", "Demo_copy", "Neu AG" }, answer.Tables["Client"].Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(n => n));
+                DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Demo_copy").Tables["Current"].Rows[0];
+                Assert.Equal("2026", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
+                Assert.Equal(7, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID JOIN COA c ON c.COAID = t.CoaFID JOIN Client k ON k.ClientID = c.ClientFID WHERE k.Name = 'Demo_copy'"));
                 Assert.Equal("Liquidity", Receivables.Books.Scalar(clientDB, "SELECT r.ReportName FROM Report r JOIN Client c ON c.ClientID = r.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Assert.Equal(3, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM [Transaction] t JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Assert.Equal(1615.5m, Receivables.Books.Scalar(clientDB, "SELECT SUM(i.TotalAmount) FROM Invoice i JOIN Party p ON p.PartyID = i.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));

@@ -151,11 +151,11 @@ namespace Obbenix.Tests.Receivables
         }
 
         /// <summary>
-        /// NewClient "Neu AG" (code N1, fiscal year 2027) from the chosen client as its template, made
+        /// NewClient "Neu AG" (or the name given; code N1, fiscal year 2027) from the chosen client as its template, made
         /// in the database its code names (the client's, or one SMO makes on the client's SQL Server,
         /// which the server finds among the instance's settings).
         /// </summary>
-        internal static void MakeClient(PelvaTor.TzClientManager manager, ObbenixDB clientDB, ObbenixDB database)
+        internal static void MakeClient(PelvaTor.TzClientManager manager, ObbenixDB clientDB, ObbenixDB database, string name = "Neu AG")
         {
             var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
             TzServer.Settings.Current.DBSettings.ServerList.Add(sqlServer);
@@ -163,7 +163,7 @@ namespace Obbenix.Tests.Receivables
             {
                 Send(manager, TzCommand.NewClient, Table("TemplateClient", new object[] { "TemplateClientID", typeof(Guid), "ID", typeof(string), "Name", typeof(string), "Code", typeof(string),
                     "DateFrom", typeof(DateTime), "DateUntil", typeof(DateTime), "ExcludeSysTable", typeof(bool), "SetUp", typeof(string) },
-                    new object[] { manager.Client.GUID, "N1", "Neu AG", database.ID, new DateTime(2027, 1, 1), new DateTime(2027, 12, 31), true, "" }));
+                    new object[] { manager.Client.GUID, "N1", name, database.ID, new DateTime(2027, 1, 1), new DateTime(2027, 12, 31), true, "" }));
             }
             finally
             {

@@ -170,16 +170,21 @@ namespace Obbenix.Tests.SqlServerStandIn
         {
             WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) =>
             {
-                using (T manager = new T())
-                {
-                    manager.ServerAddress = "127.0.0.1:" + TzServer.Settings.Current.ServerPort;
-                    manager.LoginName = "chosen";
-                    manager.Settings.Password = "pw";
-                    Assert.True(manager.Login(null, true), manager.LoginMsg);
-                    typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { ChooseClient(server, "chosen") });
+                using (T manager = LogInWithChosenClient<T>(server, "chosen", "pw"))
                     test(server, clientDB, manager);
-                }
             });
+        }
+
+        /// <summary>The client class T logged in to the running server as the user, its client Demo chosen (ChooseClient) and read.</summary>
+        internal static T LogInWithChosenClient<T>(TzServer server, string login, string password) where T : PelvaTor.TzClientManager, new()
+        {
+            T manager = new T();
+            manager.ServerAddress = "127.0.0.1:" + TzServer.Settings.Current.ServerPort;
+            manager.LoginName = login;
+            manager.Settings.Password = password;
+            Assert.True(manager.Login(null, true), manager.LoginMsg);
+            typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { ChooseClient(server, login) });
+            return manager;
         }
 
         /// <summary>
