@@ -653,6 +653,7 @@ namespace JalraRex
                 group.Row[TzUserGroupFrnFilter.internalGroup].Value = false;
             }
 
+            group.userGroupID = 0;
             AddOutTable(group.Row.ExportToDataTable());
 
             return err;

@@ -103,17 +103,24 @@ namespace JalraRex
 		/// The users dialog's data (010 TzFormUsers): the users (UserAccount, without their passwords
 		/// and hashes) and groups (UserGroup) of the master database, the languages of the server's
 		/// localization files (LocLanguage, as the login sends them), the clients (Client) and the
-		/// company licences (CompanyLicense, LicenseInfo).
+		/// company licences (CompanyLicense, LicenseInfo). Users and groups have the ID 0, as
+		/// bllSaveUserAccount answers a saved user: the dialog saves a row of ID -1 as a new one.
 		/// </summary>
 		internal TzCommandError bllCreateDialogUsersData()
 		{
 			TzDataTable users = new TzDataTable(TzTable.UserAccount);
 			foreach (JalraRex.MasterDB.UserAccount user in sqlHelper.UserAccounts.OrderBy(u => u.login))
+			{
+				user.userID = 0;
 				users.Rows.Add(user.Row);
+			}
 			AddOutTable(users.Export(users.TableInfo.FilterPrimary.All ^ TzUserAccountFilter.salt ^ TzUserAccountFilter.passHash ^ TzUserAccountFilter.Password ^ TzUserAccountFilter.userCustomSettings | TzUserAccountFrnFilter.UserGroupName));
 			TzDataTable groups = new TzDataTable(TzTable.UserGroup);
 			foreach (JalraRex.MasterDB.UserGroup group in sqlHelper.UserGroups.OrderBy(g => g.name))
+			{
+				group.userGroupID = 0;
 				groups.Rows.Add(group.Row);
+			}
 			AddOutTable(groups.Export());
 			DataTable languages = new TzDataTable(TzTable.LocLanguage).Export();
 			foreach (TzXMLFile file in new TzLocalizationFiles().Files)

@@ -13,11 +13,10 @@ namespace IxtaVik
 		ClientID = ClientGUID,
 		[TzReference("ClientName", TzUserClientFilter.ClientID, TzClientFilter.Name)]
 		ClientName,
-		[TzField("databaseName_S", TzFieldType.String)]
-		databaseName_S,
 		[TzField("dbID", TzFieldType.String)]
 		dbID,
 		DBID = dbID,
+		databaseName_S = dbID,
 		FiscalYearFID,
 		[TzReference("GUID", TzUserClientFilter.ClientID, TzClientFilter.Guid)]
 		GUID,

@@ -50,7 +50,7 @@ namespace PelriDor
       view.CellValueChanged += view_CellValueChanged;
       view.CurrentCellDirtyStateChanged += view_CurrentCellDirtyStateChanged;
       view.CellContentClick += view_CellContentClick;
-      view.CellDoubleClick += view_CellDoubleClick;
+      view.DoubleClick += view_DoubleClick;
       view.CurrentCellChanged += view_CurrentCellChanged;
       view.ColumnHeaderMouseClick += view_ColumnHeaderMouseClick;
       view.KeyDown += view_KeyDown;
@@ -592,9 +592,10 @@ namespace PelriDor
       control.PerformClick();
     }
 
-    private void view_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
+    /// <summary>A double-click anywhere on the grid, an empty one too (its handlers look at SelectedRow).</summary>
+    private void view_DoubleClick(object sender, EventArgs e)
     {
-      if (e.RowIndex >= 0 && MouseDoubleClicked != null)
+      if (MouseDoubleClicked != null)
         MouseDoubleClicked(this, EventArgs.Empty);
     }
 

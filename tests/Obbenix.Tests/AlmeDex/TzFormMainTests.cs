@@ -60,8 +60,9 @@ namespace Obbenix.Tests.AlmeDex
 		/// <summary>
 		/// The agent starts and logs in to the running server as its system user; its window (tray
 		/// menu) shows the server's instances, the default and the named one, in the tree and on the
-		/// instances page; Stop and Start of the tray menu stop and start the server (bllSetState),
-		/// whose ServerStop and ServerStart queries set the agent's state.
+		/// instances page, and the users dialog from its empty users page; Stop and Start of the tray
+		/// menu stop and start the server (bllSetState), whose ServerStop and ServerStart queries set
+		/// the agent's state.
 		/// </summary>
 		[Theory]
 		[InlineData("")]
@@ -118,6 +119,13 @@ namespace Obbenix.Tests.AlmeDex
 				Assert.Equal("instances_management", panel.SelectedName);
 				global::PelriDor.TzGrid grid = (global::PelriDor.TzGrid)form.Controls.Find("gridInstances", true)[0];
 				Assert.Equal(new object[] { "", "Books" }, grid.Rows.Select(r => r["aliasName"].Value));
+				// The users page of the new instance is empty; a double-click on it opens the users dialog.
+				Assert.Empty(Answer(() => panel.Select("users")));
+				Control users = Find<Control>(form, "users");
+				Assert.Empty(Find<global::PelriDor.TzGrid>(users, "").Rows);
+				Form opened = null;
+				Assert.Empty(Answer(() => DoubleClick(Find<DataGridView>(users, "")), dialog => { opened = dialog; dialog.Close(); }));
+				Assert.IsType<TzFormUsers>(opened);
 			}
 			Click(agent, "mi_StopServer", () => !server.IsRunning && agent.State == TzServerState.Stoped);
 			Click(agent, "mi_StartServer", () => server.IsRunning && agent.State == TzServerState.Running);
@@ -384,9 +392,12 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
-		/// A group changed on the users page (the rights of Clerks, whose user clerk has the client)
-		/// and a user changed by a login are synced into the client database by its check
-		/// (CheckForDatabase), which stays in use: clerk lists the client.
+		/// An existing group and user changed on the users page, in a dialog opened again: the
+		/// rights of Clerks (the administration's given back) and the group applied, then its user
+		/// clerk (who has the client) moved to the administrators and admin, of the server's start,
+		/// to Power User (a group the client database lacks), each applied; the master database
+		/// keeps them. A user changed by a login too; the check of the client database
+		/// (CheckForDatabase) syncs them into it, which stays in use: clerk lists the client.
 		/// </summary>
 		[Fact]
 		public void AChangedGroupIsSyncedIntoTheClientDatabase()
@@ -404,11 +415,34 @@ namespace Obbenix.Tests.AlmeDex
 						ComboBox groups = Find<ComboBox>(dialog, "cb_Groups");
 						groups.SelectedIndex = groups.FindStringExact("Clerks");
 						Find<Button>(dialog, "btn_GroupRights").PerformClick();
+						Find<Button>(dialog, "btn_Apply").PerformClick();
+						Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 0;
+						ComboBox list = Find<ComboBox>(dialog, "cb_Users");
+						groups = Find<ComboBox>(dialog, "cb_UserGroups");
+						foreach (var move in new[] { new[] { "clerk", "Administrator" }, new[] { "admin", "Power User" } })
+						{
+							list.SelectedIndex = list.FindStringExact(move[0]);
+							groups.SelectedIndex = groups.FindStringExact(move[1]);
+							Find<Button>(dialog, "btn_Apply").PerformClick();
+						}
 					}
 					else if (dialog is TzFormRights)
+					{
+						TreeView rights = Find<TreeView>(dialog, "tv_Rights");
+						rights.SelectedNode = Nodes(rights.Nodes[0].Nodes).First(n => n.Tag is TzSarInfo && ((TzSarInfo)n.Tag).area == TzAccessArea.Admin);
+						Find<CheckBox>(dialog, "chb_Select").Checked = true;
 						Find<Button>(dialog, "btn_Finish").PerformClick();
+					}
 					dialog.Close();
 				}));
+				string sar;
+				using (var master = MasterDBContext.Create())
+				{
+					UserGroup clerks = master.UserGroup.Find("Clerks");
+					Assert.True(new SaR(clerks.sar).Access(TzAccessArea.Admin, TzAccessMethod.Read), clerks.sar);
+					sar = clerks.sar;
+					Assert.Equal(new[] { "Power User", "Administrator" }, new[] { master.UserAccount.Find("admin").userGroupName, master.UserAccount.Find("clerk").userGroupName });
+				}
 				// A login changes the user in the master database too.
 				global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager.Address = agent.ServerAddress;
 				using (var admin = new global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager { LoginName = "admin" })
@@ -427,6 +461,9 @@ namespace Obbenix.Tests.AlmeDex
 					using (TzQuery answer = clerk.ProcessQuery(new TzQuery(TzCommand.GetClientList) { Empty = true }, false))
 						Assert.Equal(new object[] { "Demo" }, answer.DS.Tables["Client"].Rows.Cast<System.Data.DataRow>().Select(r => r["Name"]));
 				}
+				Assert.Equal(sar, global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT Sar FROM UserGroup WHERE Name = 'Clerks'"));
+				foreach (var moved in new[] { new[] { "admin", "Power User" }, new[] { "clerk", "Administrator" } })
+					Assert.Equal(moved[1], global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT g.Name FROM UserAccount u JOIN UserGroup g ON g.UserGroupID = u.UserGroupFID WHERE u.Login = '" + moved[0] + "'"));
 			});
 		}
 
@@ -614,7 +651,7 @@ namespace Obbenix.Tests.AlmeDex
 
 		private static void DoubleClick(DataGridView view)
 		{
-			typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { new DataGridViewCellEventArgs(0, 0) });
+			typeof(DataGridView).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { EventArgs.Empty });
 		}
 
 		private static T Field<T>(object owner, string name)
