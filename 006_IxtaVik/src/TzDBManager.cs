@@ -82,6 +82,7 @@ namespace IxtaVik
 				table = (TzTable)value;
 				tableInfo = TzTableProvider.Instance[table];
 				dataRow = null;
+				insertedKey = null;
 				Reset();
 			}
 		}
@@ -879,7 +880,8 @@ namespace IxtaVik
 
 		/// <summary>
 		/// UPDATE of the UpdFlt columns that DataRow holds a value for, where Criteria hold (or,
-		/// without criteria, for the row's key).
+		/// without criteria, for the key of the row inserted into the table, else every row, as
+		/// the version of a database in its one-row DBInfo).
 		/// </summary>
 		public TzCommandError dbUpdate()
 		{
@@ -904,7 +906,7 @@ namespace IxtaVik
 			sql.Text.Append("UPDATE ").Append(TableName).Append(" SET ");
 			sql.Text.Append(string.Join(", ", columns.Select(f => Quote(TzField.Get(f).Name) + " = " + sql.Param(DataRow[f].Value))));
 			TzCriteria saved = criteria;
-			if (criteria.Count == 0 && tableInfo.PKey != null)
+			if (criteria.Count == 0 && tableInfo.PKey != null && insertedKey != null)
 			{
 				criteria = new TzCriteria();
 				criteria.Add(tableInfo.PKey, TzSQLOperator.Equal, insertedKey);

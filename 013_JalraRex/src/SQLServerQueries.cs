@@ -38,12 +38,33 @@ namespace JalraRex
 					using (SqlCommand command = new SqlCommand("DBCC SHRINKDATABASE (0)", connection) { CommandTimeout = 0 })
 						command.ExecuteNonQuery();
 				}
+				db.DatabaseSize = GetDatabaseSize(db);
 				return TzCommandError.OK;
 			}
 			catch (SqlException ex)
 			{
 				TzServer.LogException("SQLServerQueries.ReindexShrinkDB", ex, true);
 				return TZ_CI.AddErrorMessage(ex.Message);
+			}
+		}
+
+		/// <summary>The size of the database's files in KB (SQL Server counts them in pages of 8 KB); 0 where it can't be read (logged).</summary>
+		internal static long GetDatabaseSize(ObbenixDB db)
+		{
+			try
+			{
+				using (SqlConnection connection = new SqlConnection(GetConnectionString(db)))
+				using (SqlCommand command = new SqlCommand("SELECT SUM(CAST(size AS bigint)) * 8 FROM sys.database_files", connection))
+				{
+					connection.Open();
+					object size = command.ExecuteScalar();
+					return size == null || size == System.DBNull.Value ? 0 : System.Convert.ToInt64(size);
+				}
+			}
+			catch (SqlException ex)
+			{
+				TzServer.LogException("SQLServerQueries.GetDatabaseSize", ex, true);
+				return 0;
 			}
 		}
 	}

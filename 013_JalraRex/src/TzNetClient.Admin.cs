@@ -182,7 +182,7 @@ namespace JalraRex
 		/// Checks a database of the instance: its schema version (table DBInfo) is read, on a
 		/// connection of its own (so the server answers and the database is there: checkConnection
 		/// asks no more). The state found goes into db and into the
-		/// instance's entry of it (dbVersion, update needed, check done, Message, Error); message
+		/// instance's entry of it (dbVersion, update needed, size, check done, Message, Error); message
 		/// tells it. update: an outdated database is brought to the newest schema; activate: the
 		/// database is taken into use (save: the instance is written, refresh: reloaded in
 		/// sqlHelper's cache). progress gets the message of each step. ds: the query data of the
@@ -211,6 +211,8 @@ namespace JalraRex
 						db.isUpdateNeeded = false;
 				}
 			}
+			if (err == TzCommandError.OK)
+				db.DatabaseSize = SQLServerQueries.GetDatabaseSize(db);
 			if (err == TzCommandError.OK && activate)
 			{
 				if (refresh && sqlHelper != null)
@@ -235,6 +237,7 @@ namespace JalraRex
 				{
 					item.dbVersion = db.dbVersion;
 					item.isUpdateNeeded = db.isUpdateNeeded;
+					item.DatabaseSize = db.DatabaseSize;
 				}
 			}
 			return err;

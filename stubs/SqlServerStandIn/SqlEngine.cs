@@ -1,6 +1,6 @@
 // Stand-in for Microsoft SQL Server: its databases, one SQLite file each in the data folder (a backup is a copy of one), and the
 // T-SQL functions the application server's SQL calls (NewID, GETDATE, DATEADD, DATEDIFF, SERVERPROPERTY), and the
-// catalog and functions SMO reads (sys.databases, sys.master_files, sys.configurations, COLLATIONPROPERTY ...).
+// catalog and functions SMO reads (sys.databases, sys.master_files with the files' sizes, sys.configurations, COLLATIONPROPERTY ...).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -246,11 +246,16 @@ namespace SqlServerStandIn
             Execute("CREATE TEMP TABLE IF NOT EXISTS dm_hadr_cluster (cluster_name nvarchar(128), quorum_type int, quorum_state int)");
             Execute("CREATE TEMP TABLE IF NOT EXISTS database_filestream_options (database_id int, directory_name nvarchar(255), non_transacted_access int)");
             Execute("DELETE FROM temp.sysdatabases");
-            Execute("CREATE TEMP TABLE IF NOT EXISTS master_files (database_id int, file_id int, data_space_id int, name nvarchar(128), physical_name nvarchar(260), type int)");
+            Execute("CREATE TEMP TABLE IF NOT EXISTS master_files (database_id int, file_id int, data_space_id int, name nvarchar(128), physical_name nvarchar(260), type int, size int)");
             Execute("DELETE FROM temp.master_files");
             int n = 1;
             foreach (var name in Databases())
-                Run("INSERT INTO temp.master_files VALUES (@id, 1, 1, @name, @path, 0)", new Dictionary<string, object> { { "@name", name }, { "@id", n++ }, { "@path", Path.Combine(Path.GetFullPath(server.DataFolder), name + Extension) } });
+            {
+                // size: the file's pages of 8 KB, as SQL Server counts them.
+                string path = Path.Combine(Path.GetFullPath(server.DataFolder), name + Extension);
+                long length = File.Exists(path) ? new FileInfo(path).Length : 0;
+                Run("INSERT INTO temp.master_files VALUES (@id, 1, 1, @name, @path, 0, @size)", new Dictionary<string, object> { { "@name", name }, { "@id", n++ }, { "@path", path }, { "@size", (length + 8191) / 8192 } });
+            }
             Execute("CREATE TEMP TABLE IF NOT EXISTS objects (object_name nvarchar(400) COLLATE NOCASE)");
             Execute("DELETE FROM temp.objects");
             foreach (var name in Databases())

@@ -4,6 +4,7 @@
 // DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) and CAST(... AS decimal) columns typed so, CAST(NULL AS nvarchar) typed text,
 // CAST(... AS uniqueidentifier) as text; for SMO: CONVERT, @@microsoftversion, sysname, sys.* of database.sys.*,
 // OBJECT_ID of a name in another database, DB_NAME(), IF/ELSE and BEGIN ... END as statements of their own; sys.tables,
+// sys.database_files (the database's file with its size),
 // ALTER INDEX ... REBUILD and DBCC SHRINKDATABASE as REINDEX and VACUUM).
 using System;
 using System.Collections.Generic;
@@ -319,15 +320,24 @@ namespace SqlServerStandIn
                     // sysdatabases are the temporary list of databases.
                     int drop = t.Name.Equals("dbo", StringComparison.OrdinalIgnoreCase) || t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase) ? 2 : 4;
                     bool sys = t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase) || (drop == 4 && tokens[i + 2].Name.Equals("sys", StringComparison.OrdinalIgnoreCase));
+                    string database = drop == 4 ? "'" + t.Name.Replace("'", "''") + "'" : CurrentDatabase;
                     tokens[i + drop].Lead = t.Lead;
                     tokens.RemoveRange(i, drop);
                     if (sys && tokens[i].Name.Equals("databases", StringComparison.OrdinalIgnoreCase))
                         tokens[i].Text = "sysdatabases";
                     else if (sys && tokens[i].Name.Equals("tables", StringComparison.OrdinalIgnoreCase))
                         tokens[i].Text = "(SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%')"; // the database's tables
+                    else if (sys && tokens[i].Name.Equals("database_files", StringComparison.OrdinalIgnoreCase))
+                    {
+                        // The files of the database it is named with, else of the session's.
+                        tokens[i].Text = "(SELECT * FROM temp.master_files WHERE name = " + database + " COLLATE NOCASE)";
+                        if (database == CurrentDatabase)
+                            variables.Add(CurrentDatabase);
+                        readsDatabases = true;
+                    }
                     else if (sys)
                     {
-                        tokens[i].Text = tokens[i].Name.Equals("database_files", StringComparison.OrdinalIgnoreCase) ? "temp.master_files" : "temp." + tokens[i].Text;
+                        tokens[i].Text = "temp." + tokens[i].Text;
                         readsDatabases = true;
                     }
                     i--;

@@ -192,8 +192,9 @@ namespace Obbenix.Tests.AlmeDex
 		/// The database page lists the instance's database (its state, its client and user, as the
 		/// server's settings tell them; its count cells list them); a database built from the schema script
 		/// by hand (its version 0.0.0.0, older than the scripts) is added as an existing one (the page's
-		/// register item) and the agent's check (CheckForDatabase) brings it up to the scripts' version,
-		/// which the server's entry of it then tells.
+		/// register item) and the agent's check (CheckForDatabase) backs it up and brings it up to the
+		/// scripts' version, which it stores and the server's entry of it tells; the next check
+		/// neither backs it up nor updates it.
 		/// </summary>
 		[Fact]
 		public void DatabasePageListsChecksAndAddsAnExistingDatabase()
@@ -201,6 +202,7 @@ namespace Obbenix.Tests.AlmeDex
 			WithAgentWindow((agent, form, server, db) =>
 			{
 				var builder = new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = "master", UserID = db.Login, Password = db.Password, Pooling = false };
+				string backupFolder;
 				using (var cn = new System.Data.SqlClient.SqlConnection(builder.ToString()))
 				{
 					cn.Open();
@@ -208,6 +210,7 @@ namespace Obbenix.Tests.AlmeDex
 					cn.ChangeDatabase("Ledger");
 					StandInDatabase.CreateSchema(cn);
 					new System.Data.SqlClient.SqlCommand("UPDATE DBInfo SET dbVersion = '0.0.0.0'", cn).ExecuteNonQuery();
+					backupFolder = System.IO.Path.Combine(System.IO.Path.GetDirectoryName((string)new System.Data.SqlClient.SqlCommand("SELECT physical_name FROM sys.master_files WHERE name = 'Ledger'", cn).ExecuteScalar()), "backup");
 				}
 				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
 				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
@@ -243,12 +246,24 @@ namespace Obbenix.Tests.AlmeDex
 				try
 				{
 					Assert.Equal(new object[] { db.Database, "Ledger" }, grid.Rows.Select(r => r["database"].Value));
-					string message = null;
-					TzCommandError result = TzCommandError.Unknown;
-					Assert.Empty(Answer(() => result = agent.CheckDB(form, new ObbenixDB(ledger, false, false), out message, true)).Where(t => result == TzCommandError.OK));
-					Assert.True(result == TzCommandError.OK, result + ": " + message);
-					Assert.False(TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).IsCheckNeeded, message);
-					Assert.Equal(TzServer.GetScriptFiles(null).Last().Version, TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).dbVersion);
+					// The check backs it up and stores the scripts' version; the next one (as at the server's next start) neither backs it up nor updates it.
+					Func<string[]> backups = () => !System.IO.Directory.Exists(backupFolder) ? new string[0] : System.IO.Directory.GetFiles(backupFolder, "Ledger_*.bak").Select(f => f + System.IO.File.GetLastWriteTimeUtc(f).Ticks).ToArray();
+					Action check = () =>
+					{
+						string message = null;
+						TzCommandError result = TzCommandError.Unknown;
+						Assert.Empty(Answer(() => result = agent.CheckDB(form, new ObbenixDB(ledger, false, false), out message, true)).Where(t => result == TzCommandError.OK));
+						Assert.True(result == TzCommandError.OK, result + ": " + message);
+						Assert.False(TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).IsCheckNeeded, message);
+						Assert.Equal(TzServer.GetScriptFiles(null).Last().Version, TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).dbVersion);
+						Assert.Equal(TzServer.GetScriptFiles(null).Last().Version.ToString(), global::Obbenix.Tests.Receivables.Books.Scalar(ledger, "SELECT dbVersion FROM DBInfo"));
+					};
+					string[] before = backups();
+					check();
+					Assert.Equal(before.Length + 1, backups().Length);
+					before = backups();
+					check();
+					Assert.Equal(before, backups());
 				}
 				finally
 				{
@@ -300,9 +315,10 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
-		/// The database page's Reindex/Shrink button (DBShrink) reindexes and shrinks the database;
-		/// its row then shows the state the server answers (OK, its client and user) and the agent
-		/// stays logged in.
+		/// The database page shows the database's size (its check at the server's start); its
+		/// Reindex/Shrink button (DBShrink) reindexes and shrinks the database; its row then shows the
+		/// state the server answers (OK, its client and user, its size now) and the agent stays
+		/// logged in.
 		/// </summary>
 		[Fact]
 		public void DatabasePageReindexesAndShrinksADatabase()
@@ -312,9 +328,13 @@ namespace Obbenix.Tests.AlmeDex
 				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
 				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
 				grid.SelectedRow = grid.Rows[0];
+				// The database's size in KB: its file's pages of 8 KB, as the SQL Server (the stand-in) counts them.
+				string file = (string)global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT physical_name FROM sys.master_files WHERE name = '" + db.Database + "'");
+				Assert.InRange(Convert.ToInt64(grid.Rows[0]["dbSize"].Value), 8, long.MaxValue);
 				Assert.Empty(Answer(() => form.GetType().GetMethod("gbtnShrinkDB_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty })));
 				Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return grid.Rows[0]["state"].Value != null; }, TimeSpan.FromSeconds(20)));
 				Assert.Equal(new object[] { "OK", 1, 1 }, new[] { grid.Rows[0]["state"].Value, grid.Rows[0]["countClients"].Value, grid.Rows[0]["countUsers"].Value });
+				Assert.Equal((new System.IO.FileInfo(file).Length + 8191) / 8192 * 8, Convert.ToInt64(grid.Rows[0]["dbSize"].Value));
 				Assert.True(agent.IsLogined);
 			});
 		}
