@@ -103,17 +103,24 @@ namespace JalraRex
 		/// The users dialog's data (010 TzFormUsers): the users (UserAccount, without their passwords
 		/// and hashes) and groups (UserGroup) of the master database, the languages of the server's
 		/// localization files (LocLanguage, as the login sends them), the clients (Client) and the
-		/// company licences (CompanyLicense, LicenseInfo).
+		/// company licences (CompanyLicense, LicenseInfo). Users and groups have the ID 0, as
+		/// bllSaveUserAccount answers a saved user: the dialog saves a row of ID -1 as a new one.
 		/// </summary>
 		internal TzCommandError bllCreateDialogUsersData()
 		{
 			TzDataTable users = new TzDataTable(TzTable.UserAccount);
 			foreach (JalraRex.MasterDB.UserAccount user in sqlHelper.UserAccounts.OrderBy(u => u.login))
+			{
+				user.userID = 0;
 				users.Rows.Add(user.Row);
+			}
 			AddOutTable(users.Export(users.TableInfo.FilterPrimary.All ^ TzUserAccountFilter.salt ^ TzUserAccountFilter.passHash ^ TzUserAccountFilter.Password ^ TzUserAccountFilter.userCustomSettings | TzUserAccountFrnFilter.UserGroupName));
 			TzDataTable groups = new TzDataTable(TzTable.UserGroup);
 			foreach (JalraRex.MasterDB.UserGroup group in sqlHelper.UserGroups.OrderBy(g => g.name))
+			{
+				group.userGroupID = 0;
 				groups.Rows.Add(group.Row);
+			}
 			AddOutTable(groups.Export());
 			DataTable languages = new TzDataTable(TzTable.LocLanguage).Export();
 			foreach (TzXMLFile file in new TzLocalizationFiles().Files)
@@ -175,7 +182,7 @@ namespace JalraRex
 		/// Checks a database of the instance: its schema version (table DBInfo) is read, on a
 		/// connection of its own (so the server answers and the database is there: checkConnection
 		/// asks no more). The state found goes into db and into the
-		/// instance's entry of it (dbVersion, update needed, check done, Message, Error); message
+		/// instance's entry of it (dbVersion, update needed, size, check done, Message, Error); message
 		/// tells it. update: an outdated database is brought to the newest schema; activate: the
 		/// database is taken into use (save: the instance is written, refresh: reloaded in
 		/// sqlHelper's cache). progress gets the message of each step. ds: the query data of the
@@ -204,6 +211,8 @@ namespace JalraRex
 						db.isUpdateNeeded = false;
 				}
 			}
+			if (err == TzCommandError.OK)
+				db.DatabaseSize = SQLServerQueries.GetDatabaseSize(db);
 			if (err == TzCommandError.OK && activate)
 			{
 				if (refresh && sqlHelper != null)
@@ -228,6 +237,7 @@ namespace JalraRex
 				{
 					item.dbVersion = db.dbVersion;
 					item.isUpdateNeeded = db.isUpdateNeeded;
+					item.DatabaseSize = db.DatabaseSize;
 				}
 			}
 			return err;

@@ -60,8 +60,9 @@ namespace Obbenix.Tests.AlmeDex
 		/// <summary>
 		/// The agent starts and logs in to the running server as its system user; its window (tray
 		/// menu) shows the server's instances, the default and the named one, in the tree and on the
-		/// instances page; Stop and Start of the tray menu stop and start the server (bllSetState),
-		/// whose ServerStop and ServerStart queries set the agent's state.
+		/// instances page, and the users dialog from its empty users page; Stop and Start of the tray
+		/// menu stop and start the server (bllSetState), whose ServerStop and ServerStart queries set
+		/// the agent's state.
 		/// </summary>
 		[Theory]
 		[InlineData("")]
@@ -118,6 +119,13 @@ namespace Obbenix.Tests.AlmeDex
 				Assert.Equal("instances_management", panel.SelectedName);
 				global::PelriDor.TzGrid grid = (global::PelriDor.TzGrid)form.Controls.Find("gridInstances", true)[0];
 				Assert.Equal(new object[] { "", "Books" }, grid.Rows.Select(r => r["aliasName"].Value));
+				// The users page of the new instance is empty; a double-click on it opens the users dialog.
+				Assert.Empty(Answer(() => panel.Select("users")));
+				Control users = Find<Control>(form, "users");
+				Assert.Empty(Find<global::PelriDor.TzGrid>(users, "").Rows);
+				Form opened = null;
+				Assert.Empty(Answer(() => DoubleClick(Find<DataGridView>(users, "")), dialog => { opened = dialog; dialog.Close(); }));
+				Assert.IsType<TzFormUsers>(opened);
 			}
 			Click(agent, "mi_StopServer", () => !server.IsRunning && agent.State == TzServerState.Stoped);
 			Click(agent, "mi_StartServer", () => server.IsRunning && agent.State == TzServerState.Running);
@@ -184,8 +192,9 @@ namespace Obbenix.Tests.AlmeDex
 		/// The database page lists the instance's database (its state, its client and user, as the
 		/// server's settings tell them; its count cells list them); a database built from the schema script
 		/// by hand (its version 0.0.0.0, older than the scripts) is added as an existing one (the page's
-		/// register item) and the agent's check (CheckForDatabase) brings it up to the scripts' version,
-		/// which the server's entry of it then tells.
+		/// register item) and the agent's check (CheckForDatabase) backs it up and brings it up to the
+		/// scripts' version, which it stores and the server's entry of it tells; the next check
+		/// neither backs it up nor updates it.
 		/// </summary>
 		[Fact]
 		public void DatabasePageListsChecksAndAddsAnExistingDatabase()
@@ -193,6 +202,7 @@ namespace Obbenix.Tests.AlmeDex
 			WithAgentWindow((agent, form, server, db) =>
 			{
 				var builder = new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = "master", UserID = db.Login, Password = db.Password, Pooling = false };
+				string backupFolder;
 				using (var cn = new System.Data.SqlClient.SqlConnection(builder.ToString()))
 				{
 					cn.Open();
@@ -200,6 +210,7 @@ namespace Obbenix.Tests.AlmeDex
 					cn.ChangeDatabase("Ledger");
 					StandInDatabase.CreateSchema(cn);
 					new System.Data.SqlClient.SqlCommand("UPDATE DBInfo SET dbVersion = '0.0.0.0'", cn).ExecuteNonQuery();
+					backupFolder = System.IO.Path.Combine(System.IO.Path.GetDirectoryName((string)new System.Data.SqlClient.SqlCommand("SELECT physical_name FROM sys.master_files WHERE name = 'Ledger'", cn).ExecuteScalar()), "backup");
 				}
 				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
 				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
@@ -235,12 +246,24 @@ namespace Obbenix.Tests.AlmeDex
 				try
 				{
 					Assert.Equal(new object[] { db.Database, "Ledger" }, grid.Rows.Select(r => r["database"].Value));
-					string message = null;
-					TzCommandError result = TzCommandError.Unknown;
-					Assert.Empty(Answer(() => result = agent.CheckDB(form, new ObbenixDB(ledger, false, false), out message, true)).Where(t => result == TzCommandError.OK));
-					Assert.True(result == TzCommandError.OK, result + ": " + message);
-					Assert.False(TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).IsCheckNeeded, message);
-					Assert.Equal(TzServer.GetScriptFiles(null).Last().Version, TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).dbVersion);
+					// The check backs it up and stores the scripts' version; the next one (as at the server's next start) neither backs it up nor updates it.
+					Func<string[]> backups = () => !System.IO.Directory.Exists(backupFolder) ? new string[0] : System.IO.Directory.GetFiles(backupFolder, "Ledger_*.bak").Select(f => f + System.IO.File.GetLastWriteTimeUtc(f).Ticks).ToArray();
+					Action check = () =>
+					{
+						string message = null;
+						TzCommandError result = TzCommandError.Unknown;
+						Assert.Empty(Answer(() => result = agent.CheckDB(form, new ObbenixDB(ledger, false, false), out message, true)).Where(t => result == TzCommandError.OK));
+						Assert.True(result == TzCommandError.OK, result + ": " + message);
+						Assert.False(TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).IsCheckNeeded, message);
+						Assert.Equal(TzServer.GetScriptFiles(null).Last().Version, TzServer.Settings.Current.DBSettings.GetDB(ledger.ID).dbVersion);
+						Assert.Equal(TzServer.GetScriptFiles(null).Last().Version.ToString(), global::Obbenix.Tests.Receivables.Books.Scalar(ledger, "SELECT dbVersion FROM DBInfo"));
+					};
+					string[] before = backups();
+					check();
+					Assert.Equal(before.Length + 1, backups().Length);
+					before = backups();
+					check();
+					Assert.Equal(before, backups());
 				}
 				finally
 				{
@@ -292,9 +315,10 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
-		/// The database page's Reindex/Shrink button (DBShrink) reindexes and shrinks the database;
-		/// its row then shows the state the server answers (OK, its client and user) and the agent
-		/// stays logged in.
+		/// The database page shows the database's size (its check at the server's start); its
+		/// Reindex/Shrink button (DBShrink) reindexes and shrinks the database; its row then shows the
+		/// state the server answers (OK, its client and user, its size now) and the agent stays
+		/// logged in.
 		/// </summary>
 		[Fact]
 		public void DatabasePageReindexesAndShrinksADatabase()
@@ -304,9 +328,13 @@ namespace Obbenix.Tests.AlmeDex
 				((TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0]).Select("obbenix_database");
 				global::PelriDor.TzGrid grid = Find<global::PelriDor.TzGrid>(form, "gridDB");
 				grid.SelectedRow = grid.Rows[0];
+				// The database's size in KB: its file's pages of 8 KB, as the SQL Server (the stand-in) counts them.
+				string file = (string)global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT physical_name FROM sys.master_files WHERE name = '" + db.Database + "'");
+				Assert.InRange(Convert.ToInt64(grid.Rows[0]["dbSize"].Value), 8, long.MaxValue);
 				Assert.Empty(Answer(() => form.GetType().GetMethod("gbtnShrinkDB_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty })));
 				Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return grid.Rows[0]["state"].Value != null; }, TimeSpan.FromSeconds(20)));
 				Assert.Equal(new object[] { "OK", 1, 1 }, new[] { grid.Rows[0]["state"].Value, grid.Rows[0]["countClients"].Value, grid.Rows[0]["countUsers"].Value });
+				Assert.Equal((new System.IO.FileInfo(file).Length + 8191) / 8192 * 8, Convert.ToInt64(grid.Rows[0]["dbSize"].Value));
 				Assert.True(agent.IsLogined);
 			});
 		}
@@ -384,9 +412,12 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
-		/// A group changed on the users page (the rights of Clerks, whose user clerk has the client)
-		/// and a user changed by a login are synced into the client database by its check
-		/// (CheckForDatabase), which stays in use: clerk lists the client.
+		/// An existing group and user changed on the users page, in a dialog opened again: the
+		/// rights of Clerks (the administration's given back) and the group applied, then its user
+		/// clerk (who has the client) moved to the administrators and admin, of the server's start,
+		/// to Power User (a group the client database lacks), each applied; the master database
+		/// keeps them. A user changed by a login too; the check of the client database
+		/// (CheckForDatabase) syncs them into it, which stays in use: clerk lists the client.
 		/// </summary>
 		[Fact]
 		public void AChangedGroupIsSyncedIntoTheClientDatabase()
@@ -404,11 +435,34 @@ namespace Obbenix.Tests.AlmeDex
 						ComboBox groups = Find<ComboBox>(dialog, "cb_Groups");
 						groups.SelectedIndex = groups.FindStringExact("Clerks");
 						Find<Button>(dialog, "btn_GroupRights").PerformClick();
+						Find<Button>(dialog, "btn_Apply").PerformClick();
+						Find<TabControl>(dialog, "tabs_Control").SelectedIndex = 0;
+						ComboBox list = Find<ComboBox>(dialog, "cb_Users");
+						groups = Find<ComboBox>(dialog, "cb_UserGroups");
+						foreach (var move in new[] { new[] { "clerk", "Administrator" }, new[] { "admin", "Power User" } })
+						{
+							list.SelectedIndex = list.FindStringExact(move[0]);
+							groups.SelectedIndex = groups.FindStringExact(move[1]);
+							Find<Button>(dialog, "btn_Apply").PerformClick();
+						}
 					}
 					else if (dialog is TzFormRights)
+					{
+						TreeView rights = Find<TreeView>(dialog, "tv_Rights");
+						rights.SelectedNode = Nodes(rights.Nodes[0].Nodes).First(n => n.Tag is TzSarInfo && ((TzSarInfo)n.Tag).area == TzAccessArea.Admin);
+						Find<CheckBox>(dialog, "chb_Select").Checked = true;
 						Find<Button>(dialog, "btn_Finish").PerformClick();
+					}
 					dialog.Close();
 				}));
+				string sar;
+				using (var master = MasterDBContext.Create())
+				{
+					UserGroup clerks = master.UserGroup.Find("Clerks");
+					Assert.True(new SaR(clerks.sar).Access(TzAccessArea.Admin, TzAccessMethod.Read), clerks.sar);
+					sar = clerks.sar;
+					Assert.Equal(new[] { "Power User", "Administrator" }, new[] { master.UserAccount.Find("admin").userGroupName, master.UserAccount.Find("clerk").userGroupName });
+				}
 				// A login changes the user in the master database too.
 				global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager.Address = agent.ServerAddress;
 				using (var admin = new global::Obbenix.Tests.JalraRex.TzServerSessionTests.Manager { LoginName = "admin" })
@@ -427,6 +481,9 @@ namespace Obbenix.Tests.AlmeDex
 					using (TzQuery answer = clerk.ProcessQuery(new TzQuery(TzCommand.GetClientList) { Empty = true }, false))
 						Assert.Equal(new object[] { "Demo" }, answer.DS.Tables["Client"].Rows.Cast<System.Data.DataRow>().Select(r => r["Name"]));
 				}
+				Assert.Equal(sar, global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT Sar FROM UserGroup WHERE Name = 'Clerks'"));
+				foreach (var moved in new[] { new[] { "admin", "Power User" }, new[] { "clerk", "Administrator" } })
+					Assert.Equal(moved[1], global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT g.Name FROM UserAccount u JOIN UserGroup g ON g.UserGroupID = u.UserGroupFID WHERE u.Login = '" + moved[0] + "'"));
 			});
 		}
 
@@ -632,7 +689,7 @@ namespace Obbenix.Tests.AlmeDex
 
 		private static void DoubleClick(DataGridView view)
 		{
-			typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { new DataGridViewCellEventArgs(0, 0) });
+			typeof(DataGridView).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { EventArgs.Empty });
 		}
 
 		private static T Field<T>(object owner, string name)
