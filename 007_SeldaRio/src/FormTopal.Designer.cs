@@ -110,7 +110,7 @@ namespace SeldaRio
                 foreach (Client client in Manager.Clients)
                 {
                     cb_Clients.Items.Add(client);
-                    if (Manager.Client.ID == client.ID)
+                    if (Manager.Client.GUID == client.GUID)
                         cb_Clients.SelectedItem = client;
                 }
                 cb_FiscalYears.Text = String.Empty;

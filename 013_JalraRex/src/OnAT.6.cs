@@ -151,7 +151,7 @@ namespace JalraRex
 			// The posting columns the statement reads below.
 			dbm.SelFlt = dbm.SelFlt | TzPostingFilter.MainAccountFID | TzPostingFilter.CounterAccountFID | TzPostingFilter.TransactionFID | TzPostingFilter.Text | TzPostingFilter.IsDebit
 				| TzPostingFilter.Amount | TzPostingFilter.FCAmount | TzPostingFilter.VATAmount | TzPostingFilter.VATFCAmount | TzPostingFilter.PostingTypeFID;
-			dbm.FrnFlt = dbm.FrnFlt | TzPostingFrnFilter.DocumentDate | TzPostingFrnFilter.DocNum | TzPostingFrnFilter.ContraAccountNum;
+			dbm.FrnFlt = dbm.FrnFlt | TzPostingFrnFilter.DocumentDate | TzPostingFrnFilter.DocNum | TzPostingFrnFilter.ContraAccountNum | TzPostingFrnFilter.VatCode;
 
 			// Captured right after PrepareDBM, so the output schema starts from the fields
 			// prepared for the posting select.

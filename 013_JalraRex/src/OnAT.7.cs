@@ -16,9 +16,9 @@ namespace JalraRex
         #region Private methods
 
         /// <summary>
-        /// Returns the first fiscal-year start after the given date. If no later start exists, the
-        /// date is returned unchanged. Rows must be in ascending start order for this to find the
-        /// next one.
+        /// Returns the first fiscal-year start after the given date. If no later start exists, no
+        /// reset follows (DateTime.MaxValue). Rows must be in ascending start order for this to find
+        /// the next one.
         /// </summary>
         private static DateTime GetNextResetDate(DateTime date, TzDataTable dtFiscalYear)
         {
@@ -28,7 +28,7 @@ namespace JalraRex
                     return fiscalYear[TzFiscalYearFilter.DateFrom].DateValue;
             }
 
-            return date;
+            return DateTime.MaxValue;
         }
 
         #endregion
@@ -117,6 +117,8 @@ namespace JalraRex
                 DBM.FrnFlt = DBM.FrnFlt.All;
                 DBM.Criteria.Add(TzTransactionFilter.Guid, TzSQLOperator.Equal, transaction.Guid);
                 DBM.Criteria.Add(TzTransactionFrnFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID);
+                // A deleted transaction (DeleteTransaction keeps it marked) is not found.
+                DBM.Criteria.Add(TzTransactionFilter.IsDeleted, TzSQLOperator.Equal, false);
                 TZ_CR = DBM.dbSelect(out dt_TransOut);
                 if (TZ_CR != TzCommandError.OK)
                 {

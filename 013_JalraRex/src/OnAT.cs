@@ -35,6 +35,7 @@ namespace JalraRex
 
             dbm.Table = TzTable.tzTransaction;
             dbm.SelFlt = dbm.SelFlt.All;
+            dbm.FrnFlt = dbm.FrnFlt.Empty | TzTransactionFrnFilter.DocType;
             dbm.Order.Add(TzTransactionFilter.DocDate);
             // Simulation transactions are always left out. Only the current fiscal year is read.
             dbm.Criteria.Add(TzTransactionFilter.FiscalYearFID, TzSQLOperator.soEqual, TZ_CI.FiscalYearID, true);

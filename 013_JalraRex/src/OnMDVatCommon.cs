@@ -645,9 +645,9 @@ namespace JalraRex
                     return success;
                 }
                 viewManager.FillDBManager(dbManager, true);
-                // The VAT view has no columns of its own: the codes with their rate in the period.
+                // The VAT view has no columns of its own: the codes with their rate in the period and their account's code.
                 dbManager.SelFlt = dbManager.SelFlt.All ^ TzVATFilter.Rate;
-                dbManager.FrnFlt = dbManager.FrnFlt.Empty | TzVATFrnFilter.Rate;
+                dbManager.FrnFlt = dbManager.FrnFlt.Empty | TzVATFrnFilter.Rate | TzVATFrnFilter.AccountCode;
 
                 DataTable outTable = null;
                 success = viewManager.FillDBTable(dbManager, ref outTable);

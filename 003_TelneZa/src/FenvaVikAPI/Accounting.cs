@@ -55,6 +55,7 @@ namespace FenvaVikAPI
 		public DateTime DocDate { get { return this[TzPostingFrnFilter.DocDate].DateTimeValue; } set { this[TzPostingFrnFilter.DocDate].Value = value; } }
 		public string Text { get { return this[TzPostingFilter.Text].StringValue; } set { this[TzPostingFilter.Text].Value = value; } }
 		public string ContraAccountCode { get { return this[TzPostingFrnFilter.ContraAccountNum].StringValue; } set { this[TzPostingFrnFilter.ContraAccountNum].Value = value; } }
+		public string VatCode { get { return this[TzPostingFrnFilter.VatCode].StringValue; } set { this[TzPostingFrnFilter.VatCode].Value = value; } }
 		public decimal DebitAmount { get { return this[TzPostingFrnFilter.DebitAmount].DecimalValue; } set { this[TzPostingFrnFilter.DebitAmount].Value = value; } }
 		public decimal CreditAmount { get { return this[TzPostingFrnFilter.CreditAmount].DecimalValue; } set { this[TzPostingFrnFilter.CreditAmount].Value = value; } }
 		public decimal Balance { get { return this[TzPostingFrnFilter.Balance].DecimalValue; } set { this[TzPostingFrnFilter.Balance].Value = value; } }
@@ -69,6 +70,8 @@ namespace FenvaVikAPI
 		public bool IsMaster { get { return this[TzCOAFilter.IsMaster].BooleanValue; } set { this[TzCOAFilter.IsMaster].Value = value; } }
 		public DataRowList<COATreeView> Nodes { get; } = new DataRowList<COATreeView>();
 		public DataRowList<COAView> COAViews { get; } = new DataRowList<COAView>();
+		/// <summary>The client's account areas, as the chart is loaded with them.</summary>
+		public DataRowList<AccountArea> AccountAreas { get; } = new DataRowList<AccountArea>();
 		public IEnumerable<COATreeView> TreeItems { get { return Nodes.SelectMany(n => n.SelfAndDescendants); } }
 	}
 

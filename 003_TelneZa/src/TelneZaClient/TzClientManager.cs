@@ -718,6 +718,8 @@ namespace TelneZaClient
 		/// A data view's request: the view (a temporary one: the server applies its filter without
 		/// storing it) and the manager's shown columns, order and filter, each field named as the
 		/// view's column; a filter's =, >= and <= are the server's single, first and last values.
+		/// The columns and the order (the view's own without any) and the filter (none without one)
+		/// are always sent: the session keeps the last it was given.
 		/// </summary>
 		private static DataTable[] DataViewTables<TItem>(TzDataView view, DataViewManager<TItem> fields, int topValue, int startIndex, int itemsCount)
 		{
@@ -727,14 +729,12 @@ namespace TelneZaClient
 				return tables.ToArray();
 			Func<string, TzDataViewItem> column = name => view.FirstOrDefault(i => string.Equals(i.Field.ToString(), name, StringComparison.OrdinalIgnoreCase));
 			List<string> shown = fields.SelectFields.Select(f => f.Name).ToList();
-			if (shown.Count > 0)
-				tables.Add(Rows("SelectField", new[] { "itemFID", "isVisible", "fieldOrder" }, new[] { typeof(int), typeof(bool), typeof(int) }, view.Where(i => i.SelectField != null)
-					.Select(i => new object[] { i.ItemFID, shown.FindIndex(n => column(n) == i) >= 0, shown.FindIndex(n => column(n) == i) })));
-			if (fields.OrderFields.Count > 0)
-				tables.Add(Rows("OrderField", new[] { "itemFID", "isASC", "isOrdered" }, new[] { typeof(int), typeof(bool), typeof(bool) }, fields.OrderFields.Where(f => column(f.Name) != null)
-					.Select(f => new object[] { column(f.Name).ItemFID, f.IsAscending, true })));
-			if (fields.FilterFields.Count > 0)
-				tables.Add(Rows("CriteriaField", new[] { "itemFID", "firstValue", "lastValue", "singleValue", "isEqual", "isEmpty", "isInverted" }, new[] { typeof(int), typeof(string), typeof(string), typeof(string), typeof(bool), typeof(bool), typeof(bool) },
+			tables.Add(Rows("SelectField", new[] { "itemFID", "isVisible", "fieldOrder" }, new[] { typeof(int), typeof(bool), typeof(int) }, view.Where(i => i.SelectField != null)
+				.Select(i => shown.Count == 0 ? new object[] { i.ItemFID, i.SelectField.IsVisible, i.SelectField.FieldOrder } : new object[] { i.ItemFID, shown.FindIndex(n => column(n) == i) >= 0, shown.FindIndex(n => column(n) == i) })));
+			tables.Add(Rows("OrderField", new[] { "itemFID", "isASC", "isOrdered" }, new[] { typeof(int), typeof(bool), typeof(bool) }, fields.OrderFields.Count == 0
+				? view.Where(i => i.OrderField != null && i.OrderField.IsOrdered).Select(i => new object[] { i.ItemFID, i.OrderField.IsASC, true })
+				: fields.OrderFields.Where(f => column(f.Name) != null).Select(f => new object[] { column(f.Name).ItemFID, f.IsAscending, true })));
+			tables.Add(Rows("CriteriaField", new[] { "itemFID", "firstValue", "lastValue", "singleValue", "isEqual", "isEmpty", "isInverted" }, new[] { typeof(int), typeof(string), typeof(string), typeof(string), typeof(bool), typeof(bool), typeof(bool) },
 					fields.FilterFields.Where(f => column(f.Name) != null).GroupBy(f => column(f.Name)).Select(g => new object[] { g.Key.ItemFID,
 						Value(g, FilterOperation.GreaterThanOrEquals), Value(g, FilterOperation.LessThanOrEquals), Value(g, FilterOperation.Equals), false, false, false })));
 			return tables.ToArray();

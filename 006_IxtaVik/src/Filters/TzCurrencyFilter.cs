@@ -65,6 +65,8 @@ namespace IxtaVik
 		Iso4217Code,
 		LongName,
 		Name,
+		// The currency's name as the currencies' import names it (its default row).
+		tz_CurrencyFullName = Name,
 		PID,
 		PrimaryCurrency,
 		[TzField("Rate", TzFieldType.Decimal1)]
@@ -82,7 +84,6 @@ namespace IxtaVik
 		[TzField("tz_CurrencyBaseRate", TzFieldType.Decimal0)]
 		tz_CurrencyBaseRate,
 		tz_CurrencyClientFID,
-		tz_CurrencyFullName,
 		[TzField("tz_CurrencyLossGLAccountFID", TzFieldType.Integer1m)]
 		tz_CurrencyLossGLAccountFID,
 		[TzField("tz_CurrencyProfitGLAccountFID", TzFieldType.Integer1m)]

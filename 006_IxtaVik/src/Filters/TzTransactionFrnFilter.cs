@@ -16,6 +16,9 @@ namespace IxtaVik
 		DebitAccount,
 		[TzField("DeletedBy", TzFieldType.String)]
 		DeletedBy,
+		// The document type of the transaction's number: its number range's prefix.
+		[TzReference("docType", TzTransactionFilter.NumRangeFID, TzNumRangeFilter.prefix)]
+		DocType,
 		DocNumOrig,
 		EditorTypeFID,
 		Empty,

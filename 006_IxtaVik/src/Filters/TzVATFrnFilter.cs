@@ -3,6 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Vat, true)]
 	public enum TzVATFrnFilter
 	{
+		// The code of the VAT code's account.
+		[TzReference("AccountCode", TzVATFilter.AccountFID, TzAccountFilter.Code)]
 		AccountCode,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,

@@ -377,7 +377,10 @@ namespace PelvaTor
 			DataRowList<AccountArea> areas = ReadList<AccountArea>(ds);
 			DataRowList<COAView> views = ReadList<COAView>(ds);
 			foreach (COA coa in coas)
+			{
 				coa.COAViews.AddRange(views.Where(v => v.CoaFID == coa.ID));
+				coa.AccountAreas.AddRange(areas);
+			}
 			DataTable treeView = FindTable(ds, new COATreeView().TableName);
 			if (treeView == null)
 				return coas;

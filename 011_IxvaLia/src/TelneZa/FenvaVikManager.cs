@@ -744,16 +744,16 @@ namespace IxvaLia.TelneZa
                 if (ret != TzCommandError.Success)
                     throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
 
-                // Areas are taken from the first chart of accounts' items in tree order, one per
-                // AccAreaFID; the first item seen for each area supplies it.
+                // Areas are the client's, as the first chart of accounts is loaded with them (also
+                // those no item of the chart is in yet), one per ID.
                 List<FenvaVikAPI.AccountArea> rowAreas = new List<FenvaVikAPI.AccountArea>();
                 HashSet<int> hashIds = new HashSet<int>();
-                foreach (var item in _manager.COAs[0].TreeItems)
+                foreach (var area in _manager.COAs[0].AccountAreas)
                 {
-                    if (!hashIds.Contains(item.AccAreaFID))
+                    if (!hashIds.Contains(area.ID))
                     {
-                        hashIds.Add(item.AccAreaFID);
-                        rowAreas.Add(item.AccountArea);
+                        hashIds.Add(area.ID);
+                        rowAreas.Add(area);
                     }
                 }
 
@@ -805,7 +805,8 @@ namespace IxvaLia.TelneZa
         /// <summary>
         /// A positive ID means an existing party. Its stored person ID is copied in so the save
         /// updates that person instead of creating a new one. An ID of zero or less is saved as
-        /// new.
+        /// new. A party posted with its debtor or creditor (isHaveDebtor, isHaveCreditor) saves it
+        /// as SaveDebtor and SaveCreditor do, and is answered as read back.
         /// </summary>
         public Party SaveParty(Party party)
         {
@@ -826,6 +827,18 @@ namespace IxvaLia.TelneZa
             if (ret != TzCommandError.Success)
                 throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
 
+            if (party.isHaveDebtor)
+            {
+                party.debtor.partyFID = rowParty.ID;
+                SaveDebtor(party.debtor);
+            }
+            if (party.isHaveCreditor)
+            {
+                party.creditor.partyFID = rowParty.ID;
+                SaveCreditor(party.creditor);
+            }
+            if (party.isHaveDebtor || party.isHaveCreditor)
+                return GetParty(rowParty.ID);
             return Mapper.Map<FenvaVikAPI.Party, Party>(rowParty);
         }
 
@@ -1526,6 +1539,7 @@ namespace IxvaLia.TelneZa
                 throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
 
             dataView.totalItemsCount = totalItemsCount;
+            dataView.itemsCount = list.Count;
             dataView.data = list.ToList<object>();
             return list;
         }
@@ -1545,6 +1559,7 @@ namespace IxvaLia.TelneZa
                 throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
 
             dataView.totalItemsCount = totalItemsCount;
+            dataView.itemsCount = list.Count;
             dataView.data = list.ToList<object>();
             return list;
         }
@@ -1564,6 +1579,7 @@ namespace IxvaLia.TelneZa
                 throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
 
             dataView.totalItemsCount = totalItemsCount;
+            dataView.itemsCount = list.Count;
             dataView.data = list.ToList<object>();
             return list;
         }

@@ -96,11 +96,11 @@ namespace Obbenix.Tests.IxvaLia
 
         /// <summary>
         /// The ledger: a chart with Cash 1000 and Sales 3000 made by the chart's commands and a
-        /// number range; its accounts, chart, tree and account area are listed; a booking posted
+        /// number range; its accounts, chart, tree and account areas (also one no account is in) are listed; a booking posted
         /// through the route gets document number 1, is read with its postings and listed, books its amount on the
         /// accounts' balances, the chart's monthly statement and the account's statement (the opening
         /// balance, then the posting with its balance, number, date, text and contra account); a booking dated before the fiscal
-        /// year is refused with the server's message.
+        /// year is refused with the server's message; the booking deleted is no more listed nor read.
         /// </summary>
         [Fact]
         public void LedgerRoutesPostAndListABooking()
@@ -110,6 +110,7 @@ namespace Obbenix.Tests.IxvaLia
                 Command(manager, TzCommand.SaveCoa, Row(TzTable.COA, TzCOAFilter.Name, "Main", TzCOAFrnFilter.ParentID, -1)).Dispose();
                 Receivables.Books.Run(clientDB, "UPDATE COA SET IsMaster = 1");
                 Command(manager, TzCommand.SaveAccArea, Row(TzTable.AccountArea, TzAccountAreaFilter.Name, "Balance", TzAccountAreaFilter.BalanceOrNominal, true)).Dispose();
+                Command(manager, TzCommand.SaveAccArea, Row(TzTable.AccountArea, TzAccountAreaFilter.Name, "Result", TzAccountAreaFilter.BalanceOrNominal, false)).Dispose();
                 foreach (var account in new[] { Tuple.Create("1000", "Cash", 1), Tuple.Create("3000", "Sales", 3) })
                     Command(manager, TzCommand.NewAccount, Row(TzTable.Account, TzAccountFilter.Code, account.Item1, TzAccountFilter.Name, account.Item2, TzAccountFilter.AccTypeFID, account.Item3,
                         TzAccountFrnFilter.COACode, account.Item1, TzAccountFrnFilter.COAName, account.Item2), new TzDataRow(TzTable.COATreeView)).Dispose();
@@ -119,7 +120,7 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal("Sales", (string)Call(client, HttpMethod.Get, Year + "accounts/2")["name"]);
                 Assert.Equal("Main", (string)Call(client, HttpMethod.Get, Client + "coas").Single()["name"]);
                 Assert.Equal(new[] { "1000", "3000" }, Call(client, HttpMethod.Get, Year + "coatreeviews").Select(i => (string)i["code"]).OrderBy(c => c));
-                Assert.Equal("Balance", (string)Call(client, HttpMethod.Get, Client + "accountareas").Single()["name"]);
+                Assert.Equal(new[] { "Balance", "Result" }, Call(client, HttpMethod.Get, Client + "accountareas").Select(a => (string)a["name"]));
 
                 string posting = "{{\"accountFID\":{0},\"contraAccountFID\":{4},\"isDebit\":{1},\"amount\":{2},\"fcAmount\":{2},\"exchangeRate\":1,\"text\":\"Sale\",\"postingIndex\":{3}}}";
                 JToken booking = Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2026-02-10T00:00:00\",\"postings\":[" + string.Format(posting, 1, "true", 100, 0, 2) + "," + string.Format(posting, 2, "false", 100, 1, 1) + "]}");
@@ -139,6 +140,31 @@ namespace Obbenix.Tests.IxvaLia
 
                 JToken refused = Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2025-02-10T00:00:00\",\"postings\":[" + string.Format(posting, 1, "true", 100, 0, 2) + "," + string.Format(posting, 2, "false", 100, 1, 1) + "]}", HttpStatusCode.BadRequest);
                 Assert.Equal("Fiscal Year Not Found", (string)refused["message"]);
+
+                Call(client, HttpMethod.Delete, Year + "transactions/" + booking["id"]);
+                Assert.Empty(Call(client, HttpMethod.Get, Year + "transactions"));
+                Assert.Equal("No Data", (string)Call(client, HttpMethod.Get, Year + "transactions/" + booking["id"], status: HttpStatusCode.BadRequest)["message"]);
+            });
+        }
+
+        /// <summary>
+        /// The statement of an income account (the seeded books' Revenue 3200): 100 booked in
+        /// February, then 100 net with VAT V77 in March; the running balance goes on through the
+        /// year (100, then 200) and the line with VAT names its code.
+        /// </summary>
+        [Fact]
+        public void IncomeAccountStatementRunsItsBalanceThroughTheYear()
+        {
+            HostedRestServer.WithChosenClient((client, manager, clientDB) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                string posting = "{{\"accountFID\":{0},\"contraAccountFID\":{1},\"isDebit\":{2},\"amount\":{3},\"fcAmount\":{3},\"exchangeRate\":1,\"text\":\"Sale\",\"postingIndex\":{4}{5}}}";
+                string vat = ",\"vatFID\":" + Receivables.Books.Vat.ID + ",\"vatAccountFID\":" + Receivables.Books.OutputVat + ",\"vatAmount\":7.7";
+                foreach (var sale in new[] { Tuple.Create("2026-02-10", "100", ""), Tuple.Create("2026-03-10", "107.7", vat) })
+                    Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"" + sale.Item1 + "\",\"postings\":[" + string.Format(posting, Receivables.Books.Bank, Receivables.Books.Revenue, "true", sale.Item2, 0, "")
+                        + "," + string.Format(posting, Receivables.Books.Revenue, Receivables.Books.Bank, "false", 100, 1, sale.Item3) + "]}");
+                JToken[] lines = Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Revenue + "/statement?dateFrom=2026-01-01&dateUntil=2026-12-31").ToArray();
+                Assert.Equal(new[] { "0 ", "100 ", "200 V77" }, lines.Select(l => string.Format("{0:0} {1}", (decimal)l["balance"], l["vatCode"])));
             });
         }
 
@@ -149,7 +175,7 @@ namespace Obbenix.Tests.IxvaLia
         /// term and currency) and its creditor, each with a person and a bank account, are read back
         /// with the party, the debtor's bank account changed (a new IBAN) and read back, its receivables and the payables
         /// (without the onlyOpen query) listed empty; the party is deleted and no more listed; a
-        /// party without a name is refused.
+        /// party without a name is refused; a party posted with its debtor is read back with it.
         /// </summary>
         [Fact]
         public void PartyRoutesCreateReadAndDeleteAPartyWithItsRoles()
@@ -184,6 +210,9 @@ namespace Obbenix.Tests.IxvaLia
                 Call(client, HttpMethod.Delete, route);
                 Assert.Empty(Call(client, HttpMethod.Get, Client + "parties"));
                 Assert.Equal("Check Input Column String Symbols", (string)Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\" \"}", HttpStatusCode.BadRequest)["message"]);
+                JToken withDebtor = Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Beispiel AG\",\"isHaveDebtor\":true,\"debtor\":{\"payTermFID\":1,\"currencyFID\":1,\"person\":{\"lastName\":\"Frei\"},\"payMethods\":[{\"iban\":\"CH4431999123000889012\"}]}}");
+                read = Call(client, HttpMethod.Get, Client + "parties/" + withDebtor["id"]);
+                Assert.Equal((true, false, 1, "Frei"), ((bool)read["isHaveDebtor"], (bool)read["isHaveCreditor"], (int)read["debtor"]["payTermFID"], (string)read["debtor"]["person"]["lastName"]));
             });
         }
 

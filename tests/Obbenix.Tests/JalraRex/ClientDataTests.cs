@@ -374,7 +374,8 @@ namespace Obbenix.Tests.JalraRex
         /// A client made by NewClient (from the chosen one as its template, its fiscal year 2027) is
         /// chosen (ChooseClient: ApplyUserClient finds the user's row the import wrote) with that
         /// year and the VAT period holding today's date clamped into it; the session that made it
-        /// kept its own client (its SaveClient and ExportClient).
+        /// kept its own client (its SaveClient and ExportClient). The template has no currency: the
+        /// new client has the default one, listed with its name.
         /// </summary>
         [Fact]
         public void NewClientIsChosenWithItsFiscalYearAndVatPeriod()
@@ -390,6 +391,8 @@ namespace Obbenix.Tests.JalraRex
                 DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Neu AG").Tables["Current"].Rows[0];
                 Assert.Equal("2027", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu AG' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
                 Assert.Equal("Neu AG", Receivables.Books.Scalar(clientDB, "SELECT c.Name FROM VATPeriod p JOIN Client c ON c.ClientID = p.ClientFID WHERE p.ID = " + current["currVatPeriodFID"]));
+                Assert.Equal(TzCommandError.OK, manager.LoadCurrencies());
+                Assert.Equal(("CHF", "Suisse Francs"), (manager.Currencies.Single().IsoCode, manager.Currencies.Single().Name));
             });
         }
 

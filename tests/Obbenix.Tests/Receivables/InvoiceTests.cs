@@ -91,8 +91,11 @@ namespace Obbenix.Tests.Receivables
         }
 
         /// <summary>
-        /// The debtors' invoice data view as its route is asked: of three invoices (100, 200, 300)
-        /// those of at least 150, by number descending, with the number and amount columns alone.
+        /// The debtors' invoice data view as its route is asked: of three invoices (100, 200, 300,
+        /// dated one a day) those of at least 150, by number descending, with the number and amount
+        /// columns alone; then, asked without a filter and an order, all three in the view's own
+        /// order (by date), and asked without columns, with the view's own columns; each answer
+        /// counts its items.
         /// </summary>
         [Fact]
         public void InvoiceDataViewIsFilteredOrderedAndSelectedAsAsked()
@@ -102,12 +105,18 @@ namespace Obbenix.Tests.Receivables
                 Books.Seed(manager, clientDB);
                 Party party = Books.Party(manager, "Muster AG");
                 foreach (decimal amount in new[] { 100m, 200m, 300m })
-                    Books.Invoice(manager, party, true, amount, new DateTime(2026, 3, 2));
-                var answer = client.Send(HttpMethod.Post, "clients/1/fiscalYears/1/receivables/invoices/dataview", "{\"FilterFields\":[{\"name\":\"totalAmount\",\"value\":150,\"operation\":\">=\"}],"
-                    + "\"OrderFields\":[{\"name\":\"invoiceNum\",\"isAsc\":false}],\"SelectFields\":[{\"name\":\"invoiceNum\"},{\"name\":\"totalAmount\"}]}");
-                Assert.True(answer.Key == HttpStatusCode.OK, answer.Value);
-                JToken[] rows = JObject.Parse(answer.Value)["data"].ToArray();
-                Assert.Equal(new[] { "3 300 ", "2 200 " }, rows.Select(r => (int)r["invoiceNum"] + " " + (decimal)r["totalAmount"] + " " + r["text"]));
+                    Books.Invoice(manager, party, true, amount, new DateTime(2026, 3, (int)amount / 100));
+                Func<string, JObject> view = json =>
+                {
+                    var answer = client.Send(HttpMethod.Post, "clients/1/fiscalYears/1/receivables/invoices/dataview", json);
+                    Assert.True(answer.Key == HttpStatusCode.OK, answer.Value);
+                    return JObject.Parse(answer.Value);
+                };
+                Func<JObject, string[]> rows = answer => answer["data"].Select(r => (int)answer["itemsCount"] + ": " + (int)r["invoiceNum"] + " " + (decimal)r["totalAmount"] + " " + r["text"]).ToArray();
+                Assert.Equal(new[] { "2: 3 300 ", "2: 2 200 " }, rows(view("{\"FilterFields\":[{\"name\":\"totalAmount\",\"value\":150,\"operation\":\">=\"}],"
+                    + "\"OrderFields\":[{\"name\":\"invoiceNum\",\"isAsc\":false}],\"SelectFields\":[{\"name\":\"invoiceNum\"},{\"name\":\"totalAmount\"}]}")));
+                Assert.Equal(new[] { "3: 1 100 ", "3: 2 200 ", "3: 3 300 " }, rows(view("{\"SelectFields\":[{\"name\":\"invoiceNum\"},{\"name\":\"totalAmount\"}]}")));
+                Assert.Equal(new[] { "3: 1 100 Consulting", "3: 2 200 Consulting", "3: 3 300 Consulting" }, rows(view("{}")));
             });
         }
 

@@ -192,7 +192,8 @@ namespace Obbenix.Tests.SeldaRio
 				MelriNex.TopalGetAccounts();
 				MelriNex.TopalGetTransactions();
 				MelriNex.TopalGetCOATree();
-				return new[] { "Accounts", "Transactions", "COA" }.Select(Sheet).ToArray<object>();
+				MelriNex.TopalGetVATs();
+				return new[] { "Accounts", "Transactions", "COA", "VAT" }.Select(Sheet).ToArray<object>();
 			}
 
 			public string Logout()
@@ -211,8 +212,8 @@ namespace Obbenix.Tests.SeldaRio
 
 		/// <summary>
 		/// The client's chart (LedgerTests.WithChart: Cash 1000, Loan 2000, VAT 2200, Sales 3000, Rent
-		/// 4000) with a cost centre CC1 and two bookings saved through the REST sessions' client
-		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1, VAT exempt (V0, 0 %), to Cash on 2026-03-15), whose
+		/// 4000) with a cost centre CC1 and two bookings numbered in the range BU, saved through the REST sessions' client
+		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1, VAT exempt (V0, 0 %, on the account 2200), to Cash on 2026-03-15), whose
 		/// session then ends, and a budget of 1200.00 for Rent on CC1 over 2026 (with nextYear, the fiscal year 2027
 		/// made after it, SaveFY, its balances carried forward); then the add-in (InAddIn).
 		/// </summary>
@@ -225,6 +226,7 @@ namespace Obbenix.Tests.SeldaRio
 				range[TzNumRangeFilter.StartNum].Value = 1;
 				range[TzNumRangeFilter.CurrNum].Value = 1;
 				range[TzNumRangeFilter.StopNum].Value = 99999;
+				range[TzNumRangeFilter.prefix].Value = "BU";
 				Assert.Equal(TzCommandError.OK, JalraRex.LedgerTests.Send(rest, TzCommand.NumRangeSave, range).Result);
 				Assert.Equal(TzCommandError.OK, rest.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = "CC1", Name = "Office" }));
 				Assert.Equal(TzCommandError.OK, rest.LoadCostCenters());
@@ -236,7 +238,7 @@ namespace Obbenix.Tests.SeldaRio
 					new FenvaVikAPI.Posting { AccountFID = accounts["2000"], Amount = 1000m, FcAmount = 1000m })));
 				using (TzQuery query = new TzQuery(TzCommand.VatSave))
 				{
-					query.DS.Tables.Add(JalraRex.LedgerTests.Input("Vat", "vatID", -1, "vatPeriodFID", rest.VatPeriod.ID, "code", "V0", "description", "Exempt", "accountFID", -1,
+					query.DS.Tables.Add(JalraRex.LedgerTests.Input("Vat", "vatID", -1, "vatPeriodFID", rest.VatPeriod.ID, "code", "V0", "description", "Exempt", "accountFID", accounts["2200"],
 						"isInclusive", true, "isInputTax", true, "rate", 0m, "quote", 0m));
 					Assert.Equal(TzCommandError.OK, rest.ProcessQuery(query, false).Result);
 				}
@@ -260,15 +262,21 @@ namespace Obbenix.Tests.SeldaRio
 				if (nextYear)
 					Assert.Equal(TzCommandError.OK, rest.SaveFiscalYear(new FenvaVikAPI.FiscalYear { ID = -1, Name = "2027", DateFrom = new DateTime(2027, 1, 1), DateUntil = new DateTime(2027, 12, 31),
 						DocDateFrom = new DateTime(2027, 1, 1), DocDateUntil = new DateTime(2027, 12, 31) }));
-				Assert.Equal(TzCommandError.OK, rest.Logout());
-				// Its chosen client stays the user's current one, which the add-in's login would take (and the licence check refuse).
-				var users = new TzSQLHelper(null).UserService;
-				global::JalraRex.MasterDB.UserAccount user = users.GetUser("chosen", false, true);
-				user.currClientGUID = Guid.Empty;
-				users.ProcessCacheData(user);
-				result = InAddIn(TzServer.Instance, job);
+				result = AfterSession(rest, job);
 			});
 			return result;
+		}
+
+		/// <summary>The session of the client class ends; then the add-in (InAddIn).</summary>
+		private static T AfterSession<T>(PelvaTor.TzClientManager rest, Func<Runner, TzServer, T> job)
+		{
+			Assert.Equal(TzCommandError.OK, rest.Logout());
+			// Its chosen client stays the user's current one, which the add-in's login would take (and the licence check refuse).
+			var users = new TzSQLHelper(null).UserService;
+			global::JalraRex.MasterDB.UserAccount user = users.GetUser("chosen", false, true);
+			user.currClientGUID = Guid.Empty;
+			users.ProcessCacheData(user);
+			return InAddIn(TzServer.Instance, job);
 		}
 
 		/// <summary>
@@ -332,11 +340,29 @@ namespace Obbenix.Tests.SeldaRio
 			Assert.Equal(new[] { "Code\tDescription\tAccount Code\tRate\tQuote", "V77\tVAT 7.7 %\t\t7.7000\t0" }, sheets[6]);
 		}
 
-		/// <summary>The properties form lists the user's client, its fiscal years and VAT periods with the current ones chosen.</summary>
+		/// <summary>
+		/// The properties form lists the user's clients (Demo, and Neu AG made by NewClient in a new
+		/// database, where it is client 1 too) with the chosen one (Demo) shown, its fiscal years
+		/// and VAT periods with the current ones chosen.
+		/// </summary>
 		[Fact]
 		public void PropertiesFormListsTheChosenClient()
 		{
-			Assert.Equal(new object[] { true, "1 DemoD1", "1 2026", "1 " + new DateTime(2026, 1, 1).ToShortDateString() }, Run((r, server) => r.PropertiesForm()));
+			object[] form = null;
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				var fresh = new ObbenixDB(clientDB, false, false) { Database = "Fresh" };
+				try
+				{
+					Receivables.Books.MakeClient(manager, clientDB, fresh);
+					form = AfterSession(manager, (r, s) => r.PropertiesForm());
+				}
+				finally
+				{
+					TzServer.Settings.Current.DBSettings.RemoveDB(fresh);
+				}
+			});
+			Assert.Equal(new object[] { true, "2 DemoDemo", "1 2026", "1 " + new DateTime(2026, 1, 1).ToShortDateString() }, form);
 		}
 
 		/// <summary>
@@ -382,7 +408,8 @@ namespace Obbenix.Tests.SeldaRio
 
 		/// <summary>
 		/// The ledger's sheet dumps: the accounts with the cells' formulas, the bookings' postings
-		/// (date, number, text, account code, debit or credit, currency, VAT code) and the chart with its balances.
+		/// (date, document type, number, text, account code, debit or credit, currency, VAT code), the chart with its balances
+		/// and the VAT codes with their account.
 		/// </summary>
 		[Fact]
 		public void LedgerSheetDumpsFillTheirSheets()
@@ -390,9 +417,10 @@ namespace Obbenix.Tests.SeldaRio
 			object[] sheets = RunWithBookings((r, server) => r.LedgerSheetDumps());
 			Assert.Equal(6, ((string[])sheets[0]).Length);
 			Assert.Equal("1000\t=TopalBaeName(A2)\t=TopalBaeBalance(A2)\t=TopalBaeCurrency(A2)\t=TopalBaeBalanceFC(A2)", ((string[])sheets[0])[1]);
-			Assert.Equal(new[] { new DateTime(2026, 2, 10) + "|1|Booking|1000|1000.0000||CHF|", new DateTime(2026, 2, 10) + "|1|Booking|2000||1000.0000|CHF|", new DateTime(2026, 3, 15) + "|2|Booking|4000|300.0000||CHF|V0",
-				new DateTime(2026, 3, 15) + "|2|Booking|1000||300.0000|CHF|" }, ((string[])sheets[1]).Skip(1).Select(row => string.Join("|", row.Split('\t').Where((cell, i) => new[] { 0, 2, 3, 4, 5, 6, 7, 12 }.Contains(i)))));
+			Assert.Equal(new[] { new DateTime(2026, 2, 10) + "|BU|1|Booking|1000|1000.0000||CHF|", new DateTime(2026, 2, 10) + "|BU|1|Booking|2000||1000.0000|CHF|", new DateTime(2026, 3, 15) + "|BU|2|Booking|4000|300.0000||CHF|V0",
+				new DateTime(2026, 3, 15) + "|BU|2|Booking|1000||300.0000|CHF|" }, ((string[])sheets[1]).Skip(1).Select(row => string.Join("|", row.Split('\t').Where((cell, i) => new[] { 0, 1, 2, 3, 4, 5, 6, 7, 12 }.Contains(i)))));
 			Assert.Superset(new HashSet<string>(new[] { "1000\tCash\t700.0000\tCHF\t700.0000", "2000\tLoan\t1000.0000\tCHF\t1000.0000", "4000\tRent\t300.0000\tCHF\t300.0000" }), new HashSet<string>((string[])sheets[2]));
+			Assert.Equal("V0\tExempt\t2200", string.Join("\t", ((string[])sheets[3])[1].Split('\t').Take(3)));
 		}
 
 		/// <summary>Logout ends the add-in's session on the server.</summary>

@@ -992,7 +992,6 @@ CREATE TABLE [Currency] (
 	[tz_CurrencyBaseRate] DECIMAL(19,4) NULL,
 	[tz_CurrencyClientFID] INT NULL,
 	[tz_CurrencyCurrentRate] DECIMAL(19,4) NULL,
-	[tz_CurrencyFullName] NVARCHAR(255) NULL,
 	[tz_CurrencyLossGLAccountFID] INT NULL,
 	[tz_CurrencyProfitGLAccountFID] INT NULL,
 	[tz_CurrencyShortName] NVARCHAR(255) NULL,
