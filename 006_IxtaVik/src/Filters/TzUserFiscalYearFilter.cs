@@ -71,11 +71,13 @@ namespace IxtaVik
 		TransactionCreditor,
 		TransactionDebitor,
 		TransactionGlAccount,
-		[TzField("UserClientFID", TzFieldType.Integer1m)]
-		UserClientFID,
-		userClientID,
+		[TzField("UserFID", TzFieldType.Integer1m)]
 		UserFID,
-		UserID,
+		// One column, the user's ID (the table's userFID, mapped through the users on import): the import names it
+		// UserClientFID, CreateUserFiscalYear_by_FiscalYear userClientID, the number ranges UserID.
+		UserClientFID = UserFID,
+		userClientID = UserFID,
+		UserID = UserFID,
 		yearEndApportionmentConsistent
 	}
 }

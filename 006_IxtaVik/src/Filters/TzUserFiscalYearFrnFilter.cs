@@ -3,8 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.UserFiscalYear, true)]
 	public enum TzUserFiscalYearFrnFilter
 	{
+		// The client of the user's fiscal year.
+		[TzReference("ClientFID", TzUserFiscalYearFilter.FiscalYearID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
-		clientID,
+		clientID = ClientFID,
 		FiscalYearDateTo,
 		FromDate2Per,
 		FromDateCad,

@@ -491,10 +491,9 @@ namespace Obbenix.Tests.AlmeDex
 		/// The XML backup page backs the client up into a file of its backup folder (XMLBackup: the
 		/// file the server writes and sends; by default the folder Backup of the data folder, in a
 		/// dated folder); the restore page lists that file and restores the client from it
-		/// (XMLRestore) with its fiscal year, VAT period and defaults, its chart and its party's
-		/// contact person. The database holds a second client with its own chart (NewClient); the
-		/// restore leaves no rows of the old client (each table holds as many rows as before, but
-		/// UserFiscalYear, whose rows a client's deletion keeps).
+		/// (XMLRestore) with its fiscal year (and its user's row of it), VAT period and defaults, its
+		/// chart and its party's contact person. The database holds a second client with its own chart (NewClient); the
+		/// restore leaves no rows of the old client (each table holds as many rows as before).
 		/// </summary>
 		[Fact]
 		public void XmlBackupOfAClientToAFileAndItsRestore()
@@ -513,7 +512,7 @@ namespace Obbenix.Tests.AlmeDex
 						Assert.Equal(TzCommandError.OK, manager.SaveParty(party));
 					}
 					var tables = new System.Data.DataTable();
-					new System.Data.SqlClient.SqlDataAdapter("SELECT name FROM sys.tables WHERE name <> 'UserFiscalYear'", new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = db.Database, UserID = db.Login, Password = db.Password, Pooling = false }.ToString()).Fill(tables);
+					new System.Data.SqlClient.SqlDataAdapter("SELECT name FROM sys.tables", new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = db.Database, UserID = db.Login, Password = db.Password, Pooling = false }.ToString()).Fill(tables);
 					Func<string[]> counts = () => tables.Rows.Cast<System.Data.DataRow>().Select(t => t[0] + " " + global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM [" + t[0] + "]")).ToArray();
 					string[] before = counts();
 					TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
@@ -536,6 +535,7 @@ namespace Obbenix.Tests.AlmeDex
 					Assert.Equal(2, Convert.ToInt32(global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM Client c JOIN VATPeriod v ON v.ClientFID = c.ClientID JOIN IsDefault d ON d.ClientFID = c.ClientID")));
 					Assert.Equal(7, Convert.ToInt32(global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID JOIN COA k ON k.COAID = t.CoaFID JOIN Client c ON c.ClientID = k.ClientFID WHERE c.Name = 'Neu AG'")));
 					Assert.Equal("Muster", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT p.lastName FROM Person p JOIN Party y ON y.PartyID = p.PartyFID JOIN Client c ON c.ClientID = y.ClientFID WHERE c.Name = 'Neu AG'"));
+					Assert.Equal("admin", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT a.Login FROM UserFiscalYear u JOIN UserAccount a ON a.UserID = u.UserFID JOIN FiscalYear f ON f.FiscalYearID = u.FiscalYearID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu AG'"));
 					Assert.Empty(counts().Except(before));
 				}
 				finally

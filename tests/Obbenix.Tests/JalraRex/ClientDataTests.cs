@@ -496,7 +496,7 @@ namespace Obbenix.Tests.JalraRex
         /// A copy of the chosen client (CloneClient) with its stored report, a booking and a debtor
         /// and a creditor invoice of its party, in a database that holds a second client with its
         /// own chart (NewClient): named after it with the copy's suffix, listed for the user, with
-        /// its fiscal year, its chart's accounts, the report, the three transactions and the two
+        /// its fiscal year (the user's row of it on its number range), its chart's accounts, the report, the three transactions and the two
         /// invoices, and the party's pay methods on the copy's own party; chosen with its fiscal
         /// year (the session's switch to the copy stops at the licence check, which the copy
         /// leaves in force).
@@ -527,6 +527,7 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(3, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM [Transaction] t JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Assert.Equal(1615.5m, Receivables.Books.Scalar(clientDB, "SELECT SUM(i.TotalAmount) FROM Invoice i JOIN Party p ON p.PartyID = i.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Assert.Equal(2, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM PayMethod m JOIN Party p ON p.PartyID = m.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Assert.Equal("chosen", Receivables.Books.Scalar(clientDB, "SELECT a.Login FROM UserFiscalYear u JOIN UserAccount a ON a.UserID = u.UserFID JOIN FiscalYear f ON f.FiscalYearID = u.FiscalYearID AND f.DefaultDocumentNumberFID = u.DocumentNumberFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
             });
         }
 

@@ -2545,10 +2545,7 @@ CREATE TABLE [UserFiscalYear] (
 	[TransactionCreditor] NVARCHAR(255) NULL,
 	[TransactionDebitor] NVARCHAR(255) NULL,
 	[TransactionGlAccount] INT NULL,
-	[UserClientFID] INT NULL,
-	[userClientID] INT NULL,
 	[UserFID] INT NULL,
-	[UserID] INT NULL,
 	[yearEndApportionmentConsistent] NVARCHAR(255) NULL
 )
 GO
