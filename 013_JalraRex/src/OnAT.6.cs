@@ -174,6 +174,8 @@ namespace JalraRex
 			dbm.Criteria.GroupOperator(TzSQLGroupOperator.And);
 			dbm.Criteria.Add(TzPostingFrnFilter.DocumentDate, TzSQLOperator.GreaterEqual, dateFrom, true);
 			dbm.Criteria.Add(TzPostingFrnFilter.DocumentDate, TzSQLOperator.LessEqual, dateUntil, true);
+			// A deleted transaction (DeleteTransaction keeps it marked, its balances taken back) is in no statement.
+			dbm.Criteria.Add(TzPostingFrnFilter.IsDeleted, TzSQLOperator.Equal, false, true);
 			// Visible postings always stay. Invisible ones that are not carry-forwards stay only
 			// when dated exactly dateFrom or dateUntil. Invisible carry-forwards stay only when
 			// their VatSplitDate lies outside the range.

@@ -100,7 +100,8 @@ namespace Obbenix.Tests.IxvaLia
         /// through the route gets document number 1, is read with its postings and listed, books its amount on the
         /// accounts' balances, the chart's monthly statement and the account's statement (the opening
         /// balance, then the posting with its balance, number, date, text and contra account); a booking dated before the fiscal
-        /// year is refused with the server's message; the booking deleted is no more listed nor read.
+        /// year is refused with the server's message; the booking deleted is no more listed nor read, nor in the account's
+        /// statement.
         /// </summary>
         [Fact]
         public void LedgerRoutesPostAndListABooking()
@@ -144,6 +145,7 @@ namespace Obbenix.Tests.IxvaLia
                 Call(client, HttpMethod.Delete, Year + "transactions/" + booking["id"]);
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "transactions"));
                 Assert.Equal("No Data", (string)Call(client, HttpMethod.Get, Year + "transactions/" + booking["id"], status: HttpStatusCode.BadRequest)["message"]);
+                Assert.Equal(new[] { 0m }, Call(client, HttpMethod.Get, Year + "accounts/1/statement?dateFrom=2026-01-01&dateUntil=2026-12-31").Select(l => (decimal)l["balance"]));
             });
         }
 
