@@ -438,6 +438,8 @@ namespace IxtaVik
 		[TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] GetTransactionDocument, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Update, true, true)] LinkTransactionDocument, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Delete, true, true)] DeleteTransactionDocument, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] GetDocument, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] GetInvoiceDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] GetTransactionDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] ConnectToDMS, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Select)] ExportDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Update, true, true)] ImportDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Update, true, true)] MigrateDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Update, true, true)] SyncDocuments, [TzCommand(TzAccessArea.DMS, TzAccessMethod.Update, true, true)] UploadFile, [TzCommand(TzAccessArea.Print, TzAccessMethod.Select)] GetReportFilter, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] GetAccountStatement,
 		// The rows of the debtors' or creditors' invoice data view (OnInvoice.bllGetInvoices).
 		[TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)] GetInvoices,
+		// The rows of the posting data view (OnAT.bllGetTransactions).
+		[TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] GetTransactions,
 		// A payment run's payment of invoices (OnPayment.SavePayment), the payments a payment order is made of.
 		[TzCommand(TzAccessArea.ZAHLUNGEN, TzAccessMethod.Update, true, true)] SavePayment,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]

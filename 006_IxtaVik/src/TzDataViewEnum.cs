@@ -5,7 +5,6 @@ namespace IxtaVik
 		Account,
 		[TzDataViewType(typeof(TzAccountDataView))]
 		AccountDataView,
-		atTransaction,
 		avCreditor,
 		avDebtor,
 		avParty,
@@ -111,10 +110,11 @@ namespace IxtaVik
 		PayTermDataView,
 		PAYTYPE = PaymentType,
 		PayTypeDataView,
-		Posting,
 		Posting_SbilanciVerifica,
 		[TzDataViewType(typeof(TzPostingDataView))]
 		PostingDataView,
+		Posting = PostingDataView,
+		atTransaction = PostingDataView,
 		ReceivablesESRPayments,
 		ReceivablesManualPayments,
 		ReceivablesManualPaymentsDVM,

@@ -403,7 +403,7 @@ namespace SqlServerStandIn
                     }
                     if (t.Upper == "SCOPE_IDENTITY")
                         t.Text = "last_insert_rowid";
-                    else if (t.Upper == "OBJECT_ID" && tokens[i + 2].Kind != TokenKind.Text)
+                    else if (t.Upper == "OBJECT_ID" && tokens[i + 2].Kind != TokenKind.Text && !(tokens[i + 2].Kind == TokenKind.Variable && tokens[i + 3].Is(")")))
                     {
                         // OBJECT_ID(database.schema.table computed[, type]): the table among those of every database.
                         int close = Matching(tokens, i + 1), comma = tokens.FindIndex(i + 2, x => x.Is(","));
@@ -417,7 +417,7 @@ namespace SqlServerStandIn
                     }
                     else if (t.Upper == "OBJECT_ID")
                     {
-                        // OBJECT_ID(name): the number of the table in SQLite's schema, or NULL.
+                        // OBJECT_ID(name) or OBJECT_ID(@name): the number of the table in SQLite's schema, or NULL.
                         tokens.Insert(Matching(tokens, i + 1) + 1, new Token { Kind = TokenKind.Symbol, Text = ")", Lead = "" });
                         t.Text = "(SELECT rowid FROM sqlite_master WHERE type = 'table' AND name =";
                     }

@@ -687,10 +687,13 @@ namespace TelneZaClient
 			return ReadDataView<TView, TItem>(TzCommand.GetInvoices, manager, topValue, startIndex, itemsCount, out list, out totalItemsCount);
 		}
 
-		/// <summary>A page (startIndex, itemsCount) of a server list and the list's total count.</summary>
+		/// <summary>
+		/// A page (startIndex, itemsCount) of the posting data view (TzDataViewPosting), whose rows
+		/// GetTransactions answers in the view's table, and the list's total count.
+		/// </summary>
 		public TzCommandError GetVirtualDataView<TView, TItem>(object manager, int topValue, int startIndex, int itemsCount, out IList<TItem> list, out int totalItemsCount) where TView : TzDataView, new() where TItem : new()
 		{
-			return ReadDataView<TView, TItem>(TzCommand.GetDataView, manager, topValue, startIndex, itemsCount, out list, out totalItemsCount);
+			return ReadDataView<TView, TItem>(TzCommand.GetTransactions, manager, topValue, startIndex, itemsCount, out list, out totalItemsCount);
 		}
 
 		private TzCommandError ReadDataView<TView, TItem>(TzCommand command, object manager, int topValue, int startIndex, int itemsCount, out IList<TItem> list, out int totalItemsCount) where TView : TzDataView, new() where TItem : new()
@@ -723,12 +726,13 @@ namespace TelneZaClient
 		/// storing it) and the manager's shown columns, order and filter, each field named as the
 		/// view's column; a filter's =, >= and <= are the server's single, first and last values.
 		/// The columns and the order (the view's own without any) and the filter (none without one)
-		/// are always sent: the session keeps the last it was given.
+		/// are always sent: the session keeps the last it was given. The session's work table of the
+		/// view is made anew (Settings refresh), so the rows are the ledger's of now.
 		/// </summary>
 		private static DataTable[] DataViewTables<TItem>(TzDataView view, DataViewManager<TItem> fields, int topValue, int startIndex, int itemsCount)
 		{
 			List<DataTable> tables = new List<DataTable> { InputTable("DataView", "dataViewEnumFID", (int)view.DataViewEnum, "topValue", topValue, "startIndex", startIndex, "itemsCount", itemsCount,
-				"dataViewID", Guid.Empty, "name", string.Empty, "comment", string.Empty, "isDefault", false, "state", (int)TzDataViewState.TEMP, "useImmediate", false) };
+				"dataViewID", Guid.Empty, "name", string.Empty, "comment", string.Empty, "isDefault", false, "state", (int)TzDataViewState.TEMP, "useImmediate", false), InputTable("Settings", "refresh", true) };
 			if (fields == null)
 				return tables.ToArray();
 			Func<string, TzDataViewItem> column = name => view.FirstOrDefault(i => string.Equals(i.Field.ToString(), name, StringComparison.OrdinalIgnoreCase));

@@ -76,6 +76,9 @@ namespace IxtaVik
 		// The code of the posting's contra account, as the account statement lists it.
 		[TzReference("contraAccountCode", TzPostingFilter.ContraAccountFID, TzAccountFilter.Code)]
 		ContraAccountNum,
+		// The same code as the posting data view (TzPostingDataView) names it.
+		[TzReference("contraAccount", TzPostingFilter.ContraAccountFID, TzAccountFilter.Code)]
+		ContraAccount,
 		ContraAccountShortName,
 		CONTRADESCRIPTION,
 		ContraValCurrCode,

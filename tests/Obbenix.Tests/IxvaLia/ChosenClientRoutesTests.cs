@@ -99,9 +99,10 @@ namespace Obbenix.Tests.IxvaLia
         /// number range; its accounts, chart, tree and account areas (also one no account is in) are listed; a booking posted
         /// through the route gets document number 1, is read with its postings and listed, books its amount on the
         /// accounts' balances, the chart's monthly statement and the account's statement (the opening
-        /// balance, then the posting with its balance, number, date, text and contra account); a booking dated before the fiscal
+        /// balance, then the posting with its balance, number, date, text and contra account); the gl view lists its
+        /// postings in document order, by a filter, in another order, the top one and a page; a booking dated before the fiscal
         /// year is refused with the server's message; the booking deleted is no more listed nor read, nor in the account's
-        /// statement.
+        /// statement, and the gl view marks its postings deleted.
         /// </summary>
         [Fact]
         public void LedgerRoutesPostAndListABooking()
@@ -139,6 +140,12 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(new[] { 0m, 100m }, lines.Select(l => (decimal)l["balance"]));
                 Assert.Equal("1 2026-02-10 Sale 3000", string.Format("{0} {1:yyyy-MM-dd} {2} {3}", (int)lines[1]["docNum"], (DateTime)lines[1]["docDate"], lines[1]["text"], lines[1]["contraAccountCode"]));
 
+                JToken gl = Call(client, HttpMethod.Post, Year + "gl", "{}");
+                Assert.Equal((2, "1000 3000 1 2026-02-10 Sale 100 True|3000 1000 1 2026-02-10 Sale 100 False"), ((int)gl["totalItemsCount"], GlRows(gl)));
+                Assert.Equal("3000 1000 1 2026-02-10 Sale 100 False", GlRows(Call(client, HttpMethod.Post, Year + "gl", "{\"FilterFields\":[{\"name\":\"accountCode\",\"value\":\"3000\",\"operation\":\"=\"}]}")));
+                Assert.Equal("3000 1000 1 2026-02-10 Sale 100 False", GlRows(Call(client, HttpMethod.Post, Year + "gl", "{\"OrderFields\":[{\"name\":\"accountCode\",\"isAsc\":false}],\"topValue\":1}")));
+                gl = Call(client, HttpMethod.Post, Year + "gl", "{\"startIndex\":1,\"itemsCount\":1}");
+                Assert.Equal((2, 1, "3000 1000 1 2026-02-10 Sale 100 False"), ((int)gl["totalItemsCount"], (int)gl["itemsCount"], GlRows(gl)));
                 JToken refused = Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2025-02-10T00:00:00\",\"postings\":[" + string.Format(posting, 1, "true", 100, 0, 2) + "," + string.Format(posting, 2, "false", 100, 1, 1) + "]}", HttpStatusCode.BadRequest);
                 Assert.Equal("Fiscal Year Not Found", (string)refused["message"]);
 
@@ -146,7 +153,14 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "transactions"));
                 Assert.Equal("No Data", (string)Call(client, HttpMethod.Get, Year + "transactions/" + booking["id"], status: HttpStatusCode.BadRequest)["message"]);
                 Assert.Equal(new[] { 0m }, Call(client, HttpMethod.Get, Year + "accounts/1/statement?dateFrom=2026-01-01&dateUntil=2026-12-31").Select(l => (decimal)l["balance"]));
+                Assert.Equal(new[] { true, true }, Call(client, HttpMethod.Post, Year + "gl", "{}")["data"].Select(p => (bool)p["isDeleted"]));
             });
+        }
+
+        /// <summary>The rows of a gl answer: account, contra account, number, date, text, amount, debit side.</summary>
+        static string GlRows(JToken gl)
+        {
+            return string.Join("|", gl["data"].Select(p => string.Format("{0} {1} {2} {3:yyyy-MM-dd} {4} {5:0} {6}", p["accountCode"], p["contraAccount"], (int)p["docNum"], (DateTime)p["docDate"], p["text"], (decimal)p["amount"], (bool)p["isDebit"])));
         }
 
         /// <summary>
