@@ -105,7 +105,7 @@ namespace JalraRex
                         int oldGroupID = dr_Row[TzCOATreeViewFilter.GroupFID].IntValue;
                         int oldPreID = dr_Row[TzCOATreeViewFilter.PreviousFID].IntValue;
                         dbm.Table = TzTable.COATreeView;
-                        dbm.UpdFlt = dbm.UpdFlt.Empty | TzCOATreeViewFilter.ParentGroupFID | TzCOATreeViewFilter.GroupFID | TzCOATreeViewFilter.PreviousFID;
+                        dbm.UpdFlt = dbm.UpdFlt.Empty | TzCOATreeViewFilter.ParentGroupFID | TzCOATreeViewFilter.GroupFID | TzCOATreeViewFilter.PreviousFID | TzCOATreeViewFilter.CoaParent | TzCOATreeViewFilter.CoaPrev;
 
                         dbm.Criteria.Add(TzCOATreeViewFilter.ID, TzSQLOperator.Equal, coaID, true);
                         object newFID;
@@ -115,6 +115,11 @@ namespace JalraRex
                         dbm.DataRow[TzCOATreeViewFilter.GroupFID].Value = (newFID == null) ? 0 : (int)newFID;
                         newFID = hashIDs[oldPreID];
                         dbm.DataRow[TzCOATreeViewFilter.PreviousFID].Value = (newFID == null) ? -1 : (int)newFID;
+                        // The tree's order as CoaTreeBuilder.Sort left it (its group, its previous item) points at the copies too.
+                        newFID = hashIDs[dr_Row[TzCOATreeViewFilter.CoaParent].IntValue];
+                        dbm.DataRow[TzCOATreeViewFilter.CoaParent].Value = (newFID == null) ? 0 : (int)newFID;
+                        newFID = hashIDs[dr_Row[TzCOATreeViewFilter.CoaPrev].IntValue];
+                        dbm.DataRow[TzCOATreeViewFilter.CoaPrev].Value = (newFID == null) ? 0 : (int)newFID;
 
                         error = dbm.dbUpdate();
                         if (error != TzCommandError.cmd_Success)

@@ -28,6 +28,7 @@ namespace PelvaTor
 
 		public DataRowList<Client> Clients { get; } = new DataRowList<Client>();
 		private Client globalClient;
+		private Client namedClient;
 		private readonly Client noClient = new Client();
 		private readonly FiscalYear noFiscalYear = new FiscalYear();
 		/// <summary>The global client and its fiscal year; empty ones (ID -1) while none is chosen.</summary>
@@ -146,6 +147,7 @@ namespace PelvaTor
 		{
 			DataTable fiscalYears = FindTable(ds, new FiscalYear().TableName);
 			DataTable vatPeriods = FindTable(ds, new VATPeriod().TableName);
+			DataTable userClients = FindTable(ds, "RecentClient");
 			ReadList(ds, Clients);
 			foreach (Client client in Clients)
 			{
@@ -155,6 +157,11 @@ namespace PelvaTor
 					client.FiscalYears.AddRange(fiscalYears.Rows.Cast<DataRow>().Where(r => Equals(Cell(r, "clientGUID"), client.GUID)).Select(ReadRow<FiscalYear>).OrderBy(fy => fy.DateFrom));
 				if (vatPeriods != null)
 					client.VatPeriods.AddRange(vatPeriods.Rows.Cast<DataRow>().Where(r => Equals(Cell(r, "clientGUID"), client.GUID)).Select(ReadRow<VATPeriod>).OrderBy(vp => vp.DateFrom));
+				// Each client's year as the server picks it for the client (ApplyUserClient): its user row's (RecentClient),
+				// else the first not ended, else the last; the current client's is the one chosen (ReadCurrent).
+				object fiscalYearFID = userClients == null ? null : userClients.Rows.Cast<DataRow>().Where(r => Equals(Cell(r, "clientGUID"), client.GUID)).Select(r => Cell(r, "fiscalYearFID")).FirstOrDefault();
+				client.FiscalYear = client.FiscalYears.FirstOrDefault(fy => fiscalYearFID != null && fy.ID == Convert.ToInt32(fiscalYearFID))
+					?? client.FiscalYears.FirstOrDefault(fy => fy.DateUntil > DateTime.Today) ?? client.FiscalYears.LastOrDefault();
 			}
 			ReadCurrent(ds);
 		}
@@ -216,7 +223,7 @@ namespace PelvaTor
 		/// <summary>The client of a name, the global client for an empty name; msg is "OK" or an "#error" text.</summary>
 		public Client FindClientByName(string clientName, out string msg)
 		{
-			Client client = string.IsNullOrEmpty(clientName) ? globalClient : Clients.FirstOrDefault(c => c.Name == clientName);
+			Client client = namedClient = string.IsNullOrEmpty(clientName) ? globalClient : Clients.FirstOrDefault(c => c.Name == clientName);
 			msg = client == null ? "#error: Please enter valid Client" : "OK";
 			return client;
 		}
@@ -226,9 +233,10 @@ namespace PelvaTor
 			return Clients.FirstOrDefault(c => c.GUID == guid);
 		}
 
+		/// <summary>The global client for no ID; clients of two databases may share an ID: the one last found by its name (a cell's) comes first.</summary>
 		public Client FindClient(int clientID)
 		{
-			return clientID <= 0 ? globalClient : Clients.FirstOrDefault(c => c.ID == clientID);
+			return clientID <= 0 ? globalClient : namedClient != null && namedClient.ID == clientID ? namedClient : Clients.FirstOrDefault(c => c.ID == clientID);
 		}
 		#endregion
 

@@ -165,6 +165,11 @@ namespace Obbenix.Tests.SeldaRio
 				};
 			}
 
+			public object[] ByClientCells()
+			{
+				return new object[] { MelriNex.TopalBaeBalanceByClient("Neu AG", "1000"), MelriNex.TopalBaeBalanceFCByClient("Neu AG", "1000"), MelriNex.TopalBaeNameByClient("Neu AG", "1000"), MelriNex.TopalBaeBalance("1000") };
+			}
+
 			public object[] CostCentreAndKpiValues()
 			{
 				DateTime from = new DateTime(2026, 1, 1), until = new DateTime(2026, 12, 31);
@@ -215,9 +220,10 @@ namespace Obbenix.Tests.SeldaRio
 		/// 4000) with a cost centre CC1 and two bookings numbered in the range BU, saved through the REST sessions' client
 		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1, VAT exempt (V0, 0 %, on the account 2200), to Cash on 2026-03-15), whose
 		/// session then ends, and a budget of 1200.00 for Rent on CC1 over 2026 (with nextYear, the fiscal year 2027
-		/// made after it, SaveFY, its balances carried forward); then the add-in (InAddIn).
+		/// made after it, SaveFY, its balances carried forward; with newClientDatabase, a new client in the database it gives
+		/// for the client database, BookInNewClient); then the add-in (InAddIn).
 		/// </summary>
-		private static T RunWithBookings<T>(Func<Runner, TzServer, T> job, bool nextYear = false)
+		private static T RunWithBookings<T>(Func<Runner, TzServer, T> job, bool nextYear = false, Func<ObbenixDB, ObbenixDB> newClientDatabase = null)
 		{
 			T result = default(T);
 			JalraRex.LedgerTests.WithChart((rest, accounts, clientDB) =>
@@ -262,9 +268,36 @@ namespace Obbenix.Tests.SeldaRio
 				if (nextYear)
 					Assert.Equal(TzCommandError.OK, rest.SaveFiscalYear(new FenvaVikAPI.FiscalYear { ID = -1, Name = "2027", DateFrom = new DateTime(2027, 1, 1), DateUntil = new DateTime(2027, 12, 31),
 						DocDateFrom = new DateTime(2027, 1, 1), DocDateUntil = new DateTime(2027, 12, 31) }));
-				result = AfterSession(rest, job);
+				ObbenixDB database = newClientDatabase?.Invoke(clientDB);
+				try
+				{
+					if (database != null)
+						BookInNewClient(rest, clientDB, database);
+					result = AfterSession(rest, job);
+				}
+				finally
+				{
+					if (database != null && database != clientDB)
+						TzServer.Settings.Current.DBSettings.RemoveDB(database);
+				}
 			});
 			return result;
+		}
+
+		/// <summary>
+		/// NewClient "Neu AG" (its fiscal year 2027) from the chosen client in the database given, chosen by the
+		/// client class (logged in again, as it reads the user's clients), with its own booking: Cash 250 from Sales on 2027-05-03.
+		/// </summary>
+		private static void BookInNewClient(StandInDatabase.RestClient rest, ObbenixDB clientDB, ObbenixDB database)
+		{
+			Receivables.Books.MakeClient(rest, clientDB, database);
+			Assert.Equal(TzCommandError.OK, rest.Logout());
+			Assert.True(rest.Login(null, true), rest.LoginMsg);
+			typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(rest, new object[] { StandInDatabase.ChooseClient(TzServer.Instance, "chosen", "Neu AG") });
+			Assert.Equal(TzCommandError.OK, rest.LoadAccounts(-1));
+			Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2027, 5, 3),
+				new FenvaVikAPI.Posting { AccountFID = rest.Accounts.Single(a => a.Code == "1000").ID, IsDebit = true, Amount = 250m, FcAmount = 250m },
+				new FenvaVikAPI.Posting { AccountFID = rest.Accounts.Single(a => a.Code == "3000").ID, Amount = 250m, FcAmount = 250m })));
 		}
 
 		/// <summary>The session of the client class ends; then the add-in (InAddIn).</summary>
@@ -375,6 +408,18 @@ namespace Obbenix.Tests.SeldaRio
 		{
 			Assert.Equal(new object[] { 700m, 1000m, 300m, 0m, 1000m, 1000m, 700m, 0m, 1200m, "OK", "Cash", "1000", "Account", "Liabilities", true, "CHF",
 				"#error: Please enter valid Code", "#error: Please enter valid Code" }, RunWithBookings((r, server) => r.Balances()));
+		}
+
+		/// <summary>
+		/// The ByClient cells of another client of the user (Neu AG, BookInNewClient, in the chosen client's database and in
+		/// a new one, where it is client 1 too) answer that client's figures in its fiscal year (its balance, in foreign currency, its account's name)
+		/// beside the chosen client's own.
+		/// </summary>
+		[Fact]
+		public void ByClientCellsAnswerThatClientsFigures()
+		{
+			Assert.Equal(new object[] { 250m, 250m, "Cash", 700m }, RunWithBookings((r, server) => r.ByClientCells(), newClientDatabase: clientDB => clientDB));
+			Assert.Equal(new object[] { 250m, 250m, "Cash", 700m }, RunWithBookings((r, server) => r.ByClientCells(), newClientDatabase: clientDB => new ObbenixDB(clientDB, false, false) { Database = "Fresh" }));
 		}
 
 		/// <summary>
