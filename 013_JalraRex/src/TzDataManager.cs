@@ -782,6 +782,11 @@ namespace JalraRex
             if (WF.Contains(TzTable.COA))
                 WF |= TzTable.COAView;
 
+            // A fiscal year's default number range is set by the number ranges' import (the year's
+            // own is reset on insert), which gives a year without one the default range.
+            if (WF.Contains(TzTable.FiscalYear))
+                WF |= TzTable.NumRange;
+
             if (WF.Contains(TzTable.PayTerm))
                 WF |= TzTable.PayTermDetail;
 
@@ -1156,9 +1161,10 @@ namespace JalraRex
                         currManager.StopManager(err);
                     }
                     // Only Cancel turns manager-level errors into an abort; Continue and Break
-                    // both go on with the next table.
+                    // both go on with the next table, the errors kept for the check after the last.
                     if (currManager.isExistErrors)
                     {
+                        ExistErrors = true;
                         switch (errHandling)
                         {
                             case ErrorHandling.Continue:

@@ -1060,7 +1060,7 @@ namespace JalraRex
 							return error;
 					}
 
-					error = AddError(transactionErrors, new TzErrorItem(TzCommandError.warning_NotExportedTransLinkOrigin, tlRow));
+					error = AddError(transactionErrors, new TzWarningItem(TzCommandError.warning_NotExportedTransLinkOrigin, tlRow));
 					if (error != TzCommandError.none)
 						return error;
 
@@ -1077,7 +1077,7 @@ namespace JalraRex
 							return error;
 					}
 
-					error = AddError(transactionErrors, new TzErrorItem(TzCommandError.warning_NotExportedTransLinkLinked, tlRow));
+					error = AddError(transactionErrors, new TzWarningItem(TzCommandError.warning_NotExportedTransLinkLinked, tlRow));
 					if (error != TzCommandError.none)
 						return error;
 
@@ -1194,7 +1194,7 @@ namespace JalraRex
 				// transaction not imported
 				if (!imported)
 				{
-					error = AddError(transactionErrors, new TzErrorItem(TzCommandError.warning_NotExportedBanklinkTransaction, banklinkRow));
+					error = AddError(transactionErrors, new TzWarningItem(TzCommandError.warning_NotExportedBanklinkTransaction, banklinkRow));
 					if (error != TzCommandError.none)
 						return error;
 
@@ -1380,7 +1380,7 @@ namespace JalraRex
 					return error;
 				foreach (TzDataRow invoiceRow in invoices_delete_dt.Rows)
 				{
-					error = AddError(invoiceErrors, new TzErrorItem(TzCommandError.warning_InvoiceTransactionMissing, invoiceRow));
+					error = AddError(invoiceErrors, new TzWarningItem(TzCommandError.warning_InvoiceTransactionMissing, invoiceRow));
 					if (error != TzCommandError.none)
 						return error;
 				}

@@ -474,13 +474,18 @@ namespace TelneZaClient
 			return Query(TzCommand.SaveParty, ds => ReadBack(ds, party), RowTable(party), RowTable(party.Person));
 		}
 		public TzCommandError DeleteParty(Party party) { return Send(TzCommand.DeleteParty, party); }
-		public TzCommandError SaveDebtor(Debtor debtor) { return SaveRole(TzCommand.SaveDebtor, debtor, debtor.Person, debtor.PayMethods); }
+		public TzCommandError SaveDebtor(Debtor debtor) { return SaveRole(TzCommand.SaveDebtor, debtor, debtor.PartyFID, debtor.Person, debtor.PayMethods); }
 		public TzCommandError DeleteDebtor(Debtor debtor) { return Send(TzCommand.DeleteDebtor, debtor); }
-		public TzCommandError SaveCreditor(Creditor creditor) { return SaveRole(TzCommand.SaveCreditor, creditor, creditor.Person, creditor.PayMethods); }
+		public TzCommandError SaveCreditor(Creditor creditor) { return SaveRole(TzCommand.SaveCreditor, creditor, creditor.PartyFID, creditor.Person, creditor.PayMethods); }
 
-		/// <summary>A debtor or creditor with its person and pay methods, as the server saves them; the saved rows are read back.</summary>
-		private TzCommandError SaveRole(TzCommand cmd, TzDataRow role, Person person, DataRowList<PayMethod> payMethods)
+		/// <summary>
+		/// A debtor or creditor with its person (the party's in that role: the server sets them for a
+		/// new role only) and pay methods, as the server saves them; the saved rows are read back.
+		/// </summary>
+		private TzCommandError SaveRole(TzCommand cmd, TzDataRow role, int partyFID, Person person, DataRowList<PayMethod> payMethods)
 		{
+			person[TzPersonFilter.PartyFID].Value = partyFID;
+			person[TzPersonFilter.PersonRole].Value = (int)Role(cmd == TzCommand.SaveDebtor);
 			return Query(cmd, ds =>
 			{
 				ReadBack(ds, role);

@@ -97,6 +97,7 @@ namespace Obbenix.Tests.IxvaLia
         /// <summary>
         /// The ledger: a chart with Cash 1000 and Sales 3000 made by the chart's commands and a
         /// number range; its accounts, chart, tree and account areas (also one no account is in) are listed; a booking posted
+        /// before the year has its number range is refused (the import's error) and not stored; one posted
         /// through the route gets document number 1, is read with its postings and listed, books its amount on the
         /// accounts' balances, the chart's monthly statement and the account's statement (the opening
         /// balance, then the posting with its balance, number, date, text and contra account); a booking dated before the fiscal
@@ -114,6 +115,10 @@ namespace Obbenix.Tests.IxvaLia
                 foreach (var account in new[] { Tuple.Create("1000", "Cash", 1), Tuple.Create("3000", "Sales", 3) })
                     Command(manager, TzCommand.NewAccount, Row(TzTable.Account, TzAccountFilter.Code, account.Item1, TzAccountFilter.Name, account.Item2, TzAccountFilter.AccTypeFID, account.Item3,
                         TzAccountFrnFilter.COACode, account.Item1, TzAccountFrnFilter.COAName, account.Item2), new TzDataRow(TzTable.COATreeView)).Dispose();
+                string posting = "{{\"accountFID\":{0},\"contraAccountFID\":{4},\"isDebit\":{1},\"amount\":{2},\"fcAmount\":{2},\"exchangeRate\":1,\"text\":\"Sale\",\"postingIndex\":{3}}}";
+                string sale = "{\"docDate\":\"2026-02-10T00:00:00\",\"postings\":[" + string.Format(posting, 1, "true", 100, 0, 2) + "," + string.Format(posting, 2, "false", 100, 1, 1) + "]}";
+                Assert.Equal("Exists Import Errors", (string)Call(client, HttpMethod.Post, Year + "transactions", sale, HttpStatusCode.BadRequest)["message"]);
+                Assert.Empty(Call(client, HttpMethod.Get, Year + "transactions"));
                 Command(manager, TzCommand.NumRangeSave, Row(TzTable.NumRange, TzNumRangeFilter.StartNum, 1, TzNumRangeFilter.CurrNum, 1, TzNumRangeFilter.StopNum, 99999)).Dispose();
 
                 Assert.Equal(new[] { "1000", "3000" }, Call(client, HttpMethod.Get, Year + "accounts").Select(a => (string)a["code"]));
@@ -122,8 +127,7 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(new[] { "1000", "3000" }, Call(client, HttpMethod.Get, Year + "coatreeviews").Select(i => (string)i["code"]).OrderBy(c => c));
                 Assert.Equal(new[] { "Balance", "Result" }, Call(client, HttpMethod.Get, Client + "accountareas").Select(a => (string)a["name"]));
 
-                string posting = "{{\"accountFID\":{0},\"contraAccountFID\":{4},\"isDebit\":{1},\"amount\":{2},\"fcAmount\":{2},\"exchangeRate\":1,\"text\":\"Sale\",\"postingIndex\":{3}}}";
-                JToken booking = Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2026-02-10T00:00:00\",\"postings\":[" + string.Format(posting, 1, "true", 100, 0, 2) + "," + string.Format(posting, 2, "false", 100, 1, 1) + "]}");
+                JToken booking = Call(client, HttpMethod.Post, Year + "transactions", sale);
                 Assert.Equal(1, (int)booking["docNum"]);
                 Assert.Equal(new[] { 1, 2 }, Call(client, HttpMethod.Get, Year + "transactions/" + booking["id"])["postings"].Select(p => (int)p["accountFID"]));
                 JToken listed = Call(client, HttpMethod.Get, Year + "transactions").Single();
@@ -169,11 +173,12 @@ namespace Obbenix.Tests.IxvaLia
         }
 
         /// <summary>
-        /// Parties (the client with a payment term, as a new client has it): a party created with
-        /// its contact person is listed and read, changed (name and person: company, address, zip
-        /// code, city in a country, phone, e-mail) and found by its number and its free number; its debtor (with its payment
+        /// Parties: a party created with its contact person is listed and read; its debtor with a pay
+        /// method alone, while the client has no payment term (as a client made by POST clients), is
+        /// refused and not saved; with a payment term (as a new client from a template has it) the party
+        /// is changed (name and person: company, address, zip code, city in a country, phone, e-mail) and found by its number and its free number; its debtor (with its payment
         /// term and currency) and its creditor, each with a person and a bank account, are read back
-        /// with the party, the debtor's bank account changed (a new IBAN) and read back, its receivables and the payables
+        /// with the party, the debtor's person and bank account changed (a new IBAN) and read back, its receivables and the payables
         /// (without the onlyOpen query) listed empty; the party is deleted and no more listed; a
         /// party without a name is refused; a party posted with its debtor is read back with it.
         /// </summary>
@@ -182,11 +187,13 @@ namespace Obbenix.Tests.IxvaLia
         {
             HostedRestServer.WithChosenClient((client, manager, clientDB) =>
             {
-                Receivables.Books.Run(clientDB, "INSERT INTO PayTerm (ClientFID, Code, description, dueDays) VALUES (1, '30', '30 days net', 30)");
                 Command(manager, TzCommand.SaveCountries, Row(TzTable.Country, TzCountryFilter.CountryIsoCode, "CH", TzCountryFilter.CountryName, "Switzerland")).Dispose();
                 Command(manager, TzCommand.CurrencySave, Row(TzTable.Currency, TzCurrencyFilter.Isocode, "CHF", TzCurrencyFilter.Name, "Swiss franc")).Dispose();
                 JToken party = Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Muster AG\",\"shortName\":\"MUSTER\",\"person\":{\"lastName\":\"Muster\"}}");
                 string route = Client + "parties/" + party["id"];
+                Assert.Equal("Exists Import Errors", (string)Call(client, HttpMethod.Post, route + "/debtor", "{\"payMethods\":[{\"iban\":\"CH9300762011623852957\"}]}", HttpStatusCode.BadRequest)["message"]);
+                Assert.Empty(Call(client, HttpMethod.Get, route)["debtor"]["payMethods"]);
+                Receivables.Books.Run(clientDB, "INSERT INTO PayTerm (ClientFID, Code, description, dueDays) VALUES (1, '30', '30 days net', 30)");
                 Assert.Equal("MUSTER", (string)Call(client, HttpMethod.Get, Client + "parties").Single()["shortName"]);
                 Assert.Equal("Muster", (string)Call(client, HttpMethod.Get, route)["person"]["lastName"]);
                 Call(client, HttpMethod.Post, Client + "parties", "{\"id\":" + party["id"] + ",\"partyNum\":" + party["partyNum"] + ",\"name\":\"Muster Holding AG\",\"shortName\":\"MUSTER\",\"freePartyNum\":\"M-1\",\"person\":{\"lastName\":\"Meier\",\"company\":\"Muster Holding AG\","
@@ -202,8 +209,9 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.True((bool)read["isHaveDebtor"] && (bool)read["isHaveCreditor"]);
                 Assert.Equal(("Keller", "CH9300762011623852957", 1, 1), ((string)read["debtor"]["person"]["lastName"], (string)read["debtor"]["payMethods"].Single()["iban"], (int)read["debtor"]["payTermFID"], (int)read["debtor"]["currencyFID"]));
                 Assert.Equal(("Huber", "CH5604835012345678009"), ((string)read["creditor"]["person"]["lastName"], (string)read["creditor"]["payMethods"].Single()["iban"]));
-                Call(client, HttpMethod.Post, route + "/debtor", "{\"person\":{\"lastName\":\"Keller\"},\"payMethods\":[{\"id\":" + read["debtor"]["payMethods"].Single()["id"] + ",\"iban\":\"CH4431999123000889012\"}]}");
-                Assert.Equal("CH4431999123000889012", (string)Call(client, HttpMethod.Get, route)["debtor"]["payMethods"].Single()["iban"]);
+                Call(client, HttpMethod.Post, route + "/debtor", "{\"person\":{\"lastName\":\"Keller-Frei\"},\"payMethods\":[{\"id\":" + read["debtor"]["payMethods"].Single()["id"] + ",\"iban\":\"CH4431999123000889012\"}]}");
+                read = Call(client, HttpMethod.Get, route)["debtor"];
+                Assert.Equal(("Keller-Frei", "CH4431999123000889012"), ((string)read["person"]["lastName"], (string)read["payMethods"].Single()["iban"]));
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "receivables/parties/" + party["id"] + "/invoices"));
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "payables/invoices"));
 
@@ -300,7 +308,8 @@ namespace Obbenix.Tests.IxvaLia
         /// makes it in the session's database with its fiscal year (the calendar year) and VAT period;
         /// the same session lists it and its choice stops at the licence check. Behind it, a chart saved
         /// as the client class's COA carries it (master) takes the accounts NewAccount makes, and the
-        /// chart routes answer it.
+        /// chart routes answer it; the next year made by POST fiscalyears has its number range, a
+        /// booking into it is stored with document number 1.
         /// </summary>
         [Fact]
         public void FirstClientIsMadeListedAndGetsItsMasterChart()
@@ -320,14 +329,23 @@ namespace Obbenix.Tests.IxvaLia
                 coa[TzCOAFrnFilter.ParentID].Value = -1;
                 Command(manager, TzCommand.SaveCoa, coa).Dispose();
                 Command(manager, TzCommand.SaveAccArea, Row(TzTable.AccountArea, TzAccountAreaFilter.Name, "Balance", TzAccountAreaFilter.BalanceOrNominal, true)).Dispose();
-                Command(manager, TzCommand.NewAccount, Row(TzTable.Account, TzAccountFilter.Code, "1000", TzAccountFilter.Name, "Cash", TzAccountFilter.AccTypeFID, 1,
-                    TzAccountFrnFilter.COACode, "1000", TzAccountFrnFilter.COAName, "Cash"), new TzDataRow(TzTable.COATreeView)).Dispose();
+                foreach (var account in new[] { Tuple.Create("1000", "Cash"), Tuple.Create("1020", "Bank") })
+                    Command(manager, TzCommand.NewAccount, Row(TzTable.Account, TzAccountFilter.Code, account.Item1, TzAccountFilter.Name, account.Item2, TzAccountFilter.AccTypeFID, 1,
+                        TzAccountFrnFilter.COACode, account.Item1, TzAccountFrnFilter.COAName, account.Item2), new TzDataRow(TzTable.COATreeView)).Dispose();
                 string chart = "clients/" + made["id"] + "/", year = chart + "fiscalYears/" + made["fiscalYears"].Single()["id"] + "/";
                 JToken master = Call(client, HttpMethod.Get, chart + "coas").Single();
                 Assert.Equal(("Main", true), ((string)master["name"], (bool)master["isMaster"]));
                 Call(client, HttpMethod.Get, chart + "coaviews");
-                Assert.Equal("1000", (string)Call(client, HttpMethod.Get, year + "coatreeviews").Single()["code"]);
+                Assert.Equal(new[] { "1000", "1020" }, Call(client, HttpMethod.Get, year + "coatreeviews").Select(i => (string)i["code"]).OrderBy(c => c));
                 Assert.Equal("Balance", (string)Call(client, HttpMethod.Get, chart + "accountareas").Single()["name"]);
+
+                int next = DateTime.Today.Year + 1;
+                JToken nextYear = Call(client, HttpMethod.Post, chart + "fiscalyears", string.Format("{{\"id\":-1,\"name\":\"{0}\",\"dateFrom\":\"{0}-01-01\",\"dateUntil\":\"{0}-12-31\",\"docDateFrom\":\"{0}-01-01\",\"docDateUntil\":\"{0}-12-31\"}}", next));
+                year = chart + "fiscalYears/" + nextYear["id"] + "/";
+                string posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":50,\"fcAmount\":50,\"exchangeRate\":1,\"text\":\"Deposit\",\"postingIndex\":{2}}}";
+                JToken booking = Call(client, HttpMethod.Post, year + "transactions", "{\"docDate\":\"" + next + "-02-10\",\"postings\":[" + string.Format(posting, 2, "true", 0) + "," + string.Format(posting, 1, "false", 1) + "]}");
+                Assert.Equal((1, (int)nextYear["id"]), ((int)booking["docNum"], (int)booking["fiscalYearFID"]));
+                Assert.Equal((string)booking["id"], (string)Call(client, HttpMethod.Get, year + "transactions").Single()["id"]);
             });
         }
     }
