@@ -165,7 +165,10 @@ namespace JalraRex
 			parent.isSendGlobalDataNeeded = true;
 
 			String col_name_value = row[TzClientFilter.ID_ClientName].StringTrimValue;
-			String col_name_new_value = (TZ_CI as TzNetClient).sqlHelper.CheckName(col_name_value, true);
+			// The client's own name (its row of the client cache, by its GUID) is taken by no other client.
+			TzDataRow cachedRow = (TZ_CI as TzNetClient).sqlHelper.ClientCache[row[TzClientFilter.ID_ClientGUID].GuidValue];
+			String col_name_new_value = cachedRow != null && col_name_value.EqualNoCase(cachedRow[TzClientFilter.ID_ClientName].StringTrimValue)
+				? col_name_value : (TZ_CI as TzNetClient).sqlHelper.CheckName(col_name_value, true);
 
 			// Updates apply the same unique-name rule as imports, without the migration or restore
 			// exemption.

@@ -577,7 +577,6 @@ namespace JalraRex
                                          | TzTable.PayTerm
                                          | TzTable.PayTermDetail
                                          | TzTable.BankConnectionSettings
-                                         | TzTable.BankAccount
                                          | TzTable.VAT
                                          | TzTable.VATRate
                                          | TzTable.VATGroupDetail
@@ -587,6 +586,7 @@ namespace JalraRex
                                          | TzTable.COATreeViewState
                                          | TzTable.CounterDetail
                                          | TzTable.Account
+                                         | TzTable.BankAccount
                                          | TzTable.Assignment
                                          | TzTable.FRTree
                                          | TzTable.FRTreeView
@@ -641,6 +641,8 @@ namespace JalraRex
                                      | TzTable.InvoiceModel
                                      | TzTable.InvoiceModelDetail
                                      | TzTable.Material
+                                     | TzTable.Payment
+                                     | TzTable.PaymentRun
                                      | TzTable.BalanceCarry;
             }
         }

@@ -372,7 +372,7 @@ namespace JalraRex
             {
                 int newAccountID = -1;
 
-                if (parent.FindID(TzTable.tb_K0429, accountID, ref newAccountID))
+                if (parent.FindID(TzTable.tb_N0400, accountID, ref newAccountID))
                 {
                     row[TzBankAccountFilter.accAccountFID].Value = newAccountID;
                 }

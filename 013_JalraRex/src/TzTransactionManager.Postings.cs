@@ -10,8 +10,8 @@ namespace JalraRex
 		/// <summary>
 		/// Writes the imported postings of a transaction under transactionID_New: each posting gets
 		/// a new Guid (links to earlier postings of the same transaction follow it) and this
-		/// client's accounts in place of the file's. The postings of a posted transaction are
-		/// booked into the balances the way DeletePostings takes them back (accounts of cost and
+		/// client's accounts, invoice and cost centre (those imported) in place of the file's. The
+		/// postings of a posted transaction are booked into the balances the way DeletePostings takes them back (accounts of cost and
 		/// profit class in the transaction's year only, the others in every year from its date on;
 		/// a posting's VAT amount on its VAT account, as the balances from the postings count it and a
 		/// deletion takes it back).
@@ -43,6 +43,12 @@ namespace JalraRex
 					}
 					row_Posting[accountField].Value = newAccountID;
 				}
+				Guid invoiceID = row_Posting[TzPostingFilter.InvoiceFID].GuidValue, newInvoiceID = Guid.Empty;
+				if (invoiceID != Guid.Empty && parent.FindID(TzTable.Invoice, invoiceID, ref newInvoiceID))
+					row_Posting[TzPostingFilter.InvoiceFID].Value = newInvoiceID;
+				int costCenterID = row_Posting[TzPostingFilter.CostCenterFID].IntValue, newCostCenterID = -1;
+				if (costCenterID != -1 && parent.FindID(TzTable.CostCenter, costCenterID, ref newCostCenterID))
+					row_Posting[TzPostingFilter.CostCenterFID].Value = newCostCenterID;
 				row_Posting[TzPostingFilter.guid].Value = postingGuids[row_Posting[TzPostingFilter.guid].GuidValue];
 				Guid previous;
 				if (postingGuids.TryGetValue(row_Posting[TzPostingFilter.PreviousPostingGuid].GuidValue, out previous))

@@ -62,8 +62,6 @@ namespace IxtaVik
 		ExportDate,
 		FiscalyearDateFrom,
 		FiscalyearDateUntil,
-		[TzField("FN_Name", TzFieldType.String)]
-		FN_Name,
 		[TzField("FolderName", TzFieldType.String)]
 		FolderName,
 		[TzField("Guid", TzFieldType.Guid)]
@@ -109,6 +107,8 @@ namespace IxtaVik
 		name = Name,
 		ClientName = Name,
 		ID_ClientName = Name,
+		// The client cache finds, sorts and numbers the clients (CheckName) by their name under FN_Name.
+		FN_Name = Name,
 		[TzField("Name1", TzFieldType.String)]
 		Name1,
 		PASS,

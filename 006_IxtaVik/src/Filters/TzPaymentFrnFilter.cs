@@ -10,6 +10,8 @@ namespace IxtaVik
 		[TzReference("ClientFID", TzPaymentFilter.TransactionFID, TzTransactionFrnFilter.ClientFID)]
 		ClientFID,
 		ClientID = ClientFID,
+		// The export limits the payments to the client by ExportKind.
+		ExportKind = ClientFID,
 		ClientName,
 		CreditIsPayable,
 		CreditorComment,
@@ -26,7 +28,6 @@ namespace IxtaVik
 		docDate = DocDate,
 		docNumber,
 		Empty,
-		ExportKind,
 		FiscalYear,
 		Fiscalyear = FiscalYear,
 		[TzReference("FiscalYearFID", TzPaymentFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]

@@ -3,7 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PaymentOrderInvoice, true)]
 	public enum TzPaymentOrderInvoiceFrnFilter
 	{
+		// An invoice's client is its transaction's (the export limits the invoices to the client by PaymentOrderTransactionFID).
+		[TzReference("ClientFID", TzPaymentOrderInvoiceFilter.PaymentOrderTransactionID, TzPaymentOrderTransactionFrnFilter.ClientFID)]
 		ClientFID,
+		PaymentOrderTransactionFID = ClientFID,
 		ClientNum,
 		DocDate,
 		FIDPostingFRN,
@@ -16,7 +19,6 @@ namespace IxtaVik
 		// The order of the invoice's transaction.
 		[TzReference("PaymentOrderID", TzPaymentOrderInvoiceFilter.PaymentOrderTransactionID, TzPaymentOrderTransactionFrnFilter.PaymentOrderID)]
 		PaymentOrderID,
-		PaymentOrderTransactionFID,
 		PaymentRunFID,
 		TransactionNum
 	}

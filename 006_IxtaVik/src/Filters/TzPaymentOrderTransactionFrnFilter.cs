@@ -3,13 +3,15 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.PaymentOrderTransaction, true)]
 	public enum TzPaymentOrderTransactionFrnFilter
 	{
+		// A transaction's client is its detail's (the export limits the transactions to the client by PaymentOrderDetailFID).
+		[TzReference("ClientFID", TzPaymentOrderTransactionFilter.PaymentOrderDetailID, TzPaymentOrderDetailFrnFilter.ClientFID)]
 		ClientFID,
+		PaymentOrderDetailFID = ClientFID,
 		DocDate,
 		FiscalYearFID,
 		[TzField("ID", TzFieldType.Guid)]
 		ID,
 		ParentID,
-		PaymentOrderDetailFID,
 		PaymentOrderFID,
 		// The order of the transaction's detail.
 		[TzReference("PaymentOrderID", TzPaymentOrderTransactionFilter.PaymentOrderDetailID, TzPaymentOrderDetailFilter.PaymentOrderID)]

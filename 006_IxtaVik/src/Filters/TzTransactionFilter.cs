@@ -35,6 +35,8 @@ namespace IxtaVik
 		[TzField("DocNum", TzFieldType.Integer0)]
 		DocNum,
 		docNum = DocNum,
+		// The import finds a transaction of the same number (FindTransaction) by its document number.
+		TransactionNumber = DocNum,
 		[TzField("DocumentFID", TzFieldType.Integer1m)]
 		DocumentFID,
 		[TzField("DocumentNumber", TzFieldType.Integer0)]
@@ -112,8 +114,6 @@ namespace IxtaVik
 		Priority,
 		SecondUpdateDate,
 		SecondUserID,
-		[TzField("TransactionNumber", TzFieldType.Integer0)]
-		TransactionNumber,
 		TransactionSetID,
 		[TzField("TransactionTextID", TzFieldType.Integer1m)]
 		TransactionTextID,

@@ -492,7 +492,8 @@ namespace Obbenix.Tests.AlmeDex
 		/// file the server writes and sends; by default the folder Backup of the data folder, in a
 		/// dated folder); the restore page lists that file and restores the client from it
 		/// (XMLRestore) with its fiscal year (and its user's row of it), VAT period and defaults, its
-		/// chart and its party's contact person. The database holds a second client with its own chart (NewClient); the
+		/// chart and its party's contact person, its invoices open and paid, its payments, payment order,
+		/// bank account and postings (Books.Ledger, Books.AssertLedger). The database holds a second client with its own chart (NewClient); the
 		/// restore leaves no rows of the old client (each table holds as many rows as before).
 		/// </summary>
 		[Fact]
@@ -507,9 +508,10 @@ namespace Obbenix.Tests.AlmeDex
 					{
 						global::Obbenix.Tests.Receivables.Books.Seed(manager, db);
 						global::Obbenix.Tests.Receivables.Books.NewClient(server, manager, db);
-						var party = new FenvaVikAPI.Party { Name = "Muster AG" };
+						var party = new FenvaVikAPI.Party { Name = "Beispiel GmbH" };
 						party.Person.LastName = "Muster";
 						Assert.Equal(TzCommandError.OK, manager.SaveParty(party));
+						global::Obbenix.Tests.Receivables.Books.Ledger(manager, db, 2027);
 					}
 					var tables = new System.Data.DataTable();
 					new System.Data.SqlClient.SqlDataAdapter("SELECT name FROM sys.tables", new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = db.Database, UserID = db.Login, Password = db.Password, Pooling = false }.ToString()).Fill(tables);
@@ -534,9 +536,11 @@ namespace Obbenix.Tests.AlmeDex
 					Assert.Equal("2027", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT f.Name FROM Client c JOIN FiscalYear f ON f.ClientFID = c.ClientID WHERE c.Name = 'Neu AG'"));
 					Assert.Equal(2, Convert.ToInt32(global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM Client c JOIN VATPeriod v ON v.ClientFID = c.ClientID JOIN IsDefault d ON d.ClientFID = c.ClientID")));
 					Assert.Equal(7, Convert.ToInt32(global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID JOIN COA k ON k.COAID = t.CoaFID JOIN Client c ON c.ClientID = k.ClientFID WHERE c.Name = 'Neu AG'")));
-					Assert.Equal("Muster", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT p.lastName FROM Person p JOIN Party y ON y.PartyID = p.PartyFID JOIN Client c ON c.ClientID = y.ClientFID WHERE c.Name = 'Neu AG'"));
+					Assert.Equal("Muster", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT p.lastName FROM Person p JOIN Party y ON y.PartyID = p.PartyFID JOIN Client c ON c.ClientID = y.ClientFID WHERE c.Name = 'Neu AG' AND y.Name = 'Beispiel GmbH'"));
 					Assert.Equal("admin", global::Obbenix.Tests.Receivables.Books.Scalar(db, "SELECT a.Login FROM UserFiscalYear u JOIN UserAccount a ON a.UserID = u.UserFID JOIN FiscalYear f ON f.FiscalYearID = u.FiscalYearID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu AG'"));
 					Assert.Empty(counts().Except(before));
+					using (var manager = StandInDatabase.LogInWithChosenClient<StandInDatabase.RestClient>(server, "admin", "pass"))
+						global::Obbenix.Tests.Receivables.Books.AssertLedger(server, manager, db, "Neu AG");
 				}
 				finally
 				{

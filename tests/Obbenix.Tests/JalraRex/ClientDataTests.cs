@@ -295,21 +295,26 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// The chosen client's export (ExportClient as an export of the client): its tables with the
-        /// client, its fiscal year and VAT period; then its deletion (DeleteClient): its rows (its VAT codes' rates too) are gone
-        /// and the server lists it no more. A second client keeps the database (the deletion of a
-        /// database's last client drops the database through SMO, which does not run under Mono).
+        /// The chosen client's export (ExportClient as an export of the client) with its receivables and
+        /// payables (Books.Ledger): its tables with the client, its fiscal year and VAT period, its
+        /// payments, payment run and payment order with its rows; then its deletion (DeleteClient): its
+        /// rows (its VAT codes' rates too) are gone, no table holds a row but the server's own and the
+        /// second client, and the server lists it no more. A second client keeps the database (the
+        /// deletion of a database's last client drops the database through SMO, which does not run under Mono).
         /// </summary>
         [Fact]
         public void ClientIsExportedAndDeleted()
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
+                Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Ledger(manager, clientDB, 2026);
                 DataSet answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out answer, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
                 Assert.Equal("Demo", answer.Tables["Client"].Rows.Cast<DataRow>().Single()["Name"]);
                 Assert.Equal("2026", answer.Tables["FiscalYear"].Rows.Cast<DataRow>().Single()["Name"]);
                 Assert.Single(answer.Tables["VATPeriod"].Rows);
+                Assert.Equal(new[] { 2, 1, 1, 1, 1, 1 }, new[] { "Payment", "PaymentRun", "PaymentOrder", "PaymentOrderDetail", "PaymentOrderTransaction", "PaymentOrderInvoice" }.Select(t => answer.Tables[t].Rows.Count));
 
                 var builder = new SqlConnectionStringBuilder { DataSource = clientDB.Instance, InitialCatalog = clientDB.Database, UserID = clientDB.Login, Password = clientDB.Password, Pooling = false };
                 using (var cn = new SqlConnection(builder.ToString()))
@@ -320,6 +325,10 @@ namespace Obbenix.Tests.JalraRex
                     Assert.Equal("Archive", new SqlCommand("SELECT Name FROM Client", cn).ExecuteScalar());
                     Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM FiscalYear", cn).ExecuteScalar());
                     Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM VATRate", cn).ExecuteScalar());
+                    var tables = new DataTable();
+                    new SqlDataAdapter("SELECT name FROM sys.tables", cn).Fill(tables);
+                    Assert.Equal(new[] { "Client", "DBInfo", "LocLanguage", "UserAccount", "UserGroup" }, tables.Rows.Cast<DataRow>().Select(t => (string)t[0])
+                        .Where(t => Convert.ToInt32(new SqlCommand("SELECT COUNT(*) FROM [" + t + "]", cn).ExecuteScalar()) > 0).OrderBy(t => t));
                 }
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
                 Assert.DoesNotContain(answer.Tables["Client"].Rows.Cast<DataRow>(), r => (string)r["Name"] == "Demo");
@@ -374,7 +383,7 @@ namespace Obbenix.Tests.JalraRex
         /// A client made by NewClient (from the chosen one as its template, its fiscal year 2027) is
         /// chosen (ChooseClient: ApplyUserClient finds the user's row the import wrote) with that
         /// year and the VAT period holding today's date clamped into it; the session that made it
-        /// kept its own client (its SaveClient and ExportClient). The template has no currency: the
+        /// kept its own client (its SaveClient, which keeps the client's own name, and ExportClient). The template has no currency: the
         /// new client has the default one, listed with its name.
         /// </summary>
         [Fact]
@@ -386,7 +395,8 @@ namespace Obbenix.Tests.JalraRex
                 DataSet answer;
                 Assert.Equal(TzCommandError.OK, manager.SaveClient(manager.Client));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out answer, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
-                Assert.Equal(manager.Client.GUID, new TzDataRow(answer.Tables["Client"].Rows.Cast<DataRow>().Single())[TzClientFilter.GUID].GuidValue);
+                TzDataRow saved = new TzDataRow(answer.Tables["Client"].Rows.Cast<DataRow>().Single());
+                Assert.Equal((manager.Client.GUID, "Demo"), (saved[TzClientFilter.GUID].GuidValue, saved[TzClientFilter.Name].StringTrimValue));
 
                 DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Neu AG").Tables["Current"].Rows[0];
                 Assert.Equal("2027", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Neu AG' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
@@ -446,12 +456,14 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// The chosen client's export (ExportClient) with its chart imported into another database of
-        /// its SQL Server (ImportClient as an import into a database, DBStorage its ID: the server's
-        /// databases are listed through SMO, the database is registered and taken into use): the
-        /// client, its name made unique among the server's clients, with its accounts on its own
-        /// chart's tree, chosen there with its fiscal year. Its database holds a second client with
-        /// its own chart (NewClient), which the export leaves out.
+        /// The chosen client's export (ExportClient) with its chart and its receivables and payables
+        /// (Books.Ledger) imported into another database of its SQL Server (ImportClient as an import
+        /// into a database, DBStorage its ID: the server's databases are listed through SMO, the
+        /// database is registered and taken into use): the client, its name made unique among the
+        /// server's clients (Demo#2), with its accounts on its own chart's tree, chosen there with its
+        /// fiscal year, its invoices open and paid, its payments, payment order, bank account and
+        /// postings its own (Books.AssertLedger). Its database holds a second client with its own
+        /// chart (NewClient), which the export leaves out.
         /// </summary>
         [Fact]
         public void ClientIsExportedAndImportedIntoAnotherDatabase()
@@ -468,6 +480,7 @@ namespace Obbenix.Tests.JalraRex
                 }
                 var other = new ObbenixDB(clientDB, false, false) { Database = "Other" };
                 Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Ledger(manager, clientDB, 2026);
                 Receivables.Books.MakeClient(manager, clientDB, clientDB);
                 DataSet exported, answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out exported, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
@@ -478,11 +491,12 @@ namespace Obbenix.Tests.JalraRex
                     Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ImportClient, out answer, exported.Tables.Cast<DataTable>().Select(t => t.Copy())
                         .Concat(new[] { Row("ImportSettings", "ImportKind", (int)TzImportKind.DATABASE, "DBStorage", other.ID, "withConfirmation", false) }).ToArray()));
                     string name = (string)Receivables.Books.Scalar(other, "SELECT Name FROM Client");
-                    Assert.StartsWith("Demo#", name);
+                    Assert.Equal("Demo#2", name);
                     Assert.Equal(7, Receivables.Books.Scalar(other, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID AND t.AccountFID = a.AccountID"
                         + " JOIN COA c ON c.COAID = t.CoaFID JOIN Client k ON k.ClientID = c.ClientFID"));
                     DataRow current = StandInDatabase.ChooseClient(server, "chosen", name).Tables["Current"].Rows[0];
                     Assert.Equal("2026", Receivables.Books.Scalar(other, "SELECT Name FROM FiscalYear WHERE FiscalYearID = " + current["currFiscalYearFID"]));
+                    Receivables.Books.AssertLedger(server, manager, other, name);
                 }
                 finally
                 {
@@ -493,13 +507,14 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// A copy of the chosen client (CloneClient) with its stored report, a booking and a debtor
-        /// and a creditor invoice of its party, in a database that holds a second client with its
+        /// A copy of the chosen client (CloneClient) with its stored report and its receivables and
+        /// payables (Books.Ledger), in a database that holds a second client with its
         /// own chart (NewClient): named after it with the copy's suffix, listed for the user, with
-        /// its fiscal year (the user's row of it on its number range), its chart's accounts, the report, the three transactions and the two
-        /// invoices, and the party's pay methods on the copy's own party; chosen with its fiscal
+        /// its fiscal year (the user's row of it on its number range), its chart's accounts, the report, the six transactions,
+        /// and the party's pay methods on the copy's own party; chosen with its fiscal
         /// year (the session's switch to the copy stops at the licence check, which the copy
-        /// leaves in force).
+        /// leaves in force), its invoices open and paid, its payments, payment order, bank account and
+        /// postings its own (Books.AssertLedger).
         /// </summary>
         [Fact]
         public void ClientIsCopied()
@@ -507,12 +522,7 @@ namespace Obbenix.Tests.JalraRex
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 Receivables.Books.Seed(manager, clientDB);
-                FenvaVikAPI.Party party = Receivables.Books.Party(manager, "Muster AG");
-                Receivables.Books.Invoice(manager, party, true, 1077m, new DateTime(2026, 3, 2));
-                Receivables.Books.Invoice(manager, party, false, 538.5m, new DateTime(2026, 3, 3));
-                Assert.Equal(TzCommandError.OK, manager.SaveTransaction(LedgerTests.Booking(new DateTime(2026, 3, 4),
-                    new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = 100m, FcAmount = 100m },
-                    new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Revenue, Amount = 100m, FcAmount = 100m })));
+                Receivables.Books.Ledger(manager, clientDB, 2026);
                 ReportTests.Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Liquidity', @p1)", Guid.NewGuid(), (int)TzReportType.LiquidityPlaning);
                 Receivables.Books.MakeClient(manager, clientDB, clientDB);
 
@@ -524,10 +534,10 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal("2026", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
                 Assert.Equal(7, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID JOIN COA c ON c.COAID = t.CoaFID JOIN Client k ON k.ClientID = c.ClientFID WHERE k.Name = 'Demo_copy'"));
                 Assert.Equal("Liquidity", Receivables.Books.Scalar(clientDB, "SELECT r.ReportName FROM Report r JOIN Client c ON c.ClientID = r.ClientFID WHERE c.Name = 'Demo_copy'"));
-                Assert.Equal(3, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM [Transaction] t JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
-                Assert.Equal(1615.5m, Receivables.Books.Scalar(clientDB, "SELECT SUM(i.TotalAmount) FROM Invoice i JOIN Party p ON p.PartyID = i.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Assert.Equal(6, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM [Transaction] t JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Assert.Equal(2, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM PayMethod m JOIN Party p ON p.PartyID = m.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Assert.Equal("chosen", Receivables.Books.Scalar(clientDB, "SELECT a.Login FROM UserFiscalYear u JOIN UserAccount a ON a.UserID = u.UserFID JOIN FiscalYear f ON f.FiscalYearID = u.FiscalYearID AND f.DefaultDocumentNumberFID = u.DocumentNumberFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
+                Receivables.Books.AssertLedger(server, manager, clientDB, "Demo_copy");
             });
         }
 

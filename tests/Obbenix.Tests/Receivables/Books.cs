@@ -249,6 +249,74 @@ namespace Obbenix.Tests.Receivables
         }
 
         /// <summary>
+        /// The chosen client's receivables and payables in the year, through the client class and the
+        /// dispatcher: its bank account at PostFinance (on 1020, its first), a party Muster AG with a debtor
+        /// invoice of 1077.00 paid by a manual payment, an open one of 538.50 and a creditor invoice of
+        /// 215.40 paid by a payment run with its order (pain.001), and a cash sale of 100.00 with VAT on cost
+        /// centre 100. The party's address, its creditor's postal cheque and the
+        /// money account no command sets are written as SQL.
+        /// </summary>
+        internal static void Ledger(TelneZaClient.TzClientManager manager, ObbenixDB clientDB, int year)
+        {
+            var bank = new Bank { Name = "PostFinance", Swift = "POFICHBEXXX" };
+            Assert.Equal(TzCommandError.OK, manager.SaveBank(bank));
+            Assert.Equal(TzCommandError.OK, manager.SaveBankAccount(new BankAccount { Name = "Main bank", Iban = "CH4431999123000889012", AccountFID = Bank, BankFID = bank.ID }));
+            Party party = Party(manager, "Muster AG");
+            Invoice paid = Invoice(manager, party, true, 1077m, new DateTime(year, 3, 2));
+            Invoice(manager, party, true, 538.5m, new DateTime(year, 3, 3));
+            Invoice creditor = Invoice(manager, party, false, 215.4m, new DateTime(year, 3, 5));
+            var payment = new Payment { PartyFID = party.ID, PersonRoleFID = (int)TzPersonRole.Debtor, AccountFID = Bank, Text = "Payment Muster AG" };
+            payment.PayInvoice(paid);
+            payment.Transaction.DocDate = new DateTime(year, 4, 1);
+            payment.Transaction.Postings.Add(new Posting { AccountFID = Bank, Amount = 1077m, FcAmount = 1077m, ExchangeRate = 1, IsDebit = true, Text = payment.Text });
+            payment.Transaction.Postings.Add(new Posting { AccountFID = Debtors, InvoiceFID = paid.ID, Amount = 1077m, FcAmount = 1077m, ExchangeRate = 1, IsDebit = false, Text = payment.Text });
+            Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(payment));
+            Run(clientDB, "UPDATE Party SET Address1 = 'Seestrasse 1', Zip = '8000', City = 'Zurich'; UPDATE PayMethod SET payTypeFID = @postCheque, accountNum = IBAN WHERE AccountFID = @creditors;"
+                + " UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank", new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Creditors), new SqlParameter("@bank", Bank));
+            PaymentOrder(manager, PaymentRun(manager, TzPersonRole.Creditor, new DateTime(year, 4, 2), creditor), "Creditors April", new global::IxtaVik.PaymentOrder.PayblesOrderSettings_Pain001());
+            Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new CostCenter { Code = "100", Name = "Sales" }));
+            Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+            var revenue = new Posting { AccountFID = Revenue, ExchangeRate = 1, Text = "Booking", CostCenterFID = manager.CostCenters.Single().ID };
+            manager.FillVATPostingAmount(revenue, Vat, 100m, 100m, true);
+            Assert.Equal(TzCommandError.OK, manager.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(year, 3, 4),
+                new Posting { AccountFID = Bank, IsDebit = true, Amount = 100m, FcAmount = 100m }, revenue)));
+        }
+
+        /// <summary>
+        /// Ledger's rows as the client of that name in the database holds them after a job made it anew
+        /// (restored, copied, imported), the client chosen for the client class: its three invoices, the
+        /// 538.50 one open, the one of 1077.00 paid by its manual payment, the creditor invoice paid by
+        /// the run and in the client's payment order (its detail, transaction and invoice rows); its bank
+        /// account on its own 1020; the payments' postings on its own invoices, the sale on its own cost centre.
+        /// The client class logs in again to read the user's clients.
+        /// </summary>
+        internal static void AssertLedger(TzServer server, TelneZaClient.TzClientManager manager, ObbenixDB db, string client)
+        {
+            Assert.Equal(TzCommandError.OK, manager.Logout());
+            Assert.True(manager.Login(null, true), manager.LoginMsg);
+            typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { StandInDatabase.ChooseClient(server, manager.LoginName, client) });
+            Assert.Equal(TzCommandError.OK, manager.LoadInvoices());
+            Assert.Equal(new[] { 215.4m, 538.5m, 1077m }, manager.Invoices.Select(i => i.TotalAmount).OrderBy(a => a));
+            Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));
+            Assert.Equal(538.5m, manager.Invoices.Single().Balance);
+            Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, false, true));
+            Assert.Empty(manager.Invoices);
+            Assert.Equal(TzCommandError.OK, manager.LoadManualPayments(true));
+            Assert.Equal(1077m, manager.ManualPayments.Single().Amount);
+            Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
+            Assert.Equal(TzCommandError.OK, manager.LoadBankAccounts());
+            Assert.Equal(("CH4431999123000889012", manager.Accounts.Single(a => a.Code == "1020").ID), (manager.BankAccounts.Single().Iban, manager.BankAccounts.Single().AccountFID));
+            string id = manager.Client.ID.ToString();
+            Assert.Equal(215.4m, Scalar(db, "SELECT i.TotalAmount FROM PaymentOrder o JOIN FiscalYear f ON f.FiscalYearID = o.FiscalYearFID JOIN PaymentOrderDetail d ON d.PaymentOrderID = o.PaymentOrderID"
+                + " JOIN PaymentOrderTransaction t ON t.PaymentOrderDetailID = d.PaymentOrderDetailID JOIN PaymentOrderInvoice v ON v.PaymentOrderTransactionID = t.PaymentOrderTransactionID"
+                + " JOIN Invoice i ON i.InvoiceID = v.InvoiceID WHERE f.ClientFID = " + id + " AND i.ClientFID = " + id));
+            const string postings = "SELECT {0} FROM Posting p JOIN [Transaction] t ON t.TransactionID = p.TransactionFID JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID WHERE f.ClientFID = ";
+            Assert.Equal(new[] { 1077m, 215.4m, 1077m, 215.4m }, new[] { "SUM(p.Amount)", "SUM((SELECT i.TotalAmount FROM Invoice i WHERE i.InvoiceID = p.InvoiceFID AND i.ClientFID = " + id + "))" }
+                .SelectMany(c => new[] { true, false }.Select(debtor => Convert.ToDecimal(Scalar(db, string.Format(postings, c) + id + " AND p.InvoiceFID <> '" + Guid.Empty + "' AND p.AccountFID = " + manager.Accounts.Single(a => a.Code == (debtor ? "1100" : "2000")).ID)))));
+            Assert.Equal(client, Scalar(db, string.Format(postings, "(SELECT k.Name FROM CostCenter c JOIN Client k ON k.ClientID = c.ClientFID WHERE c.CostCenterID = p.CostCenterFID)") + id + " AND p.CostCenterFID <> -1"));
+        }
+
+        /// <summary>
         /// An invoice of the party's debtor (on revenue) or creditor (on expense) with VAT 7.7 %
         /// included in its gross amount, saved through the client class.
         /// </summary>

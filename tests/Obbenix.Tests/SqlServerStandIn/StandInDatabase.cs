@@ -125,7 +125,7 @@ namespace Obbenix.Tests.SqlServerStandIn
                     CreateSchema(cn);
                     if (client != null)
                     new SqlCommand("INSERT INTO UserGroup (Name, isSystem, syncTime) VALUES ('Administrator', 1, @t); INSERT INTO UserAccount (Login, userGroupName, SyncTime) VALUES (@login, 'Administrator', @t);"
-                        + " INSERT INTO Client (Guid, Code, Name, FN_Name) VALUES (@guid, @client, @client, @client); INSERT INTO FiscalYear (ClientFID, Name, DateFrom, DateUntil, DocDateFrom, DocDateUntil) VALUES (1, '2026', @from, @until, @from, @until);"
+                        + " INSERT INTO Client (Guid, Code, Name) VALUES (@guid, @client, @client); INSERT INTO FiscalYear (ClientFID, Name, DateFrom, DateUntil, DocDateFrom, DocDateUntil) VALUES (1, '2026', @from, @until, @from, @until);"
                         + " INSERT INTO VATPeriod (ClientFID, DateFrom) VALUES (1, @from); INSERT INTO IsDefault (ClientFID, DefBudgetPeriodFID) VALUES (1, 2); INSERT INTO UserClient (ClientFID, UserFID) VALUES (1, 1)", cn)
                     { Parameters = { new SqlParameter("@t", syncTime), new SqlParameter("@login", login), new SqlParameter("@client", client), new SqlParameter("@guid", Guid.NewGuid()),
                         new SqlParameter("@from", new DateTime(2026, 1, 1)), new SqlParameter("@until", new DateTime(2026, 12, 31)) } }.ExecuteNonQuery();
