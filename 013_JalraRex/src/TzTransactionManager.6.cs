@@ -242,7 +242,7 @@ namespace JalraRex
     }
 
     /// <summary>
-    /// Writes a payment under the new transaction ID, maps its person and cash account IDs, checks
+    /// Writes a payment under the new transaction ID, maps its person, party and account IDs, checks
     /// access, then imports the matching payment run for any type other than CashIn and records the
     /// old-to-new ID mapping.
     /// </summary>
@@ -280,6 +280,13 @@ namespace JalraRex
               return IxtaVik.TzCommandError.Payment_Order_PersonNotFound;
             }
           }
+          // The payment's party and money account (SavePayment's AccountFID) are this client's.
+          int partyID = row_Payment[IxtaVik.TzPaymentFilter.PartyFID].IntValue, newPartyID = -1;
+          if (partyID != -1 && !isBillRun && parent.FindID(IxtaVik.TzTable.Party, partyID, ref newPartyID))
+            row_Payment[IxtaVik.TzPaymentFilter.PartyFID].Value = newPartyID;
+          int accountID = row_Payment[IxtaVik.TzPaymentFilter.AccountFID].IntValue, newAccountID = -1;
+          if (accountID != -1 && !isBillRun && parent.FindID(IxtaVik.TzTable.Account, accountID, ref newAccountID))
+            row_Payment[IxtaVik.TzPaymentFilter.AccountFID].Value = newAccountID;
 
           int accountPID = row_Payment[IxtaVik.TzPaymentFilter.CashAccount].IntValue;
           if (accountPID != -1 && !isBillRun)
@@ -400,8 +407,8 @@ namespace JalraRex
     }
 
     /// <summary>
-    /// Writes a payment run under the new ID and records the ID mapping. isPaymentNeeded false
-    /// skips the insert, but the mapping is still recorded.
+    /// Writes a payment run under the new ID (its payment method and bank account this client's) and
+    /// records the ID mapping. isPaymentNeeded false skips the insert, but the mapping is still recorded.
     /// </summary>
     private IxtaVik.TzCommandError ImportPaymentRun(IxtaVik.TzDataRow row_PaymentRun, System.Guid transactionID_New, bool isNew, bool isPaymentNeeded)
     {
@@ -427,6 +434,9 @@ namespace JalraRex
                 return IxtaVik.TzCommandError.Payment_Order_PaymentMethodrNotFound;
               }
             }
+            int bankAccountID = row_PaymentRun[IxtaVik.TzPaymentRunFilter.BankAccountFID].IntValue, newBankAccountID = -1;
+            if (bankAccountID != -1 && !isBillRun && parent.FindID(IxtaVik.TzTable.BankAccount, bankAccountID, ref newBankAccountID))
+              row_PaymentRun[IxtaVik.TzPaymentRunFilter.BankAccountFID].Value = newBankAccountID;
 
             // On re-import with client verification, the earlier run with the same ID is removed
             // first.

@@ -10,7 +10,7 @@ namespace JalraRex
 		/// <summary>
 		/// Writes the imported postings of a transaction under transactionID_New: each posting gets
 		/// a new Guid (links to earlier postings of the same transaction follow it) and this
-		/// client's accounts, invoice and cost centre (those imported) in place of the file's. The
+		/// client's accounts, invoice, cost centre and VAT code (those imported) in place of the file's. The
 		/// postings of a posted transaction are booked into the balances the way DeletePostings takes them back (accounts of cost and
 		/// profit class in the transaction's year only, the others in every year from its date on;
 		/// a posting's VAT amount on its VAT account, as the balances from the postings count it and a
@@ -49,6 +49,9 @@ namespace JalraRex
 				int costCenterID = row_Posting[TzPostingFilter.CostCenterFID].IntValue, newCostCenterID = -1;
 				if (costCenterID != -1 && parent.FindID(TzTable.CostCenter, costCenterID, ref newCostCenterID))
 					row_Posting[TzPostingFilter.CostCenterFID].Value = newCostCenterID;
+				int vatID = row_Posting[TzPostingFilter.vatFID].IntValue, newVatID = -1;
+				if (vatID != -1 && parent.FindID(TzTable.VAT, vatID, ref newVatID))
+					row_Posting[TzPostingFilter.vatFID].Value = newVatID;
 				row_Posting[TzPostingFilter.guid].Value = postingGuids[row_Posting[TzPostingFilter.guid].GuidValue];
 				Guid previous;
 				if (postingGuids.TryGetValue(row_Posting[TzPostingFilter.PreviousPostingGuid].GuidValue, out previous))

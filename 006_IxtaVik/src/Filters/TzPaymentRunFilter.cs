@@ -11,6 +11,7 @@ namespace IxtaVik
 		PaymentID = PaymentRunID,
 		PaymentFID = PaymentRunID,
 		Pk0 = PaymentRunID,
+		[TzField("BankAccountFID", TzFieldType.Integer1m)]
 		BankAccountFID,
 		// The payment saves the run's bank account (PreparePayment's retBankAccountFID) under its number.
 		PaymentRunNumber = BankAccountFID,

@@ -287,7 +287,8 @@ namespace Obbenix.Tests.Receivables
         /// (restored, copied, imported), the client chosen for the client class: its three invoices, the
         /// 538.50 one open, the one of 1077.00 paid by its manual payment, the creditor invoice paid by
         /// the run and in the client's payment order (its detail, transaction and invoice rows); its bank
-        /// account on its own 1020; the payments' postings on its own invoices, the sale on its own cost centre.
+        /// account on its own 1020; the payments' postings on its own invoices, the sale on its own cost centre, the
+        /// VAT postings on its own VAT code; the manual payment of its own party, the run on its own bank account and 1020.
         /// The client class logs in again to read the user's clients.
         /// </summary>
         internal static void AssertLedger(TzServer server, TelneZaClient.TzClientManager manager, ObbenixDB db, string client)
@@ -314,6 +315,12 @@ namespace Obbenix.Tests.Receivables
             Assert.Equal(new[] { 1077m, 215.4m, 1077m, 215.4m }, new[] { "SUM(p.Amount)", "SUM((SELECT i.TotalAmount FROM Invoice i WHERE i.InvoiceID = p.InvoiceFID AND i.ClientFID = " + id + "))" }
                 .SelectMany(c => new[] { true, false }.Select(debtor => Convert.ToDecimal(Scalar(db, string.Format(postings, c) + id + " AND p.InvoiceFID <> '" + Guid.Empty + "' AND p.AccountFID = " + manager.Accounts.Single(a => a.Code == (debtor ? "1100" : "2000")).ID)))));
             Assert.Equal(client, Scalar(db, string.Format(postings, "(SELECT k.Name FROM CostCenter c JOIN Client k ON k.ClientID = c.ClientFID WHERE c.CostCenterID = p.CostCenterFID)") + id + " AND p.CostCenterFID <> -1"));
+            Assert.Equal(TzCommandError.OK, manager.LoadVATCodes());
+            Assert.Equal(4, Scalar(db, string.Format(postings, "COUNT(*)") + id + " AND p.vatFID = " + manager.VATCodes.Single().ID));
+            Assert.Equal(TzCommandError.OK, manager.LoadParties());
+            Assert.Equal(manager.Parties.Single(p => p.Name == "Muster AG").ID, manager.ManualPayments.Single().PartyFID);
+            const string run = "SELECT {0} FROM PaymentRun r JOIN Payment y ON y.PaymentID = r.PaymentRunID JOIN [Transaction] t ON t.TransactionID = r.PaymentRunID JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID WHERE f.ClientFID = ";
+            Assert.Equal((manager.BankAccounts.Single().ID, manager.BankAccounts.Single().AccountFID), ((int)Scalar(db, string.Format(run, "r.BankAccountFID") + id), (int)Scalar(db, string.Format(run, "y.AccountFID") + id)));
         }
 
         /// <summary>
