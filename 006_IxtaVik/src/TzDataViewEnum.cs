@@ -79,7 +79,6 @@ namespace IxtaVik
 		LANGUAGE = Language,
 		LanguageDataView,
 		LanguageReport,
-		LongStatement,
 		NotReversed,
 		NumberRangeReport,
 		NumbersDataView,
@@ -115,6 +114,8 @@ namespace IxtaVik
 		PostingDataView,
 		Posting = PostingDataView,
 		atTransaction = PostingDataView,
+		// The postings' view of the cost-centre statement (TzCostCenterStatementReport).
+		LongStatement = PostingDataView,
 		ReceivablesESRPayments,
 		ReceivablesManualPayments,
 		ReceivablesManualPaymentsDVM,

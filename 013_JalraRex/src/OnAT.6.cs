@@ -260,7 +260,8 @@ namespace JalraRex
 			if (coaFID != -1)
 			{
 				dbm.Table = TzTable.ChartOfAcc;
-				dbm.SelFlt = dbm.SelFlt.Empty | TzCOATreeViewFilter.AccountFID | TzCOATreeViewFilter.ID | TzCOATreeViewFilter.AccLayoutTypePath;
+				// The chart's names of the accounts, which replace the accounts' own below.
+				dbm.SelFlt = dbm.SelFlt.Empty | TzCOATreeViewFilter.AccountFID | TzCOATreeViewFilter.ID | TzCOATreeViewFilter.AccLayoutTypePath | TzCOATreeViewFilter.Name | TzCOATreeViewFilter.Name2;
 				dbm.Criteria.Add(TzCOATreeViewFilter.COAFID, TzSQLOperator.Equal, coaFID, true);
 				err = dbm.dbSelect(out dtCOATV);
 				if (err != TzCommandError.dbNoError)

@@ -46,6 +46,7 @@ namespace JalraRex
 			dbManager.Criteria.Add(TzPostingFrnFilter.ACCOUNTTYPE, TzSQLOperator.EQUAL, (int)role, true);
 			dbManager.Criteria.Add(TzPostingFrnFilter.INVOICELINKED, TzSQLOperator.EQUAL, true, true);
 			dbManager.Criteria.Add(TzPostingFrnFilter.INVOICECLEARING, TzSQLOperator.EQUAL, false, true);
+			dbManager.Criteria.Add(TzPostingFrnFilter.IsDeleted, TzSQLOperator.EQUAL, false, true);
 			err = dbManager.dbSelect(out postings);
 			if (err != TzCommandError.NONE)
 				return err;

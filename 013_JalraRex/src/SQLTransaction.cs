@@ -34,7 +34,7 @@ namespace JalraRex
         internal const string pnIncludeInactive = "includeInactive";
         internal const string pnIsRatePreprinted = "isRatePreprinted";
         internal const string pnIsReconciliation = "isReconciliation";
-        internal const string pnNewPageOnAccount = "newPageOnAccount";
+        internal const string pnNewPageOnAccount = "newPagePerAccount";
         internal const string pnPostingTypeFID = "postingTypeFID";
         internal const string pnPrintCurrentDate = "printCurrentDate";
         internal const string pnPrintDate = "printDate";

@@ -135,7 +135,7 @@ namespace JalraRex
             // Totals of earlier postings grouped by debit side and cost center; dtPosting is not
             // read later in this method.
             DataTable dtPosting = null;
-            dbManager.Table = TzTable.PostingTable;
+            dbManager.Table = TzTable.Posting;
             dbManager.SumFlt = dbManager.SumFlt.Empty | TzPostingFilter.Amount | TzPostingFilter.FcAmount;
             dbManager.GrpFlt = dbManager.GrpFlt.Empty | TzPostingFilter.IsDebit | TzPostingFilter.CostCenterFID;
             dbManager.SelFlt = dbManager.SelFlt.Empty | TzPostingFilter.IsDebit | TzPostingFilter.CostCenterFID;
@@ -161,7 +161,7 @@ namespace JalraRex
             // Detail postings that the report shows, limited to the range unless the whole project
             // is reported.
             DataTable dtOut = null;
-            dbManager.Table = TzTable.PostingTable;
+            dbManager.Table = TzTable.Posting;
             dbManager.SelFlt = dbManager.SelFlt.All;
             dbManager.FrnFlt = dbManager.FrnFlt.Empty |
                 TzPostingFrnFilter.Amount | TzPostingFrnFilter.FcAmount |
@@ -172,6 +172,8 @@ namespace JalraRex
                 TzPostingFrnFilter.FcAbbreviation;
 
             dbManager.Criteria.Add(TzPostingFilter.CostCenterFID, TzSQLOperator.InList, SQLTransaction.TableColumnToArray(m_dataMember, TzCostCenterFilter.CostCenterID));
+            // A deleted transaction (DeleteTransaction keeps it marked, its balances taken back) is in no statement.
+            dbManager.Criteria.Add(TzPostingFrnFilter.IsDeleted, TzSQLOperator.Equal, false);
             if (IsProjectWhole == false)
             {
                 dbManager.Criteria.Add(TzPostingFrnFilter.DocDate, TzSQLOperator.GreaterEqual, dateFrom);

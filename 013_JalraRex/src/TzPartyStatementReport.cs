@@ -185,6 +185,8 @@ namespace JalraRex
 			dbManager.Criteria.Add( TzPostingFrnFilter.ACCOUNTTYPE, TzSQLOperator.EQUAL, (int)PersonRole, true );
             dbManager.Criteria.Add(TzPostingFrnFilter.INVOICELINKED, TzSQLOperator.EQUAL, true, true);
             dbManager.Criteria.Add(TzPostingFrnFilter.INVOICECLEARING, TzSQLOperator.EQUAL, false, true);
+            // A deleted transaction (DeleteTransaction keeps it marked, its balances taken back) is in no statement.
+            dbManager.Criteria.Add(TzPostingFrnFilter.IsDeleted, TzSQLOperator.EQUAL, false, true);
 
             if (bFilterAuthorized)
                 dbManager.Criteria.Add(TzPostingFrnFilter.FULLYAUTHORIZED, TzSQLOperator.EQUAL, true, true);

@@ -143,7 +143,7 @@ namespace JalraRex
                 //select accounts by code, may but may not be completely specified
                 DataTable dtAccounts = null;
                 DBMan.Table = TzTable.tbAccount;
-                DBMan.SelFlt = TzFilter.EmptyFilter | TzAccountFilter.Code | TzAccountFilter.ID;
+                DBMan.SelFlt = TzFilter.EmptyFilter | TzAccountFilter.Code | TzAccountFilter.ID | TzAccountFilter.IsClosed;
                 DBMan.FrnFlt = TzAccountFrnFilter.Balance;
                 DBMan.Criteria.Add(TzAccountFrnFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
 
@@ -218,7 +218,7 @@ namespace JalraRex
                     {
                         // Only inactive accounts with zero balance are candidates; they are
                         // dropped below when the fiscal year has no postings on them.
-                        if ((bool)dtAccounts.Rows[i]["isInactiv"] && (decimal)dtAccounts.Rows[i]["balance"] == 0m)
+                        if ((bool)dtAccounts.Rows[i]["isClosed"] && (decimal)dtAccounts.Rows[i]["balance"] == 0m)
                             accountIds.Add((Int32)dtAccounts.Rows[i]["accountID"]);
                     }
                     if (accountIds.Count > 0)

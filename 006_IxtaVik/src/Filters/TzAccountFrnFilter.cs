@@ -46,6 +46,7 @@ namespace IxtaVik
 		[TzReference("Code", TzAccountFilter.COATreeViewFID, TzCOATreeViewFilter.Code)]
 		Code,
 		code = Code,
+		fl_accountCode = Code,
 		CostCenter1Required,
 		CostCenter2Required,
 		CostCenterCode,
@@ -78,7 +79,6 @@ namespace IxtaVik
 		Empty,
 		ExcludedFromBD,
 		FiscalYear,
-		fl_accountCode,
 		ForeignCurrency,
 		GroupFID,
 		IsAccountItemizationCurrency,

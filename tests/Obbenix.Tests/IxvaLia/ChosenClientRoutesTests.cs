@@ -100,10 +100,11 @@ namespace Obbenix.Tests.IxvaLia
         /// before the year has its number range is refused (the import's error) and not stored; one posted
         /// through the route gets document number 1, is read with its postings and listed, books its amount on the
         /// accounts' balances, the chart's monthly statement and the account's statement (the opening
-        /// balance, then the posting with its balance, number, date, text and contra account); the gl view lists its
+        /// balance, then the posting with its balance, number, date, text and contra account) and the preview of an
+        /// account statement report (stored: no command stores a report) its postings on both accounts; the gl view lists its
         /// postings in document order, by a filter, in another order, the top one and a page; a booking dated before the fiscal
         /// year is refused with the server's message; the booking deleted is no more listed nor read, nor in the account's
-        /// statement, and the gl view marks its postings deleted.
+        /// statement or the report's preview, and the gl view marks its postings deleted.
         /// </summary>
         [Fact]
         public void LedgerRoutesPostAndListABooking()
@@ -144,6 +145,9 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(new[] { 0m, 100m }, lines.Select(l => (decimal)l["balance"]));
                 Assert.Equal("1 2026-02-10 Sale 3000", string.Format("{0} {1:yyyy-MM-dd} {2} {3}", (int)lines[1]["docNum"], (DateTime)lines[1]["docDate"], lines[1]["text"], lines[1]["contraAccountCode"]));
 
+                Guid report = Guid.NewGuid();
+                JalraRex.ReportTests.Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Accounts', @p1)", report, (int)TzReportType.AccountStatement);
+                Assert.Matches("<td>1000</td><td>Cash</td>(.|\\n)*<td>Sale</td>(.|\\n)*<td>3000</td><td>Sales</td>(.|\\n)*<td>Sale</td>", (string)Call(client, HttpMethod.Get, Year + "reports/" + report + "/preview"));
                 JToken gl = Call(client, HttpMethod.Post, Year + "gl", "{}");
                 Assert.Equal((2, "1000 3000 1 2026-02-10 Sale 100 True|3000 1000 1 2026-02-10 Sale 100 False"), ((int)gl["totalItemsCount"], GlRows(gl)));
                 Assert.Equal("3000 1000 1 2026-02-10 Sale 100 False", GlRows(Call(client, HttpMethod.Post, Year + "gl", "{\"FilterFields\":[{\"name\":\"accountCode\",\"value\":\"3000\",\"operation\":\"=\"}]}")));
@@ -158,6 +162,7 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal("No Data", (string)Call(client, HttpMethod.Get, Year + "transactions/" + booking["id"], status: HttpStatusCode.BadRequest)["message"]);
                 Assert.Equal(new[] { 0m }, Call(client, HttpMethod.Get, Year + "accounts/1/statement?dateFrom=2026-01-01&dateUntil=2026-12-31").Select(l => (decimal)l["balance"]));
                 Assert.Equal(new[] { true, true }, Call(client, HttpMethod.Post, Year + "gl", "{}")["data"].Select(p => (bool)p["isDeleted"]));
+                Assert.DoesNotContain("<td>Sale</td>", (string)Call(client, HttpMethod.Get, Year + "reports/" + report + "/preview"));
             });
         }
 

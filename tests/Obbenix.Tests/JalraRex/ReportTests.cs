@@ -113,6 +113,59 @@ namespace Obbenix.Tests.JalraRex
 		}
 
 		/// <summary>
+		/// The statements (ReportCreate of the client's stored reports) over two sales on cost centre 100
+		/// booked through the client class, the first deleted (DeleteTransaction): the account statement of
+		/// the accounts 3000 to 3999 (a code range of its filter) gives Revenue's opening row and the kept
+		/// sale, the cost-centre statement the kept sale's revenue posting; the deleted sale is in neither.
+		/// </summary>
+		[Fact]
+		public void StatementsLeaveOutADeletedBooking()
+		{
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				Receivables.Books.Seed(manager, clientDB);
+				Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = "100", Name = "Sales" }));
+				Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+				FenvaVikAPI.Transaction[] sales = new[] { 50m, 80m }.Select(amount => LedgerTests.Booking(new DateTime(2026, 3, 4),
+					new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = amount, FcAmount = amount },
+					new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Revenue, Amount = amount, FcAmount = amount, CostCenterFID = manager.CostCenters.Single().ID })).ToArray();
+				foreach (FenvaVikAPI.Transaction sale in sales)
+					Assert.Equal(TzCommandError.OK, manager.SaveTransaction(sale));
+				Assert.Equal(TzCommandError.OK, manager.DeleteTransaction(sales[0]));
+
+				DataRow[] lines = Create(manager, clientDB, TzReportType.AccountStatement, "accCodeFrom", "3000", "accCodeTo", "3999");
+				Assert.Equal(new[] { "3200 True 0", "3200 False 80" }, lines.Select(r => string.Format("{0} {1} {2:0.##}", r["accountCode"], r["isCFPosting"], r["balance"])));
+				Assert.Equal("80", string.Format("{0:0.##}", lines[1]["creditAmount"]));
+				lines = Create(manager, clientDB, TzReportType.RptFinanceCostCenterStatementType);
+				Assert.Equal("3200 80 -80", string.Format("{0} {1:0.##} {2:0.##}", lines.Single()["accountCode"], lines.Single()["creditAmount"], lines.Single()["balance"]));
+			});
+		}
+
+		/// <summary>
+		/// The postings of a stored report of the type (no command stores one) as the server makes it
+		/// (ReportCreate), its filter given the values (name, value).
+		/// </summary>
+		static DataRow[] Create(PelvaTor.TzClientManager manager, ObbenixDB clientDB, TzReportType type, params string[] filter)
+		{
+			Guid report = Guid.NewGuid();
+			Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Statement', @p1)", report, (int)type);
+			using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
+			{
+				query.DS.Tables.Add("Report").Columns.Add("reportID", typeof(Guid));
+				query.DS.Tables["Report"].Rows.Add(report);
+				DataTable values = query.DS.Tables.Add("ReportFilter");
+				for (int i = 0; i < filter.Length; i += 2)
+					values.Columns.Add(filter[i]);
+				values.Rows.Add(filter.Where((value, i) => i % 2 == 1).ToArray());
+				using (TzQuery reply = manager.ProcessQuery(query, false))
+				{
+					Assert.Equal(TzCommandError.OK, reply.Result);
+					return reply.DS.Tables["_Report_Posting"].Rows.Cast<DataRow>().ToArray();
+				}
+			}
+		}
+
+		/// <summary>
 		/// The REST preview's report (the REST sessions' client class printing a listed report as
 		/// HTML, print type 1): the report's page as HTML with the accounts' figures.
 		/// </summary>
