@@ -281,12 +281,11 @@ namespace JalraRex
             }
           }
           // The payment's party and money account (SavePayment's AccountFID) are this client's.
-          int partyID = row_Payment[IxtaVik.TzPaymentFilter.PartyFID].IntValue, newPartyID = -1;
-          if (partyID != -1 && !isBillRun && parent.FindID(IxtaVik.TzTable.Party, partyID, ref newPartyID))
-            row_Payment[IxtaVik.TzPaymentFilter.PartyFID].Value = newPartyID;
-          int accountID = row_Payment[IxtaVik.TzPaymentFilter.AccountFID].IntValue, newAccountID = -1;
-          if (accountID != -1 && !isBillRun && parent.FindID(IxtaVik.TzTable.Account, accountID, ref newAccountID))
-            row_Payment[IxtaVik.TzPaymentFilter.AccountFID].Value = newAccountID;
+          if (!isBillRun)
+          {
+            MapImportedID(row_Payment, IxtaVik.TzPaymentFilter.PartyFID, IxtaVik.TzTable.Party);
+            MapImportedID(row_Payment, IxtaVik.TzPaymentFilter.AccountFID, IxtaVik.TzTable.Account);
+          }
 
           int accountPID = row_Payment[IxtaVik.TzPaymentFilter.CashAccount].IntValue;
           if (accountPID != -1 && !isBillRun)
@@ -434,9 +433,8 @@ namespace JalraRex
                 return IxtaVik.TzCommandError.Payment_Order_PaymentMethodrNotFound;
               }
             }
-            int bankAccountID = row_PaymentRun[IxtaVik.TzPaymentRunFilter.BankAccountFID].IntValue, newBankAccountID = -1;
-            if (bankAccountID != -1 && !isBillRun && parent.FindID(IxtaVik.TzTable.BankAccount, bankAccountID, ref newBankAccountID))
-              row_PaymentRun[IxtaVik.TzPaymentRunFilter.BankAccountFID].Value = newBankAccountID;
+            if (!isBillRun)
+              MapImportedID(row_PaymentRun, IxtaVik.TzPaymentRunFilter.BankAccountFID, IxtaVik.TzTable.BankAccount);
 
             // On re-import with client verification, the earlier run with the same ID is removed
             // first.

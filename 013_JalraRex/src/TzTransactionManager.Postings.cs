@@ -46,12 +46,8 @@ namespace JalraRex
 				Guid invoiceID = row_Posting[TzPostingFilter.InvoiceFID].GuidValue, newInvoiceID = Guid.Empty;
 				if (invoiceID != Guid.Empty && parent.FindID(TzTable.Invoice, invoiceID, ref newInvoiceID))
 					row_Posting[TzPostingFilter.InvoiceFID].Value = newInvoiceID;
-				int costCenterID = row_Posting[TzPostingFilter.CostCenterFID].IntValue, newCostCenterID = -1;
-				if (costCenterID != -1 && parent.FindID(TzTable.CostCenter, costCenterID, ref newCostCenterID))
-					row_Posting[TzPostingFilter.CostCenterFID].Value = newCostCenterID;
-				int vatID = row_Posting[TzPostingFilter.vatFID].IntValue, newVatID = -1;
-				if (vatID != -1 && parent.FindID(TzTable.VAT, vatID, ref newVatID))
-					row_Posting[TzPostingFilter.vatFID].Value = newVatID;
+				MapImportedID(row_Posting, TzPostingFilter.CostCenterFID, TzTable.CostCenter);
+				MapImportedID(row_Posting, TzPostingFilter.vatFID, TzTable.VAT);
 				row_Posting[TzPostingFilter.guid].Value = postingGuids[row_Posting[TzPostingFilter.guid].GuidValue];
 				Guid previous;
 				if (postingGuids.TryGetValue(row_Posting[TzPostingFilter.PreviousPostingGuid].GuidValue, out previous))
@@ -89,6 +85,14 @@ namespace JalraRex
 			TzDataRow account = parent.FindRow(TzTable.Accounts, TzAccountFilter.accountTypeFID, accountFID);
 			TzAccountTypeEnum accountClass = account == null ? TzAccountTypeEnum.BalanceSheet : (TzAccountTypeEnum)account[TzAccountFilter.accountClassFID].IntValue;
 			return accountClass == TzAccountTypeEnum.cost || accountClass == TzAccountTypeEnum.profit ? fiscalYearCurrent : fiscalYearAll;
+		}
+
+		/// <summary>The row's ID in the field, where the import holds that row of the table, replaced by the row's new ID.</summary>
+		private void MapImportedID(TzDataRow row, Enum field, TzTable table)
+		{
+			int id = row[field].IntValue, newID = -1;
+			if (id != -1 && parent.FindID(table, id, ref newID))
+				row[field].Value = newID;
 		}
 	}
 }
