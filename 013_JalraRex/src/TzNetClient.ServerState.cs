@@ -49,6 +49,10 @@ namespace JalraRex
 				return TzCommandError.InstanceDoesNotExist;
 
 			IPAddress[] addresses = Dns.GetHostAddresses(Dns.GetHostName());
+			// The agent's address boxes are drop-down lists, which show an address only when they
+			// offer it, and send what they show: the instance's own addresses head the lists.
+			Func<string, System.Collections.Generic.IEnumerable<IPAddress>, string> list = (own, found) =>
+				string.Join(";", new[] { own }.Concat(found.Select(x => x.ToString())).Where(x => !string.IsNullOrEmpty(x)).Distinct());
 			ObbenixDB db = instance.DBSettings.Databases.FirstOrDefault();
 			DataTable table = new DataTable("Settings");
 			DataRow row = AddColumns(table,
@@ -56,8 +60,8 @@ namespace JalraRex
 				"instance", instance.Name,
 				"ip", instance.ServerIP,
 				"port", instance.ServerPort,
-				"iplist", string.Join(";", addresses.Select(x => x.ToString())),
-				"ip4list", string.Join(";", addresses.Where(x => x.AddressFamily == AddressFamily.InterNetwork).Select(x => x.ToString())),
+				"iplist", list(instance.ServerIP, addresses),
+				"ip4list", list(instance.RestAddress, addresses.Where(x => x.AddressFamily == AddressFamily.InterNetwork)),
 				"sysLogin", instance.SysLogin,
 				"sysPassword", string.Empty,
 				"allowRemoteConnections", instance.AllowRemoteConnections,

@@ -233,6 +233,11 @@ namespace Obbenix.Tests.AlmeDex
 						dialog.Close();
 					});
 				Assert.Equal(new object[] { "Demo", "admin" }, listed);
+				// The server page shows the instance's address and REST address; the registration (an Apply) keeps them, and serving goes on.
+				ObbenixInstance current = TzServer.Settings.Current;
+				string[] addresses = { current.ServerIP, current.RestAddress };
+				Assert.Equal(addresses, new[] { Field<ComboBox>(form, "cb_IP").Text, Field<ComboBox>(form, "cb_RestAddress").Text });
+				object listener = Field<object>(server, "listener");
 				Answer(() => Field<ToolStripItem>(form, "mi_RegisterNewDatabase").PerformClick(), dialog =>
 				{
 					Field<ComboBox>(dialog, "cb_Instance").Text = db.Instance;
@@ -264,10 +269,19 @@ namespace Obbenix.Tests.AlmeDex
 					before = backups();
 					check();
 					Assert.Equal(before, backups());
+					Assert.Equal(addresses, new[] { current.ServerIP, current.RestAddress });
+					Assert.Same(listener, Field<object>(server, "listener"));
+					// An address chosen on the page is saved.
+					ComboBox restAddress = Field<ComboBox>(form, "cb_RestAddress");
+					restAddress.SelectedIndex = restAddress.Items.Count - 1;
+					Assert.Empty(Answer(() => Field<Button>(form, "btn_Apply").PerformClick()));
+					Assert.Equal(restAddress.Items[restAddress.Items.Count - 1], current.RestAddress);
+					Assert.NotEqual(addresses[1], current.RestAddress);
 				}
 				finally
 				{
 					TzServer.Settings.Current.DBSettings.RemoveDB(ledger);
+					current.RestAddress = addresses[1];
 				}
 			});
 		}
