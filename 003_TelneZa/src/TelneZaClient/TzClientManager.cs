@@ -216,7 +216,7 @@ namespace TelneZaClient
 		/// <summary>
 		/// A new client is made (NewClient), then the user's clients are read again, the new one among
 		/// them, with the session's own client (none: none) chosen again; a changed one, the session's current client, is imported
-		/// over its row (ImportClient as an update: the server's client manager takes the changes).
+		/// over its row (ImportClient as an update: the server's client manager takes the changes) and the session's list takes it.
 		/// </summary>
 		public TzCommandError SaveClient(Client client)
 		{
@@ -225,7 +225,10 @@ namespace TelneZaClient
 				TzCommandError error = Send(TzCommand.NewClient, client);
 				return error == TzCommandError.OK ? SetGlobalClient(Client) : error;
 			}
-			return Query(TzCommand.ImportClient, ds => ReadBack(ds, client), RowTable(client), InputTable("ImportSettings", "ImportKind", (int)TzImportKind.Update, "withConfirmation", false));
+			TzCommandError saved = Query(TzCommand.ImportClient, ds => ReadBack(ds, client), RowTable(client), InputTable("ImportSettings", "ImportKind", (int)TzImportKind.Update, "withConfirmation", false));
+			if (saved == TzCommandError.OK)
+				Clients.FirstOrDefault(c => c.GUID == client.GUID)?.Import(client);
+			return saved;
 		}
 
 		/// <summary>Reloads the user's clients with their fiscal years (client's list included).</summary>

@@ -249,7 +249,8 @@ namespace Obbenix.Tests.IxvaLia
         /// Debtor invoices (the seeded books, a party whose debtor pays to the bank 1020) posted
         /// through the route, their transactions without a document number, are listed open with
         /// their own numbers, balances and the party's name; one paid through its pay route is
-        /// closed, booked on the bank against the debtors' account 1100, the other stays open.
+        /// closed, booked on the bank against the debtors' account 1100 (confirmed: in the bank's
+        /// balance of accounts and charts/statement), the other stays open.
         /// </summary>
         [Fact]
         public void InvoicesPostedAreListedOpenAndOnePaidIsClosed()
@@ -269,6 +270,8 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(2, (int)Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").Single()["invoiceNum"]);
                 JToken paid = Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Bank + "/statement?dateFrom=2026-01-01&dateUntil=2026-12-31").Last;
                 Assert.Equal((107.7m, "1100", new DateTime(2026, 4, 1)), ((decimal)paid["debitAmount"], (string)paid["contraAccountCode"], (DateTime)paid["docDate"]));
+                Assert.Equal(107.7m, (decimal)Call(client, HttpMethod.Get, Year + "accounts").Single(a => (int)a["id"] == Receivables.Books.Bank)["balance"]);
+                Assert.Equal(107.7m, (decimal)Call(client, HttpMethod.Get, Client + "charts/statement?code=1020&date=2026-04-01&periodName=month&periodsCount=1")["periodBalances"].Single()["amount"]);
             });
         }
 
@@ -297,8 +300,8 @@ namespace Obbenix.Tests.IxvaLia
 
         /// <summary>
         /// The client and the user: the user's clients list the chosen one as current with its
-        /// fiscal year; the fiscal year is renamed (a year without a name is refused, the only year
-        /// is not deleted); the user's profile is changed (name, e-mail, phone) and read back with the
+        /// fiscal year, and with its city once that is changed (POST clients); the fiscal year is
+        /// renamed (a year without a name is refused, the only year is not deleted); the user's profile is changed (name, e-mail, phone) and read back with the
         /// user's own ID in the client's database and its administrators' group, and the session's language.
         /// </summary>
         [Fact]
@@ -309,6 +312,9 @@ namespace Obbenix.Tests.IxvaLia
                 JToken demo = Call(client, HttpMethod.Get, "clients").Single();
                 Assert.Equal(("Demo", true, 1), ((string)demo["name"], (bool)demo["isCurrent"], (int)demo["fiscalYearFID"]));
                 Assert.Equal("2026", (string)Call(client, HttpMethod.Get, "clients/1")["fiscalYears"].Single()["name"]);
+                demo["city"] = "Bern";
+                Call(client, HttpMethod.Post, "clients", demo.ToString());
+                Assert.Equal(("Bern", "Bern"), ((string)Call(client, HttpMethod.Get, "clients").Single()["city"], (string)Call(client, HttpMethod.Get, "clients/1")["city"]));
                 string year = "{{\"id\":1,\"name\":\"{0}\",\"dateFrom\":\"2026-01-01\",\"dateUntil\":\"2026-12-31\",\"docDateFrom\":\"2026-01-01\",\"docDateUntil\":\"2026-12-31\"}}";
                 Assert.Equal("FY 2026", (string)Call(client, HttpMethod.Post, Client + "fiscalyears", string.Format(year, "FY 2026"))["name"]);
                 Call(client, HttpMethod.Post, Client + "fiscalyears", string.Format(year, ""), HttpStatusCode.BadRequest);
