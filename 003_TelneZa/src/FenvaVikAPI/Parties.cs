@@ -117,7 +117,7 @@ namespace FenvaVikAPI
 		public decimal BalanceFC { get { return this["balanceFC"].DecimalValue; } set { this["balanceFC"].Value = value; } }
 	}
 
-	/// <summary>A manual payment: its booking and the invoices it settles.</summary>
+	/// <summary>A manual payment: its booking (confirmed unless the caller says otherwise, as the REST model's bookings) and the invoices it settles.</summary>
 	[TzTableName(TzTable.Payment)]
 	public class Payment : TzDataRow
 	{
@@ -127,7 +127,7 @@ namespace FenvaVikAPI
 		public int AccountFID { get { return this[TzPaymentFilter.AccountFID].IntValue; } set { this[TzPaymentFilter.AccountFID].Value = value; } }
 		public decimal Amount { get { return this[TzPaymentFilter.Amount].DecimalValue; } set { this[TzPaymentFilter.Amount].Value = value; } }
 		public string Text { get { return this[TzPaymentFilter.Text].StringValue; } set { this[TzPaymentFilter.Text].Value = value; } }
-		public Transaction Transaction { get; } = new Transaction();
+		public Transaction Transaction { get; } = new Transaction { IsConfirmed = true };
 		public DataRowList<PaymentDetail> PaymentDetails { get; } = new DataRowList<PaymentDetail>();
 
 		/// <summary>Settles the open balance of the invoice: one more detail, and the amount grows by it.</summary>

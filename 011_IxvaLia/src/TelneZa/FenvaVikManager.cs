@@ -1042,10 +1042,8 @@ namespace IxvaLia.TelneZa
             payment.AccountFID = payMethod.AccountFID;
             payment.PayInvoice(invoice);
 
-            // Set after PayInvoice so the caller's document date is the one that gets saved; the
-            // booking is confirmed, as the REST model's bookings are unless the caller says otherwise.
+            // Set after PayInvoice so the caller's document date is the one that gets saved.
             payment.Transaction.DocDate = transactionDocDate;
-            payment.Transaction.IsConfirmed = true;
             ret = _manager.SaveManualPayment(payment);
             if (ret != TzCommandError.Success)
                 throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
