@@ -151,7 +151,7 @@ namespace JalraRex
 
         /// <summary>
         /// The registered postings of the client between the dates that touch one of the
-        /// accounts (as account or as VAT account), closing postings left out.
+        /// accounts (as account or as VAT account), closing postings and deleted transactions left out.
         /// </summary>
         internal static TzCommandError SelectPostings(IDBInfo TZ_CI, IList accounts, DateTime dateFrom, DateTime dateUntil, out DataTable dtPostings)
         {
@@ -170,6 +170,8 @@ namespace JalraRex
             dbm.Criteria.Add(TzPostingFrnFilter.DocRegDate, TzSQLOperator.GTE, dateFrom);
             dbm.Criteria.Add(TzPostingFrnFilter.DocRegDate, TzSQLOperator.LTE, dateUntil);
             dbm.Criteria.Add(TzPostingFrnFilter.IsRegistered, TzSQLOperator.E, true);
+            // A deleted transaction (DeleteTransaction keeps it marked, its balances taken back) counts no more.
+            dbm.Criteria.Add(TzPostingFrnFilter.IsDeleted, TzSQLOperator.E, false);
             dbm.Criteria.Add(TzPostingFilter.PostingTypeFID, TzSQLOperator.NE, (int)TzPostingType.ClosingPosting, true);
             return dbm.dbSelect(out dtPostings);
         }

@@ -1244,6 +1244,8 @@ namespace JalraRex
 				manager.Criteria.Add(TzPostingFilter.CostCenterFID, TzSQLOperator.IN, costCenterList, true);
 			}
 			manager.Criteria.Add(TzPostingFrnFilter.IsVisible, TzSQLOperator.E, false, true);
+			// A deleted transaction (kept marked, its balances taken back) counts no more.
+			manager.Criteria.Add(TzPostingFrnFilter.IsDeleted, TzSQLOperator.E, false);
 
 			err = manager.dbSelect(out resTable3);
 			if (err != TzCommandError.NO_ERROR) return err;

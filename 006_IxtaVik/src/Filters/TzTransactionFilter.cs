@@ -37,8 +37,8 @@ namespace IxtaVik
 		docNum = DocNum,
 		// The import finds a transaction of the same number (FindTransaction) by its document number.
 		TransactionNumber = DocNum,
-		[TzField("DocumentFID", TzFieldType.Integer1m)]
-		DocumentFID,
+		// FindTransaction finds a booking by its number, and the bookings are ordered by it (OnAT).
+		DocumentFID = DocNum,
 		[TzField("DocumentNumber", TzFieldType.Integer0)]
 		DocumentNumber,
 		[TzField("DTimeOfLastChange", TzFieldType.DateTime)]

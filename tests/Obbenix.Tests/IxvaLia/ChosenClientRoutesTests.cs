@@ -98,7 +98,7 @@ namespace Obbenix.Tests.IxvaLia
         /// The ledger: a chart with Cash 1000 and Sales 3000 made by the chart's commands and a
         /// number range; its accounts, chart, tree and account areas (also one no account is in) are listed; a booking posted
         /// before the year has its number range is refused (the import's error) and not stored; one posted
-        /// through the route gets document number 1, is read with its postings and listed, books its amount on the
+        /// through the route gets document number 1, is read with its postings (also found by its number) and listed, books its amount on the
         /// accounts' balances, the chart's monthly statement and the account's statement (the opening
         /// balance, then the posting with its balance, number, date, text and contra account) and the preview of an
         /// account statement report (stored: no command stores a report) its postings on both accounts; the gl view lists its
@@ -133,6 +133,7 @@ namespace Obbenix.Tests.IxvaLia
                 JToken booking = Call(client, HttpMethod.Post, Year + "transactions", sale);
                 Assert.Equal(1, (int)booking["docNum"]);
                 Assert.Equal(new[] { 1, 2 }, Call(client, HttpMethod.Get, Year + "transactions/" + booking["id"])["postings"].Select(p => (int)p["accountFID"]));
+                Assert.Equal((string)booking["id"], (string)Call(client, HttpMethod.Get, Year + "transactions/bydocnum/1")["id"]);
                 JToken listed = Call(client, HttpMethod.Get, Year + "transactions").Single();
                 Assert.Equal((string)booking["id"], (string)listed["id"]);
                 Assert.Equal(new[] { 100m, 100m }, listed["postings"].Select(p => (decimal)p["amount"]));

@@ -218,8 +218,8 @@ namespace Obbenix.Tests.SeldaRio
 		/// <summary>
 		/// The client's chart (LedgerTests.WithChart: Cash 1000, Loan 2000, VAT 2200, Sales 3000, Rent
 		/// 4000) with a cost centre CC1 and two bookings numbered in the range BU, saved through the REST sessions' client
-		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1, VAT exempt (V0, 0 %, on the account 2200), to Cash on 2026-03-15), whose
-		/// session then ends, and a budget of 1200.00 for Rent on CC1 over 2026 (with nextYear, the fiscal year 2027
+		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1, VAT exempt (V0, 0 %, on the account 2200), to Cash on 2026-03-15)
+		/// and a third (Rent 10 on CC1 to Cash on 2026-03-20) deleted, whose session then ends, and a budget of 1200.00 for Rent on CC1 over 2026 (with nextYear, the fiscal year 2027
 		/// made after it, SaveFY, its balances carried forward; with newClientDatabase, a new client in the database it gives
 		/// for the client database, BookInNewClient); then the add-in (InAddIn).
 		/// </summary>
@@ -252,6 +252,11 @@ namespace Obbenix.Tests.SeldaRio
 				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 3, 15),
 					new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 300m, FcAmount = 300m, CostCenterFID = cc1, VatFID = rest.VATCodes.Single().ID },
 					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 300m, FcAmount = 300m })));
+				FenvaVikAPI.Transaction deleted = JalraRex.LedgerTests.Booking(new DateTime(2026, 3, 20),
+					new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 10m, FcAmount = 10m, CostCenterFID = cc1, VatFID = rest.VATCodes.Single().ID },
+					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 10m, FcAmount = 10m });
+				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(deleted));
+				Assert.Equal(TzCommandError.OK, rest.DeleteTransaction(deleted));
 				using (TzQuery query = new TzQuery(TzCommand.BudgetSaveBudget))
 				{
 					query.DS.Tables.Add(JalraRex.LedgerTests.Input("Budget", "budgetID", -1, "name", "Plan 2026", "comment", "Rent", "templateFID", -1, "fiscalYearFID", -1, "updateAmounts", false));
@@ -424,7 +429,7 @@ namespace Obbenix.Tests.SeldaRio
 
 		/// <summary>
 		/// Rent on the cost centre CC1: its balance over the year and up to February (before its booking), its budget; financial-report
-		/// values of the accounts computed from the postings; an unknown cost centre is answered as an unknown account is.
+		/// values of the accounts computed from the postings (the deleted booking counts in neither); an unknown cost centre is answered as an unknown account is.
 		/// </summary>
 		[Fact]
 		public void CostCentreBalanceAndKpiValues()

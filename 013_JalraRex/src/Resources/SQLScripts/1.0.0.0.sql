@@ -2415,7 +2415,6 @@ CREATE TABLE [Transaction] (
 	[DocDate] DATETIME NULL,
 	[DocNum] INT NULL,
 	[DocumentDate] DATETIME NULL,
-	[DocumentFID] INT NULL,
 	[DocumentNumber] INT NULL,
 	[DTimeOfLastChange] DATETIME NULL,
 	[editorID] INT NULL,
