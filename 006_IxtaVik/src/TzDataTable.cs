@@ -48,10 +48,14 @@ namespace IxtaVik
 			AddRows();
 		}
 
-		/// <summary>The rows of a DataTable, copied: the table can be cleared and refilled from them.</summary>
+		/// <summary>
+		/// The rows of a DataTable, copied into a new table without the old one's primary key: the
+		/// table can be cleared and refilled from them, and their keys set anew.
+		/// </summary>
 		public TzDataTable(DataTable table)
 		{
 			m_table = table.Copy();
+			m_table.PrimaryKey = null;
 			m_tableInfo = TzTableProvider.Instance.Find(table.TableName);
 			AddRows();
 		}

@@ -141,13 +141,17 @@ namespace JalraRex
     {
         internal override TzTable TableEnum { get { return TzTable.PayMethod; } }
 
-        /// <summary>The pay method belongs to a party of this import; its account (-1: none) is mapped as well.</summary>
+        /// <summary>The pay method belongs to a party of this import; its account (-1: none) and its bank, where the import holds it, are mapped as well.</summary>
         internal override TzCommandError OnCheckRow(TzDataRow row)
         {
             int newPartyID = -1;
             if (!parent.FindID(TzTable.Party, row[TzPayMethodFilter.PartyFID].IntValue, ref newPartyID))
                 return TzCommandError.InvalidImportDataSource;
             row[TzPayMethodFilter.PartyFID].Value = newPartyID;
+
+            int newBankID = -1;
+            if (parent.FindID(TzTable.Bank, row[TzPayMethodFilter.bankFID].IntValue, ref newBankID))
+                row[TzPayMethodFilter.bankFID].Value = newBankID;
 
             int accountID = row[TzPayMethodFilter.AccountFID].IntValue;
             if (accountID != -1)

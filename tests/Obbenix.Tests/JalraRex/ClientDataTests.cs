@@ -463,7 +463,8 @@ namespace Obbenix.Tests.JalraRex
         /// server's clients (Demo#2), with its accounts on its own chart's tree, chosen there with its
         /// fiscal year, its invoices open and paid, its payments, payment order, bank account and
         /// postings its own (Books.AssertLedger). Its database holds a second client with its own
-        /// chart (NewClient), which the export leaves out.
+        /// chart (NewClient), which the export leaves out; the other database a client Other AG
+        /// (NewClient) with a bank, so that the rows' new IDs are old IDs of the file's later rows.
         /// </summary>
         [Fact]
         public void ClientIsExportedAndImportedIntoAnotherDatabase()
@@ -482,6 +483,10 @@ namespace Obbenix.Tests.JalraRex
                 Receivables.Books.Seed(manager, clientDB);
                 Receivables.Books.Ledger(manager, clientDB, 2026);
                 Receivables.Books.MakeClient(manager, clientDB, clientDB);
+                Receivables.Books.MakeClient(manager, clientDB, other, "Other AG");
+                Receivables.Books.Choose(server, manager, "Other AG");
+                Assert.Equal(TzCommandError.OK, manager.SaveBank(new FenvaVikAPI.Bank { Name = "ZKB" }));
+                Receivables.Books.Choose(server, manager, "Demo");
                 DataSet exported, answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out exported, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
                 var sqlServer = new ObbenixSQLServer { Name = clientDB.Instance, Login = clientDB.Login, Password = clientDB.Password };
@@ -490,10 +495,10 @@ namespace Obbenix.Tests.JalraRex
                 {
                     Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ImportClient, out answer, exported.Tables.Cast<DataTable>().Select(t => t.Copy())
                         .Concat(new[] { Row("ImportSettings", "ImportKind", (int)TzImportKind.DATABASE, "DBStorage", other.ID, "withConfirmation", false) }).ToArray()));
-                    string name = (string)Receivables.Books.Scalar(other, "SELECT Name FROM Client");
+                    string name = (string)Receivables.Books.Scalar(other, "SELECT Name FROM Client WHERE Name <> 'Other AG'");
                     Assert.Equal("Demo#2", name);
                     Assert.Equal(7, Receivables.Books.Scalar(other, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID AND t.AccountFID = a.AccountID"
-                        + " JOIN COA c ON c.COAID = t.CoaFID JOIN Client k ON k.ClientID = c.ClientFID"));
+                        + " JOIN COA c ON c.COAID = t.CoaFID JOIN Client k ON k.ClientID = c.ClientFID WHERE k.Name = '" + name + "'"));
                     DataRow current = StandInDatabase.ChooseClient(server, "chosen", name).Tables["Current"].Rows[0];
                     Assert.Equal("2026", Receivables.Books.Scalar(other, "SELECT Name FROM FiscalYear WHERE FiscalYearID = " + current["currFiscalYearFID"]));
                     Receivables.Books.AssertLedger(server, manager, other, name);
@@ -514,7 +519,8 @@ namespace Obbenix.Tests.JalraRex
         /// and the party's pay methods on the copy's own party; chosen with its fiscal
         /// year (the session's switch to the copy stops at the licence check, which the copy
         /// leaves in force), its invoices open and paid, its payments, payment order, bank account and
-        /// postings its own (Books.AssertLedger).
+        /// postings its own (Books.AssertLedger). The original deleted (DeleteClient), the copy's open
+        /// invoice is collected by a payment run and its direct-debit order (pain.008) from the debtor's bank.
         /// </summary>
         [Fact]
         public void ClientIsCopied()
@@ -527,7 +533,8 @@ namespace Obbenix.Tests.JalraRex
                 Receivables.Books.MakeClient(manager, clientDB, clientDB);
 
                 DataSet answer;
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CloneClient, out answer, Row("Client", "clientGUID", manager.Client.GUID)));
+                Guid original = manager.Client.GUID;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CloneClient, out answer, Row("Client", "clientGUID", original)));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
                 Assert.Equal(new[] { "Demo", "Demo_copy", "Neu AG" }, answer.Tables["Client"].Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(n => n));
                 DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Demo_copy").Tables["Current"].Rows[0];
@@ -538,6 +545,12 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(2, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM PayMethod m JOIN Party p ON p.PartyID = m.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Assert.Equal("chosen", Receivables.Books.Scalar(clientDB, "SELECT a.Login FROM UserFiscalYear u JOIN UserAccount a ON a.UserID = u.UserFID JOIN FiscalYear f ON f.FiscalYearID = u.FiscalYearID AND f.DefaultDocumentNumberFID = u.DocumentNumberFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Receivables.Books.AssertLedger(server, manager, clientDB, "Demo_copy");
+
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteClient, out answer, Row("Client", "GUID", original, "removeDMS", false)));
+                Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));
+                Receivables.Books.Bank = manager.BankAccounts.Single().AccountFID;
+                Guid run = Receivables.Books.PaymentRun(manager, TzPersonRole.Debtor, new DateTime(2026, 4, 3), manager.BankAccounts.Single().ID, manager.Invoices.Single());
+                Assert.Contains("<MmbId>230</MmbId>", Receivables.Books.PaymentOrder(manager, run, "Debtors April", new global::IxtaVik.PaymentOrder.ReceivablesOrderSettings_Pain008()));
             });
         }
 

@@ -132,9 +132,7 @@ namespace Obbenix.Tests.Receivables
         internal static void NewClient(TzServer server, TelneZaClient.TzClientManager manager, ObbenixDB clientDB)
         {
             MakeClient(manager, clientDB, clientDB);
-            Assert.Equal(TzCommandError.OK, manager.Logout());
-            Assert.True(manager.Login(null, true), manager.LoginMsg);
-            typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { StandInDatabase.ChooseClient(server, manager.LoginName, "Neu AG") });
+            Choose(server, manager, "Neu AG");
             Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
             Func<string, int> account = code => manager.Accounts.Single(a => a.Code == code).ID;
             Bank = account("1020");
@@ -169,6 +167,14 @@ namespace Obbenix.Tests.Receivables
             {
                 TzServer.Settings.Current.DBSettings.ServerList.Remove(sqlServer);
             }
+        }
+
+        /// <summary>The client class logged in again (it reads the user's clients then) with the client of that name chosen.</summary>
+        internal static void Choose(TzServer server, TelneZaClient.TzClientManager manager, string client)
+        {
+            Assert.Equal(TzCommandError.OK, manager.Logout());
+            Assert.True(manager.Login(null, true), manager.LoginMsg);
+            typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { StandInDatabase.ChooseClient(server, manager.LoginName, client) });
         }
 
         /// <summary>An account of the chart, made as the chart's screen makes it (NewAccount); its ID.</summary>
@@ -223,9 +229,9 @@ namespace Obbenix.Tests.Receivables
 
         /// <summary>
         /// A payment run's payment (SavePayment) of the invoices' open amounts (their gross amounts)
-        /// through the client's bank account (BankAccount 1, on account 1020) on the date; its ID.
+        /// through the client's bank account (its ID, on account 1020) on the date; its ID.
         /// </summary>
-        internal static Guid PaymentRun(PelvaTor.TzClientManager manager, TzPersonRole role, DateTime date, params Invoice[] invoices)
+        internal static Guid PaymentRun(PelvaTor.TzClientManager manager, TzPersonRole role, DateTime date, int bankAccount, params Invoice[] invoices)
         {
             DataSet saved = Send(manager, TzCommand.SavePayment,
                 Table("Payment", new object[] { "paymentID", typeof(Guid), "accountFID", typeof(int), "personRoleFID", typeof(int), "partyFID", typeof(int), "paymentTransactionTypeFID", typeof(int) },
@@ -234,7 +240,7 @@ namespace Obbenix.Tests.Receivables
                     invoices.Select(i => new object[] { i.ID, i.Text, 1m, i.TotalAmount, i.TotalAmount, 0m, 0m }).ToArray()),
                 Table("Transaction", new object[] { "transactionID", typeof(Guid), "docDate", typeof(DateTime), "docNum", typeof(int), "vatAutoDefault", typeof(bool), "transactionTypeFID", typeof(int) },
                     new object[] { Guid.Empty, date, 1, false, (int)TzTransactionType.Payment }),
-                Table("PaymentRun", new object[] { "bankAccountFID", typeof(int), "valueDate", typeof(DateTime) }, new object[] { 1, date }));
+                Table("PaymentRun", new object[] { "bankAccountFID", typeof(int), "valueDate", typeof(DateTime) }, new object[] { bankAccount, date }));
             return (Guid)saved.Tables["Payment"].Rows[0]["paymentID"];
         }
 
@@ -251,19 +257,21 @@ namespace Obbenix.Tests.Receivables
         /// <summary>
         /// The chosen client's receivables and payables in the year, through the client class and the
         /// dispatcher: its bank account at PostFinance (on 1020, its first), a party Muster AG with a debtor
-        /// invoice of 1077.00 paid by a manual payment, an open one of 538.50 and a creditor invoice of
+        /// invoice of 1077.00 paid by a manual payment, an open one of 538.50 (with its slip reference) and a creditor invoice of
         /// 215.40 paid by a payment run with its order (pain.001), and a cash sale of 100.00 with VAT on cost
-        /// centre 100. The party's address, its creditor's postal cheque and the
-        /// money account no command sets are written as SQL.
+        /// centre 100. The party's address, its creditor's postal cheque, its debtor's direct debit (mandate,
+        /// its bank UBS in the client's country CH) and the money account no command sets are written as SQL.
         /// </summary>
         internal static void Ledger(TelneZaClient.TzClientManager manager, ObbenixDB clientDB, int year)
         {
             var bank = new Bank { Name = "PostFinance", Swift = "POFICHBEXXX" };
             Assert.Equal(TzCommandError.OK, manager.SaveBank(bank));
             Assert.Equal(TzCommandError.OK, manager.SaveBankAccount(new BankAccount { Name = "Main bank", Iban = "CH4431999123000889012", AccountFID = Bank, BankFID = bank.ID }));
+            var debtorBank = new Bank { Name = "UBS", Code = "230" };
+            Assert.Equal(TzCommandError.OK, manager.SaveBank(debtorBank));
             Party party = Party(manager, "Muster AG");
             Invoice paid = Invoice(manager, party, true, 1077m, new DateTime(year, 3, 2));
-            Invoice(manager, party, true, 538.5m, new DateTime(year, 3, 3));
+            Invoice(manager, party, true, 538.5m, new DateTime(year, 3, 3), "210000000003139471430009017");
             Invoice creditor = Invoice(manager, party, false, 215.4m, new DateTime(year, 3, 5));
             var payment = new Payment { PartyFID = party.ID, PersonRoleFID = (int)TzPersonRole.Debtor, AccountFID = Bank, Text = "Payment Muster AG" };
             payment.PayInvoice(paid);
@@ -272,8 +280,11 @@ namespace Obbenix.Tests.Receivables
             payment.Transaction.Postings.Add(new Posting { AccountFID = Debtors, InvoiceFID = paid.ID, Amount = 1077m, FcAmount = 1077m, ExchangeRate = 1, IsDebit = false, Text = payment.Text });
             Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(payment));
             Run(clientDB, "UPDATE Party SET Address1 = 'Seestrasse 1', Zip = '8000', City = 'Zurich'; UPDATE PayMethod SET payTypeFID = @postCheque, accountNum = IBAN WHERE AccountFID = @creditors;"
-                + " UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank", new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Creditors), new SqlParameter("@bank", Bank));
-            PaymentOrder(manager, PaymentRun(manager, TzPersonRole.Creditor, new DateTime(year, 4, 2), creditor), "Creditors April", new global::IxtaVik.PaymentOrder.PayblesOrderSettings_Pain001());
+                + " UPDATE PayMethod SET payTypeFID = @type5, accountNum = IBAN, mandanteID = 9, dateOfSigning = '2020-01-02', bankFID = @debtorBank WHERE AccountFID = @debtors;"
+                + " INSERT INTO Country (ClientFID, code) VALUES (@client, 'CH'); UPDATE Bank SET bnkInvCountryFID = (SELECT CountryID FROM Country WHERE ClientFID = @client) WHERE ID = @debtorBank;"
+                + " UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank", new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Creditors), new SqlParameter("@bank", Bank),
+                new SqlParameter("@type5", (int)TzPaymentType.Type5), new SqlParameter("@debtorBank", debtorBank.ID), new SqlParameter("@debtors", Debtors), new SqlParameter("@client", manager.Client.ID));
+            PaymentOrder(manager, PaymentRun(manager, TzPersonRole.Creditor, new DateTime(year, 4, 2), 1, creditor), "Creditors April", new global::IxtaVik.PaymentOrder.PayblesOrderSettings_Pain001());
             Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new CostCenter { Code = "100", Name = "Sales" }));
             Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
             var revenue = new Posting { AccountFID = Revenue, ExchangeRate = 1, Text = "Booking", CostCenterFID = manager.CostCenters.Single().ID };
@@ -288,14 +299,13 @@ namespace Obbenix.Tests.Receivables
         /// 538.50 one open, the one of 1077.00 paid by its manual payment, the creditor invoice paid by
         /// the run and in the client's payment order (its detail, transaction and invoice rows); its bank
         /// account on its own 1020; the payments' postings on its own invoices, the sale on its own cost centre, the
-        /// VAT postings on its own VAT code; the manual payment of its own party, the run on its own bank account and 1020.
+        /// VAT postings on its own VAT code; the manual payment of its own party, the run on its own bank account and 1020;
+        /// the debtor's pay method on its own bank UBS.
         /// The client class logs in again to read the user's clients.
         /// </summary>
         internal static void AssertLedger(TzServer server, TelneZaClient.TzClientManager manager, ObbenixDB db, string client)
         {
-            Assert.Equal(TzCommandError.OK, manager.Logout());
-            Assert.True(manager.Login(null, true), manager.LoginMsg);
-            typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { StandInDatabase.ChooseClient(server, manager.LoginName, client) });
+            Choose(server, manager, client);
             Assert.Equal(TzCommandError.OK, manager.LoadInvoices());
             Assert.Equal(new[] { 215.4m, 538.5m, 1077m }, manager.Invoices.Select(i => i.TotalAmount).OrderBy(a => a));
             Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));
@@ -319,6 +329,7 @@ namespace Obbenix.Tests.Receivables
             Assert.Equal(4, Scalar(db, string.Format(postings, "COUNT(*)") + id + " AND p.vatFID = " + manager.VATCodes.Single().ID));
             Assert.Equal(TzCommandError.OK, manager.LoadParties());
             Assert.Equal(manager.Parties.Single(p => p.Name == "Muster AG").ID, manager.ManualPayments.Single().PartyFID);
+            Assert.Equal("UBS", Scalar(db, "SELECT b.Name FROM PayMethod m JOIN Party p ON p.PartyID = m.PartyFID JOIN Bank b ON b.ID = m.bankFID AND b.ClientFID = p.ClientFID WHERE p.ClientFID = " + id));
             const string run = "SELECT {0} FROM PaymentRun r JOIN Payment y ON y.PaymentID = r.PaymentRunID JOIN [Transaction] t ON t.TransactionID = r.PaymentRunID JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID WHERE f.ClientFID = ";
             Assert.Equal((manager.BankAccounts.Single().ID, manager.BankAccounts.Single().AccountFID), ((int)Scalar(db, string.Format(run, "r.BankAccountFID") + id), (int)Scalar(db, string.Format(run, "y.AccountFID") + id)));
         }

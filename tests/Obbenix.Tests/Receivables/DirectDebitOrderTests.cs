@@ -39,7 +39,7 @@ namespace Obbenix.Tests.Receivables
                     + " UPDATE PayMethod SET payTypeFID = @type5, accountNum = IBAN, mandanteID = 9, dateOfSigning = '2020-01-02', bankFID = 2 WHERE AccountFID = @debtors;",
                     new SqlParameter("@debtors", Books.Debtors), new SqlParameter("@bank", Books.Bank), new SqlParameter("@client", manager.Client.ID), new SqlParameter("@type5", (int)TzPaymentType.Type5));
 
-                Guid payment = Books.PaymentRun(manager, TzPersonRole.Debtor, new DateTime(2027, 4, 1), sales);
+                Guid payment = Books.PaymentRun(manager, TzPersonRole.Debtor, new DateTime(2027, 4, 1), 1, sales);
                 string file = Books.PaymentOrder(manager, payment, "Debtors April", new ReceivablesOrderSettings_Pain008());
 
                 var read = Assert.IsType<global::ZALVILIX.pain_008_001_02_ch_03Manager>(global::ZALVILIX.XmlDocumentManager.CreateXmlDocumentManger(file));

@@ -43,7 +43,7 @@ namespace Obbenix.Tests.Receivables
                 Books.Run(clientDB, "UPDATE Party SET Address1 = 'Seestrasse 1', Zip = '8000', City = 'Zurich'; UPDATE PayMethod SET payTypeFID = @postCheque, accountNum = IBAN WHERE AccountFID = @creditors;"
                     + " UPDATE Currency SET Isocode = 'CHF'", new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Books.Creditors));
 
-                Guid paymentID = Books.PaymentRun(manager, TzPersonRole.Creditor, new DateTime(2027, 4, 1), first, second);
+                Guid paymentID = Books.PaymentRun(manager, TzPersonRole.Creditor, new DateTime(2027, 4, 1), 1, first, second);
 
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, false, true));
                 Assert.Empty(manager.Invoices);
