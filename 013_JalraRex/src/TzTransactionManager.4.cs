@@ -281,7 +281,7 @@ namespace JalraRex {
                         error = parent.FindData(
                             ref table_transaction,
                             TzTable.Transaction2,
-                            TzTransactionFrnFilter.Empty,
+                            null,
                             new TzCriteria(TzTransactionFilter.TransactionGuid, TzSQLOperator.Equal, transactionGuid),
                             null,
                             null,

@@ -697,7 +697,7 @@ namespace JalraRex
 								if (yDeleteOld)
 								{
 									dbm.Table = TzTable.ceInvoice;
-									// The old row is marked with ceIsTempID rather than deleted.
+									// The old row is marked deleted (ceIsTempID), not removed.
 									// Its creation date and user are copied from the import row so
 									// both rows carry the same values.
 									dbm.DataRow[TzInvoiceFilter.ceIsTempID].Value = true;

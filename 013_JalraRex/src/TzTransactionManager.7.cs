@@ -325,9 +325,8 @@ namespace JalraRex
                             Int32 accountDebitFID = row_Posting[TzPostingFilter.accountDebitFID].IntValue;
                             Int32 accountCreditFID = row_Posting[TzPostingFilter.accountCreditFID].IntValue;
 
-                            // The account class comes from the cached Accounts row. If FindRow
-                            // finds no row for the account, this line fails.
-                            TzAccountTypeEnum acc = (TzAccountTypeEnum)parent.FindRow(TzTable.Accounts, TzAccountFilter.accountTypeFID, accFID)[TzAccountFilter.accountClassFID].IntValue;
+                            // The account class comes from the cached Accounts row.
+                            TzAccountTypeEnum acc = (TzAccountTypeEnum)parent.FindRow(TzTable.Accounts, TzAccountFilter.ID, accFID)[TzAccountFilter.accountClassFID].IntValue;
 
                             if (acc == TzAccountTypeEnum.cost || acc == TzAccountTypeEnum.profit)
                             {
@@ -346,7 +345,7 @@ namespace JalraRex
                             if (accountDebitFID != -1 && accFID != accountCreditFID)
                             {
                                 var accCredit_cost_profit = (TzAccountTypeEnum)parent.FindRow(
-                                    TzTable.Accounts, TzAccountFilter.accountTypeFID, accountCreditFID)
+                                    TzTable.Accounts, TzAccountFilter.ID, accountCreditFID)
                                     [TzAccountFilter.accountClassFID].IntValue;
                                 if (accCredit_cost_profit == TzAccountTypeEnum.cost || accCredit_cost_profit == TzAccountTypeEnum.profit)
                                 {

@@ -82,7 +82,7 @@ namespace JalraRex
 		/// <summary>The fiscal years whose balances a posting on the account changes: cost and profit accounts only the current one.</summary>
 		private ArrayList BalanceFiscalYears(int accountFID, ArrayList fiscalYearCurrent, ArrayList fiscalYearAll)
 		{
-			TzDataRow account = parent.FindRow(TzTable.Accounts, TzAccountFilter.accountTypeFID, accountFID);
+			TzDataRow account = parent.FindRow(TzTable.Accounts, TzAccountFilter.ID, accountFID);
 			TzAccountTypeEnum accountClass = account == null ? TzAccountTypeEnum.BalanceSheet : (TzAccountTypeEnum)account[TzAccountFilter.accountClassFID].IntValue;
 			return accountClass == TzAccountTypeEnum.cost || accountClass == TzAccountTypeEnum.profit ? fiscalYearCurrent : fiscalYearAll;
 		}

@@ -56,8 +56,6 @@ namespace IxtaVik
 		ceCreateDate,
 		[TzField("ceCreatedByUserFID", TzFieldType.Integer1m)]
 		ceCreatedByUserFID,
-		[TzField("ceIsTempID", TzFieldType.False)]
-		ceIsTempID,
 		ceLastReminderText,
 		[TzField("cePrePaymentAccountFID", TzFieldType.Integer1m)]
 		cePrePaymentAccountFID,
@@ -169,6 +167,8 @@ namespace IxtaVik
 		[TzField("IsDeleted", TzFieldType.False)]
 		IsDeleted,
 		isDeleted = IsDeleted,
+		// The import marks a replaced invoice deleted by this name.
+		ceIsTempID = IsDeleted,
 		[TzField("IsDocVoid", TzFieldType.Integer0)]
 		IsDocVoid,
 		[TzField("IsOpeningEntry", TzFieldType.False)]

@@ -103,8 +103,9 @@ namespace Obbenix.Tests.IxvaLia
         /// balance, then the posting with its balance, number, date, text and contra account) and the preview of an
         /// account statement report (stored: no command stores a report) its postings on both accounts; the gl view lists its
         /// postings in document order, by a filter, in another order, the top one and a page; a booking dated before the fiscal
-        /// year is refused with the server's message; the booking deleted is no more listed nor read, nor in the account's
-        /// statement or the report's preview, and the gl view marks its postings deleted.
+        /// year is refused with the server's message; the booking posted again as read, its amounts changed, keeps its
+        /// number, is the one listed and gives the balances its new amounts; the booking deleted is no more listed nor read,
+        /// nor in the account's statement or the report's preview, and the gl view marks its postings (the replaced too) deleted.
         /// </summary>
         [Fact]
         public void LedgerRoutesPostAndListABooking()
@@ -156,12 +157,19 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal((2, 1, "3000 1000 1 2026-02-10 Sale 100 False"), ((int)gl["totalItemsCount"], (int)gl["itemsCount"], GlRows(gl)));
                 JToken refused = Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2025-02-10T00:00:00\",\"postings\":[" + string.Format(posting, 1, "true", 100, 0, 2) + "," + string.Format(posting, 2, "false", 100, 1, 1) + "]}", HttpStatusCode.BadRequest);
                 Assert.Equal("Fiscal Year Not Found", (string)refused["message"]);
+                JToken changed = Call(client, HttpMethod.Get, Year + "transactions/" + booking["id"]);
+                foreach (JToken p in changed["postings"])
+                    p["amount"] = p["fcAmount"] = 150m;
+                booking = Call(client, HttpMethod.Post, Year + "transactions", changed.ToString());
+                Assert.Equal(1, (int)booking["docNum"]);
+                Assert.Equal(new[] { 150m, 150m }, Call(client, HttpMethod.Get, Year + "transactions").Single()["postings"].Select(p => (decimal)p["amount"]));
+                Assert.Equal(new[] { 150m, 150m }, Call(client, HttpMethod.Get, Year + "accounts").Select(a => (decimal)a["balance"]));
 
                 Call(client, HttpMethod.Delete, Year + "transactions/" + booking["id"]);
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "transactions"));
                 Assert.Equal("No Data", (string)Call(client, HttpMethod.Get, Year + "transactions/" + booking["id"], status: HttpStatusCode.BadRequest)["message"]);
                 Assert.Equal(new[] { 0m }, Call(client, HttpMethod.Get, Year + "accounts/1/statement?dateFrom=2026-01-01&dateUntil=2026-12-31").Select(l => (decimal)l["balance"]));
-                Assert.Equal(new[] { true, true }, Call(client, HttpMethod.Post, Year + "gl", "{}")["data"].Select(p => (bool)p["isDeleted"]));
+                Assert.Equal(new[] { true, true, true, true }, Call(client, HttpMethod.Post, Year + "gl", "{}")["data"].Select(p => (bool)p["isDeleted"]));
                 Assert.DoesNotContain("<td>Sale</td>", (string)Call(client, HttpMethod.Get, Year + "reports/" + report + "/preview"));
             });
         }
@@ -248,7 +256,8 @@ namespace Obbenix.Tests.IxvaLia
         /// <summary>
         /// Debtor invoices (the seeded books, a party whose debtor pays to the bank 1020) posted
         /// through the route, their transactions without a document number, are listed open with
-        /// their own numbers, balances and the party's name; one paid through its pay route is
+        /// their own numbers, balances and the party's name; one posted again as read, its text changed, keeps its
+        /// number and is the one open item of it, the debtors' account not doubled; one paid through its pay route is
         /// closed, booked on the bank against the debtors' account 1100, the other stays open.
         /// </summary>
         [Fact]
@@ -264,6 +273,13 @@ namespace Obbenix.Tests.IxvaLia
                     Call(client, HttpMethod.Post, Year + "receivables/invoices", "{\"partyFID\":" + party["id"] + ",\"payMethodFID\":" + payMethod["id"] + ",\"payTermFID\":1,\"invoiceDate\":\"2026-03-02\",\"dueDate\":\"2026-04-01\",\"totalAmount\":" + amount + ",\"text\":\"Consulting\",\"transaction\":{\"docDate\":\"2026-03-02\",\"transactionTypeFID\":" + (int)TzTransactionType.InvoicePayment + ",\"postings\":["
                         + string.Format(posting, Receivables.Books.Debtors, "true", 0, amount) + "," + string.Format(posting, Receivables.Books.Revenue, "false", 1, amount) + "]}}");
                 JToken[] open = Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").ToArray();
+                JToken changed = Call(client, HttpMethod.Get, Year + "receivables/invoices/" + open[1]["id"]);
+                changed["text"] = "Consulting, March";
+                changed = Call(client, HttpMethod.Post, Year + "receivables/invoices", changed.ToString());
+                Assert.Equal(2, (int)changed["invoiceNum"]);
+                open = Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").ToArray();
+                Assert.Equal(new[] { "1 Consulting", "2 Consulting, March" }, open.Select(i => i["invoiceNum"] + " " + i["text"]));
+                Assert.Equal(161.55m, (decimal)Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Debtors)["balance"]);
                 Assert.Equal(new[] { "1 Muster AG 107.7", "2 Muster AG 53.85" }, open.Select(i => i["invoiceNum"] + " " + i["partyName"] + " " + (decimal)i["balance"]));
                 Call(client, HttpMethod.Post, Year + "receivables/invoices/" + open[0]["id"] + "/pay?date=2026-04-01");
                 Assert.Equal(2, (int)Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").Single()["invoiceNum"]);
