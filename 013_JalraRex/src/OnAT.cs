@@ -374,7 +374,7 @@ namespace JalraRex
 
         /// <summary>
         /// Finds a transaction by document number within the current fiscal year, leaving out
-        /// simulations.
+        /// simulations and deleted (also replaced) transactions.
         /// </summary>
         internal static TzCommandError bllFindTransaction(TzNetClient TZ_CI)
         {
@@ -393,6 +393,7 @@ namespace JalraRex
             dbm.Order.Add(TzTransactionFilter.DocDate);
             dbm.Criteria.Add(TzTransactionFilter.FiscalYearFID, TzSQLOperator.soEqual, TZ_CI.FiscalYearID, true);
             dbm.Criteria.Add(TzTransactionFilter.IsSimulation, TzSQLOperator.soEqual, false, true);
+            dbm.Criteria.Add(TzTransactionFilter.IsDeleted, TzSQLOperator.soEqual, false, true);
             dbm.Criteria.Add(TzTransactionFilter.DocumentFID, TzSQLOperator.soEqual, dr[TzTransactionFilter.DocumentFID].IntValue, true);
 
             DataTable dt;

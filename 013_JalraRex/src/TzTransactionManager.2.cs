@@ -105,7 +105,7 @@ namespace JalraRex
 
 			// prepare used InvoiceNum only if ToLocal import or import with invoice items
 			bool lookForInvoiceNumbers = false;
-			// Existing invoice numbers are loaded when importing to a non-local target, or when
+			// Existing invoice numbers (a deleted or replaced invoice holds none) are loaded when importing to a non-local target, or when
 			// the import carries invoice rows. Later the same flag decides whether the client's
 			// current invoice counters are written back.
 			if ((!parent.IsLocal) || ((dt_Invoices != null) && (dt_Invoices.Rows.Count > 0)))
@@ -121,6 +121,7 @@ namespace JalraRex
 				dbm.Criteria.Add(TzInvoiceFilter.ClientFID, TzSQLOperator.Equal, parent.clientID, true);
 				dbm.Criteria.Add(TzInvoiceFilter.IsCancellation, TzSQLOperator.Equal, false, true);
 				dbm.Criteria.Add(TzInvoiceFilter.InvoiceTypeFID, TzSQLOperator.Equal, (int)TzInvoiceType.SalesInvoice, true);
+				dbm.Criteria.Add(TzInvoiceFilter.IsDeleted, TzSQLOperator.Equal, false, true);
 				DataTable idt = null;
 				error = dbm.dbSelect(out idt);
 				if (error != TzCommandError.none)
@@ -153,6 +154,7 @@ namespace JalraRex
 				dbm.Criteria.Add(TzInvoiceFilter.ClientFID, TzSQLOperator.Equal, parent.clientID, true);
 				dbm.Criteria.Add(TzInvoiceFilter.InvoiceTypeFID, TzSQLOperator.Equal, (int)TzInvoiceType.PurchaseInvoice, true);
 				dbm.Criteria.Add(TzInvoiceFilter.IsCancellation, TzSQLOperator.Equal, false, true);
+				dbm.Criteria.Add(TzInvoiceFilter.IsDeleted, TzSQLOperator.Equal, false, true);
 				idt = null;
 				error = dbm.dbSelect(out idt);
 				if (error != TzCommandError.none)
@@ -321,7 +323,7 @@ namespace JalraRex
 					}
 				}
 
-				// get and check docnums from database
+				// get and check docnums from database (a deleted or replaced transaction holds none)
 				if (!parent.IsNewClient)
 				{
 					dbm.Table = TzTable.Transaction;
@@ -329,6 +331,7 @@ namespace JalraRex
 					dbm.Order.Add(TzTransactionFilter.DocNum, SortOrder.Ascending);
 					dbm.Criteria.Add(TzTransactionFilter.FiscalYearFID, TzSQLOperator.Equal, fiscalYearFID, true);
 					dbm.Criteria.Add(TzTransactionFilter.IsTemp, TzSQLOperator.Equal, false, true);
+					dbm.Criteria.Add(TzTransactionFilter.IsDeleted, TzSQLOperator.Equal, false, true);
 					DataTable doc_dt = null;
 					error = dbm.dbSelect(out doc_dt);
 					if (error != TzCommandError.none)

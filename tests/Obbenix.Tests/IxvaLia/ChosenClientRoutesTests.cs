@@ -104,7 +104,7 @@ namespace Obbenix.Tests.IxvaLia
         /// account statement report (stored: no command stores a report) its postings on both accounts; the gl view lists its
         /// postings in document order, by a filter, in another order, the top one and a page; a booking dated before the fiscal
         /// year is refused with the server's message; the booking posted again as read, its amounts changed, keeps its
-        /// number, is the one listed and gives the balances its new amounts; the booking deleted is no more listed nor read,
+        /// number, is the one listed and gives the balances its new amounts, and keeps it (found by it) beside the next booking's; the booking deleted is no more listed nor read,
         /// nor in the account's statement or the report's preview, and the gl view marks its postings (the replaced too) deleted.
         /// </summary>
         [Fact]
@@ -165,12 +165,16 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(1, (int)booking["docNum"]);
                 Assert.Equal(new[] { 150m, 150m }, Call(client, HttpMethod.Get, Year + "transactions").Single()["postings"].Select(p => (decimal)p["amount"]));
                 Assert.Equal(new[] { 150m, 150m }, Call(client, HttpMethod.Get, Year + "accounts").Select(a => (decimal)a["balance"]));
+                JToken next = Call(client, HttpMethod.Post, Year + "transactions", sale);
+                Assert.Equal(new[] { 1, 2 }, Call(client, HttpMethod.Get, Year + "transactions").Select(t => (int)t["docNum"]).OrderBy(n => n));
+                Assert.Equal((string)booking["id"], (string)Call(client, HttpMethod.Get, Year + "transactions/bydocnum/1")["id"]);
+                Call(client, HttpMethod.Delete, Year + "transactions/" + next["id"]);
 
                 Call(client, HttpMethod.Delete, Year + "transactions/" + booking["id"]);
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "transactions"));
                 Assert.Equal("No Data", (string)Call(client, HttpMethod.Get, Year + "transactions/" + booking["id"], status: HttpStatusCode.BadRequest)["message"]);
                 Assert.Equal(new[] { 0m }, Call(client, HttpMethod.Get, Year + "accounts/1/statement?dateFrom=2026-01-01&dateUntil=2026-12-31").Select(l => (decimal)l["balance"]));
-                Assert.Equal(new[] { true, true, true, true }, Call(client, HttpMethod.Post, Year + "gl", "{}")["data"].Select(p => (bool)p["isDeleted"]));
+                Assert.Equal(Enumerable.Repeat(true, 6), Call(client, HttpMethod.Post, Year + "gl", "{}")["data"].Select(p => (bool)p["isDeleted"]));
                 Assert.DoesNotContain("<td>Sale</td>", (string)Call(client, HttpMethod.Get, Year + "reports/" + report + "/preview"));
             });
         }
@@ -258,7 +262,7 @@ namespace Obbenix.Tests.IxvaLia
         /// Debtor invoices (the seeded books, a party whose debtor pays to the bank 1020) posted
         /// through the route, their transactions without a document number, are listed open with
         /// their own numbers, balances and the party's name; one posted again as read, its text changed, keeps its
-        /// number and is the one open item of it, the debtors' account not doubled; one paid through its pay route is
+        /// number (also when the next invoice is posted) and is the one open item of it, the debtors' account not doubled; one paid through its pay route is
         /// closed, booked on the bank against the debtors' account 1100 (confirmed: in the bank's
         /// balance of accounts and charts/statement), the other stays open.
         /// </summary>
@@ -271,9 +275,10 @@ namespace Obbenix.Tests.IxvaLia
                 JToken party = Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Muster AG\"}");
                 JToken payMethod = Call(client, HttpMethod.Post, Client + "parties/" + party["id"] + "/debtor", "{\"payMethods\":[{\"accountFID\":" + Receivables.Books.Bank + "}]}")["payMethods"].Single();
                 string posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":{3},\"fcAmount\":{3},\"exchangeRate\":1,\"text\":\"Consulting\",\"postingIndex\":{2}}}";
-                foreach (string amount in new[] { "107.7", "53.85" })
-                    Call(client, HttpMethod.Post, Year + "receivables/invoices", "{\"partyFID\":" + party["id"] + ",\"payMethodFID\":" + payMethod["id"] + ",\"payTermFID\":1,\"invoiceDate\":\"2026-03-02\",\"dueDate\":\"2026-04-01\",\"totalAmount\":" + amount + ",\"text\":\"Consulting\",\"transaction\":{\"docDate\":\"2026-03-02\",\"transactionTypeFID\":" + (int)TzTransactionType.InvoicePayment + ",\"postings\":["
-                        + string.Format(posting, Receivables.Books.Debtors, "true", 0, amount) + "," + string.Format(posting, Receivables.Books.Revenue, "false", 1, amount) + "]}}");
+                Action<string> invoice = amount => Call(client, HttpMethod.Post, Year + "receivables/invoices", "{\"partyFID\":" + party["id"] + ",\"payMethodFID\":" + payMethod["id"] + ",\"payTermFID\":1,\"invoiceDate\":\"2026-03-02\",\"dueDate\":\"2026-04-01\",\"totalAmount\":" + amount + ",\"text\":\"Consulting\",\"transaction\":{\"docDate\":\"2026-03-02\",\"transactionTypeFID\":" + (int)TzTransactionType.InvoicePayment + ",\"postings\":["
+                    + string.Format(posting, Receivables.Books.Debtors, "true", 0, amount) + "," + string.Format(posting, Receivables.Books.Revenue, "false", 1, amount) + "]}}");
+                invoice("107.7");
+                invoice("53.85");
                 JToken[] open = Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").ToArray();
                 JToken changed = Call(client, HttpMethod.Get, Year + "receivables/invoices/" + open[1]["id"]);
                 changed["text"] = "Consulting, March";
@@ -289,6 +294,8 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal((107.7m, "1100", new DateTime(2026, 4, 1)), ((decimal)paid["debitAmount"], (string)paid["contraAccountCode"], (DateTime)paid["docDate"]));
                 Assert.Equal(107.7m, (decimal)Call(client, HttpMethod.Get, Year + "accounts").Single(a => (int)a["id"] == Receivables.Books.Bank)["balance"]);
                 Assert.Equal(107.7m, (decimal)Call(client, HttpMethod.Get, Client + "charts/statement?code=1020&date=2026-04-01&periodName=month&periodsCount=1")["periodBalances"].Single()["amount"]);
+                invoice("20");
+                Assert.Equal(new[] { 2, 3 }, Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").Select(i => (int)i["invoiceNum"]));
             });
         }
 
