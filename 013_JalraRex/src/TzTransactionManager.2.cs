@@ -105,7 +105,7 @@ namespace JalraRex
 
 			// prepare used InvoiceNum only if ToLocal import or import with invoice items
 			bool lookForInvoiceNumbers = false;
-			// Existing invoice numbers (a deleted or replaced invoice holds none) are loaded when importing to a non-local target, or when
+			// Existing invoice numbers are loaded when importing to a non-local target, or when
 			// the import carries invoice rows. Later the same flag decides whether the client's
 			// current invoice counters are written back.
 			if ((!parent.IsLocal) || ((dt_Invoices != null) && (dt_Invoices.Rows.Count > 0)))
@@ -114,14 +114,14 @@ namespace JalraRex
 
 				// sales invoices
 				dbm.Table = TzTable.Invoice;
-				dbm.SelFlt = TzFilter.EmptyFilter | TzInvoiceFilter.Empty | TzInvoiceFilter.InvoiceID | TzInvoiceFilter.InvoiceNum;
+				dbm.SelFlt = TzFilter.EmptyFilter | TzInvoiceFilter.Empty | TzInvoiceFilter.InvoiceID | TzInvoiceFilter.InvoiceNum | TzInvoiceFilter.IsDeleted;
 				if (incSalesInvFreeNumber)
 					dbm.SelFlt |= TzInvoiceFilter.FreeInvoiceNum;
 				dbm.Order.Add(TzInvoiceFilter.InvoiceNum, SortOrder.Ascending);
+				dbm.Order.Add(TzInvoiceFilter.IsDeleted, SortOrder.Ascending);
 				dbm.Criteria.Add(TzInvoiceFilter.ClientFID, TzSQLOperator.Equal, parent.clientID, true);
 				dbm.Criteria.Add(TzInvoiceFilter.IsCancellation, TzSQLOperator.Equal, false, true);
 				dbm.Criteria.Add(TzInvoiceFilter.InvoiceTypeFID, TzSQLOperator.Equal, (int)TzInvoiceType.SalesInvoice, true);
-				dbm.Criteria.Add(TzInvoiceFilter.IsDeleted, TzSQLOperator.Equal, false, true);
 				DataTable idt = null;
 				error = dbm.dbSelect(out idt);
 				if (error != TzCommandError.none)
@@ -132,8 +132,9 @@ namespace JalraRex
 					// expected to carry a number.
 					int invoiceNum = (int)idt.Rows[i]["invoiceNum"];
 					// Add with false returns -1 when the number is already taken. That duplicate
-					// is remembered so it can be renumbered after all numbers have been collected.
-					if (this.salesInvoiceNumbers.Add(invoiceNum, false) == -1)
+					// is remembered so it can be renumbered after all numbers have been collected;
+					// a deleted (also a replaced) invoice keeps its number taken but is not renumbered.
+					if (this.salesInvoiceNumbers.Add(invoiceNum, false) == -1 && !(bool)idt.Rows[i]["isDeleted"])
 					{
 						NumData numData = new NumData();
 						numData.ID = (Guid)idt.Rows[i]["invoiceID"];
@@ -147,14 +148,14 @@ namespace JalraRex
 
 				// purchase invoices
 				dbm.Table = TzTable.Invoice;
-				dbm.SelFlt = TzFilter.EmptyFilter | TzInvoiceFilter.Empty | TzInvoiceFilter.InvoiceID | TzInvoiceFilter.InvoiceNum;
+				dbm.SelFlt = TzFilter.EmptyFilter | TzInvoiceFilter.Empty | TzInvoiceFilter.InvoiceID | TzInvoiceFilter.InvoiceNum | TzInvoiceFilter.IsDeleted;
 				if (incPurchaseInvFreeNumber)
 					dbm.SelFlt |= TzInvoiceFilter.FreeInvoiceNum;
 				dbm.Order.Add(TzInvoiceFilter.InvoiceNum, SortOrder.Ascending);
+				dbm.Order.Add(TzInvoiceFilter.IsDeleted, SortOrder.Ascending);
 				dbm.Criteria.Add(TzInvoiceFilter.ClientFID, TzSQLOperator.Equal, parent.clientID, true);
 				dbm.Criteria.Add(TzInvoiceFilter.InvoiceTypeFID, TzSQLOperator.Equal, (int)TzInvoiceType.PurchaseInvoice, true);
 				dbm.Criteria.Add(TzInvoiceFilter.IsCancellation, TzSQLOperator.Equal, false, true);
-				dbm.Criteria.Add(TzInvoiceFilter.IsDeleted, TzSQLOperator.Equal, false, true);
 				idt = null;
 				error = dbm.dbSelect(out idt);
 				if (error != TzCommandError.none)
@@ -162,7 +163,7 @@ namespace JalraRex
 				for (int i = 0; i < idt.Rows.Count; i++)
 				{
 					int invoiceNum = (int)idt.Rows[i]["invoiceNum"];
-					if (this.purchaseInvoiceNumbers.Add(invoiceNum, false) == -1)
+					if (this.purchaseInvoiceNumbers.Add(invoiceNum, false) == -1 && !(bool)idt.Rows[i]["isDeleted"])
 					{
 						NumData numData = new NumData();
 						numData.ID = (Guid)idt.Rows[i]["invoiceID"];
@@ -323,15 +324,15 @@ namespace JalraRex
 					}
 				}
 
-				// get and check docnums from database (a deleted or replaced transaction holds none)
+				// get and check docnums from database
 				if (!parent.IsNewClient)
 				{
 					dbm.Table = TzTable.Transaction;
-					dbm.SelFlt = TzFilter.EmptyFilter | TzTransactionFilter.Empty | TzTransactionFilter.TransactionID | TzTransactionFilter.DocNum;
+					dbm.SelFlt = TzFilter.EmptyFilter | TzTransactionFilter.Empty | TzTransactionFilter.TransactionID | TzTransactionFilter.DocNum | TzTransactionFilter.IsDeleted;
 					dbm.Order.Add(TzTransactionFilter.DocNum, SortOrder.Ascending);
+					dbm.Order.Add(TzTransactionFilter.IsDeleted, SortOrder.Ascending);
 					dbm.Criteria.Add(TzTransactionFilter.FiscalYearFID, TzSQLOperator.Equal, fiscalYearFID, true);
 					dbm.Criteria.Add(TzTransactionFilter.IsTemp, TzSQLOperator.Equal, false, true);
-					dbm.Criteria.Add(TzTransactionFilter.IsDeleted, TzSQLOperator.Equal, false, true);
 					DataTable doc_dt = null;
 					error = dbm.dbSelect(out doc_dt);
 					if (error != TzCommandError.none)
@@ -367,7 +368,8 @@ namespace JalraRex
 						}
 
 						TzTransactionNumberArray transactionNumbers = dictNumbers[numRangeRow.ID];
-						if (transactionNumbers.Add(docNum, false) == -1)
+						// A deleted (also a replaced) transaction keeps its number taken but is not renumbered.
+						if (transactionNumbers.Add(docNum, false) == -1 && !(bool)doc_dr["isDeleted"])
 						{
 							NumData numData = new NumData();
 							numData.ID = (Guid)doc_dr["transactionID"];

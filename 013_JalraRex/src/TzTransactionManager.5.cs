@@ -428,6 +428,8 @@ namespace JalraRex
 			row_Invoice[TzInvoiceFilter.ceBaseAmount].Value = baseAmount;
 			row_Invoice[TzInvoiceFilter.ceDocAmount].Value = docAmount;
 			row_Invoice[TzInvoiceFilter.ceCurrencyRate].Value = rate;
+			// The invoice's currency is this client's copy, where the import holds it.
+			MapImportedID(row_Invoice, TzInvoiceFilter.CurrencyFID, TzTable.Currency);
 			#endregion Currency
 
 			#region Invoice Check

@@ -11,7 +11,7 @@ namespace JalraRex
 		/// Writes the imported postings of a transaction under transactionID_New: each posting gets
 		/// a new Guid (links to earlier postings of the same transaction follow it) and this
 		/// client's accounts, invoice, cost centre and VAT code (those imported) in place of the file's. The
-		/// postings of a posted transaction are booked into the balances the way DeletePostings takes them back (accounts of cost and
+		/// postings of a posted transaction that is not deleted are booked into the balances the way DeletePostings takes them back (accounts of cost and
 		/// profit class in the transaction's year only, the others in every year from its date on;
 		/// a posting's VAT amount on its VAT account, as the balances from the postings count it and a
 		/// deletion takes it back).
@@ -19,7 +19,7 @@ namespace JalraRex
 		private TzCommandError ImportPostings(TzDataRow row_Transaction, Guid transactionID_New, TzDataTable dt_Postings)
 		{
 			TzCommandError error = TzCommandError.None;
-			bool isPosted = row_Transaction[TzTransactionFilter.isPosted].BooleanValue && !parent.isClientVerify;
+			bool isPosted = row_Transaction[TzTransactionFilter.isPosted].BooleanValue && !row_Transaction[TzTransactionFilter.isDeleted].BooleanValue && !parent.isClientVerify;
 			ArrayList fiscalYearCurrent = new ArrayList { row_Transaction[TzTransactionFilter.fiscalYearFID].IntValue };
 			ArrayList fiscalYearAll = new ArrayList();
 			CreateFiscalYearList(fiscalYearAll, row_Transaction[TzTransactionFilter.docDate].DateTimeValue);

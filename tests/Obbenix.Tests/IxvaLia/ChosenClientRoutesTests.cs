@@ -104,7 +104,7 @@ namespace Obbenix.Tests.IxvaLia
         /// account statement report (stored: no command stores a report) its postings on both accounts; the gl view lists its
         /// postings in document order, by a filter, in another order, the top one and a page; a booking dated before the fiscal
         /// year is refused with the server's message; the booking posted again as read, its amounts changed, keeps its
-        /// number, is the one listed and gives the balances its new amounts, and keeps it (found by it) beside the next booking's; the booking deleted is no more listed nor read,
+        /// number, is the one listed and gives the balances its new amounts, and keeps it (found by it) beside the next booking's, whose number a booking after its deletion does not take; the booking deleted is no more listed nor read,
         /// nor in the account's statement or the report's preview, and the gl view marks its postings (the replaced too) deleted.
         /// </summary>
         [Fact]
@@ -169,12 +169,15 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(new[] { 1, 2 }, Call(client, HttpMethod.Get, Year + "transactions").Select(t => (int)t["docNum"]).OrderBy(n => n));
                 Assert.Equal((string)booking["id"], (string)Call(client, HttpMethod.Get, Year + "transactions/bydocnum/1")["id"]);
                 Call(client, HttpMethod.Delete, Year + "transactions/" + next["id"]);
+                next = Call(client, HttpMethod.Post, Year + "transactions", sale);
+                Assert.Equal(3, (int)next["docNum"]);
+                Call(client, HttpMethod.Delete, Year + "transactions/" + next["id"]);
 
                 Call(client, HttpMethod.Delete, Year + "transactions/" + booking["id"]);
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "transactions"));
                 Assert.Equal("No Data", (string)Call(client, HttpMethod.Get, Year + "transactions/" + booking["id"], status: HttpStatusCode.BadRequest)["message"]);
                 Assert.Equal(new[] { 0m }, Call(client, HttpMethod.Get, Year + "accounts/1/statement?dateFrom=2026-01-01&dateUntil=2026-12-31").Select(l => (decimal)l["balance"]));
-                Assert.Equal(Enumerable.Repeat(true, 6), Call(client, HttpMethod.Post, Year + "gl", "{}")["data"].Select(p => (bool)p["isDeleted"]));
+                Assert.Equal(Enumerable.Repeat(true, 8), Call(client, HttpMethod.Post, Year + "gl", "{}")["data"].Select(p => (bool)p["isDeleted"]));
                 Assert.DoesNotContain("<td>Sale</td>", (string)Call(client, HttpMethod.Get, Year + "reports/" + report + "/preview"));
             });
         }

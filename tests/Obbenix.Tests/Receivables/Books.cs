@@ -259,7 +259,7 @@ namespace Obbenix.Tests.Receivables
         /// dispatcher: its bank account at PostFinance (on 1020, its first), a party Muster AG with a debtor
         /// invoice of 1077.00 paid by a manual payment, an open one of 538.50 (with its slip reference) and a creditor invoice of
         /// 215.40 paid by a payment run with its order (pain.001), and a cash sale of 100.00 with VAT on cost
-        /// centre 100. The party's address, its creditor's postal cheque, its debtor's direct debit (mandate,
+        /// centre 100, and a booking of 10.00 on the bank deleted. The party's address, its creditor's postal cheque, its debtor's direct debit (mandate,
         /// its bank UBS in the client's country CH) and the money account no command sets are written as SQL.
         /// </summary>
         internal static void Ledger(TelneZaClient.TzClientManager manager, ObbenixDB clientDB, int year)
@@ -291,6 +291,9 @@ namespace Obbenix.Tests.Receivables
             manager.FillVATPostingAmount(revenue, Vat, 100m, 100m, true);
             Assert.Equal(TzCommandError.OK, manager.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(year, 3, 4),
                 new Posting { AccountFID = Bank, IsDebit = true, Amount = 100m, FcAmount = 100m }, revenue)));
+            Transaction deleted = JalraRex.LedgerTests.Booking(new DateTime(year, 3, 6), new Posting { AccountFID = Bank, IsDebit = true, Amount = 10m, FcAmount = 10m }, new Posting { AccountFID = Revenue, Amount = 10m, FcAmount = 10m });
+            Assert.Equal(TzCommandError.OK, manager.SaveTransaction(deleted));
+            Assert.Equal(TzCommandError.OK, manager.DeleteTransaction(deleted));
         }
 
         /// <summary>
@@ -300,7 +303,7 @@ namespace Obbenix.Tests.Receivables
         /// the run and in the client's payment order (its detail, transaction and invoice rows); its bank
         /// account on its own 1020; the payments' postings on its own invoices, the sale on its own cost centre, the
         /// VAT postings on its own VAT code; the manual payment of its own party, the run on its own bank account and 1020;
-        /// the debtor's pay method on its own bank UBS.
+        /// the debtor's pay method on its own bank UBS, the invoices in its own currency; its bank's balance without the deleted booking.
         /// The client class logs in again to read the user's clients.
         /// </summary>
         internal static void AssertLedger(TzServer server, TelneZaClient.TzClientManager manager, ObbenixDB db, string client)
@@ -317,6 +320,7 @@ namespace Obbenix.Tests.Receivables
             Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
             Assert.Equal(TzCommandError.OK, manager.LoadBankAccounts());
             Assert.Equal(("CH4431999123000889012", manager.Accounts.Single(a => a.Code == "1020").ID), (manager.BankAccounts.Single().Iban, manager.BankAccounts.Single().AccountFID));
+            Assert.Equal(1177m, manager.Accounts.Single(a => a.Code == "1020").Balance);
             string id = manager.Client.ID.ToString();
             Assert.Equal(215.4m, Scalar(db, "SELECT i.TotalAmount FROM PaymentOrder o JOIN FiscalYear f ON f.FiscalYearID = o.FiscalYearFID JOIN PaymentOrderDetail d ON d.PaymentOrderID = o.PaymentOrderID"
                 + " JOIN PaymentOrderTransaction t ON t.PaymentOrderDetailID = d.PaymentOrderDetailID JOIN PaymentOrderInvoice v ON v.PaymentOrderTransactionID = t.PaymentOrderTransactionID"
@@ -329,6 +333,7 @@ namespace Obbenix.Tests.Receivables
             Assert.Equal(4, Scalar(db, string.Format(postings, "COUNT(*)") + id + " AND p.vatFID = " + manager.VATCodes.Single().ID));
             Assert.Equal(TzCommandError.OK, manager.LoadParties());
             Assert.Equal(manager.Parties.Single(p => p.Name == "Muster AG").ID, manager.ManualPayments.Single().PartyFID);
+            Assert.Equal(3, Scalar(db, "SELECT COUNT(*) FROM Invoice i JOIN Currency c ON c.CurrencyID = i.CurrencyFID AND c.ClientFID = i.ClientFID WHERE i.ClientFID = " + id));
             Assert.Equal("UBS", Scalar(db, "SELECT b.Name FROM PayMethod m JOIN Party p ON p.PartyID = m.PartyFID JOIN Bank b ON b.ID = m.bankFID AND b.ClientFID = p.ClientFID WHERE p.ClientFID = " + id));
             const string run = "SELECT {0} FROM PaymentRun r JOIN Payment y ON y.PaymentID = r.PaymentRunID JOIN [Transaction] t ON t.TransactionID = r.PaymentRunID JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID WHERE f.ClientFID = ";
             Assert.Equal((manager.BankAccounts.Single().ID, manager.BankAccounts.Single().AccountFID), ((int)Scalar(db, string.Format(run, "r.BankAccountFID") + id), (int)Scalar(db, string.Format(run, "y.AccountFID") + id)));
