@@ -62,7 +62,7 @@ namespace JalraRex
             // would land outside it.
             if (boolIsConfirmed)
             {
-                tzDB.CommandText = tzDB.CommandText + " AND [Transaction].isConfirmed = 1 ";
+                tzDB.CommandText = tzDB.CommandText + " AND [Transaction].isPosted = 1 ";
             }
             // balanceFC is 0 when the account's currency equals the default currency of the client
             // that owns the account's chart, taken through the first chart tree entry found.
@@ -98,7 +98,7 @@ namespace JalraRex
             // filters as the local one so both balances cover the same postings.
             if (boolIsConfirmed)
             {
-                tzDB.CommandText = tzDB.CommandText + "AND [Transaction].isConfirmed = 1 ";
+                tzDB.CommandText = tzDB.CommandText + "AND [Transaction].isPosted = 1 ";
             }
             tzDB.CommandText = tzDB.CommandText + " ),0) END)AS balanceFC " +
             " FROM Account";

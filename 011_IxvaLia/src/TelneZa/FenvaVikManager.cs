@@ -1589,6 +1589,9 @@ namespace IxvaLia.TelneZa
             FenvaVikAPI.IData data;
 
             TzCommandError ret = _manager.GetAccountPostings(accountID, dateFrom, dateUntil, out data);
+            if (ret != TzCommandError.Success)
+                throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
+
             return Mapper.Map<IList<FenvaVikAPI.BalancePosting>, IList<BalancePosting>>((IList<FenvaVikAPI.BalancePosting>)data);
         }
 

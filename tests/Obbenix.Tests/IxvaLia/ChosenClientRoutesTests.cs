@@ -104,7 +104,8 @@ namespace Obbenix.Tests.IxvaLia
         /// account statement report (stored: no command stores a report) its postings on both accounts; the gl view lists its
         /// postings in document order, by a filter, in another order, the top one and a page; a booking dated before the fiscal
         /// year is refused with the server's message; the booking posted again as read, its amounts changed, keeps its
-        /// number, is the one listed and gives the balances its new amounts, and keeps it (found by it) beside the next booking's, whose number a booking after its deletion does not take; the booking deleted is no more listed nor read,
+        /// number, is the one listed and gives the balances its new amounts, and keeps it (found by it) beside the next booking's (in June: the
+        /// statement from May opens with the balance at its first day, then lists it), whose number a booking after its deletion does not take; the booking deleted is no more listed nor read,
         /// nor in the account's statement or the report's preview, and the gl view marks its postings (the replaced too) deleted.
         /// </summary>
         [Fact]
@@ -165,9 +166,11 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(1, (int)booking["docNum"]);
                 Assert.Equal(new[] { 150m, 150m }, Call(client, HttpMethod.Get, Year + "transactions").Single()["postings"].Select(p => (decimal)p["amount"]));
                 Assert.Equal(new[] { 150m, 150m }, Call(client, HttpMethod.Get, Year + "accounts").Select(a => (decimal)a["balance"]));
-                JToken next = Call(client, HttpMethod.Post, Year + "transactions", sale);
+                JToken next = Call(client, HttpMethod.Post, Year + "transactions", sale.Replace("02-10", "06-10"));
                 Assert.Equal(new[] { 1, 2 }, Call(client, HttpMethod.Get, Year + "transactions").Select(t => (int)t["docNum"]).OrderBy(n => n));
                 Assert.Equal((string)booking["id"], (string)Call(client, HttpMethod.Get, Year + "transactions/bydocnum/1")["id"]);
+                Assert.Equal(new[] { "05-01 0 150", "06-10 100 250" }, Call(client, HttpMethod.Get, Year + "accounts/1/statement?dateFrom=2026-05-01&dateUntil=2026-12-31")
+                    .Select(l => string.Format("{0:MM-dd} {1:0} {2:0}", (DateTime)l["docDate"], (decimal)l["debitAmount"], (decimal)l["balance"])));
                 Call(client, HttpMethod.Delete, Year + "transactions/" + next["id"]);
                 next = Call(client, HttpMethod.Post, Year + "transactions", sale);
                 Assert.Equal(3, (int)next["docNum"]);

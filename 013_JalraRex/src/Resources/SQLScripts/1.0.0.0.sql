@@ -376,7 +376,6 @@ CREATE TABLE [Account] (
 	[Aac] NVARCHAR(255) NULL,
 	[accName] NVARCHAR(255) NULL,
 	[accountClassFID] INT NULL,
-	[AccountFID] INT NULL,
 	[AccountGroupFID] INT NULL,
 	[AccountNo] NVARCHAR(255) NULL,
 	[accSubDescr] NVARCHAR(255) NULL,
