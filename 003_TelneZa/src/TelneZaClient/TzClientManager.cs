@@ -239,9 +239,13 @@ namespace TelneZaClient
 			return Query(TzCommand.GetGlobalClients, null) == TzCommandError.OK ? SetGlobalClient(client) : TzCommandError.COM_E_CLIENT_NOT_FOUND;
 		}
 
+		/// <summary>Saves a year; a new one joins the client's years (as a reload of the clients reads them), so the session can choose it.</summary>
 		public TzCommandError SaveFiscalYear(FiscalYear fiscalYear)
 		{
-			return Send(TzCommand.SaveFY, fiscalYear);
+			TzCommandError error = Send(TzCommand.SaveFY, fiscalYear);
+			if (error == TzCommandError.OK && Client.FiscalYears.All(fy => fy.ID != fiscalYear.ID))
+				Client.FiscalYears.Insert(Client.FiscalYears.Count(fy => fy.DateFrom < fiscalYear.DateFrom), fiscalYear);
+			return error;
 		}
 
 		public TzCommandError DeleteFiscalYear(FiscalYear fiscalYear)
