@@ -5,8 +5,12 @@ namespace IxtaVik
 	/// 4 expense. The balance engine (TzNetClient.COAItem) gets the balances with liabilities and
 	/// revenue inverted (TzReportCalculator.GetAccountsBalance, fixAccountSign) and inverts those of
 	/// BalanceDebit and NominalCredit back, so its report figures are debit less credit and add up
-	/// in the tree; a tree item's isCredit shows them credit-positive. Mono's ToString picks one of
-	/// a value's spellings by their order here (Active, Liabilities, Income, Expenses).
+	/// in the tree; a tree item's isCredit shows them credit-positive. The account statement
+	/// (OnAT.GetStatement) opens the balance-sheet accounts with their balance carried forward:
+	/// MainGroup (asset, debit-positive) and NoLevel (liability, credit-positive, with the result
+	/// carried forward). Mono's ToString picks one of a value's spellings by a binary search over
+	/// all members sorted by value, so a member added or moved anywhere can change it: the order
+	/// here gives Active, Liabilities, Income, Expenses.
 	/// </summary>
 	public enum TzAccountTypeEnum
 	{
@@ -16,29 +20,31 @@ namespace IxtaVik
 		ACTIV = Asset,
 		ATAssets = Asset,
 		Aktiv = Asset,
+		Active = Asset,
 		Assets = Asset,
 		BalanceAssets = Asset,
-		Active = Asset,
 		BalanceCredit = Asset,
+		MainGroup = Asset,
 		Expense = 4,
-		Expenses = Expense,
 		Aufwand = Expense,
 		EXPENSES = Expense,
+		Expenses = Expense,
 		Balance_Expenses = Expense,
 		NominalDebit = Expense,
 		Liability = 2,
 		ATLiability = Liability,
+		Liabilities = Liability,
 		PASIV = Liability,
 		Passiv = Liability,
 		Passive = Liability,
 		BalanceLiabilities = Liability,
-		Liabilities = Liability,
 		BalanceDebit = Liability,
+		NoLevel = Liability,
 		Revenue = 3,
-		Income = Revenue,
 		Earning = Revenue,
 		Ertrag = Revenue,
 		INCOMES = Revenue,
+		Income = Revenue,
 		Revenues = Revenue,
 		Balance_Revenue = Revenue,
 		NominalCredit = Revenue,
@@ -54,8 +60,6 @@ namespace IxtaVik
 		Full,
 		Kreditoren,
 		atKreditor = Kreditoren,
-		MainGroup,
-		NoLevel,
 		participant,
 		person,
 		profit,

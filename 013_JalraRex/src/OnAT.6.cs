@@ -306,15 +306,14 @@ namespace JalraRex
 			if (costCenterFID == -1)
 			{
 				dbm.Table = TzTable.Balance;
-				dbm.SelFlt = dbm.SelFlt.Empty | TzBalanceFilter.StartingBalance | TzBalanceFilter.StartingBalanceFC | TzBalanceFilter.Balance | TzBalanceFilter.BalanceFC | TzBalanceFilter.AccountFID;
+				dbm.SelFlt = dbm.SelFlt.Empty | TzBalanceFilter.AmountDebit | TzBalanceFilter.AmountDebitFC | TzBalanceFilter.AmountCredit | TzBalanceFilter.AmountCreditFC | TzBalanceFilter.AccountFID;
 				if (accIDlist.Count > 0)
 					dbm.Criteria.Add(TzBalanceFilter.AccountFID, TzSQLOperator.In, accIDlist, true);
 				else
 					dbm.Criteria.Add(TzBalanceFilter.AccountFID, TzSQLOperator.Equal, -1, true);
 
-				// dictBal feeds the opening balance at 344. Any MainGroup or NoLevel account
-				// needing it without a row here makes the dictionary indexer throw
-				// KeyNotFoundException.
+				// dictBal feeds the opening balance below: the balances of the year before
+				// (soughtFY), where every account has its row.
 				dbm.Criteria.Add(TzBalanceFilter.CostCenterFID, TzSQLOperator.Equal, soughtFY.ID, true);
 				err = dbm.dbSelect(out dtBal);
 				if (err != TzCommandError.dbNoError)

@@ -39,7 +39,6 @@ namespace IxtaVik
 		BalanceFc = BalanceFC,
 		BeginBalance,
 		COAAccountTemplateID,
-		CostCenterFID,
 		DiffCreditLocAmount,
 		DiffDebitLocAmount,
 		[TzField("FiscalYearFID", TzFieldType.Integer1m)]
@@ -49,6 +48,8 @@ namespace IxtaVik
 		tz_FiscalYearFID = FiscalYearFID,
 		FynAFID = FiscalYearFID,
 		FiscalYear = FiscalYearFID,
+		// The account statement (OnAT.GetStatement) reads a year's balances by it.
+		CostCenterFID = FiscalYearFID,
 		ForeignBeginBalance,
 		ForeignOpenedBalance,
 		IsEmpty,

@@ -17,6 +17,8 @@ namespace IxtaVik
 		// The client of the balance's fiscal year.
 		[TzReference("ClientFID", TzBalanceFilter.FiscalYearFID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
+		// The type of the balance's account (the account statement reads the result carried forward of the balance-sheet accounts by it).
+		[TzReference("DTAccTypeFID", TzBalanceFilter.AccountFID, TzAccountFilter.AccTypeFID)]
 		DTAccTypeFID,
 		FiscalYearID,
 		[TzField("fyDateFrom", TzFieldType.Date)]

@@ -363,7 +363,9 @@ namespace Obbenix.Tests.IxvaLia
         /// the same session lists it and its choice stops at the licence check. Behind it, a chart saved
         /// as the client class's COA carries it (master) takes the accounts NewAccount makes, and the
         /// chart routes answer it; the next year made by POST fiscalyears has its number range, a
-        /// booking into it is stored with document number 1.
+        /// booking into it is stored with document number 1. A booking of the first year made then
+        /// (Bank from Loan, a liability) is carried forward: the next year's statements of Bank and
+        /// Loan (credit-positive) open with it and end at their balances in that year's accounts.
         /// </summary>
         [Fact]
         public void FirstClientIsMadeListedAndGetsItsMasterChart()
@@ -383,14 +385,14 @@ namespace Obbenix.Tests.IxvaLia
                 coa[TzCOAFrnFilter.ParentID].Value = -1;
                 Command(manager, TzCommand.SaveCoa, coa).Dispose();
                 Command(manager, TzCommand.SaveAccArea, Row(TzTable.AccountArea, TzAccountAreaFilter.Name, "Balance", TzAccountAreaFilter.BalanceOrNominal, true)).Dispose();
-                foreach (var account in new[] { Tuple.Create("1000", "Cash"), Tuple.Create("1020", "Bank") })
-                    Command(manager, TzCommand.NewAccount, Row(TzTable.Account, TzAccountFilter.Code, account.Item1, TzAccountFilter.Name, account.Item2, TzAccountFilter.AccTypeFID, 1,
+                foreach (var account in new[] { Tuple.Create("1000", "Cash", 1), Tuple.Create("1020", "Bank", 1), Tuple.Create("2000", "Loan", 2) })
+                    Command(manager, TzCommand.NewAccount, Row(TzTable.Account, TzAccountFilter.Code, account.Item1, TzAccountFilter.Name, account.Item2, TzAccountFilter.AccTypeFID, account.Item3,
                         TzAccountFrnFilter.COACode, account.Item1, TzAccountFrnFilter.COAName, account.Item2), new TzDataRow(TzTable.COATreeView)).Dispose();
                 string chart = "clients/" + made["id"] + "/", year = chart + "fiscalYears/" + made["fiscalYears"].Single()["id"] + "/";
                 JToken master = Call(client, HttpMethod.Get, chart + "coas").Single();
                 Assert.Equal(("Main", true), ((string)master["name"], (bool)master["isMaster"]));
                 Call(client, HttpMethod.Get, chart + "coaviews");
-                Assert.Equal(new[] { "1000", "1020" }, Call(client, HttpMethod.Get, year + "coatreeviews").Select(i => (string)i["code"]).OrderBy(c => c));
+                Assert.Equal(new[] { "1000", "1020", "2000" }, Call(client, HttpMethod.Get, year + "coatreeviews").Select(i => (string)i["code"]).OrderBy(c => c));
                 Assert.Equal("Balance", (string)Call(client, HttpMethod.Get, chart + "accountareas").Single()["name"]);
 
                 int next = DateTime.Today.Year + 1;
@@ -400,6 +402,14 @@ namespace Obbenix.Tests.IxvaLia
                 JToken booking = Call(client, HttpMethod.Post, year + "transactions", "{\"docDate\":\"" + next + "-02-10\",\"postings\":[" + string.Format(posting, 2, "true", 0) + "," + string.Format(posting, 1, "false", 1) + "]}");
                 Assert.Equal((1, (int)nextYear["id"]), ((int)booking["docNum"], (int)booking["fiscalYearFID"]));
                 Assert.Equal((string)booking["id"], (string)Call(client, HttpMethod.Get, year + "transactions").Single()["id"]);
+                Call(client, HttpMethod.Post, chart + "fiscalYears/" + made["fiscalYears"].Single()["id"] + "/transactions", "{\"docDate\":\"" + (next - 1) + "-03-10\",\"postings\":[" + string.Format(posting, 2, "true", 0) + "," + string.Format(posting, 3, "false", 1) + "]}");
+                JToken[] accounts = Call(client, HttpMethod.Get, year + "accounts").Where(a => (int)a["id"] > 1).ToArray();
+                Assert.Equal(new[] { 100m, 50m }, accounts.Select(a => (decimal)a["balance"]));
+                foreach (JToken account in accounts)
+                {
+                    JToken[] lines = Call(client, HttpMethod.Get, year + "accounts/" + account["id"] + "/statement?dateFrom=" + next + "-01-01&dateUntil=" + next + "-12-31").ToArray();
+                    Assert.Equal((50m, (decimal)account["balance"]), ((decimal)lines.First()["balance"], (decimal)lines.Last()["balance"]));
+                }
             });
         }
     }

@@ -505,7 +505,6 @@ CREATE TABLE [Balance] (
 	[BalanceFC] DECIMAL(19,4) NULL,
 	[BeginBalance] DECIMAL(19,4) NULL,
 	[COAAccountTemplateID] INT NULL,
-	[CostCenterFID] INT NULL,
 	[DiffCreditLocAmount] DECIMAL(19,4) NULL,
 	[DiffDebitLocAmount] DECIMAL(19,4) NULL,
 	[FiscalYearFID] INT NULL,
