@@ -62,9 +62,9 @@ namespace JalraRex
             // the BeginDate ascending order. An empty result throws here, so a document dated
             // after the last fiscal year cannot be deleted.
             int intCurrentFiscalYearID = Convert.ToInt32(dtFiscalYear.Rows[0]["fiscalYearID"]);
-            // All fiscal years from the document's year onward. Accounts that are not
-            // balance-sheet or asset accounts have their reversal applied to every one of these
-            // years; the other two types touch only the document's year.
+            // All fiscal years from the document's year onward. Balance-sheet accounts, carried
+            // forward, have their reversal applied to every one of these years; expense and
+            // revenue accounts touch only the document's year.
             string balanceFiscalYears = SQLTransaction.TableRowsToList(dtFiscalYear, "fiscalYearID");
             DataTable dtAccount = null;
             // update balances only if posting is confirmed
@@ -106,7 +106,7 @@ namespace JalraRex
                             TzAccountTypeEnum accType = (TzAccountTypeEnum)(int)dtAccount.Rows[0]["accTypeFID"];
 
                             string fiscalYears;
-                            if (accType == TzAccountTypeEnum.BalanceSheet || accType == TzAccountTypeEnum.Assets)
+                            if (accType == TzAccountTypeEnum.Expense || accType == TzAccountTypeEnum.Revenue)
                             {
                                 fiscalYears = intCurrentFiscalYearID.ToString();
                             }
@@ -170,7 +170,7 @@ namespace JalraRex
                                     }
                                     accType = (TzAccountTypeEnum)(int)dtAccount.Rows[0]["accTypeFID"];
 
-                                    if (accType == TzAccountTypeEnum.BalanceSheet || accType == TzAccountTypeEnum.Assets)
+                                    if (accType == TzAccountTypeEnum.Expense || accType == TzAccountTypeEnum.Revenue)
                                     {
                                         fiscalYears = intCurrentFiscalYearID.ToString();
                                     }

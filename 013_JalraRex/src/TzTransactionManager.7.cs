@@ -306,7 +306,7 @@ namespace JalraRex
                     fiscalYearCurrent.Add(fiscalYearFID);
                     ArrayList fiscalYearAll = new ArrayList();
                     // Balance-sheet accounts carry forward, so the reversal applies to every
-                    // fiscal year ending on or after the document date. Cost and profit accounts
+                    // fiscal year ending on or after the document date. Expense and revenue accounts
                     // are reversed only in the transaction's own year.
                     CreateFiscalYearList(fiscalYearAll, docDate);
 
@@ -328,7 +328,7 @@ namespace JalraRex
                             // The account class comes from the cached Accounts row.
                             TzAccountTypeEnum acc = (TzAccountTypeEnum)parent.FindRow(TzTable.Accounts, TzAccountFilter.ID, accFID)[TzAccountFilter.accountClassFID].IntValue;
 
-                            if (acc == TzAccountTypeEnum.cost || acc == TzAccountTypeEnum.profit)
+                            if (acc == TzAccountTypeEnum.Expense || acc == TzAccountTypeEnum.Revenue)
                             {
                                 fiscalYears = fiscalYearCurrent;
                             }
@@ -347,7 +347,7 @@ namespace JalraRex
                                 var accCredit_cost_profit = (TzAccountTypeEnum)parent.FindRow(
                                     TzTable.Accounts, TzAccountFilter.ID, accountCreditFID)
                                     [TzAccountFilter.accountClassFID].IntValue;
-                                if (accCredit_cost_profit == TzAccountTypeEnum.cost || accCredit_cost_profit == TzAccountTypeEnum.profit)
+                                if (accCredit_cost_profit == TzAccountTypeEnum.Expense || accCredit_cost_profit == TzAccountTypeEnum.Revenue)
                                 {
                                     fiscalYears = fiscalYearCurrent;
                                 }

@@ -11,8 +11,8 @@ namespace JalraRex
 		/// Writes the imported postings of a transaction under transactionID_New: each posting gets
 		/// a new Guid (links to earlier postings of the same transaction follow it) and this
 		/// client's accounts, invoice, cost centre and VAT code (those imported) in place of the file's. The
-		/// postings of a posted transaction that is not deleted are booked into the balances the way DeletePostings takes them back (accounts of cost and
-		/// profit class in the transaction's year only, the others in every year from its date on;
+		/// postings of a posted transaction that is not deleted are booked into the balances the way DeletePostings takes them back (expense and revenue
+		/// accounts in the transaction's year only, the others in every year from its date on;
 		/// a posting's VAT amount on its VAT account, as the balances from the postings count it and a
 		/// deletion takes it back).
 		/// </summary>
@@ -79,12 +79,12 @@ namespace JalraRex
 			return error;
 		}
 
-		/// <summary>The fiscal years whose balances a posting on the account changes: cost and profit accounts only the current one.</summary>
+		/// <summary>The fiscal years whose balances a posting on the account changes: expense and revenue accounts only the current one.</summary>
 		private ArrayList BalanceFiscalYears(int accountFID, ArrayList fiscalYearCurrent, ArrayList fiscalYearAll)
 		{
 			TzDataRow account = parent.FindRow(TzTable.Accounts, TzAccountFilter.ID, accountFID);
 			TzAccountTypeEnum accountClass = account == null ? TzAccountTypeEnum.BalanceSheet : (TzAccountTypeEnum)account[TzAccountFilter.accountClassFID].IntValue;
-			return accountClass == TzAccountTypeEnum.cost || accountClass == TzAccountTypeEnum.profit ? fiscalYearCurrent : fiscalYearAll;
+			return accountClass == TzAccountTypeEnum.Expense || accountClass == TzAccountTypeEnum.Revenue ? fiscalYearCurrent : fiscalYearAll;
 		}
 
 		/// <summary>The row's ID in the field, where the import holds that row of the table, replaced by the row's new ID.</summary>

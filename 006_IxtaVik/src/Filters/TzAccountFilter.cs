@@ -17,8 +17,6 @@ namespace IxtaVik
 		accountFID = AccountID,
 		Aac,
 		accName,
-		[TzField("accountClassFID", TzFieldType.Integer1m)]
-		accountClassFID,
 		AccountGroupFID,
 		AccountNo,
 		// The account type: AccTypeFID, as the code reads it by name (row["accTypeFID"]).
@@ -30,6 +28,7 @@ namespace IxtaVik
 		AccTypeID = AccTypeFID,
 		AccountTypeID = AccTypeFID,
 		tz_Type = AccTypeFID,
+		accountClassFID = AccTypeFID,
 		accSubDescr,
 		actID,
 		All,

@@ -363,7 +363,9 @@ namespace Obbenix.Tests.IxvaLia
         /// the same session lists it and its choice stops at the licence check. Behind it, a chart saved
         /// as the client class's COA carries it (master) takes the accounts NewAccount makes, and the
         /// chart routes answer it; the next year made by POST fiscalyears has its number range, a
-        /// booking into it is stored with document number 1.
+        /// booking into it is stored with document number 1. A first-year booking on revenue and
+        /// expense made then, also posted again as read, changes the first year's balances and the
+        /// next year's bank (carried forward) only; its deletion takes them back from there.
         /// </summary>
         [Fact]
         public void FirstClientIsMadeListedAndGetsItsMasterChart()
@@ -383,23 +385,33 @@ namespace Obbenix.Tests.IxvaLia
                 coa[TzCOAFrnFilter.ParentID].Value = -1;
                 Command(manager, TzCommand.SaveCoa, coa).Dispose();
                 Command(manager, TzCommand.SaveAccArea, Row(TzTable.AccountArea, TzAccountAreaFilter.Name, "Balance", TzAccountAreaFilter.BalanceOrNominal, true)).Dispose();
-                foreach (var account in new[] { Tuple.Create("1000", "Cash"), Tuple.Create("1020", "Bank") })
-                    Command(manager, TzCommand.NewAccount, Row(TzTable.Account, TzAccountFilter.Code, account.Item1, TzAccountFilter.Name, account.Item2, TzAccountFilter.AccTypeFID, 1,
+                foreach (var account in new[] { Tuple.Create("1000", "Cash", 1), Tuple.Create("1020", "Bank", 1), Tuple.Create("3000", "Revenue", 3), Tuple.Create("4000", "Expense", 4) })
+                    Command(manager, TzCommand.NewAccount, Row(TzTable.Account, TzAccountFilter.Code, account.Item1, TzAccountFilter.Name, account.Item2, TzAccountFilter.AccTypeFID, account.Item3,
                         TzAccountFrnFilter.COACode, account.Item1, TzAccountFrnFilter.COAName, account.Item2), new TzDataRow(TzTable.COATreeView)).Dispose();
                 string chart = "clients/" + made["id"] + "/", year = chart + "fiscalYears/" + made["fiscalYears"].Single()["id"] + "/";
                 JToken master = Call(client, HttpMethod.Get, chart + "coas").Single();
                 Assert.Equal(("Main", true), ((string)master["name"], (bool)master["isMaster"]));
                 Call(client, HttpMethod.Get, chart + "coaviews");
-                Assert.Equal(new[] { "1000", "1020" }, Call(client, HttpMethod.Get, year + "coatreeviews").Select(i => (string)i["code"]).OrderBy(c => c));
+                Assert.Equal(new[] { "1000", "1020", "3000", "4000" }, Call(client, HttpMethod.Get, year + "coatreeviews").Select(i => (string)i["code"]).OrderBy(c => c));
                 Assert.Equal("Balance", (string)Call(client, HttpMethod.Get, chart + "accountareas").Single()["name"]);
 
                 int next = DateTime.Today.Year + 1;
                 JToken nextYear = Call(client, HttpMethod.Post, chart + "fiscalyears", string.Format("{{\"id\":-1,\"name\":\"{0}\",\"dateFrom\":\"{0}-01-01\",\"dateUntil\":\"{0}-12-31\",\"docDateFrom\":\"{0}-01-01\",\"docDateUntil\":\"{0}-12-31\"}}", next));
+                string first = year;
                 year = chart + "fiscalYears/" + nextYear["id"] + "/";
                 string posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":50,\"fcAmount\":50,\"exchangeRate\":1,\"text\":\"Deposit\",\"postingIndex\":{2}}}";
                 JToken booking = Call(client, HttpMethod.Post, year + "transactions", "{\"docDate\":\"" + next + "-02-10\",\"postings\":[" + string.Format(posting, 2, "true", 0) + "," + string.Format(posting, 1, "false", 1) + "]}");
                 Assert.Equal((1, (int)nextYear["id"]), ((int)booking["docNum"], (int)booking["fiscalYearFID"]));
                 Assert.Equal((string)booking["id"], (string)Call(client, HttpMethod.Get, year + "transactions").Single()["id"]);
+                // The new year in the session's list of years, as GET fiscalyears reloads it (here refused by the licence check).
+                manager.Client.FiscalYears.Add(new FenvaVikAPI.FiscalYear { ID = (int)nextYear["id"], DateFrom = new DateTime(next, 1, 1), DateUntil = new DateTime(next, 12, 31) });
+                Func<string, decimal[]> balances = y => Call(client, HttpMethod.Get, y + "accounts").Select(a => (decimal)a["balance"]).ToArray();
+                booking = Call(client, HttpMethod.Post, first + "transactions", "{\"docDate\":\"" + DateTime.Today.Year + "-03-10\",\"postings\":[" + string.Format(posting, 2, "true", 0).Replace("50", "70") + ","
+                    + string.Format(posting, 4, "true", 1).Replace("50", "20") + "," + string.Format(posting, 3, "false", 2).Replace("50", "90") + "]}");
+                booking = Call(client, HttpMethod.Post, first + "transactions", Call(client, HttpMethod.Get, first + "transactions/" + booking["id"]).ToString());
+                Assert.Equal(new[] { 0m, 70m, 90m, 20m, -50m, 120m, 0m, 0m }, balances(first).Concat(balances(year)));
+                Call(client, HttpMethod.Delete, first + "transactions/" + booking["id"]);
+                Assert.Equal(new[] { 0m, 0m, 0m, 0m, -50m, 50m, 0m, 0m }, balances(first).Concat(balances(year)));
             });
         }
     }

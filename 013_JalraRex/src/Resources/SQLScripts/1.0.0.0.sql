@@ -375,7 +375,6 @@ CREATE TABLE [Account] (
 	[AccountID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
 	[accName] NVARCHAR(255) NULL,
-	[accountClassFID] INT NULL,
 	[AccountFID] INT NULL,
 	[AccountGroupFID] INT NULL,
 	[AccountNo] NVARCHAR(255) NULL,
