@@ -234,6 +234,8 @@ namespace JalraRex
             {
                 this.isHaveClientFID = true;
                 this.enumClientFID = dbm.DataRow.TableInfo.enumClientFID;
+                // The client through another table (a reference, e.g. the budget's fiscal year's) is no column to write.
+                this.isSetClientFID = !TzField.Get(this.enumClientFID).IsReference;
             }
             if (dbm.DataRow.TableInfo.enumUserFID != null)
             {

@@ -730,7 +730,7 @@ namespace JalraRex
             Hashtable htFiscalLimits = new Hashtable();
             // need to filter on existing entries
             TzDataTable tzdt = new TzDataTable(TzTable.tb_K0483);
-            DataTable dt_Temp = tzdt.Export();
+            DataTable dt_Temp = tzdt.Export(new TzFilter(typeof(TzBudgetPeriodFilter)).All);
             // The sort order is the key used by FindRows in AddPeriod. Changing it changes which
             // rows count as the same period.
             DataView dvAll = new DataView(dt_Temp, "", "budgetFID ASC, accountFID ASC, costCenterFID ASC", DataViewRowState.CurrentRows);
@@ -796,7 +796,8 @@ namespace JalraRex
                             var records = dvData.FindRows(budgetFID).Select(x => x.Row).ToArray();
                             foreach (DataRow drPeriod in records)
                             {
-                                TzDataRow tdr2 = new TzDataRow(drPeriod);
+                                // A copy: AddPeriod sets its key to -1, which the incoming table holds once (its primary key).
+                                TzDataRow tdr2 = new TzDataRow(drPeriod, true);
                                 int tempAccountID = tdr2[TzBudgetPeriodFilter.bprAccountFID].IntValue;
                                 int tempAccountID2 = -1;
                                 if (!parent.FindID(TzTable.tb_N0400, tempAccountID, ref tempAccountID2))

@@ -5,6 +5,8 @@ namespace IxtaVik
 	{
 		[TzField("BudgetPeriodID", TzFieldType.Integer1m)]
 		ID,
+		// The import's name of the period's key.
+		bprID = ID,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		accountFID = AccountFID,
@@ -15,9 +17,6 @@ namespace IxtaVik
 		amount = Amount,
 		bprAmount = Amount,
 		AmountNo,
-		[TzField("bprCCTemplateFID", TzFieldType.Integer1m)]
-		bprCCTemplateFID,
-		bprID,
 		[TzField("BudgetFID", TzFieldType.Integer1m)]
 		BudgetFID,
 		BudgetID = BudgetFID,
@@ -26,6 +25,8 @@ namespace IxtaVik
 		COAAccountTemplateID,
 		[TzField("CostCenterFID", TzFieldType.Integer1m)]
 		CostCenterFID,
+		// The import's name of the period's cost center.
+		bprCCTemplateFID = CostCenterFID,
 		[TzField("PeriodDate", TzFieldType.Date)]
 		PeriodDate,
 		periodDate = PeriodDate,

@@ -87,6 +87,8 @@ namespace IxtaVik
 		tz_NumberRanges = DefaultDocumentNumberFID,
 		[TzField("DefBudgetFID", TzFieldType.Integer1m)]
 		DefBudgetFID,
+		// The import's name of the year's default budget.
+		fyBudgetFID = DefBudgetFID,
 		DefPreyearBudgetFID,
 		Description,
 		DocumClientFID,
@@ -96,7 +98,6 @@ namespace IxtaVik
 		FISCALYEAR = fiscalYear,
 		[TzField("FiskalValuation", TzFieldType.Date)]
 		FiskalValuation,
-		fyBudgetFID,
 		Instance,
 		[TzField("IsClosed", TzFieldType.False)]
 		IsClosed,

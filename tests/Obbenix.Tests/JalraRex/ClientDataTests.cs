@@ -464,7 +464,7 @@ namespace Obbenix.Tests.JalraRex
         /// fiscal year, its invoices open and paid, its payments, payment order, bank account and
         /// postings its own (Books.AssertLedger). Its database holds a second client with its own
         /// chart (NewClient), which the export leaves out; the other database a client Other AG
-        /// (NewClient) with a bank, so that the rows' new IDs are old IDs of the file's later rows.
+        /// (NewClient) with a bank, a cost centre and a budget, so that the rows' new IDs are old IDs of the file's later rows.
         /// </summary>
         [Fact]
         public void ClientIsExportedAndImportedIntoAnotherDatabase()
@@ -486,6 +486,8 @@ namespace Obbenix.Tests.JalraRex
                 Receivables.Books.MakeClient(manager, clientDB, other, "Other AG");
                 Receivables.Books.Choose(server, manager, "Other AG");
                 Assert.Equal(TzCommandError.OK, manager.SaveBank(new FenvaVikAPI.Bank { Name = "ZKB" }));
+                Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = "900", Name = "Other" }));
+                Receivables.Books.Budget(manager, 2027);
                 Receivables.Books.Choose(server, manager, "Demo");
                 DataSet exported, answer;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out exported, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));

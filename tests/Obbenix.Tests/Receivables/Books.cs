@@ -259,7 +259,7 @@ namespace Obbenix.Tests.Receivables
         /// dispatcher: its bank account at PostFinance (on 1020, its first), a party Muster AG with a debtor
         /// invoice of 1077.00 paid by a manual payment, an open one of 538.50 (with its slip reference) and a creditor invoice of
         /// 215.40 paid by a payment run with its order (pain.001), and a cash sale of 100.00 with VAT on cost
-        /// centre 100, and a booking of 10.00 on the bank deleted. The party's address, its creditor's postal cheque, its debtor's direct debit (mandate,
+        /// centre 100, a booking of 10.00 on the bank deleted, and a budget of 1200.00 on 4000 and 2400.00 on 3200 with cost centre 100. The party's address, its creditor's postal cheque, its debtor's direct debit (mandate,
         /// its bank UBS in the client's country CH) and the money account no command sets are written as SQL.
         /// </summary>
         internal static void Ledger(TelneZaClient.TzClientManager manager, ObbenixDB clientDB, int year)
@@ -294,6 +294,18 @@ namespace Obbenix.Tests.Receivables
             Transaction deleted = JalraRex.LedgerTests.Booking(new DateTime(year, 3, 6), new Posting { AccountFID = Bank, IsDebit = true, Amount = 10m, FcAmount = 10m }, new Posting { AccountFID = Revenue, Amount = 10m, FcAmount = 10m });
             Assert.Equal(TzCommandError.OK, manager.SaveTransaction(deleted));
             Assert.Equal(TzCommandError.OK, manager.DeleteTransaction(deleted));
+            Budget(manager, year, (Expense, -1, 1200m), (Revenue, manager.CostCenters.Single().ID, 2400m));
+        }
+
+        /// <summary>A budget of the year (BudgetSaveBudget, as the add-in sends it) with the amounts for the year on the accounts and cost centres (-1: none) (BudgetSaveAmount).</summary>
+        internal static void Budget(TelneZaClient.TzClientManager manager, int year, params (int Account, int CostCentre, decimal Amount)[] amounts)
+        {
+            Send(manager, TzCommand.BudgetSaveBudget, Table("Budget", new object[] { "budgetID", typeof(int), "name", typeof(string), "comment", typeof(string), "templateFID", typeof(int), "fiscalYearFID", typeof(int), "updateAmounts", typeof(bool) },
+                new object[] { -1, "Plan", "", -1, -1, false }), Table("BudgetAccounts", new object[] { "accountFID", typeof(int), "costCenterFID", typeof(int) }, amounts.Select(a => new object[] { a.Account, a.CostCentre }).ToArray()));
+            Assert.Equal(TzCommandError.OK, manager.LoadBudgets());
+            foreach (var amount in amounts)
+                Send(manager, TzCommand.BudgetSaveAmount, Table("Budget", new object[] { "budgetID", typeof(int), "accountFID", typeof(int), "costCenterFID", typeof(int), "periodDate", typeof(DateTime), "amount", typeof(decimal), "editedPeriod", typeof(int) },
+                    new object[] { manager.Budgets.Single().ID, amount.Account, amount.CostCentre, new DateTime(year, 1, 1), amount.Amount, (int)TzBudgetPeriods.Year }));
         }
 
         /// <summary>
@@ -303,7 +315,8 @@ namespace Obbenix.Tests.Receivables
         /// the run and in the client's payment order (its detail, transaction and invoice rows); its bank
         /// account on its own 1020; the payments' postings on its own invoices, the sale on its own cost centre, the
         /// VAT postings on its own VAT code; the manual payment of its own party, the run on its own bank account and 1020;
-        /// the debtor's pay method on its own bank UBS, the invoices in its own currency; its bank's balance without the deleted booking.
+        /// the debtor's pay method on its own bank UBS, the invoices in its own currency; its bank's balance without the deleted booking;
+        /// its budget, the year's default, with 300.00 a quarter on its own 4000 and 600.00 on its own 3200 and cost centre (BudgetGetList, BudgetGet: the budget's grid).
         /// The client class logs in again to read the user's clients.
         /// </summary>
         internal static void AssertLedger(TzServer server, TelneZaClient.TzClientManager manager, ObbenixDB db, string client)
@@ -337,6 +350,14 @@ namespace Obbenix.Tests.Receivables
             Assert.Equal("UBS", Scalar(db, "SELECT b.Name FROM PayMethod m JOIN Party p ON p.PartyID = m.PartyFID JOIN Bank b ON b.ID = m.bankFID AND b.ClientFID = p.ClientFID WHERE p.ClientFID = " + id));
             const string run = "SELECT {0} FROM PaymentRun r JOIN Payment y ON y.PaymentID = r.PaymentRunID JOIN [Transaction] t ON t.TransactionID = r.PaymentRunID JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID WHERE f.ClientFID = ";
             Assert.Equal((manager.BankAccounts.Single().ID, manager.BankAccounts.Single().AccountFID), ((int)Scalar(db, string.Format(run, "r.BankAccountFID") + id), (int)Scalar(db, string.Format(run, "y.AccountFID") + id)));
+            DataSet budgets = Send(manager, TzCommand.BudgetGetList, new DataTable[0]);
+            int budgetID = (int)budgets.Tables["Budget"].Rows.Cast<DataRow>().Single()["budgetID"];
+            Assert.Equal(budgetID, budgets.Tables["IsDefault"].Rows[0]["defBudgetFID"]);
+            Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+            Func<int, string[]> budget = costCentre => Send(manager, TzCommand.BudgetGet, Table("Budget", new object[] { "budgetID", typeof(int), "costCenterID", typeof(int) }, new object[] { budgetID, costCentre }))
+                .Tables["Budget"].Rows.Cast<DataRow>().Select(r => manager.Accounts.Single(a => a.ID == (int)r["accountFID"]).Code + " " + string.Join(" ", r.ItemArray.Skip(4).Select(v => ((decimal)v).ToString("0")))).ToArray();
+            Assert.Equal(new[] { "3200 600 600 600 600", "4000 300 300 300 300" }, budget(-1));
+            Assert.Equal(new[] { "3200 600 600 600 600" }, budget(manager.CostCenters.Single().ID));
         }
 
         /// <summary>
