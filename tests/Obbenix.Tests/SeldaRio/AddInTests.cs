@@ -257,19 +257,7 @@ namespace Obbenix.Tests.SeldaRio
 					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 10m, FcAmount = 10m });
 				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(deleted));
 				Assert.Equal(TzCommandError.OK, rest.DeleteTransaction(deleted));
-				using (TzQuery query = new TzQuery(TzCommand.BudgetSaveBudget))
-				{
-					query.DS.Tables.Add(JalraRex.LedgerTests.Input("Budget", "budgetID", -1, "name", "Plan 2026", "comment", "Rent", "templateFID", -1, "fiscalYearFID", -1, "updateAmounts", false));
-					query.DS.Tables.Add(JalraRex.LedgerTests.Input("BudgetAccounts", "accountFID", accounts["4000"], "costCenterFID", cc1));
-					Assert.Equal(TzCommandError.OK, rest.ProcessQuery(query, false).Result);
-				}
-				Assert.Equal(TzCommandError.OK, rest.LoadBudgets());
-				using (TzQuery query = new TzQuery(TzCommand.BudgetSaveAmount))
-				{
-					query.DS.Tables.Add(JalraRex.LedgerTests.Input("Budget", "budgetID", rest.Budgets.Single().ID, "accountFID", accounts["4000"], "costCenterFID", cc1,
-						"periodDate", new DateTime(2026, 1, 1), "amount", 1200m, "editedPeriod", (int)TzBudgetPeriods.Year));
-					Assert.Equal(TzCommandError.OK, rest.ProcessQuery(query, false).Result);
-				}
+				Receivables.Books.Budget(rest, 2026, (accounts["4000"], cc1, 1200m));
 				if (nextYear)
 					Assert.Equal(TzCommandError.OK, rest.SaveFiscalYear(new FenvaVikAPI.FiscalYear { ID = -1, Name = "2027", DateFrom = new DateTime(2027, 1, 1), DateUntil = new DateTime(2027, 12, 31),
 						DocDateFrom = new DateTime(2027, 1, 1), DocDateUntil = new DateTime(2027, 12, 31) }));
