@@ -81,7 +81,7 @@ namespace JalraRex
 			//get accounts ordered by code
 			TzDataTable dtAccounts = null;
 			dbm.Table = TzTable.Account;
-			dbm.SelFlt = dbm.SelFlt.Empty | TzAccountFilter.ID | TzAccountFilter.AccTypeFID | TzAccountFilter.StartBalances | TzAccountFilter.Code | TzAccountFilter.Name | TzAccountFilter.Name2;
+			dbm.SelFlt = dbm.SelFlt.Empty | TzAccountFilter.ID | TzAccountFilter.AccTypeFID | TzAccountFilter.StartingBalance | TzAccountFilter.StartingBalanceFC | TzAccountFilter.Code | TzAccountFilter.Name | TzAccountFilter.Name2;
 			dbm.FrnFlt = dbm.FrnFlt.Empty | TzAccountFrnFilter.Code | TzAccountFrnFilter.CurrencyCode | TzAccountFrnFilter.CurrencyUnit | TzAccountFrnFilter.CurrencyFID | TzAccountFrnFilter.NoAccDetails | TzAccountFrnFilter.AccountCheck | TzAccountFrnFilter.IsInvisible;
 			if (accIDlist.Count > 0)
 				dbm.Criteria.Add(TzAccountFilter.ID, TzSQLOperator.In, accIDlist, true);

@@ -371,6 +371,8 @@ namespace Obbenix.Tests.IxvaLia
         /// first year's balances and the next year's balance-sheet accounts (carried forward) only; the
         /// latter's deletion takes them back from there. The next year's statements of Bank and Loan
         /// (credit-positive) open with the balance carried forward and end at their balances in that year.
+        /// Bank2 and Loan2, given a starting balance by NewAccount and a first-year booking, have it in their
+        /// statements: the year's opens with it, one from May with the balance then, the next year's with it once.
         /// </summary>
         [Fact]
         public void FirstClientIsMadeListedAndGetsItsMasterChart()
@@ -390,14 +392,15 @@ namespace Obbenix.Tests.IxvaLia
                 coa[TzCOAFrnFilter.ParentID].Value = -1;
                 Command(manager, TzCommand.SaveCoa, coa).Dispose();
                 Command(manager, TzCommand.SaveAccArea, Row(TzTable.AccountArea, TzAccountAreaFilter.Name, "Balance", TzAccountAreaFilter.BalanceOrNominal, true)).Dispose();
-                foreach (var account in new[] { Tuple.Create("1000", "Cash", 1), Tuple.Create("1020", "Bank", 1), Tuple.Create("2000", "Loan", 2), Tuple.Create("3000", "Revenue", 3), Tuple.Create("4000", "Expense", 4) })
+                foreach (var account in new[] { Tuple.Create("1000", "Cash", 1, 0m), Tuple.Create("1020", "Bank", 1, 0m), Tuple.Create("2000", "Loan", 2, 0m), Tuple.Create("3000", "Revenue", 3, 0m), Tuple.Create("4000", "Expense", 4, 0m),
+                    Tuple.Create("1030", "Bank2", 1, 1000m), Tuple.Create("2010", "Loan2", 2, 1000m) })
                     Command(manager, TzCommand.NewAccount, Row(TzTable.Account, TzAccountFilter.Code, account.Item1, TzAccountFilter.Name, account.Item2, TzAccountFilter.AccTypeFID, account.Item3,
-                        TzAccountFrnFilter.COACode, account.Item1, TzAccountFrnFilter.COAName, account.Item2), new TzDataRow(TzTable.COATreeView)).Dispose();
+                        TzAccountFilter.StartingBalance, account.Item4, TzAccountFilter.StartingBalanceFC, account.Item4, TzAccountFrnFilter.COACode, account.Item1, TzAccountFrnFilter.COAName, account.Item2), new TzDataRow(TzTable.COATreeView)).Dispose();
                 string chart = "clients/" + made["id"] + "/", year = chart + "fiscalYears/" + made["fiscalYears"].Single()["id"] + "/";
                 JToken master = Call(client, HttpMethod.Get, chart + "coas").Single();
                 Assert.Equal(("Main", true), ((string)master["name"], (bool)master["isMaster"]));
                 Call(client, HttpMethod.Get, chart + "coaviews");
-                Assert.Equal(new[] { "1000", "1020", "2000", "3000", "4000" }, Call(client, HttpMethod.Get, year + "coatreeviews").Select(i => (string)i["code"]).OrderBy(c => c));
+                Assert.Equal(new[] { "1000", "1020", "1030", "2000", "2010", "3000", "4000" }, Call(client, HttpMethod.Get, year + "coatreeviews").Select(i => (string)i["code"]).OrderBy(c => c));
                 Assert.Equal("Balance", (string)Call(client, HttpMethod.Get, chart + "accountareas").Single()["name"]);
 
                 int next = DateTime.Today.Year + 1;
@@ -413,13 +416,19 @@ namespace Obbenix.Tests.IxvaLia
                 booking = Call(client, HttpMethod.Post, first + "transactions", "{\"docDate\":\"" + (next - 1) + "-03-10\",\"postings\":[" + string.Format(posting, 2, "true", 0).Replace("50", "70") + ","
                     + string.Format(posting, 5, "true", 1).Replace("50", "20") + "," + string.Format(posting, 4, "false", 2).Replace("50", "90") + "]}");
                 booking = Call(client, HttpMethod.Post, first + "transactions", Call(client, HttpMethod.Get, first + "transactions/" + booking["id"]).ToString());
-                Assert.Equal(new[] { 0m, 120m, 50m, 90m, 20m, -50m, 170m, 50m, 0m, 0m }, balances(first).Concat(balances(year)));
+                Assert.Equal(new[] { 0m, 120m, 1000m, 50m, 1000m, 90m, 20m, -50m, 170m, 1000m, 50m, 1000m, 0m, 0m }, balances(first).Concat(balances(year)));
                 Call(client, HttpMethod.Delete, first + "transactions/" + booking["id"]);
-                Assert.Equal(new[] { 0m, 50m, 50m, 0m, 0m, -50m, 100m, 50m, 0m, 0m }, balances(first).Concat(balances(year)));
+                Assert.Equal(new[] { 0m, 50m, 1000m, 50m, 1000m, 0m, 0m, -50m, 100m, 1000m, 50m, 1000m, 0m, 0m }, balances(first).Concat(balances(year)));
+                Call(client, HttpMethod.Post, first + "transactions", "{\"docDate\":\"" + (next - 1) + "-03-10\",\"postings\":[" + string.Format(posting, 6, "true", 0) + "," + string.Format(posting, 7, "false", 1) + "]}");
+                Func<string, int, string, decimal[]> statement = (y, account, from) => Call(client, HttpMethod.Get, y + "accounts/" + account + "/statement?dateFrom=" + from + "&dateUntil=" + from.Substring(0, 4) + "-12-31")
+                    .Select(l => (decimal)l["balance"]).ToArray();
+                foreach (var account in new[] { Tuple.Create(6, 2), Tuple.Create(7, 4) })
+                    Assert.Equal(new[] { 1000m, 1050m, 1050m, 1050m, 1050m, 1050m }, statement(first, account.Item1, (next - 1) + "-01-01").Concat(new[] { balances(first)[account.Item2] })
+                        .Concat(statement(first, account.Item1, (next - 1) + "-05-01")).Concat(statement(year, account.Item1, next + "-01-01")).Concat(new[] { balances(year)[account.Item2] }));
                 foreach (var account in new[] { Tuple.Create(2, 100m), Tuple.Create(3, 50m) })
                 {
-                    JToken[] lines = Call(client, HttpMethod.Get, year + "accounts/" + account.Item1 + "/statement?dateFrom=" + next + "-01-01&dateUntil=" + next + "-12-31").ToArray();
-                    Assert.Equal((50m, account.Item2), ((decimal)lines.First()["balance"], (decimal)lines.Last()["balance"]));
+                    decimal[] lines = statement(year, account.Item1, next + "-01-01");
+                    Assert.Equal((50m, account.Item2), (lines.First(), lines.Last()));
                 }
             });
         }
