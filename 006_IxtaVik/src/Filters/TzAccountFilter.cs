@@ -81,7 +81,6 @@ namespace IxtaVik
 		[TzField("SchedulingAccount", TzFieldType.False)]
 		SchedulingAccount,
 		StartBal,
-		StartBalances,
 		[TzField("StartingBalance", TzFieldType.Decimal0)]
 		StartingBalance,
 		[TzField("StartingBalanceFC", TzFieldType.Decimal0)]

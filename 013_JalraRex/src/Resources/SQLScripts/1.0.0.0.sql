@@ -417,7 +417,6 @@ CREATE TABLE [Account] (
 	[RemoteBalance] DECIMAL(19,4) NULL,
 	[SchedulingAccount] BIT NOT NULL DEFAULT 0,
 	[StartBal] DECIMAL(19,4) NULL,
-	[StartBalances] NVARCHAR(255) NULL,
 	[StartingBalance] DECIMAL(19,4) NULL,
 	[StartingBalanceFC] DECIMAL(19,4) NULL,
 	[Type] INT NULL,
