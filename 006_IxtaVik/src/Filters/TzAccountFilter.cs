@@ -29,6 +29,8 @@ namespace IxtaVik
 		AccountTypeID = AccTypeFID,
 		tz_Type = AccTypeFID,
 		accountClassFID = AccTypeFID,
+		// The result account check and the starting balance split read the kind as Type.
+		Type = AccTypeFID,
 		accSubDescr,
 		actID,
 		All,
@@ -85,8 +87,6 @@ namespace IxtaVik
 		StartingBalance,
 		[TzField("StartingBalanceFC", TzFieldType.Decimal0)]
 		StartingBalanceFC,
-		[TzField("Type", TzFieldType.Integer0)]
-		Type,
 		[TzField("vatFID", TzFieldType.Integer1m)]
 		vatFID,
 		// The rate and unit of the account's currency (1 without one), as a money account's row gives them.

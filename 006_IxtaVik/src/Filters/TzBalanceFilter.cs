@@ -70,8 +70,6 @@ namespace IxtaVik
 		ResultCFDebitAmount,
 		tz_ResultCFDebitAmount = ResultCFDebitAmount,
 		ResultCFDebit = ResultCFDebitAmount,
-		StartingBalance,
-		StartingBalanceFC,
 		ValuatedBalance
 	}
 }

@@ -30,6 +30,8 @@ namespace IxtaVik
 		Fkey_Client = ClientFID,
 		[TzField("ClosedFlag", TzFieldType.False)]
 		ClosedFlag,
+		// The closed year, as SaveFY writes it and the bookings' checks read it.
+		IsClosed = ClosedFlag,
 		Code,
 		CURRENCYID,
 		[TzField("DateFrom", TzFieldType.Date)]
@@ -99,8 +101,6 @@ namespace IxtaVik
 		[TzField("FiskalValuation", TzFieldType.Date)]
 		FiskalValuation,
 		Instance,
-		[TzField("IsClosed", TzFieldType.False)]
-		IsClosed,
 		[TzField("IsDefault", TzFieldType.Integer0)]
 		IsDefault,
 		isDefault = IsDefault,

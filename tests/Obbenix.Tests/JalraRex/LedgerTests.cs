@@ -272,7 +272,9 @@ namespace Obbenix.Tests.JalraRex
         /// <summary>
         /// The next fiscal year 2027 (SaveFY of a new year, as the fiscal years' route sends it) follows
         /// 2026 with the asset and liability balances carried forward (Cash 207.70 debit, VAT 7.70
-        /// credit; Sales not); deleted while empty (DeleteFY), it leaves 2026 alone with its balances.
+        /// credit; Sales not). 2026 is closed (SaveFY) with Loan as its result account (Rent, an expense, is
+        /// refused) and takes no booking then; 2027 with Loan as its result account carries 2026's result,
+        /// Sales 200.00, on Loan. Deleted while empty (DeleteFY), 2027 leaves 2026 alone with its balances.
         /// The year 2028 made after it is deleted first, the session going back to 2027.
         /// </summary>
         [Fact]
@@ -287,6 +289,19 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, manager.DeleteFiscalYear(last));
                 string balances = "SELECT AccountFID, AmountDebit - AmountCredit FROM Balance WHERE FiscalYearFID = " + next.ID + " AND AmountDebit + AmountCredit <> 0 ORDER BY AccountFID";
                 Assert.Equal(new object[] { accounts["1000"], 207.70m, accounts["2200"], -7.70m }, Rows(clientDB, balances).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray).ToArray());
+                FenvaVikAPI.FiscalYear first = manager.Client.FiscalYears.Single(fy => fy.Name == "2026");
+                first[TzFiscalYearFilter.ClosedFlag].Value = true;
+                first[TzFiscalYearFilter.ResultAccountFID].Value = accounts["4000"];
+                Assert.Equal(TzCommandError.ResultAccountMustBeACostAccount, manager.SaveFiscalYear(first));
+                first[TzFiscalYearFilter.ResultAccountFID].Value = accounts["2000"];
+                Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(first));
+                Assert.Equal(TzCommandError.ExistsImportErrors, manager.SaveTransaction(Booking(new DateTime(2026, 5, 1),
+                    new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 5m, FcAmount = 5m },
+                    new FenvaVikAPI.Posting { AccountFID = accounts["3000"], Amount = 5m, FcAmount = 5m })));
+                next[TzFiscalYearFilter.ResultAccountFID].Value = accounts["2000"];
+                Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(next));
+                Assert.Equal(TzCommandError.OK, manager.LoadAccountsByDates(next.DateFrom, next.DateUntil, -1));
+                Assert.Equal(new[] { 207.70m, 200m, 7.70m, 0m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
                 Assert.Equal(TzCommandError.OK, manager.DeleteFiscalYear(next));
                 Assert.Equal(new object[] { "2026" }, Rows(clientDB, "SELECT Name FROM FiscalYear").Rows.Cast<DataRow>().Select(r => r[0]).ToArray());
                 Assert.Equal(0, Rows(clientDB, balances).Rows.Count);

@@ -330,7 +330,6 @@ CREATE TABLE [FiscalYear] (
 	[FiskalValuation] DATETIME NULL,
 	[fyBudgetFID] INT NULL,
 	[Instance] NVARCHAR(255) NULL,
-	[IsClosed] BIT NOT NULL DEFAULT 0,
 	[IsDefault] INT NULL,
 	[ModifiedAt] DATETIME NULL,
 	[ModifiedBy] NVARCHAR(255) NULL,
@@ -419,7 +418,6 @@ CREATE TABLE [Account] (
 	[StartBal] DECIMAL(19,4) NULL,
 	[StartingBalance] DECIMAL(19,4) NULL,
 	[StartingBalanceFC] DECIMAL(19,4) NULL,
-	[Type] INT NULL,
 	[vatFID] INT NULL
 )
 GO
@@ -513,8 +511,6 @@ CREATE TABLE [Balance] (
 	[OpenedBalance] DECIMAL(19,4) NULL,
 	[ResultCFCreditAmount] DECIMAL(19,4) NULL,
 	[ResultCFDebitAmount] DECIMAL(19,4) NULL,
-	[StartingBalance] DECIMAL(19,4) NULL,
-	[StartingBalanceFC] DECIMAL(19,4) NULL,
 	[ValuatedBalance] DECIMAL(19,4) NULL
 )
 GO
