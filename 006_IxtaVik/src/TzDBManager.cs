@@ -450,7 +450,8 @@ namespace IxtaVik
 		{
 			SqlBuilder sql = new SqlBuilder();
 			string alias = TableName;
-			List<Enum> columns = Distinct(plain).ToList();
+			// The markers All, Empty and None of a filter (SelFlt |= X.All takes them too) are no columns.
+			List<Enum> columns = Distinct(plain).Where(f => !TzFilter.IsMarker(f)).ToList();
 			// Every member of the filter: all columns of the table, as the table has them.
 			bool all = allColumns && tableInfo.FilterType != null && Enum.GetValues(tableInfo.FilterType).Cast<Enum>().All(f => selFlt.Contains(f));
 			if (all)

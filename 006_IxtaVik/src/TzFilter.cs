@@ -154,6 +154,15 @@ namespace IxtaVik
 			return Type.GetTypeCode(value.GetType()) == TypeCode.UInt64 ? Convert.ToUInt64(value) : unchecked((ulong)Convert.ToInt64(value));
 		}
 
+		/// <summary>A member named All, Empty or None that is no other member's spelling: it marks a set, no column.</summary>
+		internal static bool IsMarker(Enum value)
+		{
+			return markers.GetOrAdd(value, v => new[] { "All", "Empty", "None" }.Contains(v.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+				.First(f => v.Equals(f.GetValue(null))).Name, StringComparer.OrdinalIgnoreCase));
+		}
+
+		private static readonly System.Collections.Concurrent.ConcurrentDictionary<Enum, bool> markers = new System.Collections.Concurrent.ConcurrentDictionary<Enum, bool>();
+
 		private static bool IsMember(Enum value, string name)
 		{
 			Type type = value.GetType();

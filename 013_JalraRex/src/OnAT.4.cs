@@ -269,6 +269,9 @@ namespace JalraRex
 					aDBManager.Table = TzTable.Posting;
 					aDBManager.UpdFlt = aDBManager.UpdFlt.Empty | TzPostingFilter.reversedDebit;
 					aDBManager.DataRow[TzPostingFilter.reversedDebit].Value = true;
+					aDBManager.Criteria.Add(TzPostingFilter.ID, TzSQLOperator.Equal, aPosting.PKey.IntValue, true);
+					aError = aDBManager.dbUpdate();
+					if (aError != TzCommandError.Ok) return aError;
 
 					if (aVATConvertionTable != null && aPosting[TzPostingFilter.Fkey_VAT].IntValue != -1)
 					{

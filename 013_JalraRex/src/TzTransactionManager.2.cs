@@ -1044,6 +1044,11 @@ namespace JalraRex
 				Guid linkedTransGuid = tlRow[TzTransactionLinkFilter.LinkedTransactionFID].GuidValue;
 				bool saveTransaction = true;
 
+				// A local import (a reversal) links to the stored transaction it names as well.
+				foreach (Guid stored in new[] { originTransGuid, linkedTransGuid })
+					if (parent.IsLocal && !hashTransactions.ContainsKey(stored) && IsStoredTransaction(stored))
+						hashTransactions[stored] = stored;
+
 				bool originTransImported = hashTransactions.ContainsKey(originTransGuid);
 				bool linkedTransImported = hashTransactions.ContainsKey(linkedTransGuid);
 

@@ -708,6 +708,14 @@ namespace JalraRex
         /// Updates only the rows whose flag differs from the target, so calling this again changes
         /// nothing.
         /// </summary>
+        private bool IsStoredTransaction(Guid transactionID)
+        {
+            int count = 0;
+            dbm.Table = TzTable.Transaction;
+            dbm.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.Equal, transactionID, true);
+            return dbm.dbCount(out count) == TzCommandError.None && count > 0;
+        }
+
         private TzCommandError SetPostingsVisibility(Guid transactionFID, bool isInvisible)
         {
             TzCommandError result = TzCommandError.noError;

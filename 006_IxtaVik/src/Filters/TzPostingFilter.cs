@@ -37,6 +37,8 @@ namespace IxtaVik
 		All,
 		[TzField("Amount", TzFieldType.Decimal0)]
 		Amount,
+		// The reversal without swapped sides (OnAT.bllReverseTransaction) negates the booked amounts by these names.
+		localNetAmount = Amount,
 		AMOUNT = Amount,
 		amount = Amount,
 		PostingMoneyAmount = Amount,
@@ -174,6 +176,7 @@ namespace IxtaVik
 		[TzField("FCAmount", TzFieldType.Decimal0)]
 		FCAmount,
 		FcAmount = FCAmount,
+		sourceNetCurrencyAmount = FCAmount,
 		fcAmount = FCAmount,
 		AmountFC = FCAmount,
 		amountFC = FCAmount,
@@ -245,10 +248,6 @@ namespace IxtaVik
 		LngxType,
 		[TzField("LocalCurrencyAmount", TzFieldType.Decimal0)]
 		LocalCurrencyAmount,
-		[TzField("localGrossAmount", TzFieldType.Decimal0)]
-		localGrossAmount,
-		[TzField("localNetAmount", TzFieldType.Decimal0)]
-		localNetAmount,
 		[TzField("LockFlag", TzFieldType.False)]
 		LockFlag,
 		[TzField("LodgementFID", TzFieldType.Integer1m)]
@@ -338,8 +337,6 @@ namespace IxtaVik
 		Sapf,
 		sequence,
 		shouldNeverBeVisible,
-		[TzField("sourceNetCurrencyAmount", TzFieldType.Decimal0)]
-		sourceNetCurrencyAmount,
 		[TzField("SummaryType_FID", TzFieldType.Integer1m)]
 		SummaryType_FID,
 		Tag,
@@ -390,6 +387,7 @@ namespace IxtaVik
 		VATAmount,
 		VATAMOUNT = VATAmount,
 		VatAmount = VATAmount,
+		localGrossAmount = VATAmount,
 		VATCalculationMode,
 		VATCode,
 		VatCode = VATCode,

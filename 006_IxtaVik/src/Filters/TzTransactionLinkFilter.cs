@@ -3,10 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.TransactionLink)]
 	public enum TzTransactionLinkFilter
 	{
-		[TzField("TransactionLinkID", TzFieldType.Integer1m)]
+		// The link's key is a Guid, as the import reads it (TzTransactionManager: tlRow.Guid).
+		[TzField("TransactionLinkID", TzFieldType.Guid)]
 		ID,
 		All,
-		Fkey_Transaction,
 		FromTransactionFID,
 		[TzField("FromTransactionID", TzFieldType.Guid)]
 		FromTransactionID,
@@ -16,15 +16,16 @@ namespace IxtaVik
 		GuidTrRight,
 		[TzField("LinkedTransactionFID", TzFieldType.Guid)]
 		LinkedTransactionFID,
+		linkTransactionFID = LinkedTransactionFID,
+		// A reversal's link (OnAT.bllReverseTransaction): the booking reversed (Fkey_Transaction) and its reversal.
+		ReversedTransaction = LinkedTransactionFID,
 		linkID,
-		[TzField("linkTransactionFID", TzFieldType.Guid)]
-		linkTransactionFID,
 		[TzField("LinkTransactionGuid", TzFieldType.Guid)]
 		LinkTransactionGuid,
 		[TzField("OriginTransactionFID", TzFieldType.Guid)]
 		OriginTransactionFID,
 		originTransactionFID = OriginTransactionFID,
-		ReversedTransaction,
+		Fkey_Transaction = OriginTransactionFID,
 		ToTransactionFID,
 		[TzField("ToTransactionID", TzFieldType.Guid)]
 		ToTransactionID,

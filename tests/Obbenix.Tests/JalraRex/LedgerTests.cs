@@ -144,7 +144,8 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// The chart's accounts are listed (GetAccounts) and stand in the chart's tree with their
-        /// codes (GetCOATree); an account without a code is refused.
+        /// codes (GetCOATree), the chart among the client's charts (GetCoa); an account without a
+        /// code is refused.
         /// </summary>
         [Fact]
         public void ChartWithAccounts()
@@ -156,6 +157,11 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, manager.LoadCOATree());
                 Assert.Equal("Main", manager.COAs.Single().Name);
                 Assert.Equal(new[] { "1000", "2000", "2200", "3000", "4000" }, manager.COAs.Single().TreeItems.Select(i => i.Code).OrderBy(c => c).ToArray());
+                using (TzQuery reply = Send(manager, TzCommand.GetCoa))
+                {
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                    Assert.Equal("Main", reply.DS.Tables["COA"].Rows.Cast<DataRow>().Single()["Name"]);
+                }
                 using (TzQuery reply = NewAccount(manager, "", "No code", 4))
                     Assert.Equal(TzCommandError.CheckInput_ColumnStringSymbols, reply.Result);
             });
@@ -319,28 +325,40 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// The reversal of the single booking (ReverseTransaction, debit and credit swapped) is booked
-        /// the day after it with the next number, Cash credited and Sales debited 100.00, and takes
-        /// the booking out of the balances.
+        /// the day after it with the next number, Cash credited and Sales debited 100.00; the split
+        /// booking's reversal without swapping books its amounts negated on the same sides (VAT too).
+        /// Both take their booking out of the balances, are linked to it (TransactionLink) and leave
+        /// every posting marked reversed.
         /// </summary>
         [Fact]
         public void ReversalSwapsTheBooking()
         {
             WithPostings((manager, accounts, bookings, clientDB) =>
             {
-                using (TzQuery query = new TzQuery(TzCommand.ReverseTransaction))
+                Func<bool, string[]> reverse = swapDebit =>
                 {
-                    query.DS.Tables.Add(Input("Transaction", "transactionID", bookings[0].ID));
-                    query.DS.Tables.Add(Input("ReverseFilter", "swapDebit", true, "useCustomText", false, "customText", "", "docGroup", ""));
-                    using (TzQuery reply = manager.ProcessQuery(query, false))
-                        Assert.Equal(TzCommandError.OK, reply.Result);
-                }
-                Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
-                FenvaVikAPI.Transaction reversal = manager.Transactions.Single(t => t.ID != bookings[0].ID && t.ID != bookings[1].ID);
-                Assert.Equal(new DateTime(2026, 2, 11), reversal.DocDate);
-                Assert.Equal(3, reversal.DocNum);
-                Assert.Equal(new[] { "1000 C 100", "3000 D 100" }, reversal.Postings.Select(p => accounts.Single(a => a.Value == p.AccountFID).Key + (p.IsDebit ? " D " : " C ") + p.Amount.ToString("0.##")).OrderBy(p => p).ToArray());
+                    FenvaVikAPI.Transaction booking = bookings[swapDebit ? 0 : 1];
+                    using (TzQuery query = new TzQuery(TzCommand.ReverseTransaction))
+                    {
+                        query.DS.Tables.Add(Input("Transaction", "transactionID", booking.ID));
+                        query.DS.Tables.Add(Input("ReverseFilter", "swapDebit", swapDebit, "useCustomText", false, "customText", "", "docGroup", ""));
+                        using (TzQuery reply = manager.ProcessQuery(query, false))
+                            Assert.Equal(TzCommandError.OK, reply.Result);
+                    }
+                    Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
+                    FenvaVikAPI.Transaction reversal = manager.Transactions.Single(t => t.DocNum == (swapDebit ? 3 : 4));
+                    Assert.Equal(booking.DocDate.AddDays(1), reversal.DocDate);
+                    Assert.Equal(booking.ID + ">" + reversal.ID, Rows(clientDB, "SELECT OriginTransactionFID, LinkedTransactionFID FROM TransactionLink").Rows.Cast<DataRow>().Select(r => r[0] + ">" + r[1]).Last());
+                    return reversal.Postings.Select(p => accounts.Single(a => a.Value == p.AccountFID).Key + (p.IsDebit ? " D " : " C ") + p.Amount.ToString("0.##")).OrderBy(p => p).ToArray();
+                };
+                Assert.Equal(new[] { "1000 C 100", "3000 D 100" }, reverse(true));
                 Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
                 Assert.Equal(new[] { 107.70m, 0m, 7.70m, 100m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
+                Assert.Equal(new[] { "1000 D -107.7", "3000 C -50", "3000 C -50" }, reverse(false));
+                manager.ResetBalancesCache();
+                Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
+                Assert.Equal(new[] { 0m, 0m, 0m, 0m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
+                Assert.Equal(0, Rows(clientDB, "SELECT PostingID FROM Posting WHERE reversedDebit = 0").Rows.Count);
             });
         }
 
