@@ -152,6 +152,8 @@ namespace IxtaVik
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)]
 		LogoutCommand,
 		NETLogin,
+		// The server asks the client for a client's pass key; the session waits for it as under NETLogin.
+		VerifyClientPass = NETLogin,
 		NewInstance,
 		PDBChange,
 		PFileDownload,
@@ -209,7 +211,6 @@ namespace IxtaVik
 		UpdateInstance,
 		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Select)]
 		VatGet,
-		VerifyClientPass,
 		// The commands of the server's handlers: command X is handled by TzNetClient.bllX.
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		ChangeProfile,
@@ -272,6 +273,7 @@ namespace IxtaVik
 		ExportClient,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		FindLocalization,
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None)]
 		GeneratePasskey,
 		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Select)]
 		GetAccArea,
@@ -395,6 +397,7 @@ namespace IxtaVik
 		SetCOACounter,
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		SetClientPass,
+		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Update, true, true)]
 		SetDefault,
 		SetInstanceSettings,
 		SetPassword,

@@ -178,6 +178,8 @@ namespace IxtaVik
 		ClientNotFound,
 		clNoLicence,
 		clVerify,
+		// The command waits for the client's pass key (clVerify): it runs again with the key.
+		VerifyClientPassNotVerified = clVerify,
 		cmd_Error,
 		cmdCLIENT_FORBIDDEN,
 		cmdDB_RECORD_NOT_FOUND,
@@ -762,7 +764,7 @@ namespace IxtaVik
 		VATReportMissingVatCode,
 		vatSimplifiedConflict,
 		VerifyClientPassNotSent,
-		VerifyClientPassNotVerified,
+
 		warning_InvoiceNumChanged,
 		warning_InvoiceTransactionMissing,
 		warning_NotExportedBanklinkTransaction,

@@ -77,7 +77,20 @@ namespace IxtaVik
 		public DateTime DateTimeValue { get { return Raw == null ? DateTime.MinValue : Convert.ToDateTime(Raw); } }
 		public DateTime DateValue { get { return DateTimeValue; } }
 		public Guid GuidValue { get { return Raw == null ? Guid.Empty : Raw is Guid ? (Guid)Raw : new Guid(Raw.ToString()); } }
-		public byte[] BytesValue { get { return Raw as byte[]; } }
+		/// <summary>The cell's bytes; a text cell holds them as base64 (as the master database's rows keep a salt or config).</summary>
+		public byte[] BytesValue { get { return Raw as byte[] ?? (Raw is string ? FromBase64((string)Raw) : null); } }
+
+		private static byte[] FromBase64(string text)
+		{
+			try
+			{
+				return Convert.FromBase64String(text);
+			}
+			catch (FormatException)
+			{
+				return null;
+			}
+		}
 		public string StringValue { get { return Raw == null ? string.Empty : Convert.ToString(Raw); } }
 		public string StrValue { get { return StringValue; } }
 		public string StringTrimValue { get { return StringValue.Trim(); } }

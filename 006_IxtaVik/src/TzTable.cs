@@ -185,7 +185,6 @@ namespace IxtaVik
 		TzDebtor = Debtor,
 		tz_Debtor = Debtor,
 		Debtor = ceDebtor,
-		DEFAULT,
 		tz_DefaultText,
 		DefaultText = tz_DefaultText,
 		TzDepreciation,
@@ -275,6 +274,8 @@ namespace IxtaVik
 		Printer = IsDefault,
 		Config = IsDefault,
 		MasterData = IsDefault,
+		// The client's defaults, as SetDefault names them.
+		DEFAULT = IS_Default,
 		IsDefault = IS_Default,
 		Kci_Account,
 		Kci_Client,

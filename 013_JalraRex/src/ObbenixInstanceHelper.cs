@@ -107,24 +107,14 @@ namespace JalraRex
 			}
 		}
 
+		/// <summary>Drops the database through SMO, as the database page's deletion does (DBDelete).</summary>
 		private static void DropDatabase(ObbenixDB db)
 		{
-			SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
-			builder.DataSource = db.Instance;
-			builder.InitialCatalog = "master";
-			builder.IntegratedSecurity = db.SSPI;
-			if (!db.SSPI)
+			using (TzSQLManager sqlManager = new TzSQLManager())
 			{
-				builder.UserID = db.Login;
-				builder.Password = db.Password;
-			}
-			using (SqlConnection connection = new SqlConnection(builder.ConnectionString))
-			using (SqlCommand command = connection.CreateCommand())
-			{
-				connection.Open();
-				command.CommandText = "DECLARE @sql nvarchar(max) = N'DROP DATABASE ' + QUOTENAME(@name); EXEC (@sql)";
-				command.Parameters.AddWithValue("@name", db.Database);
-				command.ExecuteNonQuery();
+				string msg = sqlManager.Connect(db.Instance, db.SSPI, db.Login, db.Password) ?? sqlManager.DeleteDB(db.Database);
+				if (msg != null)
+					throw new InvalidOperationException(msg);
 			}
 		}
 

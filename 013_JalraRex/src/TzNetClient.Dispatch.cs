@@ -66,7 +66,8 @@ namespace JalraRex
 			{
 				if (sqlHelper == null)
 					sqlHelper = new TzSQLHelper(this);
-				result = CheckCommand();
+				// A command run again after the verification it waited for (clVerify) failed: timed out or cancelled.
+				result = err != TzCommandError.SUCCESS ? err : CheckCommand();
 				if (result == TzCommandError.tzNOR)
 				{
 					bool withSql = commandInfo.IsSqlConnection && isLogined;
@@ -110,11 +111,14 @@ namespace JalraRex
 				TzServer.LogException("TzNetClient.ProcessMethod", exc, true);
 				result = TzCommandError.tzServerSysError;
 			}
+			// The command waits for the client's answer (a client's pass key): the session's thread runs it again then.
+			err = result;
+			if (result == TzCommandError.clVerify)
+				return;
 			cmdInfo.cmdResult = result;
 			cmdInfo.endTime = DateTime.Now;
 			if (!isSysLogin)
 				server2.SendCmdInfoToSysSessions(cmdInfo);
-			err = result;
 			TzQuery sendQuery = _sendQuery;
 			sendQuery.Result = result;
 			sendQuery.Empty = sendQuery.DS.Tables.Count == 0;

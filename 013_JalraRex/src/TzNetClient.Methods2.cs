@@ -530,7 +530,7 @@ namespace JalraRex
       dBM.Table = TzTable.CLIENT;
       dBM.DataRow[TzClientFilter.LASTVERIFYVERSION].Value = TzUtils.GetFileVersion();
       dBM.UpdFlt = dBM.UpdFlt.Empty | TzClientFilter.LASTVERIFYVERSION;
-      dBM.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.EQUAL, ClientID, true);
+      dBM.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.EQUAL, ClientGUID, true);
       error = dBM.dbUpdate();
       if (error != TzCommandError.NONE) return error;
 
@@ -547,7 +547,7 @@ namespace JalraRex
         | TzClientFrnFilter.DBVERSION
         | TzClientFrnFilter.INSTANCE);
 
-      dBM.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.EQUAL, ClientID, true);
+      dBM.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.EQUAL, ClientGUID, true);
       error = dBM.dbSelect(out TzDataTable dtClient);
       if (error != TzCommandError.NONE) return error;
 
@@ -642,7 +642,7 @@ namespace JalraRex
         dbMgr.UpdFlt |= TzClientFilter.CLIENTVERSION;
         dbMgr.DataRow[TzClientFilter.CLIENTVERSION].Value = TzUtils.GetFileVersion();
         dbMgr.DataRow[TzClientFilter.CLIENTCREATIONDATE].Value = DateTime.Now;
-        dbMgr.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.EQUAL, classDM.clientID, true);
+        dbMgr.Criteria.Add(TzClientFilter.ID, TzSQLOperator.EQUAL, classDM.clientID, true);
         error = dbMgr.dbUpdate();
         if (error != TzCommandError.NONE) return error;
       }
@@ -679,7 +679,7 @@ namespace JalraRex
       dbMgr.UpdFlt = dbMgr.UpdFlt.Empty | TzClientFilter.CHANGEUSERID;
       dbMgr.UpdFlt |= TzClientFilter.CHANGEDATETIME;
       dbMgr.UpdFlt |= TzClientFilter.PASS;
-      dbMgr.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.EQUAL, clientID, true);
+      dbMgr.Criteria.Add(TzClientFilter.GUID, TzSQLOperator.EQUAL, clientGUID, true);
       error = dbMgr.dbUpdate();
       if (error != TzCommandError.NONE) return error;
 

@@ -111,9 +111,10 @@ namespace IxtaVik
 		FN_Name = Name,
 		[TzField("Name1", TzFieldType.String)]
 		Name1,
-		PASS,
 		[TzField("PassKey", TzFieldType.String)]
 		PassKey,
+		// The client's pass key, as SetClientPass writes it and the choice of the client (VerifyClientPass) reads it.
+		PASS = PassKey,
 		Password,
 		person,
 		Program,
