@@ -164,7 +164,6 @@ CREATE TABLE [Client] (
 	[modifyDate] DATETIME NULL,
 	[Name] NVARCHAR(255) NULL,
 	[Name1] NVARCHAR(255) NULL,
-	[PASS] NVARCHAR(255) NULL,
 	[PassKey] NVARCHAR(255) NULL,
 	[Password] NVARCHAR(255) NULL,
 	[person] NVARCHAR(255) NULL,
@@ -330,7 +329,6 @@ CREATE TABLE [FiscalYear] (
 	[FiskalValuation] DATETIME NULL,
 	[fyBudgetFID] INT NULL,
 	[Instance] NVARCHAR(255) NULL,
-	[IsClosed] BIT NOT NULL DEFAULT 0,
 	[IsDefault] INT NULL,
 	[ModifiedAt] DATETIME NULL,
 	[ModifiedBy] NVARCHAR(255) NULL,
@@ -419,7 +417,6 @@ CREATE TABLE [Account] (
 	[StartBal] DECIMAL(19,4) NULL,
 	[StartingBalance] DECIMAL(19,4) NULL,
 	[StartingBalanceFC] DECIMAL(19,4) NULL,
-	[Type] INT NULL,
 	[vatFID] INT NULL
 )
 GO
@@ -513,8 +510,6 @@ CREATE TABLE [Balance] (
 	[OpenedBalance] DECIMAL(19,4) NULL,
 	[ResultCFCreditAmount] DECIMAL(19,4) NULL,
 	[ResultCFDebitAmount] DECIMAL(19,4) NULL,
-	[StartingBalance] DECIMAL(19,4) NULL,
-	[StartingBalanceFC] DECIMAL(19,4) NULL,
 	[ValuatedBalance] DECIMAL(19,4) NULL
 )
 GO
@@ -2025,8 +2020,6 @@ CREATE TABLE [Posting] (
 	[linkID] INT NULL,
 	[LngxType] NVARCHAR(255) NULL,
 	[LocalCurrencyAmount] DECIMAL(19,4) NULL,
-	[localGrossAmount] DECIMAL(19,4) NULL,
-	[localNetAmount] DECIMAL(19,4) NULL,
 	[LockFlag] BIT NOT NULL DEFAULT 0,
 	[LodgementFID] INT NULL,
 	[MainAccountFID] INT NULL,
@@ -2081,7 +2074,6 @@ CREATE TABLE [Posting] (
 	[Sapf] NVARCHAR(255) NULL,
 	[sequence] NVARCHAR(255) NULL,
 	[shouldNeverBeVisible] NVARCHAR(255) NULL,
-	[sourceNetCurrencyAmount] DECIMAL(19,4) NULL,
 	[SummaryType_FID] INT NULL,
 	[Tag] NVARCHAR(255) NULL,
 	[TaxCodeFID] INT NULL,
@@ -2464,18 +2456,15 @@ GO
 
 IF OBJECT_ID(N'TransactionLink') IS NULL
 CREATE TABLE [TransactionLink] (
-	[TransactionLinkID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Fkey_Transaction] NVARCHAR(255) NULL,
+	[TransactionLinkID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[FromTransactionFID] INT NULL,
 	[FromTransactionID] UNIQUEIDENTIFIER NULL,
 	[GuidTrLeft] UNIQUEIDENTIFIER NULL,
 	[GuidTrRight] UNIQUEIDENTIFIER NULL,
 	[LinkedTransactionFID] UNIQUEIDENTIFIER NULL,
 	[linkID] INT NULL,
-	[linkTransactionFID] UNIQUEIDENTIFIER NULL,
 	[LinkTransactionGuid] UNIQUEIDENTIFIER NULL,
 	[OriginTransactionFID] UNIQUEIDENTIFIER NULL,
-	[ReversedTransaction] NVARCHAR(255) NULL,
 	[ToTransactionFID] INT NULL,
 	[ToTransactionID] UNIQUEIDENTIFIER NULL,
 	[TransactionFID] UNIQUEIDENTIFIER NULL,
