@@ -27,13 +27,15 @@ namespace IxtaVik
 		None,
 		Payment,
 		PaymentOrder,
-		PostingIn,
 		Purchase,
 		// A payment of one party's invoices (a manual payment, as the payments' list takes it) and
 		// one of several parties' (a collective one), as the payments' import takes them.
 		Standard = CashIn,
 		Sales = CashIn,
 		Multiple = CashOut,
-		Collective = CashOut
+		Collective = CashOut,
+		// An incoming payment to a bank account (SavePayment; PreparePayment's incoming one, as a bank's
+		// camt.054 is booked): the import's CashIn payment.
+		PostingIn = CashIn
 	}
 }
