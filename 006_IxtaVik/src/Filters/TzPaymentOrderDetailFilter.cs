@@ -11,7 +11,6 @@ namespace IxtaVik
 		PositionNumber = DispatchNumber,
 		[TzField("GiroParticipationNumber", TzFieldType.Integer0)]
 		GiroParticipationNumber,
-		ParentID,
 		[TzField("PaymentID", TzFieldType.Guid)]
 		PaymentID,
 		// The detail's payment, as the payments' import (OrderID) and the order's import (its run, PaymentRunDetailFID) read it.
@@ -21,6 +20,8 @@ namespace IxtaVik
 		PaymentOrderID,
 		// The detail's order, as the order's import finds its details by it.
 		PaymentOrderFID = PaymentOrderID,
+		// The detail's order, as the status report's sync, SetOrderState, GetSyncOrders and DeletePaymentOrder find an order's details by it.
+		ParentID = PaymentOrderID,
 		State,
 		StateMessage
 	}

@@ -11,11 +11,12 @@ namespace IxtaVik
 		FiscalYearFID,
 		[TzField("ID", TzFieldType.Guid)]
 		ID,
-		ParentID,
 		PaymentOrderFID,
 		// The order of the transaction's detail.
 		[TzReference("PaymentOrderID", TzPaymentOrderTransactionFilter.PaymentOrderDetailID, TzPaymentOrderDetailFilter.PaymentOrderID)]
 		PaymentOrderID,
+		// The order of the transaction's detail, as the status report's sync, SetOrderState and DeletePaymentOrder find an order's transactions by it.
+		ParentID = PaymentOrderID,
 		PaymentRunFID,
 		SPaymentFID
 	}

@@ -65,8 +65,8 @@ namespace ZALVILIX
 		}
 
 		/// <summary>
-		/// Creates the manager for an XML text by its root namespace. Text that is no XML or of no
-		/// known format gives null.
+		/// Creates the manager for an XML text by its root namespace. Text that is no XML, of no
+		/// known format or not of its format's schema gives null.
 		/// </summary>
 		public static DocumentManager CreateXmlDocumentManger(string xml)
 		{
@@ -85,7 +85,16 @@ namespace ZALVILIX
 				return null;
 			ConstructorInfo constructor = managerType.GetConstructors().First(c => c.GetParameters().Length == 1 && !typeof(IParty).IsAssignableFrom(c.GetParameters()[0].ParameterType));
 			Type documentType = constructor.GetParameters()[0].ParameterType;
-			object document = documentType.IsInstanceOfType(xmlDocument) ? xmlDocument : GetSerializer(documentType).Deserialize(new XmlNodeReader(xmlDocument));
+			object document;
+			try
+			{
+				document = documentType.IsInstanceOfType(xmlDocument) ? xmlDocument : GetSerializer(documentType).Deserialize(new XmlNodeReader(xmlDocument));
+			}
+			catch (InvalidOperationException)
+			{
+				// XML its schema does not take (e.g. an unknown status code), as the serializer reports it.
+				return null;
+			}
 			return (DocumentManager)constructor.Invoke(new[] { document });
 		}
 

@@ -90,7 +90,7 @@ namespace ZALVILIX
 		/// <summary>
 		/// Takes in a later report on the same original message: its stated group status and
 		/// reason replace these, and its payments and transactions replace the ones with the same
-		/// ids or are added.
+		/// ids or are added; a payment reported again takes the status of all its transactions.
 		/// </summary>
 		public void Merge(pain_002_001Manager other)
 		{
@@ -110,6 +110,10 @@ namespace ZALVILIX
 				OriginalPaymentInformation merged = new OriginalPaymentInformation() { OrgnlPmtInfId = payment.OrgnlPmtInfId, PmtInfSts = payment.PmtInfSts, StatusReason = payment.StatusReason };
 				merged.TxInfAndSts.AddRange(known.TxInfAndSts.Where(t => !payment.TxInfAndSts.Any(n => n.OrgnlEndToEndId == t.OrgnlEndToEndId)));
 				merged.TxInfAndSts.AddRange(payment.TxInfAndSts);
+				// A later report that lists transactions gave the payment the status of those alone: it is
+				// the status of all its transactions known now.
+				if (payment.TxInfAndSts.Count > 0)
+					merged.PmtInfSts = Combine(merged.TxInfAndSts.Select(t => t.TxSts), payment.PmtInfSts);
 				PaymentsInformation[PaymentsInformation.IndexOf(known)] = merged;
 			}
 			UpdateGroupStatus();

@@ -293,7 +293,7 @@ namespace Obbenix.Tests.JalraRex
             });
         }
 
-        private static DataTable Rows(ObbenixDB db, string sql)
+        internal static DataTable Rows(ObbenixDB db, string sql)
         {
             var cs = new SqlConnectionStringBuilder { DataSource = db.Instance, InitialCatalog = db.Database, UserID = db.Login, Password = db.Password, Pooling = false };
             DataTable table = new DataTable();

@@ -24,6 +24,17 @@ namespace Obbenix.Tests.Receivables
 <NtryDtls><TxDtls><Amt Ccy=""CHF"">200.00</Amt><CdtDbtInd>CRDT</CdtDbtInd><RmtInf><Strd><CdtrRefInf><Ref>210000000003139471430009025</Ref></CdtrRefInf></Strd></RmtInf></TxDtls></NtryDtls></Ntry>
 </Ntfctn></BkToCstmrDbtCdtNtfctn></Document>";
 
+        /// <summary>The client's bank account at PostFinance on 1020, a money account (which no command sets).</summary>
+        private static BankAccount MainBank(TelneZaClient.TzClientManager manager, ObbenixDB clientDB)
+        {
+            var bank = new Bank { Name = "PostFinance", Swift = "POFICHBEXXX" };
+            Assert.Equal(TzCommandError.OK, manager.SaveBank(bank));
+            var bankAccount = new BankAccount { Name = "Main bank", Iban = "CH4431999123000889012", AccountFID = Books.Bank, BankFID = bank.ID };
+            Assert.Equal(TzCommandError.OK, manager.SaveBankAccount(bankAccount));
+            Books.Run(clientDB, "UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank", new SqlParameter("@bank", Books.Bank));
+            return bankAccount;
+        }
+
         /// <summary>
         /// ParseBankPayment reads the camt.054 file into debtor payments of the booking date whose
         /// details pay 1,077.00 and 200.00 of the debtor invoices found by their references; the
@@ -37,11 +48,7 @@ namespace Obbenix.Tests.Receivables
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 Books.Seed(manager, clientDB);
-                var bank = new Bank { Name = "PostFinance", Swift = "POFICHBEXXX" };
-                Assert.Equal(TzCommandError.OK, manager.SaveBank(bank));
-                var bankAccount = new BankAccount { Name = "Main bank", Iban = "CH4431999123000889012", AccountFID = Books.Bank, BankFID = bank.ID };
-                Assert.Equal(TzCommandError.OK, manager.SaveBankAccount(bankAccount));
-                Books.Run(clientDB, "UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank", new SqlParameter("@bank", Books.Bank));
+                BankAccount bankAccount = MainBank(manager, clientDB);
                 Party party = Books.Party(manager, "Muster AG");
                 Invoice sales = Books.Invoice(manager, party, true, 1077m, new DateTime(2026, 3, 2), "210000000003139471430009017");
                 Invoice second = Books.Invoice(manager, party, true, 538.5m, new DateTime(2026, 3, 3), "210000000003139471430009025");
@@ -74,8 +81,25 @@ namespace Obbenix.Tests.Receivables
         }
 
         /// <summary>
-        /// The bank's pain.002 status report of a pain.001 payment order (SavePaymentOrder) is read
-        /// back against it (SyncPaymentOrder): the order takes the report's group status.
+        /// A pain.002 status report of the order (as SyncPaymentOrder reads it) of a creditor payment run of
+        /// 215.40 and 99.90 (one payment of two transfers: its detail 1, transactions 1-1 and 1-2).
+        /// </summary>
+        private static string Pain002(string orderID, string groupStatus, string payment) =>
+            @"<?xml version=""1.0"" encoding=""UTF-8""?><Document xmlns=""urn:iso:std:iso:20022:tech:xsd:pain.002.001.03""><CstmrPmtStsRpt>"
+            + "<GrpHdr><MsgId>STS-1</MsgId><CreDtTm>2026-04-02T08:00:00</CreDtTm></GrpHdr><OrgnlGrpInfAndSts><OrgnlMsgId>" + orderID + "</OrgnlMsgId><OrgnlMsgNmId>pain.001.001.03.ch.02</OrgnlMsgNmId>"
+            + groupStatus + "</OrgnlGrpInfAndSts><OrgnlPmtInfAndSts><OrgnlPmtInfId>" + orderID + "-1</OrgnlPmtInfId>" + payment + "</OrgnlPmtInfAndSts></CstmrPmtStsRpt></Document>";
+
+        private static string Transaction(string orderID, int number, string status, string reason = "") =>
+            "<TxInfAndSts><OrgnlEndToEndId>" + orderID + "-1-" + number + "</OrgnlEndToEndId><TxSts>" + status + "</TxSts>" + reason + "</TxInfAndSts>";
+
+        /// <summary>
+        /// The bank's pain.002 status reports of a pain.001 payment order (a creditor payment run of two
+        /// invoices, CreatePaymentOrder) read back against it (SyncPaymentOrder, as many reports as the
+        /// screen sends at once): one transaction accepted and one rejected sets the order's group status,
+        /// its detail's payment status and each transaction's status and reason, and the order keeps its
+        /// detail and transactions; a later report of transaction 1-1 alone, settled, merged with the
+        /// first leaves the payment partly accepted and 1-2 rejected; a report with an unknown status is
+        /// passed over as a malformed file is, and changes nothing.
         /// </summary>
         [Fact]
         public void Pain002ReadBackAgainstItsOrder()
@@ -83,28 +107,28 @@ namespace Obbenix.Tests.Receivables
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 Books.Seed(manager, clientDB);
-                var order = new DataTable("PaymentOrder");
-                order.Columns.Add("paymentOrderID", typeof(Guid));
-                order.Columns.Add("text", typeof(string));
-                order.Columns.Add("orderSettings", typeof(string));
-                order.Rows.Add(Guid.Empty, "Creditors April", PaymentOrderSettingsManager.SettingsToString(new PayblesOrderSettings_Pain001()));
-                var payments = new DataTable("Payment");
-                payments.Columns.Add("paymentID", typeof(Guid));
-                Books.Send(manager, TzCommand.SavePaymentOrder, order, payments);
-
+                BankAccount bankAccount = MainBank(manager, clientDB);
+                Invoice first = Books.Invoice(manager, Books.Party(manager, "Muster AG"), false, 215.4m, new DateTime(2026, 3, 3));
+                Invoice second = Books.Invoice(manager, Books.Party(manager, "Beispiel GmbH"), false, 99.9m, new DateTime(2026, 3, 5));
+                Books.Run(clientDB, "UPDATE Party SET Address1 = 'Seestrasse 1', Zip = '8000', City = 'Zurich'; UPDATE PayMethod SET payTypeFID = @postCheque, accountNum = IBAN WHERE AccountFID = @creditors",
+                    new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Books.Creditors));
+                Books.PaymentOrder(manager, Books.PaymentRun(manager, TzPersonRole.Creditor, new DateTime(2026, 4, 1), bankAccount.ID, first, second), "Creditors April", new PayblesOrderSettings_Pain001());
                 string orderID = TzPaymentOrderHelper.GetOrderID((int)Books.Scalar(clientDB, "SELECT Number FROM PaymentOrder"), (DateTime)Books.Scalar(clientDB, "SELECT Date FROM PaymentOrder"));
-                string report = @"<?xml version=""1.0"" encoding=""UTF-8""?><Document xmlns=""urn:iso:std:iso:20022:tech:xsd:pain.002.001.03""><CstmrPmtStsRpt>"
-                    + @"<GrpHdr><MsgId>STS-1</MsgId><CreDtTm>2026-04-02T08:00:00</CreDtTm></GrpHdr>"
-                    + "<OrgnlGrpInfAndSts><OrgnlMsgId>" + orderID + "</OrgnlMsgId><OrgnlMsgNmId>pain.001.001.03.ch.02</OrgnlMsgNmId><GrpSts>RJCT</GrpSts></OrgnlGrpInfAndSts></CstmrPmtStsRpt></Document>";
-                var file = new DataTable("DocumentManager");
-                file.Columns.Add("manager", typeof(string));
-                file.Rows.Add(report);
-                Books.Send(manager, TzCommand.SyncPaymentOrder, file);
+                Func<string[], string> sync = reports =>
+                {
+                    Books.Send(manager, TzCommand.SyncPaymentOrder, Books.Table("DocumentManager", new object[] { "manager", typeof(string) }, reports.Select(r => new object[] { r }).ToArray()));
+                    return string.Join(" ", new[] { "SELECT OrderState FROM PaymentOrder", "SELECT COUNT(*) FROM PaymentOrderDetail", "SELECT State FROM PaymentOrderDetail" }.Select(q => Convert.ToString(Books.Scalar(clientDB, q)))
+                        .Concat(JalraRex.LedgerTests.Rows(clientDB, "SELECT t.Number, t.State, t.StateMessage FROM PaymentOrderTransaction t JOIN PaymentOrderDetail d ON d.PaymentOrderDetailID = t.PaymentOrderDetailID ORDER BY t.Number").Rows.Cast<DataRow>()
+                            .Select(r => string.Join(":", r.ItemArray))));
+                };
+                int part = (int)global::ZALVILIX.TransactionStatusCode.PartiallyAccepted, accepted = (int)global::ZALVILIX.TransactionStatusCode.AcceptedCustomerProfile, rejected = (int)global::ZALVILIX.TransactionStatusCode.Rejected,
+                    settled = (int)global::ZALVILIX.TransactionStatusCode.AcceptedSettlementCompleted;
 
-                var read = (global::ZALVILIX.pain_002_001Manager)global::ZALVILIX.XmlDocumentManager.CreateXmlDocumentManger(report);
-                TzPaymentOrderHelper.FixStates(read);
-                Assert.Equal(1, Convert.ToInt32(Books.Scalar(clientDB, "SELECT COUNT(*) FROM PaymentOrder")));
-                Assert.Equal((int)read.GroupInformation.GrpSts, Convert.ToInt32(Books.Scalar(clientDB, "SELECT OrderState FROM PaymentOrder")));
+                string report = Pain002(orderID, "<GrpSts>PART</GrpSts>", "<PmtInfSts>PART</PmtInfSts>" + Transaction(orderID, 1, "ACCP")
+                    + Transaction(orderID, 2, "RJCT", "<StsRsnInf><Rsn><Cd>AC01</Cd></Rsn></StsRsnInf>"));
+                Assert.Equal($"{part} 1 {part} 1:{accepted}: 2:{rejected}:AC01", sync(new[] { report }));
+                Assert.Equal($"{part} 1 {part} 1:{settled}: 2:{rejected}:AC01", sync(new[] { report, Pain002(orderID, "", Transaction(orderID, 1, "ACSC")) }));
+                Assert.Equal($"{part} 1 {part} 1:{settled}: 2:{rejected}:AC01", sync(new[] { Pain002(orderID, "", Transaction(orderID, 2, "XXXX")) }));
             });
         }
     }

@@ -1747,7 +1747,6 @@ CREATE TABLE [PaymentOrderDetail] (
 	[PaymentOrderDetailID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[DispatchNumber] INT NULL,
 	[GiroParticipationNumber] INT NULL,
-	[ParentID] INT NULL,
 	[PaymentID] UNIQUEIDENTIFIER NULL,
 	[PaymentOrderID] UNIQUEIDENTIFIER NULL,
 	[State] NVARCHAR(255) NULL,
@@ -1769,7 +1768,6 @@ CREATE TABLE [PaymentOrderTransaction] (
 	[PaymentOrderTransactionID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[Nr] NVARCHAR(255) NULL,
 	[Number] INT NULL,
-	[ParentID] UNIQUEIDENTIFIER NULL,
 	[PaymentOrderDetailID] UNIQUEIDENTIFIER NULL,
 	[State] NVARCHAR(255) NULL,
 	[StateMessage] NVARCHAR(255) NULL
