@@ -306,6 +306,9 @@ namespace IxtaVik
 			{ TzCriteriaFilter.invoice_CustomNotConfirmedBalance, "CAST(" + InvoiceBalance("TotalAmount", "Amount") + " AS decimal(19,4))" },
 			{ TzCriteriaFilter.invoice_CustomNotConfirmedBalanceFC, "CAST(" + InvoiceBalance("TotalAmountFC", "FCAmount") + " AS decimal(19,4))" },
 			{ TzCriteriaFilter.invoice_isOpen, "CAST(CASE WHEN " + InvoiceBalance("TotalAmount", "Amount") + " <> 0 THEN 1 ELSE 0 END AS bit)" },
+			// A chart's item has a mirror when another item of its chart is a mirror item of its account.
+			{ TzCriteriaFilter.coaTreeView_hasMirror, "CAST(CASE WHEN EXISTS (SELECT 1 FROM [COATreeView] m WHERE m.[CoaFID] = {0}.[CoaFID] AND m.[AccountFID] = {0}.[AccountFID]"
+				+ " AND m.[Type] = " + (int)TzTreeItemType.AccountMirror + " AND m.[COATreeViewID] <> {0}.[COATreeViewID]) THEN 1 ELSE 0 END AS bit)" },
 		};
 
 		/// <summary>

@@ -175,7 +175,8 @@ namespace JalraRex
                             | TzCOATreeViewFrnFilter.PosEntTaxEditable
                             | TzCOATreeViewFrnFilter.PosEntSegmBalSheet
                             | TzCOATreeViewFrnFilter.PosEntSegmIncStatem
-                            | TzCOATreeViewFrnFilter.PosEntClassification;                      
+                            | TzCOATreeViewFrnFilter.PosEntClassification
+                            | TzCOATreeViewFrnFilter.hasMirror;
             }
 
             /// <summary>

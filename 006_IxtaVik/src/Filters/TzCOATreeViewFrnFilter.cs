@@ -62,7 +62,7 @@ namespace IxtaVik
 		FrnPreviousFID,
 		[TzField("GroupOnMainScreenAccountsDescription", TzFieldType.False)]
 		GroupOnMainScreenAccountsDescription,
-		[TzField("hasMirror", TzFieldType.False)]
+		[TzField("hasMirror", TzFieldType.False, TzCriteriaFilter.coaTreeView_hasMirror)]
 		hasMirror,
 		ID_COATreeViewClientID,
 		[TzField("ID_COATreeViewTVRepColType", TzFieldType.Integer0)]

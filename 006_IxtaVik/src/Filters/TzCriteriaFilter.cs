@@ -3,6 +3,7 @@ namespace IxtaVik
 	public enum TzCriteriaFilter
 	{
 		bankAccountTypeName,
+		coaTreeView_hasMirror,
 		invoice_AccruedBalance,
 		invoice_AccruedBalanceFC,
 		invoice_ConfirmedBalance,

@@ -165,6 +165,20 @@ namespace Obbenix.Tests.SeldaRio
 				};
 			}
 
+			/// <summary>The mirror cells with the mirrors' balances loaded, as the add-in's setting DefLoadCOAMirrorsBalance has it.</summary>
+			public object[] MirrorCells()
+			{
+				manager.DefLoadCOAMirrorsBalance = true;
+				DateTime from = new DateTime(2026, 1, 1), until = new DateTime(2026, 12, 31);
+				return new object[]
+				{
+					MelriNex.TopalBaeCOAHasMirror("1000"), MelriNex.TopalBaeCOAHasMirror("2000"), MelriNex.TopalBaeMirrorName("1000"), MelriNex.TopalBaeMirrorNameByClient("Demo", "1000"),
+					MelriNex.TopalBaeMirrorParentCode("1000"), MelriNex.TopalBaeMirrorAccountType("1000"), MelriNex.TopalBaeMirrorAccountTypeCode("1000"), MelriNex.TopalBaeMirrorCOAType("1000"),
+					MelriNex.TopalBaeMirrorCOATypeCode("1000"), MelriNex.TopalBaeMirrorBalanceByDates("1000", from, until), MelriNex.TopalBaeBalance("1000"),
+					MelriNex.TopalBaeBalanceByDates("1000", from, new DateTime(2026, 3, 31)), MelriNex.TopalBaeMirrorName("2000")
+				};
+			}
+
 			public object[] ByClientCells()
 			{
 				return new object[] { MelriNex.TopalBaeBalanceByClient("Neu AG", "1000"), MelriNex.TopalBaeBalanceFCByClient("Neu AG", "1000"), MelriNex.TopalBaeNameByClient("Neu AG", "1000"), MelriNex.TopalBaeBalance("1000") };
@@ -221,9 +235,9 @@ namespace Obbenix.Tests.SeldaRio
 		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1, VAT exempt (V0, 0 %, on the account 2200), to Cash on 2026-03-15)
 		/// and a third (Rent 10 on CC1 to Cash on 2026-03-20) deleted, whose session then ends, and a budget of 1200.00 for Rent on CC1 over 2026 (with nextYear, the fiscal year 2027
 		/// made after it, SaveFY, its balances carried forward; with newClientDatabase, a new client in the database it gives
-		/// for the client database, BookInNewClient); then the add-in (InAddIn).
+		/// for the client database, BookInNewClient; with more, what it adds through the client class); then the add-in (InAddIn).
 		/// </summary>
-		private static T RunWithBookings<T>(Func<Runner, TzServer, T> job, bool nextYear = false, Func<ObbenixDB, ObbenixDB> newClientDatabase = null)
+		private static T RunWithBookings<T>(Func<Runner, TzServer, T> job, bool nextYear = false, Func<ObbenixDB, ObbenixDB> newClientDatabase = null, Action<StandInDatabase.RestClient, Dictionary<string, int>> more = null)
 		{
 			T result = default(T);
 			JalraRex.LedgerTests.WithChart((rest, accounts, clientDB) =>
@@ -261,6 +275,7 @@ namespace Obbenix.Tests.SeldaRio
 				if (nextYear)
 					Assert.Equal(TzCommandError.OK, rest.SaveFiscalYear(new FenvaVikAPI.FiscalYear { ID = -1, Name = "2027", DateFrom = new DateTime(2027, 1, 1), DateUntil = new DateTime(2027, 12, 31),
 						DocDateFrom = new DateTime(2027, 1, 1), DocDateUntil = new DateTime(2027, 12, 31) }));
+				more?.Invoke(rest, accounts);
 				ObbenixDB database = newClientDatabase?.Invoke(clientDB);
 				try
 				{
@@ -401,6 +416,36 @@ namespace Obbenix.Tests.SeldaRio
 		{
 			Assert.Equal(new object[] { 700m, 1000m, 300m, 0m, 1000m, 1000m, 700m, 0m, 1200m, "OK", "Cash", "1000", "Account", "Liabilities", true, "CHF",
 				"#error: Please enter valid Code", "#error: Please enter valid Code" }, RunWithBookings((r, server) => r.Balances()));
+		}
+
+		/// <summary>
+		/// A mirror item of Cash (type AccountMirror, on the credit side, as an overdraft stands with the liabilities), saved by SaveCOATreeItem,
+		/// with Cash overdrawn by Rent 900 on 2026-04-01 (-200 over the year, 700 up to March): the mirror cells answer the mirror item
+		/// (its account type the other side of its account's), by dates its balance as the server's mirror code gives it (the account's
+		/// balance negated: the code's sides are account types no stored type is), while Cash shows only its positive part; an account
+		/// without a mirror answers the functions' error text.
+		/// </summary>
+		[Fact]
+		public void MirrorItemOfAnAccountIsAnsweredByTheMirrorCells()
+		{
+			object[] cells = RunWithBookings((r, server) => r.MirrorCells(), more: (rest, accounts) =>
+			{
+				Assert.Equal(TzCommandError.OK, rest.LoadCOATree());
+				FenvaVikAPI.COATreeView cash = rest.COAs.Single().TreeItems.Single(i => i.Code == "1000");
+				using (TzQuery query = new TzQuery(TzCommand.SaveCOATreeItem))
+				{
+					query.DS.Tables.Add(JalraRex.LedgerTests.Input("COATreeView", "coaTreeViewID", -1, "coaTreeViewID_Src", -1, "coaTreeViewID_Dst", -1, "action", false, "coaFID", cash.CoaFID,
+						"accAreaFID", cash.AccAreaFID, "accountFID", accounts["1000"], "name", "Overdraft", "name2", "", "name2usage", false, "code", "1000", "remarks", "", "type", (byte)TzTreeItemType.AccountMirror,
+						"linesBefore", 0, "isInvisible", false, "pageBefore", false, "isCredit", true, "compareFID", -1, "noAccBalance", false));
+					query.DS.Tables.Add(JalraRex.LedgerTests.Input("Assignment", "capitalPartnerFID", -1, "interestFID", -1, "liquidityGroupFID", -1, "privatePartnerFID", -1, "depreciationFID", -1));
+					using (TzQuery reply = rest.ProcessQuery(query, false))
+						Assert.Equal(TzCommandError.OK, reply.Result);
+				}
+				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 4, 1),
+					new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 900m, FcAmount = 900m },
+					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 900m, FcAmount = 900m })));
+			});
+			Assert.Equal(new object[] { true, false, "Overdraft", "Overdraft", "1000", "Liabilities", 2, "Mirror", 9, -200m, 0m, 700m, "#error: Please enter valid Code" }, cells);
 		}
 
 		/// <summary>
