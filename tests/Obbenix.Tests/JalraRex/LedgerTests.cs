@@ -105,7 +105,7 @@ namespace Obbenix.Tests.JalraRex
             return transaction;
         }
 
-        private static TzQuery NewAccount(PelvaTor.TzClientManager manager, string code, string name, int accountType, string group = null)
+        internal static TzQuery NewAccount(PelvaTor.TzClientManager manager, string code, string name, int accountType, string group = null, bool? isCredit = null)
         {
             TzDataRow account = new TzDataRow(TzTable.Account);
             account[TzAccountFilter.Code].Value = code;
@@ -118,7 +118,7 @@ namespace Obbenix.Tests.JalraRex
             {
                 query.DS.Tables.Add(account.ExportToDataTable());
                 TzDataRow item = new TzDataRow(TzTable.COATreeView);
-                item[TzCOATreeViewFilter.isCredit].Value = accountType == 2 || accountType == 3;
+                item[TzCOATreeViewFilter.isCredit].Value = isCredit ?? (accountType == 2 || accountType == 3);
                 query.DS.Tables.Add(item.ExportToDataTable());
                 if (group != null)
                     query.DS.Tables.Add(Input("Settings", "parentCode", group));

@@ -179,6 +179,17 @@ namespace Obbenix.Tests.SeldaRio
 				};
 			}
 
+			/// <summary>For each account: its balance and its FC balance over the year, on 2026-02-15, in February and by the client's name.</summary>
+			public object[] BalancesAndFCBalances(string[] codes)
+			{
+				DateTime february = new DateTime(2026, 2, 1), end = new DateTime(2026, 2, 28), day = new DateTime(2026, 2, 15);
+				return codes.SelectMany(code => new[]
+				{
+					MelriNex.TopalBaeBalance(code), MelriNex.TopalBaeBalanceFC(code), MelriNex.TopalBaeBalanceByDate(code, day), MelriNex.TopalBaeBalanceFCByDate(code, day),
+					MelriNex.TopalBaeBalanceByDates(code, february, end), MelriNex.TopalBaeBalanceFCByDates(code, february, end), MelriNex.TopalBaeBalanceByClient("Demo", code), MelriNex.TopalBaeBalanceFCByClient("Demo", code)
+				}).ToArray();
+			}
+
 			public object[] ByClientCells()
 			{
 				return new object[] { MelriNex.TopalBaeBalanceByClient("Neu AG", "1000"), MelriNex.TopalBaeBalanceFCByClient("Neu AG", "1000"), MelriNex.TopalBaeNameByClient("Neu AG", "1000"), MelriNex.TopalBaeBalance("1000") };
@@ -446,6 +457,28 @@ namespace Obbenix.Tests.SeldaRio
 					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 900m, FcAmount = 900m })));
 			});
 			Assert.Equal(new object[] { true, false, "Overdraft", "Overdraft", "1000", "Liabilities", 2, "Mirror", 9, -200m, 0m, 700m, "#error: Please enter valid Code" }, cells);
+		}
+
+		/// <summary>
+		/// The FC balance has the sign of the balance on asset, liability, revenue and expense accounts, also on a revenue account
+		/// (Services 3200, Cash 500 from it on 2026-02-15 and 50 on 2026-03-01) whose chart item stands on the debit side.
+		/// </summary>
+		[Fact]
+		public void BalanceInForeignCurrencyHasTheSignOfTheBalance()
+		{
+			object[] cells = RunWithBookings((r, server) => r.BalancesAndFCBalances(new[] { "1000", "2000", "3200", "4000" }), more: (rest, accounts) =>
+			{
+				using (TzQuery reply = JalraRex.LedgerTests.NewAccount(rest, "3200", "Services", 3, isCredit: false))
+					Assert.Equal(TzCommandError.OK, reply.Result);
+				Assert.Equal(TzCommandError.OK, rest.LoadAccounts(-1));
+				int services = rest.Accounts.Single(a => a.Code == "3200").ID;
+				foreach (var booking in new[] { Tuple.Create(new DateTime(2026, 2, 15), 500m), Tuple.Create(new DateTime(2026, 3, 1), 50m) })
+					Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(booking.Item1,
+						new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = booking.Item2, FcAmount = booking.Item2 },
+						new FenvaVikAPI.Posting { AccountFID = services, Amount = booking.Item2, FcAmount = booking.Item2 })));
+			});
+			Assert.Equal(new object[] { 1250m, 1250m, 1500m, 1500m, 1500m, 1500m, 1250m, 1250m, 1000m, 1000m, 1000m, 1000m, 1000m, 1000m, 1000m, 1000m,
+				550m, 550m, 500m, 500m, 500m, 500m, 550m, 550m, 300m, 300m, 0m, 0m, 0m, 0m, 300m, 300m }, cells);
 		}
 
 		/// <summary>
