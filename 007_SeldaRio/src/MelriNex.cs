@@ -1904,7 +1904,7 @@ namespace SeldaRio
                 FillColumnCell(sheet, ri, ci++, TzLocalization.CreateText(301518, "Account Type"), 20);
                 FillColumnCell(sheet, ri, ci++, TzLocalization.CreateText(301519, "Account Type Name"), 40);
 
-                foreach (TzAccountTypeEnum at in Enum.GetValues(typeof(TzAccountTypeEnum)))
+                foreach (TzAccountTypeEnum at in new SortedSet<TzAccountTypeEnum>((TzAccountTypeEnum[])Enum.GetValues(typeof(TzAccountTypeEnum))))
                 {
                     FillRow(sheet, ++ri, new object[] { (int)at, TzLocalization.GetEnumText(at) });
                 }
@@ -1914,7 +1914,7 @@ namespace SeldaRio
                 FillColumnCell(sheet, ri, ci++, TzLocalization.CreateText(301520, "COA Item Type"), 20);
                 FillColumnCell(sheet, ri, ci++, TzLocalization.CreateText(301521, "COA Item Type Name"), 40);
 
-                foreach (TzTreeItemType tit in Enum.GetValues(typeof(TzTreeItemType)))
+                foreach (TzTreeItemType tit in new SortedSet<TzTreeItemType>((TzTreeItemType[])Enum.GetValues(typeof(TzTreeItemType))))
                 {
                     FillRow(sheet, ++ri, new object[] { (int)tit, TzLocalization.GetEnumText(tit) });
                 }

@@ -138,7 +138,8 @@ namespace Obbenix.Tests.SeldaRio
 				MelriNex.TopalGetBanks();
 				MelriNex.TopalGetParties();
 				MelriNex.TopalGetVATs();
-				return new[] { "Settings", "Countries", "Currencies", "Languages", "Banks", "Parties", "VAT" }.Select(Sheet).ToArray<object>();
+				MelriNex.TopalCOALegend();
+				return new[] { "Settings", "Countries", "Currencies", "Languages", "Banks", "Parties", "VAT", "COA Legend" }.Select(Sheet).ToArray<object>();
 			}
 
 			public object[] PropertiesForm()
@@ -390,6 +391,13 @@ namespace Obbenix.Tests.SeldaRio
 			Assert.Equal("700\tCantonal Bank\t\t\t\tKBZHCHZZ", ((string[])sheets[4])[1]);
 			Assert.Equal("1\tACME\tAcme Ltd\t\t\tZurich\tStation Road 2\t", ((string[])sheets[5])[1]);
 			Assert.Equal(new[] { "Code\tDescription\tAccount Code\tRate\tQuote", "V77\tVAT 7.7 %\t\t7.7000\t0" }, sheets[6]);
+			// The legend lists each account type and item type once (their enums give a value under several names).
+			string[] legend = (string[])sheets[7];
+			string[] accountTypes = legend.Skip(1).TakeWhile(row => row != "\t").ToArray(), itemTypes = legend.SkipWhile(row => !row.StartsWith("COA Item Type")).Skip(1).ToArray();
+			Assert.Equal(Enum.GetValues(typeof(TzAccountTypeEnum)).Cast<int>().Distinct(), accountTypes.Select(row => int.Parse(row.Split('\t')[0])));
+			Assert.Equal(Enum.GetValues(typeof(TzTreeItemType)).Cast<int>().Distinct(), itemTypes.Select(row => int.Parse(row.Split('\t')[0])));
+			Assert.Equal(new[] { "1\tAsset", "2\tLiability", "3\tRevenue", "4\tExpense" }, accountTypes.Skip(1).Take(4));
+			Assert.Equal(new[] { "1\tAccount", "2\tGroup", "9\tAccount Mirror" }, itemTypes.Where(row => new[] { "1", "2", "9" }.Contains(row.Split('\t')[0])));
 		}
 
 		/// <summary>
