@@ -138,7 +138,8 @@ namespace Obbenix.Tests.SeldaRio
 				MelriNex.TopalGetBanks();
 				MelriNex.TopalGetParties();
 				MelriNex.TopalGetVATs();
-				return new[] { "Settings", "Countries", "Currencies", "Languages", "Banks", "Parties", "VAT" }.Select(Sheet).ToArray<object>();
+				MelriNex.TopalCOALegend();
+				return new[] { "Settings", "Countries", "Currencies", "Languages", "Banks", "Parties", "VAT", "COA Legend" }.Select(Sheet).ToArray<object>();
 			}
 
 			public object[] PropertiesForm()
@@ -163,6 +164,31 @@ namespace Obbenix.Tests.SeldaRio
 					MelriNex.TopalBaeName("1000"), MelriNex.TopalBaeParentCode("1000"), MelriNex.TopalBaeCOAType("1000"), MelriNex.TopalBaeAccountType("2000"),
 					MelriNex.TopalBaeActive("1000"), MelriNex.TopalBaeCurrency("1000"), MelriNex.TopalBaeName("9999"), MelriNex.TopalBaeBalance("9999")
 				};
+			}
+
+			/// <summary>The mirror cells with the mirrors' balances loaded, as the add-in's setting DefLoadCOAMirrorsBalance has it.</summary>
+			public object[] MirrorCells()
+			{
+				manager.DefLoadCOAMirrorsBalance = true;
+				DateTime from = new DateTime(2026, 1, 1), until = new DateTime(2026, 12, 31);
+				return new object[]
+				{
+					MelriNex.TopalBaeCOAHasMirror("1000"), MelriNex.TopalBaeCOAHasMirror("2000"), MelriNex.TopalBaeMirrorName("1000"), MelriNex.TopalBaeMirrorNameByClient("Demo", "1000"),
+					MelriNex.TopalBaeMirrorParentCode("1000"), MelriNex.TopalBaeMirrorAccountType("1000"), MelriNex.TopalBaeMirrorAccountTypeCode("1000"), MelriNex.TopalBaeMirrorCOAType("1000"),
+					MelriNex.TopalBaeMirrorCOATypeCode("1000"), MelriNex.TopalBaeMirrorBalanceByDates("1000", from, until), MelriNex.TopalBaeBalance("1000"),
+					MelriNex.TopalBaeBalanceByDates("1000", from, new DateTime(2026, 3, 31)), MelriNex.TopalBaeMirrorName("2000")
+				};
+			}
+
+			/// <summary>For each account: its balance and its FC balance over the year, on 2026-02-15, in February and by the client's name.</summary>
+			public object[] BalancesAndFCBalances(string[] codes)
+			{
+				DateTime february = new DateTime(2026, 2, 1), end = new DateTime(2026, 2, 28), day = new DateTime(2026, 2, 15);
+				return codes.SelectMany(code => new[]
+				{
+					MelriNex.TopalBaeBalance(code), MelriNex.TopalBaeBalanceFC(code), MelriNex.TopalBaeBalanceByDate(code, day), MelriNex.TopalBaeBalanceFCByDate(code, day),
+					MelriNex.TopalBaeBalanceByDates(code, february, end), MelriNex.TopalBaeBalanceFCByDates(code, february, end), MelriNex.TopalBaeBalanceByClient("Demo", code), MelriNex.TopalBaeBalanceFCByClient("Demo", code)
+				}).ToArray();
 			}
 
 			public object[] ByClientCells()
@@ -221,9 +247,9 @@ namespace Obbenix.Tests.SeldaRio
 		/// class (Cash 1000 to Loan on 2026-02-10; Rent 300 on CC1, VAT exempt (V0, 0 %, on the account 2200), to Cash on 2026-03-15)
 		/// and a third (Rent 10 on CC1 to Cash on 2026-03-20) deleted, whose session then ends, and a budget of 1200.00 for Rent on CC1 over 2026 (with nextYear, the fiscal year 2027
 		/// made after it, SaveFY, its balances carried forward; with newClientDatabase, a new client in the database it gives
-		/// for the client database, BookInNewClient); then the add-in (InAddIn).
+		/// for the client database, BookInNewClient; with more, what it adds through the client class); then the add-in (InAddIn).
 		/// </summary>
-		private static T RunWithBookings<T>(Func<Runner, TzServer, T> job, bool nextYear = false, Func<ObbenixDB, ObbenixDB> newClientDatabase = null)
+		private static T RunWithBookings<T>(Func<Runner, TzServer, T> job, bool nextYear = false, Func<ObbenixDB, ObbenixDB> newClientDatabase = null, Action<StandInDatabase.RestClient, Dictionary<string, int>> more = null)
 		{
 			T result = default(T);
 			JalraRex.LedgerTests.WithChart((rest, accounts, clientDB) =>
@@ -261,6 +287,7 @@ namespace Obbenix.Tests.SeldaRio
 				if (nextYear)
 					Assert.Equal(TzCommandError.OK, rest.SaveFiscalYear(new FenvaVikAPI.FiscalYear { ID = -1, Name = "2027", DateFrom = new DateTime(2027, 1, 1), DateUntil = new DateTime(2027, 12, 31),
 						DocDateFrom = new DateTime(2027, 1, 1), DocDateUntil = new DateTime(2027, 12, 31) }));
+				more?.Invoke(rest, accounts);
 				ObbenixDB database = newClientDatabase?.Invoke(clientDB);
 				try
 				{
@@ -364,6 +391,13 @@ namespace Obbenix.Tests.SeldaRio
 			Assert.Equal("700\tCantonal Bank\t\t\t\tKBZHCHZZ", ((string[])sheets[4])[1]);
 			Assert.Equal("1\tACME\tAcme Ltd\t\t\tZurich\tStation Road 2\t", ((string[])sheets[5])[1]);
 			Assert.Equal(new[] { "Code\tDescription\tAccount Code\tRate\tQuote", "V77\tVAT 7.7 %\t\t7.7000\t0" }, sheets[6]);
+			// The legend lists each account type and item type once (their enums give a value under several names).
+			string[] legend = (string[])sheets[7];
+			string[] accountTypes = legend.Skip(1).TakeWhile(row => row != "\t").ToArray(), itemTypes = legend.SkipWhile(row => !row.StartsWith("COA Item Type")).Skip(1).ToArray();
+			Assert.Equal(Enum.GetValues(typeof(TzAccountTypeEnum)).Cast<int>().Distinct(), accountTypes.Select(row => int.Parse(row.Split('\t')[0])));
+			Assert.Equal(Enum.GetValues(typeof(TzTreeItemType)).Cast<int>().Distinct(), itemTypes.Select(row => int.Parse(row.Split('\t')[0])));
+			Assert.Equal(new[] { "1\tAsset", "2\tLiability", "3\tRevenue", "4\tExpense" }, accountTypes.Skip(1).Take(4));
+			Assert.Equal(new[] { "1\tAccount", "2\tGroup", "9\tAccount Mirror" }, itemTypes.Where(row => new[] { "1", "2", "9" }.Contains(row.Split('\t')[0])));
 		}
 
 		/// <summary>
@@ -401,6 +435,58 @@ namespace Obbenix.Tests.SeldaRio
 		{
 			Assert.Equal(new object[] { 700m, 1000m, 300m, 0m, 1000m, 1000m, 700m, 0m, 1200m, "OK", "Cash", "1000", "Account", "Liabilities", true, "CHF",
 				"#error: Please enter valid Code", "#error: Please enter valid Code" }, RunWithBookings((r, server) => r.Balances()));
+		}
+
+		/// <summary>
+		/// A mirror item of Cash (type AccountMirror, on the credit side, as an overdraft stands with the liabilities), saved by SaveCOATreeItem,
+		/// with Cash overdrawn by Rent 900 on 2026-04-01 (-200 over the year, 700 up to March): the mirror cells answer the mirror item
+		/// (its account type the other side of its account's), by dates its balance as the server's mirror code gives it (the account's
+		/// balance negated: the code's sides are account types no stored type is), while Cash shows only its positive part; an account
+		/// without a mirror answers the functions' error text.
+		/// </summary>
+		[Fact]
+		public void MirrorItemOfAnAccountIsAnsweredByTheMirrorCells()
+		{
+			object[] cells = RunWithBookings((r, server) => r.MirrorCells(), more: (rest, accounts) =>
+			{
+				Assert.Equal(TzCommandError.OK, rest.LoadCOATree());
+				FenvaVikAPI.COATreeView cash = rest.COAs.Single().TreeItems.Single(i => i.Code == "1000");
+				using (TzQuery query = new TzQuery(TzCommand.SaveCOATreeItem))
+				{
+					query.DS.Tables.Add(JalraRex.LedgerTests.Input("COATreeView", "coaTreeViewID", -1, "coaTreeViewID_Src", -1, "coaTreeViewID_Dst", -1, "action", false, "coaFID", cash.CoaFID,
+						"accAreaFID", cash.AccAreaFID, "accountFID", accounts["1000"], "name", "Overdraft", "name2", "", "name2usage", false, "code", "1000", "remarks", "", "type", (byte)TzTreeItemType.AccountMirror,
+						"linesBefore", 0, "isInvisible", false, "pageBefore", false, "isCredit", true, "compareFID", -1, "noAccBalance", false));
+					query.DS.Tables.Add(JalraRex.LedgerTests.Input("Assignment", "capitalPartnerFID", -1, "interestFID", -1, "liquidityGroupFID", -1, "privatePartnerFID", -1, "depreciationFID", -1));
+					using (TzQuery reply = rest.ProcessQuery(query, false))
+						Assert.Equal(TzCommandError.OK, reply.Result);
+				}
+				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 4, 1),
+					new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 900m, FcAmount = 900m },
+					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 900m, FcAmount = 900m })));
+			});
+			Assert.Equal(new object[] { true, false, "Overdraft", "Overdraft", "1000", "Liabilities", 2, "Mirror", 9, -200m, 0m, 700m, "#error: Please enter valid Code" }, cells);
+		}
+
+		/// <summary>
+		/// The FC balance has the sign of the balance on asset, liability, revenue and expense accounts, also on a revenue account
+		/// (Services 3200, Cash 500 from it on 2026-02-15 and 50 on 2026-03-01) whose chart item stands on the debit side.
+		/// </summary>
+		[Fact]
+		public void BalanceInForeignCurrencyHasTheSignOfTheBalance()
+		{
+			object[] cells = RunWithBookings((r, server) => r.BalancesAndFCBalances(new[] { "1000", "2000", "3200", "4000" }), more: (rest, accounts) =>
+			{
+				using (TzQuery reply = JalraRex.LedgerTests.NewAccount(rest, "3200", "Services", 3, isCredit: false))
+					Assert.Equal(TzCommandError.OK, reply.Result);
+				Assert.Equal(TzCommandError.OK, rest.LoadAccounts(-1));
+				int services = rest.Accounts.Single(a => a.Code == "3200").ID;
+				foreach (var booking in new[] { Tuple.Create(new DateTime(2026, 2, 15), 500m), Tuple.Create(new DateTime(2026, 3, 1), 50m) })
+					Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(booking.Item1,
+						new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = booking.Item2, FcAmount = booking.Item2 },
+						new FenvaVikAPI.Posting { AccountFID = services, Amount = booking.Item2, FcAmount = booking.Item2 })));
+			});
+			Assert.Equal(new object[] { 1250m, 1250m, 1500m, 1500m, 1500m, 1500m, 1250m, 1250m, 1000m, 1000m, 1000m, 1000m, 1000m, 1000m, 1000m, 1000m,
+				550m, 550m, 500m, 500m, 500m, 500m, 550m, 550m, 300m, 300m, 0m, 0m, 0m, 0m, 300m, 300m }, cells);
 		}
 
 		/// <summary>
