@@ -13,10 +13,9 @@ namespace RenvaVex
         public string ClientName { get; set; }
 
         /// <summary>
-        /// Kept out of XML serialization, so only the task's client, times, result and error are
-        /// written with each entry.
+        /// The stored document of the run (a report print task's), written with the entry as a
+        /// settings element of its type, so that the log page can fetch it.
         /// </summary>
-        [XmlIgnore]
         public ISettings FileSettings { get; set; }
     }
 }

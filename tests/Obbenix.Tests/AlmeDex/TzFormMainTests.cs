@@ -803,7 +803,7 @@ namespace Obbenix.Tests.AlmeDex
 		/// Runs action, closing the message boxes it shows (returned: their texts) and handing its
 		/// other dialogs to dialog.
 		/// </summary>
-		private static System.Collections.Generic.List<string> Answer(Action action, Action<Form> dialog = null)
+		internal static System.Collections.Generic.List<string> Answer(Action action, Action<Form> dialog = null)
 		{
 			var handled = new System.Collections.Generic.Dictionary<Form, DateTime>();
 			var texts = new System.Collections.Generic.List<string>();

@@ -4,6 +4,10 @@ using System.IO;
 using System.Security;
 using System.Text;
 using System.Threading;
+using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using combit.ListLabel21;
 using IxtaVik;
 using JalraRex;
@@ -12,6 +16,7 @@ using Obbenix.Tests.SqlServerStandIn;
 using RenvaVex;
 using TelbeNix;
 using Xunit;
+using Manager = Obbenix.Tests.IxtaVik.TzBaseClientManagerTests.Manager;
 
 namespace Obbenix.Tests.RenvaVex
 {
@@ -43,7 +48,9 @@ namespace Obbenix.Tests.RenvaVex
 		/// <summary>
 		/// A report print task of the client (its report collection in the task's report language, a
 		/// report storage of the client's local document archive) runs the collection's report, exports
-		/// it as CSV and stores it in the archive under the task's report name.
+		/// it as CSV and stores it in the archive under the task's report name. The agent's automation
+		/// log (a system login) lists the run with its document: "Get File" brings it into the temp
+		/// folder and starts it; once its file is gone it says the document could not be loaded.
 		/// </summary>
 		[Fact]
 		public void ReportPrintTaskWritesItsFileIntoTheClientsArchive()
@@ -63,6 +70,9 @@ namespace Obbenix.Tests.RenvaVex
 				TzServer.Settings.Current.ArchivePath = Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N"));
 				try
 				{
+					string runs = Path.Combine(TzTypesSettings.LogDirectory, "Automation");
+					if (Directory.Exists(runs))
+						Directory.Delete(runs, true);
 					var task = new AutomationTask(new PrintReportSettings { ReportCollectionID = 1, ReportLanguage = 2, StorageID = storage.ID, ReportName = "Month end", FileType = LlExportTarget.Csv }) { Name = "Month end", ClientName = "Demo" };
 					Run(server, task);
 					Assert.True(task.IsLastSuccessfull, task.LastError);
@@ -70,6 +80,29 @@ namespace Obbenix.Tests.RenvaVex
 					string csv = TzUtils.UnZipFile(stored, Path.Combine(Path.GetDirectoryName(stored), "unzipped"), false);
 					Assert.Equal("Month end.csv", Path.GetFileName(csv));
 					Assert.Contains(File.ReadAllLines(csv), line => line.Contains("Bank") && line.Contains("1234"));
+
+					Manager.Address = "127.0.0.1:" + TzServer.Settings.Current.ServerPort;
+					using (var agent = new Manager { LoginName = TzServer.Settings.Current.SysLogin, IsSysLogin = true })
+					using (var host = new Form())
+					using (var log = new AutomationLogControl(agent))
+					{
+						Assert.True(agent.Login(null, true), agent.LoginMsg);
+						host.Controls.Add(log);
+						host.Show();
+						log.RefreshLogs();
+						var grid = (DataGridView)log.Controls.Find("gridLog", true)[0].Controls[0];
+						Func<DataGridViewRow> run = () => grid.Rows.Cast<DataGridViewRow>().SingleOrDefault(r => ((AutomationLogEntry)((global::PelriDor.TzRow)r.Tag).Tag).TaskName == "Month end");
+						Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return run() != null; }, TimeSpan.FromSeconds(20)));
+						MethodInfo click = typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.Instance | BindingFlags.NonPublic);
+						Action getFile = () => click.Invoke(grid, new object[] { new DataGridViewCellEventArgs(grid.Columns["execute"].Index, run().Index) });
+						string opened = Path.Combine(TzTypesSettings.GetTempDirectory(), "Month end.csv");
+						File.Delete(opened);
+						// Mono starts no document file (Process.Start throws Win32Exception): its copy is what is left to see.
+						try { Assert.Empty(global::Obbenix.Tests.AlmeDex.TzFormMainTests.Answer(getFile)); } catch (TargetInvocationException ex) when (ex.InnerException is Win32Exception) { }
+						Assert.Equal(File.ReadAllText(csv), File.ReadAllText(opened));
+						File.Delete(stored);
+						Assert.Equal(new[] { "The document could not be loaded." }, global::Obbenix.Tests.AlmeDex.TzFormMainTests.Answer(getFile).Select(t => t.Trim()));
+					}
 				}
 				finally
 				{
