@@ -21,6 +21,22 @@ namespace IxtaVik
 			TopMost = true;
 		}
 
+		/// <summary>
+		/// The program runs in a user's session with a display, not as a service. Mono's
+		/// Environment.UserInteractive is always false: there, a display (DISPLAY) counts unless
+		/// mono-service hosts the program (it sets ServiceBase's RunService hook).
+		/// </summary>
+		public static bool IsInteractive
+		{
+			get
+			{
+				if (Type.GetType("Mono.Runtime") == null)
+					return Environment.UserInteractive;
+				System.Reflection.FieldInfo hook = typeof(System.ServiceProcess.ServiceBase).GetField("RunService", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+				return !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")) && (hook == null || hook.GetValue(null) == null);
+			}
+		}
+
 		public static DialogResult ShowMessage(string text, string caption)
 		{
 			return ShowMessage(null, text, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -33,7 +49,7 @@ namespace IxtaVik
 
 		public static DialogResult ShowMessage(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
 		{
-			if (!Environment.UserInteractive)
+			if (!IsInteractive)
 			{
 				TzTypesSettings.LogMessage(caption, text);
 				return DialogResult.None;

@@ -549,7 +549,22 @@ namespace IxtaVik
 				}
 				IsLogined = true;
 				OnLogined(reply);
+				// A server of another version (the login's compatibleResult): a program that allows
+				// no such login offers its update (Update) and is refused when it is not updated.
+				System.Data.DataTable info = reply.DS.Tables["Info"];
+				bool otherVersion = info != null && info.Columns.Contains("compatibleResult") && info.Rows.Count > 0 && Convert.ToInt32(info.Rows[0]["compatibleResult"]) != 0;
 				reply.Dispose();
+				if (otherVersion && !AllowNonCompatibleLogin)
+				{
+					string message = TzLocalization.CreateText(275913, "The server's version {0} is not this program's version {1}.", ServerVersion, TzUtils.GetFileVersion());
+					if (!Update(message))
+					{
+						loginMsg = message;
+						Logout();
+						Disconnect(false);
+						return false;
+					}
+				}
 				return true;
 			}
 		}

@@ -210,6 +210,8 @@ namespace IxtaVik
 		[TzCommand(TzAccessArea.AccountSetting, TzAccessMethod.Select)]
 		VatGet,
 		VerifyClientPass,
+		// The client update's version list and setup file (OnUpdate), for any login.
+		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false)] GetVersionList, [TzCommand(TzAccessArea.None, TzAccessMethod.None, false)] GetSetupFile,
 		// The commands of the server's handlers: command X is handled by TzNetClient.bllX.
 		[TzCommand(TzAccessArea.None, TzAccessMethod.None, false, true)]
 		ChangeProfile,

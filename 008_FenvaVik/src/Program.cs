@@ -84,7 +84,7 @@ namespace FenvaVik
                 // This is the last resort when startup fails, so it writes straight to a fixed
                 // file and avoids the server logger, which may not be initialised.
                 File.AppendAllText(@"C:\ObbenixLog.txt", string.Format("{0}\tEXCEPTION: {1}{2}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffff"), ex.Message, Environment.NewLine));
-                if (Environment.UserInteractive)
+                if (InvisibleForm.IsInteractive)
                 {
                     MessageBox.Show(null, ex.Message, "FenvaVik Exception", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -215,14 +215,14 @@ namespace FenvaVik
                     {
                         if (TzServiceManager.StartService(service, ref message))
                         {
-                            if (Environment.UserInteractive)
+                            if (InvisibleForm.IsInteractive)
                             {
                                 InvisibleForm.ShowMessage(TzLocalization.CreateText(510003, "Service started successfully"), TzLocalization.CreateText(510002, "Starting FenvaVik"), MessageBoxButtons.OK, MessageBoxIcon.Information);
                             }
                         }
                         else
                         {
-                            if (Environment.UserInteractive)
+                            if (InvisibleForm.IsInteractive)
                             {
                                 InvisibleForm.ShowMessage(message, TzLocalization.CreateText(510002, "Starting FenvaVik"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
@@ -230,7 +230,7 @@ namespace FenvaVik
                     }
                     else
                     {
-                        if (Environment.UserInteractive)
+                        if (InvisibleForm.IsInteractive)
                         {
                             InvisibleForm.ShowMessage(TzLocalization.CreateText(510004, "Service allready started"), TzLocalization.CreateText(510002, "Starting FenvaVik"), MessageBoxButtons.OK, MessageBoxIcon.Information);
                         }
@@ -239,7 +239,7 @@ namespace FenvaVik
                 }
                 else
                 {
-                    if (Environment.UserInteractive)
+                    if (InvisibleForm.IsInteractive)
                     {
                         InvisibleForm.ShowMessage(TzLocalization.CreateText(510005, "Service not found. FenvaVik try running without service"), TzLocalization.CreateText(510002, "Starting FenvaVik"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         TzTypesSettings.IsServerMode = true;
@@ -348,7 +348,7 @@ namespace FenvaVik
             {
                 TzServer.LogException("Application_ThreadException", e.Exception, true);
 
-                if (Environment.UserInteractive)
+                if (InvisibleForm.IsInteractive)
                 {
                     MessageBox.Show(null, e.Exception.Message, "FenvaVik Application ThreadException", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -371,7 +371,7 @@ namespace FenvaVik
                     exception = e.ExceptionObject as Exception;
 
                     TzServer.LogException("CurrentDomain_UnhandledException", exception, true);
-                    if (Environment.UserInteractive)
+                    if (InvisibleForm.IsInteractive)
                     {
                         MessageBox.Show(null, exception.Message, "FenvaVik CurrentDomain UnhandledException", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }

@@ -6,9 +6,9 @@ namespace IxtaVik
 	using System.Linq;
 
 	/// <summary>
-	/// The setups the server hands out (TzCommand.PFileDownload, allowed before login): with an
-	/// empty path the reply lists the version folders ("Folders"), with a file's path it carries
-	/// the file as the attachment "file".
+	/// The setups the server hands out to a logged in client (013 OnUpdate): GetVersionList lists
+	/// the versions ("Versions", one folder each), GetSetupFile carries the setup of a version
+	/// ("version": its folder and file name) as the attachment "updateFile".
 	/// </summary>
 	public class FenvaVikFileProvider : IFileProvider
 	{
@@ -37,7 +37,8 @@ namespace IxtaVik
 			_owner = owner;
 			_isx64Mode = isx64Mode;
 			_ownManager = true;
-			_manager = new Manager { ServerAddress = server, LoginName = login, PassKey = passKey, CertThumbprint = certThumbprint, UseSSL = useSSL };
+			_manager = new Manager { ServerAddress = server, LoginName = login, PassKey = passKey, CertThumbprint = certThumbprint, UseSSL = useSSL, AllowNonCompatibleLogin = true };
+			_manager.Settings.Password = password;
 		}
 
 		public FenvaVikFileProvider(object owner, TzBaseClientManager manager, bool isx64Mode)
@@ -56,18 +57,18 @@ namespace IxtaVik
 
 		public string[] GetFolders()
 		{
-			using (TzQuery reply = Download(string.Empty))
-				return reply.DS.Tables["Folders"].Rows.Cast<DataRow>().Select(r => r["path"].ToString()).ToArray();
+			using (TzQuery reply = Download(TzCommand.GetVersionList, string.Empty))
+				return reply.DS.Tables["Versions"].Rows.Cast<DataRow>().Select(r => r["version"].ToString()).ToArray();
 		}
 
 		public void CopyFile(string pathFrom, string pathTo)
 		{
 			CopyStatus = 0;
-			using (TzQuery reply = Download(pathFrom))
+			using (TzQuery reply = Download(TzCommand.GetSetupFile, pathFrom))
 			{
-				TzQueryAttachment file = reply.Attachments["file"];
+				TzQueryAttachment file = reply.Attachments["updateFile"];
 				if (file == null)
-					throw new FileNotFoundException(pathFrom);
+					throw new FileNotFoundException(TzLocalization.CreateText(501595, "There is no update on the server"), pathFrom);
 				File.Copy(file.filePath, pathTo, true);
 			}
 			CopyStatus = 100;
@@ -77,13 +78,23 @@ namespace IxtaVik
 		{
 		}
 
+		/// <summary>
+		/// Its own manager logs in with the login and pass key given: as the system user (the
+		/// agent's), else as a user.
+		/// </summary>
 		public bool Connect(out string message)
 		{
 			message = null;
-			if (_manager.Connect())
+			if (_ownManager ? LoginAs(true) || LoginAs(false) : _manager.Connect())
 				return true;
-			message = TzLocalization.CreateText(275912, "No connection to the server {0}", _manager.ServerAddress);
+			message = _manager.LoginMsg ?? TzLocalization.CreateText(275912, "No connection to the server {0}", _manager.ServerAddress);
 			return false;
+		}
+
+		private bool LoginAs(bool sysLogin)
+		{
+			_manager.IsSysLogin = sysLogin;
+			return _manager.Login(null, true);
 		}
 
 		public void Disconnect()
@@ -92,19 +103,19 @@ namespace IxtaVik
 				_manager.Disconnect(false);
 		}
 
-		private TzQuery Download(string path)
+		private TzQuery Download(TzCommand command, string version)
 		{
-			using (TzQuery query = new TzQuery(_owner, TzCommand.PFileDownload))
+			using (TzQuery query = new TzQuery(_owner, command))
 			{
-				DataTable table = query.DS.Tables.Add("File");
-				table.Columns.Add("path", typeof(string));
-				table.Columns.Add("x64", typeof(bool));
-				table.Rows.Add(path, _isx64Mode);
+				DataTable table = query.DS.Tables.Add("Version");
+				table.Columns.Add("version", typeof(string));
+				table.Columns.Add("is64", typeof(bool));
+				table.Rows.Add(version, _isx64Mode);
 				TzQuery reply = _manager.ProcessQuery(query);
 				if (reply.Result != TzCommandError.OK)
 				{
 					reply.Dispose();
-					throw new IOException(reply.Result.ToString());
+					throw new IOException(_manager.GetErrorMessage(reply.Result));
 				}
 				return reply;
 			}

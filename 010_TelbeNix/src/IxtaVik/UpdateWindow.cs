@@ -416,6 +416,7 @@ namespace IxtaVik
 							pb_Progress.Value = 0;
 
 							ManualResetEvent e1 = new ManualResetEvent(false);
+							Exception downloadError = null;
 							ThreadPool.QueueUserWorkItem((x) =>
 							{
 								try
@@ -449,6 +450,7 @@ namespace IxtaVik
 								catch (Exception ex)
 								{
 									TzTypesSettings.LogException("UpdateWindow.Work.ThreadPool.downloadSetup", ex);
+									downloadError = ex;
 								}
 								finally
 								{
@@ -459,6 +461,9 @@ namespace IxtaVik
 							{
 								Application.DoEvents();
 							}
+							// A failed download ends the update with its message; no setup is started.
+							if (downloadError != null)
+								throw downloadError;
 
 							pb_Progress.Style = ProgressBarStyle.Marquee;
 							break;
@@ -476,8 +481,8 @@ namespace IxtaVik
 				// Cancel wins over any result of the step just run.
 				if (cancelSource.IsCancellationRequested)
 				{
-					DialogResult = DialogResult.Cancel;
 					step = UpdateStep.completed;
+					DialogResult = DialogResult.Cancel;
 					Close();
 					return;
 				}
@@ -517,8 +522,8 @@ namespace IxtaVik
 									if (MessageBox.Show(this, string.Format(TzLocalization.CreateText(275902, "There is a new version avaliable on the server: {0}{x} Do you want to download it?"), UpdateVersion.ToString()), TzLocalization.CreateText(252011, "Obbenix Update"), MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.Cancel)
 									{
 										TzTypesSettings.LogMessage("UpdateWindow.Work", "Cancel");
-										DialogResult = DialogResult.Cancel;
 										step = UpdateStep.completed;
+										DialogResult = DialogResult.Cancel;
 										Close();
 										return;
 									}
@@ -539,7 +544,9 @@ namespace IxtaVik
 							continue;
 					}
 				}
-				// Reached after runSetup succeeds, or when any step yields a message to show.
+				// Reached after runSetup succeeds, or when any step yields a message to show. The step
+				// is completed first: a modal form closes as soon as its DialogResult is set (Mono).
+				step = UpdateStep.completed;
 				if (string.IsNullOrEmpty(errMessage))
 				{
 					DialogResult = DialogResult.OK;
@@ -553,7 +560,6 @@ namespace IxtaVik
 
 					InvisibleForm.ShowMessage(this, errMessage, TzLocalization.CreateText(252011, "Obbenix Update"), MessageBoxButtons.OK, MessageBoxIcon.Information);
 				}
-				step = UpdateStep.completed;
 				Close();
 				return;
 			} while (!needReCall);

@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
 using AlmeDex;
@@ -102,6 +104,50 @@ namespace Obbenix.Tests.AlmeDex
 				TzTypesSettings.ServerInstance = serverInstance;
 				instance.ServerIP = serverIP;
 				instance.ServerPort = serverPort;
+			}
+		}
+
+		/// <summary>
+		/// The agent logged in to a server of another version asks whether to update; on OK its
+		/// update window asks the server for the setup of that version. Without one the window says
+		/// so and the login is refused; with one it downloads the setup into this computer's setup
+		/// folder and starts it silently (its signer trusted here), and the agent ends.
+		/// </summary>
+		[Fact]
+		public void AgentUpdatesFromAServerOfAnotherVersion()
+		{
+			string setup = TzTypesSettings.GetSetupPath(Environment.Is64BitProcess), started = Path.Combine(Path.GetDirectoryName(setup), "setup.ran");
+			File.Delete(setup);
+			File.Delete(started);
+			using (var server = new global::Obbenix.Tests.FenvaVik.TzServerTests.NewerServer(false))
+			using (var vendor = new X509Certificate2(server.Certificate))
+			using (var trusted = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+			using (TzServerAgent agent = new TzServerAgent())
+			{
+				trusted.Open(OpenFlags.ReadWrite);
+				trusted.Add(vendor);
+				agent.ServerAddress = "127.0.0.1:" + server.Port;
+				try
+				{
+					RunLoop(agent, () =>
+					{
+						string question = "The server's version 0.0.1.0 is not this program's version 0.0.0.0. Do you wont to update now?";
+						Assert.Equal(new[] { question, "e Setup Not Found" }, Answer(() => agent.Start(false), window => { }, "OK").Select(t => t.Replace("Obbenix Update", "").Trim()));
+						Assert.False(agent.IsLogined);
+						server.AddSetup();
+						MethodInfo login = typeof(TzServerAgent).GetMethod("LoginServer", BindingFlags.Instance | BindingFlags.NonPublic);
+						Assert.Equal(new[] { question }, Answer(() => login.Invoke(agent, new object[] { true, null }), window => { }, "OK").Select(t => t.Replace("Obbenix Update", "").Trim()));
+						Assert.True(SpinWait.SpinUntil(() => File.Exists(started) && File.ReadAllText(started).Length > 0, TimeSpan.FromSeconds(20)));
+						Assert.Equal("/S", File.ReadAllText(started));
+						Assert.Equal(File.ReadAllBytes(server.Setup), File.ReadAllBytes(setup));
+					});
+				}
+				finally
+				{
+					trusted.Remove(vendor);
+					File.Delete(setup);
+					File.Delete(started);
+				}
 			}
 		}
 
@@ -800,10 +846,10 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
-		/// Runs action, closing the message boxes it shows (returned: their texts) and handing its
-		/// other dialogs to dialog.
+		/// Runs action, closing the message boxes it shows (returned: their texts; with press, by
+		/// that button where a box has it) and handing its other dialogs to dialog.
 		/// </summary>
-		internal static System.Collections.Generic.List<string> Answer(Action action, Action<Form> dialog = null)
+		internal static System.Collections.Generic.List<string> Answer(Action action, Action<Form> dialog = null, string press = null)
 		{
 			var handled = new System.Collections.Generic.Dictionary<Form, DateTime>();
 			var texts = new System.Collections.Generic.List<string>();
@@ -815,7 +861,11 @@ namespace Obbenix.Tests.AlmeDex
 					foreach (Form box in Application.OpenForms.OfType<Form>().Where(f => f.Modal && f.GetType().Name == "MessageBoxForm").ToList())
 					{
 						texts.Add(string.Join(" ", box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box))));
-						box.Close();
+						Button button = box.Controls.OfType<Button>().FirstOrDefault(b => b.Text == press);
+						if (button != null)
+							button.PerformClick();
+						else
+							box.Close();
 					}
 					// A dialog its handling left open fails the test (closed, so that the test ends).
 					foreach (Form form in handled.Where(h => h.Value < DateTime.Now.AddMinutes(-2) && h.Key.Visible).Select(h => h.Key).ToList())

@@ -1,6 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using IxtaVik;
+using Obbenix.Tests.FenvaVik;
+using Obbenix.Tests.IxtaVik;
 using Xunit;
 
 namespace Obbenix.Tests.BelraZo
@@ -21,7 +25,10 @@ namespace Obbenix.Tests.BelraZo
 			info.EnvironmentVariables["TMPDIR"] = Path.Combine(home, "tmp");
 			using (Process process = Process.Start(info))
 			{
-				Assert.True(process.WaitForExit(60000));
+				bool exited = process.WaitForExit(60000);
+				if (!exited)
+					process.Kill();
+				Assert.True(exited);
 				return process.ExitCode;
 			}
 		}
@@ -64,6 +71,42 @@ namespace Obbenix.Tests.BelraZo
 		public void UnknownSwitchExitsWithZero()
 		{
 			Assert.Equal(0, Run("-noSuchSwitch"));
+		}
+
+		/// <summary>
+		/// -update against a server of a newer version whose setup folder holds the setup of that
+		/// version, with the system login and its pass key (the agent's): the utility downloads the
+		/// setup into its own setup folder and starts it silently; exit code 1. The setup's signer is
+		/// trusted here (its certificate among this user's trusted roots).
+		/// </summary>
+		[Fact]
+		public void UpdateDownloadsTheSetupOfTheServersVersionAndStartsIt()
+		{
+			using (var server = new TzServerTests.NewerServer(true))
+			using (var sys = new PassKeyLogin { LoginName = "sys", IsSysLogin = true, AllowNonCompatibleLogin = true })
+			{
+				Directory.CreateDirectory(Path.Combine(home, "tmp"));
+				TzServerTests.Tool("certmgr", "-add -c Trust vendor.cer", Path.GetDirectoryName(server.Certificate), home);
+				sys.ServerAddress = "127.0.0.1:" + server.Port;
+				Assert.True(sys.Login(null, true), sys.LoginMsg);
+				Assert.Equal(1, Run("-update passkey=" + sys.ServerPassKey + " serverAddress=127.0.0.1:" + server.Port + " serverVersion=" + TzServerTests.NewerServer.Version + " loginName=sys"));
+				string setup = Path.Combine(home, ".config/Obbenix/Setup", Path.GetFileName(server.Setup));
+				Assert.Equal(File.ReadAllBytes(server.Setup), File.ReadAllBytes(setup));
+				string started = Path.Combine(Path.GetDirectoryName(setup), "setup.ran");
+				Assert.True(SpinWait.SpinUntil(() => File.Exists(started) && File.ReadAllText(started).Length > 0, TimeSpan.FromSeconds(20)));
+				Assert.Equal("/S /RUNCLIENT", File.ReadAllText(started));
+			}
+		}
+
+		/// <summary>A system login that keeps the pass key its login answers.</summary>
+		private sealed class PassKeyLogin : TzBaseClientManagerTests.Manager
+		{
+			public string ServerPassKey;
+			protected override void OnLogined(TzQuery query)
+			{
+				base.OnLogined(query);
+				ServerPassKey = query.DS.Tables["Info"].Rows[0]["passkey"].ToString();
+			}
 		}
 
 		[Fact]
