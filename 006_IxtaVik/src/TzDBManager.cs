@@ -295,7 +295,7 @@ namespace IxtaVik
 		/// <summary>
 		/// The SQL of the columns computed by a criterion (TzField with a TzCriteriaFilter), seen
 		/// from a row of their table ({0}: its alias). An invoice's balance is its total less what
-		/// the postings of other transactions on it (payments) settled: a debtor's is lowered by
+		/// the postings of other transactions on it (payments, not deleted) settled: a debtor's is lowered by
 		/// credits, a creditor's by debits; an invoice is open while its balance is not 0.
 		/// </summary>
 		private static readonly Dictionary<TzCriteriaFilter, string> criteriaSql = new Dictionary<TzCriteriaFilter, string>
@@ -326,7 +326,8 @@ namespace IxtaVik
 		{
 			return "(IsNull({0}.[" + total + "], 0) + (CASE WHEN {0}.[PersonRoleFID] = " + (int)TzPersonRole.Debtor + " THEN 1 ELSE -1 END)"
 				+ " * IsNull((SELECT SUM(CASE WHEN p.[IsDebit] = 1 THEN p.[" + amount + "] ELSE -p.[" + amount + "] END) FROM [Posting] p"
-				+ " WHERE p.[InvoiceFID] = {0}.[InvoiceID] AND p.[TransactionFID] <> {0}.[InvoiceID]), 0))";
+				+ " WHERE p.[InvoiceFID] = {0}.[InvoiceID] AND p.[TransactionFID] <> {0}.[InvoiceID]"
+				+ " AND NOT EXISTS (SELECT 1 FROM [Transaction] t WHERE t.[TransactionID] = p.[TransactionFID] AND t.[IsDeleted] = 1)), 0))";
 		}
 
 		private static string SqlType(Type type)

@@ -124,7 +124,8 @@ namespace FenvaVikAPI
 		public new Guid ID { get { return Guid; } set { Guid = value; } }
 		public int PartyFID { get { return this[TzPaymentFilter.PartyFID].IntValue; } set { this[TzPaymentFilter.PartyFID].Value = value; } }
 		public int PersonRoleFID { get { return this[TzPaymentFilter.PersonRoleFID].IntValue; } set { this[TzPaymentFilter.PersonRoleFID].Value = value; } }
-		public int AccountFID { get { return this[TzPaymentFilter.AccountFID].IntValue; } set { this[TzPaymentFilter.AccountFID].Value = value; } }
+		/// <summary>The money account (the payment's cash account, as the server stores a booked payment).</summary>
+		public int AccountFID { get { return this[TzPaymentFilter.CashAccount].IntValue; } set { this[TzPaymentFilter.CashAccount].Value = value; } }
 		public decimal Amount { get { return this[TzPaymentFilter.Amount].DecimalValue; } set { this[TzPaymentFilter.Amount].Value = value; } }
 		public string Text { get { return this[TzPaymentFilter.Text].StringValue; } set { this[TzPaymentFilter.Text].Value = value; } }
 		public Transaction Transaction { get; } = new Transaction { IsConfirmed = true };

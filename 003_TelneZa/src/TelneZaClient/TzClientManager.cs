@@ -559,21 +559,54 @@ namespace TelneZaClient
 			return error;
 		}
 
+		/// <summary>The manual payments of one side in the current fiscal year, each with its booking and details.</summary>
 		public TzCommandError LoadManualPayments(bool debtorOrCreditor)
+		{
+			TzCommandError error = LoadPayments(Role(debtorOrCreditor), ManualPayments);
+			foreach (Payment payment in ManualPayments)
+				if (error == TzCommandError.OK)
+					error = ReadDetails(payment);
+			return error;
+		}
+
+		/// <summary>The payments of the role (All: both sides) in the current fiscal year, as LoadPayments selects them.</summary>
+		private TzCommandError LoadPayments(TzPersonRole role, DataRowList<Payment> payments)
 		{
 			DateTime dateFrom = FiscalYear == null ? DateTime.MinValue : FiscalYear.DateFrom;
 			DateTime dateUntil = FiscalYear == null ? DateTime.MaxValue : FiscalYear.DateUntil;
-			return Query(TzCommand.LoadPayments, ds => ReadList(ds, ManualPayments), InputTable("Payment", "personRoleFID", (int)Role(debtorOrCreditor), "withFiscalYear", true, "dateFrom", dateFrom, "dateUntil", dateUntil));
+			return Query(TzCommand.LoadPayments, ds => ReadList(ds, payments), InputTable("Payment", "personRoleFID", (int)role, "withFiscalYear", true, "dateFrom", dateFrom, "dateUntil", dateUntil));
 		}
 
-		public TzCommandError LoadManualPayment(Payment payment) { return Send(TzCommand.LoadPayments, payment); }
+		/// <summary>The manual payment of the payment's ID (either side, current fiscal year) with its booking and details.</summary>
+		public TzCommandError LoadManualPayment(Payment payment)
+		{
+			DataRowList<Payment> payments = new DataRowList<Payment>();
+			TzCommandError error = LoadPayments(TzPersonRole.All, payments);
+			Payment found = payments.FirstOrDefault(p => p.ID == payment.ID);
+			if (error != TzCommandError.OK || found == null)
+				return error == TzCommandError.OK ? TzCommandError.InvDataRecord : error;
+			payment.Import(found);
+			return ReadDetails(payment);
+		}
+
+		/// <summary>A payment's booking (the transaction of the payment's key) and its details, the booking's postings on invoices.</summary>
+		private TzCommandError ReadDetails(Payment payment)
+		{
+			payment.Transaction.ID = payment.ID;
+			TzCommandError error = LoadTransaction(payment.Transaction);
+			payment.PaymentDetails.Clear();
+			payment.PaymentDetails.AddRange(payment.Transaction.Postings.Where(p => p.InvoiceFID != Guid.Empty).Select(p => new PaymentDetail { InvoiceFID = p.InvoiceFID, Amount = p.Amount }));
+			return error;
+		}
 
 		/// <summary>
 		/// A manual payment is booked as its transaction (with the payment's row); a new one is sent
 		/// with its new key, by which the server finds the payment it makes of the transaction, and as a
 		/// payment (a REST transaction comes as a booking on G/L accounts). A payment given by its
 		/// details alone is booked as the server reads a payment: its amount on its money account,
-		/// each detail's amount on the open item of its invoice (the invoice's first posting).
+		/// each detail's amount on the open item of its invoice (its posting on the party's account: on
+		/// the side of the party's role, a debtor's debit, a creditor's credit, the other side for a
+		/// negative total). The payment answers the key of its saved booking.
 		/// </summary>
 		public TzCommandError SaveManualPayment(Payment payment)
 		{
@@ -591,17 +624,20 @@ namespace TelneZaClient
 					TzCommandError error = LoadInvoice(invoice);
 					if (error != TzCommandError.OK)
 						return error;
-					Posting open = invoice.Transaction.Postings.OrderBy(p => p.PostingIndex).First();
+					Posting open = invoice.Transaction.Postings.OrderBy(p => p.PostingIndex).FirstOrDefault(p => p.IsDebit == ((invoice.PersonRole == TzPersonRole.Debtor) == (invoice.TotalAmount >= 0))) ?? invoice.Transaction.Postings.OrderBy(p => p.PostingIndex).First();
 					money.ContraAccountFID = open.AccountFID;
 					payment.Transaction.Postings.Add(new Posting { AccountFID = open.AccountFID, ContraAccountFID = payment.AccountFID, InvoiceFID = invoice.ID, Amount = detail.Amount, FcAmount = detail.Amount, ExchangeRate = 1, IsDebit = !open.IsDebit, Text = payment.Text, PostingIndex = payment.Transaction.Postings.Count });
 				}
 			}
 			foreach (Posting posting in payment.Transaction.Postings)
 				posting.TransactionFID = payment.Transaction.ID;
-			return Booked(Query(TzCommand.SaveTransaction, ds => ReadBack(ds, payment.Transaction), RowTable(payment.Transaction), ListTable(payment.Transaction.Postings), RowTable(payment)));
+			TzCommandError saved = Booked(Query(TzCommand.SaveTransaction, ds => ReadBack(ds, payment.Transaction), RowTable(payment.Transaction), ListTable(payment.Transaction.Postings), RowTable(payment)));
+			payment.ID = payment.Transaction.ID;
+			return saved;
 		}
 
-		public TzCommandError DeleteManualPayment(Payment payment) { return DeleteTransaction(payment.Transaction); }
+		/// <summary>A manual payment is deleted with its booking, the transaction of the payment's key.</summary>
+		public TzCommandError DeleteManualPayment(Payment payment) { return DeleteTransaction(new Transaction { ID = payment.ID }); }
 		#endregion
 
 		#region Reports

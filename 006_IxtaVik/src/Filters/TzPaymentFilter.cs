@@ -35,10 +35,9 @@ namespace IxtaVik
 		ForeignAmount,
 		[TzField("ForeignCurrencyRate", TzFieldType.Decimal0)]
 		ForeignCurrencyRate,
-		[TzField("ItemAmount", TzFieldType.Decimal0)]
-		ItemAmount,
-		[TzField("ItemAmountForeignCurrency", TzFieldType.Decimal0)]
-		ItemAmountForeignCurrency,
+		// The payment's amounts under the names the transaction's import of a payment reads (ImportPayment).
+		ItemAmount = Amount,
+		ItemAmountForeignCurrency = FCAmount,
 		[TzField("MoneyAmount", TzFieldType.Decimal0)]
 		MoneyAmount,
 		[TzField("PartyComponentFID", TzFieldType.Integer1m)]

@@ -42,7 +42,7 @@ namespace IxvaLia.Controllers
         /// Returns a template for a new invoice without saving anything. The template is fetched
         /// with Guid.Empty.
         /// </summary>
-        [Route("invoices/new/{personRole}")]
+        [Route("invoices/new/{personRoleFID}")]
         [ResponseType(typeof(Transaction))]
         [HttpGet]
         public IHttpActionResult New(int personRoleFID)

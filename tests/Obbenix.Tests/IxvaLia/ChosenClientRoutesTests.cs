@@ -270,7 +270,11 @@ namespace Obbenix.Tests.IxvaLia
         /// their own numbers, balances and the party's name; one posted again as read, its text changed, keeps its
         /// number (also when the next invoice is posted) and is the one open item of it, the debtors' account not doubled; one paid through its pay route is
         /// closed, booked on the bank against the debtors' account 1100 (confirmed: in the bank's
-        /// balance of accounts and charts/statement), the other stays open.
+        /// balance of accounts and charts/statement), the other stays open; the new invoice's template of invoices/new/2
+        /// is the debtors'. A manual payment of 20 on an open debtor invoice and on a creditor invoice (posted with its
+        /// expense line first), each posted on its side's route, is listed and read by the id its POST answers with its
+        /// account, amount, party and detail, lowers the invoice's balance, and its DELETE takes the booking back (balances
+        /// and the invoice's balance as before; no more listed); the creditor invoice paid through its pay route is closed on 2000.
         /// </summary>
         [Fact]
         public void InvoicesPostedAreListedOpenAndOnePaidIsClosed()
@@ -302,6 +306,26 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(107.7m, (decimal)Call(client, HttpMethod.Get, Client + "charts/statement?code=1020&date=2026-04-01&periodName=month&periodsCount=1")["periodBalances"].Single()["amount"]);
                 invoice("20");
                 Assert.Equal(new[] { 2, 3 }, Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").Select(i => (int)i["invoiceNum"]));
+                Assert.Equal(2, (int)Call(client, HttpMethod.Get, Year + "invoices/new/2")["personRoleFID"]);
+
+                JToken creditor = Call(client, HttpMethod.Post, Client + "parties/" + party["id"] + "/creditor", "{\"payMethods\":[{\"accountFID\":" + Receivables.Books.Bank + "}]}")["payMethods"].Single();
+                Call(client, HttpMethod.Post, Year + "payables/invoices", "{\"partyFID\":" + party["id"] + ",\"payMethodFID\":" + creditor["id"] + ",\"payTermFID\":1,\"invoiceDate\":\"2026-03-05\",\"dueDate\":\"2026-04-05\",\"totalAmount\":80,\"text\":\"Rent\",\"transaction\":{\"docDate\":\"2026-03-05\",\"transactionTypeFID\":"
+                    + (int)TzTransactionType.InvoicePayment + ",\"postings\":[" + string.Format(posting, Receivables.Books.Expense, "true", 0, 80) + "," + string.Format(posting, Receivables.Books.Creditors, "false", 1, 80) + "]}}");
+                Func<decimal[]> balances = () => Call(client, HttpMethod.Get, Year + "accounts").Select(a => (decimal)a["balance"]).ToArray();
+                decimal[] before = balances();
+                foreach (var side in new[] { Tuple.Create("receivables/", open[1]["id"], 53.85m), Tuple.Create("payables/", Call(client, HttpMethod.Get, Year + "payables/invoices?onlyOpen=true").Single()["id"], 80m) })
+                {
+                    JToken payment = Call(client, HttpMethod.Post, Year + side.Item1 + "manualpayments", "{\"partyFID\":" + party["id"] + ",\"accountFID\":" + Receivables.Books.Bank + ",\"amount\":20,\"text\":\"Part\",\"transaction\":{\"docDate\":\"2026-04-02\"},\"paymentDetails\":[{\"invoiceFID\":\"" + side.Item2 + "\",\"amount\":20}]}");
+                    foreach (JToken read in new[] { Call(client, HttpMethod.Get, Year + side.Item1 + "manualpayments").Single(p => (string)p["text"] == "Part"), Call(client, HttpMethod.Get, Year + side.Item1 + "manualpayments/" + payment["id"]) })
+                        Assert.Equal(string.Format("{0} {1} 20 {2} {3} 20", payment["id"], Receivables.Books.Bank, party["id"], side.Item2), string.Format("{0} {1} {2:0} {3} {4} {5:0}", read["id"], read["accountFID"], (decimal)read["amount"], read["partyFID"], read["paymentDetails"].Single()["invoiceFID"], (decimal)read["paymentDetails"].Single()["amount"]));
+                    Assert.Equal(side.Item3 - 20, (decimal)Call(client, HttpMethod.Get, Year + side.Item1 + "invoices/" + side.Item2)["balance"]);
+                    Call(client, HttpMethod.Delete, Year + side.Item1 + "manualpayments/" + payment["id"]);
+                    Assert.Equal(before.Concat(new[] { side.Item3 }), balances().Concat(new[] { (decimal)Call(client, HttpMethod.Get, Year + side.Item1 + "invoices/" + side.Item2)["balance"] }));
+                    Assert.DoesNotContain("Part", Call(client, HttpMethod.Get, Year + "manualpayments").Select(p => (string)p["text"]));
+                }
+                Call(client, HttpMethod.Post, Year + "payables/invoices/" + Call(client, HttpMethod.Get, Year + "payables/invoices?onlyOpen=true").Single()["id"] + "/pay?date=2026-04-03");
+                Assert.Empty(Call(client, HttpMethod.Get, Year + "payables/invoices?onlyOpen=true"));
+                Assert.Equal((0m, 80m), ((decimal)Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Creditors)["balance"], (decimal)Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Expense)["balance"]));
             });
         }
 

@@ -1694,8 +1694,6 @@ CREATE TABLE [Payment] (
 	[FCAmount] DECIMAL(19,4) NULL,
 	[ForeignAmount] DECIMAL(19,4) NULL,
 	[ForeignCurrencyRate] DECIMAL(19,4) NULL,
-	[ItemAmount] DECIMAL(19,4) NULL,
-	[ItemAmountForeignCurrency] DECIMAL(19,4) NULL,
 	[MasterID] INT NULL,
 	[MoneyAmount] DECIMAL(19,4) NULL,
 	[PartyComponentFID] INT NULL,
