@@ -17,6 +17,8 @@ namespace IxtaVik
 		All,
 		[TzField("Amount", TzFieldType.Decimal0)]
 		Amount,
+		// The payment's amounts under the names the transaction's import of a payment reads (ImportPayment).
+		ItemAmount = Amount,
 		[TzField("AmountClient", TzFieldType.Decimal0)]
 		AmountClient,
 		[TzField("AmountLocalCurrency", TzFieldType.Decimal0)]
@@ -31,13 +33,11 @@ namespace IxtaVik
 		Empty,
 		[TzField("FCAmount", TzFieldType.Decimal0)]
 		FCAmount,
+		ItemAmountForeignCurrency = FCAmount,
 		[TzField("ForeignAmount", TzFieldType.Decimal0)]
 		ForeignAmount,
 		[TzField("ForeignCurrencyRate", TzFieldType.Decimal0)]
 		ForeignCurrencyRate,
-		// The payment's amounts under the names the transaction's import of a payment reads (ImportPayment).
-		ItemAmount = Amount,
-		ItemAmountForeignCurrency = FCAmount,
 		[TzField("MoneyAmount", TzFieldType.Decimal0)]
 		MoneyAmount,
 		[TzField("PartyComponentFID", TzFieldType.Integer1m)]
