@@ -173,9 +173,12 @@ namespace FenvaVikAPI
 	{
 		public string Code { get { return this[TzBankFilter.code].StringValue; } set { this[TzBankFilter.code].Value = value; } }
 		public string Name { get { return this[TzBankFilter.Name].StringValue; } set { this[TzBankFilter.Name].Value = value; } }
-		public string Address { get { return this["address"].StringValue; } set { this["address"].Value = value; } }
-		public string City { get { return this["city"].StringValue; } set { this["city"].Value = value; } }
-		public string BankPC { get { return this["bankPC"].StringValue; } set { this["bankPC"].Value = value; } }
+		public string Address { get { return this[TzBankFilter.address].StringValue; } set { this[TzBankFilter.address].Value = value; } }
+		public string ZipCode { get { return this[TzBankFilter.zipCode].StringValue; } set { this[TzBankFilter.zipCode].Value = value; } }
+		public string PostAddress { get { return this[TzBankFilter.postAddress].StringValue; } set { this[TzBankFilter.postAddress].Value = value; } }
+		public string City { get { return this[TzBankFilter.city].StringValue; } set { this[TzBankFilter.city].Value = value; } }
+		// The bank's postal (PC) account, as the bank file's synchronisation keeps it.
+		public string BankPC { get { return this[TzBankFilter.bnkPostNo].StringValue; } set { this[TzBankFilter.bnkPostNo].Value = value; } }
 		public string Swift { get { return this[TzBankFilter.SWIFTCode].StringValue; } set { this[TzBankFilter.SWIFTCode].Value = value; } }
 	}
 

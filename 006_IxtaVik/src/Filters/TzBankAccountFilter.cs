@@ -19,7 +19,7 @@ namespace IxtaVik
 		AccountNumber,
 		accountNum = AccountNumber,
 		All,
-		[TzField("BankFID", TzFieldType.Integer1m)]
+		[TzField("BankFID", TzFieldType.Integer1m), TzJoin(TzBankFilter.ID)]
 		BankFID,
 		accBankFID = BankFID,
 		BankID,

@@ -30,6 +30,10 @@ namespace IxtaVik
 		zipCode,
 		[TzField("city", TzFieldType.String)]
 		city,
+		[TzField("address", TzFieldType.String)]
+		address,
+		[TzField("postAddress", TzFieldType.String)]
+		postAddress,
 		CustomerNo,
 		Description,
 		[TzField("DirectoryEntry", TzFieldType.String)]

@@ -16,7 +16,7 @@ namespace IxtaVik
 		GAccID,
 		[TzField("InvoiceID", TzFieldType.Guid)]
 		InvoiceID,
-		[TzField("PartyFID", TzFieldType.Integer1m)]
+		[TzField("PartyFID", TzFieldType.Integer1m), TzJoin(TzPartyFilter.ID, TzRemoveConstraint.Auto)]
 		PartyFID,
 		partyFID = PartyFID,
 		PartyID = PartyFID,

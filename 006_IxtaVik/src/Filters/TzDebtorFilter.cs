@@ -12,7 +12,7 @@ namespace IxtaVik
 		AdrID,
 		[TzField("GAccID", TzFieldType.Integer1m)]
 		GAccID,
-		[TzField("PartyFID", TzFieldType.Integer1m)]
+		[TzField("PartyFID", TzFieldType.Integer1m), TzJoin(TzPartyFilter.ID, TzRemoveConstraint.Auto)]
 		PartyFID,
 		partyFID = PartyFID,
 		PartyID = PartyFID,

@@ -192,7 +192,7 @@ namespace IxtaVik
 		Other,
 		[TzField("OutputMethodID", TzFieldType.Integer1m)]
 		OutputMethodID,
-		[TzField("PartyFID", TzFieldType.Integer1m)]
+		[TzField("PartyFID", TzFieldType.Integer1m), TzJoin(TzPartyFilter.ID)]
 		PartyFID,
 		partyFID = PartyFID,
 		cePartyNum = PartyFID,

@@ -18,12 +18,12 @@ namespace IxtaVik
 		accountNum,
 		[TzField("BankAc", TzFieldType.String)]
 		BankAc,
-		[TzField("bankAccountFID", TzFieldType.Integer1m)]
+		[TzField("bankAccountFID", TzFieldType.Integer1m), TzJoin(TzBankAccountFilter.ID)]
 		bankAccountFID,
 		[TzField("BankAcID", TzFieldType.Integer1m)]
 		BankAcID,
 		// The pay method's bank, as the payment order's record (CreateOrderRecord) reads it.
-		[TzField("bankFID", TzFieldType.Integer1m)]
+		[TzField("bankFID", TzFieldType.Integer1m), TzJoin(TzBankFilter.ID)]
 		bankFID,
 		BankID = bankFID,
 		BelongsTo,
@@ -41,7 +41,7 @@ namespace IxtaVik
 		ceName = name,
 		[TzField("ParticipantNum", TzFieldType.String)]
 		ParticipantNum,
-		[TzField("PartyFID", TzFieldType.Integer1m)]
+		[TzField("PartyFID", TzFieldType.Integer1m), TzJoin(TzPartyFilter.ID, TzRemoveConstraint.Auto)]
 		PartyFID,
 		PartyID = PartyFID,
 		cePartyFID = PartyFID,

@@ -6,7 +6,7 @@ namespace IxtaVik
 		[TzField("PersonID", TzFieldType.Integer1m)]
 		PersonID,
 		Declaration,
-		[TzField("PartyFID", TzFieldType.Integer1m)]
+		[TzField("PartyFID", TzFieldType.Integer1m), TzJoin(TzPartyFilter.ID, TzRemoveConstraint.Auto)]
 		PartyFID,
 		[TzField("PersonRole", TzFieldType.Integer0)]
 		PersonRole,

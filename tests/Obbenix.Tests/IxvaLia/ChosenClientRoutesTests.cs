@@ -50,9 +50,10 @@ namespace Obbenix.Tests.IxvaLia
         /// their screens' commands are listed and found (by ID and code; an unknown code is 404), a
         /// currency with the current rate its save keeps, listed with its ISO code and its daily rate,
         /// another's changed code kept;
-        /// a bank and a cost centre created through their routes are listed, the bank found by its
-        /// code and deleted; a bank account created with a spaced IBAN is read with it normalised
-        /// and deleted; the defaults answer the client's default number ranges.
+        /// a bank and a cost centre created through their routes are listed, the bank (address, zip code, post
+        /// address, city, PC account, SWIFT) listed, read and found by its code with all of them; a bank account of
+        /// the bank, created with a spaced IBAN, is read with it normalised; the bank is not deleted while the account
+        /// uses it (400, both unchanged), then the account and the bank are; the defaults answer the client's default number ranges.
         /// </summary>
         [Fact]
         public void MasterDataRoutesAnswerTheClientsRows()
@@ -80,14 +81,20 @@ namespace Obbenix.Tests.IxvaLia
                 JToken range = Call(client, HttpMethod.Get, Year + "numranges").Single();
                 Assert.Equal((1, 1), ((int)range["fiscalYearFID"], (int)range["startNum"]));
 
-                JToken bank = Call(client, HttpMethod.Post, Client + "banks", "{\"code\":\"KB\",\"name\":\"Kantonalbank\",\"swift\":\"KBBECH22\"}");
-                Assert.Equal("KBBECH22", (string)Call(client, HttpMethod.Get, Client + "banks/bycode/KB")["swift"]);
-                Call(client, HttpMethod.Delete, Client + "banks/" + bank["id"]);
-                Assert.Empty(Call(client, HttpMethod.Get, Client + "banks"));
-                JToken account = Call(client, HttpMethod.Post, Client + "bankaccounts", "{\"name\":\"Current account\",\"iban\":\"ch93 0076 2011 6238 5295 7\"}");
-                Assert.Equal("CH9300762011623852957", (string)Call(client, HttpMethod.Get, Client + "bankaccounts/" + account["id"])["iban"]);
+                string[] fields = { "code", "name", "address", "zipCode", "postAddress", "city", "bankPC", "swift" };
+                string kb = "KB|Kantonalbank|Bundesplatz 8|3011|Postfach|Bern|30-106-9|KBBECH22";
+                JToken bank = Call(client, HttpMethod.Post, Client + "banks", new JObject(fields.Zip(kb.Split('|'), (f, v) => new JProperty(f, v))).ToString());
+                Func<string[]> banks = () => new[] { Call(client, HttpMethod.Get, Client + "banks").Single(), Call(client, HttpMethod.Get, Client + "banks/" + bank["id"]), Call(client, HttpMethod.Get, Client + "banks/bycode/KB") }
+                    .Select(b => string.Join("|", fields.Select(f => (string)b[f]))).ToArray();
+                Assert.Equal(new[] { kb, kb, kb }, banks());
+                JToken account = Call(client, HttpMethod.Post, Client + "bankaccounts", "{\"name\":\"Current account\",\"iban\":\"ch93 0076 2011 6238 5295 7\",\"bankFID\":" + bank["id"] + "}");
+                Assert.Equal("Data Dependencies", (string)Call(client, HttpMethod.Delete, Client + "banks/" + bank["id"], status: HttpStatusCode.BadRequest)["message"]);
+                Assert.Equal(new[] { kb, kb, kb }, banks());
+                Assert.Equal(("CH9300762011623852957", (int)bank["id"]), ((string)Call(client, HttpMethod.Get, Client + "bankaccounts/" + account["id"])["iban"], (int)Call(client, HttpMethod.Get, Client + "bankaccounts/" + account["id"])["bankFID"]));
                 Call(client, HttpMethod.Delete, Client + "bankaccounts/" + account["id"]);
                 Assert.Empty(Call(client, HttpMethod.Get, Client + "bankaccounts"));
+                Call(client, HttpMethod.Delete, Client + "banks/" + bank["id"]);
+                Assert.Empty(Call(client, HttpMethod.Get, Client + "banks"));
                 Call(client, HttpMethod.Post, Client + "costcenters", "{\"code\":\"100\",\"name\":\"Sales\"}");
                 Assert.Equal("100", (string)Call(client, HttpMethod.Get, Client + "costcenters").Single()["code"]);
                 Assert.Equal(0, (int)Call(client, HttpMethod.Get, Year + "defaults")["defSimpleNumRangeFID"]);
@@ -219,7 +226,8 @@ namespace Obbenix.Tests.IxvaLia
         /// is changed (name and person: company, address, zip code, city in a country, phone, e-mail) and found by its number and its free number; its debtor (with its payment
         /// term and currency) and its creditor, each with a person and a bank account, are read back
         /// with the party, the debtor's person and bank account changed (a new IBAN) and read back, its receivables and the payables
-        /// (without the onlyOpen query) listed empty; the party is deleted and no more listed; a
+        /// (without the onlyOpen query) listed empty; a bank account the debtor's pay method uses is not deleted (400);
+        /// the party is deleted with its roles, persons and pay methods and no more listed, and the bank account then is; a
         /// party without a name is refused; a party posted with its debtor is read back with it.
         /// </summary>
         [Fact]
@@ -254,9 +262,19 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(("Keller-Frei", "CH4431999123000889012"), ((string)read["person"]["lastName"], (string)read["payMethods"].Single()["iban"]));
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "receivables/parties/" + party["id"] + "/invoices"));
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "payables/invoices"));
+                JToken account = Call(client, HttpMethod.Post, Client + "bankaccounts", "{\"name\":\"Current account\"}");
+                var roles = new FenvaVikAPI.Party { ID = (int)party["id"] };
+                Assert.Equal(TzCommandError.OK, manager.LoadParty(roles));
+                roles.Debtor.PayMethods.Single()[TzPayMethodFilter.bankAccountFID].Value = (int)account["id"];
+                Assert.Equal(TzCommandError.OK, manager.SaveDebtor(roles.Debtor));
+                Assert.Equal("Data Dependencies", (string)Call(client, HttpMethod.Delete, Client + "bankaccounts/" + account["id"], status: HttpStatusCode.BadRequest)["message"]);
+                Assert.Equal("Current account", (string)Call(client, HttpMethod.Get, Client + "bankaccounts").Single()["name"]);
 
                 Call(client, HttpMethod.Delete, route);
                 Assert.Empty(Call(client, HttpMethod.Get, Client + "parties"));
+                Assert.Equal(0, Convert.ToInt32(Receivables.Books.Scalar(clientDB, "SELECT (SELECT COUNT(*) FROM Debtor) + (SELECT COUNT(*) FROM Creditor) + (SELECT COUNT(*) FROM Person) + (SELECT COUNT(*) FROM PayMethod)")));
+                Call(client, HttpMethod.Delete, Client + "bankaccounts/" + account["id"]);
+                Assert.Empty(Call(client, HttpMethod.Get, Client + "bankaccounts"));
                 Assert.Equal("Check Input Column String Symbols", (string)Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\" \"}", HttpStatusCode.BadRequest)["message"]);
                 JToken withDebtor = Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Beispiel AG\",\"isHaveDebtor\":true,\"debtor\":{\"payTermFID\":1,\"currencyFID\":1,\"person\":{\"lastName\":\"Frei\"},\"payMethods\":[{\"iban\":\"CH4431999123000889012\"}]}}");
                 read = Call(client, HttpMethod.Get, Client + "parties/" + withDebtor["id"]);
@@ -271,7 +289,7 @@ namespace Obbenix.Tests.IxvaLia
         /// number (also when the next invoice is posted) and is the one open item of it, the debtors' account not doubled; one paid through its pay route is
         /// closed, booked on the bank against the debtors' account 1100 (confirmed: in the bank's
         /// balance of accounts and charts/statement), the other stays open; the new invoice's template of invoices/new/2
-        /// is the debtors'. A manual payment of 20 on an open debtor invoice and on a creditor invoice (posted with its
+        /// is the debtors'; the party with invoices is not deleted (400, its debtor kept). A manual payment of 20 on an open debtor invoice and on a creditor invoice (posted with its
         /// expense line first), each posted on its side's route, is listed and read by the id its POST answers with its
         /// account, amount, party and detail, lowers the invoice's balance, and its DELETE takes the booking back (balances
         /// and the invoice's balance as before; no more listed); the creditor invoice paid through its pay route is closed on 2000.
@@ -307,6 +325,8 @@ namespace Obbenix.Tests.IxvaLia
                 invoice("20");
                 Assert.Equal(new[] { 2, 3 }, Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").Select(i => (int)i["invoiceNum"]));
                 Assert.Equal(2, (int)Call(client, HttpMethod.Get, Year + "invoices/new/2")["personRoleFID"]);
+                Assert.Equal("Data Dependencies", (string)Call(client, HttpMethod.Delete, Client + "parties/" + party["id"], status: HttpStatusCode.BadRequest)["message"]);
+                Assert.Equal((string)payMethod["id"], (string)Call(client, HttpMethod.Get, Client + "parties/" + party["id"])["debtor"]["payMethods"].Single()["id"]);
 
                 JToken creditor = Call(client, HttpMethod.Post, Client + "parties/" + party["id"] + "/creditor", "{\"payMethods\":[{\"accountFID\":" + Receivables.Books.Bank + "}]}")["payMethods"].Single();
                 Call(client, HttpMethod.Post, Year + "payables/invoices", "{\"partyFID\":" + party["id"] + ",\"payMethodFID\":" + creditor["id"] + ",\"payTermFID\":1,\"invoiceDate\":\"2026-03-05\",\"dueDate\":\"2026-04-05\",\"totalAmount\":80,\"text\":\"Rent\",\"transaction\":{\"docDate\":\"2026-03-05\",\"transactionTypeFID\":"

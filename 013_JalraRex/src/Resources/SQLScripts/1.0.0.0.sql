@@ -536,6 +536,8 @@ CREATE TABLE [Bank] (
 	[code] NVARCHAR(255) NULL,
 	[city] NVARCHAR(255) NULL,
 	[zipCode] NVARCHAR(255) NULL,
+	[address] NVARCHAR(255) NULL,
+	[postAddress] NVARCHAR(255) NULL,
 	[CustomerNo] NVARCHAR(255) NULL,
 	[Description] NVARCHAR(255) NULL,
 	[DirectoryEntry] NVARCHAR(255) NULL,
