@@ -226,8 +226,8 @@ namespace Obbenix.Tests.IxvaLia
         /// is changed (name and person: company, address, zip code, city in a country, phone, e-mail) and found by its number and its free number; its debtor (with its payment
         /// term and currency) and its creditor, each with a person and a bank account, are read back
         /// with the party, the debtor's person and bank account changed (a new IBAN) and read back, its receivables and the payables
-        /// (without the onlyOpen query) listed empty; a bank account the debtor's pay method uses is not deleted (400);
-        /// the party is deleted with its roles, persons and pay methods and no more listed, and the bank account then is; a
+        /// (without the onlyOpen query) listed empty; a bank account and a bank the debtor's pay method uses are not deleted (400);
+        /// the party is deleted with its roles, persons and pay methods and no more listed, and the bank account and bank then are; a
         /// party without a name is refused; a party posted with its debtor is read back with it.
         /// </summary>
         [Fact]
@@ -263,18 +263,22 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "receivables/parties/" + party["id"] + "/invoices"));
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "payables/invoices"));
                 JToken account = Call(client, HttpMethod.Post, Client + "bankaccounts", "{\"name\":\"Current account\"}");
+                JToken bank = Call(client, HttpMethod.Post, Client + "banks", "{\"code\":\"KB\",\"name\":\"Kantonalbank\"}");
                 var roles = new FenvaVikAPI.Party { ID = (int)party["id"] };
                 Assert.Equal(TzCommandError.OK, manager.LoadParty(roles));
                 roles.Debtor.PayMethods.Single()[TzPayMethodFilter.bankAccountFID].Value = (int)account["id"];
+                roles.Debtor.PayMethods.Single()[TzPayMethodFilter.bankFID].Value = (int)bank["id"];
                 Assert.Equal(TzCommandError.OK, manager.SaveDebtor(roles.Debtor));
-                Assert.Equal("Data Dependencies", (string)Call(client, HttpMethod.Delete, Client + "bankaccounts/" + account["id"], status: HttpStatusCode.BadRequest)["message"]);
-                Assert.Equal("Current account", (string)Call(client, HttpMethod.Get, Client + "bankaccounts").Single()["name"]);
+                foreach (string used in new[] { "bankaccounts/" + account["id"], "banks/" + bank["id"] })
+                    Assert.Equal("Data Dependencies", (string)Call(client, HttpMethod.Delete, Client + used, status: HttpStatusCode.BadRequest)["message"]);
+                Assert.Equal(("Current account", "KB"), ((string)Call(client, HttpMethod.Get, Client + "bankaccounts").Single()["name"], (string)Call(client, HttpMethod.Get, Client + "banks").Single()["code"]));
 
                 Call(client, HttpMethod.Delete, route);
                 Assert.Empty(Call(client, HttpMethod.Get, Client + "parties"));
                 Assert.Equal(0, Convert.ToInt32(Receivables.Books.Scalar(clientDB, "SELECT (SELECT COUNT(*) FROM Debtor) + (SELECT COUNT(*) FROM Creditor) + (SELECT COUNT(*) FROM Person) + (SELECT COUNT(*) FROM PayMethod)")));
                 Call(client, HttpMethod.Delete, Client + "bankaccounts/" + account["id"]);
-                Assert.Empty(Call(client, HttpMethod.Get, Client + "bankaccounts"));
+                Call(client, HttpMethod.Delete, Client + "banks/" + bank["id"]);
+                Assert.Empty(Call(client, HttpMethod.Get, Client + "bankaccounts").Concat(Call(client, HttpMethod.Get, Client + "banks")));
                 Assert.Equal("Check Input Column String Symbols", (string)Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\" \"}", HttpStatusCode.BadRequest)["message"]);
                 JToken withDebtor = Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Beispiel AG\",\"isHaveDebtor\":true,\"debtor\":{\"payTermFID\":1,\"currencyFID\":1,\"person\":{\"lastName\":\"Frei\"},\"payMethods\":[{\"iban\":\"CH4431999123000889012\"}]}}");
                 read = Call(client, HttpMethod.Get, Client + "parties/" + withDebtor["id"]);
