@@ -70,6 +70,9 @@ namespace IxtaVik
 		fiscalYearUpDown,
 		FListCoa,
 		FRTree,
+		// The views of a tree's items by its type (GetFRTreeView): the tree view of TzFRTreeViewDVManager.
+		vw_FRTreeType_Default = FRTree,
+		vw_FRTreeType_Formula = FRTree,
 		Ger_ContactPayblesDashboard,
 		Ger_ContactReceivablesDashboard,
 		Interest,
@@ -142,8 +145,6 @@ namespace IxtaVik
 		VATCodeReport,
 		VATDataView,
 		VATReport,
-		vw_FRTreeType_Default,
-		vw_FRTreeType_Formula,
 		ZipCode,
 		ZipCodeDataView,
 		ZIPCodeReport

@@ -115,7 +115,8 @@ namespace JalraRex
             {
                 TzDBTreeNode node = new TzDBTreeNode(row);
                 all.Add(node);
-                if (!byID.ContainsKey(row.ID))
+                // An item not saved yet (ID -1) is no parent: -1 is a root's parent.
+                if (row.ID != -1 && !byID.ContainsKey(row.ID))
                     byID.Add(row.ID, node);
             }
             foreach (TzDBTreeNode node in all)

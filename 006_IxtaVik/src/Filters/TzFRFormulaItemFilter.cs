@@ -1,13 +1,19 @@
 namespace IxtaVik
 {
+	/// <summary>
+	/// The formula of a financial report tree item: the item's key in FRTreeView (TreeViewPKey, the
+	/// import's tz_FKTreeView, FixFRTreeView's FormulaTreeFID) and its formula text.
+	/// </summary>
 	[TzSetupTable(TzTable.FRFormulaItem)]
 	public enum TzFRFormulaItemFilter
 	{
-		FormulaTreeFID,
 		[TzField("PKey", TzFieldType.Integer1m)]
 		PKey,
+		[TzField("TreeViewPKey", TzFieldType.Integer1m)]
 		TreeViewPKey,
-		[TzField("tz_FKTreeView", TzFieldType.Integer0)]
-		tz_FKTreeView
+		FormulaTreeFID = TreeViewPKey,
+		tz_FKTreeView = TreeViewPKey,
+		[TzField("Formula", TzFieldType.String)]
+		Formula
 	}
 }

@@ -3,8 +3,10 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.FRFormulaItem, true)]
 	public enum TzFRFormulaItemFrnFilter
 	{
+		// The tree of the formula's item (0 when the item is gone).
+		[TzReference("FormulaRepoFID", "IsNull(<?>, 0)", TzFRFormulaItemFilter.TreeViewPKey, TzFRTreeViewFilter.FRTreeFID)]
 		FormulaRepoFID,
-		TreeFID,
-		tz_TreeFID
+		TreeFID = FormulaRepoFID,
+		tz_TreeFID = FormulaRepoFID
 	}
 }

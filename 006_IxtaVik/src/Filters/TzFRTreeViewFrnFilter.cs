@@ -4,16 +4,23 @@ namespace IxtaVik
 	public enum TzFRTreeViewFrnFilter
 	{
 		AccAreaFID,
+		// The client of the item's tree.
+		[TzReference("ClientFID", TzFRTreeViewFilter.FRTreeFID, TzFRTreeFilter.ClientFID)]
 		ClientFID,
 		COAFID,
+		// The item's formula, kept in FRFormulaItem (the report reads it as Script).
 		[TzField("Formula", TzFieldType.String)]
+		[TzReference("Formula", "(SELECT TOP 1 f.[Formula] FROM [FRFormulaItem] f WHERE f.[TreeViewPKey] = <?>)", TzFRTreeViewFilter.FRTreeViewID, TzFRTreeViewFilter.FRTreeViewID)]
 		Formula,
+		Script = Formula,
+		[TzReference("FRTreeName", TzFRTreeViewFilter.FRTreeFID, TzFRTreeFilter.Name)]
 		FRTreeName,
+		// The item's value (GetFRFormula): a formula's, or the total of a group's items.
+		[TzField("Result", TzFieldType.Decimal0)]
 		Result,
-		[TzField("Script", TzFieldType.String)]
-		Script,
 		[TzField("Separator", TzFieldType.False)]
 		Separator,
+		[TzField("ValF", TzFieldType.Decimal0)]
 		ValF
 	}
 }

@@ -384,5 +384,85 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new[] { 150m, 150m }, groups.Select(g => g.Balance).ToArray());
             }, true);
         }
+    
+
+        /// <summary>
+        /// The financial report trees of a client with Cash 5700 (Loan 5000 and Sales 1000 in, Rent
+        /// 300 out): two trees saved (SaveFRTree) are listed (GetFRTree); a group with two formula
+        /// items under it (SaveFRTreeViewItem) keeps them under it with their formulas, the tree is
+        /// answered (GetFRTreeView), and the group's value (GetFRFormula) is its items' total,
+        /// Cash + Sales - Rent = 6400; an item is answered with its formula.
+        /// </summary>
+        [Fact]
+        public void FinancialReportTreeTotalsItsFormulas()
+        {
+            WithChart((manager, accounts, clientDB) =>
+            {
+                TzDataRow range = new TzDataRow(TzTable.NumRange);
+                range[TzNumRangeFilter.StartNum].Value = 1;
+                range[TzNumRangeFilter.CurrNum].Value = 1;
+                range[TzNumRangeFilter.StopNum].Value = 99999;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NumRangeSave, range).Result);
+                foreach (var booking in new[] { Tuple.Create("1000", "2000", 5000m), Tuple.Create("1000", "3000", 1000m), Tuple.Create("4000", "1000", 300m) })
+                    Assert.Equal(TzCommandError.OK, manager.SaveTransaction(Booking(new DateTime(2026, 2, 10),
+                        new FenvaVikAPI.Posting { AccountFID = accounts[booking.Item1], IsDebit = true, Amount = booking.Item3, FcAmount = booking.Item3 },
+                        new FenvaVikAPI.Posting { AccountFID = accounts[booking.Item2], Amount = booking.Item3, FcAmount = booking.Item3 })));
+                foreach (string name in new[] { "Ratios", "Key figures" })
+                {
+                    TzDataRow tree = new TzDataRow(TzTable.FRTree);
+                    tree[TzFRTreeFilter.Name].Value = name;
+                    tree[TzFRTreeFilter.TreeType].Value = (int)TzFRTreeType.FormulaTree;
+                    using (TzQuery reply = Send(manager, TzCommand.SaveFRTree, tree))
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                }
+                int treeID;
+                using (TzQuery reply = Send(manager, TzCommand.GetFRTree))
+                {
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                    Assert.Equal(new object[] { "Key figures", "Ratios" }, reply.DS.Tables["FRTree"].Rows.Cast<DataRow>().Select(r => r["Name"]).ToArray());
+                    treeID = Convert.ToInt32(reply.DS.Tables["FRTree"].Rows[0]["ID"]);
+                }
+                Func<string, int, int, string, DataTable> save = (name, parent, view, formula) =>
+                {
+                    TzDataRow item = new TzDataRow(TzTable.FRTreeView);
+                    item[TzFRTreeViewFilter.FRTreeFID].Value = treeID;
+                    item[TzFRTreeViewFilter.ParentItemFID].Value = parent;
+                    item[TzFRTreeViewFilter.ShortName].Value = name;
+                    item[TzFRTreeViewFilter.View].Value = view;
+                    TzDataRow formulaRow = new TzDataRow(TzTable.FRFormulaItem);
+                    formulaRow[TzFRFormulaItemFilter.Formula].Value = formula;
+                    using (TzQuery reply = Send(manager, TzCommand.SaveFRTreeViewItem, item, formulaRow))
+                    {
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                        return reply.DS.Tables["FRTreeView"].Copy();
+                    }
+                };
+                int group = Convert.ToInt32(save("Total", -1, 0, "").Rows[0]["FRTreeViewID"]);
+                save("Cash and sales", group, 1, "balance(\"1000\") + balance(\"3000\")");
+                int rent = Convert.ToInt32(save("Rent", group, 1, "-balance(\"4000\")").Select("ShortName = 'Rent'")[0]["FRTreeViewID"]);
+                using (TzQuery query = new TzQuery(TzCommand.GetFRTreeView))
+                {
+                    query.DS.Tables.Add(Input("FRTreeView", "FRTreeFID", treeID));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                    {
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                        Assert.Equal(new[] { "Total:-1:", "Cash and sales:" + group + ":balance(\"1000\") + balance(\"3000\")", "Rent:" + group + ":-balance(\"4000\")" },
+                            reply.DS.Tables["FRTreeView"].Rows.Cast<DataRow>().Select(r => r["ShortName"] + ":" + r["ParentItemFID"] + ":" + r["Formula"]).ToArray());
+                    }
+                }
+                foreach (var item in new[] { Tuple.Create(group, ""), Tuple.Create(rent, "-balance(\"4000\")") })
+                    using (TzQuery query = new TzQuery(TzCommand.GetFRFormula))
+                    {
+                        query.DS.Tables.Add(Input("FRTreeView", "FRTreeViewID", item.Item1));
+                        using (TzQuery reply = manager.ProcessQuery(query, false))
+                        {
+                            Assert.Equal(TzCommandError.OK, reply.Result);
+                            Assert.Equal(item.Item2, reply.DS.Tables["FRFormulaItem"].Rows[0]["Formula"]);
+                            if (item.Item1 == group)
+                                Assert.Equal(6400m, reply.DS.Tables["FRTreeView"].Rows[0]["ValF"]);
+                        }
+                    }
+            });
+        }
     }
 }

@@ -1095,9 +1095,8 @@ GO
 IF OBJECT_ID(N'FRFormulaItem') IS NULL
 CREATE TABLE [FRFormulaItem] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
-	[FormulaTreeFID] INT NULL,
-	[TreeViewPKey] NVARCHAR(255) NULL,
-	[tz_FKTreeView] INT NULL
+	[Formula] NVARCHAR(MAX) NULL,
+	[TreeViewPKey] INT NULL
 )
 GO
 
@@ -1114,13 +1113,11 @@ IF OBJECT_ID(N'FRTree') IS NULL
 CREATE TABLE [FRTree] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[FRTreeType] NVARCHAR(255) NULL,
 	[Name] NVARCHAR(255) NULL,
 	[Position] INT NULL,
 	[SortIndex] NVARCHAR(255) NULL,
 	[TreeType] INT NULL,
-	[tz_ClientFID] INT NULL,
 	[tz_Number] NVARCHAR(255) NULL
 )
 GO
