@@ -206,6 +206,7 @@ namespace JalraRex
 					#endregion
 				}
 				int stringID = minID;
+				dr_newitem[TzLocTreeItemFilter.StringID].Value = stringID;
 
 				dbManager.Table = TzTable.Localization;
 				dbManager.SelFlt = dbManager.SelFlt.All;

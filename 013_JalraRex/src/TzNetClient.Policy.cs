@@ -53,6 +53,7 @@ namespace JalraRex
 			item[TzLocTreeItemFilter.Deleted].Value = true;
 			dbManager.DataRow = item;
 			dbManager.UpdFlt = TzFilter.EmptyFilter | TzLocTreeItemFilter.Deleted;
+			dbManager.Criteria.Add(TzLocTreeItemFilter.ID, TzSQLOperator.EqualTo, item.ID);
 			return dbManager.dbUpdate();
 		}
 	}

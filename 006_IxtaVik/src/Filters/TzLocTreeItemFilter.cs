@@ -15,25 +15,23 @@ namespace IxtaVik
 		module,
 		Name,
 		name = Name,
+		// The wizard and GetLocTreeItem (TZNetClient.18.cs) name the columns NewLocTreeItem writes
+		// otherwise: parentFID, prevFID, rangeFrom, rangeTo, and rangeRest for the string (-1: a group).
 		[TzField("Parent", TzFieldType.Integer0)]
 		Parent,
-		[TzField("parentFID", TzFieldType.Integer1m)]
-		parentFID,
+		parentFID = Parent,
 		[TzField("Predecessor", TzFieldType.Integer0)]
 		Predecessor,
-		prevFID,
-		[TzField("rangeFrom", TzFieldType.Integer0)]
-		rangeFrom,
+		prevFID = Predecessor,
 		[TzField("RangeMaxID", TzFieldType.Integer1m)]
 		RangeMaxID,
+		rangeTo = RangeMaxID,
 		[TzField("RangeMinID", TzFieldType.Integer1m)]
 		RangeMinID,
-		[TzField("rangeRest", TzFieldType.Integer0)]
-		rangeRest,
-		[TzField("rangeTo", TzFieldType.Integer0)]
-		rangeTo,
+		rangeFrom = RangeMinID,
 		[TzField("StringID", TzFieldType.Integer1m)]
 		StringID,
+		rangeRest = StringID,
 		version
 	}
 }

@@ -627,6 +627,59 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// The localization tree: a group (NewLocTreeItem, StringID -1) with two text items under it,
+        /// each taking the next string number of the group's range for its tree item and its text,
+        /// and a group after it. An item is renamed with its text (SaveLocTreeItem) and read back
+        /// (GetLocTreeItem); the wizard places a next item after the last one. Deleting the first
+        /// item marks it only; deleting the group marks it and its items.
+        /// </summary>
+        [Fact]
+        public void LocalizationTreeItemsAreMadeRenamedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataSet answer;
+                Func<int, int, int, string, int> add = (parent, predecessor, stringID, name) =>
+                {
+                    TzDataRow item = new TzDataRow(TzTable.LocTreeItem);
+                    item[TzLocTreeItemFilter.Parent].Value = parent;
+                    item[TzLocTreeItemFilter.Predecessor].Value = predecessor;
+                    item[TzLocTreeItemFilter.StringID].Value = stringID;
+                    item[TzLocTreeItemFilter.RangeMinID].Value = 1;
+                    item[TzLocTreeItemFilter.RangeMaxID].Value = predecessor == 0 ? 1000 : 2000;
+                    item[TzLocTreeItemFilter.Name].Value = name;
+                    DataTable[] input = { item.ExportToDataTable(), Row("Localization", "StringContent", name, "StringComment", "") };
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewLocTreeItem, out answer, stringID == -1 ? input.Take(1).ToArray() : input));
+                    return Convert.ToInt32(answer.Tables["LocTreeItem"].Rows[0]["locTreeItemID"]);
+                };
+                int group = add(0, 0, -1, "Texts"), first = add(group, 0, 0, "First"), second = add(group, 0, 0, "Second"), next = add(0, group, -1, "More");
+                Func<string, string> items = sql => string.Join(" ", LedgerTests.Rows(clientDB, sql).Rows.Cast<DataRow>().Select(r => string.Join(":", r.ItemArray)));
+                Assert.Equal("Texts:-1 First:1 Second:2 More:-1", items("SELECT Name, StringID FROM LocTreeItem ORDER BY locTreeItemID"));
+                Assert.Equal("First:1 Second:2", items("SELECT DISTINCT StringContent, StringID FROM Localization WHERE StringID IN (1, 2) ORDER BY StringID"));
+
+                TzDataRow rename = new TzDataRow(TzTable.LocTreeItem);
+                rename.ID = second;
+                rename[TzLocTreeItemFilter.Name].Value = "Renamed";
+                rename[TzLocTreeItemFilter.InheritDesc].Value = true;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveLocTreeItem, out answer, rename.ExportToDataTable(), Row("Localization", "StringContent", "Second text", "StringComment", "new")));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetLocTreeItem, out answer, rename.ExportToDataTable()));
+                Assert.Equal("Renamed", answer.Tables["LocTreeItem"].Rows[0]["Name"]);
+                Assert.Equal("Second text", answer.Tables["Localization"].Rows[0]["StringContent"]);
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.WizardLocalizationTreeItem, out answer, Row("Settings", "parentFID", group, "prevFID", 0)));
+                Assert.Equal(new object[] { group, second, 3, 1000 }, new[] { "parentFID", "prevFID", "startNum", "stopNum" }.Select(c => answer.Tables["Settings"].Rows[0][c]));
+
+                foreach (int deleted in new[] { first, group })
+                {
+                    TzDataRow item = new TzDataRow(TzTable.LocTreeItem);
+                    item.ID = deleted;
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteLocTreeItem, out answer, item.ExportToDataTable()));
+                    Assert.Equal(deleted == first ? "Texts:False First:True Renamed:False More:False" : "Texts:True First:True Renamed:True More:False",
+                        items("SELECT Name, Deleted FROM LocTreeItem ORDER BY locTreeItemID"));
+                }
+            });
+        }
+
+        /// <summary>
         /// The document of a posting in the local archive, as the server's document commands keep it
         /// once the client's DMS settings give a local profile for postings (the commands themselves
         /// stop at the document licence before): stored under the client, fiscal year and document

@@ -291,14 +291,9 @@ CREATE TABLE [LocTreeItem] (
 	[module] INT NULL,
 	[Name] NVARCHAR(255) NULL,
 	[Parent] INT NULL,
-	[parentFID] INT NULL,
 	[Predecessor] INT NULL,
-	[prevFID] INT NULL,
-	[rangeFrom] INT NULL,
 	[RangeMaxID] INT NULL,
 	[RangeMinID] INT NULL,
-	[rangeRest] INT NULL,
-	[rangeTo] INT NULL,
 	[StringID] INT NULL,
 	[version] NVARCHAR(255) NULL
 )
