@@ -214,6 +214,9 @@ namespace IxtaVik
 					value = ((TzDataCell)value).Value;
 				if (value is Enum)
 					value = Convert.ToInt32(value);
+				// A date before SQL's first date (DateTime.MinValue: no date) is SQL's first date.
+				if (value is DateTime && (DateTime)value < SqlDateTime.MinValue.Value)
+					value = SqlDateTime.MinValue.Value;
 				Parameters.Add(new SqlParameter(name, value ?? DBNull.Value));
 				return name;
 			}
@@ -455,6 +458,8 @@ namespace IxtaVik
 			bool all = allColumns && tableInfo.FilterType != null && Enum.GetValues(tableInfo.FilterType).Cast<Enum>().All(f => selFlt.Contains(f));
 			if (all)
 				columns.RemoveAll(f => IsOwnColumn(tableInfo, f));
+			// A member only named All, Empty or None (in a filter of all members) names no column.
+			columns.RemoveAll(f => Enum.GetNames(f.GetType()).Where(n => f.Equals(Enum.Parse(f.GetType(), n))).All(n => n == "All" || n == "Empty" || n == "None"));
 			List<string> items = new List<string>();
 			List<string> plainExprs = new List<string>();
 			foreach (Enum field in columns)

@@ -192,18 +192,14 @@ namespace IxtaVik
 								row[column] = ((DateTime)row[column]).AddYears(years);
 		}
 
-		/// <summary>Gives every value column the default of its type (0, false, empty text).</summary>
+		/// <summary>Gives the rows' empty cells their column's default value (as a new row would get it).</summary>
 		public static void SetDefaultValues(DataTable table)
 		{
 			foreach (DataColumn column in table.Columns)
-			{
-				if (column.DataType == typeof(string))
-					column.DefaultValue = string.Empty;
-				else if (column.DataType == typeof(bool))
-					column.DefaultValue = false;
-				else if (column.DataType.IsPrimitive || column.DataType == typeof(decimal))
-					column.DefaultValue = Convert.ChangeType(0, column.DataType);
-			}
+				if (column.DefaultValue != DBNull.Value && !column.ReadOnly)
+					foreach (DataRow row in table.Rows)
+						if (row.RowState != DataRowState.Deleted && row.IsNull(column))
+							row[column] = column.DefaultValue;
 		}
 
 		/// <summary>A grey copy of an image (for inactive items).</summary>

@@ -990,7 +990,7 @@ namespace JalraRex
             if (t5_ClientDT.Rows.Count == 0)
                 return TzCommandError.Nothing;
 
-            int intCOAFID = (int)t5_ClientDT.Rows[0][TzCOAFilter.ID.ToString()];
+            int intCOAFID = new TzDataRow(t5_ClientDT.Rows[0])[TzCOAFilter.ID].IntValue;
             dataRowFilter["coaFID"] = intCOAFID;
             dataRowFilter["coaViewFID"] = -1;
             dataRowFilter["accAreaFID"] = -1;

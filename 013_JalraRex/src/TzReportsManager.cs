@@ -85,7 +85,10 @@ namespace JalraRex
             return err;
         }
 
-        /// <summary>The report languages (table RepLanguage), added to ds.</summary>
+        /// <summary>
+        /// The report languages (table RepLanguage), after none (-1: reports of no language, the
+        /// session's without a language of its own, as the print setup names it), added to ds.
+        /// </summary>
         internal static TzCommandError GetReportLanguages(TzNetClient TZ_CI, DataSet ds)
         {
             TzDBManager dbm = new TzDBManager(TZ_CI);
@@ -95,23 +98,40 @@ namespace JalraRex
             DataTable dt;
             TzCommandError err = dbm.dbSelect(out dt);
             if (err == TzCommandError.OK)
+            {
+                DataRow none = dt.NewRow();
+                none["repLanguageID"] = -1;
+                dt.Rows.InsertAt(none, 0);
                 ds.Tables.Add(dt);
+            }
             return err;
         }
 
         /// <summary>
-        /// The client's report collections in a report language (the query's "Report" row may give
-        /// its repLanguageFID; else the session's) as "ReportCollection", and the client's reports
-        /// the user may print (without layouts) as "Report".
+        /// The client's report collections and the common ones (client -1) in a report language (the
+        /// query's "Report" row may give its repLanguageFID; else the session's) as "ReportCollection",
+        /// and the client's reports the user may print (without layouts) as "Report". The row's
+        /// clientName (the automation page's client) makes that client the session's, as the page's
+        /// storage settings (GetDMSConfig) do.
         /// </summary>
         internal static TzCommandError GetReportCollections(TzNetClient TZ_CI)
         {
             DataTable dt = TZ_CI.ds_in == null ? null : TZ_CI.ds_in.Tables["Report"];
             int repLanguageID = dt != null && dt.Rows.Count > 0 && dt.Columns.Contains("repLanguageFID") && !dt.Rows[0].IsNull("repLanguageFID")
                 ? Convert.ToInt32(dt.Rows[0]["repLanguageFID"]) : TZ_CI.RepLanguageID;
+            string clientName = dt != null && dt.Rows.Count > 0 && dt.Columns.Contains("clientName") ? Convert.ToString(dt.Rows[0]["clientName"]) : null;
+            if (!string.IsNullOrWhiteSpace(clientName))
+            {
+                Guid clientGuid;
+                TzCommandError clientErr = TZ_CI.GetClientID(clientName, out clientGuid);
+                if (clientErr == TzCommandError.OK && clientGuid != TZ_CI.ClientGUID)
+                    clientErr = TZ_CI.SetClient(clientGuid, null, true, false);
+                if (clientErr != TzCommandError.OK)
+                    return clientErr;
+            }
             TzDBManager dbm = new TzDBManager(TZ_CI);
             dbm.Table = TzTable.ReportCollection;
-            dbm.Criteria.Add(TzReportCollectionFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
+            dbm.Criteria.Add(TzReportCollectionFilter.ClientFID, TzSQLOperator.In, new[] { TZ_CI.ClientID, -1 });
             dbm.Criteria.Add(TzReportCollectionFilter.repLanguageFID, TzSQLOperator.Equal, repLanguageID);
             dbm.Order.Add(TzReportCollectionFilter.name);
             DataTable collections;
@@ -130,7 +150,7 @@ namespace JalraRex
         }
 
         /// <summary>
-        /// The items of the client's report collection (the query's "ReportCollection" row, by its
+        /// The items of the client's or a common report collection (the query's "ReportCollection" row, by its
         /// ID) as "ReportCollectionItem": each a report (reportFID) with one of its saved filters
         /// (reportFilterFID), in the collection's order.
         /// </summary>
@@ -142,7 +162,7 @@ namespace JalraRex
             TzDBManager dbm = new TzDBManager(TZ_CI);
             dbm.Table = TzTable.ReportCollection;
             dbm.Criteria.Add(TzReportCollectionFilter.ID, TzSQLOperator.Equal, new TzDataRow(TZ_CI.GetDataTableIn(TzTable.ReportCollection).Rows[0]).ID);
-            dbm.Criteria.Add(TzReportCollectionFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
+            dbm.Criteria.Add(TzReportCollectionFilter.ClientFID, TzSQLOperator.In, new[] { TZ_CI.ClientID, -1 });
             DataTable collection;
             if ((err = dbm.dbSelect(out collection)) != TzCommandError.OK)
                 return err;

@@ -6,7 +6,8 @@ namespace JalraRex
 {
 	/// <summary>
 	/// The chart of accounts tree of a report as a flat list: the rows in tree order
-	/// (CoaTreeBuilder), each with its depth in "level", and every group (type 2) closed by a
+	/// (CoaTreeBuilder), each with its depth in "level" (1 for the top: the reports name the groups'
+	/// columns groupLevel1 on), and every group (type 2) closed by a
 	/// second copy of its row after the last row below it, so a group's total can be summed
 	/// between its opening and its closing row.
 	/// </summary>
@@ -25,7 +26,7 @@ namespace JalraRex
 					result.ImportRow(openGroups.Pop());
 				result.ImportRow(row.Row);
 				DataRow added = result.Rows[result.Rows.Count - 1];
-				added["level"] = openGroups.Count;
+				added["level"] = openGroups.Count + 1;
 				// type 2 is a group, as the reports read it
 				if (System.Convert.ToInt32(added["type"]) == 2)
 					openGroups.Push(added);

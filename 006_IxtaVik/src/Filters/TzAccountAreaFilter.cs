@@ -3,7 +3,8 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.AccountArea)]
 	public enum TzAccountAreaFilter
 	{
-		[TzField("AccountAreaID", TzFieldType.Integer1m)]
+		// The area's key as the clients send it and the chart reports read it (accAreaID).
+		[TzField("accAreaID", TzFieldType.Integer1m)]
 		AccountAreaID,
 		accountAreaID = AccountAreaID,
 		ID = AccountAreaID,
@@ -19,16 +20,18 @@ namespace IxtaVik
 		[TzField("BalanceOrNominal", TzFieldType.False)]
 		BalanceOrNominal,
 		balanceOrNominal = BalanceOrNominal,
+		// The chart reports select an area's IsMainArea and read it as balanceOrNominal: the balance area.
+		IsMainArea = BalanceOrNominal,
 		C,
 		ClientFID,
 		clientFID = ClientFID,
+		// The chart reports select the client's areas by COA, the session's client.
+		COA = ClientFID,
 		ClientID,
 		CLIENTID = ClientID,
-		COA,
 		Code,
 		fid,
 		IsDeleted,
-		IsMainArea,
 		[TzField("Name", TzFieldType.String)]
 		Name,
 		NAME = Name,

@@ -6,15 +6,14 @@ namespace IxtaVik
 		[TzField("COAID", TzFieldType.Integer1m)]
 		COAID,
 		ID = COAID,
-		AccountingFlag,
 		All,
-		Client,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
 		// One client column: the import fills ClientFID (the table's clientFID), the chart's list reads ClientID.
 		ClientID = ClientFID,
 		CLIENTID = ClientFID,
+		Client = ClientFID,
 		[TzField("coaName", TzFieldType.String)]
 		coaName,
 		Company_FID,
@@ -35,6 +34,8 @@ namespace IxtaVik
 		coaIsMaster = IsMaster,
 		// The client's master chart, whose tree holds every account: the financial report's monthly balances read it.
 		IsSubAccount = IsMaster,
+		// The chart the reports' accounting figures are read from (flag 1): the master chart.
+		AccountingFlag = IsMaster,
 		[TzField("IsReferenced", TzFieldType.False)]
 		IsReferenced,
 		LedgerFID,

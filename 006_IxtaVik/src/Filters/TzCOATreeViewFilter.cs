@@ -32,7 +32,6 @@ namespace IxtaVik
 		All,
 		ChangedTimestamp,
 		ChangedUserFID,
-		COA,
 		[TzField("CoaFID", TzFieldType.Integer1m), TzCoincedenceField]
 		CoaFID,
 		COA_FID = CoaFID,
@@ -42,6 +41,8 @@ namespace IxtaVik
 		ChartOfAccountsFID = CoaFID,
 		TreeViewID = CoaFID,
 		ChartFID = CoaFID,
+		// The chart reports select a chart's items by COA, the report's chart.
+		COA = CoaFID,
 		[TzField("COAAccountTemplateID", TzFieldType.Integer1m)]
 		COAAccountTemplateID,
 		[TzField("coaFID_Old", TzFieldType.Integer0)]
@@ -160,6 +161,12 @@ namespace IxtaVik
 		tcfTreeItemType = Type,
 		// The item shows no account amounts (to users without the right to see them).
 		[TzField("noAccBalance", TzFieldType.False)]
-		noAccBalance
+		noAccBalance,
+		// An item hidden in the reports, and one printed with its second name (SaveTreeItem sends
+		// them, the chart reports read them).
+		[TzField("isInvisible", TzFieldType.False)]
+		isInvisible,
+		[TzField("name2usage", TzFieldType.False)]
+		name2usage
 	}
 }

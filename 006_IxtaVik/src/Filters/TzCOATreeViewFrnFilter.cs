@@ -4,7 +4,6 @@ namespace IxtaVik
 	public enum TzCOATreeViewFrnFilter
 	{
 		AccArea,
-		Account,
 		AccountAreaId,
 		AccountCodeParentAccount1,
 		AccountCodeParentAccount2,
@@ -73,7 +72,10 @@ namespace IxtaVik
 		Is_Mirror,
 		[TzField("isBalanceOrNominal", TzFieldType.False)]
 		isBalanceOrNominal,
+		// The item's account is inactive (no account is marked so): the chart reports select it as Account.
+		[TzField("isInactiv", TzFieldType.False)]
 		IsInactiv,
+		Account = IsInactiv,
 		IsInvisibleWhele,
 		Liquidity_FID,
 		[TzField("LiquidityGroup", TzFieldType.Integer0)]

@@ -34,9 +34,10 @@ namespace IxtaVik
 		ClientNo = ClientFID,
 		// The payment reads the client's defaults by CompanyID, the session's client.
 		CompanyID = ClientFID,
+		// The chart reports read the client's defaults by COAFID, the session's client.
+		COAFID = ClientFID,
 		ClientGUID,
 		CltID,
-		COAFID,
 		CounterPostingAccFID,
 		CountfolioDeferredAccFID,
 		CountfolioIncomingSlipAccFID,

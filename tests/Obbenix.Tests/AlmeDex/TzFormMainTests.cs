@@ -289,7 +289,8 @@ namespace Obbenix.Tests.AlmeDex
 		/// <summary>
 		/// The database page's register item makes a new database (CreateDataBase, the server's
 		/// default path): SMO creates it on the SQL Server with the schema scripts at their
-		/// version, the server registers it and the page lists it.
+		/// version (holding the common reports, their language and report collection), the server
+		/// registers it and the page lists it.
 		/// </summary>
 		[Fact]
 		public void DatabasePageCreatesANewDatabase()
@@ -318,6 +319,11 @@ namespace Obbenix.Tests.AlmeDex
 					{
 						cn.Open();
 						Assert.Equal(TzServer.GetScriptFiles(null).Last().Version.ToString(), new System.Data.SqlClient.SqlCommand("SELECT dbVersion FROM DBInfo", cn).ExecuteScalar());
+						// Its common reports (one of each type a report class makes), report language and report collection.
+						Func<string, string> rows = sql => { var t = new System.Data.DataTable(); new System.Data.SqlClient.SqlDataAdapter(sql, cn).Fill(t); return string.Join(",", t.Rows.Cast<System.Data.DataRow>().Select(r => r[0])); };
+						Assert.Equal("72", rows("SELECT COUNT(*) FROM Report WHERE ClientFID = -1"));
+						Assert.Equal("English", rows("SELECT name FROM RepLanguage"));
+						Assert.Equal("LiquidityPlaning,RptFinanceCOABSType", rows("SELECT r.ReportName FROM ReportCollection c JOIN ReportCollectionItem i ON i.reportCollectionFID = c.ReportCollectionID JOIN Report r ON r.ReportID = i.reportFID WHERE c.name = 'Month end' ORDER BY r.ReportName"));
 					}
 				}
 				finally
@@ -609,7 +615,10 @@ namespace Obbenix.Tests.AlmeDex
 		/// The automation page creates a task (its add menu's backup of the database settings, the
 		/// task dialog: the backup file), lists it and runs it (the task's run button): the server's
 		/// automation manager executes it, writes the file and sends the tasks back with the result;
-		/// the page's log lists the run.
+		/// the page's log lists the run. Then a report task of client Demo (add menu's Report): the task
+		/// dialog lists the report languages of the database and the report collections of the client
+		/// chosen in it (the common one and Demo's own); the task made with the common collection and
+		/// the client's local archive as storage runs from the page and stores the reports' CSV there.
 		/// </summary>
 		[Fact]
 		public void AutomationPageCreatesATaskAndRunsIt()
@@ -617,6 +626,8 @@ namespace Obbenix.Tests.AlmeDex
 			WithAgentWindow((agent, form, server, db) =>
 			{
 				string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dbsettings-" + Guid.NewGuid().ToString("N") + ".xml");
+				string archive = TzServer.Settings.Current.ArchivePath;
+				TzServer.Settings.Current.ArchivePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N"));
 				try
 				{
 					TreeViewPanel panel = (TreeViewPanel)form.Controls.Find("treeViewPanel", true)[0];
@@ -628,23 +639,77 @@ namespace Obbenix.Tests.AlmeDex
 						Accept(dialog, Find<Button>(dialog, "btn_OK"));
 					}));
 					global::PelriDor.TzGrid grid = Field<global::PelriDor.TzGrid>(page, "tasksGrid");
-					Func<global::RenvaVex.AutomationTask> task = () => grid.Rows.Select(r => r.Tag as global::RenvaVex.AutomationTask).SingleOrDefault();
-					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return task() != null; }, TimeSpan.FromSeconds(20)));
-					Assert.Equal(DateTime.MinValue, task().LastExecution);
-					Assert.Empty(Answer(() => typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Find<DataGridView>(grid, ""), new object[] { new DataGridViewCellEventArgs(0, 0) })));
-					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return task().LastExecution != DateTime.MinValue && !task().IsExecuting; }, TimeSpan.FromSeconds(30)));
-					Assert.True(task().IsLastSuccessfull, task().LastError);
+					Func<string, global::RenvaVex.AutomationTask> task = name => grid.Rows.Select(r => r.Tag as global::RenvaVex.AutomationTask).SingleOrDefault(t => t != null && t.Name == name);
+					Func<string, bool> run = name =>
+					{
+						Assert.Equal(DateTime.MinValue, task(name).LastExecution);
+						Assert.Empty(Answer(() => typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Find<DataGridView>(grid, ""),
+							new object[] { new DataGridViewCellEventArgs(0, grid.Rows.Select(r => r.Tag).ToList().IndexOf(task(name))) })));
+						Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return task(name).LastExecution != DateTime.MinValue && !task(name).IsExecuting; }, TimeSpan.FromSeconds(30)));
+						return task(name).IsLastSuccessfull;
+					};
+					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return grid.Rows.Count == 1; }, TimeSpan.FromSeconds(20)));
+					string backup = ((global::RenvaVex.AutomationTask)grid.Rows.Single().Tag).Name;
+					Assert.True(run(backup), task(backup).LastError);
 					Assert.Contains(db.Database, System.IO.File.ReadAllText(file));
 					// The Log tab lists the task's run (GetLog: the runs of the tasks the session sees).
 					Field<TabControl>(page, "tabControl").SelectedTab = Field<TabPage>(page, "pageLog");
 					global::PelriDor.TzGrid log = Find<global::PelriDor.TzGrid>(Field<TabPage>(page, "pageLog"), "");
-					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return log.Rows.Any(r => Equals(r["name"].Value, task().Name)); }, TimeSpan.FromSeconds(20)));
+					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return log.Rows.Any(r => Equals(r["name"].Value, backup)); }, TimeSpan.FromSeconds(20)));
+
+					global::Obbenix.Tests.JalraRex.ReportTests.SeedLedgerAndReport(db);
+					ArchiveStorage(db);
+					global::Obbenix.Tests.JalraRex.ReportTests.Exec(db, "INSERT INTO ReportCollection (ClientFID, name, generalCaption, repLanguageFID) VALUES (1, 'Year end', 'Demo''s year end', -1)");
+					string[] languages = null, jobs = null;
+					Assert.Empty(Answer(() => Field<ToolStripItem>(page, "reportToolStripMenuItem").PerformClick(), dialog =>
+					{
+						ToolStripComboBox clients = Field<ToolStripComboBox>(dialog, "cmb_Clients");
+						clients.SelectedItem = clients.Items.Cast<FenvaVikAPI.Client>().Single(c => c.Name == "Demo");
+						global::RenvaVex.PrintReportSetup setup = Find<global::RenvaVex.PrintReportSetup>(dialog, "");
+						languages = Field<ToolStripComboBox>(setup, "cmb_repLang").Items.Cast<object>().Select(l => l.ToString()).ToArray();
+						global::PelriDor.TzButtonFixedEdit job = Field<global::PelriDor.TzButtonFixedEdit>(setup, "be_ReporJob");
+						jobs = job.Items.Select(r => (string)r["name"].Value).ToArray();
+						job.SelectedItem = job.Items.Single(r => Equals(r["name"].Value, "Month end"));
+						Find<ComboBox>(setup, "cmb_Storage").SelectedIndex = 0;
+						ComboBox export = Field<ComboBox>(setup, "cmb_ExportTo");
+						export.SelectedItem = export.Items.Cast<TzFormReportExport.LLExportExtItem>().Single(i => i.target == combit.ListLabel21.LlExportTarget.Csv);
+						Field<TextBox>(setup, "tb_ReportName").Text = "Month end";
+						Find<TextBox>(dialog, "tb_Name").Text = "Month end";
+						Accept(dialog, Find<Button>(dialog, "btn_OK"));
+					}));
+					Assert.Equal(new[] { "None", "English" }, languages);
+					Assert.Equal(new[] { "Month end", "Year end" }, jobs);
+					Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return task("Month end") != null; }, TimeSpan.FromSeconds(20)));
+					Assert.True(run("Month end"), task("Month end").LastError);
+					string stored = Assert.Single(System.IO.Directory.GetFiles(System.IO.Path.Combine(TzServer.Settings.Current.ArchivePath, "Demo", "Reports"), "Month end.zip", System.IO.SearchOption.AllDirectories));
+					string csv = TzUtils.UnZipFile(stored, System.IO.Path.Combine(System.IO.Path.GetDirectoryName(stored), "unzipped"), false);
+					Assert.Contains(System.IO.File.ReadAllLines(csv), line => line.Contains("Bank") && line.Contains("1234"));
 				}
 				finally
 				{
 					System.IO.File.Delete(file);
+					if (System.IO.Directory.Exists(TzServer.Settings.Current.ArchivePath))
+						System.IO.Directory.Delete(TzServer.Settings.Current.ArchivePath, true);
+					TzServer.Settings.Current.ArchivePath = archive;
 				}
 			});
+		}
+
+		/// <summary>
+		/// The client's DMS profile (its config, as the profile wizard saves it) with a report storage
+		/// in the local document archive, which it gives.
+		/// </summary>
+		private static IDMSReportFileSettings ArchiveStorage(ObbenixDB clientDB)
+		{
+			var profile = new ObbenixDMSSettings();
+			IDMSReportFileSettings storage = profile.CreateReportSettings();
+			profile.ReportSettings.Add(storage);
+			var dms = new DMSManager(null);
+			dms.Activate(DMSType.Obbenix, profile);
+			string config = "<ObbenixConfig><PelvaTor.TzClientConfig><DMSManagerSettings value=\"" + System.Security.SecurityElement.Escape(dms.GetDMSManagerSettings()) + "\" /></PelvaTor.TzClientConfig></ObbenixConfig>";
+			byte[] blob = TzUtils.ZipWithNames((int)TzTypesSettings.CompressionLevel, new System.Collections.Generic.Dictionary<string, byte[]> { { "DATA", System.Text.Encoding.UTF8.GetBytes(config) } });
+			global::Obbenix.Tests.JalraRex.ReportTests.Exec(clientDB, "UPDATE Client SET Config = @p0, ClientConfig = @p1; UPDATE UserClient SET PermBookFI = 1", blob, (int)DMSType.Obbenix);
+			return storage;
 		}
 
 		/// <summary>

@@ -148,8 +148,7 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(new[] { 0m, 100m }, lines.Select(l => (decimal)l["balance"]));
                 Assert.Equal("1 2026-02-10 Sale 3000", string.Format("{0} {1:yyyy-MM-dd} {2} {3}", (int)lines[1]["docNum"], (DateTime)lines[1]["docDate"], lines[1]["text"], lines[1]["contraAccountCode"]));
 
-                Guid report = Guid.NewGuid();
-                JalraRex.ReportTests.Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Accounts', @p1)", report, (int)TzReportType.AccountStatement);
+                Guid report = JalraRex.ReportTests.CommonReport(clientDB, TzReportType.AccountStatement);
                 Assert.Matches("<td>1000</td><td>Cash</td>(.|\\n)*<td>Sale</td>(.|\\n)*<td>3000</td><td>Sales</td>(.|\\n)*<td>Sale</td>", (string)Call(client, HttpMethod.Get, Year + "reports/" + report + "/preview"));
                 JToken gl = Call(client, HttpMethod.Post, Year + "gl", "{}");
                 Assert.Equal((2, "1000 3000 1 2026-02-10 Sale 100 True|3000 1000 1 2026-02-10 Sale 100 False"), ((int)gl["totalItemsCount"], GlRows(gl)));
@@ -306,24 +305,32 @@ namespace Obbenix.Tests.IxvaLia
         }
 
         /// <summary>
-        /// Reports (the client's liquidity planning over its ledger, in a report collection of the
-        /// session's report language): listed and found, previewed as HTML with the accounts'
-        /// figures, its collection listed as a report job; the PDF download is refused as List &amp;
-        /// Label's stand-in refuses PDF; an unknown report is a bad request.
+        /// Reports of a client made by POST clients in a new database, with its chart (as the seeded books
+        /// make it, the bank a liquid account) and a sale posted: the database's common reports are
+        /// listed, its liquidity planning and balance sheet previewed as HTML with the client's bank
+        /// figures, its common report collection listed as a report job; the PDF download is refused as
+        /// List &amp; Label's stand-in refuses PDF; an unknown report is a bad request.
         /// </summary>
         [Fact]
         public void ReportRoutesListPreviewAndRefuseThePdf()
         {
-            HostedRestServer.WithChosenClient((client, manager, clientDB) =>
+            HostedRestServer.WithSession(null, (client, manager, server, clientDB) =>
             {
-                Guid report = JalraRex.ReportTests.SeedLedgerAndReport(clientDB);
-                ((global::JalraRex.TzNetClient)global::JalraRex.TzServer.Instance.GetLoginedClients().Single()).RepLanguageID = 2;
-                Assert.Equal("Liquidity", (string)Call(client, HttpMethod.Get, Year + "reports").Single()["name"]);
-                Assert.Equal(44, (int)Call(client, HttpMethod.Get, Year + "reports/" + report)["type"]);
-                string page = (string)Call(client, HttpMethod.Get, Year + "reports/" + report + "/preview");
-                Assert.Matches("<html(.|\\n)*Bank(.|\\n)*1234", page);
-                Assert.Equal(("Month end", "Month end reports"), ((string)Call(client, HttpMethod.Get, Client + "reportjobs").Single()["name"], (string)Call(client, HttpMethod.Get, Client + "reportjobs/1")["description"]));
-                Assert.Equal("Report Creation Command Failed", (string)Call(client, HttpMethod.Get, Year + "reports/" + report + "/download", status: HttpStatusCode.BadRequest)["message"]);
+                Call(client, HttpMethod.Post, "clients", "{\"name\":\"Acme AG\",\"code\":\"ACME\"}");
+                HostedRestServer.Choose(server, manager, "Acme AG");
+                Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Run(clientDB, "UPDATE Account SET IsLiquidity = 1 WHERE Code = '1020'");
+                string posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":1634.5,\"fcAmount\":1634.5,\"exchangeRate\":1,\"text\":\"Sale\",\"postingIndex\":{2}}}";
+                Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"" + DateTime.Today.Year + "-03-05T00:00:00\",\"postings\":["
+                    + string.Format(posting, Receivables.Books.Bank, "true", 0) + "," + string.Format(posting, Receivables.Books.Revenue, "false", 1) + "]}");
+                JToken reports = Call(client, HttpMethod.Get, Year + "reports");
+                Func<TzReportType, string> report = type => (string)reports.Single(r => (int)r["type"] == (int)type)["id"];
+                Assert.Equal("RptFinanceCOABSType", (string)Call(client, HttpMethod.Get, Year + "reports/" + report(TzReportType.RptFinanceCOABSType))["name"]);
+                Assert.Matches("<html(.|\\n)*Bank(.|\\n)*1634", (string)Call(client, HttpMethod.Get, Year + "reports/" + report(TzReportType.LiquidityPlaning) + "/preview"));
+                string page = (string)Call(client, HttpMethod.Get, Year + "reports/" + report(TzReportType.RptFinanceCOABSType) + "/preview");
+                Assert.Matches("1020(.|\\n)*Bank(.|\\n)*1634", page);
+                Assert.Equal(("Month end", "Balance sheet and liquidity planning"), ((string)Call(client, HttpMethod.Get, Client + "reportjobs").Single()["name"], (string)Call(client, HttpMethod.Get, Client + "reportjobs/1")["description"]));
+                Assert.Equal("Report Creation Command Failed", (string)Call(client, HttpMethod.Get, Year + "reports/" + report(TzReportType.LiquidityPlaning) + "/download", status: HttpStatusCode.BadRequest)["message"]);
                 Call(client, HttpMethod.Get, Year + "reports/" + Guid.NewGuid(), status: HttpStatusCode.BadRequest);
             });
         }

@@ -298,8 +298,8 @@ namespace Obbenix.Tests.JalraRex
         /// The chosen client's export (ExportClient as an export of the client) with its receivables and
         /// payables (Books.Ledger): its tables with the client, its fiscal year and VAT period, its
         /// payments, payment run and payment order with its rows; then its deletion (DeleteClient): its
-        /// rows (its VAT codes' rates too) are gone, no table holds a row but the server's own and the
-        /// second client, and the server lists it no more. A second client keeps the database (the
+        /// rows (its VAT codes' rates too) are gone, no table holds a row but the server's own (the common
+        /// reports and their languages too) and the second client, and the server lists it no more. A second client keeps the database (the
         /// deletion of a database's last client drops the database through SMO, which does not run under Mono).
         /// </summary>
         [Fact]
@@ -327,7 +327,7 @@ namespace Obbenix.Tests.JalraRex
                     Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM VATRate", cn).ExecuteScalar());
                     var tables = new DataTable();
                     new SqlDataAdapter("SELECT name FROM sys.tables", cn).Fill(tables);
-                    Assert.Equal(new[] { "Client", "DBInfo", "LocLanguage", "UserAccount", "UserGroup" }, tables.Rows.Cast<DataRow>().Select(t => (string)t[0])
+                    Assert.Equal(new[] { "Client", "DBInfo", "LocLanguage", "RepLanguage", "Report", "ReportCollection", "ReportCollectionItem", "UserAccount", "UserGroup" }, tables.Rows.Cast<DataRow>().Select(t => (string)t[0])
                         .Where(t => Convert.ToInt32(new SqlCommand("SELECT COUNT(*) FROM [" + t + "]", cn).ExecuteScalar()) > 0).OrderBy(t => t));
                 }
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));

@@ -44,7 +44,7 @@ namespace Obbenix.Tests.JalraRex
                         using (TzQuery query = new TzQuery(TzCommand.SaveCOATreeItem))
                         {
                             query.DS.Tables.Add(Input("COATreeView", "coaTreeViewID", -1, "coaTreeViewID_Src", -1, "coaTreeViewID_Dst", -1, "action", false,
-                                "coaFID", Rows(clientDB, "SELECT COAID FROM COA").Rows[0][0], "accAreaFID", Rows(clientDB, "SELECT AccountAreaID FROM AccountArea WHERE Name = '" + area + "'").Rows[0][0],
+                                "coaFID", Rows(clientDB, "SELECT COAID FROM COA").Rows[0][0], "accAreaFID", Rows(clientDB, "SELECT accAreaID FROM AccountArea WHERE Name = '" + area + "'").Rows[0][0],
                                 "accountFID", -1, "name", area, "name2", "", "name2usage", false, "code", area, "remarks", "", "type", (byte)TzTreeItemType.Group,
                                 "linesBefore", 0, "isInvisible", false, "pageBefore", false, "isCredit", area == "Result", "compareFID", -1, "noAccBalance", false));
                             query.DS.Tables.Add(Input("Assignment", "capitalPartnerFID", -1, "interestFID", -1, "liquidityGroupFID", -1, "privatePartnerFID", -1, "depreciationFID", -1));

@@ -15,24 +15,28 @@ namespace Obbenix.Tests.JalraRex
 	{
 		/// <summary>
 		/// The client's ledger as the chart of accounts and the ledger leave it (the ledger's saves are
-		/// mended elsewhere): a chart with liquid accounts Cash (1000, starting balance 100) and Bank
-		/// (1020), a revenue account, their balances of 2026, and a posted transaction of
-		/// 2026-03-05 with Bank 1234.50 debit to revenue; the client's liquidity planning report and a
-		/// report collection holding it, in report language 2 (and one in language 1). Gives the report's ID.
+		/// mended elsewhere): a master chart with its balance area and an item for each account: liquid
+		/// accounts Cash (1000, starting balance 100) and Bank (1020), a revenue account, their balances
+		/// of 2026, and a posted transaction of 2026-03-05 with Bank 1234.50 debit to revenue. Gives the
+		/// common liquidity planning report's ID (the schema's, which its common report collection holds).
 		/// </summary>
 		internal static Guid SeedLedgerAndReport(ObbenixDB clientDB)
 		{
-			Guid report = Guid.NewGuid(), transaction = Guid.NewGuid();
-			Exec(clientDB, "INSERT INTO COA (ClientFID, AccountingFlag, Name) VALUES (1, 1, 'Chart'); INSERT INTO COATreeView (CoaFID) VALUES (1);"
-				+ " INSERT INTO Account (Code, Name, AccTypeFID, COATreeViewFID, IsLiquidity, StartingBalance, StartingBalanceFC) VALUES ('1000', 'Cash', @p0, 1, 1, 100, 100), ('1020', 'Bank', @p0, 1, 1, 0, 0), ('3000', 'Revenue', @p1, 1, 0, 0, 0);"
+			Guid transaction = Guid.NewGuid();
+			Exec(clientDB, "INSERT INTO COA (ClientFID, IsMaster, Name) VALUES (1, 1, 'Chart'); INSERT INTO AccountArea (ClientFID, Name, BalanceOrNominal) VALUES (1, 'Balance', 1);"
+				+ " INSERT INTO COATreeView (CoaFID, AccAreaFID, AccountFID, Type, Code, Name, CompareFID) VALUES (1, 1, 1, 1, '1000', 'Cash', -1), (1, 1, 2, 1, '1020', 'Bank', -1), (1, 1, 3, 1, '3000', 'Revenue', -1);"
+				+ " INSERT INTO Account (Code, Name, AccTypeFID, COATreeViewFID, IsLiquidity, StartingBalance, StartingBalanceFC) VALUES ('1000', 'Cash', @p0, 1, 1, 100, 100), ('1020', 'Bank', @p0, 2, 1, 0, 0), ('3000', 'Revenue', @p1, 3, 0, 0, 0);"
 				+ " INSERT INTO Balance (AccountFID, FiscalYearFID, ResultCFDebitAmount, ResultCFCreditAmount, AmountDebit, AmountCredit, AmountDebitFC, AmountCreditFC, NumDebit, NumCredit) VALUES (1, 1, 0, 0, 0, 0, 0, 0, 0, 0), (2, 1, 0, 0, 1234.5, 0, 1234.5, 0, 1, 0), (3, 1, 0, 0, 0, 1234.5, 0, 1234.5, 0, 1);"
 				+ " INSERT INTO [Transaction] (TransactionID, FiscalYearFID, DocDate, DocNum, isPosted) VALUES (@p2, 1, '2026-03-05', 1, 1);"
-				+ " INSERT INTO Posting (TransactionFID, AccountFID, Amount, FCAmount, VATAccountFID, VATAmount, VATFCAmount, IsDebit) VALUES (@p2, 2, 1234.5, 1234.5, -1, 0, 0, 1), (@p2, 3, 1234.5, 1234.5, -1, 0, 0, 0);"
-				+ " INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p3, 1, 'Liquidity', @p4);"
-				+ " INSERT INTO ReportCollection (ClientFID, name, generalCaption, repLanguageFID) VALUES (1, 'Month end', 'Month end reports', 2), (1, 'Year end', 'Year end reports', 1);"
-				+ " INSERT INTO ReportCollectionItem (reportCollectionFID, reportFID, reportFilterFID) VALUES (1, @p3, -1)",
-				(int)TzAccountType.Assets, (int)TzAccountType.Revenue, transaction, report, (int)TzReportType.LiquidityPlaning);
-			return report;
+				+ " INSERT INTO Posting (TransactionFID, AccountFID, Amount, FCAmount, VATAccountFID, VATAmount, VATFCAmount, IsDebit) VALUES (@p2, 2, 1234.5, 1234.5, -1, 0, 0, 1), (@p2, 3, 1234.5, 1234.5, -1, 0, 0, 0)",
+				(int)TzAccountType.Assets, (int)TzAccountType.Revenue, transaction);
+			return CommonReport(clientDB, TzReportType.LiquidityPlaning);
+		}
+
+		/// <summary>The common report (client -1) of the type, as the database's schema script stores it.</summary>
+		internal static Guid CommonReport(ObbenixDB clientDB, TzReportType type)
+		{
+			return (Guid)Receivables.Books.Scalar(clientDB, "SELECT ReportID FROM Report WHERE ClientFID = -1 AND reportType = " + (int)type);
 		}
 
 		internal static void Exec(ObbenixDB db, string sql, params object[] values)
@@ -49,24 +53,27 @@ namespace Obbenix.Tests.JalraRex
 		}
 
 		/// <summary>
-		/// The reports the client class lists (qmReportCollectionsForLanguageAndClient) and, as the
-		/// automation's print setup asks for them, the client's report collections of a report language.
+		/// The reports the client class lists (qmReportCollectionsForLanguageAndClient): the database's
+		/// common reports, one of each type a report class of the server makes, named by its type; and,
+		/// as the automation's print setup asks for them, the report collections of no report language:
+		/// the common one.
 		/// </summary>
 		[Fact]
 		public void ReportListAndTheCollectionsOfTheClientsLanguage()
 		{
 			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
 			{
-				Guid report = SeedLedgerAndReport(clientDB);
 				Assert.Equal(TzCommandError.OK, manager.LoadReports());
-				FenvaVikAPI.Report listed = manager.Reports.Single();
-				Assert.Equal((report, "Liquidity", (int)TzReportType.LiquidityPlaning), (listed.ID, listed.Name, listed.Type));
+				System.Reflection.MethodInfo byType = typeof(global::JalraRex.TzServer).Assembly.GetType("JalraRex.TzReportsManager").GetMethod("GetReportByType", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+				Assert.Equal(Enum.GetValues(typeof(TzReportType)).Cast<TzReportType>().Where(t => byType.Invoke(null, new object[] { t }) != null).Select(t => t.ToString()),
+					manager.Reports.OrderBy(r => r.Type).Select(r => r.Name));
+				Assert.All(manager.Reports, r => Assert.Equal(((TzReportType)r.Type).ToString(), r.Name));
 				using (TzQuery query = new TzQuery(TzCommand.qmReportCollectionsForLanguageAndClient))
 				{
 					DataTable settings = query.DS.Tables.Add("Report");
 					settings.Columns.Add("repLanguageFID", typeof(int));
 					settings.Columns.Add("clientName", typeof(string));
-					settings.Rows.Add(2, "Demo");
+					settings.Rows.Add(-1, "Demo");
 					using (TzQuery reply = manager.ProcessQuery(query, false))
 					{
 						Assert.Equal(TzCommandError.OK, reply.Result);
@@ -113,10 +120,12 @@ namespace Obbenix.Tests.JalraRex
 		}
 
 		/// <summary>
-		/// The statements (ReportCreate of the client's stored reports) over two sales on cost centre 100
-		/// booked through the client class, the first deleted (DeleteTransaction): the account statement of
-		/// the accounts 3000 to 3999 (a code range of its filter) gives Revenue's opening row and the kept
-		/// sale, the cost-centre statement the kept sale's revenue posting; the deleted sale is in neither.
+		/// The statements and the balance sheet (ReportCreate of the common reports) over two sales on cost
+		/// centre 100 booked through the client class, the first deleted (DeleteTransaction): the account
+		/// statement of the accounts 3000 to 3999 (a code range of its filter) gives Revenue's opening row and
+		/// the kept sale, the cost-centre statement the kept sale's revenue posting; the balance sheet (a chart
+		/// report: the client's master chart, its areas and items) the balances of the accounts booked; the
+		/// deleted sale is in none.
 		/// </summary>
 		[Fact]
 		public void StatementsLeaveOutADeletedBooking()
@@ -138,21 +147,23 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal("80", string.Format("{0:0.##}", lines[1]["creditAmount"]));
 				lines = Create(manager, clientDB, TzReportType.RptFinanceCostCenterStatementType);
 				Assert.Equal("3200 80 -80", string.Format("{0} {1:0.##} {2:0.##}", lines.Single()["accountCode"], lines.Single()["creditAmount"], lines.Single()["balance"]));
+				lines = Create(manager, clientDB, TzReportType.RptFinanceCOABSType, "COATreeView");
+				Assert.Equal(new[] { "1020 Bank 80", "3200 Revenue -80" }, lines.Select(r => string.Format("{0} {1} {2:0.##}", r["code"], r["name"].ToString().Trim(), r["balance"])).OrderBy(l => l));
 			});
 		}
 
 		/// <summary>
-		/// The postings of a stored report of the type (no command stores one) as the server makes it
-		/// (ReportCreate), its filter given the values (name, value).
+		/// The rows (of the Posting data member, or the one named) of the common report of the type as
+		/// the server makes it (ReportCreate), its filter given the values (name, value).
 		/// </summary>
 		static DataRow[] Create(PelvaTor.TzClientManager manager, ObbenixDB clientDB, TzReportType type, params string[] filter)
 		{
-			Guid report = Guid.NewGuid();
-			Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Statement', @p1)", report, (int)type);
+			string member = filter.Length % 2 == 1 ? filter[0] : "Posting";
+			filter = filter.Skip(filter.Length % 2).ToArray();
 			using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
 			{
 				query.DS.Tables.Add("Report").Columns.Add("reportID", typeof(Guid));
-				query.DS.Tables["Report"].Rows.Add(report);
+				query.DS.Tables["Report"].Rows.Add(CommonReport(clientDB, type));
 				DataTable values = query.DS.Tables.Add("ReportFilter");
 				for (int i = 0; i < filter.Length; i += 2)
 					values.Columns.Add(filter[i]);
@@ -160,7 +171,7 @@ namespace Obbenix.Tests.JalraRex
 				using (TzQuery reply = manager.ProcessQuery(query, false))
 				{
 					Assert.Equal(TzCommandError.OK, reply.Result);
-					return reply.DS.Tables["_Report_Posting"].Rows.Cast<DataRow>().ToArray();
+					return reply.DS.Tables["_Report_" + member].Rows.Cast<DataRow>().ToArray();
 				}
 			}
 		}
@@ -177,7 +188,7 @@ namespace Obbenix.Tests.JalraRex
 				SeedLedgerAndReport(clientDB);
 				string html = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".html");
 				Assert.Equal(TzCommandError.OK, manager.LoadReports());
-				Assert.Equal(TzCommandError.OK, manager.PrintReport(manager.Reports.Single(), 1, html));
+				Assert.Equal(TzCommandError.OK, manager.PrintReport(manager.Reports.Single(r => r.Type == (int)TzReportType.LiquidityPlaning), 1, html));
 				string page = File.ReadAllText(html);
 				File.Delete(html);
 				Assert.Contains("<html", page);

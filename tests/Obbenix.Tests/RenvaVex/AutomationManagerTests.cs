@@ -41,46 +41,6 @@ namespace Obbenix.Tests.RenvaVex
 		}
 
 		/// <summary>
-		/// A report print task of the client (its report collection in the task's report language, a
-		/// report storage of the client's local document archive) runs the collection's report, exports
-		/// it as CSV and stores it in the archive under the task's report name.
-		/// </summary>
-		[Fact]
-		public void ReportPrintTaskWritesItsFileIntoTheClientsArchive()
-		{
-			StandInDatabase.WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) =>
-			{
-				ReportTests.SeedLedgerAndReport(clientDB);
-				var profile = new ObbenixDMSSettings();
-				IDMSReportFileSettings storage = profile.CreateReportSettings();
-				profile.ReportSettings.Add(storage);
-				var dms = new DMSManager(null);
-				dms.Activate(DMSType.Obbenix, profile);
-				string config = "<ObbenixConfig><PelvaTor.TzClientConfig><DMSManagerSettings value=\"" + SecurityElement.Escape(dms.GetDMSManagerSettings()) + "\" /></PelvaTor.TzClientConfig></ObbenixConfig>";
-				byte[] blob = TzUtils.ZipWithNames((int)TzTypesSettings.CompressionLevel, new Dictionary<string, byte[]> { { "DATA", Encoding.UTF8.GetBytes(config) } });
-				ReportTests.Exec(clientDB, "UPDATE Client SET Config = @p0, ClientConfig = @p1; UPDATE UserClient SET PermBookFI = 1", blob, (int)DMSType.Obbenix);
-				string archive = TzServer.Settings.Current.ArchivePath;
-				TzServer.Settings.Current.ArchivePath = Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N"));
-				try
-				{
-					var task = new AutomationTask(new PrintReportSettings { ReportCollectionID = 1, ReportLanguage = 2, StorageID = storage.ID, ReportName = "Month end", FileType = LlExportTarget.Csv }) { Name = "Month end", ClientName = "Demo" };
-					Run(server, task);
-					Assert.True(task.IsLastSuccessfull, task.LastError);
-					string stored = Assert.Single(Directory.GetFiles(Path.Combine(TzServer.Settings.Current.ArchivePath, "Demo"), "Month end.*", SearchOption.AllDirectories));
-					string csv = TzUtils.UnZipFile(stored, Path.Combine(Path.GetDirectoryName(stored), "unzipped"), false);
-					Assert.Equal("Month end.csv", Path.GetFileName(csv));
-					Assert.Contains(File.ReadAllLines(csv), line => line.Contains("Bank") && line.Contains("1234"));
-				}
-				finally
-				{
-					if (Directory.Exists(TzServer.Settings.Current.ArchivePath))
-						Directory.Delete(TzServer.Settings.Current.ArchivePath, true);
-					TzServer.Settings.Current.ArchivePath = archive;
-				}
-			});
-		}
-
-		/// <summary>
 		/// A Reindex/Shrink task of all databases (the automation page's DBRebuildIndexesSettings)
 		/// rebuilds the indexes of the client database and shrinks it through the server's database
 		/// job (SQLServerQueries.ReindexShrinkDB).

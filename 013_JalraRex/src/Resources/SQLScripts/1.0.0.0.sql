@@ -426,7 +426,7 @@ GO
 
 IF OBJECT_ID(N'AccountArea') IS NULL
 CREATE TABLE [AccountArea] (
-	[AccountAreaID] INT IDENTITY(1,1) PRIMARY KEY,
+	[accAreaID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
 	[accountAreaBalanceOrNominal] BIT NOT NULL DEFAULT 0,
 	[AdcMandtNr] NVARCHAR(255) NULL,
@@ -437,11 +437,9 @@ CREATE TABLE [AccountArea] (
 	[C] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
-	[COA] NVARCHAR(255) NULL,
 	[Code] NVARCHAR(255) NULL,
 	[fid] INT NULL,
 	[IsDeleted] BIT NOT NULL DEFAULT 0,
-	[IsMainArea] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL,
 	[Sequence] NVARCHAR(255) NULL,
 	[Text] NVARCHAR(MAX) NULL,
@@ -625,8 +623,6 @@ GO
 IF OBJECT_ID(N'COA') IS NULL
 CREATE TABLE [COA] (
 	[COAID] INT IDENTITY(1,1) PRIMARY KEY,
-	[AccountingFlag] BIT NOT NULL DEFAULT 0,
-	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
 	[coaIsMaster] BIT NOT NULL DEFAULT 0,
 	[coaName] NVARCHAR(255) NULL,
@@ -706,7 +702,6 @@ CREATE TABLE [COATreeView] (
 	[AccTypeFID] INT NULL,
 	[ChangedTimestamp] DATETIME NULL,
 	[ChangedUserFID] INT NULL,
-	[COA] NVARCHAR(255) NULL,
 	[CoaFID] INT NULL,
 	[COAAccountTemplateID] INT NULL,
 	[coaFID_Old] INT NULL,
@@ -767,8 +762,10 @@ CREATE TABLE [COATreeView] (
 	[tcfID] INT NULL,
 	[TreeItemType] NVARCHAR(255) NULL,
 	[TreeNum] INT NULL,
-	[Type] INT NULL,
-	[noAccBalance] BIT NOT NULL DEFAULT 0
+	[Type] TINYINT NULL,
+	[noAccBalance] BIT NOT NULL DEFAULT 0,
+	[isInvisible] BIT NOT NULL DEFAULT 0,
+	[name2usage] BIT NOT NULL DEFAULT 0
 )
 GO
 
@@ -1397,7 +1394,6 @@ CREATE TABLE [IsDefault] (
 	[ClientGUID] UNIQUEIDENTIFIER NULL,
 	[ClientNo] NVARCHAR(255) NULL,
 	[CltID] INT NULL,
-	[COAFID] INT NULL,
 	[CompanyID] INT NULL,
 	[CounterPostingAccFID] INT NULL,
 	[CountfolioDeferredAccFID] INT NULL,
@@ -2239,7 +2235,9 @@ GO
 
 IF OBJECT_ID(N'RepLanguage') IS NULL
 CREATE TABLE [RepLanguage] (
-	[repLanguageID] INT IDENTITY(1,1) PRIMARY KEY
+	[repLanguageID] INT IDENTITY(1,1) PRIMARY KEY,
+	[code] NVARCHAR(255) NULL,
+	[name] NVARCHAR(255) NULL
 )
 GO
 
@@ -2667,4 +2665,97 @@ GO
 -- The product language (TzTypesSettings.ProductLanguageFID), as the server's Localization/English.xml gives it.
 IF NOT EXISTS (SELECT 1 FROM [LocLanguage] WHERE [Language] = 'en')
 INSERT INTO [LocLanguage] ([Name], [Language], [Version]) VALUES ('English', 'en', '1.0')
+GO
+
+-- The report language of the product language (beside none, -1, which the server answers with the stored ones).
+IF NOT EXISTS (SELECT 1 FROM [RepLanguage])
+INSERT INTO [RepLanguage] ([code], [name]) VALUES ('en', 'English')
+GO
+
+-- The common reports (client -1): one of each report type the server's report classes make, named by its type.
+IF NOT EXISTS (SELECT 1 FROM [Report] WHERE [ClientFID] = -1)
+INSERT INTO [Report] ([ReportID], [ClientFID], [ReportName], [reportType]) VALUES
+(NEWID(), -1, 'AccountStatement', 0),
+(NEWID(), -1, 'AdvicePaymentReport', 1),
+(NEWID(), -1, 'BalanceListMulti', 2),
+(NEWID(), -1, 'BankAccountReport', 3),
+(NEWID(), -1, 'BankReport', 4),
+(NEWID(), -1, 'CapitalStatement', 8),
+(NEWID(), -1, 'CashFlow', 9),
+(NEWID(), -1, 'ClientLabel', 11),
+(NEWID(), -1, 'ClientList', 12),
+(NEWID(), -1, 'COA', 13),
+(NEWID(), -1, 'COAGeneric', 16),
+(NEWID(), -1, 'COAPeriods', 17),
+(NEWID(), -1, 'COATechnical', 18),
+(NEWID(), -1, 'CostCenterAccountStatement', 19),
+(NEWID(), -1, 'CostCenterMulti', 20),
+(NEWID(), -1, 'CountryReport', 21),
+(NEWID(), -1, 'CREDITORSTATEMENT', 22),
+(NEWID(), -1, 'CurrencyReport', 23),
+(NEWID(), -1, 'DEBITORSTATEMENT', 24),
+(NEWID(), -1, 'Depreciation_Table', 25),
+(NEWID(), -1, 'DepreciationReport', 26),
+(NEWID(), -1, 'Document', 27),
+(NEWID(), -1, 'DocumentTemplate', 29),
+(NEWID(), -1, 'FinancialRatio', 34),
+(NEWID(), -1, 'FinancialStatementReport', 35),
+(NEWID(), -1, 'GeneralBalanceSheetWithPy', 36),
+(NEWID(), -1, 'GeneralBalanceSheetWithPyAndDif', 37),
+(NEWID(), -1, 'GeneralProfitAndLossWithPy', 38),
+(NEWID(), -1, 'GeneralProfitAndLossWithPyAndDif', 39),
+(NEWID(), -1, 'GeneralProfitAndLossWithPyBudgetAndDif', 40),
+(NEWID(), -1, 'InterestReport', 41),
+(NEWID(), -1, 'LanguageReport', 42),
+(NEWID(), -1, 'Liquidity_Levels', 43),
+(NEWID(), -1, 'LiquidityPlaning', 44),
+(NEWID(), -1, 'ManagementReport', 45),
+(NEWID(), -1, 'NumberRangeReport', 46),
+(NEWID(), -1, 'OfficialVATReport', 47),
+(NEWID(), -1, 'PartnerReport', 51),
+(NEWID(), -1, 'PaymentTermReport', 52),
+(NEWID(), -1, 'PaymentTypeReport', 53),
+(NEWID(), -1, 'ReceivablesPaymentJournal', 55),
+(NEWID(), -1, 'ReceivablesPaymentRun', 56),
+(NEWID(), -1, 'ReminderFeeReport', 57),
+(NEWID(), -1, 'rep_GLValuation', 58),
+(NEWID(), -1, 'rep_TransactionLog', 59),
+(NEWID(), -1, 'rptCreditorsList', 61),
+(NEWID(), -1, 'rptCreditorTurnover', 62),
+(NEWID(), -1, 'rptDebtorsList', 63),
+(NEWID(), -1, 'rptDebtorTurnover', 64),
+(NEWID(), -1, 'RptFinanceAccountStatementWithBudgetType', 65),
+(NEWID(), -1, 'RptFinanceCOABSType', 66),
+(NEWID(), -1, 'RptFinanceCOABudgetType', 67),
+(NEWID(), -1, 'RptFinanceCOAPLType', 68),
+(NEWID(), -1, 'RptFinanceCOAPLWithPYandBudgType', 69),
+(NEWID(), -1, 'RptFinanceCOASimpleBalanceType', 70),
+(NEWID(), -1, 'RptFinanceCOAStartingBalanceType', 71),
+(NEWID(), -1, 'RptFinanceCOAStatementType', 72),
+(NEWID(), -1, 'RptFinanceCostCenterSingeOnlyCCType', 73),
+(NEWID(), -1, 'RptFinanceCostCenterSingleType', 74),
+(NEWID(), -1, 'RptFinanceCostCenterSingleWithPYandBudgType', 75),
+(NEWID(), -1, 'RptFinanceCostCenterStatementType', 76),
+(NEWID(), -1, 'RptFinanceProjectSingleType', 77),
+(NEWID(), -1, 'RptFinanceProjectStatementType', 78),
+(NEWID(), -1, 'rptParty', 79),
+(NEWID(), -1, 'rptPartyAddressLabels', 80),
+(NEWID(), -1, 'rptPartyAddressList', 81),
+(NEWID(), -1, 'TransactionList', 89),
+(NEWID(), -1, 'VATCodeReport', 90),
+(NEWID(), -1, 'VATControl', 91),
+(NEWID(), -1, 'VATOfficialReportSaved', 93),
+(NEWID(), -1, 'zinsberechnung', 95),
+(NEWID(), -1, 'ZIPCodeReport', 96)
+GO
+
+-- A common report collection (the print task's report job) of the balance sheet and the liquidity planning, of no language.
+IF NOT EXISTS (SELECT 1 FROM [ReportCollection] WHERE [ClientFID] = -1)
+INSERT INTO [ReportCollection] ([ClientFID], [name], [generalCaption], [repLanguageFID]) VALUES (-1, 'Month end', 'Balance sheet and liquidity planning', -1)
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [ReportCollectionItem] i JOIN [ReportCollection] c ON c.[ReportCollectionID] = i.[reportCollectionFID] WHERE c.[ClientFID] = -1)
+INSERT INTO [ReportCollectionItem] ([reportCollectionFID], [reportFID], [reportFilterFID])
+SELECT c.[ReportCollectionID], r.[ReportID], -1 FROM [ReportCollection] c, [Report] r
+WHERE c.[ClientFID] = -1 AND r.[ClientFID] = -1 AND r.[ReportName] IN ('RptFinanceCOABSType', 'LiquidityPlaning')
 GO
