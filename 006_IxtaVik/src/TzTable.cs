@@ -452,8 +452,6 @@ namespace IxtaVik
 		TemplateRecord = TzTemplateRecord,
 		TzTemplateSettings,
 		TemplateSettings = TzTemplateSettings,
-		TPayMethodFrn,
-		TPerson,
 		TR_Posting,
 		TR_Transaction,
 		ceTransaction,

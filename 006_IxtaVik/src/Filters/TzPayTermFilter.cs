@@ -14,8 +14,6 @@ namespace IxtaVik
 		ClientID = ClientFID,
 		Code,
 		code = Code,
-		[TzField("Days", TzFieldType.Integer0)]
-		Days,
 		description,
 		[TzField("dueDays", TzFieldType.Integer0)]
 		dueDays,

@@ -5,12 +5,10 @@ namespace IxtaVik
 	{
 		[TzField("PersonID", TzFieldType.Integer1m)]
 		PersonID,
-		Declaration,
 		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
 		[TzField("PersonRole", TzFieldType.Integer0)]
 		PersonRole,
-		PersonType,
 		[TzField("isMale", TzFieldType.False)]
 		isMale,
 		[TzField("firstName", TzFieldType.String, 0, 50)]

@@ -1852,7 +1852,6 @@ CREATE TABLE [PayTerm] (
 	[cePayTermFID] INT NULL,
 	[ClientFID] INT NULL,
 	[Code] NVARCHAR(255) NULL,
-	[Days] INT NULL,
 	[description] NVARCHAR(255) NULL,
 	[dueDays] INT NULL,
 	[FirmFID] INT NULL,
@@ -1879,10 +1878,8 @@ GO
 IF OBJECT_ID(N'Person') IS NULL
 CREATE TABLE [Person] (
 	[PersonID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Declaration] NVARCHAR(255) NULL,
 	[PartyFID] INT NULL,
 	[PersonRole] INT NULL,
-	[PersonType] NVARCHAR(255) NULL,
 	[isMale] BIT NOT NULL DEFAULT 0,
 	[firstName] NVARCHAR(50) NULL,
 	[middleName] NVARCHAR(50) NULL,
