@@ -73,7 +73,7 @@ namespace Obbenix.Tests.RenvaVex
 					string runs = Path.Combine(TzTypesSettings.LogDirectory, "Automation");
 					if (Directory.Exists(runs))
 						Directory.Delete(runs, true);
-					var task = new AutomationTask(new PrintReportSettings { ReportCollectionID = 1, ReportLanguage = 2, StorageID = storage.ID, ReportName = "Month end", FileType = LlExportTarget.Csv }) { Name = "Month end", ClientName = "Demo" };
+					var task = new AutomationTask(new PrintReportSettings { ReportCollectionID = 1, ReportLanguage = -1, StorageID = storage.ID, ReportName = "Month end", FileType = LlExportTarget.Csv }) { Name = "Month end", ClientName = "Demo" };
 					Run(server, task);
 					Assert.True(task.IsLastSuccessfull, task.LastError);
 					string stored = Assert.Single(Directory.GetFiles(Path.Combine(TzServer.Settings.Current.ArchivePath, "Demo"), "Month end.*", SearchOption.AllDirectories));
