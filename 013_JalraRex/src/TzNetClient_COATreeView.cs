@@ -364,7 +364,7 @@ namespace JalraRex
                             // The update writes every account column except the key, the tree
                             // back-link and StartingBalanceFC. The foreign-currency balance is
                             // only written through SetStartingBalance in the next step.
-                            dbManager.UpdFlt = TzAccountFilter.All ^
+                            dbManager.UpdFlt = (TzFilter)TzAccountFilter.All ^
                                                TzAccountFilter.AccountID ^
                                                TzAccountFilter.COATreeViewFID ^
                                                TzAccountFilter.StartingBalanceFC;
@@ -510,7 +510,7 @@ namespace JalraRex
                                     TzCOATreeViewFrnFilter.AccTypeFID;
                 // The update leaves the item's key, type, account area, COA, parent and SNr
                 // untouched, so this call never moves an item within the tree.
-                dbManager.UpdFlt = TzCOATreeViewFilter.All ^
+                dbManager.UpdFlt = (TzFilter)TzCOATreeViewFilter.All ^
                                    TzCOATreeViewFilter.COATreeViewID ^
                                    TzCOATreeViewFilter.TreeItemType ^
                                    TzCOATreeViewFilter.AccFID ^

@@ -91,6 +91,19 @@ namespace FenvaVikAPI
 		public string Name2 { get { return this[TzCOATreeViewFilter.Name2].StringValue; } set { this[TzCOATreeViewFilter.Name2].Value = value; } }
 		public string Remarks { get { return this[TzCOATreeViewFilter.remarks].StringValue; } set { this[TzCOATreeViewFilter.remarks].Value = value; } }
 		public bool IsCredit { get { return this[TzCOATreeViewFilter.isCredit].BooleanValue; } set { this[TzCOATreeViewFilter.isCredit].Value = value; } }
+		public bool NoAccBalance { get { return this[TzCOATreeViewFilter.noAccBalance].BooleanValue; } set { this[TzCOATreeViewFilter.noAccBalance].Value = value; } }
+		/// <summary>The item's print layout and the use of its second name, as the chart's save takes them (no column of the tree keeps them).</summary>
+		public bool IsInvisible { get { return this["isInvisible"].BooleanValue; } set { this["isInvisible"].Value = value; } }
+		public bool PageBefore { get { return this["pageBefore"].BooleanValue; } set { this["pageBefore"].Value = value; } }
+		public int LinesBefore { get { return this["linesBefore"].IntValue; } set { this["linesBefore"].Value = value; } }
+		public bool Name2Usage { get { return this["name2usage"].BooleanValue; } set { this["name2usage"].Value = value; } }
+		/// <summary>The item's assignment, as the chart's save takes it (its Assignment table; -1: none).</summary>
+		public int InterestFID { get { return Assignment("interestFID"); } set { this["interestFID"].Value = value; } }
+		public int LiquidityGroupFID { get { return Assignment("liquidityGroupFID"); } set { this["liquidityGroupFID"].Value = value; } }
+		public int DepreciationFID { get { return Assignment("depreciationFID"); } set { this["depreciationFID"].Value = value; } }
+		public int CapitalPartnerFID { get { return Assignment("capitalPartnerFID"); } set { this["capitalPartnerFID"].Value = value; } }
+		public int PrivatePartnerFID { get { return Assignment("privatePartnerFID"); } set { this["privatePartnerFID"].Value = value; } }
+		private int Assignment(string column) { return this[column].IsNull ? -1 : this[column].IntValue; }
 		public Account Account { get; set; }
 		public AccountArea AccountArea { get; set; }
 		/// <summary>Balance of the item for the dates the tree was loaded for.</summary>
@@ -139,6 +152,11 @@ namespace FenvaVikAPI
 		public decimal BalanceCF { get { return this["balanceCF"].DecimalValue; } set { this["balanceCF"].Value = value; } }
 		public decimal BalanceCFFC { get { return this["balanceCFFC"].DecimalValue; } set { this["balanceCFFC"].Value = value; } }
 		public int PostingsCount { get { return this["postingsCount"].IntValue; } set { this["postingsCount"].Value = value; } }
+		/// <summary>The amounts and postings counts of the account's debit and credit side over the dates of the balances (GetAccounts).</summary>
+		public decimal DebitAmount { get { return this["debitAmount"].DecimalValue; } set { this["debitAmount"].Value = value; } }
+		public decimal CreditAmount { get { return this["creditAmount"].DecimalValue; } set { this["creditAmount"].Value = value; } }
+		public int DebitPostingsCount { get { return this["debitPostingsCount"].IntValue; } set { this["debitPostingsCount"].Value = value; } }
+		public int CreditPostingsCount { get { return this["creditPostingsCount"].IntValue; } set { this["creditPostingsCount"].Value = value; } }
 		public bool IsInactiv { get { return this["isInactive"].BooleanValue; } set { this["isInactive"].Value = value; } }
 		public string CurrencyCode { get { return this[TzAccountFrnFilter.CurrencyCode].StringValue; } set { this[TzAccountFrnFilter.CurrencyCode].Value = value; } }
 	}

@@ -138,9 +138,24 @@ namespace TelneZaClient
 		#endregion
 
 		#region User
+		/// <summary>
+		/// The server's users, each once with its profile (its ID in the session's client database,
+		/// its group): GetObbenixUsers lists a user once for each of its open sessions, and the system
+		/// logins.
+		/// </summary>
 		public TzCommandError LoadUserAccounts()
 		{
-			return Load(TzCommand.GetObbenixUsers, UserAccounts);
+			DataRowList<UserAccount> sessions = new DataRowList<UserAccount>();
+			TzCommandError error = Load(TzCommand.GetObbenixUsers, sessions);
+			UserAccounts.Clear();
+			foreach (string login in sessions.Where(u => !u[TzUserAccountFrnFilter.IsSystem].BooleanValue).Select(u => u.Login).Distinct(StringComparer.OrdinalIgnoreCase))
+			{
+				UserAccount user = new UserAccount();
+				if (error == TzCommandError.OK)
+					error = Query(TzCommand.GetProfile, ds => ReadBack(ds, user), InputTable("UserAccount", "login", login));
+				UserAccounts.Add(user);
+			}
+			return error;
 		}
 
 		/// <summary>The profile of the logged-in user (or of the given one).</summary>
@@ -339,9 +354,53 @@ namespace TelneZaClient
 			return LoadCOATreeByDates(FiscalYear.DateFrom, FiscalYear.DateUntil, -1);
 		}
 
+		/// <summary>
+		/// A tree item as the chart's save takes it (SaveCOATreeItem): the item's row with the save's
+		/// columns (its key as the source item, not moved, its type as a byte: an account item is
+		/// TypeAccount there), its assignment and, for an account item, its account (the code and name
+		/// the item's: a chart whose items edit their accounts updates the account with them); the saved
+		/// rows are read back. The cached trees and accounts are dropped, also after a refused save (its
+		/// caller changed the cached item), so the next load gives what is stored.
+		/// </summary>
 		public TzCommandError SaveCOATreeView(COATreeView item)
 		{
-			return Booked(Send(TzCommand.SaveCOATreeItem, item));
+			TzTreeItemType type = item.Type == (int)TzTreeItemType.Account ? TzTreeItemType.TypeAccount : (TzTreeItemType)item.Type;
+			List<DataTable> tables = new List<DataTable> { With(RowTable(item), "coaTreeViewID_Src", item.ID, "coaTreeViewID_Dst", -1, "action", false, "type", (byte)type,
+				"name2usage", item.Name2Usage, "linesBefore", item.LinesBefore, "isInvisible", item.IsInvisible, "pageBefore", item.PageBefore), InputTable("Assignment", "capitalPartnerFID", item.CapitalPartnerFID,
+				"interestFID", item.InterestFID, "liquidityGroupFID", item.LiquidityGroupFID, "privatePartnerFID", item.PrivatePartnerFID, "depreciationFID", item.DepreciationFID) };
+			Account account = item.Account;
+			DataTable stored = account == null ? null : RowTable(account);
+			if (account != null)
+			{
+				// the account's balance is a figure of the loaded dates, no column of the account
+				stored.Columns.Remove(account[TzAccountFilter.Balance].Name);
+				tables.Add(With(stored, "code", item.Code, "name", item.Name, "accTypeFID", account.AccTypeFID, "currencyFID", account.CurrencyFID, "vatFID", account.VatFID,
+					"costCenterFID", account["costCenterFID"].IsNull ? -1 : account["costCenterFID"].IntValue, "noAccDetails", account.NoAccDetails, "isCcRequired", account.IsCcRequired,
+					"noZeroPrint", account[TzAccountFilter.NoZeroPrint].BooleanValue, "noDirectPosting", account.NoDirectPosting, "startingBalance", account.StartingBalance,
+					"startingBalanceFC", account.StartingBalanceFC, "inclInValuation", account.InclInValuation));
+			}
+			TzCommandError error = Query(TzCommand.SaveCOATreeItem, ds =>
+			{
+				ReadBack(ds, item);
+				if (account != null)
+					ReadBack(ds, account);
+			}, tables.ToArray());
+			ResetBalancesCache();
+			return error;
+		}
+
+		/// <summary>The one-row table with the columns given (name, value pairs) set, each of its value's type.</summary>
+		private static DataTable With(DataTable table, params object[] columns)
+		{
+			for (int i = 0; i < columns.Length; i += 2)
+			{
+				string name = (string)columns[i];
+				if (table.Columns.Contains(name))
+					table.Columns.Remove(name);
+				table.Columns.Add(name, columns[i + 1].GetType());
+				table.Rows[0][name] = columns[i + 1];
+			}
+			return table;
 		}
 
 		public TzCommandError LoadFrTrees()

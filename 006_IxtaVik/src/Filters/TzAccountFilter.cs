@@ -15,6 +15,8 @@ namespace IxtaVik
 		tz_ID = AccountID,
 		AccountFID = AccountID,
 		accountFID = AccountID,
+		// The starting balance's reads and writes (TzResultManager) find the account by it.
+		FID = AccountID,
 		Aac,
 		accName,
 		AccountGroupFID,
@@ -49,7 +51,6 @@ namespace IxtaVik
 		ceCurrencyFID = CurrencyFID,
 		DebitOB,
 		ExternAccountNumber,
-		FID,
 		FiscalPeriodTypeID,
 		FiscalStartingBal,
 		[TzField("FiscalYearStartingBalance", TzFieldType.Decimal0)]

@@ -35,6 +35,8 @@ namespace IxtaVik
 		coaIsMaster = IsMaster,
 		// The client's master chart, whose tree holds every account: the financial report's monthly balances read it.
 		IsSubAccount = IsMaster,
+		// The chart's save edits an account item's account itself in the master chart (where the accounts are made), and makes no artificial items there.
+		NoCOAEdit = IsMaster,
 		[TzField("IsReferenced", TzFieldType.False)]
 		IsReferenced,
 		LedgerFID,
@@ -44,8 +46,6 @@ namespace IxtaVik
 		Name,
 		NAME = Name,
 		name = Name,
-		[TzField("NoCOAEdit", TzFieldType.False)]
-		NoCOAEdit,
 		None,
 		Principal
 	}

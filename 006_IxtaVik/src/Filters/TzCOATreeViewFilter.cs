@@ -152,12 +152,13 @@ namespace IxtaVik
 		tcfCoaFID,
 		[TzField("tcfID", TzFieldType.Integer1m)]
 		tcfID,
-		TreeItemType,
 		TreeNum,
 		[TzField("Type", TzFieldType.Integer0)]
 		Type,
 		type = Type,
 		tcfTreeItemType = Type,
+		// The chart's save compares and keeps the item's type under this name.
+		TreeItemType = Type,
 		// The item shows no account amounts (to users without the right to see them).
 		[TzField("noAccBalance", TzFieldType.False)]
 		noAccBalance

@@ -48,6 +48,8 @@ namespace IxtaVik
 		Code,
 		Company_FID,
 		COTAClientFID,
+		// The currency of the item's account.
+		[TzReference("currencyFID", TzCOATreeViewFilter.AccountFID, TzAccountFilter.CurrencyFID)]
 		CurrencyFID,
 		DefaultAccValue,
 		Depreciation_FID,

@@ -306,6 +306,64 @@ namespace Obbenix.Tests.IxvaLia
         }
 
         /// <summary>
+        /// The chart, the accounts' figures and the users (the seeded books, Bank 1020 booked 300 in, 120 and 500
+        /// out): the accounts give their debit and credit amounts and postings counts; Bank's tree item and a group
+        /// item (made by the chart's command) saved through POST coatreeviews with a new name, name2, code and
+        /// remarks are stored (the answer, the database, the tree and the accounts give them); a code another item
+        /// has is refused and the session then shows the item as stored; the users are listed once each, with the
+        /// profile's id and isAdmin, while the user has three sessions.
+        /// </summary>
+        [Fact]
+        public void ChartItemsAreSavedAccountsGiveTheirFiguresAndUsersAreListedOnce()
+        {
+            HostedRestServer.WithChosenClient((client, manager, clientDB) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                string posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":{2},\"fcAmount\":{2},\"exchangeRate\":1,\"text\":\"Booking\",\"postingIndex\":{3}}}";
+                foreach (var booking in new[] { Tuple.Create(Receivables.Books.Bank, Receivables.Books.Revenue, 300), Tuple.Create(Receivables.Books.Expense, Receivables.Books.Bank, 120), Tuple.Create(Receivables.Books.Expense, Receivables.Books.Bank, 500) })
+                    Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2026-02-10\",\"postings\":[" + string.Format(posting, booking.Item1, "true", booking.Item3, 0) + "," + string.Format(posting, booking.Item2, "false", booking.Item3, 1) + "]}");
+                JToken bank = Call(client, HttpMethod.Get, Year + "accounts").Single(a => (string)a["code"] == "1020");
+                Assert.Equal((300m, 1, 620m, 2), ((decimal)bank["debitAmount"], (int)bank["debitPostingsCount"], (decimal)bank["creditAmount"], (int)bank["creditPostingsCount"]));
+
+                Receivables.Books.Send(manager, TzCommand.SaveCOATreeItem, JalraRex.LedgerTests.Input("COATreeView", "coaTreeViewID", -1, "coaTreeViewID_Src", -1, "coaTreeViewID_Dst", -1, "action", false, "coaFID", 1, "accAreaFID", 1,
+                    "accountFID", -1, "name", "Liquid assets", "name2", "", "name2usage", false, "code", "10", "remarks", "", "type", (byte)TzTreeItemType.Group, "linesBefore", 0, "isInvisible", false, "pageBefore", false,
+                    "isCredit", false, "compareFID", -1, "noAccBalance", false), JalraRex.LedgerTests.Input("Assignment", "capitalPartnerFID", -1, "interestFID", -1, "liquidityGroupFID", -1, "privatePartnerFID", -1, "depreciationFID", -1));
+                foreach (var change in new[] { Tuple.Create("1020", "1021", "Bank CHF"), Tuple.Create("10", "100", "Cash and banks") })
+                {
+                    JToken item = Call(client, HttpMethod.Get, Year + "coatreeviews").Single(i => (string)i["code"] == change.Item1);
+                    item["code"] = change.Item2;
+                    item["name"] = change.Item3;
+                    item["name2"] = change.Item3 + " 2";
+                    item["remarks"] = "Changed";
+                    Assert.Equal(change.Item3, (string)Call(client, HttpMethod.Post, Year + "coatreeviews", item.ToString())["name"]);
+                    Assert.Equal(change.Item2 + " " + change.Item3 + " " + change.Item3 + " 2 Changed", string.Join(" ", new[] { "Code", "Name", "Name2", "remarks" }.Select(c => Receivables.Books.Scalar(clientDB, "SELECT " + c + " FROM COATreeView WHERE COATreeViewID = " + item["id"]))));
+                    Assert.Equal(change.Item3, (string)Call(client, HttpMethod.Get, Year + "coatreeviews").Single(i => (string)i["code"] == change.Item2)["name"]);
+                }
+                Assert.Equal("Bank CHF", (string)Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Bank)["name"]);
+                JToken refused = Call(client, HttpMethod.Get, Year + "coatreeviews").Single(i => (string)i["code"] == "1021");
+                refused["code"] = "3200";
+                refused["name"] = "Bank EUR";
+                Call(client, HttpMethod.Post, Year + "coatreeviews", refused.ToString(), HttpStatusCode.BadRequest);
+                Assert.Equal("Bank CHF", (string)Call(client, HttpMethod.Get, Year + "coatreeviews").Single(i => (int)i["id"] == (int)refused["id"])["name"]);
+                Assert.Equal("Bank CHF", (string)Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Bank)["name"]);
+
+                Func<SqlServerStandIn.StandInDatabase.RestClient> session = () =>
+                {
+                    var other = new SqlServerStandIn.StandInDatabase.RestClient { ServerAddress = "127.0.0.1:" + global::JalraRex.TzServer.Settings.Current.ServerPort, LoginName = "chosen" };
+                    other.Settings.Password = "pw";
+                    Assert.True(other.Login(null, true), other.LoginMsg);
+                    return other;
+                };
+                using (session())
+                using (session())
+                {
+                    JToken user = Call(client, HttpMethod.Get, "useraccounts").Single();
+                    Assert.Equal(("chosen", 1, true), ((string)user["login"], (int)user["id"], (bool)user["isAdmin"]));
+                }
+            });
+        }
+
+        /// <summary>
         /// Reports (the client's liquidity planning over its ledger, in a report collection of the
         /// session's report language): listed and found, previewed as HTML with the accounts'
         /// figures, its collection listed as a report job; the PDF download is refused as List &amp;

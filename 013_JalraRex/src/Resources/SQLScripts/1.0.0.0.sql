@@ -391,7 +391,6 @@ CREATE TABLE [Account] (
 	[CurrencyFID] INT NULL,
 	[DebitOB] DECIMAL(19,4) NULL,
 	[ExternAccountNumber] INT NULL,
-	[FID] INT NULL,
 	[FiscalPeriodTypeID] INT NULL,
 	[FiscalStartingBal] DECIMAL(19,4) NULL,
 	[FiscalYearStartingBalance] DECIMAL(19,4) NULL,
@@ -646,7 +645,6 @@ CREATE TABLE [COA] (
 	[LedgerFID] INT NULL,
 	[masterAccounts] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL,
-	[NoCOAEdit] BIT NOT NULL DEFAULT 0,
 	[Principal] NVARCHAR(255) NULL
 )
 GO
@@ -765,7 +763,6 @@ CREATE TABLE [COATreeView] (
 	[tcfAccArFID] INT NULL,
 	[tcfCoaFID] INT NULL,
 	[tcfID] INT NULL,
-	[TreeItemType] NVARCHAR(255) NULL,
 	[TreeNum] INT NULL,
 	[Type] INT NULL,
 	[noAccBalance] BIT NOT NULL DEFAULT 0
