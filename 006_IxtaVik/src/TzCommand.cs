@@ -442,6 +442,9 @@ namespace IxtaVik
 		[TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] GetTransactions,
 		// A payment run's payment of invoices (OnPayment.SavePayment), the payments a payment order is made of.
 		[TzCommand(TzAccessArea.ZAHLUNGEN, TzAccessMethod.Update, true, true)] SavePayment,
+		// A client's named settings (OnClientSettings) and a formula's value (OnFormula): the REST server's settings and formula routes.
+		[TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)] ClientSettingsGet, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Update, true, true)] ClientSettingsSave,
+		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Select)] FormulaCalc,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		CreateCompanyLicenses = 6507,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Delete, false, true)]

@@ -69,9 +69,11 @@ namespace IxtaVik
 			}
 		}
 
-		/// <summary>Fills config from its XML text.</summary>
+		/// <summary>Fills config from its XML text (an empty text leaves it as it is).</summary>
 		public static void Deserialize(object config, string xml)
 		{
+			if (string.IsNullOrEmpty(xml))
+				return;
 			object read;
 			using (StringReader reader = new StringReader(xml))
 				read = new XmlSerializer(config.GetType()).Deserialize(reader);

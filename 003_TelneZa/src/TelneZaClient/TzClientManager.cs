@@ -41,7 +41,9 @@ namespace TelneZaClient
 
 		public UserAccount UserAccount { get; private set; } = new UserAccount();
 		public DataRowList<UserAccount> UserAccounts { get; } = new DataRowList<UserAccount>();
-		public Defaults Defaults { get; } = new Defaults();
+		private readonly Defaults defaults = new Defaults();
+		/// <summary>The default number ranges of the session's fiscal year and their current numbers, as the server has them now.</summary>
+		public Defaults Defaults { get { LoadDefaults(); return defaults; } }
 		public DataRowList<Interest> Interests { get; } = new DataRowList<Interest>();
 		public DataRowList<Partner> Partners { get; } = new DataRowList<Partner>();
 		public DataRowList<Depreciation> Depreciations { get; } = new DataRowList<Depreciation>();
@@ -216,14 +218,22 @@ namespace TelneZaClient
 				DataTable table = FindTable(ds, "UserAccount");
 				if (table != null && table.Rows.Count > 0)
 					read = Convert.ToString(table.Rows[0]["settings"]);
-			}, InputTable("UserAccount", "applicationID", applicationID, "userID", (user ?? UserAccount).ID));
+			}, InputTable("UserAccount", "applicationID", applicationID, "userID", SettingsUser(user).ID));
 			settings = read;
 			return error;
 		}
 
 		public TzCommandError SaveUserCustomSettings(string applicationID, string settings, UserAccount user)
 		{
-			return Query(TzCommand.SaveUserCustomSettings, null, InputTable("UserAccount", "userID", (user ?? UserAccount).ID, "applicationID", applicationID, "settings", settings ?? string.Empty));
+			return Query(TzCommand.SaveUserCustomSettings, null, InputTable("UserAccount", "userID", SettingsUser(user).ID, "applicationID", applicationID, "settings", settings ?? string.Empty));
+		}
+
+		/// <summary>The given user, else the session's own as its profile gives it now (its ID in the session's client database).</summary>
+		private UserAccount SettingsUser(UserAccount user)
+		{
+			if (user == null)
+				LoadUserProfile(null);
+			return user ?? UserAccount;
 		}
 		#endregion
 
@@ -278,6 +288,23 @@ namespace TelneZaClient
 		public TzCommandError LoadPayTypes() { return Load(TzCommand.PayTypeGet, PayTypes); }
 		public TzCommandError LoadPayTerms() { return Load(TzCommand.PayTermGet, PayTerms); }
 		public TzCommandError LoadNumRanges() { return Load(TzCommand.NumRangeGet, NumRanges); }
+
+		/// <summary>
+		/// The defaults' number ranges: the server numbers every kind of booking (simple and compound
+		/// ones, invoices, manual and ESR payments, payment runs) that has no range of its own from
+		/// its fiscal year's default range (IsDefault), each with that range's current number.
+		/// </summary>
+		public TzCommandError LoadDefaults()
+		{
+			TzCommandError error = LoadNumRanges();
+			NumRange range = NumRanges.FirstOrDefault(r => r[TzNumRangeFrnFilter.IsDefault].BooleanValue);
+			int id = range == null ? 0 : range.ID, current = range == null ? 0 : range.CurrNum;
+			defaults.DefSimpleNumRangeFID = defaults.DefCompoundNumRangeFID = defaults.DefPurchaseInvoiceNumRangeFID = defaults.DefSalesInvoiceNumRangeFID = defaults.DefPurchaseManualNumRangeFID
+				= defaults.DefSalesManualNumRangeFID = defaults.DefPurchasePaymentRunNumRangeFID = defaults.DefSalesPaymentRunNumRangeFID = defaults.DefESRPaymentNumRangeFID = id;
+			defaults.DefSimpleCurrNum = defaults.DefCompoundCurrNum = defaults.DefPurchaseInvoiceCurrNum = defaults.DefSalesInvoiceCurrNum = defaults.DefPurchaseManualCurrNum
+				= defaults.DefSalesManualCurrNum = defaults.DefPurchasePaymentRunCurrNum = defaults.DefSalesPaymentRunCurrNum = defaults.DefESRPaymentCurrNum = current;
+			return error;
+		}
 		public TzCommandError LoadCostCenters() { return Load(TzCommand.GetCCTreeItems, CostCenters); }
 
 		public TzCommandError SaveBank(Bank bank) { return Send(TzCommand.SaveBank, bank); }
@@ -316,7 +343,7 @@ namespace TelneZaClient
 		public TzCommandError GetCustomClientSettings(string name, out string value)
 		{
 			string read = null;
-			TzCommandError error = Query(TzCommand.qmClientSettigns, ds =>
+			TzCommandError error = Query(TzCommand.ClientSettingsGet, ds =>
 			{
 				DataTable table = FindTable(ds, "ClientSettings");
 				DataRow row = table == null ? null : table.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToString(Cell(r, "name")) == name);
@@ -329,7 +356,7 @@ namespace TelneZaClient
 		public TzCommandError GetCustomClientSettingsNames(out string[] names)
 		{
 			string[] read = new string[0];
-			TzCommandError error = Query(TzCommand.qmClientSettigns, ds =>
+			TzCommandError error = Query(TzCommand.ClientSettingsGet, ds =>
 			{
 				DataTable table = FindTable(ds, "ClientSettings");
 				if (table != null)
@@ -341,7 +368,7 @@ namespace TelneZaClient
 
 		public TzCommandError SaveCustomClientSettings(string name, string value)
 		{
-			return Query(TzCommand.qmClientSettigns, null, InputTable("ClientSettings", "name", name, "value", value ?? string.Empty));
+			return Query(TzCommand.ClientSettingsSave, null, InputTable("ClientSettings", "name", name, "value", value ?? string.Empty));
 		}
 		#endregion
 
@@ -442,7 +469,7 @@ namespace TelneZaClient
 		{
 			decimal value = 0m;
 			string msg = null;
-			TzCommandError error = Query(TzCommand.GetFRFormula, ds =>
+			TzCommandError error = Query(TzCommand.FormulaCalc, ds =>
 			{
 				DataTable table = FindTable(ds, "FRFormula");
 				if (table == null || table.Rows.Count == 0)

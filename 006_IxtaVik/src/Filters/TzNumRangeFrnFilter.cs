@@ -14,7 +14,8 @@ namespace IxtaVik
 		fiscalYear_FID,
 		fiscalYearDescr,
 		FiscalYearName,
-		[TzField("IsDefault", TzFieldType.False)]
+		// The range is its fiscal year's default (DefaultDocumentNumberFID: the bookings without a range of their own take it).
+		[TzReference("IsDefault", "CAST(CASE WHEN <?> = [NumRangeID] THEN 1 ELSE 0 END AS bit)", TzNumRangeFilter.FiscalYearFID, TzFiscalYearFilter.DefaultDocumentNumberFID)]
 		IsDefault,
 		isLocked,
 		IsPosted,

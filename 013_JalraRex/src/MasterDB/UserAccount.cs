@@ -16,6 +16,9 @@ namespace JalraRex.MasterDB {
         public UserAccount() : base(TzTable.UserAccount) {
             userID = -1;
             userGroupFID = -1;
+            // The user's application settings are kept in the client databases (SaveUserCustomSettings):
+            // the master has none, so the user's sync into a database leaves them.
+            Set(TzUserAccountFilter.userCustomSettings, null);
         }
 
         /// <summary>A copy with the values and the session data of user.</summary>

@@ -52,7 +52,7 @@ namespace Obbenix.Tests.IxvaLia
         /// another's changed code kept;
         /// a bank and a cost centre created through their routes are listed, the bank found by its
         /// code and deleted; a bank account created with a spaced IBAN is read with it normalised
-        /// and deleted; the defaults answer the client's default number ranges.
+        /// and deleted; the defaults give the year's default number range (the one saved, which the year takes) and its current number.
         /// </summary>
         [Fact]
         public void MasterDataRoutesAnswerTheClientsRows()
@@ -63,7 +63,7 @@ namespace Obbenix.Tests.IxvaLia
                 Command(manager, TzCommand.CurrencySave, Row(TzTable.Currency, TzCurrencyFilter.Isocode, "CHF", TzCurrencyFilter.Name, "Swiss franc")).Dispose();
                 Command(manager, TzCommand.CurrencySave, Row(TzTable.Currency, TzCurrencyFilter.Isocode, "EUR", TzCurrencyFilter.Name, "Euro", TzCurrencyFilter.tz_CurrencyCurrentRate, 0.95m)).Dispose();
                 Command(manager, TzCommand.PartnerSave, Row(TzTable.Partner, TzPartnerFilter.Name, "Holding AG", TzPartnerFilter.Participation, 40m)).Dispose();
-                Command(manager, TzCommand.NumRangeSave, Row(TzTable.NumRange, TzNumRangeFilter.StartNum, 1, TzNumRangeFilter.CurrNum, 1, TzNumRangeFilter.StopNum, 99999)).Dispose();
+                Command(manager, TzCommand.NumRangeSave, Row(TzTable.NumRange, TzNumRangeFilter.StartNum, 1, TzNumRangeFilter.CurrNum, 7, TzNumRangeFilter.StopNum, 99999)).Dispose();
 
                 Assert.Equal("Switzerland", (string)Call(client, HttpMethod.Get, Client + "countries").Single()["name"]);
                 Assert.Equal("CH", (string)Call(client, HttpMethod.Get, Client + "countries/1")["code"]);
@@ -90,7 +90,8 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Empty(Call(client, HttpMethod.Get, Client + "bankaccounts"));
                 Call(client, HttpMethod.Post, Client + "costcenters", "{\"code\":\"100\",\"name\":\"Sales\"}");
                 Assert.Equal("100", (string)Call(client, HttpMethod.Get, Client + "costcenters").Single()["code"]);
-                Assert.Equal(0, (int)Call(client, HttpMethod.Get, Year + "defaults")["defSimpleNumRangeFID"]);
+                JToken defaults = Call(client, HttpMethod.Get, Year + "defaults");
+                Assert.Equal((1, 7, 1, 7), ((int)defaults["defSimpleNumRangeFID"], (int)defaults["defSimpleCurrNum"], (int)defaults["defSalesInvoiceNumRangeFID"], (int)defaults["defSalesInvoiceCurrNum"]));
             });
         }
 
@@ -360,6 +361,56 @@ namespace Obbenix.Tests.IxvaLia
                     JToken user = Call(client, HttpMethod.Get, "useraccounts").Single();
                     Assert.Equal(("chosen", 1, true), ((string)user["login"], (int)user["id"], (bool)user["isAdmin"]));
                 }
+            });
+        }
+
+        /// <summary>
+        /// Settings and formulas of a client made by POST clients (another one beside it), its chart made by the chart
+        /// commands, booked Bank 1020 from Revenue 3200 500 on 02-10, Expense 4000 from Bank 200 on 03-15 and Bank from
+        /// Revenue 50 on 03-20: named client settings posted are listed and read back, the other client has none; the user's
+        /// custom settings (none at first: an empty answer) are read back; both are kept when the client is chosen again (the
+        /// user's sync into its database); a formula of Bank's balance by month gives 0, 500 and 350, one of Bank less Expense
+        /// 0, 500 and 150; the validation answers nothing for a good formula and the evaluator's message for a missing
+        /// parenthesis and an unknown account.
+        /// </summary>
+        [Fact]
+        public void SettingsAndFormulasOfAClient()
+        {
+            HostedRestServer.WithSession(null, (client, manager, server, clientDB) =>
+            {
+                foreach (string name in new[] { "Muster AG", "Other AG" })
+                    Call(client, HttpMethod.Post, "clients", "{\"name\":\"" + name + "\",\"code\":\"" + name.Substring(0, 5).ToUpper() + "\"}");
+                HostedRestServer.Choose(server, manager, "Muster AG");
+                var coa = new FenvaVikAPI.COA { Name = "Main", IsMaster = true };
+                coa[TzCOAFrnFilter.ParentID].Value = -1;
+                Command(manager, TzCommand.SaveCoa, coa).Dispose();
+                Command(manager, TzCommand.SaveAccArea, Row(TzTable.AccountArea, TzAccountAreaFilter.Name, "Balance", TzAccountAreaFilter.BalanceOrNominal, true)).Dispose();
+                int bank = Receivables.Books.Account(manager, "1020", "Bank", 1), revenue = Receivables.Books.Account(manager, "3200", "Revenue", 3), expense = Receivables.Books.Account(manager, "4000", "Expense", 4);
+                string year = DateTime.Today.Year.ToString(), posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":{2},\"fcAmount\":{2},\"exchangeRate\":1,\"text\":\"Booking\",\"postingIndex\":{3}}}";
+                foreach (var booking in new[] { Tuple.Create(bank, revenue, 500, "-02-10"), Tuple.Create(expense, bank, 200, "-03-15"), Tuple.Create(bank, revenue, 50, "-03-20") })
+                    Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"" + year + booking.Item4 + "\",\"postings\":[" + string.Format(posting, booking.Item1, "true", booking.Item3, 0) + "," + string.Format(posting, booking.Item2, "false", booking.Item3, 1) + "]}");
+
+                Call(client, HttpMethod.Post, Client + "settings/layout", "{\"columns\":[\"code\",\"name\"]}");
+                Call(client, HttpMethod.Post, Client + "settings/theme", "{\"dark\":true}");
+                Assert.Equal(new[] { "layout", "theme" }, Call(client, HttpMethod.Get, Client + "settings").Select(n => (string)n));
+                Assert.Equal("name", (string)Call(client, HttpMethod.Get, Client + "settings/layout")["columns"][1]);
+                Assert.Null(Call(client, HttpMethod.Get, Client + "customsettings/grid"));
+                Call(client, HttpMethod.Post, Client + "customsettings/grid", "\"{\\\"zoom\\\":2}\"");
+                Assert.Equal(2, (int)Call(client, HttpMethod.Get, Client + "customsettings/grid")["zoom"]);
+
+                Func<string, JToken> formula = text => Call(client, HttpMethod.Get, Client + "charts/formula?formula=" + Uri.EscapeDataString(text) + "&date=" + year + "-03-31&periodName=month&periodsCount=3");
+                Assert.Equal(new[] { 0m, 500m, 350m }, formula("balance(\"1020\")")["periods"].Select(p => (decimal)p["amount"]));
+                Assert.Equal(new[] { 0m, 500m, 150m }, formula("balance(\"1020\") - balance(\"4000\")")["periods"].Select(p => (decimal)p["amount"]));
+                Func<string, HttpStatusCode, JToken> validate = (text, status) => Call(client, HttpMethod.Get, Client + "charts/formula/validate?formula=" + Uri.EscapeDataString(text), status: status);
+                Assert.Null(validate("balance(\"1020\") * 2", HttpStatusCode.OK));
+                Assert.Equal("Missing )", (string)validate("balance(\"1020\"", HttpStatusCode.BadRequest)["Message"]);
+                Assert.Equal("Unknown account code 9999", (string)validate("balance(\"9999\")", HttpStatusCode.BadRequest)["Message"]);
+
+                HostedRestServer.Choose(server, manager, "Other AG");
+                Assert.Empty(Call(client, HttpMethod.Get, "clients/2/settings"));
+                HostedRestServer.Choose(server, manager, "Muster AG");
+                Assert.Equal(new[] { "layout", "theme" }, Call(client, HttpMethod.Get, Client + "settings").Select(n => (string)n));
+                Assert.Equal(2, (int)Call(client, HttpMethod.Get, Client + "customsettings/grid")["zoom"]);
             });
         }
 

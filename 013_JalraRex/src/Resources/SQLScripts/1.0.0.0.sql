@@ -195,6 +195,16 @@ CREATE TABLE [Client] (
 )
 GO
 
+-- A client's named settings (the REST server's settings routes: a name and its JSON text).
+IF OBJECT_ID(N'ClientSettings') IS NULL
+CREATE TABLE [ClientSettings] (
+	[ClientSettingsID] INT IDENTITY(1,1) PRIMARY KEY,
+	[ClientFID] INT NULL,
+	[Name] NVARCHAR(255) NULL,
+	[Value] NVARCHAR(MAX) NULL
+)
+GO
+
 IF OBJECT_ID(N'UserClient') IS NULL
 CREATE TABLE [UserClient] (
 	[userClientID] INT IDENTITY(1,1) PRIMARY KEY,
