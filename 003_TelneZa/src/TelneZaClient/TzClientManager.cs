@@ -396,13 +396,13 @@ namespace TelneZaClient
 				"name2usage", item.Name2Usage, "linesBefore", item.LinesBefore, "isInvisible", item.IsInvisible, "pageBefore", item.PageBefore), InputTable("Assignment", "capitalPartnerFID", item.CapitalPartnerFID,
 				"interestFID", item.InterestFID, "liquidityGroupFID", item.LiquidityGroupFID, "privatePartnerFID", item.PrivatePartnerFID, "depreciationFID", item.DepreciationFID) };
 			Account account = item.Account;
-			DataTable stored = account == null ? null : RowTable(account);
 			if (account != null)
 			{
-				// the account's balance is a figure of the loaded dates, no column of the account
+				// the account's balance is a figure of the loaded dates, and no column of the account keeps a cost centre
+				DataTable stored = RowTable(account);
 				stored.Columns.Remove(account[TzAccountFilter.Balance].Name);
 				tables.Add(With(stored, "code", item.Code, "name", item.Name, "accTypeFID", account.AccTypeFID, "currencyFID", account.CurrencyFID, "vatFID", account.VatFID,
-					"costCenterFID", account["costCenterFID"].IsNull ? -1 : account["costCenterFID"].IntValue, "noAccDetails", account.NoAccDetails, "isCcRequired", account.IsCcRequired,
+					"costCenterFID", -1, "noAccDetails", account.NoAccDetails, "isCcRequired", account.IsCcRequired,
 					"noZeroPrint", account[TzAccountFilter.NoZeroPrint].BooleanValue, "noDirectPosting", account.NoDirectPosting, "startingBalance", account.StartingBalance,
 					"startingBalanceFC", account.StartingBalanceFC, "inclInValuation", account.InclInValuation));
 			}

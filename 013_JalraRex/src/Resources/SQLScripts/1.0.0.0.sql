@@ -198,10 +198,10 @@ GO
 -- A client's named settings (the REST server's settings routes: a name and its JSON text).
 IF OBJECT_ID(N'ClientSettings') IS NULL
 CREATE TABLE [ClientSettings] (
-	[ClientSettingsID] INT IDENTITY(1,1) PRIMARY KEY,
-	[ClientFID] INT NULL,
-	[Name] NVARCHAR(255) NULL,
-	[Value] NVARCHAR(MAX) NULL
+	[ClientFID] INT NOT NULL,
+	[Name] NVARCHAR(255) NOT NULL,
+	[Value] NVARCHAR(MAX) NULL,
+	PRIMARY KEY ([ClientFID], [Name])
 )
 GO
 
