@@ -41,7 +41,9 @@ namespace TelneZaClient
 
 		public UserAccount UserAccount { get; private set; } = new UserAccount();
 		public DataRowList<UserAccount> UserAccounts { get; } = new DataRowList<UserAccount>();
-		public Defaults Defaults { get; } = new Defaults();
+		private readonly Defaults defaults = new Defaults();
+		/// <summary>The default number ranges of the session's fiscal year and their current numbers, as the server has them now.</summary>
+		public Defaults Defaults { get { LoadDefaults(); return defaults; } }
 		public DataRowList<Interest> Interests { get; } = new DataRowList<Interest>();
 		public DataRowList<Partner> Partners { get; } = new DataRowList<Partner>();
 		public DataRowList<Depreciation> Depreciations { get; } = new DataRowList<Depreciation>();
@@ -138,9 +140,24 @@ namespace TelneZaClient
 		#endregion
 
 		#region User
+		/// <summary>
+		/// The server's users, each once with its profile (its ID in the session's client database,
+		/// its group): GetObbenixUsers lists a user once for each of its open sessions, and the system
+		/// logins.
+		/// </summary>
 		public TzCommandError LoadUserAccounts()
 		{
-			return Load(TzCommand.GetObbenixUsers, UserAccounts);
+			DataRowList<UserAccount> sessions = new DataRowList<UserAccount>();
+			TzCommandError error = Load(TzCommand.GetObbenixUsers, sessions);
+			UserAccounts.Clear();
+			foreach (string login in sessions.Where(u => !u[TzUserAccountFrnFilter.IsSystem].BooleanValue).Select(u => u.Login).Distinct(StringComparer.OrdinalIgnoreCase))
+			{
+				UserAccount user = new UserAccount();
+				if (error == TzCommandError.OK)
+					error = Query(TzCommand.GetProfile, ds => ReadBack(ds, user), InputTable("UserAccount", "login", login));
+				UserAccounts.Add(user);
+			}
+			return error;
 		}
 
 		/// <summary>The profile of the logged-in user (or of the given one).</summary>
@@ -201,14 +218,22 @@ namespace TelneZaClient
 				DataTable table = FindTable(ds, "UserAccount");
 				if (table != null && table.Rows.Count > 0)
 					read = Convert.ToString(table.Rows[0]["settings"]);
-			}, InputTable("UserAccount", "applicationID", applicationID, "userID", (user ?? UserAccount).ID));
+			}, InputTable("UserAccount", "applicationID", applicationID, "userID", SettingsUser(user).ID));
 			settings = read;
 			return error;
 		}
 
 		public TzCommandError SaveUserCustomSettings(string applicationID, string settings, UserAccount user)
 		{
-			return Query(TzCommand.SaveUserCustomSettings, null, InputTable("UserAccount", "userID", (user ?? UserAccount).ID, "applicationID", applicationID, "settings", settings ?? string.Empty));
+			return Query(TzCommand.SaveUserCustomSettings, null, InputTable("UserAccount", "userID", SettingsUser(user).ID, "applicationID", applicationID, "settings", settings ?? string.Empty));
+		}
+
+		/// <summary>The given user, else the session's own as its profile gives it now (its ID in the session's client database).</summary>
+		private UserAccount SettingsUser(UserAccount user)
+		{
+			if (user == null)
+				LoadUserProfile(null);
+			return user ?? UserAccount;
 		}
 		#endregion
 
@@ -263,6 +288,23 @@ namespace TelneZaClient
 		public TzCommandError LoadPayTypes() { return Load(TzCommand.PayTypeGet, PayTypes); }
 		public TzCommandError LoadPayTerms() { return Load(TzCommand.PayTermGet, PayTerms); }
 		public TzCommandError LoadNumRanges() { return Load(TzCommand.NumRangeGet, NumRanges); }
+
+		/// <summary>
+		/// The defaults' number ranges: the server numbers every kind of booking (simple and compound
+		/// ones, invoices, manual and ESR payments, payment runs) that has no range of its own from
+		/// its fiscal year's default range (IsDefault), each with that range's current number.
+		/// </summary>
+		public TzCommandError LoadDefaults()
+		{
+			TzCommandError error = LoadNumRanges();
+			NumRange range = NumRanges.FirstOrDefault(r => r[TzNumRangeFrnFilter.IsDefault].BooleanValue);
+			int id = range == null ? 0 : range.ID, current = range == null ? 0 : range.CurrNum;
+			defaults.DefSimpleNumRangeFID = defaults.DefCompoundNumRangeFID = defaults.DefPurchaseInvoiceNumRangeFID = defaults.DefSalesInvoiceNumRangeFID = defaults.DefPurchaseManualNumRangeFID
+				= defaults.DefSalesManualNumRangeFID = defaults.DefPurchasePaymentRunNumRangeFID = defaults.DefSalesPaymentRunNumRangeFID = defaults.DefESRPaymentNumRangeFID = id;
+			defaults.DefSimpleCurrNum = defaults.DefCompoundCurrNum = defaults.DefPurchaseInvoiceCurrNum = defaults.DefSalesInvoiceCurrNum = defaults.DefPurchaseManualCurrNum
+				= defaults.DefSalesManualCurrNum = defaults.DefPurchasePaymentRunCurrNum = defaults.DefSalesPaymentRunCurrNum = defaults.DefESRPaymentCurrNum = current;
+			return error;
+		}
 		public TzCommandError LoadCostCenters() { return Load(TzCommand.GetCCTreeItems, CostCenters); }
 
 		public TzCommandError SaveBank(Bank bank) { return Send(TzCommand.SaveBank, bank); }
@@ -301,7 +343,7 @@ namespace TelneZaClient
 		public TzCommandError GetCustomClientSettings(string name, out string value)
 		{
 			string read = null;
-			TzCommandError error = Query(TzCommand.qmClientSettigns, ds =>
+			TzCommandError error = Query(TzCommand.ClientSettingsGet, ds =>
 			{
 				DataTable table = FindTable(ds, "ClientSettings");
 				DataRow row = table == null ? null : table.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToString(Cell(r, "name")) == name);
@@ -314,7 +356,7 @@ namespace TelneZaClient
 		public TzCommandError GetCustomClientSettingsNames(out string[] names)
 		{
 			string[] read = new string[0];
-			TzCommandError error = Query(TzCommand.qmClientSettigns, ds =>
+			TzCommandError error = Query(TzCommand.ClientSettingsGet, ds =>
 			{
 				DataTable table = FindTable(ds, "ClientSettings");
 				if (table != null)
@@ -326,7 +368,7 @@ namespace TelneZaClient
 
 		public TzCommandError SaveCustomClientSettings(string name, string value)
 		{
-			return Query(TzCommand.qmClientSettigns, null, InputTable("ClientSettings", "name", name, "value", value ?? string.Empty));
+			return Query(TzCommand.ClientSettingsSave, null, InputTable("ClientSettings", "name", name, "value", value ?? string.Empty));
 		}
 		#endregion
 
@@ -339,9 +381,53 @@ namespace TelneZaClient
 			return LoadCOATreeByDates(FiscalYear.DateFrom, FiscalYear.DateUntil, -1);
 		}
 
+		/// <summary>
+		/// A tree item as the chart's save takes it (SaveCOATreeItem): the item's row with the save's
+		/// columns (its key as the source item, not moved, its type as a byte: an account item is
+		/// TypeAccount there), its assignment and, for an account item, its account (the code and name
+		/// the item's: a chart whose items edit their accounts updates the account with them); the saved
+		/// rows are read back. The cached trees and accounts are dropped, also after a refused save (its
+		/// caller changed the cached item), so the next load gives what is stored.
+		/// </summary>
 		public TzCommandError SaveCOATreeView(COATreeView item)
 		{
-			return Booked(Send(TzCommand.SaveCOATreeItem, item));
+			TzTreeItemType type = item.Type == (int)TzTreeItemType.Account ? TzTreeItemType.TypeAccount : (TzTreeItemType)item.Type;
+			List<DataTable> tables = new List<DataTable> { With(RowTable(item), "coaTreeViewID_Src", item.ID, "coaTreeViewID_Dst", -1, "action", false, "type", (byte)type,
+				"name2usage", item.Name2Usage, "linesBefore", item.LinesBefore, "isInvisible", item.IsInvisible, "pageBefore", item.PageBefore), InputTable("Assignment", "capitalPartnerFID", item.CapitalPartnerFID,
+				"interestFID", item.InterestFID, "liquidityGroupFID", item.LiquidityGroupFID, "privatePartnerFID", item.PrivatePartnerFID, "depreciationFID", item.DepreciationFID) };
+			Account account = item.Account;
+			if (account != null)
+			{
+				// the account's balance is a figure of the loaded dates, and no column of the account keeps a cost centre
+				DataTable stored = RowTable(account);
+				stored.Columns.Remove(account[TzAccountFilter.Balance].Name);
+				tables.Add(With(stored, "code", item.Code, "name", item.Name, "accTypeFID", account.AccTypeFID, "currencyFID", account.CurrencyFID, "vatFID", account.VatFID,
+					"costCenterFID", -1, "noAccDetails", account.NoAccDetails, "isCcRequired", account.IsCcRequired,
+					"noZeroPrint", account[TzAccountFilter.NoZeroPrint].BooleanValue, "noDirectPosting", account.NoDirectPosting, "startingBalance", account.StartingBalance,
+					"startingBalanceFC", account.StartingBalanceFC, "inclInValuation", account.InclInValuation));
+			}
+			TzCommandError error = Query(TzCommand.SaveCOATreeItem, ds =>
+			{
+				ReadBack(ds, item);
+				if (account != null)
+					ReadBack(ds, account);
+			}, tables.ToArray());
+			ResetBalancesCache();
+			return error;
+		}
+
+		/// <summary>The one-row table with the columns given (name, value pairs) set, each of its value's type.</summary>
+		private static DataTable With(DataTable table, params object[] columns)
+		{
+			for (int i = 0; i < columns.Length; i += 2)
+			{
+				string name = (string)columns[i];
+				if (table.Columns.Contains(name))
+					table.Columns.Remove(name);
+				table.Columns.Add(name, columns[i + 1].GetType());
+				table.Rows[0][name] = columns[i + 1];
+			}
+			return table;
 		}
 
 		public TzCommandError LoadFrTrees()
@@ -383,7 +469,7 @@ namespace TelneZaClient
 		{
 			decimal value = 0m;
 			string msg = null;
-			TzCommandError error = Query(TzCommand.GetFRFormula, ds =>
+			TzCommandError error = Query(TzCommand.FormulaCalc, ds =>
 			{
 				DataTable table = FindTable(ds, "FRFormula");
 				if (table == null || table.Rows.Count == 0)

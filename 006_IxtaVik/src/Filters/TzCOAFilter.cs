@@ -36,6 +36,8 @@ namespace IxtaVik
 		IsSubAccount = IsMaster,
 		// The chart the reports' accounting figures are read from (flag 1): the master chart.
 		AccountingFlag = IsMaster,
+		// The chart's save edits an account item's account itself in the master chart (where the accounts are made), and makes no artificial items there.
+		NoCOAEdit = IsMaster,
 		[TzField("IsReferenced", TzFieldType.False)]
 		IsReferenced,
 		LedgerFID,
@@ -45,8 +47,6 @@ namespace IxtaVik
 		Name,
 		NAME = Name,
 		name = Name,
-		[TzField("NoCOAEdit", TzFieldType.False)]
-		NoCOAEdit,
 		None,
 		Principal
 	}

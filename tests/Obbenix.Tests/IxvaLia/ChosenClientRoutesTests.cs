@@ -53,7 +53,7 @@ namespace Obbenix.Tests.IxvaLia
         /// a bank and a cost centre created through their routes are listed, the bank (address, zip code, post
         /// address, city, PC account, SWIFT) listed, read and found by its code with all of them; a bank account of
         /// the bank, created with a spaced IBAN, is read with it normalised; the bank is not deleted while the account
-        /// uses it (400, both unchanged), then the account and the bank are; the defaults answer the client's default number ranges.
+        /// uses it (400, both unchanged), then the account and the bank are; the defaults give the year's default number range (the one saved, which the year takes) and its current number.
         /// </summary>
         [Fact]
         public void MasterDataRoutesAnswerTheClientsRows()
@@ -64,7 +64,7 @@ namespace Obbenix.Tests.IxvaLia
                 Command(manager, TzCommand.CurrencySave, Row(TzTable.Currency, TzCurrencyFilter.Isocode, "CHF", TzCurrencyFilter.Name, "Swiss franc")).Dispose();
                 Command(manager, TzCommand.CurrencySave, Row(TzTable.Currency, TzCurrencyFilter.Isocode, "EUR", TzCurrencyFilter.Name, "Euro", TzCurrencyFilter.tz_CurrencyCurrentRate, 0.95m)).Dispose();
                 Command(manager, TzCommand.PartnerSave, Row(TzTable.Partner, TzPartnerFilter.Name, "Holding AG", TzPartnerFilter.Participation, 40m)).Dispose();
-                Command(manager, TzCommand.NumRangeSave, Row(TzTable.NumRange, TzNumRangeFilter.StartNum, 1, TzNumRangeFilter.CurrNum, 1, TzNumRangeFilter.StopNum, 99999)).Dispose();
+                Command(manager, TzCommand.NumRangeSave, Row(TzTable.NumRange, TzNumRangeFilter.StartNum, 1, TzNumRangeFilter.CurrNum, 7, TzNumRangeFilter.StopNum, 99999)).Dispose();
 
                 Assert.Equal("Switzerland", (string)Call(client, HttpMethod.Get, Client + "countries").Single()["name"]);
                 Assert.Equal("CH", (string)Call(client, HttpMethod.Get, Client + "countries/1")["code"]);
@@ -97,7 +97,8 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Empty(Call(client, HttpMethod.Get, Client + "banks"));
                 Call(client, HttpMethod.Post, Client + "costcenters", "{\"code\":\"100\",\"name\":\"Sales\"}");
                 Assert.Equal("100", (string)Call(client, HttpMethod.Get, Client + "costcenters").Single()["code"]);
-                Assert.Equal(0, (int)Call(client, HttpMethod.Get, Year + "defaults")["defSimpleNumRangeFID"]);
+                JToken defaults = Call(client, HttpMethod.Get, Year + "defaults");
+                Assert.Equal((1, 7, 1, 7), ((int)defaults["defSimpleNumRangeFID"], (int)defaults["defSimpleCurrNum"], (int)defaults["defSalesInvoiceNumRangeFID"], (int)defaults["defSalesInvoiceCurrNum"]));
             });
         }
 
@@ -349,6 +350,114 @@ namespace Obbenix.Tests.IxvaLia
                 Call(client, HttpMethod.Post, Year + "payables/invoices/" + Call(client, HttpMethod.Get, Year + "payables/invoices?onlyOpen=true").Single()["id"] + "/pay?date=2026-04-03");
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "payables/invoices?onlyOpen=true"));
                 Assert.Equal((0m, 80m), ((decimal)Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Creditors)["balance"], (decimal)Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Expense)["balance"]));
+            });
+        }
+
+        /// <summary>
+        /// The chart, the accounts' figures and the users (the seeded books, Bank 1020 booked 300 in, 120 and 500
+        /// out): the accounts give their debit and credit amounts and postings counts; Bank's tree item and a group
+        /// item (made by the chart's command) saved through POST coatreeviews with a new name, name2, code and
+        /// remarks are stored (the answer, the database, the tree and the accounts give them); a code another item
+        /// has is refused and the session then shows the item as stored; the users are listed once each, with the
+        /// profile's id and isAdmin, while the user has three sessions.
+        /// </summary>
+        [Fact]
+        public void ChartItemsAreSavedAccountsGiveTheirFiguresAndUsersAreListedOnce()
+        {
+            HostedRestServer.WithChosenClient((client, manager, clientDB) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                string posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":{2},\"fcAmount\":{2},\"exchangeRate\":1,\"text\":\"Booking\",\"postingIndex\":{3}}}";
+                foreach (var booking in new[] { Tuple.Create(Receivables.Books.Bank, Receivables.Books.Revenue, 300), Tuple.Create(Receivables.Books.Expense, Receivables.Books.Bank, 120), Tuple.Create(Receivables.Books.Expense, Receivables.Books.Bank, 500) })
+                    Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"2026-02-10\",\"postings\":[" + string.Format(posting, booking.Item1, "true", booking.Item3, 0) + "," + string.Format(posting, booking.Item2, "false", booking.Item3, 1) + "]}");
+                JToken bank = Call(client, HttpMethod.Get, Year + "accounts").Single(a => (string)a["code"] == "1020");
+                Assert.Equal((300m, 1, 620m, 2), ((decimal)bank["debitAmount"], (int)bank["debitPostingsCount"], (decimal)bank["creditAmount"], (int)bank["creditPostingsCount"]));
+
+                Receivables.Books.Send(manager, TzCommand.SaveCOATreeItem, JalraRex.LedgerTests.Input("COATreeView", "coaTreeViewID", -1, "coaTreeViewID_Src", -1, "coaTreeViewID_Dst", -1, "action", false, "coaFID", 1, "accAreaFID", 1,
+                    "accountFID", -1, "name", "Liquid assets", "name2", "", "name2usage", false, "code", "10", "remarks", "", "type", (byte)TzTreeItemType.Group, "linesBefore", 0, "isInvisible", false, "pageBefore", false,
+                    "isCredit", false, "compareFID", -1, "noAccBalance", false), JalraRex.LedgerTests.Input("Assignment", "capitalPartnerFID", -1, "interestFID", -1, "liquidityGroupFID", -1, "privatePartnerFID", -1, "depreciationFID", -1));
+                foreach (var change in new[] { Tuple.Create("1020", "1021", "Bank CHF"), Tuple.Create("10", "100", "Cash and banks") })
+                {
+                    JToken item = Call(client, HttpMethod.Get, Year + "coatreeviews").Single(i => (string)i["code"] == change.Item1);
+                    item["code"] = change.Item2;
+                    item["name"] = change.Item3;
+                    item["name2"] = change.Item3 + " 2";
+                    item["remarks"] = "Changed";
+                    Assert.Equal(change.Item3, (string)Call(client, HttpMethod.Post, Year + "coatreeviews", item.ToString())["name"]);
+                    Assert.Equal(change.Item2 + " " + change.Item3 + " " + change.Item3 + " 2 Changed", string.Join(" ", new[] { "Code", "Name", "Name2", "remarks" }.Select(c => Receivables.Books.Scalar(clientDB, "SELECT " + c + " FROM COATreeView WHERE COATreeViewID = " + item["id"]))));
+                    Assert.Equal(change.Item3, (string)Call(client, HttpMethod.Get, Year + "coatreeviews").Single(i => (string)i["code"] == change.Item2)["name"]);
+                }
+                Assert.Equal("Bank CHF", (string)Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Bank)["name"]);
+                JToken refused = Call(client, HttpMethod.Get, Year + "coatreeviews").Single(i => (string)i["code"] == "1021");
+                refused["code"] = "3200";
+                refused["name"] = "Bank EUR";
+                Call(client, HttpMethod.Post, Year + "coatreeviews", refused.ToString(), HttpStatusCode.BadRequest);
+                Assert.Equal("Bank CHF", (string)Call(client, HttpMethod.Get, Year + "coatreeviews").Single(i => (int)i["id"] == (int)refused["id"])["name"]);
+                Assert.Equal("Bank CHF", (string)Call(client, HttpMethod.Get, Year + "accounts/" + Receivables.Books.Bank)["name"]);
+
+                Func<SqlServerStandIn.StandInDatabase.RestClient> session = () =>
+                {
+                    var other = new SqlServerStandIn.StandInDatabase.RestClient { ServerAddress = "127.0.0.1:" + global::JalraRex.TzServer.Settings.Current.ServerPort, LoginName = "chosen" };
+                    other.Settings.Password = "pw";
+                    Assert.True(other.Login(null, true), other.LoginMsg);
+                    return other;
+                };
+                using (session())
+                using (session())
+                {
+                    JToken user = Call(client, HttpMethod.Get, "useraccounts").Single();
+                    Assert.Equal(("chosen", 1, true), ((string)user["login"], (int)user["id"], (bool)user["isAdmin"]));
+                }
+            });
+        }
+
+        /// <summary>
+        /// Settings and formulas of a client made by POST clients (another one beside it), its chart made by the chart
+        /// commands, booked Bank 1020 from Revenue 3200 500 on 02-10, Expense 4000 from Bank 200 on 03-15 and Bank from
+        /// Revenue 50 on 03-20: named client settings posted are listed and read back, the other client has none; the user's
+        /// custom settings (none at first: an empty answer) are read back; both are kept when the client is chosen again (the
+        /// user's sync into its database); a formula of Bank's balance by month gives 0, 500 and 350, one of Bank less Expense
+        /// 0, 500 and 150; the validation answers nothing for a good formula and the evaluator's message for a missing
+        /// parenthesis and an unknown account.
+        /// </summary>
+        [Fact]
+        public void SettingsAndFormulasOfAClient()
+        {
+            HostedRestServer.WithSession(null, (client, manager, server, clientDB) =>
+            {
+                foreach (string name in new[] { "Muster AG", "Other AG" })
+                    Call(client, HttpMethod.Post, "clients", "{\"name\":\"" + name + "\",\"code\":\"" + name.Substring(0, 5).ToUpper() + "\"}");
+                HostedRestServer.Choose(server, manager, "Muster AG");
+                var coa = new FenvaVikAPI.COA { Name = "Main", IsMaster = true };
+                coa[TzCOAFrnFilter.ParentID].Value = -1;
+                Command(manager, TzCommand.SaveCoa, coa).Dispose();
+                Command(manager, TzCommand.SaveAccArea, Row(TzTable.AccountArea, TzAccountAreaFilter.Name, "Balance", TzAccountAreaFilter.BalanceOrNominal, true)).Dispose();
+                int bank = Receivables.Books.Account(manager, "1020", "Bank", 1), revenue = Receivables.Books.Account(manager, "3200", "Revenue", 3), expense = Receivables.Books.Account(manager, "4000", "Expense", 4);
+                string year = DateTime.Today.Year.ToString(), posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":{2},\"fcAmount\":{2},\"exchangeRate\":1,\"text\":\"Booking\",\"postingIndex\":{3}}}";
+                foreach (var booking in new[] { Tuple.Create(bank, revenue, 500, "-02-10"), Tuple.Create(expense, bank, 200, "-03-15"), Tuple.Create(bank, revenue, 50, "-03-20") })
+                    Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"" + year + booking.Item4 + "\",\"postings\":[" + string.Format(posting, booking.Item1, "true", booking.Item3, 0) + "," + string.Format(posting, booking.Item2, "false", booking.Item3, 1) + "]}");
+
+                Call(client, HttpMethod.Post, Client + "settings/layout", "{\"columns\":[\"code\",\"name\"]}");
+                Call(client, HttpMethod.Post, Client + "settings/theme", "{\"dark\":true}");
+                Assert.Equal(new[] { "layout", "theme" }, Call(client, HttpMethod.Get, Client + "settings").Select(n => (string)n));
+                Assert.Equal("name", (string)Call(client, HttpMethod.Get, Client + "settings/layout")["columns"][1]);
+                Assert.Null(Call(client, HttpMethod.Get, Client + "customsettings/grid"));
+                Call(client, HttpMethod.Post, Client + "customsettings/grid", "\"{\\\"zoom\\\":2}\"");
+                Assert.Equal(2, (int)Call(client, HttpMethod.Get, Client + "customsettings/grid")["zoom"]);
+
+                Func<string, JToken> formula = text => Call(client, HttpMethod.Get, Client + "charts/formula?formula=" + Uri.EscapeDataString(text) + "&date=" + year + "-03-31&periodName=month&periodsCount=3");
+                Assert.Equal(new[] { 0m, 500m, 350m }, formula("balance(\"1020\")")["periods"].Select(p => (decimal)p["amount"]));
+                Assert.Equal(new[] { 0m, 500m, 150m }, formula("balance(\"1020\") - balance(\"4000\")")["periods"].Select(p => (decimal)p["amount"]));
+                Func<string, HttpStatusCode, JToken> validate = (text, status) => Call(client, HttpMethod.Get, Client + "charts/formula/validate?formula=" + Uri.EscapeDataString(text), status: status);
+                Assert.Null(validate("balance(\"1020\") * 2", HttpStatusCode.OK));
+                Assert.Equal("Missing )", (string)validate("balance(\"1020\"", HttpStatusCode.BadRequest)["Message"]);
+                Assert.Equal("Unknown account code 9999", (string)validate("balance(\"9999\")", HttpStatusCode.BadRequest)["Message"]);
+
+                HostedRestServer.Choose(server, manager, "Other AG");
+                Assert.Empty(Call(client, HttpMethod.Get, "clients/2/settings"));
+                HostedRestServer.Choose(server, manager, "Muster AG");
+                Assert.Equal(new[] { "layout", "theme" }, Call(client, HttpMethod.Get, Client + "settings").Select(n => (string)n));
+                Assert.Equal(2, (int)Call(client, HttpMethod.Get, Client + "customsettings/grid")["zoom"]);
             });
         }
 

@@ -194,6 +194,16 @@ CREATE TABLE [Client] (
 )
 GO
 
+-- A client's named settings (the REST server's settings routes: a name and its JSON text).
+IF OBJECT_ID(N'ClientSettings') IS NULL
+CREATE TABLE [ClientSettings] (
+	[ClientFID] INT NOT NULL,
+	[Name] NVARCHAR(255) NOT NULL,
+	[Value] NVARCHAR(MAX) NULL,
+	PRIMARY KEY ([ClientFID], [Name])
+)
+GO
+
 IF OBJECT_ID(N'UserClient') IS NULL
 CREATE TABLE [UserClient] (
 	[userClientID] INT IDENTITY(1,1) PRIMARY KEY,
@@ -384,7 +394,6 @@ CREATE TABLE [Account] (
 	[CurrencyFID] INT NULL,
 	[DebitOB] DECIMAL(19,4) NULL,
 	[ExternAccountNumber] INT NULL,
-	[FID] INT NULL,
 	[FiscalPeriodTypeID] INT NULL,
 	[FiscalStartingBal] DECIMAL(19,4) NULL,
 	[FiscalYearStartingBalance] DECIMAL(19,4) NULL,
@@ -634,7 +643,6 @@ CREATE TABLE [COA] (
 	[LedgerFID] INT NULL,
 	[masterAccounts] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL,
-	[NoCOAEdit] BIT NOT NULL DEFAULT 0,
 	[Principal] NVARCHAR(255) NULL
 )
 GO
@@ -752,7 +760,6 @@ CREATE TABLE [COATreeView] (
 	[tcfAccArFID] INT NULL,
 	[tcfCoaFID] INT NULL,
 	[tcfID] INT NULL,
-	[TreeItemType] NVARCHAR(255) NULL,
 	[TreeNum] INT NULL,
 	[Type] TINYINT NULL,
 	[noAccBalance] BIT NOT NULL DEFAULT 0,
