@@ -77,6 +77,8 @@ namespace JalraRex
 
                 TzDBManager DBMan = new TzDBManager(TZ_CI, TzTable.tbPosting);
                 DBMan.Criteria.Add(TzPostingFrnFilter.fiscalYearFId, TzSQLOperator.Equal, TZ_CI.FiscalYearID);
+                // A deleted transaction (DeleteTransaction keeps it marked) is in no journal.
+                DBMan.Criteria.Add(TzPostingFrnFilter.IsDeleted, TzSQLOperator.Equal, false);
                 // A transaction filter takes precedence; the posting type is ignored when both are
                 // set.
                 if (TransactionFID != Guid.Empty)

@@ -21,7 +21,8 @@ namespace IxtaVik
 		ClearingNumber,
 		Client,
 		ClientFID,
-		ClientID,
+		// The bank's client, as the bank report names it.
+		ClientID = ClientFID,
 		CltID,
 		[TzField("code", TzFieldType.String)]
 		code,

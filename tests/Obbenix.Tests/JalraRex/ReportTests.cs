@@ -147,6 +147,12 @@ namespace Obbenix.Tests.JalraRex
 		/// </summary>
 		static DataRow[] Create(PelvaTor.TzClientManager manager, ObbenixDB clientDB, TzReportType type, params string[] filter)
 		{
+			return Run(manager, clientDB, type, filter).Tables["_Report_Posting"].Rows.Cast<DataRow>().ToArray();
+		}
+
+		/// <summary>The answer of ReportCreate (OK) for a stored report of the type, its filter given the values (name, value).</summary>
+		static DataSet Run(PelvaTor.TzClientManager manager, ObbenixDB clientDB, TzReportType type, params string[] filter)
+		{
 			Guid report = Guid.NewGuid();
 			Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Statement', @p1)", report, (int)type);
 			using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
@@ -160,9 +166,31 @@ namespace Obbenix.Tests.JalraRex
 				using (TzQuery reply = manager.ProcessQuery(query, false))
 				{
 					Assert.Equal(TzCommandError.OK, reply.Result);
-					return reply.DS.Tables["_Report_Posting"].Rows.Cast<DataRow>().ToArray();
+					return reply.DS.Copy();
 				}
 			}
+		}
+
+		/// <summary>
+		/// Reports whose rows come through a data view (their view names are the views' of the server's
+		/// data view managers) list the client's rows: the bank report the client's banks, the payment
+		/// term report its term, the journal (TransactionList) the year's postings of the client's
+		/// bookings (Books.Ledger), the deleted booking's (number 7) left out.
+		/// </summary>
+		[Fact]
+		public void ReportsThroughADataViewListTheClientsRows()
+		{
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				Receivables.Books.Seed(manager, clientDB);
+				Receivables.Books.Ledger(manager, clientDB, 2026);
+				Assert.Equal(new[] { "PostFinance", "UBS" }, Run(manager, clientDB, TzReportType.BankReport).Tables["_Report_Bank"].Rows.Cast<DataRow>().Select(r => (string)r["Name"]));
+				Assert.Equal("30 days net", Run(manager, clientDB, TzReportType.PaymentTermReport).Tables["_Report_PayTerm"].Rows.Cast<DataRow>().Single()["description"]);
+				DataRow[] journal = Create(manager, clientDB, TzReportType.TransactionList);
+				Assert.Equal(12, journal.Length);
+				Assert.Equal(new[] { 1, 2, 6, 3, 4, 5 }, journal.Select(r => Convert.ToInt32(r["docNum"])).Distinct());
+				Assert.Equal(journal.Where(r => (bool)r["IsDebit"]).Sum(r => (decimal)r["Amount"] + (decimal)r["VATAmount"]), journal.Where(r => !(bool)r["IsDebit"]).Sum(r => (decimal)r["Amount"] + (decimal)r["VATAmount"]));
+			});
 		}
 
 		/// <summary>
