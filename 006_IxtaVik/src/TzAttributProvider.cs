@@ -100,12 +100,20 @@ namespace IxtaVik
 
 		/// <summary>
 		/// The column of a filter member as SQL names it: [table].[column] for a column of the
-		/// table, [column] for a foreign (joined or computed) one.
+		/// table, the sub-select of a reference (its target's row by the key), [column] for
+		/// another foreign (computed) one.
 		/// </summary>
 		public static string GetFullName(Enum field)
 		{
 			TzSetupTableAttribute table = GetSetupTable(field.GetType());
 			string column = "[" + GetShortName(field) + "]";
+			TzReferenceAttribute reference = GetAttribute<TzReferenceAttribute>(field);
+			TzTableInfo target = reference == null || reference.Key == null || reference.Target == null ? null : TzTableProvider.Instance.GetTableInfo(reference.Target.GetType());
+			if (target != null && target.PKey != null)
+			{
+				string inner = "(SELECT TOP 1 r.[" + GetShortName(reference.Target) + "] FROM [" + target.TableName + "] r WHERE r.[" + GetShortName(target.PKey) + "] = " + GetFullName(reference.Key) + ")";
+				return string.IsNullOrEmpty(reference.Template) ? inner : reference.Template.Replace("<?>", inner).Replace("<@>", "[" + GetName(table.Table) + "]");
+			}
 			if (table == null || table.Foreign)
 				return column;
 			return "[" + GetName(table.Table) + "]." + column;

@@ -2,6 +2,7 @@ namespace IxtaVik
 {
 	public enum TzClientTable
 	{
-		BaseName
+		// BaseName as a table (TzDBManager.Table) is the client's settings (IsDefault).
+		BaseName = (int)TzTable.IsDefault
 	}
 }

@@ -110,12 +110,12 @@ namespace IxtaVik
 		public TzCriteria Criteria { get { return criteria; } set { criteria = value ?? new TzCriteria(); } }
 		public TzOrder Order { get { return order; } set { order = value ?? new TzOrder(); } }
 
-		/// <summary>The row an insert or update writes; setting it takes its table.</summary>
+		/// <summary>The row an insert or update writes (a new one of the table; none while no table is set); setting it takes its table.</summary>
 		public TzDataRow DataRow
 		{
 			get
 			{
-				if (dataRow == null)
+				if (dataRow == null && table != TzTable.NULL)
 					dataRow = new TzDataRow(table);
 				return dataRow;
 			}
@@ -269,7 +269,7 @@ namespace IxtaVik
 					inner = "(SELECT TOP 1 " + FieldExpr(sql, reference.Target, targetAlias) + " FROM " + Quote(target.TableName) + " " + targetAlias
 						+ " WHERE " + targetAlias + "." + Quote(TzField.Get(target.PKey).Name) + " = " + FieldExpr(sql, reference.Key, alias) + ")";
 				}
-				return string.IsNullOrEmpty(reference.Template) ? inner : reference.Template.Replace("<?>", inner);
+				return string.IsNullOrEmpty(reference.Template) ? inner : reference.Template.Replace("<?>", inner).Replace("<@>", alias);
 			}
 			TzTableInfo own = TableOf(field);
 			TzFieldAttribute computed = TzAttributProvider.GetAttribute<TzFieldAttribute>(field);

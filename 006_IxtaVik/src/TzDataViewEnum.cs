@@ -19,6 +19,7 @@ namespace IxtaVik
 		CountryDataView,
 		Creditor,
 		avCreditor = Creditor,
+		PARTYCREDITORSCURRENCY = Creditor,
 		Currency,
 		CurrencyReport = Currency,
 		CurrencyDataView,
@@ -38,8 +39,11 @@ namespace IxtaVik
 		ReceivablesInvoice = DATAVIEW_INVOICE_RECEIVABLES,
 		cDV_INVOICE = DATAVIEW_INVOICE_RECEIVABLES,
 		InvoiceDebtor = DATAVIEW_INVOICE_RECEIVABLES,
+		[TzDataViewType(typeof(TzPartyDataView))]
 		DATAVIEW_PARTY,
+		[TzDataViewType(typeof(TzPartyDataView))]
 		DATAVIEW_PARTY_CREDITOR,
+		[TzDataViewType(typeof(TzPartyDataView))]
 		DATAVIEW_PARTY_DEBTOR,
 		[TzDataViewType(typeof(TzPayablesManualPaymentDataView))]
 		DATAVIEW_PAYABLES_MANUAL_PAYMENTS,
@@ -61,6 +65,8 @@ namespace IxtaVik
 		DATAVIEW_VALUATION,
 		Debtor,
 		avDebtor = Debtor,
+		PARTYDEBTORS = Debtor,
+		PARTYDEBTORSCURRENCY = Debtor,
 		Depreciation,
 		DepreciationReport = Depreciation,
 		DepreciationDataView,
@@ -92,9 +98,6 @@ namespace IxtaVik
 		avParty = Party,
 		PartyAll = Party,
 		Party3ValueLists,
-		PARTYCREDITORSCURRENCY,
-		PARTYDEBTORS,
-		PARTYDEBTORSCURRENCY,
 		PartyPerson,
 		PartyVendor,
 		PayablesManualPayments,

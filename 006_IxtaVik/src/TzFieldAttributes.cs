@@ -96,7 +96,7 @@ namespace IxtaVik
 	/// <summary>
 	/// A column taken from another table: Key is the column of this table that points there,
 	/// Target the column read there; Template, when given, wraps the read value ("&lt;?&gt;" is
-	/// the value).
+	/// the value, "&lt;@&gt;" the row of this table).
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Field)]
 	public class TzReferenceAttribute : Attribute

@@ -2,6 +2,7 @@ namespace IxtaVik
 {
 	public enum TzFiscalYearTable
 	{
-		BaseName
+		// BaseName as a table (TzDBManager.Table) is the fiscal year table.
+		BaseName = (int)TzTable.FiscalYear
 	}
 }

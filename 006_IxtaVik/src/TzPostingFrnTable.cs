@@ -2,6 +2,7 @@ namespace IxtaVik
 {
 	public enum TzPostingFrnTable
 	{
-		BaseName
+		// BaseName as a table (TzDBManager.Table) is the posting table.
+		BaseName = (int)TzTable.Posting
 	}
 }

@@ -2,6 +2,7 @@ namespace IxtaVik
 {
 	public enum TzTransactionTable
 	{
-		BaseName
+		// BaseName as a table (TzDBManager.Table) is the transaction table.
+		BaseName = (int)TzTable.Transaction
 	}
 }

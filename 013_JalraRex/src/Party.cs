@@ -11,11 +11,11 @@ namespace JalraRex
 	{
 		/// <summary>
 		/// The carried-forward balance of each party per invoice currency before date: its
-		/// invoice-linked postings (clearings left out) on accounts of the role's type dated
-		/// before date, the side that raises the role's balance (debit for debtors, credit for
-		/// creditors) counted positive, VAT included. partyCriteria selects the parties (an SQL
+		/// invoice-linked postings (clearings left out) of the role dated before date, the side
+		/// that raises the role's balance (debit for debtors, credit for creditors) counted positive, VAT included. partyCriteria selects the parties (an SQL
 		/// condition on the party table). dt gets partyFID, currencyFID, isoCode, balanceCF and
-		/// balanceCFFC, one row for each party and currency that has postings.
+		/// balanceCFFC, one row for each party and currency that has such postings at any date (the
+		/// statement lists a party's postings of a period by these currencies).
 		/// </summary>
 		internal static TzCommandError GetPartyCurrencyBalanceCF(TzNetClient TZ_CI, TzPersonRole role, DateTime date, string partyCriteria, ref DataTable dt)
 		{
@@ -40,9 +40,8 @@ namespace JalraRex
 			DataTable postings;
 			dbManager = new TzDBManager(TZ_CI, TzTable.PDTABLE);
 			dbManager.SelFlt = dbManager.SelFlt.Empty | TzPostingFilter.AMOUNT | TzPostingFilter.FCAmount | TzPostingFilter.ISDEBIT | TzPostingFilter.VATAMOUNT | TzPostingFilter.VATFCAmount;
-			dbManager.FrnFlt = dbManager.FrnFlt.Empty | TzPostingFrnFilter.PARTYFID | TzPostingFrnFilter.INVOICECURRENCYFID;
+			dbManager.FrnFlt = dbManager.FrnFlt.Empty | TzPostingFrnFilter.PARTYFID | TzPostingFrnFilter.INVOICECURRENCYFID | TzPostingFrnFilter.DOCDATE;
 			dbManager.Criteria.Add(TzPostingFrnFilter.PARTYFID, TzSQLOperator.In, SQLTransaction.TableColumnToArray(parties, TzPartyFilter.FID), true);
-			dbManager.Criteria.Add(TzPostingFrnFilter.DOCDATE, TzSQLOperator.Less, date.Date, true);
 			dbManager.Criteria.Add(TzPostingFrnFilter.ACCOUNTTYPE, TzSQLOperator.EQUAL, (int)role, true);
 			dbManager.Criteria.Add(TzPostingFrnFilter.INVOICELINKED, TzSQLOperator.EQUAL, true, true);
 			dbManager.Criteria.Add(TzPostingFrnFilter.INVOICECLEARING, TzSQLOperator.EQUAL, false, true);
@@ -63,6 +62,8 @@ namespace JalraRex
 					balance = dt.Rows.Add(partyFID, currencyFID, string.Empty, decimal.Zero, decimal.Zero);
 					balances.Add(key, balance);
 				}
+				if (Convert.ToDateTime(posting["docDate"]) >= date.Date)
+					continue;
 				bool raises = (bool)posting["isDebit"] == (role == TzPersonRole.DEBITOR);
 				decimal amount = Convert.ToDecimal(posting["amount"]) + Convert.ToDecimal(posting["vatAmount"]);
 				decimal fcAmount = Convert.ToDecimal(posting["fcAmount"]) + Convert.ToDecimal(posting["vatFcAmount"]);

@@ -207,7 +207,7 @@ namespace JalraRex
 
             // load all posting grade accounts
             DataTable dtCOA = null;
-            dbMan.Table = TzTable.COA;
+            dbMan.Table = TzTable.COATreeView;
             dbMan.SelFlt = dbMan.SelFlt.Empty | TzCOATreeViewFilter.Account_FID;
             dbMan.FrnFlt = dbMan.FrnFlt.Empty;
             if (depFID == -1)
@@ -231,7 +231,7 @@ namespace JalraRex
 
             // load all nominal depreciation accounts
             DataTable dtCOADepreciation = null;
-            dbMan.Table = TzTable.COA;
+            dbMan.Table = TzTable.COATreeView;
             dbMan.SelFlt = dbMan.SelFlt.Empty | TzCOATreeViewFilter.Account_FID;
             dbMan.FrnFlt = dbMan.FrnFlt.Empty;
             if (depFID == -1)

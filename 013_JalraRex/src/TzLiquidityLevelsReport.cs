@@ -81,7 +81,7 @@ namespace JalraRex
 
             // load the coa data
             DataTable dtCOA = null;
-            dbMan.Table = TzTable.COA;
+            dbMan.Table = TzTable.COATreeView;
             dbMan.SelFlt = dbMan.SelFlt.Empty | TzCOATreeViewFilter.Account_FID;
             dbMan.FrnFlt = dbMan.FrnFlt.Empty;
             dbMan.Criteria.Add(TzCOATreeViewFrnFilter.Liquidity_FID, TzSQLOperator.NotEqualTo, -1, true);

@@ -158,7 +158,8 @@ namespace JalraRex
                                 TzPostingFilter.MODIFYDATE |
                                 TzPostingFilter.INVOICEPAYMENTACCOUNTFID |
                                 TzPostingFilter.POSTINGINDEX |
-                                TzPostingFilter.TRANSACTIONFID;
+                                TzPostingFilter.TRANSACTIONFID |
+                                TzPostingFilter.FCAmount | TzPostingFilter.VATFCAmount | TzPostingFilter.InvoiceFID | TzPostingFilter.ExchangeRate;
 
             dbManager.FrnFlt = dbManager.FrnFlt.Empty |
                                 TzPostingFrnFilter.DOCDATE |
@@ -177,7 +178,8 @@ namespace JalraRex
                                 TzPostingFrnFilter.CONTRADESCRIPTION |
                                 TzPostingFrnFilter.SCCDEPARTMENTFID |
                                 TzPostingFrnFilter.POSTINGCONTRACODE |
-                                TzPostingFrnFilter.POSTINGCODE;
+                                TzPostingFrnFilter.POSTINGCODE |
+                                TzPostingFrnFilter.TransactionTypeFID | TzPostingFrnFilter.CurrencyFID | TzPostingFrnFilter.CurrencyCode | TzPostingFrnFilter.IsKCAccount;
 
             dbManager.Criteria.Add( new TzCriteriaItem( GetCriteria( TzAttributProvider.GetFullName(TzPostingFrnFilter.PARTYFID), partyIntervals) ) );
 			dbManager.Criteria.Add( TzPostingFrnFilter.DOCDATE, TzSQLOperator.MOREEQUAL, Stichtag, true );

@@ -51,6 +51,8 @@ namespace IxtaVik
 		YearFromDate = DateFrom,
 		FirstDayOfYear = DateFrom,
 		tz_DateFrom = DateFrom,
+		// The valuation report's window for its date is the year.
+		ValuationFrom = DateFrom,
 		[TzField("DateUntil", TzFieldType.Date)]
 		DateUntil,
 		dateUntil = DateUntil,
@@ -65,6 +67,7 @@ namespace IxtaVik
 		fyEnd = DateUntil,
 		strDateUntil = DateUntil,
 		tz_DateUntil = DateUntil,
+		ValuationTo = DateUntil,
 		[TzField("DocDateFrom", TzFieldType.Date)]
 		DocDateFrom,
 		DocDateBegin = DocDateFrom,
@@ -129,10 +132,6 @@ namespace IxtaVik
 		tz_UseForDocImport,
 		[TzField("UseDailyRates", TzFieldType.False)]
 		UseDailyRates,
-		[TzField("ValuationFrom", TzFieldType.Date)]
-		ValuationFrom,
-		[TzField("ValuationTo", TzFieldType.Date)]
-		ValuationTo,
 		WorkingYear,
 	}
 }

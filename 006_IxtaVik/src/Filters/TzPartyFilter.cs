@@ -10,26 +10,32 @@ namespace IxtaVik
 		ceLocalFID = PartyID,
 		PartyFID = PartyID,
 		partyFID = PartyID,
+		// The party list reports' address columns (TzTable.AddressView, the parties) are the party's own.
+		pfID = PartyID,
+		// The party reports' and the statements' party key.
+		FID = PartyID,
 		address1,
+		pfAddress = address1,
 		address2,
 		Childs,
 		[TzField("City", TzFieldType.String)]
 		City,
 		CITY = City,
 		city = City,
+		pfCity = City,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		CLIENTFID = ClientFID,
+		pfClient = ClientFID,
 		CompanyName1,
 		CompanyName2,
 		[TzField("CountryFID", TzFieldType.Integer1m)]
 		CountryFID,
 		country_FID = CountryFID,
 		countryFID = CountryFID,
+		pfCountry = CountryFID,
 		DunningBlock,
 		Email,
-		[TzField("FID", TzFieldType.Integer1m)]
-		FID,
 		FirstCommuncationFIDEmail,
 		FirstName,
 		freePartyNum,
@@ -51,6 +57,7 @@ namespace IxtaVik
 		NAME = Name,
 		name = Name,
 		ceTechNotation = Name,
+		pfSearchName = Name,
 		Party,
 		[TzField("PartyName", TzFieldType.String)]
 		PartyName,
@@ -64,25 +71,17 @@ namespace IxtaVik
 		ADDResSNUMBER = PartyNum,
 		PartyNumber = PartyNum,
 		PARTYNUMBER = PartyNum,
+		pfCode = PartyNum,
 		[TzField("PartyShortName", TzFieldType.String)]
 		PartyShortName,
 		payslipCode,
 		[TzField("PersonTypeFID", TzFieldType.Integer1m)]
 		PersonTypeFID,
-		pfAddress,
-		pfCity,
-		pfClient,
-		pfCode,
-		pfCountry,
-		[TzField("pfID", TzFieldType.Integer1m)]
-		pfID,
-		pfPostCode,
-		pfSearchName,
-		pfTitle,
 		PHONE,
 		POBox,
 		Remarks,
 		Salutation,
+		pfTitle = Salutation,
 		shortName,
 		ceShortName = shortName,
 		Street,
@@ -100,6 +99,7 @@ namespace IxtaVik
 		[TzField("Zip", TzFieldType.String)]
 		Zip,
 		ZIP = Zip,
-		zip = Zip
+		zip = Zip,
+		pfPostCode = Zip
 	}
 }

@@ -34,20 +34,26 @@ namespace IxtaVik
 		DebtorPayTermFID,
 		Employee,
 		Empty,
-		ffIsCreditor,
-		ffIsDebtor,
 		Freight,
 		iban,
-		ISCREDITOR,
-		ISCREDITORDEACTIVATED,
-		ISDEACTIVATED,
-		ISDEBITOR,
 		IsDefault,
 		IsEmployee,
 		IsHaveBuyingBranch,
-		IsHaveCreditor,
-		IsHaveDebitor,
+		// Whether the party has a debtor (a creditor): a row of the Debtor (Creditor) table.
+		[TzReference("isHaveDebtor", "CAST(CASE WHEN EXISTS (SELECT 1 FROM [Debtor] d WHERE d.[PartyFID] = <?>) THEN 1 ELSE 0 END AS bit)", TzPartyFilter.PartyID, TzPartyFilter.PartyID)]
 		IsHaveDebtor,
+		IsHaveDebitor = IsHaveDebtor,
+		ISDEBITOR = IsHaveDebtor,
+		ffIsDebtor = IsHaveDebtor,
+		[TzReference("isHaveCreditor", "CAST(CASE WHEN EXISTS (SELECT 1 FROM [Creditor] c WHERE c.[PartyFID] = <?>) THEN 1 ELSE 0 END AS bit)", TzPartyFilter.PartyID, TzPartyFilter.PartyID)]
+		IsHaveCreditor,
+		ISCREDITOR = IsHaveCreditor,
+		ffIsCreditor = IsHaveCreditor,
+		// A debtor or creditor is not deactivated (the schema keeps no such flag).
+		[TzField("ISDEACTIVATED", TzFieldType.False)]
+		ISDEACTIVATED,
+		[TzField("ISCREDITORDEACTIVATED", TzFieldType.False)]
+		ISCREDITORDEACTIVATED,
 		LanguageCode,
 		languageFID,
 		Other,

@@ -126,7 +126,9 @@ namespace IxtaVik
 		DiscountFlag,
 		[TzField("DiscountRate", TzFieldType.Decimal0)]
 		DiscountRate,
+		// The posting's date, its transaction's (the party statements select it).
 		[TzField("DOCDATE", TzFieldType.SqlDateMin)]
+		[TzReference("DOCDATE", TzPostingFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		DOCDATE,
 		[TzField("DocNum", TzFieldType.Integer0)]
 		DocNum,

@@ -12,6 +12,8 @@ namespace IxtaVik
 		[TzReference("AccountCode", TzPostingFilter.AccountFID, TzAccountFilter.Code)]
 		AccountCode,
 		AccFrnFilter = AccountCode,
+		// The party statements' account code.
+		POSTINGCODE = AccountCode,
 		AccountCurrency,
 		AccountCurrencyPrecision,
 		AccountDesc,
@@ -30,6 +32,8 @@ namespace IxtaVik
 		AccountPersonRoleFID,
 		AccountShortName,
 		accountTo,
+		// The person role of the posting's invoice (the party statements compare it with debtor or creditor).
+		[TzReference("ACCOUNTTYPE", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.PersonRoleFID)]
 		ACCOUNTTYPE,
 		AccountTypeFID,
 		AccountTypeName,
@@ -79,6 +83,7 @@ namespace IxtaVik
 		// The same code as the posting data view (TzPostingDataView) names it.
 		[TzReference("contraAccount", TzPostingFilter.ContraAccountFID, TzAccountFilter.Code)]
 		ContraAccount,
+		POSTINGCONTRACODE = ContraAccount,
 		ContraAccountShortName,
 		CONTRADESCRIPTION,
 		ContraValCurrCode,
@@ -209,8 +214,12 @@ namespace IxtaVik
 		InvoiceAmountFC,
 		[TzField("InvoiceAmountLC", TzFieldType.Decimal0)]
 		InvoiceAmountLC,
+		// No posting is an invoice clearing of its own (the schema keeps no such flag).
+		[TzField("INVOICECLEARING", TzFieldType.False)]
 		INVOICECLEARING,
 		InvoiceCurrencyCode,
+		// The currency of the posting's invoice.
+		[TzReference("InvoiceCurrencyFID", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.CurrencyFID)]
 		InvoiceCurrencyFID,
 		INVOICECURRENCYFID = InvoiceCurrencyFID,
 		InvoiceCurrencyID,
@@ -227,8 +236,12 @@ namespace IxtaVik
 		InvoiceExchangeRate,
 		InvoiceFID,
 		invoiceFID = InvoiceFID,
+		// The posting's invoice: the one it is on (a payment's), else the invoice its transaction books.
+		[TzReference("InvoiceID", "IsNull(<?>, (SELECT TOP 1 i.[InvoiceID] FROM [Invoice] i WHERE i.[InvoiceID] = <@>.[TransactionFID]))", TzPostingFilter.InvoiceFID, TzInvoiceFilter.InvoiceID)]
 		InvoiceID,
 		InvoiceIsCreditNote,
+		// Whether the posting is its invoice's party posting (on the account of the invoice's pay method).
+		[TzReference("INVOICELINKED", "CAST(CASE WHEN <?> = <@>.[AccountFID] THEN 1 ELSE 0 END AS bit)", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.AccountFID)]
 		INVOICELINKED,
 		INVOICENO,
 		InvoiceNum,
@@ -314,7 +327,7 @@ namespace IxtaVik
 		outflowApportionment,
 		PaidFlag,
 		// The party of the posting's invoice.
-		[TzReference("PartyFID", TzPostingFilter.InvoiceFID, TzInvoiceFilter.PartyFID)]
+		[TzReference("PartyFID", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.PartyFID)]
 		PartyFID,
 		PARTYFID = PartyFID,
 		PartyID,
@@ -359,8 +372,6 @@ namespace IxtaVik
 		PosPartyFID,
 		PosPartyNum,
 		PostingBankAccount,
-		POSTINGCODE,
-		POSTINGCONTRACODE,
 		POSTINGCONTRANO,
 		PostingDate,
 		PostingDiscountExpired,
@@ -420,6 +431,8 @@ namespace IxtaVik
 		transactionDescr,
 		transactionFID,
 		TransactionType,
+		// The type of the posting's transaction.
+		[TzReference("TransactionTypeFID", TzPostingFilter.TransactionFID, TzTransactionFilter.TransactionTypeFID)]
 		TransactionTypeFID,
 		transPeriodFID,
 		txAccountFID,

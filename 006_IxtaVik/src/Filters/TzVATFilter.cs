@@ -13,12 +13,14 @@ namespace IxtaVik
 		accountTransaction,
 		accountVAT,
 		AccountVatID,
-		Client,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
-		ClientID,
-		ClientId = ClientID,
+		// The VAT code's client, as the reports and the VAT sheets name it.
+		Client = ClientFID,
+		ClientID = ClientFID,
+		ClientId = ClientFID,
+		TzClientFID = ClientFID,
 		[TzField("Code", TzFieldType.String)]
 		Code,
 		descr,
@@ -34,7 +36,6 @@ namespace IxtaVik
 		ShortText,
 		[TzField("Tag", TzFieldType.String)]
 		Tag,
-		TzClientFID,
 		TzVATID,
 		TzVATName,
 		VatCode,

@@ -44,6 +44,8 @@ namespace IxtaVik
 		[TzField("VatPercent", TzFieldType.Decimal0)]
 		VatPercent,
 		VatPerID,
+		// The VAT code's last VAT period with a rate (the VAT code report lists the codes of the current period on).
+		[TzReference("VATPeriod", "(SELECT TOP 1 R.[VATPeriodFID] FROM [VATRate] R WHERE R.[VatFID] = <?> ORDER BY R.[VATPeriodFID] DESC)", TzVATFilter.VatID, TzVATFilter.VatID)]
 		VATPeriod,
 		[TzReference("VATPeriodFID", "(SELECT TOP 1 R.[VATPeriodFID] FROM [VATRate] R WHERE R.[VatFID] = <?> AND R.[VATPeriodFID] = @Language)", TzVATFilter.VatID, TzVATFilter.VatID)]
 		VATPeriodFID,

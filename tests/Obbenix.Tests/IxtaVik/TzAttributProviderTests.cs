@@ -9,7 +9,7 @@ namespace Obbenix.Tests.IxtaVik
 	{
 		/// <summary>
 		/// The data layer names a filter column by its attributes: a column of the table as
-		/// [table].[column], a joined one by its reference (key column here, column read there),
+		/// [table].[column], a joined one by its reference (key column here, column read there: its sub-select),
 		/// and a caller's other spelling of a member reads the same metadata.
 		/// </summary>
 		[Fact]
@@ -20,7 +20,7 @@ namespace Obbenix.Tests.IxtaVik
 			TzReferenceAttribute reference = TzAttributProvider.GetAttribute<TzReferenceAttribute>(TzInvoiceFrnFilter.DocDate);
 			Assert.Equal(TzInvoiceFilter.invoiceID, reference.Key);
 			Assert.Equal(TzTransactionFilter.docDate, reference.Target);
-			Assert.Equal("[docDate]", TzAttributProvider.GetFullName(TzInvoiceFrnFilter.DocDate));
+			Assert.Equal("(SELECT TOP 1 r.[DocDate] FROM [Transaction] r WHERE r.[TransactionID] = [Invoice].[InvoiceID])", TzAttributProvider.GetFullName(TzInvoiceFrnFilter.DocDate));
 			Assert.Equal(TzTable.Invoice, TzAttributProvider.GetSetupTable(typeof(TzInvoiceFrnFilter)).Table);
 		}
 

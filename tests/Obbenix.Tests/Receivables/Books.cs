@@ -277,7 +277,7 @@ namespace Obbenix.Tests.Receivables
             payment.PayInvoice(paid);
             payment.Transaction.DocDate = new DateTime(year, 4, 1);
             payment.Transaction.Postings.Add(new Posting { AccountFID = Bank, Amount = 1077m, FcAmount = 1077m, ExchangeRate = 1, IsDebit = true, Text = payment.Text });
-            payment.Transaction.Postings.Add(new Posting { AccountFID = Debtors, InvoiceFID = paid.ID, Amount = 1077m, FcAmount = 1077m, ExchangeRate = 1, IsDebit = false, Text = payment.Text });
+            payment.Transaction.Postings.Add(new Posting { AccountFID = Debtors, InvoiceFID = paid.ID, Amount = 1077m, FcAmount = 1077m, ExchangeRate = 1, IsDebit = false, Text = payment.Text, PostingIndex = 1 });
             Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(payment));
             Run(clientDB, "UPDATE Party SET Address1 = 'Seestrasse 1', Zip = '8000', City = 'Zurich'; UPDATE PayMethod SET payTypeFID = @postCheque, accountNum = IBAN WHERE AccountFID = @creditors;"
                 + " UPDATE PayMethod SET payTypeFID = @type5, accountNum = IBAN, mandanteID = 9, dateOfSigning = '2020-01-02', bankFID = @debtorBank WHERE AccountFID = @debtors;"

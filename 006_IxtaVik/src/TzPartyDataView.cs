@@ -1,0 +1,55 @@
+namespace IxtaVik
+{
+	/// <summary>
+	/// The columns of the parties' data views (DATAVIEW_PARTY and its debtors' and creditors'):
+	/// the client's parties by number with their address and whether they have a debtor and a
+	/// creditor (the party reports read isHaveDebtor and isHaveCreditor of each row).
+	/// </summary>
+	public enum TzPartyDataView
+	{
+		[TzItem(TzPartyFilter.PartyID)]
+		[TzSelectField(true, true, -1)]
+		partyID,
+
+		[TzItem(TzPartyFilter.PartyNum)]
+		[TzSelectField(true, 0)]
+		[TzCriteriaField(TzFilterDependentType.Client)]
+		[TzOrderField(true, true)]
+		partyNum,
+
+		[TzItem(TzPartyFilter.Name)]
+		[TzSelectField(true, 1)]
+		[TzTextCriteria(TzFilterDependentType.Client, true)]
+		[TzOrderField]
+		name,
+
+		[TzItem(TzPartyFilter.address1)]
+		[TzSelectField(true, 2)]
+		address1,
+
+		[TzItem(TzPartyFilter.Zip)]
+		[TzSelectField(true, 3)]
+		[TzOrderField]
+		zip,
+
+		[TzItem(TzPartyFilter.City)]
+		[TzSelectField(true, 4)]
+		[TzTextCriteria(TzFilterDependentType.Client, true)]
+		[TzOrderField]
+		city,
+
+		[TzItem(TzPartyFilter.CountryFID)]
+		[TzSelectField(true, 5)]
+		countryFID,
+
+		[TzItem(TzPartyFrnFilter.IsHaveDebtor)]
+		[TzSelectField(true, 6)]
+		[TzCriteriaField(TzFilterDependentType.Client)]
+		isHaveDebtor,
+
+		[TzItem(TzPartyFrnFilter.IsHaveCreditor)]
+		[TzSelectField(true, 7)]
+		[TzCriteriaField(TzFilterDependentType.Client)]
+		isHaveCreditor
+	}
+}
