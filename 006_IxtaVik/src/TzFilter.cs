@@ -122,15 +122,16 @@ namespace IxtaVik
 
 		/// <summary>
 		/// The filter of one member (dbm.SelFlt = TzAccountFilter.Code); a member named All stands
-		/// for every member of its enum, one named Empty or None for none. Members joined with | on
+		/// for every member of its enum (of its table), one named Empty or None for none. Members joined with | on
 		/// the enum itself are split into their members for a [Flags] enum, else refused.
 		/// </summary>
 		public static implicit operator TzFilter(Enum value)
 		{
 			Type type = value.GetType();
 			TzFilter filter = new TzFilter(type);
+			// All of an enum that is no table's filter (TzReportDefFilter, TzPaymentSelFilter) is every column of the manager's table.
 			if (IsMember(value, "All"))
-				return filter.All;
+				return TzAttributProvider.GetSetupTable(type) == null ? TzSelectionFilter.All : filter.All;
 			if (!Enum.IsDefined(type, value))
 			{
 				if (!type.IsDefined(typeof(FlagsAttribute), false))

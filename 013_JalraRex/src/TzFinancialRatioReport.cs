@@ -107,7 +107,7 @@ namespace JalraRex
             // filters this query.
             dbm.Reset();
             dbm.Table = TzTable.FiscalYear;
-            dbm.SelFlt = dbm.SelFlt.Empty | TzFiscalYearFilter.DateFrom | TzFiscalYearFilter.DateUntil;
+            dbm.SelFlt = dbm.SelFlt.Empty | TzFiscalYearFilter.DateFrom | TzFiscalYearFilter.DateUntil | TzFiscalYearFilter.Name;
             dbm.Criteria.Add(TzFiscalYearFilter.FiscalYearID, TzSQLOperator.Equal, TZ_CI.FiscalYearID);
             DataTable adTable = null;
             error = dbm.dbSelect(out adTable);

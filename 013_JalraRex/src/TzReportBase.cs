@@ -74,7 +74,15 @@ namespace JalraRex
             if (err != TzCommandError.OK)
                 return err;
             DataTable source = dtFilter ?? storedFilter ?? (TZ_CI.ds_in == null ? null : TZ_CI.ds_in.Tables[SQLTransaction.fltRep]);
-            if (source != null && source.Rows.Count > 0)
+            // A report that builds no filter of its own (the saved VAT return) takes the given or saved one as it is; without one it has nothing to show.
+            if (m_reportFilter == null)
+            {
+                if (source == null || source.Rows.Count == 0)
+                    return TzCommandError.NO_DATA;
+                m_reportFilter = source.Copy();
+                m_reportFilter.TableName = SQLTransaction.fltRep;
+            }
+            else if (source != null && source.Rows.Count > 0)
                 TakeValues(source.Rows[0]);
             err = OnAfterSelectFilter(TZ_CI);
             if (err == TzCommandError.OK)

@@ -125,9 +125,11 @@ namespace JalraRex
 			DataTable dtAccountVat = null;
 			dbmgr.Table = TzTable.GLAccountVat;
 			dbmgr.SelFlt = dbmgr.SelFlt.Empty | TzVATFilter.AccountVatID | TzVATFilter.OrderNum;
-			dbmgr.FrnFlt = dbmgr.FrnFlt.Empty | TzVATFrnFilter.Code | TzVATFrnFilter.Text | TzVATFrnFilter.Percent | TzVATFrnFilter.Quote;
+			dbmgr.FrnFlt = dbmgr.FrnFlt.Empty | TzVATFrnFilter.Code | TzVATFrnFilter.Text | TzVATFrnFilter.Percent | TzVATFrnFilter.Quote | TzVATFrnFilter.IsInputTax;
 			dbmgr.Criteria.Add(TzVATFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
 			dbmgr.Criteria.Add(TzVATFrnFilter.VatPeriodFID, TzSQLOperator.Equal, TZ_CI.VatPeriodID, true);
+			// The code's period and rate are those of the VAT period the parameter gives, as the other VAT selections set it.
+			dbmgr.SetParam(TzFieldParam.Language, TZ_CI.VatPeriodID);
 			dbmgr.Order.Add(TzVATFilter.OrderNum);
 
 			err = dbmgr.dbSelect(out dtAccountVat);
@@ -204,7 +206,8 @@ namespace JalraRex
 				| TzPostingFilter.ContraAccount
 				| TzPostingFilter.ClosingTransferID
 				| TzPostingFilter.ContraAccountFID
-				| TzPostingFilter.ExchangeRate;
+				| TzPostingFilter.ExchangeRate
+				| TzPostingFilter.VATAmount | TzPostingFilter.VATPercent | TzPostingFilter.VATQuote;
 
 			TzFilter frnFlt = TzFilter.EmptyFilter
 				| TzPostingFrnFilter.VatFID
@@ -706,9 +709,11 @@ namespace JalraRex
 			DataTable dtAccountVat = null;
 			dbmgr.Table = TzTable.GLAccountVat;
 			dbmgr.SelFlt = dbmgr.SelFlt.Empty | TzVATFilter.AccountVatID | TzVATFilter.OrderNum;
-			dbmgr.FrnFlt = dbmgr.FrnFlt.Empty | TzVATFrnFilter.Code | TzVATFrnFilter.Text | TzVATFrnFilter.Percent | TzVATFrnFilter.Quote;
+			dbmgr.FrnFlt = dbmgr.FrnFlt.Empty | TzVATFrnFilter.Code | TzVATFrnFilter.Text | TzVATFrnFilter.Percent | TzVATFrnFilter.Quote | TzVATFrnFilter.IsInputTax;
 			dbmgr.Criteria.Add(TzVATFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
 			dbmgr.Criteria.Add(TzVATFrnFilter.VatPeriodFID, TzSQLOperator.Equal, TZ_CI.VatPeriodID, true);
+			// The code's period and rate are those of the VAT period the parameter gives, as the other VAT selections set it.
+			dbmgr.SetParam(TzFieldParam.Language, TZ_CI.VatPeriodID);
 			dbmgr.Order.Add(TzVATFilter.OrderNum);
 
 			err = dbmgr.dbSelect(out dtAccountVat);

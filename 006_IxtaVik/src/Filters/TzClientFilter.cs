@@ -11,6 +11,8 @@ namespace IxtaVik
 		PKey = ClientID,
 		ClientFID = ClientID,
 		ID_ClientID = ClientID,
+		// The client's key as the official VAT report names it.
+		TzClientID = ClientID,
 		[TzField("Address1", TzFieldType.String)]
 		Address1,
 		address1 = Address1,
@@ -131,10 +133,11 @@ namespace IxtaVik
 		[TzField("Text", TzFieldType.String)]
 		Text,
 		Type,
-		TzClientID,
 		uIDDSN,
 		vatAgreed,
 		vatNumber,
+		// Whether the client's VAT is due on payment (a flag, as the official VAT report reads it).
+		[TzField("VatPaymentBased", TzFieldType.False)]
 		VatPaymentBased,
 		vatPaymentBased = VatPaymentBased,
 		[TzField("VatRequired", TzFieldType.False)]

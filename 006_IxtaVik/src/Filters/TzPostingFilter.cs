@@ -403,14 +403,14 @@ namespace IxtaVik
 		[TzField("vatFID", TzFieldType.Integer1m)]
 		vatFID,
 		VATFID = vatFID,
+		// The posting's VAT code, as the VAT control report names it.
+		VatPostingFID = vatFID,
 		[TzField("VatID", TzFieldType.Integer1m)]
 		VatID,
 		VATID = VatID,
 		VATLC,
 		[TzField("VATPercent", TzFieldType.Decimal0)]
 		VATPercent,
-		[TzField("VatPostingFID", TzFieldType.Integer1m)]
-		VatPostingFID,
 		[TzField("VATQuote", TzFieldType.Decimal0)]
 		VATQuote,
 		[TzField("VATRate", TzFieldType.Decimal0)]

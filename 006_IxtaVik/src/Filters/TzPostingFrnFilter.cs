@@ -18,12 +18,15 @@ namespace IxtaVik
 		AccountCurrencyPrecision,
 		AccountDesc,
 		AccountDescr,
+		// The posting's account and VAT code, its account's name and its transaction's fiscal year (the VAT control report).
+		[TzReference("AccountFID", TzPostingFilter.PostingID, TzPostingFilter.AccountFID)]
 		AccountFID,
 		accountFID = AccountFID,
 		AccountID,
 		AccountIndexList,
 		AccountKey,
 		AccountList,
+		[TzReference("AccountName", TzPostingFilter.AccountFID, TzAccountFilter.Name)]
 		AccountName,
 		AccountNo,
 		AccountNum,
@@ -105,12 +108,12 @@ namespace IxtaVik
 		creatorPersRelID,
 		CreditPaymentCaption,
 		CurrCode,
-		Currency,
 		// The currency code of the posting's account.
 		[TzReference("CurrencyCode", TzPostingFilter.AccountFID, TzAccountFrnFilter.CurrencyCode)]
 		CurrencyCode,
 		currencyCode = CurrencyCode,
 		CurrFrnFilter = CurrencyCode,
+		Currency = CurrencyCode,
 		CurrencyDescr,
 		// The currency of the posting's account.
 		[TzReference("CurrencyFID", TzPostingFilter.AccountFID, TzAccountFilter.CurrencyFID)]
@@ -202,6 +205,7 @@ namespace IxtaVik
 		[TzField("FromPerson", TzFieldType.False)]
 		FromPerson,
 		FULLYAUTHORIZED,
+		[TzReference("FYIDFY", TzPostingFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]
 		FYIDFY,
 		HasExchangeRate,
 		HasSplits,
@@ -521,6 +525,7 @@ namespace IxtaVik
 		VatCodeName,
 		vatCorrectionRelID,
 		VatFCAmount,
+		[TzReference("vatFID", TzPostingFilter.PostingID, TzPostingFilter.vatFID)]
 		VatFID,
 		vatFID = VatFID,
 		VatFrnName,

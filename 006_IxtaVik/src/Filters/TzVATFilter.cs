@@ -7,12 +7,13 @@ namespace IxtaVik
 		VatID,
 		VATID = VatID,
 		ID = VatID,
+		// The VAT code's key as the VAT control report names it (TzTable.GLAccountVat, the VAT codes).
+		AccountVatID = VatID,
 		accountCostCtr,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		accountTransaction,
 		accountVAT,
-		AccountVatID,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,

@@ -151,7 +151,7 @@ namespace Obbenix.Tests.JalraRex
 		}
 
 		/// <summary>The answer of ReportCreate (OK) for a stored report of the type, its filter given the values (name, value).</summary>
-		static DataSet Run(PelvaTor.TzClientManager manager, ObbenixDB clientDB, TzReportType type, params string[] filter)
+		static DataSet Run(PelvaTor.TzClientManager manager, ObbenixDB clientDB, TzReportType type, params object[] filter)
 		{
 			Guid report = Guid.NewGuid();
 			Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Statement', @p1)", report, (int)type);
@@ -161,7 +161,7 @@ namespace Obbenix.Tests.JalraRex
 				query.DS.Tables["Report"].Rows.Add(report);
 				DataTable values = query.DS.Tables.Add("ReportFilter");
 				for (int i = 0; i < filter.Length; i += 2)
-					values.Columns.Add(filter[i]);
+					values.Columns.Add((string)filter[i], filter[i + 1].GetType());
 				values.Rows.Add(filter.Where((value, i) => i % 2 == 1).ToArray());
 				using (TzQuery reply = manager.ProcessQuery(query, false))
 				{
@@ -215,6 +215,43 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal("V77", Run(manager, clientDB, TzReportType.VATCodeReport).Tables["_Report_Vat"].Rows.Cast<DataRow>().Single()["Code"]);
 				Run(manager, clientDB, TzReportType.rep_GLValuation);
 				Run(manager, clientDB, TzReportType.rep_TransactionLog);
+				Assert.Equal(new[] { "3200 V77 1592.85 122.65", "4000 V77 -200 -15.4" }, Run(manager, clientDB, TzReportType.VATControl).Tables["_Report_VATControl"].Rows.Cast<DataRow>()
+					.Select(r => string.Format("{0} {1} {2:0.##} {3:0.##}", r["accountCode"], r["vatCode"], r["amount"], r["vatAmount"])));
+			});
+		}
+
+		/// <summary>
+		/// Reports that stopped with the server's system error run: the cash flow and the financial
+		/// ratios name the year, the official VAT report finds the client and its flags, the saved
+		/// VAT return takes the filter it is given, the official report's (without one it has no data; with it, it
+		/// asks for the VAT form's layout of the period, which the client has none of).
+		/// </summary>
+		[Fact]
+		public void ReportsReadTheirYearClientAndSavedFilter()
+		{
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				Receivables.Books.Seed(manager, clientDB);
+				Assert.Equal("2026", Run(manager, clientDB, TzReportType.FinancialRatio).Tables["_Report_ReportFilter"].Rows[0]["fiscalYearName"]);
+				Run(manager, clientDB, TzReportType.CashFlow);
+				DataSet official = Run(manager, clientDB, TzReportType.OfficialVATReport);
+				Assert.Equal(new DateTime(2026, 12, 31), official.Tables["_Report_VatGroup"].Rows.Cast<DataRow>().Single()["dateUntil"]);
+				Guid saved = Guid.NewGuid();
+				Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'VAT return', @p1)", saved, (int)TzReportType.VATOfficialReportSaved);
+				foreach (bool withFilter in new[] { false, true })
+					using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
+					{
+						query.DS.Tables.Add("Report").Columns.Add("reportID", typeof(Guid));
+						query.DS.Tables["Report"].Rows.Add(saved);
+						if (withFilter)
+						{
+							DataTable filter = official.Tables["_Report_ReportFilter"].Copy();
+							filter.TableName = "ReportFilter";
+							query.DS.Tables.Add(filter);
+						}
+						using (TzQuery reply = manager.ProcessQuery(query, false))
+							Assert.Equal(withFilter ? TzCommandError.VATReportDataViewNotFound : TzCommandError.NO_DATA, reply.Result);
+					}
 			});
 		}
 

@@ -81,7 +81,7 @@ namespace Obbenix.Tests.Receivables
         internal static void Seed(TelneZaClient.TzClientManager manager, ObbenixDB clientDB)
         {
             Run(clientDB, "INSERT INTO PayTerm (ClientFID, Code, description, dueDays) VALUES (1, '30', '30 days net', 30);"
-                + " INSERT INTO Currency (ClientFID, Isocode, Name, Rate) VALUES (1, 'CHF', 'Swiss franc', 1);"
+                + " INSERT INTO Currency (ClientFID, Isocode, Name, Rate, Unit) VALUES (1, 'CHF', 'Swiss franc', 1, 1);"
                 + " INSERT INTO NumRange (FiscalYearFID, description, StartNum, CurrNum) VALUES (1, 'Documents', 1, 0); UPDATE FiscalYear SET DefaultDocumentNumberFID = 1");
             var coa = new TzDataRow(TzTable.COA);
             coa[TzCOAFilter.Name].Value = "Main";

@@ -181,7 +181,7 @@ CREATE TABLE [Client] (
 	[uIDDSN] NVARCHAR(255) NULL,
 	[vatAgreed] NVARCHAR(255) NULL,
 	[vatNumber] NVARCHAR(255) NULL,
-	[VatPaymentBased] NVARCHAR(255) NULL,
+	[VatPaymentBased] BIT NOT NULL DEFAULT 0,
 	[VatRequired] BIT NOT NULL DEFAULT 0,
 	[VatSimplefied] BIT NOT NULL DEFAULT 0,
 	[VATSwissRounded] BIT NOT NULL DEFAULT 0,
