@@ -25,9 +25,10 @@ namespace TelbeNix
                 this.target = target;
             }
 
+            /// <summary>The format's name as the file dialogs name it ("PDF Files").</summary>
             public override string ToString()
             {
-                return target.ToString();
+                return TzListLabelUtils.GetExtentionDescription(target).Split('|')[0];
             }
         }
 
@@ -75,10 +76,14 @@ namespace TelbeNix
                 MessageBox.Show(this, TzLocalization.CreateText(200185, "The folder does not exist or the file name is empty"), Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
-        /// <summary>The file as the user named it, in the chosen folder.</summary>
+        /// <summary>The file as the user named it, in the chosen folder, with the chosen format's extension.</summary>
         public string FullFileName
         {
-            get { return Path.Combine(tb_Path.Text, tb_FileName.Text.Trim()); }
+            get
+            {
+                string name = tb_FileName.Text.Trim(), extension = ExtItem == null ? string.Empty : TzListLabelUtils.GetExtention(ExtItem.target);
+                return Path.Combine(tb_Path.Text, name.EndsWith(extension, StringComparison.OrdinalIgnoreCase) ? name : name + extension);
+            }
         }
 
         public LLExportExtItem ExtItem

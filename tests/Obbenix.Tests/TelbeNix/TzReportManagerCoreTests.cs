@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using combit.ListLabel21;
 using IxtaVik;
 using Xunit;
@@ -55,6 +56,43 @@ namespace Obbenix.Tests.TelbeNix
 			{
 				File.Delete(single);
 				File.Delete(job);
+			}
+		}
+
+		/// <summary>
+		/// The interactive export: its dialog names the formats as the file dialogs do (PDF, not the
+		/// enum's other name) and the report is saved under its name with the chosen format's extension.
+		/// </summary>
+		[Fact]
+		public void ExportDialogSavesWithTheFormatsExtension()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			Directory.CreateDirectory(folder);
+			string[] formats = null;
+			EventHandler accept = (s, e) =>
+			{
+				global::TelbeNix.TzFormReportExport dialog = System.Windows.Forms.Application.OpenForms.OfType<global::TelbeNix.TzFormReportExport>().FirstOrDefault();
+				if (dialog == null || !dialog.Visible)
+					return;
+				formats = dialog.cmb_ExportFormat.Items.Cast<object>().Select(i => i.ToString()).ToArray();
+				dialog.DialogResult = System.Windows.Forms.DialogResult.OK;
+			};
+			System.Windows.Forms.Application.Idle += accept;
+			try
+			{
+				using (TzReportManagerCore manager = new TzReportManagerCore())
+				{
+					manager.OnNeedExportSettings += e => { e.ExportPath = folder; e.Index = 13; };
+					manager.Export(Report("Mandantenliste", "R-1"), null);
+				}
+				Assert.Equal("PDF Files", formats[0]);
+				Assert.Equal("Text CSV Files", formats[13]);
+				Assert.Equal(new[] { "number", "R-1" }, File.ReadAllLines(Path.Combine(folder, "Mandantenliste.csv")));
+			}
+			finally
+			{
+				System.Windows.Forms.Application.Idle -= accept;
+				Directory.Delete(folder, true);
 			}
 		}
 	}
