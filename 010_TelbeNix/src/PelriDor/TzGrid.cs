@@ -386,6 +386,22 @@ namespace PelriDor
 
     internal void ColumnAdded(TzColumn column)
     {
+      AddViewColumn(column, view.Columns.Count);
+    }
+
+    /// <summary>A column given another edit control (e.g. a check box, once the column is in the grid) is shown anew by it.</summary>
+    internal void ColumnEditControlChanged(TzColumn column)
+    {
+      DataGridViewColumn old = view.Columns[column.Name];
+      if (old == null)
+        return;
+      int index = old.Index;
+      view.Columns.Remove(old);
+      AddViewColumn(column, index);
+    }
+
+    private void AddViewColumn(TzColumn column, int index)
+    {
       DataGridViewColumn viewColumn;
       if (column.EditControl is TzGridCheckBox)
         viewColumn = new DataGridViewCheckBoxColumn();
@@ -400,7 +416,7 @@ namespace PelriDor
         viewColumn = new DataGridViewTextBoxColumn();
       viewColumn.Name = column.Name;
       viewColumn.Tag = column;
-      view.Columns.Add(viewColumn);
+      view.Columns.Insert(index, viewColumn);
       ColumnChanged(column);
 
       foreach (TzRow row in rows)

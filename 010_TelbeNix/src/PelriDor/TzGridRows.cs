@@ -115,10 +115,21 @@ namespace PelriDor
     public bool AllowResize { get; set; } = true;
     public bool AllowSort { get; set; } = true;
 
+    private IControlsInfo editControl;
+
     /// <summary>
-    /// How the cells of the column are edited and shown; null for plain text.
+    /// How the cells of the column are edited and shown; null for plain text. Set on a column of a grid, the grid shows the column by it.
     /// </summary>
-    public IControlsInfo EditControl { get; set; }
+    public IControlsInfo EditControl
+    {
+      get { return editControl; }
+      set
+      {
+        editControl = value;
+        if (grid != null)
+          grid.ColumnEditControlChanged(this);
+      }
+    }
 
     /// <summary>
     /// Position in the grid's columns, -1 while not in a grid.

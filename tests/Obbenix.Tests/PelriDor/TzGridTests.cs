@@ -63,5 +63,29 @@ namespace Obbenix.Tests.PelriDor
                 Assert.False(row["active"].BoolValue);
             }
         }
+
+        /// <summary>
+        /// A column made a check box once it is in the grid (as the bank synchronization wizard's
+        /// "Synchronize") shows check boxes, and a tick sets the row's value.
+        /// </summary>
+        [Fact]
+        public void ColumnMadeACheckBoxInTheGridTicks()
+        {
+            using (TzGrid grid = new TzGrid())
+            {
+                grid.Columns.AddRange(new[] { new TzColumn("process", "Synchronize"), new TzColumn("code", "Client#") });
+                grid.Columns["process"].EditControl = new TzGridCheckBox();
+                TzRow row = grid.NewRow();
+                row["process"].Value = false;
+                row["code"].Value = "Demo";
+                grid.Rows.Add(row);
+
+                DataGridView view = (DataGridView)grid.Controls[0];
+                Assert.IsType<DataGridViewCheckBoxCell>(view.Rows[0].Cells[0]);
+                view.Rows[0].Cells["process"].Value = true;
+                Assert.True(row["process"].BoolValue);
+                Assert.Equal("Demo", view.Rows[0].Cells[1].Value);
+            }
+        }
     }
 }
