@@ -40,12 +40,13 @@ namespace IxtaVik
 		ClientFID = ClientID,
 		clientFID = ClientID,
 		FrnClientID = ClientID,
+		// The chart's client, as the liquidity and depreciation reports name it.
+		Company_FID = ClientID,
 		COATreeViewIDParentAccountsNumber,
 		COATreeViewKey,
 		COATreeViewParentCode,
 		COAView,
 		Code,
-		Company_FID,
 		COTAClientFID,
 		// The currency of the item's account.
 		[TzReference("currencyFID", TzCOATreeViewFilter.AccountFID, TzAccountFilter.CurrencyFID)]

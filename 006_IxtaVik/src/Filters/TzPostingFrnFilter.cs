@@ -12,16 +12,21 @@ namespace IxtaVik
 		[TzReference("AccountCode", TzPostingFilter.AccountFID, TzAccountFilter.Code)]
 		AccountCode,
 		AccFrnFilter = AccountCode,
+		// The party statements' account code.
+		POSTINGCODE = AccountCode,
 		AccountCurrency,
 		AccountCurrencyPrecision,
 		AccountDesc,
 		AccountDescr,
+		// The posting's account and VAT code, its account's name and its transaction's fiscal year (the VAT control report).
+		[TzReference("AccountFID", TzPostingFilter.PostingID, TzPostingFilter.AccountFID)]
 		AccountFID,
 		accountFID = AccountFID,
 		AccountID,
 		AccountIndexList,
 		AccountKey,
 		AccountList,
+		[TzReference("AccountName", TzPostingFilter.AccountFID, TzAccountFilter.Name)]
 		AccountName,
 		AccountNo,
 		AccountNum,
@@ -30,6 +35,8 @@ namespace IxtaVik
 		AccountPersonRoleFID,
 		AccountShortName,
 		accountTo,
+		// The person role of the posting's invoice (the party statements compare it with debtor or creditor).
+		[TzReference("ACCOUNTTYPE", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.PersonRoleFID)]
 		ACCOUNTTYPE,
 		AccountTypeFID,
 		AccountTypeName,
@@ -79,6 +86,7 @@ namespace IxtaVik
 		// The same code as the posting data view (TzPostingDataView) names it.
 		[TzReference("contraAccount", TzPostingFilter.ContraAccountFID, TzAccountFilter.Code)]
 		ContraAccount,
+		POSTINGCONTRACODE = ContraAccount,
 		ContraAccountShortName,
 		CONTRADESCRIPTION,
 		ContraValCurrCode,
@@ -100,12 +108,12 @@ namespace IxtaVik
 		creatorPersRelID,
 		CreditPaymentCaption,
 		CurrCode,
-		Currency,
 		// The currency code of the posting's account.
 		[TzReference("CurrencyCode", TzPostingFilter.AccountFID, TzAccountFrnFilter.CurrencyCode)]
 		CurrencyCode,
 		currencyCode = CurrencyCode,
 		CurrFrnFilter = CurrencyCode,
+		Currency = CurrencyCode,
 		CurrencyDescr,
 		// The currency of the posting's account.
 		[TzReference("CurrencyFID", TzPostingFilter.AccountFID, TzAccountFilter.CurrencyFID)]
@@ -197,6 +205,7 @@ namespace IxtaVik
 		[TzField("FromPerson", TzFieldType.False)]
 		FromPerson,
 		FULLYAUTHORIZED,
+		[TzReference("FYIDFY", TzPostingFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]
 		FYIDFY,
 		HasExchangeRate,
 		HasSplits,
@@ -209,8 +218,12 @@ namespace IxtaVik
 		InvoiceAmountFC,
 		[TzField("InvoiceAmountLC", TzFieldType.Decimal0)]
 		InvoiceAmountLC,
+		// No posting is an invoice clearing of its own (the schema keeps no such flag).
+		[TzField("INVOICECLEARING", TzFieldType.False)]
 		INVOICECLEARING,
 		InvoiceCurrencyCode,
+		// The currency of the posting's invoice.
+		[TzReference("InvoiceCurrencyFID", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.CurrencyFID)]
 		InvoiceCurrencyFID,
 		INVOICECURRENCYFID = InvoiceCurrencyFID,
 		InvoiceCurrencyID,
@@ -227,8 +240,12 @@ namespace IxtaVik
 		InvoiceExchangeRate,
 		InvoiceFID,
 		invoiceFID = InvoiceFID,
+		// The posting's invoice: the one it is on (a payment's), else the invoice its transaction books.
+		[TzReference("InvoiceID", "IsNull(<?>, (SELECT TOP 1 i.[InvoiceID] FROM [Invoice] i WHERE i.[InvoiceID] = <@>.[TransactionFID]))", TzPostingFilter.InvoiceFID, TzInvoiceFilter.InvoiceID)]
 		InvoiceID,
 		InvoiceIsCreditNote,
+		// Whether the posting is its invoice's party posting (on the account of the invoice's pay method).
+		[TzReference("INVOICELINKED", "CAST(CASE WHEN <?> = <@>.[AccountFID] THEN 1 ELSE 0 END AS bit)", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.AccountFID)]
 		INVOICELINKED,
 		INVOICENO,
 		InvoiceNum,
@@ -314,7 +331,7 @@ namespace IxtaVik
 		outflowApportionment,
 		PaidFlag,
 		// The party of the posting's invoice.
-		[TzReference("PartyFID", TzPostingFilter.InvoiceFID, TzInvoiceFilter.PartyFID)]
+		[TzReference("PartyFID", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.PartyFID)]
 		PartyFID,
 		PARTYFID = PartyFID,
 		PartyID,
@@ -359,8 +376,6 @@ namespace IxtaVik
 		PosPartyFID,
 		PosPartyNum,
 		PostingBankAccount,
-		POSTINGCODE,
-		POSTINGCONTRACODE,
 		POSTINGCONTRANO,
 		PostingDate,
 		PostingDiscountExpired,
@@ -420,6 +435,8 @@ namespace IxtaVik
 		transactionDescr,
 		transactionFID,
 		TransactionType,
+		// The type of the posting's transaction.
+		[TzReference("TransactionTypeFID", TzPostingFilter.TransactionFID, TzTransactionFilter.TransactionTypeFID)]
 		TransactionTypeFID,
 		transPeriodFID,
 		txAccountFID,
@@ -508,6 +525,7 @@ namespace IxtaVik
 		VatCodeName,
 		vatCorrectionRelID,
 		VatFCAmount,
+		[TzReference("vatFID", TzPostingFilter.PostingID, TzPostingFilter.vatFID)]
 		VatFID,
 		vatFID = VatFID,
 		VatFrnName,

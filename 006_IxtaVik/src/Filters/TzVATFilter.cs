@@ -7,18 +7,21 @@ namespace IxtaVik
 		VatID,
 		VATID = VatID,
 		ID = VatID,
+		// The VAT code's key as the VAT control report names it (TzTable.GLAccountVat, the VAT codes).
+		AccountVatID = VatID,
 		accountCostCtr,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
 		accountTransaction,
 		accountVAT,
-		AccountVatID,
-		Client,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
 		clientFID = ClientFID,
-		ClientID,
-		ClientId = ClientID,
+		// The VAT code's client, as the reports and the VAT sheets name it.
+		Client = ClientFID,
+		ClientID = ClientFID,
+		ClientId = ClientFID,
+		TzClientFID = ClientFID,
 		[TzField("Code", TzFieldType.String)]
 		Code,
 		descr,
@@ -34,7 +37,6 @@ namespace IxtaVik
 		ShortText,
 		[TzField("Tag", TzFieldType.String)]
 		Tag,
-		TzClientFID,
 		TzVATID,
 		TzVATName,
 		VatCode,

@@ -159,21 +159,110 @@ namespace Obbenix.Tests.JalraRex
 		static DataRow[] Create(PelvaTor.TzClientManager manager, ObbenixDB clientDB, TzReportType type, params string[] filter)
 		{
 			string member = filter.Length % 2 == 1 ? filter[0] : "Posting";
-			filter = filter.Skip(filter.Length % 2).ToArray();
+			return Run(manager, clientDB, type, filter.Skip(filter.Length % 2).ToArray()).Tables["_Report_" + member].Rows.Cast<DataRow>().ToArray();
+		}
+
+		/// <summary>The answer of ReportCreate (OK) for the database's common report of the type, its filter given the values (name, value).</summary>
+		static DataSet Run(PelvaTor.TzClientManager manager, ObbenixDB clientDB, TzReportType type, params object[] filter)
+		{
 			using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
 			{
 				query.DS.Tables.Add("Report").Columns.Add("reportID", typeof(Guid));
 				query.DS.Tables["Report"].Rows.Add(CommonReport(clientDB, type));
 				DataTable values = query.DS.Tables.Add("ReportFilter");
 				for (int i = 0; i < filter.Length; i += 2)
-					values.Columns.Add(filter[i]);
+					values.Columns.Add((string)filter[i], filter[i + 1].GetType());
 				values.Rows.Add(filter.Where((value, i) => i % 2 == 1).ToArray());
 				using (TzQuery reply = manager.ProcessQuery(query, false))
 				{
 					Assert.Equal(TzCommandError.OK, reply.Result);
-					return reply.DS.Tables["_Report_" + member].Rows.Cast<DataRow>().ToArray();
+					return reply.DS.Copy();
 				}
 			}
+		}
+
+		/// <summary>
+		/// Reports whose rows come through a data view (their view names are the views' of the server's
+		/// data view managers) list the client's rows: the bank report the client's banks, the payment
+		/// term report its term, the journal (TransactionList) the year's postings of the client's
+		/// bookings (Books.Ledger), the deleted booking's (number 7) left out.
+		/// </summary>
+		[Fact]
+		public void ReportsThroughADataViewListTheClientsRows()
+		{
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				Receivables.Books.Seed(manager, clientDB);
+				Receivables.Books.Ledger(manager, clientDB, 2026);
+				Assert.Equal(new[] { "PostFinance", "UBS" }, Run(manager, clientDB, TzReportType.BankReport).Tables["_Report_Bank"].Rows.Cast<DataRow>().Select(r => (string)r["Name"]));
+				Assert.Equal("30 days net", Run(manager, clientDB, TzReportType.PaymentTermReport).Tables["_Report_PayTerm"].Rows.Cast<DataRow>().Single()["description"]);
+				DataRow[] journal = Create(manager, clientDB, TzReportType.TransactionList);
+				Assert.Equal(12, journal.Length);
+				Assert.Equal(new[] { 1, 2, 6, 3, 4, 5 }, journal.Select(r => Convert.ToInt32(r["docNum"])).Distinct());
+				Assert.Equal(journal.Where(r => (bool)r["IsDebit"]).Sum(r => (decimal)r["Amount"] + (decimal)r["VATAmount"]), journal.Where(r => !(bool)r["IsDebit"]).Sum(r => (decimal)r["Amount"] + (decimal)r["VATAmount"]));
+			});
+		}
+
+		/// <summary>
+		/// Reports over tables and views the schema holds under other names (the party statements'
+		/// PTTABLE, PDTABLE and CLTABLE, the party lists' AddressView, the VAT code report's VATCode,
+		/// the valuation's Kci_ tables and BaseName tables) give the client's data (Books.Ledger): the
+		/// debtor statement the party's invoices and its payment, ending at the open invoice's 538.50;
+		/// the party address list its party with the address; the VAT code report V77; the valuation
+		/// and the transaction log run.
+		/// </summary>
+		[Fact]
+		public void ReportsOverTablesOfOtherNamesGiveTheClientsData()
+		{
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				Receivables.Books.Seed(manager, clientDB);
+				Receivables.Books.Ledger(manager, clientDB, 2026);
+				Assert.Equal(new[] { "03-02 1077 1077", "03-03 538.5 1615.5", "04-01 -1077 538.5" }, Run(manager, clientDB, TzReportType.DEBITORSTATEMENT).Tables["_Report_Posting"].Rows.Cast<DataRow>()
+					.Where(r => !(bool)r["isCFPosting"]).Select(r => string.Format("{0:MM-dd} {1:0.##} {2:0.##}", r["docDate"], (decimal)r["debitAmount"] - (decimal)r["creditAmount"], r["balance"])));
+				DataRow party = Run(manager, clientDB, TzReportType.rptPartyAddressList).Tables["_Filter_Party"].Rows.Cast<DataRow>().Single();
+				Assert.Equal("Muster AG Seestrasse 1 8000 Zurich", string.Join(" ", new[] { "pfSearchName", "pfAddress", "pfPostCode", "pfCity" }.Select(c => party[TzAttributProvider.GetShortName((TzPartyFilter)Enum.Parse(typeof(TzPartyFilter), c))])));
+				Assert.Equal("V77", Run(manager, clientDB, TzReportType.VATCodeReport).Tables["_Report_Vat"].Rows.Cast<DataRow>().Single()["Code"]);
+				Run(manager, clientDB, TzReportType.rep_GLValuation);
+				Run(manager, clientDB, TzReportType.rep_TransactionLog);
+				Assert.Equal(new[] { "3200 V77 1592.85 122.65", "4000 V77 -200 -15.4" }, Run(manager, clientDB, TzReportType.VATControl).Tables["_Report_VATControl"].Rows.Cast<DataRow>()
+					.Select(r => string.Format("{0} {1} {2:0.##} {3:0.##}", r["accountCode"], r["vatCode"], r["amount"], r["vatAmount"])));
+			});
+		}
+
+		/// <summary>
+		/// Reports that stopped with the server's system error run: the cash flow and the financial
+		/// ratios name the year, the official VAT report finds the client and its flags, the saved
+		/// VAT return takes the filter it is given, the official report's (without one it has no data; with it, it
+		/// asks for the VAT form's layout of the period, which the client has none of).
+		/// </summary>
+		[Fact]
+		public void ReportsReadTheirYearClientAndSavedFilter()
+		{
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				Receivables.Books.Seed(manager, clientDB);
+				Assert.Equal("2026", Run(manager, clientDB, TzReportType.FinancialRatio).Tables["_Report_ReportFilter"].Rows[0]["fiscalYearName"]);
+				Run(manager, clientDB, TzReportType.CashFlow);
+				DataSet official = Run(manager, clientDB, TzReportType.OfficialVATReport);
+				Assert.Equal(new DateTime(2026, 12, 31), official.Tables["_Report_VatGroup"].Rows.Cast<DataRow>().Single()["dateUntil"]);
+				Guid saved = Guid.NewGuid();
+				Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'VAT return', @p1)", saved, (int)TzReportType.VATOfficialReportSaved);
+				foreach (bool withFilter in new[] { false, true })
+					using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
+					{
+						query.DS.Tables.Add("Report").Columns.Add("reportID", typeof(Guid));
+						query.DS.Tables["Report"].Rows.Add(saved);
+						if (withFilter)
+						{
+							DataTable filter = official.Tables["_Report_ReportFilter"].Copy();
+							filter.TableName = "ReportFilter";
+							query.DS.Tables.Add(filter);
+						}
+						using (TzQuery reply = manager.ProcessQuery(query, false))
+							Assert.Equal(withFilter ? TzCommandError.VATReportDataViewNotFound : TzCommandError.NO_DATA, reply.Result);
+					}
+			});
 		}
 
 		/// <summary>
