@@ -38,16 +38,19 @@ namespace IxtaVik
 		Description,
 		GroupFID,
 		IDNumber,
-		InactiveFlag,
-		IsActive,
 		[TzField("IsDeactivated", TzFieldType.False)]
 		IsDeactivated,
+		// The cost centre tree's handlers name the flag InactiveFlag.
+		InactiveFlag = IsDeactivated,
 		IsEmpty,
 		IsGroup,
 		IsIncome,
 		IsInterim,
 		IsMethod,
+		[TzField("IsProject", TzFieldType.False)]
 		IsProject,
+		// SaveProject marks a project IsActive.
+		IsActive = IsProject,
 		[TzField("Name", TzFieldType.String)]
 		Name,
 		None,
@@ -64,9 +67,10 @@ namespace IxtaVik
 		[TzField("T", TzFieldType.False)]
 		T,
 		UserID,
-		[TzField("ValidDateFrom", TzFieldType.Date)]
+		// A project's dates, as SaveProject takes them.
+		[TzField("startDate", TzFieldType.Date)]
 		ValidDateFrom,
-		[TzField("ValidDateUntil", TzFieldType.Date)]
+		[TzField("endDate", TzFieldType.Date)]
 		ValidDateUntil,
 		zComplete
 	}

@@ -42,14 +42,14 @@ namespace IxtaVik
 		AMOUNT = Amount,
 		amount = Amount,
 		PostingMoneyAmount = Amount,
+		// A cost centre's postings (GetCCPostings) read the amount, its side and its cost centre by these names.
+		AmountNC = Amount,
 		[TzField("AmountFlag", TzFieldType.False)]
 		AmountFlag,
 		[TzField("amountNBC", TzFieldType.Decimal0)]
 		amountNBC,
 		[TzField("amountNBCFC", TzFieldType.Decimal0)]
 		amountNBCFC,
-		[TzField("AmountNC", TzFieldType.Decimal0)]
-		AmountNC,
 		[TzField("AmountNetPostL1", TzFieldType.Decimal0)]
 		AmountNetPostL1,
 		[TzField("AmountSum", TzFieldType.Decimal0)]
@@ -94,8 +94,7 @@ namespace IxtaVik
 		ContraValue,
 		[TzField("CostCenterFID", TzFieldType.Integer1m)]
 		CostCenterFID,
-		[TzField("CostCenterID", TzFieldType.Integer1m)]
-		CostCenterID,
+		CostCenterID = CostCenterFID,
 		[TzField("costCenterMasterFID", TzFieldType.Integer1m)]
 		costCenterMasterFID,
 		[TzField("CostFID", TzFieldType.Integer1m)]
@@ -116,8 +115,6 @@ namespace IxtaVik
 		Debet,
 		DebetQ,
 		DebitFC,
-		[TzField("debitFlag", TzFieldType.False)]
-		debitFlag,
 		DebitLC,
 		[TzField("DebitOrKredit", TzFieldType.False)]
 		DebitOrKredit,
@@ -232,6 +229,7 @@ namespace IxtaVik
 		ISDEBIT = IsDebit,
 		isDebit = IsDebit,
 		accountDC = IsDebit,
+		debitFlag = IsDebit,
 		[TzField("IsExcluded", TzFieldType.False)]
 		IsExcluded,
 		[TzField("IsInvisible", TzFieldType.False)]

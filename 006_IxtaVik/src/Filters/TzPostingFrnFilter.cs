@@ -66,7 +66,7 @@ namespace IxtaVik
 		clientFID = ClientFID,
 		// The client of the postings a client's export takes.
 		SourceID = ClientFID,
-		ClientID,
+		ClientID = ClientFID,
 		ClientNum,
 		ClientOTRNumberingFID,
 		ClientReferenceName,
@@ -200,6 +200,8 @@ namespace IxtaVik
 		FYIDFY,
 		HasExchangeRate,
 		HasSplits,
+		// No posting of a cost centre's list (GetCCPostings) is one.
+		[TzField("IboFlag", TzFieldType.False)]
 		IboFlag,
 		Index,
 		inflowApportionment,

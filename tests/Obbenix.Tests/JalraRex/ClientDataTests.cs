@@ -295,6 +295,26 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// Projects saved by SaveProject (a project is a cost centre marked as one, with its start and
+        /// end date) are listed by GetProjectList with their dates; the cost centre Sales is not.
+        /// </summary>
+        [Fact]
+        public void ProjectsAreListedWithTheirDates()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = "100", Name = "Sales" }));
+                foreach (var project in new[] { Tuple.Create("P1", 3, 9), Tuple.Create("P2", 5, 12) })
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveProject, out answer, Row("CostCenter", "costCenterID", -1, "code", project.Item1, "name", "Project " + project.Item1,
+                        "comment", "", "startDate", new DateTime(2026, project.Item2, 1), "endDate", new DateTime(2026, project.Item3, 28))));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetProjectList, out answer));
+                Assert.Equal(new[] { "P1 2026-03-01 2026-09-28", "P2 2026-05-01 2026-12-28" }, answer.Tables[0].Rows.Cast<DataRow>()
+                    .Select(r => r["Code"] + " " + ((DateTime)r["startDate"]).ToString("yyyy-MM-dd") + " " + ((DateTime)r["endDate"]).ToString("yyyy-MM-dd")).OrderBy(p => p));
+            });
+        }
+
+        /// <summary>
         /// The chosen client's export (ExportClient as an export of the client) with its receivables and
         /// payables (Books.Ledger): its tables with the client, its fiscal year and VAT period, its
         /// payments, payment run and payment order with its rows; then its deletion (DeleteClient): its

@@ -384,5 +384,43 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new[] { 150m, 150m }, groups.Select(g => g.Balance).ToArray());
             }, true);
         }
+
+        /// <summary>
+        /// The cost centre tree: a new centre's dialog (NewCCTreeItem) lists the client's cost centres
+        /// (saved by the client class), a centre is read (GetCCTreeItem) with its postings and their
+        /// running balance (GetCCPostings): Rent 300.00 on Sales, 80.00 on Plant, none on Admin.
+        /// </summary>
+        [Fact]
+        public void CostCentreTreeGivesCentresAndPostings()
+        {
+            WithPostings((manager, accounts, bookings, clientDB) =>
+            {
+                foreach (string name in new[] { "Sales", "Admin", "Plant" })
+                    Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = name.Substring(0, 1), Name = name }));
+                Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                Func<string, int> centre = name => manager.CostCenters.Single(c => c.Name == name).ID;
+                foreach (var rent in new[] { Tuple.Create("Sales", 300m), Tuple.Create("Plant", 80m) })
+                    Assert.Equal(TzCommandError.OK, manager.SaveTransaction(Booking(new DateTime(2026, 4, 1),
+                        new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = rent.Item2, FcAmount = rent.Item2, CostCenterFID = centre(rent.Item1) },
+                        new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = rent.Item2, FcAmount = rent.Item2 })));
+                Func<TzCommand, DataTable, string, object[]> column = (cmd, input, name) =>
+                {
+                    using (TzQuery query = new TzQuery(cmd))
+                    {
+                        query.DS.Tables.Add(input);
+                        using (TzQuery reply = manager.ProcessQuery(query, false))
+                        {
+                            Assert.Equal(TzCommandError.OK, reply.Result);
+                            DataTable table = reply.DS.Tables[cmd == TzCommand.GetCCPostings ? "Posting" : cmd == TzCommand.GetCCTreeItem ? "CostCenter" : "CostCenters"];
+                            return table.Rows.Cast<DataRow>().Select(r => r[name]).ToArray();
+                        }
+                    }
+                };
+                Assert.Equal(new object[] { "Admin", "Plant", "Sales" }, column(TzCommand.NewCCTreeItem, Input("CostCenter", "costCenterID", -1, "siblingId", 0, "parentId", 0), "Name"));
+                Assert.Equal(new object[] { "Sales" }, column(TzCommand.GetCCTreeItem, Input("CostCenter", "costCenterID", centre("Sales")), "Name"));
+                foreach (var postings in new[] { Tuple.Create("Sales", 300m), Tuple.Create("Plant", 80m), Tuple.Create("Admin", 0m) })
+                    Assert.Equal(postings.Item2 == 0 ? new decimal[0] : new[] { postings.Item2 }, column(TzCommand.GetCCPostings, Input("CostCenter", "costCenterID", centre(postings.Item1)), "SaldoNC").Select(Convert.ToDecimal));
+            });
+        }
     }
 }

@@ -821,8 +821,6 @@ CREATE TABLE [CostCenter] (
 	[Description] NVARCHAR(255) NULL,
 	[GroupFID] INT NULL,
 	[IDNumber] NVARCHAR(255) NULL,
-	[InactiveFlag] BIT NOT NULL DEFAULT 0,
-	[IsActive] BIT NOT NULL DEFAULT 0,
 	[IsDeactivated] BIT NOT NULL DEFAULT 0,
 	[IsEmpty] BIT NOT NULL DEFAULT 0,
 	[IsGroup] BIT NOT NULL DEFAULT 0,
@@ -838,8 +836,8 @@ CREATE TABLE [CostCenter] (
 	[SuperID] INT NULL,
 	[T] BIT NOT NULL DEFAULT 0,
 	[UserID] INT NULL,
-	[ValidDateFrom] DATETIME NULL,
-	[ValidDateUntil] DATETIME NULL,
+	[startDate] DATETIME NULL,
+	[endDate] DATETIME NULL,
 	[zComplete] NVARCHAR(255) NULL
 )
 GO
@@ -1912,7 +1910,6 @@ CREATE TABLE [Posting] (
 	[AmountFlag] BIT NOT NULL DEFAULT 0,
 	[amountNBC] DECIMAL(19,4) NULL,
 	[amountNBCFC] DECIMAL(19,4) NULL,
-	[AmountNC] DECIMAL(19,4) NULL,
 	[AmountNetPostL1] DECIMAL(19,4) NULL,
 	[AmountSum] DECIMAL(19,4) NULL,
 	[AmountVAT] DECIMAL(19,4) NULL,
@@ -1938,7 +1935,6 @@ CREATE TABLE [Posting] (
 	[ContraAmount] DECIMAL(19,4) NULL,
 	[ContraValue] INT NULL,
 	[CostCenterFID] INT NULL,
-	[CostCenterID] INT NULL,
 	[costCenterMasterFID] INT NULL,
 	[CostFID] INT NULL,
 	[CostID] INT NULL,
@@ -1954,7 +1950,6 @@ CREATE TABLE [Posting] (
 	[Debet] NVARCHAR(255) NULL,
 	[DebetQ] NVARCHAR(255) NULL,
 	[DebitFC] NVARCHAR(255) NULL,
-	[debitFlag] BIT NOT NULL DEFAULT 0,
 	[DebitLC] NVARCHAR(255) NULL,
 	[DebitOrKredit] BIT NOT NULL DEFAULT 0,
 	[Description] NVARCHAR(255) NULL,
