@@ -5,6 +5,8 @@ namespace IxtaVik
 		Account = 1,
 		ACCOUNT = Account,
 		Group = 2,
+		// The container of items: MoveCOATreeView puts an item into it, DeleteCOATreeView removes its items with it.
+		Folder = Group,
 		Result = 6,
 		titResult = Result,
 		AccAccount = 7,
@@ -12,7 +14,8 @@ namespace IxtaVik
 		AccountMirror,
 		Mirror = AccountMirror,
 		MIRROR = AccountMirror,
-		AccountRef,
+		// A mirror as SaveCOATreeItem names it: an item of an account beside the account's own, with its code.
+		AccountRef = AccountMirror,
 		Article,
 		Artificial,
 		COA,
@@ -25,7 +28,6 @@ namespace IxtaVik
 		titCounter = Counter,
 		Datanode,
 		Default,
-		Folder,
 		Footer,
 		FooterPage,
 		Function,

@@ -2,8 +2,9 @@ namespace IxtaVik
 {
 	public enum TzTreeType
 	{
-		Account,
-		Group,
-		Result
+		// The stored types of the chart's items (TzTreeItemType): "Group type 2".
+		Account = 1,
+		Group = 2,
+		Result = 6
 	}
 }

@@ -525,7 +525,7 @@ namespace JalraRex
             }
 
             dbManager.Table = TzTable.COATreeView;
-            dbManager.Criteria.Add(TzCOATreeViewFilter.ID, TzSQLOperator.Equal, drIn.PKey.IntValue);
+            dbManager.Criteria.Add(TzCOATreeViewFilter.COAFID, TzSQLOperator.Equal, drIn.PKey.IntValue);
             error = dbManager.dbDelete();
             if (error != TzCommandError.None)
             {

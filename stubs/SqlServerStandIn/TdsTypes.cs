@@ -75,10 +75,10 @@ namespace SqlServerStandIn
             // Expressions over dates (MAX, DATEADD, GETDATE) give the text the stand-in stores dates in.
             if (expression && type == typeof(string) && dates)
                 return new TdsType(DateTimeN, 8);
-            // A column declared INT (an IDENTITY key is SQLite's INTEGER) is SQL Server's int, as an expression that fits.
+            // A column declared INT (an IDENTITY key is SQLite's INTEGER) is SQL Server's int, as an expression that fits; one declared TINYINT its tinyint (a byte).
             bool intColumn = !expression && !declared.ToUpperInvariant().Contains("BIGINT") && declared.ToUpperInvariant().Contains("INT");
             if (type == typeof(long))
-                return new TdsType(IntN, (expression || intColumn) && fitsInt ? 4 : 8);
+                return new TdsType(IntN, intColumn && declared.ToUpperInvariant().Contains("TINYINT") ? 1 : (expression || intColumn) && fitsInt ? 4 : 8);
             if (type == typeof(int)) return new TdsType(IntN, 4);
             if (type == typeof(short)) return new TdsType(IntN, 2);
             if (type == typeof(byte)) return new TdsType(IntN, 1);

@@ -3,14 +3,15 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.AccountArea)]
 	public enum TzAccountAreaFilter
 	{
-		[TzField("AccountAreaID", TzFieldType.Integer1m)]
+		[TzField("accAreaID", TzFieldType.Integer1m)]
 		AccountAreaID,
 		accountAreaID = AccountAreaID,
 		ID = AccountAreaID,
-		Aac,
+		fid = AccountAreaID,
+		// The area and its name as the account areas' list and DeleteAccArea name them.
+		Aac = AccountAreaID,
 		[TzField("accountAreaBalanceOrNominal", TzFieldType.False)]
 		accountAreaBalanceOrNominal,
-		AdcMandtNr,
 		All,
 		areClientFID,
 		areID,
@@ -22,19 +23,19 @@ namespace IxtaVik
 		C,
 		ClientFID,
 		clientFID = ClientFID,
+		AdcMandtNr = ClientFID,
 		ClientID,
 		CLIENTID = ClientID,
 		COA,
 		Code,
-		fid,
 		IsDeleted,
 		IsMainArea,
 		[TzField("Name", TzFieldType.String)]
 		Name,
 		NAME = Name,
 		name = Name,
+		Text = Name,
 		Sequence,
-		Text,
 		[TzField("UsePrintColumnText", TzFieldType.False)]
 		UsePrintColumnText
 	}

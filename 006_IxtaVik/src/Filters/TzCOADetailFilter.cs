@@ -1,6 +1,5 @@
 namespace IxtaVik
 {
-	[TzSetupTable(TzTable.COADetail)]
 	public enum TzCOADetailFilter
 	{
 		All

@@ -6,6 +6,10 @@ namespace IxtaVik
 		[TzField("COAID", TzFieldType.Integer1m)]
 		COAID,
 		ID = COAID,
+		// NewCOATreeItem looks the chart up by fid.
+		fid = COAID,
+		// The chart and its client as the views' import (TzCOAViewManager) reads them.
+		ID_COAID = COAID,
 		AccountingFlag,
 		All,
 		Client,
@@ -15,13 +19,11 @@ namespace IxtaVik
 		// One client column: the import fills ClientFID (the table's clientFID), the chart's list reads ClientID.
 		ClientID = ClientFID,
 		CLIENTID = ClientFID,
+		ID_COAClientID = ClientFID,
 		[TzField("coaName", TzFieldType.String)]
 		coaName,
 		Company_FID,
 		CreationDate,
-		fid,
-		ID_COAClientID,
-		ID_COAID,
 		ID_COAName,
 		ID_COASortRule,
 		Image,

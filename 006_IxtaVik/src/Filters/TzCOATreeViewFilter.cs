@@ -10,13 +10,18 @@ namespace IxtaVik
 		id = COATreeViewID,
 		PKey = COATreeViewID,
 		PkID = COATreeViewID,
-		Aac,
+		// NewCOATreeItem's item (its forerunner in the input, -1 in the new item it answers).
+		coaTreeViewFID = COATreeViewID,
+		// The item as a counter's detail names it (COACounterItem).
+		tcfID = COATreeViewID,
 		[TzField("AccAreaFID", TzFieldType.Integer1m)]
 		AccAreaFID,
 		accAreaFID = AccAreaFID,
 		ViewFID = AccAreaFID,
 		AccountArea = AccAreaFID,
 		accountAreaFID = AccAreaFID,
+		SubTreeNumEnd = AccAreaFID,
+		Aac = AccAreaFID,
 		[TzField("accAreaFID_Old", TzFieldType.Integer0)]
 		accAreaFID_Old,
 		AccLayoutTypePath,
@@ -26,6 +31,8 @@ namespace IxtaVik
 		accountFID = AccountFID,
 		AccFID = AccountFID,
 		accountID = AccountFID,
+		// GetCOATreeItem reads the item's account as ItemID, its chart as SubTreeNumBeginn and its area as SubTreeNumEnd.
+		ItemID = AccountFID,
 		[TzField("accountFID_Old", TzFieldType.Integer0)]
 		accountFID_Old,
 		AccTypeFID,
@@ -42,6 +49,7 @@ namespace IxtaVik
 		ChartOfAccountsFID = CoaFID,
 		TreeViewID = CoaFID,
 		ChartFID = CoaFID,
+		SubTreeNumBeginn = CoaFID,
 		[TzField("COAAccountTemplateID", TzFieldType.Integer1m)]
 		COAAccountTemplateID,
 		[TzField("coaFID_Old", TzFieldType.Integer0)]
@@ -53,10 +61,6 @@ namespace IxtaVik
 		CoaParent,
 		[TzField("CoaPrev", TzFieldType.Integer0)]
 		CoaPrev,
-		[TzField("coaTreeViewFID", TzFieldType.Integer1m)]
-		coaTreeViewFID,
-		[TzField("COATreeViewIDParent", TzFieldType.Integer0)]
-		COATreeViewIDParent,
 		[TzField("COATreeViewIDPos", TzFieldType.Integer0)]
 		COATreeViewIDPos,
 		[TzField("COATreeViewIDTreeView", TzFieldType.Integer0)]
@@ -102,11 +106,6 @@ namespace IxtaVik
 		[TzField("isCredit", TzFieldType.False)]
 		isCredit,
 		credit = isCredit,
-		[TzField("ItemID", TzFieldType.Integer1m)]
-		ItemID,
-		[TzField("ItemType", TzFieldType.Integer0)]
-		ItemType,
-		itemType = ItemType,
 		[TzField("KeyCode", TzFieldType.String)]
 		KeyCode,
 		[TzField("KeyState", TzFieldType.Integer0)]
@@ -134,6 +133,8 @@ namespace IxtaVik
 		parentID = ParentID,
 		ParentFID = ParentID,
 		tcfFRNGroupFID = ParentID,
+		// MoveCOATreeView and DeleteCOATreeView name the item's parent COATreeViewIDParent.
+		COATreeViewIDParent = ParentID,
 		Position,
 		[TzField("PreviousFID", TzFieldType.Integer1m)]
 		PreviousFID,
@@ -142,22 +143,19 @@ namespace IxtaVik
 		Sequence,
 		shortName,
 		SNr,
-		[TzField("SubTreeNumBeginn", TzFieldType.Integer0)]
-		SubTreeNumBeginn,
-		[TzField("SubTreeNumEnd", TzFieldType.Integer0)]
-		SubTreeNumEnd,
 		[TzField("tcfAccArFID", TzFieldType.Integer1m)]
 		tcfAccArFID,
 		[TzField("tcfCoaFID", TzFieldType.Integer1m)]
 		tcfCoaFID,
-		[TzField("tcfID", TzFieldType.Integer1m)]
-		tcfID,
-		TreeItemType,
 		TreeNum,
 		[TzField("Type", TzFieldType.Integer0)]
 		Type,
 		type = Type,
 		tcfTreeItemType = Type,
+		// The item's kind: SaveCOATreeItem, GetCOATreeItem and MoveCOATreeView read it as ItemType/TreeItemType.
+		ItemType = Type,
+		itemType = Type,
+		TreeItemType = Type,
 		// The item shows no account amounts (to users without the right to see them).
 		[TzField("noAccBalance", TzFieldType.False)]
 		noAccBalance

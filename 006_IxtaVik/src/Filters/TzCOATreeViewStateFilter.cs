@@ -23,6 +23,7 @@ namespace IxtaVik
 		ID_COATreeViewStateTVID,
 		[TzField("ID_COATreeViewStateViewID", TzFieldType.Integer1m)]
 		ID_COATreeViewStateViewID,
+		[TzField("IsCollapsed", TzFieldType.False)]
 		IsCollapsed,
 		State,
 		viewFID

@@ -3,9 +3,12 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.COATreeViewState, true)]
 	public enum TzCOATreeViewStateFrnFilter
 	{
+		// The area and the chart of the state's item.
+		[TzReference("Aac", TzCOATreeViewStateFilter.COATreeViewID, TzCOATreeViewFilter.AccAreaFID)]
 		Aac,
 		accAreaFID,
 		AccountAreaFrn,
+		[TzReference("ChartID", TzCOATreeViewStateFilter.COATreeViewID, TzCOATreeViewFilter.CoaFID)]
 		ChartID,
 		ChartOfAccountsFrn,
 		ClientFID,

@@ -6,15 +6,15 @@ namespace IxtaVik
 		[TzField("COAViewID", TzFieldType.Integer1m)]
 		COAViewID,
 		ID = COAViewID,
+		// The view, its chart and name as the views' import (TzCOAViewManager) and DeleteCoa name them.
+		ID_COAViewID = COAViewID,
 		All,
 		[TzField("COAFID", TzFieldType.Integer1m)]
 		COAFID,
-		COAID,
-		[TzField("ID_COAViewCOAID", TzFieldType.Integer1m)]
-		ID_COAViewCOAID,
-		ID_COAViewID,
-		ID_COAViewName,
+		COAID = COAFID,
+		ID_COAViewCOAID = COAFID,
 		Name,
-		name = Name
+		name = Name,
+		ID_COAViewName = Name
 	}
 }

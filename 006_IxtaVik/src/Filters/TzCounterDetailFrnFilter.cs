@@ -8,6 +8,8 @@ namespace IxtaVik
 		COATreeViewType,
 		CompanyFID,
 		COTACategory,
+		// The chart of the detail's counter.
+		[TzReference("ParentID", TzCounterDetailFilter.CounterFID, TzCOATreeViewFilter.CoaFID)]
 		ParentID
 	}
 }

@@ -41,16 +41,10 @@ namespace Obbenix.Tests.JalraRex
                 }
                 if (groups)
                     foreach (string area in new[] { "Balance", "Result" })
-                        using (TzQuery query = new TzQuery(TzCommand.SaveCOATreeItem))
-                        {
-                            query.DS.Tables.Add(Input("COATreeView", "coaTreeViewID", -1, "coaTreeViewID_Src", -1, "coaTreeViewID_Dst", -1, "action", false,
-                                "coaFID", Rows(clientDB, "SELECT COAID FROM COA").Rows[0][0], "accAreaFID", Rows(clientDB, "SELECT AccountAreaID FROM AccountArea WHERE Name = '" + area + "'").Rows[0][0],
-                                "accountFID", -1, "name", area, "name2", "", "name2usage", false, "code", area, "remarks", "", "type", (byte)TzTreeItemType.Group,
-                                "linesBefore", 0, "isInvisible", false, "pageBefore", false, "isCredit", area == "Result", "compareFID", -1, "noAccBalance", false));
-                            query.DS.Tables.Add(Input("Assignment", "capitalPartnerFID", -1, "interestFID", -1, "liquidityGroupFID", -1, "privatePartnerFID", -1, "depreciationFID", -1));
-                            using (TzQuery reply = manager.ProcessQuery(query, false))
-                                Assert.Equal(TzCommandError.OK, reply.Result);
-                        }
+                    {
+                        int item;
+                        Assert.Equal(TzCommandError.OK, SaveItem(manager, Id(clientDB, "COAID FROM COA"), Id(clientDB, "accAreaID FROM AccountArea WHERE Name = '" + area + "'"), area, TzTreeItemType.Group, out item, isCredit: area == "Result"));
+                    }
                 Dictionary<string, int> accounts = new Dictionary<string, int>();
                 foreach (var account in new[] { Tuple.Create("1000", "Cash", 1), Tuple.Create("2000", "Loan", 2), Tuple.Create("2200", "VAT", 2), Tuple.Create("3000", "Sales", 3), Tuple.Create("4000", "Rent", 4) })
                     using (TzQuery reply = NewAccount(manager, account.Item1, account.Item2, account.Item3, groups ? (account.Item3 < 3 ? "Balance" : "Result") : null))
@@ -420,6 +414,173 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new object[] { "Sales" }, column(TzCommand.GetCCTreeItem, Input("CostCenter", "costCenterID", centre("Sales")), "Name"));
                 foreach (var postings in new[] { Tuple.Create("Sales", 300m), Tuple.Create("Plant", 80m), Tuple.Create("Admin", 0m) })
                     Assert.Equal(postings.Item2 == 0 ? new decimal[0] : new[] { postings.Item2 }, column(TzCommand.GetCCPostings, Input("CostCenter", "costCenterID", centre(postings.Item1)), "SaldoNC").Select(Convert.ToDecimal));
+            });
+        }
+
+        internal static int Id(ObbenixDB db, string select)
+        {
+            return Convert.ToInt32(Rows(db, "SELECT " + select).Rows[0][0]);
+        }
+
+        /// <summary>
+        /// A chart item saved by SaveCOATreeItem as the chart's screen sends it, into the item dst
+        /// (into) or before it (none: at the top). The answer's result, the new item's ID.
+        /// </summary>
+        internal static TzCommandError SaveItem(PelvaTor.TzClientManager manager, int coa, int area, string code, TzTreeItemType type, out int id, int dst = -1, bool into = false, int account = -1, bool isCredit = false)
+        {
+            using (TzQuery query = new TzQuery(TzCommand.SaveCOATreeItem))
+            {
+                query.DS.Tables.Add(Input("COATreeView", "coaTreeViewID", -1, "coaTreeViewID_Src", -1, "coaTreeViewID_Dst", dst, "action", into, "coaFID", coa, "accAreaFID", area,
+                    "accountFID", account, "name", code, "name2", "", "name2usage", false, "code", code, "remarks", "", "type", (byte)type,
+                    "linesBefore", 0, "isInvisible", false, "pageBefore", false, "isCredit", isCredit, "compareFID", -1, "noAccBalance", false));
+                query.DS.Tables.Add(Input("Assignment", "capitalPartnerFID", -1, "interestFID", -1, "liquidityGroupFID", -1, "privatePartnerFID", -1, "depreciationFID", -1));
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                {
+                    DataTable item = reply.DS.Tables["COATreeView"];
+                    id = item == null || item.Rows.Count == 0 ? -1 : Convert.ToInt32(item.Rows[0]["coaTreeViewID"]);
+                    return reply.Result;
+                }
+            }
+        }
+
+        /// <summary>A command of the given input tables through the client class's query; its answer, checked OK.</summary>
+        internal static DataSet Query(PelvaTor.TzClientManager manager, TzCommand cmd, params DataTable[] input)
+        {
+            using (TzQuery query = new TzQuery(cmd))
+            {
+                foreach (DataTable table in input)
+                    query.DS.Tables.Add(table);
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                {
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                    return reply.DS.Copy();
+                }
+            }
+        }
+
+        internal static object[] Column(DataTable table, string column)
+        {
+            return table.Rows.Cast<DataRow>().Select(r => r[column]).ToArray();
+        }
+
+        /// <summary>
+        /// A second chart "Annual" (first by name: the chart whose tree the client is shown) edited as
+        /// the chart's screens send the commands: the dialogs of a new item (NewCOATreeItem; an
+        /// account's lists the master chart's accounts of the area not yet in the chart), the group
+        /// G1 and the item of Cash sent into it (SaveCOATreeItem), G1 read back
+        /// (GetCOATreeItem), a group G2 and Cash moved into it (MoveCOATreeView: the chart's tree shows
+        /// it under G2), G1 expanded in the chart's view (StateCOATreeView; a new group's state starts
+        /// collapsed) and counted by a counter (SetCOACounter); a second group G1 is refused.
+        /// </summary>
+        [Fact]
+        public void ChartItemsAreEditedInTheTree()
+        {
+            WithChart((manager, accounts, clientDB) =>
+            {
+                // The client's key currency, as a client made from a template has it.
+                Sql(clientDB, "INSERT INTO Currency (ClientFID, Isocode, Name, Rate) VALUES (1, 'CHF', 'Swiss franc', 1); UPDATE IsDefault SET IsDefaultCurrencyFID = 1");
+                TzDataRow chart = new TzDataRow(TzTable.COA);
+                chart[TzCOAFilter.Name].Value = "Annual";
+                chart[TzCOAFrnFilter.ParentID].Value = -1;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveCoa, chart).Result);
+                int coa = Id(clientDB, "COAID FROM COA WHERE Name = 'Annual'"), area = Id(clientDB, "accAreaID FROM AccountArea WHERE Name = 'Balance'");
+                Func<TzTreeItemType, int, DataSet> dialog = (type, after) => Query(manager, TzCommand.NewCOATreeItem, Input("COATreeView", "coaFID", coa, "accAreaFID", area, "type", (byte)type, "coaTreeViewID", after));
+                dialog(TzTreeItemType.COAItem, -1);
+                Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000" }, Column(dialog(TzTreeItemType.MasterAccount, -1).Tables["MasterAccount"], "code"));
+                int g1, g2, cash, counter, refused;
+                Assert.Equal(TzCommandError.OK, SaveItem(manager, coa, area, "G1", TzTreeItemType.Group, out g1));
+                Assert.Equal(TzCommandError.OK, SaveItem(manager, coa, area, "1000", TzTreeItemType.Account, out cash, g1, true, accounts["1000"]));
+                DataSet after = dialog(TzTreeItemType.MasterAccount, cash);
+                Assert.Equal(new object[] { "2000", "2200", "3000", "4000" }, Column(after.Tables["MasterAccount"], "code"));
+                Assert.Equal(new object[] { -1 }, Column(after.Tables["COATreeView"], "coaTreeViewID"));
+                Assert.Equal(TzCommandError.OK, SaveItem(manager, coa, area, "G2", TzTreeItemType.Group, out g2));
+                Assert.Equal(TzCommandError.SNR_NotPossible, SaveItem(manager, coa, area, "G1", TzTreeItemType.Group, out refused));
+                Func<string> tree = () =>
+                {
+                    manager.ResetBalancesCache();
+                    Assert.Equal(TzCommandError.OK, manager.LoadCOATree());
+                    return string.Join(" ", manager.COAs.Single(c => c.Name == "Annual").Nodes.Select(n => n.Code + "(" + string.Join(",", n.Nodes.Select(i => i.Code)) + ")").OrderBy(n => n));
+                };
+                Assert.Equal("G1(1000) G2()", tree());
+                Assert.Equal(new object[] { "G1" }, Column(Query(manager, TzCommand.GetCOATreeItem, Input("COATreeView", "coaTreeViewID", g1, "withElements", false)).Tables["COATreeView"], "code"));
+                Query(manager, TzCommand.MoveCOATreeView, Input("COATreeView", "coaTreeViewID_Src", cash, "coaTreeViewID_Dst", g2, "action", true));
+                Assert.Equal("G1() G2(1000)", tree());
+                int view = Id(clientDB, "COAViewID FROM COAView WHERE COAFID = " + coa);
+                Assert.Equal(new object[] { true }, Column(Rows(clientDB, "SELECT IsCollapsed FROM COATreeViewState WHERE COATreeViewID = " + g1), "IsCollapsed"));
+                Query(manager, TzCommand.StateCOATreeView, Input("COATreeViewState", "coaTreeViewID", g1, "isCollapsed", false, "fkfCOAViewID", view), Input("COAView", "coaViewID", view));
+                Assert.Equal(new object[] { false }, Column(Rows(clientDB, "SELECT IsCollapsed FROM COATreeViewState WHERE COATreeViewID = " + g1), "IsCollapsed"));
+                Assert.Equal(TzCommandError.OK, SaveItem(manager, coa, area, "C1", TzTreeItemType.Counter, out counter));
+                Assert.Equal(new object[] { 0m }, Column(Query(manager, TzCommand.SetCOACounter, Input("CounterDetail", "coaTreeViewFID", g1, "counterFID", counter, "state", (int)TzTreeItemState.Include)).Tables["CounterDetail"], "balance"));
+                Assert.Equal(new object[] { g1, true }, Rows(clientDB, "SELECT COATreeViewFID, IncludeExclude FROM CounterDetail WHERE CounterFID = " + counter).Rows.Cast<DataRow>().Single().ItemArray);
+            });
+        }
+
+        /// <summary>
+        /// Charts, views and account areas: a second view of the chart (SaveCoaView; a chart gets its
+        /// first view "View" when it is saved) is deleted (DeleteCoaView), the last view is not; a
+        /// second chart with an item is deleted with its own items only (DeleteCoa); the account
+        /// areas are listed (GetAccArea) and an area is deleted with its items (DeleteAccArea); the
+        /// migration of a chart without items (CoaMigration) makes its copy the client's active chart.
+        /// </summary>
+        [Fact]
+        public void ChartsViewsAndAreasAreSavedAndDeleted()
+        {
+            WithChart((manager, accounts, clientDB) =>
+            {
+                int main = Id(clientDB, "COAID FROM COA WHERE Name = 'Main'");
+                Func<string, int> saveChart = name =>
+                {
+                    TzDataRow chart = new TzDataRow(TzTable.COA);
+                    chart[TzCOAFilter.Name].Value = name;
+                    chart[TzCOAFrnFilter.ParentID].Value = -1;
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveCoa, chart).Result);
+                    return Id(clientDB, "COAID FROM COA WHERE Name = '" + name + "'");
+                };
+                TzDataRow view = new TzDataRow(TzTable.COAView);
+                view[TzCOAViewFilter.Name].Value = "Compact";
+                view[TzCOAViewFilter.COAFID].Value = main;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveCoaView, view).Result);
+                Func<object[]> views = () => Column(Rows(clientDB, "SELECT Name FROM COAView WHERE COAFID = " + main + " ORDER BY Name"), "Name");
+                Assert.Equal(new object[] { "Compact", "View" }, views());
+                Func<string, TzCommandError> deleteView = name =>
+                {
+                    TzDataRow row = new TzDataRow(TzTable.COAView);
+                    row[TzCOAViewFilter.ID].Value = Id(clientDB, "COAViewID FROM COAView WHERE Name = '" + name + "'");
+                    return Send(manager, TzCommand.DeleteCoaView, row).Result;
+                };
+                Assert.Equal(TzCommandError.OK, deleteView("Compact"));
+                Assert.Equal(TzCommandError.crat_COAViewCannotBeDeleted, deleteView("View"));
+                Assert.Equal(new object[] { "View" }, views());
+
+                int second = saveChart("Second"), item, extra;
+                int balance = Id(clientDB, "accAreaID FROM AccountArea WHERE Name = 'Balance'");
+                Assert.Equal(TzCommandError.OK, SaveItem(manager, second, balance, "S1", TzTreeItemType.Group, out item));
+                TzDataRow deleted = new TzDataRow(TzTable.COA);
+                deleted[TzCOAFilter.ID].Value = second;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteCoa, deleted).Result);
+                Func<object[]> items = () => Column(Rows(clientDB, "SELECT Code FROM COATreeView ORDER BY Code"), "Code");
+                Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000" }, items());
+                Assert.Equal(new object[] { "Main" }, Column(Rows(clientDB, "SELECT Name FROM COA"), "Name"));
+
+                TzDataRow area = new TzDataRow(TzTable.AccountArea);
+                area[TzAccountAreaFilter.Name].Value = "Extra";
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveAccArea, area).Result);
+                using (TzQuery reply = Send(manager, TzCommand.GetAccArea))
+                    Assert.Equal(new object[] { "Balance", "Extra", "Result" }, Column(reply.DS.Tables["AccountArea"], "Name").OrderBy(n => n));
+                extra = Id(clientDB, "accAreaID FROM AccountArea WHERE Name = 'Extra'");
+                Assert.Equal(TzCommandError.OK, SaveItem(manager, main, extra, "X1", TzTreeItemType.Group, out item));
+                area[TzAccountAreaFilter.Aac].Value = extra;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteAccArea, area).Result);
+                Assert.Equal(new object[] { "Balance", "Result" }, Column(Rows(clientDB, "SELECT Name FROM AccountArea ORDER BY Name"), "Name"));
+                Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000" }, items());
+
+                int third = saveChart("Third");
+                DataTable actions = new DataTable("MigrationAction");
+                foreach (string column in new[] { "action", "key", "code", "name", "group", "parent" })
+                    actions.Columns.Add(column, typeof(string));
+                actions.Columns.Add("type", typeof(int));
+                Query(manager, TzCommand.CoaMigration, Input("Settings", "coaFID", third), actions);
+                Assert.StartsWith("Third ", (string)Rows(clientDB, "SELECT Name FROM COA WHERE IsActive = 1").Rows.Cast<DataRow>().Single()[0]);
             });
         }
     }

@@ -464,7 +464,7 @@ namespace Obbenix.Tests.SeldaRio
 					new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 900m, FcAmount = 900m },
 					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 900m, FcAmount = 900m })));
 			});
-			Assert.Equal(new object[] { true, false, "Overdraft", "Overdraft", "1000", "Liabilities", 2, "Mirror", 9, -200m, 0m, 700m, "#error: Please enter valid Code" }, cells);
+			Assert.Equal(new object[] { true, false, "Overdraft", "Overdraft", "1000", "Liabilities", 2, "AccountMirror", 9, -200m, 0m, 700m, "#error: Please enter valid Code" }, cells);
 		}
 
 		/// <summary>

@@ -423,10 +423,8 @@ GO
 
 IF OBJECT_ID(N'AccountArea') IS NULL
 CREATE TABLE [AccountArea] (
-	[AccountAreaID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Aac] NVARCHAR(255) NULL,
+	[accAreaID] INT IDENTITY(1,1) PRIMARY KEY,
 	[accountAreaBalanceOrNominal] BIT NOT NULL DEFAULT 0,
-	[AdcMandtNr] NVARCHAR(255) NULL,
 	[areClientFID] INT NULL,
 	[areID] INT NULL,
 	[areIsEBanking] BIT NOT NULL DEFAULT 0,
@@ -436,12 +434,10 @@ CREATE TABLE [AccountArea] (
 	[ClientID] INT NULL,
 	[COA] NVARCHAR(255) NULL,
 	[Code] NVARCHAR(255) NULL,
-	[fid] INT NULL,
 	[IsDeleted] BIT NOT NULL DEFAULT 0,
 	[IsMainArea] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL,
 	[Sequence] NVARCHAR(255) NULL,
-	[Text] NVARCHAR(MAX) NULL,
 	[UsePrintColumnText] BIT NOT NULL DEFAULT 0
 )
 GO
@@ -627,9 +623,6 @@ CREATE TABLE [COA] (
 	[coaName] NVARCHAR(255) NULL,
 	[Company_FID] INT NULL,
 	[CreationDate] DATETIME NULL,
-	[fid] INT NULL,
-	[ID_COAClientID] INT NULL,
-	[ID_COAID] INT NULL,
 	[ID_COAName] NVARCHAR(255) NULL,
 	[ID_COASortRule] BIT NOT NULL DEFAULT 0,
 	[Image] NVARCHAR(255) NULL,
@@ -692,7 +685,6 @@ GO
 IF OBJECT_ID(N'COATreeView') IS NULL
 CREATE TABLE [COATreeView] (
 	[COATreeViewID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Aac] NVARCHAR(255) NULL,
 	[AccAreaFID] INT NULL,
 	[accAreaFID_Old] INT NULL,
 	[AccLayoutTypePath] NVARCHAR(255) NULL,
@@ -709,8 +701,6 @@ CREATE TABLE [COATreeView] (
 	[COAID] INT NULL,
 	[CoaParent] INT NULL,
 	[CoaPrev] INT NULL,
-	[coaTreeViewFID] INT NULL,
-	[COATreeViewIDParent] INT NULL,
 	[COATreeViewIDPos] INT NULL,
 	[COATreeViewIDTreeView] INT NULL,
 	[COATreeViewParentFID_l] INT NULL,
@@ -735,8 +725,6 @@ CREATE TABLE [COATreeView] (
 	[ID_COATreeViewID] INT NULL,
 	[ID_COATreeViewModelKind] NVARCHAR(255) NULL,
 	[isCredit] BIT NOT NULL DEFAULT 0,
-	[ItemID] INT NULL,
-	[ItemType] INT NULL,
 	[KeyCode] NVARCHAR(255) NULL,
 	[KeyState] INT NULL,
 	[Name] NVARCHAR(255) NULL,
@@ -755,14 +743,10 @@ CREATE TABLE [COATreeView] (
 	[Sequence] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL,
 	[SNr] NVARCHAR(255) NULL,
-	[SubTreeNumBeginn] INT NULL,
-	[SubTreeNumEnd] INT NULL,
 	[tcfAccArFID] INT NULL,
 	[tcfCoaFID] INT NULL,
-	[tcfID] INT NULL,
-	[TreeItemType] NVARCHAR(255) NULL,
 	[TreeNum] INT NULL,
-	[Type] INT NULL,
+	[Type] TINYINT NULL,
 	[noAccBalance] BIT NOT NULL DEFAULT 0
 )
 GO
@@ -792,10 +776,6 @@ IF OBJECT_ID(N'COAView') IS NULL
 CREATE TABLE [COAView] (
 	[COAViewID] INT IDENTITY(1,1) PRIMARY KEY,
 	[COAFID] INT NULL,
-	[COAID] INT NULL,
-	[ID_COAViewCOAID] INT NULL,
-	[ID_COAViewID] INT NULL,
-	[ID_COAViewName] NVARCHAR(255) NULL,
 	[Name] NVARCHAR(255) NULL
 )
 GO
@@ -862,16 +842,13 @@ GO
 
 IF OBJECT_ID(N'CounterDetail') IS NULL
 CREATE TABLE [CounterDetail] (
-	[CounterDetailID] INT IDENTITY(1,1) PRIMARY KEY,
+	[counterDetID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
 	[AccountFID] INT NULL,
 	[AccountingFID] INT NULL,
-	[Blocked] NVARCHAR(255) NULL,
-	[cdfID] INT NULL,
 	[COATreeViewFID] INT NULL,
 	[COATreeViewIDCOATreeViewAccount] INT NULL,
 	[COATreeViewIDCOATreeViewHeader] NVARCHAR(255) NULL,
-	[CounterDetailHeaderFID] INT NULL,
 	[CounterFID] INT NULL,
 	[CounterLevel] INT NULL,
 	[CounterpartFID] INT NULL,
