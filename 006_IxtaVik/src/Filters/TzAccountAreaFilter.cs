@@ -8,10 +8,11 @@ namespace IxtaVik
 		AccountAreaID,
 		accountAreaID = AccountAreaID,
 		ID = AccountAreaID,
-		Aac,
+		fid = AccountAreaID,
+		// The area and its name as the account areas' list and DeleteAccArea name them.
+		Aac = AccountAreaID,
 		[TzField("accountAreaBalanceOrNominal", TzFieldType.False)]
 		accountAreaBalanceOrNominal,
-		AdcMandtNr,
 		All,
 		areClientFID,
 		areID,
@@ -27,17 +28,17 @@ namespace IxtaVik
 		clientFID = ClientFID,
 		// The chart reports select the client's areas by COA, the session's client.
 		COA = ClientFID,
+		AdcMandtNr = ClientFID,
 		ClientID,
 		CLIENTID = ClientID,
 		Code,
-		fid,
 		IsDeleted,
 		[TzField("Name", TzFieldType.String)]
 		Name,
 		NAME = Name,
 		name = Name,
+		Text = Name,
 		Sequence,
-		Text,
 		[TzField("UsePrintColumnText", TzFieldType.False)]
 		UsePrintColumnText
 	}

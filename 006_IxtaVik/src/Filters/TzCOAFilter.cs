@@ -6,6 +6,10 @@ namespace IxtaVik
 		[TzField("COAID", TzFieldType.Integer1m)]
 		COAID,
 		ID = COAID,
+		// NewCOATreeItem looks the chart up by fid.
+		fid = COAID,
+		// The chart and its client as the views' import (TzCOAViewManager) reads them.
+		ID_COAID = COAID,
 		All,
 		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
@@ -14,13 +18,11 @@ namespace IxtaVik
 		ClientID = ClientFID,
 		CLIENTID = ClientFID,
 		Client = ClientFID,
+		ID_COAClientID = ClientFID,
 		[TzField("coaName", TzFieldType.String)]
 		coaName,
 		Company_FID,
 		CreationDate,
-		fid,
-		ID_COAClientID,
-		ID_COAID,
 		ID_COAName,
 		ID_COASortRule,
 		Image,

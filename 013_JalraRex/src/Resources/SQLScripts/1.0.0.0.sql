@@ -428,9 +428,7 @@ GO
 IF OBJECT_ID(N'AccountArea') IS NULL
 CREATE TABLE [AccountArea] (
 	[accAreaID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Aac] NVARCHAR(255) NULL,
 	[accountAreaBalanceOrNominal] BIT NOT NULL DEFAULT 0,
-	[AdcMandtNr] NVARCHAR(255) NULL,
 	[areClientFID] INT NULL,
 	[areID] INT NULL,
 	[areIsEBanking] BIT NOT NULL DEFAULT 0,
@@ -439,11 +437,9 @@ CREATE TABLE [AccountArea] (
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[Code] NVARCHAR(255) NULL,
-	[fid] INT NULL,
 	[IsDeleted] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL,
 	[Sequence] NVARCHAR(255) NULL,
-	[Text] NVARCHAR(MAX) NULL,
 	[UsePrintColumnText] BIT NOT NULL DEFAULT 0
 )
 GO
@@ -629,9 +625,6 @@ CREATE TABLE [COA] (
 	[coaName] NVARCHAR(255) NULL,
 	[Company_FID] INT NULL,
 	[CreationDate] DATETIME NULL,
-	[fid] INT NULL,
-	[ID_COAClientID] INT NULL,
-	[ID_COAID] INT NULL,
 	[ID_COAName] NVARCHAR(255) NULL,
 	[ID_COASortRule] BIT NOT NULL DEFAULT 0,
 	[Image] NVARCHAR(255) NULL,
@@ -693,7 +686,6 @@ GO
 IF OBJECT_ID(N'COATreeView') IS NULL
 CREATE TABLE [COATreeView] (
 	[COATreeViewID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Aac] NVARCHAR(255) NULL,
 	[AccAreaFID] INT NULL,
 	[accAreaFID_Old] INT NULL,
 	[AccLayoutTypePath] NVARCHAR(255) NULL,
@@ -709,8 +701,6 @@ CREATE TABLE [COATreeView] (
 	[COAID] INT NULL,
 	[CoaParent] INT NULL,
 	[CoaPrev] INT NULL,
-	[coaTreeViewFID] INT NULL,
-	[COATreeViewIDParent] INT NULL,
 	[COATreeViewIDPos] INT NULL,
 	[COATreeViewIDTreeView] INT NULL,
 	[COATreeViewParentFID_l] INT NULL,
@@ -735,8 +725,6 @@ CREATE TABLE [COATreeView] (
 	[ID_COATreeViewID] INT NULL,
 	[ID_COATreeViewModelKind] NVARCHAR(255) NULL,
 	[isCredit] BIT NOT NULL DEFAULT 0,
-	[ItemID] INT NULL,
-	[ItemType] INT NULL,
 	[KeyCode] NVARCHAR(255) NULL,
 	[KeyState] INT NULL,
 	[Name] NVARCHAR(255) NULL,
@@ -755,11 +743,8 @@ CREATE TABLE [COATreeView] (
 	[Sequence] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL,
 	[SNr] NVARCHAR(255) NULL,
-	[SubTreeNumBeginn] INT NULL,
-	[SubTreeNumEnd] INT NULL,
 	[tcfAccArFID] INT NULL,
 	[tcfCoaFID] INT NULL,
-	[tcfID] INT NULL,
 	[TreeNum] INT NULL,
 	[Type] TINYINT NULL,
 	[noAccBalance] BIT NOT NULL DEFAULT 0,
@@ -793,10 +778,6 @@ IF OBJECT_ID(N'COAView') IS NULL
 CREATE TABLE [COAView] (
 	[COAViewID] INT IDENTITY(1,1) PRIMARY KEY,
 	[COAFID] INT NULL,
-	[COAID] INT NULL,
-	[ID_COAViewCOAID] INT NULL,
-	[ID_COAViewID] INT NULL,
-	[ID_COAViewName] NVARCHAR(255) NULL,
 	[Name] NVARCHAR(255) NULL
 )
 GO
@@ -822,8 +803,6 @@ CREATE TABLE [CostCenter] (
 	[Description] NVARCHAR(255) NULL,
 	[GroupFID] INT NULL,
 	[IDNumber] NVARCHAR(255) NULL,
-	[InactiveFlag] BIT NOT NULL DEFAULT 0,
-	[IsActive] BIT NOT NULL DEFAULT 0,
 	[IsDeactivated] BIT NOT NULL DEFAULT 0,
 	[IsEmpty] BIT NOT NULL DEFAULT 0,
 	[IsGroup] BIT NOT NULL DEFAULT 0,
@@ -839,8 +818,8 @@ CREATE TABLE [CostCenter] (
 	[SuperID] INT NULL,
 	[T] BIT NOT NULL DEFAULT 0,
 	[UserID] INT NULL,
-	[ValidDateFrom] DATETIME NULL,
-	[ValidDateUntil] DATETIME NULL,
+	[startDate] DATETIME NULL,
+	[endDate] DATETIME NULL,
 	[zComplete] NVARCHAR(255) NULL
 )
 GO
@@ -865,16 +844,13 @@ GO
 
 IF OBJECT_ID(N'CounterDetail') IS NULL
 CREATE TABLE [CounterDetail] (
-	[CounterDetailID] INT IDENTITY(1,1) PRIMARY KEY,
+	[counterDetID] INT IDENTITY(1,1) PRIMARY KEY,
 	[Aac] NVARCHAR(255) NULL,
 	[AccountFID] INT NULL,
 	[AccountingFID] INT NULL,
-	[Blocked] NVARCHAR(255) NULL,
-	[cdfID] INT NULL,
 	[COATreeViewFID] INT NULL,
 	[COATreeViewIDCOATreeViewAccount] INT NULL,
 	[COATreeViewIDCOATreeViewHeader] NVARCHAR(255) NULL,
-	[CounterDetailHeaderFID] INT NULL,
 	[CounterFID] INT NULL,
 	[CounterLevel] INT NULL,
 	[CounterpartFID] INT NULL,
@@ -1904,7 +1880,6 @@ CREATE TABLE [Posting] (
 	[AmountFlag] BIT NOT NULL DEFAULT 0,
 	[amountNBC] DECIMAL(19,4) NULL,
 	[amountNBCFC] DECIMAL(19,4) NULL,
-	[AmountNC] DECIMAL(19,4) NULL,
 	[AmountNetPostL1] DECIMAL(19,4) NULL,
 	[AmountSum] DECIMAL(19,4) NULL,
 	[AmountVAT] DECIMAL(19,4) NULL,
@@ -1930,7 +1905,6 @@ CREATE TABLE [Posting] (
 	[ContraAmount] DECIMAL(19,4) NULL,
 	[ContraValue] INT NULL,
 	[CostCenterFID] INT NULL,
-	[CostCenterID] INT NULL,
 	[costCenterMasterFID] INT NULL,
 	[CostFID] INT NULL,
 	[CostID] INT NULL,
@@ -1946,7 +1920,6 @@ CREATE TABLE [Posting] (
 	[Debet] NVARCHAR(255) NULL,
 	[DebetQ] NVARCHAR(255) NULL,
 	[DebitFC] NVARCHAR(255) NULL,
-	[debitFlag] BIT NOT NULL DEFAULT 0,
 	[DebitLC] NVARCHAR(255) NULL,
 	[DebitOrKredit] BIT NOT NULL DEFAULT 0,
 	[Description] NVARCHAR(255) NULL,
