@@ -22,7 +22,7 @@ namespace JalraRex
             TzDBDataViewManager dvManager = null;
             error_code = TzDBDataViewManager.GetInstance(TZ_CI, TzDataViewEnum.StandingOrder, ref dvManager);
             if (error_code != 0) return error_code;
-            TzDBManager dbManager = new TzDBManager(TZ_CI, TzTable.Template);
+            TzDBManager dbManager = new TzDBManager(TZ_CI, TzTable.StandingOrder);
             DataTable dataTable = null;
             // fill dbmanager with criteria and relations
             error_code = dvManager.FillDBManager(dbManager, true);
@@ -50,13 +50,13 @@ namespace JalraRex
             TzCommandError error_code = 0;
             // Exactly one row is required, and every standing order field except ClientID may be
             // checked as input, so the client is not set from the request.
-            error_code = TzDataManager.CheckInputValues(TZ_CI, TzTable.Template, 1,
+            error_code = TzDataManager.CheckInputValues(TZ_CI, TzTable.StandingOrder, 1,
                                             new TzFilter(typeof(TzStandingOrderFilter)).All
                                             ^ TzStandingOrderFilter.ClientID
                                             );
             if (error_code != 0) return error_code;
 
-            DataTable dataTable = TZ_CI.GetDataTableIn(TzTable.Template);
+            DataTable dataTable = TZ_CI.GetDataTableIn(TzTable.StandingOrder);
 
             // The import works on its own DataSet holding a copy of the input table, so the table
             // stays in the input set.
@@ -66,7 +66,7 @@ namespace JalraRex
             TzDataManager dataManager = new TzDataManager(TZ_CI, true);
             // do Import
             error_code = dataManager.Import(TzImportKind.StandingOrder,
-                                            TzFilter.EmptyFilter | TzTable.Template,
+                                            TzFilter.EmptyFilter | TzTable.StandingOrder,
                                             ds, false);
 
             // On an import error the copy is not disposed here and the error code goes back to the
@@ -82,7 +82,7 @@ namespace JalraRex
         internal static TzCommandError Delete(TzNetClient TZ_CI)
         {
             // A count of -1 lets any number of rows through, each needing only its ID.
-            TzCommandError error_code = TzDataManager.CheckInputValues(TZ_CI, TzTable.Template, -1,
+            TzCommandError error_code = TzDataManager.CheckInputValues(TZ_CI, TzTable.StandingOrder, -1,
                                              TzFilter.EmptyFilter
                                              | TzStandingOrderFilter.ID
                                              );
@@ -91,7 +91,7 @@ namespace JalraRex
 
             // Delete checks every given row before removing any, so one row that is missing or
             // belongs to another client makes the whole call fail with nothing deleted.
-            string tableName = TzTableProvider.Instance.GetTableName(TzTable.Template);
+            string tableName = TzTableProvider.Instance.GetTableName(TzTable.StandingOrder);
 
             foreach (DataRow inRow in TZ_CI.ds_in.Tables[tableName].Rows)
             {
@@ -108,14 +108,14 @@ namespace JalraRex
         internal static TzCommandError Get(TzNetClient TZ_CI)
         {
             // Exactly one row carrying an ID is required; only the first row is read.
-            TzCommandError error_code = TzDataManager.CheckInputValues(TZ_CI, TzTable.Template, 1,
+            TzCommandError error_code = TzDataManager.CheckInputValues(TZ_CI, TzTable.StandingOrder, 1,
                               TzFilter.EmptyFilter
                               | TzStandingOrderFilter.ID
                               );
 
             if (error_code != 0) return error_code;
 
-            string tableName = TzTableProvider.Instance.GetTableName(TzTable.Template);
+            string tableName = TzTableProvider.Instance.GetTableName(TzTable.StandingOrder);
             int ID = new TzDataRow(TZ_CI.ds_in.Tables[tableName].Rows[0]).ID;
 
             TzDBManager dbManager = new TzDBManager(TZ_CI, false);
@@ -125,7 +125,7 @@ namespace JalraRex
             // any other ID must belong to the current client.
             if (ID != -1)
             {
-                dbManager.Table = TzTable.Template;
+                dbManager.Table = TzTable.StandingOrder;
                 dbManager.SelFlt = dbManager.SelFlt.All;
 
                 dbManager.Criteria.Add(TzStandingOrderFilter.ID, TzSQLOperator.EqualTo, ID, true);
@@ -142,7 +142,7 @@ namespace JalraRex
             }
             else
             {
-                TzDataRow row = new TzDataRow(TzTable.Template);
+                TzDataRow row = new TzDataRow(TzTable.StandingOrder);
                 dataTable = row.ExportToDataTable();
             }
             // Add DataTable to OutDataSet.
@@ -158,7 +158,7 @@ namespace JalraRex
         private static TzCommandError CheckClientOrder(TzNetClient TZ_CI, int ID)
         {
             TzDBManager dbManager = new TzDBManager(TZ_CI, false);
-            dbManager.Table = TzTable.Template;
+            dbManager.Table = TzTable.StandingOrder;
             dbManager.SelFlt = dbManager.SelFlt.All;
             dbManager.Criteria.Add(TzStandingOrderFilter.ID, TzSQLOperator.EqualTo, ID, true);
             dbManager.Criteria.Add(TzStandingOrderFilter.ClientID,

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using System.Reflection;
 using IxtaVik;
 using Obbenix.Tests.SqlServerStandIn;
 using Xunit;
@@ -53,6 +56,41 @@ namespace Obbenix.Tests.JalraRex
                     }
                 }
             });
+        }
+
+        /// <summary>
+        /// The handlers of the first commit that nothing else calls (issue 70) are each reached by a command: a value of
+        /// the dispatcher's map of commands to handlers (TzNetClient.bllHandlers, FindBllHandlers' result).
+        /// </summary>
+        [Fact]
+        public void EveryHandlerIsReachedByACommand()
+        {
+            var reached = new HashSet<string>(((Dictionary<TzCommand, MethodInfo>)typeof(global::JalraRex.TzNetClient).GetField("bllHandlers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+                .Values.Select(m => m.DeclaringType.Name + "." + m.Name));
+            var handlers = new Dictionary<string, string>
+            {
+                { "OnStandingOrder", "GetList Get Save Delete" },
+                { "OnAT", "bllCloneTransaction bllPrepareCommitDeleteTransaction bllCommitDeleteTransaction bllGetReversedTransaction bllSaveTransactions bllGetTransactionsForExport"
+                    + " bllGetTransactionsForMassChange bllSaveMassChangedTransactions bllGetMoneyInfo bllSingleAccrual CreateTransactionByReport SelectSimilarText bllGetWrongVatPostings"
+                    + " bllUpdateWrongVatPostings bllUpdateVatPostingsPercent bllGetWrongValuationPostings bllUpdateWrongValuationPostings GetValuationAccount GetValuationData bllOnGetTemplate"
+                    + " bllOnGetTemplateList bllOnSaveTemplate bllOnDeleteTemplate GetAccountBalanceCF GetAccountCustomBalance GetAccountExtension GetAccountPostings RecalculateCOABalances"
+                    + " GetDynamicReports GetCOAGridColumn AddCOAGridColumn DeleteCOAGridColumn CreateDefaultCOAGridColumn CopyCOAGridColumnFromReport SetCOAGridColumnOrder"
+                    + " UpdateCOAGridColumnsOrder GetBankSyncData GetBankSyncPostings SetBankLink" },
+                { "OnPayment", "GetList GetPaymentList Delete GeneratePayment PreparePaymentRunData ParseESR SaveESRDetail SetIsConfirmed SetIsFileCreated SetIsPrinted SetIsSent" },
+                { "OnInvoice", "bllGetInvoiceList bllGetInvoicesForCustomExport bllGetPaymentInvoiceList GetCourseOfBusiness GetLastPayment SelectRecalculationInvoices RecalculateInvoiceAmounts"
+                    + " SelectDuplicateRecalculationInvoices RecalculateDuplicateInvoiceAmounts" },
+                { "OnParty", "bllGetCities bllGetPartyPayslips SelectPartyInfo" },
+                { "OnPartyCommon", "bllGetParties bllGetExtParties GetPartyDetail CopyPartyFreeNumbers" },
+                { "OnPartyProduct", "bllGetList bllSave bllDelete" },
+                { "OnDefaultText", "bllGet bllSave" },
+                { "OnAutoText", "GetList Save Delete CopyTo" },
+                { "OnDefaultsManager", "SaveDefaults CopyDefaults" },
+                { "TzDBDataViewManager", "bllOnSave bllOnDelete Export" },
+                { "TzNetClient", "bllGetLocalizationLanguage bllSetLocalizationLanguage bllSaveLocalizationLanguage bllDeleteLocalizationLanguage bllExportLocalizationLanguage bllImportLocalizationLanguage" },
+                { "BankConnectionSettings", "bllGetBankConnectionSettings bllSaveBankConnectionSettings bllDeleteBankConnectionSettings" },
+                { "EncryptionSettings", "GetHash SaveHash GetSettingsTables SaveSettingsTables" },
+            };
+            Assert.Empty(handlers.SelectMany(h => h.Value.Split(' ').Select(m => h.Key + "." + m)).Where(h => !reached.Contains(h)));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Linq;
 using FenvaVikAPI;
 using IxtaVik;
@@ -38,6 +39,32 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal(538.5m, manager.Invoices.Single().Balance);
                 Assert.Equal(TzCommandError.OK, manager.LoadManualPayments(true));
                 Assert.Equal(1077m, manager.ManualPayments.Single().Amount);
+            });
+        }
+
+        /// <summary>
+        /// A standing order made from the empty row StandingOrderGet answers for ID -1 (the client's rent of 1500.00 a
+        /// month from May, twelve times) is saved, listed with its ID (the standing orders' data view), read back and
+        /// deleted; one the client has not is refused (NoDataFound).
+        /// </summary>
+        [Fact]
+        public void StandingOrderSavedListedReadAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                Books.Ledger(manager, clientDB, 2026);
+                Func<int, DataTable> byID = id => Books.Table("StandingOrder", new object[] { "ID", typeof(int) }, new object[] { id });
+                DataTable order = Books.Send(manager, TzCommand.StandingOrderGet, byID(-1)).Tables["StandingOrder"].Copy();
+                order.Rows[0].ItemArray = new object[] { -1, -1, false, new DateTime(2026, 5, 1), "Rent", 1500m, (int)TzStandingOrderPeriod.Monthly, 12 };
+                Books.Send(manager, TzCommand.StandingOrderSave, order);
+                DataRow listed = Books.Send(manager, TzCommand.StandingOrderGetList, new DataTable[0]).Tables["StandingOrder"].Rows.Cast<DataRow>().Single();
+                Assert.Equal(("Rent", 1500m), ((string)listed["Name"], (decimal)listed["Amount"]));
+                DataRow read = Books.Send(manager, TzCommand.StandingOrderGet, byID((int)listed["ID"])).Tables["StandingOrder"].Rows[0];
+                Assert.Equal(new object[] { manager.Client.ID, false, new DateTime(2026, 5, 1), "Rent", 1500m, (int)TzStandingOrderPeriod.Monthly, 12 }, read.ItemArray.Skip(1));
+                Books.Send(manager, TzCommand.StandingOrderDelete, byID((int)listed["ID"]));
+                Assert.Empty(Books.Send(manager, TzCommand.StandingOrderGetList, new DataTable[0]).Tables["StandingOrder"].Rows);
+                Assert.Equal(TzCommandError.NoDataFound, Books.Send(manager, TzCommand.StandingOrderGet, (Action<DataSet>)null, new TzDataRow(TzTable.StandingOrder) { ID = (int)listed["ID"] }));
             });
         }
     }

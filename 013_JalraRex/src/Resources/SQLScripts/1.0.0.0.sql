@@ -2351,9 +2351,13 @@ GO
 IF OBJECT_ID(N'StandingOrder') IS NULL
 CREATE TABLE [StandingOrder] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
-	[ClientID] INT NULL,
+	[ClientFID] INT NULL,
 	[IsDebit] BIT NOT NULL DEFAULT 0,
-	[StartDate] DATETIME NULL
+	[StartDate] DATETIME NULL,
+	[Name] NVARCHAR(255) NULL,
+	[Amount] DECIMAL(19,4) NULL,
+	[Periodicity] INT NULL,
+	[Recurrence] INT NULL
 )
 GO
 
