@@ -77,10 +77,13 @@ namespace IxtaVik
 			Add(new TzCriteriaItem(field, op, value, addNegation, null));
 		}
 
-		/// <summary>Compares two fields.</summary>
+		/// <summary>Compares two fields; an enum of no table (a type, as TzReportType.VATReport) is a value.</summary>
 		public void Add(Enum field, TzSQLOperator op, Enum otherField)
 		{
-			Add(new TzCriteriaItem(field, op, null, false, otherField));
+			if (otherField != null && !(otherField is TzCriteriaFilter) && TzAttributProvider.GetSetupTable(otherField.GetType()) == null)
+				Add(field, op, (object)otherField);
+			else
+				Add(new TzCriteriaItem(field, op, null, false, otherField));
 		}
 
 		/// <summary>The operator that joins the next condition or group.</summary>

@@ -453,6 +453,12 @@ namespace IxtaVik
 			List<Enum> columns = Distinct(plain).ToList();
 			// Every member of the filter: all columns of the table, as the table has them.
 			bool all = allColumns && tableInfo.FilterType != null && Enum.GetValues(tableInfo.FilterType).Cast<Enum>().All(f => selFlt.Contains(f));
+			// Grouped, a select gives its groups and what it sums or counts (SQL Server takes no other column).
+			if (grpFlt.Any())
+			{
+				all = false;
+				columns.RemoveAll(f => !grpFlt.Contains(f) && !sumFlt.Contains(f) && !countFlt.Contains(f));
+			}
 			if (all)
 				columns.RemoveAll(f => IsOwnColumn(tableInfo, f));
 			List<string> items = new List<string>();

@@ -223,15 +223,16 @@ namespace IxtaVik
 			foreach (Enum field in filter)
 			{
 				string name = TzField.Get(field).Name;
-				if (table.Columns.Contains(name) && !names.Contains(name))
+				// A field no row has set is a column of its type without values.
+				if (!names.Contains(name))
 				{
 					names.Add(name);
-					result.Columns.Add(name, table.Columns[name].DataType);
+					result.Columns.Add(name, table.Columns.Contains(name) ? table.Columns[name].DataType : TzField.Get(field).Type);
 				}
 			}
 			foreach (DataRow row in table.Rows)
 				if (row.RowState != DataRowState.Deleted)
-					result.Rows.Add(names.Select(n => row[n]).ToArray());
+					result.Rows.Add(names.Select(n => row.Table.Columns.Contains(n) ? row[n] : DBNull.Value).ToArray());
 			return result;
 		}
 

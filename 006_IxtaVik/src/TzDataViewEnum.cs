@@ -79,7 +79,6 @@ namespace IxtaVik
 		LANGUAGE = Language,
 		LanguageDataView,
 		LanguageReport,
-		NotReversed,
 		NumberRangeReport,
 		NumbersDataView,
 		NumRange,
@@ -116,6 +115,7 @@ namespace IxtaVik
 		atTransaction = PostingDataView,
 		// The postings' view of the cost-centre statement (TzCostCenterStatementReport).
 		LongStatement = PostingDataView,
+		NotReversed = PostingDataView,
 		ReceivablesESRPayments,
 		ReceivablesManualPayments,
 		ReceivablesManualPaymentsDVM,

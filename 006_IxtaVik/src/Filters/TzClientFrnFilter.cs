@@ -43,6 +43,7 @@ namespace IxtaVik
 		DBname = dbID,
 		dbName = dbID,
 		ServerName = dbID,
+		mandantName = dbID,
 		DBLOGIN,
 		DBPASS,
 		DBSIZE,
@@ -83,8 +84,6 @@ namespace IxtaVik
 		[TzField("LOGINS_Info8", TzFieldType.String)]
 		LOGINS_Info8,
 		LOGSIZE,
-		[TzField("mandantName", TzFieldType.String)]
-		mandantName,
 		PermReportFI,
 		PermReportPurchase,
 		PermReportSales,

@@ -98,8 +98,6 @@ namespace IxtaVik
 		DebitorPersonReference,
 		[TzField("DebtorFID", TzFieldType.Integer1m)]
 		DebtorFID,
-		[TzField("DeletedFlag", TzFieldType.False)]
-		DeletedFlag,
 		[TzField("DocDate", TzFieldType.SqlDateMin)]
 		DocDate,
 		[TzField("DocumentDate", TzFieldType.SqlDateMin)]
@@ -169,6 +167,7 @@ namespace IxtaVik
 		isDeleted = IsDeleted,
 		// The import marks a replaced invoice deleted by this name.
 		ceIsTempID = IsDeleted,
+		DeletedFlag = IsDeleted,
 		[TzField("IsDocVoid", TzFieldType.Integer0)]
 		IsDocVoid,
 		[TzField("IsOpeningEntry", TzFieldType.False)]

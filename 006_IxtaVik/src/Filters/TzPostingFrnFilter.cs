@@ -29,6 +29,8 @@ namespace IxtaVik
 		[TzField("AccountPersonRoleFID", TzFieldType.Integer1m)]
 		AccountPersonRoleFID,
 		AccountShortName,
+		// The type of the posting's account (the reversal of the year's balance sheet postings: 1 and 2).
+		[TzReference("accountTo", TzPostingFilter.AccountFID, TzAccountFilter.AccTypeFID)]
 		accountTo,
 		ACCOUNTTYPE,
 		AccountTypeFID,
@@ -66,7 +68,7 @@ namespace IxtaVik
 		clientFID = ClientFID,
 		// The client of the postings a client's export takes.
 		SourceID = ClientFID,
-		ClientID,
+		ClientID = ClientFID,
 		ClientNum,
 		ClientOTRNumberingFID,
 		ClientReferenceName,
@@ -93,6 +95,8 @@ namespace IxtaVik
 		CounterAccountCode,
 		CounterAccountName,
 		CounterAccountName2,
+		// When the posting's transaction was added (the similar texts, newest first).
+		[TzReference("Created", TzPostingFilter.TransactionFID, TzTransactionFilter.DateOfAddition)]
 		Created,
 		CreationDate,
 		creationDate = CreationDate,
@@ -262,6 +266,7 @@ namespace IxtaVik
 		IsDebitTransaction,
 		[TzReference("IsDeleted", TzPostingFilter.TransactionFID, TzTransactionFilter.IsDeleted)]
 		IsDeleted,
+		[TzField("isExportCostCtr", TzFieldType.False)]
 		isExportCostCtr,
 		IsExportPst,
 		IsForeign,
@@ -419,8 +424,10 @@ namespace IxtaVik
 		transactionDate = TransactionDate,
 		transactionDescr,
 		transactionFID,
+		// The type of the posting's transaction (SelectSimilarText reads it as transactionTypeFID).
+		[TzReference("transactionTypeFID", TzPostingFilter.TransactionFID, TzTransactionFilter.TransactionTypeFID)]
 		TransactionType,
-		TransactionTypeFID,
+		TransactionTypeFID = TransactionType,
 		transPeriodFID,
 		txAccountFID,
 		txAlkFrn,

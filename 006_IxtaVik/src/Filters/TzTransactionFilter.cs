@@ -24,7 +24,6 @@ namespace IxtaVik
 		Creator,
 		[TzField("DateOfAddition", TzFieldType.DateTime)]
 		DateOfAddition,
-		DeletedFlag,
 		[TzField("DocDate", TzFieldType.Date)]
 		DocDate,
 		docDate = DocDate,
@@ -79,6 +78,7 @@ namespace IxtaVik
 		[TzField("IsDeleted", TzFieldType.False)]
 		IsDeleted,
 		isDeleted = IsDeleted,
+		DeletedFlag = IsDeleted,
 		[TzField("IsEntryDeleted", TzFieldType.False)]
 		IsEntryDeleted,
 		IsLocked,

@@ -3,13 +3,13 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.Transaction, true)]
 	public enum TzTransactionFrnFilter
 	{
-		Client,
 		[TzReference("ClientFID", TzTransactionFilter.FiscalYearFID, TzFiscalYearFilter.ClientFID)]
 		ClientFID,
 		clientFID = ClientFID,
 		ClientID = ClientFID,
 		// The client of the transactions a client's export takes.
 		ID = ClientFID,
+		Client = ClientFID,
 		CreditAccount,
 		[TzField("CurrencyRateFID", TzFieldType.Integer1m)]
 		CurrencyRateFID,

@@ -351,5 +351,81 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new[] { 150m, 150m }, groups.Select(g => g.Balance).ToArray());
             }, true);
         }
+
+        /// <summary>
+        /// On a client with its chart, bookings and invoices (Books.Ledger): a transaction template saved with its record
+        /// (OnSaveTemplate) is listed and read back with it, and deleted; a booking saved by SaveTransactions is listed; the
+        /// cash sale's postings given a new text (SaveMassChangedTransactions) are found by its beginning (SelectSimilarText);
+        /// the deleted booking and the sale replaced by its change are counted for the user's client (PrepareCommitDeleteTransaction) and, committed
+        /// (CommitDeleteTransaction), no more; the valuation reads the year's number range and finds no foreign currency
+        /// posting to mend. Refused: a booking is no offer, invoice or stock transaction to clone (TzTransactionTypeWrong), the
+        /// year's balance sheet postings not yet reversed are of several dates (GetReversedTransaction: MixFailed), a
+        /// transaction by a VAT report the client has not (eOnATReportNotFound).
+        /// </summary>
+        [Fact]
+        public void TemplatesAndTransactionsOfTheLedger()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Ledger(manager, clientDB, 2026);
+                Func<TzCommand, DataTable[], DataSet> send = (cmd, tables) => Receivables.Books.Send(manager, cmd, tables);
+                DataTable template = Input("Template", "templateID", Guid.Empty, "transactionTypeFID", (int)TzTransactionType.GlAccount, "code", "RENT", "description", "Monthly rent");
+                Guid templateID = (Guid)send(TzCommand.OnSaveTemplate, new[] { template, Input("TemplateRecord", "sessionIndex", 0, "orderID", 1, "controlID", 5, "controlValue", "1000", "actionID", 0) })
+                    .Tables["Template"].Rows[0]["templateID"];
+                DataSet listed = send(TzCommand.OnGetTemplateList, new[] { Input("Template", "transactionTypeFID", (int)TzTransactionType.GlAccount) });
+                Assert.Equal(("RENT", "1000"), ((string)listed.Tables["Template"].Rows.Cast<DataRow>().Single()["code"], (string)listed.Tables["TemplateRecord"].Rows.Cast<DataRow>().Single()["controlValue"]));
+                DataSet read = send(TzCommand.OnGetTemplate, new[] { Input("Template", "templateID", templateID) });
+                Assert.Equal(("Monthly rent", templateID), ((string)read.Tables["Template"].Rows[0]["description"], (Guid)read.Tables["TemplateRecord"].Rows[0]["templateFID"]));
+                send(TzCommand.OnDeleteTemplate, new[] { Input("Template", "templateID", templateID) });
+                Assert.Empty(send(TzCommand.OnGetTemplateList, new[] { Input("Template", "transactionTypeFID", (int)TzTransactionType.None) }).Tables["Template"].Rows);
+
+                FenvaVikAPI.Transaction booking = Booking(new DateTime(2026, 7, 1), new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = 20m, FcAmount = 20m },
+                    new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Revenue, Amount = 20m, FcAmount = 20m });
+                booking.ID = Guid.NewGuid();
+                foreach (FenvaVikAPI.Posting posting in booking.Postings)
+                    posting.TransactionFID = booking.ID;
+                send(TzCommand.SaveTransactions, new[] { Table(booking), Table(booking.Postings.ToArray()) });
+                Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
+                Assert.Equal(40m, manager.Transactions.Single(t => t.DocDate == booking.DocDate).Postings.Sum(p => p.Amount));
+                FenvaVikAPI.Transaction sale = manager.Transactions.Single(t => t.TransactionTypeFID == (int)TzTransactionType.GlAccount && t.DocDate != booking.DocDate);
+                foreach (FenvaVikAPI.Posting posting in sale.Postings)
+                    posting.Text = "Cash sale";
+                send(TzCommand.SaveMassChangedTransactions, new[] { Table(sale), Table(sale.Postings.ToArray()) });
+                Assert.Equal(new[] { 92.85m, 100m }, send(TzCommand.SelectSimilarText, new[] { Input("Posting", "text", "Cash", "transactionTypeFID", (int)TzTransactionType.GlAccount) })
+                    .Tables["Posting"].Rows.Cast<DataRow>().Select(r => (decimal)r["Amount"]).OrderBy(a => a));
+
+                Func<object> deleted = () => send(TzCommand.PrepareCommitDeleteTransaction, new[] { Input("Settings", "dateFrom", new DateTime(2026, 1, 1), "dateUntil", new DateTime(2026, 12, 31)) })
+                    .Tables["TzSettingsDel"].Rows.Cast<DataRow>().Single(r => (Guid)r["Guid"] == manager.Client.GUID)["count"];
+                Assert.Equal("2", deleted());
+                send(TzCommand.CommitDeleteTransaction, new[] { Input("Settings", "dateFrom", new DateTime(2026, 1, 1), "dateUntil", new DateTime(2026, 12, 31), "clientGUID", manager.Client.GUID) });
+                Assert.Equal(DBNull.Value, deleted());
+
+                Assert.Equal("Documents", send(TzCommand.GetValuationData, new DataTable[0]).Tables["NumRange"].Rows[0]["description"]);
+                Assert.Empty(send(TzCommand.GetWrongValuationPostings, new DataTable[0]).Tables["Posting"].Rows);
+                Func<TzCommand, DataTable, TzCommandError> refused = (cmd, table) =>
+                {
+                    using (TzQuery query = new TzQuery(cmd))
+                    {
+                        if (table != null)
+                            query.DS.Tables.Add(table);
+                        using (TzQuery reply = manager.ProcessQuery(query, false))
+                            return reply.Result;
+                    }
+                };
+                Assert.Equal(TzCommandError.TzTransactionTypeWrong, refused(TzCommand.CloneTransaction, Input("Transaction", "transactionID", sale.ID, "transactionTypeFID", sale.TransactionTypeFID)));
+                Assert.Equal(TzCommandError.MixFailed, refused(TzCommand.GetReversedTransaction, null));
+                Assert.Equal(TzCommandError.eOnATReportNotFound, refused(TzCommand.CreateTransactionByReport, Input("Settings", "reportID", Guid.NewGuid(), "transactionTypeFID", 2, "transactionEditorTypeFID", -1)));
+            });
+        }
+
+        /// <summary>The rows' table, as the client class sends them.</summary>
+        private static DataTable Table(params TzDataRow[] rows)
+        {
+            DataTable table = rows[0].ExportToDataTable().Clone();
+            foreach (TzDataRow row in rows)
+                row.ExportToDataRow(table);
+            return table;
+        }
     }
 }

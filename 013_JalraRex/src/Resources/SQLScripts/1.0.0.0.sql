@@ -2363,14 +2363,12 @@ GO
 
 IF OBJECT_ID(N'Template') IS NULL
 CREATE TABLE [Template] (
-	[TemplateID] INT IDENTITY(1,1) PRIMARY KEY,
+	[templateID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[Description] NVARCHAR(255) NULL,
-	[Fkey_Client] NVARCHAR(255) NULL,
+	[description] NVARCHAR(255) NULL,
 	[IsDefault] BIT NOT NULL DEFAULT 0,
-	[Name] NVARCHAR(255) NULL,
+	[code] NVARCHAR(255) NULL,
 	[TemplateGroupFID] INT NULL,
-	[Text] NVARCHAR(MAX) NULL,
 	[TransactionTypeFID] INT NULL
 )
 GO
@@ -2391,10 +2389,13 @@ GO
 IF OBJECT_ID(N'TemplateRecord') IS NULL
 CREATE TABLE [TemplateRecord] (
 	[TemplateRecordID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Fkey_Template] NVARCHAR(255) NULL,
+	[templateFID] UNIQUEIDENTIFIER NULL,
 	[Name] NVARCHAR(255) NULL,
-	[TemplateFID] UNIQUEIDENTIFIER NULL,
-	[TemplateGUID] UNIQUEIDENTIFIER NULL
+	[sessionIndex] INT NULL,
+	[orderID] INT NULL,
+	[controlID] INT NULL,
+	[controlValue] NVARCHAR(255) NULL,
+	[actionID] INT NULL
 )
 GO
 
