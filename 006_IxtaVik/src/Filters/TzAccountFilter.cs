@@ -15,6 +15,8 @@ namespace IxtaVik
 		tz_ID = AccountID,
 		AccountFID = AccountID,
 		accountFID = AccountID,
+		// The accounts GetAccountBalanceCF selects by it to read their IDs (accountID).
+		AccountTypeID = AccountID,
 		Aac,
 		accName,
 		AccountGroupFID,
@@ -26,9 +28,9 @@ namespace IxtaVik
 		AccountTypeFID = AccTypeFID,
 		accountTypeFID = AccTypeFID,
 		AccTypeID = AccTypeFID,
-		AccountTypeID = AccTypeFID,
 		tz_Type = AccTypeFID,
 		accountClassFID = AccTypeFID,
+		FiscalPeriodTypeID = AccTypeFID,
 		accSubDescr,
 		actID,
 		All,
@@ -50,7 +52,6 @@ namespace IxtaVik
 		DebitOB,
 		ExternAccountNumber,
 		FID,
-		FiscalPeriodTypeID,
 		FiscalStartingBal,
 		[TzField("FiscalYearStartingBalance", TzFieldType.Decimal0)]
 		FiscalYearStartingBalance,

@@ -419,6 +419,53 @@ namespace Obbenix.Tests.JalraRex
             });
         }
 
+        /// <summary>
+        /// On a client with its chart, bookings and invoices (Books.Ledger): the balance sheet accounts' balances from April
+        /// with what was carried into it (GetAccountBalanceCF: the bank 1177.00, 100.00 of it before April), the bank's up to
+        /// March (GetAccountCustomBalance: 100.00); the stored balances need no recalculation (RecalculateCOABalances). The
+        /// chart grid's default columns (CreateDefaultCOAGridColumn: the year's balance, the last year's carried forward, a
+        /// formula) reordered (SetCOAGridColumnOrder: the formula first), the formula given (UpdateCOAGridColumnsOrder), a
+        /// column added after them (AddCOAGridColumn) and the first deleted (DeleteCOAGridColumn) are read back in their new
+        /// order (GetCOAGridColumn). A bank link without an entry is refused (SetBankLink: eNoObjects).
+        /// </summary>
+        [Fact]
+        public void AccountBalancesAndTheChartGridsColumns()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Ledger(manager, clientDB, 2026);
+                Func<TzCommand, DataTable[], DataSet> send = (cmd, tables) => Receivables.Books.Send(manager, cmd, tables);
+                DataTable balances = send(TzCommand.GetAccountBalanceCF, new[] { Input("Settings", "date", new DateTime(2026, 4, 1)) }).Tables["Account"];
+                Assert.Equal(new[] { "1020", "1100", "1170", "2000", "2200" }, balances.Rows.Cast<DataRow>().Select(r => (string)r["Code"]).OrderBy(c => c));
+                DataRow bank = balances.Rows.Cast<DataRow>().Single(r => (string)r["Code"] == "1020");
+                Assert.Equal((1177m, 100m), ((decimal)bank["balance"], (decimal)bank["balanceCF"]));
+                Assert.Equal(100m, send(TzCommand.GetAccountCustomBalance, new[] { Input("Account", "accountID", Receivables.Books.Bank, "date", new DateTime(2026, 3, 31)) }).Tables["Account"].Rows[0]["balance"]);
+                Assert.False((bool)send(TzCommand.RecalculateCOABalances, new DataTable[0]).Tables["Result"].Rows[0]["changed"]);
+
+                send(TzCommand.CreateDefaultCOAGridColumn, new DataTable[0]);
+                Func<int, DataRow> column = id => send(TzCommand.GetCOAGridColumn, new[] { Input("COAGridColumn", "ID", id) }).Tables["COAGridColumn"].Rows[0];
+                Assert.Equal((2, true, "<.<.<-1"), ((int)column(2)["Position"], (bool)column(2)["BalCarriedFwd"], (string)column(2)["jokerDateFrom"]));
+                send(TzCommand.SetCOAGridColumnOrder, new[] { Input("COAGridColumn", "ID", 3, "Position", 1) });
+                send(TzCommand.UpdateCOAGridColumnsOrder, new[] { Input("COAGridColumn", "ID", 3, "Position", 1, "ItemNo", "", "coaGridColumnID", 3, "columnOrder", 1, "value", "[1]+[2]") });
+                TzDataRow added = new TzDataRow(TzTable.COAGridColumn);
+                added[TzCOAGridColumnFilter.Name].Value = "Budget";
+                added[TzCOAGridColumnFilter.columnType].Value = (int)TzAmountReportColumnType.Account;
+                added[TzCOAGridColumnFilter.DateFrom].Value = new DateTime(2026, 1, 1);
+                added[TzCOAGridColumnFilter.DateUntil].Value = new DateTime(2026, 12, 31);
+                send(TzCommand.AddCOAGridColumn, new[] { added.ExportToDataTable() });
+                send(TzCommand.DeleteCOAGridColumn, new[] { Input("COAGridColumn", "ID", 1) });
+                Assert.Equal(new[] { "1 [1]+[2]", "2 ", "3 Budget" }, new[] { 3, 2, 4 }.Select(column).Select(c => c["Position"] + " " + c["ItemNo"] + c["Name"]));
+
+                using (TzQuery query = new TzQuery(TzCommand.SetBankLink))
+                {
+                    query.DS.Tables.Add(Input("BankLink", "transactionFID", Guid.NewGuid(), "entryID", ""));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                        Assert.Equal(TzCommandError.eNoObjects, reply.Result);
+                }
+            });
+        }
+
         /// <summary>The rows' table, as the client class sends them.</summary>
         private static DataTable Table(params TzDataRow[] rows)
         {
