@@ -58,6 +58,7 @@ namespace IxtaVik
         [TzDescription("Free Number of party to which invoice is linked", TzRequieredState.optional)]
         [TzValidationField]
         freePartyNum,
+        PartyFreeNum = freePartyNum,
 
         /// <summary>
         /// The target is in TzPartyFrnFilter, so this reads a column the party side itself exposes
@@ -665,7 +666,6 @@ namespace IxtaVik
         PartyDetailPaymentTermsText,
         PartyFID,
         partyFID = PartyFID,
-        PartyFreeNum,
         PartyFreeNumber,
         PartyIBAN,
         PartyID,

@@ -14,6 +14,8 @@ namespace IxtaVik
 		BankName,
 		BankPersonFID,
 		BankPersonName,
+		// The currency of the bank account's ledger account (ParseESR credits the slips' invoices of it).
+		[TzReference("currencyFID", TzBankAccountFilter.AccountFID, TzAccountFilter.CurrencyFID)]
 		CurrencyFID,
 		GiroParticipantNumber,
 		HBCIPublicKey,

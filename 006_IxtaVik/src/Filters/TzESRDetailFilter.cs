@@ -5,9 +5,12 @@ namespace IxtaVik
 	{
 		[TzField("ESRDetailID", TzFieldType.Integer1m)]
 		ID,
-		AllFilters,
+		// The settings' every column (SaveESRDetail selects them by it and updates all but it).
+		All,
+		AllFilters = All,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
-		ClientID,
+		ClientID = ClientFID,
 		[TzField("InvoiceNumIndex", TzFieldType.Integer0)]
 		InvoiceNumIndex,
 		[TzField("InvoiceNumLength", TzFieldType.Integer0)]

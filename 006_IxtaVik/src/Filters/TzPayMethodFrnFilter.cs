@@ -30,6 +30,7 @@ namespace IxtaVik
 		[TzReference("CurrencyCode", TzPayMethodFilter.AccountFID, TzAccountFrnFilter.CurrencyCode)]
 		CurrencyCode,
 		currencyCode = CurrencyCode,
+		[TzReference("CurrencyFID", TzPayMethodFilter.AccountFID, TzAccountFilter.CurrencyFID)]
 		CurrencyFID,
 		currencyFID = CurrencyFID,
 		[TzReference("currencyUnit", TzPayMethodFilter.AccountFID, TzAccountFilter.currencyUnit)]

@@ -38,6 +38,8 @@ namespace IxtaVik
 		[TzField("HasValidatedTransaction", TzFieldType.False)]
 		HasValidatedTransaction,
 		InvoiceReference,
+		// The payment is confirmed when its booking is (the transaction's isPosted, as TzTransactionFilter.IsConfirmed).
+		[TzReference("IsConfirmed", TzPaymentFilter.TransactionFID, TzTransactionFilter.isPosted)]
 		IsConfirmed,
 		IsDocVoid,
 		IsDraft,

@@ -11,6 +11,10 @@ namespace IxtaVik
 		PaymentID = PaymentRunID,
 		PaymentFID = PaymentRunID,
 		Pk0 = PaymentRunID,
+		Fk1 = PaymentRunID,
+		Transaction = PaymentRunID,
+		TransactionFID = PaymentRunID,
+		transactionID = PaymentRunID,
 		[TzField("BankAccountFID", TzFieldType.Integer1m)]
 		BankAccountFID,
 		// The payment saves the run's bank account (PreparePayment's retBankAccountFID) under its number.
@@ -20,21 +24,21 @@ namespace IxtaVik
 		PaymentOrderDetailID,
 		Date,
 		FID,
-		Fk1,
 		HasForeignCurrency,
 		HasValuta,
 		IsCancled,
 		IsDispatched,
+		[TzField("IsFileCreated", TzFieldType.False)]
 		IsFileCreated,
+		[TzField("IsPrinted", TzFieldType.False)]
 		IsPrinted,
+		[TzField("IsSent", TzFieldType.False)]
 		IsSent,
 		NumberRangeFID,
 		[TzField("PaymentMethod", TzFieldType.Integer1m)]
 		PaymentMethod,
 		PaymentRunDate,
-		SentDate,
-		Transaction,
-		TransactionFID,
-		transactionID
+		[TzField("SentDate", TzFieldType.DateTime)]
+		SentDate
 	}
 }

@@ -67,5 +67,50 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal(TzCommandError.NoDataFound, Books.Send(manager, TzCommand.StandingOrderGet, (Action<DataSet>)null, new TzDataRow(TzTable.StandingOrder) { ID = (int)listed["ID"] }));
             });
         }
+
+        /// <summary>
+        /// On the client of Books.Ledger: its creditors' payment run, not confirmed, is listed (PaymentGetList) and marked
+        /// printed, its file created and sent on 2026-04-03 (SetIsPrinted, SetIsFileCreated, SetIsSent); the confirmed payments
+        /// list the debtor's manual payment of 1077.00. With the client's slip settings (SaveESRDetail: party number at 10,
+        /// invoice number at 16 of the reference) a slip file's credit of 538.50 on the open invoice's reference is read as
+        /// its payment (ParseESR). Settings with neither number are refused (FAILESRINV08).
+        /// </summary>
+        [Fact]
+        public void PaymentRunFlagsAndSlipFile()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                Books.Ledger(manager, clientDB, 2026);
+                Func<TzPaymentTransactionType, TzPersonRole, bool, DataRow[]> list = (type, role, confirmed) => Books.Send(manager, TzCommand.PaymentGetList, Books.Table("Payment",
+                    new object[] { "paymentTransactionTypeFID", typeof(int), "personRoleFID", typeof(int), "isConfirmed", typeof(bool) }, new object[] { (int)type, (int)role, confirmed }))
+                    .Tables["Payment"].Rows.Cast<DataRow>().ToArray();
+                Guid run = (Guid)list(TzPaymentTransactionType.PaymentRun, TzPersonRole.Creditor, false).Single()["PaymentID"];
+                DataTable runs = Books.Table("PaymentRun", new object[] { "paymentID", typeof(Guid), "sentDate", typeof(DateTime) }, new object[] { run, new DateTime(2026, 4, 3) });
+                foreach (TzCommand flag in new[] { TzCommand.SetIsPrinted, TzCommand.SetIsFileCreated, TzCommand.SetIsSent })
+                    Books.Send(manager, flag, runs.Copy());
+                Assert.Equal(1, Books.Scalar(clientDB, "SELECT COUNT(*) FROM PaymentRun WHERE IsPrinted = 1 AND IsFileCreated = 1 AND IsSent = 1"));
+                Assert.Equal(new DateTime(2026, 4, 3), Books.Scalar(clientDB, "SELECT SentDate FROM PaymentRun"));
+                Assert.Equal(1077m, list(TzPaymentTransactionType.All, TzPersonRole.All, true).Single()["Amount"]);
+
+                Func<int, int, DataTable> settings = (partyLength, invoiceLength) => Books.Table("ESRDetail", new object[] { "partyNumIndex", typeof(int), "partyNumLength", typeof(int), "invoiceNumIndex", typeof(int),
+                    "invoiceNumLength", typeof(int), "useReferenceNumber", typeof(bool), "useInvoiceFreeNumber", typeof(bool), "usePartyFreeNumber", typeof(bool), "discountToleranceAmount", typeof(decimal),
+                    "writeOffToleranceAmount", typeof(decimal), "trimPartyFreeNumber", typeof(bool), "trimInvoiceFreeNumber", typeof(bool) },
+                    new object[] { 10, partyLength, 16, invoiceLength, true, false, false, 0m, 0m, false, false });
+                Books.Send(manager, TzCommand.SaveESRDetail, settings(6, 10));
+                Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));
+                string credit = "002" + "010000456" + "210000000003139471430009017" + "0000053850" + new string('0', 22) + "260405" + new string('0', 23);
+                DataRow detail = Books.Send(manager, TzCommand.ParseESR, Books.Table("PaymentOrder", new object[] { "orderString", typeof(string), "bankAccountFID", typeof(int) }, new object[] { credit, 1 }))
+                    .Tables["PaymentDetail"].Rows.Cast<DataRow>().Single();
+                Assert.Equal((manager.Invoices.Single().ID, 538.5m), ((Guid)detail["invoiceFID"], (decimal)detail["toPay"]));
+
+                using (var query = new TzQuery(TzCommand.SaveESRDetail))
+                {
+                    query.DS.Tables.Add(settings(0, 0));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                        Assert.Equal(TzCommandError.FAILESRINV08, reply.Result);
+                }
+            });
+        }
     }
 }

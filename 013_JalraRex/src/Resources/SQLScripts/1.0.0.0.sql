@@ -1073,7 +1073,6 @@ IF OBJECT_ID(N'ESRDetail') IS NULL
 CREATE TABLE [ESRDetail] (
 	[ESRDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[InvoiceNumIndex] INT NULL,
 	[InvoiceNumLength] INT NULL,
 	[PartyNumIndex] INT NULL,
@@ -1771,7 +1770,6 @@ CREATE TABLE [PaymentRun] (
 	[BankAccountFID] INT NULL,
 	[Date] DATETIME NULL,
 	[FID] INT NULL,
-	[Fk1] NVARCHAR(255) NULL,
 	[HasForeignCurrency] BIT NOT NULL DEFAULT 0,
 	[HasValuta] BIT NOT NULL DEFAULT 0,
 	[IsCancled] BIT NOT NULL DEFAULT 0,
@@ -1783,10 +1781,7 @@ CREATE TABLE [PaymentRun] (
 	[PaymentMethod] INT NULL,
 	[PaymentRunDate] DATETIME NULL,
 	[PaymentRunNumber] NVARCHAR(255) NULL,
-	[SentDate] DATETIME NULL,
-	[Transaction] NVARCHAR(255) NULL,
-	[TransactionFID] UNIQUEIDENTIFIER NULL,
-	[transactionID] INT NULL
+	[SentDate] DATETIME NULL
 )
 GO
 
