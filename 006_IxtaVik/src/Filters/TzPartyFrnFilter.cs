@@ -44,10 +44,16 @@ namespace IxtaVik
 		ISDEBITOR,
 		IsDefault,
 		IsEmployee,
+		[TzField("isHaveBuyingBranch", TzFieldType.False)]
 		IsHaveBuyingBranch,
+		// Whether the party has a creditor or a debtor (the course of business, the party reports read isHaveCreditor/isHaveDebtor).
+		[TzField("isHaveCreditor", TzFieldType.False)]
+		[TzReference("isHaveCreditor", "CAST(CASE WHEN EXISTS (SELECT 1 FROM [Creditor] c WHERE c.[PartyFID] = <?>) THEN 1 ELSE 0 END AS bit)", TzPartyFilter.PartyID, TzPartyFilter.PartyID)]
 		IsHaveCreditor,
-		IsHaveDebitor,
+		[TzField("isHaveDebtor", TzFieldType.False)]
+		[TzReference("isHaveDebtor", "CAST(CASE WHEN EXISTS (SELECT 1 FROM [Debtor] d WHERE d.[PartyFID] = <?>) THEN 1 ELSE 0 END AS bit)", TzPartyFilter.PartyID, TzPartyFilter.PartyID)]
 		IsHaveDebtor,
+		IsHaveDebitor = IsHaveDebtor,
 		LanguageCode,
 		languageFID,
 		Other,

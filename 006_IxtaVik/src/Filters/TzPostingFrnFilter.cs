@@ -358,7 +358,9 @@ namespace IxtaVik
 		PersonNo,
 		PersonNotDistinct,
 		PersonRole,
+		// The person role of the posting's invoice (a payment's posting is on the invoice it pays).
 		[TzField("PersonRoleFID", TzFieldType.Integer1m)]
+		[TzReference("PersonRoleFID", TzPostingFilter.InvoiceFID, TzInvoiceFilter.PersonRoleFID)]
 		PersonRoleFID,
 		PersonRoleID,
 		PosPartyFID,
@@ -420,6 +422,7 @@ namespace IxtaVik
 		Text,
 		TEXT = Text,
 		TitlePst,
+		[TzReference("TransactionDate", TzPostingFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		TransactionDate,
 		transactionDate = TransactionDate,
 		transactionDescr,

@@ -166,5 +166,41 @@ namespace Obbenix.Tests.Receivables
                 }
             });
         }
+
+        /// <summary>
+        /// On the client of Books.Ledger: its debtor invoices are listed with their open state (GetInvoiceList: 1 paid,
+        /// 2 open) and for a payment (GetPaymentInvoiceList); the course of business gives Muster AG's debtor turnover of the
+        /// year, 1615.50 of two invoices (GetCourseOfBusiness); the paid invoice's last payment is the manual payment's
+        /// booking (GetLastPayment), the open one has none (cINVOICE_NO_PAYMENT_FOUND); no invoice's amounts need a
+        /// recalculation (SelectRecalculationInvoices, SelectDuplicateRecalculationInvoices).
+        /// </summary>
+        [Fact]
+        public void InvoiceListsCourseOfBusinessAndLastPayment()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                Books.Ledger(manager, clientDB, 2026);
+                DataTable debtors = Books.Table("InvoiceFilter", new object[] { "personRoleFID", typeof(int) }, new object[] { (int)TzPersonRole.Debtor });
+                Assert.Equal(new[] { "1 False", "2 True" }, Books.Send(manager, TzCommand.GetInvoiceList, debtors.Copy()).Tables["Invoice"].Rows.Cast<DataRow>()
+                    .Select(r => r["InvoiceNum"] + " " + r["IsOpen"]).OrderBy(r => r));
+                Assert.Equal(2, Books.Send(manager, TzCommand.GetPaymentInvoiceList, debtors.Copy()).Tables["Invoice"].Rows.Count);
+                DataRow party = Books.Send(manager, TzCommand.GetCourseOfBusiness, Books.Table("Invoice", new object[] { "personRoleFID", typeof(int) }, new object[] { (int)TzPersonRole.Debtor }))
+                    .Tables["Party"].Rows.Cast<DataRow>().Single();
+                Assert.Equal((1615.5m, 2), ((decimal)party["turnoverCY"], (int)party["invoiceCountCY"]));
+                Assert.Equal(TzCommandError.OK, manager.LoadInvoices());
+                Assert.Equal(TzCommandError.OK, manager.LoadManualPayments(true));
+                Func<decimal, DataTable> invoice = amount => Books.Table("Invoice", new object[] { "InvoiceID", typeof(Guid) }, new object[] { manager.Invoices.Single(i => i.TotalAmount == amount).ID });
+                Assert.Equal(manager.ManualPayments.Single().ID, Books.Send(manager, TzCommand.GetLastPayment, invoice(1077m)).Tables["Transaction"].Rows[0]["TransactionID"]);
+                using (var query = new TzQuery(TzCommand.GetLastPayment))
+                {
+                    query.DS.Tables.Add(invoice(538.5m));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                        Assert.Equal(TzCommandError.cINVOICE_NO_PAYMENT_FOUND, reply.Result);
+                }
+                Assert.Empty(Books.Send(manager, TzCommand.SelectRecalculationInvoices, new DataTable[0]).Tables["Invoice"].Rows);
+                Assert.Empty(Books.Send(manager, TzCommand.SelectDuplicateRecalculationInvoices, new DataTable[0]).Tables["Invoice"].Rows);
+            });
+        }
     }
 }
