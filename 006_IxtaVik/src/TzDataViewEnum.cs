@@ -40,6 +40,7 @@ namespace IxtaVik
 		ReceivablesInvoice = DATAVIEW_INVOICE_RECEIVABLES,
 		cDV_INVOICE = DATAVIEW_INVOICE_RECEIVABLES,
 		InvoiceDebtor = DATAVIEW_INVOICE_RECEIVABLES,
+		[TzDataViewType(typeof(TzPartyDataView))]
 		DATAVIEW_PARTY,
 		DATAVIEW_PARTY_CREDITOR,
 		DATAVIEW_PARTY_DEBTOR,
@@ -89,7 +90,7 @@ namespace IxtaVik
 		PartnerDataView,
 		PartnerReport,
 		Party,
-		Party3ValueLists,
+		Party3ValueLists = Party,
 		PartyAll,
 		PARTYCREDITORSCURRENCY,
 		PARTYDEBTORS,

@@ -11,6 +11,7 @@ namespace IxtaVik
 		PartyFID = PartyID,
 		partyFID = PartyID,
 		address1,
+		Street = address1,
 		address2,
 		Childs,
 		[TzField("City", TzFieldType.String)]
@@ -85,7 +86,6 @@ namespace IxtaVik
 		Salutation,
 		shortName,
 		ceShortName = shortName,
-		Street,
 		Telephone,
 		TicketPrinter,
 		[TzField("tz_ClientFID", TzFieldType.Integer1m)]

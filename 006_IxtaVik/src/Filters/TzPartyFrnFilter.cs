@@ -17,6 +17,7 @@ namespace IxtaVik
 		creditorCreditLine,
 		creditorFreeCode,
 		CreditorIsDefault,
+		[TzField("CreditorIsEmployee", TzFieldType.False)]
 		CreditorIsEmployee,
 		CreditorNoDefaultVAT,
 		creditorNoPaymentRun,
@@ -43,6 +44,8 @@ namespace IxtaVik
 		ISDEACTIVATED,
 		ISDEBITOR,
 		IsDefault,
+		// No party is an employee here (the parties for an invoice leave employees out).
+		[TzField("IsEmployee", TzFieldType.False)]
 		IsEmployee,
 		[TzField("isHaveBuyingBranch", TzFieldType.False)]
 		IsHaveBuyingBranch,

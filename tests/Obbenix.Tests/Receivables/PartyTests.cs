@@ -1,3 +1,5 @@
+using System;
+using System.Data;
 using System.Linq;
 using FenvaVikAPI;
 using IxtaVik;
@@ -45,6 +47,45 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal("Muster AG", manager.Parties.Single().Name);
 
                 Assert.Equal(TzCommandError.CheckInput_ColumnStringSymbols, manager.SaveParty(new Party { Name = " " }));
+            });
+        }
+
+        /// <summary>
+        /// On the client of Books.Ledger: Muster AG's product ART-1 booked on 4000 is saved (PartyProductSave), listed
+        /// (PartyProductGetList) and deleted (PartyProductDelete); the parties' list (GetParties, its default view) gives
+        /// Muster AG as debtor and creditor, the parties for a creditor invoice (GetExtParties) and the party's information
+        /// (SelectPartyInfo) its address. Parties for an invoice without settings are refused (ParamIn).
+        /// </summary>
+        [Fact]
+        public void PartyProductsListsAndInformation()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                Books.Ledger(manager, clientDB, 2026);
+                Assert.Equal(TzCommandError.OK, manager.LoadParties());
+                int party = manager.Parties.Single().ID;
+                var product = new TzDataRow(TzTable.PartyProduct);
+                product[TzPartyProductFilter.PartyFID].Value = party;
+                product[TzPartyProductFilter.Pos].Value = 1;
+                product[TzPartyProductFilter.ProductCode].Value = "ART-1";
+                product[TzPartyProductFilter.AccountFID].Value = Books.Expense;
+                Books.Send(manager, TzCommand.PartyProductSave, product.ExportToDataTable());
+                Func<DataTable> byParty = () => Books.Table("Party", new object[] { "PartyID", typeof(int) }, new object[] { party });
+                DataRow listed = Books.Send(manager, TzCommand.PartyProductGetList, byParty()).Tables["PartyProduct"].Rows.Cast<DataRow>().Single();
+                Assert.Equal(("ART-1", Books.Expense), ((string)listed["ProductCode"], (int)listed["AccountFID"]));
+                Books.Send(manager, TzCommand.PartyProductDelete, Books.Table("PartyProduct", new object[] { "PartyProductID", typeof(int) }, new object[] { listed["PartyProductID"] }));
+                Assert.Empty(Books.Send(manager, TzCommand.PartyProductGetList, byParty()).Tables["PartyProduct"].Rows);
+
+                DataRow parties = Books.Send(manager, TzCommand.GetParties, new DataTable[0]).Tables["Party"].Rows.Cast<DataRow>().Single();
+                Assert.Equal(("Muster AG", true, true), ((string)parties["Name"], (bool)parties["isHaveDebtor"], (bool)parties["isHaveCreditor"]));
+                DataRow forInvoice = Books.Send(manager, TzCommand.GetExtParties, Books.Table("Settings", new object[] { "personRoleFID", typeof(int), "withPayMethods", typeof(bool) },
+                    new object[] { (int)TzPersonRole.Creditor, false })).Tables["Party"].Rows.Cast<DataRow>().Single();
+                Assert.Equal("Seestrasse 1, 8000 Zurich", forInvoice["address1"] + ", " + forInvoice["Zip"] + " " + forInvoice["City"]);
+                Assert.Equal("Seestrasse 1", Books.Send(manager, TzCommand.SelectPartyInfo, byParty()).Tables["Party"].Rows[0]["address1"]);
+                using (var query = new TzQuery(TzCommand.GetExtParties))
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                    Assert.Equal(TzCommandError.ParamIn, reply.Result);
             });
         }
     }

@@ -1644,7 +1644,6 @@ CREATE TABLE [Party] (
 	[Remarks] NVARCHAR(255) NULL,
 	[Salutation] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL,
-	[Street] NVARCHAR(255) NULL,
 	[Telephone] NVARCHAR(255) NULL,
 	[TicketPrinter] NVARCHAR(255) NULL,
 	[tz_ClientFID] INT NULL,
@@ -1663,7 +1662,7 @@ CREATE TABLE [PartyProduct] (
 	[PartyProductID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
 	[PartyFID] INT NULL,
-	[Pos] NVARCHAR(255) NULL,
+	[Pos] INT NULL,
 	[ProductCode] NVARCHAR(255) NULL
 )
 GO
