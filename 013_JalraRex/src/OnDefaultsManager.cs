@@ -16,7 +16,7 @@ namespace JalraRex
 
 			IxtaVik.TzDataTable dtDefault = null;
 
-			TZ_DBM.Table = IxtaVik.TzTable.Client;
+			TZ_DBM.Table = IxtaVik.TzTable.IsDefault;
 
 			TZ_DBM.SelFlt = TZ_DBM.SelFlt.All;
 
@@ -120,16 +120,16 @@ namespace JalraRex
 
 		internal static IxtaVik.TzCommandError SaveDefaults(TzNetClient TZ_CI)
 		{
-			IxtaVik.TzCommandError TZ_CE = TzDataManager.CheckInputValues(TZ_CI, TzTable.Client, 1, new TzFilter(typeof(TzIsDefaultFilter)).All ^ TzIsDefaultFilter.ClientGUID);
+			IxtaVik.TzCommandError TZ_CE = TzDataManager.CheckInputValues(TZ_CI, TzTable.IsDefault, 1, new TzFilter(typeof(TzIsDefaultFilter)).All ^ TzIsDefaultFilter.ClientGUID);
 			if(TZ_CE != TzCommandError.Ok)
 			{
 				return TZ_CE;
 			}
 
-			DataTable TZ_Table = TZ_CI.GetDataTableIn(TzTable.Client);
+			DataTable TZ_Table = TZ_CI.GetDataTableIn(TzTable.IsDefault);
 
 			IxtaVik.TzDBManager TZ_DBM = new TzDBManager(TZ_CI, false);
-			TZ_DBM.Table = TzTable.Client;
+			TZ_DBM.Table = TzTable.IsDefault;
 			TZ_DBM.UpdFlt = TZ_DBM.UpdFlt.All;
 			TZ_DBM.UpdFlt = TZ_DBM.UpdFlt ^ TzIsDefaultFilter.ClientGUID ^ TzIsDefaultFilter.ExcludedSettings;
 			TZ_DBM.DataRow.Import(TZ_Table.Rows[0]);

@@ -1,12 +1,19 @@
 namespace IxtaVik
 {
+	/// <summary>
+	/// An auto text of a client (OnAutoText; the transaction editor's texts, OnAT.9): found, deleted and copied by its
+	/// GUID, kept for the client the handlers name as ClientGUID and ClientFID alike (its ID).
+	/// </summary>
 	[TzSetupTable(TzTable.AutoText)]
 	public enum TzAutoTextFilter
 	{
-		[TzField("AutoTextID", TzFieldType.Integer1m)]
-		ID,
+		[TzField("AutoTextID", TzFieldType.Guid)]
+		GUID,
+		ID = GUID,
+		[TzField("ClientFID", TzFieldType.Integer1m)]
 		ClientFID,
-		ClientGUID,
-		GUID
+		ClientGUID = ClientFID,
+		[TzField("Text", TzFieldType.String)]
+		Text
 	}
 }

@@ -34,7 +34,7 @@ namespace IxtaVik
 		ClientNo = ClientFID,
 		// The payment reads the client's defaults by CompanyID, the session's client.
 		CompanyID = ClientFID,
-		ClientGUID,
+		ClientGUID = ClientFID,
 		CltID,
 		COAFID,
 		CounterPostingAccFID,

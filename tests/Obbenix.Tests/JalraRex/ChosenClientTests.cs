@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Linq;
 using IxtaVik;
 using JalraRex;
@@ -92,6 +93,54 @@ namespace Obbenix.Tests.JalraRex
                     Assert.Equal(TzCommandError.tzNoClientForThisUser, first.LoadParties());
                     Assert.Equal(Guid.Empty, new TzSQLHelper(null).UserService.GetUser("rest", false, true).currClientGUID);
                     Assert.True(next.Login2(address, "rest", "pw", out message), message);
+                }
+            });
+        }
+
+        /// <summary>
+        /// On the client of Books.Ledger: a default text of the slip payments saved (DefaultTextSave) is read back
+        /// (DefaultTextGet); an auto text saved (AutoTextSave) is listed (AutoTextGetList), copied to the client Neu AG made
+        /// from it (AutoTextCopyTo) and deleted (AutoTextDelete); the defaults copied from Neu AG (CopyDefaults) are saved
+        /// with another purchase account (SaveDefaults). A default text longer than 64 characters is refused.
+        /// </summary>
+        [Fact]
+        public void DefaultTextsAutoTextsAndDefaults()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Ledger(manager, clientDB, 2026);
+                Func<TzCommand, DataTable[], DataSet> send = (cmd, tables) => Receivables.Books.Send(manager, cmd, tables);
+                Func<string, DataTable> defaultText = text => LedgerTests.Input("DefaultText", "jokerTypeFID", (int)TzJokerType.ESR, "textIndex", 1, "text", text);
+                send(TzCommand.DefaultTextSave, new[] { defaultText("Slip payment") });
+                Assert.Equal("Slip payment", send(TzCommand.DefaultTextGet, new DataTable[0]).Tables["DefaultText"].Rows.Cast<DataRow>().Single()["Text"]);
+
+                TzDataRow autoText = new TzDataRow(TzTable.AutoText);
+                autoText[TzAutoTextFilter.Text].Value = "Rent for [month]";
+                send(TzCommand.AutoTextSave, new[] { autoText.ExportToDataTable() });
+                DataRow listed = send(TzCommand.AutoTextGetList, new DataTable[0]).Tables["AutoText"].Rows.Cast<DataRow>().Single();
+                Assert.Equal("Rent for [month]", listed["Text"]);
+                Receivables.Books.MakeClient(manager, clientDB, clientDB);
+                TzDataRow neu = new TzSQLHelper(null).ClientCache.Clients.Single(c => c[TzClientFilter.Name].StringTrimValue == "Neu AG");
+                send(TzCommand.AutoTextCopyTo, new[] { LedgerTests.Input("Client", "GUID", neu[TzClientFilter.GUID].GuidValue) });
+                Assert.Equal("Rent for [month]", Receivables.Books.Scalar(clientDB, "SELECT Text FROM AutoText WHERE ClientFID = " + neu.ID));
+                send(TzCommand.AutoTextDelete, new[] { LedgerTests.Input("AutoText", "AutoTextID", listed["AutoTextID"]) });
+                Assert.Empty(send(TzCommand.AutoTextGetList, new DataTable[0]).Tables["AutoText"].Rows);
+
+                TzDataRow defaults = new TzDataRow(TzTable.IsDefault);
+                defaults.Import(send(TzCommand.CopyDefaults, new[] { LedgerTests.Input("DefaultsSettings", "sourceClientGuid", neu[TzClientFilter.GUID].GuidValue) }).Tables["IsDefault"].Rows[0]);
+                defaults[TzIsDefaultFilter.IsDefaultPurchaseAccountFID].Value = Receivables.Books.Revenue;
+                DataTable saved = defaults.ExportToDataTable();
+                foreach (DataColumn column in saved.Columns.Cast<DataColumn>().Where(c => saved.Rows[0].IsNull(c) && c.DataType != typeof(string)))
+                    saved.Rows[0][column] = column.DataType == typeof(DateTime) ? (object)new DateTime(2026, 1, 1) : Activator.CreateInstance(column.DataType);
+                send(TzCommand.SaveDefaults, new[] { saved });
+                Assert.Equal(Receivables.Books.Revenue, Receivables.Books.Scalar(clientDB, "SELECT IsDefaultPurchaseAccountFID FROM IsDefault WHERE ClientFID = " + manager.Client.ID));
+
+                using (TzQuery query = new TzQuery(TzCommand.DefaultTextSave))
+                {
+                    query.DS.Tables.Add(defaultText(new string('x', 65)));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                        Assert.Equal(TzCommandError.TopIS_ColumnDataTooLong, reply.Result);
                 }
             });
         }
