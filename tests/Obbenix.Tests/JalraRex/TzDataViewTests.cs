@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using IxtaVik;
+using Obbenix.Tests.SqlServerStandIn;
 using Xunit;
 
 namespace Obbenix.Tests.JalraRex
@@ -73,6 +74,39 @@ namespace Obbenix.Tests.JalraRex
             Assert.Equal(TzReminderFilter.reminderDate, order.Items.Single().Key);
             Assert.Equal(new object[] { "1", "3" }, criteria.Items.Select(i => i.Value));
             Assert.False(back[TzReminderDataView.reminderLevel].SelectField.IsVisible);
+        }
+
+        /// <summary>
+        /// On the client of Books.Ledger the user's reminder view "Level 2" with its criterion (level 2) is saved
+        /// (DBDataViewOnSave), listed among the reminder views and read back with its criterion (GetDataView), its rows
+        /// exported into the client (DBDataViewExport) and deleted (DBDataViewOnDelete); a view command without its view
+        /// is refused (TopIS_TableNotFound).
+        /// </summary>
+        [Fact]
+        public void UserViewSavedReadExportedAndDeleted()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Ledger(manager, clientDB, 2026);
+                Func<Guid, DataTable> view = id => LedgerTests.Input("DataView", "dataViewID", id, "dataViewEnumFID", (int)TzDataViewEnum.Reminder, "name", "Level 2", "topValue", 0, "comment", "",
+                    "isDefault", false, "state", (int)TzDataViewState.New, "useImmediate", false);
+                Func<TzDVActionEnum, DataTable> info = action => LedgerTests.Input("DataViewInfo", "action", (int)action, "mode", (int)TzDataViewMode.Data);
+                Func<TzCommand, DataTable[], DataSet> send = (cmd, tables) => Receivables.Books.Send(manager, cmd, tables);
+                Guid id = (Guid)send(TzCommand.DBDataViewOnSave, new[] { view(Guid.Empty), info(TzDVActionEnum.Save), LedgerTests.Input("CriteriaField", "itemFID", (int)TzReminderDataView.reminderLevel,
+                    "singleValue", "2", "firstValue", "", "lastValue", "", "isEqual", true, "isEmpty", false, "isInverted", false) }).Tables["DataView"].Rows[0]["dataViewID"];
+                Func<string[]> views = () => send(TzCommand.GetDataView, new[] { LedgerTests.Input("DataView", "dataViewEnumFID", (int)TzDataViewEnum.Reminder) })
+                    .Tables["DataViewList"].Rows.Cast<DataRow>().Select(r => (string)r["name"]).ToArray();
+                Assert.Contains("Level 2", views());
+                DataSet read = send(TzCommand.GetDataView, new[] { view(id), info(TzDVActionEnum.ChangeView) });
+                Assert.Equal("2", read.Tables["CriteriaField"].Rows.Cast<DataRow>().Single(r => (int)r["itemFID"] == (int)TzReminderDataView.reminderLevel)["singleValue"]);
+                send(TzCommand.DBDataViewExport, new[] { view(id), LedgerTests.Input("ImportSettings", "GUID", manager.Client.GUID, "ignoreFilter", "", "action", 0, "checkExportedDS", false, "docHandlingKind", 0) });
+                send(TzCommand.DBDataViewOnDelete, new[] { view(id), info(TzDVActionEnum.Delete) });
+                Assert.DoesNotContain("Level 2", views());
+                using (TzQuery query = new TzQuery(TzCommand.DBDataViewOnSave))
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                    Assert.Equal(TzCommandError.TopIS_TableNotFound, reply.Result);
+            });
         }
     }
 }
