@@ -10,16 +10,15 @@ namespace IxtaVik
 		[TzField("locLanguageFID", TzFieldType.Integer1m)]
 		locLanguageFID,
 		FID = locLanguageFID,
-		[TzField("StringComment", TzFieldType.String)]
-		StringComment,
-		[TzField("StringContent", TzFieldType.String)]
-		StringContent,
-		[TzField("StringID", TzFieldType.Integer1m)]
-		StringID,
-		stringID = StringID,
+		// A string's text and its tooltip, which the localization tree's editor writes as StringContent and StringComment.
+		[TzField("tooltip", TzFieldType.String)]
+		tooltip,
+		StringComment = tooltip,
 		[TzField("text", TzFieldType.String)]
 		text,
-		[TzField("tooltip", TzFieldType.String)]
-		tooltip
+		StringContent = text,
+		[TzField("StringID", TzFieldType.Integer1m)]
+		StringID,
+		stringID = StringID
 	}
 }

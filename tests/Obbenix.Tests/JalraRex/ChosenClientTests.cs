@@ -144,5 +144,42 @@ namespace Obbenix.Tests.JalraRex
                 }
             });
         }
+
+        /// <summary>
+        /// On the client of Books.Ledger a string of the English texts (UpdateLocalizationString) goes into a new language
+        /// "Deutsch" made from English (SaveLocalizationLanguage); the language exported (ExportLocalizationLanguage),
+        /// deleted (DeleteLocalizationLanguage) and imported again from its file (ImportLocalizationLanguage) is listed
+        /// with the string and, chosen as the user's (SetLocalizationLanguage), gives its texts (GetLocalizationLanguage).
+        /// English is not deleted (CannotDeleteEnglishLoc).
+        /// </summary>
+        [Fact]
+        public void LocalizationLanguageExportedAndImportedAgain()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Ledger(manager, clientDB, 2026);
+                Func<TzCommand, DataTable, DataSet> send = (cmd, table) => Receivables.Books.Send(manager, cmd, table == null ? new DataTable[0] : new[] { table });
+                send(TzCommand.UpdateLocalizationString, LedgerTests.Input("Localization", "StringID", 500001, "text", "Invoice", "tooltip", "An invoice"));
+                int german = (int)send(TzCommand.SaveLocalizationLanguage, LedgerTests.Input("Global", "locLanguageFID", -1, "name", "Deutsch", "version", "1.0", "templateLocLanguageFID", 1))
+                    .Tables["LocLanguage"].Rows[0]["locLanguageID"];
+                byte[] file = (byte[])send(TzCommand.ExportLocalizationLanguage, LedgerTests.Input("Global", "locLanguageID", german)).Tables["Global"].Rows[0]["locLanguage"];
+                Func<DataSet, string[]> languages = ds => ds.Tables["LocLanguage"].Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(n => n).ToArray();
+                send(TzCommand.DeleteLocalizationLanguage, LedgerTests.Input("Global", "locLanguageID", german));
+                Assert.Equal(new[] { "English" }, languages(send(TzCommand.GetLocalizationLanguage, null)));
+                DataSet imported = send(TzCommand.ImportLocalizationLanguage, LedgerTests.Input("Global", "locLanguage", file));
+                Assert.Equal(new[] { "Deutsch", "English" }, languages(imported));
+                german = (int)imported.Tables["LocLanguage"].Rows.Cast<DataRow>().Single(r => (string)r["Name"] == "Deutsch")["locLanguageID"];
+                send(TzCommand.SetLocalizationLanguage, LedgerTests.Input("Global", "currLocLanguageFID", german));
+                DataRow text = send(TzCommand.GetLocalizationLanguage, null).Tables["Localization"].Rows.Cast<DataRow>().Single();
+                Assert.Equal((german, "Invoice"), ((int)text["locLanguageFID"], (string)text["text"]));
+                using (TzQuery query = new TzQuery(TzCommand.DeleteLocalizationLanguage))
+                {
+                    query.DS.Tables.Add(LedgerTests.Input("Global", "locLanguageID", 1));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                        Assert.Equal(TzCommandError.CannotDeleteEnglishLoc, reply.Result);
+                }
+            });
+        }
     }
 }

@@ -616,13 +616,13 @@ namespace Obbenix.Tests.JalraRex
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 DataSet answer;
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.UpdateLocalizationString, out answer, Row("Localization", "StringID", 510024, "StringContent", "In use", "StringComment", "")));
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.UpdateLocalizationString, out answer, Row("Localization", "StringID", 510024, "StringContent", "Client in use", "StringComment", "deletion")));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.UpdateLocalizationString, out answer, Row("Localization", "StringID", 510024, "text", "In use", "tooltip", "")));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.UpdateLocalizationString, out answer, Row("Localization", "StringID", 510024, "text", "Client in use", "tooltip", "deletion")));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetLocalizationStrings, out answer));
                 DataRow text = answer.Tables["Localization"].Rows.Cast<DataRow>().Single();
                 Assert.Equal(510024, text["StringID"]);
-                Assert.Equal("Client in use", text["StringContent"]);
-                Assert.Equal("deletion", text["StringComment"]);
+                Assert.Equal("Client in use", text["text"]);
+                Assert.Equal("deletion", text["tooltip"]);
             });
         }
 

@@ -273,8 +273,6 @@ CREATE TABLE [Localization] (
 	[localizationID] UNIQUEIDENTIFIER PRIMARY KEY,
 	[LangID] INT NULL,
 	[locLanguageFID] INT NULL,
-	[StringComment] NVARCHAR(255) NULL,
-	[StringContent] NVARCHAR(255) NULL,
 	[StringID] INT NULL,
 	[text] NVARCHAR(MAX) NULL,
 	[tooltip] NVARCHAR(255) NULL
