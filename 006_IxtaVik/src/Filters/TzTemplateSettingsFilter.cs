@@ -3,6 +3,7 @@ namespace IxtaVik
 	[TzSetupTable(TzTable.TemplateSettings)]
 	public enum TzTemplateSettingsFilter
 	{
+		[TzField("ID", TzFieldType.Guid)]
 		ID,
 		body,
 		[TzField("ClientFID", TzFieldType.Integer1m)]

@@ -67,5 +67,40 @@ namespace Obbenix.Tests.Receivables
                     xml.Descendants().Where(e => e.Name.LocalName == "CdtTrfTxInf").Select(t => Books.Path(t, "PmtId", "EndToEndId")).OrderBy(x => x).ToArray());
             });
         }
+
+        /// <summary>
+        /// On the client of Books.Ledger a bank connection saved (SaveBankConnectionSettings) is listed and read by its GUID
+        /// (GetBankConnectionSettings) and deleted (DeleteBankConnectionSettings); the client's machine key hash saved
+        /// (EncryptionSettingsSaveHash) is read back (EncryptionSettingsGetHash); the encrypted settings tables are read
+        /// (GetSettingsTables), and a settings row without its key is refused (SaveSettingsTables: RecordIDNotAssigned).
+        /// </summary>
+        [Fact]
+        public void BankConnectionAndEncryptionSettings()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                Books.Ledger(manager, clientDB, 2026);
+                var connection = new TzDataRow(TzTable.BankConnectionSettings);
+                connection[TzBankConnectionSettingsFilter.name].Value = "PostFinance SFTP";
+                connection[TzBankConnectionSettingsFilter.Server].Value = "sftp.example";
+                Books.Send(manager, TzCommand.SaveBankConnectionSettings, connection.ExportToDataTable());
+                Guid id = (Guid)Books.Send(manager, TzCommand.GetBankConnectionSettings, new DataTable[0]).Tables["BankConnectionSettings"].Rows.Cast<DataRow>().Single()["BankConnectionSettingsID"];
+                DataTable byID = Books.Table("BankConnectionSettings", new object[] { "BankConnectionSettingsID", typeof(Guid) }, new object[] { id });
+                Assert.Equal("sftp.example", Books.Send(manager, TzCommand.GetBankConnectionSettings, byID.Copy()).Tables["BankConnectionSettings"].Rows[0]["Server"]);
+                Books.Send(manager, TzCommand.DeleteBankConnectionSettings, byID.Copy());
+                Assert.Empty(Books.Send(manager, TzCommand.GetBankConnectionSettings, new DataTable[0]).Tables["BankConnectionSettings"].Rows);
+
+                Books.Send(manager, TzCommand.EncryptionSettingsSaveHash, Books.Table("Client", new object[] { "MachineKeyHash", typeof(string) }, new object[] { "abc123" }));
+                Assert.Equal("abc123", Books.Send(manager, TzCommand.EncryptionSettingsGetHash, new DataTable[0]).Tables["Client"].Rows[0]["MachineKeyHash"]);
+                Assert.True(Books.Send(manager, TzCommand.GetSettingsTables, new DataTable[0]).Tables.Contains("TemplateSettings"));
+                using (var query = new TzQuery(TzCommand.SaveSettingsTables))
+                {
+                    query.DS.Tables.Add(Books.Table("TemplateSettings", new object[] { "ID", typeof(Guid), "SettingsValue", typeof(string) }, new object[] { Guid.Empty, "x" }));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                        Assert.Equal(TzCommandError.RecordIDNotAssigned, reply.Result);
+                }
+            });
+        }
     }
 }
