@@ -17,6 +17,8 @@ namespace IxtaVik
 		accountFID = AccountID,
 		// The starting balance's reads and writes (TzResultManager) find the account by it.
 		FID = AccountID,
+		// The accounts GetAccountBalanceCF selects by it to read their IDs (accountID).
+		AccountTypeID = AccountID,
 		Aac,
 		accName,
 		AccountGroupFID,
@@ -28,11 +30,11 @@ namespace IxtaVik
 		AccountTypeFID = AccTypeFID,
 		accountTypeFID = AccTypeFID,
 		AccTypeID = AccTypeFID,
-		AccountTypeID = AccTypeFID,
 		tz_Type = AccTypeFID,
 		accountClassFID = AccTypeFID,
 		// The result account check and the starting balance split read the kind as Type.
 		Type = AccTypeFID,
+		FiscalPeriodTypeID = AccTypeFID,
 		accSubDescr,
 		actID,
 		All,
@@ -53,7 +55,6 @@ namespace IxtaVik
 		ceCurrencyFID = CurrencyFID,
 		DebitOB,
 		ExternAccountNumber,
-		FiscalPeriodTypeID,
 		FiscalStartingBal,
 		[TzField("FiscalYearStartingBalance", TzFieldType.Decimal0)]
 		FiscalYearStartingBalance,

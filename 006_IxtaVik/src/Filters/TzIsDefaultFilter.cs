@@ -36,7 +36,7 @@ namespace IxtaVik
 		CompanyID = ClientFID,
 		// The chart reports read the client's defaults by COAFID, the session's client.
 		COAFID = ClientFID,
-		ClientGUID,
+		ClientGUID = ClientFID,
 		CltID,
 		CounterPostingAccFID,
 		CountfolioDeferredAccFID,

@@ -16,6 +16,7 @@ namespace IxtaVik
 		FID = PartyID,
 		address1,
 		pfAddress = address1,
+		Street = address1,
 		address2,
 		Childs,
 		[TzField("City", TzFieldType.String)]
@@ -84,7 +85,6 @@ namespace IxtaVik
 		pfTitle = Salutation,
 		shortName,
 		ceShortName = shortName,
-		Street,
 		Telephone,
 		TicketPrinter,
 		[TzField("tz_ClientFID", TzFieldType.Integer1m)]

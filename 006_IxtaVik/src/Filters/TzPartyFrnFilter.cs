@@ -17,6 +17,7 @@ namespace IxtaVik
 		creditorCreditLine,
 		creditorFreeCode,
 		CreditorIsDefault,
+		[TzField("CreditorIsEmployee", TzFieldType.False)]
 		CreditorIsEmployee,
 		CreditorNoDefaultVAT,
 		creditorNoPaymentRun,
@@ -37,7 +38,10 @@ namespace IxtaVik
 		Freight,
 		iban,
 		IsDefault,
+		// No party is an employee here (the parties for an invoice leave employees out).
+		[TzField("IsEmployee", TzFieldType.False)]
 		IsEmployee,
+		[TzField("isHaveBuyingBranch", TzFieldType.False)]
 		IsHaveBuyingBranch,
 		// Whether the party has a debtor (a creditor): a row of the Debtor (Creditor) table.
 		[TzReference("isHaveDebtor", "CAST(CASE WHEN EXISTS (SELECT 1 FROM [Debtor] d WHERE d.[PartyFID] = <?>) THEN 1 ELSE 0 END AS bit)", TzPartyFilter.PartyID, TzPartyFilter.PartyID)]

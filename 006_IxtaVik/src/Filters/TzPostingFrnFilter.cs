@@ -34,6 +34,8 @@ namespace IxtaVik
 		[TzField("AccountPersonRoleFID", TzFieldType.Integer1m)]
 		AccountPersonRoleFID,
 		AccountShortName,
+		// The type of the posting's account (the reversal of the year's balance sheet postings: 1 and 2).
+		[TzReference("accountTo", TzPostingFilter.AccountFID, TzAccountFilter.AccTypeFID)]
 		accountTo,
 		// The person role of the posting's invoice (the party statements compare it with debtor or creditor).
 		[TzReference("ACCOUNTTYPE", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.PersonRoleFID)]
@@ -101,6 +103,8 @@ namespace IxtaVik
 		CounterAccountCode,
 		CounterAccountName,
 		CounterAccountName2,
+		// When the posting's transaction was added (the similar texts, newest first).
+		[TzReference("Created", TzPostingFilter.TransactionFID, TzTransactionFilter.DateOfAddition)]
 		Created,
 		CreationDate,
 		creationDate = CreationDate,
@@ -281,6 +285,7 @@ namespace IxtaVik
 		IsDebitTransaction,
 		[TzReference("IsDeleted", TzPostingFilter.TransactionFID, TzTransactionFilter.IsDeleted)]
 		IsDeleted,
+		[TzField("isExportCostCtr", TzFieldType.False)]
 		isExportCostCtr,
 		IsExportPst,
 		IsForeign,
@@ -372,7 +377,9 @@ namespace IxtaVik
 		PersonNo,
 		PersonNotDistinct,
 		PersonRole,
+		// The person role of the posting's invoice (a payment's posting is on the invoice it pays).
 		[TzField("PersonRoleFID", TzFieldType.Integer1m)]
+		[TzReference("PersonRoleFID", TzPostingFilter.InvoiceFID, TzInvoiceFilter.PersonRoleFID)]
 		PersonRoleFID,
 		PersonRoleID,
 		PosPartyFID,
@@ -432,14 +439,15 @@ namespace IxtaVik
 		Text,
 		TEXT = Text,
 		TitlePst,
+		[TzReference("TransactionDate", TzPostingFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		TransactionDate,
 		transactionDate = TransactionDate,
 		transactionDescr,
 		transactionFID,
+		// The type of the posting's transaction (SelectSimilarText reads it as transactionTypeFID).
+		[TzReference("transactionTypeFID", TzPostingFilter.TransactionFID, TzTransactionFilter.TransactionTypeFID)]
 		TransactionType,
-		// The type of the posting's transaction.
-		[TzReference("TransactionTypeFID", TzPostingFilter.TransactionFID, TzTransactionFilter.TransactionTypeFID)]
-		TransactionTypeFID,
+		TransactionTypeFID = TransactionType,
 		transPeriodFID,
 		txAccountFID,
 		txAlkFrn,

@@ -282,8 +282,6 @@ CREATE TABLE [Localization] (
 	[localizationID] UNIQUEIDENTIFIER PRIMARY KEY,
 	[LangID] INT NULL,
 	[locLanguageFID] INT NULL,
-	[StringComment] NVARCHAR(255) NULL,
-	[StringContent] NVARCHAR(255) NULL,
 	[StringID] INT NULL,
 	[text] NVARCHAR(MAX) NULL,
 	[tooltip] NVARCHAR(255) NULL
@@ -476,10 +474,9 @@ GO
 
 IF OBJECT_ID(N'AutoText') IS NULL
 CREATE TABLE [AutoText] (
-	[AutoTextID] INT IDENTITY(1,1) PRIMARY KEY,
+	[AutoTextID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[ClientGUID] UNIQUEIDENTIFIER NULL,
-	[GUID] UNIQUEIDENTIFIER NULL
+	[Text] NVARCHAR(MAX) NULL
 )
 GO
 
@@ -570,10 +567,8 @@ GO
 
 IF OBJECT_ID(N'BankConnectionSettings') IS NULL
 CREATE TABLE [BankConnectionSettings] (
-	[Id] INT IDENTITY(1,1) PRIMARY KEY,
-	[Client] NVARCHAR(255) NULL,
-	[ClientGUID] UNIQUEIDENTIFIER NULL,
-	[GUID] UNIQUEIDENTIFIER NULL,
+	[BankConnectionSettingsID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+	[ClientFID] INT NULL,
 	[name] NVARCHAR(255) NULL,
 	[Server] NVARCHAR(255) NULL
 )
@@ -647,27 +642,17 @@ CREATE TABLE [COAGridColumn] (
 	[BalCarriedFwd] BIT NOT NULL DEFAULT 0,
 	[BudgetScenarioFID] INT NULL,
 	[ClientFID] INT NULL,
-	[clientId] INT NULL,
 	[COAGridColTypeFID] INT NULL,
 	[coaTreeViewFId] INT NULL,
-	[columnOrder] INT NULL,
-	[columnType] NVARCHAR(255) NULL,
 	[DateFrom] DATETIME NULL,
-	[dateTo] DATETIME NULL,
 	[DateUntil] DATETIME NULL,
 	[fiscalYearId] INT NULL,
 	[formatString] NVARCHAR(255) NULL,
-	[formula] NVARCHAR(MAX) NULL,
 	[ID_COAGridColumnBaseColID] INT NULL,
-	[ID_COAGridColumnClientID] INT NULL,
-	[ID_COAGridColumnColumnType] NVARCHAR(255) NULL,
 	[ID_COAGridColumnFromID] INT NULL,
 	[ID_COAGridColumnFromIDString] NVARCHAR(255) NULL,
-	[ID_COAGridColumnID] INT NULL,
 	[ID_COAGridColumnRepColID] INT NULL,
 	[ID_COAGridColumnSeparatorColumn] BIT NOT NULL DEFAULT 0,
-	[ID_COAGridColumnSortOrder] INT NULL,
-	[isCFColumn] BIT NOT NULL DEFAULT 0,
 	[isCFIColumn] BIT NOT NULL DEFAULT 0,
 	[isPercentage] BIT NOT NULL DEFAULT 0,
 	[ItemNo] NVARCHAR(255) NULL,
@@ -678,7 +663,6 @@ CREATE TABLE [COAGridColumn] (
 	[Position] INT NULL,
 	[PrevYearBudget] BIT NOT NULL DEFAULT 0,
 	[PrintText] NVARCHAR(255) NULL,
-	[rowId] INT NULL,
 	[Text] NVARCHAR(MAX) NULL
 )
 GO
@@ -1056,7 +1040,6 @@ IF OBJECT_ID(N'ESRDetail') IS NULL
 CREATE TABLE [ESRDetail] (
 	[ESRDetailID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[InvoiceNumIndex] INT NULL,
 	[InvoiceNumLength] INT NULL,
 	[PartyNumIndex] INT NULL,
@@ -1624,7 +1607,6 @@ CREATE TABLE [Party] (
 	[Remarks] NVARCHAR(255) NULL,
 	[Salutation] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL,
-	[Street] NVARCHAR(255) NULL,
 	[Telephone] NVARCHAR(255) NULL,
 	[TicketPrinter] NVARCHAR(255) NULL,
 	[tz_ClientFID] INT NULL,
@@ -1643,7 +1625,7 @@ CREATE TABLE [PartyProduct] (
 	[PartyProductID] INT IDENTITY(1,1) PRIMARY KEY,
 	[AccountFID] INT NULL,
 	[PartyFID] INT NULL,
-	[Pos] NVARCHAR(255) NULL,
+	[Pos] INT NULL,
 	[ProductCode] NVARCHAR(255) NULL
 )
 GO
@@ -1746,7 +1728,6 @@ CREATE TABLE [PaymentRun] (
 	[BankAccountFID] INT NULL,
 	[Date] DATETIME NULL,
 	[FID] INT NULL,
-	[Fk1] NVARCHAR(255) NULL,
 	[HasForeignCurrency] BIT NOT NULL DEFAULT 0,
 	[HasValuta] BIT NOT NULL DEFAULT 0,
 	[IsCancled] BIT NOT NULL DEFAULT 0,
@@ -1758,10 +1739,7 @@ CREATE TABLE [PaymentRun] (
 	[PaymentMethod] INT NULL,
 	[PaymentRunDate] DATETIME NULL,
 	[PaymentRunNumber] NVARCHAR(255) NULL,
-	[SentDate] DATETIME NULL,
-	[Transaction] NVARCHAR(255) NULL,
-	[TransactionFID] UNIQUEIDENTIFIER NULL,
-	[transactionID] INT NULL
+	[SentDate] DATETIME NULL
 )
 GO
 
@@ -2308,22 +2286,24 @@ GO
 IF OBJECT_ID(N'StandingOrder') IS NULL
 CREATE TABLE [StandingOrder] (
 	[ID] INT IDENTITY(1,1) PRIMARY KEY,
-	[ClientID] INT NULL,
+	[ClientFID] INT NULL,
 	[IsDebit] BIT NOT NULL DEFAULT 0,
-	[StartDate] DATETIME NULL
+	[StartDate] DATETIME NULL,
+	[Name] NVARCHAR(255) NULL,
+	[Amount] DECIMAL(19,4) NULL,
+	[Periodicity] INT NULL,
+	[Recurrence] INT NULL
 )
 GO
 
 IF OBJECT_ID(N'Template') IS NULL
 CREATE TABLE [Template] (
-	[TemplateID] INT IDENTITY(1,1) PRIMARY KEY,
+	[templateID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[Description] NVARCHAR(255) NULL,
-	[Fkey_Client] NVARCHAR(255) NULL,
+	[description] NVARCHAR(255) NULL,
 	[IsDefault] BIT NOT NULL DEFAULT 0,
-	[Name] NVARCHAR(255) NULL,
+	[code] NVARCHAR(255) NULL,
 	[TemplateGroupFID] INT NULL,
-	[Text] NVARCHAR(MAX) NULL,
 	[TransactionTypeFID] INT NULL
 )
 GO
@@ -2344,10 +2324,13 @@ GO
 IF OBJECT_ID(N'TemplateRecord') IS NULL
 CREATE TABLE [TemplateRecord] (
 	[TemplateRecordID] INT IDENTITY(1,1) PRIMARY KEY,
-	[Fkey_Template] NVARCHAR(255) NULL,
+	[templateFID] UNIQUEIDENTIFIER NULL,
 	[Name] NVARCHAR(255) NULL,
-	[TemplateFID] UNIQUEIDENTIFIER NULL,
-	[TemplateGUID] UNIQUEIDENTIFIER NULL
+	[sessionIndex] INT NULL,
+	[orderID] INT NULL,
+	[controlID] INT NULL,
+	[controlValue] NVARCHAR(255) NULL,
+	[actionID] INT NULL
 )
 GO
 
