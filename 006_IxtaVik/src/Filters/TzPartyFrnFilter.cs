@@ -44,11 +44,13 @@ namespace IxtaVik
 		[TzField("isHaveBuyingBranch", TzFieldType.False)]
 		IsHaveBuyingBranch,
 		// Whether the party has a debtor (a creditor): a row of the Debtor (Creditor) table.
+		[TzField("isHaveDebtor", TzFieldType.False)]
 		[TzReference("isHaveDebtor", "CAST(CASE WHEN EXISTS (SELECT 1 FROM [Debtor] d WHERE d.[PartyFID] = <?>) THEN 1 ELSE 0 END AS bit)", TzPartyFilter.PartyID, TzPartyFilter.PartyID)]
 		IsHaveDebtor,
 		IsHaveDebitor = IsHaveDebtor,
 		ISDEBITOR = IsHaveDebtor,
 		ffIsDebtor = IsHaveDebtor,
+		[TzField("isHaveCreditor", TzFieldType.False)]
 		[TzReference("isHaveCreditor", "CAST(CASE WHEN EXISTS (SELECT 1 FROM [Creditor] c WHERE c.[PartyFID] = <?>) THEN 1 ELSE 0 END AS bit)", TzPartyFilter.PartyID, TzPartyFilter.PartyID)]
 		IsHaveCreditor,
 		ISCREDITOR = IsHaveCreditor,

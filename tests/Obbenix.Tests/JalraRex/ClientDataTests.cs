@@ -668,23 +668,23 @@ namespace Obbenix.Tests.JalraRex
                     item[TzLocTreeItemFilter.RangeMinID].Value = 1;
                     item[TzLocTreeItemFilter.RangeMaxID].Value = predecessor == 0 ? 1000 : 2000;
                     item[TzLocTreeItemFilter.Name].Value = name;
-                    DataTable[] input = { item.ExportToDataTable(), Row("Localization", "StringContent", name, "StringComment", "") };
+                    DataTable[] input = { item.ExportToDataTable(), Row("Localization", "text", name, "tooltip", "") };
                     Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewLocTreeItem, out answer, stringID == -1 ? input.Take(1).ToArray() : input));
                     return Convert.ToInt32(answer.Tables["LocTreeItem"].Rows[0]["locTreeItemID"]);
                 };
                 int group = add(0, 0, -1, "Texts"), first = add(group, 0, 0, "First"), second = add(group, 0, 0, "Second"), next = add(0, group, -1, "More");
                 Func<string, string> items = sql => string.Join(" ", LedgerTests.Rows(clientDB, sql).Rows.Cast<DataRow>().Select(r => string.Join(":", r.ItemArray)));
                 Assert.Equal("Texts:-1 First:1 Second:2 More:-1", items("SELECT Name, StringID FROM LocTreeItem ORDER BY locTreeItemID"));
-                Assert.Equal("First:1 Second:2", items("SELECT DISTINCT StringContent, StringID FROM Localization WHERE StringID IN (1, 2) ORDER BY StringID"));
+                Assert.Equal("First:1 Second:2", items("SELECT DISTINCT text, StringID FROM Localization WHERE StringID IN (1, 2) ORDER BY StringID"));
 
                 TzDataRow rename = new TzDataRow(TzTable.LocTreeItem);
                 rename.ID = second;
                 rename[TzLocTreeItemFilter.Name].Value = "Renamed";
                 rename[TzLocTreeItemFilter.InheritDesc].Value = true;
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveLocTreeItem, out answer, rename.ExportToDataTable(), Row("Localization", "StringContent", "Second text", "StringComment", "new")));
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveLocTreeItem, out answer, rename.ExportToDataTable(), Row("Localization", "text", "Second text", "tooltip", "new")));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetLocTreeItem, out answer, rename.ExportToDataTable()));
                 Assert.Equal("Renamed", answer.Tables["LocTreeItem"].Rows[0]["Name"]);
-                Assert.Equal("Second text", answer.Tables["Localization"].Rows[0]["StringContent"]);
+                Assert.Equal("Second text", answer.Tables["Localization"].Rows[0]["text"]);
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.WizardLocalizationTreeItem, out answer, Row("Settings", "parentFID", group, "prevFID", 0)));
                 Assert.Equal(new object[] { group, second, 3, 1000 }, new[] { "parentFID", "prevFID", "startNum", "stopNum" }.Select(c => answer.Tables["Settings"].Rows[0][c]));
 
