@@ -72,11 +72,12 @@ namespace JalraRex {
 						return TzCommandError.NotAllowed;
 					}
 					dbManager.Table = TzTable.Accounts;
-					dbManager.SelFlt = dbManager.SelFlt.All;
+					dbManager.SelFlt = dbManager.SelFlt.All ^ TzAccountFilter.Balance;
 					dbManager.FrnFlt = dbManager.FrnFlt.Empty
 						| TzAccountFrnFilter.ForeignCurrency
 						| TzAccountFrnFilter.VatCode
-						| TzAccountFrnFilter.AccountAreaSelect;
+						| TzAccountFrnFilter.AccountAreaSelect
+						| TzAccountFrnFilter.Balance | TzAccountFrnFilter.BalanceFC | TzAccountFrnFilter.noAccBalance | TzAccountFrnFilter.CostCenterFID;
 					dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal,
 							drCoaTreeViewItem[TzCOATreeViewFilter.ItemID].IntValue);
 					dbManager.SetParam(TzFieldParam.FiscalYearID, FiscalYearID);
@@ -255,7 +256,7 @@ namespace JalraRex {
 					}
 
 					DataTable dtVatCodes = null;
-					dbManager.Table = TzTable.VATGroups;
+					dbManager.Table = TzTable.Vat;
 					dbManager.SelFlt = dbManager.SelFlt.Empty
 						| TzVATFilter.VATGroupId
 						| TzVATFilter.ShortText;

@@ -41,6 +41,8 @@ namespace IxtaVik
 		Currency = Isocode,
 		CurrencyCode = Isocode,
 		tz_CurrencyISOLabel = Isocode,
+		// The currencies' list of a chart's account item (GetCOATreeItem) names the code so.
+		ShortText = Isocode,
 		CurrencyFID,
 		CurrencyName,
 		[TzField("CurrencyUnit", TzFieldType.Decimal0)]
@@ -77,7 +79,6 @@ namespace IxtaVik
 		Rounding,
 		ShortName,
 		shortName = ShortName,
-		ShortText,
 		StandardRate,
 		[TzField("Symbol", TzFieldType.String)]
 		Symbol,

@@ -9,6 +9,8 @@ namespace IxtaVik
 		ID = VatID,
 		// The VAT code's key as the VAT control report names it (TzTable.GLAccountVat, the VAT codes).
 		AccountVatID = VatID,
+		// The VAT codes' list of the chart's account item (GetCOATreeItem) names a code's key and code so.
+		VATGroupId = VatID,
 		accountCostCtr,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
@@ -24,6 +26,7 @@ namespace IxtaVik
 		TzClientFID = ClientFID,
 		[TzField("Code", TzFieldType.String)]
 		Code,
+		ShortText = Code,
 		descr,
 		Description,
 		enumCode,
@@ -34,13 +37,11 @@ namespace IxtaVik
 		OrderNum,
 		[TzField("Rate", TzFieldType.String)]
 		Rate,
-		ShortText,
 		[TzField("Tag", TzFieldType.String)]
 		Tag,
 		TzVATID,
 		TzVATName,
 		VatCode,
-		VATGroupId,
 		VATQuoteAID
 	}
 }

@@ -550,12 +550,14 @@ namespace Obbenix.Tests.JalraRex
         /// G1 and the item of Cash sent into it (SaveCOATreeItem), G1 read back
         /// (GetCOATreeItem), a group G2 and Cash moved into it (MoveCOATreeView: the chart's tree shows
         /// it under G2), G1 expanded in the chart's view (StateCOATreeView; a new group's state starts
-        /// collapsed) and counted by a counter (SetCOACounter); a second group G1 is refused.
+        /// collapsed) and counted by a counter (SetCOACounter); a second group G1 is refused. Cash's
+        /// item is read back with the account's figures of the year (100.00 and 107.70 booked on it)
+        /// and its dialog's lists (the client's currency and VAT code).
         /// </summary>
         [Fact]
         public void ChartItemsAreEditedInTheTree()
         {
-            WithChart((manager, accounts, clientDB) =>
+            WithPostings((manager, accounts, bookings, clientDB) =>
             {
                 // The client's key currency, as a client made from a template has it.
                 Sql(clientDB, "INSERT INTO Currency (ClientFID, Isocode, Name, Rate) VALUES (1, 'CHF', 'Swiss franc', 1); UPDATE IsDefault SET IsDefaultCurrencyFID = 1");
@@ -583,6 +585,11 @@ namespace Obbenix.Tests.JalraRex
                 };
                 Assert.Equal("G1(1000) G2()", tree());
                 Assert.Equal(new object[] { "G1" }, Column(Query(manager, TzCommand.GetCOATreeItem, Input("COATreeView", "coaTreeViewID", g1, "withElements", false)).Tables["COATreeView"], "code"));
+                Query(manager, TzCommand.VatSave, Input("Vat", "vatID", -1, "vatPeriodFID", manager.VatPeriod.ID, "code", "V77", "description", "VAT", "accountFID", accounts["2200"],
+                    "isInclusive", true, "isInputTax", false, "rate", 7.7m, "quote", 0m));
+                DataSet item = Query(manager, TzCommand.GetCOATreeItem, Input("COATreeView", "coaTreeViewID", cash, "withElements", false));
+                Assert.Equal(new object[] { 207.70m, 207.70m, 207.70m, 0m, 2, 0, 2, 0m }, item.Tables["Balance"].Rows[0].ItemArray);
+                Assert.Equal(new object[] { "1000", "CHF", "V77" }, new[] { Column(item.Tables["Account"], "Code"), Column(item.Tables["Currency"], "Isocode"), Column(item.Tables["VATCode"], "Code") }.Select(c => c.Single()));
                 Query(manager, TzCommand.MoveCOATreeView, Input("COATreeView", "coaTreeViewID_Src", cash, "coaTreeViewID_Dst", g2, "action", true));
                 Assert.Equal("G1() G2(1000)", tree());
                 int view = Id(clientDB, "COAViewID FROM COAView WHERE COAFID = " + coa);

@@ -953,7 +953,6 @@ CREATE TABLE [Currency] (
 	[rateUnit] NVARCHAR(255) NULL,
 	[Rounding] NVARCHAR(255) NULL,
 	[ShortName] NVARCHAR(255) NULL,
-	[ShortText] NVARCHAR(255) NULL,
 	[StandardRate] DECIMAL(19,4) NULL,
 	[Symbol] NVARCHAR(255) NULL,
 	[tz_CurrencyBaseRate] DECIMAL(19,4) NULL,
@@ -2517,13 +2516,11 @@ CREATE TABLE [Vat] (
 	[MaybeNegative] BIT NOT NULL DEFAULT 0,
 	[OrderNum] INT NULL,
 	[Rate] NVARCHAR(255) NULL,
-	[ShortText] NVARCHAR(255) NULL,
 	[Tag] NVARCHAR(255) NULL,
 	[TzClientFID] INT NULL,
 	[TzVATID] INT NULL,
 	[TzVATName] NVARCHAR(255) NULL,
 	[VatCode] NVARCHAR(255) NULL,
-	[VATGroupId] INT NULL,
 	[VATQuoteAID] INT NULL
 )
 GO
