@@ -249,13 +249,15 @@ namespace JalraRex
                         m_dbm.Table = TzTable.Account;
                         m_dbm.SelFlt = m_dbm.SelFlt.Empty
                                       | TzAccountFilter.PkID
-                                      | TzAccountFilter.CurrBalance;
+                                      | TzAccountFilter.CurrBalance
+                                      | TzAccountFilter.AccTypeFID;
                         m_dbm.FrnFlt = m_dbm.FrnFlt.Empty
                                       | TzAccountFrnFilter.PosEntClientGuid
-                                      | TzAccountFrnFilter.PosEntClientGlobalID;
+                                      | TzAccountFrnFilter.PosEntClientGlobalID
+                                      | TzAccountFrnFilter.Balance;
 
                         m_dbm.Criteria.Add(TzAccountFilter.PkID, TzSQLOperator.In, m_accountIDList, true);
-                        m_dbm.SetParam(TzFieldParam.InputInt, TZ_CI.FiscalYearID);
+                        m_dbm.SetParam(TzFieldParam.FiscalYearID, TZ_CI.FiscalYearID);
                         err = m_dbm.dbSelect(out dtCurrAccount);
 
                         if (err != TzCommandError.TopOK)
@@ -274,10 +276,11 @@ namespace JalraRex
                                       | TzAccountFilter.FiscalStartingBal;
                         m_dbm.FrnFlt = m_dbm.FrnFlt.Empty
                                       | TzAccountFrnFilter.PosEntClientGuid
-                                      | TzAccountFrnFilter.PosEntClientGlobalID;
+                                      | TzAccountFrnFilter.PosEntClientGlobalID
+                                      | TzAccountFrnFilter.Balance;
 
                         m_dbm.Criteria.Add(TzAccountFilter.PkID, TzSQLOperator.In, m_accountIDList, true);
-                        m_dbm.SetParam(TzFieldParam.InputInt, TZ_CI.PreviousFiscalYearID);
+                        m_dbm.SetParam(TzFieldParam.FiscalYearID, TZ_CI.PreviousFiscalYearID);
                         err = m_dbm.dbSelect(out dtPrevAccount);
 
                         if (err != TzCommandError.TopOK)

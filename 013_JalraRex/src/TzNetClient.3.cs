@@ -158,7 +158,8 @@ namespace JalraRex {
 						dbManager.SelFlt = dbManager.SelFlt.Empty;
 						dbManager.FrnFlt = dbManager.FrnFlt.Empty
 							| TzAccountFrnFilter.ForeignCurrency
-							| TzAccountFrnFilter.VatCode;
+							| TzAccountFrnFilter.VatCode
+							| TzAccountFrnFilter.Balance;
 						dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal,
 								drCoaTreeViewItem[TzCOATreeViewFilter.ItemID].IntValue);
 						dbManager.SetParam(TzFieldParam.FiscalYearID, PreviousFiscalYearID);

@@ -54,7 +54,6 @@ namespace IxtaVik
 		DebitOB,
 		ExternAccountNumber,
 		FiscalPeriodTypeID,
-		FiscalStartingBal,
 		[TzField("FiscalYearStartingBalance", TzFieldType.Decimal0)]
 		FiscalYearStartingBalance,
 		InclInValuation,
@@ -86,6 +85,8 @@ namespace IxtaVik
 		StartBal,
 		[TzField("StartingBalance", TzFieldType.Decimal0)]
 		StartingBalance,
+		// The balance engine's (COAItemManager) previous year's accounts read the starting balance so.
+		FiscalStartingBal = StartingBalance,
 		[TzField("StartingBalanceFC", TzFieldType.Decimal0)]
 		StartingBalanceFC,
 		[TzField("vatFID", TzFieldType.Integer1m)]

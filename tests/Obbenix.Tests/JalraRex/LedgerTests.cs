@@ -550,7 +550,7 @@ namespace Obbenix.Tests.JalraRex
         /// G1 and the item of Cash sent into it (SaveCOATreeItem), G1 read back
         /// (GetCOATreeItem), a group G2 and Cash moved into it (MoveCOATreeView: the chart's tree shows
         /// it under G2), G1 expanded in the chart's view (StateCOATreeView; a new group's state starts
-        /// collapsed) and counted by a counter (SetCOACounter); a second group G1 is refused. Cash's
+        /// collapsed) and counted by a counter (SetCOACounter), then G2 too (Cash's balance); a second group G1 is refused. Cash's
         /// item is read back with the account's figures of the year (100.00 and 107.70 booked on it)
         /// and its dialog's lists (the client's currency and VAT code).
         /// </summary>
@@ -599,6 +599,7 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, SaveItem(manager, coa, area, "C1", TzTreeItemType.Counter, out counter));
                 Assert.Equal(new object[] { 0m }, Column(Query(manager, TzCommand.SetCOACounter, Input("CounterDetail", "coaTreeViewFID", g1, "counterFID", counter, "state", (int)TzTreeItemState.Include)).Tables["CounterDetail"], "balance"));
                 Assert.Equal(new object[] { g1, true }, Rows(clientDB, "SELECT COATreeViewFID, IncludeExclude FROM CounterDetail WHERE CounterFID = " + counter).Rows.Cast<DataRow>().Single().ItemArray);
+                Assert.Equal(new object[] { 207.70m }, Column(Query(manager, TzCommand.SetCOACounter, Input("CounterDetail", "coaTreeViewFID", g2, "counterFID", counter, "state", (int)TzTreeItemState.Include)).Tables["CounterDetail"], "balance"));
             });
         }
 

@@ -395,7 +395,6 @@ CREATE TABLE [Account] (
 	[DebitOB] DECIMAL(19,4) NULL,
 	[ExternAccountNumber] INT NULL,
 	[FiscalPeriodTypeID] INT NULL,
-	[FiscalStartingBal] DECIMAL(19,4) NULL,
 	[FiscalYearStartingBalance] DECIMAL(19,4) NULL,
 	[InclInValuation] BIT NOT NULL DEFAULT 0,
 	[IsCashOrBankAccountAssigned] BIT NOT NULL DEFAULT 0,
