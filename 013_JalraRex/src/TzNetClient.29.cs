@@ -254,7 +254,7 @@ namespace JalraRex
                         m_dbm.FrnFlt = m_dbm.FrnFlt.Empty
                                       | TzAccountFrnFilter.PosEntClientGuid
                                       | TzAccountFrnFilter.PosEntClientGlobalID
-                                      | TzAccountFrnFilter.Balance;
+                                      | TzAccountFrnFilter.YearBalance;
 
                         m_dbm.Criteria.Add(TzAccountFilter.PkID, TzSQLOperator.In, m_accountIDList, true);
                         m_dbm.SetParam(TzFieldParam.FiscalYearID, TZ_CI.FiscalYearID);
@@ -277,7 +277,7 @@ namespace JalraRex
                         m_dbm.FrnFlt = m_dbm.FrnFlt.Empty
                                       | TzAccountFrnFilter.PosEntClientGuid
                                       | TzAccountFrnFilter.PosEntClientGlobalID
-                                      | TzAccountFrnFilter.Balance;
+                                      | TzAccountFrnFilter.YearBalance;
 
                         m_dbm.Criteria.Add(TzAccountFilter.PkID, TzSQLOperator.In, m_accountIDList, true);
                         m_dbm.SetParam(TzFieldParam.FiscalYearID, TZ_CI.PreviousFiscalYearID);

@@ -77,7 +77,7 @@ namespace JalraRex {
 						| TzAccountFrnFilter.ForeignCurrency
 						| TzAccountFrnFilter.VatCode
 						| TzAccountFrnFilter.AccountAreaSelect
-						| TzAccountFrnFilter.Balance | TzAccountFrnFilter.BalanceFC | TzAccountFrnFilter.noAccBalance | TzAccountFrnFilter.CostCenterFID;
+						| TzAccountFrnFilter.YearBalance | TzAccountFrnFilter.YearBalanceFC | TzAccountFrnFilter.noAccBalance | TzAccountFrnFilter.CostCenterFID;
 					dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal,
 							drCoaTreeViewItem[TzCOATreeViewFilter.ItemID].IntValue);
 					dbManager.SetParam(TzFieldParam.FiscalYearID, FiscalYearID);
@@ -159,7 +159,7 @@ namespace JalraRex {
 						dbManager.FrnFlt = dbManager.FrnFlt.Empty
 							| TzAccountFrnFilter.ForeignCurrency
 							| TzAccountFrnFilter.VatCode
-							| TzAccountFrnFilter.Balance;
+							| TzAccountFrnFilter.YearBalance;
 						dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal,
 								drCoaTreeViewItem[TzCOATreeViewFilter.ItemID].IntValue);
 						dbManager.SetParam(TzFieldParam.FiscalYearID, PreviousFiscalYearID);

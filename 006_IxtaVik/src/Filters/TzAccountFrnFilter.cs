@@ -21,14 +21,16 @@ namespace IxtaVik
 		accTypeName = AccTypeName,
 		actStdAccAreaFID,
 		AmountRequired,
-		// The account's balance in the fiscal year @FiscalYearID (as Balance.CalculateBalanceByAccountListAndFiscalYearFID
-		// sums it: its Balance row and, for assets and liabilities, its starting balance), liabilities and revenue credit-positive.
-		[TzReference("balance", "CAST(CASE WHEN <@>.[AccTypeFID] IN (2, 3) THEN -1 ELSE 1 END * (IsNull((SELECT SUM(b.[AmountDebit] - b.[AmountCredit] + IsNull(b.[ResultCFDebitAmount], 0) - IsNull(b.[ResultCFCreditAmount], 0)) FROM [Balance] b WHERE b.[AccountFID] = <?> AND b.[FiscalYearFID] = @FiscalYearID), 0)"
-			+ " + CASE <@>.[AccTypeFID] WHEN 1 THEN IsNull(<@>.[StartingBalance], 0) WHEN 2 THEN -IsNull(<@>.[StartingBalance], 0) ELSE 0 END) AS decimal(19,4))", TzAccountFilter.AccountID, TzAccountFilter.AccountID)]
 		Balance,
-		[TzReference("balanceFC", "CAST(CASE WHEN <@>.[AccTypeFID] IN (2, 3) THEN -1 ELSE 1 END * (IsNull((SELECT SUM(b.[AmountDebitFC] - b.[AmountCreditFC]) FROM [Balance] b WHERE b.[AccountFID] = <?> AND b.[FiscalYearFID] = @FiscalYearID), 0)"
+		// The account's balance in the fiscal year @FiscalYearID (as Balance.CalculateBalanceByAccountListAndFiscalYearFID
+		// sums it: its Balance row and, for assets and liabilities, its starting balance), liabilities and revenue
+		// credit-positive, as the chart item's and the balance engine's account selects read it ("balance", "balanceFC").
+		[TzField("balance", TzFieldType.Decimal0), TzReference("balance", "CAST(CASE WHEN <@>.[AccTypeFID] IN (2, 3) THEN -1 ELSE 1 END * (IsNull((SELECT SUM(b.[AmountDebit] - b.[AmountCredit] + IsNull(b.[ResultCFDebitAmount], 0) - IsNull(b.[ResultCFCreditAmount], 0)) FROM [Balance] b WHERE b.[AccountFID] = <?> AND b.[FiscalYearFID] = @FiscalYearID), 0)"
+			+ " + CASE <@>.[AccTypeFID] WHEN 1 THEN IsNull(<@>.[StartingBalance], 0) WHEN 2 THEN -IsNull(<@>.[StartingBalance], 0) ELSE 0 END) AS decimal(19,4))", TzAccountFilter.AccountID, TzAccountFilter.AccountID)]
+		YearBalance,
+		[TzField("balanceFC", TzFieldType.Decimal0), TzReference("balanceFC", "CAST(CASE WHEN <@>.[AccTypeFID] IN (2, 3) THEN -1 ELSE 1 END * (IsNull((SELECT SUM(b.[AmountDebitFC] - b.[AmountCreditFC]) FROM [Balance] b WHERE b.[AccountFID] = <?> AND b.[FiscalYearFID] = @FiscalYearID), 0)"
 			+ " + CASE <@>.[AccTypeFID] WHEN 1 THEN IsNull(<@>.[StartingBalanceFC], 0) WHEN 2 THEN -IsNull(<@>.[StartingBalanceFC], 0) ELSE 0 END) AS decimal(19,4))", TzAccountFilter.AccountID, TzAccountFilter.AccountID)]
-		BalanceFC,
+		YearBalanceFC,
 		BankAccountFID,
 		BankAccountLabel,
 		BudgetSet,
