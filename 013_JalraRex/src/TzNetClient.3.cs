@@ -72,11 +72,12 @@ namespace JalraRex {
 						return TzCommandError.NotAllowed;
 					}
 					dbManager.Table = TzTable.Accounts;
-					dbManager.SelFlt = dbManager.SelFlt.All;
+					dbManager.SelFlt = dbManager.SelFlt.All ^ TzAccountFilter.Balance;
 					dbManager.FrnFlt = dbManager.FrnFlt.Empty
 						| TzAccountFrnFilter.ForeignCurrency
 						| TzAccountFrnFilter.VatCode
-						| TzAccountFrnFilter.AccountAreaSelect;
+						| TzAccountFrnFilter.AccountAreaSelect
+						| TzAccountFrnFilter.YearBalance | TzAccountFrnFilter.YearBalanceFC | TzAccountFrnFilter.noAccBalance | TzAccountFrnFilter.CostCenterFID;
 					dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal,
 							drCoaTreeViewItem[TzCOATreeViewFilter.ItemID].IntValue);
 					dbManager.SetParam(TzFieldParam.FiscalYearID, FiscalYearID);
@@ -157,7 +158,8 @@ namespace JalraRex {
 						dbManager.SelFlt = dbManager.SelFlt.Empty;
 						dbManager.FrnFlt = dbManager.FrnFlt.Empty
 							| TzAccountFrnFilter.ForeignCurrency
-							| TzAccountFrnFilter.VatCode;
+							| TzAccountFrnFilter.VatCode
+							| TzAccountFrnFilter.YearBalance;
 						dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal,
 								drCoaTreeViewItem[TzCOATreeViewFilter.ItemID].IntValue);
 						dbManager.SetParam(TzFieldParam.FiscalYearID, PreviousFiscalYearID);
@@ -255,7 +257,7 @@ namespace JalraRex {
 					}
 
 					DataTable dtVatCodes = null;
-					dbManager.Table = TzTable.VATGroups;
+					dbManager.Table = TzTable.Vat;
 					dbManager.SelFlt = dbManager.SelFlt.Empty
 						| TzVATFilter.VATGroupId
 						| TzVATFilter.ShortText;

@@ -55,7 +55,6 @@ namespace IxtaVik
 		ceCurrencyFID = CurrencyFID,
 		DebitOB,
 		ExternAccountNumber,
-		FiscalStartingBal,
 		[TzField("FiscalYearStartingBalance", TzFieldType.Decimal0)]
 		FiscalYearStartingBalance,
 		InclInValuation,
@@ -87,6 +86,8 @@ namespace IxtaVik
 		StartBal,
 		[TzField("StartingBalance", TzFieldType.Decimal0)]
 		StartingBalance,
+		// The balance engine's (COAItemManager) previous year's accounts read the starting balance so.
+		FiscalStartingBal = StartingBalance,
 		[TzField("StartingBalanceFC", TzFieldType.Decimal0)]
 		StartingBalanceFC,
 		[TzField("vatFID", TzFieldType.Integer1m)]
