@@ -392,7 +392,6 @@ CREATE TABLE [Account] (
 	[CurrencyFID] INT NULL,
 	[DebitOB] DECIMAL(19,4) NULL,
 	[ExternAccountNumber] INT NULL,
-	[FiscalPeriodTypeID] INT NULL,
 	[FiscalYearStartingBalance] DECIMAL(19,4) NULL,
 	[InclInValuation] BIT NOT NULL DEFAULT 0,
 	[IsCashOrBankAccountAssigned] BIT NOT NULL DEFAULT 0,
