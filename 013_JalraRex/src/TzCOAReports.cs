@@ -87,7 +87,7 @@ namespace JalraRex
 
             DataTable dtAccount = null;
             db.Table = TzTable.Account;
-            db.SelFlt = db.SelFlt.Empty | TzAccountFilter.ID | TzAccountFilter.AccTypeID | TzAccountFilter.IsCCRequired | TzAccountFilter.IsMoneyAcc | TzAccountFilter.InclInValuation | TzAccountFilter.NoAccDetails | TzAccountFilter.NoDirectPosting | TzAccountFilter.NoZeroPrint;
+            db.SelFlt = db.SelFlt.Empty | TzAccountFilter.ID | TzAccountFilter.AccTypeID | TzAccountFilter.IsCCRequired | TzAccountFilter.IsMoneyAcc | TzAccountFilter.InclInValuation | TzAccountFilter.NoAccDetails | TzAccountFilter.NoDirectPosting | TzAccountFilter.NoZeroPrint | TzAccountFilter.IsClosed;
             db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.AccTypeName | TzAccountFrnFilter.VatCode | TzAccountFrnFilter.CostCenterCode | TzAccountFrnFilter.IsKCAccount;
             db.Criteria.Add(TzAccountFrnFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID);
             // The language index makes the account type name come back in the user's language.
@@ -175,7 +175,7 @@ namespace JalraRex
                         // An account is printed as included in valuation only when it is flagged
                         // for valuation and is not a KC account.
                         drata["inclInValuation"] = ((bool)drAccount[0]["inclInValuation"] && !((bool)drAccount[0]["isKCAccount"]));
-                        drata["isInactiv"] = drAccount[0]["isInactiv"];
+                        drata["isInactiv"] = drAccount[0]["isClosed"];
                         drata["noAccDetails"] = drAccount[0]["noAccDetails"];
                         drata["noDirectPosting"] = drAccount[0]["noDirectPosting"];
                         drata["noZeroPrint"] = drAccount[0]["noZeroPrint"];

@@ -231,6 +231,22 @@ namespace Obbenix.Tests.JalraRex
 		}
 
 		/// <summary>
+		/// Chart reports over the client's ledger (Books.Ledger): the technical chart lists the
+		/// accounts with their flags, Bank a money account, none inactive (the account's IsClosed).
+		/// </summary>
+		[Fact]
+		public void ChartReportsReadTheirAccountsChartsAndAreas()
+		{
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				Receivables.Books.Seed(manager, clientDB);
+				Receivables.Books.Ledger(manager, clientDB, 2026);
+				Assert.Equal(new[] { "1020 True False", "1100 False False", "1170 False False", "2000 False False", "2200 False False", "3200 False False", "4000 False False" },
+					Create(manager, clientDB, TzReportType.COATechnical, "COATreeView").Select(r => r["code"] + " " + r["isMoneyAcc"] + " " + r["isInactiv"]).OrderBy(l => l));
+			});
+		}
+
+		/// <summary>
 		/// Reports that stopped with the server's system error run: the cash flow and the financial
 		/// ratios name the year, the official VAT report finds the client and its flags, the saved
 		/// VAT return takes the filter it is given, the official report's (without one it has no data; with it, it
