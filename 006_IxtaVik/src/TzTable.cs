@@ -110,6 +110,8 @@ namespace IxtaVik
 		Chart = COA,
 		COAStruct = COA,
 		COASchema = COA,
+		// The financial statement's charts of the client.
+		GLCOATreeView = COA,
 		COA = ChartOfAccounts,
 		COABalance,
 		COAGridColumns,
@@ -240,7 +242,6 @@ namespace IxtaVik
 		General_BankConnectionSettings,
 		General_RptCountries,
 		GlbBus,
-		GLCOATreeView,
 		GlobalLogin,
 		TzInterest,
 		tz_Interest = Interest,
@@ -283,6 +284,8 @@ namespace IxtaVik
 		DEFAULT = IS_Default,
 		CLTABLE = IsDefault,
 		Kci_Client = IsDefault,
+		// The financial statement's client defaults.
+		Ledger = IsDefault,
 		// The client's defaults, as NewCOATreeItem reads the key currency.
 		ClientSetting = IS_Default,
 		Settings = IS_Default,
@@ -293,7 +296,6 @@ namespace IxtaVik
 		Language = TzLanguage,
 		LanguagePhrase,
 		Layout,
-		Ledger,
 		LicenseInfo,
 		LinkedGroup,
 		LinkedJournal,

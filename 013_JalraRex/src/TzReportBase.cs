@@ -60,6 +60,8 @@ namespace JalraRex
         internal virtual TzCommandError CreateFilter(TzNetClient TZ_CI)
         {
             m_reportFilter = new DataTable(SQLTransaction.fltRep);
+            // The report's default filter, none the user saved (the financial statement recalculates a default one each time).
+            m_reportFilter.Columns.Add("isDefault", typeof(bool)).DefaultValue = true;
             m_reportFilter.Rows.Add(m_reportFilter.NewRow());
             return TzCommandError.OK;
         }

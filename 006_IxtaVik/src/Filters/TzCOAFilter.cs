@@ -19,6 +19,8 @@ namespace IxtaVik
 		CLIENTID = ClientFID,
 		Client = ClientFID,
 		ID_COAClientID = ClientFID,
+		// The financial statement selects the client's charts by LedgerFID.
+		LedgerFID = ClientFID,
 		[TzField("coaName", TzFieldType.String)]
 		coaName,
 		Company_FID,
@@ -42,7 +44,6 @@ namespace IxtaVik
 		NoCOAEdit = IsMaster,
 		[TzField("IsReferenced", TzFieldType.False)]
 		IsReferenced,
-		LedgerFID,
 		[TzField("masterAccounts", TzFieldType.False)]
 		masterAccounts,
 		[TzField("Name", TzFieldType.String)]

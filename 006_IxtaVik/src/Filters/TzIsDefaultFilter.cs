@@ -36,6 +36,8 @@ namespace IxtaVik
 		CompanyID = ClientFID,
 		// The chart reports read the client's defaults by COAFID, the session's client.
 		COAFID = ClientFID,
+		// The financial statement reads the client's defaults (its Ledger) by FiscalYearFID, the session's client.
+		FiscalYearFID = ClientFID,
 		ClientGUID,
 		CltID,
 		CounterPostingAccFID,
@@ -50,9 +52,6 @@ namespace IxtaVik
 		CreditorPayTermFID,
 		[TzField("CREDITORSORTBYNAME", TzFieldType.False)]
 		CREDITORSORTBYNAME,
-		[TzField("CurrencyFID", TzFieldType.Integer1m)]
-		CurrencyFID,
-		CURRENCYFID = CurrencyFID,
 		CURRENCYID,
 		CurrFreeInvPurNum,
 		CurrFreeInvSlsNum,
@@ -91,7 +90,6 @@ namespace IxtaVik
 		ExpenseAccountFID,
 		FeeSuppPayMethodCAFID,
 		FeeSuppPayMethodSAFID,
-		FiscalYearFID,
 		[TzField("FreeCreditorCode", TzFieldType.String)]
 		FreeCreditorCode,
 		[TzField("FreeDebitorCode", TzFieldType.String)]
@@ -127,6 +125,9 @@ namespace IxtaVik
 		IsDefaultCreditPaymentTypeFID,
 		[TzField("IsDefaultCurrencyFID", TzFieldType.Integer1m)]
 		IsDefaultCurrencyFID,
+		// The client's key currency as the financial statement, the VAT report and the party and payment defaults read it.
+		CurrencyFID = IsDefaultCurrencyFID,
+		CURRENCYFID = IsDefaultCurrencyFID,
 		IsDefaultDebitorAccount,
 		[TzField("IsDefaultDebitPaymentTypeFID", TzFieldType.Integer1m)]
 		IsDefaultDebitPaymentTypeFID,

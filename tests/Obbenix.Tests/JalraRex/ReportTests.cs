@@ -232,7 +232,9 @@ namespace Obbenix.Tests.JalraRex
 
 		/// <summary>
 		/// Chart reports over the client's ledger (Books.Ledger): the technical chart lists the
-		/// accounts with their flags, Bank a money account, none inactive (the account's IsClosed).
+		/// accounts with their flags, Bank a money account, none inactive (the account's IsClosed); the
+		/// financial statement the balances of the client's charts (as GET accounts gives them, credit
+		/// negative) and no foreign currency (the client's key currency is CHF).
 		/// </summary>
 		[Fact]
 		public void ChartReportsReadTheirAccountsChartsAndAreas()
@@ -243,6 +245,9 @@ namespace Obbenix.Tests.JalraRex
 				Receivables.Books.Ledger(manager, clientDB, 2026);
 				Assert.Equal(new[] { "1020 True False", "1100 False False", "1170 False False", "2000 False False", "2200 False False", "3200 False False", "4000 False False" },
 					Create(manager, clientDB, TzReportType.COATechnical, "COATreeView").Select(r => r["code"] + " " + r["isMoneyAcc"] + " " + r["isInactiv"]).OrderBy(l => l));
+				DataSet statement = Run(manager, clientDB, TzReportType.FinancialStatementReport);
+				Assert.Equal(new[] { "1020 1177", "1100 -1077", "2200 -7.15", "3200 -92.85" }, statement.Tables["_Report_COATreeView"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##}", r["code"], r["balance"])).OrderBy(l => l));
+				Assert.Empty(statement.Tables["_Report_Currency"].Rows);
 			});
 		}
 

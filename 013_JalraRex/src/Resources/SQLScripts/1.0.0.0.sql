@@ -633,7 +633,6 @@ CREATE TABLE [COA] (
 	[IsFolder] BIT NOT NULL DEFAULT 0,
 	[IsMaster] BIT NOT NULL DEFAULT 0,
 	[IsReferenced] BIT NOT NULL DEFAULT 0,
-	[LedgerFID] INT NULL,
 	[masterAccounts] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL,
 	[Principal] NVARCHAR(255) NULL
@@ -1376,7 +1375,6 @@ CREATE TABLE [IsDefault] (
 	[CreditorPayMethodFID] INT NULL,
 	[CreditorPayTermFID] INT NULL,
 	[CREDITORSORTBYNAME] BIT NOT NULL DEFAULT 0,
-	[CurrencyFID] INT NULL,
 	[CURRENCYID] INT NULL,
 	[CurrFreeInvPurNum] INT NULL,
 	[CurrFreeInvSlsNum] INT NULL,
@@ -1403,7 +1401,6 @@ CREATE TABLE [IsDefault] (
 	[ExpenseAccountFID] INT NULL,
 	[FeeSuppPayMethodCAFID] INT NULL,
 	[FeeSuppPayMethodSAFID] INT NULL,
-	[FiscalYearFID] INT NULL,
 	[FreeCreditorCode] NVARCHAR(255) NULL,
 	[FreeDebitorCode] NVARCHAR(255) NULL,
 	[idfBankAccountFID] INT NULL,
