@@ -40,8 +40,9 @@ namespace IxtaVik
 		tb_K0484 = AccountArea,
 		tblAccountArea = AccountArea,
 		View = AccountArea,
+		// The budget and starting balance reports' default area.
+		AccountAreaTable = AccountArea,
 		AccountArea = ACCOUNTAREA,
-		AccountAreaTable,
 		AccountCostSummary,
 		AccountGroup,
 		AccountTypes,

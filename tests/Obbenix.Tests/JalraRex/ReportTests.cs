@@ -234,7 +234,9 @@ namespace Obbenix.Tests.JalraRex
 		/// Chart reports over the client's ledger (Books.Ledger): the technical chart lists the
 		/// accounts with their flags, Bank a money account, none inactive (the account's IsClosed); the
 		/// financial statement the balances of the client's charts (as GET accounts gives them, credit
-		/// negative) and no foreign currency (the client's key currency is CHF).
+		/// negative) and no foreign currency (the client's key currency is CHF); the budget report its
+		/// default area's accounts with a budget, their balance beside it; the starting balance report
+		/// the account made with a starting balance (1030 Bank2, 1000.00).
 		/// </summary>
 		[Fact]
 		public void ChartReportsReadTheirAccountsChartsAndAreas()
@@ -243,11 +245,15 @@ namespace Obbenix.Tests.JalraRex
 			{
 				Receivables.Books.Seed(manager, clientDB);
 				Receivables.Books.Ledger(manager, clientDB, 2026);
-				Assert.Equal(new[] { "1020 True False", "1100 False False", "1170 False False", "2000 False False", "2200 False False", "3200 False False", "4000 False False" },
+				Receivables.Books.Account(manager, "1030", "Bank2", 1, 1000m);
+				Assert.Equal(new[] { "1020 True False", "1030 False False", "1100 False False", "1170 False False", "2000 False False", "2200 False False", "3200 False False", "4000 False False" },
 					Create(manager, clientDB, TzReportType.COATechnical, "COATreeView").Select(r => r["code"] + " " + r["isMoneyAcc"] + " " + r["isInactiv"]).OrderBy(l => l));
 				DataSet statement = Run(manager, clientDB, TzReportType.FinancialStatementReport);
-				Assert.Equal(new[] { "1020 1177", "1100 -1077", "2200 -7.15", "3200 -92.85" }, statement.Tables["_Report_COATreeView"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##}", r["code"], r["balance"])).OrderBy(l => l));
+				Assert.Equal(new[] { "1020 1177", "1030 1000", "1100 -1077", "2200 -7.15", "3200 -92.85" }, statement.Tables["_Report_COATreeView"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##}", r["code"], r["balance"])).OrderBy(l => l));
 				Assert.Empty(statement.Tables["_Report_Currency"].Rows);
+				Func<TzReportType, string[]> chart = type => Create(manager, clientDB, type, "COATreeView").Select(r => string.Format("{0} {1:0.##} {2:0.##}", r["code"], r["balance"], r["budget"])).OrderBy(l => l).ToArray();
+				Assert.Equal(new[] { "3200 -92.85 -2400", "4000 0 1200" }, chart(TzReportType.RptFinanceCOABudgetType));
+				Assert.Equal(new[] { "1030 1000 0" }, chart(TzReportType.RptFinanceCOAStartingBalanceType));
 			});
 		}
 

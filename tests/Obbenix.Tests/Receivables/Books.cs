@@ -177,8 +177,8 @@ namespace Obbenix.Tests.Receivables
             typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { StandInDatabase.ChooseClient(server, manager.LoginName, client) });
         }
 
-        /// <summary>An account of the chart, made as the chart's screen makes it (NewAccount); its ID.</summary>
-        internal static int Account(PelvaTor.TzClientManager manager, string code, string name, int accountType)
+        /// <summary>An account of the chart, made as the chart's screen makes it (NewAccount), with the starting balance given; its ID.</summary>
+        internal static int Account(PelvaTor.TzClientManager manager, string code, string name, int accountType, decimal startingBalance = 0m)
         {
             var account = new TzDataRow(TzTable.Account);
             account[TzAccountFilter.Code].Value = code;
@@ -186,6 +186,8 @@ namespace Obbenix.Tests.Receivables
             account[TzAccountFilter.AccountTypeFID].Value = accountType;
             account[TzAccountFrnFilter.COACode].Value = code;
             account[TzAccountFrnFilter.COAName].Value = name;
+            if (startingBalance != 0m)
+                account[TzAccountFilter.StartingBalance].Value = account[TzAccountFilter.StartingBalanceFC].Value = startingBalance;
             int id = -1;
             Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.NewAccount, ds => id = Convert.ToInt32(ds.Tables["Account"].Rows[0]["accountID"]), account, new TzDataRow(TzTable.COATreeView)));
             return id;
