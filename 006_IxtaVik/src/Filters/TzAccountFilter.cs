@@ -36,6 +36,9 @@ namespace IxtaVik
 		accSubDescr,
 		actID,
 		All,
+		// The account's balance (the account list's, which the server computes) is no column of the account: a select
+		// of it (the depreciation table's) reads the account's current balance, CurrBalance.
+		[TzReference("Balance", TzAccountFilter.AccountID, TzAccountFilter.CurrBalance)]
 		Balance,
 		BookValue,
 		COATreeViewFID,

@@ -6,14 +6,16 @@ namespace IxtaVik
 		ClientFID,
 		clientFID = ClientFID,
 		ClientID = ClientFID,
-		Company_FID,
+		// The depreciation table selects the client's groups by Company_FID.
+		Company_FID = ClientFID,
 		DepreciationNumber,
 		DepreciationTypeID,
 		descr,
-		fid,
 		Name,
-		[TzField("PKey", TzFieldType.Integer1m)]
+		// The group's key, as the depreciation table reads it (depreciationID) and the chart's lists (fid).
+		[TzField("depreciationID", TzFieldType.Integer1m)]
 		PKey,
+		fid = PKey,
 		shortName
 	}
 }

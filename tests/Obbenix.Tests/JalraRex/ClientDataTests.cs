@@ -59,7 +59,7 @@ namespace Obbenix.Tests.JalraRex
                     new { Table = TzTable.Partner, Field = (Enum)TzPartnerFilter.Name, Save = TzCommand.PartnerSave, Get = TzCommand.PartnerGet, Delete = TzCommand.PartnerDelete, Key = new object[] { "PartnerID" } },
                     new { Table = TzTable.Language, Field = (Enum)TzLanguageFilter.Language, Save = TzCommand.LanguageSave, Get = TzCommand.LanguageGet, Delete = TzCommand.LanguageDelete, Key = new object[] { "LanguageID", "Language", "" } },
                     new { Table = TzTable.Interest, Field = (Enum)TzInterestFilter.Name, Save = TzCommand.InterestSave, Get = TzCommand.InterestGet, Delete = TzCommand.InterestDelete, Key = new object[] { "PKey" } },
-                    new { Table = TzTable.Depreciation, Field = (Enum)TzDepreciationFilter.Name, Save = TzCommand.DepreciationSave, Get = TzCommand.DepreciationGet, Delete = TzCommand.DepreciationDelete, Key = new object[] { "PKey" } },
+                    new { Table = TzTable.Depreciation, Field = (Enum)TzDepreciationFilter.Name, Save = TzCommand.DepreciationSave, Get = TzCommand.DepreciationGet, Delete = TzCommand.DepreciationDelete, Key = new object[] { "depreciationID" } },
                     new { Table = TzTable.PayTerm, Field = (Enum)TzPayTermFilter.Code, Save = TzCommand.PayTermSave, Get = TzCommand.PayTermGet, Delete = TzCommand.PayTermDelete, Key = new object[] { "payTermID" } },
                     new { Table = TzTable.NumRange, Field = (Enum)TzNumRangeFilter.prefix, Save = TzCommand.NumRangeSave, Get = TzCommand.NumRangeGet, Delete = TzCommand.NumRangeDelete, Key = new object[] { "NumRangeID", "NumRange", 0 } },
                 };

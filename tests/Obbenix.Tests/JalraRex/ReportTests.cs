@@ -209,7 +209,8 @@ namespace Obbenix.Tests.JalraRex
 		/// the valuation's Kci_ tables and BaseName tables) give the client's data (Books.Ledger): the
 		/// debtor statement the party's invoices and its payment, ending at the open invoice's 538.50;
 		/// the party address list its party with the address; the VAT code report V77; the valuation
-		/// and the transaction log run.
+		/// and the transaction log run; the depreciation table the client's depreciation group
+		/// (DepreciationSave).
 		/// </summary>
 		[Fact]
 		public void ReportsOverTablesOfOtherNamesGiveTheClientsData()
@@ -225,6 +226,10 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal("V77", Run(manager, clientDB, TzReportType.VATCodeReport).Tables["_Report_Vat"].Rows.Cast<DataRow>().Single()["Code"]);
 				Run(manager, clientDB, TzReportType.rep_GLValuation);
 				Run(manager, clientDB, TzReportType.rep_TransactionLog);
+				var group = new TzDataRow(TzTable.Depreciation);
+				group[TzDepreciationFilter.Name].Value = "Machines";
+				Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.DepreciationSave, group));
+				Assert.Equal("Machines", Run(manager, clientDB, TzReportType.Depreciation_Table).Tables["_Report_Depreciation"].Rows.Cast<DataRow>().Single()["Name"]);
 				Assert.Equal(new[] { "3200 V77 1592.85 122.65", "4000 V77 -200 -15.4" }, Run(manager, clientDB, TzReportType.VATControl).Tables["_Report_VATControl"].Rows.Cast<DataRow>()
 					.Select(r => string.Format("{0} {1} {2:0.##} {3:0.##}", r["accountCode"], r["vatCode"], r["amount"], r["vatAmount"])));
 			});

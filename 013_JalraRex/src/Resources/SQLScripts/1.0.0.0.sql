@@ -1039,13 +1039,11 @@ GO
 
 IF OBJECT_ID(N'Depreciation') IS NULL
 CREATE TABLE [Depreciation] (
-	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
+	[depreciationID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[Company_FID] INT NULL,
 	[DepreciationNumber] NVARCHAR(255) NULL,
 	[DepreciationTypeID] INT NULL,
 	[descr] NVARCHAR(255) NULL,
-	[fid] INT NULL,
 	[Name] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL
 )
