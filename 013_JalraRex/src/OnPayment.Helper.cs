@@ -177,6 +177,10 @@ namespace JalraRex
             decimal bal = 0;
             for (int i = 1; i < dtPosting.Rows.Count; i++)
             {
+                // The postings after the money posting (row 0) are numbered in their order, as a
+                // manual payment's are: the party posting of the first invoice is 1 (the party
+                // statements list a payment by it).
+                dtPosting.Rows[i]["postingIndex"] = i;
                 dtPosting.Rows[i]["amount"] = decimal.Round((decimal)dtPosting.Rows[i]["amount"], 2, MidpointRounding.AwayFromZero);
                 dtPosting.Rows[i]["vatAmount"] = decimal.Round((decimal)dtPosting.Rows[i]["vatAmount"], 2, MidpointRounding.AwayFromZero);
                 dtPosting.Rows[i]["fcAmount"] = decimal.Round((decimal)dtPosting.Rows[i]["fcAmount"], 2, MidpointRounding.AwayFromZero);

@@ -208,6 +208,7 @@ namespace Obbenix.Tests.JalraRex
 		/// PTTABLE, PDTABLE and CLTABLE, the party lists' AddressView, the VAT code report's VATCode,
 		/// the valuation's Kci_ tables and BaseName tables) give the client's data (Books.Ledger): the
 		/// debtor statement the party's invoices and its payment, ending at the open invoice's 538.50;
+		/// the creditor statement the creditor invoice and the payment run that paid it, ending at 0;
 		/// the party address list its party with the address; the VAT code report V77; the valuation
 		/// and the transaction log run; the depreciation table the client's depreciation group
 		/// (DepreciationSave).
@@ -219,8 +220,10 @@ namespace Obbenix.Tests.JalraRex
 			{
 				Receivables.Books.Seed(manager, clientDB);
 				Receivables.Books.Ledger(manager, clientDB, 2026);
-				Assert.Equal(new[] { "03-02 1077 1077", "03-03 538.5 1615.5", "04-01 -1077 538.5" }, Run(manager, clientDB, TzReportType.DEBITORSTATEMENT).Tables["_Report_Posting"].Rows.Cast<DataRow>()
-					.Where(r => !(bool)r["isCFPosting"]).Select(r => string.Format("{0:MM-dd} {1:0.##} {2:0.##}", r["docDate"], (decimal)r["debitAmount"] - (decimal)r["creditAmount"], r["balance"])));
+				Func<TzReportType, string[]> statement = type => Run(manager, clientDB, type).Tables["_Report_Posting"].Rows.Cast<DataRow>()
+					.Where(r => !(bool)r["isCFPosting"]).Select(r => string.Format("{0:MM-dd} {1:0.##} {2:0.##}", r["docDate"], (decimal)r["debitAmount"] - (decimal)r["creditAmount"], r["balance"])).ToArray();
+				Assert.Equal(new[] { "03-02 1077 1077", "03-03 538.5 1615.5", "04-01 -1077 538.5" }, statement(TzReportType.DEBITORSTATEMENT));
+				Assert.Equal(new[] { "03-05 -215.4 215.4", "04-02 215.4 0" }, statement(TzReportType.CREDITORSTATEMENT));
 				DataRow party = Run(manager, clientDB, TzReportType.rptPartyAddressList).Tables["_Filter_Party"].Rows.Cast<DataRow>().Single();
 				Assert.Equal("Muster AG Seestrasse 1 8000 Zurich", string.Join(" ", new[] { "pfSearchName", "pfAddress", "pfPostCode", "pfCity" }.Select(c => party[TzAttributProvider.GetShortName((TzPartyFilter)Enum.Parse(typeof(TzPartyFilter), c))])));
 				Assert.Equal("V77", Run(manager, clientDB, TzReportType.VATCodeReport).Tables["_Report_Vat"].Rows.Cast<DataRow>().Single()["Code"]);
