@@ -62,6 +62,8 @@ namespace IxtaVik
 		currencyCode = CurrencyCode,
 		CurrencyFID,
 		currencyFID = CurrencyFID,
+		// The account's currency, as the payment reports' recapitulation reads it (currencyFID).
+		[TzReference("currencyFID", TzAccountFilter.AccountID, TzAccountFilter.CurrencyFID)]
 		CurrencyID,
 		CurrencyMDiv,
 		CurrencyMRate,

@@ -12,20 +12,24 @@ namespace IxtaVik
 		ClientID = ClientFID,
 		// The export limits the payments to the client by ExportKind.
 		ExportKind = ClientFID,
+		// The payment reports select the client's payments by debFID.
+		debFID = ClientFID,
 		ClientName,
 		CreditIsPayable,
 		CreditorComment,
-		[TzReference("Date", TzPaymentFilter.TransactionFID, TzTransactionFilter.DocDate)]
+		// The payment's currency, which a payment's detail takes from its first invoice posting.
+		CurrencyCode,
+		// The payment's date, its transaction's docDate (the payment reports read it by that name).
+		[TzReference("docDate", TzPaymentFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		Date,
 		// The payment's booking date (SavePaymentOrder numbers an order's payments per booking date).
 		PaymentBookingDate = Date,
-		debFID,
+		DocDate = Date,
+		docDate = Date,
 		DebitorComment,
 		DebitorCustomDate,
 		DebitorCustomDateComment,
 		DebitorKRComment,
-		DocDate,
-		docDate = DocDate,
 		docNumber,
 		Empty,
 		FiscalYear,
@@ -38,6 +42,8 @@ namespace IxtaVik
 		[TzField("HasValidatedTransaction", TzFieldType.False)]
 		HasValidatedTransaction,
 		InvoiceReference,
+		// A payment is confirmed when its transaction is posted.
+		[TzReference("IsConfirmed", TzPaymentFilter.TransactionFID, TzTransactionFilter.isPosted)]
 		IsConfirmed,
 		IsDocVoid,
 		IsDraft,

@@ -243,8 +243,6 @@ namespace IxtaVik
 		ItemDescription,
 		[TzField("KindItemFID", TzFieldType.Integer1m)]
 		KindItemFID,
-		[TzField("linkID", TzFieldType.Integer1m)]
-		linkID,
 		LngxType,
 		[TzField("LocalCurrencyAmount", TzFieldType.Decimal0)]
 		LocalCurrencyAmount,
@@ -364,6 +362,8 @@ namespace IxtaVik
 		TransactionID = TransactionFID,
 		TransactionGuid = TransactionFID,
 		Fkey_Transaction = TransactionFID,
+		// The payment reports select a payment's postings by linkID.
+		linkID = TransactionFID,
 		[TzField("TransactionRecord", TzFieldType.Integer0)]
 		TransactionRecord,
 		TransactionTextDefault,
@@ -421,6 +421,32 @@ namespace IxtaVik
 		[TzField("VDatetime", TzFieldType.SqlDateMin)]
 		VDatetime,
 		[TzField("VouchDate", TzFieldType.SqlDateMin)]
-		VouchDate
+		VouchDate,
+		// A posting's invoice, party and currency as a payment's detail reads them (OnPayment.GetPaymentDetail) from the
+		// postings the payment reports select (All).
+		[TzReference("invoiceAmount", TzPostingFilter.InvoiceFID, TzInvoiceFilter.TotalAmount)]
+		invoiceAmount,
+		[TzReference("invoiceDate", TzPostingFilter.InvoiceFID, TzInvoiceFilter.InvoiceDate)]
+		invoiceDate,
+		[TzReference("invoiceDueDate", TzPostingFilter.InvoiceFID, TzInvoiceFilter.DueDate)]
+		invoiceDueDate,
+		[TzReference("invoiceText", TzPostingFilter.InvoiceFID, TzInvoiceFilter.Text)]
+		invoiceText,
+		[TzReference("freeInvoiceNum", TzPostingFilter.InvoiceFID, TzInvoiceFilter.FreeInvoiceNum)]
+		freeInvoiceNum,
+		[TzReference("payslipCode", TzPostingFilter.InvoiceFID, TzInvoiceFilter.PayslipCode)]
+		payslipCode,
+		[TzReference("partyNum", TzPostingFrnFilter.PartyFID, TzPartyFilter.PartyNum)]
+		partyNum,
+		[TzReference("freePartyNum", TzPostingFrnFilter.PartyFID, TzPartyFilter.freePartyNum)]
+		freePartyNum,
+		[TzReference("partyName", TzPostingFrnFilter.PartyFID, TzPartyFilter.Name)]
+		partyName,
+		[TzReference("partyShortName", TzPostingFrnFilter.PartyFID, TzPartyFilter.shortName)]
+		partyShortName,
+		[TzReference("currencyCode", TzPostingFilter.AccountFID, TzAccountFrnFilter.CurrencyCode)]
+		currencyCode,
+		[TzReference("currencyUnit", TzPostingFilter.AccountFID, TzAccountFilter.currencyUnit)]
+		currencyUnit
 	}
 }

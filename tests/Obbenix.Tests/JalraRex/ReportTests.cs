@@ -185,7 +185,9 @@ namespace Obbenix.Tests.JalraRex
 		/// Reports whose rows come through a data view (their view names are the views' of the server's
 		/// data view managers) list the client's rows: the bank report the client's banks, the payment
 		/// term report its term, the journal (TransactionList) the year's postings of the client's
-		/// bookings (Books.Ledger), the deleted booking's (number 7) left out.
+		/// bookings (Books.Ledger), the deleted booking's (number 7) left out; the debtors' payment
+		/// journal the confirmed payment of 1077.00 with its invoice's party and its accounts, not a
+		/// creditor's payment.
 		/// </summary>
 		[Fact]
 		public void ReportsThroughADataViewListTheClientsRows()
@@ -200,6 +202,17 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal(12, journal.Length);
 				Assert.Equal(new[] { 1, 2, 6, 3, 4, 5 }, journal.Select(r => Convert.ToInt32(r["docNum"])).Distinct());
 				Assert.Equal(journal.Where(r => (bool)r["IsDebit"]).Sum(r => (decimal)r["Amount"] + (decimal)r["VATAmount"]), journal.Where(r => !(bool)r["IsDebit"]).Sum(r => (decimal)r["Amount"] + (decimal)r["VATAmount"]));
+				Assert.Equal(TzCommandError.OK, manager.LoadParties());
+				FenvaVikAPI.Party party = manager.Parties.Single();
+				Assert.Equal(TzCommandError.OK, manager.LoadParty(party));
+				var creditor = new FenvaVikAPI.Payment { PartyFID = party.ID, PersonRoleFID = (int)TzPersonRole.Creditor, AccountFID = Receivables.Books.Bank, Text = "Bill" };
+				creditor.PayInvoice(Receivables.Books.Invoice(manager, party, false, 107.7m, new DateTime(2026, 5, 4)));
+				creditor.Transaction.DocDate = new DateTime(2026, 5, 5);
+				Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(creditor));
+				DataSet payments = Run(manager, clientDB, TzReportType.ReceivablesPaymentJournal);
+				DataRow payment = payments.Tables["_Report_Payment"].Rows.Cast<DataRow>().Single();
+				Assert.Equal("04-01 1077 Muster AG", string.Format("{0:MM-dd} {1:0.##} {2}", payment["docDate"], payment["Amount"], payments.Tables["_Report_PaymentDetail"].Rows.Cast<DataRow>().Single()["partyName"]));
+				Assert.Equal(new[] { "1020 1077 0", "1100 0 1077" }, payments.Tables["_Report_AccountRecap"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##} {2:0.##}", r["accountCode"], r["debitAmount"], r["creditAmount"])).OrderBy(l => l));
 			});
 		}
 
