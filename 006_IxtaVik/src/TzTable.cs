@@ -40,8 +40,9 @@ namespace IxtaVik
 		tb_K0484 = AccountArea,
 		tblAccountArea = AccountArea,
 		View = AccountArea,
+		// The budget and starting balance reports' default area.
+		AccountAreaTable = AccountArea,
 		AccountArea = ACCOUNTAREA,
-		AccountAreaTable,
 		AccountCostSummary,
 		AccountGroup,
 		AccountTypes,
@@ -112,6 +113,8 @@ namespace IxtaVik
 		Chart = COA,
 		COAStruct = COA,
 		COASchema = COA,
+		// The financial statement's charts of the client.
+		GLCOATreeView = COA,
 		COA = ChartOfAccounts,
 		COABalance,
 		COAGridColumns,
@@ -242,7 +245,6 @@ namespace IxtaVik
 		General_BankConnectionSettings,
 		General_RptCountries,
 		GlbBus,
-		GLCOATreeView,
 		GlobalLogin,
 		TzInterest,
 		tz_Interest = Interest,
@@ -285,6 +287,8 @@ namespace IxtaVik
 		DEFAULT = IS_Default,
 		CLTABLE = IsDefault,
 		Kci_Client = IsDefault,
+		// The financial statement's client defaults.
+		Ledger = IsDefault,
 		// The client's defaults, as NewCOATreeItem reads the key currency.
 		ClientSetting = IS_Default,
 		Settings = IS_Default,
@@ -295,7 +299,6 @@ namespace IxtaVik
 		Language = TzLanguage,
 		LanguagePhrase,
 		Layout,
-		Ledger,
 		LicenseInfo,
 		LinkedGroup,
 		LinkedJournal,

@@ -185,7 +185,9 @@ namespace Obbenix.Tests.JalraRex
 		/// Reports whose rows come through a data view (their view names are the views' of the server's
 		/// data view managers) list the client's rows: the bank report the client's banks, the payment
 		/// term report its term, the journal (TransactionList) the year's postings of the client's
-		/// bookings (Books.Ledger), the deleted booking's (number 7) left out.
+		/// bookings (Books.Ledger), the deleted booking's (number 7) left out; the debtors' payment
+		/// journal the confirmed payment of 1077.00 with its invoice's party and its accounts, not a
+		/// creditor's payment.
 		/// </summary>
 		[Fact]
 		public void ReportsThroughADataViewListTheClientsRows()
@@ -200,6 +202,17 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal(12, journal.Length);
 				Assert.Equal(new[] { 1, 2, 6, 3, 4, 5 }, journal.Select(r => Convert.ToInt32(r["docNum"])).Distinct());
 				Assert.Equal(journal.Where(r => (bool)r["IsDebit"]).Sum(r => (decimal)r["Amount"] + (decimal)r["VATAmount"]), journal.Where(r => !(bool)r["IsDebit"]).Sum(r => (decimal)r["Amount"] + (decimal)r["VATAmount"]));
+				Assert.Equal(TzCommandError.OK, manager.LoadParties());
+				FenvaVikAPI.Party party = manager.Parties.Single();
+				Assert.Equal(TzCommandError.OK, manager.LoadParty(party));
+				var creditor = new FenvaVikAPI.Payment { PartyFID = party.ID, PersonRoleFID = (int)TzPersonRole.Creditor, AccountFID = Receivables.Books.Bank, Text = "Bill" };
+				creditor.PayInvoice(Receivables.Books.Invoice(manager, party, false, 107.7m, new DateTime(2026, 5, 4)));
+				creditor.Transaction.DocDate = new DateTime(2026, 5, 5);
+				Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(creditor));
+				DataSet payments = Run(manager, clientDB, TzReportType.ReceivablesPaymentJournal);
+				DataRow payment = payments.Tables["_Report_Payment"].Rows.Cast<DataRow>().Single();
+				Assert.Equal("04-01 1077 Muster AG", string.Format("{0:MM-dd} {1:0.##} {2}", payment["docDate"], payment["Amount"], payments.Tables["_Report_PaymentDetail"].Rows.Cast<DataRow>().Single()["partyName"]));
+				Assert.Equal(new[] { "1020 1077 0", "1100 0 1077" }, payments.Tables["_Report_AccountRecap"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##} {2:0.##}", r["accountCode"], r["debitAmount"], r["creditAmount"])).OrderBy(l => l));
 			});
 		}
 
@@ -208,8 +221,10 @@ namespace Obbenix.Tests.JalraRex
 		/// PTTABLE, PDTABLE and CLTABLE, the party lists' AddressView, the VAT code report's VATCode,
 		/// the valuation's Kci_ tables and BaseName tables) give the client's data (Books.Ledger): the
 		/// debtor statement the party's invoices and its payment, ending at the open invoice's 538.50;
+		/// the creditor statement the creditor invoice and the payment run that paid it, ending at 0;
 		/// the party address list its party with the address; the VAT code report V77; the valuation
-		/// and the transaction log run.
+		/// and the transaction log run; the depreciation table the client's depreciation group
+		/// (DepreciationSave).
 		/// </summary>
 		[Fact]
 		public void ReportsOverTablesOfOtherNamesGiveTheClientsData()
@@ -218,15 +233,48 @@ namespace Obbenix.Tests.JalraRex
 			{
 				Receivables.Books.Seed(manager, clientDB);
 				Receivables.Books.Ledger(manager, clientDB, 2026);
-				Assert.Equal(new[] { "03-02 1077 1077", "03-03 538.5 1615.5", "04-01 -1077 538.5" }, Run(manager, clientDB, TzReportType.DEBITORSTATEMENT).Tables["_Report_Posting"].Rows.Cast<DataRow>()
-					.Where(r => !(bool)r["isCFPosting"]).Select(r => string.Format("{0:MM-dd} {1:0.##} {2:0.##}", r["docDate"], (decimal)r["debitAmount"] - (decimal)r["creditAmount"], r["balance"])));
+				Func<TzReportType, string[]> statement = type => Run(manager, clientDB, type).Tables["_Report_Posting"].Rows.Cast<DataRow>()
+					.Where(r => !(bool)r["isCFPosting"]).Select(r => string.Format("{0:MM-dd} {1:0.##} {2:0.##}", r["docDate"], (decimal)r["debitAmount"] - (decimal)r["creditAmount"], r["balance"])).ToArray();
+				Assert.Equal(new[] { "03-02 1077 1077", "03-03 538.5 1615.5", "04-01 -1077 538.5" }, statement(TzReportType.DEBITORSTATEMENT));
+				Assert.Equal(new[] { "03-05 -215.4 215.4", "04-02 215.4 0" }, statement(TzReportType.CREDITORSTATEMENT));
 				DataRow party = Run(manager, clientDB, TzReportType.rptPartyAddressList).Tables["_Filter_Party"].Rows.Cast<DataRow>().Single();
 				Assert.Equal("Muster AG Seestrasse 1 8000 Zurich", string.Join(" ", new[] { "pfSearchName", "pfAddress", "pfPostCode", "pfCity" }.Select(c => party[TzAttributProvider.GetShortName((TzPartyFilter)Enum.Parse(typeof(TzPartyFilter), c))])));
 				Assert.Equal("V77", Run(manager, clientDB, TzReportType.VATCodeReport).Tables["_Report_Vat"].Rows.Cast<DataRow>().Single()["Code"]);
 				Run(manager, clientDB, TzReportType.rep_GLValuation);
 				Run(manager, clientDB, TzReportType.rep_TransactionLog);
+				var group = new TzDataRow(TzTable.Depreciation);
+				group[TzDepreciationFilter.Name].Value = "Machines";
+				Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.DepreciationSave, group));
+				Assert.Equal("Machines", Run(manager, clientDB, TzReportType.Depreciation_Table).Tables["_Report_Depreciation"].Rows.Cast<DataRow>().Single()["Name"]);
 				Assert.Equal(new[] { "3200 V77 1592.85 122.65", "4000 V77 -200 -15.4" }, Run(manager, clientDB, TzReportType.VATControl).Tables["_Report_VATControl"].Rows.Cast<DataRow>()
 					.Select(r => string.Format("{0} {1} {2:0.##} {3:0.##}", r["accountCode"], r["vatCode"], r["amount"], r["vatAmount"])));
+			});
+		}
+
+		/// <summary>
+		/// Chart reports over the client's ledger (Books.Ledger): the technical chart lists the
+		/// accounts with their flags, Bank a money account, none inactive (the account's IsClosed); the
+		/// financial statement the balances of the client's charts (as GET accounts gives them, credit
+		/// negative) and no foreign currency (the client's key currency is CHF); the budget report its
+		/// default area's accounts with a budget, their balance beside it; the starting balance report
+		/// the account made with a starting balance (1030 Bank2, 1000.00).
+		/// </summary>
+		[Fact]
+		public void ChartReportsReadTheirAccountsChartsAndAreas()
+		{
+			StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+			{
+				Receivables.Books.Seed(manager, clientDB);
+				Receivables.Books.Ledger(manager, clientDB, 2026);
+				Receivables.Books.Account(manager, "1030", "Bank2", 1, 1000m);
+				Assert.Equal(new[] { "1020 True False", "1030 False False", "1100 False False", "1170 False False", "2000 False False", "2200 False False", "3200 False False", "4000 False False" },
+					Create(manager, clientDB, TzReportType.COATechnical, "COATreeView").Select(r => r["code"] + " " + r["isMoneyAcc"] + " " + r["isInactiv"]).OrderBy(l => l));
+				DataSet statement = Run(manager, clientDB, TzReportType.FinancialStatementReport);
+				Assert.Equal(new[] { "1020 1177", "1030 1000", "1100 -1077", "2200 -7.15", "3200 -92.85" }, statement.Tables["_Report_COATreeView"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##}", r["code"], r["balance"])).OrderBy(l => l));
+				Assert.Empty(statement.Tables["_Report_Currency"].Rows);
+				Func<TzReportType, string[]> chart = type => Create(manager, clientDB, type, "COATreeView").Select(r => string.Format("{0} {1:0.##} {2:0.##}", r["code"], r["balance"], r["budget"])).OrderBy(l => l).ToArray();
+				Assert.Equal(new[] { "3200 -92.85 -2400", "4000 0 1200" }, chart(TzReportType.RptFinanceCOABudgetType));
+				Assert.Equal(new[] { "1030 1000 0" }, chart(TzReportType.RptFinanceCOAStartingBalanceType));
 			});
 		}
 

@@ -626,7 +626,6 @@ CREATE TABLE [COA] (
 	[IsFolder] BIT NOT NULL DEFAULT 0,
 	[IsMaster] BIT NOT NULL DEFAULT 0,
 	[IsReferenced] BIT NOT NULL DEFAULT 0,
-	[LedgerFID] INT NULL,
 	[masterAccounts] BIT NOT NULL DEFAULT 0,
 	[Name] NVARCHAR(255) NULL,
 	[Principal] NVARCHAR(255) NULL
@@ -1021,13 +1020,11 @@ GO
 
 IF OBJECT_ID(N'Depreciation') IS NULL
 CREATE TABLE [Depreciation] (
-	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
+	[depreciationID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[Company_FID] INT NULL,
 	[DepreciationNumber] NVARCHAR(255) NULL,
 	[DepreciationTypeID] INT NULL,
 	[descr] NVARCHAR(255) NULL,
-	[fid] INT NULL,
 	[Name] NVARCHAR(255) NULL,
 	[shortName] NVARCHAR(255) NULL
 )
@@ -1356,7 +1353,6 @@ CREATE TABLE [IsDefault] (
 	[CreditorPayMethodFID] INT NULL,
 	[CreditorPayTermFID] INT NULL,
 	[CREDITORSORTBYNAME] BIT NOT NULL DEFAULT 0,
-	[CurrencyFID] INT NULL,
 	[CURRENCYID] INT NULL,
 	[CurrFreeInvPurNum] INT NULL,
 	[CurrFreeInvSlsNum] INT NULL,
@@ -1383,7 +1379,6 @@ CREATE TABLE [IsDefault] (
 	[ExpenseAccountFID] INT NULL,
 	[FeeSuppPayMethodCAFID] INT NULL,
 	[FeeSuppPayMethodSAFID] INT NULL,
-	[FiscalYearFID] INT NULL,
 	[FreeCreditorCode] NVARCHAR(255) NULL,
 	[FreeDebitorCode] NVARCHAR(255) NULL,
 	[idfBankAccountFID] INT NULL,
@@ -1901,7 +1896,6 @@ CREATE TABLE [Posting] (
 	[Discount] DECIMAL(19,4) NULL,
 	[DiscountFlag] BIT NOT NULL DEFAULT 0,
 	[DiscountRate] DECIMAL(19,4) NULL,
-	[DOCDATE] DATETIME NULL,
 	[DocNum] INT NULL,
 	[DocnumNumeric] NVARCHAR(255) NULL,
 	[DocPostingID] INT NULL,
@@ -1941,7 +1935,7 @@ CREATE TABLE [Posting] (
 	[InvoiceID] UNIQUEIDENTIFIER NULL,
 	[InvoiceNo] NVARCHAR(255) NULL,
 	[InvoiceNum] INT NULL,
-	[INVOICEPAYMENTACCOUNTFID] INT NULL,
+	[INVOICEPAYMENTACCOUNTFID] INT NULL DEFAULT -1,
 	[INVOICERATE] DECIMAL(19,4) NULL,
 	[IsCash] BIT NOT NULL DEFAULT 0,
 	[IsCFPosting] BIT NOT NULL DEFAULT 0,
@@ -1955,7 +1949,6 @@ CREATE TABLE [Posting] (
 	[isTaxTransaction] BIT NOT NULL DEFAULT 0,
 	[ItemDescription] NVARCHAR(255) NULL,
 	[KindItemFID] INT NULL,
-	[linkID] INT NULL,
 	[LngxType] NVARCHAR(255) NULL,
 	[LocalCurrencyAmount] DECIMAL(19,4) NULL,
 	[LockFlag] BIT NOT NULL DEFAULT 0,
