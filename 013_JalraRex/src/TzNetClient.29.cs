@@ -176,7 +176,8 @@ namespace JalraRex
                             | TzCOATreeViewFrnFilter.PosEntSegmBalSheet
                             | TzCOATreeViewFrnFilter.PosEntSegmIncStatem
                             | TzCOATreeViewFrnFilter.PosEntClassification
-                            | TzCOATreeViewFrnFilter.hasMirror;
+                            | TzCOATreeViewFrnFilter.hasMirror
+                            | TzCOATreeViewFrnFilter.tcfFRNInterestGroupFID;
             }
 
             /// <summary>

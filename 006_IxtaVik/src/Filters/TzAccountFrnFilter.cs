@@ -65,13 +65,14 @@ namespace IxtaVik
 		CostTypeFlag,
 		[TzField("CurrCode", TzFieldType.String)]
 		CurrCode,
-		Currency,
 		Currency1FID,
 		Currency2FID,
 		// The code of the account's currency.
 		[TzReference("CurrencyCode", TzAccountFilter.CurrencyFID, TzCurrencyFilter.Isocode)]
 		CurrencyCode,
 		currencyCode = CurrencyCode,
+		// The account's currency, as the interest computation reads it (currencyCode).
+		Currency = CurrencyCode,
 		CurrencyFID,
 		currencyFID = CurrencyFID,
 		// The account's currency, as the payment reports' recapitulation reads it (currencyFID).

@@ -104,9 +104,13 @@ namespace IxtaVik
 		subLedgerActIsInactive,
 		tcfFRNCapitalPartnerFID,
 		tcfFRNDepreciationGroupFID,
+		// The interest group of the item's assignment (SaveCOATreeItem's Assignment row), -1 for none.
+		[TzField("tcfFRNInterestGroupFID", TzFieldType.Integer1m), TzReference("tcfFRNInterestGroupFID", "IsNull((SELECT TOP 1 a.[InterestFID] FROM [Assignment] a WHERE a.[COATreeViewFID] = <?>), -1)", TzCOATreeViewFilter.COATreeViewID, TzCOATreeViewFilter.COATreeViewID)]
 		tcfFRNInterestGroupFID,
 		totalAccCount,
 		totalOtherAccCount,
+		// The item's key, by which the interest computation selects the client's items.
+		[TzReference("treeViewID", TzCOATreeViewFilter.COATreeViewID, TzCOATreeViewFilter.COATreeViewID)]
 		treeViewID,
 		Type,
 		[TzField("UserID", TzFieldType.False)]

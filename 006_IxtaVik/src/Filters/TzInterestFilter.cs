@@ -8,10 +8,11 @@ namespace IxtaVik
 		clientFID = ClientFID,
 		ClientID = ClientFID,
 		descr,
-		fid,
 		InterestTypeID,
 		Name,
-		[TzField("PKey", TzFieldType.Integer1m)]
-		PKey
+		// The interest's key, as the interest computation reads it (interestID) and the chart's lists (fid).
+		[TzField("interestID", TzFieldType.Integer1m)]
+		PKey,
+		fid = PKey
 	}
 }

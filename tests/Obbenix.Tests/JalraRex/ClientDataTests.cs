@@ -58,7 +58,7 @@ namespace Obbenix.Tests.JalraRex
                 {
                     new { Table = TzTable.Partner, Field = (Enum)TzPartnerFilter.Name, Save = TzCommand.PartnerSave, Get = TzCommand.PartnerGet, Delete = TzCommand.PartnerDelete, Key = new object[] { "PartnerID" } },
                     new { Table = TzTable.Language, Field = (Enum)TzLanguageFilter.Language, Save = TzCommand.LanguageSave, Get = TzCommand.LanguageGet, Delete = TzCommand.LanguageDelete, Key = new object[] { "LanguageID", "Language", "" } },
-                    new { Table = TzTable.Interest, Field = (Enum)TzInterestFilter.Name, Save = TzCommand.InterestSave, Get = TzCommand.InterestGet, Delete = TzCommand.InterestDelete, Key = new object[] { "PKey" } },
+                    new { Table = TzTable.Interest, Field = (Enum)TzInterestFilter.Name, Save = TzCommand.InterestSave, Get = TzCommand.InterestGet, Delete = TzCommand.InterestDelete, Key = new object[] { "interestID" } },
                     new { Table = TzTable.Depreciation, Field = (Enum)TzDepreciationFilter.Name, Save = TzCommand.DepreciationSave, Get = TzCommand.DepreciationGet, Delete = TzCommand.DepreciationDelete, Key = new object[] { "depreciationID" } },
                     new { Table = TzTable.PayTerm, Field = (Enum)TzPayTermFilter.Code, Save = TzCommand.PayTermSave, Get = TzCommand.PayTermGet, Delete = TzCommand.PayTermDelete, Key = new object[] { "payTermID" } },
                     new { Table = TzTable.NumRange, Field = (Enum)TzNumRangeFilter.prefix, Save = TzCommand.NumRangeSave, Get = TzCommand.NumRangeGet, Delete = TzCommand.NumRangeDelete, Key = new object[] { "NumRangeID", "NumRange", 0 } },
@@ -121,7 +121,7 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CurrencySave, out answer, currency.ExportToDataTable()));
                 int currencyID = (int)answer.Tables["Currency"].Rows[0]["CurrencyID"];
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.InterestSave, out answer, interest.ExportToDataTable()));
-                int interestID = (int)answer.Tables["Interest"].Rows[0]["PKey"];
+                int interestID = (int)answer.Tables["Interest"].Rows[0]["interestID"];
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.PayTermSave, out answer, term.ExportToDataTable()));
                 int termID = (int)answer.Tables["PayTerm"].Rows[0]["payTermID"];
 
@@ -137,10 +137,11 @@ namespace Obbenix.Tests.JalraRex
 
                 var interestRate = new TzDataRow(TzTable.InterestRate);
                 interestRate[TzInterestRateFilter.InterestFID].Value = interestID;
-                interestRate[TzInterestRateFilter.Name1].Value = "5%";
+                interestRate[TzInterestRateFilter.fromDate].Value = new DateTime(2026, 1, 1);
+                interestRate[TzInterestRateFilter.debitInterest].Value = 5m;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.InterestRateSave, out answer, interestRate.ExportToDataTable()));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.InterestRateGet, out answer, Row("InterestRate", "interestFID", interestID)));
-                Assert.Equal("5%", answer.Tables["InterestRate"].Rows.Cast<DataRow>().Single()["Name1"]);
+                Assert.Equal(5m, answer.Tables["InterestRate"].Rows.Cast<DataRow>().Single()["debitInterest"]);
 
                 var detail = new TzDataRow(TzTable.PayTermDetail);
                 detail[TzPayTermDetailFilter.PayTerm].Value = termID;

@@ -224,7 +224,9 @@ namespace Obbenix.Tests.JalraRex
 		/// the creditor statement the creditor invoice and the payment run that paid it, ending at 0;
 		/// the party address list its party with the address; the VAT code report V77; the valuation
 		/// and the transaction log run; the depreciation table the client's depreciation group
-		/// (DepreciationSave).
+		/// (DepreciationSave); the interest computation (its rates InterestRateFrn) the bank account
+		/// of the interest group Loan (InterestSave, InterestRateSave: 5 % debit from 1 January; the
+		/// account's chart item assigned by SaveCOATreeItem) with its balances, days and interest numbers.
 		/// </summary>
 		[Fact]
 		public void ReportsOverTablesOfOtherNamesGiveTheClientsData()
@@ -248,6 +250,23 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal("Machines", Run(manager, clientDB, TzReportType.Depreciation_Table).Tables["_Report_Depreciation"].Rows.Cast<DataRow>().Single()["Name"]);
 				Assert.Equal(new[] { "3200 V77 1592.85 122.65", "4000 V77 -200 -15.4" }, Run(manager, clientDB, TzReportType.VATControl).Tables["_Report_VATControl"].Rows.Cast<DataRow>()
 					.Select(r => string.Format("{0} {1} {2:0.##} {3:0.##}", r["accountCode"], r["vatCode"], r["amount"], r["vatAmount"])));
+				var interest = new TzDataRow(TzTable.Interest);
+				interest[TzInterestFilter.Name].Value = "Loan";
+				Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.InterestSave, ds => interest = new TzDataRow(ds.Tables["Interest"].Rows[0]), interest));
+				var rate = new TzDataRow(TzTable.InterestRate);
+				rate[TzInterestRateFilter.InterestFID].Value = interest.ID;
+				rate[TzInterestRateFilter.fromDate].Value = new DateTime(2026, 1, 1);
+				rate[TzInterestRateFilter.debitInterest].Value = 5m;
+				rate[TzInterestRateFilter.creditInterest].Value = 1m;
+				Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.InterestRateSave, rate));
+				Assert.Equal(TzCommandError.OK, manager.LoadCOATree());
+				FenvaVikAPI.COATreeView bank = manager.COAs.Single().TreeItems.Single(i => i.Code == "1020");
+				bank.InterestFID = interest.ID;
+				Assert.Equal(TzCommandError.OK, manager.SaveCOATreeView(bank));
+				DataSet computation = Run(manager, clientDB, TzReportType.zinsberechnung);
+				Assert.Equal("1020 Bank Loan CHF", string.Join(" ", new[] { "code", "name", "interestName", "currencyCode" }.Select(c => computation.Tables["_Report_Account"].Rows.Cast<DataRow>().Single()[c])));
+				Assert.Equal(new[] { "0 64 0", "100 27 135", "1177 1 59", "961.6 268 12885" }, computation.Tables["_Report_InterestPosting"].Rows.Cast<DataRow>()
+					.Select(r => string.Format("{0:0.##} {1} {2:0.##}", r["balance"], r["days"], r["numbers"])));
 			});
 		}
 
@@ -332,5 +351,6 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Matches("Bank.*1234", page.Replace("\n", " "));
 			});
 		}
+
 	}
 }

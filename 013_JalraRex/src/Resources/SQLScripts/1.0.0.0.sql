@@ -1113,10 +1113,9 @@ GO
 
 IF OBJECT_ID(N'Interest') IS NULL
 CREATE TABLE [Interest] (
-	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
+	[interestID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
 	[descr] NVARCHAR(255) NULL,
-	[fid] INT NULL,
 	[InterestTypeID] INT NULL,
 	[Name] NVARCHAR(255) NULL
 )
@@ -1126,9 +1125,9 @@ IF OBJECT_ID(N'InterestRate') IS NULL
 CREATE TABLE [InterestRate] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
 	[InterestFID] INT NULL,
-	[Name1] NVARCHAR(255) NULL,
-	[Name2] NVARCHAR(255) NULL,
-	[Name3] NVARCHAR(255) NULL
+	[fromDate] DATETIME NULL,
+	[debitInterest] DECIMAL(19,4) NULL,
+	[creditInterest] DECIMAL(19,4) NULL
 )
 GO
 
