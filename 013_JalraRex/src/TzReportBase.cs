@@ -209,6 +209,9 @@ namespace JalraRex
             LastGetForEdit = getForEdit;
             if (dtReport == null)
                 return TzCommandError.CheckInput_TableNotFound;
+            // The report's layout: no column keeps one (List & Label's stand-in prints without it).
+            if (!dtReport.Columns.Contains("reportBody"))
+                dtReport.Columns.Add("reportBody", typeof(string));
             if (getForEdit && m_reportFilter != null)
             {
                 if (!dtReport.Columns.Contains(FilterBodyColumn))

@@ -6,6 +6,8 @@ namespace IxtaVik
 		[TzField("ReportID", TzFieldType.Guid)]
 		ReportID,
 		ID = ReportID,
+		// The report a period's VAT form link names, as the saved VAT return selects it.
+		fl_refID = ReportID,
 		All,
 		ClientFID,
 		clientFID = ClientFID,
@@ -14,7 +16,6 @@ namespace IxtaVik
 		FilterTypeFID,
 		fl_clientFId,
 		fl_fiscalYearFId,
-		fl_refID,
 		ReportName,
 		ReportTypeFID,
 		[TzField("reportType", TzFieldType.Integer1m)]

@@ -5,6 +5,8 @@ namespace IxtaVik
 	{
 		Empty,
 		Language,
+		// The report's language: the reports have none (-1), as the session's report language is.
+		[TzField("LanguageFID", TzFieldType.Integer1m)]
 		LanguageFID,
 		LanguageFId = LanguageFID,
 		LanguageID,

@@ -23,12 +23,12 @@ namespace IxtaVik
 		startDate = DateFrom,
 		[TzField("DateVATPeriodFrom", TzFieldType.Date)]
 		DateVATPeriodFrom,
-		[TzField("FilterBody", TzFieldType.Guid)]
-		FilterBody,
 		FiscalYearFID,
 		Fkey_Client,
 		[TzField("LinkVATReport", TzFieldType.Guid)]
 		LinkVATReport,
+		// The VAT form linked to the period (VatPeriodLinkVATReport), as the saved VAT return reads it.
+		FilterBody = LinkVATReport,
 		[TzField("ReportID", TzFieldType.Guid)]
 		ReportID,
 		TzClientFID,

@@ -300,8 +300,8 @@ namespace Obbenix.Tests.JalraRex
 		/// <summary>
 		/// Reports that stopped with the server's system error run: the cash flow and the financial
 		/// ratios name the year, the official VAT report finds the client and its flags, the saved
-		/// VAT return takes the filter it is given, the official report's (without one it has no data; with it, it
-		/// asks for the VAT form's layout of the period, which the client has none of).
+		/// VAT return takes the filter it is given, the official report's (without one it has no data), and
+		/// answers its period in the layout of the VAT form linked to the VAT period (VatPeriodLinkVATReport).
 		/// </summary>
 		[Fact]
 		public void ReportsReadTheirYearClientAndSavedFilter()
@@ -313,8 +313,12 @@ namespace Obbenix.Tests.JalraRex
 				Run(manager, clientDB, TzReportType.CashFlow);
 				DataSet official = Run(manager, clientDB, TzReportType.OfficialVATReport);
 				Assert.Equal(new DateTime(2026, 12, 31), official.Tables["_Report_VatGroup"].Rows.Cast<DataRow>().Single()["dateUntil"]);
-				Guid saved = Guid.NewGuid();
-				Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'VAT return', @p1)", saved, (int)TzReportType.VATOfficialReportSaved);
+				Guid saved = Guid.NewGuid(), form = Guid.NewGuid();
+				Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType, ReportTypeFID) VALUES (@p0, 1, 'VAT return', @p1, NULL), (@p2, 1, 'VAT form', @p3, 32)",
+					saved, (int)TzReportType.VATOfficialReportSaved, form, (int)TzReportType.OfficialVATReport);
+				var period = new TzDataRow(TzTable.VatPeriod);
+				period[TzVATPeriodFilter.LinkVATReport].Value = form;
+				Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.VatPeriodLinkVATReport, period));
 				foreach (bool withFilter in new[] { false, true })
 					using (TzQuery query = new TzQuery(TzCommand.ReportCreate))
 					{
@@ -327,7 +331,11 @@ namespace Obbenix.Tests.JalraRex
 							query.DS.Tables.Add(filter);
 						}
 						using (TzQuery reply = manager.ProcessQuery(query, false))
-							Assert.Equal(withFilter ? TzCommandError.VATReportDataViewNotFound : TzCommandError.NO_DATA, reply.Result);
+						{
+							Assert.Equal(withFilter ? TzCommandError.OK : TzCommandError.NO_DATA, reply.Result);
+							if (withFilter)
+								Assert.Equal("2026-01-01 2026-12-31", string.Format("{0:yyyy-MM-dd} {1:yyyy-MM-dd}", reply.DS.Tables["_Report_VatGroup"].Rows[0]["dateFrom"], reply.DS.Tables["_Report_VatGroup"].Rows[0]["dateUntil"]));
+						}
 					}
 			});
 		}

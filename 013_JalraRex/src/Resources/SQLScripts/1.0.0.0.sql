@@ -2175,7 +2175,6 @@ CREATE TABLE [Report] (
 	[FilterTypeFID] INT NULL,
 	[fl_clientFId] INT NULL,
 	[fl_fiscalYearFId] INT NULL,
-	[fl_refID] UNIQUEIDENTIFIER NULL,
 	[ReportName] NVARCHAR(255) NULL,
 	[ReportTypeFID] INT NULL,
 	[reportType] INT NULL
@@ -2529,7 +2528,6 @@ CREATE TABLE [VATPeriod] (
 	[ClientID] INT NULL,
 	[DateFrom] DATETIME NULL,
 	[DateVATPeriodFrom] DATETIME NULL,
-	[FilterBody] UNIQUEIDENTIFIER NULL,
 	[FiscalYearFID] INT NULL,
 	[Fkey_Client] NVARCHAR(255) NULL,
 	[LinkVATReport] UNIQUEIDENTIFIER NULL,
