@@ -265,6 +265,8 @@ namespace IxtaVik
 		// The payment's invoice list (SelectInvoicesForJoker) reads the invoices as DocmInvoice.
 		DocmInvoice = Invoice,
 		Kci_Invoice = Invoice,
+		// The advice's creditor invoices of its payments.
+		PayableInvoice = Invoice,
 		Invoice = ceInvoice,
 		ceInvoiceBalance,
 		TzInvoiceBalance = InvoiceBalance,
@@ -336,11 +338,11 @@ namespace IxtaVik
 		Party = cePartyName,
 		PartyProduct,
 		PartyTurnover,
-		Payable,
-		PayableInvoice,
 		TzPayment,
 		tzPayment = Payment,
 		Kci_Payment = Payment,
+		// The advice of a payment run (TzAdivceSettlementReport) selects the creditors' payments as Payable.
+		Payable = Payment,
 		Payment = TzPayment,
 		PaymentFrn,
 		PaymentMethod,
@@ -391,6 +393,8 @@ namespace IxtaVik
 		PDTABLE = Posting,
 		Kci_Posting = Posting,
 		TR_Posting = Posting,
+		// The advice's payment details: a payment's postings (OnPayment.GetPaymentDetail reads them as the payment's postings).
+		SpecialPaymentDetail = Posting,
 		Posting = cePosting,
 		Posting2,
 		PostingFrn_1,
@@ -441,7 +445,6 @@ namespace IxtaVik
 		SB_UsrFiscYrFilter,
 		SelectField,
 		Sets,
-		SpecialPaymentDetail,
 		StandingOrder,
 		StockItem,
 		Sums,

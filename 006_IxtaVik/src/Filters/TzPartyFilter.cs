@@ -14,6 +14,8 @@ namespace IxtaVik
 		pfID = PartyID,
 		// The party reports' and the statements' party key.
 		FID = PartyID,
+		// The advice selects its details' parties by Party.
+		Party = PartyID,
 		address1,
 		pfAddress = address1,
 		Street = address1,
@@ -59,7 +61,6 @@ namespace IxtaVik
 		name = Name,
 		ceTechNotation = Name,
 		pfSearchName = Name,
-		Party,
 		[TzField("PartyName", TzFieldType.String)]
 		PartyName,
 		PartyNameLine1,

@@ -7,6 +7,8 @@ namespace IxtaVik
 		PaymentID,
 		paymentID = PaymentID,
 		MasterID = PaymentID,
+		// The advice's chosen payment (paymentFID).
+		Payment = PaymentID,
 		TransactionFID = PaymentID,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
@@ -44,7 +46,6 @@ namespace IxtaVik
 		PartyComponentFID,
 		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
-		Payment,
 		PaymentRun,
 		PaymentText,
 		[TzField("PaymentTransactionTypeFID", TzFieldType.Integer1m)]

@@ -30,12 +30,15 @@ namespace IxtaVik
 		DebitorCustomDate,
 		DebitorCustomDateComment,
 		DebitorKRComment,
+		// The payment's number, its transaction's (the advice reads it as paymentNum).
+		[TzReference("paymentNum", TzPaymentFilter.TransactionFID, TzTransactionFilter.DocNum)]
 		docNumber,
 		Empty,
-		FiscalYear,
-		Fiscalyear = FiscalYear,
 		[TzReference("FiscalYearFID", TzPaymentFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]
 		FiscalYearFID,
+		// The payment's fiscal year (its transaction's), by which the advice selects and the year's deletion deletes payments.
+		FiscalYear = FiscalYearFID,
+		Fiscalyear = FiscalYearFID,
 		FiscalYearID,
 		FormattedForeign,
 		FormattedMoney,
@@ -66,6 +69,8 @@ namespace IxtaVik
 		PaymentValueDate,
 		PostalAccount,
 		SalesMarketing_NumberComment,
+		// A payment the advice leaves out (a flag no payment sets).
+		[TzField("WithoutRegard", TzFieldType.False)]
 		WithoutRegard
 	}
 }

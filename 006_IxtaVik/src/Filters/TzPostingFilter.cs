@@ -278,6 +278,8 @@ namespace IxtaVik
 		OppIncomeTypeFID,
 		[TzField("PartyComponentID", TzFieldType.Integer1m)]
 		PartyComponentID,
+		// A posting's party is its invoice's (as TzPostingFrnFilter.PartyFID), which the payment details read (partyFID).
+		[TzReference("PartyFID", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.PartyFID)]
 		[TzField("PartyFID", TzFieldType.Integer1m)]
 		PartyFID,
 		PartyGroup,

@@ -222,6 +222,8 @@ namespace Obbenix.Tests.JalraRex
 		/// the valuation's Kci_ tables and BaseName tables) give the client's data (Books.Ledger): the
 		/// debtor statement the party's invoices and its payment, ending at the open invoice's 538.50;
 		/// the creditor statement the creditor invoice and the payment run that paid it, ending at 0;
+		/// the payment advice (its Payable payments, SpecialPaymentDetail postings) the run, by default
+		/// and chosen, with its creditor Muster AG and the invoice it paid;
 		/// the party address list its party with the address; the VAT code report V77; the valuation
 		/// and the transaction log run; the depreciation table the client's depreciation group
 		/// (DepreciationSave).
@@ -237,6 +239,12 @@ namespace Obbenix.Tests.JalraRex
 					.Where(r => !(bool)r["isCFPosting"]).Select(r => string.Format("{0:MM-dd} {1:0.##} {2:0.##}", r["docDate"], (decimal)r["debitAmount"] - (decimal)r["creditAmount"], r["balance"])).ToArray();
 				Assert.Equal(new[] { "03-02 1077 1077", "03-03 538.5 1615.5", "04-01 -1077 538.5" }, statement(TzReportType.DEBITORSTATEMENT));
 				Assert.Equal(new[] { "03-05 -215.4 215.4", "04-02 215.4 0" }, statement(TzReportType.CREDITORSTATEMENT));
+				DataSet advice = Run(manager, clientDB, TzReportType.AdvicePaymentReport);
+				foreach (DataSet chosen in new[] { advice, Run(manager, clientDB, TzReportType.AdvicePaymentReport, "paymentFID", advice.Tables["_Report_PaymentParty"].Rows[0]["paymentRel"]) })
+				{
+					DataRow run = chosen.Tables["_Report_PaymentParty"].Rows.Cast<DataRow>().Single(), paid = chosen.Tables["_Report_PaymentPartyDetail"].Rows.Cast<DataRow>().Single();
+					Assert.Equal("5 04-02 Muster AG Seestrasse 1: Office supplies -215.4 CHF", string.Format("{0} {1:MM-dd} {2} {3}: {4} {5:0.##} {6}", run["paymentNum"], run["paymentDate"], run["Name"], run["address1"], paid["invoiceText"], paid["toPayKC"], paid["currencyCode"]));
+				}
 				DataRow party = Run(manager, clientDB, TzReportType.rptPartyAddressList).Tables["_Filter_Party"].Rows.Cast<DataRow>().Single();
 				Assert.Equal("Muster AG Seestrasse 1 8000 Zurich", string.Join(" ", new[] { "pfSearchName", "pfAddress", "pfPostCode", "pfCity" }.Select(c => party[TzAttributProvider.GetShortName((TzPartyFilter)Enum.Parse(typeof(TzPartyFilter), c))])));
 				Assert.Equal("V77", Run(manager, clientDB, TzReportType.VATCodeReport).Tables["_Report_Vat"].Rows.Cast<DataRow>().Single()["Code"]);
