@@ -51,15 +51,18 @@ namespace IxtaVik
 		[TzField("PaymentTransactionTypeFID", TzFieldType.Integer1m)]
 		PaymentTransactionTypeFID,
 		PaymentTransactionType = PaymentTransactionTypeFID,
+		// The payment's type, by which the payment reports list their payments (and the journal's number range reads it).
+		TransactionType = PaymentTransactionTypeFID,
 		[TzField("PaymentTransType", TzFieldType.Integer0)]
 		PaymentTransType,
 		[TzField("PayMethodFID", TzFieldType.Integer1m)]
 		PayMethodFID,
 		[TzField("PersonID", TzFieldType.Integer1m)]
 		PersonID,
-		PersonRole,
 		[TzField("PersonRoleFID", TzFieldType.Integer1m)]
 		PersonRoleFID,
+		// The payment's role, by which the payment reports list their payments.
+		PersonRole = PersonRoleFID,
 		ToFromType = PersonRoleFID,
 		// The role the order's payments are listed and prepared by (GetPaymentOrderPayments, SavePaymentOrder).
 		PostingPersonRole = PersonRoleFID,
@@ -67,8 +70,6 @@ namespace IxtaVik
 		PostingStock,
 		Text,
 		[TzField("transactionID", TzFieldType.Integer1m)]
-		transactionID,
-		[TzField("TransactionType", TzFieldType.Integer0)]
-		TransactionType
+		transactionID
 	}
 }

@@ -49,6 +49,8 @@ namespace IxtaVik
 		[TzReference("IsConfirmed", TzPaymentFilter.TransactionFID, TzTransactionFilter.isPosted)]
 		IsConfirmed,
 		IsDocVoid,
+		// No payment is a draft (the payment reports list and print the payments that are none).
+		[TzField("IsDraft", TzFieldType.False)]
 		IsDraft,
 		[TzField("IsFRNTable", TzFieldType.False)]
 		IsFRNTable,

@@ -187,7 +187,8 @@ namespace Obbenix.Tests.JalraRex
 		/// term report its term, the journal (TransactionList) the year's postings of the client's
 		/// bookings (Books.Ledger), the deleted booking's (number 7) left out; the debtors' payment
 		/// journal the confirmed payment of 1077.00 with its invoice's party and its accounts, not a
-		/// creditor's payment.
+		/// creditor's payment; the payments offered to choose from (the journal's the debtor's, the
+		/// advice's the creditor's run) and the chosen payment's journal.
 		/// </summary>
 		[Fact]
 		public void ReportsThroughADataViewListTheClientsRows()
@@ -213,6 +214,11 @@ namespace Obbenix.Tests.JalraRex
 				DataRow payment = payments.Tables["_Report_Payment"].Rows.Cast<DataRow>().Single();
 				Assert.Equal("04-01 1077 Muster AG", string.Format("{0:MM-dd} {1:0.##} {2}", payment["docDate"], payment["Amount"], payments.Tables["_Report_PaymentDetail"].Rows.Cast<DataRow>().Single()["partyName"]));
 				Assert.Equal(new[] { "1020 1077 0", "1100 0 1077" }, payments.Tables["_Report_AccountRecap"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##} {2:0.##}", r["accountCode"], r["debitAmount"], r["creditAmount"])).OrderBy(l => l));
+				// The payments a user chooses from (the filter's list): the journal's the debtor's, the advice's the creditor's run (not the manual one); the chosen one's journal gives it.
+				Func<TzReportType, DataRow> listed = type => Run(manager, clientDB, type).Tables["_Filter_Payment"].Rows.Cast<DataRow>().Single();
+				Assert.Equal(payment["paymentRel"], listed(TzReportType.ReceivablesPaymentJournal)["paymentID"]);
+				Assert.Equal(5, Convert.ToInt32(listed(TzReportType.AdvicePaymentReport)["paymentNum"]));
+				Assert.Equal(1077m, Run(manager, clientDB, TzReportType.ReceivablesPaymentJournal, "paymentFID", payment["paymentRel"]).Tables["_Report_Payment"].Rows.Cast<DataRow>().Single()["Amount"]);
 			});
 		}
 

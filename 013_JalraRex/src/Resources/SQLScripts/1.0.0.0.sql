@@ -1645,15 +1645,13 @@ CREATE TABLE [Payment] (
 	[PaymentTransType] INT NULL,
 	[PayMethodFID] INT NULL,
 	[PersonID] INT NULL,
-	[PersonRole] NVARCHAR(255) NULL,
 	[PersonRoleFID] INT NULL,
 	[Pk0] NVARCHAR(255) NULL,
 	[PostingStock] NVARCHAR(255) NULL,
 	[Text] NVARCHAR(MAX) NULL,
 	[ToFromType] INT NULL,
 	[TransactionFID] UNIQUEIDENTIFIER NULL,
-	[transactionID] INT NULL,
-	[TransactionType] INT NULL
+	[transactionID] INT NULL
 )
 GO
 
