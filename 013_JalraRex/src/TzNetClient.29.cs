@@ -177,7 +177,10 @@ namespace JalraRex
                             | TzCOATreeViewFrnFilter.PosEntSegmIncStatem
                             | TzCOATreeViewFrnFilter.PosEntClassification
                             | TzCOATreeViewFrnFilter.hasMirror
-                            | TzCOATreeViewFrnFilter.tcfFRNInterestGroupFID;
+                            | TzCOATreeViewFrnFilter.tcfFRNInterestGroupFID
+                            | TzCOATreeViewFrnFilter.cfFRNLiquidityGroupFID | TzCOATreeViewFrnFilter.tcfFRNDepreciationGroupFID
+                            | TzCOATreeViewFrnFilter.tcfFRNCapitalPartnerFID | TzCOATreeViewFrnFilter.cfFRNPrivateParnertFID
+                            | TzCOATreeViewFrnFilter.accountType;
             }
 
             /// <summary>

@@ -21,9 +21,10 @@ namespace IxtaVik
 		ID_COAClientID = ClientFID,
 		// The financial statement selects the client's charts by LedgerFID.
 		LedgerFID = ClientFID,
+		// The liquidity levels select the client's charts by Company_FID.
+		Company_FID = ClientFID,
 		[TzField("coaName", TzFieldType.String)]
 		coaName,
-		Company_FID,
 		CreationDate,
 		ID_COAName,
 		ID_COASortRule,

@@ -12,7 +12,8 @@ namespace IxtaVik
 		Accountparentaccount1,
 		Accountparentaccount2,
 		AccountParentBalanceAccount,
-		[TzField("accountType", TzFieldType.Integer0)]
+		// The type of the item's account (TzAccountTypeEnum), as the liquidity levels sign its balance.
+		[TzField("accountType", TzFieldType.Integer0), TzReference("accountType", TzCOATreeViewFilter.AccountFID, TzAccountFilter.AccTypeFID)]
 		accountType,
 		[TzField("AccTypeFID", TzFieldType.Integer1m)]
 		AccTypeFID,
@@ -29,8 +30,13 @@ namespace IxtaVik
 		BookMark,
 		[TzField("budget", TzFieldType.Decimal0)]
 		budget,
+		// The liquidity group, private partner, capital partner and depreciation group of the item's assignment, as tcfFRNInterestGroupFID.
+		[TzField("cfFRNLiquidityGroupFID", TzFieldType.Integer1m), TzReference("cfFRNLiquidityGroupFID", "IsNull((SELECT TOP 1 a.[LiquidityGroupFID] FROM [Assignment] a WHERE a.[COATreeViewFID] = <?>), -1)", TzCOATreeViewFilter.COATreeViewID, TzCOATreeViewFilter.COATreeViewID)]
 		cfFRNLiquidityGroupFID,
+		Liquidity_FID = cfFRNLiquidityGroupFID,
+		[TzField("cfFRNPrivateParnertFID", TzFieldType.Integer1m), TzReference("cfFRNPrivateParnertFID", "IsNull((SELECT TOP 1 a.[PrivatePartnerFID] FROM [Assignment] a WHERE a.[COATreeViewFID] = <?>), -1)", TzCOATreeViewFilter.COATreeViewID, TzCOATreeViewFilter.COATreeViewID)]
 		cfFRNPrivateParnertFID,
+		PrivatePartnerFID = cfFRNPrivateParnertFID,
 		// The client of the item's chart.
 		[TzReference("ClientFID", TzCOATreeViewFilter.CoaFID, TzCOAFilter.ClientFID)]
 		ClientID,
@@ -52,7 +58,6 @@ namespace IxtaVik
 		[TzReference("currencyFID", TzCOATreeViewFilter.AccountFID, TzAccountFilter.CurrencyFID)]
 		CurrencyFID,
 		DefaultAccValue,
-		Depreciation_FID,
 		[TzField("dn_OpenCount", TzFieldType.Integer0)]
 		dn_OpenCount,
 		Empty,
@@ -72,6 +77,8 @@ namespace IxtaVik
 		Index,
 		[TzField("Init", TzFieldType.Integer0)]
 		Init,
+		// The item's account is a balance account (asset or liability): the liquidity levels' and the depreciation table's asset accounts, not its depreciation (nominal) accounts.
+		[TzField("Is_Mirror", TzFieldType.False), TzReference("Is_Mirror", "CAST(CASE WHEN <?> IN (1, 2) THEN 1 ELSE 0 END AS bit)", TzCOATreeViewFilter.AccountFID, TzAccountFilter.AccTypeFID)]
 		Is_Mirror,
 		[TzField("isBalanceOrNominal", TzFieldType.False)]
 		isBalanceOrNominal,
@@ -80,7 +87,6 @@ namespace IxtaVik
 		IsInactiv,
 		Account = IsInactiv,
 		IsInvisibleWhele,
-		Liquidity_FID,
 		[TzField("LiquidityGroup", TzFieldType.Integer0)]
 		LiquidityGroup,
 		mainElemName,
@@ -88,7 +94,6 @@ namespace IxtaVik
 		otherCashPointID,
 		otherCashPointIsInactive,
 		otherCashPointName,
-		PartnerFID,
 		PosEntAccountTax,
 		PosEntCategoryTax,
 		PosEntClassification,
@@ -97,13 +102,16 @@ namespace IxtaVik
 		PosEntSegmIncStatem,
 		PosEntTaxEditable,
 		PosEntType,
-		PrivatePartnerFID,
 		regrouping1IsInactive,
 		regrouping2IsInactive,
 		regrouping3IsInactive,
 		subLedgerActIsInactive,
+		[TzField("tcfFRNCapitalPartnerFID", TzFieldType.Integer1m), TzReference("tcfFRNCapitalPartnerFID", "IsNull((SELECT TOP 1 a.[CapitalPartnerFID] FROM [Assignment] a WHERE a.[COATreeViewFID] = <?>), -1)", TzCOATreeViewFilter.COATreeViewID, TzCOATreeViewFilter.COATreeViewID)]
 		tcfFRNCapitalPartnerFID,
+		PartnerFID = tcfFRNCapitalPartnerFID,
+		[TzField("tcfFRNDepreciationGroupFID", TzFieldType.Integer1m), TzReference("tcfFRNDepreciationGroupFID", "IsNull((SELECT TOP 1 a.[DepreciationFID] FROM [Assignment] a WHERE a.[COATreeViewFID] = <?>), -1)", TzCOATreeViewFilter.COATreeViewID, TzCOATreeViewFilter.COATreeViewID)]
 		tcfFRNDepreciationGroupFID,
+		Depreciation_FID = tcfFRNDepreciationGroupFID,
 		// The interest group of the item's assignment (SaveCOATreeItem's Assignment row), -1 for none.
 		[TzField("tcfFRNInterestGroupFID", TzFieldType.Integer1m), TzReference("tcfFRNInterestGroupFID", "IsNull((SELECT TOP 1 a.[InterestFID] FROM [Assignment] a WHERE a.[COATreeViewFID] = <?>), -1)", TzCOATreeViewFilter.COATreeViewID, TzCOATreeViewFilter.COATreeViewID)]
 		tcfFRNInterestGroupFID,

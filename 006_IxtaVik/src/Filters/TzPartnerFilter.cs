@@ -12,7 +12,8 @@ namespace IxtaVik
 		client_FID = ClientFID,
 		clientFID = ClientFID,
 		Client = ClientFID,
-		ClientID,
+		// The capital statement and the client's lists select the partners by ClientID.
+		ClientID = ClientFID,
 		creditorDebitorNo,
 		Description,
 		fid,

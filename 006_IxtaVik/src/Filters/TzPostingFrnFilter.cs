@@ -291,6 +291,8 @@ namespace IxtaVik
 		IsForeign,
 		IsKeyPosting,
 		IsMoneyAmount,
+		// No posting opens a year (the years open with the accounts' starting and carried-forward balances).
+		[TzField("IsOpening", TzFieldType.False)]
 		IsOpening,
 		IsPayment,
 		IsPosted,

@@ -226,7 +226,12 @@ namespace Obbenix.Tests.JalraRex
 		/// and the transaction log run; the depreciation table the client's depreciation group
 		/// (DepreciationSave); the interest computation (its rates InterestRateFrn) the bank account
 		/// of the interest group Loan (InterestSave, InterestRateSave: 5 % debit from 1 January; the
-		/// account's chart item assigned by SaveCOATreeItem) with its balances, days and interest numbers.
+		/// account's chart item assigned by SaveCOATreeItem) with its balances, days and interest numbers;
+		/// with chart items assigned likewise (the bank's assignment then updated), the liquidity levels
+		/// the bank in its liquidity group with its balance (GET accounts'), the depreciation table the
+		/// debtors' asset account of Machines (the expense account its depreciation account) with its
+		/// debits and credits of the year, the capital statement partner Anna's (PartnerSave) capital
+		/// account 2200 with its balance.
 		/// </summary>
 		[Fact]
 		public void ReportsOverTablesOfOtherNamesGiveTheClientsData()
@@ -246,7 +251,7 @@ namespace Obbenix.Tests.JalraRex
 				Run(manager, clientDB, TzReportType.rep_TransactionLog);
 				var group = new TzDataRow(TzTable.Depreciation);
 				group[TzDepreciationFilter.Name].Value = "Machines";
-				Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.DepreciationSave, group));
+				Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.DepreciationSave, ds => group = new TzDataRow(ds.Tables["Depreciation"].Rows[0]), group));
 				Assert.Equal("Machines", Run(manager, clientDB, TzReportType.Depreciation_Table).Tables["_Report_Depreciation"].Rows.Cast<DataRow>().Single()["Name"]);
 				Assert.Equal(new[] { "3200 V77 1592.85 122.65", "4000 V77 -200 -15.4" }, Run(manager, clientDB, TzReportType.VATControl).Tables["_Report_VATControl"].Rows.Cast<DataRow>()
 					.Select(r => string.Format("{0} {1} {2:0.##} {3:0.##}", r["accountCode"], r["vatCode"], r["amount"], r["vatAmount"])));
@@ -267,6 +272,20 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal("1020 Bank Loan CHF", string.Join(" ", new[] { "code", "name", "interestName", "currencyCode" }.Select(c => computation.Tables["_Report_Account"].Rows.Cast<DataRow>().Single()[c])));
 				Assert.Equal(new[] { "0 64 0", "100 27 135", "1177 1 59", "961.6 268 12885" }, computation.Tables["_Report_InterestPosting"].Rows.Cast<DataRow>()
 					.Select(r => string.Format("{0:0.##} {1} {2:0.##}", r["balance"], r["days"], r["numbers"])));
+				var partner = new TzDataRow(TzTable.Partner);
+				partner[TzPartnerFilter.Name].Value = "Anna";
+				Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.PartnerSave, ds => partner = new TzDataRow(ds.Tables["Partner"].Rows[0]), partner));
+				Func<string, FenvaVikAPI.COATreeView> item = code => manager.COAs.Single().TreeItems.Single(i => i.Code == code);
+				FenvaVikAPI.COATreeView debtors = item("1100"), expense = item("4000"), vat = item("2200");
+				bank.LiquidityGroupFID = (int)TzLiquidityGroup.Available;
+				debtors.DepreciationFID = expense.DepreciationFID = group.ID;
+				vat.CapitalPartnerFID = partner.ID;
+				Assert.All(new[] { bank, debtors, expense, vat }, assigned => Assert.Equal(TzCommandError.OK, manager.SaveCOATreeView(assigned)));
+				Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
+				Func<string, string> balance = code => string.Format("{0:0.##}", Math.Abs(manager.Accounts.Single(a => a.Code == code).Balance));
+				Assert.Equal((int)TzLiquidityGroup.Available + " 1020 " + balance("1020"), string.Join(" ", new[] { "liquidityGroupRel", "code", "balance" }.Select(c => string.Format("{0:0.##}", Run(manager, clientDB, TzReportType.Liquidity_Levels).Tables["_Report_COAItem"].Rows.Cast<DataRow>().Single()[c]))));
+				Assert.Equal("1100 0 1615.5 1077", string.Join(" ", new[] { "code", "balanceCF", "purchases", "sales" }.Select(c => string.Format("{0:0.##}", Run(manager, clientDB, TzReportType.Depreciation_Table).Tables["_Report_DepreciationAccount"].Rows.Cast<DataRow>().Single()[c]))));
+				Assert.Equal("Anna 2200 " + balance("2200"), string.Join(" ", new[] { "Name", "accountCode", "balance" }.Select(c => string.Format("{0:0.##}", Run(manager, clientDB, TzReportType.CapitalStatement).Tables["_Report_Partner"].Rows.Cast<DataRow>().Single(r => (bool)r["isAccountLine"])[c]))));
 			});
 		}
 

@@ -616,7 +616,6 @@ CREATE TABLE [COA] (
 	[ClientFID] INT NULL,
 	[coaIsMaster] BIT NOT NULL DEFAULT 0,
 	[coaName] NVARCHAR(255) NULL,
-	[Company_FID] INT NULL,
 	[CreationDate] DATETIME NULL,
 	[ID_COAName] NVARCHAR(255) NULL,
 	[ID_COASortRule] BIT NOT NULL DEFAULT 0,
@@ -1533,7 +1532,6 @@ IF OBJECT_ID(N'Partner') IS NULL
 CREATE TABLE [Partner] (
 	[PartnerID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[creditorDebitorNo] NVARCHAR(255) NULL,
 	[Description] NVARCHAR(255) NULL,
 	[fid] INT NULL,
