@@ -704,10 +704,7 @@ namespace JalraRex
             return result;
         }
 
-        /// <summary>
-        /// Updates only the rows whose flag differs from the target, so calling this again changes
-        /// nothing.
-        /// </summary>
+        /// <summary>Whether the client's database holds the transaction of that key.</summary>
         private bool IsStoredTransaction(Guid transactionID)
         {
             int count = 0;
@@ -716,6 +713,10 @@ namespace JalraRex
             return dbm.dbCount(out count) == TzCommandError.None && count > 0;
         }
 
+        /// <summary>
+        /// Updates only the rows whose flag differs from the target, so calling this again changes
+        /// nothing.
+        /// </summary>
         private TzCommandError SetPostingsVisibility(Guid transactionFID, bool isInvisible)
         {
             TzCommandError result = TzCommandError.noError;

@@ -710,7 +710,8 @@ namespace TelneZaClient
 					TzCommandError error = LoadInvoice(invoice);
 					if (error != TzCommandError.OK)
 						return error;
-					Posting open = invoice.Transaction.Postings.OrderBy(p => p.PostingIndex).FirstOrDefault(p => p.IsDebit == ((invoice.PersonRole == TzPersonRole.Debtor) == (invoice.TotalAmount >= 0))) ?? invoice.Transaction.Postings.OrderBy(p => p.PostingIndex).First();
+					List<Posting> postings = invoice.Transaction.Postings.OrderBy(p => p.PostingIndex).ToList();
+					Posting open = postings.FirstOrDefault(p => p.IsDebit == ((invoice.PersonRole == TzPersonRole.Debtor) == (invoice.TotalAmount >= 0))) ?? postings.First();
 					money.ContraAccountFID = open.AccountFID;
 					payment.Transaction.Postings.Add(new Posting { AccountFID = open.AccountFID, ContraAccountFID = payment.AccountFID, InvoiceFID = invoice.ID, Amount = detail.Amount, FcAmount = detail.Amount, ExchangeRate = 1, IsDebit = !open.IsDebit, Text = payment.Text, PostingIndex = payment.Transaction.Postings.Count });
 				}

@@ -523,21 +523,6 @@ namespace Obbenix.Tests.JalraRex
             }
         }
 
-        /// <summary>A command of the given input tables through the client class's query; its answer, checked OK.</summary>
-        internal static DataSet Query(PelvaTor.TzClientManager manager, TzCommand cmd, params DataTable[] input)
-        {
-            using (TzQuery query = new TzQuery(cmd))
-            {
-                foreach (DataTable table in input)
-                    query.DS.Tables.Add(table);
-                using (TzQuery reply = manager.ProcessQuery(query, false))
-                {
-                    Assert.Equal(TzCommandError.OK, reply.Result);
-                    return reply.DS.Copy();
-                }
-            }
-        }
-
         internal static object[] Column(DataTable table, string column)
         {
             return table.Rows.Cast<DataRow>().Select(r => r[column]).ToArray();
@@ -566,7 +551,7 @@ namespace Obbenix.Tests.JalraRex
                 chart[TzCOAFrnFilter.ParentID].Value = -1;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveCoa, chart).Result);
                 int coa = Id(clientDB, "COAID FROM COA WHERE Name = 'Annual'"), area = Id(clientDB, "accAreaID FROM AccountArea WHERE Name = 'Balance'");
-                Func<TzTreeItemType, int, DataSet> dialog = (type, after) => Query(manager, TzCommand.NewCOATreeItem, Input("COATreeView", "coaFID", coa, "accAreaFID", area, "type", (byte)type, "coaTreeViewID", after));
+                Func<TzTreeItemType, int, DataSet> dialog = (type, after) => Receivables.Books.Send(manager, TzCommand.NewCOATreeItem, Input("COATreeView", "coaFID", coa, "accAreaFID", area, "type", (byte)type, "coaTreeViewID", after));
                 dialog(TzTreeItemType.COAItem, -1);
                 Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000" }, Column(dialog(TzTreeItemType.MasterAccount, -1).Tables["MasterAccount"], "code"));
                 int g1, g2, cash, counter, refused;
@@ -584,22 +569,22 @@ namespace Obbenix.Tests.JalraRex
                     return string.Join(" ", manager.COAs.Single(c => c.Name == "Annual").Nodes.Select(n => n.Code + "(" + string.Join(",", n.Nodes.Select(i => i.Code)) + ")").OrderBy(n => n));
                 };
                 Assert.Equal("G1(1000) G2()", tree());
-                Assert.Equal(new object[] { "G1" }, Column(Query(manager, TzCommand.GetCOATreeItem, Input("COATreeView", "coaTreeViewID", g1, "withElements", false)).Tables["COATreeView"], "code"));
-                Query(manager, TzCommand.VatSave, Input("Vat", "vatID", -1, "vatPeriodFID", manager.VatPeriod.ID, "code", "V77", "description", "VAT", "accountFID", accounts["2200"],
+                Assert.Equal(new object[] { "G1" }, Column(Receivables.Books.Send(manager, TzCommand.GetCOATreeItem, Input("COATreeView", "coaTreeViewID", g1, "withElements", false)).Tables["COATreeView"], "code"));
+                Receivables.Books.Send(manager, TzCommand.VatSave, Input("Vat", "vatID", -1, "vatPeriodFID", manager.VatPeriod.ID, "code", "V77", "description", "VAT", "accountFID", accounts["2200"],
                     "isInclusive", true, "isInputTax", false, "rate", 7.7m, "quote", 0m));
-                DataSet item = Query(manager, TzCommand.GetCOATreeItem, Input("COATreeView", "coaTreeViewID", cash, "withElements", false));
+                DataSet item = Receivables.Books.Send(manager, TzCommand.GetCOATreeItem, Input("COATreeView", "coaTreeViewID", cash, "withElements", false));
                 Assert.Equal(new object[] { 207.70m, 207.70m, 207.70m, 0m, 2, 0, 2, 0m }, item.Tables["Balance"].Rows[0].ItemArray);
                 Assert.Equal(new object[] { "1000", "CHF", "V77" }, new[] { Column(item.Tables["Account"], "Code"), Column(item.Tables["Currency"], "Isocode"), Column(item.Tables["VATCode"], "Code") }.Select(c => c.Single()));
-                Query(manager, TzCommand.MoveCOATreeView, Input("COATreeView", "coaTreeViewID_Src", cash, "coaTreeViewID_Dst", g2, "action", true));
+                Receivables.Books.Send(manager, TzCommand.MoveCOATreeView, Input("COATreeView", "coaTreeViewID_Src", cash, "coaTreeViewID_Dst", g2, "action", true));
                 Assert.Equal("G1() G2(1000)", tree());
                 int view = Id(clientDB, "COAViewID FROM COAView WHERE COAFID = " + coa);
                 Assert.Equal(new object[] { true }, Column(Rows(clientDB, "SELECT IsCollapsed FROM COATreeViewState WHERE COATreeViewID = " + g1), "IsCollapsed"));
-                Query(manager, TzCommand.StateCOATreeView, Input("COATreeViewState", "coaTreeViewID", g1, "isCollapsed", false, "fkfCOAViewID", view), Input("COAView", "coaViewID", view));
+                Receivables.Books.Send(manager, TzCommand.StateCOATreeView, Input("COATreeViewState", "coaTreeViewID", g1, "isCollapsed", false, "fkfCOAViewID", view), Input("COAView", "coaViewID", view));
                 Assert.Equal(new object[] { false }, Column(Rows(clientDB, "SELECT IsCollapsed FROM COATreeViewState WHERE COATreeViewID = " + g1), "IsCollapsed"));
                 Assert.Equal(TzCommandError.OK, SaveItem(manager, coa, area, "C1", TzTreeItemType.Counter, out counter));
-                Assert.Equal(new object[] { 0m }, Column(Query(manager, TzCommand.SetCOACounter, Input("CounterDetail", "coaTreeViewFID", g1, "counterFID", counter, "state", (int)TzTreeItemState.Include)).Tables["CounterDetail"], "balance"));
+                Assert.Equal(new object[] { 0m }, Column(Receivables.Books.Send(manager, TzCommand.SetCOACounter, Input("CounterDetail", "coaTreeViewFID", g1, "counterFID", counter, "state", (int)TzTreeItemState.Include)).Tables["CounterDetail"], "balance"));
                 Assert.Equal(new object[] { g1, true }, Rows(clientDB, "SELECT COATreeViewFID, IncludeExclude FROM CounterDetail WHERE CounterFID = " + counter).Rows.Cast<DataRow>().Single().ItemArray);
-                Assert.Equal(new object[] { 207.70m }, Column(Query(manager, TzCommand.SetCOACounter, Input("CounterDetail", "coaTreeViewFID", g2, "counterFID", counter, "state", (int)TzTreeItemState.Include)).Tables["CounterDetail"], "balance"));
+                Assert.Equal(new object[] { 207.70m }, Column(Receivables.Books.Send(manager, TzCommand.SetCOACounter, Input("CounterDetail", "coaTreeViewFID", g2, "counterFID", counter, "state", (int)TzTreeItemState.Include)).Tables["CounterDetail"], "balance"));
             });
         }
 
@@ -667,7 +652,7 @@ namespace Obbenix.Tests.JalraRex
                 foreach (string column in new[] { "action", "key", "code", "name", "group", "parent" })
                     actions.Columns.Add(column, typeof(string));
                 actions.Columns.Add("type", typeof(int));
-                Query(manager, TzCommand.CoaMigration, Input("Settings", "coaFID", third), actions);
+                Receivables.Books.Send(manager, TzCommand.CoaMigration, Input("Settings", "coaFID", third), actions);
                 Assert.StartsWith("Third ", (string)Rows(clientDB, "SELECT Name FROM COA WHERE IsActive = 1").Rows.Cast<DataRow>().Single()[0]);
             });
         }
