@@ -865,7 +865,7 @@ namespace JalraRex
                     {
 
                         // The update never changes the assignment's key or its tree item link.
-                        dbManager.UpdFlt = TzAssignmentFilter.All ^ TzAssignmentFilter.PKey ^ TzAssignmentFilter.COATreeViewFID;
+                        dbManager.UpdFlt = (TzFilter)TzAssignmentFilter.All ^ TzAssignmentFilter.PKey ^ TzAssignmentFilter.COATreeViewFID;
                         dbManager.Criteria.Add(TzAssignmentFilter.PKey, TzSQLOperator.Equal, drInAssigment.PKey.IntValue, true);
 
                         ec = dbManager.dbUpdate();

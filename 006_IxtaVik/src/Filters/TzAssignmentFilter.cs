@@ -1,40 +1,39 @@
 namespace IxtaVik
 {
-	// Its members are bits, All all of them: SaveCOATreeItem updates an assignment by All ^ PKey ^ COATreeViewFID, the other columns.
-	[TzSetupTable(TzTable.Assignment), System.Flags]
+	[TzSetupTable(TzTable.Assignment)]
 	public enum TzAssignmentFilter
 	{
-		AssignmentID = 1 << 0,
+		AssignmentID,
 		PKey = AssignmentID,
-		AccountID = 1 << 1,
-		All = (1 << 18) - 1,
+		AccountID,
+		All,
 		[TzField("asgAccountFID", TzFieldType.Integer1m)]
-		asgAccountFID = 1 << 2,
+		asgAccountFID,
 		[TzField("asgCreditAccFID", TzFieldType.Integer1m)]
-		asgCreditAccFID = 1 << 3,
+		asgCreditAccFID,
 		[TzField("asgDebitAccFID", TzFieldType.Integer1m)]
-		asgDebitAccFID = 1 << 4,
+		asgDebitAccFID,
 		[TzField("asgInvoiceFID", TzFieldType.Integer1m)]
-		asgInvoiceFID = 1 << 5,
+		asgInvoiceFID,
 		[TzField("asgVATKeyFID", TzFieldType.Integer1m)]
-		asgVATKeyFID = 1 << 6,
+		asgVATKeyFID,
 		[TzField("CapitalPartnerFID", TzFieldType.Integer1m)]
-		CapitalPartnerFID = 1 << 7,
+		CapitalPartnerFID,
 		[TzField("COATreeViewFID", TzFieldType.Integer1m)]
-		COATreeViewFID = 1 << 8,
+		COATreeViewFID,
 		CoaTreeViewFID = COATreeViewFID,
-		ContentType = 1 << 9,
+		ContentType,
 		[TzField("DepreciationFID", TzFieldType.Integer1m)]
-		DepreciationFID = 1 << 10,
-		DisplayName = 1 << 11,
-		DocumentID = 1 << 12,
-		DocumentLinkKey = 1 << 13,
+		DepreciationFID,
+		DisplayName,
+		DocumentID,
+		DocumentLinkKey,
 		[TzField("InterestFID", TzFieldType.Integer1m)]
-		InterestFID = 1 << 14,
+		InterestFID,
 		[TzField("LiquidityGroupFID", TzFieldType.Integer1m)]
-		LiquidityGroupFID = 1 << 15,
+		LiquidityGroupFID,
 		[TzField("PrivatePartnerFID", TzFieldType.Integer1m)]
-		PrivatePartnerFID = 1 << 16,
-		URI = 1 << 17
+		PrivatePartnerFID,
+		URI
 	}
 }
