@@ -444,7 +444,18 @@ namespace JalraRex
                             dbm.UpdFlt |= TzCOATreeViewFilter.PreviousFID;
                         }
 
-                        // UpdFlt is empty unless PreviousFID changed, so unchanged rows cost no
+                        // The tree's order as CoaTreeBuilder.Sort left it (its group, its previous item) points at the imported items too.
+                        foreach (TzCOATreeViewFilter link in new[] { TzCOATreeViewFilter.CoaParent, TzCOATreeViewFilter.CoaPrev })
+                        {
+                            newFID = hashIDs[dr_Row[link].IntValue];
+                            if (newFID != null && (int)newFID != dr_Row[link].IntValue)
+                            {
+                                dr_Row[link].Value = (int)newFID;
+                                dbm.UpdFlt |= link;
+                            }
+                        }
+
+                        // UpdFlt is empty unless a link changed, so unchanged rows cost no
                         // database round trip.
                         if (dbm.UpdFlt != dbm.UpdFlt.Empty)
                         {

@@ -64,6 +64,7 @@ namespace IxtaVik
 		[TzField("IsCashOrBankAccountAssigned", TzFieldType.False)]
 		IsCashOrBankAccountAssigned,
 		IsCCRequired,
+		[TzField("IsClosed", TzFieldType.False)]
 		IsClosed,
 		[TzField("IsDebt", TzFieldType.False)]
 		IsDebt,

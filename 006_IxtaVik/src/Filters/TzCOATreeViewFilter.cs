@@ -22,8 +22,8 @@ namespace IxtaVik
 		accountAreaFID = AccAreaFID,
 		SubTreeNumEnd = AccAreaFID,
 		Aac = AccAreaFID,
-		[TzField("accAreaFID_Old", TzFieldType.Integer0)]
-		accAreaFID_Old,
+		// The migration's chart items (COABuilder) read their area, account and chart as the _Old members.
+		accAreaFID_Old = AccAreaFID,
 		AccLayoutTypePath,
 		[TzField("AccountFID", TzFieldType.Integer1m)]
 		AccountFID,
@@ -33,8 +33,7 @@ namespace IxtaVik
 		accountID = AccountFID,
 		// GetCOATreeItem reads the item's account as ItemID, its chart as SubTreeNumBeginn and its area as SubTreeNumEnd.
 		ItemID = AccountFID,
-		[TzField("accountFID_Old", TzFieldType.Integer0)]
-		accountFID_Old,
+		accountFID_Old = AccountFID,
 		AccTypeFID,
 		All,
 		ChangedTimestamp,
@@ -51,15 +50,17 @@ namespace IxtaVik
 		// The chart reports select a chart's items by COA, the report's chart.
 		COA = CoaFID,
 		SubTreeNumBeginn = CoaFID,
+		coaFID_Old = CoaFID,
 		[TzField("COAAccountTemplateID", TzFieldType.Integer1m)]
 		COAAccountTemplateID,
-		[TzField("coaFID_Old", TzFieldType.Integer0)]
-		coaFID_Old,
 		[TzField("CoaGroup", TzFieldType.Integer0)]
 		CoaGroup,
 		COAID,
 		[TzField("CoaParent", TzFieldType.Integer0)]
 		CoaParent,
+		// The group an item is in, as the migration's chart items (COABuilder) read it.
+		GroupID = CoaParent,
+		groupID = CoaParent,
 		[TzField("CoaPrev", TzFieldType.Integer0)]
 		CoaPrev,
 		[TzField("COATreeViewIDPos", TzFieldType.Integer0)]
@@ -95,9 +96,6 @@ namespace IxtaVik
 		fkCOATreeViewID,
 		[TzField("GroupFID", TzFieldType.Integer1m)]
 		GroupFID,
-		[TzField("GroupID", TzFieldType.Integer1m)]
-		GroupID,
-		groupID = GroupID,
 		Grouping,
 		[TzField("GroupOnMainScreen", TzFieldType.Integer0)]
 		GroupOnMainScreen,

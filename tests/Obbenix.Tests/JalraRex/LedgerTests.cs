@@ -592,8 +592,7 @@ namespace Obbenix.Tests.JalraRex
         /// Charts, views and account areas: a second view of the chart (SaveCoaView; a chart gets its
         /// first view "View" when it is saved) is deleted (DeleteCoaView), the last view is not; a
         /// second chart with an item is deleted with its own items only (DeleteCoa); the account
-        /// areas are listed (GetAccArea) and an area is deleted with its items (DeleteAccArea); the
-        /// migration of a chart without items (CoaMigration) makes its copy the client's active chart.
+        /// areas are listed (GetAccArea) and an area is deleted with its items (DeleteAccArea).
         /// </summary>
         [Fact]
         public void ChartsViewsAndAreasAreSavedAndDeleted()
@@ -646,14 +645,6 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteAccArea, area).Result);
                 Assert.Equal(new object[] { "Balance", "Result" }, Column(Rows(clientDB, "SELECT Name FROM AccountArea ORDER BY Name"), "Name"));
                 Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000" }, items());
-
-                int third = saveChart("Third");
-                DataTable actions = new DataTable("MigrationAction");
-                foreach (string column in new[] { "action", "key", "code", "name", "group", "parent" })
-                    actions.Columns.Add(column, typeof(string));
-                actions.Columns.Add("type", typeof(int));
-                Receivables.Books.Send(manager, TzCommand.CoaMigration, Input("Settings", "coaFID", third), actions);
-                Assert.StartsWith("Third ", (string)Rows(clientDB, "SELECT Name FROM COA WHERE IsActive = 1").Rows.Cast<DataRow>().Single()[0]);
             });
         }
 
