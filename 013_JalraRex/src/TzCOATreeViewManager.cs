@@ -105,7 +105,7 @@ namespace JalraRex
                         int oldGroupID = dr_Row[TzCOATreeViewFilter.GroupFID].IntValue;
                         int oldPreID = dr_Row[TzCOATreeViewFilter.PreviousFID].IntValue;
                         dbm.Table = TzTable.COATreeView;
-                        dbm.UpdFlt = dbm.UpdFlt.Empty | TzCOATreeViewFilter.ParentGroupFID | TzCOATreeViewFilter.GroupFID | TzCOATreeViewFilter.PreviousFID | TzCOATreeViewFilter.CoaParent | TzCOATreeViewFilter.CoaPrev;
+                        dbm.UpdFlt = dbm.UpdFlt.Empty | TzCOATreeViewFilter.ParentGroupFID | TzCOATreeViewFilter.GroupFID | TzCOATreeViewFilter.PreviousFID | TzCOATreeViewFilter.ParentID;
 
                         dbm.Criteria.Add(TzCOATreeViewFilter.ID, TzSQLOperator.Equal, coaID, true);
                         object newFID;
@@ -115,11 +115,9 @@ namespace JalraRex
                         dbm.DataRow[TzCOATreeViewFilter.GroupFID].Value = (newFID == null) ? 0 : (int)newFID;
                         newFID = hashIDs[oldPreID];
                         dbm.DataRow[TzCOATreeViewFilter.PreviousFID].Value = (newFID == null) ? -1 : (int)newFID;
-                        // The tree's order as CoaTreeBuilder.Sort left it (its group, its previous item) points at the copies too.
-                        newFID = hashIDs[dr_Row[TzCOATreeViewFilter.CoaParent].IntValue];
-                        dbm.DataRow[TzCOATreeViewFilter.CoaParent].Value = (newFID == null) ? 0 : (int)newFID;
-                        newFID = hashIDs[dr_Row[TzCOATreeViewFilter.CoaPrev].IntValue];
-                        dbm.DataRow[TzCOATreeViewFilter.CoaPrev].Value = (newFID == null) ? 0 : (int)newFID;
+                        // The item's group in the chart's tree, as the chart's commands keep it (ParentID), is a copy too.
+                        newFID = hashIDs[dr_Row[TzCOATreeViewFilter.ParentID].IntValue];
+                        dbm.DataRow[TzCOATreeViewFilter.ParentID].Value = (newFID == null) ? 0 : (int)newFID;
 
                         error = dbm.dbUpdate();
                         if (error != TzCommandError.cmd_Success)
@@ -444,18 +442,15 @@ namespace JalraRex
                             dbm.UpdFlt |= TzCOATreeViewFilter.PreviousFID;
                         }
 
-                        // The tree's order as CoaTreeBuilder.Sort left it (its group, its previous item) points at the imported items too.
-                        foreach (TzCOATreeViewFilter link in new[] { TzCOATreeViewFilter.CoaParent, TzCOATreeViewFilter.CoaPrev })
+                        // The item's group in the chart's tree, as the chart's commands keep it (ParentID), when it is imported too.
+                        newFID = hashIDs[dr_Row[TzCOATreeViewFilter.ParentID].IntValue];
+                        if (newFID != null && (int)newFID != dr_Row[TzCOATreeViewFilter.ParentID].IntValue)
                         {
-                            newFID = hashIDs[dr_Row[link].IntValue];
-                            if (newFID != null && (int)newFID != dr_Row[link].IntValue)
-                            {
-                                dr_Row[link].Value = (int)newFID;
-                                dbm.UpdFlt |= link;
-                            }
+                            dr_Row[TzCOATreeViewFilter.ParentID].Value = (int)newFID;
+                            dbm.UpdFlt |= TzCOATreeViewFilter.ParentID;
                         }
 
-                        // UpdFlt is empty unless a link changed, so unchanged rows cost no
+                        // UpdFlt is empty unless PreviousFID or ParentID changed, so unchanged rows cost no
                         // database round trip.
                         if (dbm.UpdFlt != dbm.UpdFlt.Empty)
                         {

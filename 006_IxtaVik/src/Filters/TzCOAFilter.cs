@@ -29,6 +29,7 @@ namespace IxtaVik
 		ID_COAName,
 		ID_COASortRule,
 		Image,
+		[TzField("IsActive", TzFieldType.False)]
 		IsActive,
 		isActive = IsActive,
 		IsDefault,

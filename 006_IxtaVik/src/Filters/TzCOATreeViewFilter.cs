@@ -51,18 +51,11 @@ namespace IxtaVik
 		COA = CoaFID,
 		SubTreeNumBeginn = CoaFID,
 		coaFID_Old = CoaFID,
+		// CoaTreeBuilder.Sort builds a tree of each chart (its CoaType:CoaGroup, as the import groups by ViewFID:ChartFID).
+		CoaGroup = CoaFID,
 		[TzField("COAAccountTemplateID", TzFieldType.Integer1m)]
 		COAAccountTemplateID,
-		[TzField("CoaGroup", TzFieldType.Integer0)]
-		CoaGroup,
 		COAID,
-		[TzField("CoaParent", TzFieldType.Integer0)]
-		CoaParent,
-		// The group an item is in, as the migration's chart items (COABuilder) read it.
-		GroupID = CoaParent,
-		groupID = CoaParent,
-		[TzField("CoaPrev", TzFieldType.Integer0)]
-		CoaPrev,
 		[TzField("COATreeViewIDPos", TzFieldType.Integer0)]
 		COATreeViewIDPos,
 		[TzField("COATreeViewIDTreeView", TzFieldType.Integer0)]
@@ -94,8 +87,13 @@ namespace IxtaVik
 		[TzField("ExternAccountNumber", TzFieldType.Integer0)]
 		ExternAccountNumber,
 		fkCOATreeViewID,
-		[TzField("GroupFID", TzFieldType.Integer1m)]
+		// The group an item is in (0: none), as the import keeps it and CoaTreeBuilder.Sort reads it (CheckTreeBuilding
+		// writes the sorted tree back into GroupFID and ParentGroupFID); the migration's chart items (COABuilder) read it as GroupID.
+		[TzField("GroupFID", TzFieldType.Integer0)]
 		GroupFID,
+		CoaParent = GroupFID,
+		GroupID = GroupFID,
+		groupID = GroupFID,
 		Grouping,
 		[TzField("GroupOnMainScreen", TzFieldType.Integer0)]
 		GroupOnMainScreen,
@@ -125,8 +123,10 @@ namespace IxtaVik
 		orderID,
 		[TzField("ParentCOATreeViewFID", TzFieldType.Integer1m)]
 		ParentCOATreeViewFID,
-		[TzField("ParentGroupFID", TzFieldType.Integer1m)]
+		// The item before it in its group (0: the first).
+		[TzField("ParentGroupFID", TzFieldType.Integer0)]
 		ParentGroupFID,
+		CoaPrev = ParentGroupFID,
 		[TzField("ParentID", TzFieldType.Integer1m)]
 		ParentID,
 		parentID = ParentID,

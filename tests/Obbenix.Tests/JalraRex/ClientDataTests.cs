@@ -401,33 +401,6 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// The chart of a client made by NewClient (its tree as the import sorted it) migrated
-        /// (CoaMigration) with a change of 1020's name and a delete of 4000's item: its copy is the
-        /// client's active chart, holding the seven items with the new name, and 4000's account is
-        /// closed; the copy, its items linked among themselves, is migrated again.
-        /// </summary>
-        [Fact]
-        public void ChartOfANewClientIsMigratedWithItsActions()
-        {
-            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
-            {
-                Receivables.Books.Seed(manager, clientDB);
-                Receivables.Books.NewClient(server, manager, clientDB);
-                Func<DataTable> migrate = () =>
-                {
-                    DataTable actions = Receivables.Books.Table("MigrationAction", new object[] { "action", typeof(string), "key", typeof(string), "code", typeof(string), "name", typeof(string), "type", typeof(int), "group", typeof(string), "parent", typeof(string) },
-                        new object[] { "Change", "1.1020", null, "Kasse", 1, null, null }, new object[] { "Delete", "1.4000", null, null, 1, null, null });
-                    object chart = Receivables.Books.Scalar(clientDB, "SELECT MAX(COAID) FROM COA WHERE ClientFID = " + manager.Client.ID);
-                    Receivables.Books.Send(manager, TzCommand.CoaMigration, LedgerTests.Input("Settings", "coaFID", chart), actions);
-                    return LedgerTests.Rows(clientDB, "SELECT t.Code, t.Name FROM COATreeView t JOIN COA c ON c.COAID = t.CoaFID WHERE c.IsActive = 1 ORDER BY t.Code");
-                };
-                for (int i = 0; i < 2; i++)
-                    Assert.Equal("1020 Kasse,1100 Debtors,1170 Input VAT,2000 Creditors,2200 Output VAT,3200 Revenue,4000 Expense", string.Join(",", migrate().Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1])));
-                Assert.Equal(true, Receivables.Books.Scalar(clientDB, "SELECT IsClosed FROM Account WHERE AccountID = " + Receivables.Books.Expense));
-            });
-        }
-
-        /// <summary>
         /// A client made by NewClient (from the chosen one as its template, its fiscal year 2027) is
         /// chosen (ChooseClient: ApplyUserClient finds the user's row the import wrote) with that
         /// year and the VAT period holding today's date clamped into it; the session that made it

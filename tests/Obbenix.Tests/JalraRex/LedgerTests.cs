@@ -649,6 +649,30 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// WithChart's chart, its accounts made by NewAccount in the groups Balance and Result,
+        /// migrated (CoaMigration) with a change of 1000's name and a delete of 4000's item: its copy
+        /// is the client's active chart, the tree of its own groups holding the accounts with the new
+        /// name, and 4000's account is closed; the copy is migrated again.
+        /// </summary>
+        [Fact]
+        public void ChartIsMigratedWithItsActions()
+        {
+            WithChart((manager, accounts, clientDB) =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    DataTable actions = Receivables.Books.Table("MigrationAction", new object[] { "action", typeof(string), "key", typeof(string), "code", typeof(string), "name", typeof(string), "type", typeof(int), "group", typeof(string), "parent", typeof(string) },
+                        new object[] { "Change", "1.1000", null, "Kasse", 1, null, null }, new object[] { "Delete", "1.4000", null, null, 1, null, null });
+                    Receivables.Books.Send(manager, TzCommand.CoaMigration, Input("Settings", "coaFID", Id(clientDB, "MAX(COAID) FROM COA")), actions);
+                }
+                Assert.Equal(TzCommandError.OK, manager.LoadCOATree());
+                Assert.Equal("Balance(Kasse,Loan,VAT) Result(Sales,Rent)", string.Join(" ", manager.COAs.Single(c => c.ID == Id(clientDB, "COAID FROM COA WHERE IsActive = 1")).Nodes
+                    .Select(n => n.Name + "(" + string.Join(",", n.Nodes.Select(i => i.Name)) + ")").OrderBy(n => n)));
+                Assert.Equal(true, Receivables.Books.Scalar(clientDB, "SELECT IsClosed FROM Account WHERE AccountID = " + accounts["4000"]));
+            }, groups: true);
+        }
+
+        /// <summary>
         /// On a client with its chart, bookings and invoices (Books.Ledger): a transaction template saved with its record
         /// (OnSaveTemplate) is listed and read back with it, and deleted; a booking saved by SaveTransactions is listed; the
         /// cash sale's postings given a new text (SaveMassChangedTransactions) are found by its beginning (SelectSimilarText);
