@@ -15,10 +15,11 @@ namespace IxtaVik
 		OrderNum,
 		PaymentNum,
 		PaymentOrderDate,
-		PaymentOrderFID,
 		// The order of the invoice's transaction.
 		[TzReference("PaymentOrderID", TzPaymentOrderInvoiceFilter.PaymentOrderTransactionID, TzPaymentOrderTransactionFrnFilter.PaymentOrderID)]
 		PaymentOrderID,
+		// The order of the invoice's transaction, as the status report's sync and DeletePaymentOrder find an order's invoices by it.
+		PaymentOrderFID = PaymentOrderID,
 		PaymentRunFID,
 		TransactionNum
 	}

@@ -11,12 +11,13 @@ namespace IxtaVik
 		FiscalYearFID,
 		[TzField("ID", TzFieldType.Guid)]
 		ID,
-		PaymentOrderFID,
 		// The order of the transaction's detail.
 		[TzReference("PaymentOrderID", TzPaymentOrderTransactionFilter.PaymentOrderDetailID, TzPaymentOrderDetailFilter.PaymentOrderID)]
 		PaymentOrderID,
 		// The order of the transaction's detail, as the status report's sync, SetOrderState and DeletePaymentOrder find an order's transactions by it.
 		ParentID = PaymentOrderID,
+		// The same, as the order import's update (TzPaymentOrderManager.DeletePaymentOrder) deletes an order's transactions by it.
+		PaymentOrderFID = PaymentOrderID,
 		PaymentRunFID,
 		SPaymentFID
 	}

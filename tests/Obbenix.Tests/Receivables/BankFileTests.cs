@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
@@ -96,8 +97,8 @@ namespace Obbenix.Tests.Receivables
         /// The bank's pain.002 status reports of a pain.001 payment order (a creditor payment run of two
         /// invoices, CreatePaymentOrder) read back against it (SyncPaymentOrder, as many reports as the
         /// screen sends at once): one transaction accepted and one rejected sets the order's group status,
-        /// its detail's payment status and each transaction's status and reason, and the order keeps its
-        /// detail and transactions; a later report of transaction 1-1 alone, settled, merged with the
+        /// its detail's payment status and each transaction's status and reason, and the order keeps its one
+        /// detail and two transactions, each still linked to its invoice, with no other rows; a later report of transaction 1-1 alone, settled, merged with the
         /// first leaves the payment partly accepted and 1-2 rejected; a report with an unknown status is
         /// passed over as a malformed file is, and changes nothing.
         /// </summary>
@@ -114,21 +115,28 @@ namespace Obbenix.Tests.Receivables
                     new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Books.Creditors));
                 Books.PaymentOrder(manager, Books.PaymentRun(manager, TzPersonRole.Creditor, new DateTime(2026, 4, 1), bankAccount.ID, first, second), "Creditors April", new PayblesOrderSettings_Pain001());
                 string orderID = TzPaymentOrderHelper.GetOrderID((int)Books.Scalar(clientDB, "SELECT Number FROM PaymentOrder"), (DateTime)Books.Scalar(clientDB, "SELECT Date FROM PaymentOrder"));
+                // The order's rows by their IDs: its detail's, each transaction's (by its detail's ID, none for a transaction left
+                // without one) and invoice's (by its transaction's ID, In the invoice of transaction n as CreatePaymentOrder linked it).
+                var names = new Dictionary<Guid, string> { { (Guid)Books.Scalar(clientDB, "SELECT PaymentOrderID FROM PaymentOrder"), "O" } };
+                foreach (DataRow link in JalraRex.LedgerTests.Rows(clientDB, "SELECT i.InvoiceID, t.Number FROM PaymentOrderInvoice i JOIN PaymentOrderTransaction t ON t.PaymentOrderTransactionID = i.PaymentOrderTransactionID").Rows)
+                    names.Add((Guid)link[0], "I" + link[1]);
                 Func<string[], string> sync = reports =>
                 {
                     Books.Send(manager, TzCommand.SyncPaymentOrder, Books.Table("DocumentManager", new object[] { "manager", typeof(string) }, reports.Select(r => new object[] { r }).ToArray()));
-                    return string.Join(" ", new[] { "SELECT OrderState FROM PaymentOrder", "SELECT COUNT(*) FROM PaymentOrderDetail", "SELECT State FROM PaymentOrderDetail" }.Select(q => Convert.ToString(Books.Scalar(clientDB, q)))
-                        .Concat(JalraRex.LedgerTests.Rows(clientDB, "SELECT t.Number, t.State, t.StateMessage FROM PaymentOrderTransaction t JOIN PaymentOrderDetail d ON d.PaymentOrderDetailID = t.PaymentOrderDetailID ORDER BY t.Number").Rows.Cast<DataRow>()
-                            .Select(r => string.Join(":", r.ItemArray))));
+                    return string.Join(" ", new[] { "SELECT OrderState FROM PaymentOrder", "SELECT COUNT(*), MIN(State) FROM PaymentOrderDetail",
+                        "SELECT t.Number, t.State, t.StateMessage, d.PaymentOrderID, i.InvoiceID FROM PaymentOrderTransaction t LEFT JOIN PaymentOrderDetail d ON d.PaymentOrderDetailID = t.PaymentOrderDetailID LEFT JOIN PaymentOrderInvoice i ON i.PaymentOrderTransactionID = t.PaymentOrderTransactionID ORDER BY t.Number",
+                        "SELECT COUNT(*) FROM PaymentOrderInvoice" }
+                        .SelectMany(q => JalraRex.LedgerTests.Rows(clientDB, q).Rows.Cast<DataRow>()).Select(r => string.Join(":", r.ItemArray.Select(v => v is Guid ? names[(Guid)v] : v))));
                 };
                 int part = (int)global::ZALVILIX.TransactionStatusCode.PartiallyAccepted, accepted = (int)global::ZALVILIX.TransactionStatusCode.AcceptedCustomerProfile, rejected = (int)global::ZALVILIX.TransactionStatusCode.Rejected,
                     settled = (int)global::ZALVILIX.TransactionStatusCode.AcceptedSettlementCompleted;
 
                 string report = Pain002(orderID, "<GrpSts>PART</GrpSts>", "<PmtInfSts>PART</PmtInfSts>" + Transaction(orderID, 1, "ACCP")
                     + Transaction(orderID, 2, "RJCT", "<StsRsnInf><Rsn><Cd>AC01</Cd></Rsn></StsRsnInf>"));
-                Assert.Equal($"{part} 1 {part} 1:{accepted}: 2:{rejected}:AC01", sync(new[] { report }));
-                Assert.Equal($"{part} 1 {part} 1:{settled}: 2:{rejected}:AC01", sync(new[] { report, Pain002(orderID, "", Transaction(orderID, 1, "ACSC")) }));
-                Assert.Equal($"{part} 1 {part} 1:{settled}: 2:{rejected}:AC01", sync(new[] { Pain002(orderID, "", Transaction(orderID, 2, "XXXX")) }));
+                string rows = $"{part} 1:{part} 1:{accepted}::O:I1 2:{rejected}:AC01:O:I2 2";
+                Assert.Equal(rows, sync(new[] { report }));
+                Assert.Equal(rows.Replace($"1:{accepted}:", $"1:{settled}:"), sync(new[] { report, Pain002(orderID, "", Transaction(orderID, 1, "ACSC")) }));
+                Assert.Equal(rows.Replace($"1:{accepted}:", $"1:{settled}:"), sync(new[] { Pain002(orderID, "", Transaction(orderID, 2, "XXXX")) }));
             });
         }
     }
