@@ -21,6 +21,8 @@ namespace IxtaVik
 		cmdNO_ERROR = NoError,
 		cmErrNone = NoError,
 		csra_OK = NoError,
+		// OnPayment.2.cs's spelling: its handlers go on and end with DataFound where the others have NoError.
+		DataFound = NoError,
 		dbNoError = NoError,
 		Done = NoError,
 		dsNone = NoError,
@@ -263,7 +265,6 @@ namespace IxtaVik
 		DatabaseListEmpty,
 		DataCorrupted,
 		DataDependencies,
-		DataFound,
 		DATASET_EMPTY,
 		Dates_Contain_ExistingDocuments,
 		Dates_deleteFY_notAllowed,

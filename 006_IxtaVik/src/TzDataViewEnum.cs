@@ -47,16 +47,27 @@ namespace IxtaVik
 		DATAVIEW_PARTY_DEBTOR,
 		[TzDataViewType(typeof(TzPayablesManualPaymentDataView))]
 		DATAVIEW_PAYABLES_MANUAL_PAYMENTS,
+		// The payment views' managers (TzPartyDVManager.cs) answer them as DATAVIEW_..., which CreateDVManagerByType looks up by these names.
+		PayablesManualPayments = DATAVIEW_PAYABLES_MANUAL_PAYMENTS,
 		DATAVIEW_PAYABLES_PAYMENT_ORDER,
+		PayablesPaymentOrder = DATAVIEW_PAYABLES_PAYMENT_ORDER,
 		[TzDataViewType(typeof(TzPayablesPaymentRunDataView))]
 		DATAVIEW_PAYABLES_PAYMENT_RUNS,
+		PayablesPaymentRuns = DATAVIEW_PAYABLES_PAYMENT_RUNS,
+		PayablesPaymentRunsComboBox = DATAVIEW_PAYABLES_PAYMENT_RUNS,
 		[TzDataViewType(typeof(TzReceivablesESRPaymentDataView))]
 		DATAVIEW_RECEIVABLES_ESR_PAYMENTS,
+		ReceivablesESRPayments = DATAVIEW_RECEIVABLES_ESR_PAYMENTS,
 		[TzDataViewType(typeof(TzReceivablesManualPaymentDataView))]
 		DATAVIEW_RECEIVABLES_MANUAL_PAYMENTS,
+		ReceivablesManualPayments = DATAVIEW_RECEIVABLES_MANUAL_PAYMENTS,
+		ReceivablesManualPaymentsDVM = DATAVIEW_RECEIVABLES_MANUAL_PAYMENTS,
 		DATAVIEW_RECEIVABLES_PAYMENT_ORDER,
+		ReceivablesPaymentOrder = DATAVIEW_RECEIVABLES_PAYMENT_ORDER,
 		[TzDataViewType(typeof(TzReceivablesPaymentRunDataView))]
 		DATAVIEW_RECEIVABLES_PAYMENT_RUNS,
+		ReceivablesPaymentRuns = DATAVIEW_RECEIVABLES_PAYMENT_RUNS,
+		ReceivablesPaymentRunDVM = DATAVIEW_RECEIVABLES_PAYMENT_RUNS,
 		[TzDataViewType(typeof(TzRecurrentPostingDataView))]
 		DATAVIEW_RECURRENT_POSTING,
 		[TzDataViewType(typeof(TzReminderDataView))]
@@ -101,10 +112,6 @@ namespace IxtaVik
 		Party3ValueLists = Party,
 		PartyPerson,
 		PartyVendor,
-		PayablesManualPayments,
-		PayablesPaymentOrder,
-		PayablesPaymentRuns,
-		PayablesPaymentRunsComboBox = PayablesPaymentRuns,
 		PaymentTerm,
 		PaymentTermReport = PaymentTerm,
 		PAYTERM = PaymentTerm,
@@ -124,12 +131,6 @@ namespace IxtaVik
 		// The postings' view of the cost-centre statement (TzCostCenterStatementReport).
 		LongStatement = PostingDataView,
 		NotReversed = PostingDataView,
-		ReceivablesESRPayments,
-		ReceivablesManualPayments,
-		ReceivablesManualPaymentsDVM = ReceivablesManualPayments,
-		ReceivablesPaymentOrder,
-		ReceivablesPaymentRuns,
-		ReceivablesPaymentRunDVM = ReceivablesPaymentRuns,
 		RecurrentPosting,
 		Reminder,
 		ReminderFee,

@@ -197,6 +197,8 @@ namespace JalraRex
 			dtPayment.Columns.Add("personRoleFID", typeof(int));
 			dtPayment.Columns.Add("partyFID",typeof(int));
 			dtPayment.Columns.Add("paymentTransactionTypeFID", typeof(int));
+			// The total record's amount (below).
+			dtPayment.Columns.Add("amount", typeof(decimal));
 		
 			DataRow drPayment = dtPayment.NewRow();
 			dtPayment.Rows.Add(drPayment);

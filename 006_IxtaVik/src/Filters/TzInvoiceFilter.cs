@@ -168,6 +168,7 @@ namespace IxtaVik
 		// The import marks a replaced invoice deleted by this name.
 		ceIsTempID = IsDeleted,
 		DeletedFlag = IsDeleted,
+		MarkedToDelete = IsDeleted,
 		[TzField("IsDocVoid", TzFieldType.Integer0)]
 		IsDocVoid,
 		[TzField("IsOpeningEntry", TzFieldType.False)]
@@ -176,7 +177,6 @@ namespace IxtaVik
 		IsReversal,
 		[TzField("IsStorno", TzFieldType.False)]
 		IsStorno,
-		MarkedToDelete,
 		[TzField("MutationDate", TzFieldType.SqlDateMin)]
 		MutationDate,
 		[TzField("MutatorFID", TzFieldType.Integer1m)]
@@ -207,6 +207,8 @@ namespace IxtaVik
 		PAYSLIPCODE = PayslipCode,
 		payslipCode = PayslipCode,
 		ceEROBlackBoxList = PayslipCode,
+		// The slip's reference by which PreparePaymentRunData finds an invoice (as ParseESR by PayslipCode).
+		ReferenceNumber = PayslipCode,
 		[TzField("payTermFID", TzFieldType.Integer1m)]
 		payTermFID,
 		cePayTermFID = payTermFID,
@@ -232,7 +234,6 @@ namespace IxtaVik
 		Reference,
 		[TzField("ReferenceNum", TzFieldType.Integer0)]
 		ReferenceNum,
-		ReferenceNumber,
 		remarks,
 		[TzField("RoleFID", TzFieldType.Integer1m)]
 		RoleFID,

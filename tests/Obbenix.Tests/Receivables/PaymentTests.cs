@@ -11,6 +11,12 @@ namespace Obbenix.Tests.Receivables
     /// <summary>Payments of open items, through the REST sessions' client class behind a chosen client.</summary>
     public class PaymentTests
     {
+        /// <summary>The client's slip settings (ESRDetail): by reference, party number at 10, invoice number at 16 of it.</summary>
+        private static DataTable SlipSettings(int partyLength, int invoiceLength) => Books.Table("ESRDetail", new object[] { "partyNumIndex", typeof(int), "partyNumLength", typeof(int), "invoiceNumIndex", typeof(int),
+            "invoiceNumLength", typeof(int), "useReferenceNumber", typeof(bool), "useInvoiceFreeNumber", typeof(bool), "usePartyFreeNumber", typeof(bool), "discountToleranceAmount", typeof(decimal),
+            "writeOffToleranceAmount", typeof(decimal), "trimPartyFreeNumber", typeof(bool), "trimInvoiceFreeNumber", typeof(bool) },
+            new object[] { 10, partyLength, 16, invoiceLength, true, false, false, 0m, 0m, false, false });
+
         /// <summary>
         /// A manual payment of the debtor invoice (its booking: the bank 1020 debited, the debtor
         /// account 1100 credited on the invoice) closes it; the creditor invoice stays open, and
@@ -93,11 +99,7 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal(new DateTime(2026, 4, 3), Books.Scalar(clientDB, "SELECT SentDate FROM PaymentRun"));
                 Assert.Equal(1077m, list(TzPaymentTransactionType.All, TzPersonRole.All, true).Single()["Amount"]);
 
-                Func<int, int, DataTable> settings = (partyLength, invoiceLength) => Books.Table("ESRDetail", new object[] { "partyNumIndex", typeof(int), "partyNumLength", typeof(int), "invoiceNumIndex", typeof(int),
-                    "invoiceNumLength", typeof(int), "useReferenceNumber", typeof(bool), "useInvoiceFreeNumber", typeof(bool), "usePartyFreeNumber", typeof(bool), "discountToleranceAmount", typeof(decimal),
-                    "writeOffToleranceAmount", typeof(decimal), "trimPartyFreeNumber", typeof(bool), "trimInvoiceFreeNumber", typeof(bool) },
-                    new object[] { 10, partyLength, 16, invoiceLength, true, false, false, 0m, 0m, false, false });
-                Books.Send(manager, TzCommand.SaveESRDetail, settings(6, 10));
+                Books.Send(manager, TzCommand.SaveESRDetail, SlipSettings(6, 10));
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));
                 string credit = "002" + "010000456" + "210000000003139471430009017" + "0000053850" + new string('0', 22) + "260405" + new string('0', 23);
                 DataRow detail = Books.Send(manager, TzCommand.ParseESR, Books.Table("PaymentOrder", new object[] { "orderString", typeof(string), "bankAccountFID", typeof(int) }, new object[] { credit, 1 }))
@@ -106,10 +108,58 @@ namespace Obbenix.Tests.Receivables
 
                 using (var query = new TzQuery(TzCommand.SaveESRDetail))
                 {
-                    query.DS.Tables.Add(settings(0, 0));
+                    query.DS.Tables.Add(SlipSettings(0, 0));
                     using (TzQuery reply = manager.ProcessQuery(query, false))
                         Assert.Equal(TzCommandError.FAILESRINV08, reply.Result);
                 }
+            });
+        }
+
+        /// <summary>
+        /// On the client of Books.Ledger with a second debtor's open invoice of 107.70 (its own slip reference): GeneratePayment of the
+        /// two open invoices answers them with their open amounts and the payment to make (a payment order: two parties), an unknown
+        /// invoice is refused (InvoiceInvalidPaymentSelection); PreparePaymentRunData finds both by their slips' references and leaves
+        /// an unknown slip without invoice; ParseESR of a slip file of both credits and its total record (999, 646.20) proposes both
+        /// payments and the total; GetPaymentList lists the creditors' run (215.40) by the payment-run view and the debtor's manual
+        /// payment of 2026-04-01 by the manual-payment view, each asked for by the name the server answers the view by.
+        /// </summary>
+        [Fact]
+        public void PaymentsGeneratedFromInvoicesAndSlipsAndListedByViews()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                Books.Ledger(manager, clientDB, 2026);
+                string[] slips = { "210000000003139471430009017", "210000000003139471430009025", "210000000003139471430009991" };
+                Guid second = Books.Invoice(manager, Books.Party(manager, "Beispiel GmbH"), true, 107.7m, new DateTime(2026, 3, 7), slips[1]).ID;
+                Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));
+                Guid first = manager.Invoices.Single(i => i.ID != second).ID;
+                Func<Guid[], DataTable> invoices = ids => Books.Table("Invoice", new object[] { "invoiceID", typeof(Guid) }, ids.Select(id => new object[] { id }).ToArray());
+                DataSet generated = Books.Send(manager, TzCommand.GeneratePayment, invoices(new[] { first, second }));
+                Assert.Equal(new[] { (first, 538.5m), (second, 107.7m) }, generated.Tables["Invoice"].Rows.Cast<DataRow>().Select(r => ((Guid)r["invoiceID"], (decimal)r["balance"])).OrderByDescending(i => i.Item2));
+                Assert.Equal((int)TzPaymentTransactionType.PaymentOrder, generated.Tables["Payment"].Rows[0]["paymentTransactionTypeFID"]);
+                using (var query = new TzQuery(TzCommand.GeneratePayment))
+                {
+                    query.DS.Tables.Add(invoices(new[] { Guid.NewGuid() }));
+                    using (TzQuery reply = manager.ProcessQuery(query, false))
+                        Assert.Equal(TzCommandError.InvoiceInvalidPaymentSelection, reply.Result);
+                }
+
+                DataSet prepared = Books.Send(manager, TzCommand.PreparePaymentRunData, Books.Table("Settings", new object[] { "personRole", typeof(int) }, new object[] { (int)TzPersonRole.Debtor }), SlipSettings(6, 10),
+                    Books.Table("PaymentDetail", new object[] { "payslip", typeof(string), "partyName", typeof(string), "toPay", typeof(decimal) }, slips.Select(slip => new object[] { slip, "", 1m }).ToArray()));
+                Assert.Equal(new[] { first, second, Guid.Empty }, prepared.Tables["PaymentDetail"].Rows.Cast<DataRow>().Select(r => Guid.Parse(r["invoiceFID"].ToString())));
+
+                Books.Send(manager, TzCommand.SaveESRDetail, SlipSettings(6, 10));
+                Func<string, string, string> credit = (reference, amount) => "002" + "010000456" + reference + amount + new string('0', 22) + "260405" + new string('0', 23);
+                string file = credit(slips[0], "0000053850") + "\r\n" + credit(slips[1], "0000010770") + "\r\n" + "999" + "010000456" + new string('9', 27) + "000000064620" + "000000000002" + "260405" + new string('0', 18);
+                DataSet read = Books.Send(manager, TzCommand.ParseESR, Books.Table("PaymentOrder", new object[] { "orderString", typeof(string), "bankAccountFID", typeof(int) }, new object[] { file, 1 }));
+                Assert.Equal(new[] { (first, 538.5m), (second, 107.7m) }, read.Tables["PaymentDetail"].Rows.Cast<DataRow>().Select(r => ((Guid)r["invoiceFID"], (decimal)r["toPay"])));
+                Assert.Equal(646.2m, read.Tables["Payment"].Rows[0]["amount"]);
+
+                Func<TzDataViewEnum, DataRow> listed = view => Books.Send(manager, TzCommand.GetPaymentList, Books.Table("DataView", new object[] { "dataViewEnumFID", typeof(int) }, new object[] { (int)view }))
+                    .Tables["Payment"].Rows.Cast<DataRow>().Single();
+                Assert.Equal(215.4m, listed(TzDataViewEnum.DATAVIEW_PAYABLES_PAYMENT_RUNS)["Amount"]);
+                Assert.Equal(new DateTime(2026, 4, 1), listed(TzDataViewEnum.DATAVIEW_RECEIVABLES_MANUAL_PAYMENTS)["docDate"]);
             });
         }
     }
