@@ -297,6 +297,22 @@ namespace SqlServerStandIn
             return engine.Run(sql, parameters);
         }
 
+        /// <summary>The DECIMAL type of the largest scale among an expression's operands (null when none is one).</summary>
+        private string DecimalOperand(List<string[]> operands, Dictionary<string, string> tables)
+        {
+            string found = null;
+            foreach (var o in operands)
+            {
+                string type = o.Length == 1 ? o[0] : o[0] != null ? engine.DeclaredType(tables.TryGetValue(o[0], out string t) ? t : o[0], o[1])
+                    : tables.Values.Distinct().Select(table => engine.DeclaredType(table, o[1])).FirstOrDefault(d => d != null);
+                if (type != null && type.ToUpperInvariant().StartsWith("DECIMAL") && (found == null || Scale(type) > Scale(found)))
+                    found = type;
+            }
+            return found;
+        }
+
+        private static int Scale(string type) => type.Contains(",") ? int.Parse(type.Split(',')[1].TrimEnd(')', ' ')) : 0;
+
         private void Query(List<Token> s, ushort more)
         {
             var dates = TSql.CastColumns(s, "DATETIME");
@@ -313,14 +329,16 @@ namespace SqlServerStandIn
             var bits = TSql.CastColumns(s, "BIT");
             var decimals = TSql.CastColumns(s, "DECIMAL");
             var texts = TSql.CastColumns(s, "NVARCHAR");
-            var sums = TSql.SumColumns(s);
+            var operands = TSql.ItemOperands(s);
+            var tables = TSql.FromTables(s);
             w.Byte(0x81); // COLMETADATA
             w.UInt16((ushort)columns);
             for (int i = 0; i < columns; i++)
             {
                 string declared = result.Declared[i];
-                if (string.IsNullOrEmpty(declared) && sums.ContainsKey(i) && sums[i][0] != null)
-                    declared = engine.DeclaredType(sums[i][0], sums[i][1]);
+                // An expression over a DECIMAL column (a sum of one too) is decimal, whole values or not.
+                if (string.IsNullOrEmpty(declared) && operands.ContainsKey(i) && result.Rows.All(r => r[i] == null || r[i] is DBNull || r[i] is long || r[i] is double))
+                    declared = DecimalOperand(operands[i], tables);
                 types[i] = bits.Contains(result.Names[i]) || bits.Contains("#" + i) ? new TdsType(TdsType.BitN, 1)
                     : decimals.Contains(result.Names[i]) || decimals.Contains("#" + i) ? new TdsType(TdsType.DecimalN, 17, 38, 4)
                     : declared != result.Declared[i] && declared != null && declared.ToUpperInvariant().StartsWith("DECIMAL") ? TdsType.ForColumn(declared, typeof(decimal), result.Rows.Select(r => r[i] == null || r[i] is DBNull ? r[i] : (object)Convert.ToDecimal(r[i])))

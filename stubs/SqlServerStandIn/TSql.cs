@@ -1,7 +1,7 @@
 // Stand-in for Microsoft SQL Server: splits T-SQL batches into statements and turns the T-SQL the
 // application server sends into SQLite's dialect ([names], IsNull, TOP n, N'..', dbo., DATEADD parts,
 // @@version, master.dbo.sysdatabases, case-insensitive text columns, IDENTITY, SCOPE_IDENTITY, OBJECT_ID,
-// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) and CAST(... AS decimal) columns typed so, CAST(NULL AS nvarchar) typed text,
+// DBCC CHECKIDENT, INSERT/DELETE without INTO/FROM, CAST(... AS bit) and CAST(... AS decimal) columns typed so, expressions over decimal columns typed decimal, CAST(NULL AS nvarchar) typed text,
 // CAST(... AS uniqueidentifier) as text; for SMO: CONVERT, @@microsoftversion, sysname, sys.* of database.sys.*,
 // OBJECT_ID of a name in another database, DB_NAME(), IF/ELSE and BEGIN ... END as statements of their own; sys.tables,
 // sys.database_files (the database's file with its size),
@@ -73,30 +73,94 @@ namespace SqlServerStandIn
             return casts;
         }
 
+        // Functions whose value has the type of their arguments: their columns make an expression's type.
+        private static readonly HashSet<string> TypeKeeping = new HashSet<string> { "SUM", "AVG", "MIN", "MAX", "ISNULL", "IFNULL", "COALESCE", "ABS", "ROUND", "FLOOR", "CEILING" };
+        private static readonly HashSet<string> ValueBefore = new HashSet<string> { "SELECT", "DISTINCT", "TOP", "CASE", "WHEN", "THEN", "ELSE", "AND", "OR", "NOT" };
+        private static readonly HashSet<string> ClauseWords = new HashSet<string> { "WHERE", "JOIN", "LEFT", "RIGHT", "INNER", "OUTER", "FULL", "CROSS", "ON", "GROUP", "ORDER", "HAVING", "UNION", "WITH", "OPTION" };
+
         /// <summary>
-        /// The select items SUM(column) or SUM(table.column), by their place: the column's table (the
-        /// FROM table when not named) and name. SQL Server sums a decimal column as decimal, SQLite
-        /// as the integer or real its values are.
+        /// The operands whose values make up each select item, by its place: the columns
+        /// ([table or alias, or null; column]) and the types of CASTs to DECIMAL ([type]) in its
+        /// arithmetic, CASE results and type-keeping functions (SUM, MIN, ISNULL, ...). Columns only
+        /// compared (CASE column WHEN, WHEN ... THEN) or given to other functions and subqueries give
+        /// none. SQL Server types an expression by them (over a DECIMAL column: decimal), SQLite by
+        /// the integer or real its values are.
         /// </summary>
-        public static Dictionary<int, string[]> SumColumns(List<Token> s)
+        public static Dictionary<int, List<string[]>> ItemOperands(List<Token> s)
         {
-            var sums = new Dictionary<int, string[]>();
-            int item = 0, from = s.FindIndex(t => t.Upper == "FROM");
-            string fromTable = from > 0 && from + 1 < s.Count && s[from + 1].IsName ? s[from + 1].Name : null;
-            for (int i = 1, depth = 0; i < s.Count && s[0].Upper == "SELECT" && i != from; i++)
+            var items = new Dictionary<int, List<string[]>>();
+            var cases = new Stack<bool>();
+            bool compared = false;
+            for (int i = 1, item = 0, depth = 0; i < s.Count && s[0].Upper == "SELECT" && !(depth == 0 && s[i].Upper == "FROM"); i++)
             {
+                bool call = i + 1 < s.Count && s[i + 1].Is("(");
                 if (depth == 0 && s[i].Is(","))
                     item++;
-                if (depth == 0 && s[i].Upper == "SUM" && i + 3 < s.Count && s[i + 1].Is("(") && s[i + 2].IsName)
+                else if (s[i].Upper == "CASE")
                 {
-                    if (s[i + 3].Is(")"))
-                        sums[item] = new[] { fromTable, s[i + 2].Name };
-                    else if (i + 5 < s.Count && s[i + 3].Is(".") && s[i + 4].IsName && s[i + 5].Is(")"))
-                        sums[item] = new[] { s[i + 2].Name, s[i + 4].Name };
+                    cases.Push(compared);
+                    compared = true;
+                }
+                else if (s[i].Upper == "WHEN" || s[i].Upper == "THEN" || s[i].Upper == "ELSE")
+                    compared = s[i].Upper == "WHEN";
+                else if (s[i].Upper == "END" && cases.Count > 0)
+                    compared = cases.Pop();
+                else if (s[i].Upper == "CAST" && call)
+                {
+                    int close = Matching(s, i + 1), type = s.FindLastIndex(close, close - i, t => t.Upper == "AS") + 1;
+                    if (!compared && type > 0 && s[type].Upper == "DECIMAL")
+                        Operands(items, item).Add(new[] { string.Concat(s.Skip(type).Take(close - type).Select(t => t.Text)) });
+                    i = close;
+                    continue;
+                }
+                else if (s[i].IsName && call && !TypeKeeping.Contains(s[i].Name.ToUpperInvariant()) || s[i].Is("(") && i + 1 < s.Count && s[i + 1].Upper == "SELECT")
+                {
+                    i = Matching(s, call ? i + 1 : i);
+                    continue;
+                }
+                // A name after a value (a name, a number, a closing parenthesis) or AS is the item's alias.
+                else if (s[i].IsName && !call && !compared && !(s[i - 1].Is(")") || s[i - 1].Kind == TokenKind.Number || s[i - 1].IsName && !ValueBefore.Contains(s[i - 1].Upper ?? "")))
+                {
+                    bool qualified = i + 2 < s.Count && s[i + 1].Is(".") && s[i + 2].IsName;
+                    Operands(items, item).Add(qualified ? new[] { s[i].Name, s[i + 2].Name } : new[] { null, s[i].Name });
+                    i += qualified ? 2 : 0;
                 }
                 depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
             }
-            return sums;
+            return items;
+        }
+
+        private static List<string[]> Operands(Dictionary<int, List<string[]>> items, int item)
+        {
+            if (!items.ContainsKey(item))
+                items[item] = new List<string[]>();
+            return items[item];
+        }
+
+        /// <summary>The tables a SELECT reads (FROM, JOIN), by their alias and their name.</summary>
+        public static Dictionary<string, string> FromTables(List<Token> s)
+        {
+            var tables = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            bool from = false, select = s.Count > 0 && s[0].Upper == "SELECT";
+            for (int i = 1, depth = 0; i < s.Count && select; i++)
+            {
+                depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
+                if (depth != 0)
+                    continue;
+                if (ClauseWords.Contains(s[i].Upper ?? "") && s[i].Upper != "JOIN")
+                    from = false;
+                if ((s[i].Upper == "FROM" || s[i].Upper == "JOIN" || from && s[i].Is(",")) && i + 1 < s.Count && s[i + 1].IsName)
+                {
+                    from = s[i].Upper != "JOIN";
+                    for (i++; i + 2 < s.Count && s[i + 1].Is(".") && s[i + 2].IsName; i += 2) { } // db.dbo.table
+                    string table = s[i].Name;
+                    tables[table] = table;
+                    int alias = i + 1 < s.Count && s[i + 1].Upper == "AS" ? i + 2 : i + 1;
+                    if (alias < s.Count && s[alias].IsName && !ClauseWords.Contains(s[alias].Upper ?? ""))
+                        tables[s[alias].Name] = table;
+                }
+            }
+            return tables;
         }
 
         public static string Unquote(string literal) => literal.Substring(1, literal.Length - 2).Replace("''", "'");

@@ -267,7 +267,7 @@ namespace TelneZaClient
 		/// <summary>Saves a year; a new one joins the client's years (as a reload of the clients reads them), so the session can choose it.</summary>
 		public TzCommandError SaveFiscalYear(FiscalYear fiscalYear)
 		{
-			TzCommandError error = Send(TzCommand.SaveFY, fiscalYear);
+			TzCommandError error = Booked(Send(TzCommand.SaveFY, fiscalYear));
 			if (error == TzCommandError.OK && Client.FiscalYears.All(fy => fy.ID != fiscalYear.ID))
 				Client.FiscalYears.Insert(Client.FiscalYears.Count(fy => fy.DateFrom < fiscalYear.DateFrom), fiscalYear);
 			return error;

@@ -271,10 +271,11 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// The next fiscal year 2027 (SaveFY of a new year, as the fiscal years' route sends it) follows
-        /// 2026 with the asset and liability balances carried forward (Cash 207.70 debit, VAT 7.70
+        /// 2026 with the asset and liability balances carried forward (Cash 208.00 debit, Loan 0.30 and VAT 7.70
         /// credit; Sales not). 2026 is closed (SaveFY) with Loan as its result account (Rent, an expense, is
         /// refused) and takes no booking then; 2027 with Loan as its result account carries 2026's result,
-        /// Sales 200.00, on Loan. Deleted while empty (DeleteFY), 2027 leaves 2026 alone with its balances.
+        /// Sales 200.00, on Loan's carried 0.30 (2026's balance-sheet sums are whole), set back to none
+        /// it takes it away. Deleted while empty (DeleteFY), 2027 leaves 2026 alone with its balances.
         /// The year 2028 made after it is deleted first, the session going back to 2027.
         /// </summary>
         [Fact]
@@ -282,13 +283,16 @@ namespace Obbenix.Tests.JalraRex
         {
             WithPostings((manager, accounts, bookings, clientDB) =>
             {
+                Assert.Equal(TzCommandError.OK, manager.SaveTransaction(Booking(new DateTime(2026, 4, 1),
+                    new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 0.30m, FcAmount = 0.30m },
+                    new FenvaVikAPI.Posting { AccountFID = accounts["2000"], Amount = 0.30m, FcAmount = 0.30m })));
                 var next = new FenvaVikAPI.FiscalYear { ID = -1, Name = "2027", DateFrom = new DateTime(2027, 1, 1), DateUntil = new DateTime(2027, 12, 31), DocDateFrom = new DateTime(2027, 1, 1), DocDateUntil = new DateTime(2027, 12, 31) };
                 Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(next));
                 var last = new FenvaVikAPI.FiscalYear { ID = -1, Name = "2028", DateFrom = new DateTime(2028, 1, 1), DateUntil = new DateTime(2028, 12, 31), DocDateFrom = new DateTime(2028, 1, 1), DocDateUntil = new DateTime(2028, 12, 31) };
                 Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(last));
                 Assert.Equal(TzCommandError.OK, manager.DeleteFiscalYear(last));
                 string balances = "SELECT AccountFID, AmountDebit - AmountCredit FROM Balance WHERE FiscalYearFID = " + next.ID + " AND AmountDebit + AmountCredit <> 0 ORDER BY AccountFID";
-                Assert.Equal(new object[] { accounts["1000"], 207.70m, accounts["2200"], -7.70m }, Rows(clientDB, balances).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray).ToArray());
+                Assert.Equal(new object[] { accounts["1000"], 208m, accounts["2000"], -0.30m, accounts["2200"], -7.70m }, Rows(clientDB, balances).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray).ToArray());
                 FenvaVikAPI.FiscalYear first = manager.Client.FiscalYears.Single(fy => fy.Name == "2026");
                 first[TzFiscalYearFilter.ClosedFlag].Value = true;
                 first[TzFiscalYearFilter.ResultAccountFID].Value = accounts["4000"];
@@ -301,7 +305,11 @@ namespace Obbenix.Tests.JalraRex
                 next[TzFiscalYearFilter.ResultAccountFID].Value = accounts["2000"];
                 Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(next));
                 Assert.Equal(TzCommandError.OK, manager.LoadAccountsByDates(next.DateFrom, next.DateUntil, -1));
-                Assert.Equal(new[] { 207.70m, 200m, 7.70m, 0m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
+                Assert.Equal(new[] { 208m, 200.30m, 7.70m, 0m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
+                next[TzFiscalYearFilter.ResultAccountFID].Value = -1;
+                Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(next));
+                Assert.Equal(TzCommandError.OK, manager.LoadAccountsByDates(next.DateFrom, next.DateUntil, -1));
+                Assert.Equal(new[] { 208m, 0.30m, 7.70m, 0m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
                 Assert.Equal(TzCommandError.OK, manager.DeleteFiscalYear(next));
                 Assert.Equal(new object[] { "2026" }, Rows(clientDB, "SELECT Name FROM FiscalYear").Rows.Cast<DataRow>().Select(r => r[0]).ToArray());
                 Assert.Equal(0, Rows(clientDB, balances).Rows.Count);
