@@ -49,24 +49,26 @@ namespace IxtaVik
 		}
 
 		/// <summary>
-		/// Splits an amount that holds VAT at vatRate percent into net amount and VAT (107.70 at
-		/// 7.7 gives 100 + 7.70). A quote (percent) above 0 counts only that share of the VAT. With
-		/// round the VAT is rounded as CalcConvertion does. amount gets the net amount, vatAmount
-		/// the VAT, which is also given back.
+		/// Splits an amount into net amount and VAT at vatRate percent. With inclusive the amount
+		/// holds its VAT (an invoice's or a discount's gross: 107.70 at 7.7 gives 100 + 7.70), the
+		/// VAT rounded as CalcConvertion does; else it is the net amount and the VAT comes on top,
+		/// unrounded (a posting's net amount in the VAT control, which rounds it itself: 100 at 7.7
+		/// gives 7.70). A quote (percent) above 0 counts only that share of the VAT. amount gets the
+		/// net amount, vatAmount the VAT, which is also given back.
 		/// </summary>
-		public static decimal CalcVATAmount(decimal value, decimal vatRate, decimal vatQuote, bool round, bool swissRounded, ref decimal amount, ref decimal vatAmount)
+		public static decimal CalcVATAmount(decimal value, decimal vatRate, decimal vatQuote, bool inclusive, bool swissRounded, ref decimal amount, ref decimal vatAmount)
 		{
-			decimal vat = value * vatRate / (100m + vatRate);
+			decimal vat = inclusive ? value * vatRate / (100m + vatRate) : value * vatRate / 100m;
 			if (vatQuote > decimal.Zero)
 				vat = vat * vatQuote / 100m;
-			vatAmount = round ? CalcConvertion(vat, swissRounded) : vat;
-			amount = value - vatAmount;
+			vatAmount = inclusive ? CalcConvertion(vat, swissRounded) : vat;
+			amount = inclusive ? value - vatAmount : value;
 			return vatAmount;
 		}
 
-		public static decimal CalcVATAmount(decimal value, decimal vatRate, decimal vatQuote, bool round, ref decimal amount, ref decimal vatAmount)
+		public static decimal CalcVATAmount(decimal value, decimal vatRate, decimal vatQuote, bool inclusive, ref decimal amount, ref decimal vatAmount)
 		{
-			return CalcVATAmount(value, vatRate, vatQuote, round, false, ref amount, ref vatAmount);
+			return CalcVATAmount(value, vatRate, vatQuote, inclusive, false, ref amount, ref vatAmount);
 		}
 	}
 }

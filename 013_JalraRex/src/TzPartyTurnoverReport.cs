@@ -7,7 +7,7 @@ namespace JalraRex
 {
 	/// <summary>
 	/// Turnover of the debtors or creditors (PersonRole) in a period: one row per party with the
-	/// sums of its debit and credit postings from dateFrom to dateUntil (columns debitAmount,
+	/// sums of its debit and credit postings on its party account from dateFrom to dateUntil (columns debitAmount,
 	/// creditAmount, turnover: the side that raises the party's balance less the other side).
 	/// Parties are chosen as in the party statement: by number range (or the bookmarked party),
 	/// active ones unless includeInactive, with postings unless includeEmpty.
@@ -96,6 +96,8 @@ namespace JalraRex
 			dbManager.Criteria.Add(TzPostingFrnFilter.DOCDATE, TzSQLOperator.MOREEQUAL, dateFrom, true);
 			dbManager.Criteria.Add(TzPostingFrnFilter.DOCDATE, TzSQLOperator.LOWEREQUAL, dateUntil, true);
 			dbManager.Criteria.Add(TzPostingFrnFilter.ACCOUNTTYPE, TzSQLOperator.EQUAL, (int)PersonRole, true);
+			// Only the postings on the party account (its invoice's pay method account), as the party statement reads them.
+			dbManager.Criteria.Add(TzPostingFrnFilter.INVOICELINKED, TzSQLOperator.EQUAL, true, true);
 			DataTable dtPostings;
 			retVal = dbManager.dbSelect(out dtPostings);
 			if (retVal != TzCommandError.NONE) return retVal;

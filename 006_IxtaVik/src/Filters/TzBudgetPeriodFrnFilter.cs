@@ -18,6 +18,8 @@ namespace IxtaVik
 		[TzReference("FiscalYearFID", TzBudgetPeriodFilter.BudgetFID, TzBudgetFilter.FiscalYearFID)]
 		FiscalYear,
 		budFiscalYearFID = FiscalYear,
+		// Whether the period's account is on the credit side: its chart item's isCredit (the cost-centre reports negate such budgets).
+		[TzReference("isCredit", "(SELECT TOP 1 c.[isCredit] FROM [COATreeView] c WHERE c.[COATreeViewID] = <?>)", TzBudgetPeriodFilter.AccountFID, TzAccountFilter.COATreeViewFID)]
 		IsCredit,
 		// The user sees the period's cost center (every one here).
 		[TzField("isVisibleCCCUser", TzFieldType.True)]

@@ -133,7 +133,6 @@ namespace IxtaVik
 		CustomPostingDate,
 		[TzField("DASH", TzFieldType.String)]
 		DASH,
-		Date,
 		DCAmount,
 		DCCurrencyCode,
 		DCVatAmount,
@@ -152,6 +151,8 @@ namespace IxtaVik
 		DOCDATE = DocDate,
 		DocRegDate = DocDate,
 		DocumentDate = DocDate,
+		// The posting's date (the cost-centre reports' period), its transaction's.
+		Date = DocDate,
 		DocEntryID,
 		DocID,
 		[TzReference("docNum", TzPostingFilter.TransactionFID, TzTransactionFilter.DocNum)]
@@ -212,6 +213,8 @@ namespace IxtaVik
 		[TzReference("FYIDFY", TzPostingFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]
 		FYIDFY,
 		HasExchangeRate,
+		// No posting is split (the schema keeps no splits of a posting).
+		[TzField("HasSplits", TzFieldType.False)]
 		HasSplits,
 		// No posting of a cost centre's list (GetCCPostings) is one.
 		[TzField("IboFlag", TzFieldType.False)]

@@ -231,7 +231,9 @@ namespace Obbenix.Tests.JalraRex
 		/// the payment advice (its Payable payments, SpecialPaymentDetail postings) the run, by default
 		/// and chosen, with its creditor Muster AG and the invoice it paid;
 		/// the party address list its party with the address; the VAT code report V77; the valuation
-		/// and the transaction log run; the depreciation table the client's depreciation group
+		/// and the transaction log run; the VAT control the VAT booked per account and the VAT its rate
+		/// gives on the net amounts (equal); the debtor and creditor turnover the party's postings on
+		/// its debtors' and creditors' account; the depreciation table the client's depreciation group
 		/// (DepreciationSave); the interest computation (its rates InterestRateFrn) the bank account
 		/// of the interest group Loan (InterestSave, InterestRateSave: 5 % debit from 1 January; the
 		/// account's chart item assigned by SaveCOATreeItem) with its balances, days and interest numbers;
@@ -267,8 +269,10 @@ namespace Obbenix.Tests.JalraRex
 				group[TzDepreciationFilter.Name].Value = "Machines";
 				Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.DepreciationSave, ds => group = new TzDataRow(ds.Tables["Depreciation"].Rows[0]), group));
 				Assert.Equal("Machines", Run(manager, clientDB, TzReportType.Depreciation_Table).Tables["_Report_Depreciation"].Rows.Cast<DataRow>().Single()["Name"]);
-				Assert.Equal(new[] { "3200 V77 1592.85 122.65", "4000 V77 -200 -15.4" }, Run(manager, clientDB, TzReportType.VATControl).Tables["_Report_VATControl"].Rows.Cast<DataRow>()
-					.Select(r => string.Format("{0} {1} {2:0.##} {3:0.##}", r["accountCode"], r["vatCode"], r["amount"], r["vatAmount"])));
+				Assert.Equal(new[] { "3200 V77 1592.85 122.65 122.65", "4000 V77 -200 -15.4 -15.4" }, Run(manager, clientDB, TzReportType.VATControl).Tables["_Report_VATControl"].Rows.Cast<DataRow>()
+					.Select(r => string.Format("{0} {1} {2:0.##} {3:0.##} {4:0.##}", r["accountCode"], r["vatCode"], r["amount"], r["vatAmount"], r["vatCalculatedAmount"])));
+				Assert.Equal(new[] { "Muster AG 1615.5 1077 538.5", "Muster AG 215.4 215.4 0" }, new[] { TzReportType.rptDebtorTurnover, TzReportType.rptCreditorTurnover }.Select(type => Run(manager, clientDB, type).Tables["_Report_Party"].Rows.Cast<DataRow>().Single())
+					.Select(r => string.Format("{0} {1:0.##} {2:0.##} {3:0.##}", r["Name"], r["debitAmount"], r["creditAmount"], r["turnover"])));
 				var interest = new TzDataRow(TzTable.Interest);
 				interest[TzInterestFilter.Name].Value = "Loan";
 				Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.InterestSave, ds => interest = new TzDataRow(ds.Tables["Interest"].Rows[0]), interest));
@@ -309,7 +313,8 @@ namespace Obbenix.Tests.JalraRex
 		/// financial statement the balances of the client's charts (as GET accounts gives them, credit
 		/// negative) and no foreign currency (the client's key currency is CHF); the budget report its
 		/// default area's accounts with a budget, their balance beside it; the starting balance report
-		/// the account made with a starting balance (1030 Bank2, 1000.00).
+		/// the account made with a starting balance (1030 Bank2, 1000.00); the cost-centre reports of
+		/// cost centre 100 (costCenter1) the sale's revenue on it, and the one with budgets its budget 2400.
 		/// </summary>
 		[Fact]
 		public void ChartReportsReadTheirAccountsChartsAndAreas()
@@ -327,6 +332,9 @@ namespace Obbenix.Tests.JalraRex
 				Func<TzReportType, string[]> chart = type => Create(manager, clientDB, type, "COATreeView").Select(r => string.Format("{0} {1:0.##} {2:0.##}", r["code"], r["balance"], r["budget"])).OrderBy(l => l).ToArray();
 				Assert.Equal(new[] { "3200 -92.85 -2400", "4000 0 1200" }, chart(TzReportType.RptFinanceCOABudgetType));
 				Assert.Equal(new[] { "1030 1000 0" }, chart(TzReportType.RptFinanceCOAStartingBalanceType));
+				Func<TzReportType, DataRow> centre = type => Run(manager, clientDB, type, "costCenter1", manager.CostCenters.Single().ID).Tables["_Report_COATreeView"].Rows.Cast<DataRow>().Single();
+				DataRow only = centre(TzReportType.RptFinanceCostCenterSingeOnlyCCType), withBudget = centre(TzReportType.RptFinanceCostCenterSingleWithPYandBudgType);
+				Assert.Equal(new[] { "3200 -92.85", "3200 -92.85 2400" }, new[] { string.Format("{0} {1:0.##}", only["code"], only["costCenter1"]), string.Format("{0} {1:0.##} {2:0.##}", withBudget["code"], withBudget["costCenter1"], withBudget["costCenterBudget1"]) });
 			});
 		}
 
