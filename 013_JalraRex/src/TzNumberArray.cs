@@ -77,7 +77,7 @@ namespace JalraRex
             NumRangeID = numRangeID;
             StartNum = startNum;
             StopNum = int.MaxValue;
-            CurrNum = currNum;
+            this.currNum = currNum;
             if (prevArray != null)
                 prevArray.StopNum = startNum - 1;
         }
@@ -88,8 +88,14 @@ namespace JalraRex
 
         internal int StopNum { get; private set; }
 
-        /// <summary>The range's next number as the database holds it.</summary>
-        internal int CurrNum { get; set; }
+        private int currNum;
+
+        /// <summary>The range's next number: as the database holds it, a new one marks the range updated (to be written back).</summary>
+        internal int CurrNum
+        {
+            get { return currNum; }
+            set { IsUpdated |= value != currNum; currNum = value; }
+        }
 
         /// <summary>Set when the range's current number has to be written back.</summary>
         internal bool IsUpdated { get; set; }

@@ -195,6 +195,7 @@ namespace FenvaVikAPI
 		public int FiscalYearFID { get { return this[TzNumRangeFilter.FiscalYearFID].IntValue; } set { this[TzNumRangeFilter.FiscalYearFID].Value = value; } }
 		public int StartNum { get { return this[TzNumRangeFilter.StartNum].IntValue; } set { this[TzNumRangeFilter.StartNum].Value = value; } }
 		public int CurrNum { get { return this[TzNumRangeFilter.CurrNum].IntValue; } set { this[TzNumRangeFilter.CurrNum].Value = value; } }
+		public bool IsDefault { get { return this[TzNumRangeFrnFilter.IsDefault].BooleanValue; } set { this[TzNumRangeFrnFilter.IsDefault].Value = value; } }
 	}
 
 	[TzTableName(TzTable.CostCenter)]

@@ -62,6 +62,7 @@ namespace FenvaVikAPI
 	{
 		public int PayTypeFID { get { return this[TzPayMethodFilter.payTypeFID].IntValue; } set { this[TzPayMethodFilter.payTypeFID].Value = value; } }
 		public int AccountFID { get { return this[TzPayMethodFilter.AccountFID].IntValue; } set { this[TzPayMethodFilter.AccountFID].Value = value; } }
+		public int BankFID { get { return this[TzPayMethodFilter.bankFID].IntValue; } set { this[TzPayMethodFilter.bankFID].Value = value; } }
 		public string Iban { get { return this[TzPayMethodFilter.IBAN].StringValue; } set { this[TzPayMethodFilter.IBAN].Value = value; } }
 		public string AccountNum { get { return this[TzPayMethodFilter.accountNum].StringValue; } set { this[TzPayMethodFilter.accountNum].Value = value; } }
 	}

@@ -477,7 +477,7 @@ namespace TelneZaClient
 				object v = Cell(table.Rows[0], "value");
 				value = v == null ? 0m : Convert.ToDecimal(v);
 				msg = Convert.ToString(Cell(table.Rows[0], "message"));
-			}, InputTable("FRFormula", "formula", formula, "dateFrom", dateFrom, "dateUntil", dateUntil, "clientGUID", Client == null ? Guid.Empty : Client.GUID));
+			}, InputTable("FRFormula", "formula", formula ?? string.Empty, "dateFrom", dateFrom, "dateUntil", dateUntil, "clientGUID", Client == null ? Guid.Empty : Client.GUID));
 			amount = value;
 			message = msg;
 			return error;

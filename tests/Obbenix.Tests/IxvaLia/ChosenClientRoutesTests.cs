@@ -113,7 +113,8 @@ namespace Obbenix.Tests.IxvaLia
         /// postings in document order, by a filter, in another order, the top one and a page; a booking dated before the fiscal
         /// year is refused with the server's message; the booking posted again as read, its amounts changed, keeps its
         /// number, is the one listed and gives the balances its new amounts, and keeps it (found by it) beside the next booking's (in June: the
-        /// statement from May opens with the balance at its first day, then lists it), whose number a booking after its deletion does not take; the booking deleted is no more listed nor read,
+        /// statement from May opens with the balance at its first day, then lists it), whose number a booking after its deletion does not take (numranges, which marks the range
+        /// default, defaults and the database then give the range's current number one past it); the booking deleted is no more listed nor read,
         /// nor in the account's statement or the report's preview, and the gl view marks its postings (the replaced too) deleted.
         /// </summary>
         [Fact]
@@ -181,6 +182,8 @@ namespace Obbenix.Tests.IxvaLia
                 Call(client, HttpMethod.Delete, Year + "transactions/" + next["id"]);
                 next = Call(client, HttpMethod.Post, Year + "transactions", sale);
                 Assert.Equal(3, (int)next["docNum"]);
+                JToken range = Call(client, HttpMethod.Get, Year + "numranges").Single();
+                Assert.Equal((4, true, 4, 4), ((int)range["currNum"], (bool)range["isDefault"], (int)Call(client, HttpMethod.Get, Year + "defaults")["defSimpleCurrNum"], Convert.ToInt32(Receivables.Books.Scalar(clientDB, "SELECT CurrNum FROM NumRange"))));
                 Call(client, HttpMethod.Delete, Year + "transactions/" + next["id"]);
 
                 Call(client, HttpMethod.Delete, Year + "transactions/" + booking["id"]);
@@ -226,7 +229,7 @@ namespace Obbenix.Tests.IxvaLia
         /// is changed (name and person: company, address, zip code, city in a country, phone, e-mail) and found by its number and its free number; its debtor (with its payment
         /// term and currency) and its creditor, each with a person and a bank account, are read back
         /// with the party, the debtor's person and bank account changed (a new IBAN) and read back, its receivables and the payables
-        /// (without the onlyOpen query) listed empty; a bank account and a bank the debtor's pay method uses are not deleted (400);
+        /// (without the onlyOpen query) listed empty; the debtor's pay method posted with a bank is read back with it; a bank account and a bank the debtor's pay method uses are not deleted (400);
         /// the party is deleted with its roles, persons and pay methods and no more listed, and the bank account and bank then are; a
         /// party without a name is refused; a party posted with its debtor is read back with it.
         /// </summary>
@@ -264,10 +267,11 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Empty(Call(client, HttpMethod.Get, Year + "payables/invoices"));
                 JToken account = Call(client, HttpMethod.Post, Client + "bankaccounts", "{\"name\":\"Current account\"}");
                 JToken bank = Call(client, HttpMethod.Post, Client + "banks", "{\"code\":\"KB\",\"name\":\"Kantonalbank\"}");
+                Call(client, HttpMethod.Post, route + "/debtor", "{\"payMethods\":[{\"id\":" + read["payMethods"].Single()["id"] + ",\"iban\":\"CH4431999123000889012\",\"bankFID\":" + bank["id"] + "}]}");
+                Assert.Equal((int)bank["id"], (int)Call(client, HttpMethod.Get, route)["debtor"]["payMethods"].Single()["bankFID"]);
                 var roles = new FenvaVikAPI.Party { ID = (int)party["id"] };
                 Assert.Equal(TzCommandError.OK, manager.LoadParty(roles));
                 roles.Debtor.PayMethods.Single()[TzPayMethodFilter.bankAccountFID].Value = (int)account["id"];
-                roles.Debtor.PayMethods.Single()[TzPayMethodFilter.bankFID].Value = (int)bank["id"];
                 Assert.Equal(TzCommandError.OK, manager.SaveDebtor(roles.Debtor));
                 foreach (string used in new[] { "bankaccounts/" + account["id"], "banks/" + bank["id"] })
                     Assert.Equal("Data Dependencies", (string)Call(client, HttpMethod.Delete, Client + used, status: HttpStatusCode.BadRequest)["message"]);
@@ -417,7 +421,7 @@ namespace Obbenix.Tests.IxvaLia
         /// Revenue 50 on 03-20: named client settings posted are listed and read back, the other client has none; the user's
         /// custom settings (none at first: an empty answer) are read back; both are kept when the client is chosen again (the
         /// user's sync into its database); a formula of Bank's balance by month gives 0, 500 and 350, one of Bank less Expense
-        /// 0, 500 and 150; the validation answers nothing for a good formula and the evaluator's message for a missing
+        /// 0, 500 and 150; the validation answers nothing for a good formula and an empty one, and the evaluator's message for a missing
         /// parenthesis and an unknown account.
         /// </summary>
         [Fact]
@@ -450,6 +454,7 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(new[] { 0m, 500m, 150m }, formula("balance(\"1020\") - balance(\"4000\")")["periods"].Select(p => (decimal)p["amount"]));
                 Func<string, HttpStatusCode, JToken> validate = (text, status) => Call(client, HttpMethod.Get, Client + "charts/formula/validate?formula=" + Uri.EscapeDataString(text), status: status);
                 Assert.Null(validate("balance(\"1020\") * 2", HttpStatusCode.OK));
+                Assert.Null(validate("", HttpStatusCode.OK));
                 Assert.Equal("Missing )", (string)validate("balance(\"1020\"", HttpStatusCode.BadRequest)["Message"]);
                 Assert.Equal("Unknown account code 9999", (string)validate("balance(\"9999\")", HttpStatusCode.BadRequest)["Message"]);
 
