@@ -437,8 +437,9 @@ namespace JalraRex
                 }
 
                 // After the import, the placeholder -2 is replaced by the key actually given to
-                // the new chart, so the reload below finds it.
-                id = ((TzCOAManager)dataManager.GetManager(TzTable.COA)).LastID;
+                // the new chart (the import's mapping of it: the COA manager's last ID is the parent
+                // chart's where the copied items were looked up after it), so the reload below finds it.
+                dataManager.FindID(TzTable.COA, id, ref id);
             }
 
             dbManager.Table = TzTable.COA;

@@ -7,7 +7,8 @@ namespace IxtaVik
 		[TzReference("ClientFID", TzCOAViewFilter.COAFID, TzCOAFilter.ClientFID)]
 		ClientFID,
 		clientFID = ClientFID,
-		ClientID,
+		// The chart's list (GetCoa) selects its views by ClientID.
+		ClientID = ClientFID,
 		COA,
 		ID_COAViewClientID
 	}

@@ -129,6 +129,9 @@ namespace IxtaVik
 		[TzField("DOCDATE", TzFieldType.SqlDateMin)]
 		[TzReference("DOCDATE", TzPostingFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		DOCDATE,
+		// A cost centre's postings (GetCCPostings) read it as PostingDate and VouchDate (the booking's document date).
+		PostingDate = DOCDATE,
+		VouchDate = DOCDATE,
 		[TzField("DocNum", TzFieldType.Integer0)]
 		DocNum,
 		DocnumNumeric,
@@ -292,8 +295,6 @@ namespace IxtaVik
 		PmtAmount,
 		[TzField("PmtRate", TzFieldType.Decimal0)]
 		PmtRate,
-		[TzField("PostingDate", TzFieldType.SqlDateMin)]
-		PostingDate,
 		[TzField("PostingGuid", TzFieldType.Guid)]
 		PostingGuid,
 		[TzField("PostingIndex", TzFieldType.Integer0)]
@@ -422,8 +423,6 @@ namespace IxtaVik
 		VATValueClient,
 		[TzField("VDatetime", TzFieldType.SqlDateMin)]
 		VDatetime,
-		[TzField("VouchDate", TzFieldType.SqlDateMin)]
-		VouchDate,
 		// A posting's invoice, party and currency as a payment's detail reads them (OnPayment.GetPaymentDetail) from the
 		// postings the payment reports select (All).
 		[TzReference("invoiceAmount", TzPostingFilter.InvoiceFID, TzInvoiceFilter.TotalAmount)]

@@ -152,6 +152,8 @@ namespace IxtaVik
 		DOCDATE = DocDate,
 		DocRegDate = DocDate,
 		DocumentDate = DocDate,
+		// A cost centre's postings (GetCCPostings) are ordered by it.
+		PostingDate = DocDate,
 		DocEntryID,
 		DocID,
 		[TzReference("docNum", TzPostingFilter.TransactionFID, TzTransactionFilter.DocNum)]
@@ -388,7 +390,6 @@ namespace IxtaVik
 		PosPartyNum,
 		PostingBankAccount,
 		POSTINGCONTRANO,
-		PostingDate,
 		PostingDiscountExpired,
 		PostingDiscountForeignAmount,
 		PostingDiscountMoneyAmount,

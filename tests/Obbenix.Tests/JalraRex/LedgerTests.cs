@@ -462,7 +462,8 @@ namespace Obbenix.Tests.JalraRex
         /// <summary>
         /// The cost centre tree: a new centre's dialog (NewCCTreeItem) lists the client's cost centres
         /// (saved by the client class), a centre is read (GetCCTreeItem) with its postings and their
-        /// running balance (GetCCPostings): Rent 300.00 on Sales, 80.00 on Plant, none on Admin.
+        /// running balance in the order of their bookings' dates (GetCCPostings): Rent 300.00 on Sales
+        /// in April and 50.00 in March, 80.00 on Plant, none on Admin; each posting with its booking's date.
         /// </summary>
         [Fact]
         public void CostCentreTreeGivesCentresAndPostings()
@@ -473,8 +474,8 @@ namespace Obbenix.Tests.JalraRex
                     Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = name.Substring(0, 1), Name = name }));
                 Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
                 Func<string, int> centre = name => manager.CostCenters.Single(c => c.Name == name).ID;
-                foreach (var rent in new[] { Tuple.Create("Sales", 300m), Tuple.Create("Plant", 80m) })
-                    Assert.Equal(TzCommandError.OK, manager.SaveTransaction(Booking(new DateTime(2026, 4, 1),
+                foreach (var rent in new[] { Tuple.Create("Sales", 300m, 4), Tuple.Create("Plant", 80m, 4), Tuple.Create("Sales", 50m, 3) })
+                    Assert.Equal(TzCommandError.OK, manager.SaveTransaction(Booking(new DateTime(2026, rent.Item3, 1),
                         new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = rent.Item2, FcAmount = rent.Item2, CostCenterFID = centre(rent.Item1) },
                         new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = rent.Item2, FcAmount = rent.Item2 })));
                 Func<TzCommand, DataTable, string, object[]> column = (cmd, input, name) =>
@@ -492,8 +493,10 @@ namespace Obbenix.Tests.JalraRex
                 };
                 Assert.Equal(new object[] { "Admin", "Plant", "Sales" }, column(TzCommand.NewCCTreeItem, Input("CostCenter", "costCenterID", -1, "siblingId", 0, "parentId", 0), "Name"));
                 Assert.Equal(new object[] { "Sales" }, column(TzCommand.GetCCTreeItem, Input("CostCenter", "costCenterID", centre("Sales")), "Name"));
-                foreach (var postings in new[] { Tuple.Create("Sales", 300m), Tuple.Create("Plant", 80m), Tuple.Create("Admin", 0m) })
-                    Assert.Equal(postings.Item2 == 0 ? new decimal[0] : new[] { postings.Item2 }, column(TzCommand.GetCCPostings, Input("CostCenter", "costCenterID", centre(postings.Item1)), "SaldoNC").Select(Convert.ToDecimal));
+                foreach (var postings in new[] { Tuple.Create("Sales", new[] { 50m, 350m }), Tuple.Create("Plant", new[] { 80m }), Tuple.Create("Admin", new decimal[0]) })
+                    Assert.Equal(postings.Item2, column(TzCommand.GetCCPostings, Input("CostCenter", "costCenterID", centre(postings.Item1)), "SaldoNC").Select(Convert.ToDecimal));
+                foreach (TzPostingFilter date in new[] { TzPostingFilter.PostingDate, TzPostingFilter.VouchDate })
+                    Assert.Equal(new object[] { new DateTime(2026, 3, 1), new DateTime(2026, 4, 1) }, column(TzCommand.GetCCPostings, Input("CostCenter", "costCenterID", centre("Sales")), TzAttributProvider.GetShortName(date)));
             });
         }
 
@@ -600,12 +603,16 @@ namespace Obbenix.Tests.JalraRex
             WithChart((manager, accounts, clientDB) =>
             {
                 int main = Id(clientDB, "COAID FROM COA WHERE Name = 'Main'");
-                Func<string, int> saveChart = name =>
+                Func<string, int, int> saveChart = (name, parent) =>
                 {
                     TzDataRow chart = new TzDataRow(TzTable.COA);
                     chart[TzCOAFilter.Name].Value = name;
-                    chart[TzCOAFrnFilter.ParentID].Value = -1;
-                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveCoa, chart).Result);
+                    chart[TzCOAFrnFilter.ParentID].Value = parent;
+                    using (TzQuery reply = Send(manager, TzCommand.SaveCoa, chart))
+                    {
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                        Assert.Equal(name, reply.DS.Tables["COA"].Rows.Cast<DataRow>().Single()["Name"]);
+                    }
                     return Id(clientDB, "COAID FROM COA WHERE Name = '" + name + "'");
                 };
                 TzDataRow view = new TzDataRow(TzTable.COAView);
@@ -624,7 +631,7 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.crat_COAViewCannotBeDeleted, deleteView("View"));
                 Assert.Equal(new object[] { "View" }, views());
 
-                int second = saveChart("Second"), item, extra;
+                int second = saveChart("Second", -1), item, extra;
                 int balance = Id(clientDB, "accAreaID FROM AccountArea WHERE Name = 'Balance'");
                 Assert.Equal(TzCommandError.OK, SaveItem(manager, second, balance, "S1", TzTreeItemType.Group, out item));
                 TzDataRow deleted = new TzDataRow(TzTable.COA);
@@ -645,6 +652,10 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteAccArea, area).Result);
                 Assert.Equal(new object[] { "Balance", "Result" }, Column(Rows(clientDB, "SELECT Name FROM AccountArea ORDER BY Name"), "Name"));
                 Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000" }, items());
+
+                int copy = saveChart("Copy", main);
+                using (TzQuery reply = Send(manager, TzCommand.GetCoa))
+                    Assert.Equal(new[] { main + " View", copy + " View" }, reply.DS.Tables["COAView"].Rows.Cast<DataRow>().Select(r => r["COAFID"] + " " + r["Name"]).OrderBy(v => v));
             });
         }
 

@@ -1961,7 +1961,6 @@ CREATE TABLE [Posting] (
 	[PaymentFID] UNIQUEIDENTIFIER NULL,
 	[PmtAmount] DECIMAL(19,4) NULL,
 	[PmtRate] DECIMAL(19,4) NULL,
-	[PostingDate] DATETIME NULL,
 	[PostingForeignAmount] DECIMAL(19,4) NULL,
 	[PostingGuid] UNIQUEIDENTIFIER NULL,
 	[PostingIndex] INT NULL,
@@ -2029,8 +2028,7 @@ CREATE TABLE [Posting] (
 	[VATValueBalance] DECIMAL(19,4) NULL,
 	[VATValueBalanceClient] NVARCHAR(255) NULL,
 	[VATValueClient] NVARCHAR(255) NULL,
-	[VDatetime] DATETIME NULL,
-	[VouchDate] DATETIME NULL
+	[VDatetime] DATETIME NULL
 )
 GO
 
