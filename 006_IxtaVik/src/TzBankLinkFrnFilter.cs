@@ -17,9 +17,10 @@ namespace IxtaVik
 		FiscalYearID = fiscalYearFID,
 		[TzReference(nameof(docDate), (object)TzBankLinkFilter.transactionFID, (object)TzTransactionFilter.docDate)]
 		docDate,
-		ClientNum,
 		JournalClientOutsideID,
 		PaymentDocDate,
-		ClientFID = clientFID
+		ClientFID = clientFID,
+		// SetBankLink replaces the link of its client's entry (ClientNum).
+		ClientNum = clientFID
 	}
 }

@@ -3,8 +3,9 @@ namespace IxtaVik
 	public enum TzDataViewEnum
 	{
 		Account,
+		// The type of the accounts' view (TzAccountDVManager, as GetDataView answers it), which the views' handlers make for Account.
 		[TzDataViewType(typeof(TzAccountDataView))]
-		AccountDataView,
+		AccountDataView = Account,
 		Bank,
 		Banks = Bank,
 		BankReport = Bank,

@@ -44,6 +44,8 @@ namespace IxtaVik
 		PostingMoneyAmount = Amount,
 		// A cost centre's postings (GetCCPostings) read the amount, its side and its cost centre by these names.
 		AmountNC = Amount,
+		// The transactions' export (GetTransactionsForExport) reads the amounts as LocalCurrencyAmount and ForeignCurrencyAmount.
+		LocalCurrencyAmount = Amount,
 		[TzField("AmountFlag", TzFieldType.False)]
 		AmountFlag,
 		[TzField("amountNBC", TzFieldType.Decimal0)]
@@ -183,12 +185,11 @@ namespace IxtaVik
 		AmountFC = FCAmount,
 		amountFC = FCAmount,
 		PostingForeignAmount = FCAmount,
+		ForeignCurrencyAmount = FCAmount,
 		[TzField("fcValuatedAmount", TzFieldType.Decimal0)]
 		fcValuatedAmount,
 		[TzField("Fkey_VAT", TzFieldType.Integer0)]
 		Fkey_VAT,
-		[TzField("ForeignCurrencyAmount", TzFieldType.Decimal0)]
-		ForeignCurrencyAmount,
 		[TzField("Gid", TzFieldType.Guid)]
 		Gid,
 		[TzField("Guid", TzFieldType.Guid)]
@@ -247,8 +248,6 @@ namespace IxtaVik
 		[TzField("KindItemFID", TzFieldType.Integer1m)]
 		KindItemFID,
 		LngxType,
-		[TzField("LocalCurrencyAmount", TzFieldType.Decimal0)]
-		LocalCurrencyAmount,
 		[TzField("LockFlag", TzFieldType.False)]
 		LockFlag,
 		[TzField("LodgementFID", TzFieldType.Integer1m)]

@@ -685,7 +685,8 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// On a client with its chart, bookings and invoices (Books.Ledger): a transaction template saved with its record
-        /// (OnSaveTemplate) is listed and read back with it, and deleted; a booking saved by SaveTransactions is listed; the
+        /// (OnSaveTemplate) is listed and read back with it, and deleted; a booking of 20.00 in a foreign currency (19.00 at 0.95) saved by
+        /// SaveTransactions is listed and exported with both amounts (GetTransactionsForExport); the
         /// cash sale's postings given a new text (SaveMassChangedTransactions) are found by its beginning (SelectSimilarText);
         /// the deleted booking and the sale replaced by its change are counted for the user's client (PrepareCommitDeleteTransaction) and, committed
         /// (CommitDeleteTransaction), no more; the valuation reads the year's number range and finds no foreign currency
@@ -711,14 +712,21 @@ namespace Obbenix.Tests.JalraRex
                 send(TzCommand.OnDeleteTemplate, new[] { Input("Template", "templateID", templateID) });
                 Assert.Empty(send(TzCommand.OnGetTemplateList, new[] { Input("Template", "transactionTypeFID", (int)TzTransactionType.None) }).Tables["Template"].Rows);
 
-                FenvaVikAPI.Transaction booking = Booking(new DateTime(2026, 7, 1), new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = 20m, FcAmount = 20m },
-                    new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Revenue, Amount = 20m, FcAmount = 20m });
+                FenvaVikAPI.Transaction booking = Booking(new DateTime(2026, 7, 1), new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = 19m, FcAmount = 20m },
+                    new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Revenue, Amount = 19m, FcAmount = 20m });
                 booking.ID = Guid.NewGuid();
                 foreach (FenvaVikAPI.Posting posting in booking.Postings)
+                {
                     posting.TransactionFID = booking.ID;
+                    posting.ExchangeRate = 0.95m;
+                }
                 send(TzCommand.SaveTransactions, new[] { Table(booking), Table(booking.Postings.ToArray()) });
+                DataSet export = send(TzCommand.GetTransactionsForExport, new DataTable[0]);
+                object exported = export.Tables["Transaction"].Rows.Cast<DataRow>().Single(r => (DateTime)r["DocDate"] == booking.DocDate)["TransactionID"];
+                Assert.Equal(new[] { (20m, 19m), (20m, 19m) }, export.Tables["Posting"].Rows.Cast<DataRow>().Where(r => r["TransactionFID"].Equals(exported))
+                    .Select(r => ((decimal)r[TzAttributProvider.GetShortName(TzPostingFilter.ForeignCurrencyAmount)], (decimal)r[TzAttributProvider.GetShortName(TzPostingFilter.LocalCurrencyAmount)])));
                 Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
-                Assert.Equal(40m, manager.Transactions.Single(t => t.DocDate == booking.DocDate).Postings.Sum(p => p.Amount));
+                Assert.Equal(38m, manager.Transactions.Single(t => t.DocDate == booking.DocDate).Postings.Sum(p => p.Amount));
                 FenvaVikAPI.Transaction sale = manager.Transactions.Single(t => t.TransactionTypeFID == (int)TzTransactionType.GlAccount && t.DocDate != booking.DocDate);
                 foreach (FenvaVikAPI.Posting posting in sale.Postings)
                     posting.Text = "Cash sale";
@@ -794,6 +802,11 @@ namespace Obbenix.Tests.JalraRex
                     using (TzQuery reply = manager.ProcessQuery(query, false))
                         Assert.Equal(TzCommandError.eNoObjects, reply.Result);
                 }
+                Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
+                Guid[] linked = manager.Transactions.Select(t => t.ID).Take(2).ToArray();
+                foreach (Guid booking in linked)
+                    send(TzCommand.SetBankLink, new[] { Input("BankLink", "transactionFID", booking, "entryID", "ENTRY-0001") });
+                Assert.Equal(new object[] { "ENTRY-0001", linked[1] }, Rows(clientDB, "SELECT ReferenceData, TransactionFID FROM BankLink").Rows.Cast<DataRow>().Single().ItemArray);
             });
         }
 

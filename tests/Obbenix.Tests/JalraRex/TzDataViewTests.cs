@@ -79,7 +79,8 @@ namespace Obbenix.Tests.JalraRex
         /// <summary>
         /// On the client of Books.Ledger the user's reminder view "Level 2" with its criterion (level 2) is saved
         /// (DBDataViewOnSave), listed among the reminder views and read back with its criterion (GetDataView), its rows
-        /// exported into the client (DBDataViewExport) and deleted (DBDataViewOnDelete); a view command without its view
+        /// exported into the client (DBDataViewExport) and deleted (DBDataViewOnDelete); the accounts' view as GetDataView
+        /// answers it (its type AccountDataView) exports the client's accounts; a view command without its view
         /// is refused (TopIS_TableNotFound).
         /// </summary>
         [Fact]
@@ -101,6 +102,9 @@ namespace Obbenix.Tests.JalraRex
                 DataSet read = send(TzCommand.GetDataView, new[] { view(id), info(TzDVActionEnum.ChangeView) });
                 Assert.Equal("2", read.Tables["CriteriaField"].Rows.Cast<DataRow>().Single(r => (int)r["itemFID"] == (int)TzReminderDataView.reminderLevel)["singleValue"]);
                 send(TzCommand.DBDataViewExport, new[] { view(id), LedgerTests.Input("ImportSettings", "GUID", manager.Client.GUID, "ignoreFilter", "", "action", 0, "checkExportedDS", false, "docHandlingKind", 0) });
+                DataTable accountView = send(TzCommand.GetDataView, new[] { LedgerTests.Input("DataView", "dataViewEnumFID", (int)TzDataViewEnum.Account) }).Tables["DataView"].Copy();
+                Assert.Equal(new[] { "1020", "1100", "1170", "2000", "2200", "3200", "4000" }, send(TzCommand.DBDataViewExport, new[] { accountView, LedgerTests.Input("ImportSettings", "GUID", Guid.Empty, "ignoreFilter", "", "action", 0,
+                    "checkExportedDS", false, "docHandlingKind", 0) }).Tables["Account"].Rows.Cast<DataRow>().Select(r => (string)r["Code"]).OrderBy(c => c));
                 send(TzCommand.DBDataViewOnDelete, new[] { view(id), info(TzDVActionEnum.Delete) });
                 Assert.DoesNotContain("Level 2", views());
                 using (TzQuery query = new TzQuery(TzCommand.DBDataViewOnSave))

@@ -574,8 +574,7 @@ GO
 
 IF OBJECT_ID(N'BankLink') IS NULL
 CREATE TABLE [BankLink] (
-	[Id] INT IDENTITY(1,1) PRIMARY KEY,
-	[PostingFID] INT NULL,
+	[BankLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ReferenceData] NVARCHAR(255) NULL,
 	[TransactionFID] UNIQUEIDENTIFIER NULL,
 	[TransactionID] INT NULL
@@ -1906,7 +1905,6 @@ CREATE TABLE [Posting] (
 	[FCAmount] DECIMAL(19,4) NULL,
 	[fcValuatedAmount] DECIMAL(19,4) NULL,
 	[Fkey_VAT] INT NULL,
-	[ForeignCurrencyAmount] DECIMAL(19,4) NULL,
 	[Gid] UNIQUEIDENTIFIER NULL,
 	[Guid] UNIQUEIDENTIFIER NULL,
 	[hasForeignCurrency] NVARCHAR(255) NULL,
@@ -1936,7 +1934,6 @@ CREATE TABLE [Posting] (
 	[ItemDescription] NVARCHAR(255) NULL,
 	[KindItemFID] INT NULL,
 	[LngxType] NVARCHAR(255) NULL,
-	[LocalCurrencyAmount] DECIMAL(19,4) NULL,
 	[LockFlag] BIT NOT NULL DEFAULT 0,
 	[LodgementFID] INT NULL,
 	[MainAccountFID] INT NULL,
