@@ -44,6 +44,8 @@ namespace IxtaVik
 		PostingMoneyAmount = Amount,
 		// A cost centre's postings (GetCCPostings) read the amount, its side and its cost centre by these names.
 		AmountNC = Amount,
+		// The transactions' export (GetTransactionsForExport) reads the amounts as LocalCurrencyAmount and ForeignCurrencyAmount.
+		LocalCurrencyAmount = Amount,
 		[TzField("AmountFlag", TzFieldType.False)]
 		AmountFlag,
 		[TzField("amountNBC", TzFieldType.Decimal0)]
@@ -129,6 +131,9 @@ namespace IxtaVik
 		[TzField("DOCDATE", TzFieldType.SqlDateMin)]
 		[TzReference("DOCDATE", TzPostingFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		DOCDATE,
+		// A cost centre's postings (GetCCPostings) read it as PostingDate and VouchDate (the booking's document date).
+		PostingDate = DOCDATE,
+		VouchDate = DOCDATE,
 		[TzField("DocNum", TzFieldType.Integer0)]
 		DocNum,
 		DocnumNumeric,
@@ -180,12 +185,11 @@ namespace IxtaVik
 		AmountFC = FCAmount,
 		amountFC = FCAmount,
 		PostingForeignAmount = FCAmount,
+		ForeignCurrencyAmount = FCAmount,
 		[TzField("fcValuatedAmount", TzFieldType.Decimal0)]
 		fcValuatedAmount,
 		[TzField("Fkey_VAT", TzFieldType.Integer0)]
 		Fkey_VAT,
-		[TzField("ForeignCurrencyAmount", TzFieldType.Decimal0)]
-		ForeignCurrencyAmount,
 		[TzField("Gid", TzFieldType.Guid)]
 		Gid,
 		[TzField("Guid", TzFieldType.Guid)]
@@ -244,8 +248,6 @@ namespace IxtaVik
 		[TzField("KindItemFID", TzFieldType.Integer1m)]
 		KindItemFID,
 		LngxType,
-		[TzField("LocalCurrencyAmount", TzFieldType.Decimal0)]
-		LocalCurrencyAmount,
 		[TzField("LockFlag", TzFieldType.False)]
 		LockFlag,
 		[TzField("LodgementFID", TzFieldType.Integer1m)]
@@ -292,8 +294,6 @@ namespace IxtaVik
 		PmtAmount,
 		[TzField("PmtRate", TzFieldType.Decimal0)]
 		PmtRate,
-		[TzField("PostingDate", TzFieldType.SqlDateMin)]
-		PostingDate,
 		[TzField("PostingGuid", TzFieldType.Guid)]
 		PostingGuid,
 		[TzField("PostingIndex", TzFieldType.Integer0)]
@@ -422,8 +422,6 @@ namespace IxtaVik
 		VATValueClient,
 		[TzField("VDatetime", TzFieldType.SqlDateMin)]
 		VDatetime,
-		[TzField("VouchDate", TzFieldType.SqlDateMin)]
-		VouchDate,
 		// A posting's invoice, party and currency as a payment's detail reads them (OnPayment.GetPaymentDetail) from the
 		// postings the payment reports select (All).
 		[TzReference("invoiceAmount", TzPostingFilter.InvoiceFID, TzInvoiceFilter.TotalAmount)]

@@ -153,6 +153,8 @@ namespace IxtaVik
 		DocumentDate = DocDate,
 		// The posting's date (the cost-centre reports' period), its transaction's.
 		Date = DocDate,
+		// A cost centre's postings (GetCCPostings) are ordered by it.
+		PostingDate = DocDate,
 		DocEntryID,
 		DocID,
 		[TzReference("docNum", TzPostingFilter.TransactionFID, TzTransactionFilter.DocNum)]
@@ -391,7 +393,6 @@ namespace IxtaVik
 		PosPartyNum,
 		PostingBankAccount,
 		POSTINGCONTRANO,
-		PostingDate,
 		PostingDiscountExpired,
 		PostingDiscountForeignAmount,
 		PostingDiscountMoneyAmount,

@@ -574,8 +574,7 @@ GO
 
 IF OBJECT_ID(N'BankLink') IS NULL
 CREATE TABLE [BankLink] (
-	[Id] INT IDENTITY(1,1) PRIMARY KEY,
-	[PostingFID] INT NULL,
+	[BankLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ReferenceData] NVARCHAR(255) NULL,
 	[TransactionFID] UNIQUEIDENTIFIER NULL,
 	[TransactionID] INT NULL
@@ -1904,7 +1903,6 @@ CREATE TABLE [Posting] (
 	[FCAmount] DECIMAL(19,4) NULL,
 	[fcValuatedAmount] DECIMAL(19,4) NULL,
 	[Fkey_VAT] INT NULL,
-	[ForeignCurrencyAmount] DECIMAL(19,4) NULL,
 	[Gid] UNIQUEIDENTIFIER NULL,
 	[Guid] UNIQUEIDENTIFIER NULL,
 	[hasForeignCurrency] NVARCHAR(255) NULL,
@@ -1934,7 +1932,6 @@ CREATE TABLE [Posting] (
 	[ItemDescription] NVARCHAR(255) NULL,
 	[KindItemFID] INT NULL,
 	[LngxType] NVARCHAR(255) NULL,
-	[LocalCurrencyAmount] DECIMAL(19,4) NULL,
 	[LockFlag] BIT NOT NULL DEFAULT 0,
 	[LodgementFID] INT NULL,
 	[MainAccountFID] INT NULL,
@@ -1959,7 +1956,6 @@ CREATE TABLE [Posting] (
 	[PaymentFID] UNIQUEIDENTIFIER NULL,
 	[PmtAmount] DECIMAL(19,4) NULL,
 	[PmtRate] DECIMAL(19,4) NULL,
-	[PostingDate] DATETIME NULL,
 	[PostingForeignAmount] DECIMAL(19,4) NULL,
 	[PostingGuid] UNIQUEIDENTIFIER NULL,
 	[PostingIndex] INT NULL,
@@ -2027,8 +2023,7 @@ CREATE TABLE [Posting] (
 	[VATValueBalance] DECIMAL(19,4) NULL,
 	[VATValueBalanceClient] NVARCHAR(255) NULL,
 	[VATValueClient] NVARCHAR(255) NULL,
-	[VDatetime] DATETIME NULL,
-	[VouchDate] DATETIME NULL
+	[VDatetime] DATETIME NULL
 )
 GO
 
