@@ -60,15 +60,19 @@ namespace IxtaVik
 		ExternAccountNumber,
 		[TzField("FiscalYearStartingBalance", TzFieldType.Decimal0)]
 		FiscalYearStartingBalance,
+		[TzField("InclInValuation", TzFieldType.False)]
 		InclInValuation,
 		[TzField("IsCashOrBankAccountAssigned", TzFieldType.False)]
 		IsCashOrBankAccountAssigned,
+		[TzField("IsCCRequired", TzFieldType.False)]
 		IsCCRequired,
 		[TzField("IsClosed", TzFieldType.False)]
 		IsClosed,
 		[TzField("IsDebt", TzFieldType.False)]
 		IsDebt,
+		[TzField("IsLiquidity", TzFieldType.False)]
 		IsLiquidity,
+		[TzField("IsMoneyAcc", TzFieldType.False)]
 		IsMoneyAcc,
 		isMoneyAcc = IsMoneyAcc,
 		isUserAccount,
@@ -76,7 +80,9 @@ namespace IxtaVik
 		MinBal,
 		Name,
 		Name2,
+		[TzField("NoAccDetails", TzFieldType.False)]
 		NoAccDetails,
+		[TzField("NoDirectPosting", TzFieldType.False)]
 		NoDirectPosting,
 		NoZeroPrint,
 		OrigValue,

@@ -476,7 +476,6 @@ namespace Obbenix.Tests.IxvaLia
                 Call(client, HttpMethod.Post, "clients", "{\"name\":\"Acme AG\",\"code\":\"ACME\"}");
                 HostedRestServer.Choose(server, manager, "Acme AG");
                 Receivables.Books.Seed(manager, clientDB);
-                Receivables.Books.Run(clientDB, "UPDATE Account SET IsLiquidity = 1 WHERE Code = '1020'");
                 string posting = "{{\"accountFID\":{0},\"isDebit\":{1},\"amount\":1634.5,\"fcAmount\":1634.5,\"exchangeRate\":1,\"text\":\"Sale\",\"postingIndex\":{2}}}";
                 Call(client, HttpMethod.Post, Year + "transactions", "{\"docDate\":\"" + DateTime.Today.Year + "-03-05T00:00:00\",\"postings\":["
                     + string.Format(posting, Receivables.Books.Bank, "true", 0) + "," + string.Format(posting, Receivables.Books.Revenue, "false", 1) + "]}");

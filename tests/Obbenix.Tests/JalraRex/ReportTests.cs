@@ -309,7 +309,8 @@ namespace Obbenix.Tests.JalraRex
 		/// financial statement the balances of the client's charts (as GET accounts gives them, credit
 		/// negative) and no foreign currency (the client's key currency is CHF); the budget report its
 		/// default area's accounts with a budget, their balance beside it; the starting balance report
-		/// the account made with a starting balance (1030 Bank2, 1000.00).
+		/// the account made with a starting balance (1030 Bank2, 1000.00); the liquidity planning the liquid account (Bank,
+		/// made so by NewAccount) with its balance as GET accounts gives it.
 		/// </summary>
 		[Fact]
 		public void ChartReportsReadTheirAccountsChartsAndAreas()
@@ -327,6 +328,9 @@ namespace Obbenix.Tests.JalraRex
 				Func<TzReportType, string[]> chart = type => Create(manager, clientDB, type, "COATreeView").Select(r => string.Format("{0} {1:0.##} {2:0.##}", r["code"], r["balance"], r["budget"])).OrderBy(l => l).ToArray();
 				Assert.Equal(new[] { "3200 -92.85 -2400", "4000 0 1200" }, chart(TzReportType.RptFinanceCOABudgetType));
 				Assert.Equal(new[] { "1030 1000 0" }, chart(TzReportType.RptFinanceCOAStartingBalanceType));
+				Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
+				Assert.Equal(new[] { string.Format("1020 Bank {0:0.##}", manager.Accounts.Single(a => a.Code == "1020").Balance) }, Run(manager, clientDB, TzReportType.LiquidityPlaning, "valueDate", new DateTime(2026, 12, 31))
+					.Tables["_Report_LiquidityStructure"].Rows.Cast<DataRow>().Where(r => (int)r["itemType"] == 0 /* an account */).Select(r => string.Format("{0} {1} {2:0.##}", r["code"], r["name"], r["balance"])));
 			});
 		}
 

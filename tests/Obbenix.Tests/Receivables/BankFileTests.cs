@@ -24,14 +24,13 @@ namespace Obbenix.Tests.Receivables
 <NtryDtls><TxDtls><Amt Ccy=""CHF"">200.00</Amt><CdtDbtInd>CRDT</CdtDbtInd><RmtInf><Strd><CdtrRefInf><Ref>210000000003139471430009025</Ref></CdtrRefInf></Strd></RmtInf></TxDtls></NtryDtls></Ntry>
 </Ntfctn></BkToCstmrDbtCdtNtfctn></Document>";
 
-        /// <summary>The client's bank account at PostFinance on 1020, a money account (which no command sets).</summary>
+        /// <summary>The client's bank account at PostFinance on 1020, a money account.</summary>
         private static BankAccount MainBank(TelneZaClient.TzClientManager manager, ObbenixDB clientDB)
         {
             var bank = new Bank { Name = "PostFinance", Swift = "POFICHBEXXX" };
             Assert.Equal(TzCommandError.OK, manager.SaveBank(bank));
             var bankAccount = new BankAccount { Name = "Main bank", Iban = "CH4431999123000889012", AccountFID = Books.Bank, BankFID = bank.ID };
             Assert.Equal(TzCommandError.OK, manager.SaveBankAccount(bankAccount));
-            Books.Run(clientDB, "UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank", new SqlParameter("@bank", Books.Bank));
             return bankAccount;
         }
 

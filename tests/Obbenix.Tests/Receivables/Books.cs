@@ -95,7 +95,7 @@ namespace Obbenix.Tests.Receivables
                 area[TzAccountAreaFilter.BalanceOrNominal].Value = name == "Balance";
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveAccArea, area));
             }
-            Bank = Account(manager, "1020", "Bank", 1);
+            Bank = Account(manager, "1020", "Bank", 1, money: true);
             Debtors = Account(manager, "1100", "Debtors", 1);
             InputVat = Account(manager, "1170", "Input VAT", 1);
             Creditors = Account(manager, "2000", "Creditors", 2);
@@ -177,8 +177,8 @@ namespace Obbenix.Tests.Receivables
             typeof(PelvaTor.TzClientManager).GetMethod("ReadCurrent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { StandInDatabase.ChooseClient(server, manager.LoginName, client) });
         }
 
-        /// <summary>An account of the chart, made as the chart's screen makes it (NewAccount), with the starting balance given; its ID.</summary>
-        internal static int Account(PelvaTor.TzClientManager manager, string code, string name, int accountType, decimal startingBalance = 0m)
+        /// <summary>An account of the chart, made as the chart's screen makes it (NewAccount), with the starting balance given (a money account: liquid and a money account); its ID.</summary>
+        internal static int Account(PelvaTor.TzClientManager manager, string code, string name, int accountType, decimal startingBalance = 0m, bool money = false)
         {
             var account = new TzDataRow(TzTable.Account);
             account[TzAccountFilter.Code].Value = code;
@@ -186,6 +186,7 @@ namespace Obbenix.Tests.Receivables
             account[TzAccountFilter.AccountTypeFID].Value = accountType;
             account[TzAccountFrnFilter.COACode].Value = code;
             account[TzAccountFrnFilter.COAName].Value = name;
+            account[TzAccountFilter.IsLiquidity].Value = account[TzAccountFilter.IsMoneyAcc].Value = money;
             if (startingBalance != 0m)
                 account[TzAccountFilter.StartingBalance].Value = account[TzAccountFilter.StartingBalanceFC].Value = startingBalance;
             int id = -1;
@@ -262,7 +263,7 @@ namespace Obbenix.Tests.Receivables
         /// invoice of 1077.00 paid by a manual payment, an open one of 538.50 (with its slip reference) and a creditor invoice of
         /// 215.40 paid by a payment run with its order (pain.001), and a cash sale of 100.00 with VAT on cost
         /// centre 100, a booking of 10.00 on the bank deleted, and a budget of 1200.00 on 4000 and 2400.00 on 3200 with cost centre 100. The party's address, its creditor's postal cheque, its debtor's direct debit (mandate,
-        /// its bank UBS in the client's country CH) and the money account no command sets are written as SQL.
+        /// its bank UBS in the client's country CH) are written as SQL.
         /// </summary>
         internal static void Ledger(TelneZaClient.TzClientManager manager, ObbenixDB clientDB, int year)
         {
@@ -283,8 +284,8 @@ namespace Obbenix.Tests.Receivables
             Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(payment));
             Run(clientDB, "UPDATE Party SET Address1 = 'Seestrasse 1', Zip = '8000', City = 'Zurich'; UPDATE PayMethod SET payTypeFID = @postCheque, accountNum = IBAN WHERE AccountFID = @creditors;"
                 + " UPDATE PayMethod SET payTypeFID = @type5, accountNum = IBAN, mandanteID = 9, dateOfSigning = '2020-01-02', bankFID = @debtorBank WHERE AccountFID = @debtors;"
-                + " INSERT INTO Country (ClientFID, code) VALUES (@client, 'CH'); UPDATE Bank SET bnkInvCountryFID = (SELECT CountryID FROM Country WHERE ClientFID = @client) WHERE ID = @debtorBank;"
-                + " UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank", new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Creditors), new SqlParameter("@bank", Bank),
+                + " INSERT INTO Country (ClientFID, code) VALUES (@client, 'CH'); UPDATE Bank SET bnkInvCountryFID = (SELECT CountryID FROM Country WHERE ClientFID = @client) WHERE ID = @debtorBank;",
+                new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Creditors),
                 new SqlParameter("@type5", (int)TzPaymentType.Type5), new SqlParameter("@debtorBank", debtorBank.ID), new SqlParameter("@debtors", Debtors), new SqlParameter("@client", manager.Client.ID));
             PaymentOrder(manager, PaymentRun(manager, TzPersonRole.Creditor, new DateTime(year, 4, 2), 1, creditor), "Creditors April", new global::IxtaVik.PaymentOrder.PayblesOrderSettings_Pain001());
             Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new CostCenter { Code = "100", Name = "Sales" }));

@@ -35,7 +35,6 @@ namespace Obbenix.Tests.Receivables
                     + " INSERT INTO Bank (Name, BCNumber, DirectoryEntry) VALUES ('UBS', '230', 'UBSWCHZH80A');"
                     + " INSERT INTO Bank (Name, code, DirectoryEntry, zipCode, city, bnkInvCountryFID) VALUES ('ZKB', '700', 'ZKBKCHZZ80A', '8001', 'Zurich', 1);"
                     + " INSERT INTO BankAccount (ClientFID, name, iban, BankFID, AccountFID, CreditorIdentification, GiroParticipantNumber) VALUES (@client, 'Bank', 'CH1000230000123456789', 1, @bank, 'CH12ZZZ00000000001', 'ABC1W');"
-                    + " UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank;"
                     + " UPDATE PayMethod SET payTypeFID = @type5, accountNum = IBAN, mandanteID = 9, dateOfSigning = '2020-01-02', bankFID = 2 WHERE AccountFID = @debtors;",
                     new SqlParameter("@debtors", Books.Debtors), new SqlParameter("@bank", Books.Bank), new SqlParameter("@client", manager.Client.ID), new SqlParameter("@type5", (int)TzPaymentType.Type5));
 

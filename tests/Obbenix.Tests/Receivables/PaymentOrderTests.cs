@@ -34,8 +34,7 @@ namespace Obbenix.Tests.Receivables
                 Books.NewClient(server, manager, clientDB);
                 // The client's bank account.
                 Books.Run(clientDB, "INSERT INTO Bank (Name, BCNumber, DirectoryEntry) VALUES ('PostFinance', '9000', 'POFICHBEXXX');"
-                    + " INSERT INTO BankAccount (ClientFID, AccountFID, iban, name, BankFID) VALUES (@client, @bank, 'CH4431999123000889012', 'Main bank', 1);"
-                    + " UPDATE Account SET IsMoneyAcc = 1 WHERE AccountID = @bank;",
+                    + " INSERT INTO BankAccount (ClientFID, AccountFID, iban, name, BankFID) VALUES (@client, @bank, 'CH4431999123000889012', 'Main bank', 1);",
                     new SqlParameter("@bank", Books.Bank), new SqlParameter("@client", manager.Client.ID));
                 Invoice first = Books.Invoice(manager, Books.Party(manager, "Muster AG"), false, 538.5m, new DateTime(2027, 3, 3));
                 Invoice second = Books.Invoice(manager, Books.Party(manager, "Beispiel GmbH"), false, 215.4m, new DateTime(2027, 3, 5));

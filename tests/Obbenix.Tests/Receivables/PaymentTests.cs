@@ -69,11 +69,12 @@ namespace Obbenix.Tests.Receivables
         }
 
         /// <summary>
-        /// On the client of Books.Ledger: its creditors' payment run, not confirmed, is listed (PaymentGetList) and marked
-        /// printed, its file created and sent on 2026-04-03 (SetIsPrinted, SetIsFileCreated, SetIsSent); the confirmed payments
+        /// On the client of Books.Ledger (its bank 1020 made a money account by NewAccount): its creditors' payment run, not confirmed, is listed (PaymentGetList); the confirmed payments
         /// list the debtor's manual payment of 1077.00. With the client's slip settings (SaveESRDetail: party number at 10,
         /// invoice number at 16 of the reference) a slip file's credit of 538.50 on the open invoice's reference is read as
-        /// its payment (ParseESR). Settings with neither number are refused (FAILESRINV08).
+        /// its payment (ParseESR). Settings with neither number are refused (FAILESRINV08). A debtors' payment run of the open
+        /// invoice is saved (SavePayment); both runs are marked printed, their files created and sent on 2026-04-03 (SetIsPrinted,
+        /// SetIsFileCreated, SetIsSent), a run the client has not beside them is passed over as the handlers pass it (OK, no row).
         /// </summary>
         [Fact]
         public void PaymentRunFlagsAndSlipFile()
@@ -86,11 +87,6 @@ namespace Obbenix.Tests.Receivables
                     new object[] { "paymentTransactionTypeFID", typeof(int), "personRoleFID", typeof(int), "isConfirmed", typeof(bool) }, new object[] { (int)type, (int)role, confirmed }))
                     .Tables["Payment"].Rows.Cast<DataRow>().ToArray();
                 Guid run = (Guid)list(TzPaymentTransactionType.PaymentRun, TzPersonRole.Creditor, false).Single()["PaymentID"];
-                DataTable runs = Books.Table("PaymentRun", new object[] { "paymentID", typeof(Guid), "sentDate", typeof(DateTime) }, new object[] { run, new DateTime(2026, 4, 3) });
-                foreach (TzCommand flag in new[] { TzCommand.SetIsPrinted, TzCommand.SetIsFileCreated, TzCommand.SetIsSent })
-                    Books.Send(manager, flag, runs.Copy());
-                Assert.Equal(1, Books.Scalar(clientDB, "SELECT COUNT(*) FROM PaymentRun WHERE IsPrinted = 1 AND IsFileCreated = 1 AND IsSent = 1"));
-                Assert.Equal(new DateTime(2026, 4, 3), Books.Scalar(clientDB, "SELECT SentDate FROM PaymentRun"));
                 Assert.Equal(1077m, list(TzPaymentTransactionType.All, TzPersonRole.All, true).Single()["Amount"]);
 
                 Func<int, int, DataTable> settings = (partyLength, invoiceLength) => Books.Table("ESRDetail", new object[] { "partyNumIndex", typeof(int), "partyNumLength", typeof(int), "invoiceNumIndex", typeof(int),
@@ -110,6 +106,14 @@ namespace Obbenix.Tests.Receivables
                     using (TzQuery reply = manager.ProcessQuery(query, false))
                         Assert.Equal(TzCommandError.FAILESRINV08, reply.Result);
                 }
+
+                Guid debtorRun = Books.PaymentRun(manager, TzPersonRole.Debtor, new DateTime(2026, 4, 6), 1, manager.Invoices.Single());
+                DataTable runs = Books.Table("PaymentRun", new object[] { "paymentID", typeof(Guid), "sentDate", typeof(DateTime) },
+                    new object[] { run, new DateTime(2026, 4, 3) }, new object[] { debtorRun, new DateTime(2026, 4, 3) }, new object[] { Guid.NewGuid(), new DateTime(2026, 4, 3) });
+                foreach (TzCommand flag in new[] { TzCommand.SetIsPrinted, TzCommand.SetIsFileCreated, TzCommand.SetIsSent })
+                    Books.Send(manager, flag, runs.Copy());
+                Assert.Equal(new object[] { 2, 2, new DateTime(2026, 4, 3) }, new[] { "COUNT(*) FROM PaymentRun", "COUNT(*) FROM PaymentRun WHERE IsPrinted = 1 AND IsFileCreated = 1 AND IsSent = 1", "MIN(SentDate) FROM PaymentRun" }
+                    .Select(select => Books.Scalar(clientDB, "SELECT " + select)));
             });
         }
     }
