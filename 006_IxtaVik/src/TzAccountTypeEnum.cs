@@ -8,7 +8,11 @@ namespace IxtaVik
 	/// in the tree; a tree item's isCredit shows them credit-positive. The account statement
 	/// (OnAT.GetStatement) opens the balance-sheet accounts with their balance carried forward:
 	/// MainGroup (asset, debit-positive) and NoLevel (liability, credit-positive, with the result
-	/// carried forward). Mono's ToString picks one of a value's spellings by a binary search over
+	/// carried forward). The sides of a mirror item (COAAccountMirrorItem, which swaps them) and of the
+	/// foreign-currency valuation (OnAT.GetValuation, a debit side's gain when its value rises) are
+	/// these types too: Debitoren the asset, Kreditoren the liability, and the mirror's second pair
+	/// as the engine pairs the nominal types with them (atRechnungsabgrenzungsposten expense,
+	/// atRuckstellung revenue). Mono's ToString picks one of a value's spellings by a binary search over
 	/// all members sorted by value, so a member added or moved anywhere can change it: the order
 	/// here gives Active, Liabilities, Income, Expenses.
 	/// </summary>
@@ -26,12 +30,15 @@ namespace IxtaVik
 		BalanceCredit = Asset,
 		MainGroup = Asset,
 		Expense = 4,
+		Expenses = Expense,
+		atRechnungsabgrenzungsposten = Expense,
 		Aufwand = Expense,
 		EXPENSES = Expense,
-		Expenses = Expense,
 		Balance_Expenses = Expense,
 		NominalDebit = Expense,
 		Liability = 2,
+		Kreditoren = Liability,
+		atKreditor = Liability,
 		ATLiability = Liability,
 		Liabilities = Liability,
 		PASIV = Liability,
@@ -44,25 +51,22 @@ namespace IxtaVik
 		Earning = Revenue,
 		Ertrag = Revenue,
 		INCOMES = Revenue,
-		Income = Revenue,
 		Revenues = Revenue,
 		Balance_Revenue = Revenue,
 		NominalCredit = Revenue,
+		Income = Revenue,
+		atRuckstellung = Revenue,
 		AssetLiability = 5,
 		ATInventory,
-		atRechnungsabgrenzungsposten,
 		ATResult,
-		atRuckstellung,
 		BalanceSheet,
 		cost,
-		Debitoren,
-		atDebitor = Debitoren,
 		Full,
-		Kreditoren,
-		atKreditor = Kreditoren,
 		participant,
 		person,
 		profit,
-		Sachkonto
+		Sachkonto,
+		Debitoren = Asset,
+		atDebitor = Asset
 	}
 }

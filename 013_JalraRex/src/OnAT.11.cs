@@ -55,9 +55,10 @@ namespace JalraRex
                 TzAccountFrnFilter.profitCurrencyAccountFID |
                 TzAccountFrnFilter.profitCurrencyAccountCode |
                 TzAccountFrnFilter.lossCurrencyAccountFID |
-                TzAccountFrnFilter.lossCurrencyAccountCode;
+                TzAccountFrnFilter.lossCurrencyAccountCode |
+                TzAccountFrnFilter.YearBalance | TzAccountFrnFilter.YearBalanceFC | TzAccountFrnFilter.isPaymentAccount;
 
-            dbManager.SetParam(TzFieldParam.REFERENCEYEAR, TZ_CI.PreviousFiscalYearID);
+            dbManager.SetParam(TzFieldParam.FiscalYearID, TZ_CI.PreviousFiscalYearID);
 
             dbManager.Criteria.Add(TzAccountFrnFilter.clientFID, TzSQLOperator.equal, TZ_CI.ClientID);
             dbManager.Criteria.Add(TzAccountFilter.isUserAccount, TzSQLOperator.equal, true);

@@ -30,6 +30,9 @@ namespace JalraRex
 			get
 			{
 				TzDataRow deflt = new TzDataRow(TableEnum);
+				// Its key 1, as the country's default row and the defaults' row without a client name it
+				// (IsDefaultCurrencyFID 1), so a new client's import finds it as the client's currency.
+				deflt[TzCurrencyFilter.CurrencyID].Value = 1;
 				deflt[TzCurrencyFilter.tz_CurrencyClientFID].Value = 1;
 				deflt[TzCurrencyFilter.tz_CurrencyISOLabel].Value = "CHF";
 				deflt[TzCurrencyFilter.tz_CurrencyFullName].Value = "Suisse Francs";

@@ -314,6 +314,7 @@ namespace SqlServerStandIn
             var decimals = TSql.CastColumns(s, "DECIMAL");
             var texts = TSql.CastColumns(s, "NVARCHAR");
             var sums = TSql.SumColumns(s);
+            var expressionSums = TSql.ExpressionSumColumns(s);
             w.Byte(0x81); // COLMETADATA
             w.UInt16((ushort)columns);
             for (int i = 0; i < columns; i++)
@@ -321,6 +322,10 @@ namespace SqlServerStandIn
                 string declared = result.Declared[i];
                 if (string.IsNullOrEmpty(declared) && sums.ContainsKey(i) && sums[i][0] != null)
                     declared = engine.DeclaredType(sums[i][0], sums[i][1]);
+                string[] summed;
+                if (string.IsNullOrEmpty(declared) && expressionSums.TryGetValue(result.Names[i], out summed))
+                    declared = Enumerable.Range(0, summed.Length / 2).Select(p => engine.DeclaredType(summed[2 * p], summed[2 * p + 1]))
+                        .FirstOrDefault(type => type != null && type.ToUpperInvariant().StartsWith("DECIMAL"));
                 types[i] = bits.Contains(result.Names[i]) || bits.Contains("#" + i) ? new TdsType(TdsType.BitN, 1)
                     : decimals.Contains(result.Names[i]) || decimals.Contains("#" + i) ? new TdsType(TdsType.DecimalN, 17, 38, 4)
                     : declared != result.Declared[i] && declared != null && declared.ToUpperInvariant().StartsWith("DECIMAL") ? TdsType.ForColumn(declared, typeof(decimal), result.Rows.Select(r => r[i] == null || r[i] is DBNull ? r[i] : (object)Convert.ToDecimal(r[i])))

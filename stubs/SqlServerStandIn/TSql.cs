@@ -99,6 +99,43 @@ namespace SqlServerStandIn
             return sums;
         }
 
+        /// <summary>
+        /// The select items with an alias that hold a SUM over an expression (IsNull((SELECT SUM(CASE ... THEN
+        /// amount ... END) FROM ...), 0) AS balance), by their alias: the columns the sum takes its values from
+        /// (those outside a CASE's WHEN conditions), each with every table the statement names (table, column,
+        /// table, column, ...). SQL Server types the item decimal when one of them is decimal.
+        /// </summary>
+        public static Dictionary<string, string[]> ExpressionSumColumns(List<Token> s)
+        {
+            var sums = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
+            var tables = s.Where((t, i) => i > 0 && t.IsName && (s[i - 1].Upper == "FROM" || s[i - 1].Upper == "JOIN")).Select(t => t.Name).Distinct().ToList();
+            var columns = new List<string>();
+            for (int i = 1, depth = 0; i < s.Count && s[0].Upper == "SELECT"; i++)
+            {
+                if (depth == 0 && (s[i].Is(",") || s[i].Upper == "FROM"))
+                {
+                    if (columns.Count > 0 && s[i - 1].IsName && s[i - 2].Upper == "AS")
+                        sums[s[i - 1].Name] = columns.ToArray();
+                    columns.Clear();
+                    if (s[i].Upper == "FROM")
+                        break;
+                }
+                if (depth > 0 && s[i].Upper == "SUM" && i + 1 < s.Count && s[i + 1].Is("("))
+                {
+                    bool condition = false;
+                    for (int j = i + 2, end = Matching(s, i + 1); j < end; j++)
+                    {
+                        condition = s[j].Upper == "WHEN" || (condition && s[j].Upper != "THEN");
+                        if (!condition && s[j].IsName && !s[j + 1].Is(".") && !s[j + 1].Is("(") && !new[] { "THEN", "ELSE", "END", "CASE", "AND", "OR", "NOT" }.Contains(s[j].Upper))
+                            foreach (string table in tables)
+                                columns.AddRange(new[] { table, s[j].Name });
+                    }
+                }
+                depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
+            }
+            return sums;
+        }
+
         public static string Unquote(string literal) => literal.Substring(1, literal.Length - 2).Replace("''", "'");
 
         public static List<Token> Tokenize(string sql)

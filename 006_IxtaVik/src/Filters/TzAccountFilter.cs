@@ -62,6 +62,8 @@ namespace IxtaVik
 		FiscalYearStartingBalance,
 		[TzField("InclInValuation", TzFieldType.False)]
 		InclInValuation,
+		// The foreign-currency valuation (OnAT.GetValuation) takes the accounts marked to be valued.
+		isUserAccount = InclInValuation,
 		[TzField("IsCashOrBankAccountAssigned", TzFieldType.False)]
 		IsCashOrBankAccountAssigned,
 		[TzField("IsCCRequired", TzFieldType.False)]
@@ -75,7 +77,6 @@ namespace IxtaVik
 		[TzField("IsMoneyAcc", TzFieldType.False)]
 		IsMoneyAcc,
 		isMoneyAcc = IsMoneyAcc,
-		isUserAccount,
 		ManualDebitCredit,
 		MinBal,
 		Name,

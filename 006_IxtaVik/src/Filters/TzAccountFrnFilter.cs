@@ -81,9 +81,12 @@ namespace IxtaVik
 		CurrencyMDiv,
 		CurrencyMRate,
 		CurrencyMthd,
-		[TzField("CurrencyRate", TzFieldType.Decimal0)]
+		// The rate and unit of the account's currency (1 without one), as TzAccountFilter.currencyRate and currencyUnit give them
+		// (the payment run's money account, the foreign-currency valuation).
+		[TzField("currencyRate", TzFieldType.Decimal0), TzReference("currencyRate", "CAST(IsNull(<?>, 1) AS decimal(19,4))", TzAccountFilter.CurrencyFID, TzCurrencyFilter.Rate)]
 		CurrencyRate,
 		currencyRate = CurrencyRate,
+		[TzField("currencyUnit", TzFieldType.Decimal0), TzReference("currencyUnit", "CAST(IsNull(<?>, 1) AS decimal(19,4))", TzAccountFilter.CurrencyFID, TzCurrencyFilter.Unit)]
 		CurrencyUnit,
 		currencyUnit = CurrencyUnit,
 		[TzField("CurrSign", TzFieldType.String)]
@@ -106,6 +109,9 @@ namespace IxtaVik
 		[TzField("IsInvisible", TzFieldType.False)]
 		IsInvisible,
 		IsKCAccount,
+		// The valuation's accounts whose open invoices it values one by one: no account of the client is kept so.
+		[TzField("isPaymentAccount", TzFieldType.False)]
+		isPaymentAccount,
 		[TzField("IsKeyAccount", TzFieldType.False)]
 		IsKeyAccount,
 		IsRevaluation,
@@ -126,7 +132,10 @@ namespace IxtaVik
 		profitCurrencyAccountFID,
 		[TzField("RestrictionFlag", TzFieldType.False)]
 		RestrictionFlag,
+		// The account's starting balance (the valuation's, GetValuation).
+		[TzField("startingBalance", TzFieldType.Decimal0), TzReference("startingBalance", TzAccountFilter.AccountID, TzAccountFilter.StartingBalance)]
 		startingBalance,
+		[TzField("startingBalanceFC", TzFieldType.Decimal0), TzReference("startingBalanceFC", TzAccountFilter.AccountID, TzAccountFilter.StartingBalanceFC)]
 		startingBalanceFC,
 		[TzField("Total4COA", TzFieldType.Decimal0)]
 		Total4COA,

@@ -399,8 +399,9 @@ namespace PelvaTor
 				COATreeView item = ReadRow<COATreeView>(row);
 				item.Account = accounts.FirstOrDefault(a => a.ID == item.AccountFID && item.AccountFID > 0);
 				// The server signs an item's balance by its side (isCredit) and answers the other amounts of a plain tree unsigned: the balance carried forward takes the balance's sign.
-				// An account's item is signed as the account list signs the account (liabilities and revenue credit-positive), whichever side the chart shows it on.
-				int side = item.Type == (int)TzTreeItemType.Account && item.Account != null && item.IsCredit != (item.Account.AccTypeFID == (int)TzAccountTypeEnum.Liability || item.Account.AccTypeFID == (int)TzAccountTypeEnum.Revenue) ? -1 : 1;
+				// An account's item and its mirror's are signed as the account list signs the account (liabilities and revenue credit-positive), whichever side the chart
+				// shows them on, so that they add up to the account's balance.
+				int side = (item.Type == (int)TzTreeItemType.Account || item.Type == (int)TzTreeItemType.AccountMirror) && item.Account != null && item.IsCredit != (item.Account.AccTypeFID == (int)TzAccountTypeEnum.Liability || item.Account.AccTypeFID == (int)TzAccountTypeEnum.Revenue) ? -1 : 1;
 				item.Balance = side * Convert.ToDecimal(Cell(row, "balance") ?? 0m);
 				item.BalanceCF = side * Convert.ToDecimal(Cell(row, "balanceCF") ?? 0m) * (plain && item.IsCredit ? -1 : 1);
 				item.Budget = Convert.ToDecimal(Cell(row, "budget") ?? 0m);

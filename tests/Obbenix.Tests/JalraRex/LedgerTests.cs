@@ -99,9 +99,11 @@ namespace Obbenix.Tests.JalraRex
             return transaction;
         }
 
-        internal static TzQuery NewAccount(PelvaTor.TzClientManager manager, string code, string name, int accountType, string group = null, bool? isCredit = null)
+        internal static TzQuery NewAccount(PelvaTor.TzClientManager manager, string code, string name, int accountType, string group = null, bool? isCredit = null, int currency = -1, bool valued = false)
         {
             TzDataRow account = new TzDataRow(TzTable.Account);
+            account[TzAccountFilter.CurrencyFID].Value = currency;
+            account[TzAccountFilter.InclInValuation].Value = valued;
             account[TzAccountFilter.Code].Value = code;
             account[TzAccountFilter.Name].Value = name;
             account[TzAccountFilter.AccTypeFID].Value = accountType;
@@ -736,6 +738,63 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.TzTransactionTypeWrong, refused(TzCommand.CloneTransaction, Input("Transaction", "transactionID", sale.ID, "transactionTypeFID", sale.TransactionTypeFID)));
                 Assert.Equal(TzCommandError.MixFailed, refused(TzCommand.GetReversedTransaction, null));
                 Assert.Equal(TzCommandError.eOnATReportNotFound, refused(TzCommand.CreateTransactionByReport, Input("Settings", "reportID", Guid.NewGuid(), "transactionTypeFID", 2, "transactionEditorTypeFID", -1)));
+            });
+        }
+
+        /// <summary>
+        /// The foreign-currency valuation of a client made by NewClient as POST clients makes it (its key currency its CHF), with
+        /// its chart made by NewAccount: Bank EUR 1025 (an asset in EUR at 0.946, marked to be valued) holding 2500.00 EUR booked at
+        /// 0.946 (2365.00) from Loan 2000 (CHF, marked too), and a rate of 0.92 from 31 December (CurrencyRateSave): GetValuationAccount
+        /// at 31 December with the daily rates lists 1025 (not Loan, in the key currency) with its 2500 EUR, its value 2300 and the
+        /// difference -65; at the currency's rate nothing differs; GetValuationData, GetWrongValuationPostings and
+        /// UpdateWrongValuationPostings of the booking answer.
+        /// </summary>
+        [Fact]
+        public void ForeignCurrencyAccountIsValued()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                // NewClient, then the client class chooses it, which the licence check refuses (the test chooses it, Books.Choose).
+                manager.SaveClient(new FenvaVikAPI.Client { Name = "Valuta AG", Code = "VALUTA" });
+                Receivables.Books.Choose(server, manager, "Valuta AG");
+                int year = DateTime.Today.Year;
+                Func<TzCommand, DataTable[], DataSet> send = (cmd, tables) => Receivables.Books.Send(manager, cmd, tables);
+                TzDataRow coa = new TzDataRow(TzTable.COA);
+                coa[TzCOAFilter.Name].Value = "Main";
+                coa[TzCOAFrnFilter.ParentID].Value = -1;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveCoa, coa).Result);
+                Sql(clientDB, "UPDATE COA SET IsMaster = 1 WHERE ClientFID = " + manager.Client.ID);
+                TzDataRow area = new TzDataRow(TzTable.AccountArea);
+                area[TzAccountAreaFilter.Name].Value = "Balance";
+                area[TzAccountAreaFilter.BalanceOrNominal].Value = true;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveAccArea, area).Result);
+                TzDataRow currency = new TzDataRow(TzTable.Currency);
+                currency[TzCurrencyFilter.Code].Value = "EUR";
+                currency[TzCurrencyFilter.Rate].Value = 0.946m;
+                currency[TzCurrencyFilter.Unit].Value = 1m;
+                int eur = (int)send(TzCommand.CurrencySave, new[] { currency.ExportToDataTable() }).Tables["Currency"].Rows[0]["CurrencyID"];
+                TzDataRow rate = new TzDataRow(TzTable.CurrencyRate);
+                rate[TzCurrencyRateFilter.CurrencyFID].Value = eur;
+                rate[TzCurrencyRateFilter.DateFrom].Value = rate[TzCurrencyRateFilter.ModDate].Value = new DateTime(year, 12, 31);
+                rate[TzCurrencyRateFilter.Rate].Value = 0.92m;
+                send(TzCommand.CurrencyRateSave, new[] { rate.ExportToDataTable() });
+                Func<TzQuery, int> id = reply => { using (reply) { Assert.Equal(TzCommandError.OK, reply.Result); return Convert.ToInt32(reply.DS.Tables["Account"].Rows[0]["accountID"]); } };
+                Assert.Equal(TzCommandError.OK, manager.LoadCurrencies());
+                int chf = manager.Currencies.Single(c => c.IsoCode == "CHF").ID;
+                Assert.Equal(chf, Receivables.Books.Scalar(clientDB, "SELECT IsDefaultCurrencyFID FROM IsDefault WHERE ClientFID = " + manager.Client.ID));
+                int bank = id(NewAccount(manager, "1025", "Bank EUR", 1, currency: eur, valued: true)), loan = id(NewAccount(manager, "2000", "Loan", 2, currency: chf, valued: true));
+                FenvaVikAPI.Transaction booking = Booking(new DateTime(year, 3, 1), new FenvaVikAPI.Posting { AccountFID = bank, IsDebit = true, Amount = 2365m, FcAmount = 2500m },
+                    new FenvaVikAPI.Posting { AccountFID = loan, Amount = 2365m, FcAmount = 2365m });
+                booking.Postings[0].ExchangeRate = 0.946m;
+                Assert.Equal(TzCommandError.OK, manager.SaveTransaction(booking));
+
+                Func<bool, string[]> valued = daily => send(TzCommand.GetValuationAccount, new[] { Input("ValuationInfo", "valuationDate", new DateTime(year, 12, 31), "useDailyRates", daily) })
+                    .Tables["ValuationAccount"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##} {2:0.##} {3:0.##}", r["accountID"], r["balanceFC"], r["calBalance"], r["difference"])).ToArray();
+                Assert.Equal(new[] { bank + " 2500 2300 -65" }, valued(true));
+                Assert.Empty(valued(false));
+                send(TzCommand.GetValuationData, new DataTable[0]);
+                send(TzCommand.GetWrongValuationPostings, new DataTable[0]);
+                send(TzCommand.UpdateWrongValuationPostings, new[] { Input("Transaction", "transactionID", booking.ID) });
             });
         }
 

@@ -170,13 +170,15 @@ namespace Obbenix.Tests.SeldaRio
 			public object[] MirrorCells()
 			{
 				manager.DefLoadCOAMirrorsBalance = true;
-				DateTime from = new DateTime(2026, 1, 1), until = new DateTime(2026, 12, 31);
+				DateTime from = new DateTime(2026, 1, 1), until = new DateTime(2026, 12, 31), march = new DateTime(2026, 3, 31);
 				return new object[]
 				{
-					MelriNex.TopalBaeCOAHasMirror("1000"), MelriNex.TopalBaeCOAHasMirror("2000"), MelriNex.TopalBaeMirrorName("1000"), MelriNex.TopalBaeMirrorNameByClient("Demo", "1000"),
+					MelriNex.TopalBaeCOAHasMirror("1000"), MelriNex.TopalBaeCOAHasMirror("4000"), MelriNex.TopalBaeMirrorName("1000"), MelriNex.TopalBaeMirrorNameByClient("Demo", "1000"),
 					MelriNex.TopalBaeMirrorParentCode("1000"), MelriNex.TopalBaeMirrorAccountType("1000"), MelriNex.TopalBaeMirrorAccountTypeCode("1000"), MelriNex.TopalBaeMirrorCOAType("1000"),
 					MelriNex.TopalBaeMirrorCOATypeCode("1000"), MelriNex.TopalBaeMirrorBalanceByDates("1000", from, until), MelriNex.TopalBaeBalance("1000"),
-					MelriNex.TopalBaeBalanceByDates("1000", from, new DateTime(2026, 3, 31)), MelriNex.TopalBaeMirrorName("2000")
+					MelriNex.TopalBaeMirrorBalanceByDates("1000", from, march), MelriNex.TopalBaeBalanceByDates("1000", from, march), MelriNex.TopalBaeMirrorName("4000"),
+					MelriNex.TopalBaeMirrorBalanceByDates("2000", from, until), MelriNex.TopalBaeBalanceByDates("2000", from, until),
+					MelriNex.TopalBaeMirrorBalanceByDates("2000", from, march), MelriNex.TopalBaeBalanceByDates("2000", from, march)
 				};
 			}
 
@@ -440,9 +442,10 @@ namespace Obbenix.Tests.SeldaRio
 		/// <summary>
 		/// A mirror item of Cash (type AccountMirror, on the credit side, as an overdraft stands with the liabilities), saved by SaveCOATreeItem,
 		/// with Cash overdrawn by Rent 900 on 2026-04-01 (-200 over the year, 700 up to March): the mirror cells answer the mirror item
-		/// (its account type the other side of its account's), by dates its balance as the server's mirror code gives it (the account's
-		/// balance negated: the code's sides are account types no stored type is), while Cash shows only its positive part; an account
-		/// without a mirror answers the functions' error text.
+		/// (its account type the other side of its account's), by dates its balance: the overdraft (-200) while Cash is in credit, 0 while
+		/// it is in debit, Cash its debit (700) or 0, so that the two add up to Cash's balance; likewise a mirror of Loan (on the debit side)
+		/// with Loan in debit by 100 from 2026-05-01 (1100 repaid from Sales): -100 and Loan 0 over the year, 0 and Loan 1000 up to March.
+		/// An account without a mirror answers the functions' error text.
 		/// </summary>
 		[Fact]
 		public void MirrorItemOfAnAccountIsAnsweredByTheMirrorCells()
@@ -450,21 +453,26 @@ namespace Obbenix.Tests.SeldaRio
 			object[] cells = RunWithBookings((r, server) => r.MirrorCells(), more: (rest, accounts) =>
 			{
 				Assert.Equal(TzCommandError.OK, rest.LoadCOATree());
-				FenvaVikAPI.COATreeView cash = rest.COAs.Single().TreeItems.Single(i => i.Code == "1000");
-				using (TzQuery query = new TzQuery(TzCommand.SaveCOATreeItem))
-				{
-					query.DS.Tables.Add(JalraRex.LedgerTests.Input("COATreeView", "coaTreeViewID", -1, "coaTreeViewID_Src", -1, "coaTreeViewID_Dst", -1, "action", false, "coaFID", cash.CoaFID,
-						"accAreaFID", cash.AccAreaFID, "accountFID", accounts["1000"], "name", "Overdraft", "name2", "", "name2usage", false, "code", "1000", "remarks", "", "type", (byte)TzTreeItemType.AccountMirror,
-						"linesBefore", 0, "isInvisible", false, "pageBefore", false, "isCredit", true, "compareFID", -1, "noAccBalance", false));
-					query.DS.Tables.Add(JalraRex.LedgerTests.Input("Assignment", "capitalPartnerFID", -1, "interestFID", -1, "liquidityGroupFID", -1, "privatePartnerFID", -1, "depreciationFID", -1));
-					using (TzQuery reply = rest.ProcessQuery(query, false))
-						Assert.Equal(TzCommandError.OK, reply.Result);
-				}
+				foreach (var mirror in new[] { Tuple.Create("1000", "Overdraft", true), Tuple.Create("2000", "Loan receivable", false) })
+					using (TzQuery query = new TzQuery(TzCommand.SaveCOATreeItem))
+					{
+						FenvaVikAPI.COATreeView account = rest.COAs.Single().TreeItems.Single(i => i.Code == mirror.Item1);
+						query.DS.Tables.Add(JalraRex.LedgerTests.Input("COATreeView", "coaTreeViewID", -1, "coaTreeViewID_Src", -1, "coaTreeViewID_Dst", -1, "action", false, "coaFID", account.CoaFID,
+							"accAreaFID", account.AccAreaFID, "accountFID", accounts[mirror.Item1], "name", mirror.Item2, "name2", "", "name2usage", false, "code", mirror.Item1, "remarks", "", "type", (byte)TzTreeItemType.AccountMirror,
+							"linesBefore", 0, "isInvisible", false, "pageBefore", false, "isCredit", mirror.Item3, "compareFID", -1, "noAccBalance", false));
+						query.DS.Tables.Add(JalraRex.LedgerTests.Input("Assignment", "capitalPartnerFID", -1, "interestFID", -1, "liquidityGroupFID", -1, "privatePartnerFID", -1, "depreciationFID", -1));
+						using (TzQuery reply = rest.ProcessQuery(query, false))
+							Assert.Equal(TzCommandError.OK, reply.Result);
+					}
 				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 4, 1),
 					new FenvaVikAPI.Posting { AccountFID = accounts["4000"], IsDebit = true, Amount = 900m, FcAmount = 900m },
 					new FenvaVikAPI.Posting { AccountFID = accounts["1000"], Amount = 900m, FcAmount = 900m })));
+				Assert.Equal(TzCommandError.OK, rest.SaveTransaction(JalraRex.LedgerTests.Booking(new DateTime(2026, 5, 1),
+					new FenvaVikAPI.Posting { AccountFID = accounts["2000"], IsDebit = true, Amount = 1100m, FcAmount = 1100m },
+					new FenvaVikAPI.Posting { AccountFID = accounts["3000"], Amount = 1100m, FcAmount = 1100m })));
 			});
-			Assert.Equal(new object[] { true, false, "Overdraft", "Overdraft", "1000", "Liabilities", 2, "AccountMirror", 9, -200m, 0m, 700m, "#error: Please enter valid Code" }, cells);
+			Assert.Equal(new object[] { true, false, "Overdraft", "Overdraft", "1000", "Liabilities", 2, "AccountMirror", 9, -200m, 0m, 0m, 700m, "#error: Please enter valid Code",
+				-100m, 0m, 0m, 1000m }, cells);
 		}
 
 		/// <summary>

@@ -400,7 +400,6 @@ CREATE TABLE [Account] (
 	[IsDebt] BIT NOT NULL DEFAULT 0,
 	[IsLiquidity] BIT NOT NULL DEFAULT 0,
 	[IsMoneyAcc] BIT NOT NULL DEFAULT 0,
-	[isUserAccount] INT NULL,
 	[ManualDebitCredit] INT NULL,
 	[MinBal] DECIMAL(19,4) NULL,
 	[Name] NVARCHAR(255) NULL,
