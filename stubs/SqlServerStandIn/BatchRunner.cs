@@ -337,8 +337,8 @@ namespace SqlServerStandIn
             {
                 string declared = result.Declared[i];
                 // An expression over a DECIMAL column (a sum of one too) is decimal, whole values or not.
-                if (string.IsNullOrEmpty(declared) && operands.ContainsKey(i) && result.Rows.All(r => r[i] == null || r[i] is DBNull || r[i] is long || r[i] is double))
-                    declared = DecimalOperand(operands[i], tables);
+                if (string.IsNullOrEmpty(declared) && (operands.TryGetValue(result.Names[i], out var operand) || operands.TryGetValue("#" + i, out operand)) && result.Rows.All(r => r[i] == null || r[i] is DBNull || r[i] is long || r[i] is double))
+                    declared = DecimalOperand(operand, tables);
                 types[i] = bits.Contains(result.Names[i]) || bits.Contains("#" + i) ? new TdsType(TdsType.BitN, 1)
                     : decimals.Contains(result.Names[i]) || decimals.Contains("#" + i) ? new TdsType(TdsType.DecimalN, 17, 38, 4)
                     : declared != result.Declared[i] && declared != null && declared.ToUpperInvariant().StartsWith("DECIMAL") ? TdsType.ForColumn(declared, typeof(decimal), result.Rows.Select(r => r[i] == null || r[i] is DBNull ? r[i] : (object)Convert.ToDecimal(r[i])))

@@ -79,23 +79,42 @@ namespace SqlServerStandIn
         private static readonly HashSet<string> ClauseWords = new HashSet<string> { "WHERE", "JOIN", "LEFT", "RIGHT", "INNER", "OUTER", "FULL", "CROSS", "ON", "GROUP", "ORDER", "HAVING", "UNION", "WITH", "OPTION" };
 
         /// <summary>
-        /// The operands whose values make up each select item, by its place: the columns
+        /// The operands whose values make up each select item, by the item's column name (its alias, or
+        /// its place when it has none and no * comes before it, as CastColumns names them): the columns
         /// ([table or alias, or null; column]) and the types of CASTs to DECIMAL ([type]) in its
         /// arithmetic, CASE results and type-keeping functions (SUM, MIN, ISNULL, ...). Columns only
-        /// compared (CASE column WHEN, WHEN ... THEN) or given to other functions and subqueries give
-        /// none. SQL Server types an expression by them (over a DECIMAL column: decimal), SQLite by
-        /// the integer or real its values are.
+        /// compared (CASE column WHEN, WHEN ... THEN) or given to other functions give none; a subquery
+        /// gives its own item's. SQL Server types an expression by them (over a DECIMAL column: decimal),
+        /// SQLite by the integer or real its values are.
         /// </summary>
-        public static Dictionary<int, List<string[]>> ItemOperands(List<Token> s)
+        public static Dictionary<string, List<string[]>> ItemOperands(List<Token> s)
+        {
+            var names = new List<string>();
+            var items = PlaceOperands(s, names);
+            var byName = new Dictionary<string, List<string[]>>(StringComparer.OrdinalIgnoreCase);
+            foreach (var item in items)
+                if (item.Key < names.Count && names[item.Key] != null)
+                    byName[names[item.Key]] = item.Value;
+            return byName;
+        }
+
+        /// <summary>ItemOperands by the items' places; names takes each item's column name (null: unknown).</summary>
+        private static Dictionary<int, List<string[]>> PlaceOperands(List<Token> s, List<string> names)
         {
             var items = new Dictionary<int, List<string[]>>();
             var cases = new Stack<bool>();
-            bool compared = false;
-            for (int i = 1, item = 0, depth = 0; i < s.Count && s[0].Upper == "SELECT" && !(depth == 0 && s[i].Upper == "FROM"); i++)
+            bool compared = false, star = false;
+            Func<int, string> name = end => s[end - 1].IsName && !s[end - 2].Is(".") ? s[end - 1].Name : star ? null : "#" + names.Count;
+            int i = 1;
+            for (int item = 0, depth = 0; i < s.Count && s[0].Upper == "SELECT" && !(depth == 0 && s[i].Upper == "FROM"); i++)
             {
                 bool call = i + 1 < s.Count && s[i + 1].Is("(");
+                star |= depth == 0 && s[i].Is("*") && (s[i - 1].Is(".") || s[i - 1].Is(",") || s[i - 1].Upper == "SELECT" || s[i - 1].Upper == "DISTINCT");
                 if (depth == 0 && s[i].Is(","))
+                {
+                    names.Add(name(i));
                     item++;
+                }
                 else if (s[i].Upper == "CASE")
                 {
                     cases.Push(compared);
@@ -115,7 +134,19 @@ namespace SqlServerStandIn
                 }
                 else if (s[i].IsName && call && !TypeKeeping.Contains(s[i].Name.ToUpperInvariant()) || s[i].Is("(") && i + 1 < s.Count && s[i + 1].Upper == "SELECT")
                 {
-                    i = Matching(s, call ? i + 1 : i);
+                    int close = Matching(s, call ? i + 1 : i);
+                    // A subquery's value is its own item's: its operands, by the tables it reads (any of them for a bare column).
+                    if (!call && !compared)
+                    {
+                        var sub = s.GetRange(i + 1, close - i - 1);
+                        var subTables = FromTables(sub);
+                        foreach (var o in PlaceOperands(sub, new List<string>()).TryGetValue(0, out var first) ? first : new List<string[]>())
+                            if (o.Length == 1 || o[0] != null)
+                                Operands(items, item).Add(o.Length == 1 ? o : new[] { subTables.TryGetValue(o[0], out string table) ? table : o[0], o[1] });
+                            else
+                                Operands(items, item).AddRange(subTables.Values.Distinct().Select(table => new[] { table, o[1] }));
+                    }
+                    i = close;
                     continue;
                 }
                 // A name after a value (a name, a number, a closing parenthesis) or AS is the item's alias.
@@ -127,6 +158,8 @@ namespace SqlServerStandIn
                 }
                 depth += s[i].Is("(") ? 1 : s[i].Is(")") ? -1 : 0;
             }
+            if (i > 2)
+                names.Add(name(i));
             return items;
         }
 

@@ -60,23 +60,30 @@ namespace IxtaVik
 		ExternAccountNumber,
 		[TzField("FiscalYearStartingBalance", TzFieldType.Decimal0)]
 		FiscalYearStartingBalance,
+		[TzField("InclInValuation", TzFieldType.False)]
 		InclInValuation,
+		// The foreign-currency valuation (OnAT.GetValuation) takes the accounts marked to be valued.
+		isUserAccount = InclInValuation,
 		[TzField("IsCashOrBankAccountAssigned", TzFieldType.False)]
 		IsCashOrBankAccountAssigned,
+		[TzField("IsCCRequired", TzFieldType.False)]
 		IsCCRequired,
 		[TzField("IsClosed", TzFieldType.False)]
 		IsClosed,
 		[TzField("IsDebt", TzFieldType.False)]
 		IsDebt,
+		[TzField("IsLiquidity", TzFieldType.False)]
 		IsLiquidity,
+		[TzField("IsMoneyAcc", TzFieldType.False)]
 		IsMoneyAcc,
 		isMoneyAcc = IsMoneyAcc,
-		isUserAccount,
 		ManualDebitCredit,
 		MinBal,
 		Name,
 		Name2,
+		[TzField("NoAccDetails", TzFieldType.False)]
 		NoAccDetails,
+		[TzField("NoDirectPosting", TzFieldType.False)]
 		NoDirectPosting,
 		NoZeroPrint,
 		OrigValue,
