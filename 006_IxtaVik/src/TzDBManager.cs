@@ -102,8 +102,8 @@ namespace IxtaVik
 		public TzFilter SelFlt { get { return selFlt; } set { selFlt = value is TzSelectionFilter.AllColumns ? NewFilter().All : value ?? NewFilter(); } }
 		/// <summary>Looked up or computed columns of a select (none unless set).</summary>
 		public TzFilter FrnFlt { get { return frnFlt; } set { frnFlt = value ?? NewFrnFilter(); } }
-		/// <summary>The columns an update writes (all but the key unless set).</summary>
-		public TzFilter UpdFlt { get { return updFlt; } set { updFlt = value ?? NewFilter(); } }
+		/// <summary>The columns an update writes (all but the key unless set: unset, it reads empty, so "|=" names the only ones).</summary>
+		public TzFilter UpdFlt { get { return updFlt ?? NewFilter(); } set { updFlt = value ?? NewFilter(); } }
 		public TzFilter GrpFlt { get { return grpFlt; } set { grpFlt = value ?? NewFilter(); } }
 		public TzFilter SumFlt { get { return sumFlt; } set { sumFlt = value ?? NewFilter(); } }
 		public TzFilter CountFlt { get { return countFlt; } set { countFlt = value ?? NewFilter(); } }
@@ -161,9 +161,7 @@ namespace IxtaVik
 		{
 			selFlt = NewFilter().All;
 			frnFlt = NewFrnFilter();
-			updFlt = NewFilter().All;
-			if (tableInfo != null && tableInfo.PKey != null)
-				updFlt = updFlt ^ tableInfo.PKey;
+			updFlt = null;
 			grpFlt = NewFilter();
 			sumFlt = NewFilter();
 			countFlt = NewFilter();
@@ -908,14 +906,15 @@ namespace IxtaVik
 		private TzCommandError Update(out int rows)
 		{
 			rows = 0;
+			TzFilter filter = updFlt ?? (tableInfo.PKey != null ? NewFilter().All ^ tableInfo.PKey : NewFilter().All);
 			if (AutoSetDBID && DataRow.Row.Table.Columns.Contains("dbID"))
 			{
 				SetDBID();
 				foreach (Enum field in Enum.GetValues(tableInfo.FilterType))
 					if (TzField.Get(field).Name == "dbID")
-						updFlt = updFlt | field;
+						filter = filter | field;
 			}
-			List<Enum> columns = OwnColumns(updFlt).Where(f => !DataRow[f].IsNull).ToList();
+			List<Enum> columns = OwnColumns(filter).Where(f => !DataRow[f].IsNull).ToList();
 			if (columns.Count == 0)
 				return TzCommandError.OK;
 			SqlBuilder sql = new SqlBuilder();

@@ -805,7 +805,7 @@ namespace JalraRex
 			}
 
 			int clientID;
-			TzCommandError err = CheckDMS(TZ_CI, out clientID, clientName);
+			TzCommandError err = CheckDMS(TZ_CI, out clientID, clientName, updateClientSettings && !string.IsNullOrEmpty(targetManagerSettings) ? targetManagerSettings : null);
 			if (err != TzCommandError.NoError)
 				return err;
 
@@ -1579,7 +1579,11 @@ namespace JalraRex
 			return TzCommandError.NoError;
 		}
 
-		internal static TzCommandError CheckDMS(TzNetClient TZ_CI, out int clientID, string clientName = null)
+		/// <summary>
+		/// The client's DMS is activated by its document storages: those of its stored profile or,
+		/// for a migration that writes its profile (its first one too), those it writes.
+		/// </summary>
+		internal static TzCommandError CheckDMS(TzNetClient TZ_CI, out int clientID, string clientName = null, string dmsSettings = null)
 		{
 			TzCommandError err = TzCommandError.NoError;
 			try
@@ -1602,6 +1606,11 @@ namespace JalraRex
 					clientID = TZ_CI.sqlHelper.ClientCache.FindClient(companyGUID).ID;
 				}
 
+				// The client's document storages (its DMS profile, kept in its config).
+				DMSManager dmsManager = dmsSettings == null ? null : new DMSManager(TZ_CI, dmsSettings);
+				if (dmsManager == null && (err = GetDMSManager(TZ_CI, clientID, out dmsManager)) != TzCommandError.NoError)
+					return err;
+
 				TzDBManager dbm = new TzDBManager(TZ_CI);
 				if (TZ_CI.UserID != -1)
 				{
@@ -1616,10 +1625,6 @@ namespace JalraRex
 					if (err != TzCommandError.NoError)
 						return err;
 
-					// The client's document storages (its DMS profile, kept in its config).
-					DMSManager dmsManager;
-					if ((err = GetDMSManager(TZ_CI, clientID, out dmsManager)) != TzCommandError.NoError)
-						return err;
 					dmsManager.SetDMSFlags(table.Rows[0]);
 					if (!DMSManager.IsDMSActivated(table.Rows[0]))
 					{
@@ -1645,7 +1650,7 @@ namespace JalraRex
 					if (err != TzCommandError.NoError)
 						return err;
 
-					if (table.Rows.Count == 0)
+					if (table.Rows.Count == 0 && !dmsManager.HasAnyStorage)
 					{
 						return err = TzCommandError.DMSNotActivated;
 					}
@@ -2046,7 +2051,8 @@ namespace JalraRex
 			if (table.Rows.Count > 0)
 			{
 				string strXML = ConfigHelper.ExtractConfigString(table.Rows[0][TzClientFrnFilter.ClientConfigBLOB].BytesValue, false);
-				strXML = SetDMSSettings(strXML, dmsConfig);
+				// A client without a config yet (a new one) gets its first with the DMS settings.
+				strXML = SetDMSSettings(string.IsNullOrWhiteSpace(strXML) ? "<ObbenixConfig><PelvaTor.TzClientConfig /></ObbenixConfig>" : strXML, dmsConfig);
 				dbm.Table = TzTable.ClientConfig;
 				err = ConfigHelper.SaveClientConfig(TZ_CI, strXML);
 				if (err != TzCommandError.NoError)

@@ -28,6 +28,8 @@ namespace IxtaVik
 		tz_ClientFID = ClientFID,
 		ClientNo = ClientFID,
 		Fkey_Client = ClientFID,
+		// The year's client as the document migration and sync spell it.
+		FirmFID = ClientFID,
 		[TzField("ClosedFlag", TzFieldType.False)]
 		ClosedFlag,
 		// The closed year, as SaveFY writes it and the bookings' checks read it.
@@ -98,7 +100,6 @@ namespace IxtaVik
 		Description,
 		DocumClientFID,
 		Empty,
-		FirmFID,
 		fiscalYear,
 		FISCALYEAR = fiscalYear,
 		[TzField("FiskalValuation", TzFieldType.Date)]

@@ -10,6 +10,8 @@ namespace IxtaVik
 		// The client of the transactions a client's export takes.
 		ID = ClientFID,
 		Client = ClientFID,
+		// The client of the transactions the document migration and sync take.
+		firmFrnFID = ClientFID,
 		CreditAccount,
 		[TzField("CurrencyRateFID", TzFieldType.Integer1m)]
 		CurrencyRateFID,
@@ -22,12 +24,12 @@ namespace IxtaVik
 		DocNumOrig,
 		EditorTypeFID,
 		Empty,
-		firmFrnFID,
 		[TzField("firmFrnFIDFilterCompSearchKey", TzFieldType.String)]
 		firmFrnFIDFilterCompSearchKey,
-		[TzField("fiscalYearFrnFilterUserCompanySearchKey", TzFieldType.String)]
+		// The name of the transaction's fiscal year, which its documents are filed under.
+		[TzReference("fiscalYearName", TzTransactionFilter.FiscalYearFID, TzFiscalYearFilter.Name)]
 		fiscalYearFrnFilterUserCompanySearchKey,
-		fiscalYearName,
+		fiscalYearName = fiscalYearFrnFilterUserCompanySearchKey,
 		FrnCheckDocNum,
 		[TzField("FrnFromTransactionFID", TzFieldType.Guid)]
 		FrnFromTransactionFID,

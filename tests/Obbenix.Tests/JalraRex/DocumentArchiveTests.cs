@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using EldeTor;
 using IxtaVik;
 using TelbeNix;
+using Obbenix.Tests.SqlServerStandIn;
 using Xunit;
 
 namespace Obbenix.Tests.JalraRex
@@ -38,15 +40,82 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// A posting's document of a client set up with a DMS profile (the profile wizard's local
-        /// archive with a storage of the postings' documents, saved into the client's config with
-        /// a command, as the client class saves its config: ExportClient's User table): the user's
-        /// LinkTransactionDocument and GetTransactionDocument pass the client's DMS (CheckDMS) and
-        /// stop at the document licence check (CheckSoftKeyError), which refuses every user here;
-        /// behind it the posting's document is stored in the client's storage and read back.
+        /// A client's first DMS profile (the profile wizard's local archive with a storage of the
+        /// postings' documents; the client has no config yet) is written by the migration into it
+        /// (MigrateDocuments from a zip of documents, as the migration dialog sends it): the user's
+        /// passes the client's DMS check on the storages it writes and stops at the document licence
+        /// check (CheckSoftKeyError), which refuses every user here; the server's internal session
+        /// (the automation's, logged on to the client as the system login, which that check lets
+        /// through) writes it, GetDMSConfig answers it and the user's document commands then stop at
+        /// the licence check too.
         /// </summary>
         [Fact]
-        public void PostingDocumentOfAClientWithADMSProfileIsKeptBehindTheDocumentLicenceCheck()
+        public void FirstDMSProfileOfAClientIsWrittenByTheMigrationIntoIt()
+        {
+            WithDocuments((manager, session, bookings, folder, profile) =>
+            {
+                Assert.Equal(TzCommandError.CheckSoftKeyError, Migrate(manager, profile, folder));
+                Assert.Equal(TzCommandError.OK, Migrate(session, profile, folder));
+                using (TzQuery reply = Send(session, TzCommand.GetDMSConfig, LedgerTests.Input("Client", "clientName", "Demo")))
+                    Assert.Equal(profile, (string)reply.DS.Tables["Client"].Rows[0]["dmsSettings"]);
+                foreach (TzCommand cmd in new[] { TzCommand.LinkTransactionDocument, TzCommand.GetTransactionDocument })
+                    using (TzQuery reply = Send(manager, cmd, Document(bookings[0].ID), Path.Combine(folder, "2026.zip")))
+                        Assert.Equal(TzCommandError.CheckSoftKeyError, reply.Result);
+            });
+        }
+
+        /// <summary>
+        /// Documents of bookings of the client's profile, behind the document licence check (the
+        /// internal session): a PDF linked to booking 1 of 2026 and another to booking 1 of 2027 are
+        /// listed for their fiscal years, read back byte for byte, exported with the year
+        /// (ExportDocuments: 2026/1.zip, 2027/1.zip), unlinked (DeleteTransactionDocument) and linked
+        /// again by importing that export (ImportDocuments); each booking keeps its number, year,
+        /// type, range and posting all along. An unknown booking is refused.
+        /// </summary>
+        [Fact]
+        public void PostingDocumentsAreFiledByFiscalYearAndLeaveTheBookingAsItIs()
+        {
+            WithDocuments((manager, session, bookings, folder, profile) =>
+            {
+                Assert.Equal(TzCommandError.OK, Migrate(session, profile, folder));
+                string booked = Bookings(manager);
+                foreach (string year in new[] { "2026", "2027" })
+                {
+                    using (TzQuery reply = Send(session, TzCommand.LinkTransactionDocument, Document(bookings[year == "2026" ? 0 : 1].ID), Path.Combine(folder, year + ".zip")))
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                    using (TzQuery reply = Send(session, TzCommand.GetTransactionDocuments, LedgerTests.Input("Settings", "showAll", false, "onlyNotLinked", false, "clientName", "Demo", "fiscalYearName", year, "fileSettings", "")))
+                        Assert.Equal(new object[] { 1 }, LedgerTests.Column(reply.DS.Tables["Transaction"], "docNum"));
+                }
+                Assert.Equal(new[] { "%PDF 2026", "%PDF 2027" }, Read(session, bookings, folder));
+                Assert.Equal(booked.Replace("False", "True"), Bookings(manager));
+                string export = Path.Combine(folder, "export.zip");
+                using (TzQuery reply = Send(session, TzCommand.ExportDocuments, LedgerTests.Input("Settings", "clientName", "Demo")))
+                    File.Copy(reply.Attachments["clientDocs"].filePath, export);
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(export))
+                    Assert.Equal(new[] { "2026/1.zip", "2027/1.zip" }, zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(e => e.Name).OrderBy(n => n));
+                foreach (FenvaVikAPI.Transaction booking in bookings)
+                    using (TzQuery reply = Send(session, TzCommand.DeleteTransactionDocument, LedgerTests.Input("Transaction", "transactionID", booking.ID, "invoiceID", Guid.Empty)))
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                Assert.Equal(booked, Bookings(manager));
+                using (TzQuery reply = Send(session, TzCommand.GetTransactionDocument, Document(bookings[0].ID)))
+                    Assert.Equal(TzCommandError.SearchFileError, reply.Result);
+                using (TzQuery reply = Send(session, TzCommand.ImportDocuments, LedgerTests.Input("Settings", "clientName", "Demo"), export))
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                Assert.Equal(new[] { "%PDF 2026", "%PDF 2027" }, Read(session, bookings, folder));
+                Assert.Equal(booked.Replace("False", "True"), Bookings(manager));
+                using (TzQuery reply = Send(session, TzCommand.DeleteTransactionDocument, LedgerTests.Input("Transaction", "transactionID", Guid.NewGuid(), "invoiceID", Guid.Empty)))
+                    Assert.Equal(TzCommandError.DataCorrupted, reply.Result);
+            });
+        }
+
+        /// <summary>
+        /// The chart's client with booking 1 of 2026 and, in the next fiscal year 2027, booking 1 of
+        /// 2027, a profile of the profile wizard (a local archive with a storage of the postings'
+        /// documents), the documents 2026.zip and 2027.zip (a PDF of each year) and an empty zip of
+        /// documents in a folder of the test, and the server's internal session logged on to the
+        /// client as the automation logs on.
+        /// </summary>
+        private static void WithDocuments(Action<StandInDatabase.RestClient, IQueryManager, FenvaVikAPI.Transaction[], string, string> test)
         {
             LedgerTests.WithChart((manager, accounts, clientDB) =>
             {
@@ -55,71 +124,88 @@ namespace Obbenix.Tests.JalraRex
                 range[TzNumRangeFilter.CurrNum].Value = 1;
                 range[TzNumRangeFilter.StopNum].Value = 99999;
                 Assert.Equal(TzCommandError.OK, LedgerTests.Send(manager, TzCommand.NumRangeSave, range).Result);
-                FenvaVikAPI.Transaction booking = LedgerTests.Booking(new DateTime(2026, 2, 10),
-                    new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 100m, FcAmount = 100m },
-                    new FenvaVikAPI.Posting { AccountFID = accounts["3000"], Amount = 100m, FcAmount = 100m });
-                Assert.Equal(TzCommandError.OK, manager.SaveTransaction(booking));
+                var bookings = new List<FenvaVikAPI.Transaction>();
+                foreach (int year in new[] { 2026, 2027 })
+                {
+                    if (year == 2027)
+                        Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(new FenvaVikAPI.FiscalYear { ID = -1, Name = "2027", DateFrom = new DateTime(2027, 1, 1), DateUntil = new DateTime(2027, 12, 31), DocDateFrom = new DateTime(2027, 1, 1), DocDateUntil = new DateTime(2027, 12, 31) }));
+                    bookings.Add(LedgerTests.Booking(new DateTime(year, 2, 10),
+                        new FenvaVikAPI.Posting { AccountFID = accounts["1000"], IsDebit = true, Amount = 100m, FcAmount = 100m },
+                        new FenvaVikAPI.Posting { AccountFID = accounts["3000"], Amount = 100m, FcAmount = 100m }));
+                    Assert.Equal(TzCommandError.OK, manager.SaveTransaction(bookings.Last()));
+                }
                 DMSManager dms = new DMSManager(null, string.Empty);
                 dms.Activate(DMSType.Obbenix);
                 DMSProfileSettings profile = dms.Providers[0].AddProfile();
                 profile.TransactionSettings = profile.CreateTransactionSettings();
-                using (TzQuery export = new TzQuery(TzCommand.ExportClient))
-                {
-                    export.DS.Tables.Add("User").Columns.Add("clientConfigString");
-                    export.DS.Tables["User"].Rows.Add("<ObbenixConfig><PelvaTor.TzClientConfig><DMSManagerSettings value=\"" + System.Security.SecurityElement.Escape(dms.GetDMSManagerSettings()) + "\" /></PelvaTor.TzClientConfig></ObbenixConfig>");
-                    export.DS.Tables.Add("ExportSettings").Columns.Add("ExportKind", typeof(int));
-                    export.DS.Tables["ExportSettings"].Rows.Add((int)TzExportKind.ExportClient);
-                    using (TzQuery reply = manager.ProcessQuery(export, false))
-                        Assert.Equal(TzCommandError.OK, reply.Result);
-                }
                 string folder = Path.Combine(Path.GetTempPath(), "posting-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(folder);
+                Directory.CreateDirectory(Path.Combine(folder, "empty"));
+                var server = global::JalraRex.TzServer.Instance;
+                var session = (global::JalraRex.TzNetClient)typeof(global::JalraRex.TzServer).GetMethod("CreateNetClient", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(server, new object[] { null, true });
                 try
                 {
-                    File.WriteAllText(Path.Combine(folder, "receipt.pdf"), "%PDF");
-                    TzUtils.ZipFile(0, Path.Combine(folder, "receipt.pdf"), Path.Combine(folder, "receipt.zip"));
-                    foreach (TzCommand cmd in new[] { TzCommand.LinkTransactionDocument, TzCommand.GetTransactionDocument })
-                        using (TzQuery query = new TzQuery(cmd))
-                        {
-                            DataTable table = query.DS.Tables.Add("Transaction");
-                            table.Columns.Add("transactionID", typeof(Guid));
-                            table.Columns.Add("invoiceID", typeof(Guid));
-                            table.Columns.Add("withReplace", typeof(bool));
-                            table.Rows.Add(booking.ID, Guid.Empty, false);
-                            query.Attachments.Add(new TzQueryAttachment("documentFile", Path.Combine(folder, "receipt.zip"), false));
-                            using (TzQuery reply = manager.ProcessQuery(query, false))
-                                Assert.Equal(TzCommandError.CheckSoftKeyError, reply.Result);
-                        }
-                    // Behind the check: the client's DMS as the server answers it (GetDMSConfig) and the
-                    // document manager of its postings' storage, as the commands make it once the check
-                    // passes, store the posting's document and read it back.
-                    string settings;
-                    using (TzQuery query = new TzQuery(TzCommand.GetDMSConfig))
+                    foreach (string year in new[] { "2026", "2027" })
                     {
-                        query.DS.Tables.Add("Client").Columns.Add("clientName");
-                        query.DS.Tables["Client"].Rows.Add("Demo");
-                        using (TzQuery reply = manager.ProcessQuery(query, false))
-                        {
-                            Assert.Equal(TzCommandError.OK, reply.Result);
-                            settings = (string)reply.DS.Tables["Client"].Rows[0]["dmsSettings"];
-                        }
+                        File.WriteAllText(Path.Combine(folder, "receipt.pdf"), "%PDF " + year);
+                        TzUtils.ZipFile(0, Path.Combine(folder, "receipt.pdf"), Path.Combine(folder, year + ".zip"));
                     }
-                    Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
-                    string docNum = manager.Transactions.Single().DocNum.ToString();
-                    INetClient session = global::JalraRex.TzServer.Instance.GetLoginedClients().Single(c => c.Login == "chosen");
-                    var documents = new global::JalraRex.DocumentManager(new global::JalraRex.LocalDocumentProvider(), new DMSManager(null, settings).TransactionProfile);
-                    Assert.True(documents.LinkTransactionDocument(session, Path.Combine(folder, "receipt.pdf"), "receipt.pdf", "Demo", "2026", docNum, booking.ID));
-                    Directory.CreateDirectory(Path.Combine(folder, "read"));
-                    Assert.True(documents.GetTransactionDocument(session, Path.Combine(folder, "read"), null, "Demo", "2026", docNum));
-                    Assert.Equal("%PDF", File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "read")).Single()));
+                    TzUtils.ZipAll(0, new[] { Path.Combine(folder, "empty") }, Path.Combine(folder, "empty.zip"));
+                    using (TzQuery reply = Send(session, TzCommand.Logon, LedgerTests.Input("Settings", "clientName", "Demo", "fiscalYearName", "")))
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                    test(manager, session, bookings.ToArray(), folder, dms.GetDMSManagerSettings());
                 }
                 finally
                 {
+                    session.Close();
                     Directory.Delete(folder, true);
                     if (Directory.Exists(Path.Combine(global::JalraRex.TzServer.Settings.Current.ArchivePath, "Demo")))
                         Directory.Delete(Path.Combine(global::JalraRex.TzServer.Settings.Current.ArchivePath, "Demo"), true);
                 }
             });
+        }
+
+        /// <summary>The migration of the empty zip of documents into the profile's storages, as the migration dialog sends it.</summary>
+        private static TzCommandError Migrate(IQueryManager sender, string profile, string folder)
+        {
+            File.Copy(Path.Combine(folder, "empty.zip"), Path.Combine(folder, "docs.zip"), true);
+            using (TzQuery reply = Send(sender, TzCommand.MigrateDocuments, LedgerTests.Input("Settings", "clientName", "Demo", "sourceManagerSettings", "", "targetMangerSettings", profile,
+                "migratePayables", false, "migrateReceivables", false, "migrateTransaction", true), Path.Combine(folder, "docs.zip")))
+                return reply.Result;
+        }
+
+        /// <summary>A command with its input table and, given a file, that file as its attachment ("documentFile", or "clientDocs" for a zip of documents).</summary>
+        private static TzQuery Send(IQueryManager sender, TzCommand cmd, DataTable input, string file = null)
+        {
+            using (TzQuery query = new TzQuery(cmd))
+            {
+                query.DS.Tables.Add(input);
+                if (file != null)
+                    query.Attachments.Add(new TzQueryAttachment(cmd == TzCommand.LinkTransactionDocument || cmd == TzCommand.GetTransactionDocument ? "documentFile" : "clientDocs", file, false));
+                return sender.ProcessQuery(query, false, null);
+            }
+        }
+
+        private static DataTable Document(Guid booking)
+        {
+            return LedgerTests.Input("Transaction", "transactionID", booking, "invoiceID", Guid.Empty, "withReplace", false);
+        }
+
+        /// <summary>The documents of the bookings as GetTransactionDocument sends them (a zip of each).</summary>
+        private static string[] Read(IQueryManager session, FenvaVikAPI.Transaction[] bookings, string folder)
+        {
+            return bookings.Select(booking =>
+            {
+                using (TzQuery reply = Send(session, TzCommand.GetTransactionDocument, Document(booking.ID)))
+                    return File.ReadAllText(TzUtils.UnZipFile(reply.Attachments["documentFile"].filePath, Path.Combine(folder, "read", booking.ID.ToString()), false));
+            }).ToArray();
+        }
+
+        /// <summary>The bookings' number, year, type, range, posting and document flag as the client's database holds them.</summary>
+        private static string Bookings(StandInDatabase.RestClient manager)
+        {
+            Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
+            return string.Join(" | ", manager.Transactions.OrderBy(t => t.DocDate).Select(t => string.Join(",", t.DocNum, t[TzTransactionFilter.FiscalYearFID].Value, t[TzTransactionFilter.TransactionTypeFID].Value,
+                t[TzTransactionFilter.NumRangeFID].Value, t[TzTransactionFilter.isPosted].Value, t[TzTransactionFilter.HasDocument].Value)));
         }
 
         [Fact]

@@ -282,7 +282,11 @@ namespace TelbeNix.DMS
 
                     using (TzQuery result = _clientManager.ProcessQuery(query))
                     {
-                        if (result.Result == TzCommandError.NoError)
+                        if (result.Result != TzCommandError.NoError)
+                        {
+                            result.ShowMessage(this);
+                        }
+                        else
                         {
                             TzQueryAttachment targetAttachment = null;
                             try
@@ -674,7 +678,7 @@ namespace TelbeNix.DMS
 
         /// <summary>
         /// Syncs only the active storage whose ID matches _syncStorage; all three flags are false
-        /// when none matches. The result carries nothing further to read, so its body is empty.
+        /// when none matches. The result carries nothing further to read; a failed one is shown.
         /// </summary>
         private void Sync()
         {
@@ -700,6 +704,10 @@ namespace TelbeNix.DMS
 
                     using (TzQuery result = _clientManager.ProcessQuery(query))
                     {
+                        if (result.Result != TzCommandError.NoError)
+                        {
+                            result.ShowMessage(this);
+                        }
                     }
                 }
             }
