@@ -303,11 +303,15 @@ namespace IxtaVik
 		/// </summary>
 		private static readonly Dictionary<TzCriteriaFilter, string> criteriaSql = new Dictionary<TzCriteriaFilter, string>
 		{
-			{ TzCriteriaFilter.invoice_ConfirmedBalance, InvoiceBalance("TotalAmount", "Amount") },
-			{ TzCriteriaFilter.invoice_ConfirmedBalanceFC, InvoiceBalance("TotalAmountFC", "FCAmount") },
+			// Typed decimal, as SQL Server types the sum (a whole balance is no int: its readers cast it to decimal).
+			{ TzCriteriaFilter.invoice_ConfirmedBalance, "CAST(" + InvoiceBalance("TotalAmount", "Amount") + " AS decimal(19,4))" },
+			{ TzCriteriaFilter.invoice_ConfirmedBalanceFC, "CAST(" + InvoiceBalance("TotalAmountFC", "FCAmount") + " AS decimal(19,4))" },
 			// The balance with the payments not yet confirmed: no posting here awaits a confirmation, so it is the balance.
 			{ TzCriteriaFilter.invoice_CustomNotConfirmedBalance, "CAST(" + InvoiceBalance("TotalAmount", "Amount") + " AS decimal(19,4))" },
 			{ TzCriteriaFilter.invoice_CustomNotConfirmedBalanceFC, "CAST(" + InvoiceBalance("TotalAmountFC", "FCAmount") + " AS decimal(19,4))" },
+			// The balance a party's figures read (GetPartyDetail, which sets a cutoff date): the balance (a payment after the cutoff is not left out).
+			{ TzCriteriaFilter.invoice_CustomBalance, "CAST(" + InvoiceBalance("TotalAmount", "Amount") + " AS decimal(19,4))" },
+			{ TzCriteriaFilter.invoice_CustomBalanceFC, "CAST(" + InvoiceBalance("TotalAmountFC", "FCAmount") + " AS decimal(19,4))" },
 			{ TzCriteriaFilter.invoice_isOpen, "CAST(CASE WHEN " + InvoiceBalance("TotalAmount", "Amount") + " <> 0 THEN 1 ELSE 0 END AS bit)" },
 			// A chart's item has a mirror when another item of its chart is a mirror item of its account.
 			{ TzCriteriaFilter.coaTreeView_hasMirror, "CAST(CASE WHEN EXISTS (SELECT 1 FROM [COATreeView] m WHERE m.[CoaFID] = {0}.[CoaFID] AND m.[AccountFID] = {0}.[AccountFID]"

@@ -508,7 +508,6 @@ namespace IxtaVik
         CurrencyName,
         Customer,
         CustomSelection,
-        DateInPayment,
         DaysPastDue,
         dc_rate,
         DebitorBillFrom,
@@ -644,7 +643,6 @@ namespace IxtaVik
         LastPaymentDate,
         LinkedForeignCurrencyTransaction,
         LinkedTransactionStatusFID,
-        LocalCompanyAccountGUID,
         locationFID,
         MainGroupUnit,
         MarginDN,
@@ -862,6 +860,8 @@ namespace IxtaVik
         DocNum = docNum,
         FiscalYearFID = fiscalYearFID,
         InPaymentDate = inPaymentDate,
+        // A party's figures (GetPartyDetail) read the paid invoices' payment date as inPaymentDate.
+        DateInPayment = inPaymentDate,
         IsCreatedFromDMS = isCreatedFromDMS,
         IsOpen = isOpen,
         IsRecurrentGenerated = isRecurrentGenerated,
@@ -870,6 +870,8 @@ namespace IxtaVik
         PartyShortName = partyShortName,
         PayTermCode = payTermCode,
         State = state,
-        InvoiceBalanceFC = balanceFC
+        InvoiceBalanceFC = balanceFC,
+        // The invoice calculator compares an invoice with its posting on this account, its pay method's (the party's account).
+        LocalCompanyAccountGUID = accountFID
     }
 }

@@ -240,7 +240,7 @@ namespace JalraRex
 		internal override TzCommandError PostImport()
 		{
 			TzCommandError error = TzCommandError.tzcmd_NoError;
-			if (parent.IsNewClient)
+			if (parent.IsNewClient || parent.isUpdateDefaults)
 			{
 				// With no default currency set, the first ID yielded by hashIDs becomes the
 				// default, so the choice follows the enumeration order of hashIDs.

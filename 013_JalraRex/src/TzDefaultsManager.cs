@@ -38,6 +38,9 @@ namespace JalraRex
         /// </summary>
         internal TzCommandError PrepareDefaults(Guid sourceClientGuid, Guid targetClientGuid, DataSet ds)
         {
+            // A source client the server does not know is refused, as OnAT's commit of deletions refuses a client's GUID it does not find.
+            if (TZ_CI.sqlHelper.ClientCache.FindClient(sourceClientGuid) == null)
+                return TzCommandError.TzClientNotFound;
             TzCommandError err;
             ObbenixDB sessionDB = TZ_CI.sqlHelper.DB;
             using (DataSet dsSource = new DataSet())

@@ -173,8 +173,8 @@ namespace JalraRex
 			dbManager.FrnFlt = dbManager.FrnFlt.Empty | TzInvoiceFrnFilter.LocalCompanyAccountGUID | TzInvoiceFrnFilter.ExternAccountGUID | TzInvoiceFrnFilter.CurrencyID | TzInvoiceFrnFilter.ReceiptTypeID | TzInvoiceFrnFilter.MainGroupUnit;
 			dbManager.Criteria.Add(TzInvoiceFilter.CompanyID, TzSQLOperator.EQ, TZ_CI.ClientID);
 
-            // An empty person role means all roles. The same rule is used for the postings below.
-            if(personRole != TzPersonRole.Empty)
+            // Both roles (cBOTH, as the handlers ask) means all roles. The same rule is used for the postings below.
+            if(personRole != TzPersonRole.cBOTH)
                 dbManager.Criteria.Add(TzInvoiceFilter.PersonRole, TzSQLOperator.EQ, (int)personRole);
 
 			// Invoices are limited by document date but postings by posting date. A posting
@@ -195,7 +195,7 @@ namespace JalraRex
 			// Only transferred postings are used as the source of the recalculated amounts.
 			dbManager.Criteria.Add(TzPostingFrnFilter.PostingStateID, TzSQLOperator.EQ, (int)TzPostingState.Transfered);
 
-            if(personRole != TzPersonRole.Empty)
+            if(personRole != TzPersonRole.cBOTH)
                 dbManager.Criteria.Add(TzPostingFrnFilter.PersonRole, TzSQLOperator.EQ, (int)personRole);
 
 			dbManager.Criteria.Add(TzPostingFrnFilter.PostingDate, TzSQLOperator.GE, DocDateMin.Date);
@@ -226,11 +226,12 @@ namespace JalraRex
 				{
 				TzDataRow tzInvRow = new TzDataRow(invRow);
 
-				// Only postings on the invoice's local company account count, ordered by
+				// Only the invoice's own postings (its booking shares its ID; the postings that name it as
+				// their invoice are its payments') on the invoice's local company account count, ordered by
 				// postingIndex so that drPosting[0] is the lowest index. The account value is put
 				// into the filter text unquoted, so it has to be a literal the filter expression
 				// accepts.
-				DataRow[] drPosting = dtPosting.Select("invoiceFID = '" + tzInvRow.PKey.GuidValue.ToString() + "' AND accountFID = " + tzInvRow[TzInvoiceFrnFilter.LocalCompanyAccountGUID].StringTrimValue, "postingIndex");
+				DataRow[] drPosting = dtPosting.Select("transactionFID = '" + tzInvRow.PKey.GuidValue.ToString() + "' AND accountFID = " + tzInvRow[TzInvoiceFrnFilter.LocalCompanyAccountGUID].StringTrimValue, "postingIndex");
 
 				if(drPosting.Length == 0)
 					continue;

@@ -191,6 +191,27 @@ namespace JalraRex
             base.Init();
             bulkInsert = true;
         }
+
+        /// <summary>
+        /// The defaults' payment terms (an import of the defaults leaves them to this table's import, as the
+        /// countries' and currencies' imports do theirs) by their IDs in the client.
+        /// </summary>
+        internal override TzCommandError PostImport()
+        {
+            if (!parent.isUpdateDefaults)
+                return TzCommandError.OK;
+            int debtor = -1, creditor = -1;
+            parent.FindID(TzTable.PayTerm, parent.defDebtorPaymentTermFID, ref debtor, true);
+            parent.FindID(TzTable.PayTerm, parent.defCreditorPaymentTermFID, ref creditor, true);
+            parent.defDebtorPaymentTermFID = debtor;
+            parent.defCreditorPaymentTermFID = creditor;
+            dbm.Table = TzTable.IsDefault;
+            dbm.DataRow[TzIsDefaultFilter.IsDefaultDebtorPaymentTermFID].Value = debtor;
+            dbm.DataRow[TzIsDefaultFilter.IsDefaultCreditorPaymentTermFID].Value = creditor;
+            dbm.UpdFlt = dbm.UpdFlt.Empty | TzIsDefaultFilter.IsDefaultDebtorPaymentTermFID | TzIsDefaultFilter.IsDefaultCreditorPaymentTermFID;
+            dbm.Criteria.Add(TzIsDefaultFilter.ClientFID, TzSQLOperator.Equal, parent.clientID, true);
+            return dbm.dbUpdate();
+        }
     }
 
     //PayTermDetail TzPayTermDetail

@@ -26,7 +26,8 @@ namespace IxtaVik
 		CachedRate,
 		[TzField("ceLocRoundingUnit", TzFieldType.Decimal0)]
 		ceLocRoundingUnit,
-		[TzField("ClientFID", TzFieldType.Integer1m)]
+		// An import finds a currency the client has by its client and ISO code (a copy of another client's defaults).
+		[TzField("ClientFID", TzFieldType.Integer1m), TzCoincedenceField]
 		ClientFID,
 		clientFID = ClientFID,
 		Client = ClientFID,
@@ -35,7 +36,7 @@ namespace IxtaVik
 		COAAccountIDNegative,
 		COAAccountIDPositive,
 		// The currency's ISO code, under the names its readers, its import (tz_CurrencyISOLabel) and the clients give it.
-		[TzField("Isocode", TzFieldType.String)]
+		[TzField("Isocode", TzFieldType.String), TzCoincedenceField]
 		Isocode,
 		Code = Isocode,
 		Currency = Isocode,

@@ -41,13 +41,10 @@ namespace IxtaVik
 		barCode,
 		[TzField("BaseVal", TzFieldType.Decimal0)]
 		BaseVal,
-		BelongsTo,
-		BrCreditFC,
 		[TzField("CantBePaid", TzFieldType.Integer0)]
 		CantBePaid,
 		[TzField("CashBookType", TzFieldType.Integer0)]
 		CashBookType,
-		CeasedInd,
 		[TzField("ceChangeDate", TzFieldType.DateTime)]
 		ceChangeDate,
 		[TzField("ceChangedByUserFID", TzFieldType.Integer1m)]
@@ -69,12 +66,12 @@ namespace IxtaVik
 		ClientFID,
 		clientFID = ClientFID,
 		ceClientFID = ClientFID,
+		// The invoice calculator (TzInvoiceCalculator) selects a client's invoices by this name.
+		CompanyID = ClientFID,
 		[TzField("ClientID", TzFieldType.Integer1m)]
 		ClientID,
 		ClientId = ClientID,
 		ClientReference,
-		[TzField("CompanyID", TzFieldType.Integer1m)]
-		CompanyID,
 		[TzField("ContraAccount", TzFieldType.Integer0)]
 		ContraAccount,
 		[TzField("CreationTime", TzFieldType.SqlDateMin)]
@@ -100,8 +97,6 @@ namespace IxtaVik
 		DebtorFID,
 		[TzField("DocDate", TzFieldType.SqlDateMin)]
 		DocDate,
-		[TzField("DocumentDate", TzFieldType.SqlDateMin)]
-		DocumentDate,
 		[TzField("DueDate", TzFieldType.SqlDateMin)]
 		DueDate,
 		dueDate = DueDate,
@@ -143,6 +138,8 @@ namespace IxtaVik
 		InvoiceDate,
 		invoiceDate = InvoiceDate,
 		ceInvoiceDate = InvoiceDate,
+		// The invoice calculator selects the invoices of the fiscal year by their document's date.
+		DocumentDate = InvoiceDate,
 		[TzField("InvoiceDirection", TzFieldType.Integer0)]
 		InvoiceDirection,
 		InvoiceNo,
@@ -168,6 +165,8 @@ namespace IxtaVik
 		// The import marks a replaced invoice deleted by this name.
 		ceIsTempID = IsDeleted,
 		DeletedFlag = IsDeleted,
+		// A party's figures (GetPartyDetail) leave out the deleted invoices by this name.
+		CeasedInd = IsDeleted,
 		[TzField("IsDocVoid", TzFieldType.Integer0)]
 		IsDocVoid,
 		[TzField("IsOpeningEntry", TzFieldType.False)]
@@ -225,6 +224,8 @@ namespace IxtaVik
 		CreditDebitCode = PersonRoleFID,
 		// The invoice's type, sales (a debtor's) or purchase (a creditor's), by which an import numbers the invoices.
 		InvoiceTypeFID = PersonRoleFID,
+		// The role a party's invoices belong to (GetPartyDetail, GetTurnOver).
+		BelongsTo = PersonRoleFID,
 		[TzField("PID", TzFieldType.Integer1m)]
 		PID,
 		[TzField("PrId", TzFieldType.Integer1m)]
@@ -255,6 +256,8 @@ namespace IxtaVik
 		TotalAmountFC,
 		totalAmountFC = TotalAmountFC,
 		ceDocAmount = TotalAmountFC,
+		// A party's turnover (GetTurnOver) sums its invoices' gross amounts in the invoice currency.
+		BrCreditFC = TotalAmountFC,
 		[TzField("TransactionFID", TzFieldType.Guid)]
 		TransactionFID,
 		transactionFID = TransactionFID,
@@ -276,6 +279,7 @@ namespace IxtaVik
 		valueOfSettlementValuta,
 		VATFC,
 		VATLC,
-		Versioned
+		// The invoice calculator leaves out a replaced (deleted) invoice by this name.
+		Versioned = IsDeleted
 	}
 }

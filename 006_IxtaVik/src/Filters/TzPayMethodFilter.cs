@@ -26,7 +26,6 @@ namespace IxtaVik
 		[TzField("bankFID", TzFieldType.Integer1m), TzJoin(TzBankFilter.ID)]
 		bankFID,
 		BankID = bankFID,
-		BelongsTo,
 		[TzField("CashbookType", TzFieldType.Integer0)]
 		CashbookType,
 		Code,
@@ -62,6 +61,8 @@ namespace IxtaVik
 		[TzField("PersonRoleFID", TzFieldType.Integer1m)]
 		PersonRoleFID,
 		cePersonRoleFID = PersonRoleFID,
+		// The role a party's pay method belongs to (GetPartyPayslips, the debtor's and creditor's deletion).
+		BelongsTo = PersonRoleFID,
 		Position,
 		[TzField("RoleFID", TzFieldType.Integer1m)]
 		RoleFID,

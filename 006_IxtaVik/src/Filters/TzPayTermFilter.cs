@@ -8,10 +8,12 @@ namespace IxtaVik
 		PayTerm,
 		cePayTermFID = PayTerm,
 		BankFID,
-		[TzField("ClientFID", TzFieldType.Integer1m)]
+		// An import finds a payment term the client has by its client and code (a copy of another client's defaults).
+		[TzField("ClientFID", TzFieldType.Integer1m), TzCoincedenceField]
 		ClientFID,
 		Client = ClientFID,
 		ClientID = ClientFID,
+		[TzCoincedenceField]
 		Code,
 		code = Code,
 		description,

@@ -103,8 +103,6 @@ namespace IxtaVik
 		CostID,
 		[TzField("Credit", TzFieldType.Decimal0)]
 		Credit,
-		[TzField("CreditDebitInd", TzFieldType.False)]
-		CreditDebitInd,
 		CreditFC,
 		CreditLC,
 		CreditQ,
@@ -232,6 +230,8 @@ namespace IxtaVik
 		isDebit = IsDebit,
 		accountDC = IsDebit,
 		debitFlag = IsDebit,
+		// The invoice calculator reads a posting's side by this name (a debtor invoice's posting is a debit).
+		CreditDebitInd = IsDebit,
 		[TzField("IsExcluded", TzFieldType.False)]
 		IsExcluded,
 		[TzField("IsInvisible", TzFieldType.False)]

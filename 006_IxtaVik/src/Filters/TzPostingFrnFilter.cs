@@ -76,10 +76,11 @@ namespace IxtaVik
 		// The client of the postings a client's export takes.
 		SourceID = ClientFID,
 		ClientID = ClientFID,
+		// The invoice calculator selects a client's postings by this name.
+		CompanyID = ClientFID,
 		ClientNum,
 		ClientOTRNumberingFID,
 		ClientReferenceName,
-		CompanyID,
 		connNumber2,
 		ContraAccountID,
 		// The code of the posting's contra account, as the account statement lists it.
@@ -285,6 +286,8 @@ namespace IxtaVik
 		IsDebitTransaction,
 		[TzReference("IsDeleted", TzPostingFilter.TransactionFID, TzTransactionFilter.IsDeleted)]
 		IsDeleted,
+		// The invoice calculator leaves out the postings of a replaced (deleted) booking by this name.
+		Versioned = IsDeleted,
 		[TzField("isExportCostCtr", TzFieldType.False)]
 		isExportCostCtr,
 		IsExportPst,
@@ -300,6 +303,8 @@ namespace IxtaVik
 		IsRegistered,
 		[TzReference("IsSimulation", TzPostingFilter.TransactionFID, TzTransactionFilter.IsSimulation)]
 		IsSimulation,
+		// A posting's state: transferred (TzPostingState.Transfered, 0) when its booking is no simulation.
+		PostingStateID = IsSimulation,
 		IsSystem,
 		IsTaxStatementPosting,
 		IsTotalPosting,
@@ -388,6 +393,8 @@ namespace IxtaVik
 		PosPartyNum,
 		PostingBankAccount,
 		POSTINGCONTRANO,
+		// A posting's date is its booking's.
+		[TzReference("PostingDate", TzPostingFilter.TransactionFID, TzTransactionFilter.DocDate)]
 		PostingDate,
 		PostingDiscountExpired,
 		PostingDiscountForeignAmount,
@@ -398,7 +405,6 @@ namespace IxtaVik
 		PostingPartialPayment,
 		PostingPartner,
 		PostingRelType,
-		PostingStateID,
 		PostingType,
 		PostingTypeDescr,
 		PostingTypeFID,
@@ -546,7 +552,6 @@ namespace IxtaVik
 		VatPosting,
 		VatSplitDate,
 		VATTypeDisplay,
-		Versioned,
 		woBAccountNumber,
 		woBApportionmentAmount,
 		woBCredInvoiceSum,

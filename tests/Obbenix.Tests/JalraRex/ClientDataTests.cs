@@ -457,6 +457,41 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// The chosen client's defaults (its currency CHF and its payment term 30 for debtors and creditors, saved by
+        /// SaveDefaults) copied (CopyDefaults) into a client made from its name and code alone (NewClient: its own CHF, no
+        /// payment term, no defaults), twice: the copy holds one CHF and one term 30 and its defaults name them. An unknown
+        /// source client is refused (TzClientNotFound).
+        /// </summary>
+        [Fact]
+        public void DefaultsAreCopiedIntoAnotherClient()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                DataTable stored = LedgerTests.Rows(clientDB, "SELECT * FROM IsDefault WHERE ClientFID = " + manager.Client.ID);
+                foreach (string column in new[] { "IsDefaultDebtorPaymentTermFID", "IsDefaultCreditorPaymentTermFID" })
+                    stored.Rows[0][column] = Receivables.Books.Scalar(clientDB, "SELECT payTermID FROM PayTerm");
+                TzDataRow row = new TzDataRow(TzTable.IsDefault);
+                row.Import(stored.Rows[0]);
+                DataTable defaults = row.ExportToDataTable();
+                foreach (DataColumn column in defaults.Columns.Cast<DataColumn>().Where(c => defaults.Rows[0].IsNull(c) && c.DataType != typeof(string)))
+                    defaults.Rows[0][column] = column.DataType == typeof(DateTime) ? (object)new DateTime(2026, 1, 1) : Activator.CreateInstance(column.DataType);
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveDefaults, out answer, defaults));
+                Guid source = manager.Client.GUID;
+                Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.NewClient, new FenvaVikAPI.Client { Name = "Ziel AG", Code = "ZIEL" }));
+                Receivables.Books.Choose(server, manager, "Ziel AG");
+                for (int copy = 0; copy < 2; copy++)
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CopyDefaults, out answer, LedgerTests.Input("DefaultsSettings", "sourceClientGuid", source)));
+                int id = manager.Client.ID;
+                Assert.Equal(new object[] { 1, 1, 1 }, new[] { "FROM Currency WHERE ClientFID = " + id, "FROM PayTerm WHERE ClientFID = " + id,
+                    "FROM IsDefault d JOIN Currency c ON c.CurrencyID = d.IsDefaultCurrencyFID AND c.ClientFID = d.ClientFID JOIN PayTerm t ON t.payTermID = d.IsDefaultDebtorPaymentTermFID"
+                    + " AND t.payTermID = d.IsDefaultCreditorPaymentTermFID AND t.ClientFID = d.ClientFID WHERE d.ClientFID = " + id }.Select(q => Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) " + q)));
+                Assert.Equal(TzCommandError.TzClientNotFound, Send(manager, TzCommand.CopyDefaults, out answer, LedgerTests.Input("DefaultsSettings", "sourceClientGuid", Guid.NewGuid())));
+            });
+        }
+
+        /// <summary>
         /// A change to the chosen client (the client class's SaveClient of an existing client: an
         /// update import of its row, found by its GUID) is stored, and the client's export (which
         /// reads the session's time stamp written on the row) answers it changed.

@@ -172,7 +172,10 @@ namespace Obbenix.Tests.Receivables
         /// 2 open) and for a payment (GetPaymentInvoiceList); the course of business gives Muster AG's debtor turnover of the
         /// year, 1615.50 of two invoices (GetCourseOfBusiness); the paid invoice's last payment is the manual payment's
         /// booking (GetLastPayment), the open one has none (cINVOICE_NO_PAYMENT_FOUND); no invoice's amounts need a
-        /// recalculation (SelectRecalculationInvoices, SelectDuplicateRecalculationInvoices).
+        /// recalculation (SelectRecalculationInvoices, SelectDuplicateRecalculationInvoices). With an open creditor invoice of
+        /// 80.00 the creditors' custom export (GetInvoicesForCustomExport of cDV_INVOICECREDITOR) lists the two creditor invoices and
+        /// the party's open 80.00; the open debtor invoice stored with a total of 500.00 is selected for a recalculation and
+        /// recalculated (RecalculateInvoiceAmounts) to its posting's 538.50.
         /// </summary>
         [Fact]
         public void InvoiceListsCourseOfBusinessAndLastPayment()
@@ -200,6 +203,20 @@ namespace Obbenix.Tests.Receivables
                 }
                 Assert.Empty(Books.Send(manager, TzCommand.SelectRecalculationInvoices, new DataTable[0]).Tables["Invoice"].Rows);
                 Assert.Empty(Books.Send(manager, TzCommand.SelectDuplicateRecalculationInvoices, new DataTable[0]).Tables["Invoice"].Rows);
+
+                Assert.Equal(TzCommandError.OK, manager.LoadParties());
+                Party muster = manager.Parties.Single();
+                Assert.Equal(TzCommandError.OK, manager.LoadParty(muster));
+                Books.Invoice(manager, muster, false, 80m, new DateTime(2026, 5, 4));
+                DataSet export = Books.Send(manager, TzCommand.GetInvoicesForCustomExport, Books.Table("DataView", new object[] { "dataViewEnumFID", typeof(int) }, new object[] { (int)TzDataViewEnum.cDV_INVOICECREDITOR }));
+                Assert.Equal(new[] { 80m, 215.4m }, export.Tables["Invoice"].Rows.Cast<DataRow>().Select(r => (decimal)r["TotalAmount"]).OrderBy(a => a));
+                Assert.Equal(80m, export.Tables["Party"].Rows[0]["invoicesBalance"]);
+                Guid open = manager.Invoices.Single(i => i.TotalAmount == 538.5m).ID;
+                Books.Run(clientDB, "UPDATE Invoice SET TotalAmount = 500, TotalAmountFC = 500 WHERE InvoiceID = @id", new SqlParameter("@id", open));
+                DataRow recalculated = Books.Send(manager, TzCommand.SelectRecalculationInvoices, new DataTable[0]).Tables["Invoice"].Rows.Cast<DataRow>().Single();
+                Assert.Equal((open, 538.5m), ((Guid)recalculated["InvoiceID"], (decimal)recalculated["newTotalAmount"]));
+                Books.Send(manager, TzCommand.RecalculateInvoiceAmounts, Books.Table("Invoice", new object[] { "invoiceID", typeof(Guid) }, new object[] { open }));
+                Assert.Equal(538.5m, Books.Scalar(clientDB, "SELECT TotalAmount FROM Invoice WHERE InvoiceID = '" + open + "'"));
             });
         }
     }

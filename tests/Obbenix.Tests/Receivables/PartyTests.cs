@@ -54,7 +54,9 @@ namespace Obbenix.Tests.Receivables
         /// On the client of Books.Ledger: Muster AG's product ART-1 booked on 4000 is saved (PartyProductSave), listed
         /// (PartyProductGetList) and deleted (PartyProductDelete); the parties' list (GetParties, its default view) gives
         /// Muster AG as debtor and creditor, the parties for a creditor invoice (GetExtParties) and the party's information
-        /// (SelectPartyInfo) its address. Parties for an invoice without settings are refused (ParamIn).
+        /// (SelectPartyInfo) its address; its figures of the year (GetPartyDetail) as debtor give its 2 invoices, 1615.50 and the open
+        /// 538.50, as creditor 1 invoice, 215.40 and 0 (paid); its pay slips (GetPartyPayslips) its creditor's pay method alone.
+        /// Parties for an invoice without settings are refused (ParamIn).
         /// </summary>
         [Fact]
         public void PartyProductsListsAndInformation()
@@ -83,6 +85,11 @@ namespace Obbenix.Tests.Receivables
                     new object[] { (int)TzPersonRole.Creditor, false })).Tables["Party"].Rows.Cast<DataRow>().Single();
                 Assert.Equal("Seestrasse 1, 8000 Zurich", forInvoice["address1"] + ", " + forInvoice["Zip"] + " " + forInvoice["City"]);
                 Assert.Equal("Seestrasse 1", Books.Send(manager, TzCommand.SelectPartyInfo, byParty()).Tables["Party"].Rows[0]["address1"]);
+                Func<TzPersonRole, string> figures = role => string.Join(" ", Books.Send(manager, TzCommand.GetPartyDetail, Books.Table("Party", new object[] { "partyID", typeof(int), "personRoleFID", typeof(int) },
+                    new object[] { party, (int)role })).Tables["PartyTurnover"].Rows.Cast<DataRow>().SelectMany(r => new[] { r["invoiceCountCY"], r["turnoverCY"], r["currentBalance"] }));
+                Assert.Equal("2 1615.5000 538.5000", figures(TzPersonRole.Debtor));
+                Assert.Equal("1 215.4000 0", figures(TzPersonRole.Creditor));
+                Assert.Single(Books.Send(manager, TzCommand.GetPartyPayslips, byParty()).Tables["PayMethod"].Rows);
                 using (var query = new TzQuery(TzCommand.GetExtParties))
                 using (TzQuery reply = manager.ProcessQuery(query, false))
                     Assert.Equal(TzCommandError.ParamIn, reply.Result);

@@ -1137,11 +1137,8 @@ CREATE TABLE [Invoice] (
 	[authorizerFID] INT NULL,
 	[barCode] NVARCHAR(255) NULL,
 	[BaseVal] DECIMAL(19,4) NULL,
-	[BelongsTo] NVARCHAR(255) NULL,
-	[BrCreditFC] NVARCHAR(255) NULL,
 	[CantBePaid] INT NULL,
 	[CashBookType] INT NULL,
-	[CeasedInd] NVARCHAR(255) NULL,
 	[ceBaseAmount] DECIMAL(19,4) NULL,
 	[ceBookingText] NVARCHAR(255) NULL,
 	[ceChangeDate] DATETIME NULL,
@@ -1171,7 +1168,6 @@ CREATE TABLE [Invoice] (
 	[ClientFID] INT NULL,
 	[ClientID] INT NULL,
 	[ClientReference] NVARCHAR(255) NULL,
-	[CompanyID] INT NULL,
 	[ContraAccount] INT NULL,
 	[CreationTime] DATETIME NULL,
 	[Creator] NVARCHAR(255) NULL,
@@ -1189,7 +1185,6 @@ CREATE TABLE [Invoice] (
 	[DebtorFID] INT NULL,
 	[DeletedFlag] BIT NOT NULL DEFAULT 0,
 	[DocDate] DATETIME NULL,
-	[DocumentDate] DATETIME NULL,
 	[DueDate] DATETIME NULL,
 	[EnumPersonRole] NVARCHAR(255) NULL,
 	[ESRPostalAccount] INT NULL,
@@ -1273,8 +1268,7 @@ CREATE TABLE [Invoice] (
 	[ValueInForeignCurrency] DECIMAL(19,4) NULL,
 	[valueOfSettlementValuta] NVARCHAR(255) NULL,
 	[VATFC] NVARCHAR(255) NULL,
-	[VATLC] NVARCHAR(255) NULL,
-	[Versioned] NVARCHAR(255) NULL
+	[VATLC] NVARCHAR(255) NULL
 )
 GO
 
@@ -1731,7 +1725,6 @@ CREATE TABLE [PayMethod] (
 	[bankAccountFID] INT NULL,
 	[BankAcID] INT NULL,
 	[bankFID] INT NULL,
-	[BelongsTo] NVARCHAR(255) NULL,
 	[CashbookType] INT NULL,
 	[ceAccountFID] INT NULL,
 	[ceEROBlackindex] NVARCHAR(255) NULL,
@@ -1866,7 +1859,6 @@ CREATE TABLE [Posting] (
 	[CostID] INT NULL,
 	[CounterAccountFID] INT NULL,
 	[Credit] DECIMAL(19,4) NULL,
-	[CreditDebitInd] BIT NOT NULL DEFAULT 0,
 	[CreditFC] NVARCHAR(255) NULL,
 	[CreditLC] NVARCHAR(255) NULL,
 	[CreditQ] NVARCHAR(255) NULL,
