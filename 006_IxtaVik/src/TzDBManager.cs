@@ -301,15 +301,14 @@ namespace IxtaVik
 		/// </summary>
 		private static readonly Dictionary<TzCriteriaFilter, string> criteriaSql = new Dictionary<TzCriteriaFilter, string>
 		{
-			// Typed decimal, as SQL Server types the sum (a whole balance is no int: its readers cast it to decimal).
-			{ TzCriteriaFilter.invoice_ConfirmedBalance, "CAST(" + InvoiceBalance("TotalAmount", "Amount") + " AS decimal(19,4))" },
-			{ TzCriteriaFilter.invoice_ConfirmedBalanceFC, "CAST(" + InvoiceBalance("TotalAmountFC", "FCAmount") + " AS decimal(19,4))" },
+			{ TzCriteriaFilter.invoice_ConfirmedBalance, InvoiceBalance("TotalAmount", "Amount") },
+			{ TzCriteriaFilter.invoice_ConfirmedBalanceFC, InvoiceBalance("TotalAmountFC", "FCAmount") },
 			// The balance with the payments not yet confirmed: no posting here awaits a confirmation, so it is the balance.
-			{ TzCriteriaFilter.invoice_CustomNotConfirmedBalance, "CAST(" + InvoiceBalance("TotalAmount", "Amount") + " AS decimal(19,4))" },
-			{ TzCriteriaFilter.invoice_CustomNotConfirmedBalanceFC, "CAST(" + InvoiceBalance("TotalAmountFC", "FCAmount") + " AS decimal(19,4))" },
+			{ TzCriteriaFilter.invoice_CustomNotConfirmedBalance, InvoiceBalance("TotalAmount", "Amount") },
+			{ TzCriteriaFilter.invoice_CustomNotConfirmedBalanceFC, InvoiceBalance("TotalAmountFC", "FCAmount") },
 			// The balance a party's figures read (GetPartyDetail, which sets a cutoff date): the balance (a payment after the cutoff is not left out).
-			{ TzCriteriaFilter.invoice_CustomBalance, "CAST(" + InvoiceBalance("TotalAmount", "Amount") + " AS decimal(19,4))" },
-			{ TzCriteriaFilter.invoice_CustomBalanceFC, "CAST(" + InvoiceBalance("TotalAmountFC", "FCAmount") + " AS decimal(19,4))" },
+			{ TzCriteriaFilter.invoice_CustomBalance, InvoiceBalance("TotalAmount", "Amount") },
+			{ TzCriteriaFilter.invoice_CustomBalanceFC, InvoiceBalance("TotalAmountFC", "FCAmount") },
 			{ TzCriteriaFilter.invoice_isOpen, "CAST(CASE WHEN " + InvoiceBalance("TotalAmount", "Amount") + " <> 0 THEN 1 ELSE 0 END AS bit)" },
 			// A chart's item has a mirror when another item of its chart is a mirror item of its account.
 			{ TzCriteriaFilter.coaTreeView_hasMirror, "CAST(CASE WHEN EXISTS (SELECT 1 FROM [COATreeView] m WHERE m.[CoaFID] = {0}.[CoaFID] AND m.[AccountFID] = {0}.[AccountFID]"
@@ -330,12 +329,13 @@ namespace IxtaVik
 			return max + ")";
 		}
 
+		/// <summary>An invoice's balance, typed decimal as SQL Server types the sum (a whole balance is no int: its readers cast it to decimal).</summary>
 		private static string InvoiceBalance(string total, string amount)
 		{
-			return "(IsNull({0}.[" + total + "], 0) + (CASE WHEN {0}.[PersonRoleFID] = " + (int)TzPersonRole.Debtor + " THEN 1 ELSE -1 END)"
+			return "CAST((IsNull({0}.[" + total + "], 0) + (CASE WHEN {0}.[PersonRoleFID] = " + (int)TzPersonRole.Debtor + " THEN 1 ELSE -1 END)"
 				+ " * IsNull((SELECT SUM(CASE WHEN p.[IsDebit] = 1 THEN p.[" + amount + "] ELSE -p.[" + amount + "] END) FROM [Posting] p"
 				+ " WHERE p.[InvoiceFID] = {0}.[InvoiceID] AND p.[TransactionFID] <> {0}.[InvoiceID]"
-				+ " AND NOT EXISTS (SELECT 1 FROM [Transaction] t WHERE t.[TransactionID] = p.[TransactionFID] AND t.[IsDeleted] = 1)), 0))";
+				+ " AND NOT EXISTS (SELECT 1 FROM [Transaction] t WHERE t.[TransactionID] = p.[TransactionFID] AND t.[IsDeleted] = 1)), 0)) AS decimal(19,4))";
 		}
 
 		private static string SqlType(Type type)
