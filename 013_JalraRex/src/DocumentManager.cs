@@ -213,8 +213,9 @@ namespace JalraRex
 			IFileProxySettings settings = _documentProvider.CreateFileSettings();
 			IDMSTransactionFileSettings commonSettings = _dmsSettings.TransactionSettings;
 			// A null fiscal year lists every year when showAll is set. "<IsNull>" selects files
-			// with no document number when onlyNotLinked is set.
-			_documentProvider.FillTransactionSettings(netClient, string.Empty, commonSettings, settings, clientName, (showAll) ? null : fiscalYear, (onlyNotLinked) ? "<IsNull>" : null, Guid.Empty, filterSettings);
+			// with no document number when onlyNotLinked is set; the listing looks for the file name
+			// it gives (the list providers' empty one, the local archive's "IsNull.zip").
+			string serverFileName = _documentProvider.FillTransactionSettings(netClient, string.Empty, commonSettings, settings, clientName, (showAll) ? null : fiscalYear, (onlyNotLinked) ? "<IsNull>" : null, Guid.Empty, filterSettings);
 
 			Dictionary<ISettings, DataRow> retVal = new Dictionary<ISettings, DataRow>();
 
@@ -222,7 +223,7 @@ namespace JalraRex
 			dataTable.Columns.Add("docNum", typeof(int));
 			dataTable.Columns.Add("fiscalYearName", typeof(string));
 
-			IFileProxySettings[] proxySettings = _documentProvider.FileProxy.FindFiles(string.Empty, GetTransactionGeneralSettings(_dmsSettings), settings, netClient);
+			IFileProxySettings[] proxySettings = _documentProvider.FileProxy.FindFiles(serverFileName, GetTransactionGeneralSettings(_dmsSettings), settings, netClient);
 			foreach (IFileProxySettings proxySetting in proxySettings)
 			{
 				DataRow dataRow = dataTable.NewRow();

@@ -49,7 +49,9 @@ namespace JalraRex
 			(settings as LocalFilesProxySettings).UseClientRoot = true;
 			(settings as LocalFilesProxySettings).UseDatesSubFolder = false;
 
-			(settings as LocalFilesProxySettings).FileParts.Add(_fileManager.RemoveIllegalCharacters(fiscalYearName));
+			// No fiscal year (a listing of every year): the client root.
+			if (fiscalYearName != null)
+				(settings as LocalFilesProxySettings).FileParts.Add(_fileManager.RemoveIllegalCharacters(fiscalYearName));
 
 			// For example, docNum "12" gives "12.zip". A null docNum gives a null name, which the
 			// listing calls pass.

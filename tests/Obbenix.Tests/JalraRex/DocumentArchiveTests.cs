@@ -70,7 +70,8 @@ namespace Obbenix.Tests.JalraRex
         /// listed for their fiscal years, read back byte for byte, exported with the year
         /// (ExportDocuments: 2026/1.zip, 2027/1.zip), unlinked (DeleteTransactionDocument) and linked
         /// again by importing that export (ImportDocuments); each booking keeps its number, year,
-        /// type, range and posting all along. An unknown booking is refused.
+        /// type, range and posting all along. Every year's documents are listed together (showAll),
+        /// and none as not linked (onlyNotLinked). An unknown booking is refused.
         /// </summary>
         [Fact]
         public void PostingDocumentsAreFiledByFiscalYearAndLeaveTheBookingAsItIs()
@@ -83,9 +84,14 @@ namespace Obbenix.Tests.JalraRex
                 {
                     using (TzQuery reply = Send(session, TzCommand.LinkTransactionDocument, Document(bookings[year == "2026" ? 0 : 1].ID), Path.Combine(folder, year + ".zip")))
                         Assert.Equal(TzCommandError.OK, reply.Result);
-                    using (TzQuery reply = Send(session, TzCommand.GetTransactionDocuments, LedgerTests.Input("Settings", "showAll", false, "onlyNotLinked", false, "clientName", "Demo", "fiscalYearName", year, "fileSettings", "")))
+                    using (TzQuery reply = Send(session, TzCommand.GetTransactionDocuments, Listing(year, false, false)))
                         Assert.Equal(new object[] { 1 }, LedgerTests.Column(reply.DS.Tables["Transaction"], "docNum"));
                 }
+                using (TzQuery reply = Send(session, TzCommand.GetTransactionDocuments, Listing("2026", true, false)))
+                    Assert.Equal(new[] { "2026/1", "2027/1" }, reply.DS.Tables["Transaction"].Rows.Cast<DataRow>().Select(r => global::RenvaVex.Settings.Deserialize<global::RenvaVex.ISettings>((string)r["fileSettings"]))
+                        .Cast<IDMSTransactionFileSettings>().Select(d => d.FiscalYearName + "/" + d.DocNum).OrderBy(d => d));
+                using (TzQuery reply = Send(session, TzCommand.GetTransactionDocuments, Listing("2026", false, true)))
+                    Assert.Empty(reply.DS.Tables["Transaction"].Rows);
                 Assert.Equal(new[] { "%PDF 2026", "%PDF 2027" }, Read(session, bookings, folder));
                 Assert.Equal(booked.Replace("False", "True"), Bookings(manager));
                 string export = Path.Combine(folder, "export.zip");
@@ -188,6 +194,12 @@ namespace Obbenix.Tests.JalraRex
         private static DataTable Document(Guid booking)
         {
             return LedgerTests.Input("Transaction", "transactionID", booking, "invoiceID", Guid.Empty, "withReplace", false);
+        }
+
+        /// <summary>GetTransactionDocuments' input: a year's documents, every year's (showAll), those not linked (onlyNotLinked).</summary>
+        private static DataTable Listing(string year, bool showAll, bool onlyNotLinked)
+        {
+            return LedgerTests.Input("Settings", "showAll", showAll, "onlyNotLinked", onlyNotLinked, "clientName", "Demo", "fiscalYearName", year, "fileSettings", "");
         }
 
         /// <summary>The documents of the bookings as GetTransactionDocument sends them (a zip of each).</summary>
