@@ -485,7 +485,8 @@ namespace IxtaVik
 
 		protected void GenerateEvents(TzQuery query)
 		{
-			QueryEventHandler handler = query.QueryType == TzQueryType.SysQuery || query.QueryType == TzQueryType.Snd ? SystemQueryProcessed : QueryProcessed;
+			// The server's own notices (its messages, a command's progress) are system queries.
+			QueryEventHandler handler = query.QueryType == TzQueryType.SysQuery || query.QueryType == TzQueryType.Snd || query.QueryType == TzQueryType.Notice ? SystemQueryProcessed : QueryProcessed;
 			if (handler != null)
 				handler(query);
 		}

@@ -1601,6 +1601,8 @@ namespace JalraRex
 						err = TZ_CI.SetClient(companyGUID, null, true, false);
 						if (err != TzCommandError.NoError)
 							return err;
+						// The session's client row (its name: the archive's client folder) follows the switch.
+						TZ_CI.InitClientData();
 					}
 
 					clientID = TZ_CI.sqlHelper.ClientCache.FindClient(companyGUID).ID;

@@ -31,8 +31,8 @@ namespace PelvaTor
 		private Client namedClient;
 		private readonly Client noClient = new Client();
 		private readonly FiscalYear noFiscalYear = new FiscalYear();
-		/// <summary>The global client and its fiscal year; empty ones (ID -1) while none is chosen.</summary>
-		public Client Client { get { return globalClient ?? noClient; } private set { globalClient = value; } }
+		/// <summary>The global client and its fiscal year; empty ones (ID -1) while none is chosen. Its name is the manager's ClientName.</summary>
+		public Client Client { get { return globalClient ?? noClient; } private set { globalClient = value; ClientName = value == null ? null : value.Name; } }
 		public FiscalYear FiscalYear { get { return Client.FiscalYear ?? noFiscalYear; } }
 		public VATPeriod VatPeriod { get; private set; }
 

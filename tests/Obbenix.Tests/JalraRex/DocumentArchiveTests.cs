@@ -121,7 +121,7 @@ namespace Obbenix.Tests.JalraRex
         /// documents in a folder of the test, and the server's internal session logged on to the
         /// client as the automation logs on.
         /// </summary>
-        private static void WithDocuments(Action<StandInDatabase.RestClient, IQueryManager, FenvaVikAPI.Transaction[], string, string> test)
+        internal static void WithDocuments(Action<StandInDatabase.RestClient, IQueryManager, FenvaVikAPI.Transaction[], string, string> test)
         {
             LedgerTests.WithChart((manager, accounts, clientDB) =>
             {
@@ -171,7 +171,7 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>The migration of the empty zip of documents into the profile's storages, as the migration dialog sends it.</summary>
-        private static TzCommandError Migrate(IQueryManager sender, string profile, string folder)
+        internal static TzCommandError Migrate(IQueryManager sender, string profile, string folder)
         {
             File.Copy(Path.Combine(folder, "empty.zip"), Path.Combine(folder, "docs.zip"), true);
             using (TzQuery reply = Send(sender, TzCommand.MigrateDocuments, LedgerTests.Input("Settings", "clientName", "Demo", "sourceManagerSettings", "", "targetMangerSettings", profile,
@@ -180,7 +180,7 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>A command with its input table and, given a file, that file as its attachment ("documentFile", or "clientDocs" for a zip of documents).</summary>
-        private static TzQuery Send(IQueryManager sender, TzCommand cmd, DataTable input, string file = null)
+        internal static TzQuery Send(IQueryManager sender, TzCommand cmd, DataTable input, string file = null)
         {
             using (TzQuery query = new TzQuery(cmd))
             {
@@ -191,7 +191,7 @@ namespace Obbenix.Tests.JalraRex
             }
         }
 
-        private static DataTable Document(Guid booking)
+        internal static DataTable Document(Guid booking)
         {
             return LedgerTests.Input("Transaction", "transactionID", booking, "invoiceID", Guid.Empty, "withReplace", false);
         }
@@ -203,7 +203,7 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>The documents of the bookings as GetTransactionDocument sends them (a zip of each).</summary>
-        private static string[] Read(IQueryManager session, FenvaVikAPI.Transaction[] bookings, string folder)
+        internal static string[] Read(IQueryManager session, FenvaVikAPI.Transaction[] bookings, string folder)
         {
             return bookings.Select(booking =>
             {
