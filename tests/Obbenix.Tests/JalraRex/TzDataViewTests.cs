@@ -112,5 +112,54 @@ namespace Obbenix.Tests.JalraRex
                     Assert.Equal(TzCommandError.TopIS_TableNotFound, reply.Result);
             });
         }
+
+        /// <summary>
+        /// Every TzDataViewEnum value on the client of Books.Ledger: GetDataView answers its manager's view under the name
+        /// asked (the short name and the manager's are one value), DBDataViewOnSave saves that view and DBDataViewExport
+        /// exports it (a view whose columns name no table, as README lists them, answers SQLError: its select has no
+        /// table); the values no manager takes are refused (Error).
+        /// </summary>
+        [Fact]
+        public void EveryAnsweredViewIsSavedAndExportedUnderItsName()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Ledger(manager, clientDB, 2026);
+                var refused = new List<int>();
+                foreach (TzDataViewEnum value in TzAttributProvider.GetEnums(typeof(TzDataViewEnum)))
+                {
+                    DataSet answer;
+                    if (Query(manager, TzCommand.GetDataView, out answer, LedgerTests.Input("DataView", "dataViewEnumFID", (int)value)) != TzCommandError.OK)
+                    {
+                        refused.Add((int)value);
+                        continue;
+                    }
+                    DataTable view = answer.Tables["DataView"];
+                    Assert.Equal((int)value, view.Rows[0]["dataViewEnumFID"]);
+                    Assert.Equal(TzCommandError.OK, Query(manager, TzCommand.DBDataViewOnSave, out answer, view.Copy(), LedgerTests.Input("DataViewInfo", "action", (int)TzDVActionEnum.Save, "mode", (int)TzDataViewMode.Data)));
+                    Assert.Equal(TzAttributProvider.GetDataView(value).Table == TzTable.NULL ? TzCommandError.SQLError : TzCommandError.OK,
+                        Query(manager, TzCommand.DBDataViewExport, out answer, view.Copy(), LedgerTests.Input("ImportSettings", "GUID", Guid.Empty, "ignoreFilter", "", "action", 0, "checkExportedDS", false, "docHandlingKind", 0)));
+                }
+                Assert.Equal(new[] { TzDataViewEnum.DataEntryOffInputPaymentsToReceive, TzDataViewEnum.DataEntryOffOutputCreditToCreate, TzDataViewEnum.Ger_ContactPayblesDashboard,
+                    TzDataViewEnum.Ger_ContactReceivablesDashboard, TzDataViewEnum.PartyPerson, TzDataViewEnum.PartyVendor, TzDataViewEnum.Posting_SbilanciVerifica, TzDataViewEnum.SelectLastCostCenter,
+                    TzDataViewEnum.Transaction_AT, TzDataViewEnum.TransactionPostInputPaymentsToReceive, TzDataViewEnum.TransactionPostOutputCreditorInvoiceRequests,
+                    TzDataViewEnum.TransactionPostOutputPaymentRequestsWithoutIsSEPA }.Select(v => (int)v).OrderBy(v => v), refused.OrderBy(v => v));
+            });
+        }
+
+        private static TzCommandError Query(PelvaTor.TzClientManager manager, TzCommand cmd, out DataSet answer, params DataTable[] tables)
+        {
+            using (var query = new TzQuery(cmd))
+            {
+                foreach (DataTable table in tables)
+                    query.DS.Tables.Add(table);
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                {
+                    answer = reply.DS.Copy();
+                    return reply.Result;
+                }
+            }
+        }
     }
 }
