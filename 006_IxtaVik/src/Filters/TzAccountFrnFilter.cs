@@ -35,8 +35,8 @@ namespace IxtaVik
 		BankAccountLabel,
 		BudgetSet,
 		Client,
-		// The client of the chart the account's tree item is in.
-		[TzReference("ClientFID", TzAccountFilter.COATreeViewFID, TzCOATreeViewFrnFilter.ClientID)]
+		// The client of the chart the account's tree item is in (the client a data view of accounts is limited to).
+		[TzReference("ClientFID", TzAccountFilter.COATreeViewFID, TzCOATreeViewFrnFilter.ClientID), TzJoin(TzClientFilter.ID)]
 		ClientFID,
 		clientFID = ClientFID,
 		ClientID = ClientFID,

@@ -26,7 +26,7 @@ namespace IxtaVik
 		CITY = City,
 		city = City,
 		pfCity = City,
-		[TzField("ClientFID", TzFieldType.Integer1m)]
+		[TzField("ClientFID", TzFieldType.Integer1m), TzJoin(TzClientFilter.ID, TzRemoveConstraint.Auto)]
 		ClientFID,
 		CLIENTFID = ClientFID,
 		pfClient = ClientFID,

@@ -148,6 +148,34 @@ namespace Obbenix.Tests.JalraRex
             });
         }
 
+        /// <summary>
+        /// The client of Books.Ledger (Demo: its accounts and the party Muster AG) and Beta AG made from it (its own copies
+        /// of the accounts, its party Beta Kunde): Demo's accounts', parties', debtors' and creditors' views export Demo's
+        /// rows only; Demo's parties exported into Beta AG (action 0) are Beta AG's then beside its own, as its parties' view lists them.
+        /// </summary>
+        [Fact]
+        public void ViewsListTheSessionsClientAndExportItsPartiesIntoAnother()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Ledger(manager, clientDB, 2026);
+                Receivables.Books.MakeClient(manager, clientDB, clientDB, "Beta AG");
+                Receivables.Books.Choose(server, manager, "Beta AG");
+                Guid beta = manager.Client.GUID;
+                Assert.Equal(TzCommandError.OK, manager.SaveParty(new FenvaVikAPI.Party { Name = "Beta Kunde" }));
+                Receivables.Books.Choose(server, manager, "Demo");
+                Func<TzDataViewEnum, Guid, string, string, string[]> export = (view, into, table, column) => Receivables.Books.Send(manager, TzCommand.DBDataViewExport, LedgerTests.Input("DataView", "dataViewEnumFID", (int)view),
+                    LedgerTests.Input("ImportSettings", "GUID", into, "ignoreFilter", "", "action", 0, "checkExportedDS", false, "docHandlingKind", 0)).Tables[table]?.Rows.Cast<DataRow>().Select(r => (string)r[column]).OrderBy(c => c).ToArray();
+                Assert.Equal(new[] { "1020", "1100", "1170", "2000", "2200", "3200", "4000" }, export(TzDataViewEnum.Account, Guid.Empty, "Account", "Code"));
+                foreach (TzDataViewEnum parties in new[] { TzDataViewEnum.Party, TzDataViewEnum.Debtor, TzDataViewEnum.Creditor })
+                    Assert.Equal(new[] { "Muster AG" }, export(parties, Guid.Empty, "Party", "Name"));
+                export(TzDataViewEnum.Party, beta, "Party", "Name");
+                Receivables.Books.Choose(server, manager, "Beta AG");
+                Assert.Equal(new[] { "Beta Kunde", "Muster AG" }, export(TzDataViewEnum.Party, Guid.Empty, "Party", "Name"));
+            });
+        }
+
         private static TzCommandError Query(PelvaTor.TzClientManager manager, TzCommand cmd, out DataSet answer, params DataTable[] tables)
         {
             using (var query = new TzQuery(cmd))
