@@ -93,10 +93,10 @@ namespace IxtaVik
 		DebitFC,
 		DebitLC,
 		DebitorPersonReference,
-		[TzField("DebtorFID", TzFieldType.Integer1m)]
-		DebtorFID,
+		// The invoice's party, by which GeneratePayment tells one party's invoices from several parties'.
+		DebtorFID = PartyFID,
 		[TzField("DocDate", TzFieldType.SqlDateMin)]
-		DocDate,
+		DocDate = DebitorPersonReference + 2,
 		[TzField("DueDate", TzFieldType.SqlDateMin)]
 		DueDate,
 		dueDate = DueDate,
@@ -236,10 +236,10 @@ namespace IxtaVik
 		[TzField("ReferenceNum", TzFieldType.Integer0)]
 		ReferenceNum,
 		remarks,
-		[TzField("RoleFID", TzFieldType.Integer1m)]
-		RoleFID,
+		// The invoice's role, by which GeneratePayment refuses a debtor's and a creditor's invoices together.
+		RoleFID = PersonRoleFID,
 		[TzField("SafeID", TzFieldType.Integer1m)]
-		SafeID,
+		SafeID = remarks + 2,
 		[TzField("Template", TzFieldType.False)]
 		Template,
 		[TzField("TermID", TzFieldType.Integer1m)]

@@ -30,9 +30,9 @@ namespace IxtaVik
 		CashAccount = BankAccountFID,
 		[TzField("CurrencyRate", TzFieldType.Decimal0)]
 		CurrencyRate,
-		[TzField("DebtorCreditorFID", TzFieldType.Integer1m)]
-		DebtorCreditorFID,
-		Empty,
+		// The party of the invoices GeneratePayment pays (-1: several parties), as SavePayment reads the payment's party.
+		DebtorCreditorFID = PartyFID,
+		Empty = CurrencyRate + 2,
 		[TzField("FCAmount", TzFieldType.Decimal0)]
 		FCAmount,
 		ItemAmountForeignCurrency = FCAmount,
