@@ -1,29 +1,40 @@
 namespace IxtaVik
 {
 	/// <summary>
-	/// The columns of the debtors' payments data view (DATAVIEW_RECEIVABLES_MANUAL_PAYMENTS): the
-	/// client's payments of debtors by date, confirmed (posted) or not, of a payment type.
+	/// The columns of the debtors' manual payments data view (DATAVIEW_RECEIVABLES_MANUAL_PAYMENTS): the
+	/// client's payments of one debtor's invoices (type Standard; the payment runs are CashOut) by date,
+	/// confirmed (posted) or not, with their ID and amount.
 	/// </summary>
 	public enum TzReceivablesManualPaymentDataView
 	{
 		[TzItem(TzPaymentFrnFilter.IsConfirmed)]
+		[TzSelectField(true, 4)]
 		[TzCriteriaField(TzFilterDependentType.Client)]
 		Confirmed,
 
 		[TzItem(TzPaymentFrnFilter.Date)]
-		[TzSelectField(true, 0)]
+		[TzSelectField(true, 1)]
 		[TzCriteriaField(TzFilterDependentType.Client)]
 		[TzOrderField(true, true)]
 		Date,
 
 		[TzItem(TzPaymentFilter.PaymentTransactionTypeFID)]
-		[TzSelectField(true, 1)]
-		[TzCriteriaField(TzFilterDependentType.Client)]
+		[TzSelectField(true, 2)]
+		[TzCriteriaField(TzFilterDependentType.Client, SingleValue = (int)TzPaymentTransactionType.Standard)]
 		PaymentType,
 
 		// The payments of debtors.
 		[TzItem(TzPaymentFilter.PersonRoleFID)]
+		[TzSelectField(true, 5)]
 		[TzCriteriaField(TzFilterDependentType.Client, SingleValue = (int)TzPersonRole.Debtor)]
-		PersonRole
+		PersonRole,
+
+		[TzItem(TzPaymentFilter.PaymentID)]
+		[TzSelectField(true, 0)]
+		PaymentID,
+
+		[TzItem(TzPaymentFilter.Amount)]
+		[TzSelectField(true, 3)]
+		Amount
 	}
 }
