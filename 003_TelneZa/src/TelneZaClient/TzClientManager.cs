@@ -675,11 +675,14 @@ namespace TelneZaClient
 			return ReadDetails(payment);
 		}
 
-		/// <summary>A payment's booking (the transaction of the payment's key) and its details, the booking's postings on invoices.</summary>
+		/// <summary>
+		/// A payment's booking (the transaction of the payment's key, sent with the payment's row, whose type
+		/// and role the server reads a payment's booking by) and its details, the booking's postings on invoices.
+		/// </summary>
 		private TzCommandError ReadDetails(Payment payment)
 		{
 			payment.Transaction.ID = payment.ID;
-			TzCommandError error = LoadTransaction(payment.Transaction);
+			TzCommandError error = Query(TzCommand.GetTransaction, ds => ReadTransaction(ds, payment.Transaction), RowTable(payment.Transaction), RowTable(payment));
 			payment.PaymentDetails.Clear();
 			payment.PaymentDetails.AddRange(payment.Transaction.Postings.Where(p => p.InvoiceFID != Guid.Empty).Select(p => new PaymentDetail { InvoiceFID = p.InvoiceFID, Amount = p.Amount }));
 			return error;
