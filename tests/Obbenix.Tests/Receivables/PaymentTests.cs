@@ -20,7 +20,9 @@ namespace Obbenix.Tests.Receivables
         /// <summary>
         /// A manual payment of the debtor invoice (its booking: the bank 1020 debited, the debtor
         /// account 1100 credited on the invoice) closes it; the creditor invoice stays open, and
-        /// the payment is listed among the debtors' manual payments.
+        /// the payment is listed among the debtors' manual payments. A manual payment of the creditor
+        /// invoice, given by its detail, reads back as saved (LoadManualPayment of the saved payment: its booking
+        /// read with the payment's row).
         /// </summary>
         [Fact]
         public void PaymentClosesTheInvoice()
@@ -45,6 +47,14 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal(538.5m, manager.Invoices.Single().Balance);
                 Assert.Equal(TzCommandError.OK, manager.LoadManualPayments(true));
                 Assert.Equal(1077m, manager.ManualPayments.Single().Amount);
+
+                var purchase = new Payment { PartyFID = party.ID, PersonRoleFID = (int)TzPersonRole.Creditor, AccountFID = Books.Bank, Text = "Payment to Muster AG" };
+                purchase.PayInvoice(manager.Invoices.Single());
+                purchase.Transaction.DocDate = new DateTime(2026, 4, 2);
+                Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(purchase));
+                Assert.Equal(TzCommandError.OK, manager.LoadManualPayment(purchase));
+                Assert.Equal((party.ID, (int)TzPersonRole.Creditor, 538.5m, manager.Invoices.Single().ID, 538.5m),
+                    (purchase.PartyFID, purchase.PersonRoleFID, purchase.Amount, purchase.PaymentDetails.Single().InvoiceFID, purchase.PaymentDetails.Single().Amount));
             });
         }
 
@@ -120,12 +130,14 @@ namespace Obbenix.Tests.Receivables
         }
 
         /// <summary>
-        /// On the client of Books.Ledger with a second debtor's open invoice of 107.70 (its own slip reference): GeneratePayment of the
-        /// two open invoices answers them with their open amounts and the payment to make (a payment order: two parties), an unknown
-        /// invoice is refused (InvoiceInvalidPaymentSelection); PreparePaymentRunData finds both by their slips' references and leaves
+        /// On the client of Books.Ledger with a second debtor's open invoice of 107.70 (its own slip reference) and its creditor's of 120.00:
+        /// GeneratePayment of the two open debtor invoices answers them with their open amounts and the payment to make (a payment order of
+        /// debtors: two parties), of the first alone a deposit or check of its party and role; an unknown invoice, and a debtor's with a
+        /// creditor's invoice, are refused (InvoiceInvalidPaymentSelection); PreparePaymentRunData finds both by their slips' references and leaves
         /// an unknown slip without invoice; ParseESR of a slip file of both credits and its total record (999, 646.20) proposes both
-        /// payments and the total; GetPaymentList lists the creditors' run (215.40) by the payment-run view and the debtor's manual
-        /// payment of 2026-04-01 by the manual-payment view, each asked for by the name the server answers the view by.
+        /// payments and the total; with a debtors' run of the second invoice, GetPaymentList lists each side's run by its payment-run view
+        /// (215.40, 107.70) and the debtor's manual payment (its ID, 2026-04-01, 1077.00), not the run, by the manual-payment view,
+        /// each view asked for by the name the server answers it by.
         /// </summary>
         [Fact]
         public void PaymentsGeneratedFromInvoicesAndSlipsAndListedByViews()
@@ -135,19 +147,25 @@ namespace Obbenix.Tests.Receivables
                 Books.Seed(manager, clientDB);
                 Books.Ledger(manager, clientDB, 2026);
                 string[] slips = { "210000000003139471430009017", "210000000003139471430009025", "210000000003139471430009991" };
-                Guid second = Books.Invoice(manager, Books.Party(manager, "Beispiel GmbH"), true, 107.7m, new DateTime(2026, 3, 7), slips[1]).ID;
+                Party beispiel = Books.Party(manager, "Beispiel GmbH");
+                Guid second = Books.Invoice(manager, beispiel, true, 107.7m, new DateTime(2026, 3, 7), slips[1]).ID;
+                Guid purchase = Books.Invoice(manager, beispiel, false, 120m, new DateTime(2026, 3, 8)).ID;
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));
                 Guid first = manager.Invoices.Single(i => i.ID != second).ID;
                 Func<Guid[], DataTable> invoices = ids => Books.Table("Invoice", new object[] { "invoiceID", typeof(Guid) }, ids.Select(id => new object[] { id }).ToArray());
                 DataSet generated = Books.Send(manager, TzCommand.GeneratePayment, invoices(new[] { first, second }));
                 Assert.Equal(new[] { (first, 538.5m), (second, 107.7m) }, generated.Tables["Invoice"].Rows.Cast<DataRow>().Select(r => ((Guid)r["invoiceID"], (decimal)r["balance"])).OrderByDescending(i => i.Item2));
-                Assert.Equal((int)TzPaymentTransactionType.PaymentOrder, generated.Tables["Payment"].Rows[0]["paymentTransactionTypeFID"]);
-                using (var query = new TzQuery(TzCommand.GeneratePayment))
-                {
-                    query.DS.Tables.Add(invoices(new[] { Guid.NewGuid() }));
-                    using (TzQuery reply = manager.ProcessQuery(query, false))
-                        Assert.Equal(TzCommandError.InvoiceInvalidPaymentSelection, reply.Result);
-                }
+                Func<DataSet, object[]> payment = ds => new[] { "partyFID", "personRoleFID", "paymentTransactionTypeFID" }.Select(c => ds.Tables["Payment"].Rows[0][c]).ToArray();
+                Assert.Equal(new object[] { -1, (int)TzPersonRole.Debtor, (int)TzPaymentTransactionType.PaymentOrder }, payment(generated));
+                Assert.Equal(new object[] { manager.Invoices.Single(i => i.ID == first).PartyFID, (int)TzPersonRole.Debtor, (int)TzPaymentTransactionType.DepositOrCheck },
+                    payment(Books.Send(manager, TzCommand.GeneratePayment, invoices(new[] { first }))));
+                foreach (Guid[] selection in new[] { new[] { Guid.NewGuid() }, new[] { first, purchase } })
+                    using (var query = new TzQuery(TzCommand.GeneratePayment))
+                    {
+                        query.DS.Tables.Add(invoices(selection));
+                        using (TzQuery reply = manager.ProcessQuery(query, false))
+                            Assert.Equal(TzCommandError.InvoiceInvalidPaymentSelection, reply.Result);
+                    }
 
                 DataSet prepared = Books.Send(manager, TzCommand.PreparePaymentRunData, Books.Table("Settings", new object[] { "personRole", typeof(int) }, new object[] { (int)TzPersonRole.Debtor }), SlipSettings(6, 10),
                     Books.Table("PaymentDetail", new object[] { "payslip", typeof(string), "partyName", typeof(string), "toPay", typeof(decimal) }, slips.Select(slip => new object[] { slip, "", 1m }).ToArray()));
@@ -160,10 +178,15 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal(new[] { (first, 538.5m), (second, 107.7m) }, read.Tables["PaymentDetail"].Rows.Cast<DataRow>().Select(r => ((Guid)r["invoiceFID"], (decimal)r["toPay"])));
                 Assert.Equal(646.2m, read.Tables["Payment"].Rows[0]["amount"]);
 
+                Guid debtorRun = Books.PaymentRun(manager, TzPersonRole.Debtor, new DateTime(2026, 4, 6), 1, manager.Invoices.Single(i => i.ID == second));
                 Func<TzDataViewEnum, DataRow> listed = view => Books.Send(manager, TzCommand.GetPaymentList, Books.Table("DataView", new object[] { "dataViewEnumFID", typeof(int) }, new object[] { (int)view }))
                     .Tables["Payment"].Rows.Cast<DataRow>().Single();
                 Assert.Equal(215.4m, listed(TzDataViewEnum.DATAVIEW_PAYABLES_PAYMENT_RUNS)["Amount"]);
-                Assert.Equal(new DateTime(2026, 4, 1), listed(TzDataViewEnum.DATAVIEW_RECEIVABLES_MANUAL_PAYMENTS)["docDate"]);
+                DataRow run = listed(TzDataViewEnum.DATAVIEW_RECEIVABLES_PAYMENT_RUNS);
+                Assert.Equal((debtorRun, 107.7m), ((Guid)run["PaymentID"], (decimal)run["Amount"]));
+                Assert.Equal(TzCommandError.OK, manager.LoadManualPayments(true));
+                DataRow manual = listed(TzDataViewEnum.DATAVIEW_RECEIVABLES_MANUAL_PAYMENTS);
+                Assert.Equal((manager.ManualPayments.Single().ID, new DateTime(2026, 4, 1), 1077m), ((Guid)manual["PaymentID"], (DateTime)manual["docDate"], (decimal)manual["Amount"]));
             });
         }
     }
