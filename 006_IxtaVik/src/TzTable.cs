@@ -131,6 +131,8 @@ namespace IxtaVik
 		tsd_COA_TreeView = COATREEVIEW,
 		// The items of an account area, as DeleteAccArea deletes them.
 		COATreeViewLen = COATREEVIEW,
+		// The chart's items as the import of their states finds them (TzCOATreeViewStateManager).
+		TableCOATreeView = COATREEVIEW,
 		COATreeView = COATREEVIEW,
 		COATreeViewCounter,
 		TzCOATreeViewState,
@@ -450,8 +452,8 @@ namespace IxtaVik
 		Sums,
 		TableAccount,
 		TableBaseColumns,
-		TableCOATreeView,
-		TableOpenPostingDC,
+		// Numbered as before TableCOATreeView became a spelling of COATreeView.
+		TableOpenPostingDC = TableBaseColumns + 2,
 		TablePosting,
 		TableReportColumns,
 		TableStruct,

@@ -291,7 +291,7 @@ namespace JalraRex
                         dbManager.Table = TzTable.COATreeView;
 
                         dbManager.SelFlt |= TzCOATreeViewFilter.All;
-                        dbManager.Criteria.Add(TzCOATreeViewFilter.ID, TzSQLOperator.Equal, parentID);
+                        dbManager.Criteria.Add(TzCOATreeViewFilter.CoaFID, TzSQLOperator.Equal, parentID);
                         dbManager.Criteria.Add(TzCOATreeViewFrnFilter.CID, TzSQLOperator.Equal, TZ_CI.ClientID);
                         dbManager.Order.Add(TzCOATreeViewFilter.Sequence);
 
@@ -307,7 +307,7 @@ namespace JalraRex
                         {
                             // Tree rows of the parent are rewritten to belong to the new chart's
                             // placeholder ID before they are sorted and exported.
-                            row[TzCOATreeViewFilter.ID].Value = id;
+                            row[TzCOATreeViewFilter.CoaFID].Value = id;
                         }
 
                         bool hasAssignment = false;

@@ -13,15 +13,16 @@ namespace IxtaVik
 		COAView,
 		[TzField("COAViewFID", TzFieldType.Integer1m)]
 		COAViewFID,
-		[TzField("COAViewID", TzFieldType.Integer1m)]
+		// The state's view as the copy of a chart (SaveCoa) and the import read it: its view column.
+		[TzField("fkfCOAViewID", TzFieldType.Integer1m)]
 		COAViewID,
 		[TzField("fkfCOAViewID", TzFieldType.Integer1m)]
 		fkfCOAViewID,
 		ID_COATreeViewStateExpanded,
 		ID_COATreeViewStateID,
-		[TzField("ID_COATreeViewStateTVID", TzFieldType.Integer1m)]
+		[TzField("COATreeViewID", TzFieldType.Integer1m)]
 		ID_COATreeViewStateTVID,
-		[TzField("ID_COATreeViewStateViewID", TzFieldType.Integer1m)]
+		[TzField("fkfCOAViewID", TzFieldType.Integer1m)]
 		ID_COATreeViewStateViewID,
 		[TzField("IsCollapsed", TzFieldType.False)]
 		IsCollapsed,

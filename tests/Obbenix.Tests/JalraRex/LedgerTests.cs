@@ -602,10 +602,12 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// Charts, views and account areas: a second view of the chart (SaveCoaView; a chart gets its
+        /// Charts, views and account areas of WithChart's chart with its groups: a second view of the chart (SaveCoaView; a chart gets its
         /// first view "View" when it is saved) is deleted (DeleteCoaView), the last view is not; a
         /// second chart with an item is deleted with its own items only (DeleteCoa); the account
-        /// areas are listed (GetAccArea) and an area is deleted with its items (DeleteAccArea).
+        /// areas are listed (GetAccArea) and an area is deleted with its items (DeleteAccArea). A copy of Main (SaveCoa with
+        /// Main as ParentID, first by name: the tree GetCOATree answers) holds Main's groups and account items in their order
+        /// on the same accounts as items of its own; Main keeps its seven.
         /// </summary>
         [Fact]
         public void ChartsViewsAndAreasAreSavedAndDeleted()
@@ -648,7 +650,7 @@ namespace Obbenix.Tests.JalraRex
                 deleted[TzCOAFilter.ID].Value = second;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteCoa, deleted).Result);
                 Func<object[]> items = () => Column(Rows(clientDB, "SELECT Code FROM COATreeView ORDER BY Code"), "Code");
-                Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000" }, items());
+                Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000", "Balance", "Result" }, items());
                 Assert.Equal(new object[] { "Main" }, Column(Rows(clientDB, "SELECT Name FROM COA"), "Name"));
 
                 TzDataRow area = new TzDataRow(TzTable.AccountArea);
@@ -661,12 +663,23 @@ namespace Obbenix.Tests.JalraRex
                 area[TzAccountAreaFilter.Aac].Value = extra;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteAccArea, area).Result);
                 Assert.Equal(new object[] { "Balance", "Result" }, Column(Rows(clientDB, "SELECT Name FROM AccountArea ORDER BY Name"), "Name"));
-                Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000" }, items());
+                Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000", "Balance", "Result" }, items());
 
+                // GetCOATree answers the tree of the client's first chart (active first, then by name): Main, then its copy.
+                Func<int, string> tree = coa =>
+                {
+                    manager.ResetBalancesCache();
+                    Assert.Equal(TzCommandError.OK, manager.LoadCOATree());
+                    return string.Join(" ", manager.COAs.Single(c => c.ID == coa).Nodes.Select(n => n.Code + "(" + string.Join(",", n.Nodes.Select(i => i.Code + ":" + i.AccountFID)) + ")"));
+                };
+                string mainTree = string.Format("Result(3000:{3},4000:{4}) Balance(1000:{0},2000:{1},2200:{2})", accounts["1000"], accounts["2000"], accounts["2200"], accounts["3000"], accounts["4000"]);
+                Assert.Equal(mainTree, tree(main));
                 int copy = saveChart("Copy", main);
                 using (TzQuery reply = Send(manager, TzCommand.GetCoa))
                     Assert.Equal(new[] { main + " View", copy + " View" }, reply.DS.Tables["COAView"].Rows.Cast<DataRow>().Select(r => r["COAFID"] + " " + r["Name"]).OrderBy(v => v));
-            });
+                Assert.Equal(mainTree, tree(copy));
+                Assert.Equal(new object[] { 7, 7 }, new[] { main, copy }.Select(c => Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM COATreeView WHERE CoaFID = " + c)));
+            }, groups: true);
         }
 
         /// <summary>
