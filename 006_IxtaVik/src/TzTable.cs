@@ -31,6 +31,8 @@ namespace IxtaVik
 		tb_V0066 = Account,
 		tbAccount = Account,
 		CA_Account = Account,
+		// The currency's gain and loss accounts, as its import finds them (TzCurrencyManager).
+		tz_GLAccount = Account,
 		AccountTable = Account,
 		Kci_Account = Account,
 		Account = ACCOUNT,
@@ -488,8 +490,8 @@ namespace IxtaVik
 		tsd_AccountArea,
 		tsd_Coa,
 		tz_CtrlM,
-		tz_GLAccount,
-		TzSettingsDel,
+		// Numbered as before tz_GLAccount became a spelling of Account.
+		TzSettingsDel = tz_CtrlM + 2,
 		ceLocalUser,
 		User = UserAccount,
 		USERACCOUNT = UserAccount,

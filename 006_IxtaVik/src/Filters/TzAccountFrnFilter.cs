@@ -116,7 +116,10 @@ namespace IxtaVik
 		IsKeyAccount,
 		IsRevaluation,
 		JobRequired,
+		// The loss and gain accounts of the account's currency (the valuation's, GetValuationAccount) and their codes.
+		[TzReference("lossCurrencyAccountCode", TzAccountFrnFilter.lossCurrencyAccountFID, TzAccountFilter.Code)]
 		lossCurrencyAccountCode,
+		[TzReference("lossCurrencyAccountFID", TzAccountFilter.CurrencyFID, TzCurrencyFilter.tz_CurrencyLossGLAccountFID)]
 		lossCurrencyAccountFID,
 		Movement,
 		Name,
@@ -128,7 +131,9 @@ namespace IxtaVik
 		PosEntClientGuid,
 		PreciousMetalBalance,
 		PreciousMetalRemoteBalance,
+		[TzReference("profitCurrencyAccountCode", TzAccountFrnFilter.profitCurrencyAccountFID, TzAccountFilter.Code)]
 		profitCurrencyAccountCode,
+		[TzReference("profitCurrencyAccountFID", TzAccountFilter.CurrencyFID, TzCurrencyFilter.tz_CurrencyProfitGLAccountFID)]
 		profitCurrencyAccountFID,
 		[TzField("RestrictionFlag", TzFieldType.False)]
 		RestrictionFlag,

@@ -784,9 +784,10 @@ namespace Obbenix.Tests.JalraRex
         /// <summary>
         /// The foreign-currency valuation of a client made by NewClient as POST clients makes it (its key currency its CHF), with
         /// its chart made by NewAccount: Bank EUR 1025 (an asset in EUR at 0.946, marked to be valued) holding 2500.00 EUR booked at
-        /// 0.946 (2365.00) from Loan 2000 (CHF, marked too), and a rate of 0.92 from 31 December (CurrencyRateSave): GetValuationAccount
+        /// 0.946 (2365.00) from Loan 2000 (CHF, marked too), and a rate of 0.92 from 31 December (CurrencyRateSave), EUR saved with its
+        /// gain and loss accounts 6900 and 6950: GetValuationAccount
         /// at 31 December with the daily rates lists 1025 (not Loan, in the key currency) with its 2500 EUR, its value 2300 and the
-        /// difference -65; at the currency's rate nothing differs; GetValuationData, GetWrongValuationPostings and
+        /// difference -65, EUR's gain and loss accounts and the loss account for the difference; at the currency's rate nothing differs; GetValuationData, GetWrongValuationPostings and
         /// UpdateWrongValuationPostings of the booking answer.
         /// </summary>
         [Fact]
@@ -808,17 +809,20 @@ namespace Obbenix.Tests.JalraRex
                 area[TzAccountAreaFilter.Name].Value = "Balance";
                 area[TzAccountAreaFilter.BalanceOrNominal].Value = true;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveAccArea, area).Result);
+                Func<TzQuery, int> id = reply => { using (reply) { Assert.Equal(TzCommandError.OK, reply.Result); return Convert.ToInt32(reply.DS.Tables["Account"].Rows[0]["accountID"]); } };
+                int gain = id(NewAccount(manager, "6900", "Exchange gain", 3)), loss = id(NewAccount(manager, "6950", "Exchange loss", 4));
                 TzDataRow currency = new TzDataRow(TzTable.Currency);
                 currency[TzCurrencyFilter.Code].Value = "EUR";
                 currency[TzCurrencyFilter.Rate].Value = 0.946m;
                 currency[TzCurrencyFilter.Unit].Value = 1m;
+                currency[TzCurrencyFilter.tz_CurrencyProfitGLAccountFID].Value = gain;
+                currency[TzCurrencyFilter.tz_CurrencyLossGLAccountFID].Value = loss;
                 int eur = (int)send(TzCommand.CurrencySave, new[] { currency.ExportToDataTable() }).Tables["Currency"].Rows[0]["CurrencyID"];
                 TzDataRow rate = new TzDataRow(TzTable.CurrencyRate);
                 rate[TzCurrencyRateFilter.CurrencyFID].Value = eur;
                 rate[TzCurrencyRateFilter.DateFrom].Value = rate[TzCurrencyRateFilter.ModDate].Value = new DateTime(year, 12, 31);
                 rate[TzCurrencyRateFilter.Rate].Value = 0.92m;
                 send(TzCommand.CurrencyRateSave, new[] { rate.ExportToDataTable() });
-                Func<TzQuery, int> id = reply => { using (reply) { Assert.Equal(TzCommandError.OK, reply.Result); return Convert.ToInt32(reply.DS.Tables["Account"].Rows[0]["accountID"]); } };
                 Assert.Equal(TzCommandError.OK, manager.LoadCurrencies());
                 int chf = manager.Currencies.Single(c => c.IsoCode == "CHF").ID;
                 Assert.Equal(chf, Receivables.Books.Scalar(clientDB, "SELECT IsDefaultCurrencyFID FROM IsDefault WHERE ClientFID = " + manager.Client.ID));
@@ -829,8 +833,9 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, manager.SaveTransaction(booking));
 
                 Func<bool, string[]> valued = daily => send(TzCommand.GetValuationAccount, new[] { Input("ValuationInfo", "valuationDate", new DateTime(year, 12, 31), "useDailyRates", daily) })
-                    .Tables["ValuationAccount"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##} {2:0.##} {3:0.##}", r["accountID"], r["balanceFC"], r["calBalance"], r["difference"])).ToArray();
-                Assert.Equal(new[] { bank + " 2500 2300 -65" }, valued(true));
+                    .Tables["ValuationAccount"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##} {2:0.##} {3:0.##} {4}:{5} {6}:{7} {8:0}:{9}", r["accountID"], r["balanceFC"], r["calBalance"], r["difference"],
+                        r["profitCurrencyAccountFID"], r["profitCurrencyAccountCode"], r["lossCurrencyAccountFID"], r["lossCurrencyAccountCode"], r["currencyAccountFID"], r["currencyAccountCode"])).ToArray();
+                Assert.Equal(new[] { string.Format("{0} 2500 2300 -65 {1}:6900 {2}:6950 {2}:6950", bank, gain, loss) }, valued(true));
                 Assert.Empty(valued(false));
                 send(TzCommand.GetValuationData, new DataTable[0]);
                 send(TzCommand.GetWrongValuationPostings, new DataTable[0]);
