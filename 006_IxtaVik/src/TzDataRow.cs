@@ -183,6 +183,12 @@ namespace IxtaVik
 
 		public DataRow Row { get { return m_row; } }
 
+		/// <summary>The row stands for another DataRow (a copy of its own) from now on.</summary>
+		internal void Attach(DataRow row)
+		{
+			m_row = row;
+		}
+
 		public static implicit operator DataRow(TzDataRow row)
 		{
 			return row == null ? null : row.m_row;

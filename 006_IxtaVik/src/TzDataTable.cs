@@ -15,7 +15,7 @@ namespace IxtaVik
 	public class TzDataTable
 	{
 		private readonly DataTable m_table;
-		private readonly List<TzDataRow> m_rows = new List<TzDataRow>();
+		private readonly TzDataRowList m_rows = new TzDataRowList();
 		private readonly Dictionary<TzDataRow, DataRow> m_imported = new Dictionary<TzDataRow, DataRow>();
 		private TzTableInfo m_tableInfo;
 
@@ -78,7 +78,7 @@ namespace IxtaVik
 			return new TzDataTable(table);
 		}
 
-		public List<TzDataRow> Rows { get { return m_rows; } }
+		public TzDataRowList Rows { get { return m_rows; } }
 
 		/// <summary>The DataTable that holds the rows.</summary>
 		public static implicit operator DataTable(TzDataTable table)
@@ -301,6 +301,33 @@ namespace IxtaVik
 				ExportToDataSet(ds);
 			else
 				ds.Tables[m_table.TableName].Merge(Synced, false, MissingSchemaAction.Add);
+		}
+	}
+
+	/// <summary>
+	/// The rows of a TzDataTable. A row of another DataTable added to them (Rows.Add) stands for that row; when
+	/// that table is cleared (an import's table refilled from its rows), the row keeps its values in a copy.
+	/// </summary>
+	public class TzDataRowList : List<TzDataRow>
+	{
+		private readonly HashSet<DataTable> watched = new HashSet<DataTable>();
+
+		public new void Add(TzDataRow row)
+		{
+			base.Add(row);
+			DataTable source = row.Row.Table;
+			if (source != null && row.Row.RowState != DataRowState.Detached && watched.Add(source))
+				source.TableClearing += (sender, e) => Keep(source);
+		}
+
+		private void Keep(DataTable source)
+		{
+			DataTable copy = source.Clone();
+			foreach (TzDataRow row in this.Where(r => r.Row.Table == source && r.Row.RowState != DataRowState.Detached && r.Row.RowState != DataRowState.Deleted))
+			{
+				copy.ImportRow(row.Row);
+				row.Attach(copy.Rows[copy.Rows.Count - 1]);
+			}
 		}
 	}
 }

@@ -18,7 +18,9 @@ namespace IxtaVik
 		// The item's value (GetFRFormula): a formula's, or the total of a group's items.
 		[TzField("Result", TzFieldType.Decimal0)]
 		Result,
+		// A group shown as a separator, kept in its FRGroupItem row (false without one).
 		[TzField("Separator", TzFieldType.False)]
+		[TzReference("Separator", "CAST(IsNull((SELECT TOP 1 g.[Separator] FROM [FRGroupItem] g WHERE g.[TreeViewPKey] = <?>), 0) AS bit)", TzFRTreeViewFilter.FRTreeViewID, TzFRTreeViewFilter.FRTreeViewID)]
 		Separator,
 		[TzField("ValF", TzFieldType.Decimal0)]
 		ValF

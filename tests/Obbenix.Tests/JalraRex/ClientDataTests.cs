@@ -570,14 +570,14 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// A copy of the chosen client (CloneClient) with its stored report and its receivables and
+        /// A copy of the chosen client (CloneClient) with its stored report, a financial report tree KPI with a separator group and its receivables and
         /// payables (Books.Ledger), in a database that holds a second client with its
         /// own chart (NewClient): named after it with the copy's suffix, listed for the user, with
         /// its fiscal year (the user's row of it on its number range), its chart's accounts, the report, the six transactions,
         /// and the party's pay methods on the copy's own party; chosen with its fiscal
         /// year (the session's switch to the copy stops at the licence check, which the copy
         /// leaves in force), its invoices open and paid, its payments, payment order, bank account and
-        /// postings its own (Books.AssertLedger). The original deleted (DeleteClient), the copy's open
+        /// postings its own (Books.AssertLedger), its tree's group a separator. The original deleted (DeleteClient), the copy's open
         /// invoice is collected by a payment run and its direct-debit order (pain.008) from the debtor's bank.
         /// </summary>
         [Fact]
@@ -589,6 +589,11 @@ namespace Obbenix.Tests.JalraRex
                 Receivables.Books.Ledger(manager, clientDB, 2026);
                 ReportTests.Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Liquidity', @p1)", Guid.NewGuid(), (int)TzReportType.LiquidityPlaning);
                 Receivables.Books.MakeClient(manager, clientDB, clientDB);
+                TzDataRow kpi = new TzDataRow(TzTable.FRTree);
+                kpi[TzFRTreeFilter.Name].Value = "KPI";
+                kpi[TzFRTreeFilter.TreeType].Value = (int)TzFRTreeType.FormulaTree;
+                Assert.Equal(TzCommandError.OK, LedgerTests.Send(manager, TzCommand.SaveFRTree, kpi).Result);
+                LedgerTests.SaveFRItem(manager, LedgerTests.FRTreeID(manager, "KPI"), "Line", -1, 0, "", true);
 
                 DataSet answer;
                 Guid original = manager.Client.GUID;
@@ -603,6 +608,7 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(2, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM PayMethod m JOIN Party p ON p.PartyID = m.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Assert.Equal("chosen", Receivables.Books.Scalar(clientDB, "SELECT a.Login FROM UserFiscalYear u JOIN UserAccount a ON a.UserID = u.UserFID JOIN FiscalYear f ON f.FiscalYearID = u.FiscalYearID AND f.DefaultDocumentNumberFID = u.DocumentNumberFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Receivables.Books.AssertLedger(server, manager, clientDB, "Demo_copy");
+                Assert.Equal(new[] { "Line:True" }, LedgerTests.FRTreeView(manager, LedgerTests.FRTreeID(manager, "KPI")).Rows.Cast<DataRow>().Select(r => r["ShortName"] + ":" + r["Separator"]));
 
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteClient, out answer, Row("Client", "GUID", original, "removeDMS", false)));
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));

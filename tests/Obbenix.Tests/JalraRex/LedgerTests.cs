@@ -394,7 +394,7 @@ namespace Obbenix.Tests.JalraRex
         /// The financial report trees of a client with Cash 5700 (Loan 5000 and Sales 1000 in, Rent
         /// 300 out): two trees saved (SaveFRTree) are listed (GetFRTree); a group with two formula
         /// items under it (SaveFRTreeViewItem) keeps them under it with their formulas, the tree is
-        /// answered (GetFRTreeView), and the group's value (GetFRFormula) is its items' total,
+        /// answered (GetFRTreeView) with a group saved as a separator (its group item's Separator) one, and the group's value (GetFRFormula) is its items' total,
         /// Cash + Sales - Rent = 6400; an item is answered with its formula.
         /// </summary>
         [Fact]
@@ -419,41 +419,15 @@ namespace Obbenix.Tests.JalraRex
                     using (TzQuery reply = Send(manager, TzCommand.SaveFRTree, tree))
                         Assert.Equal(TzCommandError.OK, reply.Result);
                 }
-                int treeID;
+                int treeID = FRTreeID(manager, "Key figures");
                 using (TzQuery reply = Send(manager, TzCommand.GetFRTree))
-                {
-                    Assert.Equal(TzCommandError.OK, reply.Result);
                     Assert.Equal(new object[] { "Key figures", "Ratios" }, reply.DS.Tables["FRTree"].Rows.Cast<DataRow>().Select(r => r["Name"]).ToArray());
-                    treeID = Convert.ToInt32(reply.DS.Tables["FRTree"].Rows[0]["ID"]);
-                }
-                Func<string, int, int, string, DataTable> save = (name, parent, view, formula) =>
-                {
-                    TzDataRow item = new TzDataRow(TzTable.FRTreeView);
-                    item[TzFRTreeViewFilter.FRTreeFID].Value = treeID;
-                    item[TzFRTreeViewFilter.ParentItemFID].Value = parent;
-                    item[TzFRTreeViewFilter.ShortName].Value = name;
-                    item[TzFRTreeViewFilter.View].Value = view;
-                    TzDataRow formulaRow = new TzDataRow(TzTable.FRFormulaItem);
-                    formulaRow[TzFRFormulaItemFilter.Formula].Value = formula;
-                    using (TzQuery reply = Send(manager, TzCommand.SaveFRTreeViewItem, item, formulaRow))
-                    {
-                        Assert.Equal(TzCommandError.OK, reply.Result);
-                        return reply.DS.Tables["FRTreeView"].Copy();
-                    }
-                };
-                int group = Convert.ToInt32(save("Total", -1, 0, "").Rows[0]["FRTreeViewID"]);
-                save("Cash and sales", group, 1, "balance(\"1000\") + balance(\"3000\")");
-                int rent = Convert.ToInt32(save("Rent", group, 1, "-balance(\"4000\")").Select("ShortName = 'Rent'")[0]["FRTreeViewID"]);
-                using (TzQuery query = new TzQuery(TzCommand.GetFRTreeView))
-                {
-                    query.DS.Tables.Add(Input("FRTreeView", "FRTreeFID", treeID));
-                    using (TzQuery reply = manager.ProcessQuery(query, false))
-                    {
-                        Assert.Equal(TzCommandError.OK, reply.Result);
-                        Assert.Equal(new[] { "Total:-1:", "Cash and sales:" + group + ":balance(\"1000\") + balance(\"3000\")", "Rent:" + group + ":-balance(\"4000\")" },
-                            reply.DS.Tables["FRTreeView"].Rows.Cast<DataRow>().Select(r => r["ShortName"] + ":" + r["ParentItemFID"] + ":" + r["Formula"]).ToArray());
-                    }
-                }
+                int group = Convert.ToInt32(SaveFRItem(manager, treeID, "Total", -1, 0, "").Rows[0]["FRTreeViewID"]);
+                SaveFRItem(manager, treeID, "Cash and sales", group, 1, "balance(\"1000\") + balance(\"3000\")");
+                int rent = Convert.ToInt32(SaveFRItem(manager, treeID, "Rent", group, 1, "-balance(\"4000\")").Select("ShortName = 'Rent'")[0]["FRTreeViewID"]);
+                SaveFRItem(manager, treeID, "Line", -1, 0, "", true);
+                Assert.Equal(new[] { "Total:-1::False", "Cash and sales:" + group + ":balance(\"1000\") + balance(\"3000\"):False", "Rent:" + group + ":-balance(\"4000\"):False", "Line:-1::True" },
+                    FRTreeView(manager, treeID).Rows.Cast<DataRow>().Select(r => r["ShortName"] + ":" + r["ParentItemFID"] + ":" + r["Formula"] + ":" + r["Separator"]).ToArray());
                 foreach (var item in new[] { Tuple.Create(group, ""), Tuple.Create(rent, "-balance(\"4000\")") })
                     using (TzQuery query = new TzQuery(TzCommand.GetFRFormula))
                     {
@@ -467,6 +441,52 @@ namespace Obbenix.Tests.JalraRex
                         }
                     }
             });
+        }
+
+        /// <summary>The ID of the client's financial report tree of that name (GetFRTree).</summary>
+        internal static int FRTreeID(PelvaTor.TzClientManager manager, string name)
+        {
+            using (TzQuery reply = Send(manager, TzCommand.GetFRTree))
+            {
+                Assert.Equal(TzCommandError.OK, reply.Result);
+                return Convert.ToInt32(reply.DS.Tables["FRTree"].Rows.Cast<DataRow>().Single(r => (string)r["Name"] == name)["ID"]);
+            }
+        }
+
+        /// <summary>
+        /// An item of the tree saved (SaveFRTreeViewItem) under its parent (-1: a root) with its formula; a group (view 0) marked
+        /// as a separator with its group item. The tree's items as the answer gives them.
+        /// </summary>
+        internal static DataTable SaveFRItem(PelvaTor.TzClientManager manager, int treeID, string name, int parent, int view, string formula, bool separator = false)
+        {
+            TzDataRow item = new TzDataRow(TzTable.FRTreeView);
+            item[TzFRTreeViewFilter.FRTreeFID].Value = treeID;
+            item[TzFRTreeViewFilter.ParentItemFID].Value = parent;
+            item[TzFRTreeViewFilter.ShortName].Value = name;
+            item[TzFRTreeViewFilter.View].Value = view;
+            TzDataRow formulaRow = new TzDataRow(TzTable.FRFormulaItem);
+            formulaRow[TzFRFormulaItemFilter.Formula].Value = formula;
+            TzDataRow groupRow = new TzDataRow(TzTable.FRGroupItem);
+            groupRow[TzFRGroupItemFilter.Separator].Value = separator;
+            using (TzQuery reply = separator ? Send(manager, TzCommand.SaveFRTreeViewItem, item, formulaRow, groupRow) : Send(manager, TzCommand.SaveFRTreeViewItem, item, formulaRow))
+            {
+                Assert.Equal(TzCommandError.OK, reply.Result);
+                return reply.DS.Tables["FRTreeView"].Copy();
+            }
+        }
+
+        /// <summary>The items of a financial report tree (GetFRTreeView).</summary>
+        internal static DataTable FRTreeView(PelvaTor.TzClientManager manager, int treeID)
+        {
+            using (TzQuery query = new TzQuery(TzCommand.GetFRTreeView))
+            {
+                query.DS.Tables.Add(Input("FRTreeView", "FRTreeFID", treeID));
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                {
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                    return reply.DS.Tables["FRTreeView"].Copy();
+                }
+            }
         }
 
         /// <summary>

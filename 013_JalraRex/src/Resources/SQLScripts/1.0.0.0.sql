@@ -1044,9 +1044,8 @@ GO
 IF OBJECT_ID(N'FRGroupItem') IS NULL
 CREATE TABLE [FRGroupItem] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
-	[Separator] NVARCHAR(255) NULL,
-	[TreeViewPKey] NVARCHAR(255) NULL,
-	[tz_FKTreeView] INT NULL
+	[Separator] BIT NOT NULL DEFAULT 0,
+	[TreeViewPKey] INT NULL
 )
 GO
 
