@@ -479,6 +479,8 @@ namespace IxtaVik
 		// Bank connection and encryption settings (BankConnectionSettings, EncryptionSettings).
 		[TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Select)] GetBankConnectionSettings, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Update, true, true)] SaveBankConnectionSettings, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Delete, true, true)] DeleteBankConnectionSettings,
 		[TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Select)] EncryptionSettingsGetHash, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Update, true, true)] EncryptionSettingsSaveHash, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Select)] GetSettingsTables, [TzCommand(TzAccessArea.ZAHLUNGSAUFTRAEGE, TzAccessMethod.Update, true, true)] SaveSettingsTables,
+		// A party's invoices (OnPartyCommon.GetPartyInvoices), added last so that no other command's number moves.
+		[TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)] GetPartyInvoices,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Select, false)]
 		CreateCompanyLicenses = 6507,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Delete, false, true)]

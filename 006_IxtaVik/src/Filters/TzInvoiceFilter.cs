@@ -79,6 +79,8 @@ namespace IxtaVik
 		Creator,
 		[TzField("CreatorFID", TzFieldType.Integer1m)]
 		CreatorFID,
+		// A party's invoices (GetPartyInvoices, GetPartyDetail) read the invoice's amount as CreditLC, DebitLC and DebitFC, its number as InvoiceNo.
+		[TzField("TotalAmount", TzFieldType.Decimal0)]
 		CreditLC,
 		[TzField("CreditorFID", TzFieldType.Integer1m)]
 		CreditorFID,
@@ -90,7 +92,9 @@ namespace IxtaVik
 		Date,
 		[TzField("DateUntil", TzFieldType.Date)]
 		DateUntil,
+		[TzField("TotalAmountFC", TzFieldType.Decimal0)]
 		DebitFC,
+		[TzField("TotalAmount", TzFieldType.Decimal0)]
 		DebitLC,
 		DebitorPersonReference,
 		[TzField("DebtorFID", TzFieldType.Integer1m)]
@@ -142,6 +146,7 @@ namespace IxtaVik
 		DocumentDate = InvoiceDate,
 		[TzField("InvoiceDirection", TzFieldType.Integer0)]
 		InvoiceDirection,
+		[TzField("InvoiceNum", TzFieldType.Integer0)]
 		InvoiceNo,
 		[TzField("InvoiceNum", TzFieldType.Integer0)]
 		InvoiceNum,
@@ -278,7 +283,10 @@ namespace IxtaVik
 		[TzField("ValueInForeignCurrency", TzFieldType.Decimal0)]
 		ValueInForeignCurrency,
 		valueOfSettlementValuta,
+		// The VAT of the invoice's booking (its transaction's postings).
+		[TzField("VATFC", TzFieldType.Decimal0), TzReference("VATFC", "CAST(IsNull((SELECT SUM(p.[VATFCAmount]) FROM [Posting] p WHERE p.[TransactionFID] = <?>), 0) AS decimal(19,4))", TzInvoiceFilter.InvoiceID, TzInvoiceFilter.InvoiceID)]
 		VATFC,
+		[TzField("VATLC", TzFieldType.Decimal0), TzReference("VATLC", "CAST(IsNull((SELECT SUM(p.[VATAmount]) FROM [Posting] p WHERE p.[TransactionFID] = <?>), 0) AS decimal(19,4))", TzInvoiceFilter.InvoiceID, TzInvoiceFilter.InvoiceID)]
 		VATLC,
 		// The invoice calculator leaves out a replaced (deleted) invoice by this name.
 		Versioned = IsDeleted

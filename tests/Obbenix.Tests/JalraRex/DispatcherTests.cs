@@ -80,7 +80,7 @@ namespace Obbenix.Tests.JalraRex
                 { "OnInvoice", "bllGetInvoiceList bllGetInvoicesForCustomExport bllGetPaymentInvoiceList GetCourseOfBusiness GetLastPayment SelectRecalculationInvoices RecalculateInvoiceAmounts"
                     + " SelectDuplicateRecalculationInvoices RecalculateDuplicateInvoiceAmounts" },
                 { "OnParty", "bllGetCities bllGetPartyPayslips SelectPartyInfo" },
-                { "OnPartyCommon", "bllGetParties bllGetExtParties GetPartyDetail CopyPartyFreeNumbers" },
+                { "OnPartyCommon", "bllGetParties bllGetExtParties GetPartyDetail GetPartyInvoices CopyPartyFreeNumbers" },
                 { "OnPartyProduct", "bllGetList bllSave bllDelete" },
                 { "OnDefaultText", "bllGet bllSave" },
                 { "OnAutoText", "GetList Save Delete CopyTo" },

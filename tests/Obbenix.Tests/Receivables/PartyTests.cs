@@ -55,7 +55,8 @@ namespace Obbenix.Tests.Receivables
         /// (PartyProductGetList) and deleted (PartyProductDelete); the parties' list (GetParties, its default view) gives
         /// Muster AG as debtor and creditor, the parties for a creditor invoice (GetExtParties) and the party's information
         /// (SelectPartyInfo) its address; its figures of the year (GetPartyDetail) as debtor give its 2 invoices, 1615.50 and the open
-        /// 538.50, as creditor 1 invoice, 215.40 and 0 (paid); its pay slips (GetPartyPayslips) its creditor's pay method alone.
+        /// 538.50, as creditor 1 invoice, 215.40 and 0 (paid); its invoices (GetPartyInvoices, open or not) their numbers, amounts,
+        /// VAT and balances; its pay slips (GetPartyPayslips) its creditor's pay method alone.
         /// Parties for an invoice without settings are refused (ParamIn).
         /// </summary>
         [Fact]
@@ -89,6 +90,10 @@ namespace Obbenix.Tests.Receivables
                     new object[] { party, (int)role })).Tables["PartyTurnover"].Rows.Cast<DataRow>().SelectMany(r => new[] { r["invoiceCountCY"], r["turnoverCY"], r["currentBalance"] }));
                 Assert.Equal("2 1615.5000 538.5000", figures(TzPersonRole.Debtor));
                 Assert.Equal("1 215.4000 0", figures(TzPersonRole.Creditor));
+                Func<TzPersonRole, string> invoices = role => string.Join(" ", Books.Send(manager, TzCommand.GetPartyInvoices, Books.Table("Party", new object[] { "partyID", typeof(int), "personRoleFID", typeof(int), "isOpen", typeof(bool) },
+                    new object[] { party, (int)role, false })).Tables["Invoice"].Rows.Cast<DataRow>().OrderBy(r => r["InvoiceNum"]).Select(r => string.Format("{0}:{1:0.00}/{2:0.00}/{3:0.00}/{4:0.00}", r["InvoiceNum"], r["TotalAmount"], r["TotalAmountFC"], r["VATLC"], r["balance"])));
+                Assert.Equal("1:1077.00/1077.00/77.00/0.00 2:538.50/538.50/38.50/538.50", invoices(TzPersonRole.Debtor));
+                Assert.Equal("1:215.40/215.40/15.40/0.00", invoices(TzPersonRole.Creditor));
                 Assert.Single(Books.Send(manager, TzCommand.GetPartyPayslips, byParty()).Tables["PayMethod"].Rows);
                 using (var query = new TzQuery(TzCommand.GetExtParties))
                 using (TzQuery reply = manager.ProcessQuery(query, false))

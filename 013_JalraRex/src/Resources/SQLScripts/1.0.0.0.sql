@@ -1167,14 +1167,11 @@ CREATE TABLE [Invoice] (
 	[Creator] NVARCHAR(255) NULL,
 	[CreatorFID] INT NULL,
 	[CreditDebitCode] NVARCHAR(255) NULL,
-	[CreditLC] NVARCHAR(255) NULL,
 	[CreditorFID] INT NULL,
 	[CurrencyFID] INT NULL,
 	[CustomerPaydate] DATETIME NULL,
 	[Date] DATETIME NULL,
 	[DateUntil] DATETIME NULL,
-	[DebitFC] NVARCHAR(255) NULL,
-	[DebitLC] NVARCHAR(255) NULL,
 	[DebitorPersonReference] NVARCHAR(255) NULL,
 	[DebtorFID] INT NULL,
 	[DeletedFlag] BIT NOT NULL DEFAULT 0,
@@ -1201,7 +1198,6 @@ CREATE TABLE [Invoice] (
 	[InvoiceDirection] INT NULL,
 	[InvoiceFreeNum] NVARCHAR(255) NULL,
 	[InvoiceFreeNumber] NVARCHAR(255) NULL,
-	[InvoiceNo] NVARCHAR(255) NULL,
 	[InvoiceNum] INT NULL,
 	[InvoiceNumber] INT NULL,
 	[InvoiceText] NVARCHAR(255) NULL,
@@ -1258,9 +1254,7 @@ CREATE TABLE [Invoice] (
 	[valueDate] DATETIME NULL,
 	[ValueInConvertedCurrency] DECIMAL(19,4) NULL,
 	[ValueInForeignCurrency] DECIMAL(19,4) NULL,
-	[valueOfSettlementValuta] NVARCHAR(255) NULL,
-	[VATFC] NVARCHAR(255) NULL,
-	[VATLC] NVARCHAR(255) NULL
+	[valueOfSettlementValuta] NVARCHAR(255) NULL
 )
 GO
 
