@@ -31,6 +31,8 @@ namespace IxtaVik
 		tb_V0066 = Account,
 		tbAccount = Account,
 		CA_Account = Account,
+		// The currency's gain and loss accounts, as its import finds them (TzCurrencyManager).
+		tz_GLAccount = Account,
 		AccountTable = Account,
 		Kci_Account = Account,
 		Account = ACCOUNT,
@@ -131,6 +133,8 @@ namespace IxtaVik
 		tsd_COA_TreeView = COATREEVIEW,
 		// The items of an account area, as DeleteAccArea deletes them.
 		COATreeViewLen = COATREEVIEW,
+		// The chart's items as the import of their states finds them (TzCOATreeViewStateManager).
+		TableCOATreeView = COATREEVIEW,
 		COATreeView = COATREEVIEW,
 		COATreeViewCounter,
 		TzCOATreeViewState,
@@ -450,8 +454,8 @@ namespace IxtaVik
 		Sums,
 		TableAccount,
 		TableBaseColumns,
-		TableCOATreeView,
-		TableOpenPostingDC,
+		// Numbered as before TableCOATreeView became a spelling of COATreeView.
+		TableOpenPostingDC = TableBaseColumns + 2,
 		TablePosting,
 		TableReportColumns,
 		TableStruct,
@@ -486,8 +490,8 @@ namespace IxtaVik
 		tsd_AccountArea,
 		tsd_Coa,
 		tz_CtrlM,
-		tz_GLAccount,
-		TzSettingsDel,
+		// Numbered as before tz_GLAccount became a spelling of Account.
+		TzSettingsDel = tz_CtrlM + 2,
 		ceLocalUser,
 		User = UserAccount,
 		USERACCOUNT = UserAccount,

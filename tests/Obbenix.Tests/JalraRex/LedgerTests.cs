@@ -394,7 +394,7 @@ namespace Obbenix.Tests.JalraRex
         /// The financial report trees of a client with Cash 5700 (Loan 5000 and Sales 1000 in, Rent
         /// 300 out): two trees saved (SaveFRTree) are listed (GetFRTree); a group with two formula
         /// items under it (SaveFRTreeViewItem) keeps them under it with their formulas, the tree is
-        /// answered (GetFRTreeView), and the group's value (GetFRFormula) is its items' total,
+        /// answered (GetFRTreeView) with a group saved as a separator (its group item's Separator) one, and the group's value (GetFRFormula) is its items' total,
         /// Cash + Sales - Rent = 6400; an item is answered with its formula.
         /// </summary>
         [Fact]
@@ -419,41 +419,15 @@ namespace Obbenix.Tests.JalraRex
                     using (TzQuery reply = Send(manager, TzCommand.SaveFRTree, tree))
                         Assert.Equal(TzCommandError.OK, reply.Result);
                 }
-                int treeID;
+                int treeID = FRTreeID(manager, "Key figures");
                 using (TzQuery reply = Send(manager, TzCommand.GetFRTree))
-                {
-                    Assert.Equal(TzCommandError.OK, reply.Result);
                     Assert.Equal(new object[] { "Key figures", "Ratios" }, reply.DS.Tables["FRTree"].Rows.Cast<DataRow>().Select(r => r["Name"]).ToArray());
-                    treeID = Convert.ToInt32(reply.DS.Tables["FRTree"].Rows[0]["ID"]);
-                }
-                Func<string, int, int, string, DataTable> save = (name, parent, view, formula) =>
-                {
-                    TzDataRow item = new TzDataRow(TzTable.FRTreeView);
-                    item[TzFRTreeViewFilter.FRTreeFID].Value = treeID;
-                    item[TzFRTreeViewFilter.ParentItemFID].Value = parent;
-                    item[TzFRTreeViewFilter.ShortName].Value = name;
-                    item[TzFRTreeViewFilter.View].Value = view;
-                    TzDataRow formulaRow = new TzDataRow(TzTable.FRFormulaItem);
-                    formulaRow[TzFRFormulaItemFilter.Formula].Value = formula;
-                    using (TzQuery reply = Send(manager, TzCommand.SaveFRTreeViewItem, item, formulaRow))
-                    {
-                        Assert.Equal(TzCommandError.OK, reply.Result);
-                        return reply.DS.Tables["FRTreeView"].Copy();
-                    }
-                };
-                int group = Convert.ToInt32(save("Total", -1, 0, "").Rows[0]["FRTreeViewID"]);
-                save("Cash and sales", group, 1, "balance(\"1000\") + balance(\"3000\")");
-                int rent = Convert.ToInt32(save("Rent", group, 1, "-balance(\"4000\")").Select("ShortName = 'Rent'")[0]["FRTreeViewID"]);
-                using (TzQuery query = new TzQuery(TzCommand.GetFRTreeView))
-                {
-                    query.DS.Tables.Add(Input("FRTreeView", "FRTreeFID", treeID));
-                    using (TzQuery reply = manager.ProcessQuery(query, false))
-                    {
-                        Assert.Equal(TzCommandError.OK, reply.Result);
-                        Assert.Equal(new[] { "Total:-1:", "Cash and sales:" + group + ":balance(\"1000\") + balance(\"3000\")", "Rent:" + group + ":-balance(\"4000\")" },
-                            reply.DS.Tables["FRTreeView"].Rows.Cast<DataRow>().Select(r => r["ShortName"] + ":" + r["ParentItemFID"] + ":" + r["Formula"]).ToArray());
-                    }
-                }
+                int group = Convert.ToInt32(SaveFRItem(manager, treeID, "Total", -1, 0, "").Rows[0]["FRTreeViewID"]);
+                SaveFRItem(manager, treeID, "Cash and sales", group, 1, "balance(\"1000\") + balance(\"3000\")");
+                int rent = Convert.ToInt32(SaveFRItem(manager, treeID, "Rent", group, 1, "-balance(\"4000\")").Select("ShortName = 'Rent'")[0]["FRTreeViewID"]);
+                SaveFRItem(manager, treeID, "Line", -1, 0, "", true);
+                Assert.Equal(new[] { "Total:-1::False", "Cash and sales:" + group + ":balance(\"1000\") + balance(\"3000\"):False", "Rent:" + group + ":-balance(\"4000\"):False", "Line:-1::True" },
+                    FRTreeView(manager, treeID).Rows.Cast<DataRow>().Select(r => r["ShortName"] + ":" + r["ParentItemFID"] + ":" + r["Formula"] + ":" + r["Separator"]).ToArray());
                 foreach (var item in new[] { Tuple.Create(group, ""), Tuple.Create(rent, "-balance(\"4000\")") })
                     using (TzQuery query = new TzQuery(TzCommand.GetFRFormula))
                     {
@@ -467,6 +441,52 @@ namespace Obbenix.Tests.JalraRex
                         }
                     }
             });
+        }
+
+        /// <summary>The ID of the client's financial report tree of that name (GetFRTree).</summary>
+        internal static int FRTreeID(PelvaTor.TzClientManager manager, string name)
+        {
+            using (TzQuery reply = Send(manager, TzCommand.GetFRTree))
+            {
+                Assert.Equal(TzCommandError.OK, reply.Result);
+                return Convert.ToInt32(reply.DS.Tables["FRTree"].Rows.Cast<DataRow>().Single(r => (string)r["Name"] == name)["ID"]);
+            }
+        }
+
+        /// <summary>
+        /// An item of the tree saved (SaveFRTreeViewItem) under its parent (-1: a root) with its formula; a group (view 0) marked
+        /// as a separator with its group item. The tree's items as the answer gives them.
+        /// </summary>
+        internal static DataTable SaveFRItem(PelvaTor.TzClientManager manager, int treeID, string name, int parent, int view, string formula, bool separator = false)
+        {
+            TzDataRow item = new TzDataRow(TzTable.FRTreeView);
+            item[TzFRTreeViewFilter.FRTreeFID].Value = treeID;
+            item[TzFRTreeViewFilter.ParentItemFID].Value = parent;
+            item[TzFRTreeViewFilter.ShortName].Value = name;
+            item[TzFRTreeViewFilter.View].Value = view;
+            TzDataRow formulaRow = new TzDataRow(TzTable.FRFormulaItem);
+            formulaRow[TzFRFormulaItemFilter.Formula].Value = formula;
+            TzDataRow groupRow = new TzDataRow(TzTable.FRGroupItem);
+            groupRow[TzFRGroupItemFilter.Separator].Value = separator;
+            using (TzQuery reply = separator ? Send(manager, TzCommand.SaveFRTreeViewItem, item, formulaRow, groupRow) : Send(manager, TzCommand.SaveFRTreeViewItem, item, formulaRow))
+            {
+                Assert.Equal(TzCommandError.OK, reply.Result);
+                return reply.DS.Tables["FRTreeView"].Copy();
+            }
+        }
+
+        /// <summary>The items of a financial report tree (GetFRTreeView).</summary>
+        internal static DataTable FRTreeView(PelvaTor.TzClientManager manager, int treeID)
+        {
+            using (TzQuery query = new TzQuery(TzCommand.GetFRTreeView))
+            {
+                query.DS.Tables.Add(Input("FRTreeView", "FRTreeFID", treeID));
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                {
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                    return reply.DS.Tables["FRTreeView"].Copy();
+                }
+            }
         }
 
         /// <summary>
@@ -602,10 +622,12 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// Charts, views and account areas: a second view of the chart (SaveCoaView; a chart gets its
+        /// Charts, views and account areas of WithChart's chart with its groups: a second view of the chart (SaveCoaView; a chart gets its
         /// first view "View" when it is saved) is deleted (DeleteCoaView), the last view is not; a
         /// second chart with an item is deleted with its own items only (DeleteCoa); the account
-        /// areas are listed (GetAccArea) and an area is deleted with its items (DeleteAccArea).
+        /// areas are listed (GetAccArea) and an area is deleted with its items (DeleteAccArea). A copy of Main (SaveCoa with
+        /// Main as ParentID, first by name: the tree GetCOATree answers) holds Main's groups and account items in their order
+        /// on the same accounts as items of its own; Main keeps its seven.
         /// </summary>
         [Fact]
         public void ChartsViewsAndAreasAreSavedAndDeleted()
@@ -648,7 +670,7 @@ namespace Obbenix.Tests.JalraRex
                 deleted[TzCOAFilter.ID].Value = second;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteCoa, deleted).Result);
                 Func<object[]> items = () => Column(Rows(clientDB, "SELECT Code FROM COATreeView ORDER BY Code"), "Code");
-                Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000" }, items());
+                Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000", "Balance", "Result" }, items());
                 Assert.Equal(new object[] { "Main" }, Column(Rows(clientDB, "SELECT Name FROM COA"), "Name"));
 
                 TzDataRow area = new TzDataRow(TzTable.AccountArea);
@@ -661,12 +683,23 @@ namespace Obbenix.Tests.JalraRex
                 area[TzAccountAreaFilter.Aac].Value = extra;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteAccArea, area).Result);
                 Assert.Equal(new object[] { "Balance", "Result" }, Column(Rows(clientDB, "SELECT Name FROM AccountArea ORDER BY Name"), "Name"));
-                Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000" }, items());
+                Assert.Equal(new object[] { "1000", "2000", "2200", "3000", "4000", "Balance", "Result" }, items());
 
+                // GetCOATree answers the tree of the client's first chart (active first, then by name): Main, then its copy.
+                Func<int, string> tree = coa =>
+                {
+                    manager.ResetBalancesCache();
+                    Assert.Equal(TzCommandError.OK, manager.LoadCOATree());
+                    return string.Join(" ", manager.COAs.Single(c => c.ID == coa).Nodes.Select(n => n.Code + "(" + string.Join(",", n.Nodes.Select(i => i.Code + ":" + i.AccountFID)) + ")"));
+                };
+                string mainTree = string.Format("Result(3000:{3},4000:{4}) Balance(1000:{0},2000:{1},2200:{2})", accounts["1000"], accounts["2000"], accounts["2200"], accounts["3000"], accounts["4000"]);
+                Assert.Equal(mainTree, tree(main));
                 int copy = saveChart("Copy", main);
                 using (TzQuery reply = Send(manager, TzCommand.GetCoa))
                     Assert.Equal(new[] { main + " View", copy + " View" }, reply.DS.Tables["COAView"].Rows.Cast<DataRow>().Select(r => r["COAFID"] + " " + r["Name"]).OrderBy(v => v));
-            });
+                Assert.Equal(mainTree, tree(copy));
+                Assert.Equal(new object[] { 7, 7 }, new[] { main, copy }.Select(c => Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM COATreeView WHERE CoaFID = " + c)));
+            }, groups: true);
         }
 
         /// <summary>
@@ -771,9 +804,10 @@ namespace Obbenix.Tests.JalraRex
         /// <summary>
         /// The foreign-currency valuation of a client made by NewClient as POST clients makes it (its key currency its CHF), with
         /// its chart made by NewAccount: Bank EUR 1025 (an asset in EUR at 0.946, marked to be valued) holding 2500.00 EUR booked at
-        /// 0.946 (2365.00) from Loan 2000 (CHF, marked too), and a rate of 0.92 from 31 December (CurrencyRateSave): GetValuationAccount
+        /// 0.946 (2365.00) from Loan 2000 (CHF, marked too), and a rate of 0.92 from 31 December (CurrencyRateSave), EUR saved with its
+        /// gain and loss accounts 6900 and 6950: GetValuationAccount
         /// at 31 December with the daily rates lists 1025 (not Loan, in the key currency) with its 2500 EUR, its value 2300 and the
-        /// difference -65; at the currency's rate nothing differs; GetValuationData, GetWrongValuationPostings and
+        /// difference -65, EUR's gain and loss accounts and the loss account for the difference; at the currency's rate nothing differs; GetValuationData, GetWrongValuationPostings and
         /// UpdateWrongValuationPostings of the booking answer.
         /// </summary>
         [Fact]
@@ -795,17 +829,20 @@ namespace Obbenix.Tests.JalraRex
                 area[TzAccountAreaFilter.Name].Value = "Balance";
                 area[TzAccountAreaFilter.BalanceOrNominal].Value = true;
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveAccArea, area).Result);
+                Func<TzQuery, int> id = reply => { using (reply) { Assert.Equal(TzCommandError.OK, reply.Result); return Convert.ToInt32(reply.DS.Tables["Account"].Rows[0]["accountID"]); } };
+                int gain = id(NewAccount(manager, "6900", "Exchange gain", 3)), loss = id(NewAccount(manager, "6950", "Exchange loss", 4));
                 TzDataRow currency = new TzDataRow(TzTable.Currency);
                 currency[TzCurrencyFilter.Code].Value = "EUR";
                 currency[TzCurrencyFilter.Rate].Value = 0.946m;
                 currency[TzCurrencyFilter.Unit].Value = 1m;
+                currency[TzCurrencyFilter.tz_CurrencyProfitGLAccountFID].Value = gain;
+                currency[TzCurrencyFilter.tz_CurrencyLossGLAccountFID].Value = loss;
                 int eur = (int)send(TzCommand.CurrencySave, new[] { currency.ExportToDataTable() }).Tables["Currency"].Rows[0]["CurrencyID"];
                 TzDataRow rate = new TzDataRow(TzTable.CurrencyRate);
                 rate[TzCurrencyRateFilter.CurrencyFID].Value = eur;
                 rate[TzCurrencyRateFilter.DateFrom].Value = rate[TzCurrencyRateFilter.ModDate].Value = new DateTime(year, 12, 31);
                 rate[TzCurrencyRateFilter.Rate].Value = 0.92m;
                 send(TzCommand.CurrencyRateSave, new[] { rate.ExportToDataTable() });
-                Func<TzQuery, int> id = reply => { using (reply) { Assert.Equal(TzCommandError.OK, reply.Result); return Convert.ToInt32(reply.DS.Tables["Account"].Rows[0]["accountID"]); } };
                 Assert.Equal(TzCommandError.OK, manager.LoadCurrencies());
                 int chf = manager.Currencies.Single(c => c.IsoCode == "CHF").ID;
                 Assert.Equal(chf, Receivables.Books.Scalar(clientDB, "SELECT IsDefaultCurrencyFID FROM IsDefault WHERE ClientFID = " + manager.Client.ID));
@@ -816,8 +853,9 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, manager.SaveTransaction(booking));
 
                 Func<bool, string[]> valued = daily => send(TzCommand.GetValuationAccount, new[] { Input("ValuationInfo", "valuationDate", new DateTime(year, 12, 31), "useDailyRates", daily) })
-                    .Tables["ValuationAccount"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##} {2:0.##} {3:0.##}", r["accountID"], r["balanceFC"], r["calBalance"], r["difference"])).ToArray();
-                Assert.Equal(new[] { bank + " 2500 2300 -65" }, valued(true));
+                    .Tables["ValuationAccount"].Rows.Cast<DataRow>().Select(r => string.Format("{0} {1:0.##} {2:0.##} {3:0.##} {4}:{5} {6}:{7} {8:0}:{9}", r["accountID"], r["balanceFC"], r["calBalance"], r["difference"],
+                        r["profitCurrencyAccountFID"], r["profitCurrencyAccountCode"], r["lossCurrencyAccountFID"], r["lossCurrencyAccountCode"], r["currencyAccountFID"], r["currencyAccountCode"])).ToArray();
+                Assert.Equal(new[] { string.Format("{0} 2500 2300 -65 {1}:6900 {2}:6950 {2}:6950", bank, gain, loss) }, valued(true));
                 Assert.Empty(valued(false));
                 send(TzCommand.GetValuationData, new DataTable[0]);
                 send(TzCommand.GetWrongValuationPostings, new DataTable[0]);

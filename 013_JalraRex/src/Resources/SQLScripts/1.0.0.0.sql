@@ -733,12 +733,9 @@ CREATE TABLE [COATreeViewState] (
 	[COATreeViewIDEditItem] NVARCHAR(255) NULL,
 	[COAView] NVARCHAR(255) NULL,
 	[COAViewFID] INT NULL,
-	[COAViewID] INT NULL,
 	[fkfCOAViewID] INT NULL,
 	[ID_COATreeViewStateExpanded] BIT NOT NULL DEFAULT 0,
 	[ID_COATreeViewStateID] INT NULL,
-	[ID_COATreeViewStateTVID] INT NULL,
-	[ID_COATreeViewStateViewID] INT NULL,
 	[IsCollapsed] BIT NOT NULL DEFAULT 0,
 	[State] NVARCHAR(255) NULL,
 	[viewFID] INT NULL
@@ -1047,9 +1044,8 @@ GO
 IF OBJECT_ID(N'FRGroupItem') IS NULL
 CREATE TABLE [FRGroupItem] (
 	[PKey] INT IDENTITY(1,1) PRIMARY KEY,
-	[Separator] NVARCHAR(255) NULL,
-	[TreeViewPKey] NVARCHAR(255) NULL,
-	[tz_FKTreeView] INT NULL
+	[Separator] BIT NOT NULL DEFAULT 0,
+	[TreeViewPKey] INT NULL
 )
 GO
 
@@ -1171,14 +1167,11 @@ CREATE TABLE [Invoice] (
 	[Creator] NVARCHAR(255) NULL,
 	[CreatorFID] INT NULL,
 	[CreditDebitCode] NVARCHAR(255) NULL,
-	[CreditLC] NVARCHAR(255) NULL,
 	[CreditorFID] INT NULL,
 	[CurrencyFID] INT NULL,
 	[CustomerPaydate] DATETIME NULL,
 	[Date] DATETIME NULL,
 	[DateUntil] DATETIME NULL,
-	[DebitFC] NVARCHAR(255) NULL,
-	[DebitLC] NVARCHAR(255) NULL,
 	[DebitorPersonReference] NVARCHAR(255) NULL,
 	[DeletedFlag] BIT NOT NULL DEFAULT 0,
 	[DocDate] DATETIME NULL,
@@ -1204,7 +1197,6 @@ CREATE TABLE [Invoice] (
 	[InvoiceDirection] INT NULL,
 	[InvoiceFreeNum] NVARCHAR(255) NULL,
 	[InvoiceFreeNumber] NVARCHAR(255) NULL,
-	[InvoiceNo] NVARCHAR(255) NULL,
 	[InvoiceNum] INT NULL,
 	[InvoiceNumber] INT NULL,
 	[InvoiceText] NVARCHAR(255) NULL,
@@ -1260,9 +1252,7 @@ CREATE TABLE [Invoice] (
 	[valueDate] DATETIME NULL,
 	[ValueInConvertedCurrency] DECIMAL(19,4) NULL,
 	[ValueInForeignCurrency] DECIMAL(19,4) NULL,
-	[valueOfSettlementValuta] NVARCHAR(255) NULL,
-	[VATFC] NVARCHAR(255) NULL,
-	[VATLC] NVARCHAR(255) NULL
+	[valueOfSettlementValuta] NVARCHAR(255) NULL
 )
 GO
 
