@@ -108,9 +108,10 @@ namespace IxtaVik
 		IsDefaultBankAccountFID,
 		[TzField("IsDefaultChargeAccountFID", TzFieldType.Integer1m)]
 		IsDefaultChargeAccountFID,
-		IsDefaultClientFID,
+		// The countries' and languages' imports write the client's default country and language by this name.
+		IsDefaultClientFID = ClientFID,
 		[TzField("IsDefaultControlMDISO", TzFieldType.False)]
-		IsDefaultControlMDISO,
+		IsDefaultControlMDISO = IsDefaultChargeAccountFID + 2,
 		[TzField("IsDefaultCountryFID", TzFieldType.Integer1m)]
 		IsDefaultCountryFID,
 		[TzField("IsDefaultCreditorAccountFID", TzFieldType.Integer1m)]

@@ -43,6 +43,39 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// The chosen client's countries CH and DE and languages DE and FR (SaveCountries, LanguageSave), and its defaults
+        /// as stored with DE and FR its own and its parties' country and language, changed as given, saved (SaveDefaults).
+        /// </summary>
+        private static void SaveDefaults(PelvaTor.TzClientManager manager, ObbenixDB clientDB, Action<DataRow> change = null)
+        {
+            DataTable stored = LedgerTests.Rows(clientDB, "SELECT * FROM IsDefault WHERE ClientFID = " + manager.Client.ID);
+            DataSet answer;
+            foreach (var master in new[] { (TzTable.Country, (Enum)TzCountryFilter.CountryCode, "CH", "Country"), (TzTable.Country, TzCountryFilter.CountryCode, "DE", "Country"),
+                (TzTable.Language, TzLanguageFilter.ISOCode, "DE", "Language"), (TzTable.Language, TzLanguageFilter.ISOCode, "FR", "Language") })
+            {
+                var row = new TzDataRow(master.Item1);
+                row[master.Item2].Value = master.Item3;
+                Assert.Equal(TzCommandError.OK, Send(manager, master.Item1 == TzTable.Country ? TzCommand.SaveCountries : TzCommand.LanguageSave, out answer, row.ExportToDataTable()));
+                stored.Rows[0]["IsDefault" + master.Item4 + "FID"] = stored.Rows[0]["IsDefaultParty" + master.Item4 + "FID"] = answer.Tables[master.Item4].Rows[0][master.Item4 + "ID"];
+            }
+            change?.Invoke(stored.Rows[0]);
+            TzDataRow defaults = new TzDataRow(TzTable.IsDefault);
+            defaults.Import(stored.Rows[0]);
+            DataTable input = defaults.ExportToDataTable();
+            foreach (DataColumn column in input.Columns.Cast<DataColumn>().Where(c => input.Rows[0].IsNull(c) && c.DataType != typeof(string)))
+                input.Rows[0][column] = column.DataType == typeof(DateTime) ? (object)new DateTime(2026, 1, 1) : Activator.CreateInstance(column.DataType);
+            Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveDefaults, out answer, input));
+        }
+
+        /// <summary>Whether the defaults of the client of that name, its own and its parties', name its own country DE and language FR.</summary>
+        private static void AssertDefaultsNameItsOwnDEAndFR(ObbenixDB db, string client)
+        {
+            Assert.Equal(1, Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM IsDefault d JOIN Country c ON c.CountryID = d.IsDefaultCountryFID AND c.CountryID = d.IsDefaultPartyCountryFID"
+                + " AND c.ClientFID = d.ClientFID JOIN Language l ON l.LanguageID = d.IsDefaultLanguageFID AND l.LanguageID = d.IsDefaultPartyLanguageFID AND l.ClientFID = d.ClientFID"
+                + " JOIN Client k ON k.ClientID = d.ClientFID WHERE c.code = 'DE' AND l.ISOCode = 'FR' AND k.Name = '" + client + "'"));
+        }
+
+        /// <summary>
         /// The master data classes' kinds (OnMDPartner, OnMDLanguage, OnMDInterest, OnMDDepreciation,
         /// OnMDPayTerm, OnMDNumRange, the number range in the current fiscal year; OnMDReminderFee): each saved (its Save command, the client's column set by the server), listed
         /// (its Get command through its data view, the answer's table named after the kind's table)
@@ -377,8 +410,8 @@ namespace Obbenix.Tests.JalraRex
         /// naming the target database, then chosen): named and coded as given, with its first fiscal
         /// year over the given dates, its document dates the same; it holds its own copy of the
         /// template's master chart (NewAccount adds an account to it), accounts, VAT code and
-        /// defaults (its currency, its discount and fee accounts), the template's chart keeping its
-        /// seven accounts.
+        /// defaults (its currency, its discount and fee accounts, its copies of the template's default country DE and
+        /// language FR), the template's chart keeping its seven accounts.
         /// </summary>
         [Fact]
         public void NewClientHoldsItsOwnCopyOfTheTemplatesChartAccountsAndDefaults()
@@ -386,6 +419,7 @@ namespace Obbenix.Tests.JalraRex
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 Receivables.Books.Seed(manager, clientDB);
+                SaveDefaults(manager, clientDB);
                 int[] template = { Receivables.Books.Bank, Receivables.Books.Debtors, Receivables.Books.InputVat, Receivables.Books.Creditors, Receivables.Books.OutputVat, Receivables.Books.Revenue, Receivables.Books.Expense };
                 Receivables.Books.NewClient(server, manager, clientDB);
                 Assert.Equal(("Neu AG", "N1", new DateTime(2027, 1, 1), new DateTime(2027, 12, 31)), (manager.Client.Name, manager.Client.Code, manager.Client.FiscalYear.DateFrom, manager.Client.FiscalYear.DateUntil));
@@ -397,6 +431,7 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(Receivables.Books.OutputVat, Receivables.Books.Vat.AccountFID);
                 Assert.Equal(new object[] { Receivables.Books.Currency, Receivables.Books.Expense, Receivables.Books.Revenue, Receivables.Books.Expense },
                     new[] { "IsDefaultCurrencyFID", "IsDefaultCreditorDiscountAccountFID", "IsDefaultDebtorDiscountAccountFID", "IsDefaultPurchaseAccountFID" }.Select(c => Receivables.Books.Scalar(clientDB, "SELECT " + c + " FROM IsDefault WHERE ClientFID = " + manager.Client.ID)));
+                AssertDefaultsNameItsOwnDEAndFR(clientDB, "Neu AG");
             });
         }
 
@@ -457,9 +492,10 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// The chosen client's defaults (its currency CHF and its payment term 30 for debtors and creditors, saved by
-        /// SaveDefaults) copied (CopyDefaults) into a client made from its name and code alone (NewClient: its own CHF, no
-        /// payment term, no defaults), twice: the copy holds one CHF and one term 30 and its defaults name them. An unknown
+        /// The chosen client's defaults (its currency CHF, its payment term 30 for debtors and creditors, its country DE and
+        /// language FR, saved by SaveDefaults) copied (CopyDefaults) into a client made from its name and code alone (NewClient:
+        /// its own CHF, no payment term), twice: the copy holds one CHF and one term 30 and its defaults name them and its
+        /// copies of DE and FR. An unknown
         /// source client is refused (TzClientNotFound).
         /// </summary>
         [Fact]
@@ -468,16 +504,12 @@ namespace Obbenix.Tests.JalraRex
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 Receivables.Books.Seed(manager, clientDB);
-                DataTable stored = LedgerTests.Rows(clientDB, "SELECT * FROM IsDefault WHERE ClientFID = " + manager.Client.ID);
-                foreach (string column in new[] { "IsDefaultDebtorPaymentTermFID", "IsDefaultCreditorPaymentTermFID" })
-                    stored.Rows[0][column] = Receivables.Books.Scalar(clientDB, "SELECT payTermID FROM PayTerm");
-                TzDataRow row = new TzDataRow(TzTable.IsDefault);
-                row.Import(stored.Rows[0]);
-                DataTable defaults = row.ExportToDataTable();
-                foreach (DataColumn column in defaults.Columns.Cast<DataColumn>().Where(c => defaults.Rows[0].IsNull(c) && c.DataType != typeof(string)))
-                    defaults.Rows[0][column] = column.DataType == typeof(DateTime) ? (object)new DateTime(2026, 1, 1) : Activator.CreateInstance(column.DataType);
+                SaveDefaults(manager, clientDB, stored =>
+                {
+                    foreach (string column in new[] { "IsDefaultDebtorPaymentTermFID", "IsDefaultCreditorPaymentTermFID" })
+                        stored[column] = Receivables.Books.Scalar(clientDB, "SELECT payTermID FROM PayTerm");
+                });
                 DataSet answer;
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.SaveDefaults, out answer, defaults));
                 Guid source = manager.Client.GUID;
                 Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.NewClient, new FenvaVikAPI.Client { Name = "Ziel AG", Code = "ZIEL" }));
                 Receivables.Books.Choose(server, manager, "Ziel AG");
@@ -487,6 +519,7 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new object[] { 1, 1, 1 }, new[] { "FROM Currency WHERE ClientFID = " + id, "FROM PayTerm WHERE ClientFID = " + id,
                     "FROM IsDefault d JOIN Currency c ON c.CurrencyID = d.IsDefaultCurrencyFID AND c.ClientFID = d.ClientFID JOIN PayTerm t ON t.payTermID = d.IsDefaultDebtorPaymentTermFID"
                     + " AND t.payTermID = d.IsDefaultCreditorPaymentTermFID AND t.ClientFID = d.ClientFID WHERE d.ClientFID = " + id }.Select(q => Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) " + q)));
+                AssertDefaultsNameItsOwnDEAndFR(clientDB, "Ziel AG");
                 Assert.Equal(TzCommandError.TzClientNotFound, Send(manager, TzCommand.CopyDefaults, out answer, LedgerTests.Input("DefaultsSettings", "sourceClientGuid", Guid.NewGuid())));
             });
         }
@@ -577,7 +610,8 @@ namespace Obbenix.Tests.JalraRex
         /// and the party's pay methods on the copy's own party; chosen with its fiscal
         /// year (the session's switch to the copy stops at the licence check, which the copy
         /// leaves in force), its invoices open and paid, its payments, payment order, bank account and
-        /// postings its own (Books.AssertLedger). The original deleted (DeleteClient), the copy's open
+        /// postings its own (Books.AssertLedger), its defaults its copies of the original's country DE and language FR. The
+        /// original deleted (DeleteClient), the copy's open
         /// invoice is collected by a payment run and its direct-debit order (pain.008) from the debtor's bank.
         /// </summary>
         [Fact]
@@ -588,6 +622,7 @@ namespace Obbenix.Tests.JalraRex
                 Receivables.Books.Seed(manager, clientDB);
                 Receivables.Books.Ledger(manager, clientDB, 2026);
                 ReportTests.Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Liquidity', @p1)", Guid.NewGuid(), (int)TzReportType.LiquidityPlaning);
+                SaveDefaults(manager, clientDB);
                 Receivables.Books.MakeClient(manager, clientDB, clientDB);
 
                 DataSet answer;
@@ -603,6 +638,7 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(2, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM PayMethod m JOIN Party p ON p.PartyID = m.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Assert.Equal("chosen", Receivables.Books.Scalar(clientDB, "SELECT a.Login FROM UserFiscalYear u JOIN UserAccount a ON a.UserID = u.UserFID JOIN FiscalYear f ON f.FiscalYearID = u.FiscalYearID AND f.DefaultDocumentNumberFID = u.DocumentNumberFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Receivables.Books.AssertLedger(server, manager, clientDB, "Demo_copy");
+                AssertDefaultsNameItsOwnDEAndFR(clientDB, "Demo_copy");
 
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteClient, out answer, Row("Client", "GUID", original, "removeDMS", false)));
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));

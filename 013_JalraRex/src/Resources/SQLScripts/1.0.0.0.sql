@@ -1371,7 +1371,6 @@ CREATE TABLE [IsDefault] (
 	[IsDefaultAccrualAccountFID] INT NULL,
 	[IsDefaultBankAccountFID] INT NULL,
 	[IsDefaultChargeAccountFID] INT NULL,
-	[IsDefaultClientFID] INT NULL,
 	[IsDefaultControlMDISO] BIT NOT NULL DEFAULT 0,
 	[IsDefaultCountryFID] INT NULL,
 	[IsDefaultCreditorAccountFID] INT NULL,
