@@ -10,9 +10,10 @@ namespace IxtaVik
 		Client = ClientFID,
 		ClientID = ClientFID,
 		Instance = ClientFID,
-		IsDefault,
+		// The built-in language row (TzLanguageManager.DefaultRow) is keyed 1 by this name, as the country's by its CountryID.
+		IsDefault = ID,
 		[TzField("ISOCode", TzFieldType.String)]
-		ISOCode,
+		ISOCode = ClientFID + 2,
 		Language,
 		LanguageCaption
 	}

@@ -291,6 +291,32 @@ namespace Obbenix.Tests.IxvaLia
         }
 
         /// <summary>
+        /// Parties of a client made by POST clients (the second, beside another): its defaults name its own country CH and
+        /// language; a party posted without a country or language gets them, one posted with another country (DE) keeps it.
+        /// </summary>
+        [Fact]
+        public void PartiesOfANewClientGetItsDefaultCountryAndLanguage()
+        {
+            HostedRestServer.WithSession(null, (client, manager, server, clientDB) =>
+            {
+                foreach (string name in new[] { "Muster AG", "Other AG" })
+                    Call(client, HttpMethod.Post, "clients", "{\"name\":\"" + name + "\",\"code\":\"" + name.Substring(0, 5).ToUpper() + "\"}");
+                HostedRestServer.Choose(server, manager, "Other AG");
+                string chosen = "clients/" + manager.Client.ID + "/";
+                object language = Receivables.Books.Scalar(clientDB, "SELECT LanguageID FROM Language WHERE ClientFID = " + manager.Client.ID);
+                int germany;
+                using (TzQuery saved = Command(manager, TzCommand.SaveCountries, Row(TzTable.Country, TzCountryFilter.CountryIsoCode, "DE", TzCountryFilter.CountryName, "Germany")))
+                    germany = (int)saved.DS.Tables["Country"].Rows[0]["CountryID"];
+                Func<string, JToken> person = json => Call(client, HttpMethod.Get, chosen + "parties/" + Call(client, HttpMethod.Post, chosen + "parties", json)["id"])["person"];
+                JToken without = person("{\"name\":\"Kunde Ohne Land\"}");
+                Assert.Equal(("CH", language), ((string)Call(client, HttpMethod.Get, chosen + "countries/" + without["countryFID"])["code"], (object)(int)without["languageFID"]));
+                Assert.Equal(germany, (int)person("{\"name\":\"Kunde AG\",\"person\":{\"countryFID\":" + germany + "}}")["countryFID"]);
+                Assert.Equal(1, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM IsDefault WHERE IsDefaultPartyCountryFID = " + without["countryFID"] + " AND IsDefaultCountryFID = " + without["countryFID"]
+                    + " AND IsDefaultPartyLanguageFID = " + language + " AND IsDefaultLanguageFID = " + language + " AND ClientFID = " + manager.Client.ID));
+            });
+        }
+
+        /// <summary>
         /// Debtor invoices (the seeded books, a party whose debtor pays to the bank 1020) posted
         /// through the route, their transactions without a document number, are listed open with
         /// their own numbers, balances and the party's name; one posted again as read, its text changed, keeps its
