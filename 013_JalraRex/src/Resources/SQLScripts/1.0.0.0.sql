@@ -1359,7 +1359,6 @@ CREATE TABLE [IsDefault] (
 	[IsDefaultAccrualAccountFID] INT NULL,
 	[IsDefaultBankAccountFID] INT NULL,
 	[IsDefaultChargeAccountFID] INT NULL,
-	[IsDefaultClientFID] INT NULL,
 	[IsDefaultControlMDISO] BIT NOT NULL DEFAULT 0,
 	[IsDefaultCountryFID] INT NULL,
 	[IsDefaultCreditorAccountFID] INT NULL,
@@ -1432,7 +1431,6 @@ IF OBJECT_ID(N'Language') IS NULL
 CREATE TABLE [Language] (
 	[LanguageID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ClientFID] INT NULL,
-	[IsDefault] BIT NOT NULL DEFAULT 0,
 	[ISOCode] NVARCHAR(255) NULL,
 	[Language] NVARCHAR(255) NULL,
 	[LanguageCaption] NVARCHAR(255) NULL
