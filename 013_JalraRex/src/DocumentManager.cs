@@ -210,9 +210,29 @@ namespace JalraRex
 
 		public Dictionary<ISettings, DataRow> GetTransactionDocuments(INetClient netClient, string clientName, string fiscalYear, bool onlyNotLinked, bool showAll, IDMSTransactionFileSettings filterSettings = null)
 		{
+			// The local archive's client folder also holds the invoices' and reports' folders: showAll
+			// lists there each fiscal year of the client as one year is listed.
+			if (showAll && _documentProvider is LocalDocumentProvider)
+			{
+				Dictionary<ISettings, DataRow> documents = new Dictionary<ISettings, DataRow>();
+				TzDBManager dbm = new TzDBManager(netClient);
+				dbm.Table = TzTable.FiscalYear;
+				dbm.SelFlt |= TzFiscalYearFilter.Name;
+				dbm.Criteria.Add(TzFiscalYearFilter.FirmFID, TzSQLOperator.eq, netClient.ClientID);
+				TzDataTable years;
+				if (dbm.dbSelect(out years) == TzCommandError.NoError)
+					foreach (TzDataRow year in years.Rows)
+						foreach (KeyValuePair<ISettings, DataRow> document in GetTransactionDocuments(netClient, clientName, year[TzFiscalYearFilter.Name].StringTrimValue, onlyNotLinked, false, filterSettings))
+						{
+							document.Value["fiscalYearName"] = fiscalYear;
+							documents.Add(document.Key, document.Value);
+						}
+				return documents;
+			}
+
 			IFileProxySettings settings = _documentProvider.CreateFileSettings();
 			IDMSTransactionFileSettings commonSettings = _dmsSettings.TransactionSettings;
-			// A null fiscal year lists every year when showAll is set. "<IsNull>" selects files
+			// A null fiscal year lists every year of a list provider when showAll is set. "<IsNull>" selects files
 			// with no document number when onlyNotLinked is set; the listing looks for the file name
 			// it gives (the list providers' empty one, the local archive's "IsNull.zip").
 			string serverFileName = _documentProvider.FillTransactionSettings(netClient, string.Empty, commonSettings, settings, clientName, (showAll) ? null : fiscalYear, (onlyNotLinked) ? "<IsNull>" : null, Guid.Empty, filterSettings);

@@ -49,9 +49,7 @@ namespace JalraRex
 			(settings as LocalFilesProxySettings).UseClientRoot = true;
 			(settings as LocalFilesProxySettings).UseDatesSubFolder = false;
 
-			// No fiscal year (a listing of every year): the client root.
-			if (fiscalYearName != null)
-				(settings as LocalFilesProxySettings).FileParts.Add(_fileManager.RemoveIllegalCharacters(fiscalYearName));
+			(settings as LocalFilesProxySettings).FileParts.Add(_fileManager.RemoveIllegalCharacters(fiscalYearName));
 
 			// For example, docNum "12" gives "12.zip". A null docNum gives a null name, which the
 			// listing calls pass.

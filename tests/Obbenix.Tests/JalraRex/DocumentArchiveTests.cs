@@ -87,9 +87,7 @@ namespace Obbenix.Tests.JalraRex
                     using (TzQuery reply = Send(session, TzCommand.GetTransactionDocuments, Listing(year, false, false)))
                         Assert.Equal(new object[] { 1 }, LedgerTests.Column(reply.DS.Tables["Transaction"], "docNum"));
                 }
-                using (TzQuery reply = Send(session, TzCommand.GetTransactionDocuments, Listing("2026", true, false)))
-                    Assert.Equal(new[] { "2026/1", "2027/1" }, reply.DS.Tables["Transaction"].Rows.Cast<DataRow>().Select(r => global::RenvaVex.Settings.Deserialize<global::RenvaVex.ISettings>((string)r["fileSettings"]))
-                        .Cast<IDMSTransactionFileSettings>().Select(d => d.FiscalYearName + "/" + d.DocNum).OrderBy(d => d));
+                Assert.Equal(new[] { "2026/1", "2027/1" }, EveryYear(session));
                 using (TzQuery reply = Send(session, TzCommand.GetTransactionDocuments, Listing("2026", false, true)))
                     Assert.Empty(reply.DS.Tables["Transaction"].Rows);
                 Assert.Equal(new[] { "%PDF 2026", "%PDF 2027" }, Read(session, bookings, folder));
@@ -111,6 +109,54 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(booked.Replace("False", "True"), Bookings(manager));
                 using (TzQuery reply = Send(session, TzCommand.DeleteTransactionDocument, LedgerTests.Input("Transaction", "transactionID", Guid.NewGuid(), "invoiceID", Guid.Empty)))
                     Assert.Equal(TzCommandError.DataCorrupted, reply.Result);
+            });
+        }
+
+        /// <summary>
+        /// Every year's documents (showAll) are the bookings' alone, also once the profile's storages
+        /// of the debtors' invoices and of reports hold a debtor invoice's document (linked to the
+        /// invoice: Receivables/1.zip) and a report (LinkReportDocument: Month end.zip in today's
+        /// folder under Reports), which the listing once read as years (system error on the report's).
+        /// </summary>
+        [Fact]
+        public void EveryYearsDocumentsAreTheBookingsBesideInvoicesAndReports()
+        {
+            WithDocuments((manager, session, bookings, folder, profile) =>
+            {
+                DMSManager dms = new DMSManager(null, profile);
+                DMSProfileSettings storages = dms.GetProfiles().Single();
+                storages.ReceivablesSettings = storages.CreateReceivablesSettings();
+                IDMSReportFileSettings reports = storages.CreateReportSettings();
+                storages.ReportSettings.Add(reports);
+                Assert.Equal(TzCommandError.OK, Migrate(session, dms.GetDMSManagerSettings(), folder));
+                var term = new TzDataRow(TzTable.PayTerm);
+                term[TzPayTermFilter.Code].Value = "30N";
+                Assert.Equal(TzCommandError.OK, LedgerTests.Send(manager, TzCommand.PayTermSave, term).Result);
+                var party = new FenvaVikAPI.Party { Name = "Muster AG" };
+                Assert.Equal(TzCommandError.OK, manager.SaveParty(party));
+                var debtor = new FenvaVikAPI.Debtor { PartyFID = party.ID };
+                debtor.PayMethods.Add(new FenvaVikAPI.PayMethod { AccountFID = bookings[0].Postings.Single(p => p.IsDebit).AccountFID });
+                Assert.Equal(TzCommandError.OK, manager.SaveDebtor(debtor));
+                var invoice = new FenvaVikAPI.Invoice { PartyFID = party.ID, PayMethodFID = debtor.PayMethods.Single().ID, PersonRoleFID = (int)TzPersonRole.Debtor, InvoiceDate = new DateTime(2026, 3, 2), DueDate = new DateTime(2026, 4, 1), TotalAmount = 100m };
+                invoice.Transaction.DocDate = invoice.InvoiceDate;
+                invoice.Transaction.TransactionTypeFID = (int)TzTransactionType.InvoicePayment;
+                invoice.Transaction.Postings.Add(new FenvaVikAPI.Posting { AccountFID = debtor.PayMethods.Single().AccountFID, IsDebit = true, Amount = 100m, FcAmount = 100m, ExchangeRate = 1 });
+                invoice.Transaction.Postings.Add(new FenvaVikAPI.Posting { AccountFID = bookings[0].Postings.Single(p => !p.IsDebit).AccountFID, Amount = 100m, FcAmount = 100m, ExchangeRate = 1 });
+                Assert.Equal(TzCommandError.OK, manager.SaveInvoice(invoice));
+                foreach (var document in bookings.Select(b => Document(b.ID)).Concat(new[] { LedgerTests.Input("Transaction", "transactionID", Guid.Empty, "invoiceID", invoice.ID, "withReplace", false) }))
+                {
+                    File.Copy(Path.Combine(folder, "2026.zip"), Path.Combine(folder, "document.zip"), true);
+                    using (TzQuery reply = Send(session, TzCommand.LinkTransactionDocument, document, Path.Combine(folder, "document.zip")))
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                }
+                Assert.Equal(new[] { "2026/1", "2027/1" }, EveryYear(session));
+                File.WriteAllText(Path.Combine(folder, "report.csv"), "Month end");
+                using (TzQuery reply = Send(session, TzCommand.LinkReportDocument, LedgerTests.Input("Report", "fileName", "Month end", "fileType", ".csv", "filePath", Path.Combine(folder, "report.csv"), "storageID", reports.ID, "reportCollectionID", 1)))
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                Assert.Equal(new[] { "2026/1", "2027/1" }, EveryYear(session));
+                string client = Path.Combine(global::JalraRex.TzServer.Settings.Current.ArchivePath, "Demo");
+                Assert.Equal(new[] { "2026/1.zip", "2027/1.zip", "Receivables/1.zip", "Reports/" + DateTime.Now.ToString("dd-MM-yyyy") + "/Month end.zip" },
+                    Directory.GetFiles(client, "*", SearchOption.AllDirectories).Select(f => f.Substring(client.Length + 1).Replace('\\', '/')).OrderBy(f => f));
             });
         }
 
@@ -200,6 +246,17 @@ namespace Obbenix.Tests.JalraRex
         private static DataTable Listing(string year, bool showAll, bool onlyNotLinked)
         {
             return LedgerTests.Input("Settings", "showAll", showAll, "onlyNotLinked", onlyNotLinked, "clientName", "Demo", "fiscalYearName", year, "fileSettings", "");
+        }
+
+        /// <summary>Every year's documents (GetTransactionDocuments with showAll) as year/number of their file settings.</summary>
+        private static string[] EveryYear(IQueryManager session)
+        {
+            using (TzQuery reply = Send(session, TzCommand.GetTransactionDocuments, Listing("2026", true, false)))
+            {
+                Assert.Equal(TzCommandError.OK, reply.Result);
+                return reply.DS.Tables["Transaction"].Rows.Cast<DataRow>().Select(r => global::RenvaVex.Settings.Deserialize<global::RenvaVex.ISettings>((string)r["fileSettings"]))
+                    .Cast<IDMSTransactionFileSettings>().Select(d => d.FiscalYearName + "/" + d.DocNum).OrderBy(d => d).ToArray();
+            }
         }
 
         /// <summary>The documents of the bookings as GetTransactionDocument sends them (a zip of each).</summary>
