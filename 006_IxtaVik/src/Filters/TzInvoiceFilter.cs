@@ -16,11 +16,12 @@ namespace IxtaVik
 		Pk1 = InvoiceID,
 		[TzField("AccessArea", TzFieldType.Integer0)]
 		AccessArea,
+		// The pay method the invoice was saved with, by which GeneratePayment finds the payment's pay method.
+		AccountFID = PayMethodFID,
 		// The invoice's account is its pay method's (the invoice import checks the postings against it); the payment
 		// books the invoice's open amount on it.
 		[TzReference("AccountFID", TzInvoiceFilter.PayMethodFID, TzPayMethodFilter.AccountFID)]
-		AccountFID,
-		accountFID = AccountFID,
+		accountFID = AccessArea + 1,
 		accruals,
 		Active,
 		[TzField("AdrID", TzFieldType.Integer1m)]

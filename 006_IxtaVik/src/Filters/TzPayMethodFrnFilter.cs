@@ -55,7 +55,8 @@ namespace IxtaVik
 		PayType,
 		PayTypeFID,
 		PersonIntNr,
-		[TzField("ReportGroupFID", TzFieldType.Integer1m)]
+		// The pay method a payment of its invoices goes through (GeneratePayment): the pay method itself.
+		[TzReference("ReportGroupFID", TzPayMethodFilter.ID, TzPayMethodFilter.ID)]
 		ReportGroupFID,
 		tz_ID
 	}

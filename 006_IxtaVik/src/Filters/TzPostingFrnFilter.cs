@@ -257,7 +257,7 @@ namespace IxtaVik
 		InvoiceID,
 		InvoiceIsCreditNote,
 		// Whether the posting is its invoice's party posting (on the account of the invoice's pay method).
-		[TzReference("INVOICELINKED", "CAST(CASE WHEN <?> = <@>.[AccountFID] THEN 1 ELSE 0 END AS bit)", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.AccountFID)]
+		[TzReference("INVOICELINKED", "CAST(CASE WHEN <?> = <@>.[AccountFID] THEN 1 ELSE 0 END AS bit)", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.accountFID)]
 		INVOICELINKED,
 		INVOICENO,
 		InvoiceNum,

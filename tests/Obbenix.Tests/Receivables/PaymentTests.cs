@@ -132,12 +132,13 @@ namespace Obbenix.Tests.Receivables
         /// <summary>
         /// On the client of Books.Ledger with a second debtor's open invoice of 107.70 (its own slip reference) and its creditor's of 120.00:
         /// GeneratePayment of the two open debtor invoices answers them with their open amounts and the payment to make (a payment order of
-        /// debtors: two parties), of the first alone a deposit or check of its party and role; an unknown invoice, and a debtor's with a
-        /// creditor's invoice, are refused (InvoiceInvalidPaymentSelection); PreparePaymentRunData finds both by their slips' references and leaves
+        /// debtors: two parties), of the first alone, and of the creditor's, a deposit or check of its party and role through its invoice's
+        /// pay method; an unknown invoice, and a debtor's with a creditor's invoice, are refused (InvoiceInvalidPaymentSelection); PreparePaymentRunData finds both by their slips' references and leaves
         /// an unknown slip without invoice; ParseESR of a slip file of both credits and its total record (999, 646.20) proposes both
         /// payments and the total; with a debtors' run of the second invoice, GetPaymentList lists each side's run by its payment-run view
         /// (215.40, 107.70) and the debtor's manual payment (its ID, 2026-04-01, 1077.00), not the run, by the manual-payment view,
-        /// each view asked for by the name the server answers it by.
+        /// no ESR payment by the debtors' ESR view and, with a manual payment of the creditor's invoice, that one alone by the creditors'
+        /// manual-payment view, each view asked for by the name the server answers it by.
         /// </summary>
         [Fact]
         public void PaymentsGeneratedFromInvoicesAndSlipsAndListedByViews()
@@ -155,10 +156,13 @@ namespace Obbenix.Tests.Receivables
                 Func<Guid[], DataTable> invoices = ids => Books.Table("Invoice", new object[] { "invoiceID", typeof(Guid) }, ids.Select(id => new object[] { id }).ToArray());
                 DataSet generated = Books.Send(manager, TzCommand.GeneratePayment, invoices(new[] { first, second }));
                 Assert.Equal(new[] { (first, 538.5m), (second, 107.7m) }, generated.Tables["Invoice"].Rows.Cast<DataRow>().Select(r => ((Guid)r["invoiceID"], (decimal)r["balance"])).OrderByDescending(i => i.Item2));
-                Func<DataSet, object[]> payment = ds => new[] { "partyFID", "personRoleFID", "paymentTransactionTypeFID" }.Select(c => ds.Tables["Payment"].Rows[0][c]).ToArray();
-                Assert.Equal(new object[] { -1, (int)TzPersonRole.Debtor, (int)TzPaymentTransactionType.PaymentOrder }, payment(generated));
-                Assert.Equal(new object[] { manager.Invoices.Single(i => i.ID == first).PartyFID, (int)TzPersonRole.Debtor, (int)TzPaymentTransactionType.DepositOrCheck },
+                Func<DataSet, object[]> payment = ds => new[] { "partyFID", "personRoleFID", "paymentTransactionTypeFID", "payMethodFID" }.Select(c => ds.Tables["Payment"].Rows[0][c]).ToArray();
+                Assert.Equal(new object[] { -1, (int)TzPersonRole.Debtor, (int)TzPaymentTransactionType.PaymentOrder, -1 }, payment(generated));
+                Invoice sale = manager.Invoices.Single(i => i.ID == first);
+                Assert.Equal(new object[] { sale.PartyFID, (int)TzPersonRole.Debtor, (int)TzPaymentTransactionType.DepositOrCheck, sale.PayMethodFID },
                     payment(Books.Send(manager, TzCommand.GeneratePayment, invoices(new[] { first }))));
+                Assert.Equal(new object[] { beispiel.ID, (int)TzPersonRole.Creditor, (int)TzPaymentTransactionType.DepositOrCheck, beispiel.Creditor.PayMethods.Single().ID },
+                    payment(Books.Send(manager, TzCommand.GeneratePayment, invoices(new[] { purchase }))));
                 foreach (Guid[] selection in new[] { new[] { Guid.NewGuid() }, new[] { first, purchase } })
                     using (var query = new TzQuery(TzCommand.GeneratePayment))
                     {
@@ -179,14 +183,24 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal(646.2m, read.Tables["Payment"].Rows[0]["amount"]);
 
                 Guid debtorRun = Books.PaymentRun(manager, TzPersonRole.Debtor, new DateTime(2026, 4, 6), 1, manager.Invoices.Single(i => i.ID == second));
-                Func<TzDataViewEnum, DataRow> listed = view => Books.Send(manager, TzCommand.GetPaymentList, Books.Table("DataView", new object[] { "dataViewEnumFID", typeof(int) }, new object[] { (int)view }))
-                    .Tables["Payment"].Rows.Cast<DataRow>().Single();
+                Func<TzDataViewEnum, DataRow[]> list = view => Books.Send(manager, TzCommand.GetPaymentList, Books.Table("DataView", new object[] { "dataViewEnumFID", typeof(int) }, new object[] { (int)view }))
+                    .Tables["Payment"].Rows.Cast<DataRow>().ToArray();
+                Func<TzDataViewEnum, DataRow> listed = view => list(view).Single();
                 Assert.Equal(215.4m, listed(TzDataViewEnum.DATAVIEW_PAYABLES_PAYMENT_RUNS)["Amount"]);
                 DataRow run = listed(TzDataViewEnum.DATAVIEW_RECEIVABLES_PAYMENT_RUNS);
                 Assert.Equal((debtorRun, 107.7m), ((Guid)run["PaymentID"], (decimal)run["Amount"]));
                 Assert.Equal(TzCommandError.OK, manager.LoadManualPayments(true));
                 DataRow manual = listed(TzDataViewEnum.DATAVIEW_RECEIVABLES_MANUAL_PAYMENTS);
                 Assert.Equal((manager.ManualPayments.Single().ID, new DateTime(2026, 4, 1), 1077m), ((Guid)manual["PaymentID"], (DateTime)manual["docDate"], (decimal)manual["Amount"]));
+                Assert.Empty(list(TzDataViewEnum.DATAVIEW_RECEIVABLES_ESR_PAYMENTS));
+
+                Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, false, true));
+                var paid = new Payment { PartyFID = beispiel.ID, PersonRoleFID = (int)TzPersonRole.Creditor, AccountFID = Books.Bank, Text = "Payment to Beispiel GmbH" };
+                paid.PayInvoice(manager.Invoices.Single(i => i.ID == purchase));
+                paid.Transaction.DocDate = new DateTime(2026, 4, 7);
+                Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(paid));
+                DataRow creditorManual = listed(TzDataViewEnum.DATAVIEW_PAYABLES_MANUAL_PAYMENTS);
+                Assert.Equal((paid.ID, new DateTime(2026, 4, 7), 120m), ((Guid)creditorManual["PaymentID"], (DateTime)creditorManual["docDate"], (decimal)creditorManual["Amount"]));
             });
         }
     }
