@@ -29,8 +29,9 @@ namespace IxtaVik
 		ToTransactionFID,
 		[TzField("ToTransactionID", TzFieldType.Guid)]
 		ToTransactionID,
-		TransactionFID,
+		// The links from a deleted transaction (OnAT.bllDeleteTransaction) to its reversals.
+		TransactionFID = OriginTransactionFID,
 		[TzField("TransactionGuid", TzFieldType.Guid)]
-		TransactionGuid
+		TransactionGuid = 13
 	}
 }

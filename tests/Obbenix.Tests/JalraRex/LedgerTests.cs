@@ -332,7 +332,8 @@ namespace Obbenix.Tests.JalraRex
         /// the day after it with the next number, Cash credited and Sales debited 100.00; the split
         /// booking's reversal without swapping books its amounts negated on the same sides (VAT too).
         /// Both take their booking out of the balances, are linked to it (TransactionLink) and leave
-        /// every posting marked reversed.
+        /// every posting marked reversed. The reversed split booking is not deleted alone (DeleteTransaction:
+        /// ExistBackPostingTransaction); with delBackPosting its reversal goes with it, the balances staying none.
         /// </summary>
         [Fact]
         public void ReversalSwapsTheBooking()
@@ -363,6 +364,19 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
                 Assert.Equal(new[] { 0m, 0m, 0m, 0m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
                 Assert.Equal(0, Rows(clientDB, "SELECT PostingID FROM Posting WHERE reversedDebit = 0").Rows.Count);
+                foreach (bool delBackPosting in new[] { false, true })
+                    using (TzQuery query = new TzQuery(TzCommand.DeleteTransaction))
+                    {
+                        query.DS.Tables.Add(Input("Transaction", "transactionID", bookings[1].ID));
+                        query.DS.Tables.Add(Input("Settings", "delBackPosting", delBackPosting));
+                        using (TzQuery reply = manager.ProcessQuery(query, false))
+                            Assert.Equal(delBackPosting ? TzCommandError.OK : TzCommandError.ExistBackPostingTransaction, reply.Result);
+                    }
+                Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
+                Assert.Equal(new[] { 1, 3 }, manager.Transactions.Select(t => t.DocNum).OrderBy(n => n));
+                manager.ResetBalancesCache();
+                Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
+                Assert.Equal(new[] { 0m, 0m, 0m, 0m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
             });
         }
 

@@ -2358,7 +2358,6 @@ CREATE TABLE [TransactionLink] (
 	[OriginTransactionFID] UNIQUEIDENTIFIER NULL,
 	[ToTransactionFID] INT NULL,
 	[ToTransactionID] UNIQUEIDENTIFIER NULL,
-	[TransactionFID] UNIQUEIDENTIFIER NULL,
 	[TransactionGuid] UNIQUEIDENTIFIER NULL
 )
 GO
