@@ -552,8 +552,9 @@ namespace JalraRex
 				}
 				if (fidBackLink != Guid.Empty && !lsTransactions.Contains(fidBackLink))
 				{
-					// Linked transactions are put at the front of the list, though the select
-					// below orders deletion by fiscal period, latest first.
+					// Linked transactions are put at the front of the list; the select below
+					// orders deletion by fiscal period and date, latest first, so a reversal
+					// (dated after its booking) is deleted before the booking its link starts from.
 					lsTransactions.Insert(0, fidBackLink);
 				}
 			}
@@ -569,6 +570,7 @@ namespace JalraRex
 			(Enum)TzTransactionFilter.IsLocked;
 			TZ_DM.Criteria.Add((Enum)TzTransactionFilter.TransactionID, TzSQLOperator.InList, lsTransactions, true);
 			TZ_DM.Order.Add((Enum)TzTransactionFilter.FiscalPeriodFID, SortOrder.Descending);
+			TZ_DM.Order.Add((Enum)TzTransactionFilter.DocDate, SortOrder.Descending);
 
 			TzDataTable dtTrans = null;
 			lasterror = TZ_DM.dbSelect(out dtTrans);

@@ -15,6 +15,6 @@ namespace IxtaVik
 		TransactionFID,
 		transactionFID = TransactionFID,
 		PostingFID = TransactionFID,
-		TransactionID
+		TransactionID = TransactionFID
 	}
 }

@@ -8,10 +8,10 @@ namespace IxtaVik
 		ID,
 		All,
 		FromTransactionFID,
-		[TzField("FromTransactionID", TzFieldType.Guid)]
-		FromTransactionID,
+		// The delete (OnAT.DeleteTransactionByID) reads a link from its origin to its linked transaction.
+		FromTransactionID = OriginTransactionFID,
 		[TzField("GuidTrLeft", TzFieldType.Guid)]
-		GuidTrLeft,
+		GuidTrLeft = 4,
 		[TzField("GuidTrRight", TzFieldType.Guid)]
 		GuidTrRight,
 		[TzField("LinkedTransactionFID", TzFieldType.Guid)]
@@ -27,8 +27,7 @@ namespace IxtaVik
 		originTransactionFID = OriginTransactionFID,
 		Fkey_Transaction = OriginTransactionFID,
 		ToTransactionFID,
-		[TzField("ToTransactionID", TzFieldType.Guid)]
-		ToTransactionID,
+		ToTransactionID = LinkedTransactionFID,
 		// The links from a deleted transaction (OnAT.bllDeleteTransaction) to its reversals.
 		TransactionFID = OriginTransactionFID,
 		[TzField("TransactionGuid", TzFieldType.Guid)]

@@ -929,6 +929,42 @@ namespace Obbenix.Tests.JalraRex
             });
         }
 
+        /// <summary>
+        /// An invoice of 538.50 with a booking of 50.00 linked to it (SaveTransactions with its TransactionLink), both with a
+        /// bank link (SetBankLink): the invoice is not deleted while the link starts from it (DeleteInvoice:
+        /// Validation_Transaction_LinksFound); the booking is deleted (DeleteTransaction) with the link and its bank link, then the
+        /// invoice with its own.
+        /// </summary>
+        [Fact]
+        public void LinkedInvoiceIsDeletedAfterItsBooking()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                FenvaVikAPI.Invoice invoice = Receivables.Books.Invoice(manager, Receivables.Books.Party(manager, "Muster AG"), true, 538.5m, new DateTime(2026, 3, 3));
+                FenvaVikAPI.Transaction booking = Booking(new DateTime(2026, 3, 20), new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = 50m, FcAmount = 50m },
+                    new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Debtors, Amount = 50m, FcAmount = 50m });
+                booking.ID = Guid.NewGuid();
+                foreach (FenvaVikAPI.Posting posting in booking.Postings)
+                    posting.TransactionFID = booking.ID;
+                Receivables.Books.Send(manager, TzCommand.SaveTransactions, Table(booking), Table(booking.Postings.ToArray()),
+                    Input("TransactionLink", "transactionLinkID", Guid.NewGuid(), "originTransactionFID", invoice.ID, "linkedTransactionFID", booking.ID));
+                Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
+                booking = manager.Transactions.Single(t => t.DocDate == booking.DocDate);
+                Assert.Equal(invoice.ID + ">" + booking.ID, Rows(clientDB, "SELECT OriginTransactionFID, LinkedTransactionFID FROM TransactionLink").Rows.Cast<DataRow>().Select(r => r[0] + ">" + r[1]).Single());
+                foreach (Guid linked in new[] { invoice.ID, booking.ID })
+                    Receivables.Books.Send(manager, TzCommand.SetBankLink, Input("BankLink", "transactionFID", linked, "entryID", "ENTRY-" + (linked == invoice.ID ? 1 : 2)));
+                Func<object[]> bankLinks = () => Column(Rows(clientDB, "SELECT ReferenceData FROM BankLink ORDER BY ReferenceData"), "ReferenceData");
+                Assert.Equal(new object[] { "ENTRY-1", "ENTRY-2" }, bankLinks());
+                Assert.Equal(TzCommandError.Validation_Transaction_LinksFound, manager.DeleteInvoice(invoice));
+                Assert.Equal(TzCommandError.OK, manager.DeleteTransaction(booking));
+                Assert.Equal(0, Rows(clientDB, "SELECT TransactionLinkID FROM TransactionLink").Rows.Count);
+                Assert.Equal(new object[] { "ENTRY-1" }, bankLinks());
+                Assert.Equal(TzCommandError.OK, manager.DeleteInvoice(invoice));
+                Assert.Empty(bankLinks());
+            });
+        }
+
         /// <summary>The rows' table, as the client class sends them.</summary>
         private static DataTable Table(params TzDataRow[] rows)
         {
