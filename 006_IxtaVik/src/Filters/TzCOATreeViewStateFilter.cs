@@ -11,11 +11,10 @@ namespace IxtaVik
 		COATreeViewID,
 		COATreeViewIDEditItem,
 		COAView,
-		[TzField("COAViewFID", TzFieldType.Integer1m)]
-		COAViewFID,
+		COAViewFID = fkfCOAViewID,
 		// The state's view as the copy of a chart (SaveCoa) and the import read it: its view column.
 		[TzField("fkfCOAViewID", TzFieldType.Integer1m)]
-		COAViewID,
+		COAViewID = 8,
 		[TzField("fkfCOAViewID", TzFieldType.Integer1m)]
 		fkfCOAViewID,
 		ID_COATreeViewStateExpanded,

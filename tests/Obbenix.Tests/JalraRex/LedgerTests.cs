@@ -637,7 +637,7 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// Charts, views and account areas of WithChart's chart with its groups: a second view of the chart (SaveCoaView; a chart gets its
-        /// first view "View" when it is saved) is deleted (DeleteCoaView), the last view is not; a
+        /// first view "View" when it is saved) is deleted (DeleteCoaView) with its group's state (StateCOATreeView), the last view is not; a
         /// second chart with an item is deleted with its own items only (DeleteCoa); the account
         /// areas are listed (GetAccArea) and an area is deleted with its items (DeleteAccArea). A copy of Main (SaveCoa with
         /// Main as ParentID, first by name: the tree GetCOATree answers) holds Main's groups and account items in their order
@@ -673,7 +673,15 @@ namespace Obbenix.Tests.JalraRex
                     row[TzCOAViewFilter.ID].Value = Id(clientDB, "COAViewID FROM COAView WHERE Name = '" + name + "'");
                     return Send(manager, TzCommand.DeleteCoaView, row).Result;
                 };
+                TzDataRow state = new TzDataRow(TzTable.COATreeViewState);
+                state[TzCOATreeViewStateFilter.COATreeViewID].Value = Id(clientDB, "COATreeViewID FROM COATreeView WHERE Code = 'Balance'");
+                state[TzCOATreeViewStateFilter.fkfCOAViewID].Value = Id(clientDB, "COAViewID FROM COAView WHERE Name = 'Compact'");
+                state[TzCOATreeViewStateFilter.IsCollapsed].Value = true;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.StateCOATreeView, state).Result);
+                Func<object> states = () => Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM COATreeViewState WHERE fkfCOAViewID = " + state[TzCOATreeViewStateFilter.fkfCOAViewID].IntValue);
+                Assert.Equal(1, states());
                 Assert.Equal(TzCommandError.OK, deleteView("Compact"));
+                Assert.Equal(0, states());
                 Assert.Equal(TzCommandError.crat_COAViewCannotBeDeleted, deleteView("View"));
                 Assert.Equal(new object[] { "View" }, views());
 
