@@ -68,10 +68,9 @@ namespace IxtaVik
 		ceClientFID = ClientFID,
 		// The invoice calculator (TzInvoiceCalculator) selects a client's invoices by this name.
 		CompanyID = ClientFID,
-		[TzField("ClientID", TzFieldType.Integer1m)]
-		ClientID,
+		ClientID = ClientFID,
 		ClientId = ClientID,
-		ClientReference,
+		ClientReference = 29,
 		[TzField("ContraAccount", TzFieldType.Integer0)]
 		ContraAccount,
 		[TzField("CreationTime", TzFieldType.SqlDateMin)]

@@ -973,6 +973,27 @@ namespace Obbenix.Tests.JalraRex
             });
         }
 
+        /// <summary>
+        /// The oldest year's start (SaveFY) is not moved from 2026-01-01 to 2025-12-01 over an invoice of 2025-12-20
+        /// (Dates_OldestFY_expandNotAllowed_existingInvoices), and is moved to 2025-12-21, after it.
+        /// </summary>
+        [Fact]
+        public void OldestYearsStartIsNotMovedOverAnInvoice()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Invoice(manager, Receivables.Books.Party(manager, "Muster AG"), true, 538.5m, new DateTime(2025, 12, 20));
+                FenvaVikAPI.FiscalYear year = manager.Client.FiscalYears.Single();
+                Assert.Equal(new DateTime(2026, 1, 1), year.DateFrom);
+                year.DateFrom = year.DocDateFrom = new DateTime(2025, 12, 1);
+                Assert.Equal(TzCommandError.Dates_OldestFY_expandNotAllowed_existingInvoices, manager.SaveFiscalYear(year));
+                year.DateFrom = year.DocDateFrom = new DateTime(2025, 12, 21);
+                Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(year));
+                Assert.Equal(new DateTime(2025, 12, 21), Receivables.Books.Scalar(clientDB, "SELECT DateFrom FROM FiscalYear"));
+            });
+        }
+
         /// <summary>The rows' table, as the client class sends them.</summary>
         private static DataTable Table(params TzDataRow[] rows)
         {

@@ -1158,7 +1158,6 @@ CREATE TABLE [Invoice] (
 	[ChangedBy] NVARCHAR(255) NULL,
 	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[ClientReference] NVARCHAR(255) NULL,
 	[ContraAccount] INT NULL,
 	[CreationTime] DATETIME NULL,
