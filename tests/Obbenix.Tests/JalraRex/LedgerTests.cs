@@ -332,7 +332,8 @@ namespace Obbenix.Tests.JalraRex
         /// the day after it with the next number, Cash credited and Sales debited 100.00; the split
         /// booking's reversal without swapping books its amounts negated on the same sides (VAT too).
         /// Both take their booking out of the balances, are linked to it (TransactionLink) and leave
-        /// every posting marked reversed.
+        /// every posting marked reversed. The reversed split booking is not deleted alone (DeleteTransaction:
+        /// ExistBackPostingTransaction); with delBackPosting its reversal goes with it, the balances staying none.
         /// </summary>
         [Fact]
         public void ReversalSwapsTheBooking()
@@ -363,6 +364,19 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
                 Assert.Equal(new[] { 0m, 0m, 0m, 0m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
                 Assert.Equal(0, Rows(clientDB, "SELECT PostingID FROM Posting WHERE reversedDebit = 0").Rows.Count);
+                foreach (bool delBackPosting in new[] { false, true })
+                    using (TzQuery query = new TzQuery(TzCommand.DeleteTransaction))
+                    {
+                        query.DS.Tables.Add(Input("Transaction", "transactionID", bookings[1].ID));
+                        query.DS.Tables.Add(Input("Settings", "delBackPosting", delBackPosting));
+                        using (TzQuery reply = manager.ProcessQuery(query, false))
+                            Assert.Equal(delBackPosting ? TzCommandError.OK : TzCommandError.ExistBackPostingTransaction, reply.Result);
+                    }
+                Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
+                Assert.Equal(new[] { 1, 3 }, manager.Transactions.Select(t => t.DocNum).OrderBy(n => n));
+                manager.ResetBalancesCache();
+                Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
+                Assert.Equal(new[] { 0m, 0m, 0m, 0m, 0m }, manager.Accounts.Select(a => a.Balance).ToArray());
             });
         }
 
@@ -623,7 +637,7 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// Charts, views and account areas of WithChart's chart with its groups: a second view of the chart (SaveCoaView; a chart gets its
-        /// first view "View" when it is saved) is deleted (DeleteCoaView), the last view is not; a
+        /// first view "View" when it is saved) is deleted (DeleteCoaView) with its group's state (StateCOATreeView), the last view is not; a
         /// second chart with an item is deleted with its own items only (DeleteCoa); the account
         /// areas are listed (GetAccArea) and an area is deleted with its items (DeleteAccArea). A copy of Main (SaveCoa with
         /// Main as ParentID, first by name: the tree GetCOATree answers) holds Main's groups and account items in their order
@@ -659,7 +673,15 @@ namespace Obbenix.Tests.JalraRex
                     row[TzCOAViewFilter.ID].Value = Id(clientDB, "COAViewID FROM COAView WHERE Name = '" + name + "'");
                     return Send(manager, TzCommand.DeleteCoaView, row).Result;
                 };
+                TzDataRow state = new TzDataRow(TzTable.COATreeViewState);
+                state[TzCOATreeViewStateFilter.COATreeViewID].Value = Id(clientDB, "COATreeViewID FROM COATreeView WHERE Code = 'Balance'");
+                state[TzCOATreeViewStateFilter.fkfCOAViewID].Value = Id(clientDB, "COAViewID FROM COAView WHERE Name = 'Compact'");
+                state[TzCOATreeViewStateFilter.IsCollapsed].Value = true;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.StateCOATreeView, state).Result);
+                Func<object> states = () => Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM COATreeViewState WHERE fkfCOAViewID = " + state[TzCOATreeViewStateFilter.fkfCOAViewID].IntValue);
+                Assert.Equal(1, states());
                 Assert.Equal(TzCommandError.OK, deleteView("Compact"));
+                Assert.Equal(0, states());
                 Assert.Equal(TzCommandError.crat_COAViewCannotBeDeleted, deleteView("View"));
                 Assert.Equal(new object[] { "View" }, views());
 
@@ -912,6 +934,63 @@ namespace Obbenix.Tests.JalraRex
                 foreach (Guid booking in linked)
                     send(TzCommand.SetBankLink, new[] { Input("BankLink", "transactionFID", booking, "entryID", "ENTRY-0001") });
                 Assert.Equal(new object[] { "ENTRY-0001", linked[1] }, Rows(clientDB, "SELECT ReferenceData, TransactionFID FROM BankLink").Rows.Cast<DataRow>().Single().ItemArray);
+            });
+        }
+
+        /// <summary>
+        /// An invoice of 538.50 with a booking of 50.00 linked to it (SaveTransactions with its TransactionLink), both with a
+        /// bank link (SetBankLink): the invoice is not deleted while the link starts from it (DeleteInvoice:
+        /// Validation_Transaction_LinksFound); the booking is deleted (DeleteTransaction) with the link and its bank link, then the
+        /// invoice with its own.
+        /// </summary>
+        [Fact]
+        public void LinkedInvoiceIsDeletedAfterItsBooking()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                FenvaVikAPI.Invoice invoice = Receivables.Books.Invoice(manager, Receivables.Books.Party(manager, "Muster AG"), true, 538.5m, new DateTime(2026, 3, 3));
+                FenvaVikAPI.Transaction booking = Booking(new DateTime(2026, 3, 20), new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = 50m, FcAmount = 50m },
+                    new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Debtors, Amount = 50m, FcAmount = 50m });
+                booking.ID = Guid.NewGuid();
+                foreach (FenvaVikAPI.Posting posting in booking.Postings)
+                    posting.TransactionFID = booking.ID;
+                Receivables.Books.Send(manager, TzCommand.SaveTransactions, Table(booking), Table(booking.Postings.ToArray()),
+                    Input("TransactionLink", "transactionLinkID", Guid.NewGuid(), "originTransactionFID", invoice.ID, "linkedTransactionFID", booking.ID));
+                Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
+                booking = manager.Transactions.Single(t => t.DocDate == booking.DocDate);
+                Assert.Equal(invoice.ID + ">" + booking.ID, Rows(clientDB, "SELECT OriginTransactionFID, LinkedTransactionFID FROM TransactionLink").Rows.Cast<DataRow>().Select(r => r[0] + ">" + r[1]).Single());
+                foreach (Guid linked in new[] { invoice.ID, booking.ID })
+                    Receivables.Books.Send(manager, TzCommand.SetBankLink, Input("BankLink", "transactionFID", linked, "entryID", "ENTRY-" + (linked == invoice.ID ? 1 : 2)));
+                Func<object[]> bankLinks = () => Column(Rows(clientDB, "SELECT ReferenceData FROM BankLink ORDER BY ReferenceData"), "ReferenceData");
+                Assert.Equal(new object[] { "ENTRY-1", "ENTRY-2" }, bankLinks());
+                Assert.Equal(TzCommandError.Validation_Transaction_LinksFound, manager.DeleteInvoice(invoice));
+                Assert.Equal(TzCommandError.OK, manager.DeleteTransaction(booking));
+                Assert.Equal(0, Rows(clientDB, "SELECT TransactionLinkID FROM TransactionLink").Rows.Count);
+                Assert.Equal(new object[] { "ENTRY-1" }, bankLinks());
+                Assert.Equal(TzCommandError.OK, manager.DeleteInvoice(invoice));
+                Assert.Empty(bankLinks());
+            });
+        }
+
+        /// <summary>
+        /// The oldest year's start (SaveFY) is not moved from 2026-01-01 to 2025-12-01 over an invoice of 2025-12-20
+        /// (Dates_OldestFY_expandNotAllowed_existingInvoices), and is moved to 2025-12-21, after it.
+        /// </summary>
+        [Fact]
+        public void OldestYearsStartIsNotMovedOverAnInvoice()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                Receivables.Books.Invoice(manager, Receivables.Books.Party(manager, "Muster AG"), true, 538.5m, new DateTime(2025, 12, 20));
+                FenvaVikAPI.FiscalYear year = manager.Client.FiscalYears.Single();
+                Assert.Equal(new DateTime(2026, 1, 1), year.DateFrom);
+                year.DateFrom = year.DocDateFrom = new DateTime(2025, 12, 1);
+                Assert.Equal(TzCommandError.Dates_OldestFY_expandNotAllowed_existingInvoices, manager.SaveFiscalYear(year));
+                year.DateFrom = year.DocDateFrom = new DateTime(2025, 12, 21);
+                Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(year));
+                Assert.Equal(new DateTime(2025, 12, 21), Receivables.Books.Scalar(clientDB, "SELECT DateFrom FROM FiscalYear"));
             });
         }
 

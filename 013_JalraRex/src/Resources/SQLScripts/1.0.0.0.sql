@@ -575,8 +575,7 @@ IF OBJECT_ID(N'BankLink') IS NULL
 CREATE TABLE [BankLink] (
 	[BankLinkID] INT IDENTITY(1,1) PRIMARY KEY,
 	[ReferenceData] NVARCHAR(255) NULL,
-	[TransactionFID] UNIQUEIDENTIFIER NULL,
-	[TransactionID] INT NULL
+	[TransactionFID] UNIQUEIDENTIFIER NULL
 )
 GO
 
@@ -732,7 +731,6 @@ CREATE TABLE [COATreeViewState] (
 	[COATreeViewID] INT NULL,
 	[COATreeViewIDEditItem] NVARCHAR(255) NULL,
 	[COAView] NVARCHAR(255) NULL,
-	[COAViewFID] INT NULL,
 	[fkfCOAViewID] INT NULL,
 	[ID_COATreeViewStateExpanded] BIT NOT NULL DEFAULT 0,
 	[ID_COATreeViewStateID] INT NULL,
@@ -1160,7 +1158,6 @@ CREATE TABLE [Invoice] (
 	[ChangedBy] NVARCHAR(255) NULL,
 	[Client] NVARCHAR(255) NULL,
 	[ClientFID] INT NULL,
-	[ClientID] INT NULL,
 	[ClientReference] NVARCHAR(255) NULL,
 	[ContraAccount] INT NULL,
 	[CreationTime] DATETIME NULL,
@@ -2349,7 +2346,6 @@ IF OBJECT_ID(N'TransactionLink') IS NULL
 CREATE TABLE [TransactionLink] (
 	[TransactionLinkID] UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
 	[FromTransactionFID] INT NULL,
-	[FromTransactionID] UNIQUEIDENTIFIER NULL,
 	[GuidTrLeft] UNIQUEIDENTIFIER NULL,
 	[GuidTrRight] UNIQUEIDENTIFIER NULL,
 	[LinkedTransactionFID] UNIQUEIDENTIFIER NULL,
@@ -2357,8 +2353,6 @@ CREATE TABLE [TransactionLink] (
 	[LinkTransactionGuid] UNIQUEIDENTIFIER NULL,
 	[OriginTransactionFID] UNIQUEIDENTIFIER NULL,
 	[ToTransactionFID] INT NULL,
-	[ToTransactionID] UNIQUEIDENTIFIER NULL,
-	[TransactionFID] UNIQUEIDENTIFIER NULL,
 	[TransactionGuid] UNIQUEIDENTIFIER NULL
 )
 GO
