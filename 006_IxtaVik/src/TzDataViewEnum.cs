@@ -44,9 +44,9 @@ namespace IxtaVik
 		InvoiceDebtor = DATAVIEW_INVOICE_RECEIVABLES,
 		[TzDataViewType(typeof(TzPartyDataView))]
 		DATAVIEW_PARTY = Party,
-		[TzDataViewType(typeof(TzPartyDataView))]
+		[TzDataViewType(typeof(TzCreditorDataView))]
 		DATAVIEW_PARTY_CREDITOR = Creditor,
-		[TzDataViewType(typeof(TzPartyDataView))]
+		[TzDataViewType(typeof(TzDebtorDataView))]
 		DATAVIEW_PARTY_DEBTOR = Debtor,
 		[TzDataViewType(typeof(TzPayablesManualPaymentDataView))]
 		DATAVIEW_PAYABLES_MANUAL_PAYMENTS = 21,

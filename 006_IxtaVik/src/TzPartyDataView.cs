@@ -1,7 +1,7 @@
 namespace IxtaVik
 {
 	/// <summary>
-	/// The columns of the parties' data views (DATAVIEW_PARTY and its debtors' and creditors'):
+	/// The columns of the parties' data view (DATAVIEW_PARTY; the debtors' and creditors' are TzDebtorDataView, TzCreditorDataView):
 	/// the client's parties by number with their address and whether they have a debtor and a
 	/// creditor (the party reports read isHaveDebtor and isHaveCreditor of each row).
 	/// </summary>

@@ -62,7 +62,7 @@ namespace IxtaVik
 		ceResponsibleUserFID,
 		ChangedBy,
 		Client,
-		[TzField("ClientFID", TzFieldType.Integer1m)]
+		[TzField("ClientFID", TzFieldType.Integer1m), TzJoin(TzClientFilter.ID)]
 		ClientFID,
 		clientFID = ClientFID,
 		ceClientFID = ClientFID,

@@ -7,7 +7,7 @@ namespace IxtaVik
 		BankCustomerNumber,
 		ChangerFiscalID,
 		// A payment's client and date are its transaction's.
-		[TzReference("ClientFID", TzPaymentFilter.TransactionFID, TzTransactionFrnFilter.ClientFID)]
+		[TzReference("ClientFID", TzPaymentFilter.TransactionFID, TzTransactionFrnFilter.ClientFID), TzJoin(TzClientFilter.ID)]
 		ClientFID,
 		ClientID = ClientFID,
 		// The export limits the payments to the client by ExportKind.
@@ -34,7 +34,7 @@ namespace IxtaVik
 		[TzReference("paymentNum", TzPaymentFilter.TransactionFID, TzTransactionFilter.DocNum)]
 		docNumber,
 		Empty,
-		[TzReference("FiscalYearFID", TzPaymentFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]
+		[TzReference("FiscalYearFID", TzPaymentFilter.TransactionFID, TzTransactionFilter.FiscalYearFID), TzJoin(TzFiscalYearFilter.ID)]
 		FiscalYearFID,
 		// The payment's fiscal year (its transaction's), by which the advice selects and the year's deletion deletes payments.
 		FiscalYear = FiscalYearFID,

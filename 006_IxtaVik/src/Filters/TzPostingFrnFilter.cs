@@ -70,7 +70,7 @@ namespace IxtaVik
 		chargeBackFID,
 		CheckNo,
 		CheckRow,
-		[TzReference("ClientFID", TzPostingFilter.TransactionFID, TzTransactionFrnFilter.ClientFID)]
+		[TzReference("ClientFID", TzPostingFilter.TransactionFID, TzTransactionFrnFilter.ClientFID), TzJoin(TzClientFilter.ID)]
 		ClientFID,
 		clientFID = ClientFID,
 		// The client of the postings a client's export takes.
@@ -200,7 +200,7 @@ namespace IxtaVik
 		FID_VendorShortName,
 		FiscalPeriodIndex,
 		// The fiscal year, the date and the simulation flag of the posting's transaction.
-		[TzReference("FiscalYearFID", TzPostingFilter.TransactionFID, TzTransactionFilter.FiscalYearFID)]
+		[TzReference("FiscalYearFID", TzPostingFilter.TransactionFID, TzTransactionFilter.FiscalYearFID), TzJoin(TzFiscalYearFilter.ID)]
 		FiscalYearFID,
 		FiscalYear_FID = FiscalYearFID,
 		fiscalYearFId = FiscalYearFID,

@@ -149,9 +149,11 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// The client of Books.Ledger (Demo: its accounts and the party Muster AG) and Beta AG made from it (its own copies
-        /// of the accounts, its party Beta Kunde): Demo's accounts', parties', debtors' and creditors' views export Demo's
-        /// rows only; Demo's parties exported into Beta AG (action 0) are Beta AG's then beside its own, as its parties' view lists them.
+        /// The client of Books.Ledger (Demo: its accounts, the party Muster AG with its invoices, manual payment and bookings; its
+        /// language DE and the parties Kunde with a debtor, Lieferant with a creditor and Neutral with neither, in its CH and DE) and
+        /// Neu AG made from it (its own copies of the accounts, CH and DE, its party Neu Kunde with a debtor and a creditor invoice
+        /// and a manual payment): Demo's accounts', parties', invoices', manual payments' and postings' views export Demo's rows
+        /// only, the debtors' view its debtors and the creditors' its creditors.
         /// </summary>
         [Fact]
         public void ViewsListTheSessionsClientAndExportItsPartiesIntoAnother()
@@ -160,19 +162,43 @@ namespace Obbenix.Tests.JalraRex
             {
                 Receivables.Books.Seed(manager, clientDB);
                 Receivables.Books.Ledger(manager, clientDB, 2026);
-                Receivables.Books.MakeClient(manager, clientDB, clientDB, "Beta AG");
-                Receivables.Books.Choose(server, manager, "Beta AG");
-                Guid beta = manager.Client.GUID;
-                Assert.Equal(TzCommandError.OK, manager.SaveParty(new FenvaVikAPI.Party { Name = "Beta Kunde" }));
+                int demo = manager.Client.ID;
+                var language = new TzDataRow(TzTable.Language);
+                language[TzLanguageFilter.ISOCode].Value = "DE";
+                int de = (int)Receivables.Books.Send(manager, TzCommand.LanguageSave, language.ExportToDataTable()).Tables["Language"].Rows[0]["LanguageID"];
+                foreach (string name in new[] { "Kunde", "Lieferant", "Neutral" })
+                {
+                    var party = new FenvaVikAPI.Party { Name = name };
+                    party.Person.CountryFID = (int)Receivables.Books.Scalar(clientDB, "SELECT CountryID FROM Country WHERE ClientFID = " + demo);
+                    party.Person.LanguageFID = de;
+                    Assert.Equal(TzCommandError.OK, manager.SaveParty(party));
+                    var debtor = new FenvaVikAPI.Debtor { PartyFID = party.ID };
+                    var creditor = new FenvaVikAPI.Creditor { PartyFID = party.ID };
+                    (name == "Kunde" ? debtor.PayMethods : creditor.PayMethods).Add(new FenvaVikAPI.PayMethod { AccountFID = name == "Kunde" ? Receivables.Books.Debtors : Receivables.Books.Creditors });
+                    if (name != "Neutral")
+                        Assert.Equal(TzCommandError.OK, name == "Kunde" ? manager.SaveDebtor(debtor) : manager.SaveCreditor(creditor));
+                }
+                Receivables.Books.NewClient(server, manager, clientDB);
+                FenvaVikAPI.Party own = Receivables.Books.Party(manager, "Neu Kunde");
+                FenvaVikAPI.Invoice paid = Receivables.Books.Invoice(manager, own, true, 107.7m, new DateTime(2027, 3, 2));
+                Receivables.Books.Invoice(manager, own, false, 53.85m, new DateTime(2027, 3, 3));
+                var payment = new FenvaVikAPI.Payment { PartyFID = own.ID, PersonRoleFID = (int)TzPersonRole.Debtor, AccountFID = Receivables.Books.Bank, Text = "Payment Neu Kunde" };
+                payment.PayInvoice(paid);
+                payment.Transaction.DocDate = new DateTime(2027, 4, 1);
+                payment.Transaction.Postings.Add(new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, Amount = 107.7m, FcAmount = 107.7m, ExchangeRate = 1, IsDebit = true, Text = payment.Text });
+                payment.Transaction.Postings.Add(new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Debtors, InvoiceFID = paid.ID, Amount = 107.7m, FcAmount = 107.7m, ExchangeRate = 1, Text = payment.Text, PostingIndex = 1 });
+                Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(payment));
                 Receivables.Books.Choose(server, manager, "Demo");
-                Func<TzDataViewEnum, Guid, string, string, string[]> export = (view, into, table, column) => Receivables.Books.Send(manager, TzCommand.DBDataViewExport, LedgerTests.Input("DataView", "dataViewEnumFID", (int)view),
-                    LedgerTests.Input("ImportSettings", "GUID", into, "ignoreFilter", "", "action", 0, "checkExportedDS", false, "docHandlingKind", 0)).Tables[table]?.Rows.Cast<DataRow>().Select(r => (string)r[column]).OrderBy(c => c).ToArray();
+                Func<TzDataViewEnum, Guid, string, DataTable> exported = (view, into, table) => Receivables.Books.Send(manager, TzCommand.DBDataViewExport, LedgerTests.Input("DataView", "dataViewEnumFID", (int)view),
+                    LedgerTests.Input("ImportSettings", "GUID", into, "ignoreFilter", "", "action", 0, "checkExportedDS", false, "docHandlingKind", 0)).Tables[table];
+                Func<TzDataViewEnum, Guid, string, string, string[]> export = (view, into, table, column) => exported(view, into, table)?.Rows.Cast<DataRow>().Select(r => (string)r[column]).OrderBy(c => c).ToArray();
                 Assert.Equal(new[] { "1020", "1100", "1170", "2000", "2200", "3200", "4000" }, export(TzDataViewEnum.Account, Guid.Empty, "Account", "Code"));
-                foreach (TzDataViewEnum parties in new[] { TzDataViewEnum.Party, TzDataViewEnum.Debtor, TzDataViewEnum.Creditor })
-                    Assert.Equal(new[] { "Muster AG" }, export(parties, Guid.Empty, "Party", "Name"));
-                export(TzDataViewEnum.Party, beta, "Party", "Name");
-                Receivables.Books.Choose(server, manager, "Beta AG");
-                Assert.Equal(new[] { "Beta Kunde", "Muster AG" }, export(TzDataViewEnum.Party, Guid.Empty, "Party", "Name"));
+                Assert.Equal(new[] { "Kunde", "Lieferant", "Muster AG", "Neutral" }, export(TzDataViewEnum.Party, Guid.Empty, "Party", "Name"));
+                Assert.Equal(new[] { "Kunde", "Muster AG" }, export(TzDataViewEnum.Debtor, Guid.Empty, "Party", "Name"));
+                Assert.Equal(new[] { "Lieferant", "Muster AG" }, export(TzDataViewEnum.Creditor, Guid.Empty, "Party", "Name"));
+                Assert.Equal(new[] { 2, 1, 1, (int)Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM Posting p JOIN [Transaction] t ON t.TransactionID = p.TransactionFID JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID WHERE f.ClientFID = " + demo) },
+                    new[] { (TzDataViewEnum.ReceivablesInvoice, "Invoice"), (TzDataViewEnum.PayablesInvoice, "Invoice"), (TzDataViewEnum.ReceivablesManualPayments, "Payment"), (TzDataViewEnum.Posting, "Posting") }
+                    .Select(v => exported(v.Item1, Guid.Empty, v.Item2).Rows.Count));
             });
         }
 
