@@ -53,6 +53,18 @@ namespace JalraRex
                     err = AddValidationColumns(info, validation, dt);
                 if (err != TzCommandError.OK)
                     return err;
+                // The tables of the rows it refers to that the other client has its own of (found by their coincidence
+                // fields, as a party's country and language by their codes) come with it, so the import maps them.
+                foreach (TzTableInfo referred in validation.Select(f => TzAttributProvider.GetAttribute<TzReferenceAttribute>(f)).Where(r => r != null && r.Target != null)
+                    .Select(r => TzTableProvider.Instance[r.Target]).Distinct().ToList())
+                {
+                    if (referred == null || referred == info || ds.Tables[referred.TableName] != null || (excludeFilter != null && excludeFilter.Contains(referred.Table))
+                        || !referred.Fields.Any(f => TzAttributProvider.GetAttribute<TzCoincedenceFieldAttribute>(f.Field) != null))
+                        continue;
+                    err = AddClientTable(referred, referred.FilterValidation.ToList(), clientID, ds);
+                    if (err != TzCommandError.OK)
+                        return err;
+                }
             }
             return err;
         }

@@ -8,6 +8,7 @@ namespace IxtaVik
 		ID = CountryID,
 		Country_Guid = CountryID,
 		Caption,
+		[TzCoincedenceField]
 		ClientFID,
 		Client_FID = ClientFID,
 		Client = ClientFID,
@@ -18,7 +19,7 @@ namespace IxtaVik
 		cntKFZKZ,
 		countryFID,
 		// The country's ISO code, named as the party's save and the payment files read it.
-		[TzField("code", TzFieldType.String)]
+		[TzField("code", TzFieldType.String), TzCoincedenceField]
 		CountryIsoCode,
 		code = CountryIsoCode,
 		CountryCode = CountryIsoCode,

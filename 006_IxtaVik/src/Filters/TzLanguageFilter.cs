@@ -5,6 +5,7 @@ namespace IxtaVik
 	{
 		[TzField("LanguageID", TzFieldType.Integer1m)]
 		ID,
+		[TzCoincedenceField]
 		ClientFID,
 		clientFID = ClientFID,
 		Client = ClientFID,
@@ -12,7 +13,7 @@ namespace IxtaVik
 		Instance = ClientFID,
 		// The built-in language row (TzLanguageManager.DefaultRow) is keyed 1 by this name, as the country's by its CountryID.
 		IsDefault = ID,
-		[TzField("ISOCode", TzFieldType.String)]
+		[TzField("ISOCode", TzFieldType.String), TzCoincedenceField]
 		ISOCode = ClientFID + 2,
 		Language,
 		LanguageCaption

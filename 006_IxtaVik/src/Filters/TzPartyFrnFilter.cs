@@ -7,8 +7,8 @@ namespace IxtaVik
 		Active,
 		BLOCKPOSTING,
 		CopyPartyFreeNumStatus,
-		// The ISO code of the party's country (none: empty).
-		[TzReference("CountryCode", "IsNull(<?>, '')", TzPartyFilter.CountryFID, TzCountryFilter.CountryIsoCode)]
+		// The ISO code of the party's country (none: empty), and of its language: by them an export finds another client's.
+		[TzReference("CountryCode", "IsNull(<?>, '')", TzPartyFilter.CountryFID, TzCountryFilter.CountryIsoCode), TzValidationField]
 		CountryCode,
 		Creditor,
 		CreditorAccountCode,
@@ -60,6 +60,7 @@ namespace IxtaVik
 		ISDEACTIVATED,
 		[TzField("ISCREDITORDEACTIVATED", TzFieldType.False)]
 		ISCREDITORDEACTIVATED,
+		[TzReference("LanguageCode", "IsNull(<?>, '')", TzPartyFilter.LanguageFID, TzLanguageFilter.ISOCode), TzValidationField]
 		LanguageCode,
 		languageFID,
 		Other,

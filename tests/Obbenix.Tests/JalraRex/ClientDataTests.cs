@@ -43,14 +43,14 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// The chosen client's countries CH and DE and languages DE and FR (SaveCountries, LanguageSave), and its defaults
+        /// The chosen client's country DE and languages DE and FR (SaveCountries, LanguageSave), and its defaults
         /// as stored with DE and FR its own and its parties' country and language, changed as given, saved (SaveDefaults).
         /// </summary>
         private static void SaveDefaults(PelvaTor.TzClientManager manager, ObbenixDB clientDB, Action<DataRow> change = null)
         {
             DataTable stored = LedgerTests.Rows(clientDB, "SELECT * FROM IsDefault WHERE ClientFID = " + manager.Client.ID);
             DataSet answer;
-            foreach (var master in new[] { (TzTable.Country, (Enum)TzCountryFilter.CountryCode, "CH", "Country"), (TzTable.Country, TzCountryFilter.CountryCode, "DE", "Country"),
+            foreach (var master in new[] { (TzTable.Country, (Enum)TzCountryFilter.CountryCode, "DE", "Country"),
                 (TzTable.Language, TzLanguageFilter.ISOCode, "DE", "Language"), (TzTable.Language, TzLanguageFilter.ISOCode, "FR", "Language") })
             {
                 var row = new TzDataRow(master.Item1);

@@ -153,7 +153,8 @@ namespace Obbenix.Tests.JalraRex
         /// language DE and the parties Kunde with a debtor, Lieferant with a creditor and Neutral with neither, in its CH and DE) and
         /// Neu AG made from it (its own copies of the accounts, CH and DE, its party Neu Kunde with a debtor and a creditor invoice
         /// and a manual payment): Demo's accounts', parties', invoices', manual payments' and postings' views export Demo's rows
-        /// only, the debtors' view its debtors and the creditors' its creditors.
+        /// only, the debtors' view its debtors and the creditors' its creditors; Demo's parties exported into Neu AG (action 0) are
+        /// Neu AG's then beside its own, in Neu AG's own CH and DE, as its parties' view lists them.
         /// </summary>
         [Fact]
         public void ViewsListTheSessionsClientAndExportItsPartiesIntoAnother()
@@ -179,6 +180,7 @@ namespace Obbenix.Tests.JalraRex
                         Assert.Equal(TzCommandError.OK, name == "Kunde" ? manager.SaveDebtor(debtor) : manager.SaveCreditor(creditor));
                 }
                 Receivables.Books.NewClient(server, manager, clientDB);
+                Guid neu = manager.Client.GUID;
                 FenvaVikAPI.Party own = Receivables.Books.Party(manager, "Neu Kunde");
                 FenvaVikAPI.Invoice paid = Receivables.Books.Invoice(manager, own, true, 107.7m, new DateTime(2027, 3, 2));
                 Receivables.Books.Invoice(manager, own, false, 53.85m, new DateTime(2027, 3, 3));
@@ -199,6 +201,12 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new[] { 2, 1, 1, (int)Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM Posting p JOIN [Transaction] t ON t.TransactionID = p.TransactionFID JOIN FiscalYear f ON f.FiscalYearID = t.FiscalYearFID WHERE f.ClientFID = " + demo) },
                     new[] { (TzDataViewEnum.ReceivablesInvoice, "Invoice"), (TzDataViewEnum.PayablesInvoice, "Invoice"), (TzDataViewEnum.ReceivablesManualPayments, "Payment"), (TzDataViewEnum.Posting, "Posting") }
                     .Select(v => exported(v.Item1, Guid.Empty, v.Item2).Rows.Count));
+                export(TzDataViewEnum.Party, neu, "Party", "Name");
+                Receivables.Books.Choose(server, manager, "Neu AG");
+                Assert.Equal(new[] { "Kunde", "Lieferant", "Muster AG", "Neu Kunde", "Neutral" }, export(TzDataViewEnum.Party, Guid.Empty, "Party", "Name"));
+                Assert.Equal(new object[] { 1, 1, 3 }, new[] { "SELECT COUNT(*) FROM Country WHERE code = 'CH' AND ClientFID = {0}", "SELECT COUNT(*) FROM Language WHERE ISOCode = 'DE' AND ClientFID = {0}",
+                    "SELECT COUNT(*) FROM Party p JOIN Country c ON c.CountryID = p.CountryFID AND c.ClientFID = {0} AND c.code = 'CH' JOIN Language l ON l.LanguageID = p.LanguageFID AND l.ClientFID = {0} AND l.ISOCode = 'DE' WHERE p.ClientFID = {0} AND p.Name IN ('Kunde', 'Lieferant', 'Neutral')" }
+                    .Select(sql => Receivables.Books.Scalar(clientDB, string.Format(sql, manager.Client.ID))));
             });
         }
 
