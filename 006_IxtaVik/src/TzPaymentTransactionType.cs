@@ -16,8 +16,9 @@ namespace IxtaVik
 		PostingOut = CashOut,
 		Clearing,
 		ClearingPosting,
-		DebtorPaymentRun,
-		DepositOrCheck,
+		// The debtors' payment-run report's type: a run is stored as PaymentRun, of either role.
+		DebtorPaymentRun = PaymentRun,
+		DepositOrCheck = ClearingPosting + 2,
 		DirectPayment,
 		esr,
 		EsrPay,

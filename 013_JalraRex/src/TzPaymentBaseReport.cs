@@ -184,7 +184,8 @@ namespace JalraRex
 					dbm.Table = TzTable.Invoice;
 					dbm.SelFlt = TzFilter.EmptyFilter | TzInvoiceFilter.None
 							   | TzInvoiceFilter.invoiceID
-							   | TzInvoiceFilter.valueOfSettlementValuta;
+							   | TzInvoiceFilter.valueOfSettlementValuta
+							   | TzInvoiceFilter.ExchangeRate;
 
 					dbm.FrnFlt = TzFilter.EmptyFilter | TzInvoiceFrnFilter.None
 							   | TzInvoiceFrnFilter.TotalOpenAmount
@@ -192,7 +193,11 @@ namespace JalraRex
 							   | TzInvoiceFrnFilter.TotalPaidAmount
 							   | TzInvoiceFrnFilter.TotalDueAmount
 							   | TzInvoiceFrnFilter.DueDate
-							   | TzInvoiceFrnFilter.DaysPastDue;
+							   | TzInvoiceFrnFilter.DaysPastDue
+							   // GetPaymentDetail recalculates the linked invoices' balances from these.
+							   | TzInvoiceFrnFilter.currencyUnit | TzInvoiceFrnFilter.discountPercent
+							   | TzInvoiceFrnFilter.balance | TzInvoiceFrnFilter.balanceFC
+							   | TzInvoiceFrnFilter.notConfirmedBalance | TzInvoiceFrnFilter.notConfirmedBalanceFC;
 
 					// dbm still holds criteria from earlier selects, and this one is added on each
 					// pass.

@@ -5,10 +5,11 @@ namespace IxtaVik
 	{
 		All,
 		BankCustomerNumber,
-		ChangerFiscalID,
+		// The debtors' payment-run report lists the payments of the year by it: the payment's fiscal year.
+		ChangerFiscalID = FiscalYearFID,
 		// A payment's client and date are its transaction's.
 		[TzReference("ClientFID", TzPaymentFilter.TransactionFID, TzTransactionFrnFilter.ClientFID)]
-		ClientFID,
+		ClientFID = BankCustomerNumber + 2,
 		ClientID = ClientFID,
 		// The export limits the payments to the client by ExportKind.
 		ExportKind = ClientFID,

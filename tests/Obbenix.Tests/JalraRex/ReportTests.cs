@@ -188,7 +188,8 @@ namespace Obbenix.Tests.JalraRex
 		/// bookings (Books.Ledger), the deleted booking's (number 7) left out; the debtors' payment
 		/// journal the confirmed payment of 1077.00 with its invoice's party and its accounts, not a
 		/// creditor's payment; the payments offered to choose from (the journal's the debtor's, the
-		/// advice's the creditor's run) and the chosen payment's journal.
+		/// advice's the creditor's run) and the chosen payment's journal; with a debtors' run of the open invoice,
+		/// the debtors' payment-run report lists and offers that run with its 538.50.
 		/// </summary>
 		[Fact]
 		public void ReportsThroughADataViewListTheClientsRows()
@@ -219,6 +220,12 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal(payment["paymentRel"], listed(TzReportType.ReceivablesPaymentJournal)["paymentID"]);
 				Assert.Equal(5, Convert.ToInt32(listed(TzReportType.AdvicePaymentReport)["paymentNum"]));
 				Assert.Equal(1077m, Run(manager, clientDB, TzReportType.ReceivablesPaymentJournal, "paymentFID", payment["paymentRel"]).Tables["_Report_Payment"].Rows.Cast<DataRow>().Single()["Amount"]);
+				// The debtors' payment-run report: the year's debtor run (of the open 538.50), listed and offered, not the creditor's run.
+				Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));
+				Guid debtorRun = Receivables.Books.PaymentRun(manager, TzPersonRole.Debtor, new DateTime(2026, 4, 6), 1, manager.Invoices.Single());
+				DataSet runs = Run(manager, clientDB, TzReportType.ReceivablesPaymentRun);
+				Assert.Equal((debtorRun, 538.5m), ((Guid)runs.Tables["_Report_Payment"].Rows.Cast<DataRow>().Single()["paymentRel"], (decimal)runs.Tables["_Report_Payment"].Rows[0]["Amount"]));
+				Assert.Equal(debtorRun, listed(TzReportType.ReceivablesPaymentRun)["paymentID"]);
 			});
 		}
 
