@@ -98,6 +98,8 @@ namespace JalraRex
 			dbManager.Criteria.Add(TzPostingFrnFilter.ACCOUNTTYPE, TzSQLOperator.EQUAL, (int)PersonRole, true);
 			// Only the postings on the party account (its invoice's pay method account), as the party statement reads them.
 			dbManager.Criteria.Add(TzPostingFrnFilter.INVOICELINKED, TzSQLOperator.EQUAL, true, true);
+			// A deleted booking (DeleteTransaction keeps it marked) is in no turnover, as in no statement.
+			dbManager.Criteria.Add(TzPostingFrnFilter.IsDeleted, TzSQLOperator.EQUAL, false, true);
 			DataTable dtPostings;
 			retVal = dbManager.dbSelect(out dtPostings);
 			if (retVal != TzCommandError.NONE) return retVal;

@@ -248,7 +248,7 @@ namespace Obbenix.Tests.JalraRex
 		/// the bank in its liquidity group with its balance (GET accounts'), the depreciation table the
 		/// debtors' asset account of Machines (the expense account its depreciation account) with its
 		/// debits and credits of the year, the capital statement partner Anna's (PartnerSave) capital
-		/// account 2200 with its balance.
+		/// account 2200 with its balance; with the manual payment deleted, the debtor turnover has no credit.
 		/// </summary>
 		[Fact]
 		public void ReportsOverTablesOfOtherNamesGiveTheClientsData()
@@ -311,6 +311,10 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal((int)TzLiquidityGroup.Available + " 1020 " + balance("1020"), string.Join(" ", new[] { "liquidityGroupRel", "code", "balance" }.Select(c => string.Format("{0:0.##}", Run(manager, clientDB, TzReportType.Liquidity_Levels).Tables["_Report_COAItem"].Rows.Cast<DataRow>().Single()[c]))));
 				Assert.Equal("1100 0 1615.5 1077", string.Join(" ", new[] { "code", "balanceCF", "purchases", "sales" }.Select(c => string.Format("{0:0.##}", Run(manager, clientDB, TzReportType.Depreciation_Table).Tables["_Report_DepreciationAccount"].Rows.Cast<DataRow>().Single()[c]))));
 				Assert.Equal("Anna 2200 " + balance("2200"), string.Join(" ", new[] { "Name", "accountCode", "balance" }.Select(c => string.Format("{0:0.##}", Run(manager, clientDB, TzReportType.CapitalStatement).Tables["_Report_Partner"].Rows.Cast<DataRow>().Single(r => (bool)r["isAccountLine"])[c]))));
+				Assert.Equal(TzCommandError.OK, manager.LoadManualPayments(true));
+				Assert.Equal(TzCommandError.OK, manager.DeleteManualPayment(manager.ManualPayments.Single()));
+				DataRow turnover = Run(manager, clientDB, TzReportType.rptDebtorTurnover).Tables["_Report_Party"].Rows.Cast<DataRow>().Single();
+				Assert.Equal("1615.5 0 1615.5", string.Format("{0:0.##} {1:0.##} {2:0.##}", turnover["debitAmount"], turnover["creditAmount"], turnover["turnover"]));
 			});
 		}
 
