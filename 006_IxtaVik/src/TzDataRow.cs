@@ -244,9 +244,10 @@ namespace IxtaVik
 			set { PKey.Value = value; }
 		}
 
+		/// <summary>The row's Guid key; a numbered row's is its number's (GetPartyInvoices tells postings apart by it).</summary>
 		public Guid Guid
 		{
-			get { return PKey.GuidValue; }
+			get { return IsInt ? new Guid(ID, 0, 0, new byte[8]) : PKey.GuidValue; }
 			set { PKey.Value = value; }
 		}
 

@@ -105,7 +105,11 @@ namespace IxtaVik
 		CostID,
 		[TzField("Credit", TzFieldType.Decimal0)]
 		Credit,
+		// An invoice's postings (GetPartyInvoices) read a posting's amount on its side as DebitLC/CreditLC (FC: in its currency),
+		// its VAT as VATLC/VATFC, its invoice's number as InvoiceNo and select the invoice's own postings by PostingRef (its transaction).
+		[TzReference("CreditFC", "CAST(CASE WHEN <@>.[IsDebit] = 0 THEN <?> ELSE 0 END AS decimal(19,4))", TzPostingFilter.PostingID, TzPostingFilter.FCAmount)]
 		CreditFC,
+		[TzReference("CreditLC", "CAST(CASE WHEN <@>.[IsDebit] = 0 THEN <?> ELSE 0 END AS decimal(19,4))", TzPostingFilter.PostingID, TzPostingFilter.Amount)]
 		CreditLC,
 		CreditQ,
 		CurrencyTotal,
@@ -114,7 +118,9 @@ namespace IxtaVik
 		DateTypeFID,
 		Debet,
 		DebetQ,
+		[TzReference("DebitFC", "CAST(CASE WHEN <@>.[IsDebit] = 1 THEN <?> ELSE 0 END AS decimal(19,4))", TzPostingFilter.PostingID, TzPostingFilter.FCAmount)]
 		DebitFC,
+		[TzReference("DebitLC", "CAST(CASE WHEN <@>.[IsDebit] = 1 THEN <?> ELSE 0 END AS decimal(19,4))", TzPostingFilter.PostingID, TzPostingFilter.Amount)]
 		DebitLC,
 		[TzField("DebitOrKredit", TzFieldType.False)]
 		DebitOrKredit,
@@ -211,6 +217,7 @@ namespace IxtaVik
 		InvoiceGuid,
 		[TzField("InvoiceID", TzFieldType.Guid)]
 		InvoiceID,
+		[TzReference("InvoiceNo", TzPostingFrnFilter.InvoiceID, TzInvoiceFilter.InvoiceNum)]
 		InvoiceNo,
 		[TzField("InvoiceNum", TzFieldType.Integer0)]
 		InvoiceNum,
@@ -303,6 +310,7 @@ namespace IxtaVik
 		PostingNarration,
 		PostingNumber,
 		PostingOrder,
+		[TzField("TransactionFID", TzFieldType.Guid)]
 		PostingRef,
 		PostingSide,
 		PostingSortIndex,
@@ -393,6 +401,7 @@ namespace IxtaVik
 		VATCalculationMode,
 		VATCode,
 		VatCode = VATCode,
+		[TzField("VATFCAmount", TzFieldType.Decimal0)]
 		VATFC,
 		[TzField("VATFCAmount", TzFieldType.Decimal0)]
 		VATFCAmount,
@@ -406,6 +415,7 @@ namespace IxtaVik
 		[TzField("VatID", TzFieldType.Integer1m)]
 		VatID,
 		VATID = VatID,
+		[TzField("VATAmount", TzFieldType.Decimal0)]
 		VATLC,
 		[TzField("VATPercent", TzFieldType.Decimal0)]
 		VATPercent,

@@ -296,6 +296,8 @@ namespace IxtaVik
 		[TzField("isExportCostCtr", TzFieldType.False)]
 		isExportCostCtr,
 		IsExportPst,
+		// The postings GetPartyInvoices leaves out of an invoice's: a flag no posting has.
+		[TzField("IsForeign", TzFieldType.False)]
 		IsForeign,
 		IsKeyPosting,
 		IsMoneyAmount,

@@ -56,7 +56,8 @@ namespace Obbenix.Tests.Receivables
         /// Muster AG as debtor and creditor, the parties for a creditor invoice (GetExtParties) and the party's information
         /// (SelectPartyInfo) its address; its figures of the year (GetPartyDetail) as debtor give its 2 invoices, 1615.50 and the open
         /// 538.50, as creditor 1 invoice, 215.40 and 0 (paid); its invoices (GetPartyInvoices, open or not) their numbers, amounts,
-        /// VAT and balances; its pay slips (GetPartyPayslips) its creditor's pay method alone.
+        /// VAT and balances, and of the paid invoice (its invoiceID) the invoice's postings and its payment's, each with its
+        /// account, invoice number, amount on its side and VAT; its pay slips (GetPartyPayslips) its creditor's pay method alone.
         /// Parties for an invoice without settings are refused (ParamIn).
         /// </summary>
         [Fact]
@@ -94,6 +95,10 @@ namespace Obbenix.Tests.Receivables
                     new object[] { party, (int)role, false })).Tables["Invoice"].Rows.Cast<DataRow>().OrderBy(r => r["InvoiceNum"]).Select(r => string.Format("{0}:{1:0.00}/{2:0.00}/{3:0.00}/{4:0.00}", r["InvoiceNum"], r["TotalAmount"], r["TotalAmountFC"], r["VATLC"], r["balance"])));
                 Assert.Equal("1:1077.00/1077.00/77.00/0.00 2:538.50/538.50/38.50/538.50", invoices(TzPersonRole.Debtor));
                 Assert.Equal("1:215.40/215.40/15.40/0.00", invoices(TzPersonRole.Creditor));
+                Assert.Equal(TzCommandError.OK, manager.LoadInvoices());
+                DataTable postings = Books.Send(manager, TzCommand.GetPartyInvoices, Books.Table("Party", new object[] { "invoiceID", typeof(Guid) }, new object[] { manager.Invoices.Single(i => i.TotalAmount == 1077m).ID })).Tables["Posting"];
+                Assert.Equal(new[] { "1100 1 1077.00/0.00/0.00", "3200 1 0.00/1000.00/77.00", "1100 1 0.00/1077.00/0.00" }, postings.Rows.Cast<DataRow>()
+                    .Select(r => string.Format("{0} {1} {2:0.00}/{3:0.00}/{4:0.00}", r["AccountCode"], r["InvoiceNo"], r["DebitLC"], r["CreditLC"], r["VATAmount"])));
                 Assert.Single(Books.Send(manager, TzCommand.GetPartyPayslips, byParty()).Tables["PayMethod"].Rows);
                 using (var query = new TzQuery(TzCommand.GetExtParties))
                 using (TzQuery reply = manager.ProcessQuery(query, false))
