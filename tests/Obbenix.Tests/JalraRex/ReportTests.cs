@@ -188,7 +188,8 @@ namespace Obbenix.Tests.JalraRex
 		/// bookings (Books.Ledger), the deleted booking's (number 7) left out; the debtors' payment
 		/// journal the confirmed payment of 1077.00 with its invoice's party and its accounts, not a
 		/// creditor's payment; the payments offered to choose from (the journal's the debtor's, the
-		/// advice's the creditor's run) and the chosen payment's journal.
+		/// advice's the creditor's run) and the chosen payment's journal; with a debtors' run of the open invoice,
+		/// the debtors' payment-run report lists and offers that run with its 538.50.
 		/// </summary>
 		[Fact]
 		public void ReportsThroughADataViewListTheClientsRows()
@@ -219,6 +220,12 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal(payment["paymentRel"], listed(TzReportType.ReceivablesPaymentJournal)["paymentID"]);
 				Assert.Equal(5, Convert.ToInt32(listed(TzReportType.AdvicePaymentReport)["paymentNum"]));
 				Assert.Equal(1077m, Run(manager, clientDB, TzReportType.ReceivablesPaymentJournal, "paymentFID", payment["paymentRel"]).Tables["_Report_Payment"].Rows.Cast<DataRow>().Single()["Amount"]);
+				// The debtors' payment-run report: the year's debtor run (of the open 538.50), listed and offered, not the creditor's run.
+				Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));
+				Guid debtorRun = Receivables.Books.PaymentRun(manager, TzPersonRole.Debtor, new DateTime(2026, 4, 6), 1, manager.Invoices.Single());
+				DataSet runs = Run(manager, clientDB, TzReportType.ReceivablesPaymentRun);
+				Assert.Equal((debtorRun, 538.5m), ((Guid)runs.Tables["_Report_Payment"].Rows.Cast<DataRow>().Single()["paymentRel"], (decimal)runs.Tables["_Report_Payment"].Rows[0]["Amount"]));
+				Assert.Equal(debtorRun, listed(TzReportType.ReceivablesPaymentRun)["paymentID"]);
 			});
 		}
 
@@ -241,7 +248,7 @@ namespace Obbenix.Tests.JalraRex
 		/// the bank in its liquidity group with its balance (GET accounts'), the depreciation table the
 		/// debtors' asset account of Machines (the expense account its depreciation account) with its
 		/// debits and credits of the year, the capital statement partner Anna's (PartnerSave) capital
-		/// account 2200 with its balance.
+		/// account 2200 with its balance; with the manual payment deleted, the debtor turnover has no credit.
 		/// </summary>
 		[Fact]
 		public void ReportsOverTablesOfOtherNamesGiveTheClientsData()
@@ -304,6 +311,10 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal((int)TzLiquidityGroup.Available + " 1020 " + balance("1020"), string.Join(" ", new[] { "liquidityGroupRel", "code", "balance" }.Select(c => string.Format("{0:0.##}", Run(manager, clientDB, TzReportType.Liquidity_Levels).Tables["_Report_COAItem"].Rows.Cast<DataRow>().Single()[c]))));
 				Assert.Equal("1100 0 1615.5 1077", string.Join(" ", new[] { "code", "balanceCF", "purchases", "sales" }.Select(c => string.Format("{0:0.##}", Run(manager, clientDB, TzReportType.Depreciation_Table).Tables["_Report_DepreciationAccount"].Rows.Cast<DataRow>().Single()[c]))));
 				Assert.Equal("Anna 2200 " + balance("2200"), string.Join(" ", new[] { "Name", "accountCode", "balance" }.Select(c => string.Format("{0:0.##}", Run(manager, clientDB, TzReportType.CapitalStatement).Tables["_Report_Partner"].Rows.Cast<DataRow>().Single(r => (bool)r["isAccountLine"])[c]))));
+				Assert.Equal(TzCommandError.OK, manager.LoadManualPayments(true));
+				Assert.Equal(TzCommandError.OK, manager.DeleteManualPayment(manager.ManualPayments.Single()));
+				DataRow turnover = Run(manager, clientDB, TzReportType.rptDebtorTurnover).Tables["_Report_Party"].Rows.Cast<DataRow>().Single();
+				Assert.Equal("1615.5 0 1615.5", string.Format("{0:0.##} {1:0.##} {2:0.##}", turnover["debitAmount"], turnover["creditAmount"], turnover["turnover"]));
 			});
 		}
 
