@@ -8,6 +8,8 @@ namespace IxtaVik
 		ID = CountryID,
 		Country_Guid = CountryID,
 		Caption,
+		// An import finds a country the client has by its client and code (a copy of another client's defaults).
+		[TzCoincedenceField]
 		ClientFID,
 		Client_FID = ClientFID,
 		Client = ClientFID,
@@ -18,7 +20,7 @@ namespace IxtaVik
 		cntKFZKZ,
 		countryFID,
 		// The country's ISO code, named as the party's save and the payment files read it.
-		[TzField("code", TzFieldType.String)]
+		[TzField("code", TzFieldType.String), TzCoincedenceField]
 		CountryIsoCode,
 		code = CountryIsoCode,
 		CountryCode = CountryIsoCode,

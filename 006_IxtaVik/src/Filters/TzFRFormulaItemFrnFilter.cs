@@ -7,6 +7,9 @@ namespace IxtaVik
 		[TzReference("FormulaRepoFID", "IsNull(<?>, 0)", TzFRFormulaItemFilter.TreeViewPKey, TzFRTreeViewFilter.FRTreeFID)]
 		FormulaRepoFID,
 		TreeFID = FormulaRepoFID,
-		tz_TreeFID = FormulaRepoFID
+		tz_TreeFID = FormulaRepoFID,
+		// The client of the item's tree (a client's copy takes its own items' formulas).
+		[TzReference("ClientFID", TzFRFormulaItemFilter.TreeViewPKey, TzFRTreeViewFrnFilter.ClientFID)]
+		ClientFID
 	}
 }

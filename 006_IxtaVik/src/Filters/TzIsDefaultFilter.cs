@@ -94,9 +94,10 @@ namespace IxtaVik
 		FreeCreditorCode,
 		[TzField("FreeDebitorCode", TzFieldType.String)]
 		FreeDebitorCode,
-		idfBankAccountFID,
-		idfClientFID,
-		inclSenderAddressIR,
+		// The bank accounts' import writes the client's default bank account by these names (the budgets' import its budget period by idfClientFID).
+		idfBankAccountFID = IsDefaultBankAccountFID,
+		idfClientFID = ClientFID,
+		inclSenderAddressIR = FreeDebitorCode + 3,
 		Instance,
 		[TzField("IsDefault", TzFieldType.Integer0)]
 		IsDefault,

@@ -5,6 +5,8 @@ namespace IxtaVik
 	{
 		[TzField("LanguageID", TzFieldType.Integer1m)]
 		ID,
+		// An import finds a language the client has by its client and ISO code (a copy of another client's defaults).
+		[TzCoincedenceField]
 		ClientFID,
 		clientFID = ClientFID,
 		Client = ClientFID,
@@ -12,7 +14,7 @@ namespace IxtaVik
 		Instance = ClientFID,
 		// The built-in language row (TzLanguageManager.DefaultRow) is keyed 1 by this name, as the country's by its CountryID.
 		IsDefault = ID,
-		[TzField("ISOCode", TzFieldType.String)]
+		[TzField("ISOCode", TzFieldType.String), TzCoincedenceField]
 		ISOCode = ClientFID + 2,
 		Language,
 		LanguageCaption

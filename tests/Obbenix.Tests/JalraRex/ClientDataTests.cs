@@ -43,14 +43,14 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// The chosen client's countries CH and DE and languages DE and FR (SaveCountries, LanguageSave), and its defaults
+        /// The chosen client's countries AT and DE and languages DE and FR (SaveCountries, LanguageSave), and its defaults
         /// as stored with DE and FR its own and its parties' country and language, changed as given, saved (SaveDefaults).
         /// </summary>
         private static void SaveDefaults(PelvaTor.TzClientManager manager, ObbenixDB clientDB, Action<DataRow> change = null)
         {
             DataTable stored = LedgerTests.Rows(clientDB, "SELECT * FROM IsDefault WHERE ClientFID = " + manager.Client.ID);
             DataSet answer;
-            foreach (var master in new[] { (TzTable.Country, (Enum)TzCountryFilter.CountryCode, "CH", "Country"), (TzTable.Country, TzCountryFilter.CountryCode, "DE", "Country"),
+            foreach (var master in new[] { (TzTable.Country, (Enum)TzCountryFilter.CountryCode, "AT", "Country"), (TzTable.Country, TzCountryFilter.CountryCode, "DE", "Country"),
                 (TzTable.Language, TzLanguageFilter.ISOCode, "DE", "Language"), (TzTable.Language, TzLanguageFilter.ISOCode, "FR", "Language") })
             {
                 var row = new TzDataRow(master.Item1);
@@ -73,6 +73,13 @@ namespace Obbenix.Tests.JalraRex
             Assert.Equal(1, Receivables.Books.Scalar(db, "SELECT COUNT(*) FROM IsDefault d JOIN Country c ON c.CountryID = d.IsDefaultCountryFID AND c.CountryID = d.IsDefaultPartyCountryFID"
                 + " AND c.ClientFID = d.ClientFID JOIN Language l ON l.LanguageID = d.IsDefaultLanguageFID AND l.LanguageID = d.IsDefaultPartyLanguageFID AND l.ClientFID = d.ClientFID"
                 + " JOIN Client k ON k.ClientID = d.ClientFID WHERE c.code = 'DE' AND l.ISOCode = 'FR' AND k.Name = '" + client + "'"));
+        }
+
+        /// <summary>The name of the client's own bank account that the defaults of the client of that name name, else their bank account's key (-1: none).</summary>
+        private static object DefaultBankAccount(ObbenixDB db, string client)
+        {
+            return Receivables.Books.Scalar(db, "SELECT IsNull(b.name, CAST(d.IsDefaultBankAccountFID AS NVARCHAR(10))) FROM IsDefault d JOIN Client k ON k.ClientID = d.ClientFID"
+                + " LEFT JOIN BankAccount b ON b.BankAccountID = d.IsDefaultBankAccountFID AND b.ClientFID = d.ClientFID WHERE k.Name = '" + client + "'");
         }
 
         /// <summary>
@@ -411,7 +418,7 @@ namespace Obbenix.Tests.JalraRex
         /// year over the given dates, its document dates the same; it holds its own copy of the
         /// template's master chart (NewAccount adds an account to it), accounts, VAT code and
         /// defaults (its currency, its discount and fee accounts, its copies of the template's default country DE and
-        /// language FR), the template's chart keeping its seven accounts.
+        /// language FR, no default bank account: the template's, Main bank, is not its own, a template giving no bank accounts), the template's chart keeping its seven accounts.
         /// </summary>
         [Fact]
         public void NewClientHoldsItsOwnCopyOfTheTemplatesChartAccountsAndDefaults()
@@ -419,7 +426,11 @@ namespace Obbenix.Tests.JalraRex
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 Receivables.Books.Seed(manager, clientDB);
-                SaveDefaults(manager, clientDB);
+                var bank = new FenvaVikAPI.Bank { Name = "PostFinance", Swift = "POFICHBEXXX" };
+                Assert.Equal(TzCommandError.OK, manager.SaveBank(bank));
+                var account = new FenvaVikAPI.BankAccount { Name = "Main bank", Iban = "CH4431999123000889012", AccountFID = Receivables.Books.Bank, BankFID = bank.ID };
+                Assert.Equal(TzCommandError.OK, manager.SaveBankAccount(account));
+                SaveDefaults(manager, clientDB, stored => stored["IsDefaultBankAccountFID"] = account.ID);
                 int[] template = { Receivables.Books.Bank, Receivables.Books.Debtors, Receivables.Books.InputVat, Receivables.Books.Creditors, Receivables.Books.OutputVat, Receivables.Books.Revenue, Receivables.Books.Expense };
                 Receivables.Books.NewClient(server, manager, clientDB);
                 Assert.Equal(("Neu AG", "N1", new DateTime(2027, 1, 1), new DateTime(2027, 12, 31)), (manager.Client.Name, manager.Client.Code, manager.Client.FiscalYear.DateFrom, manager.Client.FiscalYear.DateUntil));
@@ -432,6 +443,7 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new object[] { Receivables.Books.Currency, Receivables.Books.Expense, Receivables.Books.Revenue, Receivables.Books.Expense },
                     new[] { "IsDefaultCurrencyFID", "IsDefaultCreditorDiscountAccountFID", "IsDefaultDebtorDiscountAccountFID", "IsDefaultPurchaseAccountFID" }.Select(c => Receivables.Books.Scalar(clientDB, "SELECT " + c + " FROM IsDefault WHERE ClientFID = " + manager.Client.ID)));
                 AssertDefaultsNameItsOwnDEAndFR(clientDB, "Neu AG");
+                Assert.Equal("-1", DefaultBankAccount(clientDB, "Neu AG"));
             });
         }
 
@@ -495,7 +507,7 @@ namespace Obbenix.Tests.JalraRex
         /// The chosen client's defaults (its currency CHF, its payment term 30 for debtors and creditors, its country DE and
         /// language FR, saved by SaveDefaults) copied (CopyDefaults) into a client made from its name and code alone (NewClient:
         /// its own CHF, no payment term), twice: the copy holds one CHF and one term 30 and its defaults name them and its
-        /// copies of DE and FR. An unknown
+        /// copies of DE and FR, and beside its own CH one AT and DE, one DE and FR. An unknown
         /// source client is refused (TzClientNotFound).
         /// </summary>
         [Fact]
@@ -520,6 +532,7 @@ namespace Obbenix.Tests.JalraRex
                     "FROM IsDefault d JOIN Currency c ON c.CurrencyID = d.IsDefaultCurrencyFID AND c.ClientFID = d.ClientFID JOIN PayTerm t ON t.payTermID = d.IsDefaultDebtorPaymentTermFID"
                     + " AND t.payTermID = d.IsDefaultCreditorPaymentTermFID AND t.ClientFID = d.ClientFID WHERE d.ClientFID = " + id }.Select(q => Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) " + q)));
                 AssertDefaultsNameItsOwnDEAndFR(clientDB, "Ziel AG");
+                Assert.Equal(new object[] { "AT,CH,DE", "DE,FR" }, new[] { "code FROM Country", "ISOCode FROM Language" }.Select(q => string.Join(",", LedgerTests.Rows(clientDB, "SELECT " + q + " WHERE ClientFID = " + id + " ORDER BY 1").Rows.Cast<DataRow>().Select(r => r[0]))));
                 Assert.Equal(TzCommandError.TzClientNotFound, Send(manager, TzCommand.CopyDefaults, out answer, LedgerTests.Input("DefaultsSettings", "sourceClientGuid", Guid.NewGuid())));
             });
         }
@@ -603,15 +616,15 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// A copy of the chosen client (CloneClient) with its stored report, a financial report tree KPI with a separator group and its receivables and
-        /// payables (Books.Ledger), in a database that holds a second client with its
-        /// own chart (NewClient): named after it with the copy's suffix, listed for the user, with
+        /// A copy of the chosen client (CloneClient) with its stored report, a financial report tree KPI with a separator group holding a formula item,
+        /// its default bank account and its receivables and payables (Books.Ledger), in a database that holds a second client with its
+        /// own chart (NewClient) and a tree KPI of its own: named after it with the copy's suffix, listed for the user, with
         /// its fiscal year (the user's row of it on its number range), its chart's accounts, the report, the six transactions,
         /// and the party's pay methods on the copy's own party; chosen with its fiscal
         /// year (the session's switch to the copy stops at the licence check, which the copy
         /// leaves in force), its invoices open and paid, its payments, payment order, bank account and
-        /// postings its own (Books.AssertLedger), its tree's group a separator, its defaults its copies of the original's
-        /// country DE and language FR. The original deleted (DeleteClient), the copy's open
+        /// postings its own (Books.AssertLedger), its tree's group a separator with its formula item, its defaults its copies of the original's
+        /// country DE, language FR and bank account. The original deleted (DeleteClient), the copy's open
         /// invoice is collected by a payment run and its direct-debit order (pain.008) from the debtor's bank.
         /// </summary>
         [Fact]
@@ -622,13 +635,18 @@ namespace Obbenix.Tests.JalraRex
                 Receivables.Books.Seed(manager, clientDB);
                 Receivables.Books.Ledger(manager, clientDB, 2026);
                 ReportTests.Exec(clientDB, "INSERT INTO Report (ReportID, ClientFID, ReportName, reportType) VALUES (@p0, 1, 'Liquidity', @p1)", Guid.NewGuid(), (int)TzReportType.LiquidityPlaning);
-                SaveDefaults(manager, clientDB);
+                SaveDefaults(manager, clientDB, stored => stored["IsDefaultBankAccountFID"] = Receivables.Books.Scalar(clientDB, "SELECT BankAccountID FROM BankAccount"));
                 Receivables.Books.MakeClient(manager, clientDB, clientDB);
-                TzDataRow kpi = new TzDataRow(TzTable.FRTree);
-                kpi[TzFRTreeFilter.Name].Value = "KPI";
-                kpi[TzFRTreeFilter.TreeType].Value = (int)TzFRTreeType.FormulaTree;
-                Assert.Equal(TzCommandError.OK, LedgerTests.Send(manager, TzCommand.SaveFRTree, kpi).Result);
-                LedgerTests.SaveFRItem(manager, LedgerTests.FRTreeID(manager, "KPI"), "Line", -1, 0, "", true);
+                foreach (string client in new[] { "Neu AG", "Demo" })
+                {
+                    Receivables.Books.Choose(server, manager, client);
+                    TzDataRow kpi = new TzDataRow(TzTable.FRTree);
+                    kpi[TzFRTreeFilter.Name].Value = "KPI";
+                    kpi[TzFRTreeFilter.TreeType].Value = (int)TzFRTreeType.FormulaTree;
+                    Assert.Equal(TzCommandError.OK, LedgerTests.Send(manager, TzCommand.SaveFRTree, kpi).Result);
+                    int line = Convert.ToInt32(LedgerTests.SaveFRItem(manager, LedgerTests.FRTreeID(manager, "KPI"), "Line", -1, 0, "", true).Rows[0]["FRTreeViewID"]);
+                    LedgerTests.SaveFRItem(manager, LedgerTests.FRTreeID(manager, "KPI"), "Sum", line, 1, "1 + 2");
+                }
 
                 DataSet answer;
                 Guid original = manager.Client.GUID;
@@ -643,8 +661,9 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(2, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM PayMethod m JOIN Party p ON p.PartyID = m.PartyFID JOIN Client c ON c.ClientID = p.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Assert.Equal("chosen", Receivables.Books.Scalar(clientDB, "SELECT a.Login FROM UserFiscalYear u JOIN UserAccount a ON a.UserID = u.UserFID JOIN FiscalYear f ON f.FiscalYearID = u.FiscalYearID AND f.DefaultDocumentNumberFID = u.DocumentNumberFID JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy'"));
                 Receivables.Books.AssertLedger(server, manager, clientDB, "Demo_copy");
-                Assert.Equal(new[] { "Line:True" }, LedgerTests.FRTreeView(manager, LedgerTests.FRTreeID(manager, "KPI")).Rows.Cast<DataRow>().Select(r => r["ShortName"] + ":" + r["Separator"]));
+                Assert.Equal(new[] { "Line:True:", "Sum:False:1 + 2" }, LedgerTests.FRTreeView(manager, LedgerTests.FRTreeID(manager, "KPI")).Rows.Cast<DataRow>().Select(r => r["ShortName"] + ":" + r["Separator"] + ":" + r["Formula"]));
                 AssertDefaultsNameItsOwnDEAndFR(clientDB, "Demo_copy");
+                Assert.Equal("Main bank", DefaultBankAccount(clientDB, "Demo_copy"));
 
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteClient, out answer, Row("Client", "GUID", original, "removeDMS", false)));
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));

@@ -263,7 +263,7 @@ namespace Obbenix.Tests.Receivables
         /// invoice of 1077.00 paid by a manual payment, an open one of 538.50 (with its slip reference) and a creditor invoice of
         /// 215.40 paid by a payment run with its order (pain.001), and a cash sale of 100.00 with VAT on cost
         /// centre 100, a booking of 10.00 on the bank deleted, and a budget of 1200.00 on 4000 and 2400.00 on 3200 with cost centre 100. The party's address, its creditor's postal cheque, its debtor's direct debit (mandate,
-        /// its bank UBS in the client's country CH) are written as SQL.
+        /// its bank UBS in the client's country, CH where it has none) are written as SQL.
         /// </summary>
         internal static void Ledger(TelneZaClient.TzClientManager manager, ObbenixDB clientDB, int year)
         {
@@ -284,7 +284,7 @@ namespace Obbenix.Tests.Receivables
             Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(payment));
             Run(clientDB, "UPDATE Party SET Address1 = 'Seestrasse 1', Zip = '8000', City = 'Zurich'; UPDATE PayMethod SET payTypeFID = @postCheque, accountNum = IBAN WHERE AccountFID = @creditors;"
                 + " UPDATE PayMethod SET payTypeFID = @type5, accountNum = IBAN, mandanteID = 9, dateOfSigning = '2020-01-02', bankFID = @debtorBank WHERE AccountFID = @debtors;"
-                + " INSERT INTO Country (ClientFID, code) VALUES (@client, 'CH'); UPDATE Bank SET bnkInvCountryFID = (SELECT CountryID FROM Country WHERE ClientFID = @client) WHERE ID = @debtorBank;",
+                + " INSERT INTO Country (ClientFID, code) SELECT @client, 'CH' WHERE NOT EXISTS (SELECT * FROM Country WHERE ClientFID = @client); UPDATE Bank SET bnkInvCountryFID = (SELECT CountryID FROM Country WHERE ClientFID = @client) WHERE ID = @debtorBank;",
                 new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Creditors),
                 new SqlParameter("@type5", (int)TzPaymentType.Type5), new SqlParameter("@debtorBank", debtorBank.ID), new SqlParameter("@debtors", Debtors), new SqlParameter("@client", manager.Client.ID));
             PaymentOrder(manager, PaymentRun(manager, TzPersonRole.Creditor, new DateTime(year, 4, 2), 1, creditor), "Creditors April", new global::IxtaVik.PaymentOrder.PayblesOrderSettings_Pain001());

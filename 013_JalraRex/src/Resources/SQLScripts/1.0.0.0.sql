@@ -1350,8 +1350,6 @@ CREATE TABLE [IsDefault] (
 	[FeeSuppPayMethodSAFID] INT NULL,
 	[FreeCreditorCode] NVARCHAR(255) NULL,
 	[FreeDebitorCode] NVARCHAR(255) NULL,
-	[idfBankAccountFID] INT NULL,
-	[idfClientFID] INT NULL,
 	[inclSenderAddressIR] NVARCHAR(255) NULL,
 	[Instance] NVARCHAR(255) NULL,
 	[IsDefault] INT NULL,
