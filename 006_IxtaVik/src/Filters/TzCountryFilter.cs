@@ -8,6 +8,7 @@ namespace IxtaVik
 		ID = CountryID,
 		Country_Guid = CountryID,
 		Caption,
+		// An import finds a country the client has by its client and code (a copy of another client's defaults).
 		[TzCoincedenceField]
 		ClientFID,
 		Client_FID = ClientFID,

@@ -5,6 +5,7 @@ namespace IxtaVik
 	{
 		[TzField("LanguageID", TzFieldType.Integer1m)]
 		ID,
+		// An import finds a language the client has by its client and ISO code (a copy of another client's defaults).
 		[TzCoincedenceField]
 		ClientFID,
 		clientFID = ClientFID,
