@@ -399,8 +399,8 @@ namespace IxtaVik
 		/// </summary>
 		public List<DataRow> FindCoincedenceRows(DataTable table)
 		{
-			List<string> columns = m_tableInfo == null ? new List<string>() : m_tableInfo.Fields
-				.Where(f => TzAttributProvider.GetAttribute<TzCoincedenceFieldAttribute>(f.Field) != null && table.Columns.Contains(f.Name))
+			List<string> columns = m_tableInfo == null ? new List<string>() : m_tableInfo.CoincedenceFields
+				.Where(f => table.Columns.Contains(f.Name))
 				.Select(f => f.Name).Distinct().ToList();
 			if (columns.Count == 0)
 				return null;
@@ -423,8 +423,7 @@ namespace IxtaVik
 		public TzCommandError CheckCoincedence(TzDBManager dbm, out DataTable dt)
 		{
 			dt = null;
-			List<Enum> fields = m_tableInfo == null ? new List<Enum>() : m_tableInfo.Fields
-				.Where(f => TzAttributProvider.GetAttribute<TzCoincedenceFieldAttribute>(f.Field) != null).Select(f => f.Field).ToList();
+			List<Enum> fields = m_tableInfo == null ? new List<Enum>() : m_tableInfo.CoincedenceFields.Select(f => f.Field).ToList();
 			if (fields.Count == 0)
 			{
 				dt = CreateTableSchema();

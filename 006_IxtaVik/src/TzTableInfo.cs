@@ -214,6 +214,12 @@ namespace IxtaVik
 			}
 		}
 
+		/// <summary>The fields by which an imported row is found to be a row the table holds (marked TzCoincedenceField).</summary>
+		public IEnumerable<TzField> CoincedenceFields
+		{
+			get { return Fields.Where(f => TzAttributProvider.GetAttribute<TzCoincedenceFieldAttribute>(f.Field) != null); }
+		}
+
 		/// <summary>The fields by column name (ignoring case).</summary>
 		public Dictionary<string, Enum> AllStringEnum
 		{

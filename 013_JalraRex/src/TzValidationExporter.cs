@@ -59,7 +59,7 @@ namespace JalraRex
                     .Select(r => TzTableProvider.Instance[r.Target]).Distinct().ToList())
                 {
                     if (referred == null || referred == info || ds.Tables[referred.TableName] != null || (excludeFilter != null && excludeFilter.Contains(referred.Table))
-                        || !referred.Fields.Any(f => TzAttributProvider.GetAttribute<TzCoincedenceFieldAttribute>(f.Field) != null))
+                        || !referred.CoincedenceFields.Any())
                         continue;
                     err = AddClientTable(referred, referred.FilterValidation.ToList(), clientID, ds);
                     if (err != TzCommandError.OK)
