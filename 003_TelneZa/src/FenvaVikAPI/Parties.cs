@@ -200,10 +200,10 @@ namespace FenvaVikAPI
 		public string Name { get { return this[TzCountryFilter.CountryName].StringValue; } set { this[TzCountryFilter.CountryName].Value = value; } }
 	}
 
-	[TzTableName(TzTable.LocLanguage)]
+	[TzTableName(TzTable.Language)]
 	public class Language : TzDataRow
 	{
-		public string Code { get { return this[TzLocLanguageFilter.Language].StringValue; } set { this[TzLocLanguageFilter.Language].Value = value; } }
-		public string Name { get { return this[TzLocLanguageFilter.Name].StringValue; } set { this[TzLocLanguageFilter.Name].Value = value; } }
+		public string Code { get { return this[TzLanguageFilter.ISOCode].StringValue; } set { this[TzLanguageFilter.ISOCode].Value = value; } }
+		public string Name { get { return this[TzLanguageFilter.Language].StringValue; } set { this[TzLanguageFilter.Language].Value = value; } }
 	}
 }

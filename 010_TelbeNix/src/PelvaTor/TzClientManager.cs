@@ -261,7 +261,7 @@ namespace PelvaTor
 
 		public TzCommandError LoadLanguages()
 		{
-			return Query(TzCommand.GetLocalizationLanguages, ds => ReadList(ds, Languages));
+			return Query(TzCommand.LanguageGet, ds => ReadList(ds, Languages));
 		}
 
 		public TzCommandError LoadBanks()

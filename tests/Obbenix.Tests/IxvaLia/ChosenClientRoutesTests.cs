@@ -317,6 +317,33 @@ namespace Obbenix.Tests.IxvaLia
         }
 
         /// <summary>
+        /// The languages of a client made by POST clients (the second, beside another, each with its own German DE) and a French
+        /// saved by its screen's command are listed with their IDs, codes and names (a party's language among them) and found by
+        /// ID and code; the other client's German and an unknown code are 404.
+        /// </summary>
+        [Fact]
+        public void LanguagesAreTheChosenClientsOwn()
+        {
+            HostedRestServer.WithSession(null, (client, manager, server, clientDB) =>
+            {
+                foreach (string name in new[] { "Probe AG", "Zweite GmbH" })
+                    Call(client, HttpMethod.Post, "clients", "{\"name\":\"" + name + "\",\"code\":\"" + name.Substring(0, 5).ToUpper() + "\"}");
+                HostedRestServer.Choose(server, manager, "Probe AG");
+                JToken other = Call(client, HttpMethod.Get, "clients/" + manager.Client.ID + "/languages").Single();
+                HostedRestServer.Choose(server, manager, "Zweite GmbH");
+                string chosen = "clients/" + manager.Client.ID + "/";
+                Command(manager, TzCommand.LanguageSave, Row(TzTable.Language, TzLanguageFilter.ISOCode, "FR", TzLanguageFilter.Language, "French")).Dispose();
+                JToken party = Call(client, HttpMethod.Get, chosen + "parties/" + Call(client, HttpMethod.Post, chosen + "parties", "{\"name\":\"Kunde AG\"}")["id"])["person"];
+                JToken[] languages = Call(client, HttpMethod.Get, chosen + "languages").ToArray();
+                Assert.Equal(new[] { "DE German", "FR French" }, languages.Select(l => l["code"] + " " + l["name"]));
+                Assert.Equal(("DE German", "DE"), ((string)other["code"] + " " + other["name"], (string)Call(client, HttpMethod.Get, chosen + "languages/" + party["languageFID"])["code"]));
+                Assert.Equal((int)languages[1]["id"], (int)Call(client, HttpMethod.Get, chosen + "languages/bycode/FR")["id"]);
+                Call(client, HttpMethod.Get, chosen + "languages/" + other["id"], status: HttpStatusCode.NotFound);
+                Call(client, HttpMethod.Get, chosen + "languages/bycode/IT", status: HttpStatusCode.NotFound);
+            });
+        }
+
+        /// <summary>
         /// Debtor invoices (the seeded books, a party whose debtor pays to the bank 1020) posted
         /// through the route, their transactions without a document number, are listed open with
         /// their own numbers, balances and the party's name; one posted again as read, its text changed, keeps its

@@ -132,6 +132,18 @@ namespace Obbenix.Tests.SeldaRio
 
 			public object[] SheetDumps()
 			{
+				// The client's languages, saved by the language screen's command.
+				foreach (string[] language in new[] { new[] { "DE", "German" }, new[] { "FR", "French" } })
+				{
+					TzDataRow row = new TzDataRow(TzTable.Language);
+					row[TzLanguageFilter.ISOCode].Value = language[0];
+					row[TzLanguageFilter.Language].Value = language[1];
+					using (TzQuery query = new TzQuery(TzCommand.LanguageSave))
+					{
+						query.DS.Tables.Add(row.ExportToDataTable());
+						Assert.Equal(TzCommandError.OK, manager.ProcessQuery(query, false).Result);
+					}
+				}
 				MelriNex.TopalGetCountries();
 				MelriNex.TopalGetCurrencies();
 				MelriNex.TopalGetLanguages();
@@ -377,7 +389,7 @@ namespace Obbenix.Tests.SeldaRio
 		}
 
 		/// <summary>
-		/// Each sheet dump fills its sheet with a header row and the client's rows; the first dump
+		/// Each sheet dump fills its sheet with a header row and the client's rows (its languages saved by their command); the first dump
 		/// makes the Settings sheet with the client's code, name and fiscal year and the formulas
 		/// that set them.
 		/// </summary>
@@ -389,7 +401,7 @@ namespace Obbenix.Tests.SeldaRio
 			Assert.Equal(new[] { "Client Name\tDemo\t=TopalSetGlobalClient(B2)", "Fiscal Year\t2026\t=TopalSetGlobalFiscalYear(B3)" }, ((string[])sheets[0]).Skip(1).Take(2));
 			Assert.Equal(new[] { "Code\tName", "CH\tSwitzerland" }, sheets[1]);
 			Assert.Equal(new[] { "Code\tName\tRate\tUnit", "CHF\tSwiss Franc\t1.0000\t1.0000" }, sheets[2]);
-			Assert.Equal(new[] { "Code\tName", "en\tEnglish" }, sheets[3]);
+			Assert.Equal(new[] { "Code\tName", "DE\tGerman", "FR\tFrench" }, sheets[3]);
 			Assert.Equal("700\tCantonal Bank\t\t\t\tKBZHCHZZ", ((string[])sheets[4])[1]);
 			Assert.Equal("1\tACME\tAcme Ltd\t\t\tZurich\tStation Road 2\t", ((string[])sheets[5])[1]);
 			Assert.Equal(new[] { "Code\tDescription\tAccount Code\tRate\tQuote", "V77\tVAT 7.7 %\t\t7.7000\t0" }, sheets[6]);
