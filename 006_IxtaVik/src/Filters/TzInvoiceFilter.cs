@@ -120,10 +120,10 @@ namespace IxtaVik
 		ExRate,
 		[TzField("Fd4", TzFieldType.False)]
 		Fd4,
-		[TzField("FirmFID", TzFieldType.Integer1m)]
-		FirmFID,
+		// The document migration and sync select the client's invoices by this name.
+		FirmFID = ClientFID,
 		[TzField("FiscalYearEndDate", TzFieldType.SqlDateMin)]
-		FiscalYearEndDate,
+		FiscalYearEndDate = Fd4 + 2,
 		FreeInvoiceNum,
 		freeInvoiceNum = FreeInvoiceNum,
 		ceInvoiceFreeNum = FreeInvoiceNum,

@@ -129,26 +129,7 @@ namespace Obbenix.Tests.JalraRex
                 IDMSReportFileSettings reports = storages.CreateReportSettings();
                 storages.ReportSettings.Add(reports);
                 Assert.Equal(TzCommandError.OK, Migrate(session, dms.GetDMSManagerSettings(), folder));
-                var term = new TzDataRow(TzTable.PayTerm);
-                term[TzPayTermFilter.Code].Value = "30N";
-                Assert.Equal(TzCommandError.OK, LedgerTests.Send(manager, TzCommand.PayTermSave, term).Result);
-                var party = new FenvaVikAPI.Party { Name = "Muster AG" };
-                Assert.Equal(TzCommandError.OK, manager.SaveParty(party));
-                var debtor = new FenvaVikAPI.Debtor { PartyFID = party.ID };
-                debtor.PayMethods.Add(new FenvaVikAPI.PayMethod { AccountFID = bookings[0].Postings.Single(p => p.IsDebit).AccountFID });
-                Assert.Equal(TzCommandError.OK, manager.SaveDebtor(debtor));
-                var invoice = new FenvaVikAPI.Invoice { PartyFID = party.ID, PayMethodFID = debtor.PayMethods.Single().ID, PersonRoleFID = (int)TzPersonRole.Debtor, InvoiceDate = new DateTime(2026, 3, 2), DueDate = new DateTime(2026, 4, 1), TotalAmount = 100m };
-                invoice.Transaction.DocDate = invoice.InvoiceDate;
-                invoice.Transaction.TransactionTypeFID = (int)TzTransactionType.InvoicePayment;
-                invoice.Transaction.Postings.Add(new FenvaVikAPI.Posting { AccountFID = debtor.PayMethods.Single().AccountFID, IsDebit = true, Amount = 100m, FcAmount = 100m, ExchangeRate = 1 });
-                invoice.Transaction.Postings.Add(new FenvaVikAPI.Posting { AccountFID = bookings[0].Postings.Single(p => !p.IsDebit).AccountFID, Amount = 100m, FcAmount = 100m, ExchangeRate = 1 });
-                Assert.Equal(TzCommandError.OK, manager.SaveInvoice(invoice));
-                foreach (var document in bookings.Select(b => Document(b.ID)).Concat(new[] { LedgerTests.Input("Transaction", "transactionID", Guid.Empty, "invoiceID", invoice.ID, "withReplace", false) }))
-                {
-                    File.Copy(Path.Combine(folder, "2026.zip"), Path.Combine(folder, "document.zip"), true);
-                    using (TzQuery reply = Send(session, TzCommand.LinkTransactionDocument, document, Path.Combine(folder, "document.zip")))
-                        Assert.Equal(TzCommandError.OK, reply.Result);
-                }
+                Link(session, folder, bookings.Select(b => Document(b.ID)).Concat(new[] { InvoiceDocument(Invoice(manager, bookings, TzPersonRole.Debtor).ID) }));
                 Assert.Equal(new[] { "2026/1", "2027/1" }, EveryYear(session));
                 File.WriteAllText(Path.Combine(folder, "report.csv"), "Month end");
                 using (TzQuery reply = Send(session, TzCommand.LinkReportDocument, LedgerTests.Input("Report", "fileName", "Month end", "fileType", ".csv", "filePath", Path.Combine(folder, "report.csv"), "storageID", reports.ID, "reportCollectionID", 1)))
@@ -158,6 +139,87 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new[] { "2026/1.zip", "2027/1.zip", "Receivables/1.zip", "Reports/" + DateTime.Now.ToString("dd-MM-yyyy") + "/Month end.zip" },
                     Directory.GetFiles(client, "*", SearchOption.AllDirectories).Select(f => f.Substring(client.Length + 1).Replace('\\', '/')).OrderBy(f => f));
             });
+        }
+
+        /// <summary>
+        /// The documents of a debtor's and a creditor's invoice (Receivables/1.zip, Payables/1.zip,
+        /// storages of the profile) go where the bookings' go: ExportDocuments carries them beside the
+        /// bookings' (it once left them out: the migration found none of the client's invoices), and
+        /// once unlinked ImportDocuments of that export brings them back, SyncDocuments marks each
+        /// invoice as having its document (HasDocument) and each reads back.
+        /// </summary>
+        [Fact]
+        public void InvoiceDocumentsAreExportedImportedAndSyncedBesideTheBookings()
+        {
+            WithDocuments((manager, session, bookings, folder, profile) =>
+            {
+                DMSManager dms = new DMSManager(null, profile);
+                DMSProfileSettings storages = dms.GetProfiles().Single();
+                storages.ReceivablesSettings = storages.CreateReceivablesSettings();
+                storages.PayablesSettings = storages.CreatePayablesSettings();
+                profile = dms.GetDMSManagerSettings();
+                Assert.Equal(TzCommandError.OK, Migrate(session, profile, folder));
+                FenvaVikAPI.Invoice[] invoices = { Invoice(manager, bookings, TzPersonRole.Debtor), Invoice(manager, bookings, TzPersonRole.Creditor) };
+                Link(session, folder, bookings.Select(b => Document(b.ID)).Concat(invoices.Select(i => InvoiceDocument(i.ID))));
+                string export = Path.Combine(folder, "export.zip");
+                using (TzQuery reply = Send(session, TzCommand.ExportDocuments, LedgerTests.Input("Settings", "clientName", "Demo")))
+                    File.Copy(reply.Attachments["clientDocs"].filePath, export);
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(export))
+                    Assert.Equal(new[] { "2026/1.zip", "2027/1.zip", "Payables/1.zip", "Receivables/1.zip" }, zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(e => e.Name).OrderBy(n => n));
+                foreach (FenvaVikAPI.Invoice invoice in invoices)
+                    using (TzQuery reply = Send(session, TzCommand.DeleteTransactionDocument, LedgerTests.Input("Transaction", "transactionID", Guid.Empty, "invoiceID", invoice.ID)))
+                        Assert.Equal(TzCommandError.OK, reply.Result);
+                using (TzQuery reply = Send(session, TzCommand.ImportDocuments, LedgerTests.Input("Settings", "clientName", "Demo"), export))
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                using (TzQuery reply = Send(session, TzCommand.SyncDocuments, LedgerTests.Input("Settings", "clientName", "Demo", "managerSettings", profile, "syncPayables", true, "syncReceivables", true, "syncTransaction", true)))
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                foreach (FenvaVikAPI.Invoice invoice in invoices)
+                {
+                    Assert.Equal(TzCommandError.OK, manager.LoadInvoice(invoice));
+                    Assert.True(invoice[TzInvoiceFilter.HasDocument].BooleanValue);
+                    using (TzQuery reply = Send(session, TzCommand.GetTransactionDocument, InvoiceDocument(invoice.ID)))
+                        Assert.Equal("%PDF 2026", File.ReadAllText(TzUtils.UnZipFile(reply.Attachments["documentFile"].filePath, Path.Combine(folder, "read", invoice.ID.ToString()), false)));
+                }
+            });
+        }
+
+        /// <summary>A debtor's or a creditor's invoice of 100.00 (SaveInvoice) on a party of its own with a pay method on the bookings' debit account.</summary>
+        private static FenvaVikAPI.Invoice Invoice(StandInDatabase.RestClient manager, FenvaVikAPI.Transaction[] bookings, TzPersonRole role)
+        {
+            var term = new TzDataRow(TzTable.PayTerm);
+            term[TzPayTermFilter.Code].Value = "30N" + (int)role;
+            Assert.Equal(TzCommandError.OK, LedgerTests.Send(manager, TzCommand.PayTermSave, term).Result);
+            var party = new FenvaVikAPI.Party { Name = "Muster AG " + role };
+            Assert.Equal(TzCommandError.OK, manager.SaveParty(party));
+            var debtor = new FenvaVikAPI.Debtor { PartyFID = party.ID };
+            var creditor = new FenvaVikAPI.Creditor { PartyFID = party.ID };
+            var payMethods = role == TzPersonRole.Debtor ? debtor.PayMethods : creditor.PayMethods;
+            payMethods.Add(new FenvaVikAPI.PayMethod { AccountFID = bookings[0].Postings.Single(p => p.IsDebit).AccountFID });
+            Assert.Equal(TzCommandError.OK, role == TzPersonRole.Debtor ? manager.SaveDebtor(debtor) : manager.SaveCreditor(creditor));
+            var payMethod = payMethods.Single();
+            var invoice = new FenvaVikAPI.Invoice { PartyFID = party.ID, PayMethodFID = payMethod.ID, PersonRoleFID = (int)role, InvoiceDate = new DateTime(2026, 3, 2), DueDate = new DateTime(2026, 4, 1), TotalAmount = 100m };
+            invoice.Transaction.DocDate = invoice.InvoiceDate;
+            invoice.Transaction.TransactionTypeFID = (int)TzTransactionType.InvoicePayment;
+            invoice.Transaction.Postings.Add(new FenvaVikAPI.Posting { AccountFID = payMethod.AccountFID, IsDebit = role == TzPersonRole.Debtor, Amount = 100m, FcAmount = 100m, ExchangeRate = 1 });
+            invoice.Transaction.Postings.Add(new FenvaVikAPI.Posting { AccountFID = bookings[0].Postings.Single(p => !p.IsDebit).AccountFID, IsDebit = role != TzPersonRole.Debtor, Amount = 100m, FcAmount = 100m, ExchangeRate = 1 });
+            Assert.Equal(TzCommandError.OK, manager.SaveInvoice(invoice));
+            return invoice;
+        }
+
+        /// <summary>LinkTransactionDocument of the PDF of 2026 (a copy of 2026.zip) to each booking or invoice given.</summary>
+        private static void Link(IQueryManager session, string folder, IEnumerable<DataTable> documents)
+        {
+            foreach (DataTable document in documents)
+            {
+                File.Copy(Path.Combine(folder, "2026.zip"), Path.Combine(folder, "document.zip"), true);
+                using (TzQuery reply = Send(session, TzCommand.LinkTransactionDocument, document, Path.Combine(folder, "document.zip")))
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+            }
+        }
+
+        private static DataTable InvoiceDocument(Guid invoice)
+        {
+            return LedgerTests.Input("Transaction", "transactionID", Guid.Empty, "invoiceID", invoice, "withReplace", false);
         }
 
         /// <summary>
