@@ -35,6 +35,11 @@ namespace IxtaVik
 
 		[TzItem(TzPaymentFilter.Amount)]
 		[TzSelectField(true, 3)]
-		Amount
+		Amount,
+
+		// A deleted payment (its booking deleted) is left out.
+		[TzItem(TzPaymentFrnFilter.MarkedToDelete)]
+		[TzCriteriaField(TzFilterDependentType.Client, SingleValue = false)]
+		MarkedToDelete
 	}
 }

@@ -203,5 +203,35 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal((paid.ID, new DateTime(2026, 4, 7), 120m), ((Guid)creditorManual["PaymentID"], (DateTime)creditorManual["docDate"], (decimal)creditorManual["Amount"]));
             });
         }
+
+        /// <summary>
+        /// A debtor's and a creditor's invoice of 430.80 each paid in part by two manual payments (200.00, 50.00), the one of 50.00
+        /// deleted as the user deletes it (DeleteManualPayment: its booking marked deleted): each side's manual-payment view
+        /// (GetPaymentList) lists the payment of 200.00 alone.
+        /// </summary>
+        [Fact]
+        public void ManualPaymentViewsLeaveADeletedPaymentOut()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                Party party = Books.Party(manager, "Muster AG");
+                foreach (var (role, view) in new[] { (TzPersonRole.Debtor, TzDataViewEnum.DATAVIEW_RECEIVABLES_MANUAL_PAYMENTS), (TzPersonRole.Creditor, TzDataViewEnum.DATAVIEW_PAYABLES_MANUAL_PAYMENTS) })
+                {
+                    Invoice invoice = Books.Invoice(manager, party, role == TzPersonRole.Debtor, 430.8m, new DateTime(2026, 3, 2));
+                    Payment[] payments = new[] { 200m, 50m }.Select(amount => new Payment { PartyFID = party.ID, PersonRoleFID = (int)role, AccountFID = Books.Bank, Amount = amount, Text = "Payment" }).ToArray();
+                    foreach (Payment payment in payments)
+                    {
+                        payment.PaymentDetails.Add(new PaymentDetail { InvoiceFID = invoice.ID, Amount = payment.Amount });
+                        payment.Transaction.DocDate = new DateTime(2026, 4, 1);
+                        Assert.Equal(TzCommandError.OK, manager.SaveManualPayment(payment));
+                    }
+                    Assert.Equal(TzCommandError.OK, manager.DeleteManualPayment(payments[1]));
+                    DataRow listed = Books.Send(manager, TzCommand.GetPaymentList, Books.Table("DataView", new object[] { "dataViewEnumFID", typeof(int) }, new object[] { (int)view }))
+                        .Tables["Payment"].Rows.Cast<DataRow>().Single();
+                    Assert.Equal((payments[0].ID, 200m), ((Guid)listed["PaymentID"], (decimal)listed["Amount"]));
+                }
+            });
+        }
     }
 }
