@@ -6,10 +6,10 @@ namespace IxtaVik
 		[TzField("CreditorID", TzFieldType.Integer1m)]
 		CreditorID,
 		ID = CreditorID,
-		[TzField("AccountFID", TzFieldType.Integer1m)]
-		AccountFID,
+		// The creditor's own pay method, which GeneratePayment takes for one party's invoices on several pay methods.
+		AccountFID = PayMethodFID,
 		[TzField("AdrID", TzFieldType.Integer1m)]
-		AdrID,
+		AdrID = CreditorID + 2,
 		[TzField("DefaultAccountFID", TzFieldType.Integer1m)]
 		DefaultAccountFID,
 		[TzField("GAccID", TzFieldType.Integer1m)]

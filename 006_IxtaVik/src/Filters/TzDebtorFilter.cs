@@ -6,10 +6,10 @@ namespace IxtaVik
 		[TzField("DebtorID", TzFieldType.Integer1m)]
 		DebtorID,
 		ID = DebtorID,
-		[TzField("AccountFID", TzFieldType.Integer1m)]
-		AccountFID,
+		// The debtor's own pay method, which GeneratePayment takes for one party's invoices on several pay methods.
+		AccountFID = PayMethodFID,
 		[TzField("AdrID", TzFieldType.Integer1m)]
-		AdrID,
+		AdrID = DebtorID + 2,
 		[TzField("GAccID", TzFieldType.Integer1m)]
 		GAccID,
 		[TzField("PartyFID", TzFieldType.Integer1m), TzJoin(TzPartyFilter.ID, TzRemoveConstraint.Auto)]

@@ -365,14 +365,14 @@ namespace Obbenix.Tests.Receivables
 
         /// <summary>
         /// An invoice of the party's debtor (on revenue) or creditor (on expense) with VAT 7.7 %
-        /// included in its gross amount, saved through the client class.
+        /// included in its gross amount, saved through the client class, on the given pay method or the role's only one.
         /// </summary>
-        internal static Invoice Invoice(TelneZaClient.TzClientManager manager, Party party, bool debtor, decimal gross, DateTime date, string reference = null)
+        internal static Invoice Invoice(TelneZaClient.TzClientManager manager, Party party, bool debtor, decimal gross, DateTime date, string reference = null, PayMethod payMethod = null)
         {
             var invoice = new Invoice
             {
                 PartyFID = party.ID,
-                PayMethodFID = (debtor ? party.Debtor.PayMethods : party.Creditor.PayMethods).Single().ID,
+                PayMethodFID = (payMethod ?? (debtor ? party.Debtor.PayMethods : party.Creditor.PayMethods).Single()).ID,
                 PersonRoleFID = (int)(debtor ? TzPersonRole.Debtor : TzPersonRole.Creditor),
                 InvoiceDate = date,
                 DueDate = date.AddDays(30),

@@ -203,5 +203,34 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal((paid.ID, new DateTime(2026, 4, 7), 120m), ((Guid)creditorManual["PaymentID"], (DateTime)creditorManual["docDate"], (decimal)creditorManual["Amount"]));
             });
         }
+
+        /// <summary>
+        /// A party Alpha AG whose debtor and creditor have two pay methods each, with debtor invoices of 430.80 and 107.70 and creditor
+        /// invoices of 300.00 and 80.00, one on each pay method: GeneratePayment of each role's two invoices answers a deposit or check of
+        /// the party and role through the party's own pay method (its debtor's, its creditor's: the first it was saved with).
+        /// </summary>
+        [Fact]
+        public void PaymentGeneratedFromOnePartysInvoicesOnTwoPayMethods()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                Party alpha = Books.Party(manager, "Alpha AG");
+                alpha.Debtor.PayMethods.Add(new PayMethod { AccountFID = Books.Debtors, Iban = "CH3908704016075473007" });
+                Assert.Equal(TzCommandError.OK, manager.SaveDebtor(alpha.Debtor));
+                alpha.Creditor.PayMethods.Add(new PayMethod { AccountFID = Books.Creditors, Iban = "CH9609000000800000001" });
+                Assert.Equal(TzCommandError.OK, manager.SaveCreditor(alpha.Creditor));
+                Assert.Equal(TzCommandError.OK, manager.LoadParty(alpha));
+                foreach (bool debtor in new[] { true, false })
+                {
+                    var methods = (debtor ? alpha.Debtor.PayMethods : alpha.Creditor.PayMethods).ToArray();
+                    DataTable invoices = Books.Table("Invoice", new object[] { "invoiceID", typeof(Guid) }, (debtor ? new[] { 430.8m, 107.7m } : new[] { 300m, 80m })
+                        .Select((gross, i) => new object[] { Books.Invoice(manager, alpha, debtor, gross, new DateTime(2026, 3, 2 + i), payMethod: methods[i]).ID }).ToArray());
+                    DataRow payment = Books.Send(manager, TzCommand.GeneratePayment, invoices).Tables["Payment"].Rows[0];
+                    Assert.Equal(new object[] { alpha.ID, (int)(debtor ? TzPersonRole.Debtor : TzPersonRole.Creditor), (int)TzPaymentTransactionType.DepositOrCheck, methods[0].ID },
+                        new[] { "partyFID", "personRoleFID", "paymentTransactionTypeFID", "payMethodFID" }.Select(c => payment[c]).ToArray());
+                }
+            });
+        }
     }
 }

@@ -843,7 +843,6 @@ GO
 IF OBJECT_ID(N'Creditor') IS NULL
 CREATE TABLE [Creditor] (
 	[CreditorID] INT IDENTITY(1,1) PRIMARY KEY,
-	[AccountFID] INT NULL,
 	[AdrID] INT NULL,
 	[ceDefaultPayTermFID] INT NULL,
 	[cePartyFID] INT NULL,
@@ -973,7 +972,6 @@ GO
 IF OBJECT_ID(N'Debtor') IS NULL
 CREATE TABLE [Debtor] (
 	[DebtorID] INT IDENTITY(1,1) PRIMARY KEY,
-	[AccountFID] INT NULL,
 	[AdrID] INT NULL,
 	[ceDefaultPayTermFID] INT NULL,
 	[cePartyFID] INT NULL,
