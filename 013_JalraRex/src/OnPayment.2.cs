@@ -491,7 +491,7 @@ namespace JalraRex
             TzDataTable tbDebtor = null;
             mgr.Table = TzTable.Debtor;
             mgr.SelFlt = mgr.SelFlt.Empty | TzDebtorFilter.AccountFID;
-            mgr.Criteria.Add(TzDebtorFilter.ID, TzSQLOperator.Equal, debtorCreditorID, true);
+            mgr.Criteria.Add(TzDebtorFilter.PartyFID, TzSQLOperator.Equal, debtorCreditorID, true);
             tzCmdErr = mgr.dbSelect(out tbDebtor);
             if (tzCmdErr != TzCommandError.DataFound)
               return tzCmdErr;
@@ -503,7 +503,7 @@ namespace JalraRex
             TzDataTable tbCreditor = null;
             mgr.Table = TzTable.Creditor;
             mgr.SelFlt = mgr.SelFlt.Empty | TzCreditorFilter.AccountFID;
-            mgr.Criteria.Add(TzCreditorFilter.ID, TzSQLOperator.Equal, debtorCreditorID, true);
+            mgr.Criteria.Add(TzCreditorFilter.PartyFID, TzSQLOperator.Equal, debtorCreditorID, true);
             tzCmdErr = mgr.dbSelect(out tbCreditor);
             if (tzCmdErr != TzCommandError.DataFound)
               return tzCmdErr;

@@ -205,9 +205,10 @@ namespace Obbenix.Tests.Receivables
         }
 
         /// <summary>
-        /// A party Alpha AG whose debtor and creditor have two pay methods each, with debtor invoices of 430.80 and 107.70 and creditor
-        /// invoices of 300.00 and 80.00, one on each pay method: GeneratePayment of each role's two invoices answers a deposit or check of
-        /// the party and role through the party's own pay method (its debtor's, its creditor's: the first it was saved with).
+        /// A party Alpha AG (party 2 after Beta AG, which has neither role; debtor 1, creditor 1, while Gamma AG's are 2) whose debtor and
+        /// creditor have two pay methods each, with debtor invoices of 430.80 and 107.70 and creditor invoices of 300.00 and 80.00, one on
+        /// each pay method: GeneratePayment of each role's two invoices answers a deposit or check of the party and role through the
+        /// party's own pay method (its debtor's, its creditor's: the first it was saved with), not Gamma AG's.
         /// </summary>
         [Fact]
         public void PaymentGeneratedFromOnePartysInvoicesOnTwoPayMethods()
@@ -215,7 +216,9 @@ namespace Obbenix.Tests.Receivables
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
                 Books.Seed(manager, clientDB);
+                Assert.Equal(TzCommandError.OK, manager.SaveParty(new Party { Name = "Beta AG" }));
                 Party alpha = Books.Party(manager, "Alpha AG");
+                Books.Party(manager, "Gamma AG");
                 alpha.Debtor.PayMethods.Add(new PayMethod { AccountFID = Books.Debtors, Iban = "CH3908704016075473007" });
                 Assert.Equal(TzCommandError.OK, manager.SaveDebtor(alpha.Debtor));
                 alpha.Creditor.PayMethods.Add(new PayMethod { AccountFID = Books.Creditors, Iban = "CH9609000000800000001" });
