@@ -20,7 +20,8 @@ namespace IxtaVik
 		[TzField("dueDays", TzFieldType.Integer0)]
 		dueDays,
 		cePayDays = dueDays,
-		FirmFID,
-		PayMethodID
+		// The document commands (GetInvoiceDocuments, GetTransactionDocuments) select the client's pay terms by this name.
+		FirmFID = ClientFID,
+		PayMethodID = dueDays + 2
 	}
 }

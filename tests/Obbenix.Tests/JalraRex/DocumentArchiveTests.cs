@@ -146,12 +146,14 @@ namespace Obbenix.Tests.JalraRex
         /// storages of the profile) go where the bookings' go: ExportDocuments carries them beside the
         /// bookings' (it once left them out: the migration found none of the client's invoices), and
         /// once unlinked ImportDocuments of that export brings them back, SyncDocuments marks each
-        /// invoice as having its document (HasDocument) and each reads back.
+        /// invoice as having its document (HasDocument) and each reads back. The listings of the
+        /// invoices' and the bookings' documents answer the client's pay terms (they once answered
+        /// none), not those of a client made from it (NewClient, which copies them).
         /// </summary>
         [Fact]
         public void InvoiceDocumentsAreExportedImportedAndSyncedBesideTheBookings()
         {
-            WithDocuments((manager, session, bookings, folder, profile) =>
+            WithDocuments((manager, session, bookings, folder, profile, clientDB) =>
             {
                 DMSManager dms = new DMSManager(null, profile);
                 DMSProfileSettings storages = dms.GetProfiles().Single();
@@ -180,6 +182,11 @@ namespace Obbenix.Tests.JalraRex
                     using (TzQuery reply = Send(session, TzCommand.GetTransactionDocument, InvoiceDocument(invoice.ID)))
                         Assert.Equal("%PDF 2026", File.ReadAllText(TzUtils.UnZipFile(reply.Attachments["documentFile"].filePath, Path.Combine(folder, "read", invoice.ID.ToString()), false)));
                 }
+                Receivables.Books.MakeClient(manager, clientDB, clientDB);
+                DataTable invoiceListing = LedgerTests.Input("Settings", "showAll", true, "onlyNotLinked", false, "personRole", (int)TzPersonRole.Debtor, "clientName", "Demo", "fileSettings", "");
+                foreach (var listing in new[] { Tuple.Create(TzCommand.GetInvoiceDocuments, invoiceListing), Tuple.Create(TzCommand.GetTransactionDocuments, Listing("2026", true, false)) })
+                    using (TzQuery reply = Send(session, listing.Item1, listing.Item2))
+                        Assert.Equal(new[] { "30N2", "30N3" }, reply.DS.Tables["PayTerm"].Rows.Cast<DataRow>().Select(r => (string)r["Code"]).OrderBy(c => c));
             });
         }
 
@@ -231,6 +238,12 @@ namespace Obbenix.Tests.JalraRex
         /// </summary>
         internal static void WithDocuments(Action<StandInDatabase.RestClient, IQueryManager, FenvaVikAPI.Transaction[], string, string> test)
         {
+            WithDocuments((manager, session, bookings, folder, profile, clientDB) => test(manager, session, bookings, folder, profile));
+        }
+
+        /// <summary>WithDocuments with the client's database.</summary>
+        internal static void WithDocuments(Action<StandInDatabase.RestClient, IQueryManager, FenvaVikAPI.Transaction[], string, string, ObbenixDB> test)
+        {
             LedgerTests.WithChart((manager, accounts, clientDB) =>
             {
                 TzDataRow range = new TzDataRow(TzTable.NumRange);
@@ -266,7 +279,7 @@ namespace Obbenix.Tests.JalraRex
                     TzUtils.ZipAll(0, new[] { Path.Combine(folder, "empty") }, Path.Combine(folder, "empty.zip"));
                     using (TzQuery reply = Send(session, TzCommand.Logon, LedgerTests.Input("Settings", "clientName", "Demo", "fiscalYearName", "")))
                         Assert.Equal(TzCommandError.OK, reply.Result);
-                    test(manager, session, bookings.ToArray(), folder, dms.GetDMSManagerSettings());
+                    test(manager, session, bookings.ToArray(), folder, dms.GetDMSManagerSettings(), clientDB);
                 }
                 finally
                 {

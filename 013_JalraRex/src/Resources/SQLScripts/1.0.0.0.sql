@@ -1744,7 +1744,6 @@ CREATE TABLE [PayTerm] (
 	[Code] NVARCHAR(255) NULL,
 	[description] NVARCHAR(255) NULL,
 	[dueDays] INT NULL,
-	[FirmFID] INT NULL,
 	[PayMethodID] INT NULL
 )
 GO
