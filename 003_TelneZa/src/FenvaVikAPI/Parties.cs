@@ -19,8 +19,8 @@ namespace FenvaVikAPI
 		public Person Person { get; }
 		public Debtor Debtor { get; } = new Debtor();
 		public Creditor Creditor { get; } = new Creditor();
-		public bool IsHaveDebtor { get { return !Debtor.IsNew; } }
-		public bool IsHaveCreditor { get { return !Creditor.IsNew; } }
+		public bool IsHaveDebtor { get { return !Debtor.IsNew || this[TzPartyFrnFilter.IsHaveDebtor].BoolValue; } }
+		public bool IsHaveCreditor { get { return !Creditor.IsNew || this[TzPartyFrnFilter.IsHaveCreditor].BoolValue; } }
 		public string CountryCode { get { return this[TzPartyFrnFilter.CountryCode].StringValue; } set { this[TzPartyFrnFilter.CountryCode].Value = value; } }
 		public string Zip { get { return this[TzPartyFilter.Zip].StringValue; } set { this[TzPartyFilter.Zip].Value = value; } }
 		public string City { get { return this[TzPartyFilter.City].StringValue; } set { this[TzPartyFilter.City].Value = value; } }

@@ -10,8 +10,8 @@ namespace IxtaVik
 		// The ISO code of the party's country (none: empty), and of its language: by them an export finds another client's.
 		[TzReference("CountryCode", "IsNull(<?>, '')", TzPartyFilter.CountryFID, TzCountryFilter.CountryIsoCode), TzValidationField]
 		CountryCode,
-		Creditor,
-		CreditorAccountCode,
+		Creditor = IsHaveCreditor,
+		CreditorAccountCode = 6,
 		CreditorAccountFID,
 		creditorBillerID,
 		creditorCreditLine,
@@ -24,8 +24,8 @@ namespace IxtaVik
 		CreditorPaymethodFID,
 		CreditorPayTermCaption,
 		CreditorPayTermFID,
-		Debtor,
-		DebtorAccountCode,
+		Debtor = IsHaveDebtor,
+		DebtorAccountCode = 19,
 		DebtorAccountFID,
 		debtorCreditLine,
 		debtorFreeCode,

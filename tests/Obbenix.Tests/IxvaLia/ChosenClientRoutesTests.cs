@@ -231,7 +231,8 @@ namespace Obbenix.Tests.IxvaLia
         /// with the party, the debtor's person and bank account changed (a new IBAN) and read back, its receivables and the payables
         /// (without the onlyOpen query) listed empty; the debtor's pay method posted with a bank is read back with it; a bank account and a bank the debtor's pay method uses are not deleted (400);
         /// the party is deleted with its roles, persons and pay methods and no more listed, and the bank account and bank then are; a
-        /// party without a name is refused; a party posted with its debtor is read back with it.
+        /// party without a name is refused; a party posted with its debtor is read back with it. Beside it a party with a creditor, one with
+        /// both and one with neither: GET parties lists each one's isHaveDebtor and isHaveCreditor as GET parties/{id} reads them.
         /// </summary>
         [Fact]
         public void PartyRoutesCreateReadAndDeleteAPartyWithItsRoles()
@@ -287,6 +288,13 @@ namespace Obbenix.Tests.IxvaLia
                 JToken withDebtor = Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Beispiel AG\",\"isHaveDebtor\":true,\"debtor\":{\"payTermFID\":1,\"currencyFID\":1,\"person\":{\"lastName\":\"Frei\"},\"payMethods\":[{\"iban\":\"CH4431999123000889012\"}]}}");
                 read = Call(client, HttpMethod.Get, Client + "parties/" + withDebtor["id"]);
                 Assert.Equal((true, false, 1, "Frei"), ((bool)read["isHaveDebtor"], (bool)read["isHaveCreditor"], (int)read["debtor"]["payTermFID"], (string)read["debtor"]["person"]["lastName"]));
+                Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Lieferant GmbH\",\"isHaveCreditor\":true,\"creditor\":{\"payMethods\":[{\"iban\":\"CH5604835012345678009\"}]}}");
+                Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Beide AG\",\"isHaveDebtor\":true,\"debtor\":{\"payTermFID\":1,\"currencyFID\":1,\"payMethods\":[{\"iban\":\"CH4431999123000889012\"}]},\"isHaveCreditor\":true,\"creditor\":{\"payMethods\":[{\"iban\":\"CH5604835012345678009\"}]}}");
+                Call(client, HttpMethod.Post, Client + "parties", "{\"name\":\"Ohne AG\"}");
+                Func<JToken, string> flags = p => p["name"] + ":" + p["isHaveDebtor"] + ":" + p["isHaveCreditor"];
+                JToken[] listed = Call(client, HttpMethod.Get, Client + "parties").ToArray();
+                Assert.Equal("Beispiel AG:True:False|Lieferant GmbH:False:True|Beide AG:True:True|Ohne AG:False:False", string.Join("|", listed.Select(flags)));
+                Assert.Equal(listed.Select(flags), listed.Select(p => flags(Call(client, HttpMethod.Get, Client + "parties/" + p["id"]))));
             });
         }
 
