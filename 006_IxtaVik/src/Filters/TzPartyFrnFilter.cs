@@ -10,7 +10,6 @@ namespace IxtaVik
 		// The ISO code of the party's country (none: empty), and of its language: by them an export finds another client's.
 		[TzReference("CountryCode", "IsNull(<?>, '')", TzPartyFilter.CountryFID, TzCountryFilter.CountryIsoCode), TzValidationField]
 		CountryCode,
-		Creditor = IsHaveCreditor,
 		CreditorAccountCode = 6,
 		CreditorAccountFID,
 		creditorBillerID,
@@ -24,7 +23,6 @@ namespace IxtaVik
 		CreditorPaymethodFID,
 		CreditorPayTermCaption,
 		CreditorPayTermFID,
-		Debtor = IsHaveDebtor,
 		DebtorAccountCode = 19,
 		DebtorAccountFID,
 		debtorCreditLine,
@@ -50,11 +48,13 @@ namespace IxtaVik
 		IsHaveDebitor = IsHaveDebtor,
 		ISDEBITOR = IsHaveDebtor,
 		ffIsDebtor = IsHaveDebtor,
+		Debtor = IsHaveDebtor,
 		[TzField("isHaveCreditor", TzFieldType.False)]
 		[TzReference("isHaveCreditor", "CAST(CASE WHEN EXISTS (SELECT 1 FROM [Creditor] c WHERE c.[PartyFID] = <?>) THEN 1 ELSE 0 END AS bit)", TzPartyFilter.PartyID, TzPartyFilter.PartyID)]
 		IsHaveCreditor,
 		ISCREDITOR = IsHaveCreditor,
 		ffIsCreditor = IsHaveCreditor,
+		Creditor = IsHaveCreditor,
 		// A debtor or creditor is not deactivated (the schema keeps no such flag).
 		[TzField("ISDEACTIVATED", TzFieldType.False)]
 		ISDEACTIVATED,
