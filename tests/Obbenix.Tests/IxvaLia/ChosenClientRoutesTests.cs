@@ -37,6 +37,13 @@ namespace Obbenix.Tests.IxvaLia
             }
         }
 
+        /// <summary>Clients made by POST clients, each with its name and the first five letters of it as its code.</summary>
+        static void PostClients(HttpClient client, params string[] names)
+        {
+            foreach (string name in names)
+                Call(client, HttpMethod.Post, "clients", "{\"name\":\"" + name + "\",\"code\":\"" + name.Substring(0, 5).ToUpper() + "\"}");
+        }
+
         static TzDataRow Row(TzTable table, params object[] values)
         {
             var row = new TzDataRow(table);
@@ -307,8 +314,7 @@ namespace Obbenix.Tests.IxvaLia
         {
             HostedRestServer.WithSession(null, (client, manager, server, clientDB) =>
             {
-                foreach (string name in new[] { "Muster AG", "Other AG" })
-                    Call(client, HttpMethod.Post, "clients", "{\"name\":\"" + name + "\",\"code\":\"" + name.Substring(0, 5).ToUpper() + "\"}");
+                PostClients(client, "Muster AG", "Other AG");
                 HostedRestServer.Choose(server, manager, "Other AG");
                 string chosen = "clients/" + manager.Client.ID + "/";
                 object language = Receivables.Books.Scalar(clientDB, "SELECT LanguageID FROM Language WHERE ClientFID = " + manager.Client.ID);
@@ -334,8 +340,7 @@ namespace Obbenix.Tests.IxvaLia
         {
             HostedRestServer.WithSession(null, (client, manager, server, clientDB) =>
             {
-                foreach (string name in new[] { "Probe AG", "Zweite GmbH" })
-                    Call(client, HttpMethod.Post, "clients", "{\"name\":\"" + name + "\",\"code\":\"" + name.Substring(0, 5).ToUpper() + "\"}");
+                PostClients(client, "Probe AG", "Zweite GmbH");
                 HostedRestServer.Choose(server, manager, "Probe AG");
                 JToken other = Call(client, HttpMethod.Get, "clients/" + manager.Client.ID + "/languages").Single();
                 HostedRestServer.Choose(server, manager, "Zweite GmbH");
@@ -490,8 +495,7 @@ namespace Obbenix.Tests.IxvaLia
         {
             HostedRestServer.WithSession(null, (client, manager, server, clientDB) =>
             {
-                foreach (string name in new[] { "Muster AG", "Other AG" })
-                    Call(client, HttpMethod.Post, "clients", "{\"name\":\"" + name + "\",\"code\":\"" + name.Substring(0, 5).ToUpper() + "\"}");
+                PostClients(client, "Muster AG", "Other AG");
                 HostedRestServer.Choose(server, manager, "Muster AG");
                 var coa = new FenvaVikAPI.COA { Name = "Main", IsMaster = true };
                 coa[TzCOAFrnFilter.ParentID].Value = -1;
