@@ -60,9 +60,9 @@ else:
     runs = ["rest"] if os.path.exists(os.path.join(work, "rest.xml")) else []
 for name in runs:
     a = ET.parse(os.path.join(work, name + ".xml")).getroot().find('assembly')
-    passed += int(a.get('passed'))
-    failed += int(a.get('failed')) + int(a.get('errors', 0))
-    skipped += int(a.get('skipped'))
+    passed += int(a.get('passed', 0))
+    failed += int(a.get('failed', 0)) + int(a.get('errors', 0))
+    skipped += int(a.get('skipped', 0))
 # A hung run: its unended tests, and its threads as mono printed them, shortened (System's, Mono's and xunit's
 # frames below a thread's top two are left out), last, where CI's shortened output still shows them.
 for name in ("all", "rest"):
@@ -71,7 +71,7 @@ for name in ("all", "rest"):
     if "Full thread dump:" not in log:
         continue
     started, ended = marked(log, "STARTING"), set(marked(log, "FINISHED"))
-    print(f"The run '{name}' hung in: " + ", ".join(t for t in started if t not in ended))
+    print(f"The run '{name}' hung in: " + (", ".join(t for t in started if t not in ended) or "its exit, after its last test"))
     threads = []
     for line in log.split("Full thread dump:", 1)[1].splitlines():
         line = line.strip()
