@@ -239,7 +239,8 @@ namespace Obbenix.Tests.IxvaLia
         /// (without the onlyOpen query) listed empty; the debtor's pay method posted with a bank is read back with it; a bank account and a bank the debtor's pay method uses are not deleted (400);
         /// the party is deleted with its roles, persons and pay methods and no more listed, and the bank account and bank then are; a
         /// party without a name is refused; a party posted with its debtor is read back with it. Beside it a party with a creditor, one with
-        /// both and one with neither: GET parties lists each one's isHaveDebtor and isHaveCreditor as GET parties/{id} reads them.
+        /// both and one with neither: GET parties lists each one's isHaveDebtor and isHaveCreditor as GET parties/{id} reads them. Without invoices
+        /// the first one's debtor, the second's creditor and the third's creditor are deleted with their persons and pay methods, the parties kept.
         /// </summary>
         [Fact]
         public void PartyRoutesCreateReadAndDeleteAPartyWithItsRoles()
@@ -302,6 +303,11 @@ namespace Obbenix.Tests.IxvaLia
                 JToken[] listed = Call(client, HttpMethod.Get, Client + "parties").ToArray();
                 Assert.Equal("Beispiel AG:True:False|Lieferant GmbH:False:True|Beide AG:True:True|Ohne AG:False:False", string.Join("|", listed.Select(flags)));
                 Assert.Equal(listed.Select(flags), listed.Select(p => flags(Call(client, HttpMethod.Get, Client + "parties/" + p["id"]))));
+                foreach (string role in new[] { listed[0]["id"] + "/debtor", listed[1]["id"] + "/creditor", listed[2]["id"] + "/creditor" })
+                    Call(client, HttpMethod.Delete, Client + "parties/" + role);
+                Assert.Equal("Beispiel AG:False:False|Lieferant GmbH:False:False|Beide AG:True:False|Ohne AG:False:False", string.Join("|", listed.Select(p => flags(Call(client, HttpMethod.Get, Client + "parties/" + p["id"])))));
+                Assert.Equal(0, Convert.ToInt32(Receivables.Books.Scalar(clientDB, "SELECT (SELECT COUNT(*) FROM Person WHERE PersonRole IN (2, 3) AND NOT (PartyFID = " + listed[2]["id"] + " AND PersonRole = 2))"
+                    + " + (SELECT COUNT(*) FROM PayMethod WHERE NOT (PartyFID = " + listed[2]["id"] + " AND PersonRoleFID = 2))")));
             });
         }
 
@@ -363,7 +369,8 @@ namespace Obbenix.Tests.IxvaLia
         /// number (also when the next invoice is posted) and is the one open item of it, the debtors' account not doubled; one paid through its pay route is
         /// closed, booked on the bank against the debtors' account 1100 (confirmed: in the bank's
         /// balance of accounts and charts/statement), the other stays open; the new invoice's template of invoices/new/2
-        /// is the debtors'; the party with invoices is not deleted (400, its debtor kept). A manual payment of 20 on an open debtor invoice and on a creditor invoice (posted with its
+        /// is the debtors'; the party with invoices is not deleted, nor is its debtor (400, its debtor kept); a creditor it gets then, without invoices, is deleted
+        /// (the debtor kept), one with a creditor invoice is not (400). A manual payment of 20 on an open debtor invoice and on a creditor invoice (posted with its
         /// expense line first), each posted on its side's route, is listed and read by the id its POST answers with its
         /// account, amount, party and detail, lowers the invoice's balance, and its DELETE takes the booking back (balances
         /// and the invoice's balance as before; no more listed); the creditor invoice paid through its pay route is closed on 2000.
@@ -400,11 +407,19 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal(new[] { 2, 3 }, Call(client, HttpMethod.Get, Year + "receivables/invoices?onlyOpen=true").Select(i => (int)i["invoiceNum"]));
                 Assert.Equal(2, (int)Call(client, HttpMethod.Get, Year + "invoices/new/2")["personRoleFID"]);
                 Assert.Equal("Data Dependencies", (string)Call(client, HttpMethod.Delete, Client + "parties/" + party["id"], status: HttpStatusCode.BadRequest)["message"]);
+                Assert.Equal("Party Has Invoices", (string)Call(client, HttpMethod.Delete, Client + "parties/" + party["id"] + "/debtor", status: HttpStatusCode.BadRequest)["message"]);
                 Assert.Equal((string)payMethod["id"], (string)Call(client, HttpMethod.Get, Client + "parties/" + party["id"])["debtor"]["payMethods"].Single()["id"]);
 
-                JToken creditor = Call(client, HttpMethod.Post, Client + "parties/" + party["id"] + "/creditor", "{\"payMethods\":[{\"accountFID\":" + Receivables.Books.Bank + "}]}")["payMethods"].Single();
+                Func<JToken> roles = () => Call(client, HttpMethod.Post, Client + "parties/" + party["id"] + "/creditor", "{\"payMethods\":[{\"accountFID\":" + Receivables.Books.Bank + "}]}");
+                roles();
+                Call(client, HttpMethod.Delete, Client + "parties/" + party["id"] + "/creditor");
+                JToken kept = Call(client, HttpMethod.Get, Client + "parties/" + party["id"]);
+                Assert.Equal((true, false), ((bool)kept["isHaveDebtor"], (bool)kept["isHaveCreditor"]));
+                JToken creditor = roles()["payMethods"].Single();
                 Call(client, HttpMethod.Post, Year + "payables/invoices", "{\"partyFID\":" + party["id"] + ",\"payMethodFID\":" + creditor["id"] + ",\"payTermFID\":1,\"invoiceDate\":\"2026-03-05\",\"dueDate\":\"2026-04-05\",\"totalAmount\":80,\"text\":\"Rent\",\"transaction\":{\"docDate\":\"2026-03-05\",\"transactionTypeFID\":"
                     + (int)TzTransactionType.InvoicePayment + ",\"postings\":[" + string.Format(posting, Receivables.Books.Expense, "true", 0, 80) + "," + string.Format(posting, Receivables.Books.Creditors, "false", 1, 80) + "]}}");
+                Assert.Equal("Party Has Invoices", (string)Call(client, HttpMethod.Delete, Client + "parties/" + party["id"] + "/creditor", status: HttpStatusCode.BadRequest)["message"]);
+                Assert.True((bool)Call(client, HttpMethod.Get, Client + "parties/" + party["id"])["isHaveCreditor"]);
                 Func<decimal[]> balances = () => Call(client, HttpMethod.Get, Year + "accounts").Select(a => (decimal)a["balance"]).ToArray();
                 decimal[] before = balances();
                 foreach (var side in new[] { Tuple.Create("receivables/", open[1]["id"], 53.85m), Tuple.Create("payables/", Call(client, HttpMethod.Get, Year + "payables/invoices?onlyOpen=true").Single()["id"], 80m) })
