@@ -44,7 +44,13 @@ namespace IxtaVik
 		IsMy,
 		[TzField("IsSpecialCheck", TzFieldType.False)]
 		IsSpecialCheck,
+		// Whether the pay method's pay type is a creditor's (a payment to the party) or a debtor's (a collection
+		// from it): a pay type of both roles, or none, is neither (GetExtParties leaves out the other role's).
+		[TzField("IsToCredit", TzFieldType.False)]
+		[TzReference("IsToCredit", "CAST(CASE WHEN <?> = 3 THEN 1 ELSE 0 END AS bit)", TzPayMethodFilter.payTypeFID, TzPayTypeFilter.PersonRoleFID)]
 		IsToCredit,
+		[TzField("IsToDebit", TzFieldType.False)]
+		[TzReference("IsToDebit", "CAST(CASE WHEN <?> = 2 THEN 1 ELSE 0 END AS bit)", TzPayMethodFilter.payTypeFID, TzPayTypeFilter.PersonRoleFID)]
 		IsToDebit,
 		IsWishedInvoicePayMethod,
 		MyBankNr,

@@ -14,7 +14,8 @@ namespace Obbenix.Tests.Receivables
         /// <summary>
         /// A party saved with its contact person, then its debtor and its creditor each with a
         /// person and a bank account (pay method with IBAN), read back with both roles; a party
-        /// without a name is refused.
+        /// without a name is refused. The pay methods for an invoice (GetExtParties withPayMethods) are each
+        /// role's own, the debtor's without the one of a creditor's pay type.
         /// </summary>
         [Fact]
         public void DebtorAndCreditorWithPersonAndBankAccount()
@@ -47,6 +48,15 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal("Muster AG", manager.Parties.Single().Name);
 
                 Assert.Equal(TzCommandError.CheckInput_ColumnStringSymbols, manager.SaveParty(new Party { Name = " " }));
+
+                // Pay types have no save command: a creditor's pay type of the database.
+                int toCredit = Convert.ToInt32(Books.Scalar(clientDB, "INSERT INTO PayType (PersonRoleFID) VALUES (3); SELECT MAX(PayTypeID) FROM PayType"));
+                debtor.PayMethods.Add(new PayMethod { Iban = "CH4431999123000889012", PayTypeFID = toCredit });
+                Assert.Equal(TzCommandError.OK, manager.SaveDebtor(debtor));
+                Func<TzPersonRole, string> payMethods = role => string.Join(" ", Books.Send(manager, TzCommand.GetExtParties, Books.Table("Settings", new object[] { "personRoleFID", typeof(int), "withPayMethods", typeof(bool) },
+                    new object[] { (int)role, true })).Tables["PayMethod"].Rows.Cast<DataRow>().Select(r => r["IBAN"]));
+                Assert.Equal("CH9300762011623852957", payMethods(TzPersonRole.Debtor));
+                Assert.Equal("CH5604835012345678009", payMethods(TzPersonRole.Creditor));
             });
         }
 
