@@ -54,7 +54,9 @@ namespace Obbenix.Tests.Receivables
         /// On the client of Books.Ledger: Muster AG's product ART-1 booked on 4000 is saved (PartyProductSave), listed
         /// (PartyProductGetList) and deleted (PartyProductDelete); the parties' list (GetParties, its default view) gives
         /// Muster AG as debtor and creditor, the parties for a creditor invoice (GetExtParties) and the party's information
-        /// (SelectPartyInfo) its address; its figures of the year (GetPartyDetail) as debtor give its 2 invoices, 1615.50 and the open
+        /// (SelectPartyInfo) its address; with the pay terms 30 (its debtor's) and 10S (its creditor's), SaveDebtor and SaveCreditor answer the
+        /// party with the role's account (its pay method's, 1100, 2000), pay method and pay term, GetExtParties of each role the same (not the
+        /// client's default debtor, with VAT), SelectPartyInfo each role's account code and pay term description; its figures of the year (GetPartyDetail) as debtor give its 2 invoices, 1615.50 and the open
         /// 538.50, as creditor 1 invoice, 215.40 and 0 (paid); its invoices (GetPartyInvoices, open or not) their numbers, amounts,
         /// VAT and balances, and of the paid invoice (its invoiceID) the invoice's postings and its payment's, each with its
         /// account, invoice number, amount on its side and VAT; its pay slips (GetPartyPayslips) its creditor's pay method alone.
@@ -83,10 +85,26 @@ namespace Obbenix.Tests.Receivables
 
                 DataRow parties = Books.Send(manager, TzCommand.GetParties, new DataTable[0]).Tables["Party"].Rows.Cast<DataRow>().Single();
                 Assert.Equal(("Muster AG", true, true), ((string)parties["Name"], (bool)parties["isHaveDebtor"], (bool)parties["isHaveCreditor"]));
-                DataRow forInvoice = Books.Send(manager, TzCommand.GetExtParties, Books.Table("Settings", new object[] { "personRoleFID", typeof(int), "withPayMethods", typeof(bool) },
-                    new object[] { (int)TzPersonRole.Creditor, false })).Tables["Party"].Rows.Cast<DataRow>().Single();
-                Assert.Equal("Seestrasse 1, 8000 Zurich", forInvoice["address1"] + ", " + forInvoice["Zip"] + " " + forInvoice["City"]);
-                Assert.Equal("Seestrasse 1", Books.Send(manager, TzCommand.SelectPartyInfo, byParty()).Tables["Party"].Rows[0]["address1"]);
+                var term = new TzDataRow(TzTable.PayTerm);
+                term[TzPayTermFilter.Code].Value = "10S";
+                term[TzPayTermFilter.description].Value = "10 days 2 %";
+                int tenDays = (int)Books.Send(manager, TzCommand.PayTermSave, term.ExportToDataTable()).Tables["PayTerm"].Rows[0]["payTermID"];
+                var muster = new Party { ID = party };
+                Assert.Equal(TzCommandError.OK, manager.LoadParty(muster));
+                muster.Debtor.PayTermFID = Convert.ToInt32(Books.Scalar(clientDB, "SELECT payTermID FROM PayTerm WHERE Code = '30'"));
+                muster.Creditor.PayTermFID = tenDays;
+                Func<DataRow, string> role = row => row["contraAccFID"] + " " + row["payMethodFID"] + " " + row["payTermFID"];
+                string debtor = Books.Debtors + " " + muster.Debtor.PayMethods.Single().ID + " " + muster.Debtor.PayTermFID, creditor = Books.Creditors + " " + muster.Creditor.PayMethods.Single().ID + " " + tenDays;
+                Assert.Equal(debtor, role(Books.Send(manager, TzCommand.SaveDebtor, muster.Debtor.ExportToDataTable(), muster.Debtor.Person.ExportToDataTable(), muster.Debtor.PayMethods.Single().ExportToDataTable()).Tables["Party"].Rows[0]));
+                Assert.Equal(creditor, role(Books.Send(manager, TzCommand.SaveCreditor, muster.Creditor.ExportToDataTable(), muster.Creditor.Person.ExportToDataTable(), muster.Creditor.PayMethods.Single().ExportToDataTable()).Tables["Party"].Rows[0]));
+                Func<TzPersonRole, DataRow> forInvoice = personRole => Books.Send(manager, TzCommand.GetExtParties, Books.Table("Settings", new object[] { "personRoleFID", typeof(int), "withPayMethods", typeof(bool) },
+                    new object[] { (int)personRole, false })).Tables["Party"].Rows.Cast<DataRow>().Single();
+                DataRow forCreditor = forInvoice(TzPersonRole.Creditor);
+                Assert.Equal("Seestrasse 1, 8000 Zurich", forCreditor["address1"] + ", " + forCreditor["Zip"] + " " + forCreditor["City"]);
+                Assert.Equal(creditor + " False False", role(forCreditor) + " " + forCreditor["creditorIsDefault"] + " " + forCreditor["noDefaultVAT"]);
+                Assert.Equal(debtor + " False", role(forInvoice(TzPersonRole.Debtor)) + " " + forInvoice(TzPersonRole.Debtor)["isDefault"]);
+                DataRow info = Books.Send(manager, TzCommand.SelectPartyInfo, byParty()).Tables["Party"].Rows[0];
+                Assert.Equal("Seestrasse 1: 1100 30 days net, 2000 10 days 2 %", string.Format("{0}: {1} {2}, {3} {4}", info["address1"], info["debtorAccountCode"], info["debtorPayTermCaption"], info["creditorAccountCode"], info["creditorPayTermCaption"]));
                 Func<TzPersonRole, string> figures = role => string.Join(" ", Books.Send(manager, TzCommand.GetPartyDetail, Books.Table("Party", new object[] { "partyID", typeof(int), "personRoleFID", typeof(int) },
                     new object[] { party, (int)role })).Tables["PartyTurnover"].Rows.Cast<DataRow>().SelectMany(r => new[] { r["invoiceCountCY"], r["turnoverCY"], r["currentBalance"] }));
                 Assert.Equal("2 1615.5000 538.5000", figures(TzPersonRole.Debtor));

@@ -133,7 +133,8 @@ namespace Obbenix.Tests.Receivables
         /// On the client of Books.Ledger with a second debtor's open invoice of 107.70 (its own slip reference) and its creditor's of 120.00:
         /// GeneratePayment of the two open debtor invoices answers them with their open amounts and the payment to make (a payment order of
         /// debtors: two parties), of the first alone, and of the creditor's, a deposit or check of its party and role through its invoice's
-        /// pay method; an unknown invoice, and a debtor's with a creditor's invoice, are refused (InvoiceInvalidPaymentSelection); PreparePaymentRunData finds both by their slips' references and leaves
+        /// pay method, with the parties of the role that have not the other (Kunde AG, a debtor alone; Lieferant AG, a creditor alone), each with
+        /// its role's account and pay method; an unknown invoice, and a debtor's with a creditor's invoice, are refused (InvoiceInvalidPaymentSelection); PreparePaymentRunData finds both by their slips' references and leaves
         /// an unknown slip without invoice; ParseESR of a slip file of both credits and its total record (999, 646.20) proposes both
         /// payments and the total; with a debtors' run of the second invoice, GetPaymentList lists each side's run by its payment-run view
         /// (215.40, 107.70) and the debtor's manual payment (its ID, 2026-04-01, 1077.00), not the run, by the manual-payment view,
@@ -151,6 +152,17 @@ namespace Obbenix.Tests.Receivables
                 Party beispiel = Books.Party(manager, "Beispiel GmbH");
                 Guid second = Books.Invoice(manager, beispiel, true, 107.7m, new DateTime(2026, 3, 7), slips[1]).ID;
                 Guid purchase = Books.Invoice(manager, beispiel, false, 120m, new DateTime(2026, 3, 8)).ID;
+                var kunde = new Party { Name = "Kunde AG" };
+                var lieferant = new Party { Name = "Lieferant AG" };
+                Assert.Equal(TzCommandError.OK, manager.SaveParty(kunde));
+                Assert.Equal(TzCommandError.OK, manager.SaveParty(lieferant));
+                kunde.Debtor.PartyFID = kunde.ID;
+                kunde.Debtor.PayMethods.Add(new PayMethod { AccountFID = Books.Debtors, Iban = "CH3908704016075473007" });
+                Assert.Equal(TzCommandError.OK, manager.SaveDebtor(kunde.Debtor));
+                lieferant.Creditor.PartyFID = lieferant.ID;
+                lieferant.Creditor.PayMethods.Add(new PayMethod { AccountFID = Books.Creditors, Iban = "CH9609000000800000001" });
+                Assert.Equal(TzCommandError.OK, manager.SaveCreditor(lieferant.Creditor));
+                Func<DataSet, string> parties = ds => string.Join(" ", ds.Tables["Party"].Rows.Cast<DataRow>().Select(r => r["Name"] + " " + r["accountFID"] + " " + r["payMethodFID"]));
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));
                 Guid first = manager.Invoices.Single(i => i.ID != second).ID;
                 Func<Guid[], DataTable> invoices = ids => Books.Table("Invoice", new object[] { "invoiceID", typeof(Guid) }, ids.Select(id => new object[] { id }).ToArray());
@@ -159,10 +171,12 @@ namespace Obbenix.Tests.Receivables
                 Func<DataSet, object[]> payment = ds => new[] { "partyFID", "personRoleFID", "paymentTransactionTypeFID", "payMethodFID" }.Select(c => ds.Tables["Payment"].Rows[0][c]).ToArray();
                 Assert.Equal(new object[] { -1, (int)TzPersonRole.Debtor, (int)TzPaymentTransactionType.PaymentOrder, -1 }, payment(generated));
                 Invoice sale = manager.Invoices.Single(i => i.ID == first);
-                Assert.Equal(new object[] { sale.PartyFID, (int)TzPersonRole.Debtor, (int)TzPaymentTransactionType.DepositOrCheck, sale.PayMethodFID },
-                    payment(Books.Send(manager, TzCommand.GeneratePayment, invoices(new[] { first }))));
-                Assert.Equal(new object[] { beispiel.ID, (int)TzPersonRole.Creditor, (int)TzPaymentTransactionType.DepositOrCheck, beispiel.Creditor.PayMethods.Single().ID },
-                    payment(Books.Send(manager, TzCommand.GeneratePayment, invoices(new[] { purchase }))));
+                generated = Books.Send(manager, TzCommand.GeneratePayment, invoices(new[] { first }));
+                Assert.Equal(new object[] { sale.PartyFID, (int)TzPersonRole.Debtor, (int)TzPaymentTransactionType.DepositOrCheck, sale.PayMethodFID }, payment(generated));
+                Assert.Equal("Kunde AG " + Books.Debtors + " " + kunde.Debtor.PayMethods.Single().ID, parties(generated));
+                generated = Books.Send(manager, TzCommand.GeneratePayment, invoices(new[] { purchase }));
+                Assert.Equal(new object[] { beispiel.ID, (int)TzPersonRole.Creditor, (int)TzPaymentTransactionType.DepositOrCheck, beispiel.Creditor.PayMethods.Single().ID }, payment(generated));
+                Assert.Equal("Lieferant AG " + Books.Creditors + " " + lieferant.Creditor.PayMethods.Single().ID, parties(generated));
                 foreach (Guid[] selection in new[] { new[] { Guid.NewGuid() }, new[] { first, purchase } })
                     using (var query = new TzQuery(TzCommand.GeneratePayment))
                     {
