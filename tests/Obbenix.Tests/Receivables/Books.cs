@@ -215,17 +215,23 @@ namespace Obbenix.Tests.Receivables
             return Send(manager, cmd, null, rows);
         }
 
-        /// <summary>A party with a debtor and a creditor role, each with a pay method on its collective account (1100, 2000).</summary>
-        internal static Party Party(TelneZaClient.TzClientManager manager, string name)
+        /// <summary>A party with a debtor and a creditor role (or one of them), each with a pay method on its collective account (1100, 2000).</summary>
+        internal static Party Party(TelneZaClient.TzClientManager manager, string name, bool withDebtor = true, bool withCreditor = true)
         {
             var party = new Party { Name = name };
             Assert.Equal(TzCommandError.OK, manager.SaveParty(party));
-            var debtor = new Debtor { PartyFID = party.ID };
-            debtor.PayMethods.Add(new PayMethod { AccountFID = Debtors, Iban = "CH9300762011623852957" });
-            Assert.Equal(TzCommandError.OK, manager.SaveDebtor(debtor));
-            var creditor = new Creditor { PartyFID = party.ID };
-            creditor.PayMethods.Add(new PayMethod { AccountFID = Creditors, Iban = "CH5604835012345678009" });
-            Assert.Equal(TzCommandError.OK, manager.SaveCreditor(creditor));
+            if (withDebtor)
+            {
+                var debtor = new Debtor { PartyFID = party.ID };
+                debtor.PayMethods.Add(new PayMethod { AccountFID = Debtors, Iban = "CH9300762011623852957" });
+                Assert.Equal(TzCommandError.OK, manager.SaveDebtor(debtor));
+            }
+            if (withCreditor)
+            {
+                var creditor = new Creditor { PartyFID = party.ID };
+                creditor.PayMethods.Add(new PayMethod { AccountFID = Creditors, Iban = "CH5604835012345678009" });
+                Assert.Equal(TzCommandError.OK, manager.SaveCreditor(creditor));
+            }
             Assert.Equal(TzCommandError.OK, manager.LoadParty(party));
             return party;
         }

@@ -152,16 +152,7 @@ namespace Obbenix.Tests.Receivables
                 Party beispiel = Books.Party(manager, "Beispiel GmbH");
                 Guid second = Books.Invoice(manager, beispiel, true, 107.7m, new DateTime(2026, 3, 7), slips[1]).ID;
                 Guid purchase = Books.Invoice(manager, beispiel, false, 120m, new DateTime(2026, 3, 8)).ID;
-                var kunde = new Party { Name = "Kunde AG" };
-                var lieferant = new Party { Name = "Lieferant AG" };
-                Assert.Equal(TzCommandError.OK, manager.SaveParty(kunde));
-                Assert.Equal(TzCommandError.OK, manager.SaveParty(lieferant));
-                kunde.Debtor.PartyFID = kunde.ID;
-                kunde.Debtor.PayMethods.Add(new PayMethod { AccountFID = Books.Debtors, Iban = "CH3908704016075473007" });
-                Assert.Equal(TzCommandError.OK, manager.SaveDebtor(kunde.Debtor));
-                lieferant.Creditor.PartyFID = lieferant.ID;
-                lieferant.Creditor.PayMethods.Add(new PayMethod { AccountFID = Books.Creditors, Iban = "CH9609000000800000001" });
-                Assert.Equal(TzCommandError.OK, manager.SaveCreditor(lieferant.Creditor));
+                Party kunde = Books.Party(manager, "Kunde AG", withCreditor: false), lieferant = Books.Party(manager, "Lieferant AG", withDebtor: false);
                 Func<DataSet, string> parties = ds => string.Join(" ", ds.Tables["Party"].Rows.Cast<DataRow>().Select(r => r["Name"] + " " + r["accountFID"] + " " + r["payMethodFID"]));
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));
                 Guid first = manager.Invoices.Single(i => i.ID != second).ID;
