@@ -86,14 +86,14 @@ namespace BelraZo
 					Utility.ClearTemp();
 					string str;
 					TzUtility.ObbenixInstall(out str);
-					result = 1;
+					result = ((str != null) ? 0 : 1);
 				}
 				else if (list.Contains("-uninstall") || list.Contains("-u"))
 				{
 					string errorMessage9;
 					TzUtility.ObbenixUninstall(out errorMessage9);
 					Utility.ClearTemp();
-					result = 1;
+					result = ((errorMessage9 != null) ? 0 : 1);
 				}
 				else if (list.Contains("-initScan") || list.Contains("-is"))
 				{
