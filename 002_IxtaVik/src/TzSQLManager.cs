@@ -242,7 +242,7 @@ namespace IxtaVik
 
                     foreach (Database db in Server.Databases)
                     {
-                        if (db.Name.ToLower() == database)
+                        if (StringComparer.OrdinalIgnoreCase.Equals(db.Name, database))
                         {
                             query.msg = TzLocalization.GetEnumText(TzLocTextEnum.DatabaseAllreadyExists);
                             rc = ErrEnum.DB_EXIST;
@@ -316,6 +316,7 @@ namespace IxtaVik
                     string backPathBak = null;
                     bool networkPath = backupPath.StartsWith(@"\\");
                     bool remoteFile = false;
+                    isLocal = TzIxtaVikHelper.EqualNoCase(Server.ComputerNamePhysicalNetBIOS, Environment.MachineName);
                     if (isLocal & networkPath)
                     {
                         remoteFile = true;
@@ -788,7 +789,7 @@ IF @DirExists = 0 EXEC master.sys.xp_create_subdir @BakDest", EscapeSql(folder))
             }
             header.Append(") VALUES ");
 
-            int limit = 100;
+            int limit = bulkInsertLimit;
             int count = 1;
 
             if (identity) sql.AppendLine(String.Format("SET IDENTITY_INSERT [dbo].[{0}] ON", tableName));
@@ -892,9 +893,9 @@ IF @DirExists = 0 EXEC master.sys.xp_create_subdir @BakDest", EscapeSql(folder))
 
             DataTable FileTable = restore.ReadFileList(Server);
             string NameMDF = FileTable.Rows[0][0].ToString();
-            string sourceMDF = newDB.PrimaryFilePath + "\\" + dbname + ".mdf";
+            string sourceMDF = (newDB != null ? newDB.PrimaryFilePath : dbPath) + "\\" + dbname + ".mdf";
             string NameLOG = FileTable.Rows[1][0].ToString();
-            string sourceLOG = newDB.PrimaryFilePath + "\\" + dbname + "_log.ldf";
+            string sourceLOG = (newDB != null ? newDB.PrimaryFilePath : dbPath) + "\\" + dbname + "_log.ldf";
 
             restore.RelocateFiles.Add(new RelocateFile(NameMDF, sourceMDF));
             restore.RelocateFiles.Add(new RelocateFile(NameLOG, sourceLOG));
