@@ -63,6 +63,7 @@ namespace TelneZa.Network
         protected ConcurrentDictionary<Guid, TaskCompletionSource<TQuery>> _dictTasks = new ConcurrentDictionary<Guid, TaskCompletionSource<TQuery>>();
         protected ConcurrentDictionary<Guid, TQuery> _dictQueries = new ConcurrentDictionary<Guid, TQuery>();
         protected AutoResetEvent _waitSend = new AutoResetEvent(true);
+        protected Timer _reconnectTimer = null;
         protected ManualResetEvent _canReceive = new ManualResetEvent(true);
         // error
         protected string _netMessage = string.Empty;
@@ -248,6 +249,7 @@ namespace TelneZa.Network
                     stopWatch = (System.Diagnostics.Stopwatch)state;
                 }
                 CancelTasks();
+                CloseConnection();
                 if (_configuration.AutoReconnect)
                 {
                     if (stopWatch == null)
@@ -287,7 +289,7 @@ namespace TelneZa.Network
                 Utils.TraceOne($"Ellapsed {(int)stopWatch.Elapsed.TotalMilliseconds} ms from {Types.NetReconnectTime} ms");
                 if (stopWatch.Elapsed.TotalMilliseconds < Types.NetReconnectTime)
                 {
-                    Timer timer = new Timer((obj) =>
+                    _reconnectTimer = new Timer((obj) =>
                     {
                         // why: https://stackoverflow.com/questions/12233062/indefinite-blocking-of-threadpool-thread-by-cross-thread-invocation-of-system-th
                         // Call OnDisconnectRequired to tell us that connection is actually lost
@@ -309,10 +311,12 @@ namespace TelneZa.Network
             Utils.TraceOne();
             //
             TQuery query = new TQuery();
+            bool isRead = false;
             try
             {
                 Utils.TraceOne("Read query");
                 _queryStreamer.Read(query, NetStream);
+                isRead = true;
                 //
                 Utils.TraceOne($"Query readed [CMD: {query.Cmd} Type: {query.Type} ID: {query.ID} RESULT: {query.Result}]");
                 //
@@ -355,6 +359,13 @@ namespace TelneZa.Network
             catch (Exception ex)
             {
                 Utils.LogException(ex);
+                if (!isRead)
+                {
+                    _netMessage = ex.Message;
+                    // Thread END
+                    _receiveExit.Set();
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(OnDisconnectRequired));
+                }
             }
             //
         }
@@ -551,7 +562,11 @@ namespace TelneZa.Network
             {
                 return 0;
             }
-            List<TaskCompletionSource<TQuery>> tcs = _dictTasks.Values.ToList();
+            List<TaskCompletionSource<TQuery>> tcs = _dictTasks.Keys.ToList().Select(key =>
+            {
+                TaskCompletionSource<TQuery> t;
+                return _dictTasks.TryRemove(key, out t) ? t : null;
+            }).Where(t => t != null).ToList();
             Utils.TraceOne($"Not completed tasks: {tcs.Count} count");
             // dump not completed task
             tcs.Select(t => t.Task).ToList().ForEach(t =>
@@ -787,6 +802,7 @@ namespace TelneZa.Network
         {
             Utils.TraceOne();
             //
+            bool isSendOwner = false;
             try
             {
                 if (_isDisconnectRequired)
@@ -817,6 +833,7 @@ namespace TelneZa.Network
                 {
                     throw new QueryException("Send wait timeout");
                 }
+                isSendOwner = true;
                 if (_isDisconnecting)
                 {
                     throw new TaskCanceledException(tcs.Task);
@@ -824,10 +841,22 @@ namespace TelneZa.Network
 
                 if (query.Type == IxtaVik.QueryType.Abort)
                 {
-                    if (!_dictTasks.TryGetValue(query.ID, out tcs))
+                    TaskCompletionSource<TQuery> tcsAborted;
+                    if (!_dictTasks.TryGetValue(query.ID, out tcsAborted))
                     {
                         throw new TaskCanceledException(tcs.Task);
                     }
+                    tcsAborted.Task.ContinueWith(t =>
+                    {
+                        if (t.Status == TaskStatus.RanToCompletion)
+                        {
+                            tcs.TrySetResult(t.Result);
+                        }
+                        else
+                        {
+                            tcs.TrySetCanceled();
+                        }
+                    });
                 }
                 else
                 {
@@ -865,8 +894,18 @@ namespace TelneZa.Network
             }
             finally
             {
-                _waitSend.Set();
+                if (isSendOwner)
+                {
+                    _waitSend.Set();
+                }
             }
+        }
+
+        private void CloseConnection()
+        {
+            _sslStream?.Dispose();
+            _stream?.Dispose();
+            _socket?.Close();
         }
 
         private void SetQueryException(TaskCompletionSource<TQuery> t)
