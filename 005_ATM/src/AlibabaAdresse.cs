@@ -11,11 +11,13 @@ namespace ATM
 	public class AlibabaAdresse : AlibabaEnumerableObject
 	{
 		/// <summary>
-		/// This counter and flag are shared by EMail and Homepage. The first of the two read on an
-		/// instance decides whether both return empty afterwards.
+		/// This counter and flag guard EMail. Homepage keeps its own pair, so the first read of
+		/// each property decides only whether that property returns empty afterwards.
 		/// </summary>
 		private int count = 0;
 		private bool toReturnEmpty = false;
+		private int homepageCount = 0;
+		private bool homepageToReturnEmpty = false;
 
 		public AlibabaAdresse( object _obj ) : base( _obj ) { }
 
@@ -86,9 +88,9 @@ namespace ATM
 		{
 			get
 			{
-				if ( count == 0 )
+				if ( homepageCount == 0 )
 				{
-					++count;
+					++homepageCount;
 
 					try
 					{
@@ -96,13 +98,13 @@ namespace ATM
 					}
 					catch ( ThreadAbortException ) { throw; }
 					catch
-					{ toReturnEmpty = true; }
+					{ homepageToReturnEmpty = true; }
 
 					return string.Empty;
 				}
 				else
 				{
-					if ( toReturnEmpty ) return string.Empty;
+					if ( homepageToReturnEmpty ) return string.Empty;
 					else
 					{
 						return (string) GetProperty( "Homepage" );
