@@ -99,6 +99,7 @@ namespace ATM
 
 					// Dropping proxy and factory makes the next pass build a fresh channel; the
 					// process is kept and reused.
+					AbortChannel();
 					_proxy = null;
 					_factory = null;
 					continue;
@@ -114,6 +115,7 @@ namespace ATM
 					message = ex.Message;
 					connecting = true;
 
+					AbortChannel();
 					_proxy = null;
 					_factory = null;
 					continue;
@@ -133,7 +135,8 @@ namespace ATM
 		/// </summary>
 		public void Done()
 		{
-			_proxy.Done();
+			if (_proxy != null)
+				_proxy.Done();
 			foreach (IAlibabaObject o in objects)
 				o.SetProxy(null);
 			objects.Clear();
@@ -220,6 +223,7 @@ namespace ATM
 				{ }
 				finally
 				{
+					process.Dispose();
 					_process = null;
 				}
 			}
@@ -243,6 +247,18 @@ namespace ATM
 		void factory_Faulted(object sender, EventArgs e)
 		{
 			Dispose();
+		}
+
+		private void AbortChannel()
+		{
+			ICommunicationObject channel = _proxy as ICommunicationObject;
+			if (channel != null)
+				channel.Abort();
+			if (_factory != null)
+			{
+				_factory.Faulted -= factory_Faulted;
+				_factory.Abort();
+			}
 		}
 	}
 }
