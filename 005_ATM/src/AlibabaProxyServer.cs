@@ -95,6 +95,10 @@ namespace ATM
 					{
 						replaceArgs = true;
 						IAlibabaObject original = GetOriginalObject(o.ID);
+						if (original == null)
+						{
+							return null;
+						}
 						list.Add(original.Obj);
 					}
 					else
