@@ -11,19 +11,23 @@ namespace ATM
 		{
 			// Both sessions below open this same company database, one per access type.
 			string mandantPath = @"C:\ProgramData\Sage\Data\Rewe\Beispielfirma.m03";
+			AlibabaMandant fibu = null, kredi = null;
+			bool fibuOpen = false, krediOpen = false;
 
 			try
 			{
 				//create test accms and connect
-				AlibabaMandant fibu = new AlibabaMandant();
+				fibu = new AlibabaMandant();
 				// Login throws on any nonzero result, so reaching the next line means the session
 				// is open.
 				fibu.Login( mandantPath, AccessType.Fibu, "" );
+				fibuOpen = true;
 
 				// Payment terms, open items and PK records are read through this second session.
 				// Everything else is read through the fibu session.
-				AlibabaMandant kredi = new AlibabaMandant();
+				kredi = new AlibabaMandant();
 				kredi.Login( mandantPath, AccessType.Kredi, "" );
+				krediOpen = true;
 
 				object beginDateProperty = fibu.GetProperty( "DatumAnfang" );
 				object EndDateProperty = fibu.GetProperty( "DatumEnde" );
@@ -152,13 +156,18 @@ namespace ATM
                     }
                 }
 
-				//Disconect from mandant
-				fibu.Logout();
-				kredi.Logout();
 			}
 			catch ( Exception e )
 			{
 				throw e;
+			}
+			finally
+			{
+				//Disconect from mandant
+				if ( fibuOpen )
+					fibu.Logout();
+				if ( krediOpen )
+					kredi.Logout();
 			}
 		}
 	}
