@@ -12,7 +12,7 @@ namespace IxtaVik
         /// mid-list renumbers every member after it.
         /// </summary>
         [TzAliasLocName(537300, "InvoiceDate")]
-        [TzLocalization(537301, "Invocie Date")]
+        [TzLocalization(537301, "Invoice Date")]
         [TzDSStringAlias(TzInvoiceStringAliases.invoiceDate, TzInvoiceFilter.invoiceDate, "InvoiceDate")]
         invoiceDate = 0,
         [TzAliasLocName(537302, "InvoiceNum")]
