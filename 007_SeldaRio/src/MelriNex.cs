@@ -631,6 +631,10 @@ namespace SeldaRio
                         app.ActiveWorkbook.Close();
                     }
                 }
+                else
+                {
+                    res = "OK";
+                }
                 
                 return res == null ? "#error: User cancelled" : res;
             }
@@ -1588,14 +1592,14 @@ namespace SeldaRio
                         object prevAccBalCF = 0;
                         if (isBudget)
                         {
-                            accBal = withFormulas ? string.Format("=TopalBaeBudgetByDates(F{0}{1}Settings!B4{1}Settings!E4)", ri, formulaSeparator) : TopalBaeBudgetByDates(code, dateFrom, dateUntil); ;
+                            accBal = withFormulas ? string.Format("=TopalBaeBudgetByDates(F{0}{1}Settings!B4{1}Settings!C4)", ri, formulaSeparator) : TopalBaeBudgetByDates(code, dateFrom, dateUntil); ;
                             accBalCF = withFormulas ? string.Format("=TopalBaeBudgetCFByDates(F{0}{1}Settings!B4{1}Settings!C4)", ri, formulaSeparator) : TopalBaeBudgetCFByDates(code, dateFrom, dateUntil);
                             prevAccBal = withFormulas ? string.Format("=TopalBaeBudgetByDates(F{0}{1}Settings!B6{1}Settings!C6)", ri, formulaSeparator) : TopalBaeBudgetByDates(code, prevDateFrom, prevDateUntil);
                             prevAccBalCF = withFormulas ? string.Format("=TopalBaeBudgetCFByDates(F{0}{1}Settings!B6{1}Settings!C6)", ri, formulaSeparator) : TopalBaeBudgetCFByDates(code, prevDateFrom, prevDateUntil);
                         }
                         else
                         {
-                            accBal = withFormulas ? string.Format("=TopalBaeBalanceByDates(F{0}{1}Settings!B4{1}Settings!E4)", ri, formulaSeparator) : TopalBaeBalanceByDates(code, dateFrom, dateUntil);
+                            accBal = withFormulas ? string.Format("=TopalBaeBalanceByDates(F{0}{1}Settings!B4{1}Settings!C4)", ri, formulaSeparator) : TopalBaeBalanceByDates(code, dateFrom, dateUntil);
                             accBalCF = withFormulas ? string.Format("=TopalBaeBalanceCFByDates(F{0}{1}Settings!B4{1}Settings!C4)", ri, formulaSeparator) : TopalBaeBalanceCFByDates(code, dateFrom, dateUntil);
                             prevAccBal = withFormulas ? string.Format("=TopalBaeBalanceByDates(F{0}{1}Settings!B6{1}Settings!C6)", ri, formulaSeparator) : TopalBaeBalanceByDates(code, prevDateFrom, prevDateUntil);
                             prevAccBalCF = withFormulas ? string.Format("=TopalBaeBalanceCFByDates(F{0}{1}Settings!B6{1}Settings!C6)", ri, formulaSeparator) : TopalBaeBalanceCFByDates(code, prevDateFrom, prevDateUntil);
@@ -2150,7 +2154,9 @@ namespace SeldaRio
                     
                     if (tran.Postings.Count == 0)
                     {
-                        FillRow(sheet, ++ri, values.ToArray());
+                        ri++;
+                        values.AddRange(new object[10]);
+                        CacheRow(cache, values.ToArray());
                         continue;
                     }
                     Color color = Color.LightGray;
@@ -2352,7 +2358,7 @@ namespace SeldaRio
                 DisplayCache(sheet, ri, cache);
                 // ri is the last data row, since each posting incremented it, so the totals start
                 // two rows below the data.
-                FillRow(sheet, ri + 2, new object[] { null, null, null, null, null, null, null, null, null, null, "Итого:", string.Format("=СУММ(L2:L{0})", ri), string.Format("=СУММ(M2:M{0})", ri) });
+                FillRow(sheet, ri + 2, new object[] { null, null, null, null, null, null, null, null, null, null, "Итого:", string.Format("=SUM(L2:L{0})", ri), string.Format("=SUM(M2:M{0})", ri) });
                 FillRow(sheet, ri + 3, new object[] { null, null, null, null, null, null, null, null, null, null, "Чистый доход:", string.Format("=L{0}-M{0}", (ri + 2)), null });
                 FillRow(sheet, ri + 4, new object[] { null, null, null, null, null, null, null, null, null, null, "Налог:", string.Format("=L{0}/100*21", (ri + 3)), null });
                 AutoFilter(sheet);
@@ -2437,10 +2443,11 @@ namespace SeldaRio
         }
 
         /// <summary>
-        /// This finds every public static method tagged SheetFunction and re-runs it when its sheet
+        /// This finds every public static method tagged SheetFunction and, if it takes no
+        /// parameters, re-runs it when its sheet
         /// exists. Every other sheet has its formulas re-entered so the cells recalculate against
-        /// the cleared balance cache. A TargetInvocationException from any sheet function ends the
-        /// whole refresh.
+        /// the cleared balance cache. A TargetInvocationException from any sheet function is
+        /// reported and the refresh goes on with the next sheet.
         /// </summary>
         [ExcelFunction(Category = MelriNex.strCategory)]
         public static void TopalRefreshSheets()
@@ -2474,15 +2481,15 @@ namespace SeldaRio
 
                     // autoCreate is false here, so a sheet that is missing is not created and its
                     // function is not run.
-                    if (GetExcelSheet(sn, false) != null)
+                    if (mi.GetParameters().Length == 0 && GetExcelSheet(sn, false) != null)
                     {
                         try
                         {
                             mi.Invoke(null, null);
                         }
-                        catch (TargetInvocationException)
+                        catch (TargetInvocationException ex)
                         {
-                            return;
+                            OnException(ex.InnerException ?? ex);
                         }
                     }
 
