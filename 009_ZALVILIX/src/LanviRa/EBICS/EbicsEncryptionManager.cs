@@ -16,9 +16,11 @@ namespace LanviRa.EBICS
         /// </summary>
         public static byte[] GenerateTransactionKey()
         {
-            var myAes = new AesCryptoServiceProvider();
-            myAes.KeySize = 128;
-            return myAes.Key;
+            using (var myAes = new AesCryptoServiceProvider())
+            {
+                myAes.KeySize = 128;
+                return myAes.Key;
+            }
         }
 
         /// <summary>
