@@ -273,7 +273,7 @@ namespace LanviRa.EBICS
                 XmlElement xmlElementTimeStamp = xmlElementModulusChild["TimeStamp"];
                 if (xmlElementTimeStamp != null)
                 {
-                    Timestamp = XmlConvert.ToDateTime(xmlElementTimeStamp.InnerText, System.Xml.XmlDateTimeSerializationMode.Unspecified);
+                    Timestamp = XmlConvert.ToDateTime(xmlElementTimeStamp.InnerText, System.Xml.XmlDateTimeSerializationMode.RoundtripKind);
                 }
             }
             _version = Helper.GetEnumFromName<SecurityVersion>(xmlElement[versionTagName].InnerText);
