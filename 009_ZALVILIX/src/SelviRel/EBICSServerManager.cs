@@ -29,6 +29,7 @@ namespace SelviRel
 
         public IBCResult Disconnect()
         {
+            _ebicClient = null;
             return new BCResult() {CommandOK = true};
         }
 
