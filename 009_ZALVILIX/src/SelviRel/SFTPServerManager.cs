@@ -83,7 +83,11 @@ namespace SelviRel
             IBCResponse response = new BCResponse();
             response.CommandOK = false;
             
-            var serverFolders = GetFolders(request.Managers);
+            var serverFolders = GetFolders(request.Managers.Count > 0 ? request.Managers : new List<Type>
+            {
+                typeof(camt_053_001Manager), typeof(camt_054_001Manager), typeof(pain_002_001Manager),
+                typeof(pain_001_001Manager), typeof(pain_008_001Manager)
+            });
 
             foreach (var serverFolder in serverFolders)
             {
@@ -237,7 +241,7 @@ namespace SelviRel
             {
                 _client.DownloadFile(filePath, ms);
 
-                if(filePath.EndsWith(".zip"))
+                if(filePath.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
                 {
                     try
                     {
@@ -262,7 +266,7 @@ namespace SelviRel
 
                     catch (Exception e)
                     {
-                        LogInfo("Failed to unzip:{0}/n", filePath, e.Message);
+                        LogInfo("Failed to unzip:{0}\n{1}", filePath, e.Message);
                         throw e;
                     }
                 }
