@@ -233,9 +233,9 @@ namespace ZALVILIX.camt
             if (XmlDocument.DocumentElement[RootName]["GrpHdr"]["MsgPgntn"] != null)
             {
                 GrpHdr.PageNumber = int.Parse(XmlDocument.DocumentElement[RootName]["GrpHdr"]["MsgPgntn"]["PgNb"].InnerText);
-                // bool.Parse accepts only "true"/"false" in any case. The XML boolean forms "1"
-                // and "0" throw FormatException.
-                GrpHdr.IsLastPage = bool.Parse(XmlDocument.DocumentElement[RootName]["GrpHdr"]["MsgPgntn"]["LastPgInd"].InnerText);
+                // XmlConvert.ToBoolean accepts "true"/"false" and the XML boolean forms "1" and
+                // "0"; the text is lowered first so "true"/"false" in any case is accepted too.
+                GrpHdr.IsLastPage = XmlConvert.ToBoolean(XmlDocument.DocumentElement[RootName]["GrpHdr"]["MsgPgntn"]["LastPgInd"].InnerText.ToLowerInvariant());
             }
  
             // "//" searches the whole document, not only below RootName. local-name() matches
@@ -292,8 +292,8 @@ namespace ZALVILIX.camt
                 // Sts is required. Text that matches no enum name gives BOOK, and InnerText
                 // includes nested text, so a Sts wrapping a Cd child still yields the code.
                 entry.Status = GetEnum<EntryStatus>(nodeEntry["Sts"].InnerText, EntryStatus.BOOK);
-                entry.BookingDate = GetDateValue(nodeEntry["BookgDt"]);
-                entry.ValueDate = GetDateValue(nodeEntry["ValDt"]);
+                entry.BookingDate = nodeEntry["BookgDt"] == null ? DateTime.MinValue : GetDateValue(nodeEntry["BookgDt"]);
+                entry.ValueDate = nodeEntry["ValDt"] == null ? DateTime.MinValue : GetDateValue(nodeEntry["ValDt"]);
                 entry.AcctSvcrRef = GetNodeText(nodeEntry, "AcctSvcrRef");
                 entry.AddtlNtryInf = GetNodeText(nodeEntry, "AddtlNtryInf");
                 entry.EntryDetails.AddRange(GetEntryDetails(nodeEntry, exchangeRate));
@@ -419,9 +419,8 @@ namespace ZALVILIX.camt
                 return null;
             Account acct = new Account();
 
-            // InnerText of Othr concatenates all of its descendants' text, for example Id together
-            // with any SchmeNm content.
-            acct.Id = GetNodeText(node, "Id", "Othr");
+            // Only the Id inside Othr is taken, without any SchmeNm content.
+            acct.Id = GetNodeText(node, "Id", "Othr", "Id");
             acct.IBAN = GetNodeText(node, "Id", "IBAN");
             return acct;
         }
@@ -436,6 +435,8 @@ namespace ZALVILIX.camt
             adr.PstCd = GetNodeText(node, "PstCd");
             adr.TwnNm = GetNodeText(node, "TwnNm");
             adr.Ctry = GetNodeText(node, "Ctry");
+            foreach (XmlNode line in node.SelectNodes("*[local-name()='AdrLine']"))
+                adr.AdrLine.Add(line.InnerText);
             return adr;
         }
 
