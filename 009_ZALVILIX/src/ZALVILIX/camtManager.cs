@@ -106,8 +106,10 @@ namespace ZALVILIX
                 currentEntry.CreditDebitCode = GetEnum(GetNodeText(ntryNode["CdtDbtInd"]), CreditDebitCode.UNKNOWN);
                 // Sts is required; an unrecognised status falls back to BOOK.
                 currentEntry.Status = GetEnum(ntryNode["Sts"].InnerText, EntryStatus.BOOK);
-                currentEntry.BookingDate = GetDateValue(ntryNode["BookgDt"]);
-                currentEntry.ValueDate = GetDateValue(ntryNode["ValDt"]);
+                if (ntryNode["BookgDt"] != null)
+                    currentEntry.BookingDate = GetDateValue(ntryNode["BookgDt"]);
+                if (ntryNode["ValDt"] != null)
+                    currentEntry.ValueDate = GetDateValue(ntryNode["ValDt"]);
 
                 currentEntry.EntryDetails.AddRange(GetEntryDetails(ntryNode));
 
