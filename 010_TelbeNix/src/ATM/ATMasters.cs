@@ -143,6 +143,17 @@ namespace ATM
 				// search existing
 				bool bUnique = true;
 
+				switch (this[TAFOPdEnum.Payit].IntValue)
+				{
+					case (int)TAFEnBnkPayit.Draft:
+					case (int)TAFEnBnkPayit.Cheque:
+					case (int)TAFEnBnkPayit.InvoiceTrans:
+					case (int)TAFEnBnkPayit.Other:
+						if (!string.IsNullOrEmpty(extBnkIBAN))
+							extBnkKey = extBnkIBAN;
+						break;
+				}
+
 				// Matching needs both the bank ID and the stored bank key to be equal, compared
 				// exactly as strings.
 				foreach (TzDataRow rowX in list_PayMethod)
@@ -163,8 +174,7 @@ namespace ATM
 
 					var PayitValue = (int)TzPaymentType.Cash;
 					// For every bank-based payment type the IBAN replaces the account number as
-					// key when present, so the stored key can differ from the key searched for
-					// above.
+					// key when present, the same key that was searched for above.
 					switch (intPayit)
 					{
 						case (int)TAFEnBnkPayit.Cash:
