@@ -201,9 +201,9 @@ namespace ATM
 				ht_Transaction[transactionRow].Add(postingRow);
 			}
 
-			Login();
 			try
 			{
+				Login();
                 this.ds_Parsing = new System.Data.DataSet();
                 // These early returns end the export without raising an error, so Success stays
                 // true; the reason is only in the log.
@@ -314,6 +314,7 @@ namespace ATM
 									if (result != 0)
 									{
 										currentMandant = IsDebitTransaction ? mandantCredit : mandantDebit;
+										mandantToPersist = IsDebitTransaction ? mandantCredit : mandantDebit;
 										result = beleg.BuchungAufOP(currentMandant, invoiceNr, transactionType == TzTransactionType.OPDebitCollection);
 										if (result != 0)
 										{
@@ -420,10 +421,10 @@ namespace ATM
                                             // the structure. Example: listRows[1] missing and
                                             // listRows[2] present gives indexer 1 and keyNr of
                                             // listRows[2].
-                                            string keyId = listRows[indexer + 1][TzCOATreeViewFilter.enumKeyId].StringTrimValue;
-                                            bool structFound = (struktur.LoadByKeyId(keyId, 0) == 0);
+                                            string keyId = (listRows.Count > indexer + 1) ? listRows[indexer + 1][TzCOATreeViewFilter.enumKeyId].StringTrimValue : null;
+                                            bool structFound = (keyId != null) && (struktur.LoadByKeyId(keyId, 0) == 0);
                                             int keyNr = structFound ? struktur.KeyNr : -1;
-                                            while (!structFound)
+                                            while (!structFound && (indexer + 2 < listRows.Count))
                                             {
                                                 indexer += 1;
                                                 keyId = listRows[indexer + 1][TzCOATreeViewFilter.enumKeyId].StringTrimValue;
