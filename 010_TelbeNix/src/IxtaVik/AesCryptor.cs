@@ -50,6 +50,7 @@ namespace IxtaVik
             }
 
             this.key = key;
+            this.keySize = key.Length * 8;
 
             if (((iv.Length == 0)) || (iv.Length != IVSize / 8))
             {
@@ -131,10 +132,11 @@ namespace IxtaVik
                 decryptor = cipher.CreateDecryptor(key, iv);
                 ms = new MemoryStream(cipherdata);
                 cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read);
-                int r = cs.Read(cipherdata, 0, cipherdata.Length);
-
-                byte[] data = new byte[r];
-                Array.Copy(cipherdata, 0, data, 0, r);
+                byte[] data = new byte[cipherdata.Length];
+                int r = 0, n;
+                while ((n = cs.Read(data, r, data.Length - r)) > 0)
+                    r += n;
+                Array.Resize(ref data, r);
 
                 return data;
             }
