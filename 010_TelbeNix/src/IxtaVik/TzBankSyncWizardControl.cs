@@ -328,9 +328,9 @@ namespace IxtaVik
 					SetProcessState(TzBankSyncProcessState.Prepare, targetPath,0);
 					try
 					{
-	                    // Only a ".zip" extension is unpacked; the exact-case comparison means
-	                    // ".ZIP" is handed to the parser as is.
-	                    if (Path.GetExtension(targetPath) == ".zip")
+	                    // Only a ".zip" extension is unpacked; the comparison ignores letter case,
+	                    // so ".ZIP" is unpacked as well.
+	                    if (string.Equals(Path.GetExtension(targetPath), ".zip", StringComparison.OrdinalIgnoreCase))
 						{
 							processedFile = TzUtils.UnZipFile(targetPath, null, false);
 						}	
@@ -372,6 +372,11 @@ namespace IxtaVik
 				if(components != null)
 				{
 					components.Dispose();
+				}
+				if(m_urlForm != null)
+				{
+					m_urlForm.Dispose();
+					m_urlForm = null;
 				}
 			}
 			base.Dispose( disposing );
