@@ -183,7 +183,9 @@ namespace IxtaVik
             }
 
             string url = Generate();
-            Process.Start(url);
+            using (Process.Start(url))
+            {
+            }
 
             return url;
         }
