@@ -218,7 +218,10 @@ namespace IxtaVik
                 {
                     using (MemoryStream ms = new MemoryStream(documentImage))
                     {
-                        img = new System.Drawing.Bitmap(ms);
+                        using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(ms))
+                        {
+                            img = new System.Drawing.Bitmap(decoded);
+                        }
                         // The stored image is replaced only when its size differs from the
                         // requested size and the source file exists. Otherwise the stored bytes
                         // are drawn as they are, stretched to the clip rectangle. Both sides use
