@@ -399,13 +399,14 @@ namespace IxtaVik
                     }
                 }
 
-                // An empty path means the dialog was cancelled, and nothing is exported. When no
-                // settings handler is attached, fullFileName stays empty and the export continues
-                // with an empty directory.
-                if (fullFileName == string.Empty)
-                {
-                    return;
-                }
+            }
+
+            // An empty path means the dialog was cancelled, and nothing is exported. When no
+            // settings handler is attached, fullFileName stays empty and nothing is exported
+            // either.
+            if (fullFileName == string.Empty)
+            {
+                return;
             }
 
             string directoryName = Path.GetDirectoryName(fullFileName);
@@ -788,6 +789,7 @@ namespace IxtaVik
             }
             else
             {
+                ll.AutoDefineNewPage -= new AutoDefineNewPageHandler(ll_AutoDefineNewPage);
                 ll.AutoDefineNewPage += new AutoDefineNewPageHandler(ll_AutoDefineNewPage);
                 ll.AutoMasterMode = LlAutoMasterMode.AsVariables;
             }
@@ -832,8 +834,7 @@ namespace IxtaVik
                     }
 
                     // The first row adds the key to every existing dictionary. Later rows
-                    // overwrite only the last dictionary, because it was created just before for
-                    // this row.
+                    // overwrite only the dictionary that belongs to their own row index.
                     if (i == 1)
                     {
                         foreach (DataColumn dc in dt.Columns)
@@ -846,7 +847,7 @@ namespace IxtaVik
                     }
                     else
                     {
-                        Dictionary<string, object> dict = listVariables[listVariables.Count - 1];
+                        Dictionary<string, object> dict = listVariables[i - 1];
                         foreach (DataColumn dc in dt.Columns)
                         {
                             dict[tableName + "." + dc.ColumnName] = dr[dc];
