@@ -637,7 +637,13 @@ namespace PelriDor
           while (DateTime.Now.Subtract(startTime).TotalMilliseconds <= 100)
             Thread.Sleep(10);
 
-          SearchTextMethod(true);
+          // The search reads the grid, so it runs on the UI thread that owns it.
+          if (!isSearchExit)
+            this.BeginInvoke(new NullEventHandler(delegate
+            {
+              if (!isSearchExit)
+                SearchTextMethod(false);
+            }));
         }
         catch (ThreadAbortException)
         {
@@ -717,7 +723,7 @@ namespace PelriDor
         {
           if (searchData.index != -1)
           {
-            grid.Rows[searchData.index].Cells[m_parent.SortedColumn].Selected = true;
+            grid.CurrentCell = grid.Rows[searchData.index].Cells[m_parent.SortedColumn];
             string text = grid.SelectedRows[0].Cells[searchData.columnName].Value.ToString();
             this.m_Edit.Text = text;
             // The typed part stays and the completed rest is selected, e.g. typing "Ab" with a
