@@ -21,6 +21,7 @@ namespace RenvaVex
         private List<string> _dbs;
         private SetupHelper _setupHelper;
         private string _userName = string.Empty;
+        private List<TreeNode> _setupNodes = new List<TreeNode>();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="FormTask"/> class.
@@ -146,6 +147,14 @@ namespace RenvaVex
 
         private void FillSetupTree(Dictionary<string, Control> setupControls)
         {
+            // Remove also unregisters the page and takes it off the right side when it is shown.
+            foreach (TreeNode oldNode in this._setupNodes)
+            {
+                this.treeViewPanel.Remove(oldNode.Name);
+            }
+
+            this._setupNodes.Clear();
+            this.panelGeneralContent.Controls.Clear();
             // if there is only one setup control, display it without TreeView.
             if (setupControls.Count == 1)
             {
@@ -184,6 +193,14 @@ namespace RenvaVex
 
                 this.treeViewPanel.Nodes.Add(treeNode);
                 this.treeViewPanel.Panels.Add(panel);
+                this._setupNodes.Add(treeNode);
+            }
+
+            // Pages added after the panel has loaded are registered here, as its load does.
+            this.treeViewPanel.UpdatePanels();
+            if (this.Visible)
+            {
+                this.treeViewPanel.SelectFirst();
             }
         }
 
