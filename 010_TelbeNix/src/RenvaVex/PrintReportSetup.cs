@@ -58,12 +58,12 @@ namespace RenvaVex
             _manager = manager;
             _task = task;
 
-            cmb_repLang = new TzToolStripComboBox();
-            cmb_repLang.SelectedIndexChanged += new EventHandler(cmb_repLanguage_SelectedIndexChanged);
-            // The toolbar label and combo are added only on the first call, while _setupHelper is
-            // still null.
+            // The toolbar label and combo are created and added only on the first call, while
+            // _setupHelper is still null.
             if (_setupHelper == null)
             {
+                cmb_repLang = new TzToolStripComboBox();
+                cmb_repLang.SelectedIndexChanged += new EventHandler(cmb_repLanguage_SelectedIndexChanged);
                 _setupHelper = helper;
                 _helper.AddToolbarControl(new TzToolStripLabel() { Text = "Report Language" });
                 _helper.AddToolbarControl(cmb_repLang);
@@ -190,6 +190,7 @@ namespace RenvaVex
                 TzRow selRow = null;
                 using (TzQuery rep = _manager.ProcessQuery(q))
                 {
+                    if (rep.Result != TzCommandError.None) return;
                     TzDataTable repColl = new TzDataTable(rep.DS.Tables["ReportCollection"]);
                     be_ReporJob.BeginUpdate();
                     be_ReporJob.Items.Clear();
