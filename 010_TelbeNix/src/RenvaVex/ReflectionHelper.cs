@@ -84,12 +84,12 @@ namespace RenvaVex {
 				foreach (Assembly assembly in assemblies) {
 					AssemblyName[] referencedAssemblies = assembly.GetReferencedAssemblies();
 					foreach (AssemblyName referencedAssemblyName in referencedAssemblies) {
-						if (!assemblyList.All(x => x.GetName() != referencedAssemblyName)) {
+						if (assemblyList.All(x => x.GetName().FullName != referencedAssemblyName.FullName)) {
 							try {
 								Assembly asm = Assembly.Load(referencedAssemblyName);
 								foundType = asm.GetType(valueType);
 								if (foundType != null) {
-									break;
+									return foundType;
 								}
 								assemblyList.Add(asm);
 							} catch {}
