@@ -216,6 +216,8 @@ namespace TelbeNix
                     // index -1 re-enters this handler, which disables the fields button.
                     if (!setFiledSuccedeed)
                     {
+                        _settings.ListID = string.Empty;
+                        _settings.ListName = string.Empty;
                         cmb_Lists.SelectedIndex = -1; return;
                     }
                 }
