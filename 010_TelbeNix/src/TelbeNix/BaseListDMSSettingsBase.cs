@@ -293,8 +293,16 @@ namespace TelbeNix
         {
             var result = base.OnCheckField(fv);
 
-            // Only the invoice number is read back here; the person role field is not matched and
-            // stays in FieldValues.
+            // The person role and the invoice number are read back here and removed from
+            // FieldValues. A stored role field is only written for non-Payables roles.
+            if (string.CompareOrdinal(fv.FieldName, PersonRoleFieldName) == 0)
+            {
+                PersonRole = string.CompareOrdinal(fv.Value, DefPayablesString) == 0
+                    ? TzPersonRole.Payables
+                    : TzPersonRole.Receivables;
+                result = false;
+            }
+
             if (string.CompareOrdinal(fv.FieldName, InvoiceNumFieldName) == 0)
             {
                 int num = 0;
