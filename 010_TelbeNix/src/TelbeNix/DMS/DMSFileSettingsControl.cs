@@ -36,6 +36,8 @@ namespace TelbeNix.DMS
 
 			// Clear first so that repeated Init calls, such as the one after loading a file,
 			// replace the provider control instead of stacking another.
+			while (this.panelContent.Controls.Count > 0)
+				this.panelContent.Controls[0].Dispose();
 			this.panelContent.Controls.Clear();
 
 			this.tb_StorageName.Text = settings.Name;
