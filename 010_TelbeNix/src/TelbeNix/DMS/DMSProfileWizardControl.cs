@@ -88,8 +88,13 @@ namespace TelbeNix.DMS
 					providers.Add(provider);
 				}
 			}
+			var oldImageList = lv_profiles.LargeImageList;
 			lv_profiles.LargeImageList = imageList;
 			lv_profiles.SmallImageList = imageList;
+			if (oldImageList != null)
+			{
+				oldImageList.Dispose();
+			}
 
 			lv_profiles.Columns.Add(new System.Windows.Forms.ColumnHeader() { Name = "name" });
 			lv_profiles.Columns.Add(new System.Windows.Forms.ColumnHeader() { Name = "info" });
@@ -245,6 +250,11 @@ namespace TelbeNix.DMS
 			if (lv_profiles.SelectedItems.Count > 0)
 			{
 				var prevProfile = lv_profiles.SelectedItems[0].Tag as DMSProfileSettings;
+				// Report settings added to the profile chosen before are taken off it again.
+				if (_currentProfile != null && _currentProfile.ReportSettings.Contains(_settings as IDMSReportFileSettings))
+				{
+					_currentProfile.ReportSettings.Remove(_settings as IDMSReportFileSettings);
+				}
 				// Going Back and picking another row must not leave behind a profile that was
 				// created but never logged in, so the uncommitted one is deleted before the
 				// selection is switched.
