@@ -125,26 +125,34 @@ namespace TelbeNix.DMS
             Icon icon = new Icon(Resources.NavGeneralLedger, 16, 16);
             _il.Images.Add(icon);
             _transactionStorageIndex = _il.Images.Count - 1;
-            _il.Images.Add(TzUtils.MakeGrayscale(icon.ToBitmap()));
+            using (Bitmap bmp = icon.ToBitmap())
+                _il.Images.Add(TzUtils.MakeGrayscale(bmp));
             _transactionInactiveStorageIndex = _il.Images.Count - 1;
+            icon.Dispose();
 
             icon = new Icon(Resources.NavReceivables, 16, 16);
             _il.Images.Add(icon);
             _receivablesStorageIndex = _il.Images.Count - 1;
-            _il.Images.Add(TzUtils.MakeGrayscale(icon.ToBitmap()));
+            using (Bitmap bmp = icon.ToBitmap())
+                _il.Images.Add(TzUtils.MakeGrayscale(bmp));
             _receivablesInactiveStorageIndex = _il.Images.Count - 1;
+            icon.Dispose();
 
             icon = new Icon(Resources.NavPayables, 16, 16);
             _il.Images.Add(icon);
             _payablesStorageIndex = _il.Images.Count - 1;
-            _il.Images.Add(TzUtils.MakeGrayscale(icon.ToBitmap()));
+            using (Bitmap bmp = icon.ToBitmap())
+                _il.Images.Add(TzUtils.MakeGrayscale(bmp));
             _payablesInactiveStorageIndex = _il.Images.Count - 1;
+            icon.Dispose();
 
             icon = new Icon(Resources.NavSystemReporting, 16, 16);
             _il.Images.Add(icon);
             _reportStorageIndex = _il.Images.Count - 1;
-            _il.Images.Add(TzUtils.MakeGrayscale(icon.ToBitmap()));
+            using (Bitmap bmp = icon.ToBitmap())
+                _il.Images.Add(TzUtils.MakeGrayscale(bmp));
             _reportInactiveStorageIndex = _il.Images.Count - 1;
+            icon.Dispose();
 
             // The ImageList has to be attached before RefreshControls builds nodes, because every
             // node refers to images only by index into this list.
@@ -757,6 +765,10 @@ namespace TelbeNix.DMS
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                _il.Dispose();
             }
             base.Dispose(disposing);
         }
