@@ -26,9 +26,8 @@ namespace TelbeNix
 
 		public List<BaseListDMSFileSettingsBase> GetLists()
 		{
-			// Entries that are not BaseListDMSFileSettingsBase come back as null rather than being
-			// dropped, so the list keeps one slot per entry in fileSettings.
-			return fileSettings.Select(fs => fs as BaseListDMSFileSettingsBase).ToList();
+			// Entries that are not BaseListDMSFileSettingsBase are left out, as GetFields skips them.
+			return fileSettings.OfType<BaseListDMSFileSettingsBase>().ToList();
 		}
 
 		public List<FieldValue> GetFields(BaseListDMSFileSettingsBase list)
@@ -36,7 +35,7 @@ namespace TelbeNix
 			// Single throws unless exactly one entry has the list's ListID, so duplicate IDs fail
 			// here.
 			return (fileSettings
-				.Where(fs => (fs as BaseListDMSFileSettingsBase).ListID == list.ListID)
+				.Where(fs => fs is BaseListDMSFileSettingsBase && (fs as BaseListDMSFileSettingsBase).ListID == list.ListID)
 				.Single() as BaseListDMSFileSettingsBase).FieldValues;
 		}
 
