@@ -115,7 +115,7 @@ namespace TelbeNix
 
         public bool IsTransactionSettingsExists(DMSType dmsType)
         {
-            return Providers.Where(p => p.Settings.TransactionSettings != null).FirstOrDefault() != null;
+            return Providers.Where(p => p.Type == dmsType && p.Settings.TransactionSettings != null).FirstOrDefault() != null;
         }
 
         /// <summary>
@@ -210,12 +210,12 @@ namespace TelbeNix
 
         public bool IsReceivablesSettingsExists(DMSType dmsType)
         {
-            return Providers.Where(p => p.Settings.ReceivablesSettings != null).FirstOrDefault() != null;
+            return Providers.Where(p => p.Type == dmsType && p.Settings.ReceivablesSettings != null).FirstOrDefault() != null;
         }
 
         public bool IsPayablesSettingsExists(DMSType dmsType)
         {
-            return Providers.Where(p => p.Settings.PayablesSettings != null).FirstOrDefault() != null; ;
+            return Providers.Where(p => p.Type == dmsType && p.Settings.PayablesSettings != null).FirstOrDefault() != null; ;
         }
 
         public DMSProfileSettings GetProfile(IDMSGeneralSettings settings)
