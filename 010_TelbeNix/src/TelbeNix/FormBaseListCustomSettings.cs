@@ -340,6 +340,7 @@ namespace TelbeNix
 			bool isMandatory = List_mandatoryFieldsID.Contains(field.FieldID);
 
 			row["field"].ForeColor = isMandatory ? Color.DarkGray : Color.Black;
+			row["aliases"].Visible = !isMandatory;
 			row["value"].Editable = !isMandatory;
 			row["filter"].Editable = !isMandatory;
 			if (!isMandatory)
@@ -414,7 +415,8 @@ namespace TelbeNix
 			}
 			else if (staticValue != String.Empty && result == null)
 			{
-				_settingsControl.FieldValues.Add(new FieldValue(field.FieldID, staticValue, null));
+				result = new FieldValue(field.FieldID, staticValue, null);
+				_settingsControl.FieldValues.Add(result);
 			}
 			else if (staticValue == String.Empty && staticFilter == String.Empty && result != null)
 			{
@@ -513,7 +515,7 @@ namespace TelbeNix
 
 		private void btn_Click(object sender, EventArgs e)
 		{
-			if (gridFields.SelectedRow == null)
+			if (gridFields.SelectedRow == null || !gridFields.SelectedRow["value"].Editable)
 				return;
 
 			using (TzFormButtonEdit form = new TzFormButtonEdit(_settingsControl.StringBuilder))
