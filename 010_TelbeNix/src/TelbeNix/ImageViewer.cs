@@ -262,6 +262,7 @@ namespace TelbeNix
                 diPrww.Document = pd;
                 diPrww.ShowDialog(form);
             }
+            pd.Dispose();
         }
 
         private void printDocument_PrintPage(object sender, PrintPageEventArgs e)
