@@ -487,6 +487,9 @@ namespace TelbeNix
                 // Only the first panel in Panels with that name is removed. Returning right after
                 // Remove keeps the foreach from continuing over the modified list.
                 node.Remove();
+                dictPanels.Remove(name);
+                if (selectedPanel != null && selectedPanel.Name == name)
+                    SetPanel(null);
                 foreach (var panel in Panels)
                 {
                     if (panel.Name == name)
@@ -536,14 +539,18 @@ namespace TelbeNix
                 panelName = "TODO: " + panelName;
             }
 
-            StringFormat format = new StringFormat();
-            format.Alignment = StringAlignment.Center;
-            format.LineAlignment = StringAlignment.Far;
-            e.Graphics.DrawString(panelName,
-                                    new Font(SystemFonts.CaptionFont, FontStyle.Bold),
-                                    brush,
-                                    panel.Bounds,
-                                    format);
+            using (StringFormat format = new StringFormat())
+            using (Font captionFont = SystemFonts.CaptionFont)
+            using (Font font = new Font(captionFont, FontStyle.Bold))
+            {
+                format.Alignment = StringAlignment.Center;
+                format.LineAlignment = StringAlignment.Far;
+                e.Graphics.DrawString(panelName,
+                                        font,
+                                        brush,
+                                        panel.Bounds,
+                                        format);
+            }
         }
 
         /// <summary>
