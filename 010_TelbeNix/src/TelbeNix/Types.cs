@@ -9,7 +9,7 @@ namespace TelbeNix
     public static class Types
     {
         /// <summary>
-        /// Returns -1 if passkey, serverAddress or serverVersion is missing and -2 on any
+        /// Returns -1 if passkey, serverAddress, loginName or serverVersion is missing and -2 on any
         /// exception. Otherwise it returns 1 when the update dialog closes with OK and 0 when it
         /// does not.
         /// </summary>
@@ -21,7 +21,7 @@ namespace TelbeNix
 
                 var args = TzUtils.GetArguments(listArgs);
 
-                if (!args.ContainsKey("passkey") || !args.ContainsKey("serverAddress") || !args.ContainsKey("serverVersion"))
+                if (!args.ContainsKey("passkey") || !args.ContainsKey("serverAddress") || !args.ContainsKey("loginName") || !args.ContainsKey("serverVersion"))
                 {
                     return -1;
                 }
