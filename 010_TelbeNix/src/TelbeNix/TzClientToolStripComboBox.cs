@@ -70,7 +70,7 @@ namespace TelbeNix
                     list.Add(item);
 
                     string itemName = item.ToString();
-                    if (itemName.Length > maxItemLength)
+                    if (itemName.Length >= maxItemLength)
                         maxItemLength = itemName.Length + 1;
                 }
 
