@@ -43,18 +43,31 @@ namespace TelbeNix
 
 		private void ClearFolder(string folderPath, bool isFirst)
 		{
-			DeleteFiles(folderPath);
-			DeleteFolders(folderPath);
-
-			// Runs after the children are cleared, so a folder emptied only by this pass is
-			// removed in the same run.
-			if (m_settings.DeleteEmptyFolders && !isFirst)
+			try
 			{
-				if (Directory.GetDirectories(folderPath).Length == 0 &&
-					Directory.GetFiles(folderPath).Length == 0)
+				DeleteFiles(folderPath);
+				if (m_settings.DeleteRecursively)
 				{
-					DeleteFolder(folderPath);
+					DeleteFolders(folderPath);
 				}
+
+				// Runs after the children are cleared, so a folder emptied only by this pass is
+				// removed in the same run.
+				if (m_settings.DeleteEmptyFolders && !isFirst)
+				{
+					if (Directory.GetDirectories(folderPath).Length == 0 &&
+						Directory.GetFiles(folderPath).Length == 0)
+					{
+						DeleteFolder(folderPath);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				// Log
+				m_xmlWizard.LogMessage(folderPath);
+				m_xmlWizard.LogMessage(ex.Message);
+				m_xmlWizard.LogMessage(Environment.NewLine + Environment.NewLine);
 			}
 		}
 
@@ -101,15 +114,15 @@ namespace TelbeNix
 
 		private void DeleteFile(FileInfo file)
 		{
-			// Clearing the flag first lets File.Delete succeed; with DeleteReadOnly off the delete
-			// throws and is logged below.
-			if (file.IsReadOnly && m_settings.DeleteReadOnly)
-			{
-				file.IsReadOnly = false;
-			}
-
 			try
 			{
+				// Clearing the flag first lets File.Delete succeed; with DeleteReadOnly off the delete
+				// throws and is logged below.
+				if (file.IsReadOnly && m_settings.DeleteReadOnly)
+				{
+					file.IsReadOnly = false;
+				}
+
 				// Log
 				m_xmlWizard.LogMessage(IxtaVik.TzLocalization.CreateText(281734, "Delete file: ") + file.FullName);
 
