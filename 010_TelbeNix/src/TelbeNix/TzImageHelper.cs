@@ -165,10 +165,12 @@ namespace TelbeNix
         public Bitmap GetBitmap(int page = -1)
         {
             // Retries only on OutOfMemoryException. It makes three attempts and sleeps 100, 200
-            // and 300 ms after each, 600 ms in all, then returns null. Each attempt with page -1
-            // advances the page again.
+            // and 300 ms after each, 600 ms in all, then returns null. Each attempt starts from
+            // the same page.
+            int startPage = currentPage;
             for (int i = 0; i < 3; ++i)
             {
+                currentPage = startPage;
                 try
                 {
                     return GetBitmapCore(page);
@@ -268,7 +270,9 @@ namespace TelbeNix
 
                     if (decoder == null)
                     {
-                        return new System.Drawing.Bitmap(imageStreamSource);
+                        MemoryStream fileCopy = new MemoryStream();
+                        imageStreamSource.CopyTo(fileCopy);
+                        return new System.Drawing.Bitmap(fileCopy);
                     }
                     
 
@@ -282,7 +286,7 @@ namespace TelbeNix
                         enc.Frames.Add(BitmapFrame.Create(frame));
                         enc.Save(outStream);
 
-                        System.Drawing.Bitmap bitMap = new System.Drawing.Bitmap(outStream);
+                        System.Drawing.Bitmap bitMap = new System.Drawing.Bitmap(new MemoryStream(outStream.ToArray()));
                         // In OCR mode, formats missing from CheckPixelFormat are redrawn as 24-bit
                         // RGB, and the decoded bitmap is disposed after the copy.
                         if (OCR && !CheckPixelFormat(bitMap.PixelFormat))
@@ -406,7 +410,7 @@ namespace TelbeNix
             found = false;
             for (int i = width - 1; i >= x1 && !found; i--) 
             {
-                for (int j = y1; j < y2; j++)
+                for (int j = y1; j <= y2 && j < height; j++)
                 {
                     if (source.GetPixel(i, j).R != 255)
                     {
@@ -489,6 +493,7 @@ namespace TelbeNix
                 // Already monochrome images are returned as the same object, without a copy.
                 return img;
             }
+            Bitmap original = img;
             //Преобразование в Format32bppPArgb.
             if (img.PixelFormat != PixelFormat.Format32bppPArgb)
             {
@@ -533,6 +538,10 @@ namespace TelbeNix
 
             img32BPP.UnlockBits(bmd_dst);
             img.UnlockBits(bmd_src);
+            if (img != original)
+            {
+                img.Dispose();
+            }
 
             return img32BPP;
         }
