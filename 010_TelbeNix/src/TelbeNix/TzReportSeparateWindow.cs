@@ -41,6 +41,13 @@ namespace TelbeNix
 
         private LlLanguage language;
 
+        // Shared by all windows of this type, because CheckForIllegalCrossThreadCalls is static.
+        private static readonly object crossThreadLock = new object();
+
+        private static int crossThreadUsers = 0;
+
+        private static bool savedCrossThreadCheck;
+
         #region Проверка "закончил" ли поток с печатью
         /// <summary>
         /// Signalled while no print thread runs. The print thread resets it at start and sets it in
@@ -140,9 +147,16 @@ namespace TelbeNix
         private void PrintThreadMethod(object obj)
         {
             // CheckForIllegalCrossThreadCalls is static, so this relaxes the check for every
-            // control in the process until finally restores it. It lets this thread use the
+            // control in the process until the last running print thread restores it. It lets this thread use the
             // handle, the control and the form's Text.
-            bool old = CheckForIllegalCrossThreadCalls;
+            lock (crossThreadLock)
+            {
+                if (crossThreadUsers++ == 0)
+                {
+                    savedCrossThreadCheck = CheckForIllegalCrossThreadCalls;
+                }
+                CheckForIllegalCrossThreadCalls = false;
+            }
 
             // Must come before threadEvent.Set, which releases Run.
             runEvent.Reset();
@@ -180,7 +194,13 @@ namespace TelbeNix
             {
                 // In finally so the wait in OnClosing ends on every exit path, including abort.
                 runEvent.Set();
-                CheckForIllegalCrossThreadCalls = old;
+                lock (crossThreadLock)
+                {
+                    if (--crossThreadUsers == 0)
+                    {
+                        CheckForIllegalCrossThreadCalls = savedCrossThreadCheck;
+                    }
+                }
             }
         }
 
