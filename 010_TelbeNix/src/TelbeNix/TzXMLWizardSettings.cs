@@ -46,6 +46,10 @@ namespace TelbeNix
 			string backupPath, string temaplateName, bool useDateFolder, bool systemLogin,
 			bool auto, bool silent, bool useZIP, bool force, bool deleteFiles, string tag)
 		{
+			if (reg_key != null)
+			{
+				m_REG_KEY = reg_key;
+			}
 			// NONE and null both keep the current wizard type (Backup by default).
 			if (wizardType.HasValue && wizardType != TzXMLWizardType.NONE)
 			{
@@ -207,9 +211,9 @@ namespace TelbeNix
 					this.DeleterSettings.DeleteReadOnly = Convert.ToBoolean((string)key.GetValue(keyValueName, true.ToString()));
 					return true;
 				case "DELETEFILEAGE":
-					// The default here is the int 360, not a string; when the value is missing the
-					// cast to string throws, unlike the boolean cases above.
-					this.DeleterSettings.DeleteFileAge = Convert.ToInt32((string)key.GetValue(keyValueName, 360));
+					// The default here is the int 360, not a string, and the stored value may be a
+					// string or a number, so it is converted without a cast to string.
+					this.DeleterSettings.DeleteFileAge = Convert.ToInt32(key.GetValue(keyValueName, 360));
 					return true;
 				case "FILEMASK":
 					this.DeleterSettings.FileMask = (string)key.GetValue(keyValueName, "*.xml;*.zip");
