@@ -86,6 +86,8 @@ namespace IxvaLia
         Process _parentProcess = null;
         bool running = true;
         CancellationTokenSource cts = new CancellationTokenSource();
+        int hosting;
+        System.Threading.Timer restartTimer;
 
         /// <summary>
         /// Only the most recent restart request may act; older timers compare against this and
@@ -363,6 +365,8 @@ namespace IxvaLia
                     var sw = new StreamWriter(server);
 
                     var command = sr.ReadLine();
+                    if (command == null)
+                        continue;
 
                     sw.Write(TzCommandError.Success);
                     sw.Flush();
@@ -376,7 +380,7 @@ namespace IxvaLia
                         return;
                     }
 
-                    // A null line from a client that closed without writing would throw here.
+                    // A null line from a client that closed without writing was skipped above.
                     if (command.Contains(nameof(TzRestSettings)))
                     {
                         var featureSettings = new TzRestSettings();
@@ -443,7 +447,8 @@ namespace IxvaLia
                             // Each request bumps timerID; a timer fires the restart only if no
                             // newer request came in meanwhile, so bursts of changes restart once.
                             timerID++;
-                            var timer = new System.Threading.Timer((state) =>
+                            restartTimer?.Dispose();
+                            restartTimer = new System.Threading.Timer((state) =>
                             {
                                 var _msgId = (int)state;
                                 if (timerID == _msgId)
@@ -495,7 +500,7 @@ namespace IxvaLia
 
             }
 
-            if (null == webServer)
+            if (Interlocked.CompareExchange(ref hosting, 1, 0) == 0)
             {
                 ThreadPool.QueueUserWorkItem(HostRest);
             }
@@ -526,6 +531,10 @@ namespace IxvaLia
                 Logger.LogError($"App Exception: {message}");
 
 
+            }
+            finally
+            {
+                Interlocked.Exchange(ref hosting, 0);
             }
         }
 
@@ -628,8 +637,8 @@ namespace IxvaLia
                 }
                 finally
                 {
-                    // Cleared even on failure so Run starts a fresh hosting thread next time; an
-                    // exception otherwise ends the hosting loop.
+                    // Cleared even on failure; an exception ends the hosting loop, and HostRest then
+                    // clears hosting so Run starts a fresh hosting thread next time.
                     webServer = null;
                 }
             }
