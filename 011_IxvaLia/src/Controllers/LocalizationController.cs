@@ -33,7 +33,14 @@ namespace IxvaLia.Controllers {
         return Request.CreateResponse(HttpStatusCode.NotFound);
       }
       // The file is returned as raw text with a JSON content type; its content is not parsed here.
-      var data = File.ReadAllText(path);
+      string data;
+      try {
+        data = File.ReadAllText(path);
+      } catch (FileNotFoundException) {
+        return Request.CreateResponse(HttpStatusCode.NotFound);
+      } catch (DirectoryNotFoundException) {
+        return Request.CreateResponse(HttpStatusCode.NotFound);
+      }
       var response = Request.CreateResponse(HttpStatusCode.OK);
       response.Content = new StringContent(data, Encoding.UTF8, "application/json");
       return response;
