@@ -147,7 +147,16 @@ namespace IxvaLia.Controllers {
 
       Directory.CreateDirectory(partialTempPath);
 
-      tsm.PrintReport(reportID, format, fullFileName, filter, saveFilter);
+      try {
+        tsm.PrintReport(reportID, format, fullFileName, filter, saveFilter);
+      } catch {
+        try {
+          Directory.Delete(partialTempPath, true);
+        } catch (Exception ex) {
+          Logger.LogError($"Can't delete folder: {partialTempPath}\n Exception: {ex.Message}");
+        }
+        throw;
+      }
 
       return fullFileName;
     }
