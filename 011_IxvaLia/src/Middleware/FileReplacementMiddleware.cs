@@ -12,8 +12,8 @@ namespace IxvaLia.Middleware
 
         public override async Task Invoke(IOwinContext context)
         {
-            // When the web app is not hosted, Next is never invoked, so nothing further in the
-            // pipeline runs.
+            // When the web app is not hosted, the request is passed straight on to the rest of
+            // the pipeline.
             if (GlobalSettings.HostWebApp)
             {
                 // Matches the logo name anywhere in the absolute URI, query string included, and
@@ -31,6 +31,10 @@ namespace IxvaLia.Middleware
                 {
                     await Next.Invoke(context);
                 }
+            }
+            else
+            {
+                await Next.Invoke(context);
             }
         }
     }
