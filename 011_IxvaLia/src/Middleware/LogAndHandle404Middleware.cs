@@ -38,6 +38,7 @@ namespace IxvaLia.Middleware
                     {
                         Logger.LogInfo("redirect to index.html");
                         context.Response.ContentType = "text/html";
+                        buffer.SetLength(0);
                         using (var fileStream = FileManager.GetFileStream(Path.Combine(GlobalSettings.WebAppRoot, "index.html")))
                         {
                             fileStream.CopyTo(context.Response.Body);
