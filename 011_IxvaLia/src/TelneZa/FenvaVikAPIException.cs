@@ -29,7 +29,7 @@ namespace IxvaLia.TelneZa
             string converted = JsonConvert.SerializeObject(new { message });
 
             this.Response.Content = new StringContent(converted, Encoding.UTF8, "application/json");
-            this.Response.ReasonPhrase = message;
+            this.Response.ReasonPhrase = message == null ? null : message.Replace("\r", " ").Replace("\n", " ");
         }
 
         /// <summary>
