@@ -208,6 +208,7 @@ namespace IxvaLia.TelneZa
         {
             _isDisposing = true;
             RemoveFenvaVikManager(this.SessionID);
+            Disconnect();
         }
 
         /// <summary>
@@ -695,9 +696,9 @@ namespace IxvaLia.TelneZa
                 TzCommandError ret = _manager.LoadCOATree();
                 if (ret != TzCommandError.Success)
                     throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
-            }
 
-            return Mapper.Map<IList<FenvaVikAPI.COA>, IList<COA>>(_manager.COAs);
+                return Mapper.Map<IList<FenvaVikAPI.COA>, IList<COA>>(_manager.COAs);
+            }
         }
 
         public COA GetCOA(int id)
@@ -1055,9 +1056,9 @@ namespace IxvaLia.TelneZa
         {
             TzCommandError ret = TzCommandError.Success;
             if (debtorOrCreditor.HasValue)
-                _manager.LoadManualPayments(debtorOrCreditor.Value);
+                ret = _manager.LoadManualPayments(debtorOrCreditor.Value);
             else
-                _manager.LoadManualPayments();
+                ret = _manager.LoadManualPayments();
 
             if (ret != TzCommandError.Success)
                 throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
@@ -1722,7 +1723,9 @@ namespace IxvaLia.TelneZa
                     FenvaVikAPI.IReportFilter repFilter = report.CreateReportFilter();
 
                     object data = JsonConvert.DeserializeObject(filter, this.GetReportFilterModel(repFilter).GetType());
-                    _manager.SaveReportFilter(report, Mapper.Map<object, FenvaVikAPI.IReportFilter>(data, repFilter));
+                    ret = _manager.SaveReportFilter(report, Mapper.Map<object, FenvaVikAPI.IReportFilter>(data, repFilter));
+                    if (ret != TzCommandError.Success)
+                        throw new FenvaVikAPIException(ret, _manager.GetErrorMessage(ret));
                     return;
                 }
             }
