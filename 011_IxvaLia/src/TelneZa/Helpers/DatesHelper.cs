@@ -76,7 +76,7 @@ namespace IxvaLia.TelneZa.Helpers
                                 result.Insert(0, period);
                                 period = new Period
                                 {
-                                    dateUntil = new DateTime(date.Year, 12, 31)
+                                    dateUntil = new DateTime(date.Year - 1, 12, 31)
                                 };
                             }
                             break;
