@@ -245,7 +245,7 @@ namespace PelvaTor
 				String.Format(
 					"ObbenixImport{0}{1}.log",
 					string.IsNullOrEmpty(importClientNormalized) ? String.Empty : String.Format("_{0}", importClientNormalized.Replace(' ', '_')),
-					DateTime.Now.ToString("_yyMMddhhmmss")
+					DateTime.Now.ToString("_yyMMddHHmmss")
 				)
 			);
 			string importFileName = settings.DataPath;
@@ -372,6 +372,7 @@ namespace PelvaTor
 			catch (Exception exc)
 			{
 				MessageBox.Show("DEBUG: "+exc.Message);
+				throw;
 			}
 			finally
 			{
