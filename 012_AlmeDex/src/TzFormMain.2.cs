@@ -442,14 +442,14 @@ namespace AlmeDex
         /// </summary>
         private void RefreshDB(ObbenixDB _db, ObbenixDB currDB)
         {
-            if (!TzIxtaVikHelper.EqualNoCase(_db.ID, _db.ID))
+            if (!TzIxtaVikHelper.EqualNoCase(currDB.ID, _db.ID))
             {
-                dictInfoRows.Remove(_db.ID);
                 if (dictInfoRows.ContainsKey(_db.ID))
                 {
                     MessageBox.Show(this, String.Format("Database {0} allready registered", _db), "DB Properties", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
+                dictInfoRows.Remove(currDB.ID);
             }
             gridDB.BeginUpdate();
             try
