@@ -478,7 +478,7 @@ namespace AlmeDex {
 
         private void GridDB_BeforeRowEdited(GridEventArgs args, TzRow row, string columnName) {
             if (columnName == @"active") {
-                ((ObbenixDB)this.gridDB.SelectedRow.Tag).IsInactive = !row[columnName].BoolValue;
+                ((ObbenixDB)row.Tag).IsInactive = !row[columnName].BoolValue;
                 this.applyInfoProvider.SetError(this.btn_Apply, TzLocalization.CreateText(284296, "Database activity changed"));
                 this.IsSettingApplied = false;
             }
@@ -611,9 +611,9 @@ namespace AlmeDex {
 
         private void btn_GetToken_Click(object sender, EventArgs e) {
             // GetWebUrl's result is used directly as the app address and followed by
-            // "swagger/ui/index" in the API page link. This appends "/api/v1/Token" with its own
-            // leading slash.
-            using (var form = new TzFormGetToken(GetWebUrl() + @"/api/v1/Token")) {
+            // "swagger/ui/index" in the API page link. This appends "api/v1/Token" the same
+            // way.
+            using (var form = new TzFormGetToken(GetWebUrl() + @"api/v1/Token")) {
                 form.ShowDialog();
             }
         }
