@@ -627,11 +627,15 @@ namespace AlmeDex
         }
 
         /// <summary>
-        /// Resizing can move the splitter, so the stored distance is applied again on every size
-        /// change.
+        /// Resizing can move the splitter, so the distance in effect before the resize is kept and
+        /// applied again on every size change.
         /// </summary>
         protected override void OnSizeChanged(EventArgs e)
         {
+            if (this.treeViewPanel != null)
+            {
+                this.splitterDistance = this.treeViewPanel.SplitterDistance;
+            }
             base.OnSizeChanged(e);
             if (this.treeViewPanel != null)
             {
