@@ -49,8 +49,8 @@ namespace AlmeDex
             {
                 // The 32-bit registry view is used for both reading and writing, so the Run value
                 // is looked up where Save put it.
-                var root = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
-                var subKey = root.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", false);
+                using (var root = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32))
+                using (var subKey = root.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", false))
                 if (subKey != null)
                 {
                     // Autostart is on exactly when a value named AlmeDex exists in the Run key;
@@ -71,9 +71,9 @@ namespace AlmeDex
             {
                 try
                 {
-                    var root = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
+                    using (var root = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32))
 
-                    var subKey = root.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
+                    using (var subKey = root.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true))
                     if (subKey != null)
                     {
                         if (AutoStart)
