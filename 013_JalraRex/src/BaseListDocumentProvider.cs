@@ -156,8 +156,8 @@ namespace JalraRex
       // fileSettings and dmsSettings are cast with "as"; an unmatched type gives null and the
       // first member access throws.
       if (transactionID != Guid.Empty) {
-        GetTransactionDSBulider(netClient, transactionID, out TzTransactionDSStringBuilder builder);
-        if (builder != null) FillFields(dmsSettings.FieldValues, fileSettings.FieldValues, builder);
+        TzCommandError errID = GetTransactionDSBulider(netClient, transactionID, out TzTransactionDSStringBuilder builder);
+        if (errID == TzCommandError.None && builder != null) FillFields(dmsSettings.FieldValues, fileSettings.FieldValues, builder);
       }
 
       fileSettings.ListName = dmsSettings.ListName;
@@ -185,8 +185,8 @@ namespace JalraRex
       BaseListInvoiceDMSSettings<TFileSettings> filterDMSSettings = filterSettings as BaseListInvoiceDMSSettings<TFileSettings>;
 
       if (invoiceID != Guid.Empty) {
-        GeInvoiceDSBulider(netClient, invoiceID, out TzInvoiceDSStringBuilder builder);
-        if (builder != null) FillFields(dmsSettings.FieldValues, fileSettings.FieldValues, builder);
+        TzCommandError errID = GeInvoiceDSBulider(netClient, invoiceID, out TzInvoiceDSStringBuilder builder);
+        if (errID == TzCommandError.None && builder != null) FillFields(dmsSettings.FieldValues, fileSettings.FieldValues, builder);
       }
 
       fileSettings.ListName = dmsSettings.ListName;
