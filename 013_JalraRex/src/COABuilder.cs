@@ -78,6 +78,7 @@ namespace JalraRex
                 }
 
                 dictCOATreeViews.Clear();
+                dictItemsByKey.Clear();
                 foreach (TzDataRow row in dt_COATreeView.Rows)
                 {
                     COATreeView item = new COATreeView();
@@ -237,6 +238,11 @@ namespace JalraRex
                     item.Group = newGroupItem;
                     item.GroupID = newGroupItem.ID;
                     item.AccAreaFID = newGroupItem.AccAreaFID;
+                }
+                else
+                {
+                    item.Group = null;
+                    item.GroupID = 0;
                 }
 
                 COATreeView nextItem = nodeList.Count > 0 ? nodeList[0] : null;
