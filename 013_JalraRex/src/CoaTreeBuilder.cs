@@ -146,12 +146,12 @@ namespace JalraRex
         // neither is known, the row stays untyped and goes after all the trees.
         if (type == -1)
         {
-          if (dictRCOnes.ContainsKey(rcPrev))
+          if (dictRCOnes.ContainsKey(rcPrev) && dictRCOnes[rcPrev] != null)
           {
             type = dictRCOnes[rcPrev][TzCOATreeViewFilter.CoaType].IntValue;
             dr[TzCOATreeViewFilter.CoaType].Value = type;
           }
-          else if (dictRCOnes.ContainsKey(rcNext))
+          else if (dictRCOnes.ContainsKey(rcNext) && dictRCOnes[rcNext] != null)
           {
             type = dictRCOnes[rcNext][TzCOATreeViewFilter.CoaType].IntValue;
             dr[TzCOATreeViewFilter.CoaType].Value = type;
@@ -169,9 +169,17 @@ namespace JalraRex
         }
 
         string key2 = String.Format("{0}:{1}", type, group);
-        // The key is assumed to exist here. A type borrowed from another row with a group that no
-        // typed row uses would throw KeyNotFoundException.
-        CoaTree = dictCoaTrees[key2];
+        // A type borrowed from another row with a group that no typed row uses gets a new bucket.
+        if (dictCoaTrees.ContainsKey(key2))
+          CoaTree = dictCoaTrees[key2];
+        else
+        {
+          CoaTree = new CoaTreeBuilder();
+          CoaTree.CreateGroup(0);
+
+          dictCoaTrees.Add(key2, CoaTree);
+          CoaTrees.Add(CoaTree);
+        }
 
         // A parent that is a row of this bucket but not yet a group is promoted to New only when
         // its KeyState is exactly Default|New|Edited. When the manager is present, the change is
@@ -612,6 +620,18 @@ namespace JalraRex
                 }
               }
             }
+          }
+
+          // Rows caught in a closed loop are unreachable from any start; they are placed in front
+          // and flagged through Init.
+          int loopCount = 0;
+          foreach (TreeElement te in zeroRCs)
+          {
+            if (m_Elements.Contains(te)) continue;
+
+            if (te.Row[TzCOATreeViewFrnFilter.Init].IntValue == (int)TzKeyState.Empty)
+              te.Row[TzCOATreeViewFrnFilter.Init].Value = (int)TzKeyState.Edited;
+            m_Elements.Insert(loopCount++, te);
           }
 
           // Any row whose Init is not Empty counts as an error and is reported as lost.
