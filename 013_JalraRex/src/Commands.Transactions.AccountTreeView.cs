@@ -373,6 +373,8 @@ JalraRex
 
                 drGridColumn[TzCOAGridColumnFilter.DateFrom].Value = dtClientDateFrom;
                 drGridColumn[TzCOAGridColumnFilter.DateUntil].Value = dtClientDateTill;
+                stringBuilder.DS.Tables["ReportFilter"].Rows[0]["dateFrom" + (dtCOAGridColumns.Rows.IndexOf(drGridColumn) + 1)] = dtClientDateFrom;
+                stringBuilder.DS.Tables["ReportFilter"].Rows[0]["dateUntil" + (dtCOAGridColumns.Rows.IndexOf(drGridColumn) + 1)] = dtClientDateTill;
 
                 DataTable dt = null;
                 TzAmountReportColumnType amountReportColumnType = (TzAmountReportColumnType)drGridColumn[TzCOAGridColumnFilter.COAGridColTypeFID].IntValue;
