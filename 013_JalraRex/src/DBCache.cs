@@ -66,7 +66,7 @@ namespace JalraRex
             if (check != null)
                 this.dbCache[dbID] = db;
             else
-                this.dbCache.TryAdd(dbID, db);
+                this.dbCache[dbID] = db;
         }
 
         internal void Remove(string dbID)
