@@ -223,10 +223,7 @@ namespace JalraRex
 				if (dbm.dbSelect(out years) == TzCommandError.NoError)
 					foreach (TzDataRow year in years.Rows)
 						foreach (KeyValuePair<ISettings, DataRow> document in GetTransactionDocuments(netClient, clientName, year[TzFiscalYearFilter.Name].StringTrimValue, onlyNotLinked, false, filterSettings))
-						{
-							document.Value["fiscalYearName"] = fiscalYear;
 							documents.Add(document.Key, document.Value);
-						}
 				return documents;
 			}
 
@@ -261,9 +258,9 @@ namespace JalraRex
 
 				if (dmsSettings.DocNum > 0)
 					dataRow["docNum"] = dmsSettings.DocNum;
-				// The row gets the requested fiscal year, not the file's own. With showAll every
-				// row shows the same argument value.
-				dataRow["fiscalYearName"] = fiscalYear;
+				// The row gets the file's own fiscal year. With showAll every row shows the year
+				// of its own file.
+				dataRow["fiscalYearName"] = dmsSettings.FiscalYearName;
 
 				retVal.Add(dmsSettings, dataRow);
 			}
