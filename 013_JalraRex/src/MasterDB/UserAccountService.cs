@@ -186,6 +186,7 @@ namespace JalraRex.MasterDB {
                 lock ( syncUsers ) {
                     user.Import(item);
                     if ( listUsersCache != null ) {
+                        item = new UserAccount(item);
                         listUsersCache.Add(item);
                         dictUsersCache.TryAdd(user.login, item);
                     }
@@ -234,6 +235,8 @@ namespace JalraRex.MasterDB {
                         UserAccount upd = listUsersCache.Find(u => u.login.EqualNoCase(user.login));
                         if ( upd != null ) { upd.Import(item); }
                     }
+                    UserAccount cached;
+                    if ( dictUsersCache.TryGetValue(user.login, out cached) && cached != null ) { cached.Import(item); }
                 }
             }
             return TzCommandError.Ok;
@@ -257,8 +260,8 @@ namespace JalraRex.MasterDB {
                     if ( listUsersCache != null ) {
                         UserAccount upd = listUsersCache.Find(u => u.login.EqualNoCase(user.login));
                         if ( upd != null ) { listUsersCache.Remove(upd); }
-                        if ( dictUsersCache.ContainsKey(user.login) ) { dictUsersCache.TryRemove(user.login, out item); }
                     }
+                    if ( dictUsersCache.ContainsKey(user.login) ) { dictUsersCache.TryRemove(user.login, out item); }
                 }
             }
         }
