@@ -166,6 +166,7 @@ namespace JalraRex.MasterDB {
                     // Before the first GetUserGroups call there is no list to add to; the group is
                     // picked up when the cache loads.
                     if ( listGroupsCache != null ) {
+                        item = new UserGroup(item);
                         listGroupsCache.Add(item);
                         dictGroupsCache.TryAdd(userGroup.name, item);
                     }
@@ -209,6 +210,7 @@ namespace JalraRex.MasterDB {
                         UserGroup upd = listGroupsCache.Find(u => u.name.EqualNoCase(userGroup.name));
                         if ( upd != null ) { upd.Import(item); }
                     }
+                    if ( dictGroupsCache.ContainsKey(userGroup.name) ) { dictGroupsCache[userGroup.name].Import(item); }
                 }
             }
             // Runs outside syncGroups, so syncUsers is never taken while syncGroups is held.
@@ -229,8 +231,8 @@ namespace JalraRex.MasterDB {
                     if ( listGroupsCache != null ) {
                         UserGroup upd = listGroupsCache.Find(u => u.name.EqualNoCase(userGroup.name));
                         if ( upd != null ) { listGroupsCache.Remove(upd); }
-                        if ( dictGroupsCache.ContainsKey(userGroup.name) ) { dictGroupsCache.TryRemove(userGroup.name, out item); }
                     }
+                    if ( dictGroupsCache.ContainsKey(userGroup.name) ) { dictGroupsCache.TryRemove(userGroup.name, out item); }
                 }
             }
         }
