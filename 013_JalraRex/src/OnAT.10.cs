@@ -88,9 +88,8 @@ namespace JalraRex
 
                             dbm.Table = TzTable.Account;
                             dbm.SelFlt = dbm.SelFlt.Empty | TzAccountFilter.AccTypeFID;
-                            // The account is looked up by the Guid filter, but the value passed is
-                            // the int accountFID.
-                            dbm.Criteria.Add(TzAccountFilter.Guid, TzSQLOperator.Equal, intAccountFID);
+                            // The account is looked up by the ID filter with the int accountFID.
+                            dbm.Criteria.Add(TzAccountFilter.ID, TzSQLOperator.Equal, intAccountFID);
                             error = dbm.dbSelect(out dtAccount);
                             if (error != TzCommandError.NONE)
                             {
@@ -158,7 +157,7 @@ namespace JalraRex
 
                                     dbm.Table = TzTable.Account;
                                     dbm.SelFlt = dbm.SelFlt.Empty | TzAccountFilter.AccTypeFID;
-                                    dbm.Criteria.Add(TzAccountFilter.Guid, TzSQLOperator.Equal, vatAccountFID);
+                                    dbm.Criteria.Add(TzAccountFilter.ID, TzSQLOperator.Equal, vatAccountFID);
                                     error = dbm.dbSelect(out dtAccount);
                                     if (error != TzCommandError.NONE)
                                     {
