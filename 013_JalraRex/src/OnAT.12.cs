@@ -201,15 +201,16 @@ namespace JalraRex
 			Guid actGroupFID = Guid.Empty;
 			foreach (DataRow row in dtVATGroupDetail.Rows)
 			{
-				// Groups are cut only when vatGroupFID changes between consecutive rows, so rows
-				// of one group that are not adjacent form separate lists. The query is ordered by
-				// vatGroupType, not by vatGroupFID.
-				if (actGroupFID != (Guid)row["vatGroupFID"])
+				// Rows are collected per vatGroupFID, so rows of one group that are not adjacent
+				// still share one list. The query is ordered by vatGroupType, not by vatGroupFID.
+				actGroupFID = (Guid)row["vatGroupFID"];
+				List<DataRow> partnerList = tradePartner.Find(l => (Guid)l[0]["vatGroupFID"] == actGroupFID);
+				if (partnerList == null)
 				{
-					actGroupFID = (Guid)row["vatGroupFID"];
-					tradePartner.Add(new List<DataRow>());
+					partnerList = new List<DataRow>();
+					tradePartner.Add(partnerList);
 				}
-				tradePartner[tradePartner.Count - 1].Add(row);
+				partnerList.Add(row);
 			}
 
 			foreach (List<DataRow> groups in tradePartner)
