@@ -96,6 +96,7 @@ namespace JalraRex
             dbManager.DataRow = drCOAGridColumn;
             dbManager.UpdFlt = dbManager.UpdFlt.Empty | TzCOAGridColumnFilter.columnOrder;
             dbManager.Criteria.Add(TzCOAGridColumnFilter.rowId, TzSQLOperator.EqualTo, drCOAGridColumn.ID, true);
+            dbManager.Criteria.Add(TzCOAGridColumnFilter.clientId, TzSQLOperator.EqualTo, TZ_CI.ClientID, true);
 
             err = dbManager.dbUpdate();
             if (err != TzCommandError.None)
@@ -276,9 +277,10 @@ namespace JalraRex
             TzDBManager dbManager = new TzDBManager(TZ_CI);
 
             dbManager.Table = TzTable.COAGridColumn;
-            // Deletion is by rowId alone. Renumbering then closes the gap in the order of the
-            // calling client's columns.
+            // Deletion is by rowId within the calling client's columns. Renumbering then closes
+            // the gap in the order of the calling client's columns.
             dbManager.Criteria.Add(TzCOAGridColumnFilter.rowId, TzSQLOperator.EqualTo, drCOAGridColumn.ID, true);
+            dbManager.Criteria.Add(TzCOAGridColumnFilter.clientId, TzSQLOperator.EqualTo, TZ_CI.ClientID, true);
 
             err = dbManager.dbDelete();
 
@@ -352,6 +354,7 @@ namespace JalraRex
             dbManager.Table = TzTable.COAGridColumn;
             dbManager.SelFlt = dbManager.SelFlt.All;
             dbManager.Criteria.Add(TzCOAGridColumnFilter.rowId, TzSQLOperator.EqualTo, drCOAGridColumn.ID, true);
+            dbManager.Criteria.Add(TzCOAGridColumnFilter.clientId, TzSQLOperator.EqualTo, TZ_CI.ClientID, true);
             dbManager.Order.Add(TzCOAGridColumnFilter.columnOrder);
 
             err = dbManager.dbSelect(out dtCOAGridColumn);
@@ -404,14 +407,13 @@ namespace JalraRex
             }
 
             // With no columns the first copied column gets order 1. With existing columns,
-            // numbering starts at the current highest value.
+            // numbering starts after the current highest value.
             last_orderId = 1;
             if (dtCOAGridColumn.Rows.Count > 0)
             {
-                // The first copied column takes this value unchanged, because last_orderId++ is a
-                // post-increment. Example: highest 3 gives 3, 4, 5, so the first copy shares order
-                // 3 with the last existing column.
-                last_orderId = dtCOAGridColumn.Rows[0][TzCOAGridColumnFilter.columnOrder].IntValue;
+                // The first copied column takes the next value after the highest. Example:
+                // highest 3 gives 4, 5, 6.
+                last_orderId = dtCOAGridColumn.Rows[0][TzCOAGridColumnFilter.columnOrder].IntValue + 1;
             }
 
             // A report holds up to 12 columns, numbered 1..12 in the filter field names. The first
