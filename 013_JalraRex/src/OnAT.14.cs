@@ -179,6 +179,7 @@ namespace JalraRex
                             nrPostedValue = dtUnPost.Rows[0].ID;
                             dbm.Table = TzTable.NumRange;
                             dbm.SelFlt = dbm.SelFlt.All;
+                            dbm.FrnFlt = dbm.FrnFlt.Empty | TzNumRangeFrnFilter.IsPosted;
                             dbm.Criteria.Add(TzNumRangeFrnFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID);
                             dbm.Criteria.Add(TzNumRangeFilter.FiscalYearID, TzSQLOperator.Equal, fyID);
                             // Criteria from the earlier selects are added again here without being
@@ -420,14 +421,14 @@ namespace JalraRex
                         {
                             TzDataRow drVAT = dtVAT.Rows[0];
                             // The percentage, quote and account come from the posting row, so the
-                            // added code shows the values the posting was made with. It is not
-                            // added to vatLoaded, so later postings with the same code load and
-                            // append it again.
+                            // added code shows the values the posting was made with. It is
+                            // added to vatLoaded, so later postings with the same code reuse it.
                             drVAT[TzVATFilter.VatID].Value = dr["vatFID"];
                             drVAT[TzVATFrnFilter.VatPercent].Value = dr["vatPercent"];
                             drVAT[TzVATFrnFilter.VatQuote].Value = dr["vatQuote"];
                             drVAT[TzVATFrnFilter.VatAccountFID].Value = dr["vatAccountFID"];
                             drVAT.ExportToDataRow(dt_VAT);
+                            vatLoaded.Add(vatID, dt_VAT.Rows[dt_VAT.Rows.Count - 1]);
                         }
                     }
                 }
