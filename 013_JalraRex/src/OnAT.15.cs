@@ -78,7 +78,7 @@ namespace JalraRex
                     dbm.SelFlt = dbm.SelFlt.Empty | TzInvoiceFilter.PAYSLIPCODE;
                     dbm.Criteria.Add(TzInvoiceFilter.PAYSLIPCODE, TzSQLOperator.eIN, columnValues, true);
                     TzDataTable dtInvoices;
-                    dbm.dbSelectSplit(out dtInvoices, columnValues, false);
+                    terror = dbm.dbSelectSplit(out dtInvoices, columnValues, false);
                     if (terror != TzCommandError.eNone) { return terror; }
                     TZ_CI.AddOutTable(dtInvoices);
                 }
