@@ -56,16 +56,19 @@ namespace JalraRex
 						lasterror = TZ_DM.dbSelect(out dtInvoice);
 						if (lasterror != TzCommandError.NoError) { return lasterror; }
 
-						TzDataRow drInvoice = new TzDataRow(dtInvoice.Rows[0]);
-
-						switch ((TzPersonRole)(drInvoice[(Enum)TzInvoiceFilter.PersonRoleID].IntValue))
+						if (dtInvoice.Rows.Count > 0)
 						{
-							case TzPersonRole.Debitor:
-								userFiscalYearField = (Enum)TzUserFiscalYearFilter.TransactionDebitor;
-								break;
-							case TzPersonRole.Creditor:
-								userFiscalYearField = (Enum)TzUserFiscalYearFilter.TransactionCreditor;
-								break;
+							TzDataRow drInvoice = new TzDataRow(dtInvoice.Rows[0]);
+
+							switch ((TzPersonRole)(drInvoice[(Enum)TzInvoiceFilter.PersonRoleID].IntValue))
+							{
+								case TzPersonRole.Debitor:
+									userFiscalYearField = (Enum)TzUserFiscalYearFilter.TransactionDebitor;
+									break;
+								case TzPersonRole.Creditor:
+									userFiscalYearField = (Enum)TzUserFiscalYearFilter.TransactionCreditor;
+									break;
+							}
 						}
 						if (dtInvoice.Rows.Count > 0)
 						{
