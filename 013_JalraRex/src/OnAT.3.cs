@@ -257,7 +257,7 @@ namespace JalraRex
 
                 if (retValue != TzCommandError.TzOK)
                 {
-                    errProtocol.Add(new TzErrorItem(TzCommandError.TzInvoiceDunningHasReport, tzRow));
+                    errProtocol.Add(new TzErrorItem(retValue, tzRow));
                         continue;
                 }
             }
@@ -498,7 +498,7 @@ namespace JalraRex
                 dr["periodID"] = period;
                 dr["name"] = fyStart.ToString("y");
                 dr["dateFrom"] = fyStart.Date;
-                fyStart = fyStart.AddMonths(1).AddDays(-fyStart.Day + 1);
+                fyStart = fyStart.AddDays(-fyStart.Day + 1).AddMonths(1);
                 dr["dateUntil"] = fyStart.AddDays(-1);
                 resultTable.Rows.Add(dr);
             }
@@ -581,11 +581,20 @@ namespace JalraRex
             {
                 dbm.Criteria.Add(TzTemplateRecordFrnFilter.TransactionTypeFID, TzSQLOperator.Equal, (int)type);
             }
+            Guid[] templateIDList = dt.Rows.Cast<DataRow>().Select(r => new TzDataRow(r).PKey.GuidValue).ToArray();
+            if (templateIDList.Length > 0)
+            {
+                dbm.Criteria.Add(TzTemplateRecordFilter.TemplateGUID, TzSQLOperator.In, templateIDList);
+            }
             dbm.Order.Add(TzTemplateRecordFilter.Name);
             retValue = dbm.dbSelect(out templateRecordTable);
             if (retValue != TzCommandError.TzOK)
             {
                 return retValue;
+            }
+            if (dt.Rows.Count == 0)
+            {
+                templateRecordTable.Clear();
             }
             TZ_CI.AddOutTable(dt);
             TZ_CI.AddOutTable(templateRecordTable);
