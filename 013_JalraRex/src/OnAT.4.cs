@@ -99,6 +99,8 @@ namespace JalraRex
 			TzCommandError aError = SQLTransaction.CheckOnInputValues(TZ_CI.ds_in, "Template", 1,
 				"templateID", "System.Guid");
 			if (aError != TzCommandError.Ok) return aError;
+			if (!TZ_CI.Access(TzAccessArea.Template, TzAccessMethod.Delete))
+				return TzCommandError.NoAccess;
 
 			string aTableName = TzTableProvider.Instance.GetTableName(TzTable.Template);
 			DataTable aDataTable = TZ_CI.ds_in.Tables[aTableName];
