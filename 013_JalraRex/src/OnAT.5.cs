@@ -88,10 +88,10 @@ namespace JalraRex
             dbMan.SelFlt = dbMan.SelFlt.Empty | TzFiscalYearFilter.ID;
 
             dbMan.Criteria.Add(TzFiscalYearFilter.DocumClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
-            // Both bounds are strict, so a period date equal to the first or last day of a fiscal
-            // year matches no row and the fiscal year of the client connection is used.
-            dbMan.Criteria.Add(TzFiscalYearFilter.ToDate, TzSQLOperator.UGreater, periodeDate);
-            dbMan.Criteria.Add(TzFiscalYearFilter.FromDate, TzSQLOperator.ULess, periodeDate);
+            // The bounds are shifted by one day, so a period date equal to the first or last day
+            // of a fiscal year still matches that fiscal year.
+            dbMan.Criteria.Add(TzFiscalYearFilter.ToDate, TzSQLOperator.UGreater, periodeDate.Date.AddDays(-1));
+            dbMan.Criteria.Add(TzFiscalYearFilter.FromDate, TzSQLOperator.ULess, periodeDate.Date.AddDays(1));
 
             TzDataTable TZTbl_FiscYear = null;
 
@@ -176,8 +176,8 @@ namespace JalraRex
             dbMan.SelFlt = dbMan.SelFlt.Empty | TzNumRangeFilter.OTRNumbering;
 
             dbMan.Criteria.Add(TzNumRangeFilter.BAFiscalYrID, TzSQLOperator.Equal, fiscalYearFilterID);
-            // The client column is compared with the fiscal year ID here, not with the client ID.
-            dbMan.Criteria.Add(TzNumRangeFilter.DocumClientFID, TzSQLOperator.Equal, fiscalYearID);
+            // The client column is compared with the client ID.
+            dbMan.Criteria.Add(TzNumRangeFilter.DocumClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
 
             TzDataTable OTR_NumRange = null;
 
