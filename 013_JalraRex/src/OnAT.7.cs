@@ -387,22 +387,22 @@ namespace JalraRex
                         return result;
                     }
 
-                    // The code expects a balance row for the previous year. If none exists,
-                    // Rows[0] throws.
-                    var rwBalance = new TzDataRow(dt_balance.Rows[0]);
+                    // Without a balance row for the previous year, the previous-year totals count
+                    // as zero.
+                    var rwBalance = dt_balance.Rows.Count > 0 ? new TzDataRow(dt_balance.Rows[0]) : null;
                     if (type == TzAccountTypeEnum.Earning)
                     {
                         // Ertragskonto prev FY
-                        dcBalance = dr["startingBalance"].DecimalValue + rwBalance["amountDebit"].DecimalValue - rwBalance["amountCredit"].DecimalValue;
-                        dcBalanceFC = dr["startingBalanceFC"].DecimalValue + rwBalance["amountDebitFC"].DecimalValue - rwBalance["amountCreditFC"].DecimalValue;
+                        dcBalance = dr["startingBalance"].DecimalValue + (rwBalance == null ? 0m : rwBalance["amountDebit"].DecimalValue - rwBalance["amountCredit"].DecimalValue);
+                        dcBalanceFC = dr["startingBalanceFC"].DecimalValue + (rwBalance == null ? 0m : rwBalance["amountDebitFC"].DecimalValue - rwBalance["amountCreditFC"].DecimalValue);
                     }
                     else
                     {
                         // Asset/liability opening balance is credit minus debit of the previous
                         // year. The result carry-forward of the current year is then added, with
                         // credit minus debit again.
-                        dcBalance = dr["startingBalance"].DecimalValue + rwBalance["amountCredit"].DecimalValue - rwBalance["amountDebit"].DecimalValue;
-                        dcBalanceFC = dr["startingBalanceFC"].DecimalValue + rwBalance["amountCreditFC"].DecimalValue - rwBalance["amountDebitFC"].DecimalValue;
+                        dcBalance = dr["startingBalance"].DecimalValue + (rwBalance == null ? 0m : rwBalance["amountCredit"].DecimalValue - rwBalance["amountDebit"].DecimalValue);
+                        dcBalanceFC = dr["startingBalanceFC"].DecimalValue + (rwBalance == null ? 0m : rwBalance["amountCreditFC"].DecimalValue - rwBalance["amountDebitFC"].DecimalValue);
                         DBM.Table = TzTable.FiscalYearBalance;
                         DBM.SelFlt = DBM.SelFlt.Empty | TzBalanceFilter.ResultCFCreditAmount | TzBalanceFilter.ResultCFDebitAmount;
                         DBM.Criteria.Add(TzBalanceFilter.AccountFID, TzSQLOperator.Equal, acctID);
@@ -415,9 +415,10 @@ namespace JalraRex
 
                         rwBalance = new TzDataRow(dt_balance.Rows[0]);
                         dcBalance = dcBalance + rwBalance["resultCFCreditAmount"].DecimalValue - rwBalance["resultCFDebitAmount"].DecimalValue;
-                        // The same result carry-forward amounts in home currency are added to the
-                        // foreign-currency balance too, since the result columns have no FC pair.
-                        dcBalanceFC = dcBalanceFC + rwBalance["resultCFCreditAmount"].DecimalValue - rwBalance["resultCFDebitAmount"].DecimalValue;
+                        // The result columns have no FC pair, so the home-currency amounts are added
+                        // to the foreign-currency balance only for accounts kept in home currency.
+                        if (KC == currencyFID)
+                            dcBalanceFC = dcBalanceFC + rwBalance["resultCFCreditAmount"].DecimalValue - rwBalance["resultCFDebitAmount"].DecimalValue;
                     }
                 }
                 else
