@@ -437,10 +437,10 @@ namespace JalraRex
                 {
                     TzTransactionNumberArray prevArray = null;
                     // For a number outside the active range, the code looks for another range
-                    // covering it. If one exists, the active range ID is kept.
+                    // covering it. If one exists, that range's ID is used.
                     if (docNum < actNumberArray.StartNum)
                     {
-                        prevArray = dictNumbers.Values.Where(r => r.StartNum >= docNum).OrderByDescending(r => r.StartNum).FirstOrDefault();
+                        prevArray = dictNumbers.Values.Where(r => r.StartNum <= docNum).OrderByDescending(r => r.StartNum).FirstOrDefault();
                     }
                     else if (docNum > actNumberArray.StopNum)
                     {
@@ -449,7 +449,7 @@ namespace JalraRex
 
                     if (prevArray != null)
                     {
-                        numRangeID = actNumberArray.NumRangeID;
+                        numRangeID = prevArray.NumRangeID;
                     }
                 }
             }
