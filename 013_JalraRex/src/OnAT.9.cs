@@ -643,12 +643,13 @@ namespace JalraRex
             {
                 // Deleting transaction N rolls back only the number range whose next number is
                 // N+1, so a number is reclaimed only when this was the last one issued; the range
-                // is matched by fiscal year and next number alone. Example: deleting 42 finds a
-                // range whose next number is 43 and sets it back to 42.
+                // is matched by fiscal year, the transaction's own range and next number. Example:
+                // deleting 42 finds a range whose next number is 43 and sets it back to 42.
                 int transactionVerificationNumber = transactionNumber + 1;
                 dbManager.Table = TzTable.NumRange;
                 dbManager.SelFlt = dbManager.SelFlt.All;
                 dbManager.Criteria.Add(TzNumRangeFilter.FiscalYearFID, TzSQLOperator.Equal, TZ_CI.FiscalYearID);
+                dbManager.Criteria.Add(TzNumRangeFilter.NumberRangeID, TzSQLOperator.Equal, numberRangeID);
                 dbManager.Criteria.Add(TzNumRangeFilter.NextNumber, TzSQLOperator.Equal, transactionVerificationNumber);
                 TzDataTable dt_NextNumRange = null;
                 objError = dbManager.dbSelect(out dt_NextNumRange);
