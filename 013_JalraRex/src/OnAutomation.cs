@@ -257,6 +257,8 @@ namespace JalraRex
 
         internal static TzCommandError bllExecuteAction(TzNetClient TZ_CI)
         {
+            if (!TZ_CI.Access(TzAccessArea.aaAutomation, TzAccessMethod.amList) && !TZ_CI.Access(TzAccessArea.aaAutomationTasks, TzAccessMethod.amList))
+                return TzCommandError.ErrorInsufficientAccessRights;
 
             TzCommandError error = SQLTransaction.CheckOnInputValues(TZ_CI.ds_in, "Settings", 1, "settings", "System.String", -1);
 
