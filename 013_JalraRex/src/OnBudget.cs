@@ -73,7 +73,7 @@ namespace JalraRex
 			dbm.Order.Add( IxtaVik.TzBudgetPeriodFilter.BudgetFID );
 			dbm.Order.Add( IxtaVik.TzBudgetPeriodFrnFilter.CostCenterName );
 
-			dbm.dbSelectDistinct( out dtBudget );
+			lastError = dbm.dbSelectDistinct( out dtBudget );
 			if( lastError != IxtaVik.TzCommandError.dsNone ) return lastError;
 
 			dtBudget.TableName = "BudgetCostCenters";
@@ -869,7 +869,7 @@ namespace JalraRex
 			}
 
 			// The criteria for the default update and for the select that follows are the same.
-			// They are set once, and the select reads the value after any update.
+			// The update consumes them, so they are added again before the select reads the value.
 			dtFiscalYear = null;
 			dbm.Table = IxtaVik.TzTable.FiscalYear;
 			dbm.Criteria.Add( IxtaVik.TzFiscalYearFilter.ID, IxtaVik.TzSQLOperator.Like, drBudget[IxtaVik.TzBudgetFilter.FiscalYearFID].Value );
@@ -879,6 +879,7 @@ namespace JalraRex
 				dbm.DataRow[IxtaVik.TzFiscalYearFilter.DefBudgetFID].Value = drBudget.PKey.IntValue;
 				lastError = dbm.dbUpdate( out dtFiscalYear );
 				if( lastError != IxtaVik.TzCommandError.dsNone )	return lastError;
+				dbm.Criteria.Add( IxtaVik.TzFiscalYearFilter.ID, IxtaVik.TzSQLOperator.Like, drBudget[IxtaVik.TzBudgetFilter.FiscalYearFID].Value );
 			}
 			dbm.SelFlt = dbm.SelFlt.Empty | IxtaVik.TzFiscalYearFilter.DefBudgetFID;
 			lastError = dbm.dbSelect( out dtFiscalYear );
@@ -1003,7 +1004,7 @@ namespace JalraRex
 			dbm.Criteria.Add( IxtaVik.TzBudgetPeriodFilter.CostCenterFID, IxtaVik.TzSQLOperator.NotLike, -1 );
 			dbm.Order.Add( IxtaVik.TzBudgetPeriodFilter.BudgetFID );
 			dbm.Order.Add( IxtaVik.TzBudgetPeriodFrnFilter.CostCenterName );
-			dbm.dbSelectDistinct( out dtAccountResponse );
+			lastError = dbm.dbSelectDistinct( out dtAccountResponse );
 			if( lastError != IxtaVik.TzCommandError.dsNone ) return lastError;
 
 			dtAccountResponse.TableName = "BudgetCostCenters";
@@ -1677,7 +1678,7 @@ namespace JalraRex
 			// round(100/10*3, 2) = 30 for quarters 1 to 3, and 10 for the last.
 			if( currQuarter != quarterCount)
 				return
-					periodCount % quarterCount == 0 
+					periodCount % intMonthInQuarter == 0 
 					? decimal.Round(fullAmount /  (decimal) quarterCount, intBudgetAmountTrancate) 
 					: decimal.Round(fullAmount / (decimal) periodCount * (decimal) intMonthInQuarter, intBudgetAmountTrancate);
 			// The last quarter absorbs all rounding differences from the earlier quarters.
