@@ -180,6 +180,8 @@ namespace JalraRex
                 manager.SetParam(TzFieldParam.BlnDiscDate, discountDate);
                 if (filterTable.Columns.Contains("dateFrom") && filterTable.Columns.Contains("dateUntil"))
                 {
+                    dateFrom = (DateTime) filterTable.Rows[0]["dateFrom"];
+                    dateUntil = (DateTime) filterTable.Rows[0]["dateUntil"];
                     manager.Criteria.Add(TzInvoiceFilter.InvoiceDate, TzSQLOperator.GreaterOrEqual, dateFrom);
                     manager.Criteria.Add(TzInvoiceFilter.InvoiceDate, TzSQLOperator.SmallerOrEqual, dateUntil);
                 }
@@ -187,6 +189,14 @@ namespace JalraRex
                 {
                     manager.Criteria.Add(TzInvoiceFilter.InvoiceFID, TzSQLOperator.Like, SQLTransaction.TableColumnToArray(filterTable, "invoiceID"));
                 }
+            }
+            if (!canViewDebitor)
+            {
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 2);
+            }
+            if (!canViewCreditor)
+            {
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 3);
             }
             switch ((TzPersonRole) personRoleID)
             {
@@ -305,9 +315,19 @@ namespace JalraRex
                 manager.SetParam(TzFieldParam.BlnDiscDate, discountDate);
                 if (filterTable.Columns.Contains("dateFrom") && filterTable.Columns.Contains("dateUntil"))
                 {
+                    dateFrom = (DateTime) filterTable.Rows[0]["dateFrom"];
+                    dateUntil = (DateTime) filterTable.Rows[0]["dateUntil"];
                     manager.Criteria.Add(TzInvoiceFilter.InvoiceDate, TzSQLOperator.GreaterOrEqual, dateFrom);
                     manager.Criteria.Add(TzInvoiceFilter.InvoiceDate, TzSQLOperator.SmallerOrEqual, dateUntil);
                 }
+            }
+            if (!canViewDebitor)
+            {
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 2);
+            }
+            if (!canViewCreditor)
+            {
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 3);
             }
             switch ((TzPersonRole) personRoleID)
             {
@@ -516,6 +536,11 @@ namespace JalraRex
                     return TzCommandError.cRECORD_NOT_FOUND;
                 }
                 invoiceRow = new TzDataRow(invoices.Rows[0], false);
+                TzAccessArea accessArea = (invoiceRow[TzInvoiceFilter.PersonRoleFID].IntValue == 2) ? TzAccessArea.cINVOICE : TzAccessArea.cINVOICECREDITOR;
+                if (!TZ_CI.Access(accessArea, TzAccessMethod.cVIEW))
+                {
+                    return TzCommandError.cACCESS_RIGHTS_INSUFFICIENT;
+                }
                 if (SQLTransaction.CheckOnInputValues(TZ_CI.ds_in, "Invoice", 1, new object[] { "withPaymentPostings", "System.Boolean" }) == TzCommandError.NONE)
                 {
                     manager.Table = TzTable.Posting;
@@ -1474,7 +1499,7 @@ namespace JalraRex
                                 TzDataRow roundingPosting = postings.NewRow();
                                 postings.Rows.Add(roundingPosting);
                                 roundingPosting[TzPostingFilter.TransactionTextDefault].Value = TzLocalization.CreateText(510169, "VAT rounding difference", new object[0]);
-                                roundingPosting[TzPostingFilter.PostingTypeIndex].Value = postings.Rows.Count + 1;
+                                roundingPosting[TzPostingFilter.PostingTypeIndex].Value = postings.Rows.Count;
                                 roundingPosting[TzPostingFilter.Amount].Value = System.Math.Abs(difference);
                                 roundingPosting[TzPostingFilter.AmountFC].Value = System.Math.Abs(difference);
                                 roundingPosting[TzPostingFrnFilter.AccountCode].Value = roundingAccountCode;
@@ -2234,6 +2259,7 @@ namespace JalraRex
                 return commandError;
             }
             DateTime dateLimit = end;
+            DateTime currentPeriod = period;
             DataTable fiscalYears = null;
             dBManager.Table = TzTable.FiscalYear;
             dBManager.SelFlt = dBManager.SelFlt.Empty | TzFiscalYearFilter.DateFrom | TzFiscalYearFilter.DateUntil;
@@ -2377,7 +2403,7 @@ namespace JalraRex
                 DataRow partyRow = partyRows[(int) row["partyFID"]][(TzPersonRole) ((int) row["personRoleFID"])];
                 partyRow["closeInvoiceCountAY"] = ((int) partyRow["closeInvoiceCountAY"]) + 1;
                 partyRow["averagePaymentDaysAY"] = ((int) partyRow["averagePaymentDaysAY"]) + paymentSpan.Days;
-                if (invoiceDate >= period)
+                if (invoiceDate >= currentPeriod)
                 {
                     partyRow["closeInvoiceCountCY"] = ((int) partyRow["closeInvoiceCountCY"]) + 1;
                     partyRow["averagePaymentDaysCY"] = ((int) partyRow["averagePaymentDaysCY"]) + paymentSpan.Days;
