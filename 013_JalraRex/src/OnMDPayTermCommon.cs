@@ -123,8 +123,8 @@ namespace JalraRex
                 // PayTermRow holen
                 TzDBManager Man = new TzDBManager(TZ_CI, TzTable.PayTerm);
                 Man.SelFlt = Man.SelFlt.All ^ TzPayTermFilter.Client;
-                // This line replaces the selection set by the previous one.
-                Man.SelFlt = (Man.FrnFlt.Empty | TzPayTermFrnFilter.ActivePurchFG | TzPayTermFrnFilter.ActiveSaleFG);
+                // This line selects the active-flag foreign columns.
+                Man.FrnFlt = (Man.FrnFlt.Empty | TzPayTermFrnFilter.ActivePurchFG | TzPayTermFrnFilter.ActiveSaleFG);
                 Man.Criteria.Add(TzPayTermFilter.Client, TzSQLOperator.Equal, TZ_CI.sqlHelper.ClientCache.FindClient(clientGuid).ID, true);
                 // A term counts when it is active for sales or for purchases; the OR is grouped so
                 // the client condition still applies to both.
