@@ -23,7 +23,8 @@ namespace JalraRex
             if ((ret = TzDBDataViewManager.GetInstance(TZ_CI, TzDataViewEnum.MDReminderFee, ref dvMan)) != TzCommandError.OK)
                 return ret;
 
-            dvMan.FillDBManager(db, true);
+            if ((ret = dvMan.FillDBManager(db, true)) != TzCommandError.OK)
+                return ret;
             DataTable dt = null;
             if ((ret = dvMan.FillDBTable(db, ref dt)) != TzCommandError.OK)
                 return ret;
@@ -91,6 +92,7 @@ namespace JalraRex
             }
 
             TzDataTable enTa = null;
+            dbManager.Reset();
             dbManager.Table = TzTable.Reminder;
             dbManager.SelFlt = dbManager.SelFlt.Empty | TzReminderFilter.dayOrderCron;
             // Only the highest dayOrderCron among the company's reminders is needed to compare
