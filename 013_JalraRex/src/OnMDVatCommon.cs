@@ -240,12 +240,15 @@ namespace JalraRex
                 manager.Table = TzTable.VatGroupDetail;
                 manager.SelFlt = manager.SelFlt.All;
                 manager.Criteria.Add(TzVATGroupDetailFrnFilter.VatPeriodID, TzSQLOperator.Equal, row.ID, true);
-                if (vatIdList.Count > 0) {
-                    manager.Criteria.Add(TzVATGroupDetailFilter.VatFID, TzSQLOperator.InList, vatIdList, true);
-                }
-                error = manager.dbCount(out cnt);
+                TzDataTable usedDetailTable = null;
+                error = manager.dbSelect(out usedDetailTable);
                 if (error != TzCommandError.Success) {
                     return error;
+                }
+                foreach (TzDataRow usedDetailRow in usedDetailTable.Rows) {
+                    if (!vatIdList.Contains(usedDetailRow[TzVATGroupDetailFilter.VatFID].IntValue)) {
+                        cnt++;
+                    }
                 }
                 if (cnt > 0) {
                     return TzCommandError.VatCodeInUse;
@@ -311,18 +314,22 @@ namespace JalraRex
                  // collect group from newVatPeriod
                 manager.Table = TzTable.VatPeriodGroup; 
                 TzDataTable synchroTable = null;
-                manager.SelFlt = manager.SelFlt.Empty | TzVATPeriodGroupFilter.ID;
+                manager.SelFlt = manager.SelFlt.Empty | TzVATPeriodGroupFilter.ID | TzVATPeriodGroupFilter.GroupGUID;
                 manager.Criteria.Add(TzVATPeriodGroupFilter.VatPeriodFID, TzSQLOperator.Equal, row.ID, true);
-                if (groupGuidList.Count != 0) {
-                    manager.Criteria.Add(TzVATPeriodGroupFilter.GroupGUID, TzSQLOperator.InList, groupGuidList, true);
-                }
                 error = manager.dbSelect(out synchroTable);
                 if (error != TzCommandError.Success) {
                     return error;
                 }
 
-                if (synchroTable.Rows.Count > 0) {
-                    TzRemover remover = new TzRemover(synchroTable);
+                TzDataTable droppedGroupTable = new TzDataTable(TzTable.VatPeriodGroup);
+                foreach (TzDataRow synchroRow in synchroTable.Rows) {
+                    if (!groupGuidList.Contains(synchroRow[TzVATPeriodGroupFilter.GroupGUID].GuidValue)) {
+                        droppedGroupTable.Rows.Add(synchroRow.Clone() as TzDataRow);
+                    }
+                }
+
+                if (droppedGroupTable.Rows.Count > 0) {
+                    TzRemover remover = new TzRemover(droppedGroupTable);
                     error = remover.Remove(TZ_CI, TZ_CI.ds_out);
                     if (error != TzCommandError.Success) {
                         return error;
