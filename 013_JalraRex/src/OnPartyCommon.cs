@@ -827,7 +827,7 @@ namespace JalraRex
             dbm.Table = TzTable.Party;
             dbm.SelFlt = dbm.SelFlt.All;
             dbm.Criteria.Add(TzPartyFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID);
-            dbm.Criteria.Add(TzPartyFilter.PartyFreeNumber, TzSQLOperator.NotLike, "");
+            dbm.Criteria.Add(TzPartyFilter.PartyFreeNumber, TzSQLOperator.EqualToOrNull, "");
             dbm.Order.Add(TzPartyFilter.PartyNumber);
 
             resultError = dbm.dbSelect(out dtInput);
@@ -1650,7 +1650,9 @@ namespace JalraRex
                     foreach (DataRow drPayMethod in dt_PayMethod.Rows)
                     {
                         TzDataRow tzPayMethod = new TzDataRow(drPayMethod);
-                        if ((int)drPayMethod["bankAccountFID"] != -1 && !bankAccountIDs.Contains((int)drPayMethod["bankAccountFID"]))
+                        if ((int)drPayMethod["bankAccountFID"] != -1 && !bankAccountIDs.Contains((int)drPayMethod["bankAccountFID"])
+                            && (!tzPayMethod[TzPayMethodFrnFilter.IsHidden].BooleanValue
+                                || TZ_CI.Access(TzAccessArea.VIEW_PAYROLL, TzAccessMethod.EXECUTE)))
                             bankAccountIDs.Add((int)drPayMethod["bankAccountFID"]);
 
                         // hide restricted pay methods from users without access
@@ -1791,6 +1793,8 @@ namespace JalraRex
                     dbm.Order.Add(TzBankFilter.ShortName);
                     DataTable dt_Bank = null;
                     resultError = dbm.dbSelect(out dt_Bank);
+                    if (resultError != TzCommandError.NoError)
+                        return resultError;
 
                     DataTable dt_BankAccount = null;
                     resultError = TZ_CI.bllGetBankAccountTable(true, bankAccountIDs, ref dt_BankAccount);
@@ -1819,7 +1823,7 @@ namespace JalraRex
                     dbm.FrnFlt = dbm.FrnFlt.Empty
                         | TzPayTypeFrnFilter.Caption;
                     dbm.SetParam(TzFieldParam.LanguageFID, TZ_CI.LocLanguageID);
-                    dbm.dbSelect(out dt_PayType);
+                    resultError = dbm.dbSelect(out dt_PayType);
                     if (resultError != TzCommandError.NoError)
                         return resultError;
 
@@ -2114,7 +2118,7 @@ namespace JalraRex
                 dbm.FrnFlt = dbm.FrnFlt.Empty | TzPartyProductFrnFilter.ProductCaption;
                 dbm.Criteria.Add(TzPartyProductFilter.PartyFID, TzSQLOperator.Equal, partyFID);
                 dbm.Order.Add(TzPartyProductFilter.Pos);
-                dbm.dbSelect(out dtx_PartyProduct);
+                resultError = dbm.dbSelect(out dtx_PartyProduct);
 
                 if (resultError != TzCommandError.NoError)
                     return resultError;
