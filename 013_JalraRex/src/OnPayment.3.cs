@@ -114,7 +114,7 @@ namespace JalraRex
 					{
 						TZ_DB.Table = TzTable.Transaction;
 						TZ_DB.SelFlt = TZ_DB.SelFlt.Empty | TzTransactionFilter.TransactionTextID;
-						TZ_DB.Criteria.Add(TzTransactionFilter.ClientID, TzSQLOperator.Equal, TZ_CI.FiscalYearID, true);
+						TZ_DB.Criteria.Add(TzTransactionFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
 						TZ_DB.Criteria.Add(TzTransactionFilter.TransactionID, TzSQLOperator.Equal, r_Transaction.Guid, true);
 						TzDataTable dt_TransDB;
 
@@ -297,6 +297,9 @@ namespace JalraRex
 			k = OnAT.TransactionRowProcessing(TZ_CI, r_Transaction, selformat1, null);
 			if (k != TzCommandError.None)
 				return k;
+			// The import copy takes the processed row, with the columns the processing added.
+			ds_PaymentSet.Tables["Transaction"].Clear();
+			ds_PaymentSet.Tables["Transaction"].Merge(dt_Transaction, false, MissingSchemaAction.Add);
 
 			TzDataManager mnger = new TzDataManager(TZ_CI, true);
 			// Lets the import add cost-centre postings that are absent from dt_PostIn.
