@@ -443,8 +443,8 @@ namespace JalraRex
             Hashtable htInvoices = new Hashtable();
             bool dateIsInput = true;
 
-            // paymentDate is filled with the run's date only when the caller did not send the
-            // column at all. A supplied column keeps its values per line, even null ones.
+            // paymentDate is filled with the run's date when the caller did not send the
+            // column at all, or left it empty on a line. Other supplied values are kept per line.
             if (!dtDetail.Columns.Contains("paymentDate"))
             {
                 dtDetail.Columns.Add("paymentDate", typeof(DateTime));
@@ -455,7 +455,7 @@ namespace JalraRex
 
             foreach (DataRow dr in dtDetail.Rows)
             {
-                if (!dateIsInput)
+                if (!dateIsInput || dr.IsNull("paymentDate"))
                 {
                     dr["paymentDate"] = paymentDate;
                 }
