@@ -284,7 +284,7 @@ namespace JalraRex {
                             decimal paymentAmount = (decimal)drPostingLine["amount"];
                             decimal paymentFcAmount = (decimal)drPostingLine["fcAmount"];
                             decimal exchangeRate = (decimal)drPostingLine["exchangeRate"];
-                            decimal paymentExchangeRate = (decimal)dtPayment.Rows[0]["paymentRate"];
+                            decimal paymentExchangeRate = (decimal)drPaymentRows[0]["paymentRate"];
                             decimal currencyUnit = 1;
 
                             // Only runs when the posting shows FC equal to KC at rate 1 while the
@@ -300,7 +300,7 @@ namespace JalraRex {
                                 int currencyFID = -1;
                                 TzDataTable currencyTable;
                                 if (dtPayment.Columns.Contains("currencyFID")) {
-                                    currencyFID = (int) dtPayment.Rows[0]["currencyFID"];
+                                    currencyFID = (int) drPaymentRows[0]["currencyFID"];
 
                                     // Get currency rate at PostingDate
                                     dbm.Table = TzTable.CurrencyRate;
@@ -361,7 +361,7 @@ namespace JalraRex {
                                 TZ_CI.ds_out.Tables["PaymentRun"].Rows[0]["fee"] = paymentFcAmount;
                             }
                             // A later payment posting overwrites the fee, so the last one wins.
-                            dtPayment.Rows[0]["fee"] = paymentFcAmount;
+                            drPaymentRows[0]["fee"] = paymentFcAmount;
 
                         #endregion
                         }
@@ -495,7 +495,7 @@ namespace JalraRex {
                                     balanceFC = decimal.Round((decimal) drInvoice["balanceFC"], 2, MidpointRounding.AwayFromZero);
                                 else
                                     balanceFC = decimal.Round((decimal) drInvoice["notConfirmedBalanceFC"], 2, MidpointRounding.AwayFromZero);
-                                notConfirmedBalanceFC = balanceFC = decimal.Round((decimal) drInvoice["notConfirmedBalanceFC"], 2, MidpointRounding.AwayFromZero);
+                                notConfirmedBalanceFC = decimal.Round((decimal) drInvoice["notConfirmedBalanceFC"], 2, MidpointRounding.AwayFromZero);
                                 // Adds this payment back onto the open balance. Example: open 0,
                                 // toPay 98, write-off 0, discount 2 gives 100.
                                 drInvoice["balanceFC"] = decimal.Round(balanceFC + (decimal) dr["toPay"] + (decimal) dr["writeOff"] + (decimal) dr["discount"], 2, MidpointRounding.AwayFromZero);
