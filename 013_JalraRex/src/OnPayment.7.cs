@@ -727,10 +727,14 @@ namespace JalraRex
             {
                 return error;
             }
-            // Assumes the order exists for this client; an empty result makes Rows[0] throw.
+            // An order that does not exist for this client is reported as RecordNotExists.
+            if (dt == null || dt.Rows.Count == 0)
+            {
+                return TzCommandError.RecordNotExists;
+            }
             TzDataRow dr = new TzDataRow(dt.Rows[0]);
             TzPersonRoleAttribute pra = TzAttributProvider.GetAttribute<TzPersonRoleAttribute>((TzPaymentOrderType)dr[TzPaymentOrderFilter.OrderType].IntValue);
-            TzPersonRole pr = pra.PersonRole;
+            TzPersonRole pr = (pra != null) ? pra.PersonRole : TzPersonRole.None;
             if (pr == TzPersonRole.Debtor && !TZ_CI.Access(TzAccessArea.FI_ReceivableBooking, TzAccessMethod.View))
             {
                 return TzCommandError.NoPrivileges;
