@@ -678,7 +678,7 @@ namespace JalraRex
                     transaction.CdtrAgt.BC = dataTableBank.Rows[0][TzBankFilter.BCNumber].StringTrimValue;
                     // Single "X" collections omit the creditor identification. Every other
                     // pain.008 block carries the account's creditor ID.
-                    if (!isPain008XSingleCollection.Value)
+                    if (isPain008XSingleCollection != true)
                     {
                         transaction.CdtrAgt.Id = dataTableBankAccount.Rows[0][TzBankAccountFilter.CreditorIdentification].StringTrimValue;
                     }
@@ -736,8 +736,8 @@ namespace JalraRex
                     record890.Amount = (double)controlAmount;
                     record890.SetTransactionNumber(String.Empty, String.Empty);
                     record890.Currency = String.Empty;
-                    record890.DataFileCreatorID = settingsDTA.SenderID;
-                    record890.DataFileSenderID = settingsDTA.CreatorID;
+                    record890.DataFileCreatorID = settingsDTA.CreatorID;
+                    record890.DataFileSenderID = settingsDTA.SenderID;
                     record890.CreationDate.DateTime = DateTime.Now;
 
                     record890.EntrySequenceNumber = paymentOrderTransactionDataTable.Rows.Count + 1;
@@ -750,14 +750,14 @@ namespace JalraRex
                     var settingsLSV = settings as ReceivablesOrderSettings_LSV;
                     var LSVOrder = new TzLSVPlusOrder(settingsLSV.SenderID, settingsLSV.CreatorID
                         , DateTime.Now, settingsLSV.IsTest);
-                    // The check runs on the new order before any records are added.
-                    if (!LSVOrder.IsSameCurrecny())
-                    {
-                        return TzCommandError.LSVOneCurrencyPerOrder;
-                    }
                     foreach (TzLSVPlus875Record record in orderedTransactions)
                     {
                         LSVOrder.AddRecord(record);
+                    }
+                    // The check runs on the order after all records are added.
+                    if (!LSVOrder.IsSameCurrecny())
+                    {
+                        return TzCommandError.LSVOneCurrencyPerOrder;
                     }
                     orderString += LSVOrder.ToString();
                     break;
