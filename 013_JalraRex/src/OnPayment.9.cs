@@ -24,8 +24,8 @@ namespace JalraRex
         public static List<TzCommandError> CreateOrderRecord(TzNetClient TZ_CI, IxtaVik.PaymentOrder.IPaymentOrderSettings orderSettings, DataTable dtDefaultTexts, DataRow drInvoice, TzPaymentOrderType orderType, ref int intRecordNum, ref int intSequenceNumber, ref decimal decTotalAmount, TzDataRow drPaymentOrder, TzDataRow drPaymentOrderDetail, TzDataRow drPaymentOrderTransaction, ArrayList alPaymentList, DataRow drPosting, Type jokerType, DataTable dtPayment, DataTable dtPaymentRun, DataTable dtDefault, TzDataTable dtClient, TzDataTable dtClientBank, TzDataTable dtBankAccount, DataTable dtCHFCurrency, out TzPaymentType paymentType, bool isPF)
         {
 			// Only the settings object that matches orderType is non-null after these casts. Each
-			// branch below reads only its own settings variable, so a settings object of another
-			// kind leads to a NullReferenceException rather than an error code.
+			// branch below reads only its own settings variable. The DTA and LSV branch returns an
+			// error code when the settings object its payment type needs is missing.
 			IxtaVik.PaymentOrder.PayblesOrderSettings_DTA dtaOrderSettings = orderSettings as IxtaVik.PaymentOrder.PayblesOrderSettings_DTA;
 			IxtaVik.PaymentOrder.PayblesOrderSettings_EZAG ezagOrderSettings = orderSettings as IxtaVik.PaymentOrder.PayblesOrderSettings_EZAG;
 			IxtaVik.PaymentOrder.ReceivablesOrderSettings_LSV lsvOrderSettings = orderSettings as IxtaVik.PaymentOrder.ReceivablesOrderSettings_LSV;
@@ -147,6 +147,12 @@ namespace JalraRex
             if (orderType != TzPaymentOrderType.Pain001 && paymentType == TzPaymentType.PostCheque && drInvoice["currencyCode"].ToString().Trim().ToUpper() == "EUR" && (int)payMethodTable.Rows[0]["bankFID"] != -1)
             {
                 paymentType = TzPaymentType.ISO20022;
+
+                // DTA and LSV read the client bank row for this type.
+                if ((orderType == TzPaymentOrderType.DTA || orderType == TzPaymentOrderType.LSV) && (dtClientBank == null || dtClientBank.Rows.Count == 0))
+                {
+                    return new List<TzCommandError> { TzCommandError.BankAccountNotFound };
+                }
             }
             
             // Type4 and the two postal cheque types may have no bank row. Every other type reads
@@ -188,17 +194,22 @@ namespace JalraRex
 
             dbManager.Criteria.Add(TzPartyFilter.partyFID, TzSQLOperator.EqualTo, (int)drInvoice["partyFID"], true);
 
-            // The result of this query is not checked. The receiver country lookup below indexes
+            // A failed query returns its error. The receiver country lookup below indexes
             // partyTable.Rows[0] directly, so a missing party throws there.
             cmdError = dbManager.dbSelect(out partyTable);
+
+            if (cmdError != TzCommandError.Succeeded)
+            {
+                return new List<TzCommandError> { cmdError };
+            }
 
             //
             //get sender info
             //
             string senderName = string.Empty;
 
-            // Reset is not called before this or the next country lookups, so each one adds its
-            // countryFID criterion to the party criterion and to the ones before it.
+            // Setting Table resets the criteria before this and the next country lookups, so each
+            // one selects by its own countryFID criterion only.
             dbManager.Table = TzTable.Country;
             dbManager.SelFlt = dbManager.SelFlt.Empty | TzCountryFilter.code | TzCountryFilter.countryFID;
             dbManager.Criteria.Add(TzCountryFilter.countryFID, TzSQLOperator.EqualTo, (int)dtDefault.Rows[0]["defCountryFID"], true);
@@ -266,9 +277,8 @@ namespace JalraRex
             {
                 dbManager.Table = TzTable.Country;
                 dbManager.SelFlt = dbManager.SelFlt.Empty | TzCountryFilter.code | TzCountryFilter.countryFID;
-                // The prefix for the bank address is taken from the party's country, not from the
-                // bank's own countryFID.
-                dbManager.Criteria.Add(TzCountryFilter.countryFID, TzSQLOperator.EqualTo, (int)partyTable.Rows[0]["countryFID"], true);
+                // The prefix for the bank address is taken from the bank's own countryFID.
+                dbManager.Criteria.Add(TzCountryFilter.countryFID, TzSQLOperator.EqualTo, (int)paymentTypeTable.Rows[0]["countryFID"], true);
                 DataTable countryTable3 = null;
                 cmdError = dbManager.dbSelect(out countryTable3);
 
@@ -337,6 +347,11 @@ namespace JalraRex
                     }
 
                     currentpaymentType = paymentType;
+
+                    if (currentpaymentType == TzPaymentType.Type5 ? lsvOrderSettings == null : dtaOrderSettings == null)
+                    {
+                        return new List<TzCommandError> { TzCommandError.InvalidPaymentType };
+                    }
 
                     switch (currentpaymentType)
                     {
@@ -633,9 +648,8 @@ namespace JalraRex
                             }
 
                             lsv.PaymentType = lsvOrderSettings.PaymentType;
-                            // The reference is stored without trimming, while the length check
-                            // above used the trimmed value.
-                            lsv.ReferenceNum = drInvoice["payslipCode"].ToString();
+                            // The reference is stored trimmed, as in the length check above.
+                            lsv.ReferenceNum = drInvoice["payslipCode"].ToString().Trim();
 
                             if (b_DebFakNum && drInvoice["freeInvoiceNum"].ToString().Trim() != string.Empty)
                             {
