@@ -297,7 +297,7 @@ namespace JalraRex
                             drFcContraPosting["accountFID"] = !(bool)drFcContraPosting["isDebit"] ? iMA : iMAFX;
 
                         drFcContraPosting["fcAmount"] = drFcContraPosting["amount"];
-                        decTotalAmount = decTotalAmountFC;
+                        decTotalAmountFC = decTotalAmount;
                     }
                 }
             }
