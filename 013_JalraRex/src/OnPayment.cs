@@ -367,8 +367,7 @@ namespace JalraRex
             Guid transactionFID = trans.Guid;
             bool isUpdateOnly = trans[TzTransactionFrnFilter.IsUpdateOnly].BooleanValue; //BLOT-2066
 
-            if ((error = CheckOnInputValues(ds_in, "Payment", 1, "paymentTransactionTypeFID", "System.Int32", "personRoleFID", "System.Int32")) != TzCommandError.None
-                && transactionFID == Guid.Empty)
+            if ((error = CheckOnInputValues(ds_in, "Payment", 1, "paymentTransactionTypeFID", "System.Int32", "personRoleFID", "System.Int32")) != TzCommandError.None)
 				return error;
 
             DataTable dtIn = ds_in.Tables["Payment"];
