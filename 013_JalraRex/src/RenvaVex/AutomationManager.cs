@@ -122,10 +122,16 @@ namespace RenvaVex
 				{
 					string fileTasks = File.ReadAllText(filePath);
 					this._tasks.Clear();
-					// A file that cannot be parsed leaves the list empty and still returns true.
-					// Only a missing file returns false.
+					// A file that cannot be parsed leaves the list empty and still returns true; its
+					// error is logged and the file is kept as <file>.bak, since the next save
+					// overwrites it. Only a missing file returns false.
 					try { this._tasks.AddRange(AutomationHelper.LoadTasks(fileTasks)); }
-					catch { return true; }
+					catch (Exception ex)
+					{
+						File.Copy(filePath, filePath + ".bak", true);
+						JalraRex.TzServer.LogException("AutomationManager.LoadFromFile", ex, true);
+						return true;
+					}
 					finally
 					{
 						// Tasks loaded from file never count as running, so a task interrupted by
