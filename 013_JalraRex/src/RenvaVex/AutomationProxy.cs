@@ -139,10 +139,15 @@ namespace RenvaVex
 
             if (string.IsNullOrEmpty(targetFileName))
             {
+                LocalFilesProxySettings copy = new LocalFilesProxySettings();
+                copy.FileParts.AddRange(settings.FileParts);
+                copy.UseClientRoot = settings.UseClientRoot;
+                copy.UseDatesSubFolder = settings.UseDatesSubFolder;
+                settings = copy;
                 targetFileName = settings.FileParts[settings.FileParts.Count - 1];
                 settings.FileParts.RemoveAt(settings.FileParts.Count - 1);
             }
-            string[] parts = GetFileParts(targetFileName, netClient, fileProxySettings as LocalFilesProxySettings, _fileManager);
+            string[] parts = GetFileParts(targetFileName, netClient, settings, _fileManager);
             string findedSourceFile = _fileManager.FindFilePath(parts);
             if (findedSourceFile == null)
                 return false;
@@ -385,7 +390,8 @@ namespace RenvaVex
             SharePointLoginSettings loginSettings = genrealSettings as SharePointLoginSettings;
             SharePointFilesProxySettings settings = fileProxySettings as SharePointFilesProxySettings;
 
-            using (ClientContext clientContext = CreateContext(loginSettings))
+            ClientContext clientContext = CreateContext(loginSettings);
+            using (_cacheContext ? null : clientContext)
             {
                 Microsoft.SharePoint.Client.List oList = clientContext.Web.Lists.GetByTitle(settings.ListID);
 
@@ -427,7 +433,8 @@ namespace RenvaVex
         {
             SharePointLoginSettings loginSettings = genrealSettings as SharePointLoginSettings;
             SharePointFilesProxySettings settings = fileProxySettings as SharePointFilesProxySettings;
-            using (ClientContext clientContext = CreateContext(loginSettings))
+            ClientContext clientContext = CreateContext(loginSettings);
+            using (_cacheContext ? null : clientContext)
             {
 
                 if (string.IsNullOrEmpty(targetFileName))
@@ -448,6 +455,7 @@ namespace RenvaVex
 
                 Microsoft.SharePoint.Client.FileInformation fileInfo = Microsoft.SharePoint.Client.File.OpenBinaryDirect(clientContext, item["FileRef"].ToString());
 
+                using (fileInfo.Stream)
                 using (var fileStream = System.IO.File.Create(Path.Combine(localFolderPath, item["FileLeafRef"].ToString())))
                 {
                     fileInfo.Stream.CopyTo(fileStream);
@@ -462,7 +470,8 @@ namespace RenvaVex
         {
             SharePointLoginSettings loginSettings = genrealSettings as SharePointLoginSettings;
             SharePointFilesProxySettings settings = fileProxySettings as SharePointFilesProxySettings;
-            using (ClientContext clientContext = CreateContext(loginSettings))
+            ClientContext clientContext = CreateContext(loginSettings);
+            using (_cacheContext ? null : clientContext)
             {
 
                 List<ListItem> items = FindFile(targetFileName, settings, clientContext);
@@ -485,7 +494,8 @@ namespace RenvaVex
             SharePointFilesProxySettings oldSettings = fileProxySettings as SharePointFilesProxySettings;
             SharePointFilesProxySettings newSettings = mewFileProxySettings as SharePointFilesProxySettings;
 
-            using (ClientContext clientContext = CreateContext(loginSettings))
+            ClientContext clientContext = CreateContext(loginSettings);
+            using (_cacheContext ? null : clientContext)
             {
 
                 List<ListItem> items = FindFile(targetFileName, oldSettings, clientContext);
@@ -496,7 +506,11 @@ namespace RenvaVex
                 ListItem item = items[0];
 
                 if(targetFileName != newFileName)
+                {
                     item["Name"] = newFileName;
+                    item.Update();
+                    clientContext.ExecuteQuery();
+                }
   
                 if (oldSettings.FieldValues.Count > 0)
                 {
@@ -515,7 +529,8 @@ namespace RenvaVex
 
             SharePointLoginSettings loginSettings = genrealSettings as SharePointLoginSettings;
             SharePointFilesProxySettings settings = fileProxySettings as SharePointFilesProxySettings;
-            using (ClientContext clientContext = CreateContext(loginSettings))
+            ClientContext clientContext = CreateContext(loginSettings);
+            using (_cacheContext ? null : clientContext)
             {
 
                 if (string.IsNullOrEmpty(targetFileName))
