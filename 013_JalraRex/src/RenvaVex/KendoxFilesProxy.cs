@@ -49,6 +49,7 @@ namespace RenvaVex
 
                 // The new document ID is stored in the caller's settings, so later calls find this
                 // document by ID and skip the search.
+                fileSettings.FieldValues = fileSettings.FieldValues.Where(fv => fv.FieldName != kendoxDocumentIDColumnName).ToList();
                 fileSettings.FieldValues.Add(new TelbeNix.FieldValue()
                 {
                     FieldName = kendoxDocumentIDColumnName,
