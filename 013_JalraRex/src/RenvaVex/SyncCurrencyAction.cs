@@ -34,8 +34,8 @@ namespace RenvaVex
             string destinationPath = _settings.IsDailyRate ? "http://www.afd.admin.ch/publicdb/newdb/mwst_kurse/wechselkurse.php" : "http://www.afd.admin.ch/publicdb/newdb/mwst_kurse/estv/mittelkurse_xml.php";
             DateTime date;
 
-            // If the download or parse fails, GetRatesTable returns null and ExportToDataSet below
-            // fails on it.
+            // If the download fails, GetRatesTable returns null and ExportToDataSet below fails on
+            // it; parse errors are thrown from GetRatesTable.
             var currencyTable = GetRatesTable(new TzHttpWebFileDownloader(), destinationPath, out date);
 
             using (TzQuery tzQuery = TZ_CI.CreateQuery(TzCommand.CurrencyCreate))
@@ -68,8 +68,8 @@ namespace RenvaVex
         }
 
         /// <summary>
-        /// Returns null when the download fails or the file cannot be parsed; date then stays at
-        /// the current time.
+        /// Returns null when the download fails; date then stays at the current time. Parse errors
+        /// are passed to the caller.
         /// </summary>
         TzDataTable GetRatesTable(TzFileDownloader fileDownloader, string sourcePath, out DateTime date)
         {
@@ -92,7 +92,7 @@ namespace RenvaVex
                 {
                     // A parse failure skips the deletes above, so the downloaded file stays in the
                     // temp directory.
-                    currencyTable = null;
+                    throw;
                 }
             }
 
@@ -130,8 +130,8 @@ namespace RenvaVex
                 sDate = dataSet.Tables[sMonatsmittelkurs].Rows[0]["monat"].ToString();
             }
 
-            // If neither table yields a date, sDate stays empty and DateTime.Parse throws, so
-            // GetRatesTable returns null.
+            // If neither table yields a date, sDate stays empty and DateTime.Parse throws, and the
+            // error reaches the caller of GetRatesTable.
             rateDate = DateTime.Parse(sDate);
 
             foreach (DataRow row in dataSet.Tables["devise"].Rows)
