@@ -239,22 +239,23 @@ namespace JalraRex {
 			string instanceName = this.ds_in.Tables["Certificate"].Rows[0]["instance"].ToString();
 
 			ObbenixInstance instance = TzServer.Settings[instanceName];
-			// The thumbprint is written to the instance before it is checked. A failed check
-			// returns before SaveInstance, but the in-memory instance already holds the new value.
-			instance.CertThumbprint = this.ds_in.Tables["Certificate"].Rows[0]["thumbPrint"].ToString();
+			// The thumbprint is checked before it is written to the instance. A failed check
+			// returns before the in-memory instance or SaveInstance is touched.
+			string thumbPrint = this.ds_in.Tables["Certificate"].Rows[0]["thumbPrint"].ToString();
 
 			// An empty thumbprint resets the certificate and switches OnlySSL off. The instance is
 			// saved in both branches.
-			if (string.IsNullOrEmpty(instance.CertThumbprint)) {
+			if (string.IsNullOrEmpty(thumbPrint)) {
 				// => reset certificate.
 				instance.OnlySSL = false;
 			} else {
 				X509Certificate2 cert;
-				err = this.CheckCertificate(instance.CertThumbprint, out cert);
+				err = this.CheckCertificate(thumbPrint, out cert);
 				if (err != TzCommandError.None) {
 					return err;
 				}
 			}
+			instance.CertThumbprint = thumbPrint;
 			TzServer.Settings.SaveInstance(instance);
 
 			return TzCommandError.None;
