@@ -86,10 +86,9 @@ namespace JalraRex
                         return TzCommandError.CostCenterMethodOwner;
                     }
 
-                    // This checks the target cost center, not the source of this row, so it gives
-                    // the same result for every row. It rejects saving when the target already has
-                    // a method or is itself marked complete.
-                    if (resCostCenters.Select(string.Format("costCenterID = {0}", costCenterID)).Length > 0)
+                    // This checks the source of this row. It rejects saving when the source already
+                    // has a method or is itself marked complete.
+                    if (resCostCenters.Select(string.Format("costCenterID = {0}", dr[TzCostCenterMethodFilter.SourceCostCenterID].IntValue)).Length > 0)
                     {
                         return TzCommandError.CostCenterMethodExists;
                     }
