@@ -423,6 +423,10 @@ namespace JalraRex
 							for (int i = 0; i < drArray.Length; i++)
 							{
 								DataRow drInvoice = drArray[i];
+								if((booUseReferenceNum || intInvoiceNumLength == 0) && parsedAmount == Decimal.Zero)
+								{
+									break;
+								}
 								#region Abfüllen DetailTable
 
 
