@@ -16,6 +16,8 @@ namespace JalraRex {
     internal override TzCommandError FillSchema() {
       TzDBManager dbm = new TzDBManager(TZ_CI, false);
       TzCommandError cError = base.FillSchema();
+      if(cError != TzCommandError.None)
+        return cError;
 
       // The accounts that the view's filter lets through.
       TzDBManager accountDbm = new TzDBManager(TZ_CI);
