@@ -73,16 +73,20 @@ namespace JalraRex {
             if((Boolean)FilterRow["onlyNotConfirmed"])
                 (DVMan as TzPayablesPaymentRunsDVManager).Confirmed.SingleValue = false;
             Err = DVMan.FillDBManagerCriteria(DBMan);
-            if(Err != TzCommandError.NoError)
+            if(Err != TzCommandError.NoError) {
+                (DVMan as TzPayablesPaymentRunsDVManager).Confirmed.SingleValue = Confirmed;
                 return Err;
+            }
 
             Guid PaymentFID = (Guid)m_reportFilter.Rows[0]["paymentFID"];
             // An empty paymentFID means no single run was chosen, so the data view's own selection
             // fills the criteria; otherwise only that one payment is selected.
             if(PaymentFID == Guid.Empty) {
                 Err = DVMan.FillDBManager(DBMan, false);
-                if(Err != TzCommandError.NoError)
+                if(Err != TzCommandError.NoError) {
+                    (DVMan as TzPayablesPaymentRunsDVManager).Confirmed.SingleValue = Confirmed;
                     return Err;
+                }
             }
             else
                 DBMan.Criteria.Add(TzPaymentFilter.Payment, TzSQLOperator.Equal, PaymentFID);
@@ -92,8 +96,10 @@ namespace JalraRex {
             DataTable dtPayment = null;
 
             Err = DVMan.FillDBTable(DBMan, ref dtPayment);
-            if(Err != TzCommandError.NoError)
+            if(Err != TzCommandError.NoError) {
+                (DVMan as TzPayablesPaymentRunsDVManager).Confirmed.SingleValue = Confirmed;
                 return Err;
+            }
 
             (DVMan as TzPayablesPaymentRunsDVManager).Confirmed.SingleValue = Confirmed;
 
