@@ -47,7 +47,7 @@ namespace JalraRex
                 // set initial account area
                 IxtaVik.TzDBManager dbManager = new IxtaVik.TzDBManager(TZ_CI);
                 dbManager.Table = IxtaVik.TzTable.AccountAreaTable;
-                dbManager.SelFlt = dbManager.SelFlt.Empty | IxtaVik.TzAccountAreaFilter.Code;
+                dbManager.SelFlt = dbManager.SelFlt.Empty | IxtaVik.TzAccountAreaFilter.Code | IxtaVik.TzAccountAreaFilter.AccountAreaID;
                 dbManager.Criteria.Add(IxtaVik.TzAccountAreaFilter.ClientFID, IxtaVik.TzSQLOperator.Equal, TZ_CI.ClientID);
                 dbManager.Criteria.Add(IxtaVik.TzAccountAreaFilter.IsDeleted, IxtaVik.TzSQLOperator.Equal, false);
 
