@@ -1131,6 +1131,7 @@ namespace JalraRex
             dtYearBudget = null;
             dbm.Table = TzTable.FiscalYear;
             dbm.SelFlt = dbm.SelFlt.Empty
+                | TzFiscalYearFilter.Name
                 | TzFiscalYearFilter.PreviousFiscalYear
                 | TzFiscalYearFilter.DefPreyearBudgetFID
                 | TzFiscalYearFilter.DefBudgetFID;
