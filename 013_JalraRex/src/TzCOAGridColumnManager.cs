@@ -87,6 +87,7 @@ namespace JalraRex
 				if(row[TzCOAGridColumnFilter.ID_COAGridColumnSortOrder].IntValue != count)
 					{
 					dbm.Table = TzTable.TableCOAGridColumn;
+					row[TzCOAGridColumnFilter.ID_COAGridColumnSortOrder].Value = count;
 					dbm.DataRow = row;
 					dbm.UpdFlt = dbm.UpdFlt.Empty | TzCOAGridColumnFilter.ID_COAGridColumnSortOrder;
 					dbm.Criteria.Add(TzCOAGridColumnFilter.ID_COAGridColumnID, TzSQLOperator.Equal, row.ID);
