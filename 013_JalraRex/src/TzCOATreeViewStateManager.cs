@@ -22,6 +22,8 @@ namespace JalraRex
 		internal override TzCommandError Import()
 			{
 			TzCommandError err = base.Import();
+			if(err != TzCommandError.CmdErrorNone)
+				return err;
 
 			#region Check camouflaged first node
 			// Walks every view of the client to fix the states of its chart's root tree entries.
@@ -95,6 +97,9 @@ namespace JalraRex
 						err = dbm.dbSelect(out sameTVIDStateDt);
 						if(err != TzCommandError.CmdErrorNone)
 							return err;
+
+						if(sameTVIDStateDt.Rows.Count == 0)
+							continue;
 
 						dbm.Table = TzTable.TableCOATreeViewState;
 
