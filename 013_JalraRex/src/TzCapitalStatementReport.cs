@@ -82,6 +82,9 @@ namespace JalraRex
         {
             TzCommandError error = base.GetFilter(TZ_CI, dtFilter);
 
+            if (error != TzCommandError.NoError)
+                return error;
+
             TzDBManager dbm = new TzDBManager(TZ_CI);
             DataTable dtPartners = null;
             // All partners of the current client are sent with the filter so one can be picked.
@@ -439,6 +442,7 @@ namespace JalraRex
                 // Output order per partner is capital, then private, then both, each sorted by
                 // accountCode as text, so "100" comes before "20".
                 partExist = false;
+                int firstRowIndex = m_dataMember.Rows.Count;
 
                 dataPartRows = dataMemberPart.Select("group = " + (int)ParticipationGroupType.Capital, "accountCode");
 
@@ -465,6 +469,9 @@ namespace JalraRex
                 // carries the same overall result for every partner.
                 if (partExist)
                 {
+                    for (int i = firstRowIndex; i < m_dataMember.Rows.Count; i++)
+                        m_dataMember.Rows[i]["isFirstLine"] = i == firstRowIndex;
+
                     //Soucet
                     DataRow drPartTotalResult = m_dataMember.NewRow();
                     m_dataMember.Rows.Add(drPartTotalResult);
