@@ -205,10 +205,14 @@ namespace JalraRex {
                     return error;
                 }
                 if(dtResult.Rows.Count == 1) {
-                    groupID = dtResult.Rows[0].ID;
+                    parentID = dtResult.Rows[0].ID;
                 }
                 row[TzCostCenterFilter.CostCenterGroupFID].Value = parentID;
                 row[TzCostCenterFilter.CostCenterParentFID].Value = groupID;
+                if(parentID > 0) {
+                    // The found group is already a target ID, so the row needs no remapping.
+                    return base.OnImportRow(row);
+                }
             }
             // Rows with a remaining -1 reference are left out of the later remapping.
             if(parentID >= 0 && groupID >= 0) {
