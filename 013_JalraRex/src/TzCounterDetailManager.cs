@@ -55,9 +55,11 @@ namespace JalraRex {
             foreach (TzDataRow row in dt.Rows) {
                 System.Collections.IList list = new System.Collections.ArrayList();
                 list.Add(row.ID);
+                System.Collections.IList visited = new System.Collections.ArrayList();
+                visited.Add(row.ID);
 
                 bool goOn = true;
-                // goOn stays true only while a level adds an account not yet listed, so a level
+                // goOn stays true only while a level adds an account not yet visited, so a level
                 // with nothing new stops the walk.
                 while ((list.Count != 0) & goOn) {
                     goOn = false;
@@ -94,9 +96,10 @@ namespace JalraRex {
                                 // skipping the next row.
                                 details.Rows.RemoveAt(i);
                                 i--;
-                            } else if(!list.Contains((int)drDetail["coaTreeViewFID"])) {
+                            } else if(!visited.Contains((int)drDetail["coaTreeViewFID"])) {
                                 goOn = true;
                                 list.Add((int)drDetail["coaTreeViewFID"]);
+                                visited.Add((int)drDetail["coaTreeViewFID"]);
                             }
                         }
                     } else {
