@@ -25,9 +25,12 @@ namespace JalraRex
         /// <returns>Le code d'erreur</returns>
         internal override TzCommandError GetFilter(TzNetClient TZ_CI, DataTable dtFilter)
         {
-            // Unlike the other lists, a base failure is not checked here; the row is written
-            // regardless, and a later error overwrites commandErr.
+            // As in the other lists, a base failure is returned before the row is written.
             TzCommandError commandErr = base.GetFilter(TZ_CI, dtFilter);
+            if (commandErr != TzCommandError.NoError)
+            {
+                return commandErr;
+            }
             // The creditor role goes into row 0, which the base report filter is expected to hold.
             m_reportFilter.Rows[0]["personRoleFID"] = (int)TzPersonRole.prCreditor;
             // Stocke la table de filtre
