@@ -17,6 +17,8 @@ namespace JalraRex {
     internal override TzCommandError FillSchema() {
       TzDBManager dbm = new TzDBManager(TZ_CI, false);
       TzCommandError cError = base.FillSchema();
+      if(cError != TzCommandError.None)
+        return cError;
 
       DataTable cAccountTable = null;
       // Uses a different GetAccountTable overload than the bank account and VAT views.
