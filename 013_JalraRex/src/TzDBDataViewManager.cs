@@ -390,6 +390,7 @@ namespace JalraRex
 			if (m_dataView.ID == Guid.Empty)
 			{
 				ret = dbm.dbInsert(out dt);
+				if (ret != TzCommandError.Ok) return ret;
 				m_dataView.ID = (Guid)dt.Rows[0]["dataViewID"];
 			}
 			else
@@ -493,14 +494,15 @@ namespace JalraRex
 			// becomes the default. With none left, the type's built-in view is loaded.
 			if (dtDataView.Rows.Count > 0)
 			{
+				Guid newDefaultID = (Guid)dtDataView.Rows[0]["dataViewID"];
 				dbm.DataRow[TzDataViewFilter.IsDefault].Value = true;
 				dbm.UpdFlt = dbm.UpdFlt.Empty | TzDataViewFilter.IsDefault;
-				dbm.Criteria.Add(TzDataViewFilter.ID, TzSQLOperator.Equal, (Guid)dtDataView.Rows[0]["dataViewID"]);
+				dbm.Criteria.Add(TzDataViewFilter.ID, TzSQLOperator.Equal, newDefaultID);
 				ret = dbm.dbUpdate(out dtDataView);
 				if (ret != TzCommandError.Ok) return ret;
 
-				// dbm.DataRow holds only IsDefault as set above; the ID is read back from it.
-				m_dataView.ID = dbm.DataRow[TzDataViewFilter.ID].GuidValue;
+				// The ID is taken from the first remaining view read above.
+				m_dataView.ID = newDefaultID;
 				ret = InitDataViewFromDB();
 				if (ret != TzCommandError.Ok) return ret;
 			}
@@ -1054,9 +1056,8 @@ namespace JalraRex
 				TzDocHandlingKind tableDocHandlingKind = (TzDocHandlingKind) (int) row["docHandlingKind"];
 				// The exported data is built only for the first settings row and again whenever
 				// the action differs from the previous row's; rows with the same action in a row
-				// reuse the export set. Reuse only works when the clientGuid branch below left the
-				// set intact.
-				if (exporter == null || tableAction != actionWithExportedDS)
+				// reuse the export set, unless the branch below has already emptied it.
+				if (exporter == null || tableAction != actionWithExportedDS || exporter.ExportDataSet.Tables.Count == 0)
 				{
 					exporter = new TzValidationExporter(TZ_CI, TZ_CI.ClientGUID, dvm.UseFiscalYearFilerOnExport ? TZ_CI.FiscalYearID : -1, TZ_CI.VatPeriodID);
 					ret = exporter.Export(dvm.GetExportFilter(), selectedDataSet, csvFilter);
@@ -1086,10 +1087,10 @@ namespace JalraRex
 						ret = dvm.OnCheckImportedDS(TZ_CI, exporter.ExportDataSet, checkedClientGuid);
 						if (ret == TzCommandError.Ok) continue;
 
+						localError = ret;
 						ret = TZ_CI.sqlHelper.SetClientDB(checkedClientGuid);
 						if (ret != TzCommandError.Ok) return ret;
 
-						localError = ret;
 						TzDataTable dtClientData = null;
 						TzDBManager dbmClientData = new TzDBManager(TZ_CI, false)
 						                            {
@@ -1176,8 +1177,8 @@ namespace JalraRex
 					// Moves each table out of the export set instead of copying it, since a
 					// DataTable can belong to only one DataSet. Any table already in ds_out with
 					// the same name is dropped first so Add does not throw. Afterwards the export
-					// set is empty, which is why a later settings row with a different action
-					// builds a new exporter. The loop body runs once before the count test, so an
+					// set is empty, which is why a later settings row builds a new exporter. The
+					// loop body runs once before the count test, so an
 					// empty export set would fail at Tables[0].
 					do
 					{
