@@ -83,28 +83,28 @@ namespace JalraRex {
       if(parent.validator != null) parent.validator.MoveValidationErrors(dataViewErrors); 
       // Reports only when the error count or the processed row counter has moved since the last
       // report, so an idle period sends nothing.
-      if(this.dataViewErrorsCount != this.dataViewErrors.Count || this.dataViewErrors.counter != this.dataViewErrorsCount) {
+      if(this.dataViewErrorsCount != this.dataViewErrors.Count || this.dataViewErrors.counter != this.dataViewRowsCount) {
         this.dataViewErrorsCount = this.dataViewErrors.Count;
         this.dataViewRowsCount = this.dataViewErrors.counter;
         this.ProgressManagerProtocol(dataViewErrors);
       } 
 
       if (parent.validator != null) parent.validator.MoveValidationErrors(selectFieldErrors); 
-      if(this.selectFieldErrorsCount != this.selectFieldErrors.Count || this.selectFieldErrors.counter != this.selectFieldErrorsCount) {
+      if(this.selectFieldErrorsCount != this.selectFieldErrors.Count || this.selectFieldErrors.counter != this.selectFieldRowsCount) {
         this.selectFieldErrorsCount = this.selectFieldErrors.Count;
         this.selectFieldRowsCount = this.selectFieldErrors.counter;
         this.ProgressManagerProtocol(selectFieldErrors);
       } 
 
       if (parent.validator != null) parent.validator.MoveValidationErrors(orderFieldErrors); 
-      if(this.orderFieldErrorsCount != this.orderFieldErrors.Count || this.orderFieldErrors.counter != this.orderFieldErrorsCount) {
+      if(this.orderFieldErrorsCount != this.orderFieldErrors.Count || this.orderFieldErrors.counter != this.orderFieldRowsCount) {
         this.orderFieldErrorsCount = this.orderFieldErrors.Count;
         this.orderFieldRowsCount = this.orderFieldErrors.counter;
         this.ProgressManagerProtocol(orderFieldErrors);
       } 
 
       if (parent.validator != null) parent.validator.MoveValidationErrors(criteriaFieldErrors); 
-      if(this.criteriaFieldErrorsCount != this.criteriaFieldErrors.Count || this.criteriaFieldErrors.counter != this.criteriaFieldErrorsCount) {
+      if(this.criteriaFieldErrorsCount != this.criteriaFieldErrors.Count || this.criteriaFieldErrors.counter != this.criteriaFieldRowsCount) {
         this.criteriaFieldErrorsCount = this.criteriaFieldErrors.Count;
         this.criteriaFieldRowsCount = this.criteriaFieldErrors.counter;
         this.ProgressManagerProtocol(criteriaFieldErrors);
