@@ -48,6 +48,11 @@ namespace JalraRex
         {
             TzCommandError tzErrorLocal = base.GetFilter(TZ_CI, dtFilter);
 
+            if (tzErrorLocal != TzCommandError.All_Ok)
+            {
+                return tzErrorLocal;
+            }
+
             TzDBManager dbMan = new TzDBManager(TZ_CI);
             DataTable dt = null;
 
@@ -55,8 +60,8 @@ namespace JalraRex
             dbMan.SelFlt = dbMan.SelFlt.All;
             dbMan.Criteria.Add(TzDepreciationFilter.Company_FID, TzSQLOperator.EqualTo, TZ_CI.ClientID, true);
 
-            // The base GetFilter result is overwritten here unchecked, so an error from the base
-            // call is not returned.
+            // The base GetFilter result has been checked above; tzErrorLocal now takes the
+            // result of the select.
             tzErrorLocal = dbMan.dbSelect(out dt);
             if (tzErrorLocal != TzCommandError.All_Ok)
 	        {
