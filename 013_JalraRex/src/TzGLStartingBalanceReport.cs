@@ -28,7 +28,7 @@ namespace JalraRex
 
             dbManager.Table = IxtaVik.TzTable.AccountAreaTable;
             dbManager.SelFlt = dbManager.SelFlt.Empty | IxtaVik.TzAccountAreaFilter.Code;
-            dbManager.Criteria.Add(IxtaVik.TzAccountAreaFilter.IsDeleted, IxtaVik.TzSQLOperator.Equal, true);
+            dbManager.Criteria.Add(IxtaVik.TzAccountAreaFilter.IsDeleted, IxtaVik.TzSQLOperator.Equal, false);
             dbManager.Criteria.Add(IxtaVik.TzAccountAreaFilter.ClientFID, IxtaVik.TzSQLOperator.Equal, TZ_CI.ClientID);
 
             // If more than one area matches, only the first row returned is used, so the outcome
