@@ -168,7 +168,7 @@ namespace JalraRex
                 // Reads the first row of ValuationInfo only; any further rows are not used.
                 DB.DataRow[IxtaVik.TzFiscalYearFilter.PostingFrom].Value = (DateTime)TZ_CI.ds_in.Tables["ValuationInfo"].Rows[0]["valuationDate"];
                 DB.Criteria.Add(IxtaVik.TzFiscalYearFilter.FiscalYearID, IxtaVik.TzSQLOperator.Equal, TZ_CI.FiscalYearID, true);
-                DB.dbUpdate();
+                errCode = DB.dbUpdate();
                 if (errCode != IxtaVik.TzCommandError.err_None)
                 {
                     return errCode;
