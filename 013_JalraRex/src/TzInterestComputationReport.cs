@@ -47,6 +47,8 @@ namespace JalraRex
         internal override TzCommandError GetFilter(TzNetClient TZ_CI, DataTable dtFilter)
         {
             TzCommandError err = base.GetFilter(TZ_CI, dtFilter);
+            if (err != TzCommandError.none)
+                return err;
 
             TzDBManager manager = new TzDBManager(TZ_CI);
 
