@@ -96,7 +96,7 @@ namespace JalraRex
             // These fields are cast directly without a DBNull check, so the filter row must carry
             // values for them. Zero means no bound, but when both are set, an upper bound below
             // the lower bound is rejected.
-            if (((int)FilterRow["partyNumTo"]) < ((int)FilterRow["partyNumFrom"]))
+            if ((((int)FilterRow["partyNumTo"]) > 0) && (((int)FilterRow["partyNumTo"]) < ((int)FilterRow["partyNumFrom"])))
             {
                 return TzCommandError.PartyToNumLessThanPartyFromNum;
             }
@@ -378,7 +378,7 @@ namespace JalraRex
                     d["balanceFC"] = row[TzInvoiceFrnFilter.valuePieceTotal].DecimalValue - row[TzInvoiceFrnFilter.idxIsClosedCustomFC].DecimalValue;
                     d["totalAmountFC"] = row[TzInvoiceFilter.amountFC].DecimalValue - row[TzInvoiceFrnFilter.idxIsClosedCustomFC].DecimalValue;
                     d["customBalance"] = row[TzInvoiceFrnFilter.invoiceValueTotalCustom].DecimalValue - row[TzInvoiceFrnFilter.idxIsClosedCustom].DecimalValue;
-                    d["customBalanceFC"] = row[TzInvoiceFrnFilter.invoicePieceTotalCustom].DecimalValue - row[TzInvoiceFrnFilter.idxIsClosedCustom].DecimalValue;
+                    d["customBalanceFC"] = row[TzInvoiceFrnFilter.invoicePieceTotalCustom].DecimalValue - row[TzInvoiceFrnFilter.idxIsClosedCustomFC].DecimalValue;
                     d["invoiceDate"] = row[TzInvoiceFrnFilter.idxPostingDate].Value;
                 }
                 // This step runs after the one above, so for an invoice with a non-zero closed
