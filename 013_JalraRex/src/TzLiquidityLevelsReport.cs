@@ -145,14 +145,18 @@ namespace JalraRex
             // check if the posting accounts are empty
             DataTable dtEmptyAccountsData = null;
             bool dmy = false;
-            // The returned error is not checked; dtEmptyAccountsData is read later when
-            // includeEmpty is false and is expected to have one row per account with an isEmpty
+            // dtEmptyAccountsData is read later when includeEmpty is false, so the returned error
+            // is checked in that case; it is expected to have one row per account with an isEmpty
             // flag.
-            TransactionCommon.Posting.dbIsAccountsUsedInPostings(TZ_CI, 
+            tzErrorLocal = TransactionCommon.Posting.dbIsAccountsUsedInPostings(TZ_CI, 
                                                                  ref dtEmptyAccountsData, 
                                                                  ref dmy, 
                                                                  SQLTransaction.TableColumnToArray(dtAccountsBalance, "accountID"), 
                                                                  TZ_CI.FiscalYearID.ToString() + "," + TZ_CI.PreviousFiscalYearID.ToString());
+            if (!includeEmpty && tzErrorLocal != TzCommandError.All_Ok)
+            {
+                return tzErrorLocal;
+            }
 
             // fill lookup table
             m_dataMember = new DataTable("LiquidityGroup");
