@@ -75,7 +75,7 @@ namespace JalraRex
                         var fileInfo = dbs.Find(x => TzIxtaVikHelper.EqualNoCase(x.Name, oldDB.Database));
                         string sDir = System.IO.Path.Combine(fileInfo.PrimaryFilePath);
                         sDbPath = System.IO.Path.Combine(sDir, db.Database + ".mdf");
-                        sLogPath = System.IO.Path.Combine(sDir, db.Database + "_log.mdf");
+                        sLogPath = System.IO.Path.Combine(sDir, db.Database + "_log.ldf");
                     }
 
                     sMessage = sqlDirect.CreateObbenixDB(db.Database, sDbPath == null, true, sDbPath, sLogPath, false, false);
@@ -103,6 +103,7 @@ namespace JalraRex
                 err = TzCommandError.cmErrInitDB;
                 sMessage = ex.Message;
                 TzServer.LogMessage("TzNetClient.NewDatabase", sMessage);
+                return err;
             }
             finally
             {
@@ -111,8 +112,7 @@ namespace JalraRex
                     AddErrorMessage(sMessage, null);
             }
 
-            // This also runs after a failure in the try block, with err already set to
-            // cmErrInitDB.
+            // This runs only after the try block completed without a failure.
             err = ActivateDB(db, false, false, false, ds);
             if (err != TzCommandError.cmErrNone)
                 return err;
