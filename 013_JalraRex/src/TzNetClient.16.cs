@@ -84,8 +84,13 @@ namespace JalraRex
                         if (fiscalYearRow == null)
                         {
                             // When every year ended before today, the latest one is taken. If the
-                            // company has no fiscal years this is null, and the next line throws.
+                            // company has no fiscal years this is null, and an error is returned.
                             fiscalYearRow = orderedFiscalYears.LastOrDefault();
+                        }
+
+                        if (fiscalYearRow == null)
+                        {
+                            return TzCommandError.Fiscal_year_not_found;
                         }
 
                         fiscalYearID = fiscalYearRow.ID;
@@ -753,6 +758,7 @@ namespace JalraRex
                 if (dbSQLHelperOwner && sqlHelper != null)
                 {
                     sqlHelper.Dispose();
+                    sqlHelper = null;
                 }
             }
 
