@@ -326,8 +326,8 @@ namespace JalraRex
             if (this.TZ_CI.ds_in.Tables["Settings"].Rows[0].IsNull("clientName") == false)
             {
                 string initClientName = (string)this.TZ_CI.ds_in.Tables["Settings"].Rows[0]["clientName"];
-                // The cast assumes fiscalYearName is a string or null. A DBNull value here throws.
-                string initFickalYearName = (string)this.TZ_CI.ds_in.Tables["Settings"].Rows[0]["fiscalYearName"];
+                // A DBNull fiscalYearName becomes null, so the newest year is picked.
+                string initFickalYearName = this.TZ_CI.ds_in.Tables["Settings"].Rows[0]["fiscalYearName"] as string;
 
                 if (!string.IsNullOrWhiteSpace(initClientName))
                 {
@@ -363,9 +363,12 @@ namespace JalraRex
                     {
                         return err;
                     }
-                    // This assumes the select found a row. An unknown fiscal year name leaves the
-                    // table empty and Rows[0] throws. The ID is always passed, so
-                    // DateTime.MinValue is not used.
+                    // An unknown fiscal year name leaves the table empty and is reported as
+                    // NoClientFiscalYear. The ID is always passed, so DateTime.MinValue is not used.
+                    if (sqlTable.Rows.Count == 0)
+                    {
+                        return TzCommandError.NoClientFiscalYear;
+                    }
                     err = this.SetGlobalFiscalYear(sqlTable.Rows[0][TzFiscalYearFilter.ID].IntValue, DateTime.MinValue);
                     if (err != TzCommandError.NoError)
                     {
