@@ -189,6 +189,7 @@ namespace JalraRex
 					// Any exception becomes Unknown. The finally block then reloads the old list,
 					// so a failed change leaves the registrations unchanged.
 					TempError = TzCommandError.Unknown;
+					return TempError;
 				}
 				finally
 				{
