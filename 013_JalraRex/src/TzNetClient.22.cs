@@ -114,7 +114,8 @@ namespace JalraRex
 
                     // The script is split into separate commands at each "GO" separator, and each
                     // piece is sent on its own.
-                    string[] scriptCommands = System.Text.RegularExpressions.Regex.Split(scriptFile.SqlScript, "GO");
+                    string[] scriptCommands = System.Text.RegularExpressions.Regex.Split(scriptFile.SqlScript, @"^\s*GO\s*$",
+                                                    System.Text.RegularExpressions.RegexOptions.Multiline);
                     foreach (string commandText in scriptCommands)
                     {
                         string command = commandText.Trim();
@@ -358,7 +359,7 @@ namespace JalraRex
                                 DataTable dtccm = null;
                                 dbm.Table = TzTable.CostCenterMethod;
                                 dbm.SelFlt = dbm.SelFlt.Empty | TzCostCenterMethodFilter.costCenterChildFID | TzCostCenterMethodFilter.percentage | TzCostCenterMethodFilter.costCenterMasterFID;
-                                dbm.dbSelect(out dtccm);
+                                err = dbm.dbSelect(out dtccm);
                                 if (err != TzCommandError.NONE)
                                 {
                                     return err;
@@ -385,6 +386,7 @@ namespace JalraRex
                                 int seq = 1;
                                 Guid currentTransactionID = Guid.Empty;
                                 int cntSubCostCenters = 0;
+                                int currentType = 0;
                                 foreach (DataRow dr in dt9.Rows)
                                 {
                                     TzDataRow dwr = new TzDataRow(dr);
@@ -394,7 +396,7 @@ namespace JalraRex
                                     if (dwr[TzPostingFilter.employeeTransactionID].GuidValue != currentTransactionID)
                                     {
                                         // if more than 1 posting => set transaction to normal with no master cost center
-                                        if (dwr[TzPostingFrnFilter.type].IntValue == 1)
+                                        if (currentType == 1)
                                         {
                                             // check if multi sequences
                                             if (cntSubCostCenters > 1 || seq - 1 - cntSubCostCenters > 2)
@@ -402,7 +404,7 @@ namespace JalraRex
                                                 dbm.Table = TzTable.Transaction;
                                                 dbm.DataRow[TzTransactionFilter.transactionType].Value = TzTransactionType.normal;
                                                 dbm.UpdFlt = dbm.UpdFlt.Empty | TzTransactionFilter.transactionType;
-                                                dbm.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.equal, dwr[TzPostingFilter.employeeTransactionID].GuidValue);
+                                                dbm.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.equal, currentTransactionID);
                                                 err = dbm.dbUpdate();
                                                 if (err != TzCommandError.NONE)
                                                 {
@@ -414,6 +416,7 @@ namespace JalraRex
                                         cntSubCostCenters = 0;
                                         seq = 1;
                                         currentTransactionID = dwr[TzPostingFilter.employeeTransactionID].GuidValue;
+                                        currentType = dwr[TzPostingFrnFilter.type].IntValue;
 
                                         // delete all existing postings of transaction
                                         dbm.Table = TzTable.Posting;
@@ -495,6 +498,20 @@ namespace JalraRex
                                                 return err;
                                             }
                                         }
+                                    }
+                                }
+
+                                // the last transaction has no following posting, so it is checked here
+                                if (currentType == 1 && (cntSubCostCenters > 1 || seq - 1 - cntSubCostCenters > 2))
+                                {
+                                    dbm.Table = TzTable.Transaction;
+                                    dbm.DataRow[TzTransactionFilter.transactionType].Value = TzTransactionType.normal;
+                                    dbm.UpdFlt = dbm.UpdFlt.Empty | TzTransactionFilter.transactionType;
+                                    dbm.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.equal, currentTransactionID);
+                                    err = dbm.dbUpdate();
+                                    if (err != TzCommandError.NONE)
+                                    {
+                                        return err;
                                     }
                                 }
                             }
