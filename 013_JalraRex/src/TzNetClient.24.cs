@@ -122,6 +122,11 @@ namespace JalraRex
                     TzDataRow drDefaultFiscalYear = currentFiscalYearDate.FirstOrDefault();
                     if (drDefaultFiscalYear == null)
                         drDefaultFiscalYear = fiscalYearsDate.LastOrDefault();
+                    if (drDefaultFiscalYear == null)
+                    {
+                        TzServer.LogMessage(null, String.Format("FiscalYear not found for Client GUID={0}", nClientGUID));
+                        return TzCommandError.bllUnknownError;
+                    }
 
                     nFiscalYearID = drDefaultFiscalYear.ID;
                     DateTime calcDate = DateTime.Today;
@@ -510,7 +515,10 @@ namespace JalraRex
             store.Open(OpenFlags.ReadOnly);
             X509Certificate2Collection cert1 = store.Certificates.Find(X509FindType.FindByThumbprint, certThumbprint, false);
             if (cert1.Count == 0)
+            {
+                store.Close();
                 return TzCommandError.bllProblemWithCertificate;
+            }
 
             user[TzUserAccountFrnFilter.certificate].Value = (cert1[0].RawData);
             store.Close();
