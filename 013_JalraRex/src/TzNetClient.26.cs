@@ -414,6 +414,7 @@ namespace JalraRex
 
             syncWork.Reset();
             syncAbort.Reset();
+            queryItem = null;
             if (queryQueue.Count > 0) {
               queryItem = queryQueue.Dequeue();
             }
