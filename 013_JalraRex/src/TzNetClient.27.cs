@@ -370,7 +370,10 @@ namespace JalraRex
             {
                 collect = cert_store.Certificates.Find(X509FindType.FindByThumbprint, certThumbprint, false);
                 if(collect.Count > 0)
+                {
+                    cert_store.Close();
                     return TzCommandError.tzSSLCertificateExpired;
+                }
             }
             cert_store.Close();
             if(collect.Count == 0)
@@ -672,6 +675,7 @@ namespace JalraRex
         }
         private void ClosePending(object state)
         {
+            lock (((TzNetClient)state).syncClose)
             lock (syncClose)
             {
                 if (closeTimer != null)
@@ -681,8 +685,8 @@ namespace JalraRex
                 }
                 if (!isClosePending)
                     return;
+                ((TzNetClient)state).RemoveAsyncClient(this);
             }
-            ((TzNetClient)state).RemoveAsyncClient(this);
             Close();
         }
         #endregion
