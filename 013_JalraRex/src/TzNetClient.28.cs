@@ -442,9 +442,8 @@ namespace JalraRex
             clientID = clientID_New;
             clientGUID = clientGUID_New;
 
-            // err is the field. When no switch happens it still holds whatever an earlier call
-            // left in it, and that value is returned here.
-            return err;
+            // Every failing path has returned above, so the switch succeeded.
+            return TzCommandError.OK;
         }
 
         public TzCommandError VerifyClientPass(Guid clientGuid)
