@@ -452,11 +452,19 @@ namespace JalraRex
             TzCommandError err = TzCommandError.TopOK;
             MessageBoxIcon boxIcon;
             // The helper is stored in the field for the duration of the check and is disposed when
-            // the using block ends.
-            using (TzSQLHelper sqlHelper = this.sqlHelper = new TzSQLHelper(this))
+            // the using block ends; the previous helper is put back afterwards.
+            var initHelper = this.sqlHelper;
+            try
             {
-                DataSet p_ds_in = new DataSet();
-                err = CheckDatabase(sqlHelper, db, p_ds_in, out message, false, false, false, false, null, true);
+                using (TzSQLHelper sqlHelper = this.sqlHelper = new TzSQLHelper(this))
+                {
+                    DataSet p_ds_in = new DataSet();
+                    err = CheckDatabase(sqlHelper, db, p_ds_in, out message, false, false, false, false, null, true);
+                }
+            }
+            finally
+            {
+                this.sqlHelper = initHelper;
             }
             boxIcon = err == TzCommandError.TopOK ? MessageBoxIcon.Information : MessageBoxIcon.Warning;
             // A failure is always shown, even when silent is true; silent only hides the success
