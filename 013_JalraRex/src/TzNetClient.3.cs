@@ -144,11 +144,13 @@ namespace JalraRex {
 								if((res = dbManager.dbSelect(out dtBalances)) != TzCommandError.NoError) {
 									return res;
 								}
-								drPyBalance = dtBalances.Rows[0];
-								balance.AmountDebit -= Convert.ToDecimal(dtBalances.Rows[0]["amountDebit"]);
-								balance.AmountCredit -= Convert.ToDecimal(dtBalances.Rows[0]["amountCredit"]);
-								balance.NumDebit -= Convert.ToInt32(dtBalances.Rows[0]["numDebit"]);
-								balance.NumCredit -= Convert.ToInt32(dtBalances.Rows[0]["numCredit"]);
+								if(dtBalances.Rows.Count != 0) {
+									drPyBalance = dtBalances.Rows[0];
+									balance.AmountDebit -= Convert.ToDecimal(dtBalances.Rows[0]["amountDebit"]);
+									balance.AmountCredit -= Convert.ToDecimal(dtBalances.Rows[0]["amountCredit"]);
+									balance.NumDebit -= Convert.ToInt32(dtBalances.Rows[0]["numDebit"]);
+									balance.NumCredit -= Convert.ToInt32(dtBalances.Rows[0]["numCredit"]);
+								}
 							}
 						}
 					}
@@ -173,7 +175,8 @@ namespace JalraRex {
 						TzAccountTypeEnum accountTypeID = (TzAccountTypeEnum)(int)dtAccount.Rows[0]["accTypeFID"];
 						balance.BalancePY = (decimal)dtPrevAccount.Rows[0]["balance"];
 						if(accountTypeID != TzAccountTypeEnum.Revenues
-							&& accountTypeID != TzAccountTypeEnum.Expenses) {
+							&& accountTypeID != TzAccountTypeEnum.Expenses
+							&& drPyBalance != null && drBalance != null) {
 							decimal debit = (decimal)drPyBalance["amountDebit"] + (decimal)drBalance["resultCFDebitAmount"];
 							decimal credit = (decimal)drPyBalance["amountCredit"] + (decimal)drBalance["resultCFCreditAmount"];
 							decimal debitFC = (decimal)drPyBalance["amountDebitFC"] + (decimal)drBalance["resultCFDebitAmount"];
@@ -227,10 +230,12 @@ namespace JalraRex {
 					// AAA
 					if(!drCoaTreeViewItem[TzCOATreeViewFrnFilter.UserID].BooleanValue) {
 						DataTable dtAAA = null;
-						res = dbSelectAAA(ref dtAAA, false,
+						if((res = dbSelectAAA(ref dtAAA, false,
 								drCoaTreeViewItem[TzCOATreeViewFilter.SubTreeNumEnd].IntValue,
 								drCoaTreeViewItem[TzCOATreeViewFilter.SubTreeNumBeginn].IntValue,
-								drCoaTreeViewItem[TzCOATreeViewFilter.ItemID].IntValue);
+								drCoaTreeViewItem[TzCOATreeViewFilter.ItemID].IntValue)) != TzCommandError.NoError) {
+							return res;
+						}
 						dtAAA.TableName = "MasterAccount";
 						ds_out.Tables.Add(dtAAA);
 					}
