@@ -391,7 +391,7 @@ namespace JalraRex {
 
                 if(dt_coatree_close.Rows.Count > 0) {
                     TzDataRow dr_close = dt_coatree_close.Rows[0];
-                    dr_close[TzCOATreeViewFilter.DescCount].Value = dr_coatreeview.ID;
+                    dr_close[TzCOATreeViewFilter.DescCount].Value = -2;
                     dr_close.ExportToDataRow(dt_coatreeview);
                 }
             } else {
