@@ -607,6 +607,11 @@ namespace JalraRex
                     {
                         return Status;
                     }
+
+                    if (dtReplacingElement.Rows.Count == 0)
+                    {
+                        return IxtaVik.TzCommandError.ceData;
+                    }
                 }
 
                 //Checks if the target is a group; if so the element is appended as its last child
