@@ -278,7 +278,7 @@ namespace JalraRex
 				newCoaTreeViewDataTable.Rows.Add(row);
 			}
 			erroneusIdList = false;
-			coaTreeViewDataTable = CoaTreeBuilder.Sort(newCoaTreeViewDataTable, null, out erroneusIdList);
+			newCoaTreeViewDataTable = CoaTreeBuilder.Sort(newCoaTreeViewDataTable, null, out erroneusIdList);
 			if (erroneusIdList)
 				return TzCommandError.csra_CoaTreeViewErroneusIdList;
 
