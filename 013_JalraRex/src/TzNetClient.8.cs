@@ -314,7 +314,7 @@ namespace JalraRex
                     DataRow[] rows = dtCostCenter.Select(String.Format("costCenterID = {0}", costCenter));
                     if (rows.Length == 0) // deactivated
                     {
-                        return TzCommandError.None;
+                        continue;
                     }
                     if (!(bool)rows[0]["isGroup"])
                     {
