@@ -31,6 +31,7 @@ if (row.ID != -1)
 {
 manager.UpdFlt = manager.UpdFlt.All ^ (Enum)TzFRTreeFilter.ID;
 manager.Criteria.Add(TzFRTreeFilter.ID, IxtaVik.TzSQLOperator.Equal, row.ID, true);
+manager.Criteria.Add(TzFRTreeFilter.ClientID, IxtaVik.TzSQLOperator.Equal, ClientID, true);
 result = manager.dbUpdate(out dt);
 if (result != TzCommandError.Success)
 {
@@ -371,9 +372,9 @@ rowFormula[TzFRFormulaItemFilter.TreeViewPKey].Value = pkey;
 manager.Table = IxtaVik.TzTable.FRFormulaItem;
 manager.SelFlt = manager.SelFlt.All;
 manager.DataRow = rowFormula;
-// The formula row is updated only when one exists and the item is a formula item (View 1).
+// The formula row is updated when one exists.
 // Otherwise a new formula row is inserted.
-if (dtFormulaItem.Rows.Count > 0 && row[TzFRTreeViewFilter.View].IntValue == 1)
+if (dtFormulaItem.Rows.Count > 0)
 {
 manager.UpdFlt = manager.UpdFlt.All ^ (Enum)TzFRFormulaItemFilter.PKey;
 manager.Criteria.Add(TzFRFormulaItemFilter.TreeViewPKey, IxtaVik.TzSQLOperator.Equal, pkey, true);
