@@ -310,9 +310,10 @@ namespace JalraRex
 					foreach (TzDataRow row in dt.Rows)
 					{
 						isSubTree = row[TzCostCenterFilter.SubTreeFlag].BooleanValue;
-						li.Add(row.ID);
 						if (isSubTree)
 							l.Add(row.ID);
+						else
+							li.Add(row.ID);
 					}
 				}
 			}
