@@ -38,10 +38,27 @@ namespace JalraRex
 			Response = dbm.dbSelect(out tHeadSrc);
 			if (Response != TzCommandError.eNoError)
 				return Response;
+			if (tHeadSrc == null || tHeadSrc.Rows.Count == 0)
+				return TzCommandError.eCOATreeViewIDNotFound;
 			int iCOATreeViewIDTreeView_Src = tHeadSrc.Rows[0][TzCOATreeViewFilter.COATreeViewIDTreeView].IntValue;
 			int iGroupOnMainScreen_Src = tHeadSrc.Rows[0][TzCOATreeViewFilter.GroupOnMainScreen].IntValue;
 			int iCOATreeViewIDParentBefore_Src = tHeadSrc.Rows[0][TzCOATreeViewFilter.COATreeViewIDPos].IntValue;
 			int iCOATreeViewIDParentAfter =0;
+
+			// Check destination node
+			if(iCOATreeViewID_Dst != -1)
+			{
+				dbm.Table = TzTable.COATreeView;
+				dbm.SelFlt = dbm.SelFlt.Empty | TzCOATreeViewFilter.ID;
+				dbm.Criteria.Add(TzCOATreeViewFilter.ID, TzSQLOperator.Equal, iCOATreeViewID_Dst);
+				dbm.Criteria.Add(TzCOATreeViewFrnFilter.ClientID, TzSQLOperator.Equal, this.ClientID);
+				TzDataTable tCheckDst = null;
+				Response = dbm.dbSelect(out tCheckDst);
+				if (Response != TzCommandError.eNoError)
+					return Response;
+				if (tCheckDst == null || tCheckDst.Rows.Count == 0)
+					return TzCommandError.eCOATreeViewIDNotFound;
+			}
 
 			// Bypass old parent
 			dbm.Table = TzTable.COATreeView;
@@ -189,7 +206,8 @@ namespace JalraRex
 					{
 					if(dt_updated.Rows.Count > 1)
 					{
-						System.Diagnostics.Debugger.Break();
+						if(System.Diagnostics.Debugger.IsAttached)
+							System.Diagnostics.Debugger.Break();
 						if(TzTypesSettings.isDebugMode)
 						{
 							SendMessage("DEBUG: COATreeView error.", TzCommandError.eNoError);
