@@ -51,9 +51,9 @@ namespace ZALVILIX
             if (r["GrpHdr"]["MsgPgntn"] != null)
             {
                 GrpHdr.PageNumber = int.Parse(r["GrpHdr"]["MsgPgntn"]["PgNb"].InnerText);
-                // bool.Parse accepts only "true" or "false" in any letter case; "1" or "0" throw
-                // FormatException.
-                GrpHdr.IsLastPage = bool.Parse(r["GrpHdr"]["MsgPgntn"]["LastPgInd"].InnerText);
+                // XmlConvert.ToBoolean accepts "true"/"false" and the XML boolean forms "1" and
+                // "0"; the text is lowered first so "true"/"false" in any case is accepted too.
+                GrpHdr.IsLastPage = XmlConvert.ToBoolean(r["GrpHdr"]["MsgPgntn"]["LastPgInd"].InnerText.ToLowerInvariant());
             }
 
             // B-Levels
