@@ -73,6 +73,13 @@ namespace Obbenix.Tests.BelraZo
 			Assert.Equal(0, Run("-noSuchSwitch"));
 		}
 
+		/// <summary>Where the service manager (sc.exe) cannot run, the install fails: exit code 0, as a failed service command.</summary>
+		[Fact]
+		public void InstallThatFailsExitsWithZero()
+		{
+			Assert.Equal(0, Run("-install"));
+		}
+
 		/// <summary>
 		/// -update against a server of a newer version whose setup folder holds the setup of that
 		/// version, with the system login and its pass key (the agent's): the utility downloads the

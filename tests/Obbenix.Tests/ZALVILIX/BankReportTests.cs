@@ -81,5 +81,33 @@ namespace Obbenix.Tests.ZALVILIX
             TransactionDetails first = details.TransactionDetails[0];
             Assert.Equal(new[] { "E-1", "210000000003139471430009017", "Hans Gruber" }, new[] { first.EndToEndID, first.Ref, first.RltdPties.Dbtr.Nm });
         }
+
+        /// <summary>
+        /// A page marked last with the XML boolean "1", a pending entry without booking and value
+        /// date, and a debtor with a non-IBAN account id under a scheme name and an address of
+        /// lines only.
+        /// </summary>
+        [Fact]
+        public void Camt054GivesAPendingEntryAndADebtorsOtherAccountAndAddressLines()
+        {
+            const string camt =
+                "<Document xmlns='urn:iso:std:iso:20022:tech:xsd:camt.054.001.04'><BkToCstmrDbtCdtNtfctn>" +
+                "<GrpHdr><MsgId>N2</MsgId><CreDtTm>2024-05-20T06:00:00</CreDtTm><MsgPgntn><PgNb>1</PgNb><LastPgInd>1</LastPgInd></MsgPgntn></GrpHdr>" +
+                "<Ntfctn><Id>NT-2</Id><CreDtTm>2024-05-20T06:00:00</CreDtTm><Acct><Id><IBAN>CH9300762011623852957</IBAN></Id></Acct>" +
+                "<Ntry><Amt Ccy='CHF'>50.00</Amt><CdtDbtInd>CRDT</CdtDbtInd><Sts>PDNG</Sts>" +
+                "<NtryDtls><TxDtls><Amt Ccy='CHF'>50.00</Amt><CdtDbtInd>CRDT</CdtDbtInd>" +
+                "<RltdPties><Dbtr><Nm>Hans Gruber</Nm><PstlAdr><AdrLine>Bahnhofstrasse 1</AdrLine><AdrLine>3000 Bern</AdrLine></PstlAdr></Dbtr>" +
+                "<DbtrAcct><Id><Othr><Id>4711</Id><SchmeNm><Prtry>BBAN</Prtry></SchmeNm></Othr></Id></DbtrAcct></RltdPties></TxDtls>" +
+                "</NtryDtls></Ntry></Ntfctn></BkToCstmrDbtCdtNtfctn></Document>";
+
+            var manager = XmlDocumentManager.CreateXmlDocumentManger(camt) as camt_054_001Manager;
+
+            Assert.True(manager.GrpHdr.IsLastPage);
+            Entry entry = manager.Notifications.Single().Entries.Single();
+            Assert.Equal(new object[] { 50.00m, EntryStatus.PDNG, DateTime.MinValue, DateTime.MinValue }, new object[] { entry.Amount, entry.Status, entry.BookingDate, entry.ValueDate });
+            TransactionDetails detail = entry.EntryDetails.Single().TransactionDetails.Single();
+            Assert.Equal("4711", detail.RltdPties.DbtrAcct.Id);
+            Assert.Equal(new[] { "Bahnhofstrasse 1", "3000 Bern" }, detail.RltdPties.Dbtr.PstlAdr.AdrLine);
+        }
     }
 }
