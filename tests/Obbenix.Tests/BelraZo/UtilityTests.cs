@@ -121,6 +121,7 @@ namespace Obbenix.Tests.BelraZo
 		{
 			Assert.Equal(255, Run("-update passkey=K"));
 			Assert.False(Directory.Exists(Path.Combine(home, "tmp/Obbenix")));
+			Assert.Equal(255, Run("-update passkey=K serverAddress=127.0.0.1:8500 serverVersion=1.2.3.4"));
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using PelriDor;
 using Xunit;
@@ -24,6 +25,10 @@ namespace Obbenix.Tests.PelriDor
             for (int i = 0; i < 20; i++)
                 Application.DoEvents();
             Assert.Equal("2 Rows", form.Controls.OfType<StatusStrip>().Single().Items[0].Text);
+            // Typing the start of a name completes it and makes its row the one OK gives back.
+            var find = (TextBox)typeof(TableButtonEditForm).GetField("m_Edit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            find.Text = "Be";
+            Assert.Equal(("Beta", 2), (find.Text, (int)form.SelectedID));
             form.Close();
 
             Assert.True(form.IsDisposed);

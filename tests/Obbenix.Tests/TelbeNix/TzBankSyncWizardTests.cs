@@ -28,6 +28,9 @@ namespace Obbenix.Tests.TelbeNix
 					TzBankSynchronizationTable table = wizard.GetBankTable(new TzLocalFileDownloader(), new[] { Path.Combine(dir, "missing.zip"), zip });
 					Assert.Equal(2, table.Bank.Rows.Count);
 					Assert.Equal(("9000", "0000", "PostFinance AG"), ((string)table.Bank.Rows[1]["BCNumber"], (string)table.Bank.Rows[1]["BranchID"], (string)table.Bank.Rows[1]["Name"]));
+					// An archive named in upper case is unpacked as well.
+					table = wizard.GetBankTable(new TzLocalFileDownloader(), TzUtils.ZipFile(file, Path.Combine(dir, "BANKS.ZIP")));
+					Assert.Equal(2, table.Bank.Rows.Count);
 				}
 			}
 			finally

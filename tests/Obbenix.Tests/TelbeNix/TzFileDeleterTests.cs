@@ -29,6 +29,13 @@ namespace Obbenix.Tests.TelbeNix
 				Assert.Equal((1, 1), (deleter.DeletedFilesCount, deleter.DeletedFoldersCount));
 				Assert.Equal((false, true, true), (Directory.Exists(sub), File.Exists(recent), File.Exists(other)));
 				Assert.Contains(old, File.ReadAllText(Path.Combine(root, "log.log")));
+				// Without recursion the subfolders keep their old backups.
+				Directory.CreateDirectory(sub);
+				File.WriteAllText(old, "x");
+				File.SetLastWriteTime(old, DateTime.Today.AddDays(-400));
+				settings.DeleterSettings.DeleteRecursively = false;
+				deleter.Execute();
+				Assert.Equal((0, true), (deleter.DeletedFilesCount, File.Exists(old)));
 			}
 			finally
 			{

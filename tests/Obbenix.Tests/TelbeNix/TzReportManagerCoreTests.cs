@@ -50,6 +50,8 @@ namespace Obbenix.Tests.TelbeNix
 					Assert.True(manager.Export(new List<DataSet> { Report("A", "A-1"), Report("B", "B-1", "B-2") }, job, LlExportTarget.Csv, out msg), msg);
 					Assert.Equal(new[] { "number", "A-1", "B-1", "B-2" }, File.ReadAllLines(job));
 					Assert.False(manager.Export(Report("C", "C-1"), single, LlExportTarget.Pdf, false, out msg));
+					// The interactive export without a handler for its settings has no path and exports nothing.
+					manager.Export(Report("D", "D-1"), null);
 				}
 			}
 			finally
