@@ -678,6 +678,9 @@ namespace Obbenix.Tests.IxvaLia
                     decimal[] lines = statement(year, account.Item1, next + "-01-01");
                     Assert.Equal((50m, account.Item2), (lines.First(), lines.Last()));
                 }
+                // Year periods over both years: each is its own calendar year.
+                Assert.Equal(new[] { (next - 1) + "-01-01 " + (next - 1) + "-12-31", next + "-01-01 " + next + "-06-30" }, Call(client, HttpMethod.Get, chart + "charts/statement?code=1020&date=" + next + "-06-30&periodName=year&periodsCount=2")["periodBalances"]
+                    .Select(b => string.Format("{0:yyyy-MM-dd} {1:yyyy-MM-dd}", (DateTime)b["period"]["dateFrom"], (DateTime)b["period"]["dateUntil"])));
             });
         }
     }

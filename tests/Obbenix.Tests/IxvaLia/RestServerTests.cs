@@ -136,6 +136,10 @@ namespace Obbenix.Tests.IxvaLia
 				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 				Assert.Equal("{\"login\":\"Log in\"}", response.Content.ReadAsStringAsync().Result);
 			}
+			// A language without its file is not found (not a server error).
+			using (var client = new HttpClient())
+			using (var response = client.GetAsync(new Uri(server.BaseUri, "api/v1/localization/xx")).Result)
+				Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
 		}
 
 		[Fact]
