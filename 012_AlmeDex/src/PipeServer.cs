@@ -38,6 +38,8 @@ namespace AlmeDex
                         {
                             server.WaitForConnection();
                             string command = new StreamReader(server).ReadLine();
+                            if (command == null)
+                                continue;
                             var writer = new StreamWriter(server);
                             writer.Write(TzCommandError.Success);
                             writer.Flush();
