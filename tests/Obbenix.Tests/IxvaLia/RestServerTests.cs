@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -35,6 +36,9 @@ namespace Obbenix.Tests.IxvaLia
 
 		/// <summary>The REST server's application data folder (its XDG_CONFIG_HOME), once it is started.</summary>
 		public string DataDir { get { return dataDir; } }
+
+		/// <summary>The REST server's process id (its pipe is ObbenixPipe and that id), once it is started.</summary>
+		public int ProcessId { get { return process.Id; } }
 
 		public static string ShippedContact { get { return File.ReadAllText(Path.Combine(Root, "011_IxvaLia/Settings/Contact.json")); } }
 
@@ -140,6 +144,36 @@ namespace Obbenix.Tests.IxvaLia
 			using (var client = new HttpClient())
 			using (var response = client.GetAsync(new Uri(server.BaseUri, "api/v1/localization/xx")).Result)
 				Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+		}
+
+		/// <summary>A pipe client that leaves without writing a line does not end the pipe listener: the next one is answered.</summary>
+		[Fact]
+		public void PipeAnswersAfterAClientLeftWithoutALine()
+		{
+			Assert.NotNull(server.BaseUri); // started
+			string pipe = "ObbenixPipe" + server.ProcessId;
+			using (var left = new NamedPipeClientStream(".", pipe, PipeDirection.InOut))
+				left.Connect(10000);
+			// A connection made while the listener closes the last one's pipe is dropped: it is tried again.
+			for (var until = DateTime.UtcNow.AddSeconds(10); ; Thread.Sleep(200))
+				using (var client = new NamedPipeClientStream(".", pipe, PipeDirection.InOut))
+				{
+					try
+					{
+						client.Connect(10000);
+						var writer = new StreamWriter(client);
+						writer.WriteLine("Ping");
+						writer.Flush();
+						string answer = new StreamReader(client).ReadLine();
+						if (answer == null && DateTime.UtcNow < until)
+							continue;
+						Assert.Equal(global::IxtaVik.TzCommandError.Success.ToString(), answer);
+						return;
+					}
+					catch (IOException) when (DateTime.UtcNow < until)
+					{
+					}
+				}
 		}
 
 		[Fact]
