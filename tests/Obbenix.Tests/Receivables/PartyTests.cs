@@ -133,5 +133,24 @@ namespace Obbenix.Tests.Receivables
                     Assert.Equal(TzCommandError.ParamIn, reply.Result);
             });
         }
+
+        /// <summary>
+        /// CopyPartyFreeNumbers with Alpha AG without a free number, Beta AG's free number its own number and Gamma AG's
+        /// Alpha AG's number: only Gamma AG is refused (its number exists), Beta AG keeps its number without a conflict.
+        /// </summary>
+        [Fact]
+        public void FreeNumberOfAPartyWithoutOneIsRefused()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Books.Seed(manager, clientDB);
+                int[] ids = new[] { "Alpha AG", "Beta AG", "Gamma AG" }.Select(name => { var party = new Party { Name = name }; Assert.Equal(TzCommandError.OK, manager.SaveParty(party)); return party.ID; }).ToArray();
+                Func<int, string> number = id => Convert.ToString(Books.Scalar(clientDB, "SELECT PartyNum FROM Party WHERE PartyID = " + id));
+                Books.Run(clientDB, "UPDATE Party SET freePartyNum = @own WHERE PartyID = " + ids[1], new System.Data.SqlClient.SqlParameter("@own", number(ids[1])));
+                Books.Run(clientDB, "UPDATE Party SET freePartyNum = @other WHERE PartyID = " + ids[2], new System.Data.SqlClient.SqlParameter("@other", number(ids[0])));
+                DataTable refused = Books.Send(manager, TzCommand.CopyPartyFreeNumbers, new DataTable[0]).Tables["Party"];
+                Assert.Equal(new[] { ids[2] }, refused == null ? new int[0] : refused.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["partyID"])).ToArray());
+            });
+        }
     }
 }
