@@ -217,6 +217,9 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal((open, 538.5m), ((Guid)recalculated["InvoiceID"], (decimal)recalculated["newTotalAmount"]));
                 Books.Send(manager, TzCommand.RecalculateInvoiceAmounts, Books.Table("Invoice", new object[] { "invoiceID", typeof(Guid) }, new object[] { open }));
                 Assert.Equal(538.5m, Books.Scalar(clientDB, "SELECT TotalAmount FROM Invoice WHERE InvoiceID = '" + open + "'"));
+                // The list of a date range (dateFrom, dateUntil) gives the debtor invoice of 3 March only.
+                Assert.Equal(new[] { 2 }, Books.Send(manager, TzCommand.GetInvoiceList, Books.Table("InvoiceFilter", new object[] { "personRoleFID", typeof(int), "dateFrom", typeof(DateTime), "dateUntil", typeof(DateTime) },
+                    new object[] { (int)TzPersonRole.Debtor, new DateTime(2026, 3, 3), new DateTime(2026, 3, 3) })).Tables["Invoice"].Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["InvoiceNum"])));
             });
         }
     }
