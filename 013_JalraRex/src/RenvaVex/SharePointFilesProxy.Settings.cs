@@ -16,7 +16,8 @@ namespace RenvaVex
         {
             SharePointLoginSettings loginSettings = genrealSettings as SharePointLoginSettings;
             List<IFileProxySettings> result = new List<IFileProxySettings>();
-            using (ClientContext clientContext = CreateContext(loginSettings))
+            ClientContext clientContext = CreateContext(loginSettings);
+            using (_cacheContext ? null : clientContext)
             {
                 ListCollection lists = clientContext.Web.Lists;
                 clientContext.Load(lists);
