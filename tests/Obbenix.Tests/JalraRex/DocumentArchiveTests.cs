@@ -109,6 +109,9 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(booked.Replace("False", "True"), Bookings(manager));
                 using (TzQuery reply = Send(session, TzCommand.DeleteTransactionDocument, LedgerTests.Input("Transaction", "transactionID", Guid.NewGuid(), "invoiceID", Guid.Empty)))
                     Assert.Equal(TzCommandError.DataCorrupted, reply.Result);
+                // Every year's listing shows each document's own year, not the requested one.
+                using (TzQuery reply = Send(session, TzCommand.GetTransactionDocuments, Listing("2026", true, false)))
+                    Assert.Equal(new object[] { "2026", "2027" }, LedgerTests.Column(reply.DS.Tables["Transaction"], "fiscalYearName").OrderBy(y => y));
             });
         }
 

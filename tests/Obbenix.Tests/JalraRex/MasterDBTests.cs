@@ -71,6 +71,14 @@ namespace Obbenix.Tests.JalraRex
                     db.SaveChanges();
                     Assert.Equal(0, db.UserAccount.Count());
                 }
+
+                // A group read by name (no list loaded) and deleted is gone from the cache, so it can be made again.
+                var groups = new UserGroupService(new UserAccountService());
+                Assert.Equal(TzCommandError.Ok, groups.NewUserGroup(new UserGroup { name = "Sales", sar = "rights", syncTime = now }));
+                Assert.NotNull(groups.GetUserGroup("Sales"));
+                groups.DeleteUserGroup(new UserGroup { name = "Sales" });
+                Assert.Null(groups.GetUserGroup("Sales"));
+                Assert.Equal(TzCommandError.Ok, groups.NewUserGroup(new UserGroup { name = "Sales", sar = "rights", syncTime = now }));
             });
         }
     }
