@@ -147,5 +147,23 @@ namespace Obbenix.Tests.RenvaVex
 				Assert.Single(Directory.GetFiles((string)folder, clientDB.Database + "_*.bak"));
 			});
 		}
+
+		/// <summary>A tasks file that cannot be read at the start is kept beside it (.bak), as the next save overwrites it.</summary>
+		[Fact]
+		public void UnreadableTasksFileIsKept()
+		{
+			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+			File.WriteAllText(path, "<ArrayOfAutomationTask><AutomationTask>");
+			try
+			{
+				Assert.True(new AutomationManager(false).LoadFromFile(path));
+				Assert.Equal("<ArrayOfAutomationTask><AutomationTask>", File.ReadAllText(path + ".bak"));
+			}
+			finally
+			{
+				File.Delete(path);
+				File.Delete(path + ".bak");
+			}
+		}
 	}
 }
