@@ -18,6 +18,8 @@ namespace JalraRex {
     internal override TzCommandError FillSchema() {
       TzDBManager dbm = new TzDBManager(TZ_CI, false);
       TzCommandError cError = base.FillSchema();
+      if(cError != TzCommandError.None)
+        return cError;
 
       dbm.Table = TzTable.General_Bank;
       dbm.SelFlt = dbm.SelFlt.Empty |
