@@ -16,9 +16,9 @@ namespace JalraRex {
 
     internal override TzCommandError FillSchema() {
       TzDBManager dbm = new TzDBManager(TZ_CI, false);
-      // The base result is overwritten by the first select below, so a base failure here does not
-      // stop the lookup queries.
       TzCommandError cError = base.FillSchema();
+      if(cError != TzCommandError.None)
+        return cError;
 
       dbm.Table = TzTable.General_RptCountries;
       dbm.SelFlt = dbm.SelFlt.Empty |
