@@ -119,8 +119,8 @@ namespace JalraRex
         internal override TzCommandError FillSchema()
         {
             TzDBManager dbm = new TzDBManager(TZ_CI, false);
-            // The base result is replaced by the account query before any check.
             TzCommandError res = base.FillSchema();
+            if (res != TzCommandError.NONE) return res;
 
             DataTable dtAccountList = null;
             res = OnAT.GetAccountTable(TZ_CI, ref dtAccountList);
@@ -228,6 +228,7 @@ namespace JalraRex
         {
             TzDBManager dbm = new TzDBManager(TZ_CI, false);
             TzCommandError res = base.FillSchema();
+            if (res != TzCommandError.NONE) return res;
             DataTable dtReportList = null;
 
             res = TzReportsManager.SelectReportList(true, dbm, TzReportGroup.RECEIVABLES, new TzReportType[] { TzReportType.FI_SINGLE_INVOICE }, TZ_CI.ClientID, -1, TZ_CI.VatPeriodID, TZ_CI.RepLanguageID, null, TzReportHelper.GetNotAllowedTypes(TZ_CI), ref dtReportList);
@@ -324,6 +325,7 @@ namespace JalraRex
         {
             new TzDBManager(TZ_CI, false);
             TzCommandError cmdError = base.FillSchema();
+            if (cmdError != TzCommandError.NONE) return cmdError;
 
             DataTable dtAccountList = null;
             cmdError = OnAT.GetAccountTable(TZ_CI, ref dtAccountList);
