@@ -50,9 +50,8 @@ namespace JalraRex
         internal override TzCommandError FillSchema()
         {
             TzDBManager dbm = new TzDBManager(TZ_CI, false);
-            // This result is overwritten by the account query before it is checked, so only errors
-            // after it stop the method.
             TzCommandError res = base.FillSchema();
+            if (res != TzCommandError.NONE) return res;
             DataTable dtAccountList = null;
             res = OnAT.GetAccountTable(TZ_CI, ref dtAccountList);
 
