@@ -19,6 +19,8 @@ namespace JalraRex {
     internal override TzCommandError FillSchema() {
       TzDBManager dbm = new TzDBManager(TZ_CI, false);
       TzCommandError cError = base.FillSchema();
+      if(cError != TzCommandError.None)
+        return cError;
 
       DataTable cAccountTable = null;
       cError = OnAT.GetAccountTable(TZ_CI, ref cAccountTable, -1);
