@@ -17,6 +17,8 @@ namespace JalraRex {
     internal override TzCommandError FillSchema() {
       TzDBManager dbm = new TzDBManager(TZ_CI, false);
       TzCommandError cError = base.FillSchema();
+      if(cError != TzCommandError.None)
+        return cError;
 
       dbm.Table = TzTable.General_RptCountries;
       // Only the code column is selected, unlike the bank view, which also selects the ID.
