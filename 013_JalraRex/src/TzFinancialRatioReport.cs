@@ -75,6 +75,9 @@ namespace JalraRex
         {
             TzCommandError error = base.GetFilter(TZ_CI, dtFilter);
 
+            if (error != TzCommandError.NoError)
+                return error;
+
             TzDBManager dbm = new TzDBManager(TZ_CI);
             DataTable prevFiscalYears = null;
             dbm.Table = TzTable.FiscalYear;
