@@ -26,6 +26,8 @@ namespace JalraRex {
         /// <returns>TzCommandError.</returns>
         internal override TzCommandError GetFilter(TzNetClient TZ_CI, DataTable dtFilter) {
             TzCommandError Err = base.GetFilter(TZ_CI, dtFilter);
+            if (Err != TzCommandError.NoError)
+                return Err;
 
             // clientGuid is reset after the base filter runs, so this list always covers every
             // client the user has, whatever was chosen before. Column lookup by name in a
