@@ -27,7 +27,7 @@ namespace JalraRex
             IxtaVik.TzDataTable dt = null;
 
             dbManager.Table = IxtaVik.TzTable.AccountAreaTable;
-            dbManager.SelFlt = dbManager.SelFlt.Empty | IxtaVik.TzAccountAreaFilter.Code;
+            dbManager.SelFlt = dbManager.SelFlt.Empty | IxtaVik.TzAccountAreaFilter.Code | IxtaVik.TzAccountAreaFilter.AccountAreaID;
             dbManager.Criteria.Add(IxtaVik.TzAccountAreaFilter.IsDeleted, IxtaVik.TzSQLOperator.Equal, false);
             dbManager.Criteria.Add(IxtaVik.TzAccountAreaFilter.ClientFID, IxtaVik.TzSQLOperator.Equal, TZ_CI.ClientID);
 
