@@ -22,7 +22,7 @@ namespace JalraRex
         {
             // Reject a reversed number range up front. Both bounds default to -1, which passes
             // this check, and a non-positive bound is later treated as "no limit".
-            if ((int)FilterRow["partyNumTo"] < (int)FilterRow["partyNumFrom"])
+            if ((int)FilterRow["partyNumTo"] > 0 && (int)FilterRow["partyNumTo"] < (int)FilterRow["partyNumFrom"])
                 return IxtaVik.TzCommandError.ERRINVALIDPARTYNUMBERINTERVAL;
 
             IxtaVik.TzCommandError retVal = TzCommandError.NONE;
