@@ -48,7 +48,7 @@ namespace JalraRex
 
 		internal override TzCommandError GetDataMember(TzNetClient TZ_CI)
 		{
-			if ((int)FilterRow["partyNumTo"] < (int)FilterRow["partyNumFrom"])
+			if ((int)FilterRow["partyNumTo"] > 0 && (int)FilterRow["partyNumTo"] < (int)FilterRow["partyNumFrom"])
 				return TzCommandError.ERRINVALIDPARTYNUMBERINTERVAL;
 			DateTime dateFrom = (DateTime)FilterRow["dateFrom"];
 			DateTime dateUntil = (DateTime)FilterRow["dateUntil"];
