@@ -315,6 +315,8 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal(TzCommandError.OK, manager.DeleteManualPayment(manager.ManualPayments.Single()));
 				DataRow turnover = Run(manager, clientDB, TzReportType.rptDebtorTurnover).Tables["_Report_Party"].Rows.Cast<DataRow>().Single();
 				Assert.Equal("1615.5 0 1615.5", string.Format("{0:0.##} {1:0.##} {2:0.##}", turnover["debitAmount"], turnover["creditAmount"], turnover["turnover"]));
+				// A lower party number with the upper one left open (-1, no limit) is a range, not a reversed one.
+				Assert.Equal("Muster AG", Run(manager, clientDB, TzReportType.rptDebtorTurnover, "partyNumFrom", 1).Tables["_Report_Party"].Rows.Cast<DataRow>().Single()["Name"]);
 			});
 		}
 

@@ -110,6 +110,14 @@ namespace Obbenix.Tests.JalraRex
                 using (TzQuery query = new TzQuery(TzCommand.DBDataViewOnSave))
                 using (TzQuery reply = manager.ProcessQuery(query, false))
                     Assert.Equal(TzCommandError.TopIS_TableNotFound, reply.Result);
+                // A view deleted while another stays: the one left is read (its ID, not the empty one of the update's row).
+                Func<DataTable> level = () => LedgerTests.Input("CriteriaField", "itemFID", (int)TzReminderDataView.reminderLevel, "singleValue", "1", "firstValue", "", "lastValue", "", "isEqual", true, "isEmpty", false, "isInverted", false);
+                DataTable first = view(Guid.Empty);
+                first.Rows[0]["name"] = "Level 1";
+                Guid kept = (Guid)send(TzCommand.DBDataViewOnSave, new[] { first, info(TzDVActionEnum.Save), level() }).Tables["DataView"].Rows[0]["dataViewID"];
+                Guid other = (Guid)send(TzCommand.DBDataViewOnSave, new[] { view(Guid.Empty), info(TzDVActionEnum.Save), level() }).Tables["DataView"].Rows[0]["dataViewID"];
+                DataRow current = send(TzCommand.DBDataViewOnDelete, new[] { view(other), info(TzDVActionEnum.Delete) }).Tables["DataView"].Rows[0];
+                Assert.Equal(kept + " Level 1", current["dataViewID"] + " " + current["name"]);
             });
         }
 
