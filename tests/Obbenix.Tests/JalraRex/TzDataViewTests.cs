@@ -118,6 +118,10 @@ namespace Obbenix.Tests.JalraRex
                 Guid other = (Guid)send(TzCommand.DBDataViewOnSave, new[] { view(Guid.Empty), info(TzDVActionEnum.Save), level() }).Tables["DataView"].Rows[0]["dataViewID"];
                 DataRow current = send(TzCommand.DBDataViewOnDelete, new[] { view(other), info(TzDVActionEnum.Delete) }).Tables["DataView"].Rows[0];
                 Assert.Equal(kept + " Level 1", current["dataViewID"] + " " + current["name"]);
+                // Two settings rows of no client with the same action: the second exports again (the first moved the set out).
+                DataTable twice = LedgerTests.Input("ImportSettings", "GUID", Guid.Empty, "ignoreFilter", "", "action", 0, "checkExportedDS", false, "docHandlingKind", 0);
+                twice.ImportRow(twice.Rows[0]);
+                Assert.Equal(7, send(TzCommand.DBDataViewExport, new[] { accountView.Copy(), twice }).Tables["Account"].Rows.Count);
             });
         }
 
