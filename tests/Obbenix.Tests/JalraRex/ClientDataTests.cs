@@ -332,6 +332,24 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteCCTreeItem, out answer, Row("CostCenter", "CostCenterID", manager.CostCenters[0].ID)));
                 Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
                 Assert.Empty(manager.CostCenters);
+
+                // A subtree (SubTreeFlag) of Plant over Hall (a subtree too) over Line goes with its root, each centre once.
+                int src = 0;
+                foreach (string name in new[] { "Plant", "Hall", "Line" })
+                {
+                    var centre = new FenvaVikAPI.CostCenter { Code = name, Name = name };
+                    centre[TzCostCenterFilter.SubTreeFlag].Value = name != "Line";
+                    centre[TzCostCenterFilter.SrcClientID].Value = src;
+                    centre[TzCostCenterFilter.SuperID].Value = 0;
+                    Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(centre));
+                    Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                    src = manager.CostCenters.Single(c => c.Name == name).ID;
+                }
+                int[] subtree = new[] { "Plant", "Hall", "Line" }.Select(n => manager.CostCenters.Single(c => c.Name == n).ID).ToArray();
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteCCTreeItem, out answer, Row("CostCenter", "CostCenterID", subtree[0])));
+                Assert.Equal(subtree, answer.Tables["CostCenterRemoved"].Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["CostCenterID"])).ToArray());
+                Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                Assert.Empty(manager.CostCenters);
             });
         }
 

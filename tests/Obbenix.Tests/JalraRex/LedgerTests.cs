@@ -454,6 +454,18 @@ namespace Obbenix.Tests.JalraRex
                                 Assert.Equal(6400m, reply.DS.Tables["FRTreeView"].Rows[0]["ValF"]);
                         }
                     }
+                // The group saved again keeps its one formula row.
+                TzDataRow total = new TzDataRow(TzTable.FRTreeView);
+                total[TzFRTreeViewFilter.FRTreeViewID].Value = group;
+                total[TzFRTreeViewFilter.FRTreeFID].Value = treeID;
+                total[TzFRTreeViewFilter.ParentItemFID].Value = -1;
+                total[TzFRTreeViewFilter.ShortName].Value = "Total";
+                total[TzFRTreeViewFilter.View].Value = 0;
+                TzDataRow totalFormula = new TzDataRow(TzTable.FRFormulaItem);
+                totalFormula[TzFRFormulaItemFilter.Formula].Value = "";
+                using (TzQuery reply = Send(manager, TzCommand.SaveFRTreeViewItem, total, totalFormula))
+                    Assert.Equal(TzCommandError.OK, reply.Result);
+                Assert.Equal(1, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM FRFormulaItem WHERE TreeViewPKey = " + group));
             });
         }
 

@@ -42,6 +42,11 @@ namespace Obbenix.Tests.RenvaVex
 				server.AutomationManager.Execute(task);
 				Assert.False(task.IsLastSuccessfull);
 				Assert.Equal(TzLocalization.GetEnumText(TzCommandError.ClientNameNotFound), task.LastError);
+				// So is a task of a fiscal year its client does not have.
+				var yearTask = new AutomationTask(new PrintReportSettings { ReportCollectionID = 1, StorageID = Guid.NewGuid(), ReportName = "Balance" }) { Name = "Balance", ClientName = "Demo", FiscalYearName = "1999" };
+				server.AutomationManager.Execute(yearTask);
+				Assert.False(yearTask.IsLastSuccessfull);
+				Assert.Equal(TzLocalization.GetEnumText(TzCommandError.NoClientFiscalYear), yearTask.LastError);
 			});
 		}
 
