@@ -27,8 +27,8 @@ namespace JalraRex
             IxtaVik.TzDataTable dt = null;
 
             dbManager.Table = IxtaVik.TzTable.AccountAreaTable;
-            dbManager.SelFlt = dbManager.SelFlt.Empty | IxtaVik.TzAccountAreaFilter.Code;
-            dbManager.Criteria.Add(IxtaVik.TzAccountAreaFilter.IsDeleted, IxtaVik.TzSQLOperator.Equal, true);
+            dbManager.SelFlt = dbManager.SelFlt.Empty | IxtaVik.TzAccountAreaFilter.Code | IxtaVik.TzAccountAreaFilter.AccountAreaID;
+            dbManager.Criteria.Add(IxtaVik.TzAccountAreaFilter.IsDeleted, IxtaVik.TzSQLOperator.Equal, false);
             dbManager.Criteria.Add(IxtaVik.TzAccountAreaFilter.ClientFID, IxtaVik.TzSQLOperator.Equal, TZ_CI.ClientID);
 
             // If more than one area matches, only the first row returned is used, so the outcome

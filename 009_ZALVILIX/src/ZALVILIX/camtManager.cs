@@ -51,9 +51,9 @@ namespace ZALVILIX
             if (r["GrpHdr"]["MsgPgntn"] != null)
             {
                 GrpHdr.PageNumber = int.Parse(r["GrpHdr"]["MsgPgntn"]["PgNb"].InnerText);
-                // bool.Parse accepts only "true" or "false" in any letter case; "1" or "0" throw
-                // FormatException.
-                GrpHdr.IsLastPage = bool.Parse(r["GrpHdr"]["MsgPgntn"]["LastPgInd"].InnerText);
+                // XmlConvert.ToBoolean accepts "true"/"false" and the XML boolean forms "1" and
+                // "0"; the text is lowered first so "true"/"false" in any case is accepted too.
+                GrpHdr.IsLastPage = XmlConvert.ToBoolean(r["GrpHdr"]["MsgPgntn"]["LastPgInd"].InnerText.ToLowerInvariant());
             }
 
             // B-Levels
@@ -106,8 +106,10 @@ namespace ZALVILIX
                 currentEntry.CreditDebitCode = GetEnum(GetNodeText(ntryNode["CdtDbtInd"]), CreditDebitCode.UNKNOWN);
                 // Sts is required; an unrecognised status falls back to BOOK.
                 currentEntry.Status = GetEnum(ntryNode["Sts"].InnerText, EntryStatus.BOOK);
-                currentEntry.BookingDate = GetDateValue(ntryNode["BookgDt"]);
-                currentEntry.ValueDate = GetDateValue(ntryNode["ValDt"]);
+                if (ntryNode["BookgDt"] != null)
+                    currentEntry.BookingDate = GetDateValue(ntryNode["BookgDt"]);
+                if (ntryNode["ValDt"] != null)
+                    currentEntry.ValueDate = GetDateValue(ntryNode["ValDt"]);
 
                 currentEntry.EntryDetails.AddRange(GetEntryDetails(ntryNode));
 

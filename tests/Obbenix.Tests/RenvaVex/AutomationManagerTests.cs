@@ -42,6 +42,11 @@ namespace Obbenix.Tests.RenvaVex
 				server.AutomationManager.Execute(task);
 				Assert.False(task.IsLastSuccessfull);
 				Assert.Equal(TzLocalization.GetEnumText(TzCommandError.ClientNameNotFound), task.LastError);
+				// So is a task of a fiscal year its client does not have.
+				var yearTask = new AutomationTask(new PrintReportSettings { ReportCollectionID = 1, StorageID = Guid.NewGuid(), ReportName = "Balance" }) { Name = "Balance", ClientName = "Demo", FiscalYearName = "1999" };
+				server.AutomationManager.Execute(yearTask);
+				Assert.False(yearTask.IsLastSuccessfull);
+				Assert.Equal(TzLocalization.GetEnumText(TzCommandError.NoClientFiscalYear), yearTask.LastError);
 			});
 		}
 
@@ -146,6 +151,24 @@ namespace Obbenix.Tests.RenvaVex
 				object folder = global::Obbenix.Tests.Receivables.Books.Scalar(clientDB, "DECLARE @path NVARCHAR(4000) EXEC master.dbo.xp_instance_regread N'HKEY_LOCAL_MACHINE', N'Software\\Microsoft\\MSSQLServer\\MSSQLServer', N'BackupDirectory', @path OUTPUT SELECT @path");
 				Assert.Single(Directory.GetFiles((string)folder, clientDB.Database + "_*.bak"));
 			});
+		}
+
+		/// <summary>A tasks file that cannot be read at the start is kept beside it (.bak), as the next save overwrites it.</summary>
+		[Fact]
+		public void UnreadableTasksFileIsKept()
+		{
+			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+			File.WriteAllText(path, "<ArrayOfAutomationTask><AutomationTask>");
+			try
+			{
+				Assert.True(new AutomationManager(false).LoadFromFile(path));
+				Assert.Equal("<ArrayOfAutomationTask><AutomationTask>", File.ReadAllText(path + ".bak"));
+			}
+			finally
+			{
+				File.Delete(path);
+				File.Delete(path + ".bak");
+			}
 		}
 	}
 }
