@@ -240,15 +240,12 @@ namespace JalraRex
                 manager.Table = TzTable.VatGroupDetail;
                 manager.SelFlt = manager.SelFlt.All;
                 manager.Criteria.Add(TzVATGroupDetailFrnFilter.VatPeriodID, TzSQLOperator.Equal, row.ID, true);
-                TzDataTable usedDetailTable = null;
-                error = manager.dbSelect(out usedDetailTable);
+                if (vatIdList.Count > 0) {
+                    manager.Criteria.Add(TzVATGroupDetailFilter.VatFID, TzSQLOperator.NotIn, vatIdList, true);
+                }
+                error = manager.dbCount(out cnt);
                 if (error != TzCommandError.Success) {
                     return error;
-                }
-                foreach (TzDataRow usedDetailRow in usedDetailTable.Rows) {
-                    if (!vatIdList.Contains(usedDetailRow[TzVATGroupDetailFilter.VatFID].IntValue)) {
-                        cnt++;
-                    }
                 }
                 if (cnt > 0) {
                     return TzCommandError.VatCodeInUse;
@@ -314,22 +311,18 @@ namespace JalraRex
                  // collect group from newVatPeriod
                 manager.Table = TzTable.VatPeriodGroup; 
                 TzDataTable synchroTable = null;
-                manager.SelFlt = manager.SelFlt.Empty | TzVATPeriodGroupFilter.ID | TzVATPeriodGroupFilter.GroupGUID;
+                manager.SelFlt = manager.SelFlt.Empty | TzVATPeriodGroupFilter.ID;
                 manager.Criteria.Add(TzVATPeriodGroupFilter.VatPeriodFID, TzSQLOperator.Equal, row.ID, true);
+                if (groupGuidList.Count != 0) {
+                    manager.Criteria.Add(TzVATPeriodGroupFilter.GroupGUID, TzSQLOperator.NotIn, groupGuidList, true);
+                }
                 error = manager.dbSelect(out synchroTable);
                 if (error != TzCommandError.Success) {
                     return error;
                 }
 
-                TzDataTable droppedGroupTable = new TzDataTable(TzTable.VatPeriodGroup);
-                foreach (TzDataRow synchroRow in synchroTable.Rows) {
-                    if (!groupGuidList.Contains(synchroRow[TzVATPeriodGroupFilter.GroupGUID].GuidValue)) {
-                        droppedGroupTable.Rows.Add(synchroRow.Clone() as TzDataRow);
-                    }
-                }
-
-                if (droppedGroupTable.Rows.Count > 0) {
-                    TzRemover remover = new TzRemover(droppedGroupTable);
+                if (synchroTable.Rows.Count > 0) {
+                    TzRemover remover = new TzRemover(synchroTable);
                     error = remover.Remove(TZ_CI, TZ_CI.ds_out);
                     if (error != TzCommandError.Success) {
                         return error;
