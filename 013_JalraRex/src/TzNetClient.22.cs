@@ -387,6 +387,20 @@ namespace JalraRex
                                 Guid currentTransactionID = Guid.Empty;
                                 int cntSubCostCenters = 0;
                                 int currentType = 0;
+                                // if more than 1 posting => set the current transaction to normal with no master cost center
+                                TzCommandError SetMultiSequenceTransactionNormal()
+                                {
+                                    // check if multi sequences
+                                    if (currentType != 1 || !(cntSubCostCenters > 1 || seq - 1 - cntSubCostCenters > 2))
+                                    {
+                                        return TzCommandError.NONE;
+                                    }
+                                    dbm.Table = TzTable.Transaction;
+                                    dbm.DataRow[TzTransactionFilter.transactionType].Value = TzTransactionType.normal;
+                                    dbm.UpdFlt = dbm.UpdFlt.Empty | TzTransactionFilter.transactionType;
+                                    dbm.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.equal, currentTransactionID);
+                                    return dbm.dbUpdate();
+                                }
                                 foreach (DataRow dr in dt9.Rows)
                                 {
                                     TzDataRow dwr = new TzDataRow(dr);
@@ -395,22 +409,10 @@ namespace JalraRex
                                     // fresh sequence numbers.
                                     if (dwr[TzPostingFilter.employeeTransactionID].GuidValue != currentTransactionID)
                                     {
-                                        // if more than 1 posting => set transaction to normal with no master cost center
-                                        if (currentType == 1)
+                                        err = SetMultiSequenceTransactionNormal();
+                                        if (err != TzCommandError.NONE)
                                         {
-                                            // check if multi sequences
-                                            if (cntSubCostCenters > 1 || seq - 1 - cntSubCostCenters > 2)
-                                            {
-                                                dbm.Table = TzTable.Transaction;
-                                                dbm.DataRow[TzTransactionFilter.transactionType].Value = TzTransactionType.normal;
-                                                dbm.UpdFlt = dbm.UpdFlt.Empty | TzTransactionFilter.transactionType;
-                                                dbm.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.equal, currentTransactionID);
-                                                err = dbm.dbUpdate();
-                                                if (err != TzCommandError.NONE)
-                                                {
-                                                    return err;
-                                                }
-                                            }
+                                            return err;
                                         }
 
                                         cntSubCostCenters = 0;
@@ -502,17 +504,10 @@ namespace JalraRex
                                 }
 
                                 // the last transaction has no following posting, so it is checked here
-                                if (currentType == 1 && (cntSubCostCenters > 1 || seq - 1 - cntSubCostCenters > 2))
+                                err = SetMultiSequenceTransactionNormal();
+                                if (err != TzCommandError.NONE)
                                 {
-                                    dbm.Table = TzTable.Transaction;
-                                    dbm.DataRow[TzTransactionFilter.transactionType].Value = TzTransactionType.normal;
-                                    dbm.UpdFlt = dbm.UpdFlt.Empty | TzTransactionFilter.transactionType;
-                                    dbm.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.equal, currentTransactionID);
-                                    err = dbm.dbUpdate();
-                                    if (err != TzCommandError.NONE)
-                                    {
-                                        return err;
-                                    }
+                                    return err;
                                 }
                             }
 
