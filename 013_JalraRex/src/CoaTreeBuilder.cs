@@ -52,6 +52,19 @@ namespace JalraRex
 
       Dictionary<string, CoaTreeBuilder> dictCoaTrees = new Dictionary<string, CoaTreeBuilder>();
       List<CoaTreeBuilder> CoaTrees = new List<CoaTreeBuilder>();
+      // The builder of a "type:group" key, made and listed when no row has used the key yet.
+      CoaTreeBuilder TreeOf(string key)
+      {
+        if (!dictCoaTrees.ContainsKey(key))
+        {
+          CoaTreeBuilder tree = new CoaTreeBuilder();
+          tree.CreateGroup(0);
+
+          dictCoaTrees.Add(key, tree);
+          CoaTrees.Add(tree);
+        }
+        return dictCoaTrees[key];
+      }
       Dictionary<int, TzDataRow> dictRCOnes = new Dictionary<int, TzDataRow>();
 
       // First pass. Every row is reset to Init 0. For rows with CoaType -1, the IDs they point to
@@ -93,16 +106,7 @@ namespace JalraRex
         else
         {
             string key = String.Format("{0}:{1}", type, group);
-          if (dictCoaTrees.ContainsKey(key))
-            CoaTree = dictCoaTrees[key];
-          else
-          {
-            CoaTree = new CoaTreeBuilder();
-            CoaTree.CreateGroup(0);
-
-            dictCoaTrees.Add(key, CoaTree);
-            CoaTrees.Add(CoaTree);
-          }
+          CoaTree = TreeOf(key);
 
           if (rowId > 0)
           {
@@ -170,16 +174,7 @@ namespace JalraRex
 
         string key2 = String.Format("{0}:{1}", type, group);
         // A type borrowed from another row with a group that no typed row uses gets a new bucket.
-        if (dictCoaTrees.ContainsKey(key2))
-          CoaTree = dictCoaTrees[key2];
-        else
-        {
-          CoaTree = new CoaTreeBuilder();
-          CoaTree.CreateGroup(0);
-
-          dictCoaTrees.Add(key2, CoaTree);
-          CoaTrees.Add(CoaTree);
-        }
+        CoaTree = TreeOf(key2);
 
         // A parent that is a row of this bucket but not yet a group is promoted to New only when
         // its KeyState is exactly Default|New|Edited. When the manager is present, the change is
