@@ -41,7 +41,7 @@ namespace JalraRex
 		{
 			lock (syncRoot)
 			{
-				return listClients.GetEnumerator();
+				return new List<INetClient>(listClients).GetEnumerator();
 			}
 		}
 
@@ -434,7 +434,7 @@ namespace JalraRex
       Guid[] clientGUIDs = null;
       lock (TzSQLHelper.syncListClients)
       {
-        clientGUIDs = _listClients.Where(item => item[TzClientFrnFilter.DBID].StringTrimValue == dbID).Select(item => item[TzClientFilter.GUID].GuidValue).ToArray();
+        clientGUIDs = _listClients.Where(item => TzIxtaVikHelper.EqualNoCase(item[TzClientFrnFilter.DBID].StringTrimValue, dbID)).Select(item => item[TzClientFilter.GUID].GuidValue).ToArray();
       }
 
       foreach (Guid clientGUID in clientGUIDs)
@@ -494,7 +494,7 @@ namespace JalraRex
 		{
 			lock (TzSQLHelper.syncListClients)
 			{
-				return _listClients.GetEnumerator();
+				return new List<TzDataRow>(_listClients).GetEnumerator();
 			}
 		}
 		IEnumerator IEnumerable.GetEnumerator()
