@@ -473,6 +473,8 @@ namespace JalraRex
 			manager.SelFlt = manager.SelFlt.Empty | TzCostCenterFilter.ID;
 			manager.Criteria.Add(TzCostCenterFilter.ParentId, TzSQLOperator.Equal, parentId, true);
 			manager.Criteria.Add(TzCostCenterFilter.SiblingId, TzSQLOperator.Equal, insertBeforeSiblingId, true);
+			// The moved item is left out: moved to its own place, it still points at that sibling.
+			manager.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.NotEqual, dRow.ID, true);
 			manager.Criteria.Add(TzCostCenterFilter.T, TzSQLOperator.Equal, false, true);
 			manager.Criteria.Add(TzCostCenterFilter.AdcMandtNr, TzSQLOperator.Equal, ClientID, true);
 
