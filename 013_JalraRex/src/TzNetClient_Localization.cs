@@ -416,6 +416,9 @@ namespace JalraRex
 			// This session also switches to English, whatever language it was using before.
 			locLanguageID = 1;
 
+			AddOutTable(dtLocLanguage, null);
+			AddOutTable(dtLocalization, null);
+
 			return intRet;
 		}
 
@@ -745,10 +748,12 @@ namespace JalraRex
 			foreach (TzDataRow locRow in dt_Localization_New.Rows)
 			{
 				id = locRow[TzLocalizationFilter.stringID].IntValue;
-				// Rows in the incoming set are keyed by stringID with Hashtable.Add, so two rows
-				// with the same stringID in the import throw rather than return an error code; the
-				// English import path checks for duplicates before calling here, but the
-				// other-language path passes the imported rows unchecked.
+				// Rows in the incoming set are keyed by stringID, so two rows with the same
+				// stringID in the import return an error code; the English import path checks for
+				// duplicates before calling here, and the other-language path is checked here.
+				if (table_New.ContainsKey(id))
+					return TzCommandError.Error;
+
 				table_New.Add(id, locRow);
 			}
 
