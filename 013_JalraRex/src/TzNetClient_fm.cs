@@ -159,7 +159,7 @@ namespace JalraRex
 				foreach(TzDataRow currencyDr in dt_exchRatesToCalculate.Rows)
 				{
 					dbMan.Table = TzTable.CURRENCY;
-					dbMan.UpdFlt = dbMan.UpdFlt.Empty | TzCurrencyFilter.ExchRate | TzCurrencyFilter.CurrSwitchCode | TzCurrencyFilter.CurrSwitchIndex;
+					dbMan.UpdFlt = dbMan.UpdFlt.Empty | TzCurrencyFilter.ExchRate | TzCurrencyFilter.ExchBValue | TzCurrencyFilter.CurrSwitchCode | TzCurrencyFilter.CurrSwitchIndex;
 					// Each rate is rebased on the new default currency by dividing by its old
 					// rate; e.g. old rates 1.0 for the previous default, 1.10 for the new one and
 					// 0.85 for a third give 0.909, 1.0 and 0.773.
@@ -432,9 +432,9 @@ namespace JalraRex
 			//check that the client to overwrite is not in use by other users if the user is no system user.
 			if (!this.isSysLogin)
 			{
-				// A non-system user may not replace a client while another logged-in user holds a
-				// fiscal year; the user's own login is skipped.
-				var overwriteClientUserList = this.sqlHelper.UserAccounts.FindAll(ua => ua.fiscalYearID > 0);
+				// A non-system user may not replace a client while another logged-in user working in
+				// it (his current client) holds a fiscal year; the user's own login is skipped.
+				var overwriteClientUserList = this.sqlHelper.UserAccounts.FindAll(ua => ua.fiscalYearID > 0 && ua.currClientGUID == clientGUID);
 
         foreach (var userAccount in overwriteClientUserList)
         {
