@@ -218,6 +218,7 @@ namespace JalraRex
             {
                 if (row[TzNumRangeFilter.rangeBegin].IsDefValue)
                 {
+                    updFilter |= TzNumRangeFilter.rangeBegin;
                     updFilter ^= TzNumRangeFilter.rangeBegin;
                 }
                 else
@@ -226,6 +227,7 @@ namespace JalraRex
                 }
                 if (row[TzNumRangeFilter.rangeEnd].IsDefValue)
                 {
+                    updFilter |= TzNumRangeFilter.rangeEnd;
                     updFilter ^= TzNumRangeFilter.rangeEnd;
                 }
                 else
