@@ -126,10 +126,10 @@ namespace JalraRex
             res = OnAT.GetAccountTable(TZ_CI, ref dtAccountList);
 
             if (res != TzCommandError.NONE) return res;
-            dbm.Table = TzTable.ACCOUNT;
+            dbm.Table = TzTable.CURRENCY;
             dbm.SelFlt = dbm.SelFlt.Empty | TzCurrencyFilter.ID;
             dbm.FrnFlt = dbm.FrnFlt.Empty;
-            dbm.Criteria.Add(TzCurrencyFilter.FID, TzSQLOperator.EQUAL, TZ_CI.ClientID, true);
+            dbm.Criteria.Add(TzCurrencyFilter.ClientFID, TzSQLOperator.EQUAL, TZ_CI.ClientID, true);
             dbm.Order.Add(TzCurrencyFilter.ID);
 
             DataTable dtCurrencyList = null;
