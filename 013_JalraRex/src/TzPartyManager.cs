@@ -164,7 +164,7 @@ namespace JalraRex
         }
 
         /// <summary>
-        /// Address numbers are overwritten only in local mode. Otherwise the field is toggled off
+        /// Address numbers are overwritten only in local mode. Otherwise the field is cleared from
         /// the update filter. Deletes are always refused.
         /// </summary>
         internal override TzCommandError OnUpdateRow(object dbID, TzDataRow row)
@@ -175,7 +175,7 @@ namespace JalraRex
             }
             else
             {
-                updFilter ^= TzPartyFilter.ADDResSNUMBER;
+                updFilter = (updFilter | TzPartyFilter.ADDResSNUMBER) ^ TzPartyFilter.ADDResSNUMBER;
             }
             if (parent.dvAction == TzImporterActionEnum.Delete)
             {
