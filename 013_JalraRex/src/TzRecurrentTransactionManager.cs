@@ -300,12 +300,14 @@ namespace JalraRex
                 this.dbm.SelFlt = this.dbm.SelFlt.All;
                 this.dbm.Criteria.Add(TzFiscalYearFilter.ClientFID, TzSQLOperator.Equal, parent.clientID);
                 this.dbm.Order.Add(TzFiscalYearFilter.DateBegin, SortOrder.Descending);
-                this.dbm.dbSelect(out DT_FiscalYear);
+                err = this.dbm.dbSelect(out DT_FiscalYear);
 
-                // err is not assigned by dbSelect here, so this check always passes. Rows[0] below
-                // assumes at least one fiscal year exists.
+                // A failed select or a client without any fiscal year stops this entry before
+                // Rows[0] is read below.
                 if (err != TzCommandError.NoError)
                     return err;
+                if (DT_FiscalYear.Rows.Count == 0)
+                    return TzCommandError.FiscalYearNotFound;
 
                 TzDateTimeJockerManager DateManager = new TzDateTimeJockerManager(
                     DT_FiscalYear.Rows[0][TzFiscalYearFilter.DateBegin].DateValue,
@@ -553,7 +555,7 @@ namespace JalraRex
                     {
                         if (parent.IsLocal)
                             if (TZ_CI.Access(TzAccessArea.RecurrentTransaction, TzAccessMethod.Create) == false)
-                                return TzCommandError.NoGranted;
+                                return err = TzCommandError.NoGranted;
 
                         row_Transaction.Guid = newTransactionID;
                         this.dbm.DataRow = row_Transaction;
@@ -582,7 +584,7 @@ namespace JalraRex
                     {
                         if (parent.IsLocal)
                             if (TZ_CI.Access(TzAccessArea.RecurrentTransaction, TzAccessMethod.Update) == false)
-                                return TzCommandError.NoGranted;
+                                return err = TzCommandError.NoGranted;
 
                         // Buchungsposten löschen
                         this.dbm.Table = TzTable.RecurrentPostingTable;
