@@ -141,6 +141,8 @@ namespace JalraRex
 							dtVAT.Rows.Add(rowVAT);
 
 							htVAT.Add((int)posting["vatFID"], rowVAT);
+							rowVAT["vatID"] = posting["vatFID"];
+							rowVAT["relID"] = relID;
 							rowVAT["vatCode"] = posting["vatCode"];
 							rowVAT["netAmount"] = 0;
 							rowVAT["vatAmount"] = 0;
