@@ -434,6 +434,14 @@ namespace JalraRex
             if (err != TzCommandError.NoError)
                 return err;
 
+		    dbm.Table = TzTable.Accounts;
+            dbm.UpdFlt = dbm.UpdFlt.Empty | TzAccountFilter.FiscalYearStartingBalance;
+            dbm.DataRow[TzAccountFilter.FiscalYearStartingBalance].Value = 0m;
+			dbm.Criteria.Add(TzAccountFilter.FID, TzSQLOperator.In, accoundIDs);
+            err = dbm.dbUpdate();
+            if (err != TzCommandError.NoError)
+                return err;
+
 			return TzCommandError.NoError;
 		}
 
