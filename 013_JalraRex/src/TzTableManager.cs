@@ -517,12 +517,13 @@ namespace JalraRex
                                 if (err != TzCommandError.OK)
                                     return err;
                             }
-                            // By this point row2.PKey holds the new ID, not the source ID. The
-                            // lookup only matches if a new key equals some original key; the
-                            // result of AddElement is ignored here.
-                            if (dict_Coincedence.ContainsKey(row2.PKey.Value))
+                            // By this point row2.PKey holds the new ID, not the source ID, so the
+                            // lookup uses the saved source key; the result of AddElement is
+                            // ignored here.
+                            object src_Key = row.IsInt ? (object)src_ID : (object)src_GUID;
+                            if (dict_Coincedence.ContainsKey(src_Key))
                             {
-                                List<object> ids = dict_Coincedence[row2.PKey.Value];
+                                List<object> ids = dict_Coincedence[src_Key];
 
                                 foreach (object x in ids)
                                 {
@@ -910,9 +911,8 @@ namespace JalraRex
                             // nun müssen bei der Verbindungstabelle natürlich auch die Duplikate entfernt werden
                             int count = dt.Rows.Count;
 
-                            // Starts at 1, skipping the first remaining duplicate. Every later
-                            // duplicate is mapped to the kept database ID.
-                            for (int i = 1; i < count; i++)
+                            // Every remaining duplicate is mapped to the kept database ID.
+                            for (int i = 0; i < count; i++)
                             {
                                 TzDataRow r2 = new TzDataRow(dt.Rows[i]);
 
