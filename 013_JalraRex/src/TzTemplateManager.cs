@@ -38,8 +38,14 @@ namespace JalraRex
             // Repeated names gain a counter: a second "Rent" becomes "Rent#1", a third "Rent#2".
             if (dictElements.ContainsKey(name))
             {
-                int i = ++dictElements[name];
-                row[TzTemplateFilter.Name].Value = name + "#" + i;
+                string newName;
+                do
+                {
+                    int i = ++dictElements[name];
+                    newName = name + "#" + i;
+                } while (dictElements.ContainsKey(newName));
+                row[TzTemplateFilter.Name].Value = newName;
+                dictElements.Add(newName, 0);
             }
             else
             {
