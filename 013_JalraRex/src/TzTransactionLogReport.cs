@@ -238,12 +238,12 @@ namespace JalraRex
                     {
                         DateTime deletionDate = Row[IxtaVik.TzTransactionFilter.LastChangedBy].DateTimeValue;
 
-                        // nr takes a copy of the version row as it is now; newRow itself is then
-                        // turned into the deleted entry. So the version entry sits in nr and the
-                        // deletion in the row already added above.
+                        // nr takes a copy of the version row as it is now and is then turned into
+                        // the deleted entry. So the version entry stays in the row already added
+                        // above and the deletion sits in nr.
                         DataRow nr = m_dataMember.NewRow();
-                        // Whether the copy is listed depends on the deletion date, and whether the
-                        // deletion entry is listed depends on the creation check above.
+                        // Whether the deletion entry is listed depends on the deletion date, and
+                        // whether the version entry is listed depends on the creation check above.
                         if ((deletionDate >= dtFrom) && (deletionDate <= dtUntil))
                         {
                             m_dataMember.Rows.Add(nr);
@@ -252,11 +252,11 @@ namespace JalraRex
                         {
                             nr[col] = newRow[col];
                         }
-                        newRow["modifyDate"] = deletionDate;
-                        newRow["userName"] = Row[IxtaVik.TzTransactionFrnFilter.DeletedBy].StringTrimValue;
-                        newRow["isDeleted"] = Row[IxtaVik.TzTransactionFilter.IsEntryDeleted].BooleanValue;
-                        newRow["modifyState"] = (int)TransactionModifyState.deleted;
-                        newRow["modifyStateName"] = TransactionModifyState.deleted.ToString();
+                        nr["modifyDate"] = deletionDate;
+                        nr["userName"] = Row[IxtaVik.TzTransactionFrnFilter.DeletedBy].StringTrimValue;
+                        nr["isDeleted"] = Row[IxtaVik.TzTransactionFilter.IsEntryDeleted].BooleanValue;
+                        nr["modifyState"] = (int)TransactionModifyState.deleted;
+                        nr["modifyStateName"] = TransactionModifyState.deleted.ToString();
                     }
                 }
             }
