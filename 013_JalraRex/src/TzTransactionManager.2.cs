@@ -963,7 +963,9 @@ namespace JalraRex
 					dbm.Criteria.Add(TzTransactionFilter.DocNum, TzSQLOperator.Equal, numKey, true);
 					TzDataTable dtTr = null;
 					error = dbm.dbSelect(out dtTr);
-					// The select error is not checked before dtTr is used.
+					// The select error is checked before dtTr is used.
+					if (error != TzCommandError.none)
+						return error;
 					if (dtTr.Rows.Count > 0)
 					{
 						dbm.DataRow = dtTr.Rows[0];
@@ -1007,6 +1009,8 @@ namespace JalraRex
 					dbm.Criteria.Add(TzInvoiceFilter.InvoiceNum, TzSQLOperator.Equal, numKey, true);
 					TzDataTable dtTr = null;
 					error = dbm.dbSelect(out dtTr);
+					if (error != TzCommandError.none)
+						return error;
 					if (dtTr.Rows.Count > 0)
 					{
 						dbm.DataRow = dtTr.Rows[0];
