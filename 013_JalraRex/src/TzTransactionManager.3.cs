@@ -128,7 +128,7 @@ namespace JalraRex
                             crit.Add(TzInvoiceFrnFilter.DocDate, TzSQLOperator.GOE, parent.FYBegin);
                             crit.GroupOperator(TzSQLGroupOperator.And);
                         }
-                        crit.Add(TzInvoiceFrnFilter.DocDate, TzSQLOperator.OE, parent.FYEnd);
+                        crit.Add(TzInvoiceFrnFilter.DocDate, TzSQLOperator.L, parent.FYEnd.AddDays(1));
                         crit.EndGroup();
                         crit.EndGroup();
                         altColumns.Add(TzFieldParam.DefaultValue, parent.FYEnd);
@@ -282,8 +282,8 @@ namespace JalraRex
                     // side, through dbm with no date limit.
                     if (parent.ExportKind == TzExportKind.Full || parent.isClientVerify)
                     {
-                        // dbm is shared state. Its Criteria are added to here without a reset, and
-                        // the BankLink branch below adds to them again.
+                        // dbm is shared state. Setting its Table resets its Criteria (and each select
+                        // clears them), so the BankLink branch below starts from none.
                         dbm.Table = TzTable.Period;
                         dbm.SelFlt = dbm.SelFlt.All;
                         dbm.Criteria.Add(TzTransactionLinkFrnFilter.DoctorClientOutsideID, TzSQLOperator.E, parent.clientID);
