@@ -287,6 +287,8 @@ namespace JalraRex {
                             null,
                             null,
                             false);
+                        if (error != TzCommandError.None)
+                            return error;
 
                         // A transaction with this GUID already exists. A live one is matched by
                         // ID. A deleted one is matched only when an invoice is present and still
@@ -714,10 +716,10 @@ namespace JalraRex {
 
                                     if (transactionEditorType == TzTransactionEditorType.SAP_Data) {
                                         if (!TZ_CI.Access(TzAccessArea.SAP_Data, TzAccessMethod.Import))
-                                            return TzCommandError.AccessDenied;
+                                            return error = TzCommandError.AccessDenied;
                                     } else {
                                         if (!TZ_CI.Access(TzAccessArea.Invoice, TzAccessMethod.Import))
-                                            return TzCommandError.AccessDenied;
+                                            return error = TzCommandError.AccessDenied;
                                     }
                                 }
                                 break;
@@ -738,7 +740,7 @@ namespace JalraRex {
                                 }
                                 break;
                             default:
-                                return TzCommandError.Undefined;
+                                return error = TzCommandError.Undefined;
                         }
 
                         row_Transaction.Guid = transactionMandantGuid;
@@ -919,8 +921,8 @@ namespace JalraRex {
                     }
 
                     // A Mandalink ID that has been consumed is removed so it is not matched again.
-                    if (isMandalinkActive && row_duplicated_transaction != null && mandalinkTransactionIDs.Contains(transactionMandantGuid))
-                        mandalinkTransactionIDs.Remove(transactionMandantGuid);
+                    if (isMandalinkActive && row_duplicated_transaction != null && mandalinkTransactionIDs.Contains(row_duplicated_transaction.Guid))
+                        mandalinkTransactionIDs.Remove(row_duplicated_transaction.Guid);
 
                     // The file GUID is mapped to the stored GUID for the rows that follow.
                     error = AddElement(transactionErrors, hashTransactions, transactionGuid, transactionMandantGuid);
@@ -982,7 +984,7 @@ namespace JalraRex {
                             HashSet<Guid> hashPostingGuid = new HashSet<Guid>();
                             foreach (DataRow view in table_posting.Rows) {
                                 TzDataRow row_posting = new TzDataRow(view);
-                                Guid guidPosting = row_posting[TzPostingFilter.TransactionFID].GuidValue;
+                                Guid guidPosting = row_posting.Guid;
                                 Guid guidPrevPosting = row_posting[TzPostingFilter.PreviousPostingGuid].GuidValue;
                                 if (guidPrevPosting != Guid.Empty && !hashPostingGuid.Contains(guidPrevPosting)) {
                                     nPostingNumber++;
