@@ -761,10 +761,8 @@ namespace JalraRex
 							else
 							{
 								// Update invoices
-								row_Invoice[TzInvoiceFilter.ceCreateDate].Value = System.DateTime.Now;
-								row_Invoice[TzInvoiceFilter.ceCreatedByUserFID].Value = parent.userID;
 								dbm.DataRow = row_Invoice;
-								dbm.UpdFlt = dbm.UpdFlt.All ^ TzInvoiceFilter.ceFID ^ TzInvoiceFilter.ceLastReminderText;
+								dbm.UpdFlt = dbm.UpdFlt.All ^ TzInvoiceFilter.ceFID ^ TzInvoiceFilter.ceLastReminderText ^ TzInvoiceFilter.ceCreateDate ^ TzInvoiceFilter.ceCreatedByUserFID;
 								dbm.Criteria.Add(TzInvoiceFilter.ceFID, TzSQLOperator.seEqual, invoiceID, true);
 								ZErr = dbm.dbUpdate();
 								if (ZErr != TzCommandError.keNoError) { return ZErr; }
