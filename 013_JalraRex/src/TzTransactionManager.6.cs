@@ -175,9 +175,9 @@ namespace JalraRex
                     IxtaVik.TzDataRow row_acc_cash = (IxtaVik.TzDataRow)parent.FindRow(IxtaVik.TzTable.Account, IxtaVik.TzAccountFilter.PID, row_Payment[IxtaVik.TzPaymentFilter.CashAccount].IntValue);
                     IxtaVik.TzDataRow row_curr_cash = (IxtaVik.TzDataRow)parent.FindRow(IxtaVik.TzTable.Currency, IxtaVik.TzCurrencyFilter.PID, row_acc_cash[IxtaVik.TzAccountFilter.Currency].IntValue);
 
-                    // The currency Name value is placed in the rate field first; the computed rate
+                    // The currency's rate is placed in the rate field first; the computed rate
                     // replaces it only when a foreign amount exists.
-                    row_Payment[IxtaVik.TzPaymentFilter.ForeignCurrencyRate].Value = row_curr_cash[IxtaVik.TzCurrencyFilter.Name].Value;
+                    row_Payment[IxtaVik.TzPaymentFilter.ForeignCurrencyRate].Value = row_curr_cash[IxtaVik.TzCurrencyFilter.Rate].Value;
 
 
                     if (row_Payment[IxtaVik.TzPaymentFilter.ItemAmountForeignCurrency].DecimalValue != 0)
