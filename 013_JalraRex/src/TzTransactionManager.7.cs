@@ -342,7 +342,7 @@ namespace JalraRex
 
                             // A posting that also carries a credit account gets a second reversal
                             // for that account, using the NBC amounts rather than the plain ones.
-                            if (accountDebitFID != -1 && accFID != accountCreditFID)
+                            if (accountCreditFID != -1 && accFID != accountCreditFID)
                             {
                                 var accCredit_cost_profit = (TzAccountTypeEnum)parent.FindRow(
                                     TzTable.Accounts, TzAccountFilter.ID, accountCreditFID)
@@ -466,7 +466,7 @@ namespace JalraRex
                             {
                                 dbm.Criteria.Add(TzInvoiceBalanceFilter.ID, TzSQLOperator.equal,
                                     dt_InvoiceBalance.Rows[0].Guid);
-                                dbm.dbDelete();
+                                result = dbm.dbDelete();
                                 if (result != TzCommandError.noError)
                                 {
                                     return result;
@@ -520,7 +520,7 @@ namespace JalraRex
                                 ^ TzInvoiceBalanceFilter.invoicePersonRoleFID;
                             dbm.Criteria.Add(TzInvoiceBalanceFilter.ID, TzSQLOperator.equal,
                                 dt_InvoiceBalance.Rows[0].Guid);
-                            dbm.dbUpdate();
+                            result = dbm.dbUpdate();
                             if (result != TzCommandError.noError)
                             {
                                 return result;
