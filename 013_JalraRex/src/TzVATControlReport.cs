@@ -812,7 +812,7 @@ namespace JalraRex
 			{
 				// select currencies
 				dbmgr.Table = TzTable.Currency;
-				dbmgr.SelFlt = dbmgr.SelFlt.Empty | TzCurrencyFilter.CurrencyID | TzCurrencyFilter.Rate | TzCurrencyFilter.Currency;
+				dbmgr.SelFlt = dbmgr.SelFlt.Empty | TzCurrencyFilter.CurrencyID | TzCurrencyFilter.Rate | TzCurrencyFilter.Currency | TzCurrencyFilter.Unit;
 				dbmgr.Criteria.Add(TzCurrencyFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
 				err = dbmgr.dbSelect(out dtCurrency);
 				if (err != TzCommandError.NoError)
