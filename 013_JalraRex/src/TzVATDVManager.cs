@@ -34,8 +34,8 @@ namespace JalraRex {
 
     /// <summary>
     /// Runs against the source client first, then switches to the target client database, then
-    /// switches back before the base check. Every early return after the first switch leaves the
-    /// connection on the target client.
+    /// switches back before the base check. Every early return on a failed check after the first
+    /// switch leaves the connection on the target client, whose database the caller selects then.
     /// </summary>
     protected override TzCommandError OnCheckImportedDS(TzNetClient TZ_CI, DataSet ds, Guid clientGuid) {
       // Assumes the imported set has a VATPeriod table with at least one row; only the first row
@@ -52,12 +52,12 @@ namespace JalraRex {
       // later to restore the connection.
       dbm.Criteria.Add(TzVATPeriodFilter.VatPerID, TzSQLOperator.Equal, imTable.Rows[0].ID, true);
 
-      // imTable is replaced by the database row, so later checks read the stored period and not
-      // the imported row.
-      cError = dbm.dbSelect(out imTable);
+      // The stored row is read into its own table, so later checks read the imported row.
+      TzDataTable srcTable = null;
+      cError = dbm.dbSelect(out srcTable);
       if(cError != TzCommandError.None)
         return cError;
-      Guid sClientGuid = imTable.Rows[0][TzVATPeriodFrnFilter.zsCOClient].GuidValue;
+      Guid sClientGuid = srcTable.Rows[0][TzVATPeriodFrnFilter.zsCOClient].GuidValue;
       #endregion
 
       cError = TZ_CI.sqlHelper.SetClientDB(clientGuid);
@@ -79,10 +79,14 @@ namespace JalraRex {
       if(cError != TzCommandError.None)
         return cError;
 
-      // A target client with no periods has nothing to compare against, so the import is accepted
-      // without the remaining checks or the base check.
-      if(tempTable2.Rows.Count == 0)
-        return TzCommandError.None;
+      // A target client with no periods has nothing to compare against, so the remaining checks
+      // are skipped and only the base check runs.
+      if(tempTable2.Rows.Count == 0) {
+        cError = TZ_CI.sqlHelper.SetClientDB(sClientGuid);
+        if(cError != TzCommandError.None)
+          return cError;
+        return base.OnCheckImportedDS(TZ_CI, ds, clientGuid);
+      }
 
       // An imported period that starts before the target's latest one is rejected.
       if(imTable.Rows[0][TzVATPeriodFilter.DateFrom].DateValue < tempTable2.Rows[0][TzVATPeriodFilter.DateFrom].DateValue) {
@@ -92,8 +96,6 @@ namespace JalraRex {
 
       #region check VATPeriodToUse ok
       TzDataTable tempTable3 = null;
-      // Reuses dbm, so the earlier VatPerID criterion remains alongside the new list-type and date
-      // criteria.
       dbm.Table = TzTable.Genaral_VATPeriod;
       dbm.TopValue = 1;
       dbm.SelFlt = dbm.SelFlt.All;
@@ -138,7 +140,6 @@ namespace JalraRex {
         TzVATFrnFilter.Rate |
         TzVATFrnFilter.IgnoreDiv |
         TzVATFrnFilter.VATExt;
-      // dbm2 still holds the client criterion and TopValue 1 from the latest-period query.
       dbm2.Criteria.Add(TzVATFrnFilter.VatPerID, TzSQLOperator.Equal, tempTable2.Rows[0].ID, true);
       dbm2.Order.Add(TzVATFilter.Tag);
       cError = dbm2.dbSelect(out lastVatExtTable);
