@@ -43,8 +43,8 @@ namespace JalraRex
                 if (err != TzCommandError.NoError)
                     return err;
 
-                // If no period is found, Rows[0] throws, because an empty result is not checked.
-                int vatPeriodID = dataTable.Rows[0].ID;
+                // If no period is found, no existing period ID matches, so no details are exported.
+                int vatPeriodID = dataTable.Rows.Count > 0 ? dataTable.Rows[0].ID : -1;
                 criteria.Add(TzVATGroupDetailFrnFilter.VatPeriodFID, TzSQLOperator.Equal, vatPeriodID, true);
             }
 
