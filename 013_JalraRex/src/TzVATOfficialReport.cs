@@ -1149,7 +1149,7 @@ namespace JalraRex
                     | TzPostingFilter.VATAmount | TzPostingFilter.InvoiceFID;
                 dbm.FrnFlt = dbm.FrnFlt.Empty | TzPostingFrnFilter.InvoiceCustomBalanceNoValuation | TzPostingFrnFilter.InvoiceAmount |
                              TzPostingFrnFilter.DocDate | TzPostingFrnFilter.InvoicePeriodBalance | TzPostingFrnFilter.InvoiceDate |
-                             TzPostingFrnFilter.InvoiceDebitCredit | TzPostingFrnFilter.InvoiceVATCode;
+                             TzPostingFrnFilter.InvoiceDebitCredit | TzPostingFrnFilter.InvoiceVATCode | TzPostingFrnFilter.InvoicePeriodBalanceNoValuation;
                 dbm.Criteria.Add(TzPostingFrnFilter.DocDate, TzSQLOperator.GreaterThanOrEqualTo, dtDateFrom, true);
                 dbm.Criteria.Add(TzPostingFrnFilter.DocDate, TzSQLOperator.LessThanOrEqualTo, dtDateUntil, true);
                 // Adds invoices from before the first fiscal year that received payments in this
@@ -1195,7 +1195,7 @@ namespace JalraRex
                         // loop below scales the row by the period balance.
                         newRow["docDate"] = invoiceRow[TzPostingFrnFilter.InvoiceDate].DateValue;
                         newRow["invoiceAmount"] = invoiceRow[TzPostingFrnFilter.InvoiceAmount].Value;
-                        newRow["invoicePeriodBalance"] = invoiceRow[TzPostingFrnFilter.InvoicePeriodBalance].Value;
+                        newRow["invoicePeriodBalance"] = invoiceRow[TzPostingFrnFilter.InvoicePeriodBalanceNoValuation].Value;
 
                         decimal netAmount = invoiceRow[TzPostingFrnFilter.InvoiceAmount].DecimalValue;
                         decimal vatAmount = 0;
@@ -1331,6 +1331,7 @@ namespace JalraRex
                     // period.
                     foreach (string code in codes)
                     {
+                        if (!dtResultTable.Columns.Contains(code)) continue;
                         dtResultTable.Rows[0]["net_" + code] = (decimal)dtResultTable.Rows[0]["net_" + code] + (decimal)postingRow["amount"];
                         dtResultTable.Rows[0][code] = (decimal)dtResultTable.Rows[0][code] + (decimal)postingRow["vatAmount"];
                     }
@@ -1736,7 +1737,7 @@ namespace JalraRex
 		internal override TzCommandError SaveReportFilter(TzNetClient TZ_CI)
 		{
 			TzCommandError nRet = base.SaveReportFilter(TZ_CI);
-			if (nRet != TzCommandError.Ok) return TzCommandError.Ok;
+			if (nRet != TzCommandError.Ok) return nRet;
 
 			nRet = SQLTransaction.CheckOnInputValues(TZ_CI.ds_in, "VATGroupDetail", -1,
 				"vatFID", typeof(Int32).FullName, "vatGroupFID", typeof(Guid).FullName);
