@@ -104,8 +104,8 @@ namespace JalraRex
             //get report filter
             DataTable filter = null;
 
-            // DBMan still holds the period query's criteria when the warning branch ran; these
-            // criteria are added on top of them without a Reset.
+            // Setting Table starts over, so the period query's criteria, columns and order from the
+            // warning branch do not carry over.
             DBMan.Table = TzTable.tbReportFilter;
             DBMan.FrnFlt = TzReportFilterFrnFilter.BodyFilter;
             DBMan.Criteria.Add(TzReportFilterFrnFilter.BodyFilterBodyType, TzSQLOperator.Equal, TzFieldBodyType.BodyTypeFilter);
