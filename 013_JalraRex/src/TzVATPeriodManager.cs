@@ -60,7 +60,7 @@ namespace JalraRex
       }
 
       // Refresh Cache
-      if (toRefreshIDs.Count > 0)
+      if (result == TzCommandError.NoError && toRefreshIDs.Count > 0)
       {
         var IDs = toRefreshIDs.ToArray();
 
