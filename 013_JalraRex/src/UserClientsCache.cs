@@ -43,7 +43,7 @@ namespace JalraRex
 
         /// <summary>
         /// Upserts each row by login and GUID; with delete set, matching rows are removed instead,
-        /// and a row with no match is still added.
+        /// and a row with no match is ignored.
         /// </summary>
         public void Refresh(TzDataTable dt_UserClient, bool delete = false)
         {
@@ -67,7 +67,7 @@ namespace JalraRex
                             tmp[0].Import(dr_UesrClient);
                         }
                     }
-                    else
+                    else if (!delete)
                         _listUserClients.Add(new TzDataRow(dr_UesrClient, false));
                 }
             }
@@ -89,7 +89,7 @@ namespace JalraRex
                         tmp[0].Import(dr_UserClient);
                     }
                 }
-                else
+                else if (!delete)
                     _listUserClients.Add(new TzDataRow(dr_UserClient, false));
             }
         }
@@ -201,21 +201,21 @@ namespace JalraRex
         }
 
         /// <summary>
-        /// The lock is released as soon as the enumerator is returned, so iterating runs without it
-        /// and throws if another thread changes the list meanwhile.
+        /// The enumerator runs over a snapshot of the list taken inside the lock, so iterating
+        /// does not throw if another thread changes the list meanwhile.
         /// </summary>
         IEnumerator<TzDataRow> IEnumerable<TzDataRow>.GetEnumerator()
         {
             lock (TzSQLHelper.syncUserClientsCache)
             {
-                return this._listUserClients.GetEnumerator();
+                return new List<TzDataRow>(this._listUserClients).GetEnumerator();
             }
         }
         IEnumerator IEnumerable.GetEnumerator()
         {
             lock (TzSQLHelper.syncUserClientsCache)
             {
-                return this._listUserClients.GetEnumerator();
+                return new List<TzDataRow>(this._listUserClients).GetEnumerator();
             }
         }
     }
