@@ -131,8 +131,23 @@ namespace JalraRex.Utils
             if (err != TzCommandError.sqlNoError)
                 return err;
 
-            // Assumes the client row exists; with no rows, Rows[0] throws.
+            // Without a client row there is nothing to update.
+            if (DT.Rows.Count == 0)
+                return TzCommandError.sqlNoData;
             IDictionary<String, Byte[]> zip = TzUtils.UnZipWithNames((int)TzTypesSettings.CompressionLevel, DT.Rows[0][TzClientFilter.Config].BytesValue);
+
+            if (autoIncrement)
+            {
+                try
+                {
+                    configString = IncrementClientConfigVersion(configString);
+                }
+                catch
+                {
+                    if (throwIncrementError)
+                        throw;
+                }
+            }
 
             // Adds the entry or replaces it; other entries such as "DATA" are kept as they were.
             zip[configName] = Encoding.UTF8.GetBytes(configString);
