@@ -376,7 +376,7 @@ namespace JalraRex
                             if ((decimal)row["exchangeRate"] == 1 &&
                                 (decimal)row["invoiceRate"] != 1)
                             {
-                                sumFcAmount = TzFormat.CalcFCAmount(amountSum, (decimal)row["invoiceRate"], (decimal)row["invoiceCurrencyUnit"]);
+                                sumFcAmount = TzFormat.CalcFCAmount(sumAmount, (decimal)row["invoiceRate"], (decimal)row["invoiceCurrencyUnit"]);
                             }
 
                             // The net sign decides the side; a net of exactly zero becomes credit
