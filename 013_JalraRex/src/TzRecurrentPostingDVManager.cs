@@ -56,12 +56,12 @@ namespace JalraRex
             res = OnAT.GetAccountTable(TZ_CI, ref dtAccountList);
 
             if (res != TzCommandError.NONE) return res;
-            dbm.Table = TzTable.ACCOUNT;
+            dbm.Table = TzTable.CURRENCY;
             // The selection is reset to Empty before the ID column is added, so nothing left on
             // the shared manager leaks into this query.
             dbm.SelFlt = dbm.SelFlt.Empty | TzCurrencyFilter.ID;
             dbm.FrnFlt = dbm.FrnFlt.Empty;
-            dbm.Criteria.Add(TzCurrencyFilter.FID, TzSQLOperator.EQUAL, TZ_CI.ClientID, true);
+            dbm.Criteria.Add(TzCurrencyFilter.ClientFID, TzSQLOperator.EQUAL, TZ_CI.ClientID, true);
             dbm.Order.Add(TzCurrencyFilter.ID);
 
             DataTable dtCurrencyList = null;
@@ -72,8 +72,6 @@ namespace JalraRex
             res = TZ_CI.GetCostCenterTable(true, null, true, ref dtCostCenterList);
             if (res != TzCommandError.NONE) return res;
 
-            // The same manager is reused, but the client criterion added above is not cleared here
-            // and stays on it.
             dbm.Table = TzTable.USERACCOUNT;
             dbm.SelFlt = dbm.SelFlt.Empty | TzUserAccountFilter.NAME;
             dbm.FrnFlt = dbm.FrnFlt.Empty;
@@ -108,6 +106,7 @@ namespace JalraRex
         internal override TzCommandError FillDBManager(TzDBManager dbm, bool onlyVisible)
         {
             TzCommandError res = base.FillDBManager(dbm, onlyVisible);
+            if (res != TzCommandError.NONE) return res;
 
             DataSet ds_in  = TZ_CI.ds_in;
             DataSet ds_out = TZ_CI.ds_out;
