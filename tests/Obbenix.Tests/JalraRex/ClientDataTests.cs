@@ -354,6 +354,32 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// The last of two cost centres moved to the end of its own level (MoveCCTreeItem) is moved: the first still
+        /// points at it (SiblingId).
+        /// </summary>
+        [Fact]
+        public void CostCenterMovedToItsOwnPlaceStaysLinked()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                int next = 0;
+                foreach (string name in new[] { "Last", "First" })
+                {
+                    var centre = new FenvaVikAPI.CostCenter { Code = name, Name = name, ParentId = 0 };
+                    centre[TzCostCenterFilter.SiblingId].Value = next;
+                    Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(centre));
+                    Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                    next = manager.CostCenters.Single(c => c.Name == name).ID;
+                }
+                int last = manager.CostCenters.Single(c => c.Name == "Last").ID;
+                DataSet answer;
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.MoveCCTreeItem, out answer, Row("CostCenter", "CostCenterID", last, "ParentId", 0, "SiblingId", 0)));
+                Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                Assert.Equal(last, manager.CostCenters.Single(c => c.Name == "First")[TzCostCenterFilter.SiblingId].IntValue);
+            });
+        }
+
+        /// <summary>
         /// Projects saved by SaveProject (a project is a cost centre marked as one, with its start and
         /// end date) are listed by GetProjectList with their dates; the cost centre Sales is not.
         /// </summary>
