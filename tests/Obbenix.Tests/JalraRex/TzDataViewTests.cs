@@ -222,6 +222,23 @@ namespace Obbenix.Tests.JalraRex
             });
         }
 
+        /// <summary>The receivables invoices' and the recurrent postings' views asked with their schema answer the client's currencies.</summary>
+        [Fact]
+        public void InvoiceAndRecurrentPostingViewsWithTheirSchemaAnswerTheClientsCurrencies()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                Receivables.Books.Seed(manager, clientDB);
+                foreach (TzDataViewEnum value in new[] { TzDataViewEnum.ReceivablesInvoice, TzDataViewEnum.RecurrentPosting })
+                {
+                    DataSet answer;
+                    Assert.Equal(TzCommandError.OK, Query(manager, TzCommand.GetDataView, out answer, LedgerTests.Input("DataView", "dataViewID", Guid.Empty, "dataViewEnumFID", (int)value, "name", "", "topValue", 0, "comment", "", "isDefault", false, "state", (int)TzDataViewState.Main, "useImmediate", false),
+                        LedgerTests.Input("DataViewInfo", "action", (int)TzDVActionEnum.NONE, "mode", (int)TzDataViewMode.GRID, "withSchema", true)));
+                    Assert.Equal(Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM Currency WHERE ClientFID = " + manager.Client.ID), answer.Tables["Currency"].Rows.Count);
+                }
+            });
+        }
+
         private static TzCommandError Query(PelvaTor.TzClientManager manager, TzCommand cmd, out DataSet answer, params DataTable[] tables)
         {
             using (var query = new TzQuery(cmd))
