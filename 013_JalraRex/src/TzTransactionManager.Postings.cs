@@ -67,7 +67,7 @@ namespace JalraRex
 					int accountCreditFID = row_Posting[TzPostingFilter.accountCreditFID].IntValue;
 					balanceManager.AddRecord(BalanceFiscalYears(accountFID, fiscalYearCurrent, fiscalYearAll), accountFID,
 						row_Posting[TzPostingFilter.amount].DecimalValue, row_Posting[TzPostingFilter.amountFC].DecimalValue, debitCredit, true);
-					if (row_Posting[TzPostingFilter.accountDebitFID].IntValue != -1 && accountFID != accountCreditFID)
+					if (accountCreditFID != -1 && accountFID != accountCreditFID)
 						balanceManager.AddRecord(BalanceFiscalYears(accountCreditFID, fiscalYearCurrent, fiscalYearAll), accountCreditFID,
 							row_Posting[TzPostingFilter.amountNBC].DecimalValue, row_Posting[TzPostingFilter.amountNBCFC].DecimalValue, debitCredit, true);
 					int vatAccountFID = row_Posting[TzPostingFilter.VATAccountFID].IntValue;
