@@ -292,8 +292,8 @@ namespace ZALVILIX.camt
                 // Sts is required. Text that matches no enum name gives BOOK, and InnerText
                 // includes nested text, so a Sts wrapping a Cd child still yields the code.
                 entry.Status = GetEnum<EntryStatus>(nodeEntry["Sts"].InnerText, EntryStatus.BOOK);
-                entry.BookingDate = nodeEntry["BookgDt"] == null ? DateTime.MinValue : GetDateValue(nodeEntry["BookgDt"]);
-                entry.ValueDate = nodeEntry["ValDt"] == null ? DateTime.MinValue : GetDateValue(nodeEntry["ValDt"]);
+                entry.BookingDate = GetDateValue(nodeEntry["BookgDt"]);
+                entry.ValueDate = GetDateValue(nodeEntry["ValDt"]);
                 entry.AcctSvcrRef = GetNodeText(nodeEntry, "AcctSvcrRef");
                 entry.AddtlNtryInf = GetNodeText(nodeEntry, "AddtlNtryInf");
                 entry.EntryDetails.AddRange(GetEntryDetails(nodeEntry, exchangeRate));
@@ -442,10 +442,12 @@ namespace ZALVILIX.camt
 
         /// <summary>
         /// A Dt child is preferred. Otherwise the node's whole text is parsed, which also covers a
-        /// DtTm child. A null node throws.
+        /// DtTm child. A missing node (BookgDt and ValDt are optional) gives DateTime.MinValue.
         /// </summary>
         protected DateTime GetDateValue(XmlNode dateNode)
         {
+            if (dateNode == null)
+                return DateTime.MinValue;
             if (dateNode["Dt"] == null)
                 return XmlConvert.ToDateTime(dateNode.InnerText, XmlDateTimeSerializationMode.Unspecified);
             return XmlConvert.ToDateTime(dateNode["Dt"].InnerText, XmlDateTimeSerializationMode.Unspecified);
