@@ -92,7 +92,6 @@ namespace JalraRex
             }
 
             TzDataTable enTa = null;
-            dbManager.Reset();
             dbManager.Table = TzTable.Reminder;
             dbManager.SelFlt = dbManager.SelFlt.Empty | TzReminderFilter.dayOrderCron;
             // Only the highest dayOrderCron among the company's reminders is needed to compare
