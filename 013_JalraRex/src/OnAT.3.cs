@@ -582,19 +582,13 @@ namespace JalraRex
                 dbm.Criteria.Add(TzTemplateRecordFrnFilter.TransactionTypeFID, TzSQLOperator.Equal, (int)type);
             }
             Guid[] templateIDList = dt.Rows.Cast<DataRow>().Select(r => new TzDataRow(r).PKey.GuidValue).ToArray();
-            if (templateIDList.Length > 0)
-            {
-                dbm.Criteria.Add(TzTemplateRecordFilter.TemplateGUID, TzSQLOperator.In, templateIDList);
-            }
+            // An empty list selects no record (an empty IN list is written 1 = 0).
+            dbm.Criteria.Add(TzTemplateRecordFilter.TemplateGUID, TzSQLOperator.In, templateIDList);
             dbm.Order.Add(TzTemplateRecordFilter.Name);
             retValue = dbm.dbSelect(out templateRecordTable);
             if (retValue != TzCommandError.TzOK)
             {
                 return retValue;
-            }
-            if (dt.Rows.Count == 0)
-            {
-                templateRecordTable.Clear();
             }
             TZ_CI.AddOutTable(dt);
             TZ_CI.AddOutTable(templateRecordTable);
