@@ -96,12 +96,9 @@ namespace JalraRex {
             DataTable dtPayment = null;
 
             Err = DVMan.FillDBTable(DBMan, ref dtPayment);
-            if(Err != TzCommandError.NoError) {
-                (DVMan as TzPayablesPaymentRunsDVManager).Confirmed.SingleValue = Confirmed;
-                return Err;
-            }
-
             (DVMan as TzPayablesPaymentRunsDVManager).Confirmed.SingleValue = Confirmed;
+            if(Err != TzCommandError.NoError)
+                return Err;
 
             // The paymentID column is added to the special payment detail schema before the empty
             // table below is exported from it.
