@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Writes the .resx files the library's screens load (there were none): for every class that reads images
-through ComponentResourceManager, and for 010's Properties/Resources, one blank 1x1 image per name, of the kind
+through ComponentResourceManager, and for TelbeNix's Properties/Resources, one blank 1x1 image per name, of the kind
 the code casts it to (Bitmap/Image -> PNG, Icon -> ICO). Run from the repository root; the library project
 embeds each file under the manifest name the code asks for."""
 import base64, glob, re, struct, zlib
@@ -37,7 +37,7 @@ def write(path, items):
         f.write('</root>\n')
     print(path)
 
-for part in ['002_IxtaVik', '003_TelneZa', '005_ATM', '006_IxtaVik', '009_ZALVILIX', '010_TelbeNix', '013_JalraRex']:
+for part in ['IxtaVik', 'TelneZa', 'ATM', 'ZALVILIX', 'TelbeNix', 'JalraRex']:
     for cs in glob.glob(part + '/src/**/*.cs', recursive=True):
         if '/NLog/' in cs:
             continue

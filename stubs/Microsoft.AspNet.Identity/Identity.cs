@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.AspNet.Identity (ASP.NET Identity 2): the user manager over a user store, and the
-// validator options it carries. Written from the callers in 011_IxvaLia; holds only what they use.
+// validator options it carries. Written from the callers in IxvaLia; holds only what they use.
 using System;
 using System.Security.Claims;
 using System.Threading.Tasks;

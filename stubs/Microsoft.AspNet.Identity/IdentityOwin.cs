@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.AspNet.Identity.Owin: one instance of a type per request, created by a factory
-// and disposed after the request, and the external sign-in cookie. Written from the callers in 011_IxvaLia.
+// and disposed after the request, and the external sign-in cookie. Written from the callers in IxvaLia.
 using System;
 using System.Threading.Tasks;
 using Microsoft.AspNet.Identity.Owin;

@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.AspNet.WebApi.Owin (Web API's OWIN host): requests of the pipeline go to a Web API
 // HttpServer built from the HttpConfiguration (Web API 5.2.9 does the routing); the host's user becomes the
 // request's principal unless default host authentication is suppressed; HostAuthenticationFilter takes the
-// identity of one OWIN authentication type. Written from the callers in 011_IxvaLia.
+// identity of one OWIN authentication type. Written from the callers in IxvaLia.
 using System;
 using System.Linq;
 using System.Net.Http;

@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.Owin.Security.Cookies (Katana cookie authentication): an identity signed in with
 // the cookie's authentication type goes out sealed in a cookie and comes back as that type's identity.
-// Written from the callers in 011_IxvaLia.
+// Written from the callers in IxvaLia.
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.Owin.Hosting and Microsoft.Owin.Host.HttpListener (Katana self-host): WebApp.Start
 // runs the startup class's Configuration(IAppBuilder) and serves the built pipeline on an HttpListener.
-// Written from the callers in 011_IxvaLia.
+// Written from the callers in IxvaLia.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.Owin.Security.OAuth (Katana's OAuth 2.0 authorization server and bearer tokens):
 // the password grant at the token endpoint issues sealed bearer tokens; the bearer middleware reads them
-// back from the Authorization header of later requests. Written from the callers in 011_IxvaLia.
+// back from the Authorization header of later requests. Written from the callers in IxvaLia.
 using System;
 using System.Collections.Generic;
 using System.Linq;

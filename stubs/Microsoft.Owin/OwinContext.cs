@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Owin (Katana): the request/response context that OWIN middleware works on.
-// Written from the callers in 011_IxvaLia; holds only what they use.
+// Written from the callers in IxvaLia; holds only what they use.
 using System;
 using System.Collections.Generic;
 using System.IO;

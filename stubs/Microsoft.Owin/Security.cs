@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Owin.Security (Katana): sign-in, tickets and their properties, the data protector
-// that seals tickets into tokens and cookies. Written from the callers in 011_IxvaLia.
+// that seals tickets into tokens and cookies. Written from the callers in IxvaLia.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Owin.StaticFiles and Microsoft.Owin.FileSystems: GET requests for files under a
-// folder are answered with the file. Written from the callers in 011_IxvaLia.
+// folder are answered with the file. Written from the callers in IxvaLia.
 using System;
 using System.IO;
 using System.Threading.Tasks;

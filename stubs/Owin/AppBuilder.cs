@@ -1,5 +1,5 @@
 // Stand-in for Owin (the IAppBuilder interface) and Microsoft.Owin's app builder: middleware are chained in
-// the order they are added; the last one passes to a 404 end. Written from the callers in 011_IxvaLia.
+// the order they are added; the last one passes to a 404 end. Written from the callers in IxvaLia.
 using System;
 using System.Collections.Generic;
 using System.Linq;

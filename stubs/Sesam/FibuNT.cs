@@ -1,5 +1,5 @@
 // Stand-in for the Sesam accounting engine's COM server (type library FibuNT, ProgID "FibuNT.Mandant"),
-// which cannot be had here. A plain managed class carrying that ProgID, found by 005's AlibabaMandant
+// which cannot be had here. A plain managed class carrying that ProgID, found by ATM's AlibabaMandant
 // through AlibabaEngine where there is no COM activation. It keeps the postings of every saved voucher
 // in memory (Mandant.Gebucht) so that an export can be checked; it has no accounts, open items or files.
 using System;

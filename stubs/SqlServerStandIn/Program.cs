@@ -1,4 +1,4 @@
-// Stand-in for Microsoft SQL Server, the database server of the application server (013 TzSQLHelperItem,
+// Stand-in for Microsoft SQL Server, the database server of the application server (JalraRex TzSQLHelperItem,
 // System.Data.SqlClient). It speaks enough TDS 7.4 for the client (pre-login without encryption, login,
 // SQL batches, RPC sp_executesql, transactions) and keeps each database in a SQLite file of its data folder.
 using System;

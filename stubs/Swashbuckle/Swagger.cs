@@ -1,6 +1,6 @@
 // Stand-in for Swashbuckle.Core (Swagger for Web API 5): GET swagger/docs/{apiVersion} answers a Swagger 2.0
 // JSON description of the routes that Web API's ApiExplorer finds, with summaries from the XML
-// documentation file; swagger/ui/index shows the operations as a plain page. Written from the callers in 011_IxvaLia.
+// documentation file; swagger/ui/index shows the operations as a plain page. Written from the callers in IxvaLia.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -434,7 +434,7 @@ namespace Obbenix.Tests.AlmeDex
 		}
 
 		/// <summary>
-		/// The users page opens 010's users dialog (TzFormUsers) on a double-click: a new group takes
+		/// The users page opens TelbeNix's users dialog (TzFormUsers) on a double-click: a new group takes
 		/// the administrators' rights less the administration's (TzFormRights), a new user of it
 		/// logs in with those rights (the administrators' reset of a password refused); then the user
 		/// and the group are deleted there.

@@ -15,7 +15,7 @@ namespace Obbenix.Tests.BelraZo
 	/// </summary>
 	public class UtilityTests : IDisposable
 	{
-		static readonly string Exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_BelraZo/bin/Debug/BelraZo.exe"));
+		static readonly string Exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../BelraZo/bin/Debug/BelraZo.exe"));
 		readonly string home = Path.Combine(Path.GetTempPath(), "belrazo-test-" + Guid.NewGuid().ToString("N"));
 
 		int Run(string args)

@@ -83,7 +83,7 @@ namespace Obbenix.Tests.FenvaVik
             public NewerServer(bool withSetup)
             {
                 string program = Path.Combine(Home, "program"), vendor = Path.Combine(Home, "vendor");
-                foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../008_FenvaVik/bin/Debug")))
+                foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../FenvaVik/bin/Debug")))
                     File.Copy(file, Path.Combine(Directory.CreateDirectory(program).FullName, Path.GetFileName(file)));
                 string library = Path.Combine(program, "Obbenix.Library.dll");
                 Encoding bytes = Encoding.GetEncoding(28591);

@@ -11,7 +11,7 @@ namespace Obbenix.Tests.IxtaVik
 	public class TzTableNameTests
 	{
 		/// <summary>
-		/// Every spelling of a table gives its table's name, by ToString (the DataSet tables of 013)
+		/// Every spelling of a table gives its table's name, by ToString (the DataSet tables of JalraRex)
 		/// and by the data layer (SQL) alike: the last spelling of its value, declared in value order.
 		/// </summary>
 		[Fact]

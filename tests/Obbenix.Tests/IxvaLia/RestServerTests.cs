@@ -40,7 +40,7 @@ namespace Obbenix.Tests.IxvaLia
 		/// <summary>The REST server's process id (its pipe is ObbenixPipe and that id), once it is started.</summary>
 		public int ProcessId { get { return process.Id; } }
 
-		public static string ShippedContact { get { return File.ReadAllText(Path.Combine(Root, "011_IxvaLia/Settings/Contact.json")); } }
+		public static string ShippedContact { get { return File.ReadAllText(Path.Combine(Root, "IxvaLia/Settings/Contact.json")); } }
 
 		Uri Start()
 		{
@@ -52,7 +52,7 @@ namespace Obbenix.Tests.IxvaLia
 			dataDir = Path.Combine(Path.GetTempPath(), "ixvalia-test-" + Guid.NewGuid().ToString("N"));
 			var info = new ProcessStartInfo("mono", $"IxvaLia.exe HTTP ADDRESS=127.0.0.1 PORT={port} SERVERIP=127.0.0.1 SERVERPORT={ServerPort}")
 			{
-				WorkingDirectory = Path.Combine(Root, "011_IxvaLia/bin/Debug"),
+				WorkingDirectory = Path.Combine(Root, "IxvaLia/bin/Debug"),
 				UseShellExecute = false,
 				RedirectStandardOutput = true,
 				RedirectStandardInput = true

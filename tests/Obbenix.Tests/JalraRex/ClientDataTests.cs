@@ -520,7 +520,7 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// A new client whose code names a database its SQL Server does not have yet (NewClient):
-        /// the database is made through SMO from 002's schema script and the client made in it with
+        /// the database is made through SMO from IxtaVik's schema script and the client made in it with
         /// the accounts of its template's chart, and chosen there with its first fiscal year and its
         /// VAT period. The template's database holds a second client with its own chart.
         /// </summary>

@@ -19,7 +19,7 @@ namespace Obbenix.Tests.Receivables
         /// invoice of 1,077.00 to the client's bank account (SavePayment), from the debtor's account
         /// under its mandate (its pay method's mandate, signing date, bank and account; the
         /// invoice's slip reference): CreatePaymentOrder saves the payment's order and answers its
-        /// file, which 009's reader takes as a pain.008.001.02.ch.03 order.
+        /// file, which ZALVILIX's reader takes as a pain.008.001.02.ch.03 order.
         /// </summary>
         [Fact]
         public void Pain008OfADebtorPaymentRunIsReadBack()

@@ -22,7 +22,7 @@ namespace Obbenix.Tests.Receivables
         /// account (1020, a money account): SavePayment books the run's payment, each invoice's
         /// creditor account (2000) debited by its open amount and the bank credited by their
         /// total, and the invoices are no longer open. CreatePaymentOrder saves the payment's
-        /// order and answers its pain.001 file, which 009's reader takes: one transfer per
+        /// order and answers its pain.001 file, which ZALVILIX's reader takes: one transfer per
         /// invoice of its open amount to its creditor's account, from the client's account.
         /// </summary>
         [Fact]

@@ -13,7 +13,7 @@ namespace Obbenix.Tests.SeldaRio
 {
 	/// <summary>
 	/// The add-in through its example program (Excel's part, README command) against a server that
-	/// answers in the layouts of the 013 handlers (the application server's dispatcher is not in the
+	/// answers in the layouts of the JalraRex handlers (the application server's dispatcher is not in the
 	/// build yet). A process of its own: the add-in's manager thread runs until its host ends.
 	/// </summary>
 	public class ExampleTests
@@ -91,7 +91,7 @@ namespace Obbenix.Tests.SeldaRio
 			new Thread(() => Serve(listener)) { IsBackground = true }.Start();
 			ProcessStartInfo info = new ProcessStartInfo("mono", "SeldaRioExample.exe 127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + " user pw Demo 2026 1000")
 			{
-				WorkingDirectory = Path.Combine(Root, "007_SeldaRio/Example/bin/Debug"),
+				WorkingDirectory = Path.Combine(Root, "SeldaRio/Example/bin/Debug"),
 				UseShellExecute = false,
 				RedirectStandardOutput = true
 			};

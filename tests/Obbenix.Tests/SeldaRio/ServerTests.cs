@@ -17,7 +17,7 @@ namespace Obbenix.Tests.SeldaRio
 		{
 			ProcessStartInfo info = new ProcessStartInfo("mono", "SeldaRioExample.exe " + arguments)
 			{
-				WorkingDirectory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../007_SeldaRio/Example/bin/Debug")),
+				WorkingDirectory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../SeldaRio/Example/bin/Debug")),
 				UseShellExecute = false,
 				RedirectStandardOutput = true
 			};

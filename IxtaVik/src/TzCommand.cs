@@ -429,7 +429,7 @@ namespace IxtaVik
 		XMLBackupWizard,
 		XMLRestore,
 		XMLRestoreWizard,
-		// The commands of the static handlers of 013's On* classes and master data lists (the REST client sends them).
+		// The commands of the static handlers of JalraRex's On* classes and master data lists (the REST client sends them).
 		[TzCommand(TzAccessArea.Organization, TzAccessMethod.Delete, true, true)] DeleteCreditor, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Delete, true, true)] DeleteDebtor, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Delete, true, true)] DeleteInvoice, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Delete, true, true)] DeleteParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Delete, true, true)] DeleteTransaction, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)] FindFreeInvoice, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)] FindFreeParty, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)] FindInvoice, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)] FindParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] FindTransaction, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)] GetInvoice, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)] GetParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] GetTransaction, [TzCommand(TzAccessArea.ZAHLUNGEN, TzAccessMethod.Select)] LoadPayments, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Update, true, true)] SaveCreditor, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Update, true, true)] SaveDebtor, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Update, true, true)] SaveInvoice, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Update, true, true)] SaveParty, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Update, true, true)] SaveTransaction, [TzCommand(TzAccessArea.Variances, TzAccessMethod.Select)] BudgetGetList, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] DepreciationGet, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] GetDataView, [TzCommand(TzAccessArea.Accounting, TzAccessMethod.Select)] InterestGet, [TzCommand(TzAccessArea.Range, TzAccessMethod.Select)] NumRangeGet, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)] PartnerGet, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)] PayTermGet, [TzCommand(TzAccessArea.Invoice, TzAccessMethod.Select)] PayTypeGet,
 		// The master data classes (OnMD*, OnBudget: command ClassMethod), the payment methods, the reversal of a transaction,
 		// payment orders (OnPayment, OnPaymentOrders), documents (OnTransactionFileManager) and reports (TzReportsManager).
@@ -489,7 +489,7 @@ namespace IxtaVik
 		GetLicenseInfo = 6501,
 		[TzCommand(TzAccessArea.Admin, TzAccessMethod.Update, false, true)]
 		UpdateLicenseInfo = 6502,
-		// The agent's (012) instance, settings and state commands under the names of their handlers.
+		// The agent's (AlmeDex) instance, settings and state commands under the names of their handlers.
 		CheckObbenixInstanceName = CheckInstanceName, EditObbenixInstance = UpdateInstance, GetObbenixInstances = GetInstances, NewObbenixInstance = NewInstance,
 		RemoveObbenixInstance = RemoveInstance, StartObbenixInstance = StartInstance, StopObbenixInstance = StopInstance, GetServerSettings = GetSettings, GetState = GetServerState,
 		// Commands that the first commit's callers send under another name than their handler's.

@@ -47,7 +47,7 @@ namespace JalraRex
       listServerCmdManager = new List<IServerCmdPlugin>();
       listServerCmdManager.Add(new TzCountryCmdPlugin(this));
       listServerCmdManager.Add(new TzCurrencyCmdPlugin(this));
-      // The administration commands of the agent (012) and the user dialogs (010) whose handlers go by other names.
+      // The administration commands of the agent (AlmeDex) and the user dialogs (TelbeNix) whose handlers go by other names.
       RegisterCmd(TzCommand.ChangeSysLoginPass, bllSetPassword);
       RegisterCmd(TzCommand.CreateDataBase, bllDBCreate);
       RegisterCmd(TzCommand.ExecuteResultQuery, bllExecuteSqlQuery);

@@ -5,7 +5,7 @@ using TelbeNix;
 namespace AlmeDex
 {
     /// <summary>
-    /// Client of the utility service (001's ObbenixService), which serves IWCFService on a local
+    /// Client of the utility service (BelraZo's ObbenixService), which serves IWCFService on a local
     /// named pipe and controls the server's service with its rights. A service that can't be
     /// reached answers false with the reason.
     /// </summary>

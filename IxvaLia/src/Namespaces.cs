@@ -1,4 +1,4 @@
-// Namespaces that 011's files name in `using` lines and that hold no types.
+// Namespaces that IxvaLia's files name in `using` lines and that hold no types.
 namespace IxvaLia.Models { }
 namespace IxvaLia.Identity { }
 namespace IxvaLia.Providers { }

@@ -14,7 +14,7 @@ namespace TelbeNix {
         [TzLocalization(312003, "Less Equal")]
         lessEqual,
 
-        // The DMS file proxies (013 RenvaVex) name the conditions in their servers' own words.
+        // The DMS file proxies (JalraRex RenvaVex) name the conditions in their servers' own words.
         Equ = equal, Equals = equal, Neq = NotEqual, NotEquals = NotEqual,
         Geq = greateEqual, GreaterOrEquals = greateEqual, GreaterEqual = greateEqual,
         Leq = lessEqual, LessOrEquals = lessEqual, LessEqual = lessEqual,

@@ -6,7 +6,7 @@ namespace IxtaVik
 	using System.Linq;
 
 	/// <summary>
-	/// The setups the server hands out to a logged in client (013 OnUpdate): GetVersionList lists
+	/// The setups the server hands out to a logged in client (JalraRex OnUpdate): GetVersionList lists
 	/// the versions ("Versions", one folder each), GetSetupFile carries the setup of a version
 	/// ("version": its folder and file name) as the attachment "updateFile".
 	/// </summary>

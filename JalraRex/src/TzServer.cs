@@ -35,7 +35,7 @@ namespace JalraRex
 		/// <summary>Held while this server lives: a second server finds it (TzUtils.ExistMutex).</summary>
 		private Mutex serverMutex;
 
-		/// <summary>The REST server's program (011), started beside the server.</summary>
+		/// <summary>The REST server's program (IxvaLia), started beside the server.</summary>
 		private const string RestFileName = "IxvaLia.exe";
 		private const string ScriptResourcePrefix = "JalraRex.Resources.SQLScripts.";
 
@@ -308,7 +308,7 @@ namespace JalraRex
 		}
 
 		/// <summary>
-		/// Starts the REST server (011) for the current instance: its address and port, this
+		/// Starts the REST server (IxvaLia) for the current instance: its address and port, this
 		/// server's address and port; it ends with this process (PID).
 		/// </summary>
 		public void StartRestAPI()

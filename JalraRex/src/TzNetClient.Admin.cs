@@ -100,7 +100,7 @@ namespace JalraRex
 		}
 
 		/// <summary>
-		/// The users dialog's data (010 TzFormUsers): the users (UserAccount, without their passwords
+		/// The users dialog's data (TelbeNix TzFormUsers): the users (UserAccount, without their passwords
 		/// and hashes) and groups (UserGroup) of the master database, the languages of the server's
 		/// localization files (LocLanguage, as the login sends them), the clients (Client) and the
 		/// company licences (CompanyLicense, LicenseInfo). Users and groups have the ID 0, as
