@@ -8,7 +8,7 @@ namespace IxtaVik
 		[TzReference("ClientGUID", TzFiscalYearFilter.ClientFID, TzClientFilter.Guid)]
 		ClientGUID,
 		clientGUID = ClientGUID,
-		// The year's client as SetGlobalFiscalYear and the client's years (TZNetClient.14) spell it.
+		// The year's client as SetGlobalFiscalYear and the client's years (TzNetClient.DeleteFiscalYear.cs) spell it.
 		Client = ClientGUID,
 		ClientID,
 		tz_AccountFID
