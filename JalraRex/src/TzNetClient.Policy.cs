@@ -8,7 +8,7 @@ namespace JalraRex
 	{
 		/// <summary>
 		/// The password rule of user accounts: a password is set and is not the login itself.
-		/// At login a password that breaks it is only told to the user (TzNetClient.15.cs); a new
+		/// At login a password that breaks it is only told to the user (TzNetClient.Login.cs); a new
 		/// or changed password that breaks it is refused.
 		/// </summary>
 		private TzCommandError CheckPasswordPolicy(UserAccount user, string password)
