@@ -15,7 +15,7 @@ namespace IxtaVik
 		module,
 		Name,
 		name = Name,
-		// The wizard and GetLocTreeItem (TZNetClient.18.cs) name the columns NewLocTreeItem writes
+		// The wizard and GetLocTreeItem (TzNetClient.MobileDevicesAndCertificates.cs) name the columns NewLocTreeItem writes
 		// otherwise: parentFID, prevFID, rangeFrom, rangeTo, and rangeRest for the string (-1: a group).
 		[TzField("Parent", TzFieldType.Integer0)]
 		Parent,
