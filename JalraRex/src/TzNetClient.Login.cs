@@ -834,9 +834,7 @@ namespace JalraRex
 		// Since 1.6-8v2
 		internal TzCommandError bllGetGlobalClients()
 		{
-			TzCommandError result = this.GetGlobalClients();
-
-			return result;
+			return this.GetGlobalClients();
 		}
 
 		#endregion

@@ -303,8 +303,7 @@ namespace JalraRex
 					return null;
 				lock (TzSQLHelper.syncListClients)
 				{
-					TzDataRow dr = _listClients.Find(x => x[TzClientFilter.GUID].GuidValue == index);
-					return dr;
+					return _listClients.Find(x => x[TzClientFilter.GUID].GuidValue == index);
 				}
 			}
 		}
@@ -336,8 +335,7 @@ namespace JalraRex
 				return null;
 			lock (TzSQLHelper.syncListClients)
 			{
-				TzDataRow dr = _listClients.Find(x => x.ID == clientFID);
-				return dr;
+				return _listClients.Find(x => x.ID == clientFID);
 			}
 		}
 		public TzDataRow FindClient(string clientName)
@@ -346,8 +344,7 @@ namespace JalraRex
 				return null;
 			lock (TzSQLHelper.syncListClients)
 			{
-				TzDataRow dr = _listClients.Find(x => TzIxtaVikHelper.EqualNoCase(x[TzClientFilter.FN_Name].StringTrimValue, clientName));
-				return dr;
+				return _listClients.Find(x => TzIxtaVikHelper.EqualNoCase(x[TzClientFilter.FN_Name].StringTrimValue, clientName));
 			}
 		}
     public TzDataRow FindClient(int clientFID, string dbID)
@@ -356,8 +353,7 @@ namespace JalraRex
         return null;
       lock (TzSQLHelper.syncListClients)
       {
-        TzDataRow dr = _listClients.Find(x => x.ID == clientFID && TzIxtaVikHelper.EqualNoCase(x[TzClientFrnFilter.DBID].StringTrimValue, dbID));
-        return dr;
+        return _listClients.Find(x => x.ID == clientFID && TzIxtaVikHelper.EqualNoCase(x[TzClientFrnFilter.DBID].StringTrimValue, dbID));
       }
     }
     public void Clear()
