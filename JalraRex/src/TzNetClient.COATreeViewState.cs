@@ -14,7 +14,7 @@ namespace JalraRex
 		internal TzCommandError bllStateCOATreeView()
 		{
             //überprüft ob input korrekt ist.
-            TzCommandError intErr = TzDataManager.CheckInputValues(TZ_CI, (TzTable)TzTable.COATreeViewState, (int)-1, new TzFilter(typeof(TzCOATreeViewFilter)).Empty | TzCOATreeViewStateFilter.COATreeViewID | TzCOATreeViewStateFilter.IsCollapsed | TzCOATreeViewStateFilter.fkfCOAViewID);
+            TzCommandError intErr = TzDataManager.CheckInputValues(TZ_CI, TzTable.COATreeViewState, -1, new TzFilter(typeof(TzCOATreeViewFilter)).Empty | TzCOATreeViewStateFilter.COATreeViewID | TzCOATreeViewStateFilter.IsCollapsed | TzCOATreeViewStateFilter.fkfCOAViewID);
             if (intErr != TzCommandError.NONE) { return intErr; }
 
             //verarbeiten der Parameter
@@ -104,7 +104,7 @@ namespace JalraRex
                 #endregion
 
                 #region SELECT von Tabelle TreeView mit der ID aus ids[] und type=Group
-                db.Table = (TzTable)TzTable.COATreeView;
+                db.Table = TzTable.COATreeView;
                 db.SelFlt = db.SelFlt.Empty | TzCOATreeViewFilter.COATreeViewID;
                 db.Criteria.Add(TzCOATreeViewFilter.COATreeViewID, TzSQLOperator.IN, ids, true); // IDs
                 db.Criteria.Add(TzCOATreeViewFilter.type, TzSQLOperator.EQUAL, (int)TzTreeType.Group, true); // nur Gruppen
@@ -120,9 +120,9 @@ namespace JalraRex
                 #endregion
 
                 #region SELECT von Tabelle TreeViewState mit der COAViewID=intID und der coaTreeViewID aus ids[]
-                db.Table = (TzTable)TzTable.COATreeViewState;
+                db.Table = TzTable.COATreeViewState;
                 db.SelFlt = db.SelFlt.Empty | TzCOATreeViewStateFilter.COATreeViewStateID | TzCOATreeViewStateFilter.COATreeViewID | TzCOATreeViewStateFilter.IsCollapsed;
-                db.Criteria.Add(TzCOATreeViewStateFilter.fkfCOAViewID, TzSQLOperator.EQUAL, (int)intID, true);
+                db.Criteria.Add(TzCOATreeViewStateFilter.fkfCOAViewID, TzSQLOperator.EQUAL, intID, true);
                 db.Criteria.Add(TzCOATreeViewStateFilter.COATreeViewID, TzSQLOperator.IN, ids, true);
                 TzDataTable dtExistingStates = null;
                 intErr = db.dbSelect(out dtExistingStates);
@@ -143,7 +143,7 @@ namespace JalraRex
                     dictRows.Remove(id);
 
                     // beinhaltet die überprüfte ID, wie sie aktuell in der DB vorhanden ist.
-                    db.Table = (TzTable)TzTable.COATreeViewState;
+                    db.Table = TzTable.COATreeViewState;
                     db.DataRow[TzCOATreeViewStateFilter.IsCollapsed].Value = row_treeview[TzCOATreeViewStateFilter.IsCollapsed].Value;
                     db.UpdFlt = db.UpdFlt.Empty | TzCOATreeViewStateFilter.IsCollapsed;
                     // The update targets the existing state row by its own primary key, and takes
@@ -164,7 +164,7 @@ namespace JalraRex
                     // beinhaltet die überprüfte ID, wie sie aktuell in der DB vorhanden ist.
                     TzDataRow row_treeview = dictRows[id];
 
-                    db.Table = (TzTable)TzTable.COATreeViewState;
+                    db.Table = TzTable.COATreeViewState;
                     db.DataRow[TzCOATreeViewStateFilter.COATreeViewID].Value = id;
                     db.DataRow[TzCOATreeViewStateFilter.fkfCOAViewID].Value = intID;
                     db.DataRow[TzCOATreeViewStateFilter.IsCollapsed].Value = row_treeview[TzCOATreeViewStateFilter.IsCollapsed].Value;
@@ -181,7 +181,7 @@ namespace JalraRex
             if (current_fy_id != -1)
             {
                 #region SELECT für childTable
-                db.Table = (TzTable)TzTable.COATreeViewState;
+                db.Table = TzTable.COATreeViewState;
                 db.SelFlt = db.SelFlt.Empty |
                                 TzCOATreeViewStateFilter.COATreeViewStateID |
                                 TzCOATreeViewStateFilter.COATreeViewID |
@@ -189,10 +189,10 @@ namespace JalraRex
                 db.FrnFlt = db.FrnFlt.Empty |
                                 TzCOATreeViewStateFrnFilter.Seqnr |
                                 TzCOATreeViewStateFrnFilter.isGroup;
-                db.Criteria.Add(TzCOATreeViewStateFrnFilter.ClientID, TzSQLOperator.EQUAL, (int)clientID, true);
-                db.Criteria.Add(TzCOATreeViewStateFilter.fkfCOAViewID, TzSQLOperator.EQUAL, (int)current_fy_id, true);
+                db.Criteria.Add(TzCOATreeViewStateFrnFilter.ClientID, TzSQLOperator.EQUAL, clientID, true);
+                db.Criteria.Add(TzCOATreeViewStateFilter.fkfCOAViewID, TzSQLOperator.EQUAL, current_fy_id, true);
                 if (aa_fid != -1)
-                    db.Criteria.Add(TzCOATreeViewStateFrnFilter.tccAccAreaID, TzSQLOperator.EQUAL, (int)aa_fid, true);
+                    db.Criteria.Add(TzCOATreeViewStateFrnFilter.tccAccAreaID, TzSQLOperator.EQUAL, aa_fid, true);
                 db.Order.Add(TzCOATreeViewStateFrnFilter.Seqnr);
                 TzDataTable dtOut = null;
                 intErr = db.dbSelect(out dtOut);
@@ -238,7 +238,7 @@ namespace JalraRex
             // starts collapsed.
             if (tmpRowCOATreeViewElement[TzCOATreeViewFilter.type].IntValue == (byte)TzTreeType.Group) // Group type 2
             {
-                db.Table = (TzTable)TzTable.COAView;
+                db.Table = TzTable.COAView;
                 db.SelFlt = db.SelFlt.Empty | TzCOAViewFilter.COAViewID;
                 db.Criteria.Add(TzCOAViewFilter.COAFID, TzSQLOperator.EQUAL, fkCOAViewFID, true);
                 TzDataTable dt_coaView = null;
@@ -252,11 +252,11 @@ namespace JalraRex
                     int id_aa = rowTmpAccArea.PKey.IntValue;
 
                     //neuanlage der coaTreeViewState
-                    db.Table = (TzTable)TzTable.COATreeViewState;
-                    db.DataRow[TzCOATreeViewStateFilter.COATreeViewID].Value = (int)id;
-                    db.DataRow[TzCOATreeViewStateFilter.fkfCOAViewID].Value = (int)id_aa;
+                    db.Table = TzTable.COATreeViewState;
+                    db.DataRow[TzCOATreeViewStateFilter.COATreeViewID].Value = id;
+                    db.DataRow[TzCOATreeViewStateFilter.fkfCOAViewID].Value = id_aa;
                     // New groups appear collapsed in every existing view of the chart.
-                    db.DataRow[TzCOATreeViewStateFilter.IsCollapsed].Value = (bool)true;
+                    db.DataRow[TzCOATreeViewStateFilter.IsCollapsed].Value = true;
                     intErr = db.dbInsert();
                     if (intErr != TzCommandError.NONE)
                     { return intErr; }
@@ -322,7 +322,7 @@ namespace JalraRex
             {
                 tmpRowLoop = loopingTable.Rows[intIdx];
 
-                db.Table = (TzTable)TzTable.COATreeView;
+                db.Table = TzTable.COATreeView;
                 db.SelFlt = db.SelFlt.Empty |
                             TzCOATreeViewFilter.COATreeViewID |
                             TzCOATreeViewFilter.type |
@@ -417,7 +417,7 @@ namespace JalraRex
             DataTable tblCurrentBalance = null;
             if (selectedAccounts.Count > 0)
             {
-                db.Table = (TzTable)TzTable.Account;
+                db.Table = TzTable.Account;
                 db.SelFlt = db.SelFlt.Empty;
                 db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                 db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, selectedAccounts, true);
@@ -435,7 +435,7 @@ namespace JalraRex
             }
             if (subtractedAccounts.Count > 0)
             {
-                db.Table = (TzTable)TzTable.Account;
+                db.Table = TzTable.Account;
                 db.SelFlt = db.SelFlt.Empty;
                 db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                 db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, subtractedAccounts, true);
@@ -469,7 +469,7 @@ namespace JalraRex
                 ToSubtrtractDec = 0;
                 if (selectedAccounts.Count > 0)
                 {
-                    db.Table = (TzTable)TzTable.Account;
+                    db.Table = TzTable.Account;
                     db.SelFlt = db.SelFlt.Empty;
                     db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                     db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, selectedAccounts, true);
@@ -487,7 +487,7 @@ namespace JalraRex
                 }
                 if (subtractedAccounts.Count > 0)
                 {
-                    db.Table = (TzTable)TzTable.Account;
+                    db.Table = TzTable.Account;
                     db.SelFlt = db.SelFlt.Empty;
                     db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                     db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, subtractedAccounts, true);
@@ -530,7 +530,7 @@ namespace JalraRex
             decAmount_previousFY = 0;
 
             TzDBManager db = new TzDBManager(this, false);
-            db.Table = (TzTable)TzTable.COATreeView;
+            db.Table = TzTable.COATreeView;
             db.SelFlt = db.SelFlt.Empty |
                         TzCOATreeViewFilter.accountFID;
             db.Criteria.Add(TzCOATreeViewFilter.COAFID, TzSQLOperator.EQUAL, intCoaFID, true);

@@ -331,7 +331,7 @@ namespace JalraRex
                                 ArrayList aList = new ArrayList();
 
 
-                                aList.Add((int)drCOATreeView[TzCOATreeViewFilter.AccountFID].IntValue);
+                                aList.Add(drCOATreeView[TzCOATreeViewFilter.AccountFID].IntValue);
                                 ec = TransactionCommon.Posting.dbIsAccountsUsedInPostings(this, ref dataTableResult, ref used, aList, string.Empty);
                                 if (ec != TzCommandError._OK) return ec;
                                 if (used) return TzCommandError.AccountPosted;
