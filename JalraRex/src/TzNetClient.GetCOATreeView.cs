@@ -33,25 +33,25 @@ namespace JalraRex
             acc7 = Access(IxtaVik.TzAccessArea.aaCoaTotalOtherCp, IxtaVik.TzAccessMethod.amRead);
 
             // Fill table 'COATreeView'
-            IxtaVik.TzDBManager b = new IxtaVik.TzDBManager(this, IxtaVik.TzTable.tblCOATreeView);
+            IxtaVik.TzDBManager dbm = new IxtaVik.TzDBManager(this, IxtaVik.TzTable.tblCOATreeView);
 
             if (em_isRequired)
             {
-                b.SelFlt = b.SelFlt.All;
-                b.FrnFlt = (b.FrnFlt.Empty |
+                dbm.SelFlt = dbm.SelFlt.All;
+                dbm.FrnFlt = (dbm.FrnFlt.Empty |
                     IxtaVik.TzCOATreeViewFrnFilter.accountIsInactive |
                     IxtaVik.TzCOATreeViewFrnFilter.mainElemName |
                     IxtaVik.TzCOATreeViewFrnFilter.totalAccCount |
                     IxtaVik.TzCOATreeViewFrnFilter.totalOtherAccCount |
                     IxtaVik.TzCOATreeViewFrnFilter.otherCashPointName |
                     IxtaVik.TzCOATreeViewFrnFilter.otherCashPointID);
-                b.Criteria.Add(IxtaVik.TzCOATreeViewFilter.coaFID, IxtaVik.TzSQLOperator.soEqual, em_coaID);
-                b.Criteria.Add(IxtaVik.TzCOATreeViewFilter.accAreaFID, IxtaVik.TzSQLOperator.soEqual, em_areaID);
-                b.Order.Add(IxtaVik.TzCOATreeViewFilter.orderID);
+                dbm.Criteria.Add(IxtaVik.TzCOATreeViewFilter.coaFID, IxtaVik.TzSQLOperator.soEqual, em_coaID);
+                dbm.Criteria.Add(IxtaVik.TzCOATreeViewFilter.accAreaFID, IxtaVik.TzSQLOperator.soEqual, em_areaID);
+                dbm.Order.Add(IxtaVik.TzCOATreeViewFilter.orderID);
 
                 System.Data.DataTable dt;
 
-                status = b.dbSelect(out dt);
+                status = dbm.dbSelect(out dt);
                 if (status != IxtaVik.TzCommandError.ceNone) { return status; }
 
                 bool boolSortCoaTreeviewIsError = false;
@@ -141,14 +141,14 @@ namespace JalraRex
             // Fill table 'COATreeViewState'
             if (Access(IxtaVik.TzAccessArea.aaCoaRegion, IxtaVik.TzAccessMethod.amRead))
             {
-                b.Table = IxtaVik.TzTable.tblCOATreeViewState;
-                b.SelFlt = b.SelFlt.All;
-                b.Criteria.Add(IxtaVik.TzCOATreeViewStateFilter.viewFID, IxtaVik.TzSQLOperator.soEqual, em_viewID);
-                b.Criteria.Add(IxtaVik.TzCOATreeViewStateFrnFilter.coaFID, IxtaVik.TzSQLOperator.soEqual, em_coaID);
-                b.Criteria.Add(IxtaVik.TzCOATreeViewStateFrnFilter.accAreaFID, IxtaVik.TzSQLOperator.soEqual, em_areaID);
+                dbm.Table = IxtaVik.TzTable.tblCOATreeViewState;
+                dbm.SelFlt = dbm.SelFlt.All;
+                dbm.Criteria.Add(IxtaVik.TzCOATreeViewStateFilter.viewFID, IxtaVik.TzSQLOperator.soEqual, em_viewID);
+                dbm.Criteria.Add(IxtaVik.TzCOATreeViewStateFrnFilter.coaFID, IxtaVik.TzSQLOperator.soEqual, em_coaID);
+                dbm.Criteria.Add(IxtaVik.TzCOATreeViewStateFrnFilter.accAreaFID, IxtaVik.TzSQLOperator.soEqual, em_areaID);
 
                 System.Data.DataTable dtb;
-                status = b.dbSelect(out dtb);
+                status = dbm.dbSelect(out dtb);
                 if (status != IxtaVik.TzCommandError.ceNone) { return status; }
 
                 AddOutTable(dtb);
@@ -179,11 +179,11 @@ namespace JalraRex
             status = sqlHelper.InitSQL(clientDB, null, true, true, false, false, true);
             if (status != IxtaVik.TzCommandError.ceNone) { return status; }
 
-            IxtaVik.TzDBManager b = new IxtaVik.TzDBManager(this, IxtaVik.TzTable.tblCOATreeView);
+            IxtaVik.TzDBManager dbm = new IxtaVik.TzDBManager(this, IxtaVik.TzTable.tblCOATreeView);
 
             // Fill table 'COATreeView'           
-            b.SelFlt = b.SelFlt.All;
-            b.FrnFlt = (b.FrnFlt.Empty |
+            dbm.SelFlt = dbm.SelFlt.All;
+            dbm.FrnFlt = (dbm.FrnFlt.Empty |
                 IxtaVik.TzCOATreeViewFrnFilter.otherCashPointID |
                 IxtaVik.TzCOATreeViewFrnFilter.accountIsInactive |
                 IxtaVik.TzCOATreeViewFrnFilter.subLedgerActIsInactive |
@@ -191,13 +191,13 @@ namespace JalraRex
                 IxtaVik.TzCOATreeViewFrnFilter.regrouping1IsInactive |
                 IxtaVik.TzCOATreeViewFrnFilter.regrouping2IsInactive |
                 IxtaVik.TzCOATreeViewFrnFilter.regrouping3IsInactive);
-            b.Criteria.Add(IxtaVik.TzCOATreeViewFrnFilter.clientID, IxtaVik.TzSQLOperator.soEqual, clientID);
-            b.Order.Add(IxtaVik.TzCOATreeViewFilter.coaFID);
-            b.Order.Add(IxtaVik.TzCOATreeViewFilter.accAreaFID);
-            b.Order.Add(IxtaVik.TzCOATreeViewFilter.orderID);
+            dbm.Criteria.Add(IxtaVik.TzCOATreeViewFrnFilter.clientID, IxtaVik.TzSQLOperator.soEqual, clientID);
+            dbm.Order.Add(IxtaVik.TzCOATreeViewFilter.coaFID);
+            dbm.Order.Add(IxtaVik.TzCOATreeViewFilter.accAreaFID);
+            dbm.Order.Add(IxtaVik.TzCOATreeViewFilter.orderID);
 
             System.Data.DataTable dtCoaTreeView = null;
-            status = b.dbSelect(out dtCoaTreeView);
+            status = dbm.dbSelect(out dtCoaTreeView);
             if (status != IxtaVik.TzCommandError.ceNone)
             {
                 return status;
@@ -208,52 +208,52 @@ namespace JalraRex
 
 
             // Fill table 'ChartsOfAccount'
-            b.Table = IxtaVik.TzTable.tblCOA;
-            b.SelFlt = b.SelFlt.All;
-            b.Criteria.Add(IxtaVik.TzCOAFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
-            b.Order.Add(IxtaVik.TzCOAFilter.isActive, System.Windows.Forms.SortOrder.Descending);
-            b.Order.Add(IxtaVik.TzCOAFilter.name, System.Windows.Forms.SortOrder.Ascending);
+            dbm.Table = IxtaVik.TzTable.tblCOA;
+            dbm.SelFlt = dbm.SelFlt.All;
+            dbm.Criteria.Add(IxtaVik.TzCOAFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
+            dbm.Order.Add(IxtaVik.TzCOAFilter.isActive, System.Windows.Forms.SortOrder.Descending);
+            dbm.Order.Add(IxtaVik.TzCOAFilter.name, System.Windows.Forms.SortOrder.Ascending);
 
             System.Data.DataTable dtChartsOfAccount;
-            status = b.dbSelect(out dtChartsOfAccount);
+            status = dbm.dbSelect(out dtChartsOfAccount);
             if (status != IxtaVik.TzCommandError.ceNone)
             {
                 return status;
             }
 
             // Fill table 'ChartsOfAccountView'
-            b.Table = IxtaVik.TzTable.tblCOAView;
-            b.SelFlt = b.SelFlt.All;
-            b.Criteria.Add(IxtaVik.TzCOAViewFrnFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
-            b.Order.Add(IxtaVik.TzCOAViewFilter.name, System.Windows.Forms.SortOrder.Ascending);
+            dbm.Table = IxtaVik.TzTable.tblCOAView;
+            dbm.SelFlt = dbm.SelFlt.All;
+            dbm.Criteria.Add(IxtaVik.TzCOAViewFrnFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
+            dbm.Order.Add(IxtaVik.TzCOAViewFilter.name, System.Windows.Forms.SortOrder.Ascending);
 
             System.Data.DataTable dtChartsOfAccountView;
-            status = b.dbSelect(out dtChartsOfAccountView);
+            status = dbm.dbSelect(out dtChartsOfAccountView);
             if (status != IxtaVik.TzCommandError.ceNone)
             {
                 return status;
             }
 
             // Fill table 'AccountArea'
-            b.Table = IxtaVik.TzTable.tblAccountArea;
-            b.SelFlt = b.SelFlt.All;
-            b.Criteria.Add(IxtaVik.TzAccountAreaFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
-            b.Order.Add(IxtaVik.TzAccountAreaFilter.name, System.Windows.Forms.SortOrder.Ascending);
+            dbm.Table = IxtaVik.TzTable.tblAccountArea;
+            dbm.SelFlt = dbm.SelFlt.All;
+            dbm.Criteria.Add(IxtaVik.TzAccountAreaFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
+            dbm.Order.Add(IxtaVik.TzAccountAreaFilter.name, System.Windows.Forms.SortOrder.Ascending);
 
             System.Data.DataTable dtAccountAreas;
-            status = b.dbSelect(out dtAccountAreas);
+            status = dbm.dbSelect(out dtAccountAreas);
             if (status != IxtaVik.TzCommandError.ceNone)
             {
                 return status;
             }
 
             // Fill table 'CounterDetaills'
-            b.Table = IxtaVik.TzTable.tblCounterDetail;
-            b.SelFlt = b.SelFlt.All;
-            b.Criteria.Add(IxtaVik.TzCounterDetailFrnFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
+            dbm.Table = IxtaVik.TzTable.tblCounterDetail;
+            dbm.SelFlt = dbm.SelFlt.All;
+            dbm.Criteria.Add(IxtaVik.TzCounterDetailFrnFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
 
             System.Data.DataTable dtCounterDetaills;
-            status = b.dbSelect(out dtCounterDetaills);
+            status = dbm.dbSelect(out dtCounterDetaills);
             if (status != IxtaVik.TzCommandError.ceNone)
             {
                 return status;
@@ -273,13 +273,13 @@ namespace JalraRex
             System.DateTime LastCompletedFiscalYearEndDate = dateFrom.AddDays(-1);
 
             IxtaVik.TzDataTable dtFiscalYearsTableBefore = null;
-            b.Table = IxtaVik.TzTable.tblFiscalYear;
-            b.SelFlt = (b.SelFlt.Empty | IxtaVik.TzFiscalYearFilter.fiscalYearID | IxtaVik.TzFiscalYearFilter.dateUntil | IxtaVik.TzFiscalYearFilter.dateFrom);
-            b.Criteria.Add(IxtaVik.TzFiscalYearFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
-            b.Criteria.Add(IxtaVik.TzFiscalYearFilter.dateUntil, IxtaVik.TzSQLOperator.soLessOrEqual, LastCompletedFiscalYearEndDate);
-            b.Order.Add(IxtaVik.TzFiscalYearFilter.dateUntil, System.Windows.Forms.SortOrder.Descending);
+            dbm.Table = IxtaVik.TzTable.tblFiscalYear;
+            dbm.SelFlt = (dbm.SelFlt.Empty | IxtaVik.TzFiscalYearFilter.fiscalYearID | IxtaVik.TzFiscalYearFilter.dateUntil | IxtaVik.TzFiscalYearFilter.dateFrom);
+            dbm.Criteria.Add(IxtaVik.TzFiscalYearFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
+            dbm.Criteria.Add(IxtaVik.TzFiscalYearFilter.dateUntil, IxtaVik.TzSQLOperator.soLessOrEqual, LastCompletedFiscalYearEndDate);
+            dbm.Order.Add(IxtaVik.TzFiscalYearFilter.dateUntil, System.Windows.Forms.SortOrder.Descending);
 
-            status = b.dbSelect(out dtFiscalYearsTableBefore);
+            status = dbm.dbSelect(out dtFiscalYearsTableBefore);
             if (status != IxtaVik.TzCommandError.ceNone) { return status; }
 
             if (dtFiscalYearsTableBefore.Rows.Count > 0)
@@ -306,14 +306,14 @@ namespace JalraRex
 
             // fill current budget values as budget column
             System.Data.DataTable dtAccountBudgets = null;
-            b.Table = IxtaVik.TzTable.tblBudgetPeriod;
-            b.SelFlt = (b.SelFlt | IxtaVik.TzBudgetPeriodFilter.amount | IxtaVik.TzBudgetPeriodFilter.accountFID | IxtaVik.TzBudgetPeriodFilter.periodDate);
-            b.Criteria.Add(IxtaVik.TzBudgetPeriodFrnFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
-            b.Criteria.Add(IxtaVik.TzBudgetPeriodFrnFilter.isVisibleCCCUser, IxtaVik.TzSQLOperator.soEqual, true);
-            b.Criteria.Add(IxtaVik.TzBudgetPeriodFilter.periodDate, IxtaVik.TzSQLOperator.soGreaterOrEqual, dateFrom);
-            b.Criteria.Add(IxtaVik.TzBudgetPeriodFilter.periodDate, IxtaVik.TzSQLOperator.soLessOrEqual, dateUntil);
+            dbm.Table = IxtaVik.TzTable.tblBudgetPeriod;
+            dbm.SelFlt = (dbm.SelFlt | IxtaVik.TzBudgetPeriodFilter.amount | IxtaVik.TzBudgetPeriodFilter.accountFID | IxtaVik.TzBudgetPeriodFilter.periodDate);
+            dbm.Criteria.Add(IxtaVik.TzBudgetPeriodFrnFilter.clientFID, IxtaVik.TzSQLOperator.soEqual, clientID);
+            dbm.Criteria.Add(IxtaVik.TzBudgetPeriodFrnFilter.isVisibleCCCUser, IxtaVik.TzSQLOperator.soEqual, true);
+            dbm.Criteria.Add(IxtaVik.TzBudgetPeriodFilter.periodDate, IxtaVik.TzSQLOperator.soGreaterOrEqual, dateFrom);
+            dbm.Criteria.Add(IxtaVik.TzBudgetPeriodFilter.periodDate, IxtaVik.TzSQLOperator.soLessOrEqual, dateUntil);
 
-            status = b.dbSelect(out dtAccountBudgets);
+            status = dbm.dbSelect(out dtAccountBudgets);
             if (status != IxtaVik.TzCommandError.ceNone) { return status; }
 
             // fill budged column
