@@ -177,9 +177,9 @@ namespace JalraRex
             if (dtDefPrinter.Rows.Count > 0) sClientConfigString = ConfigHelper.ExtractConfigString(dtDefPrinter, "");
             DataTable dtClientItems = new DataTable("Current");
             dtClientItems.Columns.Add("clientConfigString", typeof(string));
-            DataRow dt1 = dtClientItems.NewRow();
-            dt1["clientConfigString"] = sClientConfigString;
-            dtClientItems.Rows.Add(dt1);
+            DataRow clientItemRow = dtClientItems.NewRow();
+            clientItemRow["clientConfigString"] = sClientConfigString;
+            dtClientItems.Rows.Add(clientItemRow);
             #endregion Get ClientConfigString Info
 
             

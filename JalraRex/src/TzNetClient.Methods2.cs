@@ -331,19 +331,19 @@ namespace JalraRex
       TzTable defTable = (TzTable)(Int32)dt.Rows[0]["defTable"];
       Int32 defEnum = (Int32)dt.Rows[0]["defEnum"];
 
-      int defVal0 = -1;
-      decimal defVal1 = 0;
-      DateTime defVal2 = DateTime.MinValue;
-      string defVal3 = string.Empty;
+      int defIntValue = -1;
+      decimal defDecValue = 0;
+      DateTime defDateValue = DateTime.MinValue;
+      string defStringValue = string.Empty;
 
       if (isInt)
-        defVal0 = (Int32)dt.Rows[0]["defValue"];
+        defIntValue = (Int32)dt.Rows[0]["defValue"];
       else if (isDec)
-        defVal1 = (Decimal)dt.Rows[0]["defValue"];
+        defDecValue = (Decimal)dt.Rows[0]["defValue"];
       else if (isDat)
-        defVal2 = (DateTime)dt.Rows[0]["defValue"];
+        defDateValue = (DateTime)dt.Rows[0]["defValue"];
       else
-        defVal3 = (string)dt.Rows[0]["defValue"];
+        defStringValue = (string)dt.Rows[0]["defValue"];
 
       DataTable dtOut = null;
       TzDBManager dbMgr = new TzDBManager(this);
@@ -360,11 +360,11 @@ namespace JalraRex
           {
             case TzFiscalYearFilter.CURRENCYID:
               dbMgr.UpdFlt = dbMgr.UpdFlt.Empty | TzFiscalYearFilter.CURRENCYID;
-              dbMgr.DataRow[TzFiscalYearFilter.CURRENCYID].Value = defVal0;
+              dbMgr.DataRow[TzFiscalYearFilter.CURRENCYID].Value = defIntValue;
               break;
             case TzFiscalYearFilter.PERIODEID:
               dbMgr.UpdFlt = dbMgr.UpdFlt.Empty | TzFiscalYearFilter.PERIODEID;
-              dbMgr.DataRow[TzFiscalYearFilter.PERIODEID].Value = defVal0;
+              dbMgr.DataRow[TzFiscalYearFilter.PERIODEID].Value = defIntValue;
               break;
           }
           error = dbMgr.dbUpdate(out dtOut);
@@ -377,18 +377,18 @@ namespace JalraRex
           TzIsDefaultFilter isDefEnum = (TzIsDefaultFilter)defEnum;
           if (isDefEnum.Equals(TzIsDefaultFilter.CURRENCYID))
           {
-            error = SetDefaultCurrency(ClientID, defVal0);
+            error = SetDefaultCurrency(ClientID, defIntValue);
             if (error != TzCommandError.NONE) return error;
           }
           dbMgr.Table = defTable;
           if (isInt)
-            dbMgr.DataRow[isDefEnum].Value = defVal0;
+            dbMgr.DataRow[isDefEnum].Value = defIntValue;
           else if (isDec)
-            dbMgr.DataRow[isDefEnum].Value = defVal1;
+            dbMgr.DataRow[isDefEnum].Value = defDecValue;
           else if (isDat)
-            dbMgr.DataRow[isDefEnum].Value = defVal2;
+            dbMgr.DataRow[isDefEnum].Value = defDateValue;
           else
-            dbMgr.DataRow[isDefEnum].Value = defVal3;
+            dbMgr.DataRow[isDefEnum].Value = defStringValue;
 
           dbMgr.SelFlt = dbMgr.SelFlt.Empty | isDefEnum;
           dbMgr.UpdFlt = dbMgr.UpdFlt.Empty | isDefEnum;

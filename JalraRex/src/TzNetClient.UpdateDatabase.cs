@@ -274,15 +274,15 @@ namespace JalraRex
                             // Only templates of type 0 are changed, and each gets
                             // IsRenameFileToBAK = false.
                             dbm.Criteria.Add(TzTemplateSettingsFilter.TemplateSettingsType, TzSQLOperator.equal, 0);
-                            TzDataTable dt7 = null;
-                            err = dbm.dbSelect(out dt7);
+                            TzDataTable dtTemplateSettings = null;
+                            err = dbm.dbSelect(out dtTemplateSettings);
                             if (err != TzCommandError.NONE)
                             {
                                 return err;
                             }
-                            if (dt7.Rows.Count > 0)
+                            if (dtTemplateSettings.Rows.Count > 0)
                             {
-                                foreach (TzDataRow dr in dt7.Rows)
+                                foreach (TzDataRow dr in dtTemplateSettings.Rows)
                                 {
                                     TzImportSettings settingsImport = new TzImportSettings();
                                     settingsImport.FillData(dr);
@@ -309,8 +309,8 @@ namespace JalraRex
                             dbm.Order.Add(TzUserClientFilter.clientID);
                             dbm.Order.Add(TzUserClientFilter.lastChanged, SortOrder.Descending);
                             dbm.Order.Add(TzUserClientFilter.ID);
-                            TzDataTable dt55 = null;
-                            err = dbm.dbSelect(out dt55);
+                            TzDataTable dtUserClients = null;
+                            err = dbm.dbSelect(out dtUserClients);
                             if (err != TzCommandError.NONE)
                             {
                                 return err;
@@ -318,7 +318,7 @@ namespace JalraRex
 
                             Dictionary<string, TzDataRow> dicUA = new Dictionary<string, TzDataRow>();
                             List<int> UAsToDelete = new List<int>();
-                            foreach (TzDataRow dr in dt55.Rows)
+                            foreach (TzDataRow dr in dtUserClients.Rows)
                             {
                                 int userAccountID = dr[TzUserClientFilter.userAccountID].IntValue;
                                 int clientID = dr[TzUserClientFilter.clientID].IntValue;
@@ -365,14 +365,14 @@ namespace JalraRex
                                     return err;
                                 }
 
-                                DataTable dt9 = null;
+                                DataTable dtPostings = null;
                                 dbm.Table = TzTable.Posting;
                                 dbm.SelFlt = dbm.SelFlt.All;
                                 dbm.FrnFlt = dbm.FrnFlt.Empty | TzPostingFrnFilter.type;
                                 dbm.Criteria.Add(TzPostingFilter.costCenterMasterFID, TzSQLOperator.notEqual, (int)TzConstants.UNKNOWN_ID);
                                 dbm.Order.Add(TzPostingFilter.employeeTransactionID);
                                 dbm.Order.Add(TzPostingFilter.sequence);
-                                err = dbm.dbSelect(out dt9, TzPostingFilter.employeeTransactionID);
+                                err = dbm.dbSelect(out dtPostings, TzPostingFilter.employeeTransactionID);
                                 if (err != TzCommandError.NONE)
                                 {
                                     return err;
@@ -401,7 +401,7 @@ namespace JalraRex
                                     dbm.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.equal, currentTransactionID);
                                     return dbm.dbUpdate();
                                 }
-                                foreach (DataRow dr in dt9.Rows)
+                                foreach (DataRow dr in dtPostings.Rows)
                                 {
                                     TzDataRow dwr = new TzDataRow(dr);
                                     // A new transaction starts here. Its old postings are deleted
