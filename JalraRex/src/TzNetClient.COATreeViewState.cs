@@ -413,7 +413,7 @@ namespace JalraRex
                 subtractedAccounts.Add(accountFID);
 
             decimal ToSelDec = 0;
-            decimal ToSubtrtractDec = 0;
+            decimal ToSubtractDec = 0;
             DataTable tblCurrentBalance = null;
             if (selectedAccounts.Count > 0)
             {
@@ -447,7 +447,7 @@ namespace JalraRex
                 if (tblCurrentBalance != null)
                 {
                     for (intIdx = 0; intIdx < tblCurrentBalance.Rows.Count; intIdx++)
-                        ToSubtrtractDec += (decimal)tblCurrentBalance.Rows[intIdx]["balance"];
+                        ToSubtractDec += (decimal)tblCurrentBalance.Rows[intIdx]["balance"];
                     tblCurrentBalance.Rows.Clear();
                 }
             }
@@ -456,9 +456,9 @@ namespace JalraRex
             // and revenue balances, not its negation. Example: asset balances 500 and liability
             // balances 200 give 300. Liability balances of 200 alone give 200.
             if (selectedAccounts.Count > 0)
-                decAmount_currentFY = ToSelDec - ToSubtrtractDec;
+                decAmount_currentFY = ToSelDec - ToSubtractDec;
             else
-                decAmount_currentFY = ToSubtrtractDec;
+                decAmount_currentFY = ToSubtractDec;
 
 
             // -1 means there is no previous fiscal year, and the previous-year output then stays
@@ -466,7 +466,7 @@ namespace JalraRex
             if (intPreviousFiscalYearID != -1)
             {
                 ToSelDec = 0;
-                ToSubtrtractDec = 0;
+                ToSubtractDec = 0;
                 if (selectedAccounts.Count > 0)
                 {
                     db.Table = TzTable.Account;
@@ -499,16 +499,16 @@ namespace JalraRex
                     if (tblCurrentBalance != null)
                     {
                         for (intIdx = 0; intIdx < tblCurrentBalance.Rows.Count; intIdx++)
-                            ToSubtrtractDec += (decimal)tblCurrentBalance.Rows[intIdx]["balance"];
+                            ToSubtractDec += (decimal)tblCurrentBalance.Rows[intIdx]["balance"];
                     }
                 }
 
                 // The same sign rule as for the current year applies, so both years can be
                 // compared directly.
                 if (selectedAccounts.Count > 0)
-                    decAmount_previousFY = ToSelDec - ToSubtrtractDec;
+                    decAmount_previousFY = ToSelDec - ToSubtractDec;
                 else
-                    decAmount_previousFY = ToSubtrtractDec;
+                    decAmount_previousFY = ToSubtractDec;
             }
 
             return intErr;

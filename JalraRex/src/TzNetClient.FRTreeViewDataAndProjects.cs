@@ -390,7 +390,7 @@ namespace JalraRex
             result = CheckOnInputValues(ds_in, "CostCenter", 1,
                 "costCenterID", "System.Int32",
                 "code", "System.String", 16, 1,
-                "name", "System.String", postingTextLenght,
+                "name", "System.String", postingTextLength,
                 "comment", "System.String", 128,
                 "startDate", "System.DateTime",
                 "endDate", "System.DateTime");

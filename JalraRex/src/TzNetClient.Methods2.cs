@@ -320,7 +320,7 @@ namespace JalraRex
             isDat = false;
 
             error = CheckOnInputValues(ds, island, 1,
-              "defValue", typeof(String).ToString(), postingTextLenght);
+              "defValue", typeof(String).ToString(), postingTextLength);
           }
         }
         if (error != TzCommandError.NONE) return error;

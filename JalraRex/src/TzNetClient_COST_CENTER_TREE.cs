@@ -78,7 +78,7 @@ namespace JalraRex
 
 		internal const int amountTrancate = 2;
 		internal const int exchangeTrancate = 6;
-		internal const int postingTextLenght = 64;
+		internal const int postingTextLength = 64;
 		internal const int balanceCFstringID = 35068;
 		internal const int positngStringID = 520069;
 		internal const int hiddenStringID = 520096;
