@@ -323,7 +323,7 @@ namespace JalraRex {
             dbm.Table = TzTable.COATreeView;
             dbm.Criteria.Add(TzCOATreeViewFilter.FrnCode, TzSQLOperator.Equal, coaCode, true);
             dbm.Criteria.Add(TzCOATreeViewFilter.CoaFID, TzSQLOperator.Equal, foundCoaFID, true);
-            dbm.Criteria.Add(TzCOATreeViewFilter.Type, TzSQLOperator.Equal, 1, true);
+            dbm.Criteria.Add(TzCOATreeViewFilter.Type, TzSQLOperator.Equal, (int)TzTreeType.Account, true);
 
 
             int intFoundCommand = 0;
@@ -344,7 +344,7 @@ namespace JalraRex {
                 dbm.SelFlt = dbm.SelFlt.Empty | TzCOATreeViewFilter.ID | TzCOATreeViewFilter.AccAreaFID;
                 dbm.Criteria.Add(TzCOATreeViewFilter.CoaFID, TzSQLOperator.Equal, foundCoaFID, true);
                 dbm.Criteria.Add(TzCOATreeViewFilter.FrnCode, TzSQLOperator.Equal, newCoaCode, true);
-                dbm.Criteria.Add(TzCOATreeViewFilter.Type, TzSQLOperator.Equal, 2, true);
+                dbm.Criteria.Add(TzCOATreeViewFilter.Type, TzSQLOperator.Equal, (int)TzTreeType.Group, true);
                 TzDataTable dt_coa_CoaSetting = null;
                 commandError = dbm.dbSelect(out dt_coa_CoaSetting);
                 if(commandError != TzCommandError.OK) return commandError;

@@ -131,7 +131,7 @@ namespace JalraRex
 						item.isCredit = parentItem.isCredit;
 						item.CompareFID = parentItem.CompareFID;
 					}
-					if (type == 1) // konto
+					if (type == (int)TzTreeType.Account) // konto
 					{
 						int accountType = builder.GetAccountType(item, group);
 						if (accountType == -1)
@@ -176,7 +176,7 @@ namespace JalraRex
 				switch (ma)
 				{
 					case MigrationAction.Delete:
-						if (item.Type == 1)
+						if (item.Type == (int)TzTreeType.Account)
 						{
 							dbManagerA.Table = TzTable.Account;
 							dbManagerA.DataRow[TzAccountFilter.IsClosed].Value = true;
@@ -309,7 +309,7 @@ namespace JalraRex
 			if (err != 0)
 				return err;
 			foreach (TzDataRow rowCT in newCoaTreeViewDataTable.Rows)
-				if (rowCT[TzCOATreeViewFilter.CompareFID].IntValue != -1 && rowCT[TzCOATreeViewFilter.Type].IntValue == 1)
+				if (rowCT[TzCOATreeViewFilter.CompareFID].IntValue != -1 && rowCT[TzCOATreeViewFilter.Type].IntValue == (int)TzTreeType.Account)
 				{
 					dbManagerA.Table = TzTable.Account;
 					dbManagerA.UpdFlt = dbManagerA.UpdFlt.Empty | TzAccountFilter.CompareFID;
