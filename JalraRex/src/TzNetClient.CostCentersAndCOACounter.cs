@@ -38,7 +38,7 @@ namespace JalraRex
 
                 dbm.Table = TzTable.COSTCENTERMETHOD;
                 dbm.SelFlt = dbm.SelFlt.Empty | TzCostCenterMethodFilter.CostCenterMasterFID | TzCostCenterMethodFilter.CostCenterChildFID;
-                dbm.Criteria.Add(TzCostCenterMethodFilter.CostCenterMethodID, TzSQLOperator.Equal, (Int32)dr_in.PKey.IntValue, true);
+                dbm.Criteria.Add(TzCostCenterMethodFilter.CostCenterMethodID, TzSQLOperator.Equal, dr_in.PKey.IntValue, true);
                 err = dbm.dbSelect(out dtRefData);
                 if (err != 0)
                 {
@@ -50,7 +50,7 @@ namespace JalraRex
                 
                 dbm.Table = TzTable.COSTCENTERMETHOD;
                 dbm.SelFlt = dbm.SelFlt.Empty | TzCostCenterMethodFilter.CostCenterMethodID | TzCostCenterMethodFilter.Percentage;
-                dbm.Criteria.Add(TzCostCenterMethodFilter.CostCenterMasterFID, TzSQLOperator.Equal, (Int32)dr_in[TzCostCenterMethodFilter.CostCenterMasterFID].IntValue, true);
+                dbm.Criteria.Add(TzCostCenterMethodFilter.CostCenterMasterFID, TzSQLOperator.Equal, dr_in[TzCostCenterMethodFilter.CostCenterMasterFID].IntValue, true);
                 err = dbm.dbSelect(out dtRefData);
                 if (err != 0)
                 {
@@ -78,7 +78,7 @@ namespace JalraRex
                 dbm.SelFlt = dbm.SelFlt.Empty | TzCostCenterMethodFilter.CostCenterMethodID | TzCostCenterMethodFilter.Percentage;
                 dbm.FrnFlt = dbm.FrnFlt.Empty | TzCostCenterMethodFrnFilter.CostCenterChildFID | TzCostCenterMethodFrnFilter.CostCenterMasterFID;
                 dbm.UpdFlt = dbm.UpdFlt.Empty | TzCostCenterMethodFilter.CostCenterMasterFID | TzCostCenterMethodFilter.CostCenterChildFID | TzCostCenterMethodFilter.Percentage;
-                dbm.Criteria.Add (TzCostCenterMethodFilter.CostCenterMethodID, TzSQLOperator.Equal, (Int32)dr_in.PKey.IntValue, true);
+                dbm.Criteria.Add (TzCostCenterMethodFilter.CostCenterMethodID, TzSQLOperator.Equal, dr_in.PKey.IntValue, true);
                 err = dbm.dbUpdate(out dtRefData);
                 if (err != 0)
                 {
@@ -104,7 +104,7 @@ namespace JalraRex
                 DataTable dtCostCenter = null;
                 dbm.Table = TzTable.COSTCENTER;
                 dbm.FrnFlt = dbm.FrnFlt.Empty | TzCostCenterFrnFilter.Method;
-                dbm.Criteria.Add(TzCostCenterFilter.CostCenterID, TzSQLOperator.Equal, (Int32)dr_in[TzCostCenterMethodFilter.CostCenterChildFID].IntValue, true);
+                dbm.Criteria.Add(TzCostCenterFilter.CostCenterID, TzSQLOperator.Equal, dr_in[TzCostCenterMethodFilter.CostCenterChildFID].IntValue, true);
                 err = dbm.dbSelect(out dtCostCenter);
                 if (err != 0)
                 {

@@ -34,8 +34,8 @@ namespace JalraRex
 			dbMgr.Criteria.Add(TzCostCenterFilter.Name, TzSQLOperator.Equal, costCenterRow[TzCostCenterFilter.Name].StringTrimValue);
 			// An ID of -1 marks a new entry, so no row is excluded from the name check. An
 			// existing entry is excluded so that it does not clash with its own name.
-			if ((int)costCenterRow.ID != -1)
-				dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.NotEqual, (int)costCenterRow.ID);
+			if (costCenterRow.ID != -1)
+				dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.NotEqual, costCenterRow.ID);
 			err = dbMgr.dbCount(out count);
 			if (err != TzCommandError.NoError)
 				return err;
@@ -45,7 +45,7 @@ namespace JalraRex
 			dbMgr.Table = (Enum)TzTable.CostCenter;
 			dbMgr.SelFlt = dbMgr.SelFlt.All;
 			dbMgr.Criteria.Add(TzCostCenterFilter.ClientID, TzSQLOperator.Equal, ClientID);
-			dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, (int)costCenterRow.ID);
+			dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, costCenterRow.ID);
 			err = dbMgr.dbCount(out count);
 			if (err != TzCommandError.NoError)
 				return err;
@@ -57,7 +57,7 @@ namespace JalraRex
 			TzDataTable dt = null;
 			TzDataTable dtTmp = null;
 			dbMgr.Table = (Enum)TzTable.CostCenter;
-			if ((int)costCenterRow.ID == -1)
+			if (costCenterRow.ID == -1)
 			{
 				if (!Access(TzAccessMethod.Add))
 					return TzCommandError.NoAccessDenied;
@@ -122,7 +122,7 @@ namespace JalraRex
 				dbMgr.DataRow = costCenterRow;
 				dbMgr.SelFlt = dbMgr.SelFlt.All;
 				dbMgr.FrnFlt = dbMgr.FrnFlt.Empty | TzCostCenterFrnFilter.InWorkFlag;
-				dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, (int)costCenterRow.ID);
+				dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, costCenterRow.ID);
 				err = dbMgr.dbSelect(out dt);
 				if (err != TzCommandError.NoError)
 					return err;
@@ -135,7 +135,7 @@ namespace JalraRex
 				dbMgr.Criteria.Add(TzCostCenterFilter.SrcClientID, TzSQLOperator.Equal, srcClientFilterID);
 				dbMgr.Criteria.Add(TzCostCenterFilter.SuperID, TzSQLOperator.Equal, superFilterID);
 				dbMgr.Criteria.Add(TzCostCenterFilter.InactiveFlag, TzSQLOperator.Equal, false);
-				dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.NotEqual, (int)costCenterRow.ID);
+				dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.NotEqual, costCenterRow.ID);
 				dbMgr.Criteria.Add(TzCostCenterFilter.ClientID, TzSQLOperator.Equal, ClientID);
 				err = dbMgr.dbSelect(out dtTmp);
 				if (err != TzCommandError.NoError)
@@ -174,7 +174,7 @@ namespace JalraRex
 					return TzCommandError.NoAccessDenied;
 				dbMgr.Table = (Enum)TzTable.CostCenter;
 				dbMgr.SelFlt = dbMgr.SelFlt.Empty | TzCostCenterFilter.ID;
-				dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, (int)costCenterRow.ID);
+				dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, costCenterRow.ID);
 				dbMgr.Criteria.Add(TzCostCenterFilter.InactiveFlag, TzSQLOperator.Equal, false);
 				dbMgr.Criteria.Add(TzCostCenterFilter.ClientID, TzSQLOperator.Equal, ClientID);
 				dtTmp = null;
@@ -196,7 +196,7 @@ namespace JalraRex
 					int iCount = 0;
 					dbMgr.Table = (Enum)TzTable.CostCenterMethod;
 					dbMgr.SelFlt = dbMgr.SelFlt.Empty | TzCostCenterMethodFilter.MethodID;
-					dbMgr.Criteria.Add(TzCostCenterMethodFilter.MethodID, TzSQLOperator.Equal, (int)costCenterRow.ID);
+					dbMgr.Criteria.Add(TzCostCenterMethodFilter.MethodID, TzSQLOperator.Equal, costCenterRow.ID);
 					err = dbMgr.dbCount(out iCount);
 					if (err != TzCommandError.NoError)
 						return err;
@@ -210,7 +210,7 @@ namespace JalraRex
 				// links and the inactive flag stay unchanged when an entry is edited.
 				dbMgr.UpdFlt = dbMgr.UpdFlt.Empty | TzCostCenterFilter.Name | TzCostCenterFilter.Class
 					| TzCostCenterFilter.Description | TzCostCenterFilter.AccMethodFlag | TzCostCenterFilter.UserID;
-				dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, (int)costCenterRow.ID);
+				dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, costCenterRow.ID);
 				dt = null;
 				err = dbMgr.dbUpdate(out dt);
 				if (err != TzCommandError.NoError)
@@ -256,7 +256,7 @@ namespace JalraRex
 
 			dbMgr.Table = (Enum)TzTable.CostCenter;
 			dbMgr.SelFlt = dbMgr.SelFlt.Empty | TzCostCenterFilter.ID;
-			dbMgr.Criteria.Add(TzCostCenterFilter.SuperID, TzSQLOperator.Equal, (int)costCenterRow.ID);
+			dbMgr.Criteria.Add(TzCostCenterFilter.SuperID, TzSQLOperator.Equal, costCenterRow.ID);
 			dbMgr.Criteria.Add(TzCostCenterFilter.InactiveFlag, TzSQLOperator.Equal, false);
 			dbMgr.Criteria.Add(TzCostCenterFilter.ClientID, TzSQLOperator.Equal, ClientID);
 			dt = null;
@@ -291,7 +291,7 @@ namespace JalraRex
 			if (isSubTree)
 			{
 				List<int> l = new List<int>();
-				l.Add((int)costCenterRow.ID);
+				l.Add(costCenterRow.ID);
 				while (l.Count > 0)
 				{
 					int loopID = l[0];
@@ -318,7 +318,7 @@ namespace JalraRex
 				}
 			}
 			else
-				li.Add((int)costCenterRow.ID);
+				li.Add(costCenterRow.ID);
 			if (li.Count > 0)
 			{
 				// Remove CostCenter
@@ -356,7 +356,7 @@ namespace JalraRex
 			dbMgr.Table = (Enum)TzTable.CostCenter;
 			dbMgr.SelFlt = dbMgr.SelFlt.All;
 			dbMgr.FrnFlt = dbMgr.FrnFlt.Empty | TzCostCenterFrnFilter.InWorkFlag;
-			dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, (int)costCenterRow.ID);
+			dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, costCenterRow.ID);
 			dbMgr.Criteria.Add(TzCostCenterFilter.InactiveFlag, TzSQLOperator.Equal, false);
 			dbMgr.Criteria.Add(TzCostCenterFilter.ClientID, TzSQLOperator.Equal, ClientID);
 			TzDataTable dt = null;
@@ -369,7 +369,7 @@ namespace JalraRex
 			dbMgr.Table = (Enum)TzTable.CostCenterMethod;
 			dbMgr.SelFlt = dbMgr.SelFlt.All;
 			dbMgr.FrnFlt = dbMgr.FrnFlt.Empty | TzCostCenterMethodFrnFilter.MethodName | TzCostCenterMethodFrnFilter.ListOrder;
-			dbMgr.Criteria.Add(TzCostCenterMethodFilter.CostCenterID, TzSQLOperator.Equal, (int)costCenterRow.ID);
+			dbMgr.Criteria.Add(TzCostCenterMethodFilter.CostCenterID, TzSQLOperator.Equal, costCenterRow.ID);
 			dbMgr.Order.Add(TzCostCenterMethodFrnFilter.ListOrder);
 			DataTable dtCCMethod = null;
 			err = dbMgr.dbSelect(out dtCCMethod);
@@ -400,7 +400,7 @@ namespace JalraRex
 			dbMgr.Table = (Enum)TzTable.CostCenter;
 			dbMgr.SelFlt = dbMgr.SelFlt.All;
 			dbMgr.FrnFlt = dbMgr.FrnFlt.Empty | TzCostCenterFrnFilter.InWorkFlag;
-			dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, (int)costCenterRow.ID);
+			dbMgr.Criteria.Add(TzCostCenterFilter.ID, TzSQLOperator.Equal, costCenterRow.ID);
 			dbMgr.Criteria.Add(TzCostCenterFilter.InactiveFlag, TzSQLOperator.Equal, false);
 			dbMgr.Criteria.Add(TzCostCenterFilter.ClientID, TzSQLOperator.Equal, ClientID);
 			TzDataTable dt = null;
@@ -424,7 +424,7 @@ namespace JalraRex
 			dbMgr.Criteria.Add(TzPostingFrnFilter.ClientID, TzSQLOperator.Equal, ClientID);
 			dbMgr.Criteria.Add(TzPostingFrnFilter.IboFlag, TzSQLOperator.Equal, false);
 			dbMgr.Criteria.Add(TzPostingFrnFilter.FiscalYearID, TzSQLOperator.Equal, FiscalYearID);
-			dbMgr.Criteria.Add(TzPostingFilter.CostCenterID, TzSQLOperator.Equal, (int)costCenterRow.ID);
+			dbMgr.Criteria.Add(TzPostingFilter.CostCenterID, TzSQLOperator.Equal, costCenterRow.ID);
 			dbMgr.Order.Add(TzPostingFrnFilter.PostingDate);
 			dbMgr.Order.Add(TzPostingFrnFilter.OperType);
 			TzDataTable dtPost = null;
