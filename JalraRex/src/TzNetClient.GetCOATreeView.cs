@@ -11,11 +11,11 @@ namespace JalraRex
         {
             IxtaVik.TzCommandError status = IxtaVik.TzCommandError.ceNone;
 
-            bool em_isRequired = (bool)this.ds_in.Tables["COATreeView"].Rows[0]["IsCoaTreeViewRequired"];
-            bool em_isInactivAccount = (bool)this.ds_in.Tables["COATreeView"].Rows[0]["IsShowInactivAccounts"];
-            int em_viewID = (int)this.ds_in.Tables["COATreeView"].Rows[0]["coaViewFID"];
-            int em_areaID = (int)this.ds_in.Tables["COATreeView"].Rows[0]["accAreaFID"];
-            int em_coaID = (int)this.ds_in.Tables["COATreeView"].Rows[0]["coaFID"];
+            bool isCoaTreeViewRequired = (bool)this.ds_in.Tables["COATreeView"].Rows[0]["IsCoaTreeViewRequired"];
+            bool showInactiveAccounts = (bool)this.ds_in.Tables["COATreeView"].Rows[0]["IsShowInactivAccounts"];
+            int coaViewID = (int)this.ds_in.Tables["COATreeView"].Rows[0]["coaViewFID"];
+            int accAreaID = (int)this.ds_in.Tables["COATreeView"].Rows[0]["accAreaFID"];
+            int coaID = (int)this.ds_in.Tables["COATreeView"].Rows[0]["coaFID"];
             bool acc = false;
             bool acc2 = false;
             bool acc3 = false;
@@ -35,7 +35,7 @@ namespace JalraRex
             // Fill table 'COATreeView'
             IxtaVik.TzDBManager dbm = new IxtaVik.TzDBManager(this, IxtaVik.TzTable.tblCOATreeView);
 
-            if (em_isRequired)
+            if (isCoaTreeViewRequired)
             {
                 dbm.SelFlt = dbm.SelFlt.All;
                 dbm.FrnFlt = (dbm.FrnFlt.Empty |
@@ -45,8 +45,8 @@ namespace JalraRex
                     IxtaVik.TzCOATreeViewFrnFilter.totalOtherAccCount |
                     IxtaVik.TzCOATreeViewFrnFilter.otherCashPointName |
                     IxtaVik.TzCOATreeViewFrnFilter.otherCashPointID);
-                dbm.Criteria.Add(IxtaVik.TzCOATreeViewFilter.coaFID, IxtaVik.TzSQLOperator.soEqual, em_coaID);
-                dbm.Criteria.Add(IxtaVik.TzCOATreeViewFilter.accAreaFID, IxtaVik.TzSQLOperator.soEqual, em_areaID);
+                dbm.Criteria.Add(IxtaVik.TzCOATreeViewFilter.coaFID, IxtaVik.TzSQLOperator.soEqual, coaID);
+                dbm.Criteria.Add(IxtaVik.TzCOATreeViewFilter.accAreaFID, IxtaVik.TzSQLOperator.soEqual, accAreaID);
                 dbm.Order.Add(IxtaVik.TzCOATreeViewFilter.orderID);
 
                 System.Data.DataTable dt;
@@ -70,7 +70,7 @@ namespace JalraRex
                                 i--;
                                 continue;
                             }
-                            if (!em_isInactivAccount)
+                            if (!showInactiveAccounts)
                             {
                                 if (currentDataTypeRow[IxtaVik.TzCOATreeViewFrnFilter.accountIsInactive].BooleanValue)
                                 {
@@ -143,9 +143,9 @@ namespace JalraRex
             {
                 dbm.Table = IxtaVik.TzTable.tblCOATreeViewState;
                 dbm.SelFlt = dbm.SelFlt.All;
-                dbm.Criteria.Add(IxtaVik.TzCOATreeViewStateFilter.viewFID, IxtaVik.TzSQLOperator.soEqual, em_viewID);
-                dbm.Criteria.Add(IxtaVik.TzCOATreeViewStateFrnFilter.coaFID, IxtaVik.TzSQLOperator.soEqual, em_coaID);
-                dbm.Criteria.Add(IxtaVik.TzCOATreeViewStateFrnFilter.accAreaFID, IxtaVik.TzSQLOperator.soEqual, em_areaID);
+                dbm.Criteria.Add(IxtaVik.TzCOATreeViewStateFilter.viewFID, IxtaVik.TzSQLOperator.soEqual, coaViewID);
+                dbm.Criteria.Add(IxtaVik.TzCOATreeViewStateFrnFilter.coaFID, IxtaVik.TzSQLOperator.soEqual, coaID);
+                dbm.Criteria.Add(IxtaVik.TzCOATreeViewStateFrnFilter.accAreaFID, IxtaVik.TzSQLOperator.soEqual, accAreaID);
 
                 System.Data.DataTable dtb;
                 status = dbm.dbSelect(out dtb);
