@@ -14,8 +14,8 @@ namespace JalraRex
 		internal TzCommandError bllStateCOATreeView()
 		{
             //überprüft ob input korrekt ist.
-            TzCommandError intErr = TzDataManager.CheckInputValues(TZ_CI, TzTable.COATreeViewState, -1, new TzFilter(typeof(TzCOATreeViewFilter)).Empty | TzCOATreeViewStateFilter.COATreeViewID | TzCOATreeViewStateFilter.IsCollapsed | TzCOATreeViewStateFilter.fkfCOAViewID);
-            if (intErr != TzCommandError.NONE) { return intErr; }
+            TzCommandError err = TzDataManager.CheckInputValues(TZ_CI, TzTable.COATreeViewState, -1, new TzFilter(typeof(TzCOATreeViewFilter)).Empty | TzCOATreeViewStateFilter.COATreeViewID | TzCOATreeViewStateFilter.IsCollapsed | TzCOATreeViewStateFilter.fkfCOAViewID);
+            if (err != TzCommandError.NONE) { return err; }
 
             //verarbeiten der Parameter
             TzDataTable dtCOATreeViewState = new TzDataTable(ds_in.Tables["COATreeViewState"]);
@@ -42,8 +42,8 @@ namespace JalraRex
                     return TzCommandError.ERR_INVALID_DATA;
                 }
                 String strCAT = rowClientCache[TzClientFrnFilter.CAT].StringTrimValue;
-                intErr = this.sqlHelper.InitSQL(null, strCAT, true, true, false, false, true, null, true, false, null, false, null);
-                if (intErr != TzCommandError.NONE) { return intErr; }
+                err = this.sqlHelper.InitSQL(null, strCAT, true, true, false, false, true, null, true, false, null, false, null);
+                if (err != TzCommandError.NONE) { return err; }
             }
 
             // -1 means "no child rows requested". It stays -1 unless the input holds exactly one
@@ -109,9 +109,9 @@ namespace JalraRex
                 db.Criteria.Add(TzCOATreeViewFilter.COATreeViewID, TzSQLOperator.IN, ids, true); // IDs
                 db.Criteria.Add(TzCOATreeViewFilter.type, TzSQLOperator.EQUAL, (int)TzTreeType.Group, true); // nur Gruppen
                 DataTable dtVerify = null;
-                intErr = db.dbSelect(out dtVerify);
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                err = db.dbSelect(out dtVerify);
+                if (err != TzCommandError.NONE)
+                { return err; }
                 // A mismatch means at least one sent ID does not exist in COATreeView or is not of
                 // type Group. The whole request is then rejected before anything is written for
                 // this view.
@@ -125,9 +125,9 @@ namespace JalraRex
                 db.Criteria.Add(TzCOATreeViewStateFilter.fkfCOAViewID, TzSQLOperator.EQUAL, intID, true);
                 db.Criteria.Add(TzCOATreeViewStateFilter.COATreeViewID, TzSQLOperator.IN, ids, true);
                 TzDataTable dtExistingStates = null;
-                intErr = db.dbSelect(out dtExistingStates);
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                err = db.dbSelect(out dtExistingStates);
+                if (err != TzCommandError.NONE)
+                { return err; }
                 #endregion
 
                 #region IF Bereits Einträge in der TreeViewState vorhanden sind
@@ -150,9 +150,9 @@ namespace JalraRex
                     // the flag from the row the client sent.
                     db.Criteria.Add(TzCOATreeViewStateFilter.COATreeViewStateID, TzSQLOperator.EQUAL, row.ID, true);
 
-                    intErr = db.dbUpdate();
-                    if (intErr != TzCommandError.NONE)
-                    { return intErr; }
+                    err = db.dbUpdate();
+                    if (err != TzCommandError.NONE)
+                    { return err; }
                 }
                 #endregion
 
@@ -168,9 +168,9 @@ namespace JalraRex
                     db.DataRow[TzCOATreeViewStateFilter.COATreeViewID].Value = id;
                     db.DataRow[TzCOATreeViewStateFilter.fkfCOAViewID].Value = intID;
                     db.DataRow[TzCOATreeViewStateFilter.IsCollapsed].Value = row_treeview[TzCOATreeViewStateFilter.IsCollapsed].Value;
-                    intErr = db.dbInsert();
-                    if (intErr != TzCommandError.NONE)
-                    { return intErr; }
+                    err = db.dbInsert();
+                    if (err != TzCommandError.NONE)
+                    { return err; }
                 }
                 #endregion
             }
@@ -195,17 +195,17 @@ namespace JalraRex
                     db.Criteria.Add(TzCOATreeViewStateFrnFilter.tccAccAreaID, TzSQLOperator.EQUAL, aa_fid, true);
                 db.Order.Add(TzCOATreeViewStateFrnFilter.Seqnr);
                 TzDataTable dtOut = null;
-                intErr = db.dbSelect(out dtOut);
+                err = db.dbSelect(out dtOut);
                 #endregion
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                if (err != TzCommandError.NONE)
+                { return err; }
 
                 TZ_CI.AddOutTable(dtOut);
             }
             #endregion
 
             // Every earlier failure has already returned, so this is NONE.
-            return intErr;
+            return err;
         }
         #endregion
 
@@ -218,14 +218,14 @@ namespace JalraRex
         /// <returns></returns>
         private TzCommandError CreateCOATreeViewElement(TzDataRow row_CoaTreeView, ref DataTable dt_CoaTreeView)
         {
-            TzCommandError intErr = TzCommandError.NONE;
+            TzCommandError err = TzCommandError.NONE;
 
             TzDBManager db = new TzDBManager(this, false);
             db.DataRow = row_CoaTreeView;
             db.SelFlt = db.SelFlt.All;
-            intErr = db.dbInsert(out dt_CoaTreeView);
-            if (intErr != TzCommandError.NONE)
-            { return intErr; }
+            err = db.dbInsert(out dt_CoaTreeView);
+            if (err != TzCommandError.NONE)
+            { return err; }
 
             // The insert returns the stored row, which is where the generated primary key is read
             // from.
@@ -242,9 +242,9 @@ namespace JalraRex
                 db.SelFlt = db.SelFlt.Empty | TzCOAViewFilter.COAViewID;
                 db.Criteria.Add(TzCOAViewFilter.COAFID, TzSQLOperator.EQUAL, fkCOAViewFID, true);
                 TzDataTable dt_coaView = null;
-                intErr = db.dbSelect(out dt_coaView);
-                if (intErr != TzCommandError.NONE)
-                    return intErr;
+                err = db.dbSelect(out dt_coaView);
+                if (err != TzCommandError.NONE)
+                    return err;
 
                 // die rows sind COAViews
                 foreach (TzDataRow rowTmpAccArea in dt_coaView.Rows)
@@ -257,13 +257,13 @@ namespace JalraRex
                     db.DataRow[TzCOATreeViewStateFilter.fkfCOAViewID].Value = id_aa;
                     // New groups appear collapsed in every existing view of the chart.
                     db.DataRow[TzCOATreeViewStateFilter.IsCollapsed].Value = true;
-                    intErr = db.dbInsert();
-                    if (intErr != TzCommandError.NONE)
-                    { return intErr; }
+                    err = db.dbInsert();
+                    if (err != TzCommandError.NONE)
+                    { return err; }
                 }
             }
 
-            return intErr;
+            return err;
         }
         #endregion
 
@@ -280,7 +280,7 @@ namespace JalraRex
         {
             // The start value is always replaced by the first select inside the loop, which runs
             // at least once because the table has one row.
-            TzCommandError intErr = TzCommandError.ERR_COMMAND_ERROR;
+            TzCommandError err = TzCommandError.ERR_COMMAND_ERROR;
             decAmount_currentFY = 0;
             decAmount_previousFY = 0;
             intNumOfResults = 0;
@@ -339,9 +339,9 @@ namespace JalraRex
                 tmpType.Add((byte)(int)TzTreeType.Result);
                 db.Criteria.Add(TzCOATreeViewFilter.type, TzSQLOperator.IN, tmpType, true);
                 DataTable dt = null;
-                intErr = db.dbSelect(out dt);
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                err = db.dbSelect(out dt);
+                if (err != TzCommandError.NONE)
+                { return err; }
 
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
@@ -422,9 +422,9 @@ namespace JalraRex
                 db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                 db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, selectedAccounts, true);
                 db.SetParam(TzFieldParam.FiscalYearFID, intCurrentFiscalYearID);
-                intErr = db.dbSelect(out tblCurrentBalance);
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                err = db.dbSelect(out tblCurrentBalance);
+                if (err != TzCommandError.NONE)
+                { return err; }
 
                 if (tblCurrentBalance != null)
                 {
@@ -440,9 +440,9 @@ namespace JalraRex
                 db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                 db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, subtractedAccounts, true);
                 db.SetParam(TzFieldParam.FiscalYearFID, intCurrentFiscalYearID);
-                intErr = db.dbSelect(out tblCurrentBalance);
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                err = db.dbSelect(out tblCurrentBalance);
+                if (err != TzCommandError.NONE)
+                { return err; }
 
                 if (tblCurrentBalance != null)
                 {
@@ -474,9 +474,9 @@ namespace JalraRex
                     db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                     db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, selectedAccounts, true);
                     db.SetParam(TzFieldParam.FiscalYearFID, intPreviousFiscalYearID);
-                    intErr = db.dbSelect(out tblCurrentBalance);
-                    if (intErr != TzCommandError.NONE)
-                    { return intErr; }
+                    err = db.dbSelect(out tblCurrentBalance);
+                    if (err != TzCommandError.NONE)
+                    { return err; }
 
                     if (tblCurrentBalance != null)
                     {
@@ -492,9 +492,9 @@ namespace JalraRex
                     db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                     db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, subtractedAccounts, true);
                     db.SetParam(TzFieldParam.FiscalYearFID, intPreviousFiscalYearID);
-                    intErr = db.dbSelect(out tblCurrentBalance);
-                    if (intErr != TzCommandError.NONE)
-                    { return intErr; }
+                    err = db.dbSelect(out tblCurrentBalance);
+                    if (err != TzCommandError.NONE)
+                    { return err; }
 
                     if (tblCurrentBalance != null)
                     {
@@ -511,7 +511,7 @@ namespace JalraRex
                     decAmount_previousFY = ToSubtractDec;
             }
 
-            return intErr;
+            return err;
         }
 
 
@@ -525,7 +525,7 @@ namespace JalraRex
         /// <returns></returns>
         internal TzCommandError bllCalcBalanceOfResult(ref decimal decAmount_currentFY, ref decimal decAmount_previousFY, int intCoaFID, int intAccAreaFID, int intCurrentFiscalYearFID, int intPreviousFiscalYearFID)
         {
-            TzCommandError intErr = TzCommandError.ERR_COMMAND_ERROR;
+            TzCommandError err = TzCommandError.ERR_COMMAND_ERROR;
             decAmount_currentFY = 0;
             decAmount_previousFY = 0;
 
@@ -538,29 +538,29 @@ namespace JalraRex
             db.Criteria.Add(TzCOATreeViewFilter.AccAreaFID, TzSQLOperator.EQUAL, intAccAreaFID, true);
             db.Criteria.Add(TzCOATreeViewFilter.type, TzSQLOperator.EQUAL, (byte)TzTreeType.Account, true);
             DataTable dt = null;
-            intErr = db.dbSelect(out dt);
-            if (intErr != TzCommandError.NONE)
-            { return intErr; }
+            err = db.dbSelect(out dt);
+            if (err != TzCommandError.NONE)
+            { return err; }
 
             string strToCalcCC = TableRowsToList(dt, "accountFID");
 
             // The second output of the balance calculation is not needed here.
             decimal decDiscard = 0;
             // Berechnung CURRENT Bilanz
-            intErr = Balance.CalculateBalanceByAccountListAndFiscalYearFID(this, ref decAmount_currentFY, ref decDiscard, strToCalcCC, intCurrentFiscalYearFID);
-            if (intErr != TzCommandError.NONE)
-            { return intErr; }
+            err = Balance.CalculateBalanceByAccountListAndFiscalYearFID(this, ref decAmount_currentFY, ref decDiscard, strToCalcCC, intCurrentFiscalYearFID);
+            if (err != TzCommandError.NONE)
+            { return err; }
 
             // nur falls es ein vorangehendes FY gibt, sonst Error beim prepare
             if (intPreviousFiscalYearFID != -1)
             {
                 // Berechnung PREVIOUS Bilanz
-                intErr = Balance.CalculateBalanceByAccountListAndFiscalYearFID(this, ref decAmount_previousFY, ref decDiscard, strToCalcCC, intPreviousFiscalYearFID);
+                err = Balance.CalculateBalanceByAccountListAndFiscalYearFID(this, ref decAmount_previousFY, ref decDiscard, strToCalcCC, intPreviousFiscalYearFID);
                 // The result of the previous-year calculation is passed on unchanged, whether or
                 // not it succeeded.
-                return intErr;
+                return err;
             }
-            return intErr;
+            return err;
         }
         #endregion
     }
