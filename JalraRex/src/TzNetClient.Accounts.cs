@@ -7,7 +7,7 @@ using IxtaVik;
 namespace JalraRex {
     public sealed partial class TzNetClient : INetClient, IDisposable {
 
-        #region - 257.1 Commands -
+        #region - Account Commands -
 
         /// <summary>
         /// Hole die Informationen für einen einzelnen Account - zum Beispiel im Einrichtungsdialog
