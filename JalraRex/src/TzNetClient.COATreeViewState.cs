@@ -14,8 +14,8 @@ namespace JalraRex
 		internal TzCommandError bllStateCOATreeView()
 		{
             //überprüft ob input korrekt ist.
-            TzCommandError intErr = TzDataManager.CheckInputValues(TZ_CI, (TzTable)TzTable.COATreeViewState, (int)-1, new TzFilter(typeof(TzCOATreeViewFilter)).Empty | TzCOATreeViewStateFilter.COATreeViewID | TzCOATreeViewStateFilter.IsCollapsed | TzCOATreeViewStateFilter.fkfCOAViewID);
-            if (intErr != TzCommandError.NONE) { return intErr; }
+            TzCommandError err = TzDataManager.CheckInputValues(TZ_CI, TzTable.COATreeViewState, -1, new TzFilter(typeof(TzCOATreeViewFilter)).Empty | TzCOATreeViewStateFilter.COATreeViewID | TzCOATreeViewStateFilter.IsCollapsed | TzCOATreeViewStateFilter.fkfCOAViewID);
+            if (err != TzCommandError.NONE) { return err; }
 
             //verarbeiten der Parameter
             TzDataTable dtCOATreeViewState = new TzDataTable(ds_in.Tables["COATreeViewState"]);
@@ -42,8 +42,8 @@ namespace JalraRex
                     return TzCommandError.ERR_INVALID_DATA;
                 }
                 String strCAT = rowClientCache[TzClientFrnFilter.CAT].StringTrimValue;
-                intErr = this.sqlHelper.InitSQL(null, strCAT, true, true, false, false, true, null, true, false, null, false, null);
-                if (intErr != TzCommandError.NONE) { return intErr; }
+                err = this.sqlHelper.InitSQL(null, strCAT, true, true, false, false, true, null, true, false, null, false, null);
+                if (err != TzCommandError.NONE) { return err; }
             }
 
             // -1 means "no child rows requested". It stays -1 unless the input holds exactly one
@@ -104,14 +104,14 @@ namespace JalraRex
                 #endregion
 
                 #region SELECT von Tabelle TreeView mit der ID aus ids[] und type=Group
-                db.Table = (TzTable)TzTable.COATreeView;
+                db.Table = TzTable.COATreeView;
                 db.SelFlt = db.SelFlt.Empty | TzCOATreeViewFilter.COATreeViewID;
                 db.Criteria.Add(TzCOATreeViewFilter.COATreeViewID, TzSQLOperator.IN, ids, true); // IDs
                 db.Criteria.Add(TzCOATreeViewFilter.type, TzSQLOperator.EQUAL, (int)TzTreeType.Group, true); // nur Gruppen
                 DataTable dtVerify = null;
-                intErr = db.dbSelect(out dtVerify);
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                err = db.dbSelect(out dtVerify);
+                if (err != TzCommandError.NONE)
+                { return err; }
                 // A mismatch means at least one sent ID does not exist in COATreeView or is not of
                 // type Group. The whole request is then rejected before anything is written for
                 // this view.
@@ -120,14 +120,14 @@ namespace JalraRex
                 #endregion
 
                 #region SELECT von Tabelle TreeViewState mit der COAViewID=intID und der coaTreeViewID aus ids[]
-                db.Table = (TzTable)TzTable.COATreeViewState;
+                db.Table = TzTable.COATreeViewState;
                 db.SelFlt = db.SelFlt.Empty | TzCOATreeViewStateFilter.COATreeViewStateID | TzCOATreeViewStateFilter.COATreeViewID | TzCOATreeViewStateFilter.IsCollapsed;
-                db.Criteria.Add(TzCOATreeViewStateFilter.fkfCOAViewID, TzSQLOperator.EQUAL, (int)intID, true);
+                db.Criteria.Add(TzCOATreeViewStateFilter.fkfCOAViewID, TzSQLOperator.EQUAL, intID, true);
                 db.Criteria.Add(TzCOATreeViewStateFilter.COATreeViewID, TzSQLOperator.IN, ids, true);
                 TzDataTable dtExistingStates = null;
-                intErr = db.dbSelect(out dtExistingStates);
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                err = db.dbSelect(out dtExistingStates);
+                if (err != TzCommandError.NONE)
+                { return err; }
                 #endregion
 
                 #region IF Bereits Einträge in der TreeViewState vorhanden sind
@@ -143,16 +143,16 @@ namespace JalraRex
                     dictRows.Remove(id);
 
                     // beinhaltet die überprüfte ID, wie sie aktuell in der DB vorhanden ist.
-                    db.Table = (TzTable)TzTable.COATreeViewState;
+                    db.Table = TzTable.COATreeViewState;
                     db.DataRow[TzCOATreeViewStateFilter.IsCollapsed].Value = row_treeview[TzCOATreeViewStateFilter.IsCollapsed].Value;
                     db.UpdFlt = db.UpdFlt.Empty | TzCOATreeViewStateFilter.IsCollapsed;
                     // The update targets the existing state row by its own primary key, and takes
                     // the flag from the row the client sent.
                     db.Criteria.Add(TzCOATreeViewStateFilter.COATreeViewStateID, TzSQLOperator.EQUAL, row.ID, true);
 
-                    intErr = db.dbUpdate();
-                    if (intErr != TzCommandError.NONE)
-                    { return intErr; }
+                    err = db.dbUpdate();
+                    if (err != TzCommandError.NONE)
+                    { return err; }
                 }
                 #endregion
 
@@ -164,13 +164,13 @@ namespace JalraRex
                     // beinhaltet die überprüfte ID, wie sie aktuell in der DB vorhanden ist.
                     TzDataRow row_treeview = dictRows[id];
 
-                    db.Table = (TzTable)TzTable.COATreeViewState;
+                    db.Table = TzTable.COATreeViewState;
                     db.DataRow[TzCOATreeViewStateFilter.COATreeViewID].Value = id;
                     db.DataRow[TzCOATreeViewStateFilter.fkfCOAViewID].Value = intID;
                     db.DataRow[TzCOATreeViewStateFilter.IsCollapsed].Value = row_treeview[TzCOATreeViewStateFilter.IsCollapsed].Value;
-                    intErr = db.dbInsert();
-                    if (intErr != TzCommandError.NONE)
-                    { return intErr; }
+                    err = db.dbInsert();
+                    if (err != TzCommandError.NONE)
+                    { return err; }
                 }
                 #endregion
             }
@@ -181,7 +181,7 @@ namespace JalraRex
             if (current_fy_id != -1)
             {
                 #region SELECT für childTable
-                db.Table = (TzTable)TzTable.COATreeViewState;
+                db.Table = TzTable.COATreeViewState;
                 db.SelFlt = db.SelFlt.Empty |
                                 TzCOATreeViewStateFilter.COATreeViewStateID |
                                 TzCOATreeViewStateFilter.COATreeViewID |
@@ -189,23 +189,23 @@ namespace JalraRex
                 db.FrnFlt = db.FrnFlt.Empty |
                                 TzCOATreeViewStateFrnFilter.Seqnr |
                                 TzCOATreeViewStateFrnFilter.isGroup;
-                db.Criteria.Add(TzCOATreeViewStateFrnFilter.ClientID, TzSQLOperator.EQUAL, (int)clientID, true);
-                db.Criteria.Add(TzCOATreeViewStateFilter.fkfCOAViewID, TzSQLOperator.EQUAL, (int)current_fy_id, true);
+                db.Criteria.Add(TzCOATreeViewStateFrnFilter.ClientID, TzSQLOperator.EQUAL, clientID, true);
+                db.Criteria.Add(TzCOATreeViewStateFilter.fkfCOAViewID, TzSQLOperator.EQUAL, current_fy_id, true);
                 if (aa_fid != -1)
-                    db.Criteria.Add(TzCOATreeViewStateFrnFilter.tccAccAreaID, TzSQLOperator.EQUAL, (int)aa_fid, true);
+                    db.Criteria.Add(TzCOATreeViewStateFrnFilter.tccAccAreaID, TzSQLOperator.EQUAL, aa_fid, true);
                 db.Order.Add(TzCOATreeViewStateFrnFilter.Seqnr);
                 TzDataTable dtOut = null;
-                intErr = db.dbSelect(out dtOut);
+                err = db.dbSelect(out dtOut);
                 #endregion
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                if (err != TzCommandError.NONE)
+                { return err; }
 
                 TZ_CI.AddOutTable(dtOut);
             }
             #endregion
 
             // Every earlier failure has already returned, so this is NONE.
-            return intErr;
+            return err;
         }
         #endregion
 
@@ -218,14 +218,14 @@ namespace JalraRex
         /// <returns></returns>
         private TzCommandError CreateCOATreeViewElement(TzDataRow row_CoaTreeView, ref DataTable dt_CoaTreeView)
         {
-            TzCommandError intErr = TzCommandError.NONE;
+            TzCommandError err = TzCommandError.NONE;
 
             TzDBManager db = new TzDBManager(this, false);
             db.DataRow = row_CoaTreeView;
             db.SelFlt = db.SelFlt.All;
-            intErr = db.dbInsert(out dt_CoaTreeView);
-            if (intErr != TzCommandError.NONE)
-            { return intErr; }
+            err = db.dbInsert(out dt_CoaTreeView);
+            if (err != TzCommandError.NONE)
+            { return err; }
 
             // The insert returns the stored row, which is where the generated primary key is read
             // from.
@@ -238,13 +238,13 @@ namespace JalraRex
             // starts collapsed.
             if (tmpRowCOATreeViewElement[TzCOATreeViewFilter.type].IntValue == (byte)TzTreeType.Group) // Group type 2
             {
-                db.Table = (TzTable)TzTable.COAView;
+                db.Table = TzTable.COAView;
                 db.SelFlt = db.SelFlt.Empty | TzCOAViewFilter.COAViewID;
                 db.Criteria.Add(TzCOAViewFilter.COAFID, TzSQLOperator.EQUAL, fkCOAViewFID, true);
                 TzDataTable dt_coaView = null;
-                intErr = db.dbSelect(out dt_coaView);
-                if (intErr != TzCommandError.NONE)
-                    return intErr;
+                err = db.dbSelect(out dt_coaView);
+                if (err != TzCommandError.NONE)
+                    return err;
 
                 // die rows sind COAViews
                 foreach (TzDataRow rowTmpAccArea in dt_coaView.Rows)
@@ -252,18 +252,18 @@ namespace JalraRex
                     int id_aa = rowTmpAccArea.PKey.IntValue;
 
                     //neuanlage der coaTreeViewState
-                    db.Table = (TzTable)TzTable.COATreeViewState;
-                    db.DataRow[TzCOATreeViewStateFilter.COATreeViewID].Value = (int)id;
-                    db.DataRow[TzCOATreeViewStateFilter.fkfCOAViewID].Value = (int)id_aa;
+                    db.Table = TzTable.COATreeViewState;
+                    db.DataRow[TzCOATreeViewStateFilter.COATreeViewID].Value = id;
+                    db.DataRow[TzCOATreeViewStateFilter.fkfCOAViewID].Value = id_aa;
                     // New groups appear collapsed in every existing view of the chart.
-                    db.DataRow[TzCOATreeViewStateFilter.IsCollapsed].Value = (bool)true;
-                    intErr = db.dbInsert();
-                    if (intErr != TzCommandError.NONE)
-                    { return intErr; }
+                    db.DataRow[TzCOATreeViewStateFilter.IsCollapsed].Value = true;
+                    err = db.dbInsert();
+                    if (err != TzCommandError.NONE)
+                    { return err; }
                 }
             }
 
-            return intErr;
+            return err;
         }
         #endregion
 
@@ -280,7 +280,7 @@ namespace JalraRex
         {
             // The start value is always replaced by the first select inside the loop, which runs
             // at least once because the table has one row.
-            TzCommandError intErr = TzCommandError.ERR_COMMAND_ERROR;
+            TzCommandError err = TzCommandError.ERR_COMMAND_ERROR;
             decAmount_currentFY = 0;
             decAmount_previousFY = 0;
             intNumOfResults = 0;
@@ -322,7 +322,7 @@ namespace JalraRex
             {
                 tmpRowLoop = loopingTable.Rows[intIdx];
 
-                db.Table = (TzTable)TzTable.COATreeView;
+                db.Table = TzTable.COATreeView;
                 db.SelFlt = db.SelFlt.Empty |
                             TzCOATreeViewFilter.COATreeViewID |
                             TzCOATreeViewFilter.type |
@@ -339,9 +339,9 @@ namespace JalraRex
                 tmpType.Add((byte)(int)TzTreeType.Result);
                 db.Criteria.Add(TzCOATreeViewFilter.type, TzSQLOperator.IN, tmpType, true);
                 DataTable dt = null;
-                intErr = db.dbSelect(out dt);
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                err = db.dbSelect(out dt);
+                if (err != TzCommandError.NONE)
+                { return err; }
 
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
@@ -413,18 +413,18 @@ namespace JalraRex
                 subtractedAccounts.Add(accountFID);
 
             decimal ToSelDec = 0;
-            decimal ToSubtrtractDec = 0;
+            decimal ToSubtractDec = 0;
             DataTable tblCurrentBalance = null;
             if (selectedAccounts.Count > 0)
             {
-                db.Table = (TzTable)TzTable.Account;
+                db.Table = TzTable.Account;
                 db.SelFlt = db.SelFlt.Empty;
                 db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                 db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, selectedAccounts, true);
                 db.SetParam(TzFieldParam.FiscalYearFID, intCurrentFiscalYearID);
-                intErr = db.dbSelect(out tblCurrentBalance);
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                err = db.dbSelect(out tblCurrentBalance);
+                if (err != TzCommandError.NONE)
+                { return err; }
 
                 if (tblCurrentBalance != null)
                 {
@@ -435,19 +435,19 @@ namespace JalraRex
             }
             if (subtractedAccounts.Count > 0)
             {
-                db.Table = (TzTable)TzTable.Account;
+                db.Table = TzTable.Account;
                 db.SelFlt = db.SelFlt.Empty;
                 db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                 db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, subtractedAccounts, true);
                 db.SetParam(TzFieldParam.FiscalYearFID, intCurrentFiscalYearID);
-                intErr = db.dbSelect(out tblCurrentBalance);
-                if (intErr != TzCommandError.NONE)
-                { return intErr; }
+                err = db.dbSelect(out tblCurrentBalance);
+                if (err != TzCommandError.NONE)
+                { return err; }
 
                 if (tblCurrentBalance != null)
                 {
                     for (intIdx = 0; intIdx < tblCurrentBalance.Rows.Count; intIdx++)
-                        ToSubtrtractDec += (decimal)tblCurrentBalance.Rows[intIdx]["balance"];
+                        ToSubtractDec += (decimal)tblCurrentBalance.Rows[intIdx]["balance"];
                     tblCurrentBalance.Rows.Clear();
                 }
             }
@@ -456,9 +456,9 @@ namespace JalraRex
             // and revenue balances, not its negation. Example: asset balances 500 and liability
             // balances 200 give 300. Liability balances of 200 alone give 200.
             if (selectedAccounts.Count > 0)
-                decAmount_currentFY = ToSelDec - ToSubtrtractDec;
+                decAmount_currentFY = ToSelDec - ToSubtractDec;
             else
-                decAmount_currentFY = ToSubtrtractDec;
+                decAmount_currentFY = ToSubtractDec;
 
 
             // -1 means there is no previous fiscal year, and the previous-year output then stays
@@ -466,17 +466,17 @@ namespace JalraRex
             if (intPreviousFiscalYearID != -1)
             {
                 ToSelDec = 0;
-                ToSubtrtractDec = 0;
+                ToSubtractDec = 0;
                 if (selectedAccounts.Count > 0)
                 {
-                    db.Table = (TzTable)TzTable.Account;
+                    db.Table = TzTable.Account;
                     db.SelFlt = db.SelFlt.Empty;
                     db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                     db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, selectedAccounts, true);
                     db.SetParam(TzFieldParam.FiscalYearFID, intPreviousFiscalYearID);
-                    intErr = db.dbSelect(out tblCurrentBalance);
-                    if (intErr != TzCommandError.NONE)
-                    { return intErr; }
+                    err = db.dbSelect(out tblCurrentBalance);
+                    if (err != TzCommandError.NONE)
+                    { return err; }
 
                     if (tblCurrentBalance != null)
                     {
@@ -487,31 +487,31 @@ namespace JalraRex
                 }
                 if (subtractedAccounts.Count > 0)
                 {
-                    db.Table = (TzTable)TzTable.Account;
+                    db.Table = TzTable.Account;
                     db.SelFlt = db.SelFlt.Empty;
                     db.FrnFlt = db.FrnFlt.Empty | TzAccountFrnFilter.Balance;
                     db.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.IN, subtractedAccounts, true);
                     db.SetParam(TzFieldParam.FiscalYearFID, intPreviousFiscalYearID);
-                    intErr = db.dbSelect(out tblCurrentBalance);
-                    if (intErr != TzCommandError.NONE)
-                    { return intErr; }
+                    err = db.dbSelect(out tblCurrentBalance);
+                    if (err != TzCommandError.NONE)
+                    { return err; }
 
                     if (tblCurrentBalance != null)
                     {
                         for (intIdx = 0; intIdx < tblCurrentBalance.Rows.Count; intIdx++)
-                            ToSubtrtractDec += (decimal)tblCurrentBalance.Rows[intIdx]["balance"];
+                            ToSubtractDec += (decimal)tblCurrentBalance.Rows[intIdx]["balance"];
                     }
                 }
 
                 // The same sign rule as for the current year applies, so both years can be
                 // compared directly.
                 if (selectedAccounts.Count > 0)
-                    decAmount_previousFY = ToSelDec - ToSubtrtractDec;
+                    decAmount_previousFY = ToSelDec - ToSubtractDec;
                 else
-                    decAmount_previousFY = ToSubtrtractDec;
+                    decAmount_previousFY = ToSubtractDec;
             }
 
-            return intErr;
+            return err;
         }
 
 
@@ -525,12 +525,12 @@ namespace JalraRex
         /// <returns></returns>
         internal TzCommandError bllCalcBalanceOfResult(ref decimal decAmount_currentFY, ref decimal decAmount_previousFY, int intCoaFID, int intAccAreaFID, int intCurrentFiscalYearFID, int intPreviousFiscalYearFID)
         {
-            TzCommandError intErr = TzCommandError.ERR_COMMAND_ERROR;
+            TzCommandError err = TzCommandError.ERR_COMMAND_ERROR;
             decAmount_currentFY = 0;
             decAmount_previousFY = 0;
 
             TzDBManager db = new TzDBManager(this, false);
-            db.Table = (TzTable)TzTable.COATreeView;
+            db.Table = TzTable.COATreeView;
             db.SelFlt = db.SelFlt.Empty |
                         TzCOATreeViewFilter.accountFID;
             db.Criteria.Add(TzCOATreeViewFilter.COAFID, TzSQLOperator.EQUAL, intCoaFID, true);
@@ -538,29 +538,29 @@ namespace JalraRex
             db.Criteria.Add(TzCOATreeViewFilter.AccAreaFID, TzSQLOperator.EQUAL, intAccAreaFID, true);
             db.Criteria.Add(TzCOATreeViewFilter.type, TzSQLOperator.EQUAL, (byte)TzTreeType.Account, true);
             DataTable dt = null;
-            intErr = db.dbSelect(out dt);
-            if (intErr != TzCommandError.NONE)
-            { return intErr; }
+            err = db.dbSelect(out dt);
+            if (err != TzCommandError.NONE)
+            { return err; }
 
             string strToCalcCC = TableRowsToList(dt, "accountFID");
 
             // The second output of the balance calculation is not needed here.
             decimal decDiscard = 0;
             // Berechnung CURRENT Bilanz
-            intErr = Balance.CalculateBalanceByAccountListAndFiscalYearFID(this, ref decAmount_currentFY, ref decDiscard, strToCalcCC, intCurrentFiscalYearFID);
-            if (intErr != TzCommandError.NONE)
-            { return intErr; }
+            err = Balance.CalculateBalanceByAccountListAndFiscalYearFID(this, ref decAmount_currentFY, ref decDiscard, strToCalcCC, intCurrentFiscalYearFID);
+            if (err != TzCommandError.NONE)
+            { return err; }
 
             // nur falls es ein vorangehendes FY gibt, sonst Error beim prepare
             if (intPreviousFiscalYearFID != -1)
             {
                 // Berechnung PREVIOUS Bilanz
-                intErr = Balance.CalculateBalanceByAccountListAndFiscalYearFID(this, ref decAmount_previousFY, ref decDiscard, strToCalcCC, intPreviousFiscalYearFID);
+                err = Balance.CalculateBalanceByAccountListAndFiscalYearFID(this, ref decAmount_previousFY, ref decDiscard, strToCalcCC, intPreviousFiscalYearFID);
                 // The result of the previous-year calculation is passed on unchanged, whether or
                 // not it succeeded.
-                return intErr;
+                return err;
             }
-            return intErr;
+            return err;
         }
         #endregion
     }
