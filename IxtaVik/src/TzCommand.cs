@@ -450,7 +450,7 @@ namespace IxtaVik
 		// A client's named settings (OnClientSettings) and a formula's value (OnFormula): the REST server's settings and formula routes.
 		[TzCommand(TzAccessArea.Organization, TzAccessMethod.Select)] ClientSettingsGet, [TzCommand(TzAccessArea.Organization, TzAccessMethod.Update, true, true)] ClientSettingsSave,
 		[TzCommand(TzAccessArea.ReportLineSetting, TzAccessMethod.Select)] FormulaCalc,
-		// Handlers no command named before (issue 70), one block per family, under the names the dispatcher gives them.
+		// Handlers with no command of their own elsewhere, one block per family, under the names the dispatcher gives them.
 		// Standing orders (OnStandingOrder).
 		[TzCommand(TzAccessArea.ZAHLUNGEN, TzAccessMethod.Select)] StandingOrderGetList, [TzCommand(TzAccessArea.ZAHLUNGEN, TzAccessMethod.Select)] StandingOrderGet, [TzCommand(TzAccessArea.ZAHLUNGEN, TzAccessMethod.Update, true, true)] StandingOrderSave, [TzCommand(TzAccessArea.ZAHLUNGEN, TzAccessMethod.Delete, true, true)] StandingOrderDelete,
 		// Transactions, VAT and valuation corrections, templates (OnAT).
@@ -492,7 +492,7 @@ namespace IxtaVik
 		// The agent's (AlmeDex) instance, settings and state commands under the names of their handlers.
 		CheckObbenixInstanceName = CheckInstanceName, EditObbenixInstance = UpdateInstance, GetObbenixInstances = GetInstances, NewObbenixInstance = NewInstance,
 		RemoveObbenixInstance = RemoveInstance, StartObbenixInstance = StartInstance, StopObbenixInstance = StopInstance, GetServerSettings = GetSettings, GetState = GetServerState,
-		// Commands that the first commit's callers send under another name than their handler's.
+		// Commands that callers send under another name than their handler's.
 		AutomationSaveTask = AutomationAddTask, AutomationEnd = AutomationUpdate, GetAutomationData = AutomationGetRelatedClients, AutomationGetLog = IC_GET_AUTOMATION_LOGS,
 		AutomationExecuteAction = Script_ExecInObbenixService, DBDataViewGet = GetDataView, GetDMSConfig = qmClientSettigns, LinkReportDocument = AttachmentCreateWithFileSettingsByFilePath,
 		GetReportLanguages = qmRepLanguageForClient, CurrencyCreate = CurrencySynchronizeRates, GetReportCollections = qmReportCollectionsForLanguageAndClient

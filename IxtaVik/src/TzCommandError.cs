@@ -1,7 +1,7 @@
 namespace IxtaVik
 {
 	/// <summary>
-	/// Result code of every command and data operation. The first commit mixes several versions, so one
+	/// Result code of every command and data operation. Callers of several versions use it, so one
 	/// code has several spellings: the names after NoError are all the zero "no error" value, and names
 	/// that differ only in case are the same code.
 	/// </summary>

@@ -1,7 +1,7 @@
 namespace IxtaVik
 {
 	/// <summary>
-	/// Placeholders of these texts; the first commit names none of them.
+	/// Placeholders of these texts; none is named.
 	/// </summary>
 	public enum TzPaymentJokers
 	{

@@ -8,7 +8,7 @@ namespace IxtaVik
 		Undefined = None,
 		All = 1,
 		cBOTH = All,
-		// As the first commit's REST models and client number them: a debtor 2, a creditor 3.
+		// As the REST models and client number them: a debtor 2, a creditor 3.
 		Debtor = 2,
 		Debitor = Debtor,
 		DEBITOR = Debtor,

@@ -4,7 +4,7 @@ namespace IxtaVik
 	{
 		// The numbers the clients send: 2 a booking on G/L accounts (a new REST transaction's type), 3 an invoice
 		// with its header (a REST invoice's, which the import books with its invoice), 4 a payment (the booking
-		// texts' types 3 and 4); cINVOICE and cPAYMENT are the first commit's constants for them (OnInvoice).
+		// texts' types 3 and 4); cINVOICE and cPAYMENT are OnInvoice's constants for them.
 		GlAccount = 2,
 		InvoicePayment = 3,
 		cINVOICE = InvoicePayment,

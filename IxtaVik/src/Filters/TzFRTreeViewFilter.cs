@@ -2,8 +2,8 @@ namespace IxtaVik
 {
 	/// <summary>
 	/// An item of a financial report tree: its key, its tree, its parent item (-1 for a root),
-	/// its short name and whether it is a group (View 0) or a formula item (View 1). The
-	/// first commit names the same columns differently in its versions.
+	/// its short name and whether it is a group (View 0) or a formula item (View 1). Its
+	/// callers name the same columns differently.
 	/// </summary>
 	[TzSetupTable(TzTable.FRTreeView)]
 	public enum TzFRTreeViewFilter
