@@ -404,10 +404,10 @@ namespace TelneZa.Network
                 // UntrustedRoot status is not a problem.
                 if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateChainErrors) != 0)
                 {
-                    var query = chain.ChainElements.GetEnumerator();
-                    while (query.MoveNext())
+                    var enumerator = chain.ChainElements.GetEnumerator();
+                    while (enumerator.MoveNext())
                     {
-                        X509ChainElement element = query.Current as System.Security.Cryptography.X509Certificates.X509ChainElement;
+                        X509ChainElement element = enumerator.Current;
                         if (element.ChainElementStatus.Length != 0)
                         {
                             foreach (X509ChainStatus chainStatus in element.ChainElementStatus)
