@@ -22,7 +22,7 @@ namespace ATM
 		public static extern int GetPrivateProfileSectionNames( byte[] buffer, int bufferLength, string fileName );
 
 		[DllImport("kernel32", EntryPoint="GetPrivateProfileSection")]
-		public static extern int GetPrivateProfileSection( string sectName, byte[] buffer, int bufferLength, string vatFileName );
+		public static extern int GetPrivateProfileSection( string sectName, byte[] buffer, int bufferLength, string fileName );
 
 		[DllImport("kernel32", EntryPoint="GetPrivateProfileString")]
 		public static extern int GetPrivateProfileString(string appName, string keyName, string def, byte[] buffer, int bufferLength, string fileName );
