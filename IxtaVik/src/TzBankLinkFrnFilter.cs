@@ -9,13 +9,13 @@ namespace IxtaVik
         /// Each field is reached through the link's transactionFID; clientFID comes from the
         /// transaction's foreign filter, the others from its own filter.
         /// </summary>
-        [TzReference(nameof(clientFID), (object)TzBankLinkFilter.transactionFID, (object)TzTransactionFrnFilter.clientFID)]
+        [TzReference(nameof(clientFID), TzBankLinkFilter.transactionFID, TzTransactionFrnFilter.clientFID)]
         clientFID,
-		[TzReference(nameof(fiscalYearFID), (object)TzBankLinkFilter.transactionFID, (object)TzTransactionFilter.fiscalYearFID)]
+		[TzReference(nameof(fiscalYearFID), TzBankLinkFilter.transactionFID, TzTransactionFilter.fiscalYearFID)]
 		fiscalYearFID,
 		FiscalYear = fiscalYearFID,
 		FiscalYearID = fiscalYearFID,
-		[TzReference(nameof(docDate), (object)TzBankLinkFilter.transactionFID, (object)TzTransactionFilter.docDate)]
+		[TzReference(nameof(docDate), TzBankLinkFilter.transactionFID, TzTransactionFilter.docDate)]
 		docDate,
 		JournalClientOutsideID,
 		PaymentDocDate,
