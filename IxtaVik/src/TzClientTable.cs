@@ -3,6 +3,6 @@ namespace IxtaVik
 	public enum TzClientTable
 	{
 		// BaseName as a table (TzDBManager.Table) is the client's settings (IsDefault).
-		BaseName = (int)TzTable.IsDefault
+		BaseName = TzTable.IsDefault
 	}
 }

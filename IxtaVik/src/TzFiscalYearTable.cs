@@ -3,6 +3,6 @@ namespace IxtaVik
 	public enum TzFiscalYearTable
 	{
 		// BaseName as a table (TzDBManager.Table) is the fiscal year table.
-		BaseName = (int)TzTable.FiscalYear
+		BaseName = TzTable.FiscalYear
 	}
 }

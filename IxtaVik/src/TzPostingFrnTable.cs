@@ -3,6 +3,6 @@ namespace IxtaVik
 	public enum TzPostingFrnTable
 	{
 		// BaseName as a table (TzDBManager.Table) is the posting table.
-		BaseName = (int)TzTable.Posting
+		BaseName = TzTable.Posting
 	}
 }

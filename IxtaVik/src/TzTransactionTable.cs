@@ -3,6 +3,6 @@ namespace IxtaVik
 	public enum TzTransactionTable
 	{
 		// BaseName as a table (TzDBManager.Table) is the transaction table.
-		BaseName = (int)TzTable.Transaction
+		BaseName = TzTable.Transaction
 	}
 }
