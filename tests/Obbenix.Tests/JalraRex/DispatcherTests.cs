@@ -59,7 +59,7 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// The handlers of the first commit that nothing else calls (issue 70) are each reached by a command: a value of
+        /// The handlers that nothing else calls are each reached by a command: a value of
         /// the dispatcher's map of commands to handlers (TzNetClient.bllHandlers, FindBllHandlers' result).
         /// </summary>
         [Fact]
