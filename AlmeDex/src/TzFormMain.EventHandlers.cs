@@ -489,8 +489,8 @@ namespace AlmeDex {
         }
 
         private void gbtnShrinkDB_Click(object sender, EventArgs e) {
-            var courseRow = this.gridDB.SelectedRow;
-            if (courseRow == null) {
+            var selectedRow = this.gridDB.SelectedRow;
+            if (selectedRow == null) {
                 return;
             }
 
@@ -498,16 +498,16 @@ namespace AlmeDex {
             this.gridDB.ControlLostFocus(true, true);
 
             try {
-                var db = courseRow.Tag as ObbenixDB;
+                var db = selectedRow.Tag as ObbenixDB;
                 // A ShrinkDBQueryData stored on the database's Tag is reused. Otherwise a new one
                 // is created.
                 var q = (ShrinkDBQueryData)(db.Tag ?? new ShrinkDBQueryData());
                 // The size and count cells are cleared before the shrink so that stale values are
                 // not shown while it runs.
-                courseRow["state"].Value = null;
-                courseRow["countUsers"].Value = null;
-                courseRow["countClients"].Value = null;
-                courseRow["dbSize"].Value = null;
+                selectedRow["state"].Value = null;
+                selectedRow["countUsers"].Value = null;
+                selectedRow["countClients"].Value = null;
+                selectedRow["dbSize"].Value = null;
                 this.ShrinkDB(db, q);
             } finally {
                 this.gridDB.EndUpdate();
@@ -515,12 +515,12 @@ namespace AlmeDex {
         }
 
         private void gbtnUnregisterDB_Click(object sender, EventArgs e) {
-            var courseRow = this.gridDB.SelectedRow;
-            if (courseRow == null) {
+            var selectedRow = this.gridDB.SelectedRow;
+            if (selectedRow == null) {
                 return;
             }
 
-            var db = courseRow.Tag as ObbenixDB;
+            var db = selectedRow.Tag as ObbenixDB;
             if (MessageBox.Show(this, TzLocalization.CreateToolTipText(284295, "Do you really want to unregister Database: '{0}'?", db), TzLocalization.CreateText(284295, "Unregister Database"), MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation) == DialogResult.Cancel) {
                 return;
             }
@@ -540,12 +540,12 @@ namespace AlmeDex {
         }
 
         private void gbtnDeleteDB_Click(object sender, EventArgs e) {
-            var courseRow = this.gridDB.SelectedRow;
-            if (courseRow == null) {
+            var selectedRow = this.gridDB.SelectedRow;
+            if (selectedRow == null) {
                 return;
             }
 
-            var db = courseRow.Tag as ObbenixDB;
+            var db = selectedRow.Tag as ObbenixDB;
             if (MessageBox.Show(this, TzLocalization.CreateToolTipText(260076, "Do you really want to delete Database: '{0}'?", db), TzLocalization.CreateText(260076, "Delete Database"), MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation) == DialogResult.Cancel) {
                 return;
             }
@@ -558,7 +558,7 @@ namespace AlmeDex {
 
                 // After delete, every cell in the row is locked from editing.
                 foreach (TzColumn col in this.gridDB.Columns) {
-                    courseRow[col].Editable = false;
+                    selectedRow[col].Editable = false;
                 }
             } finally {
                 this.gridDB.EndUpdate();
