@@ -75,9 +75,7 @@ namespace FenvaVik
                     return 1;
                 }
 
-                int ret = SubMain(listArgs);
-
-                return ret;
+                return SubMain(listArgs);
             }
             catch (Exception ex)
             {

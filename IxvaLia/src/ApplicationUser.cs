@@ -23,8 +23,7 @@ namespace IxvaLia
 
         public async Task<ClaimsIdentity> GenerateUserIdentityAsync(UserManager<ApplicationUser> manager, string authenticationType)
         {
-            var userIdentity = await manager.CreateIdentityAsync(this, authenticationType);
-            return userIdentity;
+            return await manager.CreateIdentityAsync(this, authenticationType);
         }
     }
 }

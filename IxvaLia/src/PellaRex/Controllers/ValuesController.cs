@@ -12,8 +12,7 @@ namespace PellaRex.Controllers
         [HttpGet()]
         public string Get()
         {
-            string result = "values!!!!!!:";
-            return result;
+            return "values!!!!!!:";
         }
     }
 }
