@@ -5,9 +5,6 @@ using System.Security.Cryptography;
 using System.Web.Http;
 using System.Web.Http.ModelBinding;
 using NorteNix.Models;
-using IxvaLia.Identity;
-using IxvaLia.Models;
-using IxvaLia.Providers;
 using System.Web;
 
 namespace IxvaLia.Controllers

@@ -5,10 +5,7 @@ using Microsoft.Owin.Security.Cookies;
 using Microsoft.Owin.Security.OAuth;
 using System.Collections.Generic;
 using System.Web.Http;
-using ObbenixDataTypes;
 using NorteNix.Models;
-using IxvaLia.Providers;
-using IxvaLia.Results;
 using IxvaLia.TelneZa;
 
 namespace IxvaLia.Controllers {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Description;
-using ObbenixDataTypes;
 using IxvaLia.TelneZa;
 
 namespace IxvaLia.Controllers {

@@ -1,6 +1,5 @@
 using TelneZaClient;
 using IxtaVik;
-using TZSapiClient;
 
 namespace IxvaLia.TelneZa
 {
