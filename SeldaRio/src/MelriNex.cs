@@ -367,8 +367,7 @@ namespace SeldaRio
         }
 
         /// <summary>
-        /// The helper calls pass ci as the row index and ri as the column index, so the labels fill
-        /// column A rows 1 to 6 and the values go in columns B and C. The resulting layout is B1
+        /// The labels fill column A rows 1 to 6 and the values go in columns B and C. The resulting layout is B1
         /// client code, B2 client name, B3 fiscal year, B4:C4 its dates, B5 previous year and B6:C6
         /// its dates. The report formulas elsewhere rely on exactly these cells.
         /// </summary>
@@ -384,26 +383,26 @@ namespace SeldaRio
                     return null;
                 }
 
-                int ci = 0, ri = 1;
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Client Code", 20);                
-                // Row ci gets its value in B and, in C, a formula that reads that B cell. For row
+                int ri = 0, ci = 1;
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Client Code", 20);                
+                // Row ri gets its value in B and, in C, a formula that reads that B cell. For row
                 // 1 this gives B1 = the code and C1 = TopalSetGlobalClientByCode(B1).
-                FillRowFromCell(sheetSettings, ci, ri + 1, Manager.Client.Code, string.Format("=TopalSetGlobalClientByCode(B{0})", ci));
+                FillRowFromCell(sheetSettings, ri, ci + 1, Manager.Client.Code, string.Format("=TopalSetGlobalClientByCode(B{0})", ri));
 
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Client Name", 20);
-                FillRowFromCell(sheetSettings, ci, ri + 1, Manager.Client.Name, string.Format("=TopalSetGlobalClient(B{0})", ci));
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Client Name", 20);
+                FillRowFromCell(sheetSettings, ri, ci + 1, Manager.Client.Name, string.Format("=TopalSetGlobalClient(B{0})", ri));
 
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Fiscal Year", 20);
-                FillRowFromCell(sheetSettings, ci, ri + 1, Manager.FiscalYear.Name, string.Format("=TopalSetGlobalFiscalYear(B{0})", ci));
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Fiscal Year", 20);
+                FillRowFromCell(sheetSettings, ri, ci + 1, Manager.FiscalYear.Name, string.Format("=TopalSetGlobalFiscalYear(B{0})", ri));
 
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Fiscal Year Dates", 20);
-                FillRowFromCell(sheetSettings, ci, ri + 1, "=TopalGetFiscalYearDateFrom(B3)", "=TopalGetFiscalYearDateUntil(B3)");
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Fiscal Year Dates", 20);
+                FillRowFromCell(sheetSettings, ri, ci + 1, "=TopalGetFiscalYearDateFrom(B3)", "=TopalGetFiscalYearDateUntil(B3)");
 
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Prev. Fiscal Year", 20);
-                FillRowFromCell(sheetSettings, ci, ri + 1, "=TopalGetPreviousYear(B3)");
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Prev. Fiscal Year", 20);
+                FillRowFromCell(sheetSettings, ri, ci + 1, "=TopalGetPreviousYear(B3)");
 
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Prev. Fiscal Year Dates", 20);
-                FillRowFromCell(sheetSettings, ci, ri + 1, "=TopalGetFiscalYearDateFrom(B5)", "=TopalGetFiscalYearDateUntil(B5)");
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Prev. Fiscal Year Dates", 20);
+                FillRowFromCell(sheetSettings, ri, ci + 1, "=TopalGetFiscalYearDateFrom(B5)", "=TopalGetFiscalYearDateUntil(B5)");
             }
             catch (Exception ex)
             {
