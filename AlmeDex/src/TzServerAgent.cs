@@ -568,7 +568,7 @@ namespace AlmeDex
         private void OnLoginedPostProcessing(TzQuery query)
         {
             OnGetSettings(query);
-            OnStateRecieved(query);
+            OnStateReceived(query);
             EventHandler handler = null;
             // One-shot idle handler. The variable is declared before the lambda so the lambda can
             // unsubscribe itself. Memory is cleared once, after the login work has settled, not on
@@ -697,7 +697,7 @@ namespace AlmeDex
             }
         }
 
-        private void OnStateRecieved(TzQuery query)
+        private void OnStateReceived(TzQuery query)
         {
             if (query.Result == 0)
             {
@@ -1454,7 +1454,7 @@ namespace AlmeDex
             {                
                 using (var query = await SendQueryAsyncTask(sendQuery))
                 {
-                    OnStateRecieved(query);
+                    OnStateReceived(query);
                     // Only a failed reply leaves Unknown, which is why its error is shown.
                     if (State == TzServerState.Unknown && !isSilentMode)
                     {

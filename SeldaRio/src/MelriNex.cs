@@ -1524,7 +1524,7 @@ namespace SeldaRio
                 
                 // GetDateColumns returns [start, end] pairs. A pair whose start is
                 // DateTime.MinValue gets no header here and an empty value in
-                // FillFiscalYearMonthes.
+                // FillFiscalYearMonths.
                 List<DateTime[]> fyDates = DateHelper.GetDateColumns(dateFrom, dateUntil);
                 List<DateTime[]> prevFyDates = DateHelper.GetDateColumns(prevDateFrom, prevDateUntil);
                 foreach (DateTime[] dates in fyDates)
@@ -1649,10 +1649,10 @@ namespace SeldaRio
                                 accBal,
                                 accBalCF });
 
-                        FillFiscalYearMonthes(item, fyDates, objs, ri, dateFrom, dateUntil, withFormulas, isBudget);
+                        FillFiscalYearMonths(item, fyDates, objs, ri, dateFrom, dateUntil, withFormulas, isBudget);
 
                         objs.AddRange(new object[] { string.Empty, prevFyName, prevAccBal, prevAccBalCF });
-                        FillFiscalYearMonthes(item, prevFyDates, objs, ri, prevDateFrom, prevDateUntil, withFormulas, isBudget);
+                        FillFiscalYearMonths(item, prevFyDates, objs, ri, prevDateFrom, prevDateUntil, withFormulas, isBudget);
                         
                         if (withFormulas)
                         {
@@ -1733,7 +1733,7 @@ namespace SeldaRio
         /// instead subtracts the carried-forward (CF) figure over the whole range. A lookup that
         /// returns an error string makes decimal.Parse throw, so the cell becomes null.
         /// </summary>
-        private static void FillFiscalYearMonthes(COATreeView item, List<DateTime[]> dates, List<object> values, int rowIndex, DateTime dateFrom, DateTime dateUntil, bool withFormulas, bool isBudget)
+        private static void FillFiscalYearMonths(COATreeView item, List<DateTime[]> dates, List<object> values, int rowIndex, DateTime dateFrom, DateTime dateUntil, bool withFormulas, bool isBudget)
         {
             bool first = true;
             foreach (DateTime[] dt in dates)
