@@ -61,7 +61,7 @@ namespace AlmeDex
         private object syncFormMain = new object();
         private object syncFormDBUpdate = new object();
         private List<CmdInfo> commands = new List<CmdInfo>();
-        private BalloonCmdEnum ballonCmd;
+        private BalloonCmdEnum balloonCmd;
         private object objState = new object();
         private string SetupDir = Path.GetDirectoryName(TzTypesSettings.GetSetupPath(Environment.Is64BitProcess));
         private Version updateVersion;
@@ -541,7 +541,7 @@ namespace AlmeDex
                 // System messages are not shown as a balloon while the message form is visible.
                 // Every other balloon is also added to the message list as Info, so it stays
                 // readable after the tip fades.
-                if (this.ballonCmd == BalloonCmdEnum.SystemMessage)
+                if (this.balloonCmd == BalloonCmdEnum.SystemMessage)
                 {
                     if (formMessages.Visible)
                     {
@@ -602,7 +602,7 @@ namespace AlmeDex
                         if (new Version(TzUtils.GetFileVersion()) > version.Value)
                         {
                             string caption = TzLocalization.CreateText(284228, "Obbenix Update");
-                            ballonCmd = BalloonCmdEnum.SelectSetup;
+                            balloonCmd = BalloonCmdEnum.SelectSetup;
                             ShowBalloonTip(1000, caption, TzLocalization.CreateToolTipText(284228, "Setup which is used for client update has version lower than server version.{x}Please select current setup to be able update clients"), ToolTipIcon.Warning);
                         }
                     }
@@ -933,12 +933,12 @@ namespace AlmeDex
                         case TzCommandError.NotConnected:
                             // A NotConnected message turns the balloon into a reconnect button.
                             // Clicking it calls LoginServer.
-                            ballonCmd = BalloonCmdEnum.Reconnect;
+                            balloonCmd = BalloonCmdEnum.Reconnect;
                             reconnect = TzLocalization.CreateText(284193, ". Click here to reconnect");
                             toolTipIcon = ToolTipIcon.Warning;
                             break;
                         case TzCommandError.Disconnected:
-                            ballonCmd = BalloonCmdEnum.None;
+                            balloonCmd = BalloonCmdEnum.None;
                             break;
                         default:
                             // Info results open the message window instead of a balloon, and no
@@ -950,7 +950,7 @@ namespace AlmeDex
                             }
                             else
                             {
-                                ballonCmd = BalloonCmdEnum.SystemMessage;
+                                balloonCmd = BalloonCmdEnum.SystemMessage;
                             }
                             break;
                     }
@@ -1075,7 +1075,7 @@ namespace AlmeDex
             // main window.
             if (!this.IsLogined && !isSilentMode && !String.IsNullOrEmpty(loginMsg))
             {
-                ballonCmd = BalloonCmdEnum.ShowWindow;
+                balloonCmd = BalloonCmdEnum.ShowWindow;
                 ShowBalloonTip(1000, caption, loginMsg, ToolTipIcon.Warning);
             }
 
@@ -1580,8 +1580,8 @@ namespace AlmeDex
             // Read the pending action and reset it before any await. A second click on an old
             // balloon then finds None and does nothing, and a balloon shown during the await
             // cannot have its action cleared.
-            BalloonCmdEnum cmd = ballonCmd;
-            ballonCmd = BalloonCmdEnum.None;
+            BalloonCmdEnum cmd = balloonCmd;
+            balloonCmd = BalloonCmdEnum.None;
             try
             {
                 switch (cmd)
@@ -1656,13 +1656,13 @@ namespace AlmeDex
                 if (updateVersion == null)
                 {
                     string caption = TzLocalization.CreateText(284229, "Obbenix Update");
-                    ballonCmd = BalloonCmdEnum.None;
+                    balloonCmd = BalloonCmdEnum.None;
                     ShowBalloonTip(1000, caption, message, ToolTipIcon.Info);
                 }
                 else
                 {
                     string caption = TzLocalization.CreateText(284229, "Obbenix Update");
-                    ballonCmd = BalloonCmdEnum.UpdateObbenix;
+                    balloonCmd = BalloonCmdEnum.UpdateObbenix;
                     ShowBalloonTip(1000, caption, TzLocalization.CreateToolTipText(284229, "There is a new version avaliable on the server: {0}{x} Click here to update Obbenix", updateVersion.ToString()), ToolTipIcon.Warning);
                 }
             }
@@ -1688,7 +1688,7 @@ namespace AlmeDex
                 if (!wcf.StartObbenixService(out string message))
                 {
                     string caption = TzLocalization.CreateText(284230, "Start ObbenixService");
-                    ballonCmd = BalloonCmdEnum.None;
+                    balloonCmd = BalloonCmdEnum.None;
                     ShowBalloonTip(1000, caption, message, ToolTipIcon.Warning);
                 }
             }
@@ -1703,7 +1703,7 @@ namespace AlmeDex
                 if (!wcf.PauseObbenixService(out string message))
                 {
                     string caption = TzLocalization.CreateText(284231, "Pause ObbenixService");
-                    ballonCmd = BalloonCmdEnum.None;
+                    balloonCmd = BalloonCmdEnum.None;
                     ShowBalloonTip(1000, caption, message, ToolTipIcon.Warning);
                 }
             }
@@ -1718,7 +1718,7 @@ namespace AlmeDex
                 if (!wcf.StopObbenixService(out string message))
                 {
                     string caption = TzLocalization.CreateText(284232, "Stop ObbenixService");
-                    ballonCmd = BalloonCmdEnum.None;
+                    balloonCmd = BalloonCmdEnum.None;
                     ShowBalloonTip(1000, caption, message, ToolTipIcon.Warning);
                 }
             }
@@ -1733,7 +1733,7 @@ namespace AlmeDex
                 if (!wcf.RestartObbenixService(out string message))
                 {
                     string caption = TzLocalization.CreateText(284233, "Restart ObbenixService");
-                    ballonCmd = BalloonCmdEnum.None;
+                    balloonCmd = BalloonCmdEnum.None;
                     ShowBalloonTip(1000, caption, message, ToolTipIcon.Warning);
                 }
             }
