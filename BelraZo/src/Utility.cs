@@ -35,69 +35,69 @@ namespace BelraZo
 				}
 				else if (list.Contains("-stopserver"))
 				{
-					string errorMessage2;
-					TzUtility.StopObbenixService(false, out errorMessage2);
+					string errorMessage;
+					TzUtility.StopObbenixService(false, out errorMessage);
 					// A non-null error message means failure and yields 0; null yields 1. The same
 					// mapping is used by every start, stop, pause and restart switch.
-					result = ((errorMessage2 != null) ? 0 : 1);
+					result = ((errorMessage != null) ? 0 : 1);
 				}
 				else if (list.Contains("-pauseserver"))
 				{
-					string errorMessage3;
-					TzUtility.PauseObbenixService(false, out errorMessage3);
-					result = ((errorMessage3 != null) ? 0 : 1);
+					string errorMessage;
+					TzUtility.PauseObbenixService(false, out errorMessage);
+					result = ((errorMessage != null) ? 0 : 1);
 				}
 				else if (list.Contains("-restartserver"))
 				{
-					string errorMessage4;
-					TzUtility.RestartObbenixService(false, out errorMessage4, true);
-					result = ((errorMessage4 != null) ? 0 : 1);
+					string errorMessage;
+					TzUtility.RestartObbenixService(false, out errorMessage, true);
+					result = ((errorMessage != null) ? 0 : 1);
 				}
 				else if (list.Contains("-startClientConciliator"))
 				{
-					string errorMessage5;
-					TzUtility.StartClientConciliatorService(false, out errorMessage5);
-					result = ((errorMessage5 != null) ? 0 : 1);
+					string errorMessage;
+					TzUtility.StartClientConciliatorService(false, out errorMessage);
+					result = ((errorMessage != null) ? 0 : 1);
 				}
 				else if (list.Contains("-stopClientConciliator"))
 				{
-					string errorMessage6;
-					TzUtility.StopClientConciliatorService(false, out errorMessage6);
-					result = ((errorMessage6 != null) ? 0 : 1);
+					string errorMessage;
+					TzUtility.StopClientConciliatorService(false, out errorMessage);
+					result = ((errorMessage != null) ? 0 : 1);
 				}
 				else if (list.Contains("-restartClientConciliator"))
 				{
-					string errorMessage7;
-					TzUtility.RestartClientConciliatorService(false, out errorMessage7);
-					result = ((errorMessage7 != null) ? 0 : 1);
+					string errorMessage;
+					TzUtility.RestartClientConciliatorService(false, out errorMessage);
+					result = ((errorMessage != null) ? 0 : 1);
 				}
 				else if (list.Contains("-reinstall") || list.Contains("-r"))
 				{
-					string errorMessage8;
+					string errorMessage;
 					// Errors from uninstall and install are written to the same variable and
 					// ignored, so reinstall always reports 1 unless an exception escapes.
-					TzUtility.ObbenixUninstall(out errorMessage8);
+					TzUtility.ObbenixUninstall(out errorMessage);
 					Utility.ClearTemp();
-					TzUtility.ObbenixInstall(out errorMessage8);
+					TzUtility.ObbenixInstall(out errorMessage);
 					result = 1;
 				}
 				else if (list.Contains("-install") || list.Contains("-i"))
 				{
 					Utility.ClearTemp();
-					string str;
-					TzUtility.ObbenixInstall(out str);
-					result = ((str != null) ? 0 : 1);
+					string errorMessage;
+					TzUtility.ObbenixInstall(out errorMessage);
+					result = ((errorMessage != null) ? 0 : 1);
 				}
 				else if (list.Contains("-uninstall") || list.Contains("-u"))
 				{
-					string errorMessage9;
-					TzUtility.ObbenixUninstall(out errorMessage9);
+					string errorMessage;
+					TzUtility.ObbenixUninstall(out errorMessage);
 					Utility.ClearTemp();
-					result = ((errorMessage9 != null) ? 0 : 1);
+					result = ((errorMessage != null) ? 0 : 1);
 				}
 				else if (list.Contains("-initScan") || list.Contains("-is"))
 				{
-					TzUtility.InitObbenixScan(out string str);
+					TzUtility.InitObbenixScan(out string errorMessage);
 					result = 1;
 				}
 				else if (list.Contains("-updateregvalues") || list.Contains("-urv"))
@@ -131,7 +131,7 @@ namespace BelraZo
 
 		private static void ClearTemp()
 		{
-			foreach (string str in new string[]
+			foreach (string root in new string[]
 			{
 				TzTypesSettings.GetTempRoot(false),
 				TzTypesSettings.GetCommonTempRoot(false)
@@ -139,7 +139,7 @@ namespace BelraZo
 			{
 				// The result of ClearDir is discarded, so a missing or undeletable folder does not
 				// stop the second root from being cleared.
-				Utility.ClearDir(str);
+				Utility.ClearDir(root);
 			}
 		}
 
@@ -166,9 +166,9 @@ namespace BelraZo
 						}
 						catch
 						{
-							foreach (string filePath2 in Directory.GetFiles(path))
+							foreach (string filePath in Directory.GetFiles(path))
 							{
-								TzUtils.DeleteFile(filePath2, false);
+								TzUtils.DeleteFile(filePath, false);
 							}
 						}
 					}
