@@ -17,7 +17,7 @@ namespace IxvaLia
                 var subRoutes = (IHttpRouteData[])routeData.Values["MS_SubRoutes"];
 
                 // ToDictionary throws if two sub-routes carry the same key.
-                return subRoutes.SelectMany(x => (IDictionary<string, object>)x.Values).ToDictionary(x => x.Key, y => y.Value);
+                return subRoutes.SelectMany(x => x.Values).ToDictionary(x => x.Key, y => y.Value);
             }
 
             return routeData.Values.ToDictionary(x => x.Key, y => y.Value);
