@@ -572,11 +572,11 @@ namespace AlmeDex
                 {
                     // The instance whose settings changed is found from the node being left, not
                     // the target node, so Save writes to the instance the edits belong to.
-                    TreeNode node2 = treeViewPanel.SelectedNode;
-                    ObbenixInstance nodeInstance2 = GetInstanceByNode(ref node2);
+                    TreeNode selectedNode = treeViewPanel.SelectedNode;
+                    ObbenixInstance selectedInstance = GetInstanceByNode(ref selectedNode);
                     if (MessageBox.Show(this, TzLocalization.CreateToolTipText(284275, "Server settings has been changed. Do you want to save changes?"), TzLocalization.CreateText(284275, "Save server settings"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                     {
-                        SaveServerSettings(nodeInstance2);
+                        SaveServerSettings(selectedInstance);
                     }
                 }
                 // Target node name and instance name are stashed in the tree's Tag and read back

@@ -1132,9 +1132,9 @@ namespace AlmeDex
         {
             lock (commands)
             {
-                List<CmdInfo> l1 = new List<CmdInfo>(commands);
+                List<CmdInfo> result = new List<CmdInfo>(commands);
                 commands.Clear();
-                return l1;
+                return result;
             }
         }
 
@@ -2193,9 +2193,9 @@ namespace AlmeDex
                         {
                             isLocal = (bool)desc.Rows[0]["isLocal"];
                         }
-                        foreach (DataRow dr1 in readQuery.DS.Tables["Database"].Rows)
+                        foreach (DataRow databaseRow in readQuery.DS.Tables["Database"].Rows)
                         {
-                            String database = (string)dr1["name"];
+                            String database = (string)databaseRow["name"];
                             retVal.Add(database);
                         }
                     }
