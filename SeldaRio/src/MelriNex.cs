@@ -2297,17 +2297,17 @@ namespace SeldaRio
                         {
                             values.AddRange(
                             new object[] { null, null });
-                            object debit1 = null;
-                            object credit1 = null;
+                            object postingDebit = null;
+                            object postingCredit = null;
                             if (posting.IsDebit == true)
                             {
-                                debit1 = posting[TzPostingFrnFilter.AccFrnFilter].StringValue;
-                                credit1 = debit;
+                                postingDebit = posting[TzPostingFrnFilter.AccFrnFilter].StringValue;
+                                postingCredit = debit;
                             }
                             else
                             {
-                                credit1 = posting[TzPostingFrnFilter.AccFrnFilter].StringValue;
-                                debit1 = debit;
+                                postingCredit = posting[TzPostingFrnFilter.AccFrnFilter].StringValue;
+                                postingDebit = debit;
                             }
                             object amount = posting.Amount;
                             object currency = posting[TzPostingFrnFilter.CurrFrnFilter].StringValue;
@@ -2336,8 +2336,8 @@ namespace SeldaRio
                             values.AddRange(new object[]{   
                                 posting.FreeCode, 
                                 posting.Text,
-                                debit1,
-                                credit1,
+                                postingDebit,
+                                postingCredit,
                                 amount,
                                 currency,
                                 amountfc,
