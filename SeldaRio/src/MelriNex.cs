@@ -70,7 +70,7 @@ namespace SeldaRio
                         // from an earlier thread.
                         syncManagerThread.Reset();
                         thManager.Start();
-                        // The thread releases this wait at line 107 on success, or in its finally
+                        // The thread releases this wait once the manager is set up, or in its finally
                         // block on failure.
                         syncManagerThread.WaitOne();
                     }
@@ -135,7 +135,7 @@ namespace SeldaRio
             finally
             {
                 // Clearing the field lets the getter start a fresh thread later. Signalling again
-                // also releases a waiter when initialisation threw before line 107.
+                // also releases a waiter when initialisation threw before the manager was set up.
                 manager = null;
                 syncManagerThread.Set();
             }
