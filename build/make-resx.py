@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Writes the .resx files the library's screens load (there were none): for every class that reads images
+"""Writes the .resx files the library's screens load: for every class that reads images
 through ComponentResourceManager, and for TelbeNix's Properties/Resources, one blank 1x1 image per name, of the kind
 the code casts it to (Bitmap/Image -> PNG, Icon -> ICO). Run from the repository root; the library project
 embeds each file under the manifest name the code asks for."""
