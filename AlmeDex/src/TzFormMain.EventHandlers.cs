@@ -386,7 +386,7 @@ namespace AlmeDex {
         }
 
         private void btn_SwitchVersion_Click(object sender, EventArgs e) {
-            this.agent.SwtichVersion();
+            this.agent.SwitchVersion();
         }
 
         private void gbtn_Click(object sender, EventArgs e) {

@@ -408,7 +408,7 @@ namespace AlmeDex
                         OnServerStarted();
                         break;
                     case TzCommand.ServerStop:
-                        OnServerStoped();
+                        OnServerStopped();
                         break;
                     case TzCommand.SystemMessage:
                         // The message handler may hop to the UI thread with BeginInvoke and
@@ -615,7 +615,7 @@ namespace AlmeDex
         /// <summary>
         /// Switches the version. Shows UpdateWindow for the other platform.
         /// </summary>
-        public void SwtichVersion()
+        public void SwitchVersion()
         {
             Application.DoEvents();
             // Opens the update window for the other platform, at the running file version.
@@ -897,7 +897,7 @@ namespace AlmeDex
             State = TzServerState.Running;
         }
 
-        private void OnServerStoped()
+        private void OnServerStopped()
         {
             State = TzServerState.Stoped;
         }
@@ -1670,7 +1670,7 @@ namespace AlmeDex
 
         private void mi_SwitchVersion_OnClick(object sender, EventArgs e)
         {
-            SwtichVersion();
+            SwitchVersion();
         }
 
         private void mi_Exit_Click(object sender, EventArgs e)
