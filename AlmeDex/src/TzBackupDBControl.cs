@@ -190,18 +190,18 @@ namespace AlmeDex
                 foreach(TzRow row in gridServers.Rows)
                 {
                     // Every server row is expected to carry a ObbenixSQLServer in its Tag.
-                    foreach(ObbenixDB server in (row.Tag as ObbenixSQLServer).Databases)
+                    foreach(ObbenixDB db in (row.Tag as ObbenixSQLServer).Databases)
                     {
                         // Databases missing from the returned settings keep their previous error,
                         // message, path and size.
-                        if(dictSettings.ContainsKey(server.ID))
+                        if(dictSettings.ContainsKey(db.ID))
                         {
-                            ObbenixDB settingsDB = (ObbenixDB)dictSettings[server.ID];
+                            ObbenixDB settingsDB = (ObbenixDB)dictSettings[db.ID];
                             
-                            server.Error = settingsDB.Error;
-                            server.Message = settingsDB.Message;
-                            server.BackupPath = settingsDB.BackupPath;
-                            server.BackupSize = settingsDB.BackupSize;
+                            db.Error = settingsDB.Error;
+                            db.Message = settingsDB.Message;
+                            db.BackupPath = settingsDB.BackupPath;
+                            db.BackupSize = settingsDB.BackupSize;
                         }
                     }
                 }
