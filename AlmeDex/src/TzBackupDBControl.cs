@@ -196,7 +196,7 @@ namespace AlmeDex
                         // message, path and size.
                         if(dictSettings.ContainsKey(db.ID))
                         {
-                            ObbenixDB settingsDB = (ObbenixDB)dictSettings[db.ID];
+                            ObbenixDB settingsDB = dictSettings[db.ID];
                             
                             db.Error = settingsDB.Error;
                             db.Message = settingsDB.Message;
@@ -318,7 +318,7 @@ namespace AlmeDex
                 // Notifications for databases not shown in the grid are ignored.
                 if(dictGridDatabases.ContainsKey(sID))
                 {
-                    TzRow row = (TzRow) dictGridDatabases[sID];
+                    TzRow row = dictGridDatabases[sID];
 
                     ObbenixDB db = row.Tag as ObbenixDB;
 
