@@ -2186,12 +2186,12 @@ namespace AlmeDex
                 {
                     if (readQuery.Result == TzCommandError.OK)
                     {
-                        var desc = readQuery.DS.Tables["Instance"];
-                        dbPath = (string)desc.Rows[0]["dbPath"];
+                        var instanceTable = readQuery.DS.Tables["Instance"];
+                        dbPath = (string)instanceTable.Rows[0]["dbPath"];
                         // isLocal stays null when the server leaves it unset.
-                        if (!desc.Rows[0].IsNull("isLocal"))
+                        if (!instanceTable.Rows[0].IsNull("isLocal"))
                         {
-                            isLocal = (bool)desc.Rows[0]["isLocal"];
+                            isLocal = (bool)instanceTable.Rows[0]["isLocal"];
                         }
                         foreach (DataRow databaseRow in readQuery.DS.Tables["Database"].Rows)
                         {
