@@ -70,7 +70,7 @@ namespace SeldaRio
                         // from an earlier thread.
                         syncManagerThread.Reset();
                         thManager.Start();
-                        // The thread releases this wait at line 107 on success, or in its finally
+                        // The thread releases this wait once the manager is set up, or in its finally
                         // block on failure.
                         syncManagerThread.WaitOne();
                     }
@@ -135,7 +135,7 @@ namespace SeldaRio
             finally
             {
                 // Clearing the field lets the getter start a fresh thread later. Signalling again
-                // also releases a waiter when initialisation threw before line 107.
+                // also releases a waiter when initialisation threw before the manager was set up.
                 manager = null;
                 syncManagerThread.Set();
             }
@@ -367,8 +367,7 @@ namespace SeldaRio
         }
 
         /// <summary>
-        /// The helper calls pass ci as the row index and ri as the column index, so the labels fill
-        /// column A rows 1 to 6 and the values go in columns B and C. The resulting layout is B1
+        /// The labels fill column A rows 1 to 6 and the values go in columns B and C. The resulting layout is B1
         /// client code, B2 client name, B3 fiscal year, B4:C4 its dates, B5 previous year and B6:C6
         /// its dates. The report formulas elsewhere rely on exactly these cells.
         /// </summary>
@@ -384,26 +383,26 @@ namespace SeldaRio
                     return null;
                 }
 
-                int ci = 0, ri = 1;
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Client Code", 20);                
-                // Row ci gets its value in B and, in C, a formula that reads that B cell. For row
+                int ri = 0, ci = 1;
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Client Code", 20);                
+                // Row ri gets its value in B and, in C, a formula that reads that B cell. For row
                 // 1 this gives B1 = the code and C1 = TopalSetGlobalClientByCode(B1).
-                FillRowFromCell(sheetSettings, ci, ri + 1, Manager.Client.Code, string.Format("=TopalSetGlobalClientByCode(B{0})", ci));
+                FillRowFromCell(sheetSettings, ri, ci + 1, Manager.Client.Code, string.Format("=TopalSetGlobalClientByCode(B{0})", ri));
 
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Client Name", 20);
-                FillRowFromCell(sheetSettings, ci, ri + 1, Manager.Client.Name, string.Format("=TopalSetGlobalClient(B{0})", ci));
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Client Name", 20);
+                FillRowFromCell(sheetSettings, ri, ci + 1, Manager.Client.Name, string.Format("=TopalSetGlobalClient(B{0})", ri));
 
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Fiscal Year", 20);
-                FillRowFromCell(sheetSettings, ci, ri + 1, Manager.FiscalYear.Name, string.Format("=TopalSetGlobalFiscalYear(B{0})", ci));
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Fiscal Year", 20);
+                FillRowFromCell(sheetSettings, ri, ci + 1, Manager.FiscalYear.Name, string.Format("=TopalSetGlobalFiscalYear(B{0})", ri));
 
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Fiscal Year Dates", 20);
-                FillRowFromCell(sheetSettings, ci, ri + 1, "=TopalGetFiscalYearDateFrom(B3)", "=TopalGetFiscalYearDateUntil(B3)");
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Fiscal Year Dates", 20);
+                FillRowFromCell(sheetSettings, ri, ci + 1, "=TopalGetFiscalYearDateFrom(B3)", "=TopalGetFiscalYearDateUntil(B3)");
 
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Prev. Fiscal Year", 20);
-                FillRowFromCell(sheetSettings, ci, ri + 1, "=TopalGetPreviousYear(B3)");
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Prev. Fiscal Year", 20);
+                FillRowFromCell(sheetSettings, ri, ci + 1, "=TopalGetPreviousYear(B3)");
 
-                FillColumnCell(sheetSettings, ci = ci + 1, ri, "Prev. Fiscal Year Dates", 20);
-                FillRowFromCell(sheetSettings, ci, ri + 1, "=TopalGetFiscalYearDateFrom(B5)", "=TopalGetFiscalYearDateUntil(B5)");
+                FillColumnCell(sheetSettings, ri = ri + 1, ci, "Prev. Fiscal Year Dates", 20);
+                FillRowFromCell(sheetSettings, ri, ci + 1, "=TopalGetFiscalYearDateFrom(B5)", "=TopalGetFiscalYearDateUntil(B5)");
             }
             catch (Exception ex)
             {
@@ -1525,7 +1524,7 @@ namespace SeldaRio
                 
                 // GetDateColumns returns [start, end] pairs. A pair whose start is
                 // DateTime.MinValue gets no header here and an empty value in
-                // FillFiscalYearMonthes.
+                // FillFiscalYearMonths.
                 List<DateTime[]> fyDates = DateHelper.GetDateColumns(dateFrom, dateUntil);
                 List<DateTime[]> prevFyDates = DateHelper.GetDateColumns(prevDateFrom, prevDateUntil);
                 foreach (DateTime[] dates in fyDates)
@@ -1650,10 +1649,10 @@ namespace SeldaRio
                                 accBal,
                                 accBalCF });
 
-                        FillFiscalYearMonthes(item, fyDates, objs, ri, dateFrom, dateUntil, withFormulas, isBudget);
+                        FillFiscalYearMonths(item, fyDates, objs, ri, dateFrom, dateUntil, withFormulas, isBudget);
 
                         objs.AddRange(new object[] { string.Empty, prevFyName, prevAccBal, prevAccBalCF });
-                        FillFiscalYearMonthes(item, prevFyDates, objs, ri, prevDateFrom, prevDateUntil, withFormulas, isBudget);
+                        FillFiscalYearMonths(item, prevFyDates, objs, ri, prevDateFrom, prevDateUntil, withFormulas, isBudget);
                         
                         if (withFormulas)
                         {
@@ -1734,7 +1733,7 @@ namespace SeldaRio
         /// instead subtracts the carried-forward (CF) figure over the whole range. A lookup that
         /// returns an error string makes decimal.Parse throw, so the cell becomes null.
         /// </summary>
-        private static void FillFiscalYearMonthes(COATreeView item, List<DateTime[]> dates, List<object> values, int rowIndex, DateTime dateFrom, DateTime dateUntil, bool withFormulas, bool isBudget)
+        private static void FillFiscalYearMonths(COATreeView item, List<DateTime[]> dates, List<object> values, int rowIndex, DateTime dateFrom, DateTime dateUntil, bool withFormulas, bool isBudget)
         {
             bool first = true;
             foreach (DateTime[] dt in dates)
@@ -2298,17 +2297,17 @@ namespace SeldaRio
                         {
                             values.AddRange(
                             new object[] { null, null });
-                            object debit1 = null;
-                            object credit1 = null;
+                            object postingDebit = null;
+                            object postingCredit = null;
                             if (posting.IsDebit == true)
                             {
-                                debit1 = posting[TzPostingFrnFilter.AccFrnFilter].StringValue;
-                                credit1 = debit;
+                                postingDebit = posting[TzPostingFrnFilter.AccFrnFilter].StringValue;
+                                postingCredit = debit;
                             }
                             else
                             {
-                                credit1 = posting[TzPostingFrnFilter.AccFrnFilter].StringValue;
-                                debit1 = debit;
+                                postingCredit = posting[TzPostingFrnFilter.AccFrnFilter].StringValue;
+                                postingDebit = debit;
                             }
                             object amount = posting.Amount;
                             object currency = posting[TzPostingFrnFilter.CurrFrnFilter].StringValue;
@@ -2337,8 +2336,8 @@ namespace SeldaRio
                             values.AddRange(new object[]{   
                                 posting.FreeCode, 
                                 posting.Text,
-                                debit1,
-                                credit1,
+                                postingDebit,
+                                postingCredit,
                                 amount,
                                 currency,
                                 amountfc,
