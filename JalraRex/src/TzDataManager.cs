@@ -1496,7 +1496,7 @@ namespace JalraRex
             err = Import(TzImportKind.Normal, TzFilter.EmptyFilter | row.TableEnum, ds);
             if (err != TzCommandError.OK)
                 return err;
-            TzTableManager man = (TzTableManager)GetManager((TzTable)row.TableEnum);
+            TzTableManager man = (TzTableManager)GetManager(row.TableEnum);
             DataTable dt = null;
             err = man.LastData(ref dt);
             if (err != TzCommandError.OK)

@@ -292,7 +292,7 @@ namespace JalraRex
             }
 
             DataTable dt = null;
-            TzDBManager dbMan = (TzDBManager)new TzDBManager(TZ_CI) { Table = TzTable.COASchema };
+            TzDBManager dbMan = new TzDBManager(TZ_CI) { Table = TzTable.COASchema };
             dbMan.SelFlt = dbMan.SelFlt.All;
             dbMan.Criteria.Add(TzCOAFilter.Company_FID, TzSQLOperator.EqualTo, TZ_CI.ClientID, true);
             // Descending on IsDefault puts the default chart first, so it becomes the fallback

@@ -968,7 +968,7 @@ namespace JalraRex
 
                     // Only for accounts: before warning, user and group references are filled in
                     // from the server copy, when exactly one copy exists.
-                    if ((TzTable)row.TableEnum == TzTable.Account)
+                    if (row.TableEnum == TzTable.Account)
                     {
                         // Importe aus dem NC haben keine FRNs 
                         // daher Suche auf halbem Wege (nach dem Uploda) nach den FRNs und korrigieren 

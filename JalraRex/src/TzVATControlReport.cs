@@ -468,7 +468,7 @@ namespace JalraRex
 
 							// A Sapf value of 2 marks the posting as credit; every other value
 							// counts as debit.
-							docRow["isDebit"] = !((int)r[TzPostingFrnFilter.Sapf].IntValue == 2);
+							docRow["isDebit"] = !(r[TzPostingFrnFilter.Sapf].IntValue == 2);
 
 							// The row is inserted at the top of the table; the later Select call
 							// sorts by accountCode, docDate and docNum anyway.

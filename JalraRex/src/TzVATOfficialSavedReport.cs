@@ -211,9 +211,9 @@ namespace JalraRex
 
             m_reportFilter = RepBase.ReportFilter;
 
-            ((TzDataRow)DataRow)[TzReportFilter.fl_refID].Value = Guid.Empty;
-            ((TzDataRow)DataRow)[TzReportFilter.fl_fiscalYearFId].Value = TZ_CI.FiscalYearID;
-            ((TzDataRow)DataRow)[TzReportFilter.fl_clientFId].Value = TZ_CI.ClientID;
+            DataRow[TzReportFilter.fl_refID].Value = Guid.Empty;
+            DataRow[TzReportFilter.fl_fiscalYearFId].Value = TZ_CI.FiscalYearID;
+            DataRow[TzReportFilter.fl_clientFId].Value = TZ_CI.ClientID;
 
             return TzCommandError.NoError;
         }
