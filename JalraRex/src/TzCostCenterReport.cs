@@ -25,8 +25,7 @@ namespace JalraRex
         /// </summary>
         internal override  IxtaVik.TzCommandError GetFilter(TzNetClient TZ_CI, DataTable dtFilter)
         {
-            IxtaVik.TzCommandError cmdError = base.GetFilter(TZ_CI, dtFilter);
-            return cmdError;
+            return base.GetFilter(TZ_CI, dtFilter);
         }
 
         /// <summary>

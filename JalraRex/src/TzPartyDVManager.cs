@@ -180,9 +180,7 @@ namespace JalraRex
         {
             dbm.Criteria.Add(this.PersonRoleInvoiceField, TzSQLOperator.EQUAL, (Int32)this.PersonRole, true);
 
-            TzCommandError res = base.FillDBManager(dbm, onlyVisible);
-
-            return res;
+            return base.FillDBManager(dbm, onlyVisible);
         }
     }
 
@@ -548,8 +546,7 @@ namespace JalraRex
         }
         internal override TzCommandError FillSchema()
         {
-            TzCommandError res = base.FillSchema();
-            return res;
+            return base.FillSchema();
         }
         protected override bool AlwaysWithSchema
         {
@@ -598,8 +595,7 @@ namespace JalraRex
         }
         internal override TzCommandError FillSchema()
         {
-            TzCommandError res = base.FillSchema();
-            return res;
+            return base.FillSchema();
         }
         protected override bool AlwaysWithSchema
         {

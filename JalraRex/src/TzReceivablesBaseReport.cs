@@ -11,8 +11,7 @@ namespace JalraRex
 		#region Constructor
 		internal override TzCommandError CreateFilter(TzNetClient TZ_CI)
 		{
-			TzCommandError Result = base.CreateFilter(TZ_CI);
-			return Result;
+			return base.CreateFilter(TZ_CI);
 		}
 
 		/// <summary>
