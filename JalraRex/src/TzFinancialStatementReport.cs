@@ -480,19 +480,19 @@ namespace JalraRex
 
         private decimal GetBalance(DataTable dt, string code)
         {
-            return GetBalanceGenereic(dt, code, "balance");
+            return GetBalanceGeneric(dt, code, "balance");
         }
 
         private decimal GetPrevBalance(DataTable dt, string code)
         {
-            return GetBalanceGenereic(dt, code, "prevBalance");
+            return GetBalanceGeneric(dt, code, "prevBalance");
         }
 
         /// <summary>
         /// Returns 0 when the tree is null or when no row matches both the code and the filter's
         /// coaFID. When several rows match, the first one wins.
         /// </summary>
-        private decimal GetBalanceGenereic(DataTable dt, string code, string balanceColumnName)
+        private decimal GetBalanceGeneric(DataTable dt, string code, string balanceColumnName)
         {
             if (dt == null) return 0m;
             var balance = 0m;

@@ -496,7 +496,7 @@ namespace JalraRex
                 // Both branches load the postings of every listed invoice. Only this branch passes
                 // the date parameters, orders by value date and scales the amounts down to the
                 // open share.
-                if (!this.SubstractPartyPayment)
+                if (!this.SubtractPartyPayment)
                 {
                     /* einfache Selektion der Buchungspositionen n den Array übergebenen TransactionIDs */
                     DBMgr.Reset();
@@ -869,7 +869,7 @@ namespace JalraRex
             }
         }
 
-        protected virtual bool SubstractPartyPayment
+        protected virtual bool SubtractPartyPayment
         {
             get
             {

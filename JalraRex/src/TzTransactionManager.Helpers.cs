@@ -26,7 +26,7 @@ namespace JalraRex
         Dictionary<Int32, NumData> replaceDocNums = new Dictionary<Int32, NumData>();
         Dictionary<Int32, NumData> replaceInvoiceNums = new Dictionary<Int32, NumData>();
 
-        Dictionary<Guid, NumData> dict_DuplicatedInvnoiceNum = new Dictionary<Guid, NumData>();
+        Dictionary<Guid, NumData> dict_DuplicatedInvoiceNum = new Dictionary<Guid, NumData>();
         Dictionary<Guid, NumData> dict_DuplicatedDocNum = new Dictionary<Guid, NumData>();
 
 
@@ -252,10 +252,10 @@ namespace JalraRex
 
         /// <summary>
         /// Reverses the balance effect of a transaction's postings and adjusts or removes the
-        /// linked invoice balances. The posting rows are deleted only when physicalyRemove is set.
+        /// linked invoice balances. The posting rows are deleted only when physicallyRemove is set.
         /// Client-verify transactions skip the reversal and can only be physically deleted.
         /// </summary>
-        private TzCommandError DeletePostings(TzDataRow row_Transaction, bool physicalyRemove)
+        private TzCommandError DeletePostings(TzDataRow row_Transaction, bool physicallyRemove)
         {
             TzCommandError result = TzCommandError.noError;
 
@@ -532,7 +532,7 @@ namespace JalraRex
             }
 
             // physical delete
-            if (physicalyRemove)
+            if (physicallyRemove)
             {
                 dbm.Table = TzTable.Postings;
                 dbm.Criteria.Add(TzPostingFilter.transactionFID, TzSQLOperator.equal, tranGuid);

@@ -421,7 +421,7 @@ namespace JalraRex
 					}
 
 					// add to dictionary
-					dict_DuplicatedInvnoiceNum.Add(numData.ID, numData);
+					dict_DuplicatedInvoiceNum.Add(numData.ID, numData);
 				}
 			}
 

@@ -19,9 +19,9 @@ namespace JalraRex
 			if ((personRole != TzPersonRole.cePersonRoleDebtor) && (personRole != TzPersonRole.cePersonRoleCreditor)) { return TzCommandError.cke_IMP2_WRONG_INVOICE_TYPE; }
 			// If this invoice's number was found to be a duplicate, the renumbered value from that
 			// map takes its place before the number is read.
-			if (this.dict_DuplicatedInvnoiceNum.ContainsKey(row_Invoice.Guid))
+			if (this.dict_DuplicatedInvoiceNum.ContainsKey(row_Invoice.Guid))
 			{
-				NumData invoiceDuplicatedNum = dict_DuplicatedInvnoiceNum[row_Invoice.Guid];
+				NumData invoiceDuplicatedNum = dict_DuplicatedInvoiceNum[row_Invoice.Guid];
 				row_Invoice[TzInvoiceFilter.ceInvoiceNum].Value = invoiceDuplicatedNum.numNew;
 			}
 			int currInvoiceNum = row_Invoice[TzInvoiceFilter.ceInvoiceNum].IntValue;

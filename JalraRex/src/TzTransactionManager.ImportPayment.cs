@@ -578,11 +578,11 @@ namespace JalraRex
     /// A positive PID matches directly; otherwise the number is matched within the calendar year of
     /// the invoice date. Deleted invoices are excluded, and the newest insert wins.
     /// </summary>
-    private IxtaVik.TzCommandError FindInvoice(IxtaVik.TzDataRow invoice, ref IxtaVik.TzDataRow invoiceFinded)
+    private IxtaVik.TzCommandError FindInvoice(IxtaVik.TzDataRow invoice, ref IxtaVik.TzDataRow invoiceFound)
     {
         IxtaVik.TzCommandError err = IxtaVik.TzCommandError.NoError;
 
-        invoiceFinded = null;
+        invoiceFound = null;
 
           int PID = invoice[IxtaVik.TzInvoiceFilter.PID].IntValue;
           string invoiceNumber = invoice[IxtaVik.TzInvoiceFilter.InvoiceNumber].StringTrimValue;
@@ -617,7 +617,7 @@ namespace JalraRex
 
           if (dt_Invoice.Rows.Count > 0)
           {
-            invoiceFinded = dt_Invoice.Rows[0];
+            invoiceFound = dt_Invoice.Rows[0];
           }
           return err;
     }
