@@ -798,26 +798,26 @@ namespace JalraRex
                             {
                                 // A copy: AddPeriod sets its key to -1, which the incoming table holds once (its primary key).
                                 TzDataRow tdr2 = new TzDataRow(drPeriod, true);
-                                int tempAccountID = tdr2[TzBudgetPeriodFilter.bprAccountFID].IntValue;
-                                int tempAccountID2 = -1;
-                                if (!parent.FindID(TzTable.tb_N0400, tempAccountID, ref tempAccountID2))
+                                int oldAccountID = tdr2[TzBudgetPeriodFilter.bprAccountFID].IntValue;
+                                int newAccountID = -1;
+                                if (!parent.FindID(TzTable.tb_N0400, oldAccountID, ref newAccountID))
                                 {
                                     return TzCommandError.UnknownBudgetPeriodAccount;
                                 }
-                                int tempAccountID3 = tdr2[TzBudgetPeriodFilter.bprCCTemplateFID].IntValue;
-                                int tempAccountID4 = -1;
+                                int oldCCTemplateID = tdr2[TzBudgetPeriodFilter.bprCCTemplateFID].IntValue;
+                                int newCCTemplateID = -1;
                                 // -1 means no cost-center template. It is kept as -1, because
-                                // tempAccountID4 starts at -1.
-                                if (tempAccountID3 != -1)
+                                // newCCTemplateID starts at -1.
+                                if (oldCCTemplateID != -1)
                                 {
-                                    if (!parent.FindID(TzTable.tb_N0420, tempAccountID3, ref tempAccountID4))
+                                    if (!parent.FindID(TzTable.tb_N0420, oldCCTemplateID, ref newCCTemplateID))
                                     {
                                         return TzCommandError.UnknownBudgetCC;
                                     }
                                 }
                                 tdr2[TzBudgetPeriodFilter.bprBudgetFID].Value = tempBudgetID;
-                                tdr2[TzBudgetPeriodFilter.bprAccountFID].Value = tempAccountID2;
-                                tdr2[TzBudgetPeriodFilter.bprCCTemplateFID].Value = tempAccountID4;
+                                tdr2[TzBudgetPeriodFilter.bprAccountFID].Value = newAccountID;
+                                tdr2[TzBudgetPeriodFilter.bprCCTemplateFID].Value = newCCTemplateID;
                                 AddPeriod(dvAll, drFiscalYear, tdr2);
                             }
                         }
