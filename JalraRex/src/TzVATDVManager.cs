@@ -67,7 +67,7 @@ namespace JalraRex {
       #region check no open period left
       // A fresh manager, because dbm still holds criteria from the source-client query.
       TzDBManager dbm2 = new TzDBManager(TZ_CI, false);
-      TzDataTable tempTable2 = null;
+      TzDataTable lastPeriodTable = null;
       dbm2.Table = TzTable.Genaral_VATPeriod;
       // TopValue 1 with DateFrom descending returns the target client's latest period.
       dbm2.TopValue = 1;
@@ -75,13 +75,13 @@ namespace JalraRex {
       dbm2.Criteria.Add(TzVATPeriodFrnFilter.zsCOClient, TzSQLOperator.Equal, clientGuid, true);
       dbm2.Order.Add(TzVATPeriodFilter.DateFrom, System.Windows.Forms.SortOrder.Descending);
 
-      cError = dbm2.dbSelect(out tempTable2);
+      cError = dbm2.dbSelect(out lastPeriodTable);
       if(cError != TzCommandError.None)
         return cError;
 
       // A target client with no periods has nothing to compare against, so the remaining checks
       // are skipped and only the base check runs.
-      if(tempTable2.Rows.Count == 0) {
+      if(lastPeriodTable.Rows.Count == 0) {
         cError = TZ_CI.sqlHelper.SetClientDB(sClientGuid);
         if(cError != TzCommandError.None)
           return cError;
@@ -89,13 +89,13 @@ namespace JalraRex {
       }
 
       // An imported period that starts before the target's latest one is rejected.
-      if(imTable.Rows[0][TzVATPeriodFilter.DateFrom].DateValue < tempTable2.Rows[0][TzVATPeriodFilter.DateFrom].DateValue) {
+      if(imTable.Rows[0][TzVATPeriodFilter.DateFrom].DateValue < lastPeriodTable.Rows[0][TzVATPeriodFilter.DateFrom].DateValue) {
         return TzCommandError.VATPeriod_period_for_older_year_is_not_allowed;
       }
       #endregion
 
       #region check VATPeriodToUse ok
-      TzDataTable tempTable3 = null;
+      TzDataTable periodToUseTable = null;
       dbm.Table = TzTable.Genaral_VATPeriod;
       dbm.TopValue = 1;
       dbm.SelFlt = dbm.SelFlt.All;
@@ -106,11 +106,11 @@ namespace JalraRex {
       dbm.Criteria.Add(TzVATPeriodFilter.DateFrom, TzSQLOperator.LessEqual, imTable.Rows[0][TzVATPeriodFilter.DateFrom].DateValue, true);
       dbm.Order.Add(TzVATPeriodFilter.DateFrom, System.Windows.Forms.SortOrder.Descending);
 
-      cError = dbm.dbSelect(out tempTable3);
+      cError = dbm.dbSelect(out periodToUseTable);
       if(cError != TzCommandError.None)
         return cError;
 
-      if(tempTable3.Rows.Count == 0) {
+      if(periodToUseTable.Rows.Count == 0) {
         return TzCommandError.VATPeriod_no_open_period_found;
       }
       #endregion
@@ -126,7 +126,7 @@ namespace JalraRex {
         TzVATFrnFilter.VATExt;
       // The VAT codes of that period are ordered by Tag so they can be compared row by row with
       // the latest period's codes.
-      dbm.Criteria.Add(TzVATFrnFilter.VatPerID, TzSQLOperator.Equal, tempTable3.Rows[0].ID, true);
+      dbm.Criteria.Add(TzVATFrnFilter.VatPerID, TzSQLOperator.Equal, periodToUseTable.Rows[0].ID, true);
       dbm.Order.Add(TzVATFilter.Tag);
       cError = dbm.dbSelect(out vatExtTable);
       if(cError != TzCommandError.None)
@@ -140,7 +140,7 @@ namespace JalraRex {
         TzVATFrnFilter.Rate |
         TzVATFrnFilter.IgnoreDiv |
         TzVATFrnFilter.VATExt;
-      dbm2.Criteria.Add(TzVATFrnFilter.VatPerID, TzSQLOperator.Equal, tempTable2.Rows[0].ID, true);
+      dbm2.Criteria.Add(TzVATFrnFilter.VatPerID, TzSQLOperator.Equal, lastPeriodTable.Rows[0].ID, true);
       dbm2.Order.Add(TzVATFilter.Tag);
       cError = dbm2.dbSelect(out lastVatExtTable);
       if(cError != TzCommandError.None)
