@@ -1165,15 +1165,15 @@ namespace JalraRex
 				manager.Criteria.Add(TzAccountFilter.ID, TzSQLOperator.IN, accountList, true);
 			}
 
-			DataTable resTable2;
-			err = manager.dbSelect(out resTable2);
+			DataTable accountTable;
+			err = manager.dbSelect(out accountTable);
 			if (err != TzCommandError.NO_ERROR) return err;
 
 			// accountList is rebuilt from the query. A null input means every account of the
 			// client.
-			accountList = new ArrayList(SQLTransaction.TableColumnToArray(resTable2, TzAccountFilter.ID));
+			accountList = new ArrayList(SQLTransaction.TableColumnToArray(accountTable, TzAccountFilter.ID));
 
-			foreach (DataRow rowTemp in resTable2.Rows)
+			foreach (DataRow rowTemp in accountTable.Rows)
 			{
 				dicCCName.Add((int)rowTemp["accountID"], (string)rowTemp["code"]);
 			}
@@ -1202,7 +1202,7 @@ namespace JalraRex
 
 			// Preparo Tabelle Riparto
 			//CostCenterMethod
-			DataTable resTable1 = null;
+			DataTable allocationTable = null;
 			manager.Table = TzTable.CostCenter2;
 			manager.SelFlt = manager.SelFlt.Empty | TzCostCenterMethodFilter.MasterID |
 								TzCostCenterMethodFilter.ChildID | TzCostCenterMethodFilter.Percentage;
@@ -1210,12 +1210,12 @@ namespace JalraRex
 			// outside the range contributes nothing.
 			manager.Criteria.Add(TzCostCenterMethodFilter.MasterID, TzSQLOperator.IN, costCenterList, true);
 
-			err = manager.dbSelect(out resTable1);
+			err = manager.dbSelect(out allocationTable);
 			if (err != TzCommandError.NO_ERROR) return err;
 
 			// These are the distinct master ids that have allocation rows.
 			ArrayList masterList = new ArrayList();
-			foreach (DataRow row in resTable1.Rows)
+			foreach (DataRow row in allocationTable.Rows)
 			{
 				if (!masterList.Contains((int)row["costCenterMasterFID"]))
 				{
@@ -1225,7 +1225,7 @@ namespace JalraRex
 
 
 			//Calcolo il CC	per i conti indicati
-			DataTable resTable3 = null;
+			DataTable postingTable = null;
 			manager.Table = TzTable.Posting;
 			manager.SelFlt = manager.SelFlt.Empty | TzPostingFilter.Amount | TzPostingFilter.FcAmount | TzPostingFilter.IsDebit | TzPostingFilter.AccountFID | TzPostingFilter.CostCenterFID;
 			manager.Criteria.Add(TzPostingFrnFilter.DocRegDate, TzSQLOperator.GTE, dateFrom);
@@ -1249,14 +1249,14 @@ namespace JalraRex
 			// A deleted transaction (kept marked, its balances taken back) counts no more.
 			manager.Criteria.Add(TzPostingFrnFilter.IsDeleted, TzSQLOperator.E, false);
 
-			err = manager.dbSelect(out resTable3);
+			err = manager.dbSelect(out postingTable);
 			if (err != TzCommandError.NO_ERROR) return err;
 
 			foreach (int accID in accountList)
 			{
 				Dictionary<int, Tuple<decimal, decimal>> hashCC = new Dictionary<int, Tuple<decimal, decimal>>();
 
-				foreach (DataRow row in resTable3.Select("accountFID = " + accID))
+				foreach (DataRow row in postingTable.Select("accountFID = " + accID))
 				{
 					int id = (int)row["costCenterFID"];
 					// Credits are negated so that each account total is a signed
@@ -1276,7 +1276,7 @@ namespace JalraRex
 					else
 					{
 						//Se è un CC di Tipo Master allora utilizzo la tabella Ripartizione
-						foreach (DataRow row2 in resTable1.Rows)
+						foreach (DataRow row2 in allocationTable.Rows)
 						{
 							if ((int)row2["costCenterMasterFID"] == id)
 							{
@@ -1371,13 +1371,13 @@ namespace JalraRex
 				manager.Criteria.Add(TzAccountFilter.ID, TzSQLOperator.IN, accountList, true);
 			}
 
-			DataTable resTable2;
-			err = manager.dbSelect(out resTable2);
+			DataTable accountTable;
+			err = manager.dbSelect(out accountTable);
 			if (err != TzCommandError.NO_ERROR) return err;
 
-			accountList = new ArrayList(SQLTransaction.TableColumnToArray(resTable2, TzAccountFilter.ID));
+			accountList = new ArrayList(SQLTransaction.TableColumnToArray(accountTable, TzAccountFilter.ID));
 
-			foreach (DataRow rowTemp in resTable2.Rows)
+			foreach (DataRow rowTemp in accountTable.Rows)
 			{
 				dicCCName.Add((int)rowTemp["accountID"], (string)rowTemp["code"]);
 			}
@@ -1386,19 +1386,19 @@ namespace JalraRex
 			// Se non indicato, cerco un budget valido per il periodo
 			if (budgetFID == -1)
 			{
-				TzDataTable resTable5;
+				TzDataTable budgetTable;
 				manager.Table = TzTable.Budget;
 				manager.SelFlt = manager.SelFlt.Empty | TzBudgetFilter.ID;
 				manager.Criteria.Add(TzBudgetFrnFilter.ClientID, TzSQLOperator.E, clientID, true);
 				manager.Criteria.Add(TzBudgetFrnFilter.EffectiveDateFrom, TzSQLOperator.LTE, dateFrom, true);
 				manager.Criteria.Add(TzBudgetFrnFilter.EffectiveDateUntil, TzSQLOperator.GTE, dateUntil, true);
 
-				err = manager.dbSelect(out resTable5);
+				err = manager.dbSelect(out budgetTable);
 				if (err != TzCommandError.NO_ERROR) return err;
 
-				if (resTable5.Rows.Count > 0)
+				if (budgetTable.Rows.Count > 0)
 				{
-					budgetFID = resTable5.Rows[0].ID;
+					budgetFID = budgetTable.Rows[0].ID;
 				}
 			}
 
@@ -1447,17 +1447,17 @@ namespace JalraRex
 
 			// Preparo Tabelle Riparto
 			//CostCenterMethod
-			DataTable resTable1 = null;
+			DataTable allocationTable = null;
 			manager.Table = TzTable.CostCenter2;
 			manager.SelFlt = manager.SelFlt.Empty | TzCostCenterMethodFilter.MasterID |
 								TzCostCenterMethodFilter.ChildID | TzCostCenterMethodFilter.Percentage;
 			manager.Criteria.Add(TzCostCenterMethodFilter.MasterID, TzSQLOperator.IN, costCenterList, true);
 
-			err = manager.dbSelect(out resTable1);
+			err = manager.dbSelect(out allocationTable);
 			if (err != TzCommandError.NO_ERROR) return err;
 
 			ArrayList masterList = new ArrayList();
-			foreach (DataRow row in resTable1.Rows)
+			foreach (DataRow row in allocationTable.Rows)
 			{
 				if (!masterList.Contains((int)row["costCenterMasterFID"]))
 				{
@@ -1467,7 +1467,7 @@ namespace JalraRex
 
 
 			//Calcolo il CC	per i conti indicati
-			DataTable resTable3 = null;
+			DataTable budgetPeriodTable = null;
 			// Budget lines are limited to the chosen budget and to the dates of the requested
 			// period.
 			manager.Table = TzTable.BudgetPeriod;
@@ -1489,7 +1489,7 @@ namespace JalraRex
 				manager.Criteria.Add(TzBudgetPeriodFilter.CostCenterFID, TzSQLOperator.IN, costCenterList);
 			}
 
-			err = manager.dbSelect(out resTable3);
+			err = manager.dbSelect(out budgetPeriodTable);
 			if (err != TzCommandError.NO_ERROR) return err;
 
 
@@ -1497,7 +1497,7 @@ namespace JalraRex
 			{
 				Hashtable hashCC = new Hashtable();
 
-				foreach (DataRow row in resTable3.Select("accountFID = " + accID))
+				foreach (DataRow row in budgetPeriodTable.Select("accountFID = " + accID))
 				{
 					int id = (int)row["costCenterFID"];
 					decimal amount = (decimal)row["amount"];
@@ -1514,7 +1514,7 @@ namespace JalraRex
 					else
 					{
 						//Se è un CC di Tipo Master allora utilizzo la tabella Ripartizione
-						foreach (DataRow row2 in resTable1.Rows)
+						foreach (DataRow row2 in allocationTable.Rows)
 						{
 							if ((int)row2["costCenterMasterFID"] == id)
 							{
