@@ -2335,9 +2335,9 @@ namespace JalraRex
                                 // Mirror rows read and change the account through this map, so a
                                 // second Account row for the same id throws on Add.
                                 htAccountList.Add((int)drTemp["accountFID"], drTemp);
-                                // For account types 2 and 3 the budget is negated after it is
+                                // For liability and revenue accounts the budget is negated after it is
                                 // filled, before it is added to the totals.
-                                if ((int)drTemp["accountType"] == 2 || (int)drTemp["accountType"] == 3)
+                                if ((int)drTemp["accountType"] == (int)TzAccountTypeEnum.Liability || (int)drTemp["accountType"] == (int)TzAccountTypeEnum.Revenue)
                                 {
                                     ReverseBudgetValues(drTemp);
                                 }

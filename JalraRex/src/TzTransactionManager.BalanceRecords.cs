@@ -179,10 +179,10 @@ namespace JalraRex
 					{
 						return result;
 					}
-					// Only account types 1 and 2 are passed on, and only when a debit or credit
+					// Only asset and liability accounts are passed on, and only when a debit or credit
 					// amount changed. A change in counts or in foreign-currency amounts alone does
 					// not pass the balance on.
-					if(data.accTypeFID==1 || data.accTypeFID==2  )
+					if(data.accTypeFID==(int)TzAccountTypeEnum.Asset || data.accTypeFID==(int)TzAccountTypeEnum.Liability  )
 					{
 						if(data.ChangedAmountDebit!=0||data.ChangedAmountCredit!=0)
 						{
