@@ -1460,7 +1460,7 @@ namespace JalraRex
                 // A nested group is summed first by recursion. i jumps to its closing row so the
                 // nested rows are not visited twice, and the nested total is then added once
                 // through that closing row.
-                if ((byte)drTempRow["type"] == 2)
+                if ((byte)drTempRow["type"] == (byte)TzTreeItemType.Group)
                 {
                     CalculateGroupCostCenterBalanceWithBudget(
                         calcCostCenter,
@@ -2073,7 +2073,7 @@ namespace JalraRex
                     // isInvisibleByFlag records visibility after the "include invisible" option,
                     // and mirror logic will not make a row visible when this is set.
                     drDist["isInvisibleByFlag"] = (bool)drDist["isInvisible"];
-                    if (intCOAViewFID != -1 && (byte)drDist["type"] == 2) // group
+                    if (intCOAViewFID != -1 && (byte)drDist["type"] == (byte)TzTreeItemType.Group) // group
                     {
                         drDist["state"] = GetTreeItemState(dtTreeViewState,
                             (int)drDist["coaTreeViewID"]);
@@ -2638,7 +2638,7 @@ namespace JalraRex
                     for (int i = 0; i < m_dataMember.Rows.Count; i++)
                     {
                         DataRow drDist = m_dataMember.Rows[i];
-                        if ((byte)drDist["type"] == 2) //group - Sum for Groups
+                        if ((byte)drDist["type"] == (byte)TzTreeItemType.Group) //group - Sum for Groups
                         {
                             CalculateGroupCostCenterBalanceWithBudget((CostCenterFieldCount > 0),
                                 m_dataMember, ref drDist);
@@ -2800,7 +2800,7 @@ namespace JalraRex
                                 show_empty_ACC_napl.ImportRow(drCOATree);
                         }
                         else
-                            if ((byte)drCOATree["type"] == 7 || (byte)drCOATree["type"] == 2)
+                            if ((byte)drCOATree["type"] == 7 || (byte)drCOATree["type"] == (byte)TzTreeItemType.Group)
                                 show_empty_ACC_napl.ImportRow(drCOATree);
                     }
                 }
@@ -2813,7 +2813,7 @@ namespace JalraRex
                         DataRow drDist = m_dataMember.Rows[i];
                         // Only the first occurrence of a group starts a removal. Its second row
                         // has doubledGroup set and is removed together with it.
-                        if ((byte)drDist["type"] == 2 && !(bool)drDist["doubledGroup"]
+                        if ((byte)drDist["type"] == (byte)TzTreeItemType.Group && !(bool)drDist["doubledGroup"]
                             && !CheckIsZeroAmount(intBudgetFID, boolInclZeroGroup,
                             boolUseForPreviousYear, drDist)) //group
                         {
@@ -2858,11 +2858,11 @@ namespace JalraRex
                             ApplyBudgetSignInReporting(drTemp, (bool)drTemp["isCredit"]);
                         }
 
-                        // For type 6 rows, or rows using name2, the sign of the
+                        // For result rows, or rows using name2, the sign of the
                         // Name2DependentFieldName column chooses the label. A negative value keeps
                         // name2 and a zero or positive value keeps name. The two are then joined
                         // into name, so a space is always added.
-                        if ((byte)drTemp["type"] == 6
+                        if ((byte)drTemp["type"] == (byte)TzTreeItemType.Result
                             || (bool)drTemp["name2usage"])
                         {
                             if ((decimal)drTemp[Name2DependentFieldName] < 0)
@@ -2989,7 +2989,7 @@ namespace JalraRex
             for (int i = currentRow + 1; i < dt.Rows.Count; i++)
             {
                 DataRow drTemp2 = dt.Rows[i];
-                if ((byte)drTemp["type"] == 2) // group
+                if ((byte)drTemp["type"] == (byte)TzTreeItemType.Group) // group
                 {
                     if ((int)drTemp["coaTreeViewID"] == (int)drTemp2["coaTreeViewID"]
                         && (bool)drTemp2["doubledGroup"]
