@@ -87,7 +87,7 @@ namespace JalraRex
             // personRoleFID, which falls back to 1. A personRoleFID of either 1 or -1 later adds
             // no role criterion.
             int partyFID = Convert.IsDBNull(m_reportFilter.Rows[0]["partyFID"]) ? -1 : ((int)m_reportFilter.Rows[0]["partyFID"]);
-            int personRoleFID = Convert.IsDBNull(m_reportFilter.Rows[0]["personRoleFID"]) ? 1 : ((int)m_reportFilter.Rows[0]["personRoleFID"]);
+            int personRoleFID = Convert.IsDBNull(m_reportFilter.Rows[0]["personRoleFID"]) ? (int)TzPersonRole.All : ((int)m_reportFilter.Rows[0]["personRoleFID"]);
             int openStatus = Convert.IsDBNull(m_reportFilter.Rows[0]["openStatus"]) ? 0 : ((int)m_reportFilter.Rows[0]["openStatus"]);
             DateTime reportDate = Convert.IsDBNull(m_reportFilter.Rows[0]["reportDate"]) ? DateTime.Now : ((DateTime)m_reportFilter.Rows[0]["reportDate"]);
             Guid invoiceFID = Convert.IsDBNull(m_reportFilter.Rows[0]["invoiceFID"]) ? Guid.Empty : ((Guid)m_reportFilter.Rows[0]["invoiceFID"]);
@@ -219,7 +219,7 @@ namespace JalraRex
             {
                 DBMgr.Criteria.Add(TzInvoiceFilter.partyFID, TzSQLOperator.Equal, partyFID, true);
             }
-            if ((personRoleFID != 1) && (personRoleFID != -1))
+            if ((personRoleFID != (int)TzPersonRole.All) && (personRoleFID != -1))
             {
                 DBMgr.Criteria.Add(TzInvoiceFilter.personRoleFID, TzSQLOperator.Equal, personRoleFID, true);
             }
@@ -329,7 +329,7 @@ namespace JalraRex
                 return error;
             }
             int partyFID = Convert.IsDBNull(m_reportFilter.Rows[0]["partyFID"]) ? -1 : ((int)m_reportFilter.Rows[0]["partyFID"]);
-            int personRoleFID = Convert.IsDBNull(m_reportFilter.Rows[0]["personRoleFID"]) ? 1 : ((int)m_reportFilter.Rows[0]["personRoleFID"]);
+            int personRoleFID = Convert.IsDBNull(m_reportFilter.Rows[0]["personRoleFID"]) ? (int)TzPersonRole.All : ((int)m_reportFilter.Rows[0]["personRoleFID"]);
             int openStatus = Convert.IsDBNull(m_reportFilter.Rows[0]["openStatus"]) ? 0 : ((int)m_reportFilter.Rows[0]["openStatus"]);
             DateTime reportDate = Convert.IsDBNull(m_reportFilter.Rows[0]["reportDate"]) ? DateTime.Now : ((DateTime)m_reportFilter.Rows[0]["reportDate"]);
             Guid invoiceFID = Convert.IsDBNull(m_reportFilter.Rows[0]["invoiceFID"]) ? Guid.Empty : ((Guid)m_reportFilter.Rows[0]["invoiceFID"]);
