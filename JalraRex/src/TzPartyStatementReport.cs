@@ -280,11 +280,11 @@ namespace JalraRex
 
                     // The condition string is "partyFID = 42AND invoiceCurrencyFID = 3", with no
                     // space before AND.
-                    DataRow[] dbg0 = dtPostings.Select("partyFID = " + partyId + "AND invoiceCurrencyFID = " + (int)newRow["currencyFID"],"docDate, modifyDate, transactionFID, postingIndex");
+                    DataRow[] currencyPostings = dtPostings.Select("partyFID = " + partyId + "AND invoiceCurrencyFID = " + (int)newRow["currencyFID"],"docDate, modifyDate, transactionFID, postingIndex");
 
                     // undokumentierte Salden nur berücksichtigten, 
                     // falls das Schalter includeEmpty gesetzt ist
-                    if (!includeEmpty && dbg0.Length == 0 && !bCFAdded && amount == 0 && i + 1 == dr.Length)
+                    if (!includeEmpty && currencyPostings.Length == 0 && !bCFAdded && amount == 0 && i + 1 == dr.Length)
                     {
                         m_dataMember.Rows.RemoveAt(interIdx);
                         interIdx--;
@@ -292,16 +292,16 @@ namespace JalraRex
                     }
                     // Otherwise an empty zero-balance currency is just skipped, leaving the
                     // party's other currencies in place.
-                    if (!includeEmpty && dbg0.Length == 0 && amount == 0)
+                    if (!includeEmpty && currencyPostings.Length == 0 && amount == 0)
                         continue;
 
                     dtCFPartyCurrencyBalances.Rows.Add(newRow);
                     bCFAdded = true;
 
                     // abschließend die Zeiträume aufbereiten
-                    for (int j = 0; j < dbg0.Length; j++)
+                    for (int j = 0; j < currencyPostings.Length; j++)
                     {
-                        DataRow row = dbg0[j];
+                        DataRow row = currencyPostings[j];
                         // Keep the raw amounts, since the amount columns are rewritten below when
                         // invoice items are merged.
                         row["originalAmount"] = row["amount"];
@@ -329,9 +329,9 @@ namespace JalraRex
                             decimal sumFcAmount = 0;
 
                             // Calc for that InvoiceFID
-                            for (int rowIdx = j + 1; rowIdx < dbg0.Length; rowIdx++)
+                            for (int rowIdx = j + 1; rowIdx < currencyPostings.Length; rowIdx++)
                             {
-                                DataRow sumRow = dbg0[rowIdx];
+                                DataRow sumRow = currencyPostings[rowIdx];
 
                                 // break conditions
                                 if ((Guid)row["invoiceFID"] != (Guid)sumRow["invoiceFID"] ||
