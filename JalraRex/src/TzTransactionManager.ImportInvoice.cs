@@ -147,8 +147,8 @@ namespace JalraRex
 			#region Party
 			int currPartyNum = row_Invoice[TzInvoiceFilter.cePartyNum].IntValue;
 			int currPartyFID = -1;
-			bool ex = parent.FindID(TzTable.cePartyName, currPartyNum, ref currPartyFID);
-			if (!ex) { return TzCommandError.cke_IMP2_WRONG_PARTY_NUM; }
+			bool partyFound = parent.FindID(TzTable.cePartyName, currPartyNum, ref currPartyFID);
+			if (!partyFound) { return TzCommandError.cke_IMP2_WRONG_PARTY_NUM; }
 			TzDataRow row_Party = parent.FindRow(TzTable.cePartyName, TzPartyFilter.ceLocalFID, currPartyFID);
 			switch (personRole)
 			{
