@@ -33,7 +33,7 @@ namespace JalraRex
             {
                 dbm.Table = TzTable.ReportFilterBody;
                 dbm.Criteria.Add(TzReportFilterBodyFrnFilter.ReportCatFID, TzSQLOperator.Equal, parent.reportLanguageID);
-                dbm.Criteria.Add(TzReportFilterBodyFrnFilter.FilterTypeFID, TzSQLOperator.Equal, 59);
+                dbm.Criteria.Add(TzReportFilterBodyFrnFilter.FilterTypeFID, TzSQLOperator.Equal, TzReportUtils.BaseFilterType);
                 dbm.Criteria.Add(TzReportFilterBodyFrnFilter.ClientFID, TzSQLOperator.Equal, parent.clientID);
                 dbm.Criteria.Add(TzReportFilterBodyFrnFilter.MandalinkDocDate, TzSQLOperator.GreaterEqual, parent.mandalinkDocDate);
 

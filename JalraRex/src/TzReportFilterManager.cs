@@ -36,7 +36,7 @@ namespace JalraRex
             {
                 dbm.Table = TzTable.ReportFilter;
                 dbm.Criteria.Add(TzReportFilterFrnFilter.ReportCatFID, TzSQLOperator.Equal, parent.reportLanguageID);
-                dbm.Criteria.Add(TzReportFilterFrnFilter.FilterTypeFID, TzSQLOperator.Equal, 59);
+                dbm.Criteria.Add(TzReportFilterFrnFilter.FilterTypeFID, TzSQLOperator.Equal, TzReportUtils.BaseFilterType);
                 dbm.Criteria.Add(TzReportFilterFilter.ClientFID, TzSQLOperator.Equal, parent.clientID);
                 dbm.Criteria.Add(TzReportFilterFrnFilter.MandalinkDocDate, TzSQLOperator.GreaterEqual, parent.mandalinkDocDate);
 
@@ -84,7 +84,7 @@ namespace JalraRex
             }
 
             // Type 59 filters are flagged as base filters.
-            if (rowReport[TzReportFilter.FilterTypeFID].IntValue == 59)
+            if (rowReport[TzReportFilter.FilterTypeFID].IntValue == TzReportUtils.BaseFilterType)
             {
                 row[TzReportFilterFilter.IsBaseFilter].Value = true;
                 // A body row is built only when the number value is set and the period is not -1;
