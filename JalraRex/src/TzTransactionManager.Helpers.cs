@@ -474,7 +474,7 @@ namespace JalraRex
                                 continue;
                             }
 
-                            TzDataTable dt_Postings2 = null;
+                            TzDataTable dt_NextPosting = null;
                             // find next posting for invoice balance
                             dbm.Table = TzTable.Postings;
                             // Picks the most recent remaining posting by invoice date, leaving out
@@ -493,7 +493,7 @@ namespace JalraRex
                             dbm.Criteria.Add(TzPostingFilter.transactionFID, TzSQLOperator.unequal, row_Posting[TzPostingFilter.transactionFID].Value);
                             dbm.Criteria.Add(TzPostingFrnFilter.invoiceTransaction, TzSQLOperator.equal, false);
                             dbm.Order.Add(TzPostingFrnFilter.orderInvoiceDate, SortOrder.Descending);
-                            result = dbm.dbSelect(out dt_Postings2);
+                            result = dbm.dbSelect(out dt_NextPosting);
                             if (result != TzCommandError.noError)
                             {
                                 return result;
@@ -501,10 +501,10 @@ namespace JalraRex
 
                             dbm.Table = TzTable.InvoiceBalance;
                             dbm.DataRow = dt_InvoiceBalance.Rows[0];
-                            if (dt_Postings2.Rows.Count > 0)
+                            if (dt_NextPosting.Rows.Count > 0)
                             {
                                 dbm.DataRow[TzInvoiceBalanceFilter.lastPostingFID].Value =
-                                    dt_Postings2.Rows[0][TzPostingFilter.transactionFID].Value;
+                                    dt_NextPosting.Rows[0][TzPostingFilter.transactionFID].Value;
                             }
                             else
                             {

@@ -364,15 +364,15 @@ namespace JalraRex {
                             }
                         } else {
                             if (useTransactionIDForInvoice) {
-                                TzDataRow data_Invoice_row2 = null;
-                                error = FindInvoice(row_Invoice, ref data_Invoice_row2);
+                                TzDataRow stored_Invoice_row = null;
+                                error = FindInvoice(row_Invoice, ref stored_Invoice_row);
                                 if (error != TzCommandError.None)
                                     return error;
 
-                                if (data_Invoice_row2 != null) {
+                                if (stored_Invoice_row != null) {
                                     dbm.Table = TzTable.Transaction2;
                                     dbm.SelFlt = TzTransactionFilter.All;
-                                    dbm.Criteria.Add(TzTransactionFilter.TransactionGuid, TzSQLOperator.Equal, data_Invoice_row2.Guid, true);
+                                    dbm.Criteria.Add(TzTransactionFilter.TransactionGuid, TzSQLOperator.Equal, stored_Invoice_row.Guid, true);
                                     dbm.Criteria.Add(TzTransactionFilter.isDeleted, TzSQLOperator.Equal, false, true);
                                     dbm.Criteria.Add(TzTransactionFilter.TransactionTypeFID, TzSQLOperator.Equal, (int)transactionType, true);
                                     TzDataTable table_transaction = null;
