@@ -744,8 +744,8 @@ namespace JalraRex
                 {
                     TzDataRow tdr = new TzDataRow(drData);
                     int budgetFID = tdr[TzBudgetPeriodFilter.bprBudgetFID].IntValue;
-                    int tempBudgetID = -1;
-                    if (!parent.FindID(TzTable.tb_K0482, budgetFID, ref tempBudgetID))
+                    int newBudgetID = -1;
+                    if (!parent.FindID(TzTable.tb_K0482, budgetFID, ref newBudgetID))
                     {
                         AddError(new TzErrorItem(TzCommandError.UnknownBudgetPeriod, new TzDataRow(drData)));
                     }
@@ -753,23 +753,23 @@ namespace JalraRex
                     {
                         // Each target budget is processed once. Later incoming rows for the same
                         // budget are already covered by the FindRows(budgetFID) pass below.
-                        if (!htFiscalLimits.ContainsKey(tempBudgetID))
+                        if (!htFiscalLimits.ContainsKey(newBudgetID))
                         {
-                            htFiscalLimits.Add(tempBudgetID, tempBudgetID);
+                            htFiscalLimits.Add(newBudgetID, newBudgetID);
 
                             TzDataRow drFiscalYear;
-                            error = GetFiscalYear(tempBudgetID, out drFiscalYear);
+                            error = GetFiscalYear(newBudgetID, out drFiscalYear);
                             if (error != TzCommandError.None)
                             {
                                 return error;
                             }
 
                             // Get all periods for this BudgetID
-                            TzDataTable tzdt2 = null;
+                            TzDataTable storedPeriods = null;
                             dbm.Table = TzTable.tb_K0483;
                             dbm.SelFlt = dbm.SelFlt.All;
-                            dbm.Criteria.Add(TzBudgetPeriodFilter.bprBudgetFID, TzSQLOperator.opEqu, tempBudgetID);
-                            error = dbm.dbSelect(out tzdt2);
+                            dbm.Criteria.Add(TzBudgetPeriodFilter.bprBudgetFID, TzSQLOperator.opEqu, newBudgetID);
+                            error = dbm.dbSelect(out storedPeriods);
                             if (error != TzCommandError.None)
                             {
                                 return error;
@@ -777,7 +777,7 @@ namespace JalraRex
 
                             // Delete all periods for this BudgetID
                             dbm.Table = TzTable.tb_K0483;
-                            dbm.Criteria.Add(TzBudgetPeriodFilter.bprBudgetFID, TzSQLOperator.opEqu, tempBudgetID);
+                            dbm.Criteria.Add(TzBudgetPeriodFilter.bprBudgetFID, TzSQLOperator.opEqu, newBudgetID);
                             error = dbm.dbDelete();
                             if (error != TzCommandError.None)
                             {
@@ -785,7 +785,7 @@ namespace JalraRex
                             }
 
                             // Add back the records, so they can broken down into a monthly entry
-                            foreach (TzDataRow tzdr in tzdt2.Rows)
+                            foreach (TzDataRow tzdr in storedPeriods.Rows)
                             {
                                 AddPeriod(dvAll, drFiscalYear, tzdr);
                             }
@@ -815,7 +815,7 @@ namespace JalraRex
                                         return TzCommandError.UnknownBudgetCC;
                                     }
                                 }
-                                tdr2[TzBudgetPeriodFilter.bprBudgetFID].Value = tempBudgetID;
+                                tdr2[TzBudgetPeriodFilter.bprBudgetFID].Value = newBudgetID;
                                 tdr2[TzBudgetPeriodFilter.bprAccountFID].Value = newAccountID;
                                 tdr2[TzBudgetPeriodFilter.bprCCTemplateFID].Value = newCCTemplateID;
                                 AddPeriod(dvAll, drFiscalYear, tdr2);
