@@ -26,7 +26,7 @@ namespace JalraRex
         Dictionary<Int32, NumData> replaceDocNums = new Dictionary<Int32, NumData>();
         Dictionary<Int32, NumData> replaceInvoiceNums = new Dictionary<Int32, NumData>();
 
-        Dictionary<Guid, NumData> dict_DuplicatedInvnoiceNum = new Dictionary<Guid, NumData>();
+        Dictionary<Guid, NumData> dict_DuplicatedInvoiceNum = new Dictionary<Guid, NumData>();
         Dictionary<Guid, NumData> dict_DuplicatedDocNum = new Dictionary<Guid, NumData>();
 
 
@@ -252,10 +252,10 @@ namespace JalraRex
 
         /// <summary>
         /// Reverses the balance effect of a transaction's postings and adjusts or removes the
-        /// linked invoice balances. The posting rows are deleted only when physicalyRemove is set.
+        /// linked invoice balances. The posting rows are deleted only when physicallyRemove is set.
         /// Client-verify transactions skip the reversal and can only be physically deleted.
         /// </summary>
-        private TzCommandError DeletePostings(TzDataRow row_Transaction, bool physicalyRemove)
+        private TzCommandError DeletePostings(TzDataRow row_Transaction, bool physicallyRemove)
         {
             TzCommandError result = TzCommandError.noError;
 
@@ -474,7 +474,7 @@ namespace JalraRex
                                 continue;
                             }
 
-                            TzDataTable dt_Postings2 = null;
+                            TzDataTable dt_NextPosting = null;
                             // find next posting for invoice balance
                             dbm.Table = TzTable.Postings;
                             // Picks the most recent remaining posting by invoice date, leaving out
@@ -493,7 +493,7 @@ namespace JalraRex
                             dbm.Criteria.Add(TzPostingFilter.transactionFID, TzSQLOperator.unequal, row_Posting[TzPostingFilter.transactionFID].Value);
                             dbm.Criteria.Add(TzPostingFrnFilter.invoiceTransaction, TzSQLOperator.equal, false);
                             dbm.Order.Add(TzPostingFrnFilter.orderInvoiceDate, SortOrder.Descending);
-                            result = dbm.dbSelect(out dt_Postings2);
+                            result = dbm.dbSelect(out dt_NextPosting);
                             if (result != TzCommandError.noError)
                             {
                                 return result;
@@ -501,10 +501,10 @@ namespace JalraRex
 
                             dbm.Table = TzTable.InvoiceBalance;
                             dbm.DataRow = dt_InvoiceBalance.Rows[0];
-                            if (dt_Postings2.Rows.Count > 0)
+                            if (dt_NextPosting.Rows.Count > 0)
                             {
                                 dbm.DataRow[TzInvoiceBalanceFilter.lastPostingFID].Value =
-                                    dt_Postings2.Rows[0][TzPostingFilter.transactionFID].Value;
+                                    dt_NextPosting.Rows[0][TzPostingFilter.transactionFID].Value;
                             }
                             else
                             {
@@ -532,7 +532,7 @@ namespace JalraRex
             }
 
             // physical delete
-            if (physicalyRemove)
+            if (physicallyRemove)
             {
                 dbm.Table = TzTable.Postings;
                 dbm.Criteria.Add(TzPostingFilter.transactionFID, TzSQLOperator.equal, tranGuid);
