@@ -26,13 +26,13 @@ namespace TelbeNix
                     return -1;
                 }
 
-                var recipient = args["passkey"];
+                var passKey = args["passkey"];
                 var serverAddress = args["serverAddress"];
                 var loginName = args["loginName"];
                 // A malformed version string throws here, and the result is -2.
                 var serverVersion = new Version(args["serverVersion"]);
 
-                using (var updateWindow = new UpdateWindow(serverAddress, loginName, recipient, "", false, serverVersion))
+                using (var updateWindow = new UpdateWindow(serverAddress, loginName, passKey, "", false, serverVersion))
                 {
                     updateWindow.WithQuestion = false;
                     updateWindow.ShowDialog();
