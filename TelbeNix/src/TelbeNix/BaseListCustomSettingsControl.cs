@@ -206,15 +206,15 @@ namespace TelbeNix
                         }
                     }
                     this.btn_transactionUpdateSettings_Click(null, EventArgs.Empty);
-                    bool setFiledSuccedeed = true;
+                    bool mandatoryFieldsSet = true;
                     foreach (var field in this.MandatoryFields)
                         if (string.IsNullOrWhiteSpace(field.NewValue))
                         {
-                            setFiledSuccedeed = false; break;
+                            mandatoryFieldsSet = false; break;
                         }
                     // Any mandatory field still blank after the dialog rejects the list; setting
                     // index -1 re-enters this handler, which disables the fields button.
-                    if (!setFiledSuccedeed)
+                    if (!mandatoryFieldsSet)
                     {
                         _settings.ListID = string.Empty;
                         _settings.ListName = string.Empty;

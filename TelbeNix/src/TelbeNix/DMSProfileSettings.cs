@@ -141,26 +141,26 @@ namespace TelbeNix
         public string FilesSettingsToXML()
         {
             // Active items only go into one list; inactive lists are not serialised here.
-            var settigns = new SettingsList<IDMSFileSettings>();
+            var settings = new SettingsList<IDMSFileSettings>();
 
             if (TransactionSettings != null)
             {
-                settigns.Add(TransactionSettings);
+                settings.Add(TransactionSettings);
             }
 
             if (ReceivablesSettings != null)
             {
-                settigns.Add(ReceivablesSettings);
+                settings.Add(ReceivablesSettings);
             }
 
             if (PayablesSettings != null)
             {
-                settigns.Add(PayablesSettings);
+                settings.Add(PayablesSettings);
             }
 
-            settigns.AddRange(ReportSettings);
+            settings.AddRange(ReportSettings);
 
-            return Settings.Serialize(settigns);
+            return Settings.Serialize(settings);
         }
 
         public void FilesSettingsFromXML(string xml)

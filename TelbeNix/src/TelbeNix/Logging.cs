@@ -27,13 +27,13 @@ namespace TelbeNix
         /// <summary>
         /// Конструктор
         /// </summary>
-        /// <param name="LogerName">Имена лог файла</param>
-        public NLogger(string LogerName)
+        /// <param name="loggerName">Имена лог файла</param>
+        public NLogger(string loggerName)
         {
             // logDir is global to NLog, so each new NLogger sets it again for the layouts of all
             // loggers.
             NLog.GlobalDiagnosticsContext.Set("logDir",TzTypesSettings.LogDirectory);
-            m_logger = NLog.LogManager.GetLogger(LogerName);
+            m_logger = NLog.LogManager.GetLogger(loggerName);
         }
 
         /// <summary>
