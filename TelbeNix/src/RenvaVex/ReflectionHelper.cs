@@ -20,8 +20,7 @@ namespace RenvaVex {
 				return string.Empty;
 			}
 			System.ComponentModel.TypeConverter converter = System.ComponentModel.TypeDescriptor.GetConverter(value.GetType());
-			string convertedValue = converter.ConvertToInvariantString(value);
-			return convertedValue;
+			return converter.ConvertToInvariantString(value);
 		}
 
 		public static object StringToValue(string stringValue, Type valueType) {

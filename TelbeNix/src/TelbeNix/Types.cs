@@ -36,8 +36,7 @@ namespace TelbeNix
                 {
                     updateWindow.WithQuestion = false;
                     updateWindow.ShowDialog();
-                    var r = (updateWindow.DialogResult == DialogResult.OK) ? 1 : 0;
-                    return r;
+                    return (updateWindow.DialogResult == DialogResult.OK) ? 1 : 0;
                 }
             }
             catch (Exception )
