@@ -147,7 +147,7 @@ namespace ZALVILIX
 		/// <summary>
 		/// A new item of the element type of a schema list; the caller adds it to the list.
 		/// </summary>
-		protected dynamic CreateListProperyObject(object list)
+		protected dynamic CreateListPropertyObject(object list)
 		{
 			return Activator.CreateInstance(list.GetType().GetGenericArguments()[0]);
 		}

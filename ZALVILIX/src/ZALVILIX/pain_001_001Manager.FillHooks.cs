@@ -15,14 +15,14 @@ namespace ZALVILIX
         /// The entry is appended to Strd before it is returned, so the caller fills it in place.
         /// Its text is not SEPA-converted here.
         /// </summary>
-        protected virtual dynamic OnAddStrdRemmitanceInfo(dynamic transfer)
+        protected virtual dynamic OnAddStrdRemittanceInfo(dynamic transfer)
         {
-            dynamic remmitanceInfo = CreateListProperyObject(transfer.RmtInf.Strd);
-            transfer.RmtInf.Strd.Add(remmitanceInfo);            
-            return remmitanceInfo;
+            dynamic remittanceInfo = CreateListPropertyObject(transfer.RmtInf.Strd);
+            transfer.RmtInf.Strd.Add(remittanceInfo);            
+            return remittanceInfo;
         }
 
-        protected virtual void OnAddUstrdRemmitanceInfo(dynamic transfer, string value)
+        protected virtual void OnAddUstrdRemittanceInfo(dynamic transfer, string value)
         {                        
             transfer.RmtInf.Ustrd.Add(SepaTextConverter.SepaConvert(value));
         }

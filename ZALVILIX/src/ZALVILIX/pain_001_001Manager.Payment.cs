@@ -5,7 +5,7 @@ namespace ZALVILIX
 	{
 		public void AddPayment(ICreditorPayment payment)
 		{
-			var paymentInformation = CreateListProperyObject(Document.CstmrCdtTrfInitn.PmtInf);
+			var paymentInformation = CreateListPropertyObject(Document.CstmrCdtTrfInitn.PmtInf);
 			// The override may return a different instance, so the result must be reassigned.
 			paymentInformation = OnCreatePaymentInstruction(paymentInformation);
 			paymentInformation.PmtInfId = payment.PmtInfId;

@@ -11,7 +11,7 @@ namespace ZALVILIX
     {
         private void AddPaymentDetail(dynamic instruction, ICreditorPaymentDetail paymentDetail, bool chrgBrSpecified)
         {
-            var transaction = CreateListProperyObject(instruction.CdtTrfTxInf);
+            var transaction = CreateListPropertyObject(instruction.CdtTrfTxInf);
 
             transaction.PmtId.InstrId = paymentDetail.InstrId;
             transaction.PmtId.EndToEndId = paymentDetail.EndToEndId;
@@ -66,10 +66,10 @@ namespace ZALVILIX
 
             foreach (IStandartRemittanceInformation rmtInf in paymentDetail.RmtInf.Strd)
             {
-                var strdRemmitanceInfo = OnAddStrdRemmitanceInfo(transaction);
+                var strdRemittanceInfo = OnAddStrdRemittanceInfo(transaction);
                 foreach (IDocumentInformation item in rmtInf.RfrdDocInf)
                 {
-                    var docInf = CreateListProperyObject(strdRemmitanceInfo.RfrdDocInf);
+                    var docInf = CreateListPropertyObject(strdRemittanceInfo.RfrdDocInf);
                     docInf.Nb = item.Nb;
                     // DateTime.MinValue means no date, so RltdDt is left out of the serialized
                     // XML.
@@ -84,12 +84,12 @@ namespace ZALVILIX
                     docInf.Tp.CdOrPrtry.Item = item.Prtry;
                     // Only the first non-blank Ref among this block's referenced documents becomes
                     // the creditor reference. Refs on later documents are dropped.
-                    if (string.IsNullOrWhiteSpace(strdRemmitanceInfo.CdtrRefInf.Ref))
+                    if (string.IsNullOrWhiteSpace(strdRemittanceInfo.CdtrRefInf.Ref))
                     {
-                        strdRemmitanceInfo.CdtrRefInf.Ref = item.Ref;
+                        strdRemittanceInfo.CdtrRefInf.Ref = item.Ref;
                     }
 
-                    strdRemmitanceInfo.RfrdDocInf.Add(docInf);
+                    strdRemittanceInfo.RfrdDocInf.Add(docInf);
                 }
             }
 
@@ -97,7 +97,7 @@ namespace ZALVILIX
             {
                 // Each unstructured line passes through the SEPA text converter before it is
                 // stored, as the bank name does.
-                OnAddUstrdRemmitanceInfo(transaction, SepaTextConverter.SepaConvert(remittanceInfo));
+                OnAddUstrdRemittanceInfo(transaction, SepaTextConverter.SepaConvert(remittanceInfo));
             }
 
             int i = 0;

@@ -94,7 +94,7 @@ namespace ZALVILIX
 		/// </summary>
 		public void AddPayment(DebtorPayment payment)
 		{
-			dynamic instruction = CreateListProperyObject(this.Document.CstmrDrctDbtInitn.PmtInf);
+			dynamic instruction = CreateListPropertyObject(this.Document.CstmrDrctDbtInitn.PmtInf);
 			instruction = OnCreatePaymentInstruction(instruction, _client);
 			instruction.PmtInfId = payment.PmtInfId;
 			instruction.ReqdColltnDt = payment.ReqdColltnDt;
@@ -124,7 +124,7 @@ namespace ZALVILIX
 
 		private void AddPaymentDetail(dynamic instruction, DebtorPayment payment, DebtorPaymentDetail paymentDetail)
 		{
-			dynamic transfer = CreateListProperyObject(instruction.DrctDbtTxInf);
+			dynamic transfer = CreateListPropertyObject(instruction.DrctDbtTxInf);
 			transfer.PmtId.InstrId = paymentDetail.InstrId;
 			transfer.PmtId.EndToEndId = paymentDetail.EndToEndId;
 			transfer.InstdAmt.Value = paymentDetail.Amount;
@@ -145,7 +145,7 @@ namespace ZALVILIX
 					dynamic strd = transfer.RmtInf.Strd;
 					if (strd is IList)
 					{
-						dynamic item = CreateListProperyObject(strd);
+						dynamic item = CreateListPropertyObject(strd);
 						strd.Add(item);
 						strd = item;
 					}
@@ -153,7 +153,7 @@ namespace ZALVILIX
 				}
 			}
 			foreach (string line in paymentDetail.RmtInf.Ustrd)
-				OnAddUstrdRemmitanceInfo(transfer, line);
+				OnAddUstrdRemittanceInfo(transfer, line);
 
 			instruction.DrctDbtTxInf.Add(transfer);
 		}
@@ -239,12 +239,12 @@ namespace ZALVILIX
 			((dynamic)CdtrSchmeId).Id.Item = id;
 		}
 
-		protected virtual void OnSetCdtrRefInf(object rmtInfo, IDocumentInformation remmitanceDocInfo)
+		protected virtual void OnSetCdtrRefInf(object rmtInfo, IDocumentInformation remittanceDocInfo)
 		{
-			((dynamic)rmtInfo).CdtrRefInf.Ref = remmitanceDocInfo.Ref;
+			((dynamic)rmtInfo).CdtrRefInf.Ref = remittanceDocInfo.Ref;
 		}
 
-		protected virtual void OnAddUstrdRemmitanceInfo(object transfer, string value)
+		protected virtual void OnAddUstrdRemittanceInfo(object transfer, string value)
 		{
 			((dynamic)transfer).RmtInf.Ustrd.Add(SepaTextConverter.SepaConvert(value));
 		}

@@ -40,7 +40,7 @@ namespace ZALVILIX
 		/// The transfer is bound at runtime and must expose RmtInf with a non-null Ustrd list, or
 		/// the call fails only when executed. Each call appends one converted line.
 		/// </summary>
-		protected override void OnAddUstrdRemmitanceInfo(object transfer, string value)
+		protected override void OnAddUstrdRemittanceInfo(object transfer, string value)
 		{
 			((dynamic)transfer).RmtInf.Ustrd.Add(SepaTextConverter.SepaConvert(value));
 		}

@@ -25,10 +25,10 @@ namespace ZALVILIX
         {
             (FinInstnId as dynamic).ClrSysMmbId.MmbId = payment.CdtrAgt.BC;
         }
-        protected override void OnSetCdtrRefInf(object rmtInfo, IDocumentInformation remmitanceDocInfo)
+        protected override void OnSetCdtrRefInf(object rmtInfo, IDocumentInformation remittanceDocInfo)
         {
-            (rmtInfo as dynamic).CdtrRefInf.Tp.CdOrPrtry.Item = remmitanceDocInfo.Prtry;
-            (rmtInfo as dynamic).CdtrRefInf.Ref = remmitanceDocInfo.Ref;
+            (rmtInfo as dynamic).CdtrRefInf.Tp.CdOrPrtry.Item = remittanceDocInfo.Prtry;
+            (rmtInfo as dynamic).CdtrRefInf.Ref = remittanceDocInfo.Ref;
         }
 
         protected override object CreatePersonID()

@@ -45,14 +45,14 @@ namespace ZALVILIX
         /// Members are bound at runtime, so rmtInfo must already hold non-null CdtrRefInf and Tp
         /// objects.
         /// </summary>
-        protected override void OnSetCdtrRefInf( object rmtInfo, IDocumentInformation remmitanceDocInfo )
+        protected override void OnSetCdtrRefInf( object rmtInfo, IDocumentInformation remittanceDocInfo )
         {
-            (rmtInfo as dynamic).CdtrRefInf.Ref = remmitanceDocInfo.Ref;
-            (rmtInfo as dynamic).CdtrRefInf.Tp.CdOrPrtry.Item = remmitanceDocInfo.Prtry;
+            (rmtInfo as dynamic).CdtrRefInf.Ref = remittanceDocInfo.Ref;
+            (rmtInfo as dynamic).CdtrRefInf.Tp.CdOrPrtry.Item = remittanceDocInfo.Prtry;
         }
 
 
-        protected override void OnAddUstrdRemmitanceInfo( object transfer, string value )
+        protected override void OnAddUstrdRemittanceInfo( object transfer, string value )
         {
             // When a structured creditor reference is set, any unstructured text is dropped, so
             // the two kinds of remittance information never appear together on the transfer.

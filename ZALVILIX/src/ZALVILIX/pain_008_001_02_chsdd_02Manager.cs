@@ -138,12 +138,12 @@ namespace ZALVILIX
             return new pain_008_001_02_chsdd_02.PersonIdentification5();
         }
 
-        protected override void OnSetCdtrRefInf(object rmtInfo, IDocumentInformation remmitanceDocInfo)
+        protected override void OnSetCdtrRefInf(object rmtInfo, IDocumentInformation remittanceDocInfo)
         {
-            (rmtInfo as dynamic).CdtrRefInf.Ref = remmitanceDocInfo.Ref;
+            (rmtInfo as dynamic).CdtrRefInf.Ref = remittanceDocInfo.Ref;
         }
 
-        protected override void OnAddUstrdRemmitanceInfo(object transfer, string value)
+        protected override void OnAddUstrdRemittanceInfo(object transfer, string value)
         {
             (transfer as dynamic).RmtInf.Ustrd = null;
         }
