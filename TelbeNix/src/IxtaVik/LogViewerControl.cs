@@ -7,13 +7,13 @@ namespace IxtaVik {
 	/// Shows the content of the logs its ILogRetreiver lists; Clear empties the shown log.
 	/// </summary>
 	public class LogViewerControl : UserControl {
-		private readonly ILogRetreiver retreiver;
+		private readonly ILogRetreiver retriever;
 		private readonly TextBox textBox = new TextBox();
 		private readonly Button btnClear = new Button();
 		private LogInfo current;
 
-		public LogViewerControl(ILogRetreiver retreiver) {
-			this.retreiver = retreiver;
+		public LogViewerControl(ILogRetreiver retriever) {
+			this.retriever = retriever;
 			Name = "logViewer";
 			textBox.Multiline = true;
 			textBox.ReadOnly = true;
@@ -25,7 +25,7 @@ namespace IxtaVik {
 			btnClear.Dock = DockStyle.Bottom;
 			btnClear.Click += (s, e) => {
 				if (current == null) return;
-				retreiver.ClearLog(current);
+				retriever.ClearLog(current);
 				ShowLog(current);
 			};
 			Controls.Add(textBox);
@@ -33,12 +33,12 @@ namespace IxtaVik {
 		}
 
 		public LogInfo[] GetLogInfos() {
-			return retreiver.GetExistingLogs();
+			return retriever.GetExistingLogs();
 		}
 
 		public void ShowLog(LogInfo log) {
 			current = log;
-			textBox.Text = retreiver.GetLogContent(log);
+			textBox.Text = retriever.GetLogContent(log);
 		}
 	}
 }

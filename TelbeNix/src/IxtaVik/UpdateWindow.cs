@@ -61,7 +61,7 @@ namespace IxtaVik
 
 		public Version UpdateVersion { get; set; }
 
-		Version _preferedVersion;
+		Version _preferredVersion;
 
 		UpdateStep step;
 
@@ -196,11 +196,11 @@ namespace IxtaVik
 			return Combine(TzTypesSettings.isDebugMode ? "Beta" : string.Empty, isx64Mode ? "x64" : string.Empty);
 		}
 
-		public UpdateWindow(bool isx64Mode, Version preferedVersion, bool downloadBothVersions)
+		public UpdateWindow(bool isx64Mode, Version preferredVersion, bool downloadBothVersions)
 			: base(false, true)
 		{
 			_isx64Mode = isx64Mode;
-			_preferedVersion = preferedVersion;
+			_preferredVersion = preferredVersion;
 			_downloadBothVersions = downloadBothVersions;
 			_fileProvider = new FtpFileProvider(_user, _pass, _address, GetRootFolder(_isx64Mode));
 
@@ -223,10 +223,10 @@ namespace IxtaVik
 			InitForm();
 		}
 
-		public UpdateWindow(string server, string login, string passKey, string certThumbprint, bool useSSL, Version preferedVersion)
+		public UpdateWindow(string server, string login, string passKey, string certThumbprint, bool useSSL, Version preferredVersion)
 			: base(false, true)
 		{
-			_preferedVersion = preferedVersion;
+			_preferredVersion = preferredVersion;
 			// Server provider first, with the FTP server as an alternative tried first during
 			// download.
 			_fileProvider = new FenvaVikFileProvider(this, server, login, string.Empty, passKey, certThumbprint, useSSL, _isx64Mode);
@@ -235,10 +235,10 @@ namespace IxtaVik
 			InitForm();
 		}
 
-		public UpdateWindow(TzBaseClientManager manager, Version preferedVersion)
+		public UpdateWindow(TzBaseClientManager manager, Version preferredVersion)
 			: base(false, true)
 		{
-			_preferedVersion = preferedVersion;
+			_preferredVersion = preferredVersion;
 			_fileProvider = new FenvaVikFileProvider(this, manager, _isx64Mode);
 			_alternativeFileProvider = new FtpFileProvider(_user, _pass, _address, GetRootFolder(_isx64Mode));
 
@@ -383,10 +383,10 @@ namespace IxtaVik
 									{
 										// A preferred version is looked up only when the target
 										// bitness differs from the process.
-										if (_preferedVersion == null || _isx64Mode == Environment.Is64BitProcess)
+										if (_preferredVersion == null || _isx64Mode == Environment.Is64BitProcess)
 											UpdateVersion = _updateManager.GetLastVersion();
 										else
-											UpdateVersion = _updateManager.GetSpecificVersion(_preferedVersion);
+											UpdateVersion = _updateManager.GetSpecificVersion(_preferredVersion);
 									}
 									catch (Exception ex)
 									{
@@ -406,8 +406,8 @@ namespace IxtaVik
 
 							// If the server gave nothing, the preferred version is used for the
 							// same bitness.
-							if (UpdateVersion == null && _preferedVersion != null && _isx64Mode == Environment.Is64BitProcess)
-								UpdateVersion = _preferedVersion;
+							if (UpdateVersion == null && _preferredVersion != null && _isx64Mode == Environment.Is64BitProcess)
+								UpdateVersion = _preferredVersion;
 
 							break;
 
@@ -496,7 +496,7 @@ namespace IxtaVik
 						case UpdateStep.checkforupdates:
 							// A preferred version for the other bitness is downloaded without
 							// comparing it to the current version.
-							if (UpdateVersion != null && UpdateVersion == _preferedVersion && _isx64Mode != Environment.Is64BitProcess)
+							if (UpdateVersion != null && UpdateVersion == _preferredVersion && _isx64Mode != Environment.Is64BitProcess)
 							{
 								TzTypesSettings.LogMessage("UpdateWindow.Work", "Update is downloading...");
 								lbl_Text.Text = TzLocalization.CreateText(275901, "Update is downloading...");

@@ -50,19 +50,19 @@ namespace TelbeNix
         /// Replaced by every call to OnGetGeneralSettingsControl, so later login controls are built
         /// with the most recent query manager.
         /// </summary>
-        private IQueryManager _clientManger;
+        private IQueryManager _clientManager;
 
-        public BaseListDMSProviderItem(IQueryManager clientManger)
+        public BaseListDMSProviderItem(IQueryManager clientManager)
         {
-            _clientManger = clientManger;
+            _clientManager = clientManager;
         }
 
 
-        protected abstract DMSBaseListLoginControl GetLoginControl(IQueryManager clientMangerr, DMSProfileSettings setting);
+        protected abstract DMSBaseListLoginControl GetLoginControl(IQueryManager clientManager, DMSProfileSettings setting);
 
-        protected override DMSLoginControl OnGetGeneralSettingsControl(IQueryManager clientManger, DMSProfileSettings settings)
+        protected override DMSLoginControl OnGetGeneralSettingsControl(IQueryManager clientManager, DMSProfileSettings settings)
         {
-            _clientManger = clientManger;
+            _clientManager = clientManager;
             return GetLoginControl(settings);
         }
 
@@ -75,7 +75,7 @@ namespace TelbeNix
             // any other profile gets a fresh control, which then replaces the cache.
             if ((_loginControl != null) && (_loginControl.Settings.GeneralSettings.ID == profile.ID))
                 return _loginControl;
-            _loginControl = GetLoginControl(_clientManger, profile);
+            _loginControl = GetLoginControl(_clientManager, profile);
             // Settings is assigned after construction, so the ID check on the next call compares
             // against this profile.
             _loginControl.Settings = profile;

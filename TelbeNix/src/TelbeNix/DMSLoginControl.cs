@@ -17,7 +17,7 @@ namespace TelbeNix
 
         protected List<IDMSFileSettings> fileSettings = new List<IDMSFileSettings>();
 
-        private IQueryManager _clientManger = null;
+        private IQueryManager _clientManager = null;
         private DMSProfileSettings _settings;
         private IDMSGeneralSettings _lastSettings;
 
@@ -26,10 +26,10 @@ namespace TelbeNix
             InitializeComponent();
         }
 
-        public DMSLoginControl(IxtaVik.IQueryManager clientManger, DMSProfileSettings settings)
+        public DMSLoginControl(IxtaVik.IQueryManager clientManager, DMSProfileSettings settings)
         {
             this.Logined = false;
-            this._clientManger = clientManger;
+            this._clientManager = clientManager;
             this._settings = settings;
             InitializeComponent();
         }
@@ -72,7 +72,7 @@ namespace TelbeNix
         {
             // Listeners are notified even when the login was skipped or failed; they should check
             // Logined.
-            RefreshSettings(_clientManger);
+            RefreshSettings(_clientManager);
 
             if (OnRelogin != null)
             {
