@@ -15,7 +15,7 @@ namespace IxtaVik
         /// These are the extensions deleted next to tempFilePath on disposal. Add any further
         /// sibling extension here so it gets removed too.
         /// </summary>
-        private List<string> listExtentions = new List<string>("lbl|lst|ll|lsv|lbv|lbp|lsp".Split('|'));
+        private List<string> listExtensions = new List<string>("lbl|lst|ll|lsv|lbv|lbp|lsp".Split('|'));
         protected override void OnDrawPage(DrawPageEventArgs e)
         {
             base.OnDrawPage(e);
@@ -35,10 +35,10 @@ namespace IxtaVik
             // The substring keeps the dot, so "C:\Temp\rep.lst" gives "C:\Temp\rep." and the loop
             // deletes rep.lbl, rep.lst, rep.ll and the rest. Only the last dot counts, so whatever
             // follows it is replaced.
-            string tempFilePath1 = tempFilePath.Substring(0, tempFilePath.LastIndexOf(".") + 1);
-            foreach (string listExtention in listExtentions)
+            string tempFileStem = tempFilePath.Substring(0, tempFilePath.LastIndexOf(".") + 1);
+            foreach (string listExtension in listExtensions)
             {
-                TzUtils.DeleteFile(tempFilePath1 + listExtention, false);
+                TzUtils.DeleteFile(tempFileStem + listExtension, false);
             }
         }
     }
@@ -50,54 +50,54 @@ namespace IxtaVik
         /// </summary>
         public static string GetExtention(LlExportTarget exportTarget)
         {
-            string extention = string.Empty;
+            string extension = string.Empty;
             switch (exportTarget)
             {
                 case LlExportTarget.Pdf:
-                    extention = ".pdf";
+                    extension = ".pdf";
                     break;
                 case LlExportTarget.Html:
-                    extention = ".html";
+                    extension = ".html";
                     break;
                 case LlExportTarget.RtfAll:
-                    extention = ".rtf";
+                    extension = ".rtf";
                     break;
                 case LlExportTarget.Bmp:
-                    extention = ".bmp";
+                    extension = ".bmp";
                     break;
                 case LlExportTarget.TiffAll:
-                    extention = ".tif";
+                    extension = ".tif";
                     break;
                 case LlExportTarget.Jpeg:
-                    extention = ".jpeg";
+                    extension = ".jpeg";
                     break;
                 case LlExportTarget.Png:
-                    extention = ".png";
+                    extension = ".png";
                     break;
                 case LlExportTarget.ExcelWithTable:
-                    extention = ".xls";
+                    extension = ".xls";
                     break;
                 case LlExportTarget.Excel2007WithTable:
-                    extention = ".xlsx";
+                    extension = ".xlsx";
                     break;
                 case LlExportTarget.XPS:
-                    extention = ".xps";
+                    extension = ".xps";
                     break;
                 case LlExportTarget.Mht:
-                    extention = ".mhtml";
+                    extension = ".mhtml";
                     break;
                 case LlExportTarget.Xhtml:
-                    extention = ".xhtml";
+                    extension = ".xhtml";
                     break;
                 case LlExportTarget.Xml:
-                    extention = ".xml";
+                    extension = ".xml";
                     break;
                 case LlExportTarget.Csv:
-                    extention = ".csv";
+                    extension = ".csv";
                     break;
             }
 
-            return extention;
+            return extension;
         }
 
         /// <summary>
@@ -106,54 +106,54 @@ namespace IxtaVik
         /// </summary>
         public static string GetExtentionDescription(LlExportTarget exportTarget)
         {
-            string extention = string.Empty;
+            string description = string.Empty;
             switch (exportTarget)
             {
                 case LlExportTarget.Pdf:
-                    extention = "PDF Files|*.PDF";
+                    description = "PDF Files|*.PDF";
                     break;
                 case LlExportTarget.Html:
-                    extention = "HTML Files|*.HTM";
+                    description = "HTML Files|*.HTM";
                     break;
                 case LlExportTarget.RtfAll:
-                    extention = "RTF Files|*.RTF";
+                    description = "RTF Files|*.RTF";
                     break;
                 case LlExportTarget.Bmp:
-                    extention = "BMP Files|*.BMP";
+                    description = "BMP Files|*.BMP";
                     break;
                 case LlExportTarget.TiffAll:
-                    extention = "Tiff Files|*.TIF";
+                    description = "Tiff Files|*.TIF";
                     break;
                 case LlExportTarget.Jpeg:
-                    extention = "JPEG Files|*.JPEG";
+                    description = "JPEG Files|*.JPEG";
                     break;
                 case LlExportTarget.Png:
-                    extention = "PNG Files|*.PNG";
+                    description = "PNG Files|*.PNG";
                     break;
                 case LlExportTarget.ExcelWithTable:
-                    extention = "Excel Files|*.XLS";
+                    description = "Excel Files|*.XLS";
                     break;
                 case LlExportTarget.Excel2007WithTable:
-                    extention = "Excel Files|*.XLSX";
+                    description = "Excel Files|*.XLSX";
                     break;
                 case LlExportTarget.XPS:
-                    extention = "XPS Files|*.XPS";
+                    description = "XPS Files|*.XPS";
                     break;
                 case LlExportTarget.Mht:
-                    extention = "MHTML Files|*.MHTML";
+                    description = "MHTML Files|*.MHTML";
                     break;
                 case LlExportTarget.Xhtml:
-                    extention = "XHTML Files|*.XHTML";
+                    description = "XHTML Files|*.XHTML";
                     break;
                 case LlExportTarget.Xml:
-                    extention = "XML Files|*.XML";
+                    description = "XML Files|*.XML";
                     break;
                 case LlExportTarget.Csv:
-                    extention = "Text CSV Files|*.CSV";
+                    description = "Text CSV Files|*.CSV";
                     break;
             }
 
-            return extention;
+            return description;
         }
     }
 

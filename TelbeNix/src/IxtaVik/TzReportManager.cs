@@ -54,7 +54,7 @@ namespace IxtaVik
         public event TzExportSettingsEventHandler OnNeedExportSettings;
         public event TzExportSettingsEventHandler OnSaveExportSettings;
         public event TzNeedSaveImageEventHandler OnNeedSaveImage;
-        private static List<string> list_llExtentions = new List<string>(new[] { "ll", "lst", "lbl", "lsv", "lbv", "lbp", "lsp" });
+        private static List<string> list_llExtensions = new List<string>(new[] { "ll", "lst", "lbl", "lsv", "lbv", "lbp", "lsp" });
 
         public bool ToShowExceptions
         {
@@ -858,9 +858,9 @@ namespace IxtaVik
                 sourceDS.Tables.Remove(tableName);
             }
         }
-        string GenerateFileName(string extention)
+        string GenerateFileName(string extension)
         {
-            return "Rep" + Guid.NewGuid() + "." + extention;
+            return "Rep" + Guid.NewGuid() + "." + extension;
         }
         /// <summary>
         /// Always deletes the library's backup files (.~ext) next to fileName. When viewing, the
@@ -875,7 +875,7 @@ namespace IxtaVik
                     return;
                 }
                 string fileNameWithoutExt = Path.Combine(System.IO.Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName));
-                foreach (string ext in list_llExtentions)
+                foreach (string ext in list_llExtensions)
                 {
                     string fileName_ext = fileNameWithoutExt + ".~" + ext;
                     if (File.Exists(fileName_ext))
