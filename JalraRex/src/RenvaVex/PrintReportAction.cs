@@ -209,7 +209,7 @@ namespace RenvaVex
                     dataTable.Columns.Add("reportCollectionID", typeof(int));
 
                     dataRow2["fileName"] = printReportSettings.ReportName;
-                    dataRow2["fileType"] = TzListLabelUtils.GetExtention(printReportSettings.FileType);
+                    dataRow2["fileType"] = TzListLabelUtils.GetExtension(printReportSettings.FileType);
                     dataRow2["filePath"] = fileName;
                     dataRow2["storageID"] = printReportSettings.StorageID;
                     dataRow2["reportCollectionID"] = printReportSettings.ReportCollectionID;

@@ -48,7 +48,7 @@ namespace IxtaVik
         /// <summary>
         /// Targets that are not listed return an empty string, so callers must handle "".
         /// </summary>
-        public static string GetExtention(LlExportTarget exportTarget)
+        public static string GetExtension(LlExportTarget exportTarget)
         {
             string extension = string.Empty;
             switch (exportTarget)
@@ -104,7 +104,7 @@ namespace IxtaVik
         /// Each result is a "text|pattern" pair in the format SaveFileDialog.Filter expects.
         /// Targets that are not listed return an empty string.
         /// </summary>
-        public static string GetExtentionDescription(LlExportTarget exportTarget)
+        public static string GetExtensionDescription(LlExportTarget exportTarget)
         {
             string description = string.Empty;
             switch (exportTarget)

@@ -415,7 +415,7 @@ namespace IxtaVik
             string fullReportFileName = Path.Combine(directoryName, fileName);
             // The temp name takes the extension of the chosen target, not the extension the user
             // typed. The file is still moved to fullReportFileName under the user's name.
-            string tmpFileName = Path.GetFileNameWithoutExtension(fullFileName) + TzListLabelUtils.GetExtention(exportTarget);
+            string tmpFileName = Path.GetFileNameWithoutExtension(fullFileName) + TzListLabelUtils.GetExtension(exportTarget);
             // A fresh GUID folder keeps the side files of this export apart. Every file in it is
             // later moved next to the report, replacing any file with the same name.
             string tmpFolderName = Guid.NewGuid().ToString();
@@ -504,7 +504,7 @@ namespace IxtaVik
                 using (PreviewFile previewFile = new PreviewFile(fileName_ll))
                 {
                     // ConvertTo gets the target extension without its leading dot.
-                    previewFile.ConvertTo(fileName, TzListLabelUtils.GetExtention(exportTarget).Substring(1));
+                    previewFile.ConvertTo(fileName, TzListLabelUtils.GetExtension(exportTarget).Substring(1));
                 }
                 bool result = File.Exists(fileName);
                 LogMessage(source, "result " + result);

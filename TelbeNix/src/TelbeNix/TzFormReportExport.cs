@@ -28,7 +28,7 @@ namespace TelbeNix
             /// <summary>The format's name as the file dialogs name it ("PDF Files").</summary>
             public override string ToString()
             {
-                return TzListLabelUtils.GetExtentionDescription(target).Split('|')[0];
+                return TzListLabelUtils.GetExtensionDescription(target).Split('|')[0];
             }
         }
 
@@ -81,7 +81,7 @@ namespace TelbeNix
         {
             get
             {
-                string name = tb_FileName.Text.Trim(), extension = ExtItem == null ? string.Empty : TzListLabelUtils.GetExtention(ExtItem.target);
+                string name = tb_FileName.Text.Trim(), extension = ExtItem == null ? string.Empty : TzListLabelUtils.GetExtension(ExtItem.target);
                 return Path.Combine(tb_Path.Text, name.EndsWith(extension, StringComparison.OrdinalIgnoreCase) ? name : name + extension);
             }
         }
