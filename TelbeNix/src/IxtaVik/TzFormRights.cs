@@ -126,14 +126,14 @@ namespace IxtaVik
         #region Public methods
         public void FillData(DataSet ds)
         {
-            var ut = new TzDataTable(TzTable.UserGroup, ds);
+            var userGroupTable = new TzDataTable(TzTable.UserGroup, ds);
             // Only the first row of the UserGroup table is read, so an empty table throws here
             // before anything is shown.
-            var ug = ut.Rows[0];
+            var userGroup = userGroupTable.Rows[0];
 
-            userGroupName = ug[TzUserGroupFilter.Name].StringTrimValue;
+            userGroupName = userGroup[TzUserGroupFilter.Name].StringTrimValue;
 
-            sar = new SaR(ug[TzUserGroupFilter.Sar].StringValue);
+            sar = new SaR(userGroup[TzUserGroupFilter.Sar].StringValue);
 
             // The Administrator group is matched case-insensitively and its whole right-hand side
             // is disabled, so its rights can be viewed but never edited here.
@@ -189,11 +189,11 @@ namespace IxtaVik
             }
 
             // report groups
-            var rg = new TreeNode(TzLocalization.CreateText(280613, "Report Types")); // Report Types
-            rg.Tag = TzReportGroup.Undefined;
+            var reportTypesNode = new TreeNode(TzLocalization.CreateText(280613, "Report Types")); // Report Types
+            reportTypesNode.Tag = TzReportGroup.Undefined;
             // This relies on the loop above having created the AdministrationClientReport group
             // node; if no sar item falls in that area, the indexer throws KeyNotFoundException.
-            nodeDictionary[TzGroupAccessArea.AdministrationClientReport].Nodes.Add(rg);
+            nodeDictionary[TzGroupAccessArea.AdministrationClientReport].Nodes.Add(reportTypesNode);
 
             foreach ( TzSarInfo sarInfo in sar.ReportItems )
             {
@@ -209,7 +209,7 @@ namespace IxtaVik
                     nodePointer = new TreeNode(sarInfo.groupAreaName);
                     nodePointer.Tag = sarInfo.ReportGroup;
 
-                    rg.Nodes.Add(nodePointer);
+                    reportTypesNode.Nodes.Add(nodePointer);
                     reportNodeDictionary.Add(sarInfo.ReportGroup, nodePointer);
                 }
 
@@ -659,13 +659,13 @@ namespace IxtaVik
 
             using ( var query = new TzQuery(this, TzCommand.Rights) )
             {
-                var ut = new TzDataRow(TzTable.UserGroup);
-                ut[TzUserGroupFilter.Name].Value = userGroupName;
+                var userGroup = new TzDataRow(TzTable.UserGroup);
+                userGroup[TzUserGroupFilter.Name].Value = userGroupName;
                 // The whole edited rights set is serialised back into a single Sar value. Only
                 // Name and Sar are exported to the server.
-                ut[TzUserGroupFilter.Sar].Value = sar.SarToString();
+                userGroup[TzUserGroupFilter.Sar].Value = sar.SarToString();
 
-                query.DS.Tables.Add(ut.ExportToDataTable(TzFilter.EmptyFilter |
+                query.DS.Tables.Add(userGroup.ExportToDataTable(TzFilter.EmptyFilter |
                                                         TzUserGroupFilter.Name |
                                                         TzUserGroupFilter.Sar));
 

@@ -178,11 +178,11 @@ namespace IxtaVik
 				{
 					UserAccount udr = new UserAccount();
 					udr.Import(row);
-					int k = cb_Users.Items.Add(udr);
+					int index = cb_Users.Items.Add(udr);
 					// Selecting the matching login fires cb_Users_SelectedIndexChanged, which
 					// loads that user's group, language, flags and clients.
 					if (udr.Login == userLogin)
-						cb_Users.SelectedIndex = k;
+						cb_Users.SelectedIndex = index;
 				}
 
 				// When no login was given, the first user is selected. An empty user list leaves
@@ -652,7 +652,7 @@ namespace IxtaVik
 			if (readQuery.Result == TzCommandError.None)
 			{
 				TzDataTable DataTable = new TzDataTable(TzTable.UserClient, readQuery.DS);
-				int k = 0;
+				int checkedCount = 0;
 				dg_Clients.BeginUpdate();
 				foreach (TzDataRow row in DataTable.Rows)
 				{
@@ -665,7 +665,7 @@ namespace IxtaVik
 
 						if (guid == (Guid)dataRow["GUID"])
 						{
-							k++;
+							checkedCount++;
 							gridRow["colChecked"].Value = true;
 							break;
 						}
@@ -676,7 +676,7 @@ namespace IxtaVik
 				// chb_ClientsAll_CheckedChanged acts only when it is visible. This way, syncing
 				// the box to the loaded rows sends nothing to the server. It is shown again right
 				// after.
-				bool allChecked = k > 0 && k == dg_Clients.Rows.Count;
+				bool allChecked = checkedCount > 0 && checkedCount == dg_Clients.Rows.Count;
 				chb_ClientsAll.Visible = false;
 				chb_ClientsAll.Checked = allChecked;
 				chb_ClientsAll.Visible = true;
