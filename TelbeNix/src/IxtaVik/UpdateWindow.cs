@@ -415,7 +415,7 @@ namespace IxtaVik
 							pb_Progress.Style = ProgressBarStyle.Blocks;
 							pb_Progress.Value = 0;
 
-							ManualResetEvent e1 = new ManualResetEvent(false);
+							ManualResetEvent downloadDone = new ManualResetEvent(false);
 							Exception downloadError = null;
 							ThreadPool.QueueUserWorkItem((x) =>
 							{
@@ -427,8 +427,8 @@ namespace IxtaVik
 									{
 										try
 										{
-											var v = _alternativeUpdateManager.GetSpecificVersion(UpdateVersion);
-											if (v != null)
+											var alternativeVersion = _alternativeUpdateManager.GetSpecificVersion(UpdateVersion);
+											if (alternativeVersion != null)
 											{
 												// Returning here skips the second bitness download
 												// even when both versions were requested.
@@ -456,8 +456,8 @@ namespace IxtaVik
 								{
 									(x as ManualResetEvent).Set();
 								}
-							}, e1);
-							while (!e1.WaitOne(100, false))
+							}, downloadDone);
+							while (!downloadDone.WaitOne(100, false))
 							{
 								Application.DoEvents();
 							}

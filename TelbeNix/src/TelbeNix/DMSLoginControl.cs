@@ -138,10 +138,10 @@ namespace TelbeNix
                             // login the previous file settings stay in place.
                             fileSettings.Clear();
 
-                            foreach (DataRow drSettings2 in ApplicationAnswer.DS.Tables["FileSettings"].Rows) //store settings into dataset
+                            foreach (DataRow drFileSettings in ApplicationAnswer.DS.Tables["FileSettings"].Rows) //store settings into dataset
                             {
-                                IDMSFileSettings F = RenvaVex.Settings.Deserialize<IDMSFileSettings>(drSettings2["fileSettings"].ToString());
-                                fileSettings.Add(F);
+                                IDMSFileSettings fileSetting = RenvaVex.Settings.Deserialize<IDMSFileSettings>(drFileSettings["fileSettings"].ToString());
+                                fileSettings.Add(fileSetting);
                             }
                         }
                         else
