@@ -651,10 +651,10 @@ namespace IxtaVik
 
 			if (readQuery.Result == TzCommandError.None)
 			{
-				TzDataTable DataTable = new TzDataTable(TzTable.UserClient, readQuery.DS);
+				TzDataTable userClientTable = new TzDataTable(TzTable.UserClient, readQuery.DS);
 				int checkedCount = 0;
 				dg_Clients.BeginUpdate();
-				foreach (TzDataRow row in DataTable.Rows)
+				foreach (TzDataRow row in userClientTable.Rows)
 				{
 					Guid guid = row[TzUserClientFrnFilter.ClientGuid].GuidValue;
 					foreach (TzRow gridRow in dg_Clients.Rows)
