@@ -364,7 +364,7 @@ namespace ATM
                                 Dictionary<int, string> htCodeNotFound = new Dictionary<int, string>();
                                 foreach (var item in postingsList)
                                 {
-                                    TzDataRow dataRow = (TzDataRow)item;
+                                    TzDataRow dataRow = item;
                                     string account = dataRow[TzPostingFrnFilter.enumPostingAccount].StringTrimValue;
                                     int postingNr = dataRow[TzPostingFilter.enumPostingNr].IntValue;
                                     if ((mandantToPersist.GetKonto(account) == null) && (!htCodeNotFound.ContainsKey(postingNr)))

@@ -430,7 +430,7 @@ namespace TelbeNix
 
             // Two addresses are given to the user: one built from IP and port, and one built from
             // the instance itself.
-            string url = TzTypesSettings.GetServerAddress(inst.ServerIP, (int)inst.ServerPort);
+            string url = TzTypesSettings.GetServerAddress(inst.ServerIP, inst.ServerPort);
             string alsAddress = TzTypesSettings.GetServerAddress(inst);
             string info = TzLocalization.CreateToolTipText(302130, "To connect to Instance '{0}' you need to enter address '{1}' or '{2}'", inst.ToString(), url, alsAddress);
             this.tb_InstanceInfo.Text = info;

@@ -165,7 +165,7 @@ namespace TelbeNix.DMS
 					cnt = _manager.GetInactivePayablesSettings().Count() +
 						((_manager.PayablesSettings == null) ? 0 : 1);
 					_settings.Name = string.Format("{0}_{1}",
-						TzLocalization.CreateText((Int32)312009, "Payables Storage"), cnt);
+						TzLocalization.CreateText(312009, "Payables Storage"), cnt);
 					break;
 				case DMSStorageType.Receivables:
 					_currentProfile.ReceivablesSettings = _currentProfile.CreateReceivablesSettings();
@@ -173,7 +173,7 @@ namespace TelbeNix.DMS
 					cnt = _manager.GetInactiveReceivablesSettings().Count() +
 						((_manager.ReceivablesSettings == null) ? 0 : 1);
 					_settings.Name = string.Format("{0}_{1}",
-						TzLocalization.CreateText((Int32)312010, "Receivables Storage"), cnt);
+						TzLocalization.CreateText(312010, "Receivables Storage"), cnt);
 					break;
 				case DMSStorageType.Transaction:
 					_currentProfile.TransactionSettings = _currentProfile.CreateTransactionSettings();
@@ -181,7 +181,7 @@ namespace TelbeNix.DMS
 					cnt = _manager.GetInactiveTransactionSettings().Count() +
 						((_manager.TransactionSettings == null) ? 0 : 1);
 					_settings.Name = string.Format("{0}_{1}",
-						TzLocalization.CreateText((Int32)312011, "Transaction Storage"), cnt);
+						TzLocalization.CreateText(312011, "Transaction Storage"), cnt);
 					break;
 				case DMSStorageType.Report:
 					// Drops any report settings this wizard added on an earlier pass, so each run
@@ -196,7 +196,7 @@ namespace TelbeNix.DMS
 					cnt = _manager.GetInactiveReportSettings().Count() +
 						_manager.GetReportSettings().Count() + 1;
 					_settings.Name = string.Format("{0}_{1}",
-						TzLocalization.CreateText((Int32)312012, "Report Storage"), cnt);
+						TzLocalization.CreateText(312012, "Report Storage"), cnt);
 					_currentProfile.ReportSettings.Add(_settings as IDMSReportFileSettings);
 					break;
 			}

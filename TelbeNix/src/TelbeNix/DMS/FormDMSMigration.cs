@@ -784,7 +784,7 @@ namespace TelbeNix.DMS
         void AddTargetStorage(TzListViewEx lv, string groupName, IDMSFileSettings storageSettings, DMSStorageType storageType)
         {
             ListViewItem item = new ListViewItem();
-            item.Text = storageSettings == null ? (string)TzLocalization.CreateText(311910, "Create") : storageSettings.Name;
+            item.Text = storageSettings == null ? TzLocalization.CreateText(311910, "Create") : storageSettings.Name;
             item.Group = lv.Groups[groupName];
             item.Tag = storageSettings;
             if (storageSettings == null)
