@@ -168,9 +168,9 @@ namespace IxtaVik
 				cb_Languages.Items.Clear();
 				foreach (DataRow row in LocLanguageTable.Rows)
 				{
-					TzUserLanguageInfo udr = new TzUserLanguageInfo();
-					udr.Import(LocLanguageTable, row);
-					cb_Languages.Items.Add(udr);
+					TzUserLanguageInfo languageInfo = new TzUserLanguageInfo();
+					languageInfo.Import(LocLanguageTable, row);
+					cb_Languages.Items.Add(languageInfo);
 				}
 
 				cb_Users.Items.Clear();

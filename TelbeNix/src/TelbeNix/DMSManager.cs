@@ -35,11 +35,11 @@ namespace TelbeNix
         public void ResetSettings(string settings)
         {
             Providers = new List<DMSProviderItem>();
-            DMSManagerSettings sett = Settings.Deserialize<DMSManagerSettings>(settings);
-            if (sett == null) sett = new DMSManagerSettings();
-            foreach (DMSProviderSettings providersett in sett.DMSProviderSettings)
+            DMSManagerSettings managerSettings = Settings.Deserialize<DMSManagerSettings>(settings);
+            if (managerSettings == null) managerSettings = new DMSManagerSettings();
+            foreach (DMSProviderSettings providerSettings in managerSettings.DMSProviderSettings)
             {
-                Activate(providersett.Type, providersett);
+                Activate(providerSettings.Type, providerSettings);
             }
         }
 

@@ -252,15 +252,15 @@ namespace TelbeNix
             pd.DefaultPageSettings.Margins = new Margins(margin, margin, margin, margin);
             pd.PrintPage += new PrintPageEventHandler(printDocument_PrintPage);
 
-            using (var diPrww = new PrintPreviewDialog())
+            using (var previewDialog = new PrintPreviewDialog())
             {
                 Form form = FindForm();
-                diPrww.MinimumSize = new Size(640, 480);
-                diPrww.ClientSize = new Size(form.ClientSize.Width, form.ClientSize.Height);
-                diPrww.WindowState = FormWindowState.Maximized;
+                previewDialog.MinimumSize = new Size(640, 480);
+                previewDialog.ClientSize = new Size(form.ClientSize.Width, form.ClientSize.Height);
+                previewDialog.WindowState = FormWindowState.Maximized;
 
-                diPrww.Document = pd;
-                diPrww.ShowDialog(form);
+                previewDialog.Document = pd;
+                previewDialog.ShowDialog(form);
             }
             pd.Dispose();
         }

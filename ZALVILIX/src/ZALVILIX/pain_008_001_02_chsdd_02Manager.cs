@@ -69,13 +69,13 @@ namespace ZALVILIX
 
         protected override void OnSetCdtrSchmeId(object CdtrSchmeId, DebtorServiceLevel serviceLevel, string senderID)
         {
-            pain_008_001_02_chsdd_02.PersonIdentification5 m = new pain_008_001_02_chsdd_02.PersonIdentification5();
-            (CdtrSchmeId as dynamic).Id.Item = m;
+            pain_008_001_02_chsdd_02.PersonIdentification5 personId = new pain_008_001_02_chsdd_02.PersonIdentification5();
+            (CdtrSchmeId as dynamic).Id.Item = personId;
 
-            m.Othr.Id = senderID;
+            personId.Othr.Id = senderID;
             // The scheme name is written as a proprietary value, not as a code.
-            m.Othr.SchmeNm.ItemElementName = pain_008_001_02_chsdd_02.ItemChoiceType1.Prtry;
-            m.Othr.SchmeNm.Item = "SEPA";
+            personId.Othr.SchmeNm.ItemElementName = pain_008_001_02_chsdd_02.ItemChoiceType1.Prtry;
+            personId.Othr.SchmeNm.Item = "SEPA";
         }
 
         protected override void OnAddPaymentDetail(DebtorPaymentDetail paymentDetail, object transfer)
