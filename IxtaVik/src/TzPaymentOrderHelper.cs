@@ -105,7 +105,7 @@ namespace IxtaVik
 				bool rejected = groupRejected || payment.PmtInfSts == TransactionStatusCode.Rejected;
 				if (!rejected || (payment.PmtInfSts == TransactionStatusCode.Rejected && payment.TxInfAndSts.All(t => t.TxSts == TransactionStatusCode.Rejected)))
 					continue;
-				OriginalPaymentInformation fixedPayment = new OriginalPaymentInformation() { OrgnlPmtInfId = payment.OrgnlPmtInfId, PmtInfSts = TransactionStatusCode.Rejected, StatusReason = payment.StatusReason ?? manager.GroupInformation.StatusResason };
+				OriginalPaymentInformation fixedPayment = new OriginalPaymentInformation() { OrgnlPmtInfId = payment.OrgnlPmtInfId, PmtInfSts = TransactionStatusCode.Rejected, StatusReason = payment.StatusReason ?? manager.GroupInformation.StatusReason };
 				foreach (IPaymentDetailInformation transaction in payment.TxInfAndSts)
 					fixedPayment.TxInfAndSts.Add(new PaymentDetailInformation() { OrgnlEndToEndId = transaction.OrgnlEndToEndId, TxSts = TransactionStatusCode.Rejected, StatusReason = transaction.StatusReason ?? fixedPayment.StatusReason });
 				manager.PaymentsInformation[i] = fixedPayment;

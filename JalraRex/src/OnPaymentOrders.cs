@@ -102,7 +102,7 @@ namespace JalraRex
                         // changes through the import at the end, together with details,
                         // transactions and invoices.
                         order[TzPaymentOrderFilter.OrderState].Value = (int)manager.GroupInformation.GrpSts;
-                        order[TzPaymentOrderFilter.OrderStateMessage].Value = manager.GroupInformation.StatusResason;
+                        order[TzPaymentOrderFilter.OrderStateMessage].Value = manager.GroupInformation.StatusReason;
                         db.Table = TzTable.PaymentOrderDetail;
                         db.SelFlt = db.SelFlt.All;
                         db.Criteria.Add(TzPaymentOrderDetailFilter.ParentID, TzSQLOperator.EqualTo, order.Guid);

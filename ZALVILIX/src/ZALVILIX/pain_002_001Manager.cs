@@ -43,7 +43,7 @@ namespace ZALVILIX
 		public string OrgnlMsgId { get; set; }
 		public TransactionStatusCode GrpSts { get; set; }
 		public TransactionStatusCode? GlobalGrpSts { get; set; }
-		public string StatusResason { get; set; }
+		public string StatusReason { get; set; }
 	}
 
 	/// <summary>
@@ -58,7 +58,7 @@ namespace ZALVILIX
 			dynamic report = this.Document.CstmrPmtStsRpt;
 			GroupInformation = new OriginalGroupInformation();
 			GroupInformation.OrgnlMsgId = report.OrgnlGrpInfAndSts.OrgnlMsgId;
-			GroupInformation.StatusResason = GetReason(report.OrgnlGrpInfAndSts.StsRsnInf);
+			GroupInformation.StatusReason = GetReason(report.OrgnlGrpInfAndSts.StsRsnInf);
 			if (report.OrgnlGrpInfAndSts.GrpStsSpecified)
 				GroupInformation.GlobalGrpSts = GetStatus(report.OrgnlGrpInfAndSts.GrpSts);
 
@@ -97,7 +97,7 @@ namespace ZALVILIX
 			if (other.GroupInformation.GlobalGrpSts.HasValue)
 			{
 				GroupInformation.GlobalGrpSts = other.GroupInformation.GlobalGrpSts;
-				GroupInformation.StatusResason = other.GroupInformation.StatusResason;
+				GroupInformation.StatusReason = other.GroupInformation.StatusReason;
 			}
 			foreach (IOriginalPaymentInformation payment in other.PaymentsInformation)
 			{
