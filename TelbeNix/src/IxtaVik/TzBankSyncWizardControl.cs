@@ -101,7 +101,7 @@ namespace IxtaVik
 
 		#region public
 
-		public void SetCientTable(DataTable dtClient)
+		public void SetClientTable(DataTable dtClient)
 		{
 			dt_Client = dtClient;
 		}

@@ -138,7 +138,7 @@ namespace RenvaVex
 				}
 				else
 				{
-					ReadUnknowValue(reader, false); 
+					ReadUnknownValue(reader, false); 
 				}
 				reader.ReadEndElement();
 
@@ -159,7 +159,7 @@ namespace RenvaVex
 			return type;
 		}
 
-		private void ReadUnknowValue(XmlReader reader, bool readEnd)
+		private void ReadUnknownValue(XmlReader reader, bool readEnd)
 		{
 			if (reader.IsEmptyElement)
 			{
@@ -177,7 +177,7 @@ namespace RenvaVex
 				}
 				else if (reader.NodeType == System.Xml.XmlNodeType.Element)
 				{
-					ReadUnknowValue(reader, true); 
+					ReadUnknownValue(reader, true); 
 				}
 				else
 				{

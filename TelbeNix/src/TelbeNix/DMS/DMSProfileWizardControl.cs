@@ -54,7 +54,7 @@ namespace TelbeNix.DMS
 					{
 						// No auto-login here, because the profile already exists and is only shown
 						// for editing.
-						RefreshProifileControl(false);
+						RefreshProfileControl(false);
 						wizard.NextTo(pageProfile);
 						wizard.BackEnabled = false;
 						wizard.SetFinishPage(pageProfile, true);
@@ -282,7 +282,7 @@ namespace TelbeNix.DMS
 					provider = _manager.GetProvider(provider.Type);
 					_currentProfile = provider.AddProfile();
 				}
-				RefreshProifileControl(true);
+				RefreshProfileControl(true);
 			}
 			// Settings are created here only for an existing profile. A new profile gets its
 			// settings after login.
@@ -300,7 +300,7 @@ namespace TelbeNix.DMS
 			}
 		}
 
-		private void RefreshProifileControl(Boolean autoLogin)
+		private void RefreshProfileControl(Boolean autoLogin)
 		{
 			var currProvider = _manager.GetProvider(_currentProfile);
 			_loginControl = currProvider.GetProfileControl(_clientManager, _currentProfile, autoLogin);

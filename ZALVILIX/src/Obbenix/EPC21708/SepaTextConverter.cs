@@ -59,7 +59,7 @@ namespace Obbenix.EPC21708
                     result.Add(' ');
                 else
                 {
-                    string[] unicodes = converter.GetConvertionUnicodes(CharToUnicode(ch));
+                    string[] unicodes = converter.GetConversionUnicodes(CharToUnicode(ch));
 
                     // Add only the unicode chars
                     foreach(string uncd in unicodes)

@@ -10,7 +10,7 @@ namespace Obbenix.EPC21708
 	/// </summary>
 	public interface ISepaUnicodeConverter
 	{
-		string[] GetConvertionUnicodes(string unicode);
+		string[] GetConversionUnicodes(string unicode);
 	}
 
 	/// <summary>
@@ -31,7 +31,7 @@ namespace Obbenix.EPC21708
 			{ '\u2019', "'" }, { '\u2018', "'" }, { '\u2013', "-" }, { '\u2014', "-" }
 		};
 
-		public string[] GetConvertionUnicodes(string unicode)
+		public string[] GetConversionUnicodes(string unicode)
 		{
 			char ch = SepaTextConverter.UnicodeToChar(unicode);
 			string converted;
