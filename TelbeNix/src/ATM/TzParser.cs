@@ -59,7 +59,7 @@ namespace ATM
 		{
 			get { return resultDS; }
 		}
-		protected bool successfuly;
+		protected bool successful;
 
 		public Hashtable Data
 		{
@@ -259,7 +259,7 @@ namespace ATM
                 resultDS.Tables.Add(dataTable);
             }
 
-            successfuly = true;
+            successful = true;
             threadSync = new AutoResetEvent(false);
             importThread = new Thread(this.Process);
             importThread.SetApartmentState(ApartmentState.STA);
@@ -333,12 +333,12 @@ namespace ATM
 
         #region Destructors
         /// <summary>
-        /// The connection is closed only while successfuly is true; the worker is aborted before
+        /// The connection is closed only while successful is true; the worker is aborted before
         /// the DataSets it writes to are disposed.
         /// </summary>
         protected virtual void Done()
         {
-            if (successfuly && connection != null)
+            if (successful && connection != null)
             {
                 if (connection.State != ConnectionState.Closed)
                     connection.Close();

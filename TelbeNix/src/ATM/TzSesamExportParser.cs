@@ -43,7 +43,7 @@ namespace ATM
 
 		#region Properties
 
-		private bool toAskUserForVATConvertion = false;
+		private bool toAskUserForVATConversion = false;
 
 		public Hashtable Data
 		{
@@ -62,7 +62,7 @@ namespace ATM
 		public TzSesamExportParser(DataSet ds, string databaseName, TzExportSettings exportSettings)
 		{
 			this._vatConverter = new TzVATConverter(exportSettings.ExportVatConversionKind, exportSettings.VatConvertPath, null);
-			this.toAskUserForVATConvertion = exportSettings.IsVATConvert;
+			this.toAskUserForVATConversion = exportSettings.IsVATConvert;
 			// The tables are copied so that disposing them in Done leaves the caller's DataSet
 			// untouched.
 			this.dtTransaction = ds.Tables["Transaction"].Copy();
@@ -278,7 +278,7 @@ namespace ATM
 						{
 							// The VAT code is converted before lookup, so the log shows the
 							// converted code.
-							vatCode = this._vatConverter.GetVATConvertedExport(vatCode, this.toAskUserForVATConvertion, date);
+							vatCode = this._vatConverter.GetVATConvertedExport(vatCode, this.toAskUserForVATConversion, date);
 
 							AlibabaSteuer steuer = mandant.GetSteuer();
 							result = steuer.LoadBySteuerID(vatCode);
