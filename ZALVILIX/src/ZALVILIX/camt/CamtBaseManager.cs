@@ -69,7 +69,7 @@ namespace ZALVILIX.camt
         public string Ref { get; set; }
         public string PaymentID { get; set; }
         public string EndToEndID { get; set; }
-        public string RemmitanceText { get; set; }
+        public string RemittanceText { get; set; }
         public string AcctSvcrRef { get; set; }
     }
 
@@ -396,7 +396,7 @@ namespace ZALVILIX.camt
                 detail.RltdPties.DbtrAcct = GetAccount(GetNode(nodeTxDtls, "RltdPties", "DbtrAcct"));
                 detail.Ref = GetNodeText(nodeTxDtls, "RmtInf", "Strd", "CdtrRefInf", "Ref");
                 // The indexer returns only the first Ustrd element.
-                detail.RemmitanceText = GetNodeText(nodeTxDtls, "RmtInf", "Ustrd");
+                detail.RemittanceText = GetNodeText(nodeTxDtls, "RmtInf", "Ustrd");
                 details.Add(detail);
             }
             return details;
