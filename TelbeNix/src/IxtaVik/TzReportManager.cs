@@ -54,7 +54,7 @@ namespace IxtaVik
         public event TzExportSettingsEventHandler OnNeedExportSettings;
         public event TzExportSettingsEventHandler OnSaveExportSettings;
         public event TzNeedSaveImageEventHandler OnNeedSaveImage;
-        private static List<string> list_llExtentions = new List<string>(new[] { "ll", "lst", "lbl", "lsv", "lbv", "lbp", "lsp" });
+        private static List<string> list_llExtensions = new List<string>(new[] { "ll", "lst", "lbl", "lsv", "lbv", "lbp", "lsp" });
 
         public bool ToShowExceptions
         {
@@ -415,7 +415,7 @@ namespace IxtaVik
             string fullReportFileName = Path.Combine(directoryName, fileName);
             // The temp name takes the extension of the chosen target, not the extension the user
             // typed. The file is still moved to fullReportFileName under the user's name.
-            string tmpFileName = Path.GetFileNameWithoutExtension(fullFileName) + TzListLabelUtils.GetExtention(exportTarget);
+            string tmpFileName = Path.GetFileNameWithoutExtension(fullFileName) + TzListLabelUtils.GetExtension(exportTarget);
             // A fresh GUID folder keeps the side files of this export apart. Every file in it is
             // later moved next to the report, replacing any file with the same name.
             string tmpFolderName = Guid.NewGuid().ToString();
@@ -504,7 +504,7 @@ namespace IxtaVik
                 using (PreviewFile previewFile = new PreviewFile(fileName_ll))
                 {
                     // ConvertTo gets the target extension without its leading dot.
-                    previewFile.ConvertTo(fileName, TzListLabelUtils.GetExtention(exportTarget).Substring(1));
+                    previewFile.ConvertTo(fileName, TzListLabelUtils.GetExtension(exportTarget).Substring(1));
                 }
                 bool result = File.Exists(fileName);
                 LogMessage(source, "result " + result);
@@ -858,9 +858,9 @@ namespace IxtaVik
                 sourceDS.Tables.Remove(tableName);
             }
         }
-        string GenerateFileName(string extention)
+        string GenerateFileName(string extension)
         {
-            return "Rep" + Guid.NewGuid() + "." + extention;
+            return "Rep" + Guid.NewGuid() + "." + extension;
         }
         /// <summary>
         /// Always deletes the library's backup files (.~ext) next to fileName. When viewing, the
@@ -875,7 +875,7 @@ namespace IxtaVik
                     return;
                 }
                 string fileNameWithoutExt = Path.Combine(System.IO.Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName));
-                foreach (string ext in list_llExtentions)
+                foreach (string ext in list_llExtensions)
                 {
                     string fileName_ext = fileNameWithoutExt + ".~" + ext;
                     if (File.Exists(fileName_ext))

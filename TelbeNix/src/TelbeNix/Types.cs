@@ -26,18 +26,17 @@ namespace TelbeNix
                     return -1;
                 }
 
-                var recipient = args["passkey"];
+                var passKey = args["passkey"];
                 var serverAddress = args["serverAddress"];
                 var loginName = args["loginName"];
                 // A malformed version string throws here, and the result is -2.
                 var serverVersion = new Version(args["serverVersion"]);
 
-                using (var updateWindow = new UpdateWindow(serverAddress, loginName, recipient, "", false, serverVersion))
+                using (var updateWindow = new UpdateWindow(serverAddress, loginName, passKey, "", false, serverVersion))
                 {
                     updateWindow.WithQuestion = false;
                     updateWindow.ShowDialog();
-                    var r = (updateWindow.DialogResult == DialogResult.OK) ? 1 : 0;
-                    return r;
+                    return (updateWindow.DialogResult == DialogResult.OK) ? 1 : 0;
                 }
             }
             catch (Exception )
