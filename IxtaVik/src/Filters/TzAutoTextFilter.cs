@@ -1,7 +1,7 @@
 namespace IxtaVik
 {
 	/// <summary>
-	/// An auto text of a client (OnAutoText; the transaction editor's texts, OnAT.9): found, deleted and copied by its
+	/// An auto text of a client (OnAutoText; the transaction editor's texts, OnAT.TransactionTables): found, deleted and copied by its
 	/// GUID, kept for the client the handlers name as ClientGUID and ClientFID alike (its ID).
 	/// </summary>
 	[TzSetupTable(TzTable.AutoText)]
