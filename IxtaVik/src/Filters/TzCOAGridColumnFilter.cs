@@ -3,7 +3,7 @@ namespace IxtaVik
 	/// <summary>
 	/// A column of the client's chart grid. Its handlers name its columns in three ways: the grid's computation and
 	/// AddCOAGridColumn (ID, Position, ClientFID, COAGridColTypeFID, ItemNo, DateUntil, BalCarriedFwd), the grid column
-	/// commands of OnAT.13 (rowId, columnOrder, clientId, columnType, formula, dateTo, isCFColumn) and the import
+	/// commands of OnAT.COAGridColumns (rowId, columnOrder, clientId, columnType, formula, dateTo, isCFColumn) and the import
 	/// (ID_COAGridColumn*): one column each.
 	/// </summary>
 	[TzSetupTable(TzTable.COAGridColumn)]
