@@ -21,7 +21,7 @@ namespace IxtaVik
 		cmdNO_ERROR = NoError,
 		cmErrNone = NoError,
 		csra_OK = NoError,
-		// OnPayment.2.cs's spelling: its handlers go on and end with DataFound where the others have NoError.
+		// OnPayment.Generate.cs's spelling: its handlers go on and end with DataFound where the others have NoError.
 		DataFound = NoError,
 		dbNoError = NoError,
 		Done = NoError,
