@@ -298,7 +298,7 @@ namespace JalraRex
                 if ((periodeDate >= invocieDate))
                   TZrow_details[TzPostingFilter.BookSign].Value = !TZrow_details[TzPostingFilter.BookSign].BooleanValue;
 
-                if ((int)TZrow_details[TzPostingFilter.TransactionRecord].IntValue == 1)
+                if (TZrow_details[TzPostingFilter.TransactionRecord].IntValue == 1)
                 {
                     DetAccount = TZrow_details;
 
@@ -365,7 +365,7 @@ namespace JalraRex
 
                 // Only the universal tax type survives; every other tax type is reset to
                 // non-taxable.
-                if ((int)TZrow_details[TzPostingFilter.TaxType].IntValue == (int)TzTaxType.UniersalTax)
+                if (TZrow_details[TzPostingFilter.TaxType].IntValue == (int)TzTaxType.UniersalTax)
                 {
                     TZrow_details[TzPostingFilter.TaxType].Value = (int)TzTaxType.UniersalTax;
                 }
@@ -378,19 +378,19 @@ namespace JalraRex
                 // rows are ordered by TransactionRecord, so that row comes first if it exists.
                 // Without it this dereference throws. Rows whose BookSign matches the record-1 row
                 // add to the total, the others subtract.
-                int amountSigh = (((bool)DetAccount[TzPostingFilter.BookSign].BooleanValue ==
-                    (bool)TZrow_details[TzPostingFilter.BookSign].BooleanValue) ? 1 : -1);
+                int amountSigh = ((DetAccount[TzPostingFilter.BookSign].BooleanValue ==
+                    TZrow_details[TzPostingFilter.BookSign].BooleanValue) ? 1 : -1);
 
                 // Only positive sums are collected; zero or negative sums are ignored and then
                 // cleared with the rest.
-                if ((decimal)TZrow_details[TzPostingFilter.AmountSum].DecimalValue > 0)
+                if (TZrow_details[TzPostingFilter.AmountSum].DecimalValue > 0)
                 {
-                    amount += amountSigh * (decimal)TZrow_details[TzPostingFilter.AmountSum].DecimalValue;
+                    amount += amountSigh * TZrow_details[TzPostingFilter.AmountSum].DecimalValue;
                 }
 
-                if ((decimal)TZrow_details[TzPostingFilter.OposAmountSum].DecimalValue > 0)
+                if (TZrow_details[TzPostingFilter.OposAmountSum].DecimalValue > 0)
                 {
-                    oposamount += amountSigh * (decimal)TZrow_details[TzPostingFilter.OposAmountSum].DecimalValue;
+                    oposamount += amountSigh * TZrow_details[TzPostingFilter.OposAmountSum].DecimalValue;
                 }
 
                 // Sums, foreign currency links and contra values are reset so the new postings

@@ -133,7 +133,7 @@ namespace JalraRex
 								{
 									return TzCommandError.NoPermission;
 								}
-								lasterror = DeleteTransactionByID(TZ_CI, TZ_CI.ClientID, (Guid)drTransaction.Guid, false);
+								lasterror = DeleteTransactionByID(TZ_CI, TZ_CI.ClientID, drTransaction.Guid, false);
 								if (lasterror != TzCommandError.NoError) { return lasterror; }
 							}
 						}

@@ -115,8 +115,8 @@ namespace JalraRex
 
             foreach (TzDataRow drPost in dtPosting.Rows)
             {
-                Guid invoiceFID = (Guid)drPost[TzPostingFilter.InvoiceFID].GuidValue;
-                Guid transFID = (Guid)drPost[TzPostingFilter.TransactionFID].GuidValue;
+                Guid invoiceFID = drPost[TzPostingFilter.InvoiceFID].GuidValue;
+                Guid transFID = drPost[TzPostingFilter.TransactionFID].GuidValue;
                 // This handles a posting that settles an invoice of another transaction. The
                 // invoice's open item must be fully cleared and a payment amount must be given.
                 if (transFID != invoiceFID
@@ -172,7 +172,7 @@ namespace JalraRex
                                 if ((Guid)dr["invoiceFID"] == invoiceFID)
                                 {
                                     dr["paymentRate"] = drPost[TzPostingFilter.PmtRate].Value;
-                                    dr["toPayKC"] = TzFormat.CalcAmount((decimal)dr["toPay"], (decimal)drPost[TzPostingFilter.PmtRate].DecimalValue, 1m, false);
+                                    dr["toPayKC"] = TzFormat.CalcAmount((decimal)dr["toPay"], drPost[TzPostingFilter.PmtRate].DecimalValue, 1m, false);
                                 }
                             }
 

@@ -485,7 +485,7 @@ namespace JalraRex
                 List<Guid> guidTransactions = new List<Guid>();
                 foreach (var row in dt_TransactionLink.Rows)
                 {
-                    TzDataRow drow = (TzDataRow)row;
+                    TzDataRow drow = row;
                     if (drow[TzTransactionLinkFilter.FromTransactionID].GuidValue != guidTransactionID && !guidTransactions.Contains(drow[TzTransactionLinkFilter.FromTransactionID].GuidValue))
                     {
                         guidTransactions.Add(drow[TzTransactionLinkFilter.FromTransactionID].GuidValue);

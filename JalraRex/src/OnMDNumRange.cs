@@ -175,7 +175,7 @@ namespace JalraRex
                 for (int iRow = 1; iRow < dt_NumRanges.Rows.Count; iRow++)
                 {
                     TzDataRow tempRow = dt_NumRanges.Rows[iRow];
-                    if ((Int32)tempRow[TzNumRangeFilter.FromNum].IntValue > docNum)
+                    if (tempRow[TzNumRangeFilter.FromNum].IntValue > docNum)
                     {
                         break;
                     }
@@ -183,7 +183,7 @@ namespace JalraRex
                     { rowNumRange = tempRow; }
                 }
                 // Stays at its incoming value when the year has no ranges.
-                numRangeFID = (int)rowNumRange[TzNumRangeFilter.NumRange].IntValue;
+                numRangeFID = rowNumRange[TzNumRangeFilter.NumRange].IntValue;
             }
 
             return TZ_Error;

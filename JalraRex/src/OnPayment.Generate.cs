@@ -60,7 +60,7 @@ namespace JalraRex
             // Account lookup is based on the existing postings of this payment. For a newly
             // generated payment the ID is Guid.Empty, so the posting query is expected to find
             // none.
-            tzCmdErr = (TzCommandError)OnAT.GetAccountTable(TZ_CI, TzTransactionType.Undefined, null, false, false, tmpTbMoneyaccount, ref tbMoneyAccountTable);
+            tzCmdErr = OnAT.GetAccountTable(TZ_CI, TzTransactionType.Undefined, null, false, false, tmpTbMoneyaccount, ref tbMoneyAccountTable);
 
             if (tzCmdErr != TzCommandError.DataFound)
               return tzCmdErr;

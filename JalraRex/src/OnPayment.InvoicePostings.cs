@@ -177,7 +177,7 @@ namespace JalraRex
           drEntry1["exchangeRate"] = dtDiscAccount.Rows[0]["currencyRate"];
         }
 
-        drEntry1["text"] = TzJokerManager.GetString((string)strPostingText, jokerEnumType, drInvoice);
+        drEntry1["text"] = TzJokerManager.GetString(strPostingText, jokerEnumType, drInvoice);
 
         drEntry1["isDebit"]     = !IsDebit(decDiscountPrimary, personRole);
 
@@ -309,7 +309,7 @@ namespace JalraRex
         }
 
         drEntry2["accountFID"] = intWriteOffAccountID;
-        drEntry2["text"]       = TzJokerManager.GetString((string)strPostingText, jokerEnumType, drInvoice);
+        drEntry2["text"]       = TzJokerManager.GetString(strPostingText, jokerEnumType, drInvoice);
 
         drEntry2["amount"]     = Math.Abs(decWriteOffPrimary);
         drEntry2["isDebit"]    = !IsDebit(decWriteOffPrimary, personRole);
@@ -454,7 +454,7 @@ namespace JalraRex
         // reflects the current rate.
         drEntry3["exchangeRate"] = dtCurrency.Rows[0][TzCurrencyFilter.CachedRate].DecimalValue;
         drEntry3["accountFID"]   = (decDifference < decimal.Zero) ? currencyCachedLossFID : currencyCachedGainFID;
-        drEntry3["text"]         = TzJokerManager.GetString((string)strPostingText, jokerEnumType, drInvoice);
+        drEntry3["text"]         = TzJokerManager.GetString(strPostingText, jokerEnumType, drInvoice);
         drEntry3["amount"]       = Math.Abs(decDifference);
         drEntry3["isDebit"]      = (decDifference > decimal.Zero);
 

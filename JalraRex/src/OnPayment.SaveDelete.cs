@@ -62,10 +62,10 @@ namespace JalraRex
 
 			// The payment row reuses the transaction GUID as its own ID, so both must come from
 			// this same value.
-			n_CurrentTransactionID = (Guid)r_Transaction.Guid;
+			n_CurrentTransactionID = r_Transaction.Guid;
 			// Kept separately so the incoming ID can be reported as previousTransactionFID even
 			// after the import assigns a new one.
-			Guid n_OrgTransactionID = (Guid)r_Transaction.Guid;
+			Guid n_OrgTransactionID = r_Transaction.Guid;
 
 			// Stays null when the role is neither Debitor nor Creditor, or when the transaction
 			// type matches none of the cases below.

@@ -219,7 +219,7 @@ namespace JalraRex
                 // The DataSet is empty when no order was matched; Import is only called with data.
                 if (inDs.Tables.Count > 0)
                 {
-                    TzDataManager syncImport = new TzDataManager(TZ_CI, true) as TzDataManager;
+                    TzDataManager syncImport = new TzDataManager(TZ_CI, true);
                     tzError = syncImport.Import(TzImportKind.PAYMENT_ORDER_SYNC, TzFilter.EmptyFilter | TzTable.PaymentOrder, inDs);
                     if (tzError != TzCommandError.OK) return tzError;
                 }
