@@ -194,7 +194,7 @@ namespace JalraRex {
                                     drPaymentRows[0]["currencyCode"] = drPostingLine["currencyCode"];
                                 }
                             }
-                            // update sign, if invoiceType is 'Kreditorenrechnung (Gutschrift)' (#754)
+                            // update sign, if invoiceType is 'Kreditorenrechnung (Gutschrift)'
                             #region Lieferanten-Gutschrift
                             if (personRole == TzPersonRole.Creditor) {
                                 // Sign rule. For a creditor, a debit posting gives +1. For any
