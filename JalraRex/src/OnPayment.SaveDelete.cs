@@ -23,9 +23,9 @@ namespace JalraRex
 			Guid n_CurrentTransactionID;
 			// PreparePayment runs first because it supplies the payment run number and document
 			// date used later; a run number of -1 means the payment is not part of a payment run.
-			TzCommandError k = PreparePayment(ds_in, ds_out, TZ_CI, out int n_PaymentRunNumber, out DateTime t_DocDate);
-			if (k != TzCommandError.None)
-				return k;
+			TzCommandError error = PreparePayment(ds_in, ds_out, TZ_CI, out int n_PaymentRunNumber, out DateTime t_DocDate);
+			if (error != TzCommandError.None)
+				return error;
 			DataTable dt_Transaction = ds_in.Tables["Transaction"];
 			DataTable dt_Payment = ds_in.Tables["Payment"];
 			int n_DebitCurrency = (int)dt_Payment.Rows[0]["accountFID"];
@@ -48,9 +48,9 @@ namespace JalraRex
 				n_PaymentFee = (decimal)dt_Payment.Rows[0]["fee"];
 
 			// Validate input values
-			k=CheckOnInputValues(ds_in, "Transaction", 1, "transactionID", "System.Guid");
-			if (k != TzCommandError.None)
-				return k;
+			error=CheckOnInputValues(ds_in, "Transaction", 1, "transactionID", "System.Guid");
+			if (error != TzCommandError.None)
+				return error;
 
 			TzDBManager TZ_DB = new TzDBManager(TZ_CI);
 
@@ -118,9 +118,9 @@ namespace JalraRex
 						TZ_DB.Criteria.Add(TzTransactionFilter.TransactionID, TzSQLOperator.Equal, r_Transaction.Guid, true);
 						TzDataTable dt_TransDB;
 
-						k =TZ_DB.dbSelect(out dt_TransDB);
-						if (k != TzCommandError.None)
-							return k;
+						error =TZ_DB.dbSelect(out dt_TransDB);
+						if (error != TzCommandError.None)
+							return error;
 
 						if (dt_TransDB.Rows.Count > 0 && dt_TransDB.Rows[0][TzTransactionFilter.TransactionTextID].IntValue != r_Transaction[TzTransactionFilter.TransactionTextID].IntValue)
 						{
@@ -138,9 +138,9 @@ namespace JalraRex
 							}
 							// The last argument is false, which every delete call in this file
 							// also passes.
-							k = OnAT.DeleteTransactionByID(TZ_CI, TZ_CI.ClientID, r_Transaction.Guid, false);
-							if (k != TzCommandError.None)
-								return k;
+							error = OnAT.DeleteTransactionByID(TZ_CI, TZ_CI.ClientID, r_Transaction.Guid, false);
+							if (error != TzCommandError.None)
+								return error;
 						}
 					}
 					break;
@@ -159,9 +159,9 @@ namespace JalraRex
 			// The client's defaults as TzIsDefaultManager writes them (its fee account, defFeeAccountFID, in the purchase account's column).
 			TZ_DB.SelFlt = TZ_DB.SelFlt.Empty | TzIsDefaultFilter.IsDefaultDebtorDiscountAccountFID | TzIsDefaultFilter.IsDefaultCreditorDiscountAccountFID | TzIsDefaultFilter.IsDefaultDebtorWriteOffAccountFID | TzIsDefaultFilter.IsDefaultCreditorWriteOffAccountFID | TzIsDefaultFilter.IsDefaultPurchaseAccountFID | TzIsDefaultFilter.VATBaseAccount | TzIsDefaultFilter.IsDefaultCurrencyFID;
 			TZ_DB.Criteria.Add(TzIsDefaultFilter.CompanyID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
-			k = TZ_DB.dbSelect(out dt_Defaults);
-			if (k != TzCommandError.None)
-				return k;
+			error = TZ_DB.dbSelect(out dt_Defaults);
+			if (error != TzCommandError.None)
+				return error;
 
 			// Each account is taken from the payment row when that column exists, otherwise from
 			// the legal entity defaults for the role. Rows[0] of the defaults must exist or this
@@ -203,9 +203,9 @@ namespace JalraRex
 			TZ_DB.Criteria.Add(TzAccountFilter.AccountNo, TzSQLOperator.Equal, n_DefDebtorDiscountAccountFID, true);
 			DataTable dt_DebtorDiscount;
 
-			k = TZ_DB.dbSelect(out dt_DebtorDiscount);
-			if (k != TzCommandError.None)
-				return k;
+			error = TZ_DB.dbSelect(out dt_DebtorDiscount);
+			if (error != TzCommandError.None)
+				return error;
 
 			TZ_DB.Table = TzTable.Account;
 			TZ_DB.SelFlt = TZ_DB.SelFlt.Empty | TzAccountFilter.AccountNo | TzAccountFilter.AccountGroupFID;
@@ -213,9 +213,9 @@ namespace JalraRex
 			TZ_DB.Criteria.Add(TzAccountFilter.AccountNo, TzSQLOperator.Equal, n_DefFeeAccountFID, true);
 			DataTable dt_FeeAccount;
 
-			k = TZ_DB.dbSelect(out dt_FeeAccount);
-			if (k != TzCommandError.None)
-				return k;
+			error = TZ_DB.dbSelect(out dt_FeeAccount);
+			if (error != TzCommandError.None)
+				return error;
 
 			TZ_DB.Table = TzTable.Account;
 			TZ_DB.SelFlt = TZ_DB.SelFlt.Empty | TzAccountFilter.AccountNo | TzAccountFilter.AccountGroupFID;
@@ -223,16 +223,16 @@ namespace JalraRex
 			TZ_DB.Criteria.Add(TzAccountFilter.AccountNo, TzSQLOperator.Equal, n_DefDebtorWriteOffAccountFID, true);
 			DataTable dt_WriteOffAccount;
 
-			k = TZ_DB.dbSelect(out dt_WriteOffAccount);
-			if (k != TzCommandError.None)
-				return k;
+			error = TZ_DB.dbSelect(out dt_WriteOffAccount);
+			if (error != TzCommandError.None)
+				return error;
 
 			// ParseInvoiceToPosting fills dt_PostIn with the discount, write-off and fee postings
 			// and computes the totals. b_AmountFits reports whether the entered amount matches the
 			// selected invoices.
-			k = ParseInvoiceToPosting(TZ_CI, ref dt_PostIn, ref dt_PaymentDetails, dt_Defaults, dt_DebtorDiscount, dt_WriteOffAccount, dt_FeeAccount, (TzPersonRole)n_PaymentRole, e_JokerType, t_JokerType, b_AutoVAT, out string s_Text, r_Transaction[TzTransactionFilter.DocDate].DateValue, n_PaymentFee, n_WriteOffThreshold, n_AutoPaymentDifference, n_DebitCurrency, out decimal n_PaymentAmount, out decimal n_PaymentAmountLocalCurrency, out decimal n_PaymentAmountClient, out int n_PaymentCurrencyDecimals, out bool b_AmountFits);
-			if (k != TzCommandError.None)
-				return k;
+			error = ParseInvoiceToPosting(TZ_CI, ref dt_PostIn, ref dt_PaymentDetails, dt_Defaults, dt_DebtorDiscount, dt_WriteOffAccount, dt_FeeAccount, (TzPersonRole)n_PaymentRole, e_JokerType, t_JokerType, b_AutoVAT, out string s_Text, r_Transaction[TzTransactionFilter.DocDate].DateValue, n_PaymentFee, n_WriteOffThreshold, n_AutoPaymentDifference, n_DebitCurrency, out decimal n_PaymentAmount, out decimal n_PaymentAmountLocalCurrency, out decimal n_PaymentAmountClient, out int n_PaymentCurrencyDecimals, out bool b_AmountFits);
+			if (error != TzCommandError.None)
+				return error;
 
 			// Prüfung (ob es für den eingegebenen Gesamtbetrag zu viel ausgewählte Invoices gibt). Kann aber nur (?) der Fall sein
 			// bei einem Payment, wo direkt die PaymentDetail-Tabelle mitgesendet wird. Weiter wird man (?) testen ob der eingegebene Betrag
@@ -294,9 +294,9 @@ namespace JalraRex
 
 			// Must run before the import, because it can change r_Transaction using the fiscal
 			// year filter chosen above.
-			k = OnAT.TransactionRowProcessing(TZ_CI, r_Transaction, selformat1, null);
-			if (k != TzCommandError.None)
-				return k;
+			error = OnAT.TransactionRowProcessing(TZ_CI, r_Transaction, selformat1, null);
+			if (error != TzCommandError.None)
+				return error;
 			// The import copy takes the processed row, with the columns the processing added.
 			ds_PaymentSet.Tables["Transaction"].Clear();
 			ds_PaymentSet.Tables["Transaction"].Merge(dt_Transaction, false, MissingSchemaAction.Add);
@@ -305,17 +305,17 @@ namespace JalraRex
 			// Lets the import add cost-centre postings that are absent from dt_PostIn.
 			mnger.addMissingCCPosting = true;
 
-			k = mnger.Import(TzImportKind.Payment, TzFilter.EmptyFilter | TzTable.Transaction, ds_PaymentSet);
-			if (k != TzCommandError.None)
-				return k;
+			error = mnger.Import(TzImportKind.Payment, TzFilter.EmptyFilter | TzTable.Transaction, ds_PaymentSet);
+			if (error != TzCommandError.None)
+				return error;
 
 			// Removed only from ds_in; dt_PaymentDetails still references the table and is used in
 			// the loop below.
 			ds_in.Tables.Remove("PaymentDetail"); // der wurde nur für die Berechnungen gebraucht
 
-			k = OnAT.GetFiscalYearDefaults(TZ_CI, TZ_CI.ds_out);
-			if (k != TzCommandError.None)
-				return k;
+			error = OnAT.GetFiscalYearDefaults(TZ_CI, TZ_CI.ds_out);
+			if (error != TzCommandError.None)
+				return error;
 
 			List<Guid> PaymentIDs = new List<Guid>();
 
@@ -329,9 +329,9 @@ namespace JalraRex
 					PaymentIDs.Add(n_PaymentID);
 
 				// Update the full text of invoice (with new payment text)
-				k = OnTransactionFileManager.UpdateInvoiceDocumentIfNeeded(TZ_CI, n_PaymentID);
-				if (k != TzCommandError.None)
-					return k;
+				error = OnTransactionFileManager.UpdateInvoiceDocumentIfNeeded(TZ_CI, n_PaymentID);
+				if (error != TzCommandError.None)
+					return error;
 			}
 
 			TzTransactionManager mngr = mnger.GetManager(TzTable.Transaction) as TzTransactionManager;
@@ -345,9 +345,9 @@ namespace JalraRex
 			TZ_DB.SelFlt = TZ_DB.SelFlt.All;
 			TZ_DB.FrnFlt = TZ_DB.FrnFlt.Empty;
 			TZ_DB.Criteria.Add(TzTransactionFilter.TransactionID, TzSQLOperator.Equal, mngr.lastTransactionID, true);
-			k = TZ_DB.dbSelect(out dt_TransFromDB);
-			if (k != TzCommandError.None)
-				return k;
+			error = TZ_DB.dbSelect(out dt_TransFromDB);
+			if (error != TzCommandError.None)
+				return error;
 
 			TzDataTable dt_Postings;
 
@@ -384,9 +384,9 @@ namespace JalraRex
 						| TzPostingFrnFilter.VATTypeDisplay;
 			TZ_DB.Criteria.Add(TzPostingFilter.TransactionID, TzSQLOperator.Equal, mngr.lastTransactionID, true);
 			TZ_DB.Order.Add(TzPostingFilter.PostingSortIndex);
-			k = TZ_DB.dbSelect(out dt_Postings);
-			if (k != TzCommandError.None)
-				return k;
+			error = TZ_DB.dbSelect(out dt_Postings);
+			if (error != TzCommandError.None)
+				return error;
 
 			TzDataTable dt_Payments;
 
@@ -394,9 +394,9 @@ namespace JalraRex
 			TZ_DB.SelFlt = TZ_DB.SelFlt.All;
 			TZ_DB.FrnFlt = TZ_DB.FrnFlt.All;
 			TZ_DB.Criteria.Add(TzPaymentFilter.PaymentID, TzSQLOperator.Equal, mngr.lastTransactionID, true);
-			k =TZ_DB.dbSelect(out dt_Payments);
-			if (k != TzCommandError.None)
-				return k;
+			error =TZ_DB.dbSelect(out dt_Payments);
+			if (error != TzCommandError.None)
+				return error;
 
 			// --------------------------------
 			//       update the dataset
@@ -478,9 +478,9 @@ namespace JalraRex
 		/// </summary>
 		internal static TzCommandError Delete(TzNetClient TZ_CI)
 		{
-			TzCommandError k = CheckOnInputValues(TZ_CI.ds_in, "Payment", -1, "paymentID", "System.Guid");
-			if (k != TzCommandError.None)
-				return k;
+			TzCommandError error = CheckOnInputValues(TZ_CI.ds_in, "Payment", -1, "paymentID", "System.Guid");
+			if (error != TzCommandError.None)
+				return error;
 
 			DataTable dt_in = null;
 
@@ -491,9 +491,9 @@ namespace JalraRex
 			// deleted nor reported as errors.
 			TZ_DB.Criteria.Add(TzPaymentFilter.PaymentID, TzSQLOperator.In, SQLTransaction.TableColumnToArray(TZ_CI.ds_in.Tables["Payment"], "paymentID"), true);
 			TZ_DB.Criteria.Add(TzPaymentFrnFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
-			k = TZ_DB.dbSelect(out dt_in);
-			if (k != TzCommandError.None)
-				return k;
+			error = TZ_DB.dbSelect(out dt_in);
+			if (error != TzCommandError.None)
+				return error;
 
 			DataTable dt_valid = dt_in.Clone();
 			DataTable dt_invalid = dt_in.Clone();
@@ -546,28 +546,28 @@ namespace JalraRex
 				if (b_Validation == true)
 					return TzCommandError.TransactionValidatedDeleteNotPossible;
 
-				k = OnAT.DeleteTransactionByID(TZ_CI, TZ_CI.ClientID, n_CurrentPaymentID, false);
-				if (k != TzCommandError.None)
-					return k;
+				error = OnAT.DeleteTransactionByID(TZ_CI, TZ_CI.ClientID, n_CurrentPaymentID, false);
+				if (error != TzCommandError.None)
+					return error;
 
-				k = DeletePaymentByID(TZ_CI, n_CurrentPaymentID, false);
-				if (k != TzCommandError.None)
-					return k;
+				error = DeletePaymentByID(TZ_CI, n_CurrentPaymentID, false);
+				if (error != TzCommandError.None)
+					return error;
 			}
 
 			if (dt_valid.Rows.Count > 0)
 			{
-				k = new TzRemover(dt_valid).Remove(TZ_CI, TZ_CI.ds_out);
-				if (k != TzCommandError.None)
-					return k;
+				error = new TzRemover(dt_valid).Remove(TZ_CI, TZ_CI.ds_out);
+				if (error != TzCommandError.None)
+					return error;
 			}
 
 			if (dt_invalid.Rows.Count > 0)
 			{
 				List<Enum> ignoreTabels = new List<Enum>() { TzTable.Posting, TzTable.Transaction };
-				k = new TzRemover(dt_invalid, ignoreTabels).Remove(TZ_CI, TZ_CI.ds_out, false); //journal transaction is deleted with invoice
-				if (k != TzCommandError.None)
-					return k;
+				error = new TzRemover(dt_invalid, ignoreTabels).Remove(TZ_CI, TZ_CI.ds_out, false); //journal transaction is deleted with invoice
+				if (error != TzCommandError.None)
+					return error;
 			}
 
 			// The caller gets back the IDs it asked for, including any that the ClientID filter
@@ -582,14 +582,14 @@ namespace JalraRex
 		/// </summary>
 		internal static TzCommandError SetIsPrinted(TzNetClient TZ_CI)
 		{
-			TzCommandError k = CheckOnInputValues(TZ_CI.ds_in, "PaymentRun", -1, "paymentID", "System.Guid");
-			if (k != TzCommandError.None)
-				return k;
+			TzCommandError error = CheckOnInputValues(TZ_CI.ds_in, "PaymentRun", -1, "paymentID", "System.Guid");
+			if (error != TzCommandError.None)
+				return error;
 
 			DataTable dt_Set = TZ_CI.ds_in.Tables["PaymentRun"];
-			k = SetFlag(TZ_CI, new TzDBManager(TZ_CI), SQLTransaction.TableColumnToArray(dt_Set, "paymentID"), TzPaymentRunFilter.IsPrinted, true);
-			if (k != TzCommandError.None)
-				return k;
+			error = SetFlag(TZ_CI, new TzDBManager(TZ_CI), SQLTransaction.TableColumnToArray(dt_Set, "paymentID"), TzPaymentRunFilter.IsPrinted, true);
+			if (error != TzCommandError.None)
+				return error;
 
 			return TzCommandError.None;
 		}
@@ -599,14 +599,14 @@ namespace JalraRex
 		/// </summary>
 		internal static TzCommandError SetIsFileCreated(TzNetClient TZ_CI)
 		{
-			TzCommandError k = CheckOnInputValues(TZ_CI.ds_in, "PaymentRun", -1, "paymentID", "System.Guid");
-			if (k != TzCommandError.None)
-				return k;
+			TzCommandError error = CheckOnInputValues(TZ_CI.ds_in, "PaymentRun", -1, "paymentID", "System.Guid");
+			if (error != TzCommandError.None)
+				return error;
 
 			DataTable dt_Set = TZ_CI.ds_in.Tables["PaymentRun"];
-			k = SetFlag(TZ_CI, new TzDBManager(TZ_CI), SQLTransaction.TableColumnToArray(dt_Set, "paymentID"), TzPaymentRunFilter.IsFileCreated, true);
-			if (k != TzCommandError.None)
-				return k;
+			error = SetFlag(TZ_CI, new TzDBManager(TZ_CI), SQLTransaction.TableColumnToArray(dt_Set, "paymentID"), TzPaymentRunFilter.IsFileCreated, true);
+			if (error != TzCommandError.None)
+				return error;
 
 			return TzCommandError.None;
 		}
@@ -617,9 +617,9 @@ namespace JalraRex
 		/// </summary>
 		internal static TzCommandError SetIsSent(TzNetClient TZ_CI)
 		{
-			TzCommandError k = CheckOnInputValues(TZ_CI.ds_in, "PaymentRun", -1, "paymentID", "System.Guid", "sentDate", "System.DateTime");
-			if (k != TzCommandError.None)
-				return k;
+			TzCommandError error = CheckOnInputValues(TZ_CI.ds_in, "PaymentRun", -1, "paymentID", "System.Guid", "sentDate", "System.DateTime");
+			if (error != TzCommandError.None)
+				return error;
 
 			DataTable dt_Run = TZ_CI.ds_in.Tables["PaymentRun"];
 			if (dt_Run.Rows.Count == 0)
@@ -635,9 +635,9 @@ namespace JalraRex
 			TZ_DB.Table = TzTable.Payment;
 			TZ_DB.SelFlt = TZ_DB.SelFlt.Empty | TzPaymentFilter.PersonRoleFID;
 			TZ_DB.Criteria.Add(TzPaymentFilter.PaymentID, TzSQLOperator.In, idArray, true);
-			k = TZ_DB.dbSelect(out dt_Payments);
-			if (k != TzCommandError.None)
-				return k;
+			error = TZ_DB.dbSelect(out dt_Payments);
+			if (error != TzCommandError.None)
+				return error;
 
 			// Needs Create rights on the matching run area; roles other than Debitor and Creditor
 			// go through without an access check.
