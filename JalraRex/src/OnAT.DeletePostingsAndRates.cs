@@ -18,12 +18,12 @@ namespace JalraRex
         #region DeletePostingsByTransactionGuid(..)
         /// <summary>
         /// Reverses the effect of a transaction's postings, then physically deletes them when
-        /// deletePhisically is true. The balance and invoice-balance reversals run only when
-        /// deletePhisically is false, so a physical delete removes rows without touching any
+        /// deletePhysically is true. The balance and invoice-balance reversals run only when
+        /// deletePhysically is false, so a physical delete removes rows without touching any
         /// balance. Each step returns its first error straight away, and updates already made are
         /// not undone here.
         /// </summary>
-        internal static TzCommandError DeletePostingsByTransactionGuid(TzNetClient TZ_CI, int intClientID, Guid guidTransactionID, DateTime dateDocDate, bool boolIsConfirmed, int fiscalYearFID, TzTransactionType transactionType, bool deletePhisically)
+        internal static TzCommandError DeletePostingsByTransactionGuid(TzNetClient TZ_CI, int intClientID, Guid guidTransactionID, DateTime dateDocDate, bool boolIsConfirmed, int fiscalYearFID, TzTransactionType transactionType, bool deletePhysically)
         {
             TzCommandError error = TzCommandError.NONE;
 
@@ -68,7 +68,7 @@ namespace JalraRex
             string balanceFiscalYears = SQLTransaction.TableRowsToList(dtFiscalYear, "fiscalYearID");
             DataTable dtAccount = null;
             // update balances only if posting is confirmed
-            if (boolIsConfirmed && ! deletePhisically)
+            if (boolIsConfirmed && ! deletePhysically)
             {
                 foreach (DataRow drPosting in dtPostings.Rows)
                 {
@@ -209,7 +209,7 @@ namespace JalraRex
             }
 
             // if delete transaction then do not check for related invoices or delete phisically
-            if (transactionType != TzTransactionType.Delete && ! deletePhisically)
+            if (transactionType != TzTransactionType.Delete && ! deletePhysically)
             {
                 // update invoiceBalance
                 foreach (DataRow posting in dtPostings.Rows)
@@ -370,7 +370,7 @@ namespace JalraRex
             // is then not possible anymore
 
             // remove booking entries
-            if (deletePhisically)
+            if (deletePhysically)
             {
                 dbm.Table = TzTable.Posting;
                 dbm.Criteria.Add(TzPostingFilter.TransactionGuid, TzSQLOperator.Equal, guidTransactionID);

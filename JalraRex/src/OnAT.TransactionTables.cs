@@ -286,7 +286,7 @@ namespace JalraRex
             return objError;
         }
 
-        internal static TzCommandError DeleteTransactionByID(TzNetClient TZ_CI, int clientID, Guid guidTransactionID, bool deletePhisically)
+        internal static TzCommandError DeleteTransactionByID(TzNetClient TZ_CI, int clientID, Guid guidTransactionID, bool deletePhysically)
         {
             #region Init
             TzCommandError objError = TzCommandError.None;
@@ -311,7 +311,7 @@ namespace JalraRex
 
             // A soft delete of a row already marked deleted is a no-op that reports success. A
             // physical delete goes on and removes the row.
-            if (!deletePhisically && isDeleted)
+            if (!deletePhysically && isDeleted)
             {
                 return TzCommandError.None; // Already deleted
             }
@@ -398,7 +398,7 @@ namespace JalraRex
 
             // The closed-year and fiscal-period checks apply only to soft deletes. A physical
             // delete skips them and reaches the link and posting removal directly.
-            if (!deletePhisically)
+            if (!deletePhysically)
             {
                 bool fyIsClosed = dt_FiscalYear.Rows[0][TzFiscalYearFilter.IsClosed].BooleanValue;
                 DateTime fyBeginDate = dt_FiscalYear.Rows[0][TzFiscalYearFilter.FYBeginDate].DateValue;
@@ -543,7 +543,7 @@ namespace JalraRex
             // Postings are removed before the transaction row, and their cleanup takes the date,
             // posted flag (a posted transaction's balances are taken back), fiscal year and type
             // read from the transaction.
-            objError = DeletePostingsByTransactionGuid(TZ_CI, clientID, guidTransactionID, transactionDate, dr_Transaction[TzTransactionFilter.isPosted].BooleanValue, dr_Transaction[TzTransactionFilter.FiscalYearFID].IntValue, transactionType, deletePhisically);
+            objError = DeletePostingsByTransactionGuid(TZ_CI, clientID, guidTransactionID, transactionDate, dr_Transaction[TzTransactionFilter.isPosted].BooleanValue, dr_Transaction[TzTransactionFilter.FiscalYearFID].IntValue, transactionType, deletePhysically);
             if (objError != TzCommandError.None)
             {
                 return objError;
@@ -608,7 +608,7 @@ namespace JalraRex
             #endregion //FileExist
 
             #region Delete Transaction
-            if (deletePhisically)
+            if (deletePhysically)
             {
                 dbManager.Table = TzTable.Transaction;
                 dbManager.Criteria.Add(TzTransactionFilter.TransactionID, TzSQLOperator.Equal, guidTransactionID);

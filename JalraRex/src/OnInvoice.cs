@@ -1941,9 +1941,9 @@ namespace JalraRex
             return TzCommandError.NONE;
         }
 
-        internal static TzCommandError DeleteInvoiceByID(TzNetClient TZ_CI, int clientID, Guid guidInvoiceID, bool deletePhisically = false, bool withWarning = false)
+        internal static TzCommandError DeleteInvoiceByID(TzNetClient TZ_CI, int clientID, Guid guidInvoiceID, bool deletePhysically = false, bool withWarning = false)
         {
-            TzCommandError error = OnAT.DeleteTransactionByID(TZ_CI, clientID, guidInvoiceID, deletePhisically);
+            TzCommandError error = OnAT.DeleteTransactionByID(TZ_CI, clientID, guidInvoiceID, deletePhysically);
             if (error != TzCommandError.NONE)
             {
                 return error;
@@ -2035,7 +2035,7 @@ namespace JalraRex
                     }
                 }
             }
-            if (deletePhisically)
+            if (deletePhysically)
             {
                 manager.Table = TzTable.Invoice;
                 manager.Criteria.Add(TzInvoiceFilter.InvoiceFID, TzSQLOperator.Equal, guidInvoiceID);

@@ -217,14 +217,14 @@ namespace JalraRex
             return TzCommandError.OK;
         }
 
-        internal static TzCommandError DeletePaymentByID(TzNetClient TZ_CI, System.Guid guidPaymentID, bool deletePhisicaly)
+        internal static TzCommandError DeletePaymentByID(TzNetClient TZ_CI, System.Guid guidPaymentID, bool deletePhysically)
         {
             TzCommandError eCmdError = TzCommandError.OK;
 
             TzDBManager dbm;
-            // Rows are only removed when deletePhisicaly is set. Otherwise nothing changes and OK
+            // Rows are only removed when deletePhysically is set. Otherwise nothing changes and OK
             // is returned.
-            if (deletePhisicaly)
+            if (deletePhysically)
             {
                 dbm = new TzDBManager(TZ_CI, TzTable.DocmItemPayment);
                 dbm.Criteria.Add(TzPaymentFilter.Pk0, TzSQLOperator.EQ, guidPaymentID);
