@@ -378,19 +378,19 @@ namespace JalraRex
                 // rows are ordered by TransactionRecord, so that row comes first if it exists.
                 // Without it this dereference throws. Rows whose BookSign matches the record-1 row
                 // add to the total, the others subtract.
-                int amountSigh = ((DetAccount[TzPostingFilter.BookSign].BooleanValue ==
+                int amountSign = ((DetAccount[TzPostingFilter.BookSign].BooleanValue ==
                     TZrow_details[TzPostingFilter.BookSign].BooleanValue) ? 1 : -1);
 
                 // Only positive sums are collected; zero or negative sums are ignored and then
                 // cleared with the rest.
                 if (TZrow_details[TzPostingFilter.AmountSum].DecimalValue > 0)
                 {
-                    amount += amountSigh * TZrow_details[TzPostingFilter.AmountSum].DecimalValue;
+                    amount += amountSign * TZrow_details[TzPostingFilter.AmountSum].DecimalValue;
                 }
 
                 if (TZrow_details[TzPostingFilter.OposAmountSum].DecimalValue > 0)
                 {
-                    oposamount += amountSigh * TZrow_details[TzPostingFilter.OposAmountSum].DecimalValue;
+                    oposamount += amountSign * TZrow_details[TzPostingFilter.OposAmountSum].DecimalValue;
                 }
 
                 // Sums, foreign currency links and contra values are reset so the new postings

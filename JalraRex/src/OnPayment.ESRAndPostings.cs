@@ -204,13 +204,13 @@ namespace JalraRex
         /// "0100123". A number already at or over the length is returned unchanged apart from the
         /// dash removal.
         /// </summary>
-        private static string PrepareAccountNum(String inputNum, int lenght, string symbol)
+        private static string PrepareAccountNum(String inputNum, int length, string symbol)
         {
             int iMinus = inputNum.IndexOf("-");
 
             if (iMinus == -1)
             {
-                while (inputNum.Length < lenght)
+                while (inputNum.Length < length)
                 {
                     inputNum = inputNum.Insert(0, symbol);
                 }
@@ -218,7 +218,7 @@ namespace JalraRex
             else
             {
                 inputNum = inputNum.Trim().Replace("-", String.Empty);
-                while (inputNum.Length < lenght)
+                while (inputNum.Length < length)
                 {
                     inputNum = inputNum.Insert(iMinus, symbol);
                 }
@@ -327,7 +327,7 @@ namespace JalraRex
         /// afterwards. Rows with partyFID -1 are dropped and form no table. The method recurses
         /// once per party.
         /// </summary>
-        internal static void DividePerParty(DataTable dtPostings, ref ArrayList alPostinsTables)
+        internal static void DividePerParty(DataTable dtPostings, ref ArrayList alPostingTables)
         {
             if (dtPostings.Rows.Count == 0)
             {
@@ -353,9 +353,9 @@ namespace JalraRex
             }
             if (iTempCredID != -1)
             {
-                alPostinsTables.Add(dt);
+                alPostingTables.Add(dt);
             }
-            DividePerParty(dtPostings, ref alPostinsTables);
+            DividePerParty(dtPostings, ref alPostingTables);
         }
 
         internal static TzCommandError ApplyCreditNotes(TzPersonRole personRole, 
