@@ -21,7 +21,7 @@ namespace JalraRex
             man.Criteria.Add(TzAutoTextFilter.ClientGUID, TzSQLOperator.EqualToOrNull, TZ_CI.ClientID, true);
 
             lastError = man.dbSelect(out dt);
-            if (lastError != 0) { return lastError; }
+            if (lastError != TzCommandError.None) { return lastError; }
             TZ_CI.AddOutTable(dt, null, true);
             return lastError;
         }
@@ -39,11 +39,11 @@ namespace JalraRex
             TzTable t = TzTable.AutoText;
 
             lastError = TzDataManager.CheckInputValues((INetClient)TZ_CI, t, 1, new TzFilter(typeof(TzAutoTextFilter)).All ^ TzAutoTextFilter.ClientGUID);
-            if (lastError != 0) { return lastError; }
+            if (lastError != TzCommandError.None) { return lastError; }
 
             TzDataRow dr = new TzDataRow(TZ_CI.GetDataTableIn(t).Rows[0]);
             lastError = dataMan.ImportLocalRow(dr);
-            if (lastError != 0) { return lastError; }
+            if (lastError != TzCommandError.None) { return lastError; }
 
             TZ_CI.AddOutTable(dr.ExportToDataTable(), null, true);
 
@@ -70,7 +70,7 @@ namespace JalraRex
             man.Criteria.Add(TzAutoTextFilter.ClientGUID, TzSQLOperator.EqualToOrNull, TZ_CI.ClientID, true);
 
             lastError = man.dbSelect(out dt);
-            if (lastError != 0) { return lastError; }
+            if (lastError != TzCommandError.None) { return lastError; }
 
             //--- Daten an alle angegebenen Mandanten importieren
             TzDataTable dtIn = new TzDataTable(TZ_CI.ds_in.Tables["Client"]);
@@ -79,7 +79,7 @@ namespace JalraRex
             foreach (TzDataRow dr in dtIn.Rows)
             {
                 lastError = TZ_CI.sqlHelper.SetClientDB(dr[TzClientFilter.ClientGUID].GuidValue);
-                if (lastError != 0) { return lastError; }
+                if (lastError != TzCommandError.None) { return lastError; }
 
                 TzDataManager dataMan = new TzDataManager(TZ_CI, false);
 
@@ -88,7 +88,7 @@ namespace JalraRex
 
                 dataMan.defaultClientGUID = dr[TzClientFilter.ClientGUID].GuidValue;
                 lastError = dataMan.Import(TzImportKind.Replace, TzFilter.EmptyFilter | t, retDS, false);
-                if (lastError != 0) { return lastError; }
+                if (lastError != TzCommandError.None) { return lastError; }
             }
             return TzCommandError.None;
         }
@@ -101,11 +101,11 @@ namespace JalraRex
             TzTableProvider tableProv = TzTableProvider.Instance;
             string tableName = tableProv.GetTableName(t);
             lastError = TzDataManager.CheckInputValues((INetClient)TZ_CI, t, -1, TzFilter.EmptyFilter | TzAutoTextFilter.GUID);
-            if (lastError != 0) { return lastError; }
+            if (lastError != TzCommandError.None) { return lastError; }
 
             DataTable dt = TZ_CI.GetDataTableIn(t);
             lastError = new TzRemover(dt).Remove(TZ_CI, TZ_CI.ds_out);
-            if (lastError != 0) { return lastError; }
+            if (lastError != TzCommandError.None) { return lastError; }
 
             TZ_CI.AddOutTable(dt.Copy(), null, true);
             return lastError;

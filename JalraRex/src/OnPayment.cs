@@ -17,7 +17,7 @@ namespace JalraRex
 			TzCommandError error = TzCommandError.None;
 
 			// Prüfung auf Vorhandensein der DataSet-Tabelle und Datentypen im Eingabe-DataSet
-			if ((error = CheckInputValues(TZ_CI.ds_in, "Payment", 1, new TzParameter("personRoleFID", typeof(int)), new TzParameter("withFiscalYear", typeof(Boolean)), new TzParameter("dateFrom", typeof(DateTime)), new TzParameter("dateUntil", typeof(DateTime)))) != 0)
+			if ((error = CheckInputValues(TZ_CI.ds_in, "Payment", 1, new TzParameter("personRoleFID", typeof(int)), new TzParameter("withFiscalYear", typeof(Boolean)), new TzParameter("dateFrom", typeof(DateTime)), new TzParameter("dateUntil", typeof(DateTime)))) != TzCommandError.None)
 				return error;
             
 			TzPersonRole personRoleFID = (TzPersonRole)((int)TZ_CI.ds_in.Tables["Payment"].Rows[0]["personRoleFID"]);
@@ -167,7 +167,7 @@ namespace JalraRex
 			TzCommandError error = TzCommandError.None;
 
 			// Prüfung auf Vorhandensein der DataSet-Tabelle und Datentypen im Eingabe-DataSet
-			if ((error = CheckInputValues(TZ_CI.ds_in, "Payment", 1, new TzParameter("paymentTransactionTypeFID", typeof(int)), new TzParameter("personRoleFID", typeof(int)), new TzParameter("isConfirmed", typeof(bool)))) != 0)
+			if ((error = CheckInputValues(TZ_CI.ds_in, "Payment", 1, new TzParameter("paymentTransactionTypeFID", typeof(int)), new TzParameter("personRoleFID", typeof(int)), new TzParameter("isConfirmed", typeof(bool)))) != TzCommandError.None)
 				return error;
 
 			TzPaymentTransactionType paymentTransactionTypeFID = (TzPaymentTransactionType)((int)TZ_CI.ds_in.Tables["Payment"].Rows[0]["paymentTransactionTypeFID"]);
