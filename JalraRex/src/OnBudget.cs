@@ -292,9 +292,9 @@ namespace JalraRex
 				newRow[currCol] = rows2[i]["amount"];
 				// Bit 1 stands for the year column and bit 2 for the quarter column. Each month
 				// amount is also added to the year and quarter columns that came before it.
-				if( ((uint)defaultPeriod & 1) > 0 )
+				if( ((uint)defaultPeriod & (uint)IxtaVik.TzBudgetPeriods.Year) > 0 )
 					newRow[y] = (decimal)newRow[y] + (decimal) rows2[i]["amount"];
-				if( ((uint)defaultPeriod & 2) > 0 )
+				if( ((uint)defaultPeriod & (uint)IxtaVik.TzBudgetPeriods.Quarter) > 0 )
 					newRow[q] = (decimal) newRow[q] + (decimal) rows2[i]["amount"];
 			}
 

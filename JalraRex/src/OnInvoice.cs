@@ -536,7 +536,7 @@ namespace JalraRex
                     return TzCommandError.cRECORD_NOT_FOUND;
                 }
                 invoiceRow = new TzDataRow(invoices.Rows[0], false);
-                TzAccessArea accessArea = (invoiceRow[TzInvoiceFilter.PersonRoleFID].IntValue == 2) ? TzAccessArea.cINVOICE : TzAccessArea.cINVOICECREDITOR;
+                TzAccessArea accessArea = (invoiceRow[TzInvoiceFilter.PersonRoleFID].IntValue == (int)TzPersonRole.cDEBITOR) ? TzAccessArea.cINVOICE : TzAccessArea.cINVOICECREDITOR;
                 if (!TZ_CI.Access(accessArea, TzAccessMethod.cVIEW))
                 {
                     return TzCommandError.cACCESS_RIGHTS_INSUFFICIENT;
@@ -857,7 +857,7 @@ namespace JalraRex
             foreach (DataRow row in invoices.Rows)
             {
                 TzDataRow invoiceRow = new TzDataRow(row);
-                TzAccessArea accessArea = (invoiceRow[TzInvoiceFilter.PersonRoleFID].IntValue == 2) ? TzAccessArea.cINVOICE : TzAccessArea.cINVOICECREDITOR;
+                TzAccessArea accessArea = (invoiceRow[TzInvoiceFilter.PersonRoleFID].IntValue == (int)TzPersonRole.cDEBITOR) ? TzAccessArea.cINVOICE : TzAccessArea.cINVOICECREDITOR;
                 if (!TZ_CI.Access(accessArea, TzAccessMethod.cDELETE))
                 {
                     return TzCommandError.cACCESS_RIGHTS_INSUFFICIENT;
@@ -2482,7 +2482,7 @@ namespace JalraRex
             dBManager.SelFlt = dBManager.SelFlt.Empty | TzPostingFilter.TransactionFID;
             dBManager.FrnFlt = dBManager.FrnFlt.Empty | TzPostingFrnFilter.PersonRoleFID | TzPostingFrnFilter.PaymentKindFID;
             dBManager.Criteria.Add(TzPostingFilter.InvoiceFID, TzSQLOperator.Equal, row.Guid);
-            dBManager.Criteria.Add(TzPostingFrnFilter.TransactionTypeFID, TzSQLOperator.Equal, 4);
+            dBManager.Criteria.Add(TzPostingFrnFilter.TransactionTypeFID, TzSQLOperator.Equal, (int)TzTransactionType.cPAYMENT);
             dBManager.Criteria.Add(TzPostingFrnFilter.TransactionDate, TzSQLOperator.SmallerOrEqual, dateUntil);
             dBManager.Order.Add(TzPostingFrnFilter.TransactionDate, SortOrder.Descending);
             TzDataTable payments;
