@@ -27,7 +27,7 @@ namespace JalraRex
 
             System.Data.DataTable dt_in = ds_in.Tables["Accrual"];
 
-            System.Guid g = (System.Guid)dt_in.Rows[0]["invoiceID"];
+            System.Guid invoiceID = (System.Guid)dt_in.Rows[0]["invoiceID"];
             DateTime periodeDate  = (DateTime)dt_in.Rows[0]["date"];
             bool isUserDate = (bool)dt_in.Rows[0]["isUserDate"];
 
@@ -42,7 +42,7 @@ namespace JalraRex
             dbMan.SelFlt = dbMan.SelFlt.All;
             dbMan.FrnFlt = dbMan.FrnFlt.All;
 
-            dbMan.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.Equal, g);
+            dbMan.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.Equal, invoiceID);
             dbMan.Criteria.Add(TzTransactionFrnFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID);
 
             err = dbMan.dbSelect(out TZtbl_posting);
@@ -252,7 +252,7 @@ namespace JalraRex
                            TzPostingFrnFilter.ContraValCurrSign |
                            TzPostingFrnFilter.ClientOTRNumberingFID;
 
-            dbMan.Criteria.Add(TzPostingFilter.TransactionGuid, TzSQLOperator.Equal, g);
+            dbMan.Criteria.Add(TzPostingFilter.TransactionGuid, TzSQLOperator.Equal, invoiceID);
             dbMan.Order.Add(TzPostingFilter.TransactionRecord);
 
             err = dbMan.dbSelect(out TZtbl_details);

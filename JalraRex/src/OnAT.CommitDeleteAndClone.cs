@@ -378,9 +378,9 @@ namespace JalraRex
                 invoiceData[TzInvoiceFrnFilter.State].Value = 0;
                 invoiceData[TzInvoiceFrnFilter.DunningState].Value = false;
 
-                DataTable temp = netDataSet.Tables[invoiceData.TableName];
-                temp.Clear();
-                invoiceData.ExportToDataRow(temp);
+                DataTable invoiceTable = netDataSet.Tables[invoiceData.TableName];
+                invoiceTable.Clear();
+                invoiceData.ExportToDataRow(invoiceTable);
             }
             else
             {
@@ -400,10 +400,10 @@ namespace JalraRex
                 }
             }
 
-            DataTable tt = netDataSet.Tables[orgTransaction.TableName];
-            if (tt != null && tt.Rows.Count > 0)
+            DataTable transactionTable = netDataSet.Tables[orgTransaction.TableName];
+            if (transactionTable != null && transactionTable.Rows.Count > 0)
             {
-                orgTransaction = new TzDataRow(tt.Rows[0]);
+                orgTransaction = new TzDataRow(transactionTable.Rows[0]);
                 orgTransaction.Guid = newGuid;
                 DateTime date = System.DateTime.Now;
                 if (date > dateUntil)
@@ -424,8 +424,8 @@ namespace JalraRex
                 orgTransaction[TzTransactionFilter.Emitted].Value = false;
                 orgTransaction[TzTransactionFrnFilter.Report].Value = false;
 
-                tt.Clear();
-                orgTransaction.ExportToDataRow(tt);
+                transactionTable.Clear();
+                orgTransaction.ExportToDataRow(transactionTable);
 
                 TzDataTable posting = new TzDataTable(TzTable.TzPosting, netDataSet);
                 DataTable pp = netDataSet.Tables[posting.TableName];

@@ -241,8 +241,8 @@ namespace JalraRex
 			const int PERIOD_REF_BEGIN = 4; 
 
 			int currCol = PERIOD_REF_BEGIN;
-			string q = string.Empty;
-			string y = string.Empty;
+			string quarterColumn = string.Empty;
+			string yearColumn = string.Empty;
 			DataRow newRow = dtSet.NewRow();
 
 			// The row order must match the column order. Each account contributes one row per
@@ -273,7 +273,7 @@ namespace JalraRex
 				switch( (IxtaVik.TzBudgetPeriods)((int)dtGridMetaFormat.Rows[0][dtSet.Columns[currCol].ColumnName]) )
 				{
 					case IxtaVik.TzBudgetPeriods.Quarter :
-						q = dtSet.Columns[currCol].ColumnName;
+						quarterColumn = dtSet.Columns[currCol].ColumnName;
 						// Quarter and year columns consume no database row. i is stepped back so
 						// the same row is used for the next column, and the column name is
 						// remembered so the following months can be added to it.
@@ -281,7 +281,7 @@ namespace JalraRex
 						continue;
 					case IxtaVik.TzBudgetPeriods.Year :
 						i--;
-						y = dtSet.Columns[currCol].ColumnName;
+						yearColumn = dtSet.Columns[currCol].ColumnName;
 						continue;
 					case IxtaVik.TzBudgetPeriods.Month :
 						break;
@@ -293,9 +293,9 @@ namespace JalraRex
 				// Bit 1 stands for the year column and bit 2 for the quarter column. Each month
 				// amount is also added to the year and quarter columns that came before it.
 				if( ((uint)defaultPeriod & (uint)IxtaVik.TzBudgetPeriods.Year) > 0 )
-					newRow[y] = (decimal)newRow[y] + (decimal) rows2[i]["amount"];
+					newRow[yearColumn] = (decimal)newRow[yearColumn] + (decimal) rows2[i]["amount"];
 				if( ((uint)defaultPeriod & (uint)IxtaVik.TzBudgetPeriods.Quarter) > 0 )
-					newRow[q] = (decimal) newRow[q] + (decimal) rows2[i]["amount"];
+					newRow[quarterColumn] = (decimal) newRow[quarterColumn] + (decimal) rows2[i]["amount"];
 			}
 
 			if( rows2.Length > 0 )
