@@ -483,9 +483,8 @@ namespace JalraRex
             if (dt_TransactionLink.Rows.Count > 0)
             {
                 List<Guid> guidTransactions = new List<Guid>();
-                foreach (var row in dt_TransactionLink.Rows)
+                foreach (TzDataRow drow in dt_TransactionLink.Rows)
                 {
-                    TzDataRow drow = row;
                     if (drow[TzTransactionLinkFilter.FromTransactionID].GuidValue != guidTransactionID && !guidTransactions.Contains(drow[TzTransactionLinkFilter.FromTransactionID].GuidValue))
                     {
                         guidTransactions.Add(drow[TzTransactionLinkFilter.FromTransactionID].GuidValue);
