@@ -958,8 +958,8 @@ namespace JalraRex
             TzCommandError resultError = TzCommandError.NoError;
 
             #region Check if Debtor/Creditor right to use in Invoices
-            bool boolHasOPositExpenseInvoceAccess = TZ_CI.Access(TzAccessArea.VIEW_DRINVOICE, TzAccessMethod.EXECUTE);
-            bool boolHasCnNexpenseInvoceAccess = TZ_CI.Access(TzAccessArea.VIEW_KR
+            bool boolHasDebtorInvoiceAccess = TZ_CI.Access(TzAccessArea.VIEW_DRINVOICE, TzAccessMethod.EXECUTE);
+            bool boolHasCreditorInvoiceAccess = TZ_CI.Access(TzAccessArea.VIEW_KR
                                                                             , TzAccessMethod.EXECUTE);
             #endregion Check if Debtor/Creditor right to use in Invoices
 
@@ -994,7 +994,7 @@ namespace JalraRex
             switch (personRole)
             {
                 case TzPersonRole.Debtor:// select debtor
-                    if (!boolHasOPositExpenseInvoceAccess)
+                    if (!boolHasDebtorInvoiceAccess)
                         return TzCommandError.NoAccessRight;
 
                     dbm.SelFlt = dbm.SelFlt.Empty
@@ -1037,7 +1037,7 @@ namespace JalraRex
                     break;
 
                 case TzPersonRole.Creditor:// select creditor
-                    if (!boolHasCnNexpenseInvoceAccess)
+                    if (!boolHasCreditorInvoiceAccess)
                         return TzCommandError.NoAccessRight;
 
                     dbm.SelFlt = dbm.SelFlt.Empty
