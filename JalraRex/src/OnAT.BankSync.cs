@@ -210,15 +210,15 @@ namespace JalraRex
                     {
                         // These defaults stay in place when neither ID is present. The transaction
                         // ID is parsed last, so its values override the detail ID's values.
-                        int intOrderNum = 0; DateTime dtOrderDate = DateTime.MinValue; int intPaymentNum = 0; int intTransacitonNum = 0;
+                        int intOrderNum = 0; DateTime dtOrderDate = DateTime.MinValue; int intPaymentNum = 0; int intTransactionNum = 0;
 
                         if (validPaymentOrderDetailIDFilters)
                         {
-                            TzPaymentOrderHelper.ExtractOrderParams(paymentOrderDetailID, out intOrderNum, out dtOrderDate, out intPaymentNum, out intTransacitonNum);
+                            TzPaymentOrderHelper.ExtractOrderParams(paymentOrderDetailID, out intOrderNum, out dtOrderDate, out intPaymentNum, out intTransactionNum);
                         }
                         if (validPaymentOrderIDFilters)
                         {
-                            TzPaymentOrderHelper.ExtractOrderParams(paymentOrderTransactionID, out intOrderNum, out dtOrderDate, out intPaymentNum, out intTransacitonNum);
+                            TzPaymentOrderHelper.ExtractOrderParams(paymentOrderTransactionID, out intOrderNum, out dtOrderDate, out intPaymentNum, out intTransactionNum);
                         }
 
                         // -1 means the order or payment number could not be extracted. In that
@@ -234,9 +234,9 @@ namespace JalraRex
                             dbm.Criteria.Add(TzPaymentOrderInvoiceFrnFilter.PaymentNum, TzSQLOperator.eEqual, intPaymentNum, true);
                             // A transaction number of -1 drops the transaction condition and
                             // matches every transaction of the payment.
-                            if (intTransacitonNum != -1)
+                            if (intTransactionNum != -1)
                             {
-                                dbm.Criteria.Add(TzPaymentOrderInvoiceFrnFilter.TransactionNum, TzSQLOperator.eEqual, intTransacitonNum, true);
+                                dbm.Criteria.Add(TzPaymentOrderInvoiceFrnFilter.TransactionNum, TzSQLOperator.eEqual, intTransactionNum, true);
                             }
                             dbm.Criteria.Add(TzPaymentOrderInvoiceFrnFilter.ClientNum, TzSQLOperator.eEqual, TZ_CI.ClientID, true);
 

@@ -144,17 +144,17 @@ namespace JalraRex
                 return err;
             }
 
-            foreach (TzDataRow drTargetCOAGridColumnt in dtCOAGridColumnTarget.Rows)
+            foreach (TzDataRow drTargetCOAGridColumn in dtCOAGridColumnTarget.Rows)
             {
                 // Input rows are matched by coaGridColumnID against stored rowId. Stored columns
                 // with no input row keep their values but are still rewritten below.
-                DataRow[] drsSourceCOAGridColumn = columns.Select("coaGridColumnID = " + drTargetCOAGridColumnt.ID);
+                DataRow[] drsSourceCOAGridColumn = columns.Select("coaGridColumnID = " + drTargetCOAGridColumn.ID);
                 if (drsSourceCOAGridColumn.Length > 0)
                 {
                     // The input names the formula column "value". It is copied into formula
                     // together with the order.
-                    drTargetCOAGridColumnt[TzCOAGridColumnFilter.columnOrder].Value = drsSourceCOAGridColumn[0]["columnOrder"];
-                    drTargetCOAGridColumnt[TzCOAGridColumnFilter.formula].Value = drsSourceCOAGridColumn[0]["value"];
+                    drTargetCOAGridColumn[TzCOAGridColumnFilter.columnOrder].Value = drsSourceCOAGridColumn[0]["columnOrder"];
+                    drTargetCOAGridColumn[TzCOAGridColumnFilter.formula].Value = drsSourceCOAGridColumn[0]["value"];
                 }
             }
 

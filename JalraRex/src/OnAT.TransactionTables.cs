@@ -140,8 +140,8 @@ namespace JalraRex
 
                             if (exchangeRate != 1)
                             {
-                                var accountRowsWitchCurrency = dt_Account.Select("currencyFID = '" + currencyFID + "'");
-                                foreach (DataRow rx in accountRowsWitchCurrency)
+                                var accountRowsWithCurrency = dt_Account.Select("currencyFID = '" + currencyFID + "'");
+                                foreach (DataRow rx in accountRowsWithCurrency)
                                 {
                                     rx["currencyRate"] = exchangeRate;
                                 }

@@ -434,7 +434,7 @@ namespace JalraRex
             // - are fully valued (fcAmount = fcValuatedAmount)
             // - are not in account currency
 
-            DataTable dtWithForiegnCurrencyTransaction = null;
+            DataTable dtWithForeignCurrencyTransaction = null;
 
             dbManager.Table = TzTable.Kci_Posting;
             dbManager.SelFlt = dbManager.SelFlt.Empty |
@@ -447,12 +447,12 @@ namespace JalraRex
             dbManager.Criteria.Add(TzPostingFrnFilter.currencyFID, TzSQLOperator.notEqual, dtClient.Rows[0][TzIsDefaultFilter.IsDefaultCurrencyFID].IntValue);
             dbManager.Criteria.Add(TzPostingFrnFilter.clientFID, TzSQLOperator.equal, TZ_CI.ClientID);
 
-            retVal = dbManager.dbSelectDistinct(out dtWithForiegnCurrencyTransaction);
+            retVal = dbManager.dbSelectDistinct(out dtWithForeignCurrencyTransaction);
 
             if (retVal != TzCommandError.NoError) return retVal;
 
             // first get all transactions in which at least one account has a different currency than the client
-            var transactionIDs = SQLTransaction.TableColumnToArray(dtWithForiegnCurrencyTransaction, TzPostingFilter.transactionFID);
+            var transactionIDs = SQLTransaction.TableColumnToArray(dtWithForeignCurrencyTransaction, TzPostingFilter.transactionFID);
 
             // Guid.Empty keeps the IN list from being empty. It is assumed to match no
             // transaction, which yields an empty result instead of a query error.

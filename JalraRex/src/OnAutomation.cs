@@ -45,7 +45,7 @@ namespace JalraRex
         }
         #endregion
 
-        #region blComands
+        #region blCommands
 
 
 
@@ -176,7 +176,7 @@ namespace JalraRex
             }
             clients.Sort((x, y) => x[TzClientFilter.name].StringTrimValue.CompareTo(y[TzClientFilter.name].StringTrimValue));
         
-            TzDataTable dtCliens = TzDataTable.FromList(clients, "Client");
+            TzDataTable dtClients = TzDataTable.FromList(clients, "Client");
 
             TzDataTable dtFiscalyears = new TzDataTable(TzTable.vfiscalyears);
 
@@ -197,7 +197,7 @@ namespace JalraRex
 
             TZ_CI.AddOutTable(dtDataBases, null, true);
 
-            TZ_CI.AddOutTable(dtCliens);
+            TZ_CI.AddOutTable(dtClients);
             TZ_CI.AddOutTable(dtFiscalyears);
 
            

@@ -46,11 +46,11 @@ namespace JalraRex
             foreach (DataRow drRun in dtPaymentRun.Rows)
             {
                 lstID.Add((System.Guid)drRun["transactionID"]);
-                DataRow[] drPaymantRunUpdates = dtPar.Select(string.Format("paymentRunID = '{0}'", drRun["transactionID"].ToString()));
+                DataRow[] drPaymentRunUpdates = dtPar.Select(string.Format("paymentRunID = '{0}'", drRun["transactionID"].ToString()));
 
                 // Takes the first matching input row. If the same paymentRunID appears twice in
                 // the input, later rows are ignored, and a run with no input row would throw here.
-                drRun["isConfirmed"] = drPaymantRunUpdates[0]["isConfirmed"];
+                drRun["isConfirmed"] = drPaymentRunUpdates[0]["isConfirmed"];
             }
 
             DataTable dtPostings = null;

@@ -655,7 +655,7 @@ namespace JalraRex
                 //LSV and DebitDirect
                 if (orderType == TzPaymentOrderType.ReceivablesDebitBlancoDirect)
                 {
-                    var receivOrder = settings as ReceivablesOrderSettings_Pain008;
+                    var receivablesOrder = settings as ReceivablesOrderSettings_Pain008;
                     ZALVILIX.DebtorPayment transaction = new ZALVILIX.DebtorPayment();
 
                     transaction.PmtInfId = TzPaymentOrderHelper.GetOrderDetailID(orderTableRow, paymentOrderDetailRow);
@@ -704,7 +704,7 @@ namespace JalraRex
                         transaction.CdtrAcct.IBAN = dataTableBankAccount.Rows[0][TzBankAccountFilter.IBAN].StringTrimValue.Replace(" ", string.Empty);
                     }
 
-                    transaction.PmtTpInf.LclInstrm = receivOrder.DebtorInstrument;
+                    transaction.PmtTpInf.LclInstrm = receivablesOrder.DebtorInstrument;
 
                     foreach (ZALVILIX.DebtorPaymentDetail transactionRecord in orderedTransactions)
                     {

@@ -564,8 +564,8 @@ namespace JalraRex
 
 			if (dt_invalid.Rows.Count > 0)
 			{
-				List<Enum> ignoreTabels = new List<Enum>() { TzTable.Posting, TzTable.Transaction };
-				error = new TzRemover(dt_invalid, ignoreTabels).Remove(TZ_CI, TZ_CI.ds_out, false); //journal transaction is deleted with invoice
+				List<Enum> ignoreTables = new List<Enum>() { TzTable.Posting, TzTable.Transaction };
+				error = new TzRemover(dt_invalid, ignoreTables).Remove(TZ_CI, TZ_CI.ds_out, false); //journal transaction is deleted with invoice
 				if (error != TzCommandError.None)
 					return error;
 			}

@@ -118,8 +118,8 @@ namespace JalraRex
                         db.Table = TzTable.PaymentOrderInvoise;
                         db.SelFlt = db.SelFlt.All;
                         db.Criteria.Add(TzPaymentOrderInvoiceFrnFilter.PaymentOrderFID, TzSQLOperator.EqualTo, order.Guid);
-                        TzDataTable orderInvoises;
-                        tzError = db.dbSelect(out orderInvoises);
+                        TzDataTable orderInvoices;
+                        tzError = db.dbSelect(out orderInvoices);
                         if (tzError != TzCommandError.OK) return tzError;
                         // A global group status, or a report without payment information, applies
                         // one state to every position and transaction. Without a global status
@@ -213,7 +213,7 @@ namespace JalraRex
                         orders.AppendToDataSet(inDs);
                         orderDetails.AppendToDataSet(inDs);
                         orderDetailTransactions.AppendToDataSet(inDs);
-                        orderInvoises.AppendToDataSet(inDs);
+                        orderInvoices.AppendToDataSet(inDs);
                     }
                 }
                 // The DataSet is empty when no order was matched; Import is only called with data.
@@ -385,7 +385,7 @@ namespace JalraRex
                 orderIDs.Add(order.Guid);
             }
 
-            DataTable orderDetils = null;
+            DataTable dtOrderDetails = null;
 
             // Only the parent id and the bank connection foreign fields are read for the details;
             // they carry the connection id to the orders.
@@ -393,7 +393,7 @@ namespace JalraRex
             db.SelFlt = db.SelFlt.Empty | TzPaymentOrderDetailFilter.ParentID;
             db.FrnFlt = db.FrnFlt.Empty | TzPaymentOrderDetailFrnFilter.DC_BankConnectionSettings;
             db.Criteria.Add(TzPaymentOrderDetailFilter.ParentID, TzSQLOperator.InList, orderIDs);
-            tzError = db.dbSelect(out orderDetils);
+            tzError = db.dbSelect(out dtOrderDetails);
 
             if (tzError != TzCommandError.OK) return tzError;
 
@@ -403,7 +403,7 @@ namespace JalraRex
             {
                 // The first detail's bank connection is copied to the order; orders with several
                 // positions on different connections show only one of them.
-                DataRow[] orderDetails = orderDetils.Select(String.Format("paymentOrderFID = '{0}'", order.Guid));
+                DataRow[] orderDetails = dtOrderDetails.Select(String.Format("paymentOrderFID = '{0}'", order.Guid));
                 if (orderDetails.Length > 0)
                     order[TzPaymentOrderFrnFilter.BankConnectionSettingsFID].Value = orderDetails[0]["bankConnectionSettingsFID"];
             }

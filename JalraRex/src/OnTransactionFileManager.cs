@@ -832,7 +832,7 @@ namespace JalraRex
 
 				if (string.IsNullOrWhiteSpace(sourceManagerSettings))
 				{
-					var localDocumentManager = GetLocalDocumetnProvider(rootTempPath);
+					var localDocumentManager = GetLocalDocumentProvider(rootTempPath);
 					sourcetransactionDocumentManager = localDocumentManager;
 					sourcereceivablesDocumentManager = localDocumentManager;
 					sourcepayablesDocumentManager = localDocumentManager;
@@ -857,7 +857,7 @@ namespace JalraRex
 
 				if (string.IsNullOrWhiteSpace(targetManagerSettings))
 				{
-					var localDocumentManager = GetLocalDocumetnProvider(rootTempPath);
+					var localDocumentManager = GetLocalDocumentProvider(rootTempPath);
 					targetTransactionDocumentManager = localDocumentManager;
 					targetReceivablesDocumentManager = localDocumentManager;
 					targetPayablesDocumentManager = localDocumentManager;
@@ -893,10 +893,10 @@ namespace JalraRex
 					err = dbm.dbSelect(out transactions);
 					if (err != TzCommandError.NoError) return err;
 
-					foreach (TzDataRow fisicalYear in transactions.Rows)
+					foreach (TzDataRow fiscalYear in transactions.Rows)
 					{
-						string fisicalYearName = fisicalYear[TzFiscalYearFilter.Name].StringTrimValue;
-						transactionDocumentFileSettings.AddRange(sourcetransactionDocumentManager.GetTransactions(TZ_CI, clientName, fisicalYearName));
+						string fiscalYearName = fiscalYear[TzFiscalYearFilter.Name].StringTrimValue;
+						transactionDocumentFileSettings.AddRange(sourcetransactionDocumentManager.GetTransactions(TZ_CI, clientName, fiscalYearName));
 					}
 
 					dbm.Table = TzTable.Transaction;
@@ -1171,9 +1171,9 @@ namespace JalraRex
 					err = dbm.dbSelect(out transactions);
 					if (err != TzCommandError.NoError) return err;
 
-					foreach (TzDataRow fisicalYear in transactions.Rows)
+					foreach (TzDataRow fiscalYear in transactions.Rows)
 					{
-						string fiscalYearName = fisicalYear[TzFiscalYearFilter.Name].StringTrimValue;
+						string fiscalYearName = fiscalYear[TzFiscalYearFilter.Name].StringTrimValue;
 						transactionDocumentFileSettings.AddRange(transactionDocumentManager.GetTransactions(TZ_CI, clientName, fiscalYearName));
 						documentsCount = transactionDocumentFileSettings.Count;
 						documentsProcess.Progress(0, documentsCount);
@@ -1460,7 +1460,7 @@ namespace JalraRex
 			return TzCommandError.NoError;
 		}
 
-		private static DocumentManager GetLocalDocumetnProvider(string rootPath)
+		private static DocumentManager GetLocalDocumentProvider(string rootPath)
 		{
 			ObbenixDMSSettings dialogSettings = new ObbenixDMSSettings();
 			dialogSettings.GeneralSettings = dialogSettings.CreateGeneralSettings();
@@ -1698,8 +1698,8 @@ namespace JalraRex
 
 		internal static bool IsArchiveEmpty()
 		{
-			var arhivePath = TzServer.Settings.Current.ArchivePath;
-			return !Directory.Exists(arhivePath) || Directory.GetFiles(arhivePath, "*.zip", SearchOption.AllDirectories).Length == 0;
+			var archivePath = TzServer.Settings.Current.ArchivePath;
+			return !Directory.Exists(archivePath) || Directory.GetFiles(archivePath, "*.zip", SearchOption.AllDirectories).Length == 0;
 		}
 
 		internal static string ArchiveClientFolder(string clientName)
@@ -1737,9 +1737,9 @@ namespace JalraRex
 		internal static string UnArchiveRootFolder(string archivePath)
 		{
 			var fileManager = GetFileManager();
-			var arhivePath = TzServer.Settings.Current.ArchivePath;
-			TzUtils.UnZipAll(archivePath, arhivePath);
-			return arhivePath;
+			var archiveRootPath = TzServer.Settings.Current.ArchivePath;
+			TzUtils.UnZipAll(archivePath, archiveRootPath);
+			return archiveRootPath;
 		}
 
 		internal static string ArchiveDataSet(string clientName, DataSet ds, out List<string> allPaths)
