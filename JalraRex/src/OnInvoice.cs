@@ -98,7 +98,7 @@ namespace JalraRex
             manager.FrnFlt = manager.FrnFlt.Empty | TzInvoiceFrnFilter.PartyNum | TzInvoiceFrnFilter.PartyName | TzInvoiceFrnFilter.LastPaymentDate | TzInvoiceFrnFilter.PaymentCount | TzInvoiceFrnFilter.PartyShortName | TzInvoiceFrnFilter.InvoiceCurrencyFID | TzInvoiceFrnFilter.CurrencyCode | TzInvoiceFrnFilter.PayslipCode | TzInvoiceFrnFilter.FiscalYearShortName | TzInvoiceFrnFilter.PayTermCode | TzInvoiceFrnFilter.PayTermDays | TzInvoiceFrnFilter.IsLocked | TzInvoiceFrnFilter.CardNum | TzInvoiceFrnFilter.PartyIBAN | TzInvoiceFrnFilter.IsOffline | TzInvoiceFrnFilter.PayslipAmount | TzInvoiceFrnFilter.GkonFrom | TzInvoiceFrnFilter.GkonTo | TzInvoiceFrnFilter.DebitorBillFrom | TzInvoiceFrnFilter.InvoiceStatus | TzInvoiceFrnFilter.InvoiceAbsCurrencyFID | TzInvoiceFrnFilter.InvoiceDocNum | TzInvoiceFrnFilter.IsClosed | TzInvoiceFrnFilter.CondensedPaymentMethodFID | TzInvoiceFrnFilter.IsDebtorCollective | TzInvoiceFrnFilter.IsCreditorCollective | TzInvoiceFrnFilter.ReasonForReminder | TzInvoiceFrnFilter.IsAT | TzInvoiceFrnFilter.FiscalYearFID | TzInvoiceFrnFilter.HasDownPayments | TzInvoiceFrnFilter.DownPaymentBalance | TzInvoiceFrnFilter.DownPaymentAmount | TzInvoiceFrnFilter.InvoiceBalance | TzInvoiceFrnFilter.InvoiceBalanceFC | TzInvoiceFrnFilter.InvoiceTotalAmountFC | TzInvoiceFrnFilter.HasRelatedCreditNotes | TzInvoiceFrnFilter.RelatedCreditNotesBalance | TzInvoiceFrnFilter.RelatedCreditNotesAmount | TzInvoiceFrnFilter.DueDateAvailability | TzInvoiceFrnFilter.IsDueDateWarning | TzInvoiceFrnFilter.IsOpen | TzInvoiceFrnFilter.CloseInvoiceDate | TzInvoiceFrnFilter.PaymentTagFID | TzInvoiceFrnFilter.Schonfrist | TzInvoiceFrnFilter.FreeText1 | TzInvoiceFrnFilter.FreeText2 | TzInvoiceFrnFilter.FreeText3 | TzInvoiceFrnFilter.FreeText4 | TzInvoiceFrnFilter.CustomSelection | TzInvoiceFrnFilter.OriginalInvoiceFID | TzInvoiceFrnFilter.IsRestricted | TzInvoiceFrnFilter.IsWaitForAccept | TzInvoiceFrnFilter.PrimaryFIDFName | TzInvoiceFrnFilter.PrimaryFIDWithOrWthoutDMSFile | TzInvoiceFrnFilter.AccountItInstituteName | TzInvoiceFrnFilter.AccountItNamesForColumnGenerationPreview | TzInvoiceFrnFilter.AccountItFIDsForColumnGenerationPreview | TzInvoiceFrnFilter.PrimaryFIDAccountItError | TzInvoiceFrnFilter.InvoiceFIDsForProofOfSending | TzInvoiceFrnFilter.DebitorIDs | TzInvoiceFrnFilter.LinkedForeignCurrencyTransaction | TzInvoiceFrnFilter.BlnDiscToDate | TzInvoiceFrnFilter.BlnDiscCurrent;
             bool selectNextFY = false;
             int partyID = -1;
-            int personRoleID = 1;
+            int personRoleID = (int)TzPersonRole.All;
             int currencyID = -1;
             DateTime discountDate = System.DateTime.Now;
             DateTime dateFrom = System.DateTime.Now;
@@ -127,7 +127,7 @@ namespace JalraRex
                 if (filterTable.Columns.Contains("personRoleFID"))
                 {
                     personRoleID = (int) filterTable.Rows[0]["personRoleFID"];
-                    if (personRoleID != 1)
+                    if (personRoleID != (int)TzPersonRole.All)
                     {
                         manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Equal, personRoleID);
                     }
@@ -250,7 +250,7 @@ namespace JalraRex
             manager.SelFlt = manager.SelFlt.All;
             manager.FrnFlt = manager.FrnFlt.Empty | TzInvoiceFrnFilter.InvoiceCurrencyFID | TzInvoiceFrnFilter.PayslipCode | TzInvoiceFrnFilter.FiscalYearShortName | TzInvoiceFrnFilter.InvoiceBalanceFC | TzInvoiceFrnFilter.LinkedForeignCurrencyTransaction | TzInvoiceFrnFilter.InvoiceOpenBalanceFC | TzInvoiceFrnFilter.InvoiceDocNum | TzInvoiceFrnFilter.CardNum | TzInvoiceFrnFilter.FiscalYearFID | TzInvoiceFrnFilter.IsLocked | TzInvoiceFrnFilter.PartyIBAN | TzInvoiceFrnFilter.IsOffline | TzInvoiceFrnFilter.PayslipAmount | TzInvoiceFrnFilter.PayMethodType | TzInvoiceFrnFilter.PayMethodCode | TzInvoiceFrnFilter.CurrencyCode | TzInvoiceFrnFilter.IsDebtorCollective | TzInvoiceFrnFilter.IsDueDateWarning | TzInvoiceFrnFilter.InvoiceAbsCurrencyFID | TzInvoiceFrnFilter.BlnDiscCurrent | TzInvoiceFrnFilter.BlnDiscToDate | TzInvoiceFrnFilter.DueDateAvailability | TzInvoiceFrnFilter.HasDownPayments | TzInvoiceFrnFilter.CondensedPaymentMethodFID | TzInvoiceFrnFilter.ReasonForReminder | TzInvoiceFrnFilter.InvoiceBalance | TzInvoiceFrnFilter.PaymentCount | TzInvoiceFrnFilter.LinkedTransactionStatusFID;
             int partyID = -1;
-            int personRoleID = 1;
+            int personRoleID = (int)TzPersonRole.All;
             int currencyID = -1;
             DateTime discountDate = System.DateTime.Now;
             DateTime dateFrom = System.DateTime.Now;
@@ -279,7 +279,7 @@ namespace JalraRex
                 if (filterTable.Columns.Contains("personRoleFID"))
                 {
                     personRoleID = (int) filterTable.Rows[0]["personRoleFID"];
-                    if (personRoleID != 1)
+                    if (personRoleID != (int)TzPersonRole.All)
                     {
                         manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Equal, personRoleID);
                     }

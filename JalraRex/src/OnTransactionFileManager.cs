@@ -910,7 +910,7 @@ namespace JalraRex
 					{
 						var fileSetting = transactionDocumentFileSettings[i];
 						DataRow[] rows = transactions.Select(string.Format("fiscalYearName = '{0}' AND docNum = {1}", (fileSetting.FiscalYearName ?? string.Empty).Replace("'", "''"), fileSetting.DocNum));
-						if (rows.Length == 0 || (int)rows[0]["transactionTypeFID"] == 3/*Invoice*/)
+						if (rows.Length == 0 || (int)rows[0]["transactionTypeFID"] == (int)TzTransactionType.cINVOICE)
 						{
 							transactionDocumentFileSettings.RemoveAt(i);
 							i--;
@@ -2110,7 +2110,7 @@ namespace JalraRex
 
 				if (transactions.Rows.Count > 0)
 				{
-					if (transactions.Rows[0][TzTransactionFilter.TransactionTypeFID].IntValue != 3/*Invoice*/)
+					if (transactions.Rows[0][TzTransactionFilter.TransactionTypeFID].IntValue != (int)TzTransactionType.cINVOICE)
 					{
 						fiscalYearName = transactions.Rows[0][TzTransactionFrnFilter.fiscalYearFrnFilterUserCompanySearchKey].StringTrimValue;
 						docNum = transactions.Rows[0][TzTransactionFilter.DocNum].IntValue;
