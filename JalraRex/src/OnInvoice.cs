@@ -27,11 +27,11 @@ namespace JalraRex
             manager.Criteria.Add(TzInvoiceFilter.IsDeleted, TzSQLOperator.Equal, false);
             if (!canViewDebitor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 2);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cDEBITOR);
             }
             if (!canViewCreditor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 3);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cCREDITOR);
             }
             manager.SetParam(TzFieldParam.ActiveFYFID, TZ_CI.FiscalYearID);
             manager.Order.Add(TzInvoiceFilter.InvoiceNum);
@@ -192,11 +192,11 @@ namespace JalraRex
             }
             if (!canViewDebitor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 2);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cDEBITOR);
             }
             if (!canViewCreditor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 3);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cCREDITOR);
             }
             switch ((TzPersonRole) personRoleID)
             {
@@ -323,11 +323,11 @@ namespace JalraRex
             }
             if (!canViewDebitor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 2);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cDEBITOR);
             }
             if (!canViewCreditor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 3);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cCREDITOR);
             }
             switch ((TzPersonRole) personRoleID)
             {

@@ -213,7 +213,7 @@ namespace JalraRex
         // Pay types of the requested role OR of role 1 are loaded, so role-1 types are always
         // offered together with the role's own types.
         dbMgr.Criteria.GroupOperator(TzSQLGroupOperator.OR);
-        dbMgr.Criteria.Add(TzPayTypeFilter.PersonRoleFID, TzSQLOperator.EQ, 1);
+        dbMgr.Criteria.Add(TzPayTypeFilter.PersonRoleFID, TzSQLOperator.EQ, (int)TzPersonRole.All);
         dbMgr.SetParam(TzFieldParam.LOC_ID, TZ_CI.LocLanguageID); // -Language
 
         if((ret = dbMgr.dbSelect(out dtPayType))!=TzCommandError.None)
