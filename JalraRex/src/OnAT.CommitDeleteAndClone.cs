@@ -356,8 +356,8 @@ namespace JalraRex
                 invoiceData = new TzDataTable(TzTable.TzInvoice, netDataSet).Rows[0];
                 invoiceData.Guid = newGuid;
 
-                DateTime pervDateFrom = invoiceData[TzInvoiceFilter.Date].DateValue;
-                DateTime pervDateUntil = invoiceData[TzInvoiceFilter.DateUntil].DateValue;
+                DateTime prevDateFrom = invoiceData[TzInvoiceFilter.Date].DateValue;
+                DateTime prevDateUntil = invoiceData[TzInvoiceFilter.DateUntil].DateValue;
                 DateTime currentDate = DateTime.Now;
                 if (currentDate > dateUntil)
                 {
@@ -368,7 +368,7 @@ namespace JalraRex
                     currentDate = dateFrom;
                 }
                 invoiceData[TzInvoiceFilter.Date].Value = currentDate;
-                invoiceData[TzInvoiceFilter.DateUntil].Value = invoiceData[TzInvoiceFilter.Date].DateValue.Add((pervDateUntil - pervDateFrom));
+                invoiceData[TzInvoiceFilter.DateUntil].Value = invoiceData[TzInvoiceFilter.Date].DateValue.Add((prevDateUntil - prevDateFrom));
                 invoiceData[TzInvoiceFilter.Creator].Value = TZ_CI.UserID;
                 invoiceData[TzInvoiceFilter.CreationTime].Value = System.DateTime.Now;
                 invoiceData[TzInvoiceFrnFilter.Report].Value = false;
