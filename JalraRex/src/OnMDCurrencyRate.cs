@@ -71,13 +71,13 @@ namespace JalraRex
             }
             // The saved row is read back by its ID with currency columns joined, so the client
             // gets the same shape as from a read.
-            TzDBManager manager2 = new TzDBManager(TZ_CI, false) {
+            TzDBManager manager = new TzDBManager(TZ_CI, false) {
                 Table = TzTable.CurrencyRate
             };
-            manager2.SelFlt = manager2.SelFlt.All;
-            manager2.FrnFlt = manager2.FrnFlt.Empty | TzCurrencyRateFrnFilter.CurrencyFlt;
-            manager2.Criteria.Add(TzCurrencyRateFilter.ID, TzSQLOperator.equal, row.ID, true);
-            error = manager2.dbSelect(out dataTableIn);
+            manager.SelFlt = manager.SelFlt.All;
+            manager.FrnFlt = manager.FrnFlt.Empty | TzCurrencyRateFrnFilter.CurrencyFlt;
+            manager.Criteria.Add(TzCurrencyRateFilter.ID, TzSQLOperator.equal, row.ID, true);
+            error = manager.dbSelect(out dataTableIn);
             if (error != TzCommandError.Done)
             {
                 return error;

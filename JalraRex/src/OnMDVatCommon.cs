@@ -195,44 +195,44 @@ namespace JalraRex
                 TzDataTable table = new TzDataTable(TzTable.VAT);
                 TzDataTable rateTable = new TzDataTable(TzTable.VATRate);
                 List<int> vatIdList = new List<int>();
-                foreach (TzDataRow row3 in VATTable.Rows) {
-                    if (row3[TzVATFilter.Code].StringTrimValue == string.Empty) {
+                foreach (TzDataRow vatRow in VATTable.Rows) {
+                    if (vatRow[TzVATFilter.Code].StringTrimValue == string.Empty) {
                         return TzCommandError.VatCodeNotValid;
                     }
-                    if (row3.ID == -1) {
-                        int num2 = 0;
+                    if (vatRow.ID == -1) {
+                        int codeCount = 0;
                         manager.Table = TzTable.VAT;
                         manager.SelFlt = manager.SelFlt.All;
-                        manager.Criteria.Add(TzVATFilter.Code, TzSQLOperator.Equal, row3[TzVATFilter.Code].StringTrimValue, true);
+                        manager.Criteria.Add(TzVATFilter.Code, TzSQLOperator.Equal, vatRow[TzVATFilter.Code].StringTrimValue, true);
                         manager.Criteria.Add(TzVATFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
-                        error = manager.dbCount(out num2);
+                        error = manager.dbCount(out codeCount);
                         if (error != TzCommandError.Success) {
                             return error;
                         }
-                        if (num2 > 0) {
+                        if (codeCount > 0) {
                             return TzCommandError.VatCodeExists;
                         }
-                        TzDataTable table2 = null;
-                        manager.DataRow = row3;
+                        TzDataTable insertedVat = null;
+                        manager.DataRow = vatRow;
                         manager.SelFlt = manager.SelFlt.All;
                         manager.DataRow[TzVATFilter.ClientFID].Value = TZ_CI.ClientID;
-                        error = manager.dbInsert(out table2);
+                        error = manager.dbInsert(out insertedVat);
                         if (error != TzCommandError.Success) {
                             return error;
                         }
-                        row3.ID = table2.Rows[0].ID;
+                        vatRow.ID = insertedVat.Rows[0].ID;
                     }
 
-                    vatIdList.Add(row3.ID);
-                    table.Rows.Add(row3.Clone() as TzDataRow);
-                    TzDataRow row2 = rateTable.NewRow();
-                    rateTable.Rows.Add(row2);
-                    row2[TzVATRateFilter.VatFID].Value = row3.ID;
-                    row2[TzVATRateFilter.VatPeriodFID].Value = row.ID;
-                    row2[TzVATRateFilter.Rate].Value = row3[TzVATFrnFilter.Rate].Value;
-                    row2[TzVATRateFilter.Rate1].Value = row3[TzVATFrnFilter.IsInclusive].Value;
-                    row2[TzVATRateFilter.Rate2].Value = row3[TzVATFrnFilter.IsInputTax].Value;
-                    row2[TzVATRateFilter.Rate3].Value = row3[TzVATFrnFilter.Quote].Value;
+                    vatIdList.Add(vatRow.ID);
+                    table.Rows.Add(vatRow.Clone() as TzDataRow);
+                    TzDataRow vatRateRow = rateTable.NewRow();
+                    rateTable.Rows.Add(vatRateRow);
+                    vatRateRow[TzVATRateFilter.VatFID].Value = vatRow.ID;
+                    vatRateRow[TzVATRateFilter.VatPeriodFID].Value = row.ID;
+                    vatRateRow[TzVATRateFilter.Rate].Value = vatRow[TzVATFrnFilter.Rate].Value;
+                    vatRateRow[TzVATRateFilter.Rate1].Value = vatRow[TzVATFrnFilter.IsInclusive].Value;
+                    vatRateRow[TzVATRateFilter.Rate2].Value = vatRow[TzVATFrnFilter.IsInputTax].Value;
+                    vatRateRow[TzVATRateFilter.Rate3].Value = vatRow[TzVATFrnFilter.Quote].Value;
                 }
 
                 // validation of groupDetail versus group
@@ -263,47 +263,47 @@ namespace JalraRex
                 TzDataTable groupMasterTable = new TzDataTable(TzTable.VatGroup);
                 TzDataTable groupInTable = new TzDataTable(TzTable.VatPeriodGroup);
                 List<Guid> groupGuidList = new List<Guid>();
-                foreach (TzDataRow row6 in groupTable.Rows) {
+                foreach (TzDataRow groupRow in groupTable.Rows) {
 
-                    if (row6[TzVATPeriodGroupFilter.GroupGUID].GuidValue == Guid.Empty) {
-                        TzDataTable table6 = null;
+                    if (groupRow[TzVATPeriodGroupFilter.GroupGUID].GuidValue == Guid.Empty) {
+                        TzDataTable sameCodeGroups = null;
 
                         manager.Table = TzTable.VatGroup;
                         manager.SelFlt = manager.SelFlt.Empty | TzVATGroupFilter.GroupGUID;
-                        manager.Criteria.Add(TzVATGroupFilter.Code, TzSQLOperator.Equal, row6[TzVATPeriodGroupFrnFilter.GroupCode].Value, true);
-                        error = manager.dbSelect(out table6);
+                        manager.Criteria.Add(TzVATGroupFilter.Code, TzSQLOperator.Equal, groupRow[TzVATPeriodGroupFrnFilter.GroupCode].Value, true);
+                        error = manager.dbSelect(out sameCodeGroups);
                         if (error != TzCommandError.Success) {
                             return error;
                         }
-                        if (table6.Rows.Count > 0) {
+                        if (sameCodeGroups.Rows.Count > 0) {
                             return TzCommandError.GroupCodeNotUnique;
                         }
-                        row6[TzVATPeriodGroupFilter.GroupGUID].Value = Guid.NewGuid();
+                        groupRow[TzVATPeriodGroupFilter.GroupGUID].Value = Guid.NewGuid();
 
-                        TzDataRow row7 = groupMasterTable.NewRow();
-                        row7[TzVATGroupFilter.Code].Value = row6[TzVATPeriodGroupFrnFilter.GroupCode].Value;
-                        row7[TzVATGroupFilter.Description].Value = row6[TzVATPeriodGroupFrnFilter.GroupDescription].Value;
-                        row7[TzVATGroupFilter.GroupGUID].Value = row6[TzVATPeriodGroupFilter.GroupGUID].Value;
-                        groupMasterTable.Rows.Add(row7);
+                        TzDataRow groupMasterRow = groupMasterTable.NewRow();
+                        groupMasterRow[TzVATGroupFilter.Code].Value = groupRow[TzVATPeriodGroupFrnFilter.GroupCode].Value;
+                        groupMasterRow[TzVATGroupFilter.Description].Value = groupRow[TzVATPeriodGroupFrnFilter.GroupDescription].Value;
+                        groupMasterRow[TzVATGroupFilter.GroupGUID].Value = groupRow[TzVATPeriodGroupFilter.GroupGUID].Value;
+                        groupMasterTable.Rows.Add(groupMasterRow);
                     }
-                    groupGuidList.Add(row6[TzVATPeriodGroupFilter.GroupGUID].GuidValue);
-                    TzDataRow row8 = groupInTable.NewRow();
-                    row8[TzVATPeriodGroupFilter.GroupGUID].Value = row6[TzVATPeriodGroupFilter.GroupGUID].Value;
-                    row8[TzVATPeriodGroupFilter.VatPeriodFID].Value = row.ID;
-                    row8[TzVATPeriodGroupFilter.Tax].Value = row6[TzVATPeriodGroupFilter.Tax].Value;
-                    groupInTable.Rows.Add(row8);
-                    TzDataTable table7 = null;
+                    groupGuidList.Add(groupRow[TzVATPeriodGroupFilter.GroupGUID].GuidValue);
+                    TzDataRow periodGroupRow = groupInTable.NewRow();
+                    periodGroupRow[TzVATPeriodGroupFilter.GroupGUID].Value = groupRow[TzVATPeriodGroupFilter.GroupGUID].Value;
+                    periodGroupRow[TzVATPeriodGroupFilter.VatPeriodFID].Value = row.ID;
+                    periodGroupRow[TzVATPeriodGroupFilter.Tax].Value = groupRow[TzVATPeriodGroupFilter.Tax].Value;
+                    groupInTable.Rows.Add(periodGroupRow);
+                    TzDataTable existingPeriodGroups = null;
 
                     manager.Table = TzTable.VatPeriodGroup;
                     manager.SelFlt = manager.SelFlt.Empty | TzVATPeriodGroupFilter.ID;
                     manager.Criteria.Add(TzVATPeriodGroupFilter.VatPeriodFID, TzSQLOperator.Equal, row.ID, true);
-                    manager.Criteria.Add(TzVATPeriodGroupFilter.GroupGUID, TzSQLOperator.Equal, row6[TzVATPeriodGroupFilter.GroupGUID].GuidValue, true);
-                    error = manager.dbSelect(out table7);
+                    manager.Criteria.Add(TzVATPeriodGroupFilter.GroupGUID, TzSQLOperator.Equal, groupRow[TzVATPeriodGroupFilter.GroupGUID].GuidValue, true);
+                    error = manager.dbSelect(out existingPeriodGroups);
                     if (error != TzCommandError.Success) {
                         return error;
                     }
-                    if (table7.Rows.Count > 0) {
-                        row8.ID = table7.Rows[0].ID;
+                    if (existingPeriodGroups.Rows.Count > 0) {
+                        periodGroupRow.ID = existingPeriodGroups.Rows[0].ID;
                         // mark new VatPerioGroup as existing -> will not be deleted below
                         // new tax-rates will be imported - existing deleted if necessary below
                     }
@@ -336,8 +336,8 @@ namespace JalraRex
                 groupInTable.ExportToDataSet(dataset);
                 dataset.Tables.Add(row.ExportToDataTable());
 
-                TzDataManager manager2 = new TzDataManager(TZ_CI, true);
-                error = manager2.Import(TzImportKind.Add, TzFilter.EmptyFilter | TzTable.VatPeriod | TzTable.VAT | TzTable.VATRate | TzTable.VatGroup | TzTable.VatPeriodGroup, dataset, false);
+                TzDataManager dataManager = new TzDataManager(TZ_CI, true);
+                error = dataManager.Import(TzImportKind.Add, TzFilter.EmptyFilter | TzTable.VatPeriod | TzTable.VAT | TzTable.VATRate | TzTable.VatGroup | TzTable.VatPeriodGroup, dataset, false);
                 if (error != TzCommandError.Success) {
                     return error;
                 }
