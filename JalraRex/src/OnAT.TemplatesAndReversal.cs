@@ -190,11 +190,11 @@ namespace JalraRex
 			aError = aDBManager.dbSelect(out aFiscalYearTable);
 			if (aError != TzCommandError.Ok) return aError;
 
-			System.Collections.Hashtable aTransactionTable2 = new System.Collections.Hashtable();
+			System.Collections.Hashtable aTransactionsByGuid = new System.Collections.Hashtable();
 			foreach (DataRow aRow in aTransactionTable.Rows)
 			{
 				TzDataRow aRow2 = new TzDataRow(aRow);
-				aTransactionTable2.Add(aRow2.Guid, aRow2);
+				aTransactionsByGuid.Add(aRow2.Guid, aRow2);
 			}
 
 			DateTime aFirstDate = DateTime.MinValue;
@@ -220,7 +220,7 @@ namespace JalraRex
 					return TzCommandError.ReverseFirstDebitAccount;
 				}
 
-				TzDataRow aRow2 = (TzDataRow)aTransactionTable2[aTransaction.Guid];
+				TzDataRow aRow2 = (TzDataRow)aTransactionsByGuid[aTransaction.Guid];
 				aTransaction.Guid = System.Guid.NewGuid();
 				aTransaction[TzTransactionFilter.docDate].Value = aTransaction[TzTransactionFilter.docDate].DateValue.AddDays(1);
 				aTransaction[TzTransactionFilter.Fkey_User].Value = aDocGroup;

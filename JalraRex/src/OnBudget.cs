@@ -86,13 +86,13 @@ namespace JalraRex
 			dbm.SelFlt = dbm.SelFlt.Empty | IxtaVik.TzFiscalYearFilter.DefBudgetFID;
 			dbm.Criteria.Add( IxtaVik.TzFiscalYearFilter.ID, IxtaVik.TzSQLOperator.Like, TZ_CI.FiscalYearID );
 
-			DataTable dt2;
-			lastError = dbm.dbSelect( out dt2 );
+			DataTable dtDefaultBudget;
+			lastError = dbm.dbSelect( out dtDefaultBudget );
 			if( lastError != IxtaVik.TzCommandError.dsNone ) return lastError;
 
 			// Rows[0] assumes the client has exactly one IsDefault row and the fiscal year exists;
 			// an empty result throws here.
-			dtFiscalYear.Rows[0]["defBudgetFID"] = dt2.Rows[0]["defBudgetFID"];
+			dtFiscalYear.Rows[0]["defBudgetFID"] = dtDefaultBudget.Rows[0]["defBudgetFID"];
 
 			ds_out.Tables.Add( dtBudget );
 			ds_out.Tables.Add( dtFiscalYear );

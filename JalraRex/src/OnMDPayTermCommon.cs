@@ -24,17 +24,17 @@ namespace JalraRex
                 Man.Table = TzTable.PayTerm;
                 Man.Criteria.Add(TzPayTermFilter.Client, TzSQLOperator.Equal, TZ_CI.ClientID, true);
 
-                // Get dt
+                // Get dtPayTerms
                 TzDBDataViewManager viewmanager = null;
                 TZ_Error = TzDBDataViewManager.GetInstance(TZ_CI, TzDataViewEnum.PAYTERM, ref viewmanager);
                 if (TZ_Error != TzCommandError.NoError) return TZ_Error;
                 TZ_Error = viewmanager.FillDBManager(Man, true);
                 if (TZ_Error != TzCommandError.NoError) return TZ_Error;
-                DataTable dt = null;
-                TZ_Error = viewmanager.FillDBTable(Man, ref dt);
+                DataTable dtPayTerms = null;
+                TZ_Error = viewmanager.FillDBTable(Man, ref dtPayTerms);
                 if (TZ_Error != TzCommandError.NoError) return TZ_Error;
 
-                // Get dt2
+                // Get dtPayTermDetails
                 Man.Table = TzTable.PayTermDetail;
                 Man.SelFlt = Man.SelFlt.All;
                 Man.FrnFlt = Man.FrnFlt.Empty;
@@ -42,14 +42,14 @@ namespace JalraRex
                 // above, ordered by CalcSeq.
                 Man.Criteria.Add(TzPayTermDetailFrnFilter.Client, TzSQLOperator.Equal, TZ_CI.ClientID, true);
                 Man.Order.Add(TzPayTermDetailFilter.CalcSeq);
-                DataTable dt2 = null;
-                TZ_Error = Man.dbSelect(out dt2);
+                DataTable dtPayTermDetails = null;
+                TZ_Error = Man.dbSelect(out dtPayTermDetails);
                 if (TZ_Error != TzCommandError.NoError) return TZ_Error;
 
-                TZ_CI.AddOutTable(dt, null);
+                TZ_CI.AddOutTable(dtPayTerms, null);
                 // Headers come first and details second; callers reading tables by position depend
                 // on this order.
-                TZ_CI.AddOutTable(dt2, null);
+                TZ_CI.AddOutTable(dtPayTermDetails, null);
                 return TZ_Error;
             }
             internal static TzCommandError bllSave(TzNetClient TZ_CI)

@@ -532,7 +532,7 @@ namespace JalraRex
                 }
 
                 // split off postings
-                DataTable dtPost2;
+                DataTable dtPostings;
                 dbm.Table = TzTable.Posting;
                 dbm.SelFlt = dbm.SelFlt.Empty
                     | TzPostingFilter.PostingID
@@ -564,12 +564,12 @@ namespace JalraRex
                 dbm.Order.Add(TzPostingFrnFilter.CheckNo);
                 dbm.Order.Add(TzPostingFilter.PostingRef);
                 dbm.Order.Add(TzPostingFilter.PostingDate);
-                resultError = dbm.dbSelect(out dtPost2);
+                resultError = dbm.dbSelect(out dtPostings);
                 if (resultError != TzCommandError.NoError)
                     return resultError;
 
                 //add guid to postings
-                foreach (DataRow dr in dtPost2.Rows)
+                foreach (DataRow dr in dtPostings.Rows)
                 {
                     if (!hsePremisdExportsGuids.Contains(new TzDataRow(dr).Guid))
                         dtPosting.ImportRow(dr);

@@ -213,19 +213,19 @@ namespace JalraRex
             dbManager.Table = TzTable.Country;
             dbManager.SelFlt = dbManager.SelFlt.Empty | TzCountryFilter.code | TzCountryFilter.countryFID;
             dbManager.Criteria.Add(TzCountryFilter.countryFID, TzSQLOperator.EqualTo, (int)dtDefault.Rows[0]["defCountryFID"], true);
-            DataTable countryTable1 = null;
-            cmdError = dbManager.dbSelect(out countryTable1);
+            DataTable defaultCountryTable = null;
+            cmdError = dbManager.dbSelect(out defaultCountryTable);
 
             if (cmdError != TzCommandError.Succeeded)
             {
                 return new List<TzCommandError> { cmdError };
             }
 
-            if (countryTable1 != null && countryTable1.Rows.Count > 0)
+            if (defaultCountryTable != null && defaultCountryTable.Rows.Count > 0)
             {
                 // The country code of the sender is put together here, but the next statement
                 // replaces senderName completely.
-                senderName = countryTable1.Rows[0]["code"].ToString().Trim() + " ";
+                senderName = defaultCountryTable.Rows[0]["code"].ToString().Trim() + " ";
             }
 
             // The sender line is only "zip city" taken from the client row, for example "8000
@@ -242,8 +242,8 @@ namespace JalraRex
             // This is the country of the receiving party. Its code becomes a prefix only when it
             // differs from the default country.
             dbManager.Criteria.Add(TzCountryFilter.countryFID, TzSQLOperator.EqualTo, (int)partyTable.Rows[0]["countryFID"], true);
-            DataTable countryTable2 = null;
-            cmdError = dbManager.dbSelect(out countryTable2);
+            DataTable partyCountryTable = null;
+            cmdError = dbManager.dbSelect(out partyCountryTable);
 
             if (cmdError != TzCommandError.Succeeded)
             {
@@ -251,15 +251,15 @@ namespace JalraRex
             }
 
             // An empty result, or the default country, gives no prefix. The comparison reads
-            // countryTable1.Rows[0], so the default country row must exist whenever countryTable2
+            // defaultCountryTable.Rows[0], so the default country row must exist whenever partyCountryTable
             // has a row.
-            if (countryTable2 == null || countryTable2.Rows.Count == 0 || (int)countryTable2.Rows[0]["countryID"] == (int)countryTable1.Rows[0]["countryID"])
+            if (partyCountryTable == null || partyCountryTable.Rows.Count == 0 || (int)partyCountryTable.Rows[0]["countryID"] == (int)defaultCountryTable.Rows[0]["countryID"])
             {
                 partier = string.Empty;
             }
             else
             {
-                partier = countryTable2.Rows[0]["code"].ToString().Trim() + " ";
+                partier = partyCountryTable.Rows[0]["code"].ToString().Trim() + " ";
             }
 
             // partier is "[CODE ]zip city". For a foreign party it reads like "DE 10115 Berlin",
@@ -279,21 +279,21 @@ namespace JalraRex
                 dbManager.SelFlt = dbManager.SelFlt.Empty | TzCountryFilter.code | TzCountryFilter.countryFID;
                 // The prefix for the bank address is taken from the bank's own countryFID.
                 dbManager.Criteria.Add(TzCountryFilter.countryFID, TzSQLOperator.EqualTo, (int)paymentTypeTable.Rows[0]["countryFID"], true);
-                DataTable countryTable3 = null;
-                cmdError = dbManager.dbSelect(out countryTable3);
+                DataTable bankCountryTable = null;
+                cmdError = dbManager.dbSelect(out bankCountryTable);
 
                 if (cmdError != TzCommandError.Succeeded)
                 {
                     return new List<TzCommandError> { cmdError };
                 }
 
-                if (countryTable3 == null || countryTable3.Rows.Count == 0 || (int)countryTable3.Rows[0]["countryID"] == (int)countryTable1.Rows[0]["countryID"])
+                if (bankCountryTable == null || bankCountryTable.Rows.Count == 0 || (int)bankCountryTable.Rows[0]["countryID"] == (int)defaultCountryTable.Rows[0]["countryID"])
                 {
                     empfB = string.Empty;
                 }
                 else
                 {
-                    empfB = countryTable3.Rows[0]["code"].ToString().Trim() + " ";
+                    empfB = bankCountryTable.Rows[0]["code"].ToString().Trim() + " ";
                 }
 
                 // empfB is "[CODE ]zip city" of the bank and is used as the fourth address line of

@@ -130,41 +130,41 @@ namespace JalraRex
                 }
                 TZ_CI.AddOutTable(dataTable);
                 // Die Details
-                TzDataTable dataTable2 = null;
+                TzDataTable dtOrderDetails = null;
                 dbm.Table = TzTable.PaymentOrderDetail;
                 dbm.SelFlt = dbm.SelFlt.All;
                 dbm.Criteria.Add(TzPaymentOrderDetailFilter.PaymentOrderID, TzSQLOperator.Equal, paymentOrderID, true);
-                error = dbm.dbSelect(out dataTable2);
+                error = dbm.dbSelect(out dtOrderDetails);
                 if (error != TzCommandError.NoError)
                 {
                     return error;
                 }
-                TZ_CI.AddOutTable(dataTable2);
+                TZ_CI.AddOutTable(dtOrderDetails);
                 // The payment IDs of the existing details are passed on, so the payment list also
                 // holds this order's own payments.
-                paymentIDs = TableColumnToArray(dataTable2.Export(), TzPaymentOrderDetailFilter.PaymentID);
+                paymentIDs = TableColumnToArray(dtOrderDetails.Export(), TzPaymentOrderDetailFilter.PaymentID);
                 // Die Transaktionen
-                TzDataTable dataTable3 = null;
+                TzDataTable dtOrderTransactions = null;
                 dbm.Table = TzTable.PaymentOrderTransactionFrn;
                 dbm.SelFlt = dbm.SelFlt.All;
                 dbm.Criteria.Add(TzPaymentOrderTransactionFrnFilter.PaymentOrderID, TzSQLOperator.Equal, paymentOrderID, true);
-                error = dbm.dbSelect(out dataTable3);
+                error = dbm.dbSelect(out dtOrderTransactions);
                 if (error != TzCommandError.NoError)
                 {
                     return error;
                 }
-                TZ_CI.AddOutTable(dataTable3);
+                TZ_CI.AddOutTable(dtOrderTransactions);
                 // Die Rechnungen
-                TzDataTable dataTable4 = null;
+                TzDataTable dtOrderInvoices = null;
                 dbm.Table = TzTable.PaymentOrderInvoiceFrn;
                 dbm.SelFlt = dbm.SelFlt.All;
                 dbm.Criteria.Add(TzPaymentOrderInvoiceFrnFilter.PaymentOrderID, TzSQLOperator.Equal, paymentOrderID, true);
-                error = dbm.dbSelect(out dataTable4);
+                error = dbm.dbSelect(out dtOrderInvoices);
                 if (error != TzCommandError.NoError)
                 {
                     return error;
                 }
-                TZ_CI.AddOutTable(dataTable4);
+                TZ_CI.AddOutTable(dtOrderInvoices);
             }
 
             // Die Bankkonten holen
