@@ -395,7 +395,7 @@ namespace JalraRex
 			aError = SQLTransaction.GetDates(TZ_CI, ref aFirstMonth, ref aLastMonth);
 			if (aError != TzCommandError.Ok) return aError;
 
-			DataTable aVATNextPeriodResultTable = null;
+			DataTable aNumRangeResultTable = null;
 			if (aLastMonth.Date == aFirstDate.Date)
 			{//letzte Mwst-Periode ist gleich dem Vorjahr
 				//can Next year be selected?
@@ -405,7 +405,7 @@ namespace JalraRex
 					aDBManager.SelFlt = aDBManager.SelFlt.All;
 					aDBManager.FrnFlt = aDBManager.FrnFlt.Empty | TzNumRangeFrnFilter.isLocked;
 					aDBManager.Criteria.Add(TzNumRangeFilter.Fkey_FiscalYear, TzSQLOperator.Equal, TZ_CI.NextFiscalYearID, true);
-					aError = aDBManager.dbSelect(out aVATNextPeriodResultTable);
+					aError = aDBManager.dbSelect(out aNumRangeResultTable);
 					if (aError != TzCommandError.Ok) return aError;
 				}
 				else
@@ -418,7 +418,7 @@ namespace JalraRex
 				aDBManager.SelFlt = aDBManager.SelFlt.All;
 				aDBManager.FrnFlt = aDBManager.FrnFlt.Empty | TzNumRangeFrnFilter.isLocked;
 				aDBManager.Criteria.Add(TzNumRangeFilter.Fkey_FiscalYear, TzSQLOperator.Equal, TZ_CI.FiscalYearID, true);
-				aError = aDBManager.dbSelect(out aVATNextPeriodResultTable);
+				aError = aDBManager.dbSelect(out aNumRangeResultTable);
 				if (aError != TzCommandError.Ok) return aError;
 			}
 
@@ -440,20 +440,20 @@ namespace JalraRex
 			if (aError != TzCommandError.Ok) return aError;
 			if (aLastVATPeriodTable.Rows.Count > 0)
 			{
-				DataTable aVATNextPeriodResultTable2 = null;
+				DataTable aVATNextPeriodResultTable = null;
 				aDBManager.Table = TzTable.VAT;
 				aDBManager.SelFlt = aDBManager.SelFlt.Empty | TzVATFilter.accountCostCtr | TzVATFilter.accountTransaction | TzVATFilter.accountVAT;
 				aDBManager.Criteria.Add(TzVATFrnFilter.Fkey_VATPeriod, TzSQLOperator.Equal, aLastVATPeriodTable.Rows[0].ID, true);
-				aError = aDBManager.dbSelect(out aVATNextPeriodResultTable2);
+				aError = aDBManager.dbSelect(out aVATNextPeriodResultTable);
 				if (aError != TzCommandError.Ok) return aError;
-				aVATNextPeriodResultTable2.TableName = "VATNextPeriod";
-				TZ_CI.AddOutTable(aVATNextPeriodResultTable2);
+				aVATNextPeriodResultTable.TableName = "VATNextPeriod";
+				TZ_CI.AddOutTable(aVATNextPeriodResultTable);
 			}
 
 			//Übernahme in Results, um an den Client zu senden.
 			TZ_CI.AddOutTable(aReportResultTable);
 			TZ_CI.AddOutTable(aResult);
-			TZ_CI.AddOutTable(aVATNextPeriodResultTable);
+			TZ_CI.AddOutTable(aNumRangeResultTable);
 
 			return aError;
 		}
