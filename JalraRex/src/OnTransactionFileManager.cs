@@ -921,7 +921,7 @@ namespace JalraRex
 				}
 
 				// get invoices
-				TzDataTable invocies = null;
+				TzDataTable receivablesInvoices = null;
 				if (migrateReceivables)
 				{
 					var personRole = TzPersonRole.Customer;
@@ -932,13 +932,13 @@ namespace JalraRex
 					dbm.FrnFlt |= TzInvoiceFrnFilter.PersonSearchKey;
 					dbm.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.eq, (int)personRole);
 					dbm.Criteria.Add(TzInvoiceFilter.FirmFID, TzSQLOperator.eq, clientID);
-					err = dbm.dbSelect(out invocies);
+					err = dbm.dbSelect(out receivablesInvoices);
 					if (err != TzCommandError.NoError) return err;
 
 					for (int i = 0; i < receivablesDocumentFileSettings.Count; i++)
 					{
 						var fileSetting = receivablesDocumentFileSettings[i];
-						DataRow[] rows = invocies.Select(string.Format("invoiceNum = {0}", fileSetting.InvoiceNum));
+						DataRow[] rows = receivablesInvoices.Select(string.Format("invoiceNum = {0}", fileSetting.InvoiceNum));
 						if (rows.Length == 0)
 						{
 							receivablesDocumentFileSettings.RemoveAt(i);
@@ -950,7 +950,7 @@ namespace JalraRex
 				}
 				              
 				// get invoices
-				TzDataTable invocies2 = null;
+				TzDataTable payablesInvoices = null;
 				if (migratePayables)
 				{
 					var personRole = TzPersonRole.Vendor;
@@ -961,13 +961,13 @@ namespace JalraRex
 					dbm.FrnFlt |= TzInvoiceFrnFilter.PersonSearchKey;
 					dbm.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.eq, (int)personRole);
 					dbm.Criteria.Add(TzInvoiceFilter.FirmFID, TzSQLOperator.eq, clientID);
-					err = dbm.dbSelect(out invocies2);
+					err = dbm.dbSelect(out payablesInvoices);
 					if (err != TzCommandError.NoError) return err;
 
 					for (int i = 0; i < payablesDocumentFileSettings.Count; i++)
 					{
 						var fileSetting = payablesDocumentFileSettings[i];
-						DataRow[] rows = invocies2.Select(string.Format("invoiceNum = {0}", fileSetting.InvoiceNum));
+						DataRow[] rows = payablesInvoices.Select(string.Format("invoiceNum = {0}", fileSetting.InvoiceNum));
 						if (rows.Length == 0)
 						{
 							payablesDocumentFileSettings.RemoveAt(i);
@@ -1015,7 +1015,7 @@ namespace JalraRex
 					{
 						if (invoice.InvoiceNum != 0)
 						{
-							DataRow[] rows = invocies.Select(string.Format("invoiceNum = {0}", invoice.InvoiceNum));
+							DataRow[] rows = receivablesInvoices.Select(string.Format("invoiceNum = {0}", invoice.InvoiceNum));
 							if (rows.Length != 0)
 							{
 								if (sourcereceivablesDocumentManager.GetInvoiceDocument(TZ_CI, temporaryFoldersTemp, string.Empty, clientName, personRole, invoice.InvoiceNum.ToString()))
@@ -1045,7 +1045,7 @@ namespace JalraRex
 					{
 						if (invoice.InvoiceNum != 0)
 						{
-							DataRow[] rows = invocies2.Select(string.Format("invoiceNum = {0}", invoice.InvoiceNum));
+							DataRow[] rows = payablesInvoices.Select(string.Format("invoiceNum = {0}", invoice.InvoiceNum));
 							if (rows.Length != 0)
 							{
 								if (sourcepayablesDocumentManager.GetInvoiceDocument(TZ_CI, temporaryFoldersTemp, string.Empty, clientName, personRole, invoice.InvoiceNum.ToString()))
@@ -1304,13 +1304,13 @@ namespace JalraRex
 					dbm.Criteria.Add(TzInvoiceFilter.FirmFID, TzSQLOperator.eq, clientID);
 					dbm.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.eq, (int)personRole);
 					dbm.Criteria.Add(TzInvoiceFilter.IsDeleted, TzSQLOperator.eq, false);
-					TzDataTable invocies;
-					err = dbm.dbSelect(out invocies);
+					TzDataTable dtInvoices;
+					err = dbm.dbSelect(out dtInvoices);
 					if (err != TzCommandError.NoError) return err;
 
 					Dictionary<int, TzDataRow> invoices = new Dictionary<int, TzDataRow>();
 					Dictionary<int, TzDataRow> linkedInvoices = new Dictionary<int, TzDataRow>();
-					foreach (TzDataRow row in invocies.Rows)
+					foreach (TzDataRow row in dtInvoices.Rows)
 					{
 						invoices.Add(row[TzInvoiceFilter.InvoiceNumber].IntValue, row);
 						if (row[TzInvoiceFilter.HasDocument].BooleanValue)
@@ -1377,13 +1377,13 @@ namespace JalraRex
 					dbm.Criteria.Add(TzInvoiceFilter.FirmFID, TzSQLOperator.eq, clientID);
 					dbm.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.eq, (int)personRole);
 					dbm.Criteria.Add(TzInvoiceFilter.IsDeleted, TzSQLOperator.eq, false);
-					TzDataTable invocies;
-					err = dbm.dbSelect(out invocies);
+					TzDataTable dtInvoices;
+					err = dbm.dbSelect(out dtInvoices);
 					if (err != TzCommandError.NoError) return err;
 
 					Dictionary<int, TzDataRow> invoices = new Dictionary<int, TzDataRow>();
 					Dictionary<int, TzDataRow> linkedInvoices = new Dictionary<int, TzDataRow>();
-					foreach (TzDataRow row in invocies.Rows)
+					foreach (TzDataRow row in dtInvoices.Rows)
 					{
 						invoices.Add(row[TzInvoiceFilter.InvoiceNumber].IntValue, row);
 						if (row[TzInvoiceFilter.HasDocument].BooleanValue)
@@ -1781,9 +1781,9 @@ namespace JalraRex
 			return tempFilePath;
 		}
 
-		internal static void GetLists(DataSet ds, out Dictionary<string, List<string>> transactions, out List<string> receivablesInvocies, out List<string> payablesInvoices)
+		internal static void GetLists(DataSet ds, out Dictionary<string, List<string>> transactions, out List<string> receivablesInvoices, out List<string> payablesInvoices)
 		{
-			receivablesInvocies = new List<string>();
+			receivablesInvoices = new List<string>();
 			payablesInvoices = new List<string>();
 
 			if (ds.Tables.Contains("Invoice"))
@@ -1792,7 +1792,7 @@ namespace JalraRex
 				{
 					if ((TzPersonRole)row["personRoleFID"] == TzPersonRole.Customer)
 					{
-						receivablesInvocies.Add(row["invoiceNum"].ToString());
+						receivablesInvoices.Add(row["invoiceNum"].ToString());
 					}
 					else
 					{
