@@ -32,9 +32,9 @@ namespace JalraRex
       decimal decVATAmountPrimary = 0M;
 
       DataRow drEntry;
-      DataRow drEntry1;
-      DataRow drEntry2;
-      DataRow drEntry3;
+      DataRow drDiscountEntry;
+      DataRow drWriteOffEntry;
+      DataRow drDifferenceEntry;
 
       decimal invoiceTotalAmount = (decimal)drInvoice["totalAmount"];
       decimal invoiceTotalAmountFC = (decimal)drInvoice["totalAmountFC"];
@@ -120,9 +120,9 @@ namespace JalraRex
       // All four rows are created up front but only added when their amounts are non-zero. Unused
       // rows are simply discarded.
       drEntry  = dtPosting.NewRow();
-      drEntry1 = dtPosting.NewRow();
-      drEntry2 = dtPosting.NewRow();
-      drEntry3 = dtPosting.NewRow();
+      drDiscountEntry = dtPosting.NewRow();
+      drWriteOffEntry = dtPosting.NewRow();
+      drDifferenceEntry = dtPosting.NewRow();
 
       #region Main-Posting record
 
@@ -160,9 +160,9 @@ namespace JalraRex
 
         int intAccountID = (int)dtDiscAccount.Rows[0]["accountID"];
 
-        drEntry1["amount"] = Math.Abs(decDiscountPrimary);
-        drEntry1["invoiceFID"] = drInvoice["invoiceID"];
-        drEntry1["accountFID"] = intAccountID;
+        drDiscountEntry["amount"] = Math.Abs(decDiscountPrimary);
+        drDiscountEntry["invoiceFID"] = drInvoice["invoiceID"];
+        drDiscountEntry["accountFID"] = intAccountID;
 
         // Invoice-currency and discount-account currency equal
         if(((int)drInvoice["currencyFID"] != intKeyCurrencyFID)
@@ -170,16 +170,16 @@ namespace JalraRex
         {
           // The invoice rate is used only when the discount account is held in the foreign invoice
           // currency. Otherwise the account's own rate applies.
-          drEntry1["exchangeRate"] = decExchangeRate;
+          drDiscountEntry["exchangeRate"] = decExchangeRate;
         }
         else
         {
-          drEntry1["exchangeRate"] = dtDiscAccount.Rows[0]["currencyRate"];
+          drDiscountEntry["exchangeRate"] = dtDiscAccount.Rows[0]["currencyRate"];
         }
 
-        drEntry1["text"] = TzJokerManager.GetString(strPostingText, jokerEnumType, drInvoice);
+        drDiscountEntry["text"] = TzJokerManager.GetString(strPostingText, jokerEnumType, drInvoice);
 
-        drEntry1["isDebit"]     = !IsDebit(decDiscountPrimary, personRole);
+        drDiscountEntry["isDebit"]     = !IsDebit(decDiscountPrimary, personRole);
 
         SQLDB.Reset();
 
@@ -241,41 +241,41 @@ namespace JalraRex
 
         if((((dtVAT != null) && (dtVAT.Rows.Count > 0)) && boolIsVATRequired))
         {
-          drEntry1["vatFID"]       = dtVAT.Rows[0]["vatFID"];
-          drEntry1["isInclusive"]  = dtVAT.Rows[0]["isInclusive"];
-          drEntry1["vatPercent"]   = dtVAT.Rows[0]["vatPercent"];
-          drEntry1["vatQuote"]     = dtVAT.Rows[0]["vatQuote"];
-          drEntry1["vatAccountFID"] = dtVAT.Rows[0]["vatAccountFID"];
+          drDiscountEntry["vatFID"]       = dtVAT.Rows[0]["vatFID"];
+          drDiscountEntry["isInclusive"]  = dtVAT.Rows[0]["isInclusive"];
+          drDiscountEntry["vatPercent"]   = dtVAT.Rows[0]["vatPercent"];
+          drDiscountEntry["vatQuote"]     = dtVAT.Rows[0]["vatQuote"];
+          drDiscountEntry["vatAccountFID"] = dtVAT.Rows[0]["vatAccountFID"];
 
           if(!boolIsVATSimplified)
           {
             // CalcVATAmount updates decDiscountPrimary through ref. After this call the amount is
             // net of VAT, and decVATAmount is the VAT share. With simplified VAT only the VAT code
             // is stored and no split is made.
-            decVATAmount = TzFormat.CalcVATAmount(decDiscountPrimary, (decimal)drEntry1["vatPercent"], (decimal)drEntry1["vatQuote"], true, TZ_CI.isVATSwissRounded, ref decDiscountPrimary, ref decVATAmount);
-            drEntry1["amount"]      = decimal.Round(Math.Abs(decDiscountPrimary), 2, MidpointRounding.AwayFromZero);
-            drEntry1["vatAmount"]   = decimal.Round(Math.Abs(decVATAmount),    2, MidpointRounding.AwayFromZero);
+            decVATAmount = TzFormat.CalcVATAmount(decDiscountPrimary, (decimal)drDiscountEntry["vatPercent"], (decimal)drDiscountEntry["vatQuote"], true, TZ_CI.isVATSwissRounded, ref decDiscountPrimary, ref decVATAmount);
+            drDiscountEntry["amount"]      = decimal.Round(Math.Abs(decDiscountPrimary), 2, MidpointRounding.AwayFromZero);
+            drDiscountEntry["vatAmount"]   = decimal.Round(Math.Abs(decVATAmount),    2, MidpointRounding.AwayFromZero);
           }
         }
 
-        drEntry1["postingTypeFID"] = (int)TzPostingType.CashDiscount;
+        drDiscountEntry["postingTypeFID"] = (int)TzPostingType.CashDiscount;
 
         // The foreign amount is taken directly only for a foreign-currency account without VAT.
         // Otherwise it is derived by dividing by the rate. Example: 50.00 / 1.25 gives 40.00.
         if(((int)dtDiscAccount.Rows[0]["currencyFID"] == (int)drInvoice["currencyFID"])
         && ((int)drInvoice["currencyFID"] != intKeyCurrencyFID)
-        && (decimal)drEntry1["vatAmount"] == decimal.Zero)
+        && (decimal)drDiscountEntry["vatAmount"] == decimal.Zero)
         {
-          drEntry1["fcAmount"]    = Math.Abs(decDiscount);
-          drEntry1["vatFcAmount"] = 0;
+          drDiscountEntry["fcAmount"]    = Math.Abs(decDiscount);
+          drDiscountEntry["vatFcAmount"] = 0;
         }
         else
         {
-          drEntry1["fcAmount"]    = decimal.Round((decimal)drEntry1["amount"]    / (decimal)drEntry1["exchangeRate"], 2, MidpointRounding.AwayFromZero);
-          drEntry1["vatFcAmount"] = decimal.Round((decimal)drEntry1["vatAmount"] / (decimal)drEntry1["exchangeRate"], 2, MidpointRounding.AwayFromZero);
+          drDiscountEntry["fcAmount"]    = decimal.Round((decimal)drDiscountEntry["amount"]    / (decimal)drDiscountEntry["exchangeRate"], 2, MidpointRounding.AwayFromZero);
+          drDiscountEntry["vatFcAmount"] = decimal.Round((decimal)drDiscountEntry["vatAmount"] / (decimal)drDiscountEntry["exchangeRate"], 2, MidpointRounding.AwayFromZero);
         }
 
-        dtPosting.Rows.Add(drEntry1);
+        dtPosting.Rows.Add(drDiscountEntry);
       }
 
       #endregion
@@ -293,26 +293,26 @@ namespace JalraRex
 
         int intWriteOffAccountID = (int)dtWriteOffAccount.Rows[0]["accountID"];
 
-        drEntry2["invoiceFID"] = drInvoice["invoiceID"];
+        drWriteOffEntry["invoiceFID"] = drInvoice["invoiceID"];
         // This is overwritten by the branch below. Both paths set the rate.
-        drEntry2["exchangeRate"] = dtWriteOffAccount.Rows[0]["currencyRate"];
+        drWriteOffEntry["exchangeRate"] = dtWriteOffAccount.Rows[0]["currencyRate"];
 
         // Invoice-currency and writeOff-account currency equal ?
         if(((int)drInvoice["currencyFID"] != intKeyCurrencyFID)
         && ((int)drInvoice["currencyFID"] == (int)dtWriteOffAccount.Rows[0]["currencyFID"]))
         {
-          drEntry2["exchangeRate"] = decExchangeRate;
+          drWriteOffEntry["exchangeRate"] = decExchangeRate;
         }
         else
         {
-          drEntry2["exchangeRate"] = dtWriteOffAccount.Rows[0]["currencyRate"];
+          drWriteOffEntry["exchangeRate"] = dtWriteOffAccount.Rows[0]["currencyRate"];
         }
 
-        drEntry2["accountFID"] = intWriteOffAccountID;
-        drEntry2["text"]       = TzJokerManager.GetString(strPostingText, jokerEnumType, drInvoice);
+        drWriteOffEntry["accountFID"] = intWriteOffAccountID;
+        drWriteOffEntry["text"]       = TzJokerManager.GetString(strPostingText, jokerEnumType, drInvoice);
 
-        drEntry2["amount"]     = Math.Abs(decWriteOffPrimary);
-        drEntry2["isDebit"]    = !IsDebit(decWriteOffPrimary, personRole);
+        drWriteOffEntry["amount"]     = Math.Abs(decWriteOffPrimary);
+        drWriteOffEntry["isDebit"]    = !IsDebit(decWriteOffPrimary, personRole);
 
         DataTable dtVAT = null;
 
@@ -367,38 +367,38 @@ namespace JalraRex
 
         if((((dtVAT != null) && (dtVAT.Rows.Count > 0)) && boolIsVATRequired))
         {
-          drEntry2["vatFID"]       = dtVAT.Rows[0]["vatFID"];
-          drEntry2["isInclusive"]  = dtVAT.Rows[0]["isInclusive"];
-          drEntry2["vatPercent"]   = dtVAT.Rows[0]["vatPercent"];
-          drEntry2["vatQuote"]     = dtVAT.Rows[0]["vatQuote"];
-          drEntry2["vatAccountFID"] = dtVAT.Rows[0]["vatAccountFID"];
+          drWriteOffEntry["vatFID"]       = dtVAT.Rows[0]["vatFID"];
+          drWriteOffEntry["isInclusive"]  = dtVAT.Rows[0]["isInclusive"];
+          drWriteOffEntry["vatPercent"]   = dtVAT.Rows[0]["vatPercent"];
+          drWriteOffEntry["vatQuote"]     = dtVAT.Rows[0]["vatQuote"];
+          drWriteOffEntry["vatAccountFID"] = dtVAT.Rows[0]["vatAccountFID"];
 
           if(!boolIsVATSimplified)
           {
             // decWriteOffPrimary becomes net of VAT here. The difference calculation below adds
             // the VAT back separately.
-            decVATAmountPrimary = TzFormat.CalcVATAmount(decWriteOffPrimary, (decimal)drEntry2["vatPercent"], (decimal)drEntry2["vatQuote"], true, TZ_CI.isVATSwissRounded, ref decWriteOffPrimary, ref decVATAmountPrimary);
-            drEntry2["amount"]       = decimal.Round(Math.Abs(decWriteOffPrimary),    2, MidpointRounding.AwayFromZero);
-            drEntry2["vatAmount"]    = decimal.Round(Math.Abs(decVATAmountPrimary), 2, MidpointRounding.AwayFromZero);
+            decVATAmountPrimary = TzFormat.CalcVATAmount(decWriteOffPrimary, (decimal)drWriteOffEntry["vatPercent"], (decimal)drWriteOffEntry["vatQuote"], true, TZ_CI.isVATSwissRounded, ref decWriteOffPrimary, ref decVATAmountPrimary);
+            drWriteOffEntry["amount"]       = decimal.Round(Math.Abs(decWriteOffPrimary),    2, MidpointRounding.AwayFromZero);
+            drWriteOffEntry["vatAmount"]    = decimal.Round(Math.Abs(decVATAmountPrimary), 2, MidpointRounding.AwayFromZero);
           }
         }
 
-        drEntry2["postingTypeFID"] = (int)TzPostingType.WriteOff;
+        drWriteOffEntry["postingTypeFID"] = (int)TzPostingType.WriteOff;
 
         if(((int)dtWriteOffAccount.Rows[0]["currencyFID"] == (int)drInvoice["currencyFID"])
         && ((int)drInvoice["currencyFID"] != intKeyCurrencyFID)
-        && (decimal)drEntry2["vatAmount"] == decimal.Zero)
+        && (decimal)drWriteOffEntry["vatAmount"] == decimal.Zero)
         {
-          drEntry2["fcAmount"]    = Math.Abs(decWriteOff);
-          drEntry2["vatFcAmount"] = 0;
+          drWriteOffEntry["fcAmount"]    = Math.Abs(decWriteOff);
+          drWriteOffEntry["vatFcAmount"] = 0;
         }
         else
         {
-          drEntry2["fcAmount"]    = decimal.Round((decimal)drEntry2["amount"]    / (decimal)drEntry2["exchangeRate"], 2, MidpointRounding.AwayFromZero);
-          drEntry2["vatFcAmount"] = decimal.Round((decimal)drEntry2["vatAmount"] / (decimal)drEntry2["exchangeRate"], 2, MidpointRounding.AwayFromZero);
+          drWriteOffEntry["fcAmount"]    = decimal.Round((decimal)drWriteOffEntry["amount"]    / (decimal)drWriteOffEntry["exchangeRate"], 2, MidpointRounding.AwayFromZero);
+          drWriteOffEntry["vatFcAmount"] = decimal.Round((decimal)drWriteOffEntry["vatAmount"] / (decimal)drWriteOffEntry["exchangeRate"], 2, MidpointRounding.AwayFromZero);
         }
 
-        dtPosting.Rows.Add(drEntry2);
+        dtPosting.Rows.Add(drWriteOffEntry);
       }
 
       #endregion
@@ -449,19 +449,19 @@ namespace JalraRex
           return TzCommandError.PostingDifferenceAccountMissing;
         }
 
-        drEntry3["invoiceFID"]   = drInvoice["invoiceID"];
+        drDifferenceEntry["invoiceFID"]   = drInvoice["invoiceID"];
         // This uses the currency's cached rate, not the invoice rate, so the foreign amount
         // reflects the current rate.
-        drEntry3["exchangeRate"] = dtCurrency.Rows[0][TzCurrencyFilter.CachedRate].DecimalValue;
-        drEntry3["accountFID"]   = (decDifference < decimal.Zero) ? currencyCachedLossFID : currencyCachedGainFID;
-        drEntry3["text"]         = TzJokerManager.GetString(strPostingText, jokerEnumType, drInvoice);
-        drEntry3["amount"]       = Math.Abs(decDifference);
-        drEntry3["isDebit"]      = (decDifference > decimal.Zero);
+        drDifferenceEntry["exchangeRate"] = dtCurrency.Rows[0][TzCurrencyFilter.CachedRate].DecimalValue;
+        drDifferenceEntry["accountFID"]   = (decDifference < decimal.Zero) ? currencyCachedLossFID : currencyCachedGainFID;
+        drDifferenceEntry["text"]         = TzJokerManager.GetString(strPostingText, jokerEnumType, drInvoice);
+        drDifferenceEntry["amount"]       = Math.Abs(decDifference);
+        drDifferenceEntry["isDebit"]      = (decDifference > decimal.Zero);
 
-        drEntry3["postingTypeFID"] = (int)TzPostingType.PaymentDifference;
-        drEntry3["fcAmount"]    = decimal.Round((decimal)drEntry3["amount"] / (decimal)drEntry3["exchangeRate"], 2, MidpointRounding.AwayFromZero);
+        drDifferenceEntry["postingTypeFID"] = (int)TzPostingType.PaymentDifference;
+        drDifferenceEntry["fcAmount"]    = decimal.Round((decimal)drDifferenceEntry["amount"] / (decimal)drDifferenceEntry["exchangeRate"], 2, MidpointRounding.AwayFromZero);
 
-        dtPosting.Rows.Add(drEntry3);
+        dtPosting.Rows.Add(drDifferenceEntry);
       }
 
       #endregion
