@@ -27,11 +27,11 @@ namespace JalraRex
             manager.Criteria.Add(TzInvoiceFilter.IsDeleted, TzSQLOperator.Equal, false);
             if (!canViewDebitor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 2);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cDEBITOR);
             }
             if (!canViewCreditor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 3);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cCREDITOR);
             }
             manager.SetParam(TzFieldParam.ActiveFYFID, TZ_CI.FiscalYearID);
             manager.Order.Add(TzInvoiceFilter.InvoiceNum);
@@ -98,7 +98,7 @@ namespace JalraRex
             manager.FrnFlt = manager.FrnFlt.Empty | TzInvoiceFrnFilter.PartyNum | TzInvoiceFrnFilter.PartyName | TzInvoiceFrnFilter.LastPaymentDate | TzInvoiceFrnFilter.PaymentCount | TzInvoiceFrnFilter.PartyShortName | TzInvoiceFrnFilter.InvoiceCurrencyFID | TzInvoiceFrnFilter.CurrencyCode | TzInvoiceFrnFilter.PayslipCode | TzInvoiceFrnFilter.FiscalYearShortName | TzInvoiceFrnFilter.PayTermCode | TzInvoiceFrnFilter.PayTermDays | TzInvoiceFrnFilter.IsLocked | TzInvoiceFrnFilter.CardNum | TzInvoiceFrnFilter.PartyIBAN | TzInvoiceFrnFilter.IsOffline | TzInvoiceFrnFilter.PayslipAmount | TzInvoiceFrnFilter.GkonFrom | TzInvoiceFrnFilter.GkonTo | TzInvoiceFrnFilter.DebitorBillFrom | TzInvoiceFrnFilter.InvoiceStatus | TzInvoiceFrnFilter.InvoiceAbsCurrencyFID | TzInvoiceFrnFilter.InvoiceDocNum | TzInvoiceFrnFilter.IsClosed | TzInvoiceFrnFilter.CondensedPaymentMethodFID | TzInvoiceFrnFilter.IsDebtorCollective | TzInvoiceFrnFilter.IsCreditorCollective | TzInvoiceFrnFilter.ReasonForReminder | TzInvoiceFrnFilter.IsAT | TzInvoiceFrnFilter.FiscalYearFID | TzInvoiceFrnFilter.HasDownPayments | TzInvoiceFrnFilter.DownPaymentBalance | TzInvoiceFrnFilter.DownPaymentAmount | TzInvoiceFrnFilter.InvoiceBalance | TzInvoiceFrnFilter.InvoiceBalanceFC | TzInvoiceFrnFilter.InvoiceTotalAmountFC | TzInvoiceFrnFilter.HasRelatedCreditNotes | TzInvoiceFrnFilter.RelatedCreditNotesBalance | TzInvoiceFrnFilter.RelatedCreditNotesAmount | TzInvoiceFrnFilter.DueDateAvailability | TzInvoiceFrnFilter.IsDueDateWarning | TzInvoiceFrnFilter.IsOpen | TzInvoiceFrnFilter.CloseInvoiceDate | TzInvoiceFrnFilter.PaymentTagFID | TzInvoiceFrnFilter.Schonfrist | TzInvoiceFrnFilter.FreeText1 | TzInvoiceFrnFilter.FreeText2 | TzInvoiceFrnFilter.FreeText3 | TzInvoiceFrnFilter.FreeText4 | TzInvoiceFrnFilter.CustomSelection | TzInvoiceFrnFilter.OriginalInvoiceFID | TzInvoiceFrnFilter.IsRestricted | TzInvoiceFrnFilter.IsWaitForAccept | TzInvoiceFrnFilter.PrimaryFIDFName | TzInvoiceFrnFilter.PrimaryFIDWithOrWthoutDMSFile | TzInvoiceFrnFilter.AccountItInstituteName | TzInvoiceFrnFilter.AccountItNamesForColumnGenerationPreview | TzInvoiceFrnFilter.AccountItFIDsForColumnGenerationPreview | TzInvoiceFrnFilter.PrimaryFIDAccountItError | TzInvoiceFrnFilter.InvoiceFIDsForProofOfSending | TzInvoiceFrnFilter.DebitorIDs | TzInvoiceFrnFilter.LinkedForeignCurrencyTransaction | TzInvoiceFrnFilter.BlnDiscToDate | TzInvoiceFrnFilter.BlnDiscCurrent;
             bool selectNextFY = false;
             int partyID = -1;
-            int personRoleID = 1;
+            int personRoleID = (int)TzPersonRole.All;
             int currencyID = -1;
             DateTime discountDate = System.DateTime.Now;
             DateTime dateFrom = System.DateTime.Now;
@@ -127,7 +127,7 @@ namespace JalraRex
                 if (filterTable.Columns.Contains("personRoleFID"))
                 {
                     personRoleID = (int) filterTable.Rows[0]["personRoleFID"];
-                    if (personRoleID != 1)
+                    if (personRoleID != (int)TzPersonRole.All)
                     {
                         manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Equal, personRoleID);
                     }
@@ -192,11 +192,11 @@ namespace JalraRex
             }
             if (!canViewDebitor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 2);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cDEBITOR);
             }
             if (!canViewCreditor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 3);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cCREDITOR);
             }
             switch ((TzPersonRole) personRoleID)
             {
@@ -250,7 +250,7 @@ namespace JalraRex
             manager.SelFlt = manager.SelFlt.All;
             manager.FrnFlt = manager.FrnFlt.Empty | TzInvoiceFrnFilter.InvoiceCurrencyFID | TzInvoiceFrnFilter.PayslipCode | TzInvoiceFrnFilter.FiscalYearShortName | TzInvoiceFrnFilter.InvoiceBalanceFC | TzInvoiceFrnFilter.LinkedForeignCurrencyTransaction | TzInvoiceFrnFilter.InvoiceOpenBalanceFC | TzInvoiceFrnFilter.InvoiceDocNum | TzInvoiceFrnFilter.CardNum | TzInvoiceFrnFilter.FiscalYearFID | TzInvoiceFrnFilter.IsLocked | TzInvoiceFrnFilter.PartyIBAN | TzInvoiceFrnFilter.IsOffline | TzInvoiceFrnFilter.PayslipAmount | TzInvoiceFrnFilter.PayMethodType | TzInvoiceFrnFilter.PayMethodCode | TzInvoiceFrnFilter.CurrencyCode | TzInvoiceFrnFilter.IsDebtorCollective | TzInvoiceFrnFilter.IsDueDateWarning | TzInvoiceFrnFilter.InvoiceAbsCurrencyFID | TzInvoiceFrnFilter.BlnDiscCurrent | TzInvoiceFrnFilter.BlnDiscToDate | TzInvoiceFrnFilter.DueDateAvailability | TzInvoiceFrnFilter.HasDownPayments | TzInvoiceFrnFilter.CondensedPaymentMethodFID | TzInvoiceFrnFilter.ReasonForReminder | TzInvoiceFrnFilter.InvoiceBalance | TzInvoiceFrnFilter.PaymentCount | TzInvoiceFrnFilter.LinkedTransactionStatusFID;
             int partyID = -1;
-            int personRoleID = 1;
+            int personRoleID = (int)TzPersonRole.All;
             int currencyID = -1;
             DateTime discountDate = System.DateTime.Now;
             DateTime dateFrom = System.DateTime.Now;
@@ -279,7 +279,7 @@ namespace JalraRex
                 if (filterTable.Columns.Contains("personRoleFID"))
                 {
                     personRoleID = (int) filterTable.Rows[0]["personRoleFID"];
-                    if (personRoleID != 1)
+                    if (personRoleID != (int)TzPersonRole.All)
                     {
                         manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Equal, personRoleID);
                     }
@@ -323,11 +323,11 @@ namespace JalraRex
             }
             if (!canViewDebitor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 2);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cDEBITOR);
             }
             if (!canViewCreditor)
             {
-                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, 3);
+                manager.Criteria.Add(TzInvoiceFilter.PersonRoleFID, TzSQLOperator.Unequal, (int)TzPersonRole.cCREDITOR);
             }
             switch ((TzPersonRole) personRoleID)
             {
@@ -536,7 +536,7 @@ namespace JalraRex
                     return TzCommandError.cRECORD_NOT_FOUND;
                 }
                 invoiceRow = new TzDataRow(invoices.Rows[0], false);
-                TzAccessArea accessArea = (invoiceRow[TzInvoiceFilter.PersonRoleFID].IntValue == 2) ? TzAccessArea.cINVOICE : TzAccessArea.cINVOICECREDITOR;
+                TzAccessArea accessArea = (invoiceRow[TzInvoiceFilter.PersonRoleFID].IntValue == (int)TzPersonRole.cDEBITOR) ? TzAccessArea.cINVOICE : TzAccessArea.cINVOICECREDITOR;
                 if (!TZ_CI.Access(accessArea, TzAccessMethod.cVIEW))
                 {
                     return TzCommandError.cACCESS_RIGHTS_INSUFFICIENT;
@@ -857,7 +857,7 @@ namespace JalraRex
             foreach (DataRow row in invoices.Rows)
             {
                 TzDataRow invoiceRow = new TzDataRow(row);
-                TzAccessArea accessArea = (invoiceRow[TzInvoiceFilter.PersonRoleFID].IntValue == 2) ? TzAccessArea.cINVOICE : TzAccessArea.cINVOICECREDITOR;
+                TzAccessArea accessArea = (invoiceRow[TzInvoiceFilter.PersonRoleFID].IntValue == (int)TzPersonRole.cDEBITOR) ? TzAccessArea.cINVOICE : TzAccessArea.cINVOICECREDITOR;
                 if (!TZ_CI.Access(accessArea, TzAccessMethod.cDELETE))
                 {
                     return TzCommandError.cACCESS_RIGHTS_INSUFFICIENT;
@@ -1941,9 +1941,9 @@ namespace JalraRex
             return TzCommandError.NONE;
         }
 
-        internal static TzCommandError DeleteInvoiceByID(TzNetClient TZ_CI, int clientID, Guid guidInvoiceID, bool deletePhisically = false, bool withWarning = false)
+        internal static TzCommandError DeleteInvoiceByID(TzNetClient TZ_CI, int clientID, Guid guidInvoiceID, bool deletePhysically = false, bool withWarning = false)
         {
-            TzCommandError error = OnAT.DeleteTransactionByID(TZ_CI, clientID, guidInvoiceID, deletePhisically);
+            TzCommandError error = OnAT.DeleteTransactionByID(TZ_CI, clientID, guidInvoiceID, deletePhysically);
             if (error != TzCommandError.NONE)
             {
                 return error;
@@ -2035,7 +2035,7 @@ namespace JalraRex
                     }
                 }
             }
-            if (deletePhisically)
+            if (deletePhysically)
             {
                 manager.Table = TzTable.Invoice;
                 manager.Criteria.Add(TzInvoiceFilter.InvoiceFID, TzSQLOperator.Equal, guidInvoiceID);
@@ -2482,7 +2482,7 @@ namespace JalraRex
             dBManager.SelFlt = dBManager.SelFlt.Empty | TzPostingFilter.TransactionFID;
             dBManager.FrnFlt = dBManager.FrnFlt.Empty | TzPostingFrnFilter.PersonRoleFID | TzPostingFrnFilter.PaymentKindFID;
             dBManager.Criteria.Add(TzPostingFilter.InvoiceFID, TzSQLOperator.Equal, row.Guid);
-            dBManager.Criteria.Add(TzPostingFrnFilter.TransactionTypeFID, TzSQLOperator.Equal, 4);
+            dBManager.Criteria.Add(TzPostingFrnFilter.TransactionTypeFID, TzSQLOperator.Equal, (int)TzTransactionType.cPAYMENT);
             dBManager.Criteria.Add(TzPostingFrnFilter.TransactionDate, TzSQLOperator.SmallerOrEqual, dateUntil);
             dBManager.Order.Add(TzPostingFrnFilter.TransactionDate, SortOrder.Descending);
             TzDataTable payments;

@@ -532,7 +532,7 @@ namespace JalraRex
                 }
 
                 // split off postings
-                DataTable dtPost2;
+                DataTable dtPostings;
                 dbm.Table = TzTable.Posting;
                 dbm.SelFlt = dbm.SelFlt.Empty
                     | TzPostingFilter.PostingID
@@ -564,12 +564,12 @@ namespace JalraRex
                 dbm.Order.Add(TzPostingFrnFilter.CheckNo);
                 dbm.Order.Add(TzPostingFilter.PostingRef);
                 dbm.Order.Add(TzPostingFilter.PostingDate);
-                resultError = dbm.dbSelect(out dtPost2);
+                resultError = dbm.dbSelect(out dtPostings);
                 if (resultError != TzCommandError.NoError)
                     return resultError;
 
                 //add guid to postings
-                foreach (DataRow dr in dtPost2.Rows)
+                foreach (DataRow dr in dtPostings.Rows)
                 {
                     if (!hsePremisdExportsGuids.Contains(new TzDataRow(dr).Guid))
                         dtPosting.ImportRow(dr);
@@ -958,8 +958,8 @@ namespace JalraRex
             TzCommandError resultError = TzCommandError.NoError;
 
             #region Check if Debtor/Creditor right to use in Invoices
-            bool boolHasOPositExpenseInvoceAccess = TZ_CI.Access(TzAccessArea.VIEW_DRINVOICE, TzAccessMethod.EXECUTE);
-            bool boolHasCnNexpenseInvoceAccess = TZ_CI.Access(TzAccessArea.VIEW_KR
+            bool boolHasDebtorInvoiceAccess = TZ_CI.Access(TzAccessArea.VIEW_DRINVOICE, TzAccessMethod.EXECUTE);
+            bool boolHasCreditorInvoiceAccess = TZ_CI.Access(TzAccessArea.VIEW_KR
                                                                             , TzAccessMethod.EXECUTE);
             #endregion Check if Debtor/Creditor right to use in Invoices
 
@@ -994,7 +994,7 @@ namespace JalraRex
             switch (personRole)
             {
                 case TzPersonRole.Debtor:// select debtor
-                    if (!boolHasOPositExpenseInvoceAccess)
+                    if (!boolHasDebtorInvoiceAccess)
                         return TzCommandError.NoAccessRight;
 
                     dbm.SelFlt = dbm.SelFlt.Empty
@@ -1037,7 +1037,7 @@ namespace JalraRex
                     break;
 
                 case TzPersonRole.Creditor:// select creditor
-                    if (!boolHasCnNexpenseInvoceAccess)
+                    if (!boolHasCreditorInvoiceAccess)
                         return TzCommandError.NoAccessRight;
 
                     dbm.SelFlt = dbm.SelFlt.Empty

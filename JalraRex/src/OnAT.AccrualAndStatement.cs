@@ -27,7 +27,7 @@ namespace JalraRex
 
             System.Data.DataTable dt_in = ds_in.Tables["Accrual"];
 
-            System.Guid g = (System.Guid)dt_in.Rows[0]["invoiceID"];
+            System.Guid invoiceID = (System.Guid)dt_in.Rows[0]["invoiceID"];
             DateTime periodeDate  = (DateTime)dt_in.Rows[0]["date"];
             bool isUserDate = (bool)dt_in.Rows[0]["isUserDate"];
 
@@ -42,7 +42,7 @@ namespace JalraRex
             dbMan.SelFlt = dbMan.SelFlt.All;
             dbMan.FrnFlt = dbMan.FrnFlt.All;
 
-            dbMan.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.Equal, g);
+            dbMan.Criteria.Add(TzTransactionFilter.ID, TzSQLOperator.Equal, invoiceID);
             dbMan.Criteria.Add(TzTransactionFrnFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID);
 
             err = dbMan.dbSelect(out TZtbl_posting);
@@ -252,7 +252,7 @@ namespace JalraRex
                            TzPostingFrnFilter.ContraValCurrSign |
                            TzPostingFrnFilter.ClientOTRNumberingFID;
 
-            dbMan.Criteria.Add(TzPostingFilter.TransactionGuid, TzSQLOperator.Equal, g);
+            dbMan.Criteria.Add(TzPostingFilter.TransactionGuid, TzSQLOperator.Equal, invoiceID);
             dbMan.Order.Add(TzPostingFilter.TransactionRecord);
 
             err = dbMan.dbSelect(out TZtbl_details);
@@ -298,7 +298,7 @@ namespace JalraRex
                 if ((periodeDate >= invocieDate))
                   TZrow_details[TzPostingFilter.BookSign].Value = !TZrow_details[TzPostingFilter.BookSign].BooleanValue;
 
-                if ((int)TZrow_details[TzPostingFilter.TransactionRecord].IntValue == 1)
+                if (TZrow_details[TzPostingFilter.TransactionRecord].IntValue == 1)
                 {
                     DetAccount = TZrow_details;
 
@@ -365,7 +365,7 @@ namespace JalraRex
 
                 // Only the universal tax type survives; every other tax type is reset to
                 // non-taxable.
-                if ((int)TZrow_details[TzPostingFilter.TaxType].IntValue == (int)TzTaxType.UniersalTax)
+                if (TZrow_details[TzPostingFilter.TaxType].IntValue == (int)TzTaxType.UniersalTax)
                 {
                     TZrow_details[TzPostingFilter.TaxType].Value = (int)TzTaxType.UniersalTax;
                 }
@@ -378,19 +378,19 @@ namespace JalraRex
                 // rows are ordered by TransactionRecord, so that row comes first if it exists.
                 // Without it this dereference throws. Rows whose BookSign matches the record-1 row
                 // add to the total, the others subtract.
-                int amountSigh = (((bool)DetAccount[TzPostingFilter.BookSign].BooleanValue ==
-                    (bool)TZrow_details[TzPostingFilter.BookSign].BooleanValue) ? 1 : -1);
+                int amountSign = ((DetAccount[TzPostingFilter.BookSign].BooleanValue ==
+                    TZrow_details[TzPostingFilter.BookSign].BooleanValue) ? 1 : -1);
 
                 // Only positive sums are collected; zero or negative sums are ignored and then
                 // cleared with the rest.
-                if ((decimal)TZrow_details[TzPostingFilter.AmountSum].DecimalValue > 0)
+                if (TZrow_details[TzPostingFilter.AmountSum].DecimalValue > 0)
                 {
-                    amount += amountSigh * (decimal)TZrow_details[TzPostingFilter.AmountSum].DecimalValue;
+                    amount += amountSign * TZrow_details[TzPostingFilter.AmountSum].DecimalValue;
                 }
 
-                if ((decimal)TZrow_details[TzPostingFilter.OposAmountSum].DecimalValue > 0)
+                if (TZrow_details[TzPostingFilter.OposAmountSum].DecimalValue > 0)
                 {
-                    oposamount += amountSigh * (decimal)TZrow_details[TzPostingFilter.OposAmountSum].DecimalValue;
+                    oposamount += amountSign * TZrow_details[TzPostingFilter.OposAmountSum].DecimalValue;
                 }
 
                 // Sums, foreign currency links and contra values are reset so the new postings

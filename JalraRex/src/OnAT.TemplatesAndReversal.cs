@@ -190,11 +190,11 @@ namespace JalraRex
 			aError = aDBManager.dbSelect(out aFiscalYearTable);
 			if (aError != TzCommandError.Ok) return aError;
 
-			System.Collections.Hashtable aTransactionTable2 = new System.Collections.Hashtable();
+			System.Collections.Hashtable aTransactionsByGuid = new System.Collections.Hashtable();
 			foreach (DataRow aRow in aTransactionTable.Rows)
 			{
 				TzDataRow aRow2 = new TzDataRow(aRow);
-				aTransactionTable2.Add(aRow2.Guid, aRow2);
+				aTransactionsByGuid.Add(aRow2.Guid, aRow2);
 			}
 
 			DateTime aFirstDate = DateTime.MinValue;
@@ -220,7 +220,7 @@ namespace JalraRex
 					return TzCommandError.ReverseFirstDebitAccount;
 				}
 
-				TzDataRow aRow2 = (TzDataRow)aTransactionTable2[aTransaction.Guid];
+				TzDataRow aRow2 = (TzDataRow)aTransactionsByGuid[aTransaction.Guid];
 				aTransaction.Guid = System.Guid.NewGuid();
 				aTransaction[TzTransactionFilter.docDate].Value = aTransaction[TzTransactionFilter.docDate].DateValue.AddDays(1);
 				aTransaction[TzTransactionFilter.Fkey_User].Value = aDocGroup;
@@ -395,7 +395,7 @@ namespace JalraRex
 			aError = SQLTransaction.GetDates(TZ_CI, ref aFirstMonth, ref aLastMonth);
 			if (aError != TzCommandError.Ok) return aError;
 
-			DataTable aVATNextPeriodResultTable = null;
+			DataTable aNumRangeResultTable = null;
 			if (aLastMonth.Date == aFirstDate.Date)
 			{//letzte Mwst-Periode ist gleich dem Vorjahr
 				//can Next year be selected?
@@ -405,7 +405,7 @@ namespace JalraRex
 					aDBManager.SelFlt = aDBManager.SelFlt.All;
 					aDBManager.FrnFlt = aDBManager.FrnFlt.Empty | TzNumRangeFrnFilter.isLocked;
 					aDBManager.Criteria.Add(TzNumRangeFilter.Fkey_FiscalYear, TzSQLOperator.Equal, TZ_CI.NextFiscalYearID, true);
-					aError = aDBManager.dbSelect(out aVATNextPeriodResultTable);
+					aError = aDBManager.dbSelect(out aNumRangeResultTable);
 					if (aError != TzCommandError.Ok) return aError;
 				}
 				else
@@ -418,7 +418,7 @@ namespace JalraRex
 				aDBManager.SelFlt = aDBManager.SelFlt.All;
 				aDBManager.FrnFlt = aDBManager.FrnFlt.Empty | TzNumRangeFrnFilter.isLocked;
 				aDBManager.Criteria.Add(TzNumRangeFilter.Fkey_FiscalYear, TzSQLOperator.Equal, TZ_CI.FiscalYearID, true);
-				aError = aDBManager.dbSelect(out aVATNextPeriodResultTable);
+				aError = aDBManager.dbSelect(out aNumRangeResultTable);
 				if (aError != TzCommandError.Ok) return aError;
 			}
 
@@ -440,20 +440,20 @@ namespace JalraRex
 			if (aError != TzCommandError.Ok) return aError;
 			if (aLastVATPeriodTable.Rows.Count > 0)
 			{
-				DataTable aVATNextPeriodResultTable2 = null;
+				DataTable aVATNextPeriodResultTable = null;
 				aDBManager.Table = TzTable.VAT;
 				aDBManager.SelFlt = aDBManager.SelFlt.Empty | TzVATFilter.accountCostCtr | TzVATFilter.accountTransaction | TzVATFilter.accountVAT;
 				aDBManager.Criteria.Add(TzVATFrnFilter.Fkey_VATPeriod, TzSQLOperator.Equal, aLastVATPeriodTable.Rows[0].ID, true);
-				aError = aDBManager.dbSelect(out aVATNextPeriodResultTable2);
+				aError = aDBManager.dbSelect(out aVATNextPeriodResultTable);
 				if (aError != TzCommandError.Ok) return aError;
-				aVATNextPeriodResultTable2.TableName = "VATNextPeriod";
-				TZ_CI.AddOutTable(aVATNextPeriodResultTable2);
+				aVATNextPeriodResultTable.TableName = "VATNextPeriod";
+				TZ_CI.AddOutTable(aVATNextPeriodResultTable);
 			}
 
 			//Übernahme in Results, um an den Client zu senden.
 			TZ_CI.AddOutTable(aReportResultTable);
 			TZ_CI.AddOutTable(aResult);
-			TZ_CI.AddOutTable(aVATNextPeriodResultTable);
+			TZ_CI.AddOutTable(aNumRangeResultTable);
 
 			return aError;
 		}

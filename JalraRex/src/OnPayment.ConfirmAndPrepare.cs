@@ -46,11 +46,11 @@ namespace JalraRex
             foreach (DataRow drRun in dtPaymentRun.Rows)
             {
                 lstID.Add((System.Guid)drRun["transactionID"]);
-                DataRow[] drPaymantRunUpdates = dtPar.Select(string.Format("paymentRunID = '{0}'", drRun["transactionID"].ToString()));
+                DataRow[] drPaymentRunUpdates = dtPar.Select(string.Format("paymentRunID = '{0}'", drRun["transactionID"].ToString()));
 
                 // Takes the first matching input row. If the same paymentRunID appears twice in
                 // the input, later rows are ignored, and a run with no input row would throw here.
-                drRun["isConfirmed"] = drPaymantRunUpdates[0]["isConfirmed"];
+                drRun["isConfirmed"] = drPaymentRunUpdates[0]["isConfirmed"];
             }
 
             DataTable dtPostings = null;
@@ -217,14 +217,14 @@ namespace JalraRex
             return TzCommandError.OK;
         }
 
-        internal static TzCommandError DeletePaymentByID(TzNetClient TZ_CI, System.Guid guidPaymentID, bool deletePhisicaly)
+        internal static TzCommandError DeletePaymentByID(TzNetClient TZ_CI, System.Guid guidPaymentID, bool deletePhysically)
         {
             TzCommandError eCmdError = TzCommandError.OK;
 
             TzDBManager dbm;
-            // Rows are only removed when deletePhisicaly is set. Otherwise nothing changes and OK
+            // Rows are only removed when deletePhysically is set. Otherwise nothing changes and OK
             // is returned.
-            if (deletePhisicaly)
+            if (deletePhysically)
             {
                 dbm = new TzDBManager(TZ_CI, TzTable.DocmItemPayment);
                 dbm.Criteria.Add(TzPaymentFilter.Pk0, TzSQLOperator.EQ, guidPaymentID);
