@@ -1,4 +1,3 @@
-// ------------TZ_net_client_Method.cs
 #region Using Directives
 
 using System.Collections.Generic;
