@@ -24,42 +24,42 @@ namespace JalraRex
     /// </summary>
     public void Fill(DataSet ds)
     {
-      DataTable dt1 = ds.Tables["COA"];
+      DataTable dtCOA = ds.Tables["COA"];
       this.COA_IDs.Clear();
-      if (dt1 != null)
+      if (dtCOA != null)
       {
-        foreach (DataRow dr in dt1.Rows)
+        foreach (DataRow dr in dtCOA.Rows)
         {
           this.COA_IDs.Add(dr["id"]);
         }
       }
 
       // Despite the list's name, it is filled from the COATreeView table's "id" column.
-      DataTable dt2 = ds.Tables["COATreeView"];
+      DataTable dtCOATreeView = ds.Tables["COATreeView"];
       this.COATreeView_Types.Clear();
-      if (dt2 != null)
+      if (dtCOATreeView != null)
       {
-        foreach (DataRow dr in dt2.Rows)
+        foreach (DataRow dr in dtCOATreeView.Rows)
         {
           this.COATreeView_Types.Add(dr["id"]);
         }
       }
 
-      DataTable dt3 = ds.Tables["AccountArea"];
+      DataTable dtAccountArea = ds.Tables["AccountArea"];
       this.AccountArea_IDs.Clear();
-      if (dt3 != null)
+      if (dtAccountArea != null)
       {
-        foreach (DataRow dr in dt3.Rows)
+        foreach (DataRow dr in dtAccountArea.Rows)
         {
           this.AccountArea_IDs.Add(dr["id"]);
         }
       }
 
-      DataTable dt4 = ds.Tables["FiscalYear"];
+      DataTable dtFiscalYear = ds.Tables["FiscalYear"];
       this.FiscalYear_IDs.Clear();
-      if (dt4 != null)
+      if (dtFiscalYear != null)
       {
-        foreach (DataRow dr in dt4.Rows)
+        foreach (DataRow dr in dtFiscalYear.Rows)
         {
           this.FiscalYear_IDs.Add(dr["id"]);
         }
