@@ -24,18 +24,18 @@ namespace JalraRex
 
         private TzCommandError bllGet()
         {
-            TzDBDataViewManager manager = null;
+            TzDBDataViewManager dvManager = null;
             DataTable table = null;
             TzCommandError done = TzCommandError.Done;
-            TzDBManager manager2 = new TzDBManager(base.TZ_CI, TzTable.Currency);
-            manager2.Criteria.Add(TzCurrencyFilter.ClientID, TzSQLOperator.equal, base.TZ_CI.ClientID, true);
-            done = TzDBDataViewManager.GetInstance((TzNetClient) base.TZ_CI, TzDataViewEnum.Currency, ref manager);
+            TzDBManager dbManager = new TzDBManager(base.TZ_CI, TzTable.Currency);
+            dbManager.Criteria.Add(TzCurrencyFilter.ClientID, TzSQLOperator.equal, base.TZ_CI.ClientID, true);
+            done = TzDBDataViewManager.GetInstance((TzNetClient) base.TZ_CI, TzDataViewEnum.Currency, ref dvManager);
             if (done != TzCommandError.Done)
             {
                 return done;
             }
-            manager.FillDBManager(manager2, true);
-            done = manager.FillDBTable(manager2, ref table);
+            dvManager.FillDBManager(dbManager, true);
+            done = dvManager.FillDBTable(dbManager, ref table);
             if (done != TzCommandError.Done)
             {
                 return done;
@@ -45,57 +45,57 @@ namespace JalraRex
             if ((SQLTransaction.CheckOnInputValues(base.TZ_CI.ds_in, "Settings", 1, new object[] { "withDailyRates", typeof(bool).ToString() }) == TzCommandError.Done) && ((bool)base.TZ_CI.ds_in.Tables["Settings"].Rows[0]["withDailyRates"]))
             {
                 DateTime minDate = DateTime.MinValue;
-                DateTime maxValue = DateTime.MaxValue;
-                done = SQLTransaction.GetDates(base.TZ_CI, ref minDate, ref maxValue);
+                DateTime maxDate = DateTime.MaxValue;
+                done = SQLTransaction.GetDates(base.TZ_CI, ref minDate, ref maxDate);
                 if (done != TzCommandError.Done)
                 {
                     return done;
                 }
-                DataTable table2 = null;
-                manager2.Table = TzTable.CurrencyRate;
-                manager2.SelFlt = manager2.SelFlt.All;
+                DataTable rateTable = null;
+                dbManager.Table = TzTable.CurrencyRate;
+                dbManager.SelFlt = dbManager.SelFlt.All;
                 // Rates are limited to the currencies just read for this client and to dates up to
                 // the period end; older rows are kept so a currency can still show the rate in
                 // force at the period start.
-                manager2.Criteria.Add(TzCurrencyRateFilter.CurrencyFID, TzSQLOperator.inMulti, SQLTransaction.TableColumnToArray(table, TzCurrencyFilter.ID), true);
-                manager2.Criteria.Add(TzCurrencyRateFilter.DateTime, TzSQLOperator.lessEqual, maxValue, true);
-                manager2.Order.Add(TzCurrencyRateFilter.CurrencyFID);
-                manager2.Order.Add(TzCurrencyRateFilter.DateTime, SortOrder.Descending);
-                done = manager2.dbSelect(out table2);
+                dbManager.Criteria.Add(TzCurrencyRateFilter.CurrencyFID, TzSQLOperator.inMulti, SQLTransaction.TableColumnToArray(table, TzCurrencyFilter.ID), true);
+                dbManager.Criteria.Add(TzCurrencyRateFilter.DateTime, TzSQLOperator.lessEqual, maxDate, true);
+                dbManager.Order.Add(TzCurrencyRateFilter.CurrencyFID);
+                dbManager.Order.Add(TzCurrencyRateFilter.DateTime, SortOrder.Descending);
+                done = dbManager.dbSelect(out rateTable);
                 if (done != TzCommandError.Done)
                 {
                     return done;
                 }
-                int num = -1;
-                bool dBRowDef = false;
+                int currentCurrencyFID = -1;
+                bool openingRateFound = false;
                 // Rows arrive ordered by currency, then newest first, so the first row of each
                 // currency at or before the period start is its opening rate; its dateFrom is
                 // clamped to the period start and every older row of that currency is dropped.
-                for (int i = 0; i < table2.Rows.Count; i++)
+                for (int i = 0; i < rateTable.Rows.Count; i++)
                 {
-                    DataRow row = table2.Rows[i];
+                    DataRow row = rateTable.Rows[i];
                     // A change of currencyFID starts a new group and resets the flag, which relies
                     // on the ordering by currency above.
-                    if ((num == -1) || (num != ((int) row["currencyFID"])))
+                    if ((currentCurrencyFID == -1) || (currentCurrencyFID != ((int) row["currencyFID"])))
                     {
-                        num = (int) row["currencyFID"];
-                        dBRowDef = false;
+                        currentCurrencyFID = (int) row["currencyFID"];
+                        openingRateFound = false;
                     }
-                    if (dBRowDef)
+                    if (openingRateFound)
                     {
                         // The index is stepped back after RemoveAt so the row that slides into
                         // this slot is not skipped.
-                        table2.Rows.RemoveAt(i--);
+                        rateTable.Rows.RemoveAt(i--);
                     }
                     else if (((DateTime) row["dateFrom"]) <= minDate)
                     {
                         row["dateFrom"] = minDate;
-                        dBRowDef = true;
+                        openingRateFound = true;
                     }
                 }
                 // The rate table is added before the currency table, so output order differs
                 // between the two request variants.
-                base.TZ_CI.AddOutTable(table2);
+                base.TZ_CI.AddOutTable(rateTable);
             }
             base.TZ_CI.AddOutTable(table);
             return done;
@@ -163,14 +163,14 @@ namespace JalraRex
             }
             DataTable dataTableIn = base.TZ_CI.GetDataTableIn(TzTable.Currency);
             TzDataRow row = new TzDataRow(dataTableIn.Rows[0]);
-            int intValue = row[TzCurrencyFilter.AccountReceivable].IntValue;
-            int num2 = row[TzCurrencyFilter.GainLossAccount].IntValue;
-            TzDBManager manager2 = new TzDBManager(base.TZ_CI, false) {
+            int accountReceivable = row[TzCurrencyFilter.AccountReceivable].IntValue;
+            int gainLossAccount = row[TzCurrencyFilter.GainLossAccount].IntValue;
+            TzDBManager dbManager = new TzDBManager(base.TZ_CI, false) {
                 Table = TzTable.Currency
             };
-            manager2.SelFlt = manager2.SelFlt.All;
-            manager2.Criteria.Add(TzCurrencyFilter.ID, TzSQLOperator.equal, row.PKey.IntValue, true);
-            error = manager2.dbSelect(out dataTableIn);
+            dbManager.SelFlt = dbManager.SelFlt.All;
+            dbManager.Criteria.Add(TzCurrencyFilter.ID, TzSQLOperator.equal, row.PKey.IntValue, true);
+            error = dbManager.dbSelect(out dataTableIn);
             if (error != TzCommandError.Done)
             {
                 return error;
@@ -181,8 +181,8 @@ namespace JalraRex
                 return TzCommandError.CurrencRelatedNotFound;
             }
             row = new TzDataRow(dataTableIn.Rows[0]);
-            row[TzCurrencyFilter.AccountReceivable].Value = intValue;
-            row[TzCurrencyFilter.GainLossAccount].Value = num2;
+            row[TzCurrencyFilter.AccountReceivable].Value = accountReceivable;
+            row[TzCurrencyFilter.GainLossAccount].Value = gainLossAccount;
             error = dm.ImportLocalRow(row);
             if (error != TzCommandError.Done)
             {
@@ -238,8 +238,8 @@ namespace JalraRex
             DateTime date = (DateTime) base.TZ_CI.ds_in.Tables["Settings"].Rows[0]["date"];
             // Only the date part is used, so repeated runs on the same day match the same rate
             // row.
-            DateTime time2 = date.Date;
-            DataTable table = base.TZ_CI.ds_in.Tables["Currency"];
+            DateTime rateDate = date.Date;
+            DataTable inputCurrencies = base.TZ_CI.ds_in.Tables["Currency"];
             foreach (DataRow row in base.TZ_CI.ds_in.Tables["Client"].Rows)
             {
                 TzDataRow data = new TzDataRow(row);
@@ -247,52 +247,52 @@ namespace JalraRex
                 {
                     return error;
                 }
-                int num3;
-                (base.TZ_CI as TzNetClient).sqlHelper.FindDB(data[TzClientFilter.ClientDB].GuidValue, out num3, false);
+                int clientID;
+                (base.TZ_CI as TzNetClient).sqlHelper.FindDB(data[TzClientFilter.ClientDB].GuidValue, out clientID, false);
                 (base.TZ_CI as TzNetClient).sqlHelper.SetClientDB(data[TzClientFilter.ClientDB].GuidValue);
                 TzDBManager manager = new TzDBManager(base.TZ_CI, false);
-                DataTable table2 = null;
+                DataTable clientCurrencies = null;
                 manager.Table = TzTable.Currency;
                 manager.SelFlt = manager.SelFlt.All;
-                manager.Criteria.Add(TzCurrencyFilter.ClientID, TzSQLOperator.equal, num3, true);
-                error = manager.dbSelect(out table2);
+                manager.Criteria.Add(TzCurrencyFilter.ClientID, TzSQLOperator.equal, clientID, true);
+                error = manager.dbSelect(out clientCurrencies);
                 if (error != TzCommandError.Done)
                 {
                     return error;
                 }
-                foreach (DataRow row2 in table2.Rows)
+                foreach (DataRow currencyRow in clientCurrencies.Rows)
                 {
                     // Matching is by upper-cased ISO code with quotes doubled for the filter
                     // expression; a client currency with no match in the input is skipped.
-                    DataRow[] rowArray = table.Select(string.Format("isoCode ='{0}'", row2["isoCode"].ToString().ToUpper().Replace("'", "''")));
+                    DataRow[] inputRows = inputCurrencies.Select(string.Format("isoCode ='{0}'", currencyRow["isoCode"].ToString().ToUpper().Replace("'", "''")));
                     // A zero input unit would divide by zero below, so such rows are skipped.
-                    if ((rowArray.Length != 0) && (((decimal) rowArray[0]["unit"]) != 0M))
+                    if ((inputRows.Length != 0) && (((decimal) inputRows[0]["unit"]) != 0M))
                     {
-                        DataTable table3 = null;
+                        DataTable existingRates = null;
                         manager.Table = TzTable.CurrencyRate;
                         manager.SelFlt = manager.SelFlt.All;
                         // The same manager is reused across currencies, so criteria from earlier
                         // steps stay on it unless the manager clears them itself.
-                        manager.Criteria.Add(TzCurrencyRateFilter.CurrencyFID, TzSQLOperator.equal, (int) row2["currencyID"], true);
-                        manager.Criteria.Add(TzCurrencyRateFilter.DateTime, TzSQLOperator.equal, time2, true);
-                        error = manager.dbSelect(out table3);
+                        manager.Criteria.Add(TzCurrencyRateFilter.CurrencyFID, TzSQLOperator.equal, (int) currencyRow["currencyID"], true);
+                        manager.Criteria.Add(TzCurrencyRateFilter.DateTime, TzSQLOperator.equal, rateDate, true);
+                        error = manager.dbSelect(out existingRates);
                         if (error != TzCommandError.Done)
                         {
                             return error;
                         }
                         // The supplied rate is rescaled to this client's unit, e.g. input rate 4.5
                         // per 100 units with client unit 1 gives 4.5 × 1 / 100 = 0.045.
-                        decimal num5 = (((decimal) rowArray[0]["rate"]) * ((decimal) row2["unit"])) / ((decimal) rowArray[0]["unit"]);
+                        decimal rate = (((decimal) inputRows[0]["rate"]) * ((decimal) currencyRow["unit"])) / ((decimal) inputRows[0]["unit"]);
                         manager.Table = TzTable.CurrencyRate;
-                        manager.DataRow[TzCurrencyRateFilter.CurrencyFID].Value = row2["currencyID"];
-                        manager.DataRow[TzCurrencyRateFilter.Rate].Value = num5;
+                        manager.DataRow[TzCurrencyRateFilter.CurrencyFID].Value = currencyRow["currencyID"];
+                        manager.DataRow[TzCurrencyRateFilter.Rate].Value = rate;
                         manager.DataRow[TzCurrencyRateFilter.DocumentDate].Value = DateTime.Now;
                         manager.DataRow[TzCurrencyRateFilter.UserID].Value = ((IDBInfo) base.TZ_CI).UserID;
-                        manager.DataRow[TzCurrencyRateFilter.DateTime].Value = time2;
-                        if (table3.Rows.Count > 0)
+                        manager.DataRow[TzCurrencyRateFilter.DateTime].Value = rateDate;
+                        if (existingRates.Rows.Count > 0)
                         {
                             manager.UpdFlt = ((manager.UpdFlt.Empty | TzCurrencyRateFilter.DateTime) | TzCurrencyRateFilter.DocumentDate) | TzCurrencyRateFilter.Rate | TzCurrencyRateFilter.UserID;
-                            manager.Criteria.Add(TzCurrencyRateFilter.ID, TzSQLOperator.equal, table3.Rows[0]["currencyRateID"], true);
+                            manager.Criteria.Add(TzCurrencyRateFilter.ID, TzSQLOperator.equal, existingRates.Rows[0]["currencyRateID"], true);
                             error = manager.dbUpdate();
                             if (error == TzCommandError.Done)
                             {
