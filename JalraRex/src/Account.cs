@@ -113,8 +113,7 @@ namespace JalraRex
             tzDB.CommandParameters.AddWithValue("@dateFrom", dateFrom);
             tzDB.CommandParameters.AddWithValue("@dateUntil", dateUntil);
             tzDB.CommandParameters.AddWithValue("@applyType", boolApplyAccType);
-            TzCommandError tzError = tzDB.dbFill("Balance", out dt);
-            return tzError;
+            return tzDB.dbFill("Balance", out dt);
         }
 
         //v30 - select accounts debit credit
@@ -171,8 +170,7 @@ namespace JalraRex
             tzDB.CommandParameters.AddWithValue("@dateFrom", dateFrom);
             tzDB.CommandParameters.AddWithValue("@dateUntil", dateUntil);
             tzDB.CommandParameters.AddWithValue("@applyType", boolApplyAccType);
-            TzCommandError tzError = tzDB.dbFill("Balance", out dt);
-            return tzError;
+            return tzDB.dbFill("Balance", out dt);
         }
         #endregion
     }

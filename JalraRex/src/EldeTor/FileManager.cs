@@ -105,8 +105,7 @@ namespace EldeTor
         {
             // Parts are joined with the directory separator, not Path.Combine, so a rooted part does
             // not discard the earlier parts.
-            var path = string.Join(Path.DirectorySeparatorChar.ToString(), pathParts);
-            return path;
+            return string.Join(Path.DirectorySeparatorChar.ToString(), pathParts);
         }
 
         public string GenerateFullPath(params string[] pathParts)
