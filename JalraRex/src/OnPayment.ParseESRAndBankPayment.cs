@@ -43,15 +43,15 @@ namespace JalraRex
 			}
 		}
 
-		private static void FillPostalAddress(bool structured, bool useBldgNb, ZALVILIX.IPostalAddress postalAssdess, string street, string zip, string city, string country)
+		private static void FillPostalAddress(bool structured, bool useBldgNb, ZALVILIX.IPostalAddress postalAddress, string street, string zip, string city, string country)
 		{
-			postalAssdess.Ctry = country;
+			postalAddress.Ctry = country;
 			// Structured addresses use separate fields; otherwise street and "zip city" become two
 			// address lines.
 			if (structured)
 			{
-				postalAssdess.PstCd = zip;
-				postalAssdess.TwnNm = city;
+				postalAddress.PstCd = zip;
+				postalAddress.TwnNm = city;
 				string strStreetName;
 				string strBuildingNumber;
 
@@ -59,18 +59,18 @@ namespace JalraRex
 				// otherwise the whole street goes to StrtNm.
 				if (useBldgNb && IXTAVIK.AddressHelper.GetStreetNameAndNumber(street, out strStreetName, out strBuildingNumber)) 
 				{
-					postalAssdess.StrtNm = strStreetName;
-					postalAssdess.BldgNb = strBuildingNumber;
+					postalAddress.StrtNm = strStreetName;
+					postalAddress.BldgNb = strBuildingNumber;
 				}
 				else
 				{
-					postalAssdess.StrtNm = street;
+					postalAddress.StrtNm = street;
 				}
 			}
 			else
 			{
-				postalAssdess.AdrLine.Add(street);
-				postalAssdess.AdrLine.Add(string.Format("{0} {1}", zip, city));
+				postalAddress.AdrLine.Add(street);
+				postalAddress.AdrLine.Add(string.Format("{0} {1}", zip, city));
 			}
 		}
 
