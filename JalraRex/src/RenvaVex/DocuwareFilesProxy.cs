@@ -53,7 +53,7 @@ namespace RenvaVex
 
             // The shared cache checks a stored connection by reading its organizations and returns
             // null if that fails, which falls through to a fresh login below.
-            this._connection = DWConnectionCash.GetConnection(settings.Url, settings.User, settings.Password, settings.WithWindowsAuthentication);
+            this._connection = DWConnectionCache.GetConnection(settings.Url, settings.User, settings.Password, settings.WithWindowsAuthentication);
             if (_connection == null)
             {
                 if (settings.WithWindowsAuthentication)
@@ -68,7 +68,7 @@ namespace RenvaVex
             
             // Stores even a connection just read from the cache, overwriting the entry with the
             // same object.
-            DWConnectionCash.CashConnection(settings.Url, settings.User, settings.Password, settings.WithWindowsAuthentication, _connection);
+            DWConnectionCache.CacheConnection(settings.Url, settings.User, settings.Password, settings.WithWindowsAuthentication, _connection);
             return _connection;
         }
 

@@ -7,18 +7,18 @@ namespace RenvaVex
         /// Thread-safe cache built from nested dictionaries, one level per key, so a value is
         /// addressed by a key path.
         /// </summary>
-        public class CashDictionary<T> where T : class
+        public class CacheDictionary<T> where T : class
     {
-        private Dictionary<Object, Object> _cash = new Dictionary<Object, Object>();
+        private Dictionary<Object, Object> _cache = new Dictionary<Object, Object>();
         private object _sync = new object();
 
         /// <summary>
         /// Every call for one value must use the same number of keys, because an inner node reached
         /// early is cast to a dictionary or a value.
         /// </summary>
-        public void CashValue(T value, params object[] keys)
+        public void CacheValue(T value, params object[] keys)
         {
-            var dic = _cash;
+            var dic = _cache;
             lock (_sync)
             {
                 for (int i = 0; i < keys.Length; i++)
@@ -54,7 +54,7 @@ namespace RenvaVex
         /// </summary>
         public T GetValue(params object[] keys)
         {
-            var dic = _cash;
+            var dic = _cache;
             lock (_sync)
             {
                 for (int i = 0; i < keys.Length; i++)

@@ -7,24 +7,24 @@ namespace RenvaVex
     /// Process-wide cache shared by all proxy instances. Url and user are lower-cased so lookups
     /// ignore their case, while the password stays case-sensitive.
     /// </summary>
-    internal static class DWConnectionCash
+    internal static class DWConnectionCache
     {
-        private static CashDictionary<System.Net.CookieCollection> _cookiesCash = new CashDictionary<System.Net.CookieCollection>();
-        private static CashDictionary<DocuWare.Platform.ServerClient.ServiceConnection> _connectionCash = new CashDictionary<DocuWare.Platform.ServerClient.ServiceConnection>();
+        private static CacheDictionary<System.Net.CookieCollection> _cookiesCache = new CacheDictionary<System.Net.CookieCollection>();
+        private static CacheDictionary<DocuWare.Platform.ServerClient.ServiceConnection> _connectionCache = new CacheDictionary<DocuWare.Platform.ServerClient.ServiceConnection>();
 
-        public static void CashCookies(string url, string user, string password, System.Net.CookieCollection cookies)
+        public static void CacheCookies(string url, string user, string password, System.Net.CookieCollection cookies)
         {
             url = url.ToLower();
             user = user.ToLower();
 
-            _cookiesCash.CashValue(cookies, url, user, password);
+            _cookiesCache.CacheValue(cookies, url, user, password);
         }
 
         public static System.Net.CookieCollection GetCookies(string url, string user, string password)
         {
             url = url.ToLower();
             user = user.ToLower();
-            System.Net.CookieCollection cookies = _cookiesCash.GetValue(url, user, password);
+            System.Net.CookieCollection cookies = _cookiesCache.GetValue(url, user, password);
 
             if (cookies != null)
             {
@@ -41,12 +41,12 @@ namespace RenvaVex
             return cookies;
         }
 
-        public static void CashConnection(string url, string user, string password, bool withWindowsAuthentication, DocuWare.Platform.ServerClient.ServiceConnection connection)
+        public static void CacheConnection(string url, string user, string password, bool withWindowsAuthentication, DocuWare.Platform.ServerClient.ServiceConnection connection)
         {
             url = url.ToLower();
             user = user.ToLower();
 
-            _connectionCash.CashValue(connection, url, user, password, withWindowsAuthentication);
+            _connectionCache.CacheValue(connection, url, user, password, withWindowsAuthentication);
         }
 
         public static DocuWare.Platform.ServerClient.ServiceConnection GetConnection(string url, string user, string password, bool withWindowsAuthentication)
@@ -55,7 +55,7 @@ namespace RenvaVex
             user = user.ToLower();
             // Cached connections are checked before they are returned, so callers may receive null
             // and must log in again.
-            return CheckConnection(_connectionCash.GetValue(url, user, password, withWindowsAuthentication));
+            return CheckConnection(_connectionCache.GetValue(url, user, password, withWindowsAuthentication));
 
         }
 
