@@ -6,7 +6,7 @@ using IxtaVik;
 
 namespace JalraRex
 {
-    #region CLASS ACCCOUNT
+    #region CLASS ACCOUNT
 
     internal class Account : SQLTransaction
     {

@@ -17,7 +17,7 @@ namespace JalraRex
 		public Guid lockedCMDGuid;
 		public string userName;
 		public DateTime lockTime;
-		public bool Ellapsed;
+		public bool Elapsed;
 		private bool isStrong;
 		private Thread thread;
 

@@ -44,7 +44,7 @@ namespace JalraRex
 		/// Files go under the client root, in a subfolder named after the cleaned fiscal year.
 		/// clientName, the ID and filterSettings do not affect the path here.
 		/// </summary>
-		public string FillTransactionSettings(IxtaVik.INetClient netClient, string fileName, IDMSTransactionFileSettings transactionDMSSettings, ISettings settings, string clientName, string fiscalYearName, string docNum, Guid transacrionID, IDMSTransactionFileSettings filterSettings = null)
+		public string FillTransactionSettings(IxtaVik.INetClient netClient, string fileName, IDMSTransactionFileSettings transactionDMSSettings, ISettings settings, string clientName, string fiscalYearName, string docNum, Guid transactionID, IDMSTransactionFileSettings filterSettings = null)
 		{
 			(settings as LocalFilesProxySettings).UseClientRoot = true;
 			(settings as LocalFilesProxySettings).UseDatesSubFolder = false;

@@ -26,9 +26,9 @@ namespace JalraRex {
                 return TzCommandError.CVInvalidChartOfAccountBalanceFID;
             }
 
-            int counterterpartFID = row[TzCounterDetailFilter.CounterpartFID].IntValue;
+            int counterpartFID = row[TzCounterDetailFilter.CounterpartFID].IntValue;
             int targetCounterpartFID = -1;
-            if(parent.FindID(TzTable.COATreeView, counterterpartFID, ref targetCounterpartFID)) {
+            if(parent.FindID(TzTable.COATreeView, counterpartFID, ref targetCounterpartFID)) {
                 row[TzCounterDetailFilter.CounterpartFID].Value = targetCounterpartFID;
             } else {
                 return TzCommandError.CVInvalidChartOfAccountBalanceCounterpartFID;

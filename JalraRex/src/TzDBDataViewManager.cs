@@ -1211,12 +1211,12 @@ namespace JalraRex
 			return GetInstance(TZ_CI, viewType, ref dvm);
 		}
 
-		internal static TzCommandError GetInstance(TzNetClient TZ_CI, ref TzDBDataViewManager dvm, bool fillShema)
+		internal static TzCommandError GetInstance(TzNetClient TZ_CI, ref TzDBDataViewManager dvm, bool fillSchema)
 		{
 			TzCommandError ret = CheckOnInputValues(TZ_CI.ds_in, "DataView", 1, "dataViewEnumFID", typeof(int));
 			if (ret != TzCommandError.Ok) return ret;
 			TzDataViewEnum viewType = (TzDataViewEnum)(int)TZ_CI.ds_in.Tables["DataView"].Rows[0]["dataViewEnumFID"];
-			return GetInstance(TZ_CI, viewType, fillShema, Guid.Empty, ref dvm);
+			return GetInstance(TZ_CI, viewType, fillSchema, Guid.Empty, ref dvm);
 		}
 
 		internal static TzCommandError GetInstance(TzNetClient TZ_CI, Guid dataViewID, ref TzDBDataViewManager dvm)

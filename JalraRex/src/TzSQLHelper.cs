@@ -557,7 +557,7 @@ namespace JalraRex
 
                             if (sub.TotalSeconds > waitDelay)
                             {
-                                info.Ellapsed = true;
+                                info.Elapsed = true;
                                 return false;
                             }
                         }

@@ -168,11 +168,11 @@ namespace JalraRex
       {
         // get main account from cache
         var manager = this.parent.GetManager(TzTable.VATs);
-        var vatManger = manager as TzVATManager;
-        if (vatManger != null && vatManger.vatAccounts.ContainsKey(vatID))
+        var vatManager = manager as TzVATManager;
+        if (vatManager != null && vatManager.vatAccounts.ContainsKey(vatID))
         {
-          accountID = vatManger.vatAccounts[vatID];
-          row[TzVATRateFilter.IsInputTax].Value = vatManger.vatIsInputTax[vatID];
+          accountID = vatManager.vatAccounts[vatID];
+          row[TzVATRateFilter.IsInputTax].Value = vatManager.vatIsInputTax[vatID];
         }
         
       }

@@ -67,9 +67,9 @@ namespace EldeTor
             throw new ArgumentException("Can't generate unique alias with such parameters");
         }
 
-        public bool IsPathExists(params string[] pathPatrts)
+        public bool IsPathExists(params string[] pathParts)
         {
-            var path = GeneratePath(pathPatrts);
+            var path = GeneratePath(pathParts);
             var fullpath = Path.Combine(_mappedPath, path);
             return Directory.Exists(fullpath);
         }
