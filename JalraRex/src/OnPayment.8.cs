@@ -755,7 +755,7 @@ namespace JalraRex
                         LSVOrder.AddRecord(record);
                     }
                     // The check runs on the order after all records are added.
-                    if (!LSVOrder.IsSameCurrecny())
+                    if (!LSVOrder.IsSameCurrency())
                     {
                         return TzCommandError.LSVOneCurrencyPerOrder;
                     }

@@ -110,7 +110,7 @@ namespace JalraRex
 		}
 
 		/// <summary>Whether all records are in one currency (so for none too).</summary>
-		public bool IsSameCurrecny()
+		public bool IsSameCurrency()
 		{
 			return records.Select(r => (r.Currency ?? string.Empty).Trim().ToUpperInvariant()).Distinct().Count() <= 1;
 		}
