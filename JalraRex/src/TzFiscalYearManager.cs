@@ -107,17 +107,17 @@ namespace JalraRex
 			{
 				// A base client import with no fiscal years gets one default year covering the
 				// current calendar year.
-				TzDataRow row1 = new TzDataRow(TableEnum);
+				TzDataRow defaultYear = new TzDataRow(TableEnum);
 				DateTime dtTime = DateTime.Now;
 				// first fiscalYear default
-				row1[TzFiscalYearFilter.tz_DateFrom].Value = new DateTime(dtTime.Year, 1, 1);
-				row1[TzFiscalYearFilter.tz_DateUntil].Value = new DateTime(dtTime.Year, 12, 31);
-				row1[TzFiscalYearFilter.tz_DatePlusFrom].Value = new DateTime(dtTime.Year, 1, 1);
-				row1[TzFiscalYearFilter.tz_DatePlusUntil].Value = new DateTime(dtTime.Year, 12, 31);
-				row1[TzFiscalYearFilter.tz_UseForDocImport].Value = false;
-				row1[TzFiscalYearFilter.tz_ProfitAccountFID].Value = -1;
-				row1[TzFiscalYearFilter.tz_Name].Value = dtTime.Year.ToString();
-				dt_FiscalYears_Sorted.Rows.Add(row1);
+				defaultYear[TzFiscalYearFilter.tz_DateFrom].Value = new DateTime(dtTime.Year, 1, 1);
+				defaultYear[TzFiscalYearFilter.tz_DateUntil].Value = new DateTime(dtTime.Year, 12, 31);
+				defaultYear[TzFiscalYearFilter.tz_DatePlusFrom].Value = new DateTime(dtTime.Year, 1, 1);
+				defaultYear[TzFiscalYearFilter.tz_DatePlusUntil].Value = new DateTime(dtTime.Year, 12, 31);
+				defaultYear[TzFiscalYearFilter.tz_UseForDocImport].Value = false;
+				defaultYear[TzFiscalYearFilter.tz_ProfitAccountFID].Value = -1;
+				defaultYear[TzFiscalYearFilter.tz_Name].Value = dtTime.Year.ToString();
+				dt_FiscalYears_Sorted.Rows.Add(defaultYear);
 			}
 			return error;
 		}
@@ -153,21 +153,21 @@ namespace JalraRex
 				dt_LastDate = tempdt.Rows[0][TzFiscalYearFilter.tz_DateUntil].DateValue;
 				foreach (TzDataRow row in dt_FiscalYears_Sorted)
 				{
-					DateTime dt11 = row[TzFiscalYearFilter.tz_DateFrom].DateValue;
-					DateTime dt12 = row[TzFiscalYearFilter.tz_DateUntil].DateValue;
+					DateTime dateFrom = row[TzFiscalYearFilter.tz_DateFrom].DateValue;
+					DateTime dateUntil = row[TzFiscalYearFilter.tz_DateUntil].DateValue;
 					dbm.Table = TableEnum;
 					dbm.SelFlt = dbm.SelFlt.All;
 					dbm.Order.Add(TzFiscalYearFilter.tz_DateFrom);
 					dbm.Criteria.Add(TzFiscalYearFilter.tz_ClientFID, TzSQLOperator.isEqual, parent.clientID);
-					dbm.Criteria.Add(TzFiscalYearFilter.tz_DateFrom, TzSQLOperator.isEqual, dt11);
-					dbm.Criteria.Add(TzFiscalYearFilter.tz_DateUntil, TzSQLOperator.isEqual, dt12);
-					TzDataTable tempdt1 = null;
-					error = dbm.dbSelect(out tempdt1);
+					dbm.Criteria.Add(TzFiscalYearFilter.tz_DateFrom, TzSQLOperator.isEqual, dateFrom);
+					dbm.Criteria.Add(TzFiscalYearFilter.tz_DateUntil, TzSQLOperator.isEqual, dateUntil);
+					TzDataTable matchingYears = null;
+					error = dbm.dbSelect(out matchingYears);
 					if (error != TzCommandError.tzOk) return error;
 					// A year with exactly matching from and until dates already exists: a
 					// fiscal-year-only import treats that as a collision, other kinds update the
 					// existing row.
-					if (tempdt1.Rows.Count != 0)
+					if (matchingYears.Rows.Count != 0)
 					{
 						if (parent.ImportKind == TzImportKind.IMPORT_CLIENT_FY)
 						{
@@ -176,7 +176,7 @@ namespace JalraRex
 						// update fiscalYear
 						error = OnCheckRow(row);
 						if (error != TzCommandError.tzOk) return error;
-						error = OnUpdateRow(tempdt1.Rows[0].ID, row);
+						error = OnUpdateRow(matchingYears.Rows[0].ID, row);
 						if (error != TzCommandError.tzOk) return error;
 						continue;
 					}
@@ -395,15 +395,15 @@ namespace JalraRex
 			// year, with ID 1.
 			if (parent.clientID == -1)
 			{
-				DateTime dt1 = new DateTime(DateTime.Now.Year, 1, 1);
-				DateTime dt2 = new DateTime(DateTime.Now.Year, 12, 31);
+				DateTime yearStart = new DateTime(DateTime.Now.Year, 1, 1);
+				DateTime yearEnd = new DateTime(DateTime.Now.Year, 12, 31);
 				TzDataRow trow = new TzDataRow(TableEnum);
 				trow[TzFiscalYearFilter.tz_ID].Value = 1;
-				trow[TzFiscalYearFilter.tz_Name].Value = dt1.Year.ToString();
-				trow[TzFiscalYearFilter.tz_DateFrom].Value = dt1;
-				trow[TzFiscalYearFilter.tz_DateUntil].Value = dt2;
-				trow[TzFiscalYearFilter.tz_DatePlusFrom].Value = dt1;
-				trow[TzFiscalYearFilter.tz_DatePlusUntil].Value = dt2;
+				trow[TzFiscalYearFilter.tz_Name].Value = yearStart.Year.ToString();
+				trow[TzFiscalYearFilter.tz_DateFrom].Value = yearStart;
+				trow[TzFiscalYearFilter.tz_DateUntil].Value = yearEnd;
+				trow[TzFiscalYearFilter.tz_DatePlusFrom].Value = yearStart;
+				trow[TzFiscalYearFilter.tz_DatePlusUntil].Value = yearEnd;
 				trow[TzFiscalYearFilter.tz_UseForDocImport].Value = false;
 				DS_OUT.Tables.Add(trow.ExportPrimaryToDataTable());
 				return TzCommandError.tzOk;
