@@ -38,33 +38,33 @@ namespace JalraRex
             tzFiscalYearManager.GetData(ref DT);
             foreach (System.Data.DataRow row in DT.Rows)
             {
-                TzDataRow tzDataRow = new TzDataRow(row);
-                int iD = tzDataRow.ID;
+                TzDataRow fiscalYearRow = new TzDataRow(row);
+                int fiscalYearID = fiscalYearRow.ID;
                 dbm.Table = TableEnum;
                 dbm.SelFlt = dbm.SelFlt.All;
                 // Counts the ranges stored for this fiscal year. If the count is zero, a default
                 // range is imported for it.
-                dbm.Criteria.Add(TzNumRangeFilter.fiscalYear_FID, TzSQLOperator.Equal, iD, addNegation: true);
-                int Num = 0;
-                tzCommandError = dbm.dbCount(out Num);
+                dbm.Criteria.Add(TzNumRangeFilter.fiscalYear_FID, TzSQLOperator.Equal, fiscalYearID, addNegation: true);
+                int rangeCount = 0;
+                tzCommandError = dbm.dbCount(out rangeCount);
                 if (tzCommandError != 0)
                 {
                     return tzCommandError;
                 }
 
-                if (Num == 0)
+                if (rangeCount == 0)
                 {
                     // The default range starts and ends at 1, so a default range with begin 1 and
                     // end 1 passes the begin-not-above-end check in OnCheckRow.
-                    TzDataRow tzDataRow2 = new TzDataRow(TableEnum);
-                    tzDataRow2[TzNumRangeFilter.prefix].Value = "Doc#";
-                    tzDataRow2[TzNumRangeFilter.description].Value = "Document Number";
-                    tzDataRow2[TzNumRangeFilter.rangeBegin].Value = 1;
-                    tzDataRow2[TzNumRangeFilter.rangeEnd].Value = 1;
+                    TzDataRow defaultRange = new TzDataRow(TableEnum);
+                    defaultRange[TzNumRangeFilter.prefix].Value = "Doc#";
+                    defaultRange[TzNumRangeFilter.description].Value = "Document Number";
+                    defaultRange[TzNumRangeFilter.rangeBegin].Value = 1;
+                    defaultRange[TzNumRangeFilter.rangeEnd].Value = 1;
                     // This is the fiscal year's database ID. OnImportRow may pass the row through
                     // OnCheckRow, which looks this value up as an imported key in FindID.
-                    tzDataRow2[TzNumRangeFilter.fiscalYear_FID].Value = iD;
-                    tzCommandError = OnImportRow(tzDataRow2);
+                    defaultRange[TzNumRangeFilter.fiscalYear_FID].Value = fiscalYearID;
+                    tzCommandError = OnImportRow(defaultRange);
                     if (tzCommandError != 0)
                     {
                         return tzCommandError;
@@ -77,20 +77,20 @@ namespace JalraRex
             List<int> list = new List<int>();
             foreach (int key in defNumberRanges.Keys)
             {
-                int ID = -1;
-                if (parent.FindID(TzTable.FiscalYear, key, ref ID))
+                int fiscalYearID = -1;
+                if (parent.FindID(TzTable.FiscalYear, key, ref fiscalYearID))
                 {
-                    int key2 = defNumberRanges[key];
-                    int ID2 = -1;
-                    if (parent.FindID(TzTable.numRange, key2, ref ID2))
+                    int rangeKey = defNumberRanges[key];
+                    int rangeID = -1;
+                    if (parent.FindID(TzTable.numRange, rangeKey, ref rangeID))
                     {
                         // Records fiscal years whose default was set here, so the fallback loop
                         // below leaves them alone.
-                        list.Add(ID);
+                        list.Add(fiscalYearID);
                         dbm.Table = TzTable.FiscalYear;
-                        dbm.DataRow[TzFiscalYearFilter.defNumberRange_FID].Value = ID2;
+                        dbm.DataRow[TzFiscalYearFilter.defNumberRange_FID].Value = rangeID;
                         dbm.UpdFlt = (dbm.UpdFlt.Empty | TzFiscalYearFilter.defNumberRange_FID);
-                        dbm.Criteria.Add(TzFiscalYearFilter.ID, TzSQLOperator.Equal, ID);
+                        dbm.Criteria.Add(TzFiscalYearFilter.ID, TzSQLOperator.Equal, fiscalYearID);
                         tzCommandError = dbm.dbUpdate();
                         if (tzCommandError != 0)
                         {
@@ -101,30 +101,30 @@ namespace JalraRex
             }
             // Fallback for fiscal years that still have no default range (-1). The range with the
             // lowest begin is used, and the first loop guarantees at least one row.
-            foreach (System.Data.DataRow row2 in DT.Rows)
+            foreach (System.Data.DataRow dataRow in DT.Rows)
             {
-                TzDataRow tzDataRow3 = new TzDataRow(row2);
-                int iD2 = tzDataRow3.ID;
+                TzDataRow fiscalYearRow = new TzDataRow(dataRow);
+                int fiscalYearID = fiscalYearRow.ID;
                 // The value comes from DT as read before this import. A default set by the loop
                 // above is only known through the list.
-                if (!list.Contains(iD2) && tzDataRow3[TzFiscalYearFilter.defNumberRange_FID].IntValue == -1)
+                if (!list.Contains(fiscalYearID) && fiscalYearRow[TzFiscalYearFilter.defNumberRange_FID].IntValue == -1)
                 {
                     dbm.Table = TableEnum;
                     dbm.SelFlt = (dbm.SelFlt.Empty | TzNumRangeFilter.ID);
-                    dbm.Criteria.Add(TzNumRangeFilter.fiscalYear_FID, TzSQLOperator.Equal, iD2);
+                    dbm.Criteria.Add(TzNumRangeFilter.fiscalYear_FID, TzSQLOperator.Equal, fiscalYearID);
                     dbm.Order.Add(TzNumRangeFilter.rangeBegin);
-                    TzDataTable tzDataTable = null;
-                    tzCommandError = dbm.dbSelect(out tzDataTable);
+                    TzDataTable ranges = null;
+                    tzCommandError = dbm.dbSelect(out ranges);
                     if (tzCommandError != 0)
                     {
                         return tzCommandError;
                     }
                     // Rows is sorted by rangeBegin, so row 0 is the range that starts lowest.
-                    int iD3 = tzDataTable.Rows[0].ID;
-                    dbm.DataRow = tzDataRow3;
-                    dbm.DataRow[TzFiscalYearFilter.defNumberRange_FID].Value = iD3;
+                    int lowestRangeID = ranges.Rows[0].ID;
+                    dbm.DataRow = fiscalYearRow;
+                    dbm.DataRow[TzFiscalYearFilter.defNumberRange_FID].Value = lowestRangeID;
                     dbm.UpdFlt = (dbm.UpdFlt.Empty | TzFiscalYearFilter.defNumberRange_FID);
-                    dbm.Criteria.Add(TzFiscalYearFilter.ID, TzSQLOperator.Equal, iD2);
+                    dbm.Criteria.Add(TzFiscalYearFilter.ID, TzSQLOperator.Equal, fiscalYearID);
                     tzCommandError = dbm.dbUpdate();
                     if (tzCommandError != 0)
                     {
@@ -179,11 +179,11 @@ namespace JalraRex
         internal override TzCommandError OnCheckRow(TzDataRow row)
         {
             TzCommandError tzCommandError = TzCommandError.serOK;
-            int iD = row[TzNumRangeFilter.fiscalYear_FID].IntValue;
-            int ID = -1;
-            if (parent.FindID(TzTable.FiscalYear, iD, ref ID))
+            int importedKey = row[TzNumRangeFilter.fiscalYear_FID].IntValue;
+            int fiscalYearID = -1;
+            if (parent.FindID(TzTable.FiscalYear, importedKey, ref fiscalYearID))
             {
-                row[TzNumRangeFilter.fiscalYear_FID].Value = ID;
+                row[TzNumRangeFilter.fiscalYear_FID].Value = fiscalYearID;
             }
             else
             {
