@@ -39,7 +39,7 @@ namespace JalraRex
 
             TzDataTable retDt;
             lastError = man.dbSelect(out retDt);
-            if (lastError != 0) { return lastError; }
+            if (lastError != TzCommandError.None) { return lastError; }
             TZ_CI.AddOutTable(retDt);
             return lastError;
         }
@@ -52,11 +52,11 @@ namespace JalraRex
             TzTableProvider tableProv = TzTableProvider.Instance;
             string tableName = tableProv.GetTableName(t);
             lastError = TzDataManager.CheckInputValues((INetClient)TZ_CI, t, -1, TzFilter.EmptyFilter | TzBankConnectionSettingsFilter.GUID);
-            if (lastError != 0) { return lastError; }
+            if (lastError != TzCommandError.None) { return lastError; }
 
             DataTable dt = TZ_CI.GetDataTableIn(t);
             lastError = new TzRemover(dt).Remove(TZ_CI, TZ_CI.ds_out);
-            if (lastError != 0) { return lastError; }
+            if (lastError != TzCommandError.None) { return lastError; }
 
             TZ_CI.AddOutTable(dt.Copy(), null, true);
             return lastError;
@@ -70,12 +70,12 @@ namespace JalraRex
             TzTable t = TzTable.BankConnectionSettings;
 
             lastError = TzDataManager.CheckInputValues((INetClient)TZ_CI, t, -1, new TzFilter(typeof(TzBankConnectionSettingsFilter)).All ^ TzBankConnectionSettingsFilter.ClientGUID);
-            if (lastError != 0) { return lastError; }
+            if (lastError != TzCommandError.None) { return lastError; }
 
             foreach (DataRow dr in TZ_CI.GetDataTableIn(t).Rows)
             {
                 lastError = dataMan.ImportLocalRow(new TzDataRow(dr));
-                if (lastError != 0) { return lastError; }
+                if (lastError != TzCommandError.None) { return lastError; }
             }
             return lastError;
         }

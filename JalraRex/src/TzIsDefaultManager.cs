@@ -62,24 +62,24 @@ namespace JalraRex
                 TzCoincidenceAction ca = (parent.IsNewClient ? TzCoincidenceAction.Default : TzCoincidenceAction.Update);
                 TzDataRow newRow = new TzDataRow(dt.Rows[0]);
                 error = OnCheckRow(newRow);
-                if (error != 0) return error;
+                if (error != TzCommandError.NoError) return error;
 
                 switch (ca)
                 {
                     case TzCoincidenceAction.Default:
                         error = OnImportRow(newRow);
-                        if (error != 0) return error;
+                        if (error != TzCommandError.NoError) return error;
                         break;
                     case TzCoincidenceAction.Update:
                         dt2 = null;
                         // An existing client is expected to already have one settings row; Rows[0]
                         // is read without a count check.
                         error = parent.FindData(ref dt2, TzTable.CompanySetting, enumClientFID, null);
-                        if (error != 0) return error;
+                        if (error != TzCommandError.NoError) return error;
 
 
                         error = OnUpdateRow(dt2.Rows[0].ID, newRow);
-                        if (error != 0) return error;
+                        if (error != TzCommandError.NoError) return error;
 
                         // Settings are mirrored from the incoming row and the method returns here,
                         // so the reread below runs only on the insert paths.
@@ -98,9 +98,9 @@ namespace JalraRex
                     TzDataRow row = new TzDataRow(TableEnum);
                     SetValues(row);
                     error = OnCheckRow(row);
-                    if (error != 0) return error;
+                    if (error != TzCommandError.NoError) return error;
                     error = OnImportRow(row);
-                    if (error != 0) return error;
+                    if (error != TzCommandError.NoError) return error;
                 }
             }
 
@@ -108,7 +108,7 @@ namespace JalraRex
             // Rereads the stored row so the parent sees values as saved, including defaults filled
             // in by OnCheckRow; Rows[0] assumes a row exists.
             error = parent.FindData(ref dt2, TzTable.CompanySetting, enumClientFID, null);
-            if (error != 0) return error;
+            if (error != TzCommandError.NoError) return error;
 
             GetValues(dt2.Rows[0]);
 
@@ -124,7 +124,7 @@ namespace JalraRex
             dbm.Criteria.Add(enumClientFID, TzSQLOperator.IsEqual, parent.clientID, true);
             int count = 0;
             ce = dbm.dbCount(out count);
-            if (ce != 0) return ce;
+            if (ce != TzCommandError.NoError) return ce;
             // Ensures every client ends up with one settings row even if Import inserted none.
             if (count == 0)
             {
@@ -132,7 +132,7 @@ namespace JalraRex
                 row[enumClientFID].Value = parent.clientID;
                 SetValues(row);
                 ce = ImportRow(row, false);
-                if (ce != 0) return ce;
+                if (ce != TzCommandError.NoError) return ce;
             }
 
             return base.PostImport();
@@ -308,7 +308,7 @@ namespace JalraRex
         {
             TzDataTable dt2 = null;
             TzCommandError error = parent.FindData(ref dt2, TableEnum, enumClientFID, null);
-            if (error != 0 || dt2.Rows.Count != 1) return error;
+            if (error != TzCommandError.NoError || dt2.Rows.Count != 1) return error;
             dbm.Table = TableEnum;
             dbm.UpdFlt = dbm.UpdFlt.Empty;
             bool mapped = false;
@@ -345,7 +345,7 @@ namespace JalraRex
                 dbm.Criteria.Add(enumClientFID, TzSQLOperator.IsEqual, parent.clientID, true);
                 TzDataTable dt = null;
                 error = dbm.dbSelect(out dt);
-                if (error != 0) return error;
+                if (error != TzCommandError.NoError) return error;
                 if (dt.Rows.Count != 1) return TzCommandError.ProcessingError;
                 GetValues(dt.Rows[0]);
             }

@@ -140,7 +140,7 @@ namespace JalraRex
                 dbm.DataRow[TzIsDefaultFilter.IsDefaultLanguageFID].Value = parent.defLanguageFID;
                 dbm.DataRow[TzIsDefaultFilter.IsDefaultPartyLanguageFID].Value = parent.defPartyLanguageFID;
                 ce = dbm.dbUpdate();
-                if (ce != 0) return ce;
+                if (ce != TzCommandError.NoError) return ce;
             }
 
             // Runs only during client verification and returns at once, so nothing can follow this

@@ -29,7 +29,7 @@ namespace JalraRex
         internal override TzCommandError Import()
         {
             TzCommandError tzCommandError = base.Import();
-            if (tzCommandError != 0)
+            if (tzCommandError != TzCommandError.serOK)
             {
                 return tzCommandError;
             }
@@ -47,7 +47,7 @@ namespace JalraRex
                 dbm.Criteria.Add(TzNumRangeFilter.fiscalYear_FID, TzSQLOperator.Equal, fiscalYearID, addNegation: true);
                 int rangeCount = 0;
                 tzCommandError = dbm.dbCount(out rangeCount);
-                if (tzCommandError != 0)
+                if (tzCommandError != TzCommandError.serOK)
                 {
                     return tzCommandError;
                 }
@@ -65,7 +65,7 @@ namespace JalraRex
                     // OnCheckRow, which looks this value up as an imported key in FindID.
                     defaultRange[TzNumRangeFilter.fiscalYear_FID].Value = fiscalYearID;
                     tzCommandError = OnImportRow(defaultRange);
-                    if (tzCommandError != 0)
+                    if (tzCommandError != TzCommandError.serOK)
                     {
                         return tzCommandError;
                     }
@@ -92,7 +92,7 @@ namespace JalraRex
                         dbm.UpdFlt = (dbm.UpdFlt.Empty | TzFiscalYearFilter.defNumberRange_FID);
                         dbm.Criteria.Add(TzFiscalYearFilter.ID, TzSQLOperator.Equal, fiscalYearID);
                         tzCommandError = dbm.dbUpdate();
-                        if (tzCommandError != 0)
+                        if (tzCommandError != TzCommandError.serOK)
                         {
                             return tzCommandError;
                         }
@@ -115,7 +115,7 @@ namespace JalraRex
                     dbm.Order.Add(TzNumRangeFilter.rangeBegin);
                     TzDataTable ranges = null;
                     tzCommandError = dbm.dbSelect(out ranges);
-                    if (tzCommandError != 0)
+                    if (tzCommandError != TzCommandError.serOK)
                     {
                         return tzCommandError;
                     }
@@ -126,7 +126,7 @@ namespace JalraRex
                     dbm.UpdFlt = (dbm.UpdFlt.Empty | TzFiscalYearFilter.defNumberRange_FID);
                     dbm.Criteria.Add(TzFiscalYearFilter.ID, TzSQLOperator.Equal, fiscalYearID);
                     tzCommandError = dbm.dbUpdate();
-                    if (tzCommandError != 0)
+                    if (tzCommandError != TzCommandError.serOK)
                     {
                         return tzCommandError;
                     }
@@ -199,7 +199,7 @@ namespace JalraRex
                 }
 
                 tzCommandError = AddError(new TzWarningItem(TzCommandError.serNumRangeRangeBeginHigherRangeEndCorrected, row));
-                if (tzCommandError != 0)
+                if (tzCommandError != TzCommandError.serOK)
                 {
                     return tzCommandError;
                 }
@@ -245,7 +245,7 @@ namespace JalraRex
         /// </summary>
         internal override TzCommandError ErrorProcessing(TzDataRow row, TzCommandError error)
         {
-            if (error != 0)
+            if (error != TzCommandError.serOK)
             {
                 TzDataTable tzDataTable = null;
                 dbm.Table = TzTable.FiscalYear;

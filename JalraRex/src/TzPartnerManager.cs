@@ -65,7 +65,7 @@ namespace JalraRex
             dbm.Criteria.Add(TzPartnerFilter.client_FID, TzSQLOperator.Equal, parent.clientID);
             dbm.Criteria.Add(TzPartnerFilter.ID, TzSQLOperator.NotEqual, dbID);
             TzCommandError tzCommandError = dbm.dbSum(out DT);
-            if (tzCommandError != 0)
+            if (tzCommandError != TzCommandError.serOK)
             {
                 return tzCommandError;
             }
@@ -100,7 +100,7 @@ namespace JalraRex
             dbm.SelFlt = dbm.SelFlt.Empty | TzPartnerFilter.participation;
             dbm.Criteria.Add(TzPartnerFilter.client_FID, TzSQLOperator.Equal, parent.clientID);
             TzCommandError tzCommandError = dbm.dbSum(out DT);
-            if (tzCommandError != 0)
+            if (tzCommandError != TzCommandError.serOK)
             {
                 return tzCommandError;
             }

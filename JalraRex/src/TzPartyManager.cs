@@ -36,7 +36,7 @@ namespace JalraRex
         internal override TzCommandError PreImport()
         {
             TzCommandError tzCommandError = base.PreImport();
-            if (tzCommandError != 0)
+            if (tzCommandError != TzCommandError.serOK)
             {
                 return tzCommandError;
             }
@@ -46,7 +46,7 @@ namespace JalraRex
             dbm.Criteria.Add(enumClientFID, TzSQLOperator.Equal, parent.clientID);
             DataTable DT = null;
             tzCommandError = dbm.dbSelect(out DT);
-            if (tzCommandError != 0)
+            if (tzCommandError != TzCommandError.serOK)
             {
                 return tzCommandError;
             }
@@ -72,7 +72,7 @@ namespace JalraRex
             dbm.UpdFlt = (dbm.UpdFlt.Empty | TzIsDefaultFilter.ADDRESS_NUMBER);
             dbm.Criteria.Add(TzIsDefaultFilter.ClientFID, TzSQLOperator.Equal, parent.clientID);
             tzCommandError = dbm.dbUpdate();
-            if (tzCommandError != 0)
+            if (tzCommandError != TzCommandError.serOK)
             {
                 return tzCommandError;
             }
@@ -88,7 +88,7 @@ namespace JalraRex
                     dbm.UpdFlt = (dbm.UpdFlt.Empty | TzIsDefaultFilter.BILLADDRESS_FID);
                     dbm.Criteria.Add(TzIsDefaultFilter.ClientFID, TzSQLOperator.Equal, parent.clientID);
                     tzCommandError = dbm.dbUpdate();
-                    if (tzCommandError != 0)
+                    if (tzCommandError != TzCommandError.serOK)
                     {
                         return tzCommandError;
                     }
@@ -96,7 +96,7 @@ namespace JalraRex
                 else
                 {
                     tzCommandError = AddError(new TzWarningItem(TzCommandError.serPartyInvClientNotFound, new TzDataRow(TzTable.Client)));
-                    if (tzCommandError != 0)
+                    if (tzCommandError != TzCommandError.serOK)
                     {
                         return tzCommandError;
                     }
