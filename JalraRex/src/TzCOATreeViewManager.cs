@@ -828,31 +828,31 @@ namespace JalraRex
             if (rtt_Row == TzTreeItemType.Summary || rtt_Row == TzTreeItemType.Information)
                 return TzCommandError.cmd_Success;
 
-            int num;
+            int clashCount;
 			// When id is -1 (an insert) the self-exclusion criterion is left out. On update, the
 			// row's own record is not counted as a clash.
-			TzCommandError error = dbm.SetTable(TableEnum).AddCriteria(TzCOATreeViewFilter.Code, TzSQLOperator.Equal, row[TzCOATreeViewFilter.Code].StringTrimValue).AddCriteria(TzCOATreeViewFilter.ChartFID, TzSQLOperator.Equal, row[TzCOATreeViewFilter.ChartFID].IntValue).AddCriteria(TzCOATreeViewFilter.Type, TzSQLOperator.NotEqual, (int)TzTreeItemType.Summary).AddCriteria(TzCOATreeViewFilter.Type, TzSQLOperator.NotEqual, (int)TzTreeItemType.Information).AddCriteria(id != -1, TzCOATreeViewFilter.ID, TzSQLOperator.NotEqual, row.ID).dbCount(out num);
+			TzCommandError error = dbm.SetTable(TableEnum).AddCriteria(TzCOATreeViewFilter.Code, TzSQLOperator.Equal, row[TzCOATreeViewFilter.Code].StringTrimValue).AddCriteria(TzCOATreeViewFilter.ChartFID, TzSQLOperator.Equal, row[TzCOATreeViewFilter.ChartFID].IntValue).AddCriteria(TzCOATreeViewFilter.Type, TzSQLOperator.NotEqual, (int)TzTreeItemType.Summary).AddCriteria(TzCOATreeViewFilter.Type, TzSQLOperator.NotEqual, (int)TzTreeItemType.Information).AddCriteria(id != -1, TzCOATreeViewFilter.ID, TzSQLOperator.NotEqual, row.ID).dbCount(out clashCount);
 			if (error != TzCommandError.cmd_Success)
 			{
 				return error;
 			}
-			if (num <= 0)
+			if (clashCount <= 0)
 			{
 				return error;
 			}
-			string str = row[TzCOATreeViewFilter.Code].StringTrimValue;
-			string str2 = str;
+			string oldCode = row[TzCOATreeViewFilter.Code].StringTrimValue;
+			string newCode = oldCode;
 			do
 			{
-				str2 = string.Concat(str, ".", ++this.checkCounter);
-				num = 0;
-				error = dbm.SetTable(TableEnum).AddCriteria(TzCOATreeViewFilter.Code, TzSQLOperator.Equal, str2).AddCriteria(TzCOATreeViewFilter.ChartFID, TzSQLOperator.Equal, row[TzCOATreeViewFilter.ChartFID].IntValue).AddCriteria(TzCOATreeViewFilter.Type, TzSQLOperator.NotEqual, (int)TzTreeItemType.Summary).AddCriteria(TzCOATreeViewFilter.Type, TzSQLOperator.NotEqual, (int)TzTreeItemType.Information).AddCriteria(id != -1, TzCOATreeViewFilter.ID, TzSQLOperator.NotEqual, row.ID).dbCount(out num);
+				newCode = string.Concat(oldCode, ".", ++this.checkCounter);
+				clashCount = 0;
+				error = dbm.SetTable(TableEnum).AddCriteria(TzCOATreeViewFilter.Code, TzSQLOperator.Equal, newCode).AddCriteria(TzCOATreeViewFilter.ChartFID, TzSQLOperator.Equal, row[TzCOATreeViewFilter.ChartFID].IntValue).AddCriteria(TzCOATreeViewFilter.Type, TzSQLOperator.NotEqual, (int)TzTreeItemType.Summary).AddCriteria(TzCOATreeViewFilter.Type, TzSQLOperator.NotEqual, (int)TzTreeItemType.Information).AddCriteria(id != -1, TzCOATreeViewFilter.ID, TzSQLOperator.NotEqual, row.ID).dbCount(out clashCount);
 			}
-			while (error == TzCommandError.cmd_Success && num > 0);
+			while (error == TzCommandError.cmd_Success && clashCount > 0);
 			if (error == TzCommandError.cmd_Success)
 			{
-				row[TzCOATreeViewFilter.Code].Value = str2;
-				row[TzCOATreeViewFrnFilter.FrnOldCode].Value = str;
+				row[TzCOATreeViewFilter.Code].Value = newCode;
+				row[TzCOATreeViewFrnFilter.FrnOldCode].Value = oldCode;
 				error = AddError(new TzWarningItem(TzCommandError.DBCOATreeView_CodeChanged, row));
 			}
 			return error;

@@ -49,11 +49,11 @@ namespace JalraRex
 			// Writes the value back as its DateValue, so the stored field holds a date and not the
 			// raw input.
 			row[TzCurrencyRateFilter.tz_CurrencyRateDate].Value = row[TzCurrencyRateFilter.tz_CurrencyRateDate].DateValue;
-			int tmp = row[TzCurrencyRateFilter.tz_CurrencyRateCurrencyFID].IntValue;
+			int importedCurrencyFID = row[TzCurrencyRateFilter.tz_CurrencyRateCurrencyFID].IntValue;
 			int primaryID = -1;
 			// A rate whose currency cannot be mapped fails with tzcur_NotFoundCurrencyGUID instead
 			// of being stored without a link.
-			if (parent.FindID(TzTable.tz_Currency, tmp, ref primaryID))
+			if (parent.FindID(TzTable.tz_Currency, importedCurrencyFID, ref primaryID))
 			{
 				row[TzCurrencyRateFilter.tz_CurrencyRateCurrencyFID].Value = primaryID;
 			}

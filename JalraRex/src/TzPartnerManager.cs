@@ -69,22 +69,22 @@ namespace JalraRex
             {
                 return tzCommandError;
             }
-            decimal num = 0;
+            decimal participationSum = 0;
             // The sum is DBNull when there are no rows, which is treated as 0.
             if (!Convert.IsDBNull(DT.Rows[0]["participation"]))
             {
-                num = (decimal)DT.Rows[0]["participation"];
+                participationSum = (decimal)DT.Rows[0]["participation"];
             }
             // If the total goes over 100 and this is not local, the value is cut down to the
             // remaining share. For example, with 70 used by others, 50 becomes 30.
-            if (num + row[TzPartnerFilter.participation].DecimalValue > 100)
+            if (participationSum + row[TzPartnerFilter.participation].DecimalValue > 100)
             {
                 if (parent.IsLocal)
                 {
                     return TzCommandError.serPartnerPartSumToHigh;
                 }
                 AddError(new TzWarningItem(TzCommandError.serPartnerPartSumToHighCorrected, row));
-                row[TzPartnerFilter.participation].Value = (100 - num);
+                row[TzPartnerFilter.participation].Value = (100 - participationSum);
             }
             return base.OnUpdateRow(dbID, row);
         }
@@ -104,19 +104,19 @@ namespace JalraRex
             {
                 return tzCommandError;
             }
-            decimal num = 0;
+            decimal participationSum = 0;
             if (!Convert.IsDBNull(DT.Rows[0]["participation"]))
             {
-                num = (decimal)DT.Rows[0]["participation"];
+                participationSum = (decimal)DT.Rows[0]["participation"];
             }
-            if (num + row[TzPartnerFilter.participation].DecimalValue > 100)
+            if (participationSum + row[TzPartnerFilter.participation].DecimalValue > 100)
             {
                 if (parent.IsLocal)
                 {
                     return TzCommandError.serPartnerPartSumToHigh;
                 }
                 AddError(new TzWarningItem(TzCommandError.serPartnerPartSumToHighCorrected, row));
-                row[TzPartnerFilter.participation].Value = (100 - num);
+                row[TzPartnerFilter.participation].Value = (100 - participationSum);
             }
             return base.OnImportRow(row);
         }

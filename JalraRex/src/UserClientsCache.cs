@@ -49,26 +49,26 @@ namespace JalraRex
         {
             lock (TzSQLHelper.syncUserClientsCache)
             {
-                foreach (TzDataRow dr_UesrClient in dt_UserClient.Rows)
+                foreach (TzDataRow dr_UserClient in dt_UserClient.Rows)
                 {
                     // FindUserClients runs under the same lock; the lock is re-entrant for the
                     // same thread, so the nested call does not deadlock.
-                    var tmp = this.FindUserClients(dr_UesrClient[TzUserClientFrnFilter.Login].StringTrimValue, dr_UesrClient[TzUserClientFrnFilter.GUID].GuidValue);
-                    if (tmp.Count > 0)
+                    var matches = this.FindUserClients(dr_UserClient[TzUserClientFrnFilter.Login].StringTrimValue, dr_UserClient[TzUserClientFrnFilter.GUID].GuidValue);
+                    if (matches.Count > 0)
                     {
                         if (delete)
                         {
                             // Only the first match is removed or updated; further duplicates for
                             // the same login and GUID stay in the list.
-                            _listUserClients.Remove(tmp[0]);
+                            _listUserClients.Remove(matches[0]);
                         }
                         else
                         {
-                            tmp[0].Import(dr_UesrClient);
+                            matches[0].Import(dr_UserClient);
                         }
                     }
                     else if (!delete)
-                        _listUserClients.Add(new TzDataRow(dr_UesrClient, false));
+                        _listUserClients.Add(new TzDataRow(dr_UserClient, false));
                 }
             }
         }
@@ -77,16 +77,16 @@ namespace JalraRex
         {
             lock (TzSQLHelper.syncUserClientsCache)
             {
-                var tmp = this.FindUserClients(dr_UserClient[TzUserClientFrnFilter.Login].StringTrimValue, dr_UserClient[TzUserClientFrnFilter.GUID].GuidValue);
-                if (tmp.Count > 0)
+                var matches = this.FindUserClients(dr_UserClient[TzUserClientFrnFilter.Login].StringTrimValue, dr_UserClient[TzUserClientFrnFilter.GUID].GuidValue);
+                if (matches.Count > 0)
                 {
                     if (delete)
                     {
-                        _listUserClients.Remove(tmp[0]);
+                        _listUserClients.Remove(matches[0]);
                     }
                     else
                     {
-                        tmp[0].Import(dr_UserClient);
+                        matches[0].Import(dr_UserClient);
                     }
                 }
                 else if (!delete)
