@@ -18,7 +18,7 @@ namespace JalraRex
 
             TzTableProvider tableProv = TzTableProvider.Instance;
             string tableName = tableProv.GetTableName(t);
-            lastError = TzDataManager.CheckInputValues((INetClient)TZ_CI, t, -1, TzFilter.EmptyFilter | TzBankConnectionSettingsFilter.GUID);
+            lastError = TzDataManager.CheckInputValues(TZ_CI, t, -1, TzFilter.EmptyFilter | TzBankConnectionSettingsFilter.GUID);
 
             DataTable dt = null;
             if (lastError == TzCommandError.None)
@@ -51,7 +51,7 @@ namespace JalraRex
 
             TzTableProvider tableProv = TzTableProvider.Instance;
             string tableName = tableProv.GetTableName(t);
-            lastError = TzDataManager.CheckInputValues((INetClient)TZ_CI, t, -1, TzFilter.EmptyFilter | TzBankConnectionSettingsFilter.GUID);
+            lastError = TzDataManager.CheckInputValues(TZ_CI, t, -1, TzFilter.EmptyFilter | TzBankConnectionSettingsFilter.GUID);
             if (lastError != TzCommandError.None) { return lastError; }
 
             DataTable dt = TZ_CI.GetDataTableIn(t);
@@ -69,7 +69,7 @@ namespace JalraRex
 
             TzTable t = TzTable.BankConnectionSettings;
 
-            lastError = TzDataManager.CheckInputValues((INetClient)TZ_CI, t, -1, new TzFilter(typeof(TzBankConnectionSettingsFilter)).All ^ TzBankConnectionSettingsFilter.ClientGUID);
+            lastError = TzDataManager.CheckInputValues(TZ_CI, t, -1, new TzFilter(typeof(TzBankConnectionSettingsFilter)).All ^ TzBankConnectionSettingsFilter.ClientGUID);
             if (lastError != TzCommandError.None) { return lastError; }
 
             foreach (DataRow dr in TZ_CI.GetDataTableIn(t).Rows)

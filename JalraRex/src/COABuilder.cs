@@ -394,13 +394,13 @@ namespace JalraRex
 
             public String Name
             {
-                get { return (String)this[TzCOAFilter.coaName].StringTrimValue; }
+                get { return this[TzCOAFilter.coaName].StringTrimValue; }
                 set { this[TzCOAFilter.coaName].Value = value; }
             }
 
             public Boolean IsMaster
             {
-                get { return (Boolean)this[TzCOAFilter.coaIsMaster].BooleanValue; }
+                get { return this[TzCOAFilter.coaIsMaster].BooleanValue; }
                 set { this[TzCOAFilter.coaIsMaster].Value = value; }
             }
 
@@ -437,7 +437,7 @@ namespace JalraRex
 
             public Boolean BalanceOrNominal
             {
-                get { return (Boolean)this[TzAccountAreaFilter.accountAreaBalanceOrNominal].BooleanValue; }
+                get { return this[TzAccountAreaFilter.accountAreaBalanceOrNominal].BooleanValue; }
                 set { this[TzAccountAreaFilter.accountAreaBalanceOrNominal].Value = value; }
             }
             #endregion

@@ -506,7 +506,7 @@ namespace JalraRex
 											else
 											{
 												drDetail["toPay"] = parsedAmount;
-												parsedAmount = (Decimal)0;
+												parsedAmount = 0;
 											}
 
 										}
@@ -517,7 +517,7 @@ namespace JalraRex
 											// even if that exceeds its balance, so the full
 											// payment amount is always booked.
 											drDetail["toPay"] = parsedAmount;
-											parsedAmount = (Decimal)0;
+											parsedAmount = 0;
 										}
 									}
 								

@@ -223,7 +223,7 @@ namespace JalraRex
                             for (int i = 1; i < rowCount; i++)
                             {
                                 TzDataRow dr_FindRow = dt_FindRows.Rows[i];
-                            error = AddError((TzErrorItem)(new TzWarningItem(TzCommandError.DBCOATreeView_RecordExists, dr_FindRow)));
+                            error = AddError(new TzWarningItem(TzCommandError.DBCOATreeView_RecordExists, dr_FindRow));
                                 if (error != TzCommandError.cmd_Success)
                                     return error;
                             }
@@ -797,7 +797,7 @@ namespace JalraRex
                             }
                             else
                             {
-                                error = AddError((TzErrorItem)(new TzErrorItem(TzCommandError.DBCOATreeView_AccountFIDImportIsNull, row)));
+                                error = AddError(new TzErrorItem(TzCommandError.DBCOATreeView_AccountFIDImportIsNull, row));
                                 if (error != TzCommandError.cmd_Success)
                                     return error;
                             }

@@ -653,7 +653,7 @@ namespace JalraRex
         /// ****************************************************************************************
         private TzCommandError PreparePostings(TzDataTable dt_CurrPostings)
         {
-            decimal SUM = (decimal)0;
+            decimal SUM = 0;
 
             int counterAccount = -1;
             int accountFID_2 = -1;

@@ -1383,7 +1383,7 @@ namespace JalraRex
             ObbenixDB db = FindDB(clientGUID, out client, original);
             // Throws if the client GUID is not cached: FindDB then returns null and client.ID is
             // read from an empty row.
-            clientID = (int)client.ID;
+            clientID = client.ID;
             return db;
 
         }

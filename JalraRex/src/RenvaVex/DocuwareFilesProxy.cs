@@ -199,11 +199,11 @@ namespace RenvaVex
                     // names.
                     if (!string.IsNullOrWhiteSpace(headers.ContentDisposition.FileNameStar))
                     {
-                        fileName = (string)headers.ContentDisposition.FileNameStar;
+                        fileName = headers.ContentDisposition.FileNameStar;
                     }
                     else if (!string.IsNullOrWhiteSpace(headers.ContentDisposition.FileName))
                     {
-                        fileName = (string)headers.ContentDisposition.FileName;
+                        fileName = headers.ContentDisposition.FileName;
                     }
                     // Server-supplied names may contain path separators or other characters that
                     // File.Create rejects.
