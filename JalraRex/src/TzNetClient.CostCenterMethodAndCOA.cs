@@ -160,7 +160,7 @@ namespace JalraRex
             dbManager.SelFlt |= TzCOAFilter.All;
             // XOR takes the Image bit back out of the All mask. This only works because the line
             // above has just set it; on a mask without it, XOR would set it.
-            dbManager.SelFlt ^= TzCOAFilter.Image; // bugfix #406: ...we don't want images in this dataTable
+            dbManager.SelFlt ^= TzCOAFilter.Image; // images are left out of this data table
             dbManager.Criteria.Add(TzCOAFilter.ClientID, TzSQLOperator.Equal, this.ClientID);
 
             System.Data.DataTable dataTableOut = null;
