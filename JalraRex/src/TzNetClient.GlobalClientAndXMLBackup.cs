@@ -517,15 +517,15 @@ namespace JalraRex
 
                             string foundXML = null, foundZIP = null;
                             
-                            foreach (string f2 in Directory.GetFiles(tempDirectory))
+                            foreach (string extractedFile in Directory.GetFiles(tempDirectory))
                             {
-                                if (Path.GetExtension(f2) == ".xml")
+                                if (Path.GetExtension(extractedFile) == ".xml")
                                 {
-                                    foundXML = f2;
+                                    foundXML = extractedFile;
                                 }
                                 else
                                 {
-                                    foundZIP = f2;
+                                    foundZIP = extractedFile;
                                 }
                                 if (!string.IsNullOrEmpty(foundXML) && !string.IsNullOrEmpty(foundZIP))
                                 {

@@ -804,18 +804,18 @@ namespace JalraRex
                             // Example: the first row uses account 100 and the others 200, 200, so
                             // the counter account is 200. With others 200, 300, the second
                             // mismatch ends the loop with -1.
-                            foreach (TzDataRow dr1 in dt_CurrPostings.Rows)
+                            foreach (TzDataRow drOtherPosting in dt_CurrPostings.Rows)
                             {
                                 // Ist diese Zeile, dann tue nichts
-                                if (dr1 != dr &&
+                                if (drOtherPosting != dr &&
                                     (counterAccount == -1 ||
-                                    counterAccount == dr1[TzRecurrentPostingFilter.AccountFID].IntValue))
+                                    counterAccount == drOtherPosting[TzRecurrentPostingFilter.AccountFID].IntValue))
                                 {
-                                    counterAccount = dr1[TzRecurrentPostingFilter.AccountFID].IntValue;
+                                    counterAccount = drOtherPosting[TzRecurrentPostingFilter.AccountFID].IntValue;
                                 }
-                                else if (dr1 != dr &&
-                                    counterAccount != dr1[TzRecurrentPostingFilter.AccountFID].IntValue &&
-                                    dr1[TzRecurrentPostingFilter.AccountFID].IntValue != firstAccountFID)
+                                else if (drOtherPosting != dr &&
+                                    counterAccount != drOtherPosting[TzRecurrentPostingFilter.AccountFID].IntValue &&
+                                    drOtherPosting[TzRecurrentPostingFilter.AccountFID].IntValue != firstAccountFID)
                                 {
                                     // This branch replaces counterAccount only when it had been
                                     // set to the first row's own account. Otherwise two different
@@ -823,7 +823,7 @@ namespace JalraRex
                                     // applies.
                                     if (counterAccount == firstAccountFID)
                                     {
-                                        counterAccount = dr1[TzRecurrentPostingFilter.AccountFID].IntValue;
+                                        counterAccount = drOtherPosting[TzRecurrentPostingFilter.AccountFID].IntValue;
                                     }
                                     else
                                     {
@@ -939,30 +939,30 @@ namespace JalraRex
 
         private TzDataRow GetEqualPosting(TzDataRow drPosting, TzDataTable dtPosting)
         {
-            foreach (TzDataRow dr2 in dtPosting.Rows)
+            foreach (TzDataRow drEqualPosting in dtPosting.Rows)
             {
-                if (dr2[TzRecurrentPostingFilter.PostingIndex].IntValue ==
+                if (drEqualPosting[TzRecurrentPostingFilter.PostingIndex].IntValue ==
                     drPosting[TzRecurrentPostingFilter.PostingIndex].IntValue &&
-                    dr2[TzRecurrentPostingFilter.AccountFID].IntValue ==
+                    drEqualPosting[TzRecurrentPostingFilter.AccountFID].IntValue ==
                     drPosting[TzRecurrentPostingFilter.AccountFID].IntValue &&
-                    dr2[TzRecurrentPostingFilter.Amount].DecimalValue ==
+                    drEqualPosting[TzRecurrentPostingFilter.Amount].DecimalValue ==
                     drPosting[TzRecurrentPostingFilter.Amount].DecimalValue &&
-                    dr2[TzRecurrentPostingFilter.CounterAccountFID].IntValue ==
+                    drEqualPosting[TzRecurrentPostingFilter.CounterAccountFID].IntValue ==
                     drPosting[TzRecurrentPostingFilter.CounterAccountFID].IntValue &&
-                    dr2[TzRecurrentPostingFilter.CostFID].IntValue ==
+                    drEqualPosting[TzRecurrentPostingFilter.CostFID].IntValue ==
                     drPosting[TzRecurrentPostingFilter.CostFID].IntValue &&
-                    dr2[TzRecurrentPostingFilter.Currency].DecimalValue ==
+                    drEqualPosting[TzRecurrentPostingFilter.Currency].DecimalValue ==
                     drPosting[TzRecurrentPostingFilter.Currency].DecimalValue &&
-                    dr2[TzRecurrentPostingFilter.EAmount].DecimalValue ==
+                    drEqualPosting[TzRecurrentPostingFilter.EAmount].DecimalValue ==
                     drPosting[TzRecurrentPostingFilter.EAmount].DecimalValue &&
-                    dr2[TzRecurrentPostingFilter.BookingText].StringTrimValue ==
+                    drEqualPosting[TzRecurrentPostingFilter.BookingText].StringTrimValue ==
                     drPosting[TzRecurrentPostingFilter.BookingText].StringTrimValue &&
-                    dr2[TzRecurrentPostingFilter.IncomeFlag].BooleanValue ==
+                    drEqualPosting[TzRecurrentPostingFilter.IncomeFlag].BooleanValue ==
                     drPosting[TzRecurrentPostingFilter.IncomeFlag].BooleanValue &&
-                    dr2[TzRecurrentPostingFilter.TaxKey].StringTrimValue ==
+                    drEqualPosting[TzRecurrentPostingFilter.TaxKey].StringTrimValue ==
                     drPosting[TzRecurrentPostingFilter.TaxKey].StringTrimValue)
                 {
-                    return dr2;
+                    return drEqualPosting;
                 }
             }
 

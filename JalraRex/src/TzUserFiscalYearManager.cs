@@ -226,15 +226,15 @@ namespace JalraRex
 
                     // This creates users × fiscal years rows. For example, 3 users and 4 years
                     // give 12 rows, all set to that year's default range.
-                    foreach (TzDataRow dt1 in UserDataTable.Rows)
+                    foreach (TzDataRow userClientRow in UserDataTable.Rows)
                     {
-                        foreach (TzDataRow dt2 in dataTable.Rows)
+                        foreach (TzDataRow fiscalYearRow in dataTable.Rows)
                         {
-                            int defDocumentNumberFID = dt2[TzFiscalYearFilter.DefaultDocumentNumberFID].IntValue;
+                            int defDocumentNumberFID = fiscalYearRow[TzFiscalYearFilter.DefaultDocumentNumberFID].IntValue;
 
                             TzDataRow newRow = new TzDataRow(TzTable.UserFiscalYear);
-                            newRow[TzUserFiscalYearFilter.FiscalYearID].Value = dt2.ID;
-                            newRow[TzUserFiscalYearFilter.UserClientFID].Value = dt1.ID;
+                            newRow[TzUserFiscalYearFilter.FiscalYearID].Value = fiscalYearRow.ID;
+                            newRow[TzUserFiscalYearFilter.UserClientFID].Value = userClientRow.ID;
                             newRow[TzUserFiscalYearFilter.DocumentNumberFID].Value = defDocumentNumberFID;
                             newRow[TzUserFiscalYearFilter.DocumentNumberIncBaseFID].Value = defDocumentNumberFID;
                             newRow[TzUserFiscalYearFilter.DocumentNumberIncInvoiceFID].Value = defDocumentNumberFID;
@@ -255,12 +255,12 @@ namespace JalraRex
                 else if ((dt == null) || (dt.Rows.Count == 0))
                 {
                     #region diesen einen Benutzer, keine Administratoren
-                    foreach (TzDataRow dt2 in dataTable.Rows)
+                    foreach (TzDataRow fiscalYearRow in dataTable.Rows)
                     {
-                        int defDocumentNumberFID = dt2[TzFiscalYearFilter.DefaultDocumentNumberFID].IntValue;
+                        int defDocumentNumberFID = fiscalYearRow[TzFiscalYearFilter.DefaultDocumentNumberFID].IntValue;
 
                         TzDataRow newRow = new TzDataRow(TzTable.UserFiscalYear);
-                        newRow[TzUserFiscalYearFilter.FiscalYearID].Value = dt2.ID;
+                        newRow[TzUserFiscalYearFilter.FiscalYearID].Value = fiscalYearRow.ID;
                         newRow[TzUserFiscalYearFilter.UserClientFID].Value = parent.userID;
                         newRow[TzUserFiscalYearFilter.DocumentNumberFID].Value = defDocumentNumberFID;
                         newRow[TzUserFiscalYearFilter.DocumentNumberIncBaseFID].Value = defDocumentNumberFID;
@@ -318,14 +318,14 @@ namespace JalraRex
                     if (count == 0)
                     {
                         #region neue Anlage, keine Administratoren
-                        foreach (TzDataRow dt2 in dataTable.Rows)
+                        foreach (TzDataRow fiscalYearRow in dataTable.Rows)
                         {
-                            int defDocumentNumberFID = dt2[TzFiscalYearFilter.DefaultDocumentNumberFID].IntValue;
+                            int defDocumentNumberFID = fiscalYearRow[TzFiscalYearFilter.DefaultDocumentNumberFID].IntValue;
 
                             dbm.Table = TzTable.UserFiscalYear;
                             // These rows are written straight through dbm, not through the import
                             // row path, so they get no ID remapping.
-                            dbm.DataRow[TzUserFiscalYearFilter.FiscalYearID].Value = dt2.ID;
+                            dbm.DataRow[TzUserFiscalYearFilter.FiscalYearID].Value = fiscalYearRow.ID;
                             dbm.DataRow[TzUserFiscalYearFilter.UserClientFID].Value = r[TzUserClientFilter.UserID].IntValue;
                             dbm.DataRow[TzUserFiscalYearFilter.DocumentNumberFID].Value = defDocumentNumberFID;
                             dbm.DataRow[TzUserFiscalYearFilter.DocumentNumberIncBaseFID].Value = defDocumentNumberFID;
