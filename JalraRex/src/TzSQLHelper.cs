@@ -1312,9 +1312,9 @@ namespace JalraRex
         /// Disposing closes and unlocks all connections, passing on the error the client command
         /// ended with.
         /// </summary>
-        private void Dispose(bool disposable)
+        private void Dispose(bool disposing)
         {
-            if (disposable)
+            if (disposing)
             {
                 TzCommandError err = netClient.err;
                 DoneSQL(err);
