@@ -73,14 +73,14 @@ namespace JalraRex
 			{
 				return TzCommandError.tzpt_NoData;
 			}
-			int tmpClientFID = row[TzCreditorFilter.tz_CreditorPartyFID].IntValue;
-			int tmpInt = -1;
+			int importedPartyFID = row[TzCreditorFilter.tz_CreditorPartyFID].IntValue;
+			int partyID = -1;
 
-			// tmpInt keeps the resolved party ID, because the default payment method search below
+			// partyID keeps the resolved party ID, because the default payment method search below
 			// filters on it.
-			if (parent.FindID(TzTable.tz_Party, tmpClientFID, ref tmpInt))
+			if (parent.FindID(TzTable.tz_Party, importedPartyFID, ref partyID))
 			{
-				row[TzCreditorFilter.tz_CreditorPartyFID].Value = tmpInt;
+				row[TzCreditorFilter.tz_CreditorPartyFID].Value = partyID;
 			}
 			else
 			{
@@ -132,7 +132,7 @@ namespace JalraRex
 			{
 				TzDataTable dataTable = null;
 				TzCriteria criteria = new TzCriteria();
-				criteria.Add(TzPayMethodFilter.tz_ClientFID, TzSQLOperator.tzEqual, tmpInt, true);
+				criteria.Add(TzPayMethodFilter.tz_ClientFID, TzSQLOperator.tzEqual, partyID, true);
 				criteria.Add(TzPayMethodFilter.tz_Kind, TzSQLOperator.tzEqual, (int)TzPayMethodKinds.tzpmk_APDefault, true);
 				TzCommandError error = parent.FindData(ref dataTable, TzTable.tz_PayMethod, TzPayMethodFrnFilter.tz_ID, criteria);
 				if (error != TzCommandError.tzcmd_NoError)
