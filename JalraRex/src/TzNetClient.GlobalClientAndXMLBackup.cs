@@ -172,14 +172,14 @@ namespace JalraRex
             TzDataTable dt = new TzDataTable(TzTable.UserGroups, ds_in);
             TzDataRow dr = dt.Rows[0];
 
-            UserGroup uGroup4R = sqlHelper.UserGroupService.GetUserGroup(dr[TzUserGroupFilter.Name].StringTrimValue, false, true);
+            UserGroup userGroup = sqlHelper.UserGroupService.GetUserGroup(dr[TzUserGroupFilter.Name].StringTrimValue, false, true);
 
-            if (uGroup4R == null)
+            if (userGroup == null)
             {
                 return TzCommandError.UserGroupNotFound;
             }
 
-            AddOutTable(uGroup4R.Row.ExportToDataTable(), null, true);
+            AddOutTable(userGroup.Row.ExportToDataTable(), null, true);
             return f;
         }
 
@@ -195,8 +195,8 @@ namespace JalraRex
             TzDataRow dr = dt.Rows[0];
 
             string uGroupName = dr[TzUserGroupFilter.Name].StringTrimValue;
-            UserGroup uGroup4U = sqlHelper.UserGroupService.GetUserGroup(dr[TzUserGroupFilter.Name].StringTrimValue, false, true);
-            if (uGroup4U == null)
+            UserGroup userGroup = sqlHelper.UserGroupService.GetUserGroup(dr[TzUserGroupFilter.Name].StringTrimValue, false, true);
+            if (userGroup == null)
             {
                 return TzCommandError.UserGroupNotFound;
             }
@@ -209,16 +209,16 @@ namespace JalraRex
 
             // Admin groups are rejected, but only after the group lookup and the parsing of the
             // rights string have both succeeded.
-            if (uGroup4U.IsAdmin)
+            if (userGroup.IsAdmin)
             {
                 return TzCommandError.YouCanNotModifyAsAdmin;
             }
 
             // The stored string is rebuilt from the parsed SaR instead of copying the raw input,
             // so only text that parses is ever saved.
-            uGroup4U.sar = sr.SarToString();
+            userGroup.sar = sr.SarToString();
 
-            sqlHelper.UserGroupService.SaveUserGroup(uGroup4U, TzFilter.EmptyFilter | TzUserGroupFilter.SAR);
+            sqlHelper.UserGroupService.SaveUserGroup(userGroup, TzFilter.EmptyFilter | TzUserGroupFilter.SAR);
 
             // send to online users
             List<INetClient> clients = new List<INetClient>();
@@ -231,7 +231,7 @@ namespace JalraRex
                 foreach (var cl in Server.FindClientsByUserID(user.login))
                 {
                     TzNetClient client = cl as TzNetClient;
-                    client.sar = new SaR(uGroup4U.sar);
+                    client.sar = new SaR(userGroup.sar);
                     if (!clients.Contains(client))
                     {
                         clients.Add(client);
