@@ -907,19 +907,19 @@ namespace JalraRex
                 if (rows.Rows.Count > 0)
                 {
                     int index = 0;
-                    int oldIndex = 0;
+                    int rowCode = 0;
                     // The matches are ordered by code descending. For numeric codes, the first one
                     // numerically smaller than the row's code is chosen. Otherwise, index 0 (the
                     // highest code) is used.
-                    if (int.TryParse(row[TzCOATreeViewFilter.Code].StringValue, out oldIndex))
+                    if (int.TryParse(row[TzCOATreeViewFilter.Code].StringValue, out rowCode))
                     {
                         for (int i = 0; i < rows.Rows.Count; i++)
                         {
                             TzDataRow lRow = rows.Rows[i];
-                            int l = 0;
-                            if (int.TryParse(lRow[TzCOATreeViewFilter.Code].StringValue, out l))
+                            int candidateCode = 0;
+                            if (int.TryParse(lRow[TzCOATreeViewFilter.Code].StringValue, out candidateCode))
                             {
-                                if (l < oldIndex)
+                                if (candidateCode < rowCode)
                                 {
                                     index = i;
                                     break;
