@@ -48,7 +48,7 @@ namespace JalraRex
         internal override TzCommandError Import()
         {
             TzCommandError error = TzCommandError.NoError;
-            TzDataTable dt2 = null;
+            TzDataTable companySettings = null;
 
             // Only a source holding exactly one settings row is imported; zero or several rows are
             // treated as no source data.
@@ -71,14 +71,14 @@ namespace JalraRex
                         if (error != TzCommandError.NoError) return error;
                         break;
                     case TzCoincidenceAction.Update:
-                        dt2 = null;
+                        companySettings = null;
                         // An existing client is expected to already have one settings row; Rows[0]
                         // is read without a count check.
-                        error = parent.FindData(ref dt2, TzTable.CompanySetting, enumClientFID, null);
+                        error = parent.FindData(ref companySettings, TzTable.CompanySetting, enumClientFID, null);
                         if (error != TzCommandError.NoError) return error;
 
 
-                        error = OnUpdateRow(dt2.Rows[0].ID, newRow);
+                        error = OnUpdateRow(companySettings.Rows[0].ID, newRow);
                         if (error != TzCommandError.NoError) return error;
 
                         // Settings are mirrored from the incoming row and the method returns here,
@@ -104,13 +104,13 @@ namespace JalraRex
                 }
             }
 
-            dt2 = null;
+            companySettings = null;
             // Rereads the stored row so the parent sees values as saved, including defaults filled
             // in by OnCheckRow; Rows[0] assumes a row exists.
-            error = parent.FindData(ref dt2, TzTable.CompanySetting, enumClientFID, null);
+            error = parent.FindData(ref companySettings, TzTable.CompanySetting, enumClientFID, null);
             if (error != TzCommandError.NoError) return error;
 
-            GetValues(dt2.Rows[0]);
+            GetValues(companySettings.Rows[0]);
 
             return error;
         }
@@ -306,9 +306,9 @@ namespace JalraRex
         /// </summary>
         internal TzCommandError FixAccounts()
         {
-            TzDataTable dt2 = null;
-            TzCommandError error = parent.FindData(ref dt2, TableEnum, enumClientFID, null);
-            if (error != TzCommandError.NoError || dt2.Rows.Count != 1) return error;
+            TzDataTable companySettings = null;
+            TzCommandError error = parent.FindData(ref companySettings, TableEnum, enumClientFID, null);
+            if (error != TzCommandError.NoError || companySettings.Rows.Count != 1) return error;
             dbm.Table = TableEnum;
             dbm.UpdFlt = dbm.UpdFlt.Empty;
             bool mapped = false;
@@ -318,7 +318,7 @@ namespace JalraRex
                 TzIsDefaultFilter.IsDefaultChargeAccountFID, TzIsDefaultFilter.IsDefaultDiscountAccountFID, TzIsDefaultFilter.IsDefaultAccrualAccountFID, TzIsDefaultFilter.IsDefaultDeferralAccountFID })
             {
                 int newID = -1;
-                if (parent.FindID(TzTable.Account, dt2.Rows[0][column].IntValue, ref newID))
+                if (parent.FindID(TzTable.Account, companySettings.Rows[0][column].IntValue, ref newID))
                 {
                     dbm.DataRow[column].Value = newID;
                     dbm.UpdFlt |= column;
@@ -326,7 +326,7 @@ namespace JalraRex
                 }
             }
             if (!mapped) return error;
-            dbm.Criteria.Add(pKeyEnum, TzSQLOperator.Equal, dt2.Rows[0].ID, true);
+            dbm.Criteria.Add(pKeyEnum, TzSQLOperator.Equal, companySettings.Rows[0].ID, true);
             return dbm.dbUpdate();
         }
 
