@@ -336,13 +336,13 @@ namespace JalraRex {
                             dbm.Criteria.Add(TzCostCenterFilter.CostCenterClientFID, TzSQLOperator.equal, manager.parent.clientID, true);
                             dbm.Criteria.Add(TzCostCenterFilter.CostCenterGroupFID, TzSQLOperator.equal, groupID, true);
                             dbm.Criteria.Add(TzCostCenterFilter.CostCenterIsCU, TzSQLOperator.equal, false, true);
-                            TzDataTable dt1 = null;
-                            error = dbm.dbSelect(out dt1);
+                            TzDataTable groupCostCenters = null;
+                            error = dbm.dbSelect(out groupCostCenters);
                             if(error != TzCommandError.None) {
                                 return error;
                             }
                             int rootID = 0;
-                            foreach (TzDataRow dr in dt1.Rows) {
+                            foreach (TzDataRow dr in groupCostCenters.Rows) {
                                 dbm.Table = TzTable.CostCenter;
                                 dbm.UpdFlt = dbm.UpdFlt.Empty | TzCostCenterFilter.CostCenterParentFID;
                                 dbm.DataRow[TzCostCenterFilter.CostCenterParentFID].Value = rootID;
