@@ -689,7 +689,7 @@ namespace JalraRex
         /// <param name="withTran"></param>
         /// <param name="login"></param>
         /// <param name="licenseCheck">Default=true. If false db.IsNoLicense no check needed;</param>
-        /// <param name="autoDone">Made DonwSQL if db changed or the previous db not inited</param>
+        /// <param name="autoDone">Made DoneSQL if db changed or the previous db not inited</param>
         /// <returns></returns>
 
         public TzCommandError InitSQL(
