@@ -96,10 +96,10 @@ namespace JalraRex
             int masterDBUserID = row[TzUserClientFilter.UserID].IntValue;
             // The user must already have been imported in this run; otherwise the row is rejected
             // rather than linked to a wrong user.
-            TzDataRow r = parent.FindRow(TzTable.User, masterDBUserID);
-            if (r == null)
+            TzDataRow userRow = parent.FindRow(TzTable.User, masterDBUserID);
+            if (userRow == null)
                 return TzCommandError.UserFIDOutOfRange;
-            row[TzUserClientFilter.UserID].Value = r.ID;
+            row[TzUserClientFilter.UserID].Value = userRow.ID;
             row[TzUserClientFilter.ClientID].Value = parent.clientID; // Sicherheitsmassnahme : siehe auch in Funktion TzTableManager.OnCheckRow
             row[TzUserClientFilter.FiscalYearID].Value = parent.fiscalYearID; // Sicherheitsmassnahme : siehe auch in Funktion TzTableManager.OnCheckRow
             row[TzUserClientFilter.VatPeriodID].Value = parent.vatPeriodID; // Sicherheitsmassnahme : siehe auch in Funktion TzTableManager.OnCheckRow
