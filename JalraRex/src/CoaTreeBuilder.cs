@@ -172,9 +172,9 @@ namespace JalraRex
           if (manager != null) manager.AddError(new TzWarningItem(TzCommandError.COATreeTypeNew, dr));
         }
 
-        string key2 = String.Format("{0}:{1}", type, group);
+        string key = String.Format("{0}:{1}", type, group);
         // A type borrowed from another row with a group that no typed row uses gets a new bucket.
-        CoaTree = TreeOf(key2);
+        CoaTree = TreeOf(key);
 
         // A parent that is a row of this bucket but not yet a group is promoted to New only when
         // its KeyState is exactly Default|New|Edited. When the manager is present, the change is
@@ -220,9 +220,9 @@ namespace JalraRex
 
         foreach (TzDataRow dr in lostRows)
         {
-          int tp = dr[TzCOATreeViewFilter.CoaType].IntValue;
-          int g = dr[TzCOATreeViewFilter.CoaGroup].IntValue;
-          string key = String.Format("{0}:{1}", tp, g);
+          int type = dr[TzCOATreeViewFilter.CoaType].IntValue;
+          int group = dr[TzCOATreeViewFilter.CoaGroup].IntValue;
+          string key = String.Format("{0}:{1}", type, group);
 
           CoaTree = dictCoaTrees[key];
 
