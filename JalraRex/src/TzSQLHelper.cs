@@ -557,7 +557,7 @@ namespace JalraRex
 
                             if (sub.TotalSeconds > waitDelay)
                             {
-                                info.Ellapsed = true;
+                                info.Elapsed = true;
                                 return false;
                             }
                         }
@@ -689,7 +689,7 @@ namespace JalraRex
         /// <param name="withTran"></param>
         /// <param name="login"></param>
         /// <param name="licenseCheck">Default=true. If false db.IsNoLicense no check needed;</param>
-        /// <param name="autoDone">Made DonwSQL if db changed or the previous db not inited</param>
+        /// <param name="autoDone">Made DoneSQL if db changed or the previous db not inited</param>
         /// <returns></returns>
 
         public TzCommandError InitSQL(
@@ -1312,9 +1312,9 @@ namespace JalraRex
         /// Disposing closes and unlocks all connections, passing on the error the client command
         /// ended with.
         /// </summary>
-        private void Dispose(bool disposable)
+        private void Dispose(bool disposing)
         {
-            if (disposable)
+            if (disposing)
             {
                 TzCommandError err = netClient.err;
                 DoneSQL(err);
@@ -1383,7 +1383,7 @@ namespace JalraRex
             ObbenixDB db = FindDB(clientGUID, out client, original);
             // Throws if the client GUID is not cached: FindDB then returns null and client.ID is
             // read from an empty row.
-            clientID = (int)client.ID;
+            clientID = client.ID;
             return db;
 
         }

@@ -67,9 +67,9 @@ namespace EldeTor
             throw new ArgumentException("Can't generate unique alias with such parameters");
         }
 
-        public bool IsPathExists(params string[] pathPatrts)
+        public bool IsPathExists(params string[] pathParts)
         {
-            var path = GeneratePath(pathPatrts);
+            var path = GeneratePath(pathParts);
             var fullpath = Path.Combine(_mappedPath, path);
             return Directory.Exists(fullpath);
         }
@@ -105,8 +105,7 @@ namespace EldeTor
         {
             // Parts are joined with the directory separator, not Path.Combine, so a rooted part does
             // not discard the earlier parts.
-            var path = string.Join(Path.DirectorySeparatorChar.ToString(), pathParts);
-            return path;
+            return string.Join(Path.DirectorySeparatorChar.ToString(), pathParts);
         }
 
         public string GenerateFullPath(params string[] pathParts)
