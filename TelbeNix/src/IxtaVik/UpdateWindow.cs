@@ -2,8 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using PelriDor;
 using System.Diagnostics;
@@ -77,8 +80,8 @@ namespace IxtaVik
 		{ }
 
 		/// <summary>
-		/// Throws on a missing file, a missing signature, a rejected chain or a wrong signer name;
-		/// the installer is started only after all of these pass.
+		/// Throws on a missing file, a missing signature, a file that does not match its signature,
+		/// a rejected chain or a wrong signer name; the installer is started only after all of these pass.
 		/// </summary>
 		public static void StartSetup(bool isx64Mode, bool runClient)
 		{
@@ -106,6 +109,28 @@ namespace IxtaVik
 			try
 			{
 				X509Certificate signer = X509Certificate.CreateFromSignedFile(setupPath);
+				// The certificate alone proves nothing about the file: the signature must verify and
+				// sign the file's Authenticode digest (the image without its checksum, its certificate
+				// table entry and the table), which is the last bytes of the signed content.
+				byte[] file = File.ReadAllBytes(setupPath);
+				int optionalHeader = BitConverter.ToInt32(file, 0x3C) + 24;
+				int certEntry = optionalHeader + (BitConverter.ToUInt16(file, optionalHeader) == 0x20B ? 144 : 128);
+				int certOffset = BitConverter.ToInt32(file, certEntry), certSize = BitConverter.ToInt32(file, certEntry + 4);
+				byte[] signature = new byte[BitConverter.ToInt32(file, certOffset) - 8];
+				Array.Copy(file, certOffset + 8, signature, 0, signature.Length);
+				SignedCms signedCms = new SignedCms();
+				signedCms.Decode(signature);
+				signedCms.CheckSignature(true);
+				using (HashAlgorithm hash = HashAlgorithm.Create(signedCms.SignerInfos[0].DigestAlgorithm.FriendlyName))
+				{
+					hash.TransformBlock(file, 0, optionalHeader + 64, null, 0);
+					hash.TransformBlock(file, optionalHeader + 68, certEntry - optionalHeader - 68, null, 0);
+					hash.TransformBlock(file, certEntry + 8, certOffset - certEntry - 8, null, 0);
+					hash.TransformFinalBlock(file, certOffset + certSize, file.Length - certOffset - certSize);
+					byte[] content = signedCms.ContentInfo.Content;
+					if (!content.Skip(content.Length - hash.Hash.Length).SequenceEqual(hash.Hash))
+						throw new CryptographicException("The file does not match its digital signature");
+				}
 				certificate = new X509Certificate2(signer);
 			}
 			catch (Exception ex)

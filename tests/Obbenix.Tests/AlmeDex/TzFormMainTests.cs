@@ -140,6 +140,13 @@ namespace Obbenix.Tests.AlmeDex
 						Assert.True(SpinWait.SpinUntil(() => File.Exists(started) && File.ReadAllText(started).Length > 0, TimeSpan.FromSeconds(20)));
 						Assert.Equal("/S", File.ReadAllText(started));
 						Assert.Equal(File.ReadAllBytes(server.Setup), File.ReadAllBytes(setup));
+						// The same setup with one letter of its DOS stub changed after signing is not started.
+						byte[] changed = File.ReadAllBytes(setup);
+						changed[0x50] ^= 0x20;
+						File.WriteAllBytes(setup, changed);
+						File.Delete(started);
+						Assert.StartsWith("Invalid setup file", Assert.ThrowsAny<Exception>(() => UpdateWindow.StartSetup(Environment.Is64BitProcess, false)).Message);
+						Assert.False(File.Exists(started));
 					});
 				}
 				finally
