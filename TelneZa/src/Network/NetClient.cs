@@ -671,7 +671,7 @@ namespace TelneZa.Network
                 _sslStream = new SslStream(_stream, false, new RemoteCertificateValidationCallback(ValidateServerCertificate), null);
                 X509CertificateCollection clientCertificates = Utils.FindCertificate(_configuration.CertThumbprint, StoreName.My, StoreLocation.CurrentUser);
                 //
-                _sslStream.AuthenticateAsClient(_serverCertName, clientCertificates, SslProtocols.Default, _configuration.CheckCertRevocation);
+                _sslStream.AuthenticateAsClient(_serverCertName, clientCertificates, SslProtocols.None, _configuration.CheckCertRevocation);
                 IsSSL = true;
             }
             finally
