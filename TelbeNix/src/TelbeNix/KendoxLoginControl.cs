@@ -70,7 +70,9 @@ namespace TelbeNix
             _loginSettings.Password = tb_Password.Text;
             _loginSettings.Url = tb_Url.Text;
             _loginSettings.Client = tb_Client.Text;
-            _loginSettings.Language = cmb_Language.SelectedItem.ToString();
+            // A stored language that is not in the list leaves nothing selected; it is kept.
+            if (cmb_Language.SelectedItem != null)
+                _loginSettings.Language = cmb_Language.SelectedItem.ToString();
             // With an empty domain list the stored domain is kept. With items but no selection it
             // is cleared to null.
             if (cmb_ProtectionDomain.Items.Count > 0)

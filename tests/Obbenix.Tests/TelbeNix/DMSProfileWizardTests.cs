@@ -161,6 +161,18 @@ namespace Obbenix.Tests.TelbeNix
 		}
 
 		/// <summary>
+		/// A Kendox profile whose stored language is not in the culture list is read back with it.
+		/// </summary>
+		[Fact]
+		public void KendoxLoginKeepsALanguageNotInTheList()
+		{
+			var profile = new KendoxDMSSettings();
+			((KendoxLoginSettings)profile.GeneralSettings).Language = "xx-Unknown";
+			using (var login = new KendoxLoginControl(null, profile))
+				Assert.Equal("xx-Unknown", ((KendoxLoginSettings)login.Settings.GeneralSettings).Language);
+		}
+
+		/// <summary>
 		/// Next (Finish on the last page) once the page is shown and its step allows it, then the
 		/// next step; polled, as the dialog may run its command in the loop the step starts in.
 		/// </summary>
