@@ -18,8 +18,6 @@ namespace RenvaVex
 
 	    public void ReadXml(System.Xml.XmlReader reader)
 		{
-            OnBeforeSerialize();
-
 			try
 			{
 				ReadSettings(reader, this, null);
@@ -35,7 +33,6 @@ namespace RenvaVex
 		public void WriteXml(System.Xml.XmlWriter writer)
 		{
 			WriteSettings(writer, this, null);
-            OnAfterDeserialize();
 		}
 
 		#region Read
@@ -143,6 +140,8 @@ namespace RenvaVex
 				reader.ReadEndElement();
 
 			}
+
+			(obj as Settings)?.OnAfterDeserialize();
 
 			return obj;
 		}
@@ -258,6 +257,8 @@ namespace RenvaVex
 		{
 			if (obj == null)
 				return;
+
+			(obj as Settings)?.OnBeforeSerialize();
 
 			if (property != null)
 			{

@@ -54,5 +54,29 @@ namespace Obbenix.Tests.RenvaVex
             Assert.IsType<LocalDMSReportFileSettings>(copy.ReportSettings.Single());
             Assert.Null(copy.ReceivablesSettings);
         }
+
+        public class HookedSettings : Settings
+        {
+            public string Name { get; set; }
+            public string Hooks = "";
+            protected override void OnBeforeSerialize() { Hooks += "before;"; }
+            protected override void OnAfterDeserialize() { Hooks += "after;" + Name; }
+        }
+
+        /// <summary>
+        /// A settings object's hooks run before it is written and after it is read, through
+        /// Settings.Serialize/Deserialize (inside their wrapper) as through the XML serializer.
+        /// </summary>
+        [Fact]
+        public void HooksRunBeforeWritingAndAfterReading()
+        {
+            var settings = new HookedSettings { Name = "A" };
+            var read = Settings.Deserialize<HookedSettings>(Settings.Serialize(settings));
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(HookedSettings));
+            var xml = new System.IO.StringWriter();
+            serializer.Serialize(xml, settings);
+            var direct = (HookedSettings)serializer.Deserialize(new System.IO.StringReader(xml.ToString()));
+            Assert.Equal(("before;before;", "after;A", "after;A"), (settings.Hooks, read.Hooks, direct.Hooks));
+        }
     }
 }
