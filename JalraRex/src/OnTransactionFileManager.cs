@@ -447,6 +447,10 @@ namespace JalraRex
 			Guid storageID = Guid.Parse(rowData["storageID"].ToString());
 			Int32 reportCollectionID = (int)rowData["reportCollectionID"];
 
+			// The report's file is the export its automation wrote into the server's temporary folder (PrintReportAction).
+			if (!Path.GetFullPath(filePath).StartsWith(Path.GetFullPath(TzTypesSettings.GetTempDirectory(false)) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+				return TzCommandError.NoPermission;
+
 			TzReportDSStringBuilder localiser;
 			if ((err = AutomationHelperEx.GeReportDSBulider(TZ_CI, reportCollectionID, out localiser)) != TzCommandError.NoError)
 				return err;
@@ -454,7 +458,7 @@ namespace JalraRex
 			if (localiser != null)
 				fileName = localiser.ParseLocalizedText(fileName);
 
-			fileName = AutomationHelperEx.RemoveIllegalCharacters(fileName) + fileType;
+			fileName = AutomationHelperEx.RemoveIllegalCharacters(fileName + fileType);
 
 			string tempDirectory = TzTypesSettings.GetTempDirectory(true, Guid.NewGuid().ToString());
 			try

@@ -119,7 +119,8 @@ namespace Obbenix.Tests.JalraRex
         /// Every year's documents (showAll) are the bookings' alone, also once the profile's storages
         /// of the debtors' invoices and of reports hold a debtor invoice's document (linked to the
         /// invoice: Receivables/1.zip) and a report (LinkReportDocument: Month end.zip in today's
-        /// folder under Reports), which the listing once read as years (system error on the report's).
+        /// folder under Reports), which the listing once read as years (system error on the report's);
+        /// a report file from outside the server's temporary folder is refused and kept.
         /// </summary>
         [Fact]
         public void EveryYearsDocumentsAreTheBookingsBesideInvoicesAndReports()
@@ -134,9 +135,13 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, Migrate(session, dms.GetDMSManagerSettings(), folder));
                 Link(session, folder, bookings.Select(b => Document(b.ID)).Concat(new[] { InvoiceDocument(Invoice(manager, bookings, TzPersonRole.Debtor).ID) }));
                 Assert.Equal(new[] { "2026/1", "2027/1" }, EveryYear(session));
-                File.WriteAllText(Path.Combine(folder, "report.csv"), "Month end");
-                using (TzQuery reply = Send(session, TzCommand.LinkReportDocument, LedgerTests.Input("Report", "fileName", "Month end", "fileType", ".csv", "filePath", Path.Combine(folder, "report.csv"), "storageID", reports.ID, "reportCollectionID", 1)))
-                    Assert.Equal(TzCommandError.OK, reply.Result);
+                string export = TzTypesSettings.GetTempFileName();
+                File.WriteAllText(export, "Month end");
+                Func<string, TzCommandError> linkReport = path => { using (TzQuery reply = Send(session, TzCommand.LinkReportDocument, LedgerTests.Input("Report", "fileName", "Month end", "fileType", ".csv", "filePath", path, "storageID", reports.ID, "reportCollectionID", 1))) return reply.Result; };
+                Assert.Equal(TzCommandError.OK, linkReport(export));
+                // The report's file is the export its automation wrote into the server's temporary folder (PrintReportAction): a file elsewhere is refused and stays.
+                Assert.Equal(TzCommandError.NoPermission, linkReport(Path.Combine(folder, "2026.zip")));
+                Assert.True(File.Exists(Path.Combine(folder, "2026.zip")));
                 Assert.Equal(new[] { "2026/1", "2027/1" }, EveryYear(session));
                 string client = Path.Combine(global::JalraRex.TzServer.Settings.Current.ArchivePath, "Demo");
                 Assert.Equal(new[] { "2026/1.zip", "2027/1.zip", "Receivables/1.zip", "Reports/" + DateTime.Now.ToString("dd-MM-yyyy") + "/Month end.zip" },
