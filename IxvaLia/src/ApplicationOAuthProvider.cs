@@ -42,6 +42,13 @@ namespace IxvaLia
             string serverIP = formData["server"];
             if (string.IsNullOrWhiteSpace(serverIP))
                 serverIP = GlobalSettings.ServerAddress;
+            else if (serverIP != GlobalSettings.ServerAddress)
+            {
+                // Only the application server of this REST server's settings (SERVERIP:SERVERPORT) is logged in to.
+                context.SetError("Login Error", "Invalid Server");
+                context.Response.Headers.Add("X-Challenge", new[] { 400.ToString(), "Invalid Server" });
+                return;
+            }
 
             string localization = formData["localization"];
             if (string.IsNullOrWhiteSpace(localization))

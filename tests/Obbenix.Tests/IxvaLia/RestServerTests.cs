@@ -203,5 +203,26 @@ namespace Obbenix.Tests.IxvaLia
 				Assert.Matches("^\\{\"message\":\".+\"\\}$", response.Content.ReadAsStringAsync().Result);
 			}
 		}
+
+		/// <summary>A login whose form names a server other than the REST server's own (SERVERIP:SERVERPORT) is refused without connecting there.</summary>
+		[Fact]
+		public void LoginNamingAnotherServerIsRefusedUnconnected()
+		{
+			var other = new TcpListener(IPAddress.Loopback, 0);
+			other.Start();
+			try
+			{
+				var accepted = other.AcceptTcpClientAsync().ContinueWith(t => { t.Result.Close(); return true; });
+				using (var client = new HttpClient())
+				using (var form = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("grant_type", "password"), new KeyValuePair<string, string>("username", "admin"), new KeyValuePair<string, string>("password", "x"), new KeyValuePair<string, string>("server", "127.0.0.1:" + ((IPEndPoint)other.LocalEndpoint).Port) }))
+				using (var response = client.PostAsync(new Uri(server.BaseUri, "api/v1/Token"), form).Result)
+					Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+				Assert.False(accepted.Wait(1000));
+			}
+			finally
+			{
+				other.Stop();
+			}
+		}
 	}
 }
