@@ -849,9 +849,9 @@ namespace JalraRex
             switch(systemDataState)
             {
                 case CheckState.Unchecked:
-                    // Unchecked removes the system tables with XOR, so ZIP is toggled rather than
-                    // cleared. Indeterminate leaves the user's choice unchanged.
-                    tableFilter ^= SystemTableFilter;
+                    // Unchecked removes the system tables (added first, so the XOR clears them
+                    // whether or not the user chose them). Indeterminate leaves the user's choice unchanged.
+                    tableFilter = (tableFilter | SystemTableFilter) ^ SystemTableFilter;
                     break;
                 case CheckState.Checked:
                     tableFilter |= SystemTableFilter;

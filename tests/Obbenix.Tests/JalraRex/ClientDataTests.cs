@@ -400,6 +400,22 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
+        /// The VAT codes' verification (VatVATVerify, an export and import with the system data unchecked) leaves
+        /// the postal codes alone, one without a state code too (issue 128, find 23).
+        /// </summary>
+        [Fact]
+        public void ExportWithoutSystemDataAndVerificationKeepToTheirTables()
+        {
+            StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
+            {
+                DataSet answer;
+                LedgerTests.Sql(clientDB, "INSERT INTO ZipCode (ZipCode, CountryCode, StateCode, CityName) VALUES ('8000', 'CH', '', 'Zurich')");
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatVATVerify, out answer));
+                Assert.Equal(1, LedgerTests.Id(clientDB, "COUNT(*) FROM ZipCode"));
+            });
+        }
+
+        /// <summary>
         /// The chosen client's export (ExportClient as an export of the client) with its receivables and
         /// payables (Books.Ledger): its tables with the client, its fiscal year and VAT period, its
         /// payments, payment run and payment order with its rows; then its deletion (DeleteClient): its
