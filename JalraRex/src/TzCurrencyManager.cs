@@ -276,8 +276,8 @@ namespace JalraRex
 			}
 			if ((convertedIDs.Count > 0) && (parent.isClientVerify))
 			{
-				dbm.Table = TzTable.tz_Country;
-				dbm.Criteria.Add(TzCountryFilter.tz_ID, TzSQLOperator.tzInSet, convertedIDs, true);
+				dbm.Table = TzTable.tz_Currency;
+				dbm.Criteria.Add(TzCurrencyFilter.CurrencyID, TzSQLOperator.tzInSet, convertedIDs, true);
 				error = dbm.dbDelete();
 				return error;
 			}

@@ -401,7 +401,8 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// The VAT codes' verification (VatVATVerify, an export and import with the system data unchecked) leaves
-        /// the postal codes alone, one without a state code too (issue 128, find 23).
+        /// the postal codes alone, one without a state code too (issue 128, find 23); the client's verification (VerifyClient) with ISO control keeps one currency of a label
+        /// it replaces (" EUR": EUR) and every country (issue 128, find 22).
         /// </summary>
         [Fact]
         public void ExportWithoutSystemDataAndVerificationKeepToTheirTables()
@@ -412,6 +413,11 @@ namespace Obbenix.Tests.JalraRex
                 LedgerTests.Sql(clientDB, "INSERT INTO ZipCode (ZipCode, CountryCode, StateCode, CityName) VALUES ('8000', 'CH', '', 'Zurich')");
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatVATVerify, out answer));
                 Assert.Equal(1, LedgerTests.Id(clientDB, "COUNT(*) FROM ZipCode"));
+
+                LedgerTests.Sql(clientDB, "UPDATE IsDefault SET IsDefaultControlMDISO = 1; INSERT INTO Currency (ClientFID, Isocode) VALUES (1, ' EUR'); INSERT INTO Country (ClientFID, code) VALUES (1, 'AT'), (1, 'DE')");
+                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VerifyClient, out answer, Row("VerifySettings", "toVerify", true)));
+                Assert.Equal("EUR", string.Join(",", LedgerTests.Column(LedgerTests.Rows(clientDB, "SELECT Isocode FROM Currency WHERE Isocode LIKE '%EUR%'"), "Isocode")));
+                Assert.Equal(2, LedgerTests.Id(clientDB, "COUNT(*) FROM Country"));
             });
         }
 
