@@ -173,7 +173,8 @@ namespace DocuWare.Platform.ServerClient
 
 		public static DocumentIndexField Create(string fieldName, string value) { return new DocumentIndexField { FieldName = fieldName, Item = value }; }
 		public static DocumentIndexField Create(string fieldName, DateTime value) { return new DocumentIndexField { FieldName = fieldName, Item = value }; }
-		public static DocumentIndexField CreateDate(string fieldName, decimal value) { return new DocumentIndexField { FieldName = fieldName, Item = value }; }
+		public static DocumentIndexField Create(string fieldName, decimal value) { return new DocumentIndexField { FieldName = fieldName, Item = value }; }
+		public static DocumentIndexField CreateDate(string fieldName, DateTime value) { return new DocumentIndexField { FieldName = fieldName, Item = value }; }
 	}
 
 	public class DocumentIndexFields

@@ -461,10 +461,10 @@ namespace RenvaVex
                         case DWFieldType.Numeric:
                             // Value parsing uses the current culture, so "1,5" means 1.5 under a
                             // comma-decimal culture.
-                            fields.Add(DocumentIndexField.CreateDate(fieldValue.FieldName, decimal.Parse(fieldValue.Value)));
+                            fields.Add(DocumentIndexField.Create(fieldValue.FieldName, decimal.Parse(fieldValue.Value)));
                             break;
                         case DWFieldType.Date:
-                            fields.Add(DocumentIndexField.Create(fieldValue.FieldName, DateTime.Parse(fieldValue.Value)));
+                            fields.Add(DocumentIndexField.CreateDate(fieldValue.FieldName, DateTime.Parse(fieldValue.Value)));
                             break;
 
                         default:
