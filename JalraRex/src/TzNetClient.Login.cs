@@ -146,7 +146,7 @@ namespace JalraRex
 				if (string.IsNullOrEmpty(passKey))
 				{
 					if (!StringComparer.OrdinalIgnoreCase.Equals(instanceSettings.SysLogin, login) ||
-						!StringComparer.OrdinalIgnoreCase.Equals(instanceSettings.SysPassword, password))
+						instanceSettings.SysPassword != password)
 						return TzCommandError.ERR_LOGIN_INCORRECTLOGIN;
 
 					salt = instanceSettings.Salt;

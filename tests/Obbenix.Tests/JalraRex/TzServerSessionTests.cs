@@ -110,6 +110,23 @@ namespace Obbenix.Tests.JalraRex
                             Assert.Null(TzServer.Settings["T15"]);
                             Assert.Equal(0, t15());
                         }
+                        // A system password that differs only in letter case is refused.
+                        string sysPassword = instance.SysPassword;
+                        instance.SysPassword = "Sys" + sysPassword;
+                        try
+                        {
+                            using (var other = new Manager())
+                            {
+                                other.LoginName = instance.SysLogin;
+                                other.Settings.Password = instance.SysPassword.ToUpper();
+                                other.IsSysLogin = true;
+                                Assert.False(other.Login(null, true));
+                            }
+                        }
+                        finally
+                        {
+                            instance.SysPassword = sysPassword;
+                        }
                     }
                 }
                 finally
