@@ -101,12 +101,12 @@ namespace JalraRex
                     break;
 
                 case TzTreeItemType.Article:
-                    if (!Access(TzAccessArea.COATreeView_GroupItem_EditPosCounter, accMethod))
+                    if (!Access(TzAccessArea.COATreeView_GroupItem_EditArticle, accMethod))
                         return TzCommandError.AccessMethodNotAllowed;
                     break;
 
                 case TzTreeItemType.PosCounter:
-                    if (!Access(TzAccessArea.COATreeView_GroupItem_EditArticle, accMethod))
+                    if (!Access(TzAccessArea.COATreeView_GroupItem_EditPosCounter, accMethod))
                         return TzCommandError.AccessMethodNotAllowed;
                     break;
 

@@ -582,6 +582,23 @@ namespace Obbenix.Tests.JalraRex
             }
         }
 
+        /// <summary>
+        /// A user without the right to edit articles is refused an article item of the chart but
+        /// may save a counter item (SaveCOATreeItem checks each type's own right).
+        /// </summary>
+        [Fact]
+        public void ChartItemRightsFollowTheItemsType()
+        {
+            WithChart((manager, accounts, clientDB) =>
+            {
+                var session = (global::JalraRex.TzNetClient)global::JalraRex.TzServer.Instance.GetLoginedClients().Single();
+                session.SAR[TzAccessArea.COATreeView_GroupItem_EditArticle].access = TzAccessMethod.None;
+                int coa = Id(clientDB, "COAID FROM COA"), area = Id(clientDB, "accAreaID FROM AccountArea WHERE Name = 'Balance'"), item;
+                Assert.Equal(TzCommandError.AccessMethodNotAllowed, SaveItem(manager, coa, area, "A1", TzTreeItemType.Article, out item));
+                Assert.NotEqual(TzCommandError.AccessMethodNotAllowed, SaveItem(manager, coa, area, "P1", TzTreeItemType.PosCounter, out item));
+            });
+        }
+
         internal static object[] Column(DataTable table, string column)
         {
             return table.Rows.Cast<DataRow>().Select(r => r[column]).ToArray();
