@@ -2001,9 +2001,9 @@ namespace JalraRex
                                 serverUser.sar = String.Empty;
                             }
 
-                            // The master copy is built from the raw row, so it keeps the server's
-                            // rights even when the server copy was cleared.
-                            userGroupMaster = new UserGroup(userGroup);
+                            // The master copy is built from the server copy, so it takes its
+                            // cleared rights too.
+                            userGroupMaster = new UserGroup(serverUser);
 
                             userGroupMaster.syncTime = _syncTime;
                             err = userGroupService.NewUserGroup(userGroupMaster);

@@ -42,6 +42,21 @@ namespace Obbenix.Tests.JalraRex
             });
         }
 
+        /// <summary>
+        /// A group of a client database that the master has not, checked at a server start after
+        /// the first setup, comes into the master without rights, as its database copy is left.
+        /// </summary>
+        [Fact]
+        public void NewGroupOfADatabaseComesIntoTheMasterWithoutRights()
+        {
+            typeof(TzSQLHelper).GetField("_isInitMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            StandInDatabase.WithClientServer("admin", "pw", false, "Demo", (server, clientDB) =>
+            {
+                using (var db = MasterDBContext.Create())
+                    Assert.Equal("", db.UserGroup.Find("Clerks").sar ?? "");
+            }, "INSERT INTO UserGroup (Name, Sar, syncTime) VALUES ('Clerks', '" + new SaR().SetAdminRights().SarToString() + "', '2026-01-01')");
+        }
+
         [Fact]
         public void MasterDatabaseKeepsUsersWithTheirGroupThroughEntityFramework()
         {
