@@ -401,8 +401,8 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// The VAT codes' verification (VatVATVerify, an export and import with the system data unchecked) leaves
-        /// the postal codes alone, one without a state code too (issue 128, find 23); the client's verification (VerifyClient) with ISO control keeps one currency of a label
-        /// it replaces (" EUR": EUR) and every country (issue 128, find 22).
+        /// the postal codes alone, one without a state code too; the client's verification (VerifyClient) with ISO control keeps one currency of a label
+        /// it replaces (" EUR": EUR) and every country.
         /// </summary>
         [Fact]
         public void ExportWithoutSystemDataAndVerificationKeepToTheirTables()
