@@ -263,9 +263,9 @@ namespace JalraRex
 					dtResultInvoice.ImportRow(invRow);
 
                     //Add memberColumns
-                    dtResultInvoice.Rows[dtResultInvoice.Rows.Count-1]["newTotalAmount"] = tzPostRow[TzPostingFilter.Amount].DecimalValue;
-                    dtResultInvoice.Rows[dtResultInvoice.Rows.Count-1]["newTotalAmountFC"] = tzPostRow[TzPostingFilter.AmountFC].DecimalValue;
-                    dtResultInvoice.Rows[dtResultInvoice.Rows.Count-1]["newExchangeRate"] = tzPostRow[TzPostingFilter.ExchangeRate].DecimalValue;
+                    dtResultInvoice.Rows[dtResultInvoice.Rows.Count-1]["newTotalAmount"] = newTotalAmount;
+                    dtResultInvoice.Rows[dtResultInvoice.Rows.Count-1]["newTotalAmountFC"] = newTotalAmountFC;
+                    dtResultInvoice.Rows[dtResultInvoice.Rows.Count-1]["newExchangeRate"] = newExchangeRate;
                     }
                 }
 

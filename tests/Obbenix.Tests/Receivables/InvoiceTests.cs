@@ -175,7 +175,7 @@ namespace Obbenix.Tests.Receivables
         /// recalculation (SelectRecalculationInvoices, SelectDuplicateRecalculationInvoices). With an open creditor invoice of
         /// 80.00 the creditors' custom export (GetInvoicesForCustomExport of cDV_INVOICECREDITOR) lists the two creditor invoices and
         /// the party's open 80.00; the open debtor invoice stored with a total of 500.00 is selected for a recalculation and
-        /// recalculated (RecalculateInvoiceAmounts) to its posting's 538.50.
+        /// recalculated (RecalculateInvoiceAmounts) to its posting's 538.50 (-538.50 once that posting is a credit).
         /// </summary>
         [Fact]
         public void InvoiceListsCourseOfBusinessAndLastPayment()
@@ -217,6 +217,10 @@ namespace Obbenix.Tests.Receivables
                 Assert.Equal((open, 538.5m), ((Guid)recalculated["InvoiceID"], (decimal)recalculated["newTotalAmount"]));
                 Books.Send(manager, TzCommand.RecalculateInvoiceAmounts, Books.Table("Invoice", new object[] { "invoiceID", typeof(Guid) }, new object[] { open }));
                 Assert.Equal(538.5m, Books.Scalar(clientDB, "SELECT TotalAmount FROM Invoice WHERE InvoiceID = '" + open + "'"));
+                // Its booking's sides swapped (the party's posting a credit: a credit note), the total is recalculated negative.
+                Books.Run(clientDB, "UPDATE Posting SET IsDebit = 1 - IsDebit WHERE TransactionFID = @id", new SqlParameter("@id", open));
+                Books.Send(manager, TzCommand.RecalculateInvoiceAmounts, Books.Table("Invoice", new object[] { "invoiceID", typeof(Guid) }, new object[] { open }));
+                Assert.Equal(-538.5m, Books.Scalar(clientDB, "SELECT TotalAmount FROM Invoice WHERE InvoiceID = '" + open + "'"));
                 // The list of a date range (dateFrom, dateUntil) gives the debtor invoice of 3 March only.
                 Assert.Equal(new[] { 2 }, Books.Send(manager, TzCommand.GetInvoiceList, Books.Table("InvoiceFilter", new object[] { "personRoleFID", typeof(int), "dateFrom", typeof(DateTime), "dateUntil", typeof(DateTime) },
                     new object[] { (int)TzPersonRole.Debtor, new DateTime(2026, 3, 3), new DateTime(2026, 3, 3) })).Tables["Invoice"].Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["InvoiceNum"])));
