@@ -69,7 +69,7 @@ namespace JalraRex
                     if (parent.isClientVerify) 
                     {
                         // During client verification, rows whose code was converted are collected
-                        // so PostImport can delete Country rows that use them as default language.
+                        // so PostImport can delete them (the row with the converted code takes their place).
                         convertedIDs.Add(row.ID);
                     }   
                 }
@@ -147,8 +147,8 @@ namespace JalraRex
             // delete.
             if (convertedIDs.Count > 0 && parent.isClientVerify)
             {
-                dbm.Table = TzTable.Country;
-                dbm.Criteria.Add(TzCountryFilter.IsDefaultLanguageFID, TzSQLOperator.IsInList, convertedIDs, true);
+                dbm.Table = TzTable.Language;
+                dbm.Criteria.Add(TzLanguageFilter.ID, TzSQLOperator.IsInList, convertedIDs, true);
                 ce = dbm.dbDelete();
                 return ce;
             }

@@ -402,7 +402,7 @@ namespace Obbenix.Tests.JalraRex
         /// <summary>
         /// The VAT codes' verification (VatVATVerify, an export and import with the system data unchecked) leaves
         /// the postal codes alone, one without a state code too; the client's verification (VerifyClient) with ISO control keeps one currency of a label
-        /// it replaces (" EUR": EUR) and every country.
+        /// it replaces (" EUR": EUR) and of a language ("deu": DE), and every country.
         /// </summary>
         [Fact]
         public void ExportWithoutSystemDataAndVerificationKeepToTheirTables()
@@ -414,10 +414,11 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VatVATVerify, out answer));
                 Assert.Equal(1, LedgerTests.Id(clientDB, "COUNT(*) FROM ZipCode"));
 
-                LedgerTests.Sql(clientDB, "UPDATE IsDefault SET IsDefaultControlMDISO = 1; INSERT INTO Currency (ClientFID, Isocode) VALUES (1, ' EUR'); INSERT INTO Country (ClientFID, code) VALUES (1, 'AT'), (1, 'DE')");
+                LedgerTests.Sql(clientDB, "UPDATE IsDefault SET IsDefaultControlMDISO = 1; INSERT INTO Currency (ClientFID, Isocode) VALUES (1, ' EUR'); INSERT INTO Country (ClientFID, code) VALUES (1, 'AT'), (1, 'DE'); INSERT INTO Language (ClientFID, ISOCode) VALUES (1, 'deu')");
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.VerifyClient, out answer, Row("VerifySettings", "toVerify", true)));
                 Assert.Equal("EUR", string.Join(",", LedgerTests.Column(LedgerTests.Rows(clientDB, "SELECT Isocode FROM Currency WHERE Isocode LIKE '%EUR%'"), "Isocode")));
                 Assert.Equal(2, LedgerTests.Id(clientDB, "COUNT(*) FROM Country"));
+                Assert.Equal(1, LedgerTests.Id(clientDB, "COUNT(*) FROM Language WHERE ISOCode IN ('de', 'deu')"));
             });
         }
 
