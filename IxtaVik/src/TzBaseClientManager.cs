@@ -262,7 +262,7 @@ namespace IxtaVik
 					if (reply.Result != TzCommandError.OK)
 						throw new AuthenticationException(GetErrorMessage(reply.Result));
 					SslStream ssl = new SslStream(tcpClient.GetStream(), false);
-					ssl.AuthenticateAsClient(address, TelneZa.Utils.FindCertificate(CertThumbprint, StoreName.My, StoreLocation.CurrentUser), SslProtocols.Default, false);
+					ssl.AuthenticateAsClient(address, TelneZa.Utils.FindCertificate(CertThumbprint, StoreName.My, StoreLocation.CurrentUser), SslProtocols.None, false);
 					netStream = ssl;
 				}
 			}

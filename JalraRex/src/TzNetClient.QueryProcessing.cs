@@ -211,7 +211,7 @@ namespace JalraRex
                                     if (error == TzCommandError.tzNOR)
                                     {
                                         SslStream _sslStream = new SslStream(tcpClient.GetStream(), false, ValidateClientCertificate, null);
-                                        _sslStream.AuthenticateAsServer(sslCertificate, true, SslProtocols.Default, TzServer.Settings.Current.CheckCertRevocation);
+                                        _sslStream.AuthenticateAsServer(sslCertificate, true, SslProtocols.None, TzServer.Settings.Current.CheckCertRevocation);
                                         sslStream = _sslStream;
                                         isSSL = true;
                                         if (sslPolicyErrors == SslPolicyErrors.None && !string.IsNullOrEmpty(oldCertThumbprint) && oldCertThumbprint != certThumbprint)
