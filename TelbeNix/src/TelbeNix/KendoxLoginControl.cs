@@ -153,8 +153,8 @@ namespace TelbeNix
             }
             else
             {
-                // Offline, the combo shows only the stored domain, with no server call.
-                cmb_ProtectionDomain.Items.Add(_loginSettings.ProtectionDomain);
+                // Offline, the combo shows only the stored domain (empty if none), with no server call.
+                cmb_ProtectionDomain.Items.Add(_loginSettings.ProtectionDomain ?? string.Empty);
                 cmb_ProtectionDomain.SelectedIndex = 0;
             }
 

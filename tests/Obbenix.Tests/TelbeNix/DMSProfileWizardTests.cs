@@ -172,6 +172,16 @@ namespace Obbenix.Tests.TelbeNix
 				Assert.Equal("xx-Unknown", ((KendoxLoginSettings)login.Settings.GeneralSettings).Language);
 		}
 
+		/// <summary>A Kendox profile with no stored protection domain opens offline and is read back without one.</summary>
+		[Fact]
+		public void KendoxLoginOpensWithoutAProtectionDomain()
+		{
+			var profile = new KendoxDMSSettings();
+			((KendoxLoginSettings)profile.GeneralSettings).ProtectionDomain = null;
+			using (var login = new KendoxLoginControl(null, profile))
+				Assert.Equal("", ((KendoxLoginSettings)login.Settings.GeneralSettings).ProtectionDomain);
+		}
+
 		/// <summary>
 		/// Next (Finish on the last page) once the page is shown and its step allows it, then the
 		/// next step; polled, as the dialog may run its command in the loop the step starts in.
