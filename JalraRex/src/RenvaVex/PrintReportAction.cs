@@ -66,7 +66,7 @@ namespace RenvaVex
 
                         foreach (DataRow dataRow in dataTable.Rows)
                         {
-                            // Each collection item names one report and one of its filters; both
+                            // Each report item names one report and one of its filters; both
                             // go into a ReportFilter row so the next loop can create them in
                             // collection order.
                             Guid reportID = (Guid)dataRow["reportFID"];
@@ -74,9 +74,12 @@ namespace RenvaVex
 
                             filePath = "";
 
+                            // A file item (no report, filter -1) has no report to create; the
+                            // export takes report data sets only, so it is passed over.
                             if (reportID == Guid.Empty && reportFilterID == -1)
                             {
                                 filePath = System.Convert.ToString(dataRow["filePath"]);
+                                continue;
                             }
 
                             TzDataRow newDataRow = new TzDataRow(TzTable.ReportFilter);

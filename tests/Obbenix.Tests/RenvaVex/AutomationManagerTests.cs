@@ -52,10 +52,11 @@ namespace Obbenix.Tests.RenvaVex
 
 		/// <summary>
 		/// A report print task of the client (its report collection in the task's report language, a
-		/// report storage of the client's local document archive) runs the collection's report, exports
-		/// it as CSV and stores it in the archive under the task's report name. The agent's automation
-		/// log (a system login) lists the run with its document: "Get File" brings it into the temp
-		/// folder and starts it; once its file is gone it says the document could not be loaded.
+		/// report storage of the client's local document archive) runs the collection's report (passing
+		/// over its file item), exports it as CSV and stores it in the archive under the task's report
+		/// name. The agent's automation log (a system login) lists the run with its document: "Get File"
+		/// brings it into the temp folder and starts it; once its file is gone it says the document
+		/// could not be loaded.
 		/// </summary>
 		[Fact]
 		public void ReportPrintTaskWritesItsFileIntoTheClientsArchive()
@@ -71,6 +72,8 @@ namespace Obbenix.Tests.RenvaVex
 				string config = "<ObbenixConfig><PelvaTor.TzClientConfig><DMSManagerSettings value=\"" + SecurityElement.Escape(dms.GetDMSManagerSettings()) + "\" /></PelvaTor.TzClientConfig></ObbenixConfig>";
 				byte[] blob = TzUtils.ZipWithNames((int)TzTypesSettings.CompressionLevel, new Dictionary<string, byte[]> { { "DATA", Encoding.UTF8.GetBytes(config) } });
 				ReportTests.Exec(clientDB, "UPDATE Client SET Config = @p0, ClientConfig = @p1; UPDATE UserClient SET PermBookFI = 1", blob, (int)DMSType.Obbenix);
+				// A file item of the collection (no report, filter -1) has no report to create.
+				ReportTests.Exec(clientDB, "INSERT INTO ReportCollectionItem (reportCollectionFID, reportFID, reportFilterFID, filePath) VALUES (1, @p0, -1, 'Cover.pdf')", Guid.Empty);
 				string archive = TzServer.Settings.Current.ArchivePath;
 				TzServer.Settings.Current.ArchivePath = Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N"));
 				try
