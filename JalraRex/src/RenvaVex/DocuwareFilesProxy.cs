@@ -515,11 +515,11 @@ namespace RenvaVex
                     dialogCondition.DBName = dbName;
                     if (fieldValue.FilterCondition == FilterEnum.Less)
                     {
-                        dialogCondition.Value = new List<string>() { value };
+                        dialogCondition.Value = new List<string>() { null, value };
                     }
                     else if (fieldValue.FilterCondition == FilterEnum.LessEqual)
                     {
-                        dialogCondition.Value = new List<string>() { value };
+                        dialogCondition.Value = new List<string>() { null, value };
                     }
                     else if (fieldValue.FilterCondition == FilterEnum.GreaterEqual)
                     {
