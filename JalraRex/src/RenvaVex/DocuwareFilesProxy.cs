@@ -523,9 +523,9 @@ namespace RenvaVex
                     }
                     else if (fieldValue.FilterCondition == FilterEnum.GreaterEqual)
                     {
-                        // Two-element values are read as a range: { null, v } and { v, null }
-                        // bound one side each.
-                        dialogCondition.Value = new List<string>() { null, value };
+                        // Two-element values are read as a range: { null, v } bounds it above
+                        // and { v, null } below.
+                        dialogCondition.Value = new List<string>() { value, null };
                     }
                     else if (fieldValue.FilterCondition == FilterEnum.Greater)
                     {
