@@ -531,6 +531,10 @@ namespace RenvaVex
                     {
                         dialogCondition.Value = new List<string>() { value, null };
                     }
+                    else if (fieldValue.FilterCondition == FilterEnum.equal)
+                    {
+                        dialogCondition.Value = new List<string>() { value };
+                    }
 
                     dialogExpression.Condition.Add(dialogCondition);
                 }
