@@ -515,21 +515,25 @@ namespace RenvaVex
                     dialogCondition.DBName = dbName;
                     if (fieldValue.FilterCondition == FilterEnum.Less)
                     {
-                        dialogCondition.Value = new List<string>() { value };
+                        dialogCondition.Value = new List<string>() { null, value };
                     }
                     else if (fieldValue.FilterCondition == FilterEnum.LessEqual)
                     {
-                        dialogCondition.Value = new List<string>() { value };
+                        dialogCondition.Value = new List<string>() { null, value };
                     }
                     else if (fieldValue.FilterCondition == FilterEnum.GreaterEqual)
                     {
-                        // Two-element values are read as a range: { null, v } and { v, null }
-                        // bound one side each.
-                        dialogCondition.Value = new List<string>() { null, value };
+                        // Two-element values are read as a range: { null, v } bounds it above
+                        // and { v, null } below.
+                        dialogCondition.Value = new List<string>() { value, null };
                     }
                     else if (fieldValue.FilterCondition == FilterEnum.Greater)
                     {
                         dialogCondition.Value = new List<string>() { value, null };
+                    }
+                    else if (fieldValue.FilterCondition == FilterEnum.equal)
+                    {
+                        dialogCondition.Value = new List<string>() { value };
                     }
 
                     dialogExpression.Condition.Add(dialogCondition);
