@@ -408,7 +408,8 @@ namespace JalraRex
             DataRow[] drFirstFYFilter = dtFiscalYear.Select("fiscalYearID = " + FilterRow["firstFiscalYearFID"]);
             if (drFirstFYFilter.Length > 0)
             {
-                FilterRow["periodName1"] = drFirstFYFilter[0]["name"];
+                FilterRow["dateFrom1"] = drFirstFYFilter[0]["dateFrom"];
+                FilterRow["dateUntil1"] = drFirstFYFilter[0]["dateUntil"];
             }
             else
             {
@@ -419,7 +420,8 @@ namespace JalraRex
             DataRow[] drSecondFYFilter = dtFiscalYear.Select("fiscalYearID = " + FilterRow["secondFiscalYearFID"]);
             if (drSecondFYFilter.Length > 0)
             {
-                FilterRow["periodName2"] = drSecondFYFilter[0]["name"];
+                FilterRow["dateFrom2"] = drSecondFYFilter[0]["dateFrom"];
+                FilterRow["dateUntil2"] = drSecondFYFilter[0]["dateUntil"];
             }
             else
             {
@@ -430,7 +432,8 @@ namespace JalraRex
             DataRow[] drThirdFYFilter = dtFiscalYear.Select("fiscalYearID = " + FilterRow["thirdFiscalYearFID"]);
             if (drThirdFYFilter.Length > 0)
             {
-                FilterRow["periodName3"] = drThirdFYFilter[0]["name"];
+                FilterRow["dateFrom3"] = drThirdFYFilter[0]["dateFrom"];
+                FilterRow["dateUntil3"] = drThirdFYFilter[0]["dateUntil"];
             }
             else
             {

@@ -328,7 +328,9 @@ namespace Obbenix.Tests.JalraRex
 		/// default area's accounts with a budget, their balance beside it; the starting balance report
 		/// the account made with a starting balance (1030 Bank2, 1000.00); the cost-centre reports of
 		/// cost centre 100 (costCenter1) the sale's revenue on it, and the one with budgets its budget 2400;
-		/// the liquidity planning the liquid account (Bank, made so by NewAccount) with its balance as GET accounts gives it.
+		/// the liquidity planning the liquid account (Bank, made so by NewAccount) with its balance as GET accounts gives it;
+		/// with the next year 2027 made (SaveFiscalYear), the periods' chart its slots: the budget by its name over
+		/// 2026 (4000's 1200), 2027 with its own dates (Revenue nothing) and 2026 (Revenue's balance).
 		/// </summary>
 		[Fact]
 		public void ChartReportsReadTheirAccountsChartsAndAreas()
@@ -352,6 +354,13 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
 				Assert.Equal(new[] { string.Format("1020 Bank {0:0.##}", manager.Accounts.Single(a => a.Code == "1020").Balance) }, Run(manager, clientDB, TzReportType.LiquidityPlaning, "valueDate", new DateTime(2026, 12, 31))
 					.Tables["_Report_LiquidityStructure"].Rows.Cast<DataRow>().Where(r => (int)r["itemType"] == 0 /* an account */).Select(r => string.Format("{0} {1} {2:0.##}", r["code"], r["name"], r["balance"])));
+				int year = manager.FiscalYear.ID;
+				var next = new FenvaVikAPI.FiscalYear { ID = -1, Name = "2027", DateFrom = new DateTime(2027, 1, 1), DateUntil = new DateTime(2027, 12, 31), DocDateFrom = new DateTime(2027, 1, 1), DocDateUntil = new DateTime(2027, 12, 31) };
+				Assert.Equal(TzCommandError.OK, manager.SaveFiscalYear(next));
+				DataSet periods = Run(manager, clientDB, TzReportType.COAPeriods, "firstBudgetFID", manager.Budgets.Single().ID, "firstFiscalYearFID", year, "secondFiscalYearFID", next.ID, "thirdFiscalYearFID", year);
+				Func<string, DataRow> row = code => periods.Tables["_Report_COATreeView"].Rows.Cast<DataRow>().Single(r => (string)r["code"] == code);
+				DataRow slots = periods.Tables["_Report_ReportFilter"].Rows[0];
+				Assert.Equal("Plan 2027 2026 2027-12-31: 1200 0 -92.85", string.Format("{0} {1} {2} {3:yyyy-MM-dd}: {4:0.##} {5:0.##} {6:0.##}", slots["periodName1"], slots["periodName2"], slots["periodName3"], slots["dateUntil2"], row("4000")["amount1"], row("3200")["amount2"], row("3200")["amount3"]));
 			});
 		}
 
