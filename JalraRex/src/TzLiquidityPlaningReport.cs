@@ -141,7 +141,7 @@ namespace JalraRex
           newRow["accountFID"] = dataRow["accountFID"];
           newRow["code"] = dataRow["accountCode"];
           newRow["name"] = dataRow["accountName"];
-          newRow["itemType"] = (Int32)((personRole == TzPersonRole.CD_Creditor) ? TzLiquidityItemType.receivables : TzLiquidityItemType.payables);
+          newRow["itemType"] = (Int32)((personRole == TzPersonRole.CD_Creditor) ? TzLiquidityItemType.payables : TzLiquidityItemType.receivables);
         }
 
         newRow["balance"] = (Decimal)newRow["balance"] + (Decimal)dataRow["customBalance"];
