@@ -5,7 +5,7 @@ namespace JalraRex
 {
     /// <summary>
     /// Cost-centre variant. Each column has a code range (columnFrom/columnTo) and the display
-    /// names of both ends.
+    /// names of both ends; a budget column also has its budget's name (columnName).
     /// </summary>
     internal class TzMultiCostCenterReport : TzMultiAmountReport
     {
@@ -29,6 +29,8 @@ namespace JalraRex
                 this.m_reportFilter.Rows[0]["columnNameFrom" + progress] = string.Empty;
                 this.m_reportFilter.Columns.Add("columnNameTo" + progress, typeof(string));
                 this.m_reportFilter.Rows[0]["columnNameTo" + progress] = string.Empty;
+                this.m_reportFilter.Columns.Add("columnName" + progress, typeof(string));
+                this.m_reportFilter.Rows[0]["columnName" + progress] = string.Empty;
             }
 
             return TzCommandError.None;
@@ -76,8 +78,6 @@ namespace JalraRex
                             "budgetID = " + this.FilterRow["columnItemFID" + progress]);
                         if (budget.Length > 0)
                         {
-                            // "columnName" is not added by this class's CreateFilter, so this
-                            // write depends on the filter already holding that column.
                             this.FilterRow["columnName" + progress] = budget[0]["name"];
                         }
                     }
