@@ -94,9 +94,9 @@ namespace JalraRex
             dbm.Table = TzTable.FRTree;
             dbm.SelFlt = dbm.SelFlt.All;
             dbm.Criteria.Add(TzFRTreeFilter.ClientID, TzSQLOperator.Equal, TZ_CI.ClientID);
-            // Trees come sorted by SortIndex, so the default is the one with the lowest index.
-            dbm.Criteria.Add(TzFRTreeFilter.FRTreeType, TzSQLOperator.Equal, (int)FRTreeType);
-            dbm.Order.Add(TzFRTreeFilter.SortIndex);
+            // Trees come sorted by Position, so the default is the one with the lowest position.
+            dbm.Criteria.Add(TzFRTreeFilter.TreeType, TzSQLOperator.Equal, (int)FRTreeType);
+            dbm.Order.Add(TzFRTreeFilter.Position);
             error = dbm.dbSelect(out dataViewRes);
 
             if (error != TzCommandError.NoError)
@@ -104,7 +104,7 @@ namespace JalraRex
 
             // Only the -1 placeholder is replaced; a tree already chosen is kept.
             if ((int)FilterRow["frTreeFID"] == -1 && dataViewRes.Rows.Count > 0)
-                FilterRow["frTreeFID"] = dataViewRes.Rows[0]["frTreeID"];
+                FilterRow["frTreeFID"] = dataViewRes.Rows[0]["ID"];
 
             // Reset drops the criteria of the earlier selects, so only the current fiscal year ID
             // filters this query.

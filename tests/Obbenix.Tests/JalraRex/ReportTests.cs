@@ -369,7 +369,8 @@ namespace Obbenix.Tests.JalraRex
 
 		/// <summary>
 		/// Reports that stopped with the server's system error run: the cash flow and the financial
-		/// ratios name the year, the official VAT report finds the client and its flags, the saved
+		/// ratios name the year, the financial ratios choose the client's first ratio tree (by its
+		/// position), the official VAT report finds the client and its flags, the saved
 		/// VAT return takes the filter it is given, the official report's (without one it has no data), and
 		/// answers its period in the layout of the VAT form linked to the VAT period (VatPeriodLinkVATReport).
 		/// </summary>
@@ -380,6 +381,14 @@ namespace Obbenix.Tests.JalraRex
 			{
 				Receivables.Books.Seed(manager, clientDB);
 				Assert.Equal("2026", Run(manager, clientDB, TzReportType.FinancialRatio).Tables["_Report_ReportFilter"].Rows[0]["fiscalYearName"]);
+				foreach (string name in new[] { "Ratios", "Liquidity" })
+				{
+					TzDataRow ratios = new TzDataRow(TzTable.FRTree);
+					ratios[TzFRTreeFilter.Name].Value = name;
+					ratios[TzFRTreeFilter.TreeType].Value = (int)TzFRTreeType.FinancialRatio;
+					Assert.Equal(TzCommandError.OK, LedgerTests.Send(manager, TzCommand.SaveFRTree, ratios).Result);
+				}
+				Assert.Equal(LedgerTests.FRTreeID(manager, "Liquidity"), Run(manager, clientDB, TzReportType.FinancialRatio).Tables["_Report_ReportFilter"].Rows[0]["frTreeFID"]);
 				Run(manager, clientDB, TzReportType.CashFlow);
 				DataSet official = Run(manager, clientDB, TzReportType.OfficialVATReport);
 				Assert.Equal(new DateTime(2026, 12, 31), official.Tables["_Report_VatGroup"].Rows.Cast<DataRow>().Single()["dateUntil"]);
