@@ -254,8 +254,8 @@ namespace JalraRex
 
                     if (strError2 != string.Empty)
                     {
-                        dr["errorString"] = strError2;
-                        dr["withError"] = true;
+                        dr["prevErrorString"] = strError2;
+                        dr["prevWithError"] = true;
                     }
                     else
                     {

@@ -370,7 +370,8 @@ namespace Obbenix.Tests.JalraRex
 		/// <summary>
 		/// Reports that stopped with the server's system error run: the cash flow and the financial
 		/// ratios name the year, the financial ratios choose the client's first ratio tree (by its
-		/// position), the official VAT report finds the client and its flags, the saved
+		/// position) and mark a formula that does not convert as an error of both years, the
+		/// official VAT report finds the client and its flags, the saved
 		/// VAT return takes the filter it is given, the official report's (without one it has no data), and
 		/// answers its period in the layout of the VAT form linked to the VAT period (VatPeriodLinkVATReport).
 		/// </summary>
@@ -389,6 +390,10 @@ namespace Obbenix.Tests.JalraRex
 					Assert.Equal(TzCommandError.OK, LedgerTests.Send(manager, TzCommand.SaveFRTree, ratios).Result);
 				}
 				Assert.Equal(LedgerTests.FRTreeID(manager, "Liquidity"), Run(manager, clientDB, TzReportType.FinancialRatio).Tables["_Report_ReportFilter"].Rows[0]["frTreeFID"]);
+				int tree = LedgerTests.FRTreeID(manager, "Ratios");
+				LedgerTests.SaveFRItem(manager, tree, "Typo", -1, 1, "(1 + 2");
+				DataRow typo = Run(manager, clientDB, TzReportType.FinancialRatio, "frTreeFID", tree).Tables["_Report_FRTreeView"].Rows[0];
+				Assert.Equal("True True", typo["withError"] + " " + typo["prevWithError"]);
 				Run(manager, clientDB, TzReportType.CashFlow);
 				DataSet official = Run(manager, clientDB, TzReportType.OfficialVATReport);
 				Assert.Equal(new DateTime(2026, 12, 31), official.Tables["_Report_VatGroup"].Rows.Cast<DataRow>().Single()["dateUntil"]);
