@@ -328,6 +328,7 @@ namespace Obbenix.Tests.JalraRex
 		/// default area's accounts with a budget, their balance beside it; the starting balance report
 		/// the account made with a starting balance (1030 Bank2, 1000.00); the cost-centre reports of
 		/// cost centre 100 (costCenter1) the sale's revenue on it, and the one with budgets its budget 2400;
+		/// the multi-column cost-centre report gives its filter with a budget column;
 		/// the liquidity planning the liquid account (Bank, made so by NewAccount) with its balance as GET accounts gives it;
 		/// with the next year 2027 made (SaveFiscalYear), the periods' chart its slots: the budget by its name over
 		/// 2026 (4000's 1200), 2027 with its own dates (Revenue nothing) and 2026 (Revenue's balance).
@@ -351,6 +352,17 @@ namespace Obbenix.Tests.JalraRex
 				Func<TzReportType, DataRow> centre = type => Run(manager, clientDB, type, "costCenter1", manager.CostCenters.Single().ID).Tables["_Report_COATreeView"].Rows.Cast<DataRow>().Single();
 				DataRow only = centre(TzReportType.RptFinanceCostCenterSingeOnlyCCType), withBudget = centre(TzReportType.RptFinanceCostCenterSingleWithPYandBudgType);
 				Assert.Equal(new[] { "3200 -92.85", "3200 -92.85 2400" }, new[] { string.Format("{0} {1:0.##}", only["code"], only["costCenter1"]), string.Format("{0} {1:0.##} {2:0.##}", withBudget["code"], withBudget["costCenter1"], withBudget["costCenterBudget1"]) });
+				using (TzQuery query = new TzQuery(TzCommand.GetReportFilter))
+				{
+					query.DS.Tables.Add("Report").Columns.Add("reportID", typeof(Guid));
+					query.DS.Tables["Report"].Rows.Add(CommonReport(clientDB, TzReportType.CostCenterMulti));
+					DataTable budgetColumn = query.DS.Tables.Add("ReportFilter");
+					budgetColumn.Columns.Add("columnType1", typeof(int));
+					budgetColumn.Columns.Add("columnItemFID1", typeof(int));
+					budgetColumn.Rows.Add((int)TzAmountReportColumnType.Budget, manager.Budgets.Single().ID);
+					using (TzQuery reply = manager.ProcessQuery(query, false))
+						Assert.Equal(TzCommandError.OK, reply.Result);
+				}
 				Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
 				Assert.Equal(new[] { string.Format("1020 Bank {0:0.##}", manager.Accounts.Single(a => a.Code == "1020").Balance) }, Run(manager, clientDB, TzReportType.LiquidityPlaning, "valueDate", new DateTime(2026, 12, 31))
 					.Tables["_Report_LiquidityStructure"].Rows.Cast<DataRow>().Where(r => (int)r["itemType"] == 0 /* an account */).Select(r => string.Format("{0} {1} {2:0.##}", r["code"], r["name"], r["balance"])));
@@ -366,7 +378,9 @@ namespace Obbenix.Tests.JalraRex
 
 		/// <summary>
 		/// Reports that stopped with the server's system error run: the cash flow and the financial
-		/// ratios name the year, the official VAT report finds the client and its flags, the saved
+		/// ratios name the year, the financial ratios choose the client's first ratio tree (by its
+		/// position) and mark a formula that does not convert as an error of both years, the
+		/// official VAT report finds the client and its flags, the saved
 		/// VAT return takes the filter it is given, the official report's (without one it has no data), and
 		/// answers its period in the layout of the VAT form linked to the VAT period (VatPeriodLinkVATReport).
 		/// </summary>
@@ -377,6 +391,18 @@ namespace Obbenix.Tests.JalraRex
 			{
 				Receivables.Books.Seed(manager, clientDB);
 				Assert.Equal("2026", Run(manager, clientDB, TzReportType.FinancialRatio).Tables["_Report_ReportFilter"].Rows[0]["fiscalYearName"]);
+				foreach (string name in new[] { "Ratios", "Liquidity" })
+				{
+					TzDataRow ratios = new TzDataRow(TzTable.FRTree);
+					ratios[TzFRTreeFilter.Name].Value = name;
+					ratios[TzFRTreeFilter.TreeType].Value = (int)TzFRTreeType.FinancialRatio;
+					Assert.Equal(TzCommandError.OK, LedgerTests.Send(manager, TzCommand.SaveFRTree, ratios).Result);
+				}
+				Assert.Equal(LedgerTests.FRTreeID(manager, "Liquidity"), Run(manager, clientDB, TzReportType.FinancialRatio).Tables["_Report_ReportFilter"].Rows[0]["frTreeFID"]);
+				int tree = LedgerTests.FRTreeID(manager, "Ratios");
+				LedgerTests.SaveFRItem(manager, tree, "Typo", -1, 1, "(1 + 2");
+				DataRow typo = Run(manager, clientDB, TzReportType.FinancialRatio, "frTreeFID", tree).Tables["_Report_FRTreeView"].Rows[0];
+				Assert.Equal("True True", typo["withError"] + " " + typo["prevWithError"]);
 				Run(manager, clientDB, TzReportType.CashFlow);
 				DataSet official = Run(manager, clientDB, TzReportType.OfficialVATReport);
 				Assert.Equal(new DateTime(2026, 12, 31), official.Tables["_Report_VatGroup"].Rows.Cast<DataRow>().Single()["dateUntil"]);
