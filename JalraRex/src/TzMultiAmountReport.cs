@@ -317,7 +317,7 @@ namespace JalraRex
                         {
                             // dbManager is reused from the account query, and Criteria.Add is
                             // called on it again here.
-                            dbManager.Table = TzTable.BudgetPeirod;
+                            dbManager.Table = TzTable.BudgetPeriod;
                             dbManager.SelFlt = dbManager.SelFlt.All;
                             dbManager.Criteria.Add(
                                 TzBudgetPeriodFilter.BudgetFID,

@@ -328,7 +328,7 @@ namespace Obbenix.Tests.JalraRex
 		/// default area's accounts with a budget, their balance beside it; the starting balance report
 		/// the account made with a starting balance (1030 Bank2, 1000.00); the cost-centre reports of
 		/// cost centre 100 (costCenter1) the sale's revenue on it, and the one with budgets its budget 2400;
-		/// the multi-column cost-centre report gives its filter with a budget column;
+		/// the multi-column cost-centre report with a budget column the budget's amounts (revenue and expense negated);
 		/// the liquidity planning the liquid account (Bank, made so by NewAccount) with its balance as GET accounts gives it;
 		/// with the next year 2027 made (SaveFiscalYear), the periods' chart its slots: the budget by its name over
 		/// 2026 (4000's 1200), 2027 with its own dates (Revenue nothing) and 2026 (Revenue's balance).
@@ -352,17 +352,8 @@ namespace Obbenix.Tests.JalraRex
 				Func<TzReportType, DataRow> centre = type => Run(manager, clientDB, type, "costCenter1", manager.CostCenters.Single().ID).Tables["_Report_COATreeView"].Rows.Cast<DataRow>().Single();
 				DataRow only = centre(TzReportType.RptFinanceCostCenterSingeOnlyCCType), withBudget = centre(TzReportType.RptFinanceCostCenterSingleWithPYandBudgType);
 				Assert.Equal(new[] { "3200 -92.85", "3200 -92.85 2400" }, new[] { string.Format("{0} {1:0.##}", only["code"], only["costCenter1"]), string.Format("{0} {1:0.##} {2:0.##}", withBudget["code"], withBudget["costCenter1"], withBudget["costCenterBudget1"]) });
-				using (TzQuery query = new TzQuery(TzCommand.GetReportFilter))
-				{
-					query.DS.Tables.Add("Report").Columns.Add("reportID", typeof(Guid));
-					query.DS.Tables["Report"].Rows.Add(CommonReport(clientDB, TzReportType.CostCenterMulti));
-					DataTable budgetColumn = query.DS.Tables.Add("ReportFilter");
-					budgetColumn.Columns.Add("columnType1", typeof(int));
-					budgetColumn.Columns.Add("columnItemFID1", typeof(int));
-					budgetColumn.Rows.Add((int)TzAmountReportColumnType.Budget, manager.Budgets.Single().ID);
-					using (TzQuery reply = manager.ProcessQuery(query, false))
-						Assert.Equal(TzCommandError.OK, reply.Result);
-				}
+				Assert.Equal(new[] { "-1200", "-2400" }, Run(manager, clientDB, TzReportType.CostCenterMulti, "columnType1", (int)TzAmountReportColumnType.Budget, "columnItemFID1", manager.Budgets.Single().ID)
+					.Tables["_Report_COATreeView"].Rows.Cast<DataRow>().Select(r => string.Format("{0:0.##}", r["amount1"])).OrderBy(a => a));
 				Assert.Equal(TzCommandError.OK, manager.LoadAccounts(-1));
 				Assert.Equal(new[] { string.Format("1020 Bank {0:0.##}", manager.Accounts.Single(a => a.Code == "1020").Balance) }, Run(manager, clientDB, TzReportType.LiquidityPlaning, "valueDate", new DateTime(2026, 12, 31))
 					.Tables["_Report_LiquidityStructure"].Rows.Cast<DataRow>().Where(r => (int)r["itemType"] == 0 /* an account */).Select(r => string.Format("{0} {1} {2:0.##}", r["code"], r["name"], r["balance"])));
