@@ -384,6 +384,9 @@ namespace JalraRex
 
       #endregion // Fetch current data
 
+      // The first submitted row, the default of a party without one even if it is kept as stored.
+      int firstPayMethodID = dt_PayMethod.Rows[0].ID;
+
       #region Entfernen von "identischen" Datensätzen aus der Liste, die beibehalten werden können!
 
       for (int i = 0; i < dt_PayMethod.Rows.Count; i++)
@@ -460,10 +463,10 @@ namespace JalraRex
       #region Update current PayMethod of Client
 
       // A party without a current pay method (-1) gets the first submitted row as its default. If
-      // every submitted row was identical and removed above, the list is empty here and Rows[0]
-      // would throw.
+      // every submitted row was identical and removed above, the list is empty here and the first
+      // submitted row is a stored one.
       if (dr_Curr[payMethodFIDFldEnum].IntValue == -1)
-        dr_Curr[payMethodFIDFldEnum].Value = dt_PayMethod.Rows[0].ID;
+        dr_Curr[payMethodFIDFldEnum].Value = dt_PayMethod.Rows.Count > 0 ? dt_PayMethod.Rows[0].ID : firstPayMethodID;
 
       // The change date and user are stamped on every save, even when only unchanged rows were
       // sent.

@@ -64,7 +64,8 @@ namespace Obbenix.Tests.Receivables
         /// On the client of Books.Ledger: Muster AG's product ART-1 booked on 4000 is saved (PartyProductSave), listed
         /// (PartyProductGetList) and deleted (PartyProductDelete); the parties' list (GetParties, its default view) gives
         /// Muster AG as debtor and creditor, the parties for a creditor invoice (GetExtParties) and the party's information
-        /// (SelectPartyInfo) its address; with the pay terms 30 (its debtor's) and 10S (its creditor's), SaveDebtor and SaveCreditor answer the
+        /// (SelectPartyInfo) its address; its debtor's pay method sent unchanged without a default (SavePayMethods) becomes the default;
+        /// with the pay terms 30 (its debtor's) and 10S (its creditor's), SaveDebtor and SaveCreditor answer the
         /// party with the role's account (its pay method's, 1100, 2000), pay method and pay term, GetExtParties of each role the same (not the
         /// client's default debtor, with VAT), SelectPartyInfo each role's account code and pay term description; its figures of the year (GetPartyDetail) as debtor give its 2 invoices, 1615.50 and the open
         /// 538.50, as creditor 1 invoice, 215.40 and 0 (paid); its invoices (GetPartyInvoices, open or not) their numbers, amounts,
@@ -105,6 +106,9 @@ namespace Obbenix.Tests.Receivables
                 muster.Creditor.PayTermFID = tenDays;
                 Func<DataRow, string> role = row => row["contraAccFID"] + " " + row["payMethodFID"] + " " + row["payTermFID"];
                 string debtor = Books.Debtors + " " + muster.Debtor.PayMethods.Single().ID + " " + muster.Debtor.PayTermFID, creditor = Books.Creditors + " " + muster.Creditor.PayMethods.Single().ID + " " + tenDays;
+                Books.Send(manager, TzCommand.SavePayMethods, Books.Table("Party", new object[] { "partyID", typeof(int), "personRoleFID", typeof(int), "payMethodFID", typeof(int) },
+                    new object[] { party, (int)TzPersonRole.Debtor, -1 }), muster.Debtor.PayMethods.Single().ExportToDataTable());
+                Assert.Equal(muster.Debtor.PayMethods.Single().ID, Books.Scalar(clientDB, "SELECT PayMethodFID FROM Debtor WHERE PartyFID = " + party));
                 Assert.Equal(debtor, role(Books.Send(manager, TzCommand.SaveDebtor, muster.Debtor.ExportToDataTable(), muster.Debtor.Person.ExportToDataTable(), muster.Debtor.PayMethods.Single().ExportToDataTable()).Tables["Party"].Rows[0]));
                 Assert.Equal(creditor, role(Books.Send(manager, TzCommand.SaveCreditor, muster.Creditor.ExportToDataTable(), muster.Creditor.Person.ExportToDataTable(), muster.Creditor.PayMethods.Single().ExportToDataTable()).Tables["Party"].Rows[0]));
                 Func<TzPersonRole, DataRow> forInvoice = personRole => Books.Send(manager, TzCommand.GetExtParties, Books.Table("Settings", new object[] { "personRoleFID", typeof(int), "withPayMethods", typeof(bool) },
