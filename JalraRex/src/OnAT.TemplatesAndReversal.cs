@@ -223,7 +223,7 @@ namespace JalraRex
 				TzDataRow aRow2 = (TzDataRow)aTransactionsByGuid[aTransaction.Guid];
 				aTransaction.Guid = System.Guid.NewGuid();
 				aTransaction[TzTransactionFilter.docDate].Value = aTransaction[TzTransactionFilter.docDate].DateValue.AddDays(1);
-				aTransaction[TzTransactionFilter.Fkey_User].Value = aDocGroup;
+				aTransaction[TzTransactionFilter.enumGroup].Value = aDocGroup;
 				aTransaction[TzTransactionFilter.Fkey_ReversedTransaction].Value = aRow2[TzTransactionFilter.Fkey_ReversedTransaction].IntValue;
 				aTransaction[TzTransactionFrnFilter.isConfirmed].Value = aRow2[TzTransactionFrnFilter.isConfirmed].IntValue;
 				aRow["warningDocDate"] = aTransaction[TzTransactionFrnFilter.isReported].Value = aRow2[TzTransactionFrnFilter.isReported].Value;

@@ -329,7 +329,7 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// The reversal of the single booking (ReverseTransaction, debit and credit swapped) is booked
-        /// the day after it with the next number, Cash credited and Sales debited 100.00; the split
+        /// the day after it with the next number and the document group asked for, Cash credited and Sales debited 100.00; the split
         /// booking's reversal without swapping books its amounts negated on the same sides (VAT too).
         /// Both take their booking out of the balances, are linked to it (TransactionLink) and leave
         /// every posting marked reversed. The reversed split booking is not deleted alone (DeleteTransaction:
@@ -346,13 +346,14 @@ namespace Obbenix.Tests.JalraRex
                     using (TzQuery query = new TzQuery(TzCommand.ReverseTransaction))
                     {
                         query.DS.Tables.Add(Input("Transaction", "transactionID", booking.ID));
-                        query.DS.Tables.Add(Input("ReverseFilter", "swapDebit", swapDebit, "useCustomText", false, "customText", "", "docGroup", ""));
+                        query.DS.Tables.Add(Input("ReverseFilter", "swapDebit", swapDebit, "useCustomText", false, "customText", "", "docGroup", "5"));
                         using (TzQuery reply = manager.ProcessQuery(query, false))
                             Assert.Equal(TzCommandError.OK, reply.Result);
                     }
                     Assert.Equal(TzCommandError.OK, manager.LoadTransactions());
                     FenvaVikAPI.Transaction reversal = manager.Transactions.Single(t => t.DocNum == (swapDebit ? 3 : 4));
                     Assert.Equal(booking.DocDate.AddDays(1), reversal.DocDate);
+                    Assert.Equal("5", Rows(clientDB, "SELECT enumGroup FROM [Transaction] WHERE DocNum = " + reversal.DocNum).Rows[0][0]);
                     Assert.Equal(booking.ID + ">" + reversal.ID, Rows(clientDB, "SELECT OriginTransactionFID, LinkedTransactionFID FROM TransactionLink").Rows.Cast<DataRow>().Select(r => r[0] + ">" + r[1]).Last());
                     return reversal.Postings.Select(p => accounts.Single(a => a.Value == p.AccountFID).Key + (p.IsDebit ? " D " : " C ") + p.Amount.ToString("0.##")).OrderBy(p => p).ToArray();
                 };
