@@ -103,8 +103,9 @@ JalraRex
             newRow[TzCOAGridColumnFilter.ClientFID].Value = TZ_CI.ClientID;
             dbMan.DataRow = newRow;
             // An existing column keeps the Position value it was sent with. A new column, ID -1,
-            // is placed after the others instead of at its requested position. For example, with
-            // three others and a request beyond them, it is given 4.
+            // takes the slot freed for its requested position; one without a position (below 1)
+            // or beyond the others is placed after them. For example, with three others and a
+            // request beyond them, it is given 4.
             if (newRow.ID != -1)
             {
                 dbMan.UpdFlt = dbMan.UpdFlt.All ^ TzCOAGridColumnFilter.ID;
@@ -119,7 +120,10 @@ JalraRex
             }
             else
             {
-                newRow[TzCOAGridColumnFilter.Position].Value = intCoumnPosition;
+                if (newRow[TzCOAGridColumnFilter.Position].IntValue < 1 || newRow[TzCOAGridColumnFilter.Position].IntValue > intCoumnPosition)
+                {
+                    newRow[TzCOAGridColumnFilter.Position].Value = intCoumnPosition;
+                }
 
                 commandError = dbMan.dbInsert();
                 if (commandError != TzCommandError.NoError)

@@ -922,7 +922,7 @@ namespace Obbenix.Tests.JalraRex
         /// chart grid's default columns (CreateDefaultCOAGridColumn: the year's balance, the last year's carried forward, a
         /// formula) reordered (SetCOAGridColumnOrder: the formula first), the formula given (UpdateCOAGridColumnsOrder), a
         /// column added after them (AddCOAGridColumn) and the first deleted (DeleteCOAGridColumn) are read back in their new
-        /// order (GetCOAGridColumn). A bank link without an entry is refused (SetBankLink: eNoObjects).
+        /// order (GetCOAGridColumn); one added at position 1 takes it, the others moving down one. A bank link without an entry is refused (SetBankLink: eNoObjects).
         /// </summary>
         [Fact]
         public void AccountBalancesAndTheChartGridsColumns()
@@ -952,6 +952,9 @@ namespace Obbenix.Tests.JalraRex
                 send(TzCommand.AddCOAGridColumn, new[] { added.ExportToDataTable() });
                 send(TzCommand.DeleteCOAGridColumn, new[] { Input("COAGridColumn", "ID", 1) });
                 Assert.Equal(new[] { "1 [1]+[2]", "2 ", "3 Budget" }, new[] { 3, 2, 4 }.Select(column).Select(c => c["Position"] + " " + c["ItemNo"] + c["Name"]));
+                added[TzCOAGridColumnFilter.Position].Value = 1;
+                send(TzCommand.AddCOAGridColumn, new[] { added.ExportToDataTable() });
+                Assert.Equal(new[] { 1, 2, 3, 4 }, new[] { 5, 3, 2, 4 }.Select(column).Select(c => (int)c["Position"]));
 
                 using (TzQuery query = new TzQuery(TzCommand.SetBankLink))
                 {
