@@ -260,8 +260,8 @@ namespace JalraRex {
       public TzAccountTypeEnum DBAccountType { get { return (TzAccountTypeEnum)m_itemRow[TzCOATreeViewFrnFilter.accountType].IntValue; } }
 
       public TzLiquidityGroup LiquidityGroup { get { return (TzLiquidityGroup)ItemRow[TzCOATreeViewFrnFilter.LiquidityGroup].IntValue; } }
-      public int InterestGroup { get { return (ItemRow[TzCOATreeViewFrnFilter.LiquidityGroup].IntValue); } }
-      public int DepreciationGroup { get { return (ItemRow[TzCOATreeViewFrnFilter.LiquidityGroup].IntValue); } }
+      public int InterestGroup { get { return (ItemRow[TzCOATreeViewFrnFilter.tcfFRNInterestGroupFID].IntValue); } }
+      public int DepreciationGroup { get { return (ItemRow[TzCOATreeViewFrnFilter.tcfFRNDepreciationGroupFID].IntValue); } }
       public string[] BalanceItemsNames { get { return m_manager.BalanceItems; } }
 
       public virtual decimal GetSignedAmount (decimal amount) {
