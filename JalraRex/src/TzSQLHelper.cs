@@ -1468,46 +1468,49 @@ namespace JalraRex
                 dbID = String.Empty;
             }
 
-            if (dictDBUserIDs.ContainsKey(dbID))
+            lock (dictDBUserIDs)
             {
-                dictLogins = dictDBUserIDs[dbID];
-
-                if (delete)
+                if (dictDBUserIDs.ContainsKey(dbID))
                 {
-                    dictLogins.Remove(user.login);
-                    // The map for a database is removed with its last login, so ContainsKey means
-                    // at least one user is cached.
-                    if (dictLogins.Count == 0)
+                    dictLogins = dictDBUserIDs[dbID];
+
+                    if (delete)
                     {
-                        dictDBUserIDs.TryRemove(dbID, out dictLogins);
+                        dictLogins.Remove(user.login);
+                        // The map for a database is removed with its last login, so ContainsKey means
+                        // at least one user is cached.
+                        if (dictLogins.Count == 0)
+                        {
+                            dictDBUserIDs.TryRemove(dbID, out dictLogins);
+                        }
+                        return user;
                     }
-                    return user;
                 }
-            }
-            else
-            {
-                if (delete)
+                else
                 {
-                    throw new Exception(String.Format("Delete UserAccount '{0}' from database '{1}' - dbID not exists", user.login, dbID));
+                    if (delete)
+                    {
+                        throw new Exception(String.Format("Delete UserAccount '{0}' from database '{1}' - dbID not exists", user.login, dbID));
+                    }
+
+                    dictLogins = new Dictionary<string, DictData>(StringComparer.OrdinalIgnoreCase);
+                    dictDBUserIDs.TryAdd(dbID, dictLogins);
                 }
 
-                dictLogins = new Dictionary<string, DictData>(StringComparer.OrdinalIgnoreCase);
-                dictDBUserIDs.TryAdd(dbID, dictLogins);
-            }
 
-
-            if (dictLogins.ContainsKey(user.login))
-            {
-                var dictData = dictLogins[user.login];
-                user.userID = dictData.ID;
-                user.syncTime = dictData.syncTime;
-                user.dbID = dictData.dbID;
-            }
-            else
-            {
-                user.userID = userID;
-                DictData dictData = new DictData() { ID = userID, dbID = dbID, syncTime = user.syncTime };
-                dictLogins.Add(user.login, dictData);
+                if (dictLogins.ContainsKey(user.login))
+                {
+                    var dictData = dictLogins[user.login];
+                    user.userID = dictData.ID;
+                    user.syncTime = dictData.syncTime;
+                    user.dbID = dictData.dbID;
+                }
+                else
+                {
+                    user.userID = userID;
+                    DictData dictData = new DictData() { ID = userID, dbID = dbID, syncTime = user.syncTime };
+                    dictLogins.Add(user.login, dictData);
+                }
             }
             UserGroup userGroup = FindUserGroup(user.userGroupName, dbID);
 
@@ -1779,7 +1782,12 @@ namespace JalraRex
             List<UserAccount> list = new List<UserAccount>();
             if (dictDBUserIDs.ContainsKey(dbID))
             {
-                foreach (string login in dictDBUserIDs[dbID].Keys)
+                List<string> logins;
+                lock (dictDBUserIDs)
+                {
+                    logins = dictDBUserIDs[dbID].Keys.ToList();
+                }
+                foreach (string login in logins)
                 {
                     UserAccount ua = FindUser(login, dbID);
                     if (ua != null)
@@ -1918,45 +1926,48 @@ namespace JalraRex
                 dbID = String.Empty;
             }
 
-            if (dictDBUserGroupIDs.ContainsKey(dbID))
+            lock (dictDBUserGroupIDs)
             {
-                dictLogins = dictDBUserGroupIDs[dbID];
-
-                if (delete)
+                if (dictDBUserGroupIDs.ContainsKey(dbID))
                 {
-                    dictLogins.Remove(userGroup.name);
-                    if (dictLogins.Count == 0)
+                    dictLogins = dictDBUserGroupIDs[dbID];
+
+                    if (delete)
                     {
-                        dictDBUserGroupIDs.TryRemove(dbID, out dictLogins);
+                        dictLogins.Remove(userGroup.name);
+                        if (dictLogins.Count == 0)
+                        {
+                            dictDBUserGroupIDs.TryRemove(dbID, out dictLogins);
+                        }
+                        return userGroup;
                     }
-                    return userGroup;
                 }
-            }
-            else
-            {
-                if (delete)
+                else
                 {
-                    throw new Exception(String.Format("Delete UserGroup '{0}' from database '{1}' - dbID not exists", userGroup.name, dbID));
+                    if (delete)
+                    {
+                        throw new Exception(String.Format("Delete UserGroup '{0}' from database '{1}' - dbID not exists", userGroup.name, dbID));
+                    }
+
+                    dictLogins = new Dictionary<string, DictData>(StringComparer.OrdinalIgnoreCase);
+                    dictDBUserGroupIDs.TryAdd(dbID, dictLogins);
                 }
 
-                dictLogins = new Dictionary<string, DictData>(StringComparer.OrdinalIgnoreCase);
-                dictDBUserGroupIDs.TryAdd(dbID, dictLogins);
-            }
 
+                if (dictLogins.ContainsKey(userGroup.name))
+                {
+                    var dictData = dictLogins[userGroup.name];
+                    userGroup.userGroupID = dictData.ID;
+                    userGroup.syncTime = dictData.syncTime;
+                    userGroup.dbID = dictData.dbID;
+                }
+                else
+                {
+                    userGroup.userGroupID = userGroupID;
 
-            if (dictLogins.ContainsKey(userGroup.name))
-            {
-                var dictData = dictLogins[userGroup.name];
-                userGroup.userGroupID = dictData.ID;
-                userGroup.syncTime = dictData.syncTime;
-                userGroup.dbID = dictData.dbID;
-            }
-            else
-            {
-                userGroup.userGroupID = userGroupID;
-
-                DictData dictData = new DictData() { ID = userGroupID, syncTime = userGroup.syncTime, dbID = dbID };
-                dictLogins.Add(userGroup.name, dictData);
+                    DictData dictData = new DictData() { ID = userGroupID, syncTime = userGroup.syncTime, dbID = dbID };
+                    dictLogins.Add(userGroup.name, dictData);
+                }
             }
 
             userGroup.dbID = dbID;
@@ -2127,7 +2138,12 @@ namespace JalraRex
             List<UserGroup> list = new List<UserGroup>();
             if (dictDBUserGroupIDs.ContainsKey(dbID))
             {
-                foreach (string name in dictDBUserGroupIDs[dbID].Keys)
+                List<string> names;
+                lock (dictDBUserGroupIDs)
+                {
+                    names = dictDBUserGroupIDs[dbID].Keys.ToList();
+                }
+                foreach (string name in names)
                 {
                     UserGroup ug = FindUserGroup(name, dbID);
                     if (ug != null)

@@ -57,6 +57,31 @@ namespace Obbenix.Tests.JalraRex
             }, "INSERT INTO UserGroup (Name, Sar, syncTime) VALUES ('Clerks', '" + new SaR().SetAdminRights().SarToString() + "', '2026-01-01')");
         }
 
+        /// <summary>
+        /// Logins cached at once by several sessions for a database none of them was cached for yet
+        /// are all kept in its cache.
+        /// </summary>
+        [Fact]
+        public void LoginsCachedAtOnceForADatabaseAreAllKept()
+        {
+            StandInDatabase.WithClientServer("chosen", "pw", true, "Demo", (server, clientDB) =>
+            {
+                var helper = new TzSQLHelper(null);
+                for (int round = 0; round < 200; round++)
+                {
+                    string dbID = "db" + round;
+                    helper.UseUserGroup(new UserGroup(helper.FindUserGroup("Administrator")), dbID, 1);
+                    var start = new System.Threading.Barrier(4);
+                    System.Threading.Tasks.Task.WaitAll(Enumerable.Range(0, 4).Select(i => System.Threading.Tasks.Task.Factory.StartNew(() =>
+                    {
+                        start.SignalAndWait();
+                        helper.UseUser(new UserAccount { login = "u" + i, userGroupName = "Administrator" }, dbID, i + 1);
+                    }, System.Threading.Tasks.TaskCreationOptions.LongRunning)).ToArray());
+                    Assert.All(Enumerable.Range(0, 4), i => Assert.True(helper.UserExist("u" + i, dbID)));
+                }
+            });
+        }
+
         [Fact]
         public void MasterDatabaseKeepsUsersWithTheirGroupThroughEntityFramework()
         {
