@@ -74,12 +74,12 @@ namespace BelraZo
 				else if (list.Contains("-reinstall") || list.Contains("-r"))
 				{
 					string errorMessage;
-					// Errors from uninstall and install are written to the same variable and
-					// ignored, so reinstall always reports 1 unless an exception escapes.
+					// Both write the same variable, so the install's error decides the result; an
+					// uninstall that failed leaves the services, which the install then cannot create.
 					TzUtility.ObbenixUninstall(out errorMessage);
 					Utility.ClearTemp();
 					TzUtility.ObbenixInstall(out errorMessage);
-					result = 1;
+					result = ((errorMessage != null) ? 0 : 1);
 				}
 				else if (list.Contains("-install") || list.Contains("-i"))
 				{

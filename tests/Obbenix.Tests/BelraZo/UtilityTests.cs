@@ -80,6 +80,13 @@ namespace Obbenix.Tests.BelraZo
 			Assert.Equal(0, Run("-install"));
 		}
 
+		/// <summary>A reinstall whose install fails (no service manager) exits with 0 as the install does.</summary>
+		[Fact]
+		public void ReinstallThatFailsExitsWithZero()
+		{
+			Assert.Equal(0, Run("-reinstall"));
+		}
+
 		/// <summary>
 		/// -update against a server of a newer version whose setup folder holds the setup of that
 		/// version, with the system login and its pass key (the agent's): the utility downloads the
