@@ -2108,7 +2108,7 @@ namespace JalraRex
 				dbm.SelFlt |= TzFilter.EmptyFilter | TzTransactionFilter.DocNum | TzTransactionFilter.TransactionTypeFID;
 				dbm.FrnFlt |= TzFilter.EmptyFilter | TzTransactionFrnFilter.fiscalYearFrnFilterUserCompanySearchKey | TzTransactionFrnFilter.firmFrnFIDFilterCompSearchKey | TzTransactionFrnFilter.invoiceNumber | TzTransactionFrnFilter.personRoleFID;
 				dbm.Criteria.Add(TzTransactionFilter.GUID, TzSQLOperator.eq, tranasctionID);
-				dbm.dbSelect(out transactions);
+				err = dbm.dbSelect(out transactions);
 				if (err != TzCommandError.NoError)
 					return err;
 
@@ -2136,7 +2136,7 @@ namespace JalraRex
 				dbm.SelFlt |= TzFilter.EmptyFilter | TzInvoiceFilter.InvoiceNumber | TzInvoiceFilter.PersonRoleFID;
 				dbm.FrnFlt |= TzInvoiceFrnFilter.CompSearchKey;
 				dbm.Criteria.Add(TzInvoiceFilter.GUID, TzSQLOperator.eq, invoiceID);
-				dbm.dbSelect(out invoices);
+				err = dbm.dbSelect(out invoices);
 				if (err != TzCommandError.NoError)
 					return err;
 
