@@ -69,7 +69,7 @@ namespace JalraRex
             }
             criteria.Add(TzReportStringFilter.ClientFID, TzSQLOperator.In, clientIds);
             criteria.Add(TzReportStringFilter.ReportCatFID, TzSQLOperator.Equal, parent.reportLanguageID);
-            criteria.Add(TzReportStringFrnFilter.ReportCatFilter, TzSQLOperator.In, clientIds);
+            criteria.Add(TzReportStringFrnFilter.ReportCatFilter, TzSQLOperator.Equal, parent.reportLanguageID);
             return base.PrepareExportCriteria(criteria);
         }
     }
