@@ -121,8 +121,8 @@ namespace JalraRex
             cmdError = dbManager.dbSelect(out m_dataMember);
             if (cmdError != IxtaVik.TzCommandError.Ok) return cmdError;
 
-            // Criteria keep adding up on the reused manager; the cost-center criteria above are
-            // still in effect here.
+            // Setting the table starts the reused manager over, so no cost-center criterion is left;
+            // the client's methods are those of its cost centers (ClientFID through the child).
             dbManager.Table = IxtaVik.TzTable.CostCenterMethodTable;
             DataTable dtCostCenterMethod = null;
 

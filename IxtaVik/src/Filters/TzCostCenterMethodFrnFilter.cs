@@ -4,6 +4,7 @@ namespace IxtaVik
 	public enum TzCostCenterMethodFrnFilter
 	{
 		AccountFID,
+		[TzReference("ClientFID", TzCostCenterMethodFilter.CostCenterChildFID, TzCostCenterFilter.ClientFID)]
 		ClientFID,
 		Code,
 		CostCenterChildFID,

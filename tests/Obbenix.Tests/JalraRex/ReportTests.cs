@@ -125,7 +125,7 @@ namespace Obbenix.Tests.JalraRex
 		/// statement of the accounts 3000 to 3999 (a code range of its filter) gives Revenue's opening row and
 		/// the kept sale, the cost-centre statement the kept sale's revenue posting; the balance sheet (a chart
 		/// report: the client's master chart, its areas and items) the balances of the accounts booked; the
-		/// deleted sale is in none.
+		/// deleted sale is in none. With half of centre 200's postings distributed to 100, 100's statement lists its share.
 		/// </summary>
 		[Fact]
 		public void StatementsLeaveOutADeletedBooking()
@@ -149,6 +149,16 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal("3200 80 -80", string.Format("{0} {1:0.##} {2:0.##}", lines.Single()["accountCode"], lines.Single()["creditAmount"], lines.Single()["balance"]));
 				lines = Create(manager, clientDB, TzReportType.RptFinanceCOABSType, "COATreeView");
 				Assert.Equal(new[] { "1020 Bank 80", "3200 Revenue -80" }, lines.Select(r => string.Format("{0} {1} {2:0.##}", r["code"], r["name"].ToString().Trim(), r["balance"])).OrderBy(l => l));
+				// Centre 200 hands half its postings to 100 (a method row: no command here writes one): 100 lists its share.
+				Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = "200", Name = "Overhead" }));
+				Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+				int child = manager.CostCenters.Single(c => c.Code == "100").ID, overhead = manager.CostCenters.Single(c => c.Code == "200").ID;
+				Exec(clientDB, "INSERT INTO CostCenterMethod (CostCenterChildFID, CostCenterMasterFID, Percentage) VALUES (@p0, @p1, 50)", child, overhead);
+				Assert.Equal(TzCommandError.OK, manager.SaveTransaction(LedgerTests.Booking(new DateTime(2026, 3, 5), new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = 100, FcAmount = 100 },
+					new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Revenue, Amount = 100, FcAmount = 100, CostCenterFID = overhead })));
+				Func<bool, string[]> statement = detail => Run(manager, clientDB, TzReportType.RptFinanceCostCenterStatementType, "withDetail", detail).Tables["_Report_Posting"].Rows.Cast<DataRow>()
+					.Select(r => string.Format("{0} {1} {2:0.##}", r["costCenterRel"], r["accountCode"], r["creditAmount"])).OrderBy(l => l).ToArray();
+				Assert.Equal(new[] { child + " 3200 50", child + " 3200 80", overhead + " 3200 100" }, statement(true));
 			});
 		}
 
