@@ -279,7 +279,7 @@ namespace JalraRex
                     if (withDetail == true)
                         dtOut2.ImportRow(dr);
                     else
-                        if (dtOut2.Rows.Count == 0 || (int)dtOut2.Rows[dtOut2.Rows.Count - 1]["costCenterFID"] != (int)dr["costCenterFID"] || (int)dtOut2.Rows[dtOut2.Rows.Count - 1]["accountFID"] != (int)dr["accountFID"])
+                        if (dtOut2.Rows.Count == 0 || (int)dtOut2.Rows[dtOut2.Rows.Count - 1]["costCenterFID"] != drCostCenter.PKey.IntValue || (int)dtOut2.Rows[dtOut2.Rows.Count - 1]["accountFID"] != (int)dr["accountFID"])
                             dtOut2.ImportRow(dr);
                         else
                         {

@@ -125,7 +125,7 @@ namespace Obbenix.Tests.JalraRex
 		/// statement of the accounts 3000 to 3999 (a code range of its filter) gives Revenue's opening row and
 		/// the kept sale, the cost-centre statement the kept sale's revenue posting; the balance sheet (a chart
 		/// report: the client's master chart, its areas and items) the balances of the accounts booked; the
-		/// deleted sale is in none. With half of centre 200's postings distributed to 100, 100's statement lists its share.
+		/// deleted sale is in none. With half of centre 200's postings distributed to 100, 100's statement lists its share, its summary (withDetail off) one row of 130.
 		/// </summary>
 		[Fact]
 		public void StatementsLeaveOutADeletedBooking()
@@ -149,7 +149,7 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal("3200 80 -80", string.Format("{0} {1:0.##} {2:0.##}", lines.Single()["accountCode"], lines.Single()["creditAmount"], lines.Single()["balance"]));
 				lines = Create(manager, clientDB, TzReportType.RptFinanceCOABSType, "COATreeView");
 				Assert.Equal(new[] { "1020 Bank 80", "3200 Revenue -80" }, lines.Select(r => string.Format("{0} {1} {2:0.##}", r["code"], r["name"].ToString().Trim(), r["balance"])).OrderBy(l => l));
-				// Centre 200 hands half its postings to 100 (a method row: no command here writes one): 100 lists its share.
+				// Centre 200 hands half its postings to 100 (a method row: no command here writes one): 100 lists its share, the summary one row of the account per centre.
 				Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = "200", Name = "Overhead" }));
 				Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
 				int child = manager.CostCenters.Single(c => c.Code == "100").ID, overhead = manager.CostCenters.Single(c => c.Code == "200").ID;
@@ -159,6 +159,7 @@ namespace Obbenix.Tests.JalraRex
 				Func<bool, string[]> statement = detail => Run(manager, clientDB, TzReportType.RptFinanceCostCenterStatementType, "withDetail", detail).Tables["_Report_Posting"].Rows.Cast<DataRow>()
 					.Select(r => string.Format("{0} {1} {2:0.##}", r["costCenterRel"], r["accountCode"], r["creditAmount"])).OrderBy(l => l).ToArray();
 				Assert.Equal(new[] { child + " 3200 50", child + " 3200 80", overhead + " 3200 100" }, statement(true));
+				Assert.Equal(new[] { child + " 3200 130", overhead + " 3200 100" }, statement(false));
 			});
 		}
 
