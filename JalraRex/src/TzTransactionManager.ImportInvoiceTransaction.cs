@@ -54,7 +54,7 @@ namespace JalraRex
 
 				decimal value_AccessInvoice = row_Posting[TzPostingFilter.Account_NetAmountInInvoiceCurrency].DecimalValue;
 				decimal value_AccessInvoice_Foreign = row_Posting[TzPostingFilter.Account_NetAmountInForeignCurrency].DecimalValue;
-				decimal value_AccessInvoice_Converted = row_Posting[TzPostingFilter.Account_NetAmountInConvertedCurrency].DecimalValue;
+				decimal value_AccessInvoice_Converted = TzFormat.CalcRate(row_Posting[TzPostingFilter.Account_NetAmountInConvertedCurrency].DecimalValue, value_AccessInvoice_Foreign, 1, row_Invoice[TzInvoiceFilter.ExchangeRate].DecimalValue);
 
 				//Rechnungsbetrag im Personenkonto (positiv: Soll bzw. Debit / negativ: Haben bzw. Credit)
 				int sign = ((personIsDebit && personRole == TzPersonRole.Supplier) || (!personIsDebit && personRole == TzPersonRole.Customer)) ? +1 : -1;
@@ -93,9 +93,9 @@ namespace JalraRex
 					}
 				}
 
-				// ExchangeRate is compared with and overwritten by the posting's
-				// converted-currency net amount, not by a computed rate; any difference marks the
-				// invoice as corrected.
+				// ExchangeRate is compared with and overwritten by the rate of the posting's
+				// converted-currency to its foreign-currency net amount (the invoice's own rate when
+				// the foreign amount is 0); any difference marks the invoice as corrected.
 				if (row_Invoice[TzInvoiceFilter.ExchangeRate].DecimalValue != value_AccessInvoice_Converted)
 				{
 					row_Invoice[TzInvoiceFilter.ExchangeRate].Value = value_AccessInvoice_Converted;
