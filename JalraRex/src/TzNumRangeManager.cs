@@ -61,8 +61,8 @@ namespace JalraRex
                     defaultRange[TzNumRangeFilter.description].Value = "Document Number";
                     defaultRange[TzNumRangeFilter.rangeBegin].Value = 1;
                     defaultRange[TzNumRangeFilter.rangeEnd].Value = 1;
-                    // This is the fiscal year's database ID. OnImportRow may pass the row through
-                    // OnCheckRow, which looks this value up as an imported key in FindID.
+                    // This is the fiscal year's database ID, stored as it is: OnImportRow inserts the
+                    // row without OnCheckRow, which looks an imported key up in FindID.
                     defaultRange[TzNumRangeFilter.fiscalYear_FID].Value = fiscalYearID;
                     tzCommandError = OnImportRow(defaultRange);
                     if (tzCommandError != TzCommandError.serOK)
