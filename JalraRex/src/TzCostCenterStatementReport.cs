@@ -121,8 +121,8 @@ namespace JalraRex
             cmdError = dbManager.dbSelect(out m_dataMember);
             if (cmdError != IxtaVik.TzCommandError.Ok) return cmdError;
 
-            // Criteria keep adding up on the reused manager; the cost-center criteria above are
-            // still in effect here.
+            // Setting the table starts the reused manager over, so no cost-center criterion is left;
+            // the client's methods are those of its cost centers (ClientFID through the child).
             dbManager.Table = IxtaVik.TzTable.CostCenterMethodTable;
             DataTable dtCostCenterMethod = null;
 
@@ -279,7 +279,7 @@ namespace JalraRex
                     if (withDetail == true)
                         dtOut2.ImportRow(dr);
                     else
-                        if (dtOut2.Rows.Count == 0 || (int)dtOut2.Rows[dtOut2.Rows.Count - 1]["costCenterFID"] != (int)dr["costCenterFID"] || (int)dtOut2.Rows[dtOut2.Rows.Count - 1]["accountFID"] != (int)dr["accountFID"])
+                        if (dtOut2.Rows.Count == 0 || (int)dtOut2.Rows[dtOut2.Rows.Count - 1]["costCenterFID"] != drCostCenter.PKey.IntValue || (int)dtOut2.Rows[dtOut2.Rows.Count - 1]["accountFID"] != (int)dr["accountFID"])
                             dtOut2.ImportRow(dr);
                         else
                         {
