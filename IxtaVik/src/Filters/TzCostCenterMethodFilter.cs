@@ -6,27 +6,23 @@ namespace IxtaVik
 		CostCenterMethodID,
 		ID = CostCenterMethodID,
 		All,
-		ChildID,
-		[TzField("ControllingCostCenter", TzFieldType.Integer0)]
-		ControllingCostCenter,
 		[TzField("CostCenterChildFID", TzFieldType.Integer1m)]
 		CostCenterChildFID,
 		costCenterChildFID = CostCenterChildFID,
-		CostCenterID,
+		ChildID = CostCenterChildFID,
+		CostCenterID = CostCenterChildFID,
+		PreferedCostCenter = CostCenterChildFID,
 		[TzField("CostCenterMasterFID", TzFieldType.Integer1m)]
 		CostCenterMasterFID,
 		costCenterMasterFID = CostCenterMasterFID,
-		MasterID,
+		MasterID = CostCenterMasterFID,
+		SourceCostCenterID = CostCenterMasterFID,
+		ControllingCostCenter = CostCenterMasterFID,
 		MethodID,
 		[TzField("Percentage", TzFieldType.Decimal0)]
 		Percentage,
 		percentage = Percentage,
-		[TzField("PreferedCostCenter", TzFieldType.Integer0)]
-		PreferedCostCenter,
-		Sequence,
-		[TzField("SourceCostCenterID", TzFieldType.Integer1m)]
-		SourceCostCenterID,
-		[TzField("Weight", TzFieldType.Decimal0)]
-		Weight
+		Weight = Percentage,
+		Sequence
 	}
 }

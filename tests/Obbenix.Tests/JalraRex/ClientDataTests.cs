@@ -690,7 +690,7 @@ namespace Obbenix.Tests.JalraRex
         /// and the party's pay methods on the copy's own party; chosen with its fiscal
         /// year (the session's switch to the copy stops at the licence check, which the copy
         /// leaves in force), its invoices open and paid, its payments, payment order, bank account and
-        /// postings its own (Books.AssertLedger), its tree's group a separator with its formula item, its defaults its copies of the original's
+        /// postings its own (Books.AssertLedger), its tree's group a separator with its formula item, its Sales's method (half of Overhead's) on its own centres, its defaults its copies of the original's
         /// country DE, language FR and bank account. The original deleted (DeleteClient), the copy's open
         /// invoice is collected by a payment run and its direct-debit order (pain.008) from the debtor's bank.
         /// </summary>
@@ -714,6 +714,9 @@ namespace Obbenix.Tests.JalraRex
                     int line = Convert.ToInt32(LedgerTests.SaveFRItem(manager, LedgerTests.FRTreeID(manager, "KPI"), "Line", -1, 0, "", true).Rows[0]["FRTreeViewID"]);
                     LedgerTests.SaveFRItem(manager, LedgerTests.FRTreeID(manager, "KPI"), "Sum", line, 1, "1 + 2");
                 }
+                Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = "200", Name = "Overhead" }));
+                Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
+                ReportTests.SaveMethod(manager, manager.CostCenters.Single(c => c.Code == "100").ID, manager.CostCenters.Single(c => c.Code == "200").ID, 50);
 
                 DataSet answer;
                 Guid original = manager.Client.GUID;
@@ -731,6 +734,8 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new[] { "Line:True:", "Sum:False:1 + 2" }, LedgerTests.FRTreeView(manager, LedgerTests.FRTreeID(manager, "KPI")).Rows.Cast<DataRow>().Select(r => r["ShortName"] + ":" + r["Separator"] + ":" + r["Formula"]));
                 AssertDefaultsNameItsOwnDEAndFR(clientDB, "Demo_copy");
                 Assert.Equal("Main bank", DefaultBankAccount(clientDB, "Demo_copy"));
+                Assert.Equal(1, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM CostCenterMethod m JOIN CostCenter c ON c.CostCenterID = m.CostCenterChildFID AND c.Code = '100' JOIN CostCenter d ON d.CostCenterID = m.CostCenterMasterFID AND d.Code = '200'"
+                    + " AND d.ClientFID = c.ClientFID JOIN Client k ON k.ClientID = c.ClientFID WHERE m.Percentage = 50 AND k.Name = 'Demo_copy'"));
 
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.DeleteClient, out answer, Row("Client", "GUID", original, "removeDMS", false)));
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, true, true));

@@ -149,11 +149,11 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal("3200 80 -80", string.Format("{0} {1:0.##} {2:0.##}", lines.Single()["accountCode"], lines.Single()["creditAmount"], lines.Single()["balance"]));
 				lines = Create(manager, clientDB, TzReportType.RptFinanceCOABSType, "COATreeView");
 				Assert.Equal(new[] { "1020 Bank 80", "3200 Revenue -80" }, lines.Select(r => string.Format("{0} {1} {2:0.##}", r["code"], r["name"].ToString().Trim(), r["balance"])).OrderBy(l => l));
-				// Centre 200 hands half its postings to 100 (a method row: no command here writes one): 100 lists its share, the summary one row of the account per centre.
+				// Centre 200 hands half its postings to 100 (100 saved with its method, InWorkFlag): 100 lists its share, the summary one row of the account per centre.
 				Assert.Equal(TzCommandError.OK, manager.SaveCostCenter(new FenvaVikAPI.CostCenter { Code = "200", Name = "Overhead" }));
 				Assert.Equal(TzCommandError.OK, manager.LoadCostCenters());
 				int child = manager.CostCenters.Single(c => c.Code == "100").ID, overhead = manager.CostCenters.Single(c => c.Code == "200").ID;
-				Exec(clientDB, "INSERT INTO CostCenterMethod (CostCenterChildFID, CostCenterMasterFID, Percentage) VALUES (@p0, @p1, 50)", child, overhead);
+				SaveMethod(manager, child, overhead, 50);
 				Assert.Equal(TzCommandError.OK, manager.SaveTransaction(LedgerTests.Booking(new DateTime(2026, 3, 5), new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Bank, IsDebit = true, Amount = 100, FcAmount = 100 },
 					new FenvaVikAPI.Posting { AccountFID = Receivables.Books.Revenue, Amount = 100, FcAmount = 100, CostCenterFID = overhead })));
 				Func<bool, string[]> statement = detail => Run(manager, clientDB, TzReportType.RptFinanceCostCenterStatementType, "withDetail", detail).Tables["_Report_Posting"].Rows.Cast<DataRow>()
@@ -161,6 +161,17 @@ namespace Obbenix.Tests.JalraRex
 				Assert.Equal(new[] { child + " 3200 50", child + " 3200 80", overhead + " 3200 100" }, statement(true));
 				Assert.Equal(new[] { child + " 3200 130", overhead + " 3200 100" }, statement(false));
 			});
+		}
+
+		/// <summary>The cost centre saved with its method (SaveCCTreeItem, InWorkFlag): it takes the percentage of the master's postings.</summary>
+		internal static void SaveMethod(TelneZaClient.TzClientManager manager, int child, int master, decimal percentage)
+		{
+			TzDataRow method = new TzDataRow(TzTable.CostCenterMethod);
+			method[TzCostCenterMethodFilter.SourceCostCenterID].Value = master;
+			method[TzCostCenterMethodFilter.Weight].Value = percentage;
+			FenvaVikAPI.CostCenter centre = manager.CostCenters.Single(c => c.ID == child);
+			centre[TzCostCenterFrnFilter.InWorkFlag].Value = true;
+			Assert.Equal(TzCommandError.OK, Receivables.Books.Send(manager, TzCommand.SaveCCTreeItem, centre, method));
 		}
 
 		/// <summary>

@@ -366,7 +366,7 @@ namespace Obbenix.Tests.Receivables
             Func<int, string[]> budget = costCentre => Send(manager, TzCommand.BudgetGet, Table("Budget", new object[] { "budgetID", typeof(int), "costCenterID", typeof(int) }, new object[] { budgetID, costCentre }))
                 .Tables["Budget"].Rows.Cast<DataRow>().Select(r => manager.Accounts.Single(a => a.ID == (int)r["accountFID"]).Code + " " + string.Join(" ", r.ItemArray.Skip(4).Select(v => ((decimal)v).ToString("0")))).ToArray();
             Assert.Equal(new[] { "3200 600 600 600 600", "4000 300 300 300 300" }, budget(-1));
-            Assert.Equal(new[] { "3200 600 600 600 600" }, budget(manager.CostCenters.Single().ID));
+            Assert.Equal(new[] { "3200 600 600 600 600" }, budget(manager.CostCenters.Single(c => c.Code == "100").ID));
         }
 
         /// <summary>
