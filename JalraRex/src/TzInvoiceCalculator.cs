@@ -51,8 +51,9 @@ namespace JalraRex
 			{
 			DataTable dtInvoice = null;
 
-            // The result of this call is not checked before the next statement overwrites retVal.
             TzCommandError retVal = GetInvoicesWithDuplicatePosting(TZ_CI, out dtInvoice);
+            if(retVal != TzCommandError.OK)
+                return retVal;
 
             DataTable dtSumRow = null;
 

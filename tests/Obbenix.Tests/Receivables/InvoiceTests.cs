@@ -175,7 +175,8 @@ namespace Obbenix.Tests.Receivables
         /// recalculation (SelectRecalculationInvoices, SelectDuplicateRecalculationInvoices). With an open creditor invoice of
         /// 80.00 the creditors' custom export (GetInvoicesForCustomExport of cDV_INVOICECREDITOR) lists the two creditor invoices and
         /// the party's open 80.00; the open debtor invoice stored with a total of 500.00 is selected for a recalculation and
-        /// recalculated (RecalculateInvoiceAmounts) to its posting's 538.50 (-538.50 once that posting is a credit).
+        /// recalculated (RecalculateInvoiceAmounts) to its posting's 538.50 (-538.50 once that posting is a credit). Without the year's
+        /// row the duplicates' recalculation (RecalculateDuplicateInvoiceAmounts) answers its dates' TopDB_RecordNotFound.
         /// </summary>
         [Fact]
         public void InvoiceListsCourseOfBusinessAndLastPayment()
@@ -224,6 +225,11 @@ namespace Obbenix.Tests.Receivables
                 // The list of a date range (dateFrom, dateUntil) gives the debtor invoice of 3 March only.
                 Assert.Equal(new[] { 2 }, Books.Send(manager, TzCommand.GetInvoiceList, Books.Table("InvoiceFilter", new object[] { "personRoleFID", typeof(int), "dateFrom", typeof(DateTime), "dateUntil", typeof(DateTime) },
                     new object[] { (int)TzPersonRole.Debtor, new DateTime(2026, 3, 3), new DateTime(2026, 3, 3) })).Tables["Invoice"].Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["InvoiceNum"])));
+                // Without the year's row its dates are not found, and the duplicates' recalculation answers so.
+                Books.Run(clientDB, "DELETE FROM FiscalYear");
+                using (var query = new TzQuery(TzCommand.RecalculateDuplicateInvoiceAmounts))
+                using (TzQuery reply = manager.ProcessQuery(query, false))
+                    Assert.Equal(TzCommandError.TopDB_RecordNotFound, reply.Result);
             });
         }
     }
