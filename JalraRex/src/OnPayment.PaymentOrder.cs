@@ -171,7 +171,7 @@ namespace JalraRex
             TzDataTable dtBankAccounts = null;
             dbm.Table = TzTable.BankAccount;
             dbm.SelFlt = dbm.SelFlt.All;
-            dbm.Criteria.Add(TzBankAccountFilter.BankID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
+            dbm.Criteria.Add(TzBankAccountFilter.ClientFID, TzSQLOperator.Equal, TZ_CI.ClientID, true);
             error = dbm.dbSelect(out dtBankAccounts);
             if (error != TzCommandError.NoError)
             {

@@ -19,7 +19,7 @@ namespace Obbenix.Tests.Receivables
         /// On a client made from the template (NewClient: its defaults, the discount, write-off and
         /// fee accounts and currency the run reads, are its own copy of the template's), a payment
         /// run pays two open creditor invoices of two creditors from the client's bank
-        /// account (1020, a money account): SavePayment books the run's payment, each invoice's
+        /// account (1020, a money account), which a new order offers (GetPaymentOrder): SavePayment books the run's payment, each invoice's
         /// creditor account (2000) debited by its open amount and the bank credited by their
         /// total, and the invoices are no longer open. CreatePaymentOrder saves the payment's
         /// order and answers its pain.001 file, which ZALVILIX's reader takes: one transfer per
@@ -43,6 +43,9 @@ namespace Obbenix.Tests.Receivables
                     + " UPDATE Currency SET Isocode = 'CHF'", new SqlParameter("@postCheque", (int)TzPaymentType.PostCheque), new SqlParameter("@creditors", Books.Creditors));
 
                 Guid paymentID = Books.PaymentRun(manager, TzPersonRole.Creditor, new DateTime(2027, 4, 1), 1, first, second);
+                // A new order (GetPaymentOrder without one) offers the client's bank account.
+                Assert.Equal("Main bank", Books.Send(manager, TzCommand.GetPaymentOrder, Books.Table("PaymentOrder", new object[] { "orderType", typeof(int), "showAll", typeof(bool) },
+                    new object[] { (int)TzPaymentOrderType.Pain001, true })).Tables["BankAccount"].Rows.Cast<DataRow>().Single()["name"]);
 
                 Assert.Equal(TzCommandError.OK, manager.LoadInvoicesByValueDate(DateTime.MinValue, false, true));
                 Assert.Empty(manager.Invoices);
