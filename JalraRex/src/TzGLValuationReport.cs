@@ -108,9 +108,10 @@ namespace JalraRex
                 fiscalYearStart = dt.Rows[0][IxtaVik.TzFiscalYearFilter.ValuationTo].DateValue;
             }
 
-            // Only the date is refreshed here; usedailyRates keeps whatever value FilterRow
-            // already holds.
-            FilterRow["valuationDate"] = fiscalYearStart;
+            // Only the date is refreshed here, and only without a filter of the client's (dtFilter),
+            // whose date base.GetFilter took; usedailyRates keeps whatever value FilterRow already holds.
+            if (dtFilter == null)
+                FilterRow["valuationDate"] = fiscalYearStart;
 
             return errCode;
         }

@@ -260,7 +260,7 @@ namespace Obbenix.Tests.JalraRex
 		/// the payment advice (its Payable payments, SpecialPaymentDetail postings) the run, by default
 		/// and chosen, with its creditor Muster AG and the invoice it paid;
 		/// the party address list its party with the address; the VAT code report V77; the valuation
-		/// and the transaction log run; the VAT control the VAT booked per account and the VAT its rate
+		/// at its chosen date and the transaction log run; the VAT control the VAT booked per account and the VAT its rate
 		/// gives on the net amounts (equal); the debtor and creditor turnover the party's postings on
 		/// its debtors' and creditors' account; the depreciation table the client's depreciation group
 		/// (DepreciationSave); the interest computation (its rates InterestRateFrn) the bank account
@@ -292,7 +292,7 @@ namespace Obbenix.Tests.JalraRex
 				DataRow party = Run(manager, clientDB, TzReportType.rptPartyAddressList).Tables["_Filter_Party"].Rows.Cast<DataRow>().Single();
 				Assert.Equal("Muster AG Seestrasse 1 8000 Zurich", string.Join(" ", new[] { "pfSearchName", "pfAddress", "pfPostCode", "pfCity" }.Select(c => party[TzAttributProvider.GetShortName((TzPartyFilter)Enum.Parse(typeof(TzPartyFilter), c))])));
 				Assert.Equal("V77", Run(manager, clientDB, TzReportType.VATCodeReport).Tables["_Report_Vat"].Rows.Cast<DataRow>().Single()["Code"]);
-				Run(manager, clientDB, TzReportType.rep_GLValuation);
+				Assert.Equal(new DateTime(2026, 6, 30), Run(manager, clientDB, TzReportType.rep_GLValuation, "valuationDate", new DateTime(2026, 6, 30)).Tables["_Report_ReportFilter"].Rows[0]["valuationDate"]);
 				Run(manager, clientDB, TzReportType.rep_TransactionLog);
 				var group = new TzDataRow(TzTable.Depreciation);
 				group[TzDepreciationFilter.Name].Value = "Machines";
