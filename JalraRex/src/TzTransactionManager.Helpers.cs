@@ -391,7 +391,7 @@ namespace JalraRex
                             dbm.Criteria.Add(TzInvoiceBalanceFilter.invoiceBalanceID, TzSQLOperator.equal,
                                 row_Posting[TzPostingFilter.invoiceBalanceFID].GuidValue);
 
-                            dbm.Criteria.Add(TzInvoiceBalanceFilter.invoicePersonRoleFID, TzSQLOperator.equal,
+                            dbm.Criteria.Add(TzInvoiceBalanceFilter.FiscalYearFID, TzSQLOperator.equal,
                                 row_Transaction[TzTransactionFilter.fiscalYearFID].IntValue);
                             result = dbm.dbSelect(out dt_InvoiceBalance);
                             if (result != TzCommandError.noError)

@@ -165,7 +165,8 @@ namespace Obbenix.Tests.JalraRex
 
         /// <summary>
         /// A single booking and a split one with VAT are saved with the next document numbers
-        /// and listed (LoadTransactions) with their postings.
+        /// and listed (LoadTransactions) with their postings; the first, its postings on an invoice
+        /// balance of its year, saved again takes them off the balance.
         /// </summary>
         [Fact]
         public void PostingsAreSavedAndListed()
@@ -179,6 +180,13 @@ namespace Obbenix.Tests.JalraRex
                 Assert.Equal(new[] { 107.70m, 50m, 50m }, split.Postings.Select(p => p.Amount).ToArray());
                 Assert.Equal(new[] { 0m, 3.85m, 3.85m }, split.Postings.Select(p => p.VatAmount).ToArray());
                 Assert.All(split.Postings.Skip(1), p => Assert.Equal(accounts["2200"], p.VatAccountFID));
+                // The first booking's postings on an invoice balance of its year (of another person role than the year's ID),
+                // saved again, are taken off it: emptied, it is deleted.
+                string balance = "'" + Guid.NewGuid() + "'", first = "'" + bookings[0].ID + "'";
+                Sql(clientDB, "INSERT INTO InvoiceBalance (invoiceBalanceID, FiscalYearFID, invoicePersonRoleFID, amountDebit, amountDebitFC, amountCredit, amountCreditFC, newAmountDebit, newAmountDebitFC, newAmountCredit, newAmountCreditFC)"
+                    + " SELECT " + balance + ", FiscalYearFID, FiscalYearFID + 1, 100, 100, 100, 100, 0, 0, 0, 0 FROM [Transaction] WHERE TransactionID = " + first + "; UPDATE Posting SET invoiceBalanceFID = " + balance + " WHERE TransactionFID = " + first);
+                Assert.Equal(TzCommandError.OK, manager.SaveTransaction(manager.Transactions[0]));
+                Assert.Empty(Rows(clientDB, "SELECT * FROM InvoiceBalance").Rows);
             });
         }
 
