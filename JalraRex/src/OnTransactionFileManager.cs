@@ -1856,7 +1856,7 @@ namespace JalraRex
 				transactionArchivePaths.Add(name, new List<string>());
 				foreach (var file in fileManager.GetFileList(new string[] { clientAlias, name}))
 				{
-					if (transactions[name].Contains(Path.GetFileNameWithoutExtension(file)))
+					if (transactions[key].Contains(Path.GetFileNameWithoutExtension(file)))
 						transactionArchivePaths[name].Add(file);
 				}
 			}

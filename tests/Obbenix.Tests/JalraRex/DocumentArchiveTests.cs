@@ -360,6 +360,32 @@ namespace Obbenix.Tests.JalraRex
                 t[TzTransactionFilter.NumRangeFID].Value, t[TzTransactionFilter.isPosted].Value, t[TzTransactionFilter.HasDocument].Value)));
         }
 
+        /// <summary>A client's archive of a data set (ArchiveDataSet) holds the documents of a fiscal year whose name loses its slash in the folder's (2026/27: 202627).</summary>
+        [Fact]
+        public void ArchiveHoldsTheDocumentsOfAYearNamedWithASlash()
+        {
+            var settings = global::JalraRex.TzServer.Settings.Current;
+            string archive = settings.ArchivePath;
+            settings.ArchivePath = Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                string document = Path.Combine(settings.ArchivePath, "Demo", "202627", "1.zip");
+                Directory.CreateDirectory(Path.GetDirectoryName(document));
+                File.WriteAllText(document, "%PDF");
+                var ds = new DataSet();
+                ds.Tables.Add(LedgerTests.Input("FiscalYear", "fiscalYearID", 1, "name", "2026/27"));
+                ds.Tables.Add(LedgerTests.Input("Transaction", "docNum", 1, "fiscalYearFID", 1));
+                object[] args = { "Demo", ds, null };
+                typeof(global::JalraRex.TzServer).Assembly.GetType("JalraRex.OnTransactionFileManager").GetMethod("ArchiveDataSet", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
+                Assert.Equal(new[] { document }, (List<string>)args[2]);
+            }
+            finally
+            {
+                Directory.Delete(settings.ArchivePath, true);
+                settings.ArchivePath = archive;
+            }
+        }
+
         [Fact]
         public void UniqueAliasIsCleanedAndNumberedPastTheTakenOnes()
         {
