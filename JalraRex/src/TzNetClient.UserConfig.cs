@@ -379,7 +379,7 @@ namespace JalraRex
             userFiscalYearID = -1;
             TzDataTable dt = null;
             dbm.Table = TzTable.FiscalYear;
-            dbm.SelFlt = dbm.SelFlt.Empty | TzFiscalYearFilter.isDefault;
+            dbm.SelFlt = dbm.SelFlt.Empty | TzFiscalYearFilter.isDefault | TzFiscalYearFilter.ClientFID;
             dbm.Criteria.Add(TzFiscalYearFilter.fiscalYearID, TzSQLOperator.Equal, fiscalYearID);
             err = dbm.dbSelect(out dt);
             if (err != TzCommandError.bllNoError)
@@ -389,7 +389,7 @@ namespace JalraRex
             TzDataTable dtUserClient = null;
             dbm.Table = TzTable.UserClient;
             dbm.SelFlt = dbm.SelFlt.Empty | TzUserClientFilter.userID;
-            dbm.Criteria.Add(TzUserClientFilter.clientID, TzSQLOperator.Equal, ClientID);
+            dbm.Criteria.Add(TzUserClientFilter.clientID, TzSQLOperator.Equal, dt.Rows[0][TzFiscalYearFilter.ClientFID].IntValue);
             err = dbm.dbSelect(out dtUserClient);
             if (err != TzCommandError.bllNoError)
                 return err;
