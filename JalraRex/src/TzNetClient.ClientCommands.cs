@@ -601,19 +601,21 @@ namespace JalraRex
         //build a unique name for the copy
         string clientCopyDesc = TZ_CI.GetLocalizationString(520111, "_copy");
         string targetDBName = sourceDBName + clientCopyDesc;
-        if (sourceDBName.Contains(clientCopyDesc))
+        //a name without the suffix first tries its copy's name unnumbered, then numbered as a copy's copy
+        string copyName = sourceDBName.Contains(clientCopyDesc) ? sourceDBName : targetDBName;
+        if (copyName.Contains(clientCopyDesc))
         {
-          int index = sourceDBName.LastIndexOf(clientCopyDesc);
+          int index = copyName.LastIndexOf(clientCopyDesc);
           if (index > 0)
           {
-            string prefix = sourceDBName.Substring(0, index);
-            int sufix = 1;
+            string prefix = copyName.Substring(0, index);
+            int sufix = copyName == sourceDBName ? 1 : 0;
             int sufixIndex = index + clientCopyDesc.Length;
-            if (sufixIndex < sourceDBName.Length && Int32.TryParse(sourceDBName.Substring(sufixIndex, sourceDBName.Length - sufixIndex), out sufix))
+            if (sufixIndex < copyName.Length && Int32.TryParse(copyName.Substring(sufixIndex, copyName.Length - sufixIndex), out sufix))
               sufix++;
             do
             {
-              targetDBName = prefix + clientCopyDesc + sufix;
+              targetDBName = copyName == sourceDBName || sufix > 0 ? prefix + clientCopyDesc + sufix : copyName;
               dbMgr.Table = TzTable.CLIENT;
               dbMgr.SelFlt = dbMgr.SelFlt.Empty | TzClientFilter.NAME;
               dbMgr.FrnFlt = dbMgr.FrnFlt.Empty;

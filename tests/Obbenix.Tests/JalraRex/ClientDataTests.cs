@@ -519,14 +519,16 @@ namespace Obbenix.Tests.JalraRex
         /// chosen (ChooseClient: ApplyUserClient finds the user's row the import wrote) with that
         /// year and the VAT period holding today's date clamped into it; the session that made it
         /// kept its own client (its SaveClient, which keeps the client's own name, and ExportClient). The template has no currency: the
-        /// new client has the default one, listed with its name.
+        /// new client has the default one, listed with its name. A user of the template alone has no row of the new client's fiscal year.
         /// </summary>
         [Fact]
         public void NewClientIsChosenWithItsFiscalYearAndVatPeriod()
         {
             StandInDatabase.WithChosenClient<StandInDatabase.RestClient>((server, clientDB, manager) =>
             {
+                ReportTests.Exec(clientDB, "INSERT INTO UserAccount (Login, userGroupName, SyncTime) VALUES ('other', 'Administrator', @p0); INSERT INTO UserClient (ClientFID, UserFID) VALUES (1, 2)", DateTime.Now);
                 Receivables.Books.MakeClient(manager, clientDB, clientDB);
+                Assert.Equal(0, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM UserFiscalYear u JOIN FiscalYear f ON f.FiscalYearID = u.FiscalYearID JOIN Client c ON c.ClientID = f.ClientFID WHERE u.UserFID = 2 AND c.Name = 'Neu AG'"));
                 DataSet answer;
                 Assert.Equal(TzCommandError.OK, manager.SaveClient(manager.Client));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.ExportClient, out answer, Row("ExportSettings", "ExportKind", (int)TzExportKind.ExportClient)));
@@ -683,7 +685,7 @@ namespace Obbenix.Tests.JalraRex
         }
 
         /// <summary>
-        /// A copy of the chosen client (CloneClient) with its stored report, a financial report tree KPI with a separator group holding a formula item,
+        /// Two copies of the chosen client (CloneClient), the second numbered (Demo_copy1), the first with its stored report, a financial report tree KPI with a separator group holding a formula item,
         /// its default bank account and its receivables and payables (Books.Ledger), in a database that holds a second client with its
         /// own chart (NewClient) and a tree KPI of its own: named after it with the copy's suffix, listed for the user, with
         /// its fiscal year (the user's row of it on its number range), its chart's accounts, the report, the six transactions,
@@ -720,9 +722,10 @@ namespace Obbenix.Tests.JalraRex
 
                 DataSet answer;
                 Guid original = manager.Client.GUID;
-                Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CloneClient, out answer, Row("Client", "clientGUID", original)));
+                for (int copy = 0; copy < 2; copy++)
+                    Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.CloneClient, out answer, Row("Client", "clientGUID", original)));
                 Assert.Equal(TzCommandError.OK, Send(manager, TzCommand.GetClientList, out answer));
-                Assert.Equal(new[] { "Demo", "Demo_copy", "Neu AG" }, answer.Tables["Client"].Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(n => n));
+                Assert.Equal(new[] { "Demo", "Demo_copy", "Demo_copy1", "Neu AG" }, answer.Tables["Client"].Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(n => n));
                 DataRow current = StandInDatabase.ChooseClient(server, "chosen", "Demo_copy").Tables["Current"].Rows[0];
                 Assert.Equal("2026", Receivables.Books.Scalar(clientDB, "SELECT f.Name FROM FiscalYear f JOIN Client c ON c.ClientID = f.ClientFID WHERE c.Name = 'Demo_copy' AND f.FiscalYearID = " + current["currFiscalYearFID"]));
                 Assert.Equal(7, Receivables.Books.Scalar(clientDB, "SELECT COUNT(*) FROM Account a JOIN COATreeView t ON t.COATreeViewID = a.COATreeViewFID JOIN COA c ON c.COAID = t.CoaFID JOIN Client k ON k.ClientID = c.ClientFID WHERE k.Name = 'Demo_copy'"));
