@@ -1743,13 +1743,16 @@ namespace JalraRex
         }
 
         /// <summary>
-        /// Keeps the database work since the save point and only stops tracking its ID mappings; no
-        /// SQL call is made here.
+        /// Keeps the database work since the save point; its ID mappings pass to the enclosing open
+        /// save point, if any, so that one's rollback still drops them. No SQL call is made here.
         /// </summary>
         internal void CommitPoint(string pointName)
         {
             points.Remove(pointName);
-            (pointListHash[pointName] as List<PointData>).Clear();
+            List<PointData> list = pointListHash[pointName] as List<PointData>;
+            if (points.Count > 0)
+                (pointListHash[points[points.Count - 1]] as List<PointData>).AddRange(list);
+            list.Clear();
         }
 
         /// <summary>
