@@ -347,7 +347,7 @@ namespace JalraRex
                             dbManager.Table = TzTable.Account;
                             dbManager.SelFlt = TzAccountFilter.AccTypeFID;
                             dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal, drAccount[TzAccountFilter.AccountID].IntValue, true);
-                            dbManager.dbSelect(out tsr);
+                            ec = dbManager.dbSelect(out tsr);
                             if (ec != TzCommandError._OK) return ec;
 
                             // When the account type changes, the starting balance is set to 0
