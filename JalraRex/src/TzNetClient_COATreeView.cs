@@ -354,7 +354,7 @@ namespace JalraRex
                             // first. The new value is written again after the update.
                             if (!(tsr.Rows[0][TzAccountFilter.AccTypeFID].IntValue == drAccount[TzAccountFilter.AccTypeFID].IntValue))
                             {
-                                TzResultManager.SetStartingBalance(this, drAccount[TzAccountFilter.AccountID].IntValue, 0);
+                                ec = TzResultManager.SetStartingBalance(this, drAccount[TzAccountFilter.AccountID].IntValue, 0);
                                 if (ec != TzCommandError._OK) return ec;
                             }
                             #endregion
@@ -369,7 +369,7 @@ namespace JalraRex
                                                TzAccountFilter.COATreeViewFID ^
                                                TzAccountFilter.StartingBalanceFC;
                             dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal, drAccount[TzAccountFilter.AccountID].IntValue, true);
-                            dbManager.dbUpdate(out tdRES);
+                            ec = dbManager.dbUpdate(out tdRES);
                             if (ec != TzCommandError._OK) return ec;
 
                             ec = TzResultManager.SetStartingBalance(this, drAccount[TzAccountFilter.AccountID].IntValue, drAccount[TzAccountFilter.StartingBalanceFC].DecimalValue);
