@@ -461,7 +461,7 @@ namespace JalraRex
                     dbManager.DataRow[TzAccountFilter.COATreeViewFID].Value = drCOATreeView[TzCOATreeViewFilter.PKey].IntValue;
                     dbManager.UpdFlt = TzAccountFilter.COATreeViewFID;
                     dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal, accountID_DstPar, true);
-                    dbManager.dbUpdate(out tdRES);
+                    ec = dbManager.dbUpdate(out tdRES);
                     if (ec != TzCommandError._OK) return ec;
                 }
 
