@@ -347,14 +347,14 @@ namespace JalraRex
                             dbManager.Table = TzTable.Account;
                             dbManager.SelFlt = TzAccountFilter.AccTypeFID;
                             dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal, drAccount[TzAccountFilter.AccountID].IntValue, true);
-                            dbManager.dbSelect(out tsr);
+                            ec = dbManager.dbSelect(out tsr);
                             if (ec != TzCommandError._OK) return ec;
 
                             // When the account type changes, the starting balance is set to 0
                             // first. The new value is written again after the update.
                             if (!(tsr.Rows[0][TzAccountFilter.AccTypeFID].IntValue == drAccount[TzAccountFilter.AccTypeFID].IntValue))
                             {
-                                TzResultManager.SetStartingBalance(this, drAccount[TzAccountFilter.AccountID].IntValue, 0);
+                                ec = TzResultManager.SetStartingBalance(this, drAccount[TzAccountFilter.AccountID].IntValue, 0);
                                 if (ec != TzCommandError._OK) return ec;
                             }
                             #endregion
@@ -369,7 +369,7 @@ namespace JalraRex
                                                TzAccountFilter.COATreeViewFID ^
                                                TzAccountFilter.StartingBalanceFC;
                             dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal, drAccount[TzAccountFilter.AccountID].IntValue, true);
-                            dbManager.dbUpdate(out tdRES);
+                            ec = dbManager.dbUpdate(out tdRES);
                             if (ec != TzCommandError._OK) return ec;
 
                             ec = TzResultManager.SetStartingBalance(this, drAccount[TzAccountFilter.AccountID].IntValue, drAccount[TzAccountFilter.StartingBalanceFC].DecimalValue);
@@ -461,7 +461,7 @@ namespace JalraRex
                     dbManager.DataRow[TzAccountFilter.COATreeViewFID].Value = drCOATreeView[TzCOATreeViewFilter.PKey].IntValue;
                     dbManager.UpdFlt = TzAccountFilter.COATreeViewFID;
                     dbManager.Criteria.Add(TzAccountFilter.AccountID, TzSQLOperator.Equal, accountID_DstPar, true);
-                    dbManager.dbUpdate(out tdRES);
+                    ec = dbManager.dbUpdate(out tdRES);
                     if (ec != TzCommandError._OK) return ec;
                 }
 
