@@ -178,7 +178,17 @@ namespace RenvaVex
 
             _fileManager.CreatePath(backupParts);
 
-            _fileManager.RenameFile(bakName, backupParts);
+            // No new name (an unlinked document) keeps the file as a backup (.bak) in its folder;
+            // a new name moves it to the new settings' folder under that name, replacing a file there.
+            string oldPath = _fileManager.GenerateFullPath(backupParts), newPath = _fileManager.GenerateFullPath(parts);
+            if (bakName == null)
+                _fileManager.RenameFile(bakName, backupParts);
+            else if (string.Compare(oldPath, newPath, true) != 0 && System.IO.File.Exists(oldPath))
+            {
+                if (System.IO.File.Exists(newPath))
+                    TzUtils.DeleteFile(newPath, false);
+                System.IO.File.Move(oldPath, newPath);
+            }
             
 
 

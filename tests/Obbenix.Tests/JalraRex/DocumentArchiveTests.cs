@@ -39,6 +39,26 @@ namespace Obbenix.Tests.JalraRex
             }
         }
 
+        /// <summary>A stored file changed to settings of another folder (a document linked to a booking of another year) moves there under its new name.</summary>
+        [Fact]
+        public void ChangedFileMovesIntoTheFolderOfItsNewSettings()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "dms-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "2026"));
+            try
+            {
+                File.WriteAllText(Path.Combine(root, "2026", "5.zip"), "%PDF");
+                var proxy = new global::RenvaVex.LocalFilesProxy(new FileManager(root));
+                var old = new global::RenvaVex.LocalFilesProxySettings { UseClientRoot = false, FileParts = { "2026", "5.zip" } };
+                Assert.True(proxy.ChangeFile(null, null, old, "1.zip", new global::RenvaVex.LocalFilesProxySettings { UseClientRoot = false, FileParts = { "2027" } }, null));
+                Assert.Equal(new[] { Path.Combine(root, "2027", "1.zip") }, Directory.GetFiles(root, "*", SearchOption.AllDirectories));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
         /// <summary>
         /// A client's first DMS profile (the profile wizard's local archive with a storage of the
         /// postings' documents; the client has no config yet) is written by the migration into it
