@@ -494,7 +494,7 @@ namespace IxvaLia.TelneZa
                     return "de";
                 case 0x409: //English
                     return "en";
-                case 0x40F: //French
+                case 0x40C: //French
                     return "fr";
                 default:
                     return "en";
@@ -514,7 +514,7 @@ namespace IxvaLia.TelneZa
                 case "en":
                     return 0x409;
                 case "fr":
-                    return 0x40F;
+                    return 0x40C;
                 default:
                     return 0x409;
             }

@@ -580,7 +580,7 @@ namespace Obbenix.Tests.IxvaLia
         /// The client and the user: the user's clients list the chosen one as current with its
         /// fiscal year, and with its city once that is changed (POST clients); the fiscal year is
         /// renamed (a year without a name is refused, the only year is not deleted); the user's profile is changed (name, e-mail, phone) and read back with the
-        /// user's own ID in the client's database and its administrators' group, and the session's language.
+        /// user's own ID in the client's database and its administrators' group, and the session's language (French is LCID 0x40C).
         /// </summary>
         [Fact]
         public void ClientAndUserRoutesAnswerTheChosenClientAndTheProfile()
@@ -605,6 +605,8 @@ namespace Obbenix.Tests.IxvaLia
                 Assert.Equal("chosen", (string)Call(client, HttpMethod.Get, "useraccounts").Single()["login"]);
                 Call(client, HttpMethod.Post, "useraccount/localization/de");
                 Assert.Equal("de", (string)Call(client, HttpMethod.Get, "useraccount/localization"));
+                Call(client, HttpMethod.Post, "useraccount/localization/fr");
+                Assert.Equal(("fr", 0x40C), ((string)Call(client, HttpMethod.Get, "useraccount/localization"), manager.LocalizationID));
             });
         }
 
